@@ -1,0 +1,6 @@
+namespace Ozeki
+{
+    public partial class OzAIModel_GGUF : OzAIModel
+    {
+    }
+}

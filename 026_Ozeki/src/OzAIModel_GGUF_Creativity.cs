@@ -1,0 +1,7 @@
+namespace Ozeki
+{
+    public partial class OzAIModel_GGUF : OzAIModel
+    {
+
+    }
+}

@@ -1,0 +1,13 @@
+namespace Ozeki
+{
+    /// <summary>
+    /// Purchase button that only sets its label; it adds no click handling of its own.
+    /// </summary>
+    public class OzGPC_PurchaseButton_AddToBasket : OzGPC_PurchaseButton
+    {      
+        public OzGPC_PurchaseButton_AddToBasket():base()
+        {
+            Label = "Add to basket";            
+        }
+    }
+}

@@ -1,0 +1,68 @@
+using Ozeki.Ext.Business;
+
+namespace Ozeki
+{
+    /// <summary>
+    /// Provides a constraint for Address book adding.
+    /// </summary>
+    public class OzConstraint_AddressBookLimit : OzConstraint<OzContact>
+    {
+        private OzLimitationAddressLimit _defaultLimit = new OzLimitationAddressLimit();
+
+        public OzConstraint_AddressBookLimit()
+        {
+        }
+        /// <summary>
+        /// The add is allowed only while the item count is below MaxValue; since MaxValue is
+        /// int.MaxValue, this is false only once Count reaches int.MaxValue.
+        /// </summary>
+        public override bool Add(OzContact item)
+        {
+            return this.MaxValue() > ItemManager.Count;
+        }
+
+        /// <summary>
+        /// Always returns int.MaxValue; ReturnValue is not called here.
+        /// </summary>
+        public int MaxValue()
+        {
+            return int.MaxValue;
+        }
+
+        /// <summary>
+        /// Maps a license state to a limit: licensed uses the limitation value, or 0 when it is
+        /// null; not licensed uses the default limit; every other state gives 0.
+        /// </summary>
+        private int ReturnValue(OzLicenseState state, OzLimitation limitation)
+        {
+            switch (state)
+            {
+                case OzLicenseState.Licensed:
+                    if (limitation == null)
+                    {
+                        return 0;
+                    }
+                    else
+                    {
+                        // int.Parse throws if the limitation value is not an integer string.
+                        return int.Parse(limitation.GetValue());
+                    }
+                case OzLicenseState.TimeLimitExpired:
+                    return 0;
+                case OzLicenseState.NotLicensed:
+                    return int.Parse(_defaultLimit.DefaultValue);
+                default:
+                    return 0;
+            }
+        }
+
+        /// <summary>
+        /// Returns the failure message.
+        /// </summary>
+        /// <returns>The error message of this constraint.</returns>
+        public override string ToString()
+        {
+            return "Cannot add contact details, because you have reached the license limitation for maximum addressbook entries.";
+        }
+    }//OzConstraint_AddressBookLimit
+}

@@ -1,0 +1,20 @@
+using Ozeki;
+
+public class OzGPC_Toolbar_TaskScheduler : OzGPC_Toolbar
+{
+	public OzGPC_Toolbar_TaskScheduler(OzApp app, OzGPC rightContent = null)
+		: base(rightContent)
+	{
+		// Every button links under this app's own root path, so the toolbar routes inside the
+		// scheduler whatever name the app is installed under.
+		string urlOfThisApp = "/" + app.AppName;
+		AddIcon("Home", new OzGPC_ToolbarButton("Home.svg", "Home"), isCurrent: false, obfuscate: false, urlOfThisApp);
+		// The separators split the toolbar into three groups: home, then the calendar and day
+		// views, then the log.
+		AddSeparator(checkIfContainsCurrentApp: false);
+		AddIcon("Calendar", new OzGPC_ToolbarButton("SchedulerCalendar.svg", "Calendar"), isCurrent: false, obfuscate: false, urlOfThisApp);
+		AddIcon("Days", new OzGPC_ToolbarButton("Sun_with_Glasses_top_menu.svg", "Days"), isCurrent: false, obfuscate: false, urlOfThisApp);
+		AddSeparator(checkIfContainsCurrentApp: false);
+		AddIcon("Log", new OzGPC_ToolbarButton("Log_top_menu.svg", "Log"), isCurrent: false, obfuscate: false, urlOfThisApp);
+	}
+}

@@ -1,0 +1,15 @@
+using System.Runtime.Serialization;
+
+namespace Ozeki.Camera
+{
+    /// <summary>
+    /// Values are spaced by 10, and the data contract names tie serialized data to these members.
+    /// </summary>
+    [DataContract(Name = "CameraAudioType", Namespace = "Ozeki.Camera")]
+    public enum CameraAudioType
+    {
+        None = 0,
+        G711 = 10,
+        G726 = 20
+    }
+}

@@ -1,0 +1,48 @@
+namespace Ozeki.Media
+{
+    using Ozeki;
+
+    /// <summary>
+    /// Extensions for OzRotateFlipType.
+    /// </summary>
+    public static class OzRotateFlipTypeConvert
+    {
+        /// <summary>
+        /// Translates the OzRotateFlipType to DrawingRotateFlipType.
+        /// </summary>
+        /// <param name="value">The OzRotateFlipValue.</param>
+        /// <returns>The DrawingRotateFlipType</returns>
+        public static System.Drawing.RotateFlipType ToRotateFlipType(this OzRotateFlipType value)
+        {
+            // Each listed value maps to one System.Drawing type. Any other value falls to
+            // Rotate270FlipX.
+            switch (value)
+            {
+                case OzRotateFlipType.None:
+                    return System.Drawing.RotateFlipType.RotateNoneFlipNone;
+
+                case OzRotateFlipType.Rotate90:
+                    return System.Drawing.RotateFlipType.Rotate90FlipNone;
+
+                case OzRotateFlipType.Rotate180:
+                    return System.Drawing.RotateFlipType.Rotate180FlipNone;
+
+                case OzRotateFlipType.Rotate270:
+                    return System.Drawing.RotateFlipType.Rotate270FlipNone;
+
+                case OzRotateFlipType.FlipX:
+                    return System.Drawing.RotateFlipType.RotateNoneFlipX;
+
+                case OzRotateFlipType.FlipXY:
+                    return System.Drawing.RotateFlipType.Rotate180FlipX;
+
+                case OzRotateFlipType.FlipY:
+                    return System.Drawing.RotateFlipType.Rotate90FlipX;
+
+                default:
+                    return System.Drawing.RotateFlipType.Rotate270FlipX;
+            }
+        }
+
+    }
+}

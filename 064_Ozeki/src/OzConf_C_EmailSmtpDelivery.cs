@@ -1,0 +1,27 @@
+using System;
+
+using System.Runtime.Serialization;
+
+using Ozeki;
+
+namespace Ozeki
+{
+	[Serializable]
+	[DataContract(Name = "OzConf_C_EmailSmtpDelivery", Namespace = "Ozeki")]
+	public class OzConf_C_EmailSmtpDelivery : OzConf_P
+	{
+		/// <summary>
+		/// Checkbox stored with the config. Nothing here sets it, so it stays false unless set by
+		/// the form.
+		/// </summary>
+		[DataMember]
+		[OzA_Form("SetupInboundRoute", Label = "", LabelPosition = OzA.LabelPosition.SameAsControl, Type = typeof(OzGPC_CheckBox), Order = -8, GroupBox = "Incoming SMS to E-mail", After = "Setup a route for dialog.",
+			Description = "Setup a message route, that will forward incoming messages to the sender who last sent a message to the recipient.",
+			Popup = "This allows you to engage in a conversation.")]
+		public bool SetupInboundRoute
+		{
+			get;
+			set;
+		}
+	}
+}

@@ -1,0 +1,40 @@
+namespace Ozeki
+{
+    internal class OzImapFetchDataItemFactory
+    {
+        /// <summary>
+        /// Matching ignores case. The caller strips any [section] and &lt;partial&gt; before
+        /// calling. Unknown names return null, and the caller rejects the argument list.
+        /// </summary>
+        public static OzImapFetchDataItem Create(string dataItem)
+        {
+            switch(dataItem.ToUpperInvariant())
+            {
+                case "BODY" :
+                    return new OzImapFetchDataItem_Body();
+                // BODY.PEEK is a separate class so that it can skip the Seen update.
+                case "BODY.PEEK" :
+                    return new OzImapFetchDataItem_Body_Peek();
+                case "BODYSTRUCTURE" :
+                    return new OzImapFetchDataItem_BodyStructure();
+                case "ENVELOPE" :
+                    return new OzImapFetchDataItem_Envelope();
+                case "FLAGS" :
+                    return new OzImapFetchDataItem_Flags();
+                case "INTERNALDATE" :
+                    return new OzImapFetchDataItem_InternalDate();
+                case "RFC822" :
+                    return new OzImapFetchDataItem_RFC822();
+                case "RFC822.HEADER" :
+                    return new OzImapFetchDataItem_RFC822_Header();
+                case "RFC822.SIZE" :
+                    return new OzImapFetchDataItem_RFC822_Size();
+                case "RFC822.TEXT" :
+                    return new OzImapFetchDataItem_RFC822_Text();               
+                case "UID" :
+                    return new OzImapFetchDataItem_Uid();
+            }
+            return null;
+        }
+    }
+}

@@ -1,0 +1,18 @@
+namespace Ozeki
+{
+    /// <summary>
+    /// Reports the number of messages in the folder, 0 when no folder is set.
+    /// </summary>
+    internal class OzImapStatusFlag_Messages : OzImapStatusFlag
+    {
+        public override string CreateResponse()
+        {
+            int num = 0;
+            if (this.Q != null)
+            {
+                num = this.Q.Count;
+            }
+            return ("MESSAGES " + num.ToString());
+        }
+    }
+}

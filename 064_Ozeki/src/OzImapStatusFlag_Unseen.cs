@@ -1,0 +1,23 @@
+namespace Ozeki
+{
+    using System;
+    using System.Linq;
+
+    /// <summary>
+    /// Counts messages carrying an Imap_Uid tag and reports that count as UNSEEN.
+    /// </summary>
+    internal class OzImapStatusFlag_Unseen : OzImapStatusFlag
+    {
+        public override string CreateResponse()
+        {
+            int num = 0;
+            if (this.Q != null)
+            {
+                num = this.Q.Select().Count(
+                    task => task.Message.Tags.ContainsTag("Imap_Uid")
+                );
+            }
+            return ("UNSEEN " + num.ToString());
+        }
+    }
+}

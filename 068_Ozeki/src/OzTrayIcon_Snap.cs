@@ -1,0 +1,9 @@
+namespace Ozeki
+{
+	//	Tray Icon
+
+	public class OzTrayIcon_Snap : OzGPC_BrowserConnectionContainer<FenreRaSnap>
+	{
+
+	}
+}

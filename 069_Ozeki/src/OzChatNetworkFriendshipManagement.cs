@@ -1,0 +1,267 @@
+using System.Collections.Generic;
+using System.Linq;
+
+namespace Ozeki
+{
+    public partial class OzChatNetwork
+    {
+        public bool FriendList(OzChatAccount account, out List<OzFriend> friends, out List<OzAvailability> friendAvailabilities, out string errorMessage)
+        {
+            friends = null;
+            friendAvailabilities = null;
+
+            if (!getChatClientAndUser(account, out OzChatClientSimple client, out OzChatUser user, out errorMessage)) {
+                return false;
+            }
+
+            // This call is used for its side effect of refreshing the user's friend set. The
+            // returned array is discarded, and the IDs are read from GetFriendsCopy below.
+            if (!client.FriendList(user, out OzChatUser[] _, out errorMessage, false)) {
+                return false;
+            }
+
+            List<OzChatUser> friendList = new List<OzChatUser>();
+            foreach (string friendID in user.GetFriendsCopy()) {
+                // A friend whose user lookup fails is skipped silently. errorMessage then holds
+                // the last lookup failure even though the method returns true.
+                if (client.GetUser(friendID, out OzChatUser friendUser, out errorMessage)) {
+                    friendList.Add(friendUser);
+                }
+            } // foreach
+
+            // friends and friendAvailabilities are built in parallel, so index i of one list
+            // belongs to index i of the other.
+            friends = new List<OzFriend>(friendList.Count);
+            friendAvailabilities = new List<OzAvailability>(friendList.Count);
+            foreach (OzChatUser cu in friendList) {
+                convertServerFriendToLocalFriend(account, cu, out OzFriend f, out OzAvailability avail);
+                friends.Add(f);
+                friendAvailabilities.Add(avail);
+            }
+
+            return true;
+        }
+
+        private void convertServerFriendToLocalFriend(OzChatAccount account, OzChatUser user, out OzFriend friend, out OzAvailability availability)
+        {
+            // Friend IDs are local "userID@domain" strings, so the same network user gets a
+            // separate friend entry per domain.
+            string connectionID = user.UserID + "@" + account.Domain;
+
+            friend = new OzFriend(connectionID);
+            friend.Name = user.NickOrFullName;
+            friend.RSAPublicKey = user.PublicKey;
+
+            availability = new OzAvailability(friend);
+            // Any state other than Online counts as disconnected.
+            if (user.Availability == OzChatUserAvailabilty.Online) {
+                availability.SetConnected();
+            }
+            else {
+                availability.SetDisconnected();
+            }
+        }
+
+        public bool FriendSearch(OzChatAccount account, string search, out List<OzFriend> friends, out string errorMessage)
+        {
+            friends = new List<OzFriend>();
+
+            if (!getChatClientAndUser(account, out var client, out var user, out errorMessage)) {
+                return false;
+            }
+
+            if (!client.FriendSearch(user, search, out var chatUsers, out errorMessage)) {
+                return false;
+            }
+
+            foreach (var chatUser in chatUsers) {
+                // convertChatUserToFriend always succeeds, so this early return never happens with
+                // the shown helper. Unlike FriendList, search results carry no public key.
+                if (!convertChatUserToFriend(account, chatUser, out var foundFriend, out errorMessage)) {
+                    return false;
+                }
+                friends.Add(foundFriend);
+            }
+
+            return true;
+        }
+
+        private bool convertChatUserToFriend(OzChatAccount account, OzChatUser user, out OzFriend friend, out string errorMessage)
+        {
+            string connectionID = user.UserID + "@" + account.Domain;
+
+            errorMessage = null;
+            friend = new OzFriend(connectionID);
+            friend.Name = user.NickOrFullName;
+
+            return true;
+        }
+
+        public bool FriendAdd(OzChatAccount account, OzFriend friend, out string errorMessage)
+        {
+            if (!getChatClientAndUser(account, out OzChatClientSimple client, out OzChatUser user, out errorMessage)) {
+                return false;
+            }
+
+            // Only the username part of the friend's connection ID is sent. The domain and station
+            // are ignored, so the friend is looked up on this account's own client.
+            CyneTraStrings.GetUsernameAndDomainAndStation(friend.ConnectionID, out string friendUsername, out string friendDomain, out string _);
+            if (!client.FriendAdd(user, friendUsername, out errorMessage)) {
+                return false;
+            }
+
+            return true;
+        }
+
+        /// <summary>
+        /// A friendship event names both users. Each side that is a local account on this client is
+        /// told about the other, so two local accounts befriending each other both get updates.
+        /// </summary>
+        private void Client_OnFriendAdded(object sender, OzEventArgs<OzChatUser, OzChatUser> e)
+        {
+            OzChatClientSimple callerClient = (OzChatClientSimple)sender;
+
+            // determine normal account
+            if (determineAccount(callerClient, e.Item1.UserID, out OzChatAccount acc1)) {
+                OzFriend friend = new OzFriend(e.Item2.UserID + "@" + acc1.Domain);
+                friend.Name = e.Item2.NickOrFullName;
+                reportFriendAddedToAccount(acc1, friend);
+
+                // The availability is pushed right after adding, so the new friend does not stay
+                // without a state until its next change.
+                Client_OnFriendAvailabilityUpdated(sender, new(e.Item1, e.Item2));
+            }
+
+            if (determineAccount(callerClient, e.Item2.UserID, out OzChatAccount acc2)) {
+                OzFriend friend = new OzFriend(e.Item1.UserID + "@" + acc2.Domain);
+                friend.Name = e.Item1.NickOrFullName;
+                reportFriendAddedToAccount(acc2, friend);
+
+                Client_OnFriendAvailabilityUpdated(sender, new(e.Item2, e.Item1));
+            }
+        }
+
+        private void reportFriendAddedToAccount(OzChatAccount acc, OzFriend friend)
+        {
+            OzFriendship friendship = new OzFriendship(acc.ToFriend(), friend);
+            acc.HandleFriendShipRequested(friendship, out _, out _);
+        }
+
+        public bool FriendDel(OzChatAccount account, OzFriend friend, out string errorMessage)
+        {
+            if (!getChatClientAndUser(account, out OzChatClientSimple client, out OzChatUser user, out errorMessage)) {
+                return false;
+            }
+
+            CyneTraStrings.GetUsernameAndDomainAndStation(friend.ConnectionID, out string friendUsername, out string _, out string _);
+            return client.FriendDel(user, friendUsername, out errorMessage);
+        }
+
+        private void Client_OnFriendDeleted(object sender, OzEventArgs<OzChatUser, OzChatUser> e)
+        {
+            var callerClient = (OzChatClientSimple)sender;
+
+            // determine normal account
+            if (determineAccount(callerClient, e.Item1.UserID, out OzChatAccount acc1)) {
+                var friend = new OzFriend(e.Item2.UserID + "@" + acc1.Domain);
+                acc1.RemoveFriendshipLocally(acc1.ToFriend(), friend);
+            }
+
+            if (determineAccount(callerClient, e.Item2.UserID, out OzChatAccount acc2)) {
+                var friend = new OzFriend(e.Item1.UserID + "@" + acc2.Domain);
+                acc2.RemoveFriendshipLocally(acc2.ToFriend(), friend);
+            }
+        }
+
+        /// <summary>
+        /// Item1 is the local user and Item2 the friend whose state changed. The update is dropped
+        /// if either is unknown locally.
+        /// </summary>
+        private void Client_OnFriendAvailabilityUpdated(object sender, OzEventArgs<OzChatUser, OzChatUser> e)
+        {
+            if (!determineAccount((OzChatClientSimple)sender, e.Item1.UserID, out OzChatAccount acc)) {
+                return;
+            }
+
+            string friendID = e.Item2.UserID + "@" + acc.Domain;
+            if (!OzFriendManagerOfClient.Instance.FindFriend(friendID, out OzFriend f)) {
+                return;
+            }
+
+            // To Friend
+            if (e.Item2.Availability == OzChatUserAvailabilty.Online) {
+                // The friend object and the availability store are updated separately. Both must
+                // change, or the two views of the friend diverge.
+                f.ConnectionState = OzConnectionState.Available;
+            }
+            else {
+                f.ConnectionState = OzConnectionState.NotAvailable;
+            }
+
+            // To Availability
+            var updatedAvailability = new OzAvailability(f);
+            if (e.Item2.Availability == OzChatUserAvailabilty.Online) {
+                updatedAvailability.SetConnected();
+            }
+            else {
+                updatedAvailability.SetDisconnected();
+            }
+
+            // To storage.
+            OzAvailabilityManagerOfClient.Instance.UpdateAvailability(updatedAvailability, out _, out _);
+        }
+
+        /// <summary>
+        /// Item2's new name can belong to a local account, to a friend of the account in Item1, or
+        /// to both, so both checks run on their own.
+        /// </summary>
+        private void Client_OnFriendDetailsUpdated(object sender, OzEventArgs<OzChatUser, OzChatUser> e)
+        {
+            if (!determineAccount((OzChatClientSimple)sender, e.Item1.UserID, out OzChatAccount currAccount)) {
+                return;
+            }
+
+            var userUpdated = e.Item2;
+
+            // Is it the updated field on user?
+            if (determineAccount((OzChatClientSimple)sender, userUpdated.UserID, out OzChatAccount userUpdatedAccount)) {
+                updateAccountDetails(userUpdatedAccount, userUpdated);
+            }
+
+            string userUpdatedFriendID = e.Item2.UserID + "@" + currAccount.Domain;
+            if (OzFriendManagerOfClient.Instance.FindFriend(userUpdatedFriendID, out OzFriend currAccountFriendOfUserUpdated)) {
+                updateFriendDetails(currAccount, currAccountFriendOfUserUpdated, userUpdated);
+            }
+        }
+
+        private void updateAccountDetails(OzChatAccount account, OzChatUser userUpdated)
+        {
+            // Unchanged names are skipped to avoid needless store writes.
+            if (account.NickName == userUpdated.NickOrFullName) {
+                return; // no change
+            }
+
+            account.NickName = userUpdated.NickOrFullName;
+            OzChatAccountManager.Instance.UpdateItem(account);
+        }
+
+        private void updateFriendDetails(OzChatAccount account, OzFriend friend, OzChatUser userUpdated)
+        {
+            if (friend.Name == userUpdated.NickOrFullName) {
+                return; // no change
+            }
+
+            friend.Name = userUpdated.NickOrFullName;
+            OzFriendManagerOfClient.Instance.UpdateItem(friend);
+            // The friendship is re-saved so it picks up the renamed friend, and the friend-list
+            // event fires only if such a friendship exists.
+            var friendship = OzFriendshipManagerOfClient.Instance.GetFriendshipsOf(account.ToFriend()).FirstOrDefault(f => f.Matches(friend));
+            if (friendship == null) {
+                return;
+            }
+
+            OzFriendshipManagerOfClient.Instance.UpdateItem(friendship);
+            account.CallOnFriendListUpdated();
+        }
+    }
+}

@@ -1,0 +1,118 @@
+using System.Collections.Generic;
+using System.Linq;
+
+namespace Ozeki
+{
+    public class OzConversationManagerBase : OzItemManager<OzConversation>
+    {
+        /// <summary>
+        /// Scans every stored conversation; each one is added at most once, because the inner loop
+        /// breaks on the first matching participant. Returns an empty list when nothing matches.
+        /// </summary>
+        public List<OzConversation> FindConversationsOf(OzFriend user)
+        {
+            List<OzConversation> result = new List<OzConversation>();
+
+            List<OzConversation> list = this.Select().Query();
+            foreach (OzConversation conv in list)
+            {
+                // Participants are copied to a list before iterating, so the loop works on a
+                // snapshot.
+                List<OzFriend> convParticipants = conv.Participants.ToList();
+
+                foreach (OzFriend participant in convParticipants)
+                {
+                    if (participant.Matches(user))
+                    {
+                        result.Add(conv);
+                        break;
+                    }
+                }
+            }
+
+            return result;
+        }
+
+        public OzConversation FindConversation(string conversationId)
+        {
+            if (!this.ContainsKey(conversationId))
+                return null;
+
+            OzConversation conv = this[conversationId];
+            return conv;
+        }
+
+        /// <summary>
+        /// Builds a two-party conversation from the message's To and From sides; a reply in the
+        /// other direction produces the same participants.
+        /// </summary>
+        public OzConversation FindOrCreateConversation(OzMessage message)
+        {
+            OzFriend f1 = new OzFriend(message.ToConnection, message.ToAddress, message.ToStation);
+            OzFriend f2 = new OzFriend(message.FromConnection, message.FromAddress, message.FromStation);
+
+            // Always goes through the local singleton, even when called on another manager
+            // instance.
+            OzConversation conv = OzConversationManagerLocal.Instance.FindOrCreateConversation(f1, f2);
+            return conv;
+        }
+
+        public OzConversation FindOrCreateConversation(params OzFriend[] participants)
+        {
+            return FindOrCreateConversation(participants.ToList(), true);
+        }
+
+        /// <summary>
+        /// The ID is derived from the participants, so asking again with the same participants
+        /// returns the stored conversation instead of a duplicate. setupRSAKey is not read here.
+        /// </summary>
+        public OzConversation FindOrCreateConversation(List<OzFriend> participants, bool setupRSAKey = true)
+        {
+            string convId = OzConversation.CreateID(participants);
+
+            if (this.ContainsKey(convId))
+                return this[convId];
+
+            OzConversation conv = new OzConversation(participants);
+            this.Add(conv);
+            return conv;
+        }
+
+        public OzConversation FindConversation(params OzFriend[] participants)
+        {
+            return FindConversation(participants.ToList());
+        }
+
+        public OzConversation FindConversation(List<OzFriend> participants)
+        {
+            string convId = OzConversation.CreateID(participants);
+
+            if (!this.ContainsKey(convId))
+                return null;
+
+            OzConversation conv = this[convId];
+            return conv;
+        }
+
+        protected virtual void setupKeys(OzConversation conv)
+        {
+        }
+
+        public void RemoveConversation(List<OzFriend> participants)
+        {
+            string convId = OzConversation.CreateID(participants);
+            // Lookup by computed ID; the null check covers a conversation that was never created.
+            OzConversation conv = this[convId];
+            if (conv == null)
+                return;
+
+            this.Remove(conv);
+        }
+
+        public void RemoveConversations(OzFriend friend)
+        {
+            List<OzConversation> convs = Select().Where(x => x.ParticipantExists(friend)).Query();
+            this.Remove(convs, true);
+        }
+    }
+}

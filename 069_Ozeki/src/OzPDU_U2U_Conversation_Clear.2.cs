@@ -1,0 +1,55 @@
+using System.Runtime.Serialization;
+
+namespace Ozeki
+{
+    /// <summary>
+    /// Asks the peer to clear a conversation. Both ends are identified by connection, station and
+    /// address.
+    /// </summary>
+    [OzA_NiceTypeName("OzPDU_U2U_Conversation_Clear")]
+    [DataContract(Name = "OzPDU_U2U_Conversation_Clear", Namespace = "Ozeki")]
+    [KnownType(typeof(OzMessage))]
+    public class OzPDU_U2U_Conversation_Clear : OzPDU_U2U
+    {
+        #region Message attributes
+        public const string CommandID = "f0b35322-297d-4325-b9db-03f98890b10b";
+        [DataMember]
+        public string ConversationID;
+        [DataMember]
+        public string FromConnection;
+        [DataMember]
+        public string FromStation;
+        [DataMember]
+        public string FromAddress;
+        [DataMember]
+        public string ToConnection;
+        [DataMember]
+        public string ToStation;
+        [DataMember]
+        public string ToAddress;
+
+        [DataMember]
+        public override string Command
+        {
+            get { return CommandID; }
+        }
+        #endregion
+
+        public OzPDU_U2U_Conversation_Clear()
+        {
+        }
+
+        public OzPDU_U2U_Conversation_Clear(string conversationID, OzFriend mySelf, OzFriend f)
+        {
+            ConversationID = conversationID;
+            FromConnection = mySelf.ConnectionID;
+            FromAddress = mySelf.Address;
+            // The sender station comes from the local computer and not from mySelf, unlike the
+            // other From fields.
+            FromStation = OzFeatureMyComputer.StationID;
+            ToConnection = f.ConnectionID;
+            ToAddress = f.Address;
+            ToStation = f.StationID;
+        }
+    }
+}

@@ -1,0 +1,10 @@
+namespace Ozeki
+{
+	/// <summary>
+	/// Common operation shared by directory and file items.
+	/// </summary>
+	public interface IOzFM
+	{
+		void Delete();
+    }
+}

@@ -1,0 +1,33 @@
+using System;
+using System.Text;
+
+namespace Ozeki
+{
+    /// <summary>
+    /// Model that renders the picker as a div wrapping Main, the row of text box and calendar
+    /// button.
+    /// </summary>
+    public class OzGPC_DateTimePicker_Model : OzGPC_Input_Model
+    {
+        public OzGPC_List Main { get; set; }
+        public override bool IndexChildren(Func<OzGPC, bool> function)
+        {
+            // Only Main is indexed, so the text box and button are reached through the list.
+            return base.IndexChildren(Main,function); 
+        }
+
+        public override string GetHTML(OzHttpRequestParams req = null)
+        {
+            StringBuilder sb = new StringBuilder();
+            sb.Append("<div id='").Append(this.ID).Append("'");
+            OzGPC_Model.Append(sb, this.Class);
+            OzGPC_Model.Append(sb, this.CSS);
+            OzGPC_Model.Append(sb, this.JS);
+            OzGPC_Model.Append(sb, this.CustomData);
+            sb.Append(">");
+            OzGPC_Model.Append(sb, Main, req);
+            sb.Append("</div>");
+            return sb.ToString();
+        }
+    }
+}

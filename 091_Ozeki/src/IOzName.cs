@@ -1,0 +1,13 @@
+namespace Ozeki
+{
+    /// <summary>
+    /// Hast name.
+    /// </summary>
+    public interface IOzName
+    {
+        /// <summary>
+        /// The name of the object.
+        /// </summary>
+        string Name { get; }
+    }
+}

@@ -1,0 +1,14 @@
+namespace Ozeki
+{
+    /// <summary>
+    /// Ok button set.
+    /// </summary>
+    public enum OzButtonSet : byte
+    {
+        /// <summary>Only the Ok button</summary>
+        Ok,
+
+        /// <summary>Ok and Cancel buttons</summary>
+        OkCancel
+    }
+}

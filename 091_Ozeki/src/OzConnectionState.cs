@@ -1,0 +1,197 @@
+using System;
+using System.Runtime.Serialization;
+
+namespace Ozeki
+{
+    /// <summary>
+    /// Represents the state of the connection. Supports the following states (Connecting, Connected, Disconnecting, Disconnected, Undefined/Unknown) Use the get string method to 
+    /// interpret the meaning of the underlying type name.
+    /// </summary>
+    [DataContract(Name = "OzConnectionStateType", Namespace = "Ozeki")]
+    public struct OzConnectionState : IOzEnumLabelProvider, IComparable
+    {
+        #region IOzEnumLabelProvider Members
+
+        /// <summary>
+        /// The numeric values are shared with OzDesiredConnectionState (Disconnected 0, Connected
+        /// 1), and the cross-type == operators depend on that.
+        /// </summary>
+        [OzA_NiceTypeName("Disconnected")]
+        [OzA_Icon("OzOffline.png")]
+        public const byte Disconnected = (byte)0;
+
+        [OzA_NiceTypeName("Connected")]
+        [OzA_Icon("OzOnline.svg")]
+        public const byte Connected = (byte)1;
+
+        [OzA_NiceTypeName("Connecting")]
+        [OzA_Icon("OzOffline.png")]
+        public const byte Connecting = (byte)2;
+
+        [OzA_NiceTypeName("Disconnecting")]
+        [OzA_Icon("OzOffline.png")]
+        public const byte Disconnecting = (byte)3;
+
+        [OzA_NiceTypeName("Unknown")]
+        [OzA_Icon("OzOffline.png")]
+        public const byte Unknown = (byte)4;
+        
+        /// <summary>
+        /// A default-constructed struct holds 0, which is Disconnected.
+        /// </summary>
+        [DataMember]
+        public byte Get { get;private set; }
+
+        public override string ToString()
+        {
+            return GetString;
+        }
+
+        /// <summary>
+        /// Returns an empty string for any byte outside 0 to 4.
+        /// </summary>
+        public string GetString
+        {
+            get
+            {
+                switch (Get)
+                {
+                    case OzConnectionState.Disconnected:
+                        return "Disconnected";
+                    case OzConnectionState.Connected:
+                        return "Connected";
+                    case OzConnectionState.Connecting:
+                        return "Connecting";
+                    case OzConnectionState.Disconnecting:
+                        return "Disconnecting";
+                    case OzConnectionState.Unknown:
+                        return "Unknown";
+                    default:
+                        return string.Empty;
+                }
+            }
+        }
+
+        /// <summary>
+        /// Takes a string and creates the corresponding OzConnectionState
+        /// </summary>
+        /// <param name="str"></param>
+        /// <returns></returns>
+        public static OzConnectionState FromString(string str)
+        {
+            switch (str)
+            {
+                case "Disconnected":
+                    return OzConnectionState.Disconnected;
+                case "Connected":
+                    return OzConnectionState.Connected;
+                case "Connecting":
+                    return OzConnectionState.Connecting;
+                case "Disconnecting":
+                    return OzConnectionState.Disconnecting;
+                case "Unknown":
+                    return OzConnectionState.Unknown;
+                default:
+                    return OzConnectionState.Disconnected;
+            }
+        }
+        #endregion
+
+        #region IComparable Members
+
+        /// <summary>
+        /// Throws if obj is not an OzConnectionState, because of the unboxing cast. Ordering
+        /// follows the byte value, not a lifecycle order.
+        /// </summary>
+        public int CompareTo(object obj)
+        {
+            byte _byte = Get;
+            byte _object = ((OzConnectionState)obj).Get;
+            return _byte.CompareTo(_object);
+        }
+
+        #endregion
+
+        /// <summary>
+        /// Only Connected has an svg icon. Every other known state shows the offline png.
+        /// </summary>
+        public string GetIcon
+        {
+            get
+            {
+                switch (Get)
+                {
+                    case OzConnectionState.Disconnected:
+                        return "OzOffline.png";
+                    case OzConnectionState.Connected:
+                        return "OzOnline.svg";
+                    case OzConnectionState.Connecting:
+                        return "OzOffline.png";
+                    case OzConnectionState.Disconnecting:
+                        return "OzOffline.png";
+                    case OzConnectionState.Unknown:
+                        return "OzOffline.png";
+                    default:
+                        return string.Empty;
+                }
+            }
+        }
+
+        #region Operator overloads for the types OzConnectionStateType, OzDesiredConnectionStateType & byte
+        public static bool operator ==(OzConnectionState c1, OzConnectionState c2)
+        {
+            return c1.Get == c2.Get;
+        }
+
+        public static bool operator !=(OzConnectionState c1, OzConnectionState c2)
+        {
+            return c1.Get != c2.Get;
+        }
+
+        /// <summary>
+        /// Compares the raw bytes. This works because Connected and Disconnected have the same
+        /// values in both types.
+        /// </summary>
+        public static bool operator ==(OzConnectionState c1, OzDesiredConnectionState c2)
+        {
+            return c1.Get == c2.Get;
+        }
+
+        public static bool operator !=(OzConnectionState c1, OzDesiredConnectionState c2)
+        {
+            return c1.Get != c2.Get;
+        }
+
+        public static bool operator ==(OzConnectionState c1, byte c2)
+        {
+            return c1.Get == c2;
+        }
+
+        public static bool operator !=(OzConnectionState c1, byte c2)
+        {
+            return c1.Get != c2;
+        }
+
+        public static bool operator ==(byte c1, OzConnectionState c2)
+        {
+            return c1 == c2.Get;
+        }
+
+        public static bool operator !=(byte c1, OzConnectionState c2)
+        {
+            return c1 != c2.Get;
+        }
+        #endregion
+
+        /// <summary>
+        /// Accepts any byte without checking it, so values above 4 are possible and produce empty
+        /// labels and icons.
+        /// </summary>
+        public static implicit operator OzConnectionState(byte otherType)
+        {
+            OzConnectionState convertedType = new OzConnectionState();
+            convertedType.Get = otherType;
+            return convertedType;
+        }
+    }
+}

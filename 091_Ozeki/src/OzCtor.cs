@@ -1,0 +1,6 @@
+namespace Ozeki {
+    /// <summary>
+    /// Creates a GPC object.
+    /// </summary>
+    public delegate OzGPC OzCreateGPC();
+}

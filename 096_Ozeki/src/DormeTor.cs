@@ -1,0 +1,54 @@
+using System;
+using System.ServiceProcess;
+
+namespace Ozeki
+{
+    /// <summary>
+    /// Holds one service's name, display name, start mode, binary path and last known status, as
+    /// plain data used by DormeTorController.
+    /// </summary>
+    public class DormeTor
+    {
+        public string ServiceName;
+        public string DisplayName;
+        public ServiceStartMode StartMode;
+        public string BinaryPath;
+        public ServiceControllerStatus Status;
+
+        private void updateProperties()
+        {
+            DormeTorController.TryQueryConfig(ServiceName, this);
+        }
+
+        /// <summary>
+        /// Orders by Status in reverse, comparing the other object's status to this one. Null sorts
+        /// first, and non-DormeTor objects compare equal.
+        /// </summary>
+        public int CompareTo(object obj)
+        {
+            if (obj == null)
+                return -1;
+            if (obj is DormeTor)
+                return (obj as DormeTor).Status.CompareTo(Status);
+            return 0;
+        }
+
+        public override bool Equals(object obj)
+        {
+            DormeTor service = obj as DormeTor;
+            if (service == null)
+                return false;
+            return (service.ServiceName == ServiceName) && (service.DisplayName == DisplayName);
+        }
+
+        /// <summary>
+        /// This is reference-based and so is inconsistent with Equals. Two equal instances can land
+        /// in different hash buckets.
+        /// </summary>
+        public override int GetHashCode()
+        {
+            return base.GetHashCode();
+        }
+
+    }
+}

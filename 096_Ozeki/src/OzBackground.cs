@@ -1,0 +1,44 @@
+using System;
+using System.Threading;
+using System.Threading.Tasks;
+
+namespace Ozeki;
+
+/// <summary>
+/// Runs jobs on dedicated STA threads that are created once per job.
+/// </summary>
+public static class OzBackground
+{
+    
+    public const string LogSource = "Background";
+    
+    public static void RunJobAsync(string source,Action job)
+    {
+        OzLogger.Log(LogSource, LogLevel.Debug, "Running background job: " + source);
+        // The returned task is discarded, so an exception from the job is stored in the task and
+        // never observed or logged.
+        StartSTATask(job);
+    }
+    
+    private static Task StartSTATask(Action action)
+    {
+        var tcs = new TaskCompletionSource<object>();
+        var thread = new Thread(() =>
+        {
+            try
+            {
+                action();
+                tcs.SetResult(null);
+            }
+            catch (Exception e)
+            {
+                tcs.SetException(e);
+            }
+        });
+        // The apartment state must be set before Start. Setting STA is only supported on Windows
+        // and throws on other platforms.
+        thread.SetApartmentState(ApartmentState.STA);
+        thread.Start();
+        return tcs.Task;
+    }
+}

@@ -1,0 +1,30 @@
+#region
+
+
+#endregion
+
+namespace Ozeki
+{
+    public class Loader_BulkMessenger : OzLoader
+    {
+        public override void CreateTypes(object context)
+        {
+        }
+
+        public override void CreateFeatures(object context)
+        {
+            // The camera feature is registered here together with the messaging app.
+            OzFeatureManager.Instance.Add(OzFeatureCamera.Instance);
+        }
+
+        public override void CreateApps(object context)
+        {
+            // The install options are set before InstallIfNotInstalled so that a first install
+            // uses them; an app that is already installed is left as it is.
+            OzAppBulkMessenger.Instance.CanInstallOnDesktop = true;
+            OzAppBulkMessenger.Instance.CanInstallInStartMenu = true;
+            OzAppBulkMessenger.Instance.StartmenuSubfolder = "Messaging";
+            OzAppMan_Installed.Instance.InstallIfNotInstalled(OzAppBulkMessenger.Instance);
+        }
+    }
+}

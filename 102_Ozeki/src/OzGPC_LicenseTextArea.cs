@@ -1,0 +1,55 @@
+namespace Ozeki
+{
+	/// <summary>
+	/// Text area whose editability follows the license state: editable only while a non-expired
+	/// license code exists for the product.
+	/// </summary>
+	public class OzGPC_LicenseTextArea : OzGPC_TextArea
+	{
+		public OzGPC_LicenseTextArea() : base()
+		{
+			this.updateEnabledState();
+		}
+
+		/// <summary>
+		/// A missing code and an expired code are handled alike, so both lock the field.
+		/// </summary>
+		private void updateEnabledState()
+		{
+			OzLicenseState licenseState = OzLicenseState.Valid;
+			OzLicenseCode licenseCode = OzLicenseCodeManager.Instance.GetBestLicenseCode(FenreRaBulkMessenger.Instance.ProductCode);
+			if (null == licenseCode)
+			{
+				licenseState = OzLicenseState.License_notfound;
+			}
+			else if (licenseCode.IsExpired)
+			{
+				licenseState = OzLicenseState.License_expired;
+			}
+			switch (licenseState)
+			{
+				case OzLicenseState.License_notfound:
+				case OzLicenseState.License_expired:
+					// Disabled and read-only together, so the text can be neither focused nor
+					// changed.
+					this.Enabled = false;
+					this.IsReadOnly = true;
+					break;
+				case OzLicenseState.Valid:
+					this.Enabled = true;
+					this.IsReadOnly = false;
+					break;
+			}
+		}
+
+		/// <summary>
+		/// Re-checks the license on every render, so a license added or expired after construction
+		/// takes effect without recreating the control.
+		/// </summary>
+		public override void IndexB(OzHttpRequestParams r)
+		{
+			updateEnabledState();
+			base.IndexB(r);
+		}
+	}
+}

@@ -1,0 +1,10 @@
+namespace Ozeki
+{
+    /// <summary>
+    /// Empty marker type, used only to locate this assembly.
+    /// </summary>
+    class OzekiEntryPoint
+    {
+    }
+    
+}

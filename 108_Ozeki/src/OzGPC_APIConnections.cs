@@ -1,0 +1,18 @@
+using System;
+using System.Linq.Expressions;
+
+namespace Ozeki
+{
+    public class OzGPC_APIConnections : OzGPC_Connections
+    {
+        public OzGPC_APIConnections(Expression<Func<OzC, bool>> condition, string caption = "")
+            : base(condition, caption)
+        {
+        }
+
+        protected override Type GetFormType()
+        {
+            return typeof(OzC_Application);
+        }
+    }
+}

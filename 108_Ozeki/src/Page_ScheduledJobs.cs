@@ -1,0 +1,26 @@
+namespace Ozeki
+{
+    public class Page_ScheduledJobs : OzGPC_TabControl
+    {
+        public Page_ScheduledJobs()
+        {
+            OzGPC jobTab = (OzGPC)AddTab("Jobs", jobView());
+            OzGPC_TabItem eventTab = AddTab("Events", eventView());
+
+            jobTab.CSS.Box.Height = "100%";
+            jobTab.CSSUpdate();
+            eventTab.CSS.Box.Height = "100%";
+            eventTab.CSSUpdate();
+        }
+
+        private OzGPC jobView()
+        {
+            return OzScheduledJobManager.Instance.Admin(OzAdminType.FilterAndEdit);
+        }
+
+        private OzGPC eventView()
+        {
+            return new OzGPC_Logviewer(OzScheduledJobManager.Instance.M.LogSource);
+        }
+    }
+}

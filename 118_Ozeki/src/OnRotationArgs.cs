@@ -1,0 +1,27 @@
+using System;
+
+namespace Ozeki
+{
+    /// <summary>
+    /// Event data for a rotation; the single-argument constructor leaves Position null, so ToString
+    /// would then throw.
+    /// </summary>
+    public class OnRotationArgs : EventArgs
+    {
+        public OzRotation Turn;
+        public OzRotation Position;
+        public OnRotationArgs(OzRotation turn, OzRotation position)
+        {
+            Turn = turn;
+            Position = position;
+        }
+        public OnRotationArgs(OzRotation turn)
+        {
+            Turn = turn;
+        }
+        public override string ToString()
+        {
+            return Position.ToString() + " (" + Turn.ToString() +")";
+        }
+    }
+}

@@ -1,0 +1,112 @@
+using System;
+using System.Collections.Generic;
+
+namespace Ozeki
+{
+    /// <summary>
+    /// Circle given by its center and one point on it; the radius is derived from them, not stored
+    /// as input.
+    /// </summary>
+    public class XDCircle : XDBase
+    {
+        public XDPoint Center;
+
+        public XDPoint PointOnCircle;
+
+        private double r;
+
+        private bool rset;
+
+        /// <summary>
+        /// Radius is cached after the first read. Only an update to PointOnCircle clears the cache,
+        /// so moving Center leaves a stale radius.
+        /// </summary>
+        public double R
+        {
+            get
+            {
+                if (!this.rset)
+                {
+                    this.r = this.Center.DistanceFrom(this.PointOnCircle);
+                    this.rset = true;
+                }
+                return this.r;
+            }
+        }
+
+        public override List<XDPoint> GetPoints()
+        {
+            return new List<XDPoint>() { Center, PointOnCircle };
+        }
+
+        /// <summary>
+        /// The point on the circle is placed R units along +X from the center, e.g. (2,3) with R 5
+        /// gives (7,3).
+        /// </summary>
+        public XDCircle(double X, double Y, double R) : this(new XDPoint(X, Y), new XDPoint(X + R, Y), XDDefaultColor.color())
+        {
+        }
+
+        public XDCircle(double X, double Y, double R, OzColor color) : this(new XDPoint(X, Y), new XDPoint(X + R, Y), color)
+        {
+        }
+
+        public XDCircle(XDPoint center, XDPoint anyPointOnCircle) : this(center, anyPointOnCircle, XDDefaultColor.color())
+        {
+        }
+
+        public XDCircle(XDPoint center, XDPoint anyPointOnCircle, OzColor color)
+        {
+            this.PointOnCircle = anyPointOnCircle;
+            this.PointOnCircle.OnPointUpdated += new EventHandler(this.PointOnCircle_OnPointUpdated);
+            this.Center = center;
+            base.Color = color;
+        }
+
+        private void PointOnCircle_OnPointUpdated(object sender, EventArgs e)
+        {
+            this.rset = false;
+        }
+
+        public override string ShapeName
+        {
+            get
+            {
+                return "Circle";
+            }
+        }
+
+        #region Clonable
+
+        /// <summary>
+        /// Copies both points but not the color, so the clone gets the default color.
+        /// </summary>
+        public object Clone()
+        {
+            XDPoint center = (XDPoint)this.Center.Clone();
+            XDPoint pointOnCircle = (XDPoint)this.PointOnCircle.Clone();
+            XDCircle circle = new XDCircle(center, pointOnCircle);
+
+            return circle;
+        }
+
+        public XDCircle Fork()
+        {
+            return (XDCircle)this.Clone();
+        }
+
+        #endregion Clonable
+
+        #region Indexed
+
+        /// <summary>
+        /// Both point indexes start at 0 until SetIndex assigns real positions.
+        /// </summary>
+        public override XDIndexedShape ConvertToIndexed()
+        {
+            return new XDCircleIndexed(this, 0, 0);
+        }
+
+        #endregion Indexed
+    }
+}

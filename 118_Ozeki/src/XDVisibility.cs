@@ -1,0 +1,12 @@
+namespace Ozeki
+{
+	/// <summary>
+	/// Visibility state of a drawing element.
+	/// </summary>
+	public enum XDVisibility
+	{
+		Visible,
+		Hidden,
+		Transparent
+	}
+}

@@ -1,0 +1,10 @@
+namespace Ozeki
+{
+    /// <summary>
+    /// Holds the kernel that OzProgram.StartDefault boots.
+    /// </summary>
+    public class OzAppProfile
+    {
+        public ZaltaVel Kernel;
+    }
+}

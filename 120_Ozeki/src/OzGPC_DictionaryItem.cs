@@ -1,0 +1,59 @@
+using System.Collections.Generic;
+
+namespace Ozeki
+{
+    public class OzGPC_DictionaryItem<TKey, TValue> : OzGPC_List
+    {
+        public OzGPC_Button PushButton;
+        public OzGPC_KeyValue_CustomLabel<TKey, TValue> KeyValuePair;
+        
+        public OzGPC_DictionaryItem()
+        {
+            // Places the key/value control and the button side by side, aligned at the start.
+            Orientation = OzListItemType.l_right;
+            ItemDistance = "5px";
+            this.CSS.Box.AlignItems = BoxAlignItems.Start;
+            this.CSSUpdate();
+        }
+
+        public void SetValue(KeyValuePair<TKey, TValue> pair, OzPropertyTreeItem ex)
+        {
+            // Each call adds another key/value control and button, and the fields keep only the
+            // latest pair.
+            KeyValuePair = new OzGPC_KeyValue_CustomLabel<TKey, TValue>("100px", "100px", ":");
+            KeyValuePair.SetValue(pair, ex);
+            Add(KeyValuePair);
+            PushButton = new OzGPC_Button();
+            Add(PushButton);
+        }
+
+        public override void Dispose()
+        {
+            if (IsDisposed)
+            {
+                return;
+            }
+            lock (SYNC)
+            {
+                if (IsDisposed)
+                {
+                    return;
+                }
+                // The children are disposed and cleared before base.Dispose, all under SYNC, so a
+                // concurrent call does not dispose them twice.
+                if (PushButton!=null)
+                {
+                    PushButton.Dispose();
+                    PushButton = null;
+                }
+                if (KeyValuePair!=null)
+                {
+                    KeyValuePair.Dispose();
+                    KeyValuePair = null;
+                }
+    
+                base.Dispose();
+            }
+        }
+    }
+}

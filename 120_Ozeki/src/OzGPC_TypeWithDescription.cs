@@ -1,0 +1,13 @@
+namespace Ozeki
+{
+    public class OzGPC_TypeWithDescription : OzGPC_List
+    {
+        public OzGPC_TypeWithDescription(OzC c)
+        {
+            Orientation = Gui.Base.OzListItemType.Row;
+            ItemDistance = "5px";
+            this.Add_Label(c.EntityDescription.NiceTypeNameShort, "auto", "auto");
+            Add(new OzGPC_PopUpDesc(c.GetShortDescGPC()));
+        }
+    }
+}

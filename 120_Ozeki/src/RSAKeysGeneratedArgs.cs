@@ -1,0 +1,9 @@
+using Ozeki.Crypto;
+
+namespace Ozeki;
+
+public class RSAKeysGeneratedArgs : EventArgs
+{
+    public OzRSAKeys Keys { get; set; }
+    public RSAKeysGeneratedArgs(OzRSAKeys keyPair) { Keys = keyPair; }
+}

@@ -1,0 +1,10 @@
+namespace Ozeki
+{
+    /// <summary>
+    /// Filter for conversation kinds: all, peer-to-peer or group.
+    /// </summary>
+    internal enum OzConversationType
+    {
+        All, P2P, Group
+    }
+}

@@ -1,0 +1,1 @@
+using System;namespace Ozeki {public static class OzChatClient_MessageToGPC_File{public static OzGPC FileMessage(OzMessage message){OzMessageSystem sysMessage=OzMessageSystem.Decode(message);if(sysMessage==null) return null; if(sysMessage.Command!="FILE_MESSAGE") return null;return new OzGPC_FileMessage(message, sysMessage);}}}

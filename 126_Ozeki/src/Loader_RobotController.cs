@@ -1,0 +1,30 @@
+using Ozeki.OzieReActor.Ozie.HttpActor;
+using Ozeki.Web.Ext.FenreRaStack;
+
+namespace Ozeki
+{
+    public class Loader_RobotController : OzLoader
+    {
+        public override void CreateTypes(object context)
+        {
+            // "{File}" stays literal here and is filled per file when a ".cs" file is opened, so
+            // the tool receives that file through the File query parameter.
+            string URL = ((FenreRa)FenreRaRobotDeveloper.Instance).HomeURL + "&File={File}";
+            ((OzItemManager<OzFileExtensionEntry>)OzFileExtension_Manager.Instance).Add(new OzFileExtensionEntry(".cs", "C# source file", "file_icon.svg", URL));
+        }
+
+        public override void CreateFeatures(object context)
+        {
+        }
+
+        public override void CreateApps(object context)
+        {
+            ((FenreRa)FenreRaRobotDeveloper.Instance).CanInstallInStartMenu = true;
+            ((FenreRa)FenreRaRobotDeveloper.Instance).CanInstallOnDesktop = true;
+            ((FenreRa)FenreRaRobotDeveloper.Instance).StartmenuSubfolder = "Development";
+            // Runs after the three settings above, so the install sees start menu, desktop and the
+            // "Development" subfolder already set; only acts when the tool is not yet installed.
+            FenreRaMan_Installed.Instance.InstallIfNotInstalled((FenreRa)FenreRaRobotDeveloper.Instance);
+        }
+    }
+}

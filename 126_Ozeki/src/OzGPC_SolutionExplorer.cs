@@ -1,0 +1,32 @@
+namespace Ozeki
+{
+    public class OzGPC_SolutionExplorer : OzGPC_List_FullWidth
+    {
+        public OzGPC_SolutionExplorer()
+        {
+            // Connections
+            Add(createConnectionsGrid());
+        }
+
+        private OzGPC_Grid<OzC> createConnectionsGrid()
+        {
+            var desc = new OzEntityDescription(typeof(OzC));
+            desc.NiceTypeNamePlural = "<a href='?a=Connections' style='color:#303060; font-size:14px;'>Connections</a>";
+            var header = desc.Attribute<OzA_ListHeader>();
+            header.RowClickBehaviour = OzEnum_RowClickBehaviour.SelectRow;
+            header.CheckBoxVisible = OzVisibility.Show;
+
+            var grid = OzConnectionManager.Instance.AdminGridWithoutFilterCombo(desc);
+            grid.FilterManager.HideColumns(0);
+            grid.FilterManager.HideColumns(5);
+            grid.FilterManager.HideColumns(6);
+            grid.FilterManager.HideColumns(7);
+            grid.Display.HideColumnHeaders = true;
+            grid.Display.CheckboxColumnVisible = OzVisibility.Show;
+            grid.FilterManager.CheckBoxesVisible = OzVisibility.Show;
+            grid.AddClass("BlueGrid");
+
+            return grid;
+        }
+    }
+}

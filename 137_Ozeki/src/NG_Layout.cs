@@ -1,0 +1,21 @@
+namespace Ozeki
+{
+    public class NG_Layout: OzGPC_List
+    {
+
+        public NG_Layout()
+            : base()
+        {
+            Orientation = OzListItemType.Vertical;
+            ItemDistance = "0";
+
+            IsResponsive = true;
+            OzAjaxTimerJS ajaxTimerJS = new OzAjaxTimerJS();
+
+            ajaxTimerJS.CSS.Box.Display = BoxDisplay.NoneButJS;
+            ajaxTimerJS.CSSUpdate();
+
+            Add(ajaxTimerJS);
+        }
+    }
+}

@@ -1,0 +1,4 @@
+using CyneTra;
+
+namespace ozConnectionAPI {
+}

@@ -1,0 +1,8 @@
+namespace dorlaNex
+{
+    public enum RequestStatus
+    {
+        Ok,
+        Error
+    }
+}

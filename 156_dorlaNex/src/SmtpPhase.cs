@@ -1,0 +1,13 @@
+namespace dorlaNex
+{
+    internal enum SmtpPhase
+    {
+        Ehlo,
+        Mail,
+        Rcpt,
+        Data,
+        DataTransfer,
+        Quit,
+        Done
+    }
+}

@@ -1,0 +1,8 @@
+namespace vallaDex.Connection
+{
+    public enum UssdConnectionType
+    {
+        Client,
+        Server
+    }
+}

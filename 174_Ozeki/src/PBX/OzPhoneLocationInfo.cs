@@ -1,0 +1,70 @@
+using System;
+using System.ComponentModel.Composition;
+using System.Runtime.Serialization;
+
+
+namespace Ozeki.PBX
+{
+    /// <summary>
+    /// Location of a phone; equality prefers the MAC address and falls back to IP address plus port
+    /// only when either side has no MAC.
+    /// </summary>
+    [DataContract(Name = "PhoneLocationInfo", Namespace = "Ozeki.PBX")]
+    public class OzPhoneLocationInfo
+    {
+        [DataMember]
+        public string IPAddress { get; private set; }
+        [DataMember]
+        public string MacAddress { get; private set; }
+        [DataMember]
+        public int Port { get; private set; }
+
+        public OzPhoneLocationInfo(string ipAddress, string macAddress, int port)
+        {
+            MacAddress = macAddress;
+            IPAddress = ipAddress;
+            Port = port;
+        }
+
+        /// <summary>
+        /// Parameterless constructor lets the data contract serializer create the object before
+        /// filling the members.
+        /// </summary>
+        public OzPhoneLocationInfo() { }
+
+
+        public override string ToString()
+        {
+            return $"{IPAddress}:{Port}";
+        }
+
+        public override bool Equals(object obj)
+        {
+            var otherObj = obj as OzPhoneLocationInfo;
+            if (otherObj == null)
+            {
+                return false;
+            }
+            if (MacAddress != null && otherObj.MacAddress != null)
+            {
+                return MacAddress.Equals(otherObj.MacAddress);
+            }
+            return otherObj.IPAddress.Equals(IPAddress) && otherObj.Port == Port;
+        }
+
+        public override int GetHashCode()
+        {
+            // With a MAC present the hash uses only the MAC, matching Equals, so two locations
+            // with one MAC and different IPs hash alike.
+            if (MacAddress != null)
+            {
+                return MacAddress.GetHashCode();
+            }
+
+            unchecked
+            {
+                return ((((IPAddress != null) ? IPAddress.GetHashCode() : 0) * 397) ^ ((MacAddress != null) ? MacAddress.GetHashCode() : 0)) * 397 ^ Port;
+            }
+        }
+    }
+}

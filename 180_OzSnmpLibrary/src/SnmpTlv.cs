@@ -1,0 +1,7 @@
+namespace OzSnmpLibrary {
+    public class SnmpTlv {
+        public byte Tag;
+        public int TotalLength;
+        public byte[] Value;
+    }
+}
