@@ -12,7 +12,7 @@ namespace Ozeki {
                     SetupForWindows();
                 }
 
-            if (CommonOS.Os == OsType.Lin)
+            if (CommonOS.Os == OsType.Linux)
                 {
                     SetupForLinux();
                 }

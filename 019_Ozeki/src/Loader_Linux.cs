@@ -17,7 +17,6 @@ namespace Ozeki
             removeMonoPosixdll();
 
             OzHttpSSLBindingManagerFactory__Linux.TakeOver();
-            OzCertProvider_Linux.TakeOver();
             OzRandomProvider_Linux.TakeOver();
             ZenbeNexLinux.TakeOver();
             OzDevicedescriptionHelper_Linux.TakeOver();

@@ -851,7 +851,7 @@ namespace zennoZa
         {
             ArrayList result = new ArrayList();
             ArrayList returned = null; string errStr = null;
-            if (!db.mExec(sqlCommand, ref returned, ref errStr))
+            if (!db.mExec(sqlCommand, out returned, out errStr))
             {
                 LogWriter.Log("Addressbook - ", "ERROR: Cannot execute SQL query " + sqlCommand + ". " + errStr);
                 db.reconnect();

@@ -197,7 +197,7 @@ public class OzGPC_CodeEditor : OzGPC_Input<string>
 		string text = OzA_NiceTypeName.Get(codeSyntax).ToLower();
 		base.CSS.Border.Border = "1px solid #ccc";
 		base.CSS.Border.Radius = "4px";
-		base.CSS.Basic.BoxSizing = BasicUIBoxSizing.border_box;
+		base.CSS.Basic.BoxSizing = BasicUIBoxSizing.BorderBox;
 		base.CSS.Background.Background = "white";
 		CSSUpdate();
 

@@ -1,4 +1,3 @@
-using Shared;
 
 namespace Ozeki
 {

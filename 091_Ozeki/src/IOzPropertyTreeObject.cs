@@ -1,4 +1,3 @@
-using static Ozeki.OzPropertyTreeManager;
 
 namespace Ozeki
 {

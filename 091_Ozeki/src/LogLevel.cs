@@ -23,5 +23,12 @@ namespace Ozeki
 
         /// <summary>No logging.</summary>
         None,
+
+        // Other names the callers use for the same levels
+        Info = Information, Notice = Information, Notification = Information, Normal = Information,
+        NORM = Information, Standard = Information, Success = Information, Medium = Information,
+        Warn = Warning, WARN = Warning, High = Warning, ExceptionHandled = Warning,
+        ERROR = Error, FAIL = Error, DANGER = Error, Critical = Error,
+        DEBUG = Debug, EXTRA = Debug, Detailed = Debug, DetailedInfo = Debug, Low = Debug,
     }
 }

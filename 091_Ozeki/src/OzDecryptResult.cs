@@ -16,6 +16,9 @@ namespace Ozeki
         Incompatible,
 
         /// <summary>No encrypted data is available</summary>
-        EmptyData
+        EmptyData,
+
+        // Other names the callers use for the same results
+        Ok = Success, DecryptionOk = Success, NotEncryptedMessage = Incompatible
     }
 }

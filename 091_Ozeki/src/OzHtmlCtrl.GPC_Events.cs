@@ -237,9 +237,9 @@ namespace Ozeki
 
         public virtual void CallOnClick(OzAjaxUpdateArgs e)
         {
-            // The owner decides first; returning false cancels the click and no subscriber is
+            // The owner decides first; returning Kill cancels the click and no subscriber is
             // raised.
-            if (_owner.CallOnClick(e) == false)
+            if (_owner.CallOnClick(e) == OzEventPropagation.Kill)
                 return;
             innerOnClick.Raise(_owner, e);
         }

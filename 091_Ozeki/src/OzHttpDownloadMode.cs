@@ -12,6 +12,9 @@ namespace Ozeki
         WebsocketUpdate,
 
         /// <summary>HTTP page download.</summary>
-        PageDownload
+        PageDownload,
+
+        /// <summary>A request whose answer is not shown (no redirection is applied).</summary>
+        DontReturnAnything
     }
 }

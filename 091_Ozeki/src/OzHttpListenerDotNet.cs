@@ -70,7 +70,6 @@ namespace Ozeki
                 return;
 
             _requestProcessThread.Interrupt();
-            _requestProcessThread.Abort();
             // Clearing the field lets a later Stop return early instead of touching the old thread
             // again.
             _requestProcessThread = null;

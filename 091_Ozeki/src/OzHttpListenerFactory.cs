@@ -3,8 +3,7 @@ using System.Security.Cryptography.X509Certificates;
 namespace Ozeki
 {
     /// <summary>
-    /// Picks the listener implementation once per process: the SocketHttpListener one on Unix-like
-    /// systems, System.Net elsewhere.
+    /// Picks the listener implementation once per process (System.Net's on every system).
     /// </summary>
     public static class OzHttpListenerFactory
     {
@@ -43,8 +42,9 @@ namespace Ozeki
 
         private static IOzHttpListener _createMonoHttpListener(X509Certificate2? monoCert = null, OzHttpListenerAsync.RequestHandler reqHandler = null)
         {
-            // The request handler is ignored here; only the certificate is used.
-            return new OzHttpListenerMono(monoCert);
+            // SocketHttpListener is not available here; System.Net's listener serves Unix-like
+            // systems too, so both arguments are ignored.
+            return new OzHttpListenerDotNet();
         }
 
         private static IOzHttpListener _createDotNetHttpListener(X509Certificate2? monoCert = null, OzHttpListenerAsync.RequestHandler reqHandler = null)

@@ -5,9 +5,6 @@ using System.Runtime.CompilerServices;
 
 namespace Ozeki
 {
-	public delegate		Stream		OzResourceStreamLoaderType ( string relPathConf, OzGetResourceStreamArgs args );
-	public delegate		string		OzResourceFileLoaderType ( string relPathConf, OzLoadResourceArgs args );
-
 	public static class CyneTra
 	{
 		static object _sync;

@@ -35,9 +35,8 @@ public static class OzBackground
                 tcs.SetException(e);
             }
         });
-        // The apartment state must be set before Start. Setting STA is only supported on Windows
-        // and throws on other platforms.
-        thread.SetApartmentState(ApartmentState.STA);
+        // The apartment state must be set before Start. STA exists on Windows only.
+        if (OperatingSystem.IsWindows()) thread.SetApartmentState(ApartmentState.STA);
         thread.Start();
         return tcs.Task;
     }

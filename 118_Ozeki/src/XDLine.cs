@@ -22,7 +22,7 @@ namespace Ozeki
 
         public void CallOnChanged()
         {
-            OnChanged.Raise<EventArgs>(this, new EventArgs(), null);
+            OnChanged.Raise(this, new EventArgs(), null);
         }
 
         private void B_OnPointUpdated(object sender, EventArgs e)

@@ -216,10 +216,30 @@ namespace Ozeki
             return (XDMatrix<T>)this.Clone();
         }
 
+        /// <summary>
+        /// Row-by-column product; a.M must equal b.N.
+        /// </summary>
         public static XDMatrix<T> operator *(XDMatrix<T> a, XDMatrix<T> b)
         {
+            if (a.M != b.N)
+            {
+                throw new ArgumentException("The sizes of the matrices do not fit.");
+            }
             var c = new XDMatrix<T>(a.N);
-
+            for (int i = 0; i < a.N; i++)
+            {
+                var row = new XDVector<T>(b.M);
+                for (int j = 0; j < b.M; j++)
+                {
+                    dynamic sum = default(T);
+                    for (int k = 0; k < a.M; k++)
+                    {
+                        sum += (dynamic)a[i, k] * b[k, j];
+                    }
+                    row.Add((T)sum);
+                }
+                c.Add(row);
+            }
             return c;
         }
 

@@ -180,7 +180,7 @@ namespace Ozeki
 
 		public bool IsNullVector()
 		{
-			return false;
+			return this.All(x => (double)(dynamic)x == 0.0);
 		}
 
 		public static XDVector<double> FromPoint(XDPoint a)
@@ -213,27 +213,47 @@ namespace Ozeki
 				throw new ArgumentException("The counts of a and b vectors are not equals.");
 			}
 
-			return default(T);
+			dynamic sum = default(T);
+			for (int i = 0; i < a.Count; i++)
+			{
+				sum += (dynamic)a[i] * b[i];
+			}
+			return (T)sum;
 		}
 
 		public static XDVector<T> operator +(XDVector <T> a, XDVector<T> b)
 		{
-			return new XDVector<T>(a.Count);
+			return Combine(a, b, (x, y) => x + y);
 		}
 
 		public static XDVector<T> operator -(XDVector<T> a, XDVector <T> b)
 		{
-			return new XDVector<T>(a.Count);
+			return Combine(a, b, (x, y) => x - y);
+		}
+
+		private static XDVector<T> Combine(XDVector<T> a, XDVector<T> b, Func<dynamic, dynamic, dynamic> f)
+		{
+			var c = new XDVector<T>(a.Count);
+			for (int i = 0; i < a.Count; i++)
+			{
+				c.Add((T)f(a[i], b[i]));
+			}
+			return c;
 		}
 
 		public static XDVector<T> operator *(XDVector<T> a, double b)
 		{
-			return new XDVector<T>(a.Count);
+			var c = new XDVector<T>(a.Count);
+			foreach (var x in a)
+			{
+				c.Add((T)((dynamic)x * b));
+			}
+			return c;
 		}
 
 		public static XDVector<T> operator *(double b, XDVector<T> a)
 		{
-			return new XDVector<T>(a.Count);
+			return a * b;
 		}
 
 		/// <summary>
@@ -252,7 +272,7 @@ namespace Ozeki
 
 		public double GetLength()
 		{
-			return Math.Sqrt(0);
+			return Math.Sqrt(this.Sum(x => Math.Pow((double)(dynamic)x, 2)));
 		}
 
 		public static OzRotation GetAngle(XDVector<double> a, XDVector<double> b)
@@ -268,12 +288,25 @@ namespace Ozeki
 
 		public static XDVector<T> CrossProduct(XDVector<T> a, XDVector<T> b)
 		{
-			return new XDVector<T>(3);
+			return new XDVector<T>(3)
+			{
+				(T)((dynamic)a[1] * b[2] - (dynamic)a[2] * b[1]),
+				(T)((dynamic)a[2] * b[0] - (dynamic)a[0] * b[2]),
+				(T)((dynamic)a[0] * b[1] - (dynamic)a[1] * b[0])
+			};
 		}
 
+		/// <summary>
+		/// Scales the vector to unit length in place; the null vector stays as it is.
+		/// </summary>
 		public void Normalize()
 		{
-
+			double l = GetLength();
+			if (l == 0) return;
+			for (int i = 0; i < Count; i++)
+			{
+				Values[i] = (T)((dynamic)Values[i] / l);
+			}
 		}
 
 		private static OzLogSource XDVectorLogger = OzLogSource.Create("XDVectorLogger");

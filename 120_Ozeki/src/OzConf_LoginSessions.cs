@@ -23,7 +23,7 @@ namespace Ozeki
 		}
 
 		[DataMember]
-		[OzA_Form(FieldName = nameof(SavePasswords), Label = "", TabPage = "General", GroupBox = "Save paswords",
+		[OzA_Form(nameof(SavePasswords), Label = "", TabPage = "General", GroupBox = "Save paswords",
 			LabelPosition = OzA.LabelPosition.Before,
 			After = "Allow users to save passwords",
 			Type = typeof(OzGPC_CheckBox),
@@ -34,7 +34,7 @@ namespace Ozeki
 		public bool SavePasswords { get; set; }
 
 		[DataMember]
-		[OzA_Form(FieldName = nameof(SessionTimeoutMinutes), Label = "Session timeout", TabPage = "General", GroupBox = "Session timeout",
+		[OzA_Form(nameof(SessionTimeoutMinutes), Label = "Session timeout", TabPage = "General", GroupBox = "Session timeout",
 			Type = typeof(OzGPC_NumberPickerInt),
 			After = "minutes",
 			Description = "Set the session timeout. If a user is inactive for set of time, the system will log him out automatically.",
@@ -42,7 +42,7 @@ namespace Ozeki
 		public int SessionTimeoutMinutes { get; set; }
 
 		[DataMember]
-		[OzA_Form(FieldName = nameof(SessionTimeout), Label = "", TabPage = "General", GroupBox = "Session timeout",
+		[OzA_Form(nameof(SessionTimeout), Label = "", TabPage = "General", GroupBox = "Session timeout",
 			LabelPosition = OzA.LabelPosition.Before,
 			After = "Enable session timeouts",
 			Type = typeof(OzGPC_CheckBox))]

@@ -745,7 +745,7 @@ namespace Ozeki
                 {
                     if (item.Input != null)
                     {
-                        item.Input.CSS.Basic.RemoveCSS(BasicUIPropertiesEnum.Border);
+                        item.Input.CSS.Basic.RemoveCSS(BasicUIPropertiesEnum.Outline);
                         item.Input.RefreshStyle();
                     }
                     item.Row.Clear();
@@ -757,7 +757,7 @@ namespace Ozeki
                 }
                 else // placed value input
                 {
-                    item.Input.CSS.Basic.RemoveCSS(BasicUIPropertiesEnum.Border);
+                    item.Input.CSS.Basic.RemoveCSS(BasicUIPropertiesEnum.Outline);
                     item.Input.RefreshStyle();
 
                     item.List.Remove(item.ToolTip, true);

@@ -108,7 +108,7 @@ namespace Ozeki
 
                         // The selected label is made inert: its pointer cursor and click handler
                         // are removed, so clicking the current page does nothing.
-                        currentElement.CSS.Basic.RemoveCSS(BasicUIPropertiesEnum.cursor);
+                        currentElement.CSS.Basic.RemoveCSS(BasicUIPropertiesEnum.Cursor);
                         currentElement.JS.OnClick -= pageNumber_OnClick;
                         currentElement.JS.Script.RemoveScript(OzScriptType.onclick);
                         currentElement.Refresh();
@@ -288,7 +288,7 @@ namespace Ozeki
         /// </summary>
         private void decorateUnSelectedPage(OzGPC_Label page)
         {
-            page.CSS.Basic.Cursor = BasicUICursor.pointer;
+            page.CSS.Basic.Cursor = BasicUICursor.Pointer;
             page.JS.Script.InitScript(OzScriptType.onclick);
             page.JS.OnClick += pageNumber_OnClick;
             page.CSSUpdate();

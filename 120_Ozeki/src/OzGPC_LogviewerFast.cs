@@ -148,7 +148,7 @@ namespace Ozeki
             CSS.Border.RemoveCSS(Elements.BorderPropertiesEnum.Border);
             CSS.Border.RemoveCSS(Elements.BorderPropertiesEnum.Radius);
             CSSUpdate();
-            SectionSubTitle.Title.CSS.Background.RemoveCSS(Elements.BackgroundPropertiesEnum.Background);
+            SectionSubTitle.Title.CSS.Background.RemoveCSS(BackgroundPropertiesEnum.Background);
             SectionSubTitle.Title.CSS.Border.RemoveCSS(Elements.BorderPropertiesEnum.TopLeftRadius);
             SectionSubTitle.Title.CSS.Border.RemoveCSS(Elements.BorderPropertiesEnum.TopRightRadius);
             SectionSubTitle.Title.CSSUpdate();

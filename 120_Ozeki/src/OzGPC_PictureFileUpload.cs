@@ -206,7 +206,7 @@ namespace Ozeki
             Preview = new OzGPC_ImagePreview();
 
             Preview.CSS.Box.MaxWidth = "300px";
-            Preview.CSS.Basic.BoxSizing = BasicUIBoxSizing.CSS3;
+            Preview.CSS.Basic.BoxSizing = BasicUIBoxSizing.BorderBox;
             Preview.CSSUpdate();
 
             Preview.Uploader.OnFileUploaded += Uploader_OnFileUploaded;

@@ -8,7 +8,7 @@ namespace Ozeki
 {
 	using Ozeki.Common;
 
-	[OzA_Model(modelType: typeof(OzGPC_SavedUsers_Model), htmlFileName: "SavedUsers.html")]
+	[OzA_Model(typeof(OzGPC_SavedUsers_Model), "SavedUsers.html")]
 	class OzGPC_SavedUsers: OzGPC
 	{
 		private readonly string _sessionVarPostFix;

@@ -87,9 +87,8 @@ namespace Ozeki
             if (_cbItems.Options.Count > 0)
             {
                 var option = _cbItems.Options.Find(x => x.IsSelected);
-                // The item is found by comparing its Name with the option's Value. AddOption
-                // stores Item.ID as the value, so this lookup only works when those match.
-                var item = _combinedList.Find(x => x.Name == option.Value);
+                // AddOption stores Item.ID as the option value, so the item is found by that ID.
+                var item = _combinedList.Find(x => x.Item.ID == option.Value);
                 item.Rule = _cbRule.Value;
                 item.IsSelected = true;
 

@@ -171,7 +171,7 @@ public class OzValueUpdater
         }
         catch (System.Exception ex3)
         {
-            OzLogger.Log(OzFramework.LogSource, Ozeki.Libs.Logger.LogLevel.Normal, "Error dugin form generation update for attribute " + attr.ToString() + ". " + ex3.Message);
+            OzLogger.Log(OzFramework.LogSource, LogLevel.Normal, "Error dugin form generation update for attribute " + attr.ToString() + ". " + ex3.Message);
             // Conversion errors abort the pass only when the property has no validator; with a
             // validator the property is just left out.
             if (prop.ValidatorAttr == null)

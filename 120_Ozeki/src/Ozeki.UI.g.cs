@@ -885,7 +885,7 @@ namespace Ozeki
             if (_selected == null || _selected.IsDisposed)
                 return;
 
-            _selected.CSS.Background.RemoveCSS(BackgroundPropertiesEnum.BackgroundColor);
+            _selected.CSS.Background.RemoveCSS(BackgroundPropertiesEnum.Color);
             _selected.RefreshStyle();
         }
 

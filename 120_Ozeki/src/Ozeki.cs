@@ -31,7 +31,9 @@ public enum ConversionRatio
     //
     // Summary:
     //     1024 MegaBytes = 1 GB.
-    Giga = 2
+    Giga = 2,
+    // The name the Linux memory provider uses: kilobytes to megabytes is one step of 1024
+    KBToMB = KiloByte
 }
 
 

@@ -1,5 +1,5 @@
 #nullable disable
-using SocketHttpListener.Net;
+using System.Net;
 
 namespace Ozeki
 {

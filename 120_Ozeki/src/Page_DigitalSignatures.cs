@@ -12,7 +12,7 @@ namespace Ozeki
         {
             this.AddTab("Create Certificate Autority Cert", new OzGPC_CertCA());
             this.AddTab("Create and sign cert", new OzGPC_CertSigned());
-            this.AddTab("Verify cert", new OzGPC_VerifyCert());
+            this.AddTab("Verify cert", new OzGPC_RSAVerifyCert());
         }
 
     }

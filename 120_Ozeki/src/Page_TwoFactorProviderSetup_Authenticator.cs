@@ -488,7 +488,7 @@ namespace Ozeki
             var trash = new OzGPC_Image("trash_icon.svg");
             trash.CSS.Box.Width = "2rem";
             trash.CSS.Box.Height = "2rem";
-            trash.CSS.Basic.PointerEvents = BasicUIPointerEvents.AUTO;
+            trash.CSS.Basic.PointerEvents = BasicUIPointerEvents.Auto;
             trash.CSSUpdate();
             var trashIconbtn = new OzGPC_List();
             trashIconbtn.Orientation = OzListItemType.Vertical;

@@ -17,7 +17,7 @@ namespace Ozeki
             CSSUpdate();
         }
 
-        public override void IndexB(Ozeki.Libs.HTTP.OzHttpRequestParams r)
+        public override void IndexB(OzHttpRequestParams r)
         {
             base.IndexB(r);
 

@@ -8,7 +8,6 @@ using Ozeki.GUIAttributes;
 using Ozeki.Ozeci;
 using Ozeki.Serialization;
 using System.IO;
-using Ozeki.Math;
 using Ozeki.Security;
 using System.Runtime.Serialization;
 

@@ -19,7 +19,10 @@ namespace ozAddressbookAPI
         /// <summary>
         /// Connected to Ozeki Phone System.
         /// </summary>
-        Connected = 1
+        Connected = 1,
+
+        // the name address books of the older API use
+        csConnected = Connected
     }
 
     /// <summary>
@@ -40,7 +43,11 @@ namespace ozAddressbookAPI
         /// <summary>
         /// The operation is not supported with the specified parameter
         /// </summary>
-        NotSupported = 2
+        NotSupported = 2,
+
+        // the names address books of the older API use
+        cr_SUCCESS = Successful,
+        cr_GENERAL_ERROR = Failed
     }
 
     /// <summary>

@@ -10,35 +10,6 @@ using ozAddressbookAPI.ImportExport;
 
 namespace ozAddressbookAPI
 {
-    public enum ContactResult
-    {
-        Successful,
-        Failed,
-        NotSupported,
-        NotAllowed
-    }
-
-    public enum PropertyType
-    {
-        Any,
-        Id,
-        Name,
-        Mobile,
-        Telephone,
-        Fax,
-        Email,
-        Im,
-        Other,
-        Comment
-    }
-
-    public enum FormatType
-    {
-        Excel,
-        Csv,
-        Xml
-    }
-
     /// <summary>
     /// Base for address book plug-ins: holds contacts and groups in memory and answers lookups,
     /// while every change (create, delete, update, group membership) returns NotSupported until a

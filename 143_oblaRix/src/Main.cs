@@ -941,7 +941,7 @@ namespace oblaRix
                 // On Windows Path.Combine uses a backslash, which is sent as-is to the SFTP
                 // server.
                 string sftpfilepath = Path.Combine(ftpDirectory, fileName);
-                var content = _sftpClient.DownloadFile(sftpfilepath, null);
+                var content = _sftpClient.ReadAllBytes(sftpfilepath);
                 string response = _fileEncoding.GetString(content);
                 return response;
             }

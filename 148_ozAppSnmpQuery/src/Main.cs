@@ -70,7 +70,7 @@ namespace ozAppSnmpQuery
             if (new FileInfo(configFileName).Exists)
             {
                 // load file contents
-                SmsServer.LoadForm(ConfigFormName, configFileName, ref configData);
+                SmsServer.LoadForm(ConfigFormName, configFileName, out configData);
                 SetConfigData(configData);
             }
             RegisterMenuItems();

@@ -196,7 +196,7 @@ namespace ozConnectionAPI {
         public bool Deliveryreportrequest = true;
 
         // optional fields are as follows
-        public enum ValidityPeriodFormat { VALIDITYPERIOD_FORMAT_NOTPRESENT = 0, VALIDITYPERIOD_FORMAT_RELATIVE = 1, VALIDITYPERIOD_FORMAT_ENHANCED = 2, VALIDITYPERIOD_FORMAT_ABSOLUTE = 2 };
+        public enum ValidityPeriodFormat { VALIDITYPERIOD_FORMAT_NOTPRESENT = 0, VALIDITYPERIOD_FORMAT_RELATIVE = 1, VALIDITYPERIOD_FORMAT_ENHANCED = 2, VALIDITYPERIOD_FORMAT_ABSOLUTE = 2, AbsoluteNoAdnDefvp = VALIDITYPERIOD_FORMAT_ABSOLUTE };
         public Boolean Encoded = true;                      // default
         public string Userstr = "";
         public string CallbackId = "";

@@ -33,12 +33,12 @@ namespace garviNia
 
     public string Serialize(T obj)
     {
-      return _serializeType == SerializeType.Xml ? SerializeXML(obj) : SerializeAmpersand(obj);
+      return _serializeType == SerializeType.XML ? SerializeXML(obj) : SerializeAmpersand(obj);
     }
 
     public T Deserialize(string response)
     {
-      return _serializeType == SerializeType.Xml ? DeserializeXml(response) : DeserializeAmpersand(response);
+      return _serializeType == SerializeType.XML ? DeserializeXml(response) : DeserializeAmpersand(response);
     }
 
     /// <summary>

@@ -191,8 +191,8 @@ namespace dorlaNex
 				m_pendingMessages.Remove(message.TransactionId);
 
 				String errorInfo;
-				ElreZo_Message.Status status = message.GetRequestStatus(out errorInfo);
-				if (status == ElreZo_Message.Status.Accepted)
+				RequestStatus status = message.GetRequestStatus(out errorInfo);
+				if (status == RequestStatus.Ok)
 				{
 					SmsServer.OnSubmitAccepted(smsInfo.Item2);
 				}

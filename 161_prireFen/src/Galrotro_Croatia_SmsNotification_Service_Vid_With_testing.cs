@@ -62,8 +62,6 @@ namespace prireFen
 
     [Serializable]
     [GeneratedCode("System.ServiceModel", "3.0.0.0")]
-    [DebuggerStepThrough]
-    [DesignerCategory("code")]
     [XmlType(Namespace = "http://www.csapi.org/schema/parlayx/sms/v1_0")]
     public enum SmsFormat
     {

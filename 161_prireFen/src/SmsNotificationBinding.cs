@@ -5,16 +5,6 @@ using System.ServiceModel;
 namespace prireFen
 {
     [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "3.0.0.0")]
-    [System.ServiceModel.MessageContractAttribute(WrapperName="notifySmsReceptionResponse", WrapperNamespace="http://www.csapi.org/wsdl/parlayx/sms", IsWrapped=true)]
-    [System.Diagnostics.DebuggerStepThroughAttribute()]
-    public class notifySmsReceptionResponse
-    {
-        public notifySmsReceptionResponse()
-        {
-        }
-    }
-    
-    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "3.0.0.0")]
     [System.Diagnostics.DebuggerStepThroughAttribute()]
     public class SmsNotificationBindingClient : System.ServiceModel.ClientBase<SmsNotificationBinding>, SmsNotificationBinding {
         

@@ -33,7 +33,20 @@ namespace quareZo
       parseFileName();
     }
 
-    public enum BodyFormat { PLAIN, BASE64 };
+    /// <summary>
+    /// SINGLE_LINE gives the base64 body on one line, for embedding in a text request.
+    /// </summary>
+    public enum BodyFormat { PLAIN, BASE64, SINGLE_LINE };
+
+    // the values getType returns
+    public static class AttachmentType
+    {
+      public const int Unknown = TYPE_UNKNOWN;
+      public const int Image = TYPE_IMAGE;
+      public const int Audio = TYPE_AUDIO;
+      public const int Text = TYPE_TEXT;
+      public const int Video = TYPE_VIDEO;
+    }
 
     public int getType()
     {
@@ -465,6 +478,7 @@ namespace quareZo
             content = CyneTraStrings.ByteArrayToString(bytes);
             break;
           case BodyFormat.BASE64:
+          case BodyFormat.SINGLE_LINE:
             content = Convert.ToBase64String(bytes);
             break;
           }

@@ -77,7 +77,7 @@ namespace quareZo
       // Log response to file
       try
       {
-        CyneTraWindows.OzCreateDirIfNe(attachmentDir, ref errorMessage);
+        CyneTraWindows.OzCreateDirIfNe(attachmentDir, out errorMessage);
         if (errorMessage.Length == 0)
         {
 

@@ -1,6 +1,5 @@
 using System.IO;
 using System.Linq;
-using System.Text;
 using vallaDex.Protocol.Components;
 using vallaDex.Protocol.Helpers;
 

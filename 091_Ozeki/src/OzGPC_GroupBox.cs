@@ -1,0 +1,65 @@
+namespace Ozeki
+{
+    /// <summary>
+    /// A titled frame around a component.
+    /// </summary>
+    [OzA_Model(typeof(OzGPC_GroupBox_Model), "GroupBox")]
+    public class OzGPC_GroupBox : OzGPC
+    {
+        /// <summary>
+        /// How the group box shows: Normal, as a hint box (Info), collapsible (UpDown), or never.
+        /// </summary>
+        public enum GroupBoxInfo
+        {
+            Normal,
+            Info,
+            UpDown,
+            AlwaysHidden
+        }
+
+        public new OzGPC_GroupBox_Model Model => base.Model as OzGPC_GroupBox_Model;
+
+        public OzGPC_GroupBox(string title, OzGPC content) : this(new OzGPC_Label(title), content)
+        {
+        }
+
+        public OzGPC_GroupBox(OzGPC title, OzGPC content)
+        {
+            Class = "GroupBox";
+            Title = title;
+            Content = content;
+        }
+
+        public OzGPC Title
+        {
+            get { return Model?.Title; }
+            set { if (Model != null) Model.Title = value; }
+        }
+
+        public OzGPC Content
+        {
+            get { return Model?.Content; }
+            set { if (Model != null) Model.Content = value; }
+        }
+
+        private GroupBoxInfo _info;
+
+        public GroupBoxInfo Info
+        {
+            get { return _info; }
+            set
+            {
+                RemoveClass("GroupBox" + _info);
+                _info = value;
+                if (value != GroupBoxInfo.Normal)
+                    AddClass("GroupBox" + value);
+                Visibility = value == GroupBoxInfo.AlwaysHidden ? OzVisibility.Hidden : OzVisibility.Visible;
+            }
+        }
+
+        public override string ToString()
+        {
+            return OzGPC_Label.GetLabelTextOfGPC(Title) ?? base.ToString();
+        }
+    }
+}

@@ -1,0 +1,32 @@
+namespace Ozeki
+{
+    /// <summary>
+    /// A submit button of a form; value is its caption and the value sent with the form.
+    /// </summary>
+    [OzA_Model(typeof(OzGPC_Submit_Model), "Submit")]
+    public class OzGPC_Submit : OzGPC_Input<string>
+    {
+        public OzGPC_Submit() : this("")
+        {
+        }
+
+        public OzGPC_Submit(string value) : this(value, "")
+        {
+        }
+
+        public OzGPC_Submit(string value, string name)
+        {
+            Value = value;
+            Name = name;
+            Class = OzGPC_Button.DefaultButton;
+        }
+
+        /// <summary>
+        /// A click that the component does not allow (disabled) goes no further.
+        /// </summary>
+        public override OzEventPropagation CallOnClick(OzAjaxUpdateArgs e)
+        {
+            return Enabled == false ? OzEventPropagation.Kill : OzEventPropagation.Continue;
+        }
+    }
+}

@@ -1,0 +1,37 @@
+using System;
+
+namespace Ozeki;
+
+/// <summary>
+/// Picture or video size in pixels; the default value (0 x 0) means "not set".
+/// </summary>
+[Serializable]
+public struct OzResolution : IEquatable<OzResolution>
+{
+	public OzResolution(int width, int height)
+	{
+		Width = width;
+		Height = height;
+	}
+
+	public int Width { get; set; }
+
+	public int Height { get; set; }
+
+	/// <summary>
+	/// Width divided by height, 0 when the height is 0.
+	/// </summary>
+	public double Ratio => Height == 0 ? 0 : (double)Width / Height;
+
+	public bool Equals(OzResolution other) => Width == other.Width && Height == other.Height;
+
+	public override bool Equals(object obj) => obj is OzResolution r && Equals(r);
+
+	public override int GetHashCode() => HashCode.Combine(Width, Height);
+
+	public static bool operator ==(OzResolution a, OzResolution b) => a.Equals(b);
+
+	public static bool operator !=(OzResolution a, OzResolution b) => !a.Equals(b);
+
+	public override string ToString() => Width + "x" + Height;
+}

@@ -1,0 +1,758 @@
+using System;
+using System.Collections.Generic;
+using System.Runtime.Serialization;
+using System.Threading;
+
+namespace Ozeki
+{
+    /// <summary>
+    /// A connection: anything messages can be sent to or received from (users, applications,
+    /// network services, devices). It has a name@domain address, a configuration, powers (add-on
+    /// features, messaging among them), a connection state with connect and disconnect events and
+    /// its own message thread. The messaging power passes incoming tasks to In and reports what
+    /// became of the sent ones through the Process* methods.
+    /// </summary>
+    [Serializable]
+    [OzA_NiceTypeName("Connection")]
+    [OzA_Icon("OzC_Net_TypeIcon.svg")]
+    [DataContract(Name = "OzC", Namespace = "Ozeki")]
+    public class OzC : OzManagedItemWithVisibleName, IOzPowerHost, IOzConnectionManagement, IOzLogSource, IOzUpdateNotification
+    {
+        public const string MSG_Config = "config";
+
+        private string _domain;
+        private OzConf_C _config;
+        private OzPowerHost _powerHost;
+        [NonSerialized] private OzLogSource _logSource;
+        [NonSerialized] private OzThreadModule _messageThread;
+        [NonSerialized] private OzConnectionState _connectionState;
+        [NonSerialized] private OzDesiredConnectionState _desiredConnectionState;
+        [NonSerialized] private string _connectionStateInfo;
+        [NonSerialized] private bool _started;
+        [NonSerialized] private List<Action> _whenStarted;
+        [NonSerialized] private string _lastAction;
+        [NonSerialized] private string _status;
+
+        #region Name, domain
+
+        [DataMember]
+        public virtual string Domain
+        {
+            get { return _domain ?? (_domain = "localhost"); }
+            set
+            {
+                _domain = value;
+                CallOnPropertyChanged("Domain");
+            }
+        }
+
+        /// <summary>
+        /// "name@domain"; setting it sets both parts (a value without "@" keeps the domain).
+        /// </summary>
+        public virtual string NameAtDomain
+        {
+            get { return Name + "@" + Domain; }
+            set
+            {
+                if (string.IsNullOrEmpty(value))
+                {
+                    return;
+                }
+                int at = value.LastIndexOf('@');
+                if (at < 0)
+                {
+                    Name = value;
+                    return;
+                }
+                Name = value.Substring(0, at);
+                Domain = value.Substring(at + 1);
+            }
+        }
+
+        protected override void SetName(string name)
+        {
+            SetNameValue(name);
+        }
+
+        protected virtual void SetNameValue(string value)
+        {
+            base.SetName(value);
+        }
+
+        /// <summary>
+        /// A connection without an ID set gets its name@domain address as ID.
+        /// </summary>
+        protected override string DoCreateNewID()
+        {
+            return NameAtDomain;
+        }
+
+        public OzLogSource LogSource
+        {
+            get
+            {
+                if (_logSource == null)
+                {
+                    _logSource = OzLogSource.Create(ID);
+                    M.LogSource = _logSource;
+                }
+                return _logSource;
+            }
+        }
+
+        public string IconPath { get; set; }
+
+        #endregion
+
+        #region Configuration
+
+        [DataMember]
+        public OzConf_C Config
+        {
+            get
+            {
+                if (_config == null)
+                {
+                    CreateDefaultConfig();
+                    if (_config == null)
+                    {
+                        _config = new OzConf_C();
+                    }
+                }
+                return _config;
+            }
+            set { _config = value; }
+        }
+
+        /// <summary>
+        /// Creates the configuration of a new connection; subclasses set their own config type.
+        /// </summary>
+        protected virtual void CreateDefaultConfig()
+        {
+            Config = new OzConf_C();
+        }
+
+        public virtual OzConnectionMode ConnectionMode
+        {
+            get { return OzConnectionMode.ConnectionOriented; }
+        }
+
+        public virtual OzMessagingModeType MessagingMode
+        {
+            get { return OzMessagingModeType.Mod_Execute_Normal; }
+        }
+
+        public virtual OzThreadingModel ThreadModel()
+        {
+            return OzThreadingModel.Independent;
+        }
+
+        public virtual OzPersistanceType IsPersistent()
+        {
+            return OzPersistanceType.Memory;
+        }
+
+        public virtual OzVisibility GetVisiblity()
+        {
+            return OzVisibility.Visible;
+        }
+
+        public virtual bool IsReadyForFriendship()
+        {
+            return false;
+        }
+
+        protected virtual bool IsLogToFile()
+        {
+            return false;
+        }
+
+        protected virtual bool IsResetLogWhenCreated()
+        {
+            return false;
+        }
+
+        #endregion
+
+        #region Powers
+
+        [DataMember]
+        public OzPowerHost PowerHost
+        {
+            get
+            {
+                if (_powerHost == null)
+                {
+                    _powerHost = new OzPowerHost(this);
+                }
+                _powerHost.Owner = this;
+                return _powerHost;
+            }
+            set { _powerHost = value; }
+        }
+
+        public OzPower CreatePower(Type powerType)
+        {
+            return PowerHost.CreatePower(powerType);
+        }
+
+        /// <summary>
+        /// Creates the powers every connection has: busy flags, and messaging unless the
+        /// connection does not take part in messaging.
+        /// </summary>
+        protected virtual void CreatePowers()
+        {
+            CreatePower(typeof(OzPowerBusy));
+            if (MessagingMode != OzMessagingModeType.NonMessaging)
+            {
+                CreatePower(typeof(OzPowerMessaging));
+            }
+        }
+
+        public void InitPowers()
+        {
+            CreatePowers();
+        }
+
+        public void InitAndStartPowers()
+        {
+            InitPowers();
+            foreach (Type t in PowerHost.GetPowers())
+            {
+                OzPower p = PowerHost.GetPower(t);
+                if (p != null)
+                {
+                    p.DoStart();
+                }
+            }
+        }
+
+        /// <summary>
+        /// The messaging power, null for connections that do not take part in messaging.
+        /// </summary>
+        public OzPowerMessaging Msg
+        {
+            get { return PowerHost.GetPower<OzPowerMessaging>(); }
+        }
+
+        public OzPowerBusy Busy
+        {
+            get { return PowerHost.GetPower<OzPowerBusy>() ?? PowerHost.CreatePower<OzPowerBusy>(); }
+        }
+
+        #endregion
+
+        #region Life cycle
+
+        protected sealed override void InitLoadedOrCreated(OzCreateAction createAction)
+        {
+            base.InitLoadedOrCreated(createAction);
+            CreateAction = createAction;
+            PerformInitLoadedOrCreated(createAction);
+        }
+
+        /// <summary>
+        /// Runs when the connection is created or loaded.
+        /// </summary>
+        protected virtual void PerformInitLoadedOrCreated(OzCreateAction createAction)
+        {
+        }
+
+        public OzThreadModule MessageThread
+        {
+            get { return _messageThread; }
+        }
+
+        public bool IsStarted()
+        {
+            return _started;
+        }
+
+        /// <summary>
+        /// Starts the message thread (unless the threading model is Disabled) and the powers, then
+        /// runs StartImplementation and the actions waiting for the start.
+        /// </summary>
+        public void Start()
+        {
+            List<Action> waiting;
+            lock (ItemAccessLock)
+            {
+                if (_started)
+                {
+                    return;
+                }
+                _started = true;
+                if (_messageThread == null && ThreadModel() != OzThreadingModel.Disabled)
+                {
+                    _messageThread = new OzThreadModule(ID);
+                    _messageThread.Start(ThreadPriority.Normal);
+                }
+                waiting = _whenStarted;
+                _whenStarted = null;
+            }
+
+            try
+            {
+                InitAndStartPowers();
+                if (Msg != null)
+                {
+                    Msg.StartMessaging();
+                }
+                StartImplementation();
+                UpdateInitialConnectionState();
+            }
+            catch (Exception ex)
+            {
+                OzLogger.Log(LogSource, LogLevel.Error, "Could not start connection " + ID + ". " + ex.Message);
+            }
+
+            if (waiting != null)
+            {
+                foreach (Action a in waiting)
+                {
+                    a();
+                }
+            }
+        }
+
+        public void Stop()
+        {
+            lock (ItemAccessLock)
+            {
+                if (!_started)
+                {
+                    return;
+                }
+                _started = false;
+            }
+
+            try
+            {
+                if (ConnectionState == OzConnectionState.Connected)
+                {
+                    Disconnect("Stopped");
+                }
+                StopImplementation();
+                if (Msg != null)
+                {
+                    Msg.StopMessaging();
+                }
+                foreach (Type t in PowerHost.GetPowers())
+                {
+                    OzPower p = PowerHost.GetPower(t);
+                    if (p != null)
+                    {
+                        p.DoStop();
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                OzLogger.Log(LogSource, LogLevel.Error, "Could not stop connection " + ID + ". " + ex.Message);
+            }
+
+            OzThreadModule thread = _messageThread;
+            _messageThread = null;
+            if (thread != null)
+            {
+                thread.RequestStop();
+            }
+        }
+
+        /// <summary>
+        /// Runs the action now when the connection is started, otherwise right after it starts.
+        /// </summary>
+        public void ExecuteWhenStarted(Action action)
+        {
+            lock (ItemAccessLock)
+            {
+                if (!_started)
+                {
+                    if (_whenStarted == null)
+                    {
+                        _whenStarted = new List<Action>();
+                    }
+                    _whenStarted.Add(action);
+                    return;
+                }
+            }
+            action();
+        }
+
+        protected virtual void StartImplementation()
+        {
+        }
+
+        protected virtual void StopImplementation()
+        {
+        }
+
+        /// <summary>
+        /// Runs the job on the connection's message thread and waits for it; without a thread it
+        /// runs on the caller's.
+        /// </summary>
+        public void RunOnMainThreadSync(string source, Action action)
+        {
+            OzThreadModule thread = _messageThread;
+            if (thread == null)
+            {
+                action();
+                return;
+            }
+            thread.RunJobSync(source, action);
+        }
+
+        /// <summary>
+        /// Runs the reporting job (submit and delivery results) on the message thread.
+        /// </summary>
+        public void RunOnReportThreadSync(string source, Action action)
+        {
+            RunOnMainThreadSync(source, action);
+        }
+
+        protected override void SafeDispose()
+        {
+            Stop();
+            OnDisposed?.Invoke(this, EventArgs.Empty);
+            base.SafeDispose();
+        }
+
+        #endregion
+
+        #region Connection state
+
+        public event EventHandler<OzConnEventArgs> OnConnecting;
+        public event EventHandler<OzConnEventArgs> OnConnected;
+        public event EventHandler<OzConnEventArgs> OnDisconnecting;
+        public event EventHandler<OzConnEventArgs> OnDisconnected;
+        public event EventHandler<OzConnStateTextArgs> OnStatusTextChanged;
+        public event EventHandler OnDisposed;
+
+        [DataMember]
+        public OzEnabledType Enabled { get; set; }
+
+        public OzDesiredConnectionState DesiredConnectionState
+        {
+            get { return _desiredConnectionState; }
+        }
+
+        public OzConnectionState ConnectionState
+        {
+            get { return _connectionState; }
+        }
+
+        public string ConnectionStateInfo
+        {
+            get { return _connectionStateInfo ?? _connectionState.ToString(); }
+            set
+            {
+                string previous = _connectionStateInfo;
+                _connectionStateInfo = value;
+                OnStatusTextChanged?.Invoke(this, new OzConnStateTextArgs(value, previous));
+            }
+        }
+
+        /// <summary>
+        /// The state a connection is in right after start: connected for connections that need
+        /// no connecting, disconnected otherwise.
+        /// </summary>
+        protected virtual OzConnectionState InitConnectionState()
+        {
+            return ConnectionMode == OzConnectionMode.ConnectionLess ? OzConnectionState.Connected : OzConnectionState.Disconnected;
+        }
+
+        public void UpdateInitialConnectionState()
+        {
+            if (!_started || _connectionState == OzConnectionState.Connected)
+            {
+                return;
+            }
+            OzConnectionState initial = InitConnectionState();
+            if (initial == OzConnectionState.Connected)
+            {
+                setConnected();
+            }
+            else
+            {
+                _connectionState = initial;
+            }
+        }
+
+        public void Connect()
+        {
+            _desiredConnectionState = OzDesiredConnectionState.Connected;
+            if (_connectionState == OzConnectionState.Connected)
+            {
+                return;
+            }
+            if (!_started)
+            {
+                Start();
+                if (_connectionState == OzConnectionState.Connected)
+                {
+                    return;
+                }
+            }
+            _connectionState = OzConnectionState.Connecting;
+            OnConnecting?.Invoke(this, new OzConnEventArgs(this));
+            setConnected();
+        }
+
+        private void setConnected()
+        {
+            _connectionState = OzConnectionState.Connected;
+            ConnectionStateInfo = "Connected";
+            OnConnected?.Invoke(this, new OzConnEventArgs(this));
+            if (Msg != null)
+            {
+                Msg.MessagingConnectionUp();
+            }
+            OzConnectionManager.Instance.CallOnConnectionConnected(this);
+        }
+
+        public void Disconnect(string reason = "")
+        {
+            _desiredConnectionState = OzDesiredConnectionState.Disconnected;
+            setDisconnected(reason);
+        }
+
+        /// <summary>
+        /// Disconnects while the wish to be connected stays, so the connection comes back on the
+        /// next start.
+        /// </summary>
+        public void DisconnectManaged()
+        {
+            setDisconnected("");
+        }
+
+        public void ConnectionLost(string reason = "")
+        {
+            setDisconnected(reason);
+        }
+
+        private void setDisconnected(string reason)
+        {
+            if (_connectionState == OzConnectionState.Disconnected)
+            {
+                return;
+            }
+            _connectionState = OzConnectionState.Disconnecting;
+            OnDisconnecting?.Invoke(this, new OzConnEventArgs(this, reason));
+            _connectionState = OzConnectionState.Disconnected;
+            ConnectionStateInfo = string.IsNullOrEmpty(reason) ? "Disconnected" : "Disconnected. " + reason;
+            if (Msg != null)
+            {
+                Msg.MessagingConnectionDown();
+            }
+            OnDisconnected?.Invoke(this, new OzConnEventArgs(this, reason));
+            OzConnectionManager.Instance.CallOnConnectionDisconnected(this);
+        }
+
+        #endregion
+
+        #region Status shown on the GUI
+
+        public string LastAction
+        {
+            get { return _lastAction ?? ""; }
+            set
+            {
+                _lastAction = value;
+                CallOnPropertyChanged("LastAction");
+            }
+        }
+
+        public OzGPC LastActionLabel
+        {
+            get { return new OzGPC_Label(LastAction); }
+        }
+
+        public void SetStatus(string status)
+        {
+            _status = status;
+            LastAction = status;
+        }
+
+        public void ClearStatus(string status)
+        {
+            if (_status == status)
+            {
+                _status = null;
+                LastAction = "";
+            }
+        }
+
+        public virtual OzGPC ConnectLink
+        {
+            get { return new OzGPC_Label(ConnectionStateInfo); }
+        }
+
+        public virtual OzGPC GetStatusIndicatorLed()
+        {
+            return new OzGPC_Null();
+        }
+
+        protected virtual string GetShortDesc()
+        {
+            return ConnectionStateInfo;
+        }
+
+        public OzGPC GetShortDescGPC()
+        {
+            return new OzGPC_Label(GetShortDesc());
+        }
+
+        public virtual List<OzControlTableItem> GetControlTableItems(OzHttpRequestParams r)
+        {
+            List<OzControlTableItem> items = new List<OzControlTableItem>();
+            foreach (Type t in PowerHost.GetPowers())
+            {
+                OzPower p = PowerHost.GetPower(t);
+                if (p != null)
+                {
+                    items.AddRange(p.GetControlTableItems(r));
+                }
+            }
+            return items;
+        }
+
+        public override List<OzProvidedTabPage> GetTabs(OzHttpRequestParams r)
+        {
+            return PowerHost.GetPowerTabs(r);
+        }
+
+        #endregion
+
+        #region Update notification
+
+        protected sealed override bool HandleOnUpdated(OzUpdateEventType type)
+        {
+            HandleUpdated2(type);
+            return true;
+        }
+
+        protected virtual void HandleUpdated2(OzUpdateEventType type)
+        {
+        }
+
+        #endregion
+
+        #region Messaging
+
+        /// <summary>
+        /// Messages the messaging power takes from the outbox at once.
+        /// </summary>
+        public virtual int BatchSize
+        {
+            get { return 50; }
+        }
+
+        public virtual int SubmitTimeoutInSec()
+        {
+            return 60;
+        }
+
+        public virtual OzCleanupModeType MessagingCleanupMode()
+        {
+            return OzCleanupModeType.CleanupAfter;
+        }
+
+        public virtual bool logDeliveryEvents()
+        {
+            return true;
+        }
+
+        /// <summary>
+        /// True for connections whose submit is confirmed later with progress reports.
+        /// </summary>
+        public virtual bool IsDelayedSubmitConnectionWithProgressUpdates()
+        {
+            return false;
+        }
+
+        public virtual bool IsNotSentMessageStorageRequested()
+        {
+            return true;
+        }
+
+        public virtual bool IsSubmitReportRequested()
+        {
+            return false;
+        }
+
+        public virtual OzDeliveryReportMethod IsDeliveryReportRequested()
+        {
+            return OzDeliveryReportMethod.None;
+        }
+
+        /// <summary>
+        /// A message task has arrived for this connection. By default it is answered by the
+        /// system message handling or kept in the In queue.
+        /// </summary>
+        public virtual OzProcResult In(OzMessageDeliveryTask task)
+        {
+            if (task == null || task.Message == null)
+            {
+                return OzProcResult.Failed;
+            }
+            if (OzMH_SystemMessages.In(this, task.Message.Text, task.Message) == OzProcResult.Processed)
+            {
+                return OzProcResult.Success;
+            }
+            if (Msg != null && Msg.Qm != null)
+            {
+                Msg.Qm.In.Add(task);
+            }
+            return OzProcResult.Success;
+        }
+
+        /// <summary>
+        /// The receiver accepted a message this connection sent.
+        /// </summary>
+        public virtual void ProcessSubmitAccepted(OzMessageDeliveryTask task)
+        {
+        }
+
+        public virtual void ProcessSubmitRejected(OzMessageDeliveryTask task)
+        {
+        }
+
+        public virtual void ProcessSubmitProgress(OzMessageDeliveryTask task)
+        {
+        }
+
+        public virtual void ProcessDelivered(OzMessageDeliveryTask task)
+        {
+        }
+
+        public virtual void ProcessUndelivered(OzMessageDeliveryTask task)
+        {
+        }
+
+        public virtual void ProcessDeliveryReport_Success(OzDeliveryReport report)
+        {
+        }
+
+        public virtual void ProcessDeliveryReport_Failed(OzDeliveryReport report)
+        {
+        }
+
+        /// <summary>
+        /// Removes the stored messages that are past their keeping time.
+        /// </summary>
+        public virtual void PerformCleanup()
+        {
+            if (Msg != null)
+            {
+                Msg.Cleanup();
+            }
+        }
+
+        #endregion
+
+        public override string ToString()
+        {
+            return NameAtDomain;
+        }
+    }
+}

@@ -1,0 +1,75 @@
+using System;
+using System.Linq.Expressions;
+
+namespace Ozeki
+{
+    /// <summary>
+    /// Holds the grid's item filter (paging, order, search and conditions) and the filter combos
+    /// shown in the grid header.
+    /// </summary>
+    public class OzGridFilterManager<T> : IDisposable where T : OzManagedItem, new()
+    {
+        private OzGPC_Grid<T> _grid;
+
+        public OzItemFilter<T> Filter { get; private set; }
+
+        /// <summary>
+        /// The row checkbox column; Visible shows it.
+        /// </summary>
+        public OzVisibility? CheckBoxesVisible { get; set; }
+
+        public OzGridFilterManager(OzGPC_Grid<T> grid, OzEntityDescription entityDescription)
+        {
+            _grid = grid;
+            Filter = new OzItemFilter<T>();
+            var header = entityDescription?.Attribute<OzA_ListHeader>() ?? new OzA_ListHeader();
+            CheckBoxesVisible = header.CheckBoxVisible;
+        }
+
+        /// <summary>
+        /// Adds a combo of the items of manager to the header; choosing one lists only the rows whose
+        /// selected value is that item, and the empty option (labelled nullOptionText) lists all.
+        /// </summary>
+        public OzGPC_ComboBox4ItemManager<TValue> AddComboGenericFilter<TValue>(OzItemManager<TValue> manager, Expression<Func<T, TValue>> selector, string nullOptionText)
+            where TValue : OzManagedItem, new()
+        {
+            var combo = new OzGPC_ComboBox4ItemManager<TValue>(manager, "", nullOptionText);
+            Func<T, TValue> get = selector.Compile();
+            Expression<Func<T, bool>> condition = null;
+            combo.OnInputValueChanged += (sender, e) =>
+            {
+                if (condition != null) Filter.Remove(condition);
+                condition = null;
+                TValue chosen = e.Item;
+                if (chosen != null)
+                {
+                    condition = x => Equals(get(x), chosen);
+                    Filter.Add(condition);
+                }
+                Filter.Start = 0;
+                _grid?.GenerateTable(true);
+            };
+            _grid.Model.FilterForm?.Add(combo);
+            return combo;
+        }
+
+        /// <summary>
+        /// Adds a checkbox filter of type TFilter over the key predicate reads; its changes list the
+        /// grid again.
+        /// </summary>
+        public TFilter AddMultiCheckbox<TFilter, TKey>(Expression<Func<T, TKey>> predicate, string label)
+            where TFilter : OzGridFilterMultiCheckbox<T, TKey>
+        {
+            var filter = (TFilter)Activator.CreateInstance(typeof(TFilter), Filter, _grid.ItemManager, predicate, label);
+            filter.OnFilterChanged += (sender, e) => _grid?.GenerateTable(true);
+            _grid.Model.FilterForm?.Add(filter);
+            return filter;
+        }
+
+        public void Dispose()
+        {
+            Filter?.Dispose();
+            _grid = null;
+        }
+    }
+}

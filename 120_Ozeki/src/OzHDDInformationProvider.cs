@@ -1,0 +1,50 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+
+namespace Ozeki
+{
+    /// <summary>
+    /// Base for per-platform disk data. Platforms watch for drives plugged in or removed and
+    /// report them with CallonDriverChanged.
+    /// </summary>
+    public abstract class OzHDDInformationProvider
+    {
+        public static OzHDDInformationProvider Instance { get; private set; }
+
+        protected static void SetInstance(OzHDDInformationProvider instance)
+        {
+            Instance = instance;
+        }
+
+        protected bool _started;
+
+        public event EventHandler OnDriverChanged;
+
+        protected OzHDDInformationProvider()
+        {
+            _started = true;
+        }
+
+        protected void CallonDriverChanged()
+        {
+            OnDriverChanged?.Invoke(this, EventArgs.Empty);
+        }
+
+        /// <summary>
+        /// The drives that are ready to be read.
+        /// </summary>
+        public List<DriveInfo> GetDriveInfos()
+        {
+            return DriveInfo.GetDrives().Where(d => d.IsReady).ToList();
+        }
+
+        public abstract string Name(int index);
+
+        public virtual void Stop()
+        {
+            _started = false;
+        }
+    }
+}

@@ -1,0 +1,42 @@
+using System.Runtime.Serialization;
+
+namespace Ozeki
+{
+    /// <summary>
+    /// A set of items chosen from another manager (the selection source); the items stay owned by
+    /// the source, so removing one from the selection never disposes it.
+    /// </summary>
+    [DataContract(Name = "OzItemManagerSelection", Namespace = "Ozeki")]
+    public class OzItemManagerSelection<T> : OzItemManager<T> where T : OzManagedItem, new()
+    {
+        private OzItemManager<T> _selectionSource;
+
+        /// <summary>
+        /// The manager the items are chosen from; the default manager of T when not set.
+        /// </summary>
+        public OzItemManager<T> SelectionSource
+        {
+            get { return _selectionSource ?? OzDefaultItemManagerList.GetDefaultItemManager<T>(); }
+            set { _selectionSource = value; }
+        }
+
+        public OzItemManagerSelection()
+        {
+        }
+
+        public OzItemManagerSelection(OzItemManager<T> selectionSource)
+        {
+            _selectionSource = selectionSource;
+        }
+
+        protected override bool OwnsItems
+        {
+            get { return false; }
+        }
+
+        public override bool MasterRemove(T item, bool raiseEvent, bool DisposeAfterRemove)
+        {
+            return base.MasterRemove(item, raiseEvent, false);
+        }
+    }
+}

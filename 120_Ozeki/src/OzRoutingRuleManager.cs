@@ -1,0 +1,46 @@
+using System.Runtime.Serialization;
+
+namespace Ozeki
+{
+    /// <summary>
+    /// The routing rules of the system, in the order the router tries them. It is the default
+    /// manager of routing rules and keeps them on disk.
+    /// </summary>
+    [OzA_NiceTypeName("Routes")]
+    [DataContract(Name = "OzRoutingRuleManager", Namespace = "Ozeki")]
+    public class OzRoutingRuleManager : OzItemManagerOrdered<OzRoutingRule>
+    {
+        private static OzRoutingRuleManager _instance;
+        private static readonly object _sync = new object();
+
+        public static OzRoutingRuleManager Instance
+        {
+            get
+            {
+                if (_instance == null)
+                {
+                    lock (_sync)
+                    {
+                        if (_instance == null)
+                        {
+                            var m = new OzRoutingRuleManager();
+                            _instance = m;
+                            m.MakePersistent("Communication", "Routing", "Route_");
+                        }
+                    }
+                }
+                return _instance;
+            }
+        }
+
+        private OzRoutingRuleManager()
+        {
+            OzDefaultItemManagerList.SetDefaultItemManager(typeof(OzRoutingRule), this, true);
+        }
+
+        public override string ToString()
+        {
+            return "Routing rule manager";
+        }
+    }
+}

@@ -1,0 +1,21 @@
+using System;
+using System.Runtime.Serialization;
+
+namespace Ozeki
+{
+    /// <summary>
+    /// Settings of the system log file, the file every source not excluded from the syslog is
+    /// written to (OzSystemLogger.DefaultLogFile).
+    /// </summary>
+    [Serializable]
+    [OzA_NiceTypeName("System log")]
+    [OzA_FormHeader(DescriptionLabel = "The settings of the system log file.")]
+    [DataContract(Name = "OzSysLogConfig", Namespace = "Ozeki")]
+    public class OzSysLogConfig : OzLogConsumerFileConfig
+    {
+        public OzSysLogConfig() : base("System.txt")
+        {
+            Name = "System log";
+        }
+    }
+}

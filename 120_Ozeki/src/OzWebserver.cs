@@ -1,0 +1,253 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Runtime.Serialization;
+using System.Text;
+
+namespace Ozeki
+{
+    /// <summary>
+    /// An HTTP(S) server: listens on the ports of its configuration and offers each request to
+    /// its filters in order; the first filter that takes it answers it, and a request no filter
+    /// takes gets 404.
+    /// </summary>
+    [DataContract(Name = "OzWebserver", Namespace = "Ozeki")]
+    public class OzWebserver : OzSrv
+    {
+        [DataMember]
+        public OzConf_WebServer Conf_WebServer { get; set; }
+
+        private readonly List<OzHttpRequestFilter> _filters = new List<OzHttpRequestFilter>();
+        private readonly List<IOzHttpListener> _listeners = new List<IOzHttpListener>();
+        private bool _listenerEnabled = true;
+
+        protected override void PerformLoadedOrCreated(OzCreateAction createAction)
+        {
+            base.PerformLoadedOrCreated(createAction);
+            PerformLoadedOrCreated2(createAction);
+        }
+
+        /// <summary>
+        /// Subclasses set up their configuration and filters here.
+        /// </summary>
+        protected virtual void PerformLoadedOrCreated2(OzCreateAction createAction)
+        {
+        }
+
+        #region Filters
+
+        /// <summary>
+        /// Adds the filter after the others.
+        /// </summary>
+        public void AddFilter(OzHttpRequestFilter filter)
+        {
+            if (filter == null)
+                return;
+            lock (_filters)
+            {
+                if (_filters.Contains(filter))
+                    return;
+                _filters.Add(filter);
+            }
+        }
+
+        /// <summary>
+        /// Adds the filter before the others.
+        /// </summary>
+        public void InsertFilter(OzHttpRequestFilter filter)
+        {
+            if (filter == null)
+                return;
+            lock (_filters)
+            {
+                if (_filters.Contains(filter))
+                    return;
+                _filters.Insert(0, filter);
+            }
+        }
+
+        public void RemoveFilter(OzHttpRequestFilter filter)
+        {
+            if (filter == null)
+                return;
+            lock (_filters)
+                _filters.Remove(filter);
+        }
+
+        public List<OzHttpRequestFilter> GetFiltersCopy()
+        {
+            lock (_filters)
+                return _filters.ToList();
+        }
+
+        public void LogCurrentFilterList()
+        {
+            var sb = new StringBuilder("Request filters of " + Name + ":");
+            foreach (var filter in GetFiltersCopy())
+                sb.Append(" ").Append(filter.Name).Append(";");
+            OzLogger.Log(OzFeatureWebserver.LogSourceRequestFilters, LogLevel.Debug, sb.ToString());
+        }
+
+        #endregion
+
+        #region Listening
+
+        protected override void PerformConnect()
+        {
+            if (_listenerEnabled)
+                startListeners();
+            if (_listeners.Count > 0)
+                CallOnConnected();
+            else
+                ConnectionLost("No port could be opened.");
+        }
+
+        protected override void PerformDisconnect()
+        {
+            stopListeners();
+        }
+
+        public void EnableListener()
+        {
+            _listenerEnabled = true;
+            if (DesiredConnectionState == OzDesiredConnectionState.Connected && _listeners.Count == 0)
+                startListeners();
+        }
+
+        public void DisableListener()
+        {
+            _listenerEnabled = false;
+            stopListeners();
+        }
+
+        private void startListeners()
+        {
+            var conf = Conf_WebServer;
+            if (conf == null)
+                return;
+            if (conf.HttpPortEnabled)
+                startListener(conf.GetHttpServerPrefix());
+            if (conf.HttpsPortEnabled)
+                startListener(conf.GetHttpsServerPrefix());
+        }
+
+        private void startListener(OzHttpPrefix prefix)
+        {
+            IOzHttpListener listener = null;
+            try
+            {
+                listener = OzHttpListenerFactory.CreateHttpListener();
+                listener.Prefixes.Add(prefix.ToString());
+                listener.OnContextAvailable += listener_OnContextAvailable;
+                listener.Start();
+                listener.BeginGettingContext();
+                lock (_listeners)
+                    _listeners.Add(listener);
+                OzLogger.Log(M.LogSource, LogLevel.Info, "Listening on " + prefix);
+            }
+            catch (Exception e)
+            {
+                OzLogger.Log(M.LogSource, LogLevel.Error, "Cannot listen on " + prefix + ". " + e.Message);
+                try { listener?.Close(); } catch { }
+            }
+        }
+
+        private void stopListeners()
+        {
+            List<IOzHttpListener> listeners;
+            lock (_listeners)
+            {
+                listeners = _listeners.ToList();
+                _listeners.Clear();
+            }
+            foreach (var listener in listeners)
+            {
+                listener.OnContextAvailable -= listener_OnContextAvailable;
+                try
+                {
+                    listener.Stop();
+                }
+                catch (Exception e)
+                {
+                    OzLogger.Log(M.LogSource, LogLevel.Warning, "Error while stopping listener. " + e.Message);
+                }
+            }
+        }
+
+        private void listener_OnContextAvailable(object sender, OzHttpListenerArgs e)
+        {
+            HandleRequest(e.Context);
+        }
+
+        /// <summary>
+        /// Offers the request to the filters in order.
+        /// </summary>
+        public void HandleRequest(IOzHttpListenerContext context)
+        {
+            bool log = Conf_WebServer != null && Conf_WebServer.LogHttpRequests;
+            if (log)
+                OzLogger.Log(OzFeatureWebserver.LogSourceGpc, LogLevel.Info, context.Request.HttpMethod + " " + context.Request.RawUrl + " from " + context.Request.RemoteEndPoint);
+            try
+            {
+                foreach (var filter in GetFiltersCopy())
+                {
+                    if (filter.ProcessHttpRequest(context))
+                        return;
+                }
+                OzHttpResponseGenerator.sendText(context, 404, "text/plain", "Not found");
+            }
+            catch (Exception ex)
+            {
+                OzLogger.Log(OzFeatureWebserver.LogSourceGpc, LogLevel.Error, "Error while serving " + context.Request.RawUrl + ". " + ex);
+                try
+                {
+                    if (!context.Response.IsClosed)
+                        OzHttpResponseGenerator.sendText(context, 500, "text/plain", "Internal server error");
+                }
+                catch
+                {
+                    // The client is gone.
+                }
+            }
+        }
+
+        #endregion
+
+        #region URLs
+
+        /// <summary>
+        /// The address of the GUI on this computer, for the given scheme when that port is open.
+        /// </summary>
+        public string GetPreferredServiceURL(string scheme)
+        {
+            var conf = Conf_WebServer;
+            if (conf == null)
+                return "";
+            bool https = scheme != null && scheme.StartsWith("https", StringComparison.OrdinalIgnoreCase);
+            if (https && conf.HttpsPortEnabled || !conf.HttpPortEnabled)
+                return "https://127.0.0.1:" + conf.Port + "/";
+            return "http://127.0.0.1:" + conf.HttpPort + "/";
+        }
+
+        public string GetServiceURL()
+        {
+            return GetPreferredServiceURL("http://");
+        }
+
+        /// <summary>
+        /// The address of the server as other computers reach it.
+        /// </summary>
+        public string GetBrowserRemoteURL()
+        {
+            var conf = Conf_WebServer;
+            if (conf == null)
+                return "";
+            string host = OzNetworkInfo.Instance.DefaultIP?.ToString() ?? "127.0.0.1";
+            if (conf.HttpsPortEnabled)
+                return "https://" + host + ":" + conf.Port;
+            return "http://" + host + ":" + conf.HttpPort;
+        }
+
+        #endregion
+    }
+}

@@ -1,0 +1,29 @@
+using vallaDex.Protocol.Components;
+
+namespace vallaDex.Protocol
+{
+    /// <summary>
+    /// Abort of a USSD session, with only a header.
+    /// </summary>
+    public class UssdAbort : UssdPdu
+    {
+        public UssdAbort(UssdHeader header)
+        {
+            Header = header;
+        }
+
+        public override void DecodePdu(byte[] buffer, ref int index)
+        {
+        }
+
+        public override byte[] GetBytes()
+        {
+            return Header.GetBytes();
+        }
+
+        public override string ToString()
+        {
+            return Header.ToString();
+        }
+    }
+}

@@ -1,0 +1,119 @@
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using CyneTra;
+using EggOperatorServer = EggOperator.EggOperatorServer;
+using LegacyHost;
+using ozApplicationAPI;
+using ozConnectionAPI;
+using Xunit;
+
+namespace Legacy.Tests
+{
+    /// <summary>
+    /// Drives a legacy driver and a legacy application through the host, as LegacyHost.exe does.
+    /// </summary>
+    public class LegacyHostTests
+    {
+        private static int FreePort()
+        {
+            TcpListener l = new TcpListener(IPAddress.Loopback, 0);
+            l.Start();
+            int port = ((IPEndPoint)l.LocalEndpoint).Port;
+            l.Stop();
+            return port;
+        }
+
+        /// <summary>
+        /// Configures and connects the renreTia driver against the operator stand-in.
+        /// </summary>
+        private static HostConnection Connect(IConnectionEvents driver, int operatorPort, int callbackPort, string key, OzLogger logger)
+        {
+            HostConnection host = new HostConnection(driver, "renreTia-test-" + callbackPort, logger);
+            driver.DoInit(host);
+            ozHashtable settings = new ozHashtable();
+            settings["tbProviderUrl"] = "http://127.0.0.1:" + operatorPort + "/api/client.php";
+            settings["tbCallbackUrl"] = "http://127.0.0.1:" + callbackPort + "/EggCallback/";
+            settings["tbAccount"] = "acme";
+            settings["tbKey"] = key;
+            driver.OnConfigure(settings, new StringBuilder());
+            Assert.True(host.Connect());
+            return host;
+        }
+
+        private static OzConnectionSMS Message(string text)
+        {
+            return new OzConnectionSMS { MessageId = "t" + System.Guid.NewGuid().ToString("N").Substring(0, 8), MessageType = "SMS:TEXT", Receiver = "639171234567", MessageData = text };
+        }
+
+        [Fact]
+        public void DriverSubmitsToOperatorAndGetsDeliveryReportAndReply()
+        {
+            int operatorPort = FreePort(), callbackPort = FreePort();
+            using (EggOperatorServer server = new EggOperatorServer("http://127.0.0.1:" + operatorPort + "/api/", "http://127.0.0.1:" + callbackPort + "/EggCallback/", "acme", "secret") { Echo = true })
+            {
+                server.Start();
+                IConnectionEvents driver = (IConnectionEvents)Program.CreateModule("renreTia.Main");
+                OzLogger logger = Program.CreateLogger("renreTia-test-" + callbackPort);
+                HostConnection host = Connect(driver, operatorPort, callbackPort, "secret", logger);
+                try
+                {
+                    OzConnectionSMS sms = Message("Hello");
+                    Assert.Equal(OzConnectionEventsImpl.SUBMIT_ACCEPTED, host.Submit(sms));
+                    Assert.Equal(1, server.Submitted);
+
+                    OzConnectionDeliveryReport report = host.WaitForReport(sms.MessageId, 10000);
+                    Assert.NotNull(report);
+                    Assert.Equal(DeliveryStatus.DELIVERED_TO_HANDSET, report.StatusCode);
+
+                    OzConnectionSMS reply = host.WaitForMessage(10000);
+                    Assert.NotNull(reply);
+                    Assert.Equal("Re: Hello", reply.MessageData);
+                    Assert.Equal("2910", reply.Receiver);
+                }
+                finally
+                {
+                    host.Disconnect();
+                    logger.StopAndWait();
+                }
+            }
+        }
+
+        [Fact]
+        public void DriverReportsRejectionOfWrongKey()
+        {
+            int operatorPort = FreePort(), callbackPort = FreePort();
+            using (EggOperatorServer server = new EggOperatorServer("http://127.0.0.1:" + operatorPort + "/api/", "http://127.0.0.1:" + callbackPort + "/EggCallback/", "acme", "secret"))
+            {
+                server.Start();
+                IConnectionEvents driver = (IConnectionEvents)Program.CreateModule("renreTia.Main");
+                OzLogger logger = Program.CreateLogger("renreTia-test-" + callbackPort);
+                HostConnection host = Connect(driver, operatorPort, callbackPort, "wrong", logger);
+                try
+                {
+                    Assert.Equal(OzConnectionEventsImpl.SUBMIT_REJECTED, host.Submit(Message("Hello")));
+                    Assert.Equal(0, server.Submitted);
+                }
+                finally
+                {
+                    host.Disconnect();
+                    logger.StopAndWait();
+                }
+            }
+        }
+
+        [Fact]
+        public void ApplicationReceivesMessageAndForwardsIt()
+        {
+            OzApplicationEventsImpl app = (OzApplicationEventsImpl)Program.CreateModule("ozAppForwarder.Main");
+            HostApplication host = new HostApplication("forwarder-test");
+            app.DoInit(host);
+            OzApplicationSMS response;
+            bool accepted = app.OnMessageReceviedSendResponse(new OzApplicationSMS("+36201111111", "+36209999999", "Forward me"), out response);
+            Assert.True(accepted);
+            Assert.Single(host.Sent);
+            Assert.Equal("+36209999999", host.Sent[0].Receiver);
+            Assert.Equal("Forward me", host.Sent[0].MessageData);
+        }
+    }
+}
