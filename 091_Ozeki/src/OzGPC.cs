@@ -106,7 +106,7 @@ namespace Ozeki
 
         #region attributes
 
-        public string ID
+        public virtual string ID
         {
             get { return Model?.ID; }
             set { if (Model != null) Model.ID = value; }

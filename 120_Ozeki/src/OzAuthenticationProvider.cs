@@ -144,7 +144,8 @@ namespace Ozeki
                     return;
                 }
                 var tokenProvider = createTokenProvider(challenge.ProviderType);
-                if (power.IsLockedOut() || !tokenProvider.ValidateToken(user, request.Password, verify.Code ?? "", out string error))
+                string error = null;
+                if (power.IsLockedOut() || !tokenProvider.ValidateToken(user, request.Password, verify.Code ?? "", out error))
                 {
                     power.RecordFailedLogin(remoteAddress(request), userAgent(request));
                     result.Status = OzAuthenticationStatus.TwoFactorFailed;
@@ -172,7 +173,8 @@ namespace Ozeki
             {
                 var send = request.TwoFactorSendCodeRequest;
                 var tokenProvider = createTokenProvider(send.ProviderType);
-                if (tokenProvider == null || !tokenProvider.GenerateToken(user, request.Password, send.Target, out string error))
+                string error = "Unknown verification method.";
+                if (tokenProvider == null || !tokenProvider.GenerateToken(user, request.Password, send.Target, out error))
                 {
                     result.Status = OzAuthenticationStatus.TwoFactorFailed;
                     result.ErrorMessage = error;

@@ -582,6 +582,14 @@ namespace Ozeki
             }
         }
 
+        /// <summary>
+        /// True while the connection's own work (not the messaging engine) keeps it busy.
+        /// </summary>
+        public virtual bool IsImplementationBusy()
+        {
+            return false;
+        }
+
         public virtual OzGPC ConnectLink
         {
             get { return new OzGPC_Label(ConnectionStateInfo); }

@@ -32,6 +32,14 @@ namespace Ozeki
             }
         }
 
+        /// <summary>
+        /// The container holding the connections.
+        /// </summary>
+        public ICollection<OzP> Connections
+        {
+            get { return _connections; }
+        }
+
         public int Count
         {
             get

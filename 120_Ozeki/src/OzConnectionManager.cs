@@ -325,7 +325,7 @@ namespace Ozeki
 
             if (!c.Config.ConnectOnStartup) return;
 
-            if (c.ConnectionState != OzC.OzConnectionState.DISCONNECTED) return;
+            if (c.ConnectionState != OzConnectionState.Disconnected) return;
 
             c.Connect();
         }
@@ -351,7 +351,7 @@ namespace Ozeki
 
                 if (conn.Config.ConfigurationState == OzConfigurationState.Error) return;
 
-                if (conn.ConnectionState == OzC.OzConnectionState.CONNECTED) conn.DisconnectManaged();
+                if (conn.ConnectionState == OzConnectionState.Connected) conn.DisconnectManaged();
             }
             catch (Exception e)
             {

@@ -46,6 +46,11 @@ namespace Ozeki
     {
         private readonly List<Expression<Func<T, bool>>> _conditions = new List<Expression<Func<T, bool>>>();
 
+        /// <summary>
+        /// A condition that always applies besides the added ones (e.g. hiding system items).
+        /// </summary>
+        public Expression<Func<T, bool>> Default;
+
         public void Add(Expression<Func<T, bool>> condition)
         {
             if (condition == null)
@@ -71,7 +76,7 @@ namespace Ozeki
         /// </summary>
         public Expression<Func<T, bool>> CombinedExpression()
         {
-            Expression<Func<T, bool>> res = null;
+            Expression<Func<T, bool>> res = Default;
             lock (_conditions)
             {
                 foreach (var c in _conditions)

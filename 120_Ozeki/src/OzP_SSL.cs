@@ -215,19 +215,19 @@ namespace Ozeki
             if (_ssl == null || !_ssl.IsAuthenticated)
             {
                 transferReferenceIDorErrorMessage = "SSL connection is not established.";
-                return OzProcResult.Error;
+                return OzProcResult.Rejected;
             }
             byte[] bytes = data is OzPDU pdu ? pdu.Bytes : System.Text.Encoding.UTF8.GetBytes(data?.ToString() ?? "");
             try
             {
                 lock (_ssl)
                     _ssl.Write(bytes, 0, bytes.Length);
-                return OzProcResult.Done;
+                return OzProcResult.Successful;
             }
             catch (Exception e)
             {
                 transferReferenceIDorErrorMessage = e.Message;
-                return OzProcResult.Error;
+                return OzProcResult.Rejected;
             }
         }
 

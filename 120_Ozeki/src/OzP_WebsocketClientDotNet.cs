@@ -114,7 +114,7 @@ namespace Ozeki
             if (socket == null || socket.State != WebSocketState.Open)
             {
                 transferReferenceIDorErrorMessage = "Websocket is not connected.";
-                return OzProcResult.Error;
+                return OzProcResult.Rejected;
             }
             try
             {
@@ -122,12 +122,12 @@ namespace Ozeki
                 byte[] bytes = data is OzPDUString s ? Encoding.UTF8.GetBytes(s.Str) : data is OzPDU pdu ? pdu.Bytes : Encoding.UTF8.GetBytes(data?.ToString() ?? "");
                 lock (socket)
                     socket.SendAsync(new ArraySegment<byte>(bytes), text ? WebSocketMessageType.Text : WebSocketMessageType.Binary, true, CancellationToken.None).GetAwaiter().GetResult();
-                return OzProcResult.Done;
+                return OzProcResult.Successful;
             }
             catch (Exception e)
             {
                 transferReferenceIDorErrorMessage = e.Message;
-                return OzProcResult.Error;
+                return OzProcResult.Rejected;
             }
         }
 

@@ -63,7 +63,7 @@ namespace Ozeki
         public void UpdateOwner()
         {
             OzItemManager im = _owner.M.GetItemManager() as OzItemManager;
-            im.MasterUpdate(im, true);
+            im.MasterUpdate(_owner, true);
         }
 
         #endregion

@@ -1,0 +1,44 @@
+using System.IO;
+
+namespace Ozeki
+{
+    /// <summary>
+    /// A file upload accepting the given extensions (for example ".pfx, .p12"; empty accepts
+    /// any) into a directory. FilePath is the file uploaded last; with keepOnlyLast the file
+    /// uploaded before it is deleted.
+    /// </summary>
+    public class OzGPC_UploaderWithExtension : OzGPC_FileUpload
+    {
+        private readonly bool _keepOnlyLast;
+
+        public string FilePath { get; private set; }
+
+        public OzGPC_UploaderWithExtension(string extensions, string dir, bool keepOnlyLast = false) : base("file", dir)
+        {
+            _keepOnlyLast = keepOnlyLast;
+            if (!string.IsNullOrEmpty(extensions))
+                Extension = extensions;
+            OnFileUploaded += uploader_OnFileUploaded;
+        }
+
+        private void uploader_OnFileUploaded(object sender, FileUploadEventArgs e)
+        {
+            string previous = FilePath;
+            FilePath = e.Path;
+            if (_keepOnlyLast && !string.IsNullOrEmpty(previous) && previous != e.Path && File.Exists(previous))
+            {
+                try { File.Delete(previous); }
+                catch (IOException) { }
+                catch (System.UnauthorizedAccessException) { }
+            }
+        }
+
+        public override void Dispose()
+        {
+            if (IsDisposed)
+                return;
+            OnFileUploaded -= uploader_OnFileUploaded;
+            base.Dispose();
+        }
+    }
+}
