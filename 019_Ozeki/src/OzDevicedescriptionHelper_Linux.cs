@@ -46,10 +46,10 @@ namespace Ozeki
             ParseArch();
             _versionName = ParseOS();
             _model = base.GetModelName();
-            _category = OzHardwareCategory.WorkStation;
+            _category = OzHardwareCategory.DesktopPC;
             if (_versionName.Contains("Raspbian"))
             {
-                _category = OzHardwareCategory.Raspberry;
+                _category = OzHardwareCategory.EmbeddedPC;
                 CheckRaspberryModel();
             }
         }
@@ -169,13 +169,13 @@ namespace Ozeki
                         {
                             if (line.ToLower().Contains("armhf"))
                             {
-                                _arch = CPUPlatform.ARM;
+                                _arch = CPUPlatform.Armhf;
                                 break;
                             }
 
                             if (line.ToLower().Contains("arm"))
                             {
-                                _arch = CPUPlatform.ARM64;
+                                _arch = CPUPlatform.Arm;
                                 break;
                             }
                         }

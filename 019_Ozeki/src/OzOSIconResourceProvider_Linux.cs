@@ -24,7 +24,7 @@ namespace Ozeki
         /// <summary>
         /// A null or empty icon path falls back to the embedded default icon.
         /// </summary>
-        public override OzImage GetIconResourceFromPath(string filePath, OzOSIconSizeEnum iconSize = OzOSIconSizeEnum.BigIcon)
+        public override OzImage GetIconResourceFromPath(string filePath, OzOSIconSizeEnum iconSize = OzOSIconSizeEnum.LargeIcon48)
         {
             string iconPath = GetIconPathOnLinux(filePath);
             if (String.IsNullOrEmpty(iconPath))

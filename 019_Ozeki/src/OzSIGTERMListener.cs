@@ -24,6 +24,9 @@ namespace Ozeki
         {
             ThreadStart ts = new ThreadStart(WaitForSignal);
             _signalListener = new Thread(ts);
+            // Thread.Abort is not supported on .NET, so Stop cannot end the wait: as a background
+            // thread it ends with the process.
+            _signalListener.IsBackground = true;
             _signalListener.Start();  
         }
 
@@ -31,14 +34,13 @@ namespace Ozeki
         {
             if (_signalListener != null)
             {
-                _signalListener.Abort();
                 _signalListener = null;
             }
         }
 
         /// <summary>
-        /// Blocks until any listed signal is delivered. Exceptions, including the abort raised by
-        /// Stop, are swallowed so the thread ends quietly.
+        /// Blocks until any listed signal is delivered. Exceptions are swallowed so the thread ends
+        /// quietly.
         /// </summary>
         void WaitForSignal()
         {

@@ -80,7 +80,7 @@ namespace Ozeki
 
             var li = new OzGPC_List()
             {
-                Orientation = OzListItemType.Inline,
+                Orientation = OzListItemType.Horizontal,
                 ItemDistance = "5px"
             };
             li.CSS.Box.Margin = "auto 8px 5px auto";
@@ -124,7 +124,7 @@ namespace Ozeki
 
                 var list = new OzGPC_List()
                 {
-                    Orientation = OzListItemType.Inline,
+                    Orientation = OzListItemType.Horizontal,
                     ItemDistance = "5px"
                 };
                 list.AddItems(cb, lab);
@@ -413,7 +413,7 @@ namespace Ozeki
         private OzGPC_CheckBox AddCb(string name)
         {
             OzGPC_List li = new();
-            li.Orientation = OzListItemType.Block;
+            li.Orientation = OzListItemType.Vertical;
             OzGPC_CheckBox cb = new OzGPC_CheckBox(name);
             li.AddItems(cb, new OzGPC_Label(name));
 

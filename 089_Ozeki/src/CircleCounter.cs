@@ -30,7 +30,7 @@ namespace Ozeki
 
             CircleBorderColor = OzColor.FromArgb(192, 192, 192);
             CircleColor = OzColor.White;
-            JS.Script.InitScript(OzScriptType.Onclick);
+            JS.Script.InitScript(OzScriptType.OnClick);
         }
 
         /// <summary>
@@ -44,7 +44,7 @@ namespace Ozeki
         /// <summary>
         /// Assigns image to instance of class (OzGPC_Image) and OzGPC_Label to instance of class (OzGPC_CircleCounter)
         /// </summary>
-        public OzGPC_CircleCounter(string imgUrl, string href, string label) : this(new OzGPC_Hyperlink(href, (OzGPC)new OzGPC_Image(imgUrl), OzTargetPage.newTab), href, label)
+        public OzGPC_CircleCounter(string imgUrl, string href, string label) : this(new OzGPC_Hyperlink(href, (OzGPC)new OzGPC_Image(imgUrl), OzTargetPage._blank), href, label)
         {
         }
 

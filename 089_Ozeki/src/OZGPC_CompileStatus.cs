@@ -29,7 +29,7 @@ public class OzGPC_CompileStatus : OzGPC_List_FullWidth
 		// The left label width leaves 200px of the row for the right label.
 		list.Add(Left, "calc(100% - 200px);", "auto");
 		Right = new OzGPC_Label();
-		Right.CSS.Text.TextAlign = TextAlign.right;
+		Right.CSS.Text.TextAlign = TextAlign.Right;
 		Right.CSS.Box.Width = "100%";
 		Right.CSS.Box.PaddingRight = "8px";
 		list.Add(Right);

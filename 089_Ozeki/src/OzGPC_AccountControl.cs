@@ -32,7 +32,7 @@ public class OzGPC_AccountControl : OzGPC_List
 
     private void setup()
     {
-        this.Orientation = OzListItemType.RowReverse;
+        this.Orientation = OzListItemType.Horizontal;
         this.ItemDistance = "3px";
 
         this.CSS.Box.MarginTop = "-25px";
@@ -45,7 +45,7 @@ public class OzGPC_AccountControl : OzGPC_List
     {
         OzGPC_List content = new OzGPC_List();
 
-        content.Orientation = OzListItemType.Row;
+        content.Orientation = OzListItemType.Horizontal;
         content.ItemDistance = "5px";
 
         if (this._account == null)
@@ -87,7 +87,7 @@ public class OzGPC_AccountControl : OzGPC_List
     {
         OzGPC_List content = new OzGPC_List();
 
-        content.Orientation = OzListItemType.Row;
+        content.Orientation = OzListItemType.Horizontal;
         content.ItemDistance = "5px";
 
         if (this._account == null)

@@ -111,7 +111,7 @@ namespace Ozeki
             this.Coords = this.Shape.CoordsToString();
 
             // Double-click is always hooked, whatever the sensitivity setting.
-            this.JS.Script.InitScript(OzScriptType.OnDblClick);
+            this.JS.Script.InitScript(OzScriptType.OnDoubleClick);
 
             this.CSS.Basic.Cursor = BasicUICursor.Pointer;
 

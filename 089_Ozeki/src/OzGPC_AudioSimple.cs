@@ -25,7 +25,7 @@ public class OzGPC_AudioSimple : OzGPC_Image
             return;
         }
 
-        this.JS.Script.InitScript(OzScriptType.Click);
+        this.JS.Script.InitScript(OzScriptType.OnClick);
 
         // The path is URL-encoded and prefixed with '/' to form the URL passed to the player
         // script.

@@ -34,7 +34,7 @@ public class OzGPC_BlueBox : OzGPC_List
 
     public OzGPC_BlueBox() : base()
     {
-        this.Orientation = OzListItemType.Column;
+        this.Orientation = OzListItemType.Vertical;
 
         this.ItemDistance = "0";
    
@@ -43,7 +43,7 @@ public class OzGPC_BlueBox : OzGPC_List
         // caption
         this.Caption = new OzGPC_List();
 
-        this.Caption.Orientation = OzListItemType.Row;
+        this.Caption.Orientation = OzListItemType.Horizontal;
         this.Caption.ItemDistance = "0";
         this.Caption.AddClass("BlueBoxCaption");
 

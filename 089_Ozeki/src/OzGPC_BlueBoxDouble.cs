@@ -46,7 +46,7 @@ public class OzGPC_BlueBoxDouble : OzGPC_List
 
     public OzGPC_BlueBoxDouble()
     {
-        this.Orientation = OzListItemType.Row;
+        this.Orientation = OzListItemType.Horizontal;
         this.ItemDistance = "0";
         this.CSS.Box.Height = "100%";
         this.CSS.Box.Flex = "1";

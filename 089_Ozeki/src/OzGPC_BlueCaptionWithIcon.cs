@@ -28,7 +28,7 @@ public class OzGPC_BlueCaptionWithIcon : OzGPC_List
 
     public OzGPC_BlueCaptionWithIcon(OzGPC title)
     {
-        this.Orientation = OzListItemType.Row;
+        this.Orientation = OzListItemType.Horizontal;
         this.ItemDistance = "5px";
         this.initClass();
         this.Add(title);
@@ -36,7 +36,7 @@ public class OzGPC_BlueCaptionWithIcon : OzGPC_List
 
     public OzGPC_BlueCaptionWithIcon(string title, List<string> iconNames, bool iconFirst = false)
     {
-        this.Orientation = OzListItemType.Row;
+        this.Orientation = OzListItemType.Horizontal;
         this.ItemDistance = "5px";
         this.initClass();
 

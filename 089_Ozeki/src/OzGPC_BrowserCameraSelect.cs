@@ -46,7 +46,7 @@ public class OzGPC_BrowserCameraSelect : OzGPC_List
 
     private void init( OzGPC_Camera camera )
     {
-        Orientation = OzListItemType.Row;
+        Orientation = OzListItemType.Horizontal;
 
 
         // The combo box is added before the camera, so it renders first in the row.
@@ -75,7 +75,7 @@ public class OzGPC_BrowserCameraSelect : OzGPC_List
         // suffix.
         CameraCombo.ID = ID + "_cameraCombo";
         CameraCombo.CSS.Box.MarginTop = "0px";
-        CameraCombo.CSS.Box.Display = BoxDisplay.InlineBlock;
+        CameraCombo.CSS.Box.Display = BoxDisplay.Inline_Block;
         CameraCombo.CSSUpdate();
 
         CameraCombo.JS.Script.InitScript( OzScriptType.OnChange );
@@ -95,7 +95,7 @@ public class OzGPC_BrowserCameraSelect : OzGPC_List
         _buttonEnableCamera.AddClass( "cameraButton" );
         _buttonEnableCamera.JS.OnClick += EnableCamera_OnClick;
 
-        OzGPC_List returnone = new OzGPC_List(){ Orientation = OzListItemType.Column };
+        OzGPC_List returnone = new OzGPC_List(){ Orientation = OzListItemType.Vertical };
         returnone.AddItems( _buttonEnableCamera );
 
         return returnone;

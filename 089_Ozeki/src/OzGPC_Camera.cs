@@ -120,7 +120,7 @@ public class OzGPC_Camera : OzGPC_List, IOzJPEGStreamSource
         OzGPC errorLabel = new OzGPC_Label( "Error. Try lowering the resolution." );
 
         errorLabel.ID = ID + "_errorLabel1";
-        errorLabel.CSS.Box.Display = BoxDisplay.InlineBlock;
+        errorLabel.CSS.Box.Display = BoxDisplay.Inline_Block;
         errorLabel.CSS.Box.ZIndex = "1000";
         // The 40% top margin pushes the message down into the video, and the matching negative
         // bottom margin keeps the layout height unchanged.

@@ -29,7 +29,7 @@ namespace Ozeki
         public OzGPC_CheckDiv() : base()
         {
             AddClass("CheckContent");
-            JS.Script.InitScript(OzScriptType.Onclick);
+            JS.Script.InitScript(OzScriptType.OnClick);
         }
 
         public void Check()
@@ -64,7 +64,7 @@ namespace Ozeki
         public override OzEventPropagation CallOnClick(OzAjaxUpdateArgs e)
         {
             IsChecked = !IsChecked;
-            return OzEventPropagation.None;
+            return OzEventPropagation.Continue;
         }
 
         //event call-based functions

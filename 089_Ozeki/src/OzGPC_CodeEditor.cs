@@ -188,7 +188,7 @@ public class OzGPC_CodeEditor : OzGPC_Input<string>
 		// The text area must exist before Value is assigned, because the Value setter writes into
 		// it.
 		TextArea = new OzGPC_TextArea();
-		TextArea.CSS.Box.Display = BoxDisplay.table_cell;
+		TextArea.CSS.Box.Display = BoxDisplay.Table_Cell;
 		TextArea.CSSUpdate();
 		_syntax = codeSyntax;
 		Value = value;

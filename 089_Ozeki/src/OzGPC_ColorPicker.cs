@@ -16,7 +16,7 @@ namespace Ozeki
         {
             Name = name;
             Required = false;
-            JS.Script.InitScript(OzScriptType.Onchange);
+            JS.Script.InitScript(OzScriptType.OnChange);
             JS.Script.OnChange.Function = new OzJSFunction("ChangeColorPicker(this);");
             Value = OzColor.White;
         }
@@ -25,7 +25,7 @@ namespace Ozeki
         {
             Name = name;
             Required = false;
-            JS.Script.InitScript(OzScriptType.Onchange);
+            JS.Script.InitScript(OzScriptType.OnChange);
             JS.Script.OnChange.Function = new OzJSFunction("ChangeColorPicker(this);");
             Value = color;
         }

@@ -104,10 +104,10 @@ namespace Ozeki
             foreach (OzGPC_Option option in Model.Options)
             {
                 option.Class = "selectBoxAnOption";
-                option.JS.Script.InitScript(OzScriptType.Onmouseover);
+                option.JS.Script.InitScript(OzScriptType.OnMouseOver);
                 option.JS.Script.OnMouseOver.Function.Custom = $"highlightSelectBoxOption({option.ID});";
                 option.JS.Script.OnMouseOver.Function.SendDefault = false;
-                option.JS.Script.InitScript(OzScriptType.Onclick);
+                option.JS.Script.InitScript(OzScriptType.OnClick);
                 option.JS.Script.OnClick.Function.Custom = $"selectOptionValue('{ID}', {InputBox.ID}, {ID}OptionsList, {option.ID}, {idx});";
                 option.JS.Script.OnClick.Function.SendDefault = false;
             }
@@ -117,10 +117,10 @@ namespace Ozeki
         {
             var optionGPC = base.AddOption(option);
             optionGPC.Class = "selectBoxAnOption";
-            optionGPC.JS.Script.InitScript(OzScriptType.Onmouseover);
+            optionGPC.JS.Script.InitScript(OzScriptType.OnMouseOver);
             optionGPC.JS.Script.OnMouseOver.Function.Custom = $"highlightSelectBoxOption({optionGPC.ID});";
             optionGPC.JS.Script.OnMouseOver.Function.SendDefault = false;
-            optionGPC.JS.Script.InitScript(OzScriptType.Onclick);
+            optionGPC.JS.Script.InitScript(OzScriptType.OnClick);
             optionGPC.JS.Script.OnClick.Function.Custom = $"selectOptionValue('{ID}', {InputBox.ID}, {ID}OptionsList, {optionGPC.ID}, 0);";
             optionGPC.JS.Script.OnClick.Function.SendDefault = false;
             return optionGPC;
@@ -167,7 +167,7 @@ namespace Ozeki
         {
             Model.Input = new OzGPC_List()
             {
-                Orientation = OzListItemType.Inline,
+                Orientation = OzListItemType.Horizontal,
                 ItemDistance = "0"
             };
             Model.Input.CSS.Box.Top = "18px";
@@ -175,10 +175,10 @@ namespace Ozeki
             InputBox = new OzGPC_TextBox();
             InputBox.CSS.Box.Width = "auto";
             InputBox.CSSUpdate();
-            InputBox.JS.Script.InitScript(OzScriptType.Onblur);
+            InputBox.JS.Script.InitScript(OzScriptType.OnBlur);
             InputBox.JS.OnBlur += TexteditorExit;
             ArrowDiv = new OzGPC_Container();
-            ArrowDiv.JS.Script.InitScript(OzScriptType.Onclick);
+            ArrowDiv.JS.Script.InitScript(OzScriptType.OnClick);
             // The script refers to the options list as ID + "OptionsList", so the page must
             // declare it under that name.
             ArrowDiv.JS.Script.OnClick.Function.Custom = $"selectBox_showOptions(event, {ID}OptionsList, {InputBox.ID});";

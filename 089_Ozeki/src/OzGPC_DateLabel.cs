@@ -6,7 +6,7 @@ public class OzGPC_DateLabel : OzGPC_DateTimeLabel
     /// <summary>
     /// Shows the date down to minutes via YearToMinutes.
     /// </summary>
-    public OzGPC_DateLabel(DateTime dateTime) : base(dateTime, DateTimeType.YearToMinutes)
+    public OzGPC_DateLabel(DateTime dateTime) : base(dateTime, DateTimeType.DateTime)
     {
     }
 }    

@@ -64,7 +64,7 @@ namespace Ozeki
             Close.ID = ID + "close";
 
             // 6. JS eseménykezelő init (inline function stringgel)
-            Close.JS.Script.InitScript(OzScriptType.ClickingEvents, null);
+            Close.JS.Script.InitScript(OzScriptType.OnClick, null);
             // This uses the prompt flag as it stands before the line below sets it. The ExitPrompt
             // setter rebuilds this script with the current value.
             Close.JS.Script.OnClick.Function = new OzJSFunction("hideDialog(" + ID + ", '" + ExitPrompt.ToString() + "');");

@@ -23,7 +23,7 @@ namespace Ozeki
 			{
 				// None removes the icon; any other type creates the 25px icon on first use and
 				// changes only its image later.
-				if (value == OzDialogType.None)
+				if (value == OzDialogType.Null)
 				{
 					DialogIconDispose();
 					_dialogType = value;
@@ -82,7 +82,7 @@ namespace Ozeki
 				TitleIcon.Src = value;
 				if (string.IsNullOrEmpty(value))
 				{
-					TitleIcon.Visibility = OzVisibility.None;
+					TitleIcon.Visibility = OzVisibility.Hidden;
 				}
 				else
 				{
@@ -142,7 +142,7 @@ namespace Ozeki
             TitleIcon.CSS.Box.Height = "18px";
             TitleIcon.CSS.Box.Margin = "4px 8px 4px 4px";
             TitleIcon.Src = "WindowFrame_top_menu.svg";
-            TitleIcon.InvertSVGColor(OzSVGInvertStyle.WhiteAndBlack);
+            TitleIcon.InvertSVGColor(OzSVGInvertStyle.BlackToWhite);
             TitleIcon.CSSUpdate();
 			// The Ok button goes through AddButton, so it gets the same hide-dialog click handler
 			// and styling as other buttons.

@@ -126,7 +126,7 @@ namespace Ozeki
             return Add_GPCWithTitleGPC(list, gpc, sectionSubTitle, width, height);
         }
 
-        public static OzGPC Add_GPCWithHeader(this OzGPC_List list, string text, OzGPC gpc, OzHeaderType headerType, string width = "auto", string height = "auto")
+        public static OzGPC Add_GPCWithHeader(this OzGPC_List list, string text, OzGPC gpc, OzHeaderType headerType = OzHeaderType.H3, string width = "auto", string height = "auto")
         {
             OzGPC_Header header = new OzGPC_Header(new OzGPC_Label(text), headerType);
             return Add_GPCWithTitleGPC(list, gpc, header, width, height);

@@ -75,7 +75,7 @@ namespace Ozeki
 										string placeholderOfKey,	string placeholderOfValue
 																									)
 		{
-			Content			= new OzGPC_List {Orientation = OzListItemType.HORIZONTAL};
+			Content			= new OzGPC_List {Orientation = OzListItemType.Horizontal};
 			Label			= new OzGPC_Label ();
 			
 			TextBoxKey		= new OzGPC_TextBox	(nameOfKey,		valueOfKey,		placeholderOfKey);
@@ -130,7 +130,7 @@ namespace Ozeki
 			if (!string.IsNullOrEmpty(csslabel))
 				label.CSS.BuildCSSFromString(csslabel);
 
-			label.CSS.Text.WhiteSpace	= TextWhiteSpace.NOWRAP;
+			label.CSS.Text.WhiteSpace	= TextWhiteSpace.Nowrap;
 
 			label.CSSUpdate();
 			

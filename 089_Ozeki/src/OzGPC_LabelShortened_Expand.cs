@@ -65,7 +65,7 @@ namespace Ozeki
         /// </summary>
         public void init(string lblHtml, int width)
         {
-            Orientation = OzListItemType.None;
+            Orientation = OzListItemType.Undefined;
             ItemDistance = "0";
 
             Add(createLongLabel(lblHtml));
@@ -109,7 +109,7 @@ namespace Ozeki
             PreviewImage.CSS.Box.Width = "16px";
             PreviewImage.CSS.Box.Height = "16px";
             PreviewImage.CSSUpdate();
-            PreviewImage.JS.Script.InitScript(OzScriptType.onclick, null);
+            PreviewImage.JS.Script.InitScript(OzScriptType.OnClick, null);
 
             OzJSFunction onclick = new OzJSFunction("peekSimpleLabel('" + Label.ID + "', '" + LabelShortened.ID + "');");
             // Keeps the icon click from reaching enclosing elements.
@@ -122,8 +122,8 @@ namespace Ozeki
         {
             Label = new OzGPC_Label(lblHtml, OzGPC_Label.ContentMode.html);
             Label.CSS.Box.MarginRight = "2px";
-            Label.CSS.Text.WhiteSpace = TextWhiteSpace.pre_wrap;
-            Label.CSS.Box.Display = BoxDisplay.table_row;
+            Label.CSS.Text.WhiteSpace = TextWhiteSpace.Pre_Wrap;
+            Label.CSS.Box.Display = BoxDisplay.Table_Row;
             Label.CSSUpdate();
 
             return Label;

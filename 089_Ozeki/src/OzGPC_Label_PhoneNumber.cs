@@ -225,7 +225,7 @@ namespace Ozeki
         {
             OzGPC_Image image = new OzGPC_Image(path);
             image.Class = "Icon16x16";
-            OzGPC_UL ul = new OzGPC_UL(OzGPC_UL.Mode.Disk);
+            OzGPC_UL ul = new OzGPC_UL(OzGPC_UL.Mode.UL);
 
             if (country != null)
             {

@@ -516,7 +516,7 @@ namespace Ozeki
             }
 
             var listSettings = new OzGPC_List();
-            listSettings.Orientation = OzListItemType.UnorderedList_None;
+            listSettings.Orientation = OzListItemType.Vertical;
             listSettings.ItemDistance = "10px";
             listSettings.CSS.Box.AlignItems = BoxAlignItems.Center;
             listSettings.CSSUpdate();

@@ -58,7 +58,7 @@ namespace Ozeki
 
             // Each key press sends the current text back to the server as ca=OnKeyUp with the text
             // URL-encoded, so the flag can follow what is typed.
-            Model.PhoneBox.JS.Script.InitScript(OzScriptType.KeyUp);
+            Model.PhoneBox.JS.Script.InitScript(OzScriptType.OnKeyUp);
             Model.PhoneBox.JS.Script.OnKeyUp.Function = new OzJSFunction("clientAction(this.id, 'ca=OnKeyUp&Text=' + encodeURIComponent(this.value));");
             Model.PhoneBox.JS.OnKeyUp += PhoneBox_OnKeyUp;
 
@@ -108,7 +108,7 @@ namespace Ozeki
 
             Model.PhoneImage.Src = string.Format("Flags/{0}.png", country != null ? country.Item1.Alpha2CountryCode : "phone");
 
-            OzGPC_UL ul = new OzGPC_UL(OzGPC_UL.Mode.Disk);
+            OzGPC_UL ul = new OzGPC_UL(OzGPC_UL.Mode.UL);
 
             if (country != null)
             {

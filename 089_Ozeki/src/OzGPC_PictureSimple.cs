@@ -110,7 +110,7 @@ namespace Ozeki
             // Stops the click from reaching parent elements, for example a clickable row.
             isJS.IsStopPropagation = true;
 
-            showpicture.JS.Script.InitScript(OzScriptType.Click);
+            showpicture.JS.Script.InitScript(OzScriptType.OnClick);
             showpicture.JS.Script.OnClick.Function = isJS;
 
             // Only the rendered HTML is kept in the script, so the image control itself is no

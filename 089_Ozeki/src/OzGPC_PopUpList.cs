@@ -13,7 +13,7 @@ namespace Ozeki
         public OzGPC_PopUpList(OzGPC label, string popupMessage)
         {
             // Puts the label and its help icon side by side, centred vertically, 8px apart.
-            this.Orientation = OzListItemType.Interactive;
+            this.Orientation = OzListItemType.Vertical;
             this.ItemDistance = "8px";
             this.CSS.Box.AlignItems = BoxAlignItems.Center;
             this.CSSUpdate();

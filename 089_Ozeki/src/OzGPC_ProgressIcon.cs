@@ -58,8 +58,8 @@ namespace Ozeki
             {
                 // Removing the display rule restores each element's default display rather than
                 // forcing a particular value.
-                _loadingImage.CSS.Box.RemoveCSS(BoxPropertiesEnum.display);
-                _loadingLabel.CSS.Box.RemoveCSS(BoxPropertiesEnum.display);
+                _loadingImage.CSS.Box.RemoveCSS(BoxPropertiesEnum.Display);
+                _loadingLabel.CSS.Box.RemoveCSS(BoxPropertiesEnum.Display);
                 visible = true;
                 if (isRefresh)
                 {

@@ -39,7 +39,7 @@ namespace Ozeki
 
             // An empty Required value leaves the radio without a required attribute.
             Model.Required = String.Empty;
-            this.JS.Script.InitScript(OzScriptType.ChangeEvent);
+            this.JS.Script.InitScript(OzScriptType.OnChange);
             this.JS.Script.OnChange.Function = new OzJSFunction("RadioInputChange(this);"); 
         }
 

@@ -89,7 +89,7 @@ namespace Ozeki
             };
             Label = new OzGPC_Label();
             TimeValue = new OzGPC_NumberPickerDouble();
-            TimeValue.NumberType = NumberPickerType.Int; // since we only set ints in .SetValue
+            TimeValue.NumberType = NumberPickerType.Integer; // since we only set ints in .SetValue
             // Negative durations cannot be entered through the picker.
             TimeValue.MinValue = 0;
             TimeValue.CSS.Box.Width = "40px";
@@ -156,7 +156,7 @@ namespace Ozeki
             {
                 label.CSS.BuildCSSFromString(csslabel);
             }
-            label.CSS.Text.WhiteSpace = TextWhiteSpace.NoWrap;
+            label.CSS.Text.WhiteSpace = TextWhiteSpace.Nowrap;
             label.CSSUpdate();
             label.Class = lclass;
             return label;

@@ -93,9 +93,9 @@ namespace Ozeki
             OzGPC_Container container1 = new OzGPC_Container();
             container1.CSS.Box.Width = "100%";
             container1.CSS.Box.Height = "100%";
-            container1.CSS.Box.Display = BoxDisplay.flex;
+            container1.CSS.Box.Display = BoxDisplay.Flex;
             container1.CSS.Box.Flex = "1";
-            container1.CSS.Box.FlexDirection = BoxFlexDirection.column;
+            container1.CSS.Box.FlexDirection = BoxFlexDirection.Column;
             container1.CSSUpdate();
             // The flex column wrapper lets the splitter, with Flex 1, fill the available height.
             container1.Content = Splitter;
@@ -106,9 +106,9 @@ namespace Ozeki
             // base.Add returns the item it creates. That item is made a flex column too, so the
             // whole chain stays stretched.
             OzGPC container2 = base.Add(container1, "100%", "100%");
-            container2.CSS.Box.Display = BoxDisplay.flex;
+            container2.CSS.Box.Display = BoxDisplay.Flex;
             container2.CSS.Box.Flex = "1";
-            container2.CSS.Box.FlexDirection = BoxFlexDirection.column;
+            container2.CSS.Box.FlexDirection = BoxFlexDirection.Column;
             container2.CSSUpdate();
         }
     }

@@ -99,10 +99,10 @@ namespace Ozeki
             container1.CSS.Box.Width = "100%";
             container1.CSS.Box.Height = "100%";
 
-            container1.CSS.Box.Display = BoxDisplay.flex;
+            container1.CSS.Box.Display = BoxDisplay.Flex;
             container1.CSS.Box.Flex = "1";
             // Row here, while the left-right variant uses column for the same wrapper.
-            container1.CSS.Box.FlexDirection = BoxFlexDirection.row;
+            container1.CSS.Box.FlexDirection = BoxFlexDirection.Row;
             container1.CSSUpdate();
             container1.Content = Splitter;
 
@@ -110,9 +110,9 @@ namespace Ozeki
             CSS.Box.Flex = "1";
             CSSUpdate();
             OzGPC container2 = base.Add(container1, "100%", "100%");
-            container2.CSS.Box.Display = BoxDisplay.flex;
+            container2.CSS.Box.Display = BoxDisplay.Flex;
             container2.CSS.Box.Flex = "1";
-            container2.CSS.Box.FlexDirection = BoxFlexDirection.column;
+            container2.CSS.Box.FlexDirection = BoxFlexDirection.Column;
             container2.CSSUpdate();
         }
     }

@@ -92,8 +92,8 @@ namespace Ozeki
 
             // Removes the width rules from vertical mode so no stale width remains after
             // switching.
-            CSS.Box.RemoveCSS(BoxPropertiesEnum.width);
-            CSS.Box.RemoveCSS(BoxPropertiesEnum.minWidth);
+            CSS.Box.RemoveCSS(BoxPropertiesEnum.Width);
+            CSS.Box.RemoveCSS(BoxPropertiesEnum.MinWidth);
 
             AddClass(CLASS_HORIZONTAL);
             // MinRange becomes min-height and Range becomes height. Range is any CSS size string,
@@ -112,8 +112,8 @@ namespace Ozeki
 
             // Removes the height rules from horizontal mode so no stale height remains after
             // switching.
-            CSS.Box.RemoveCSS(BoxPropertiesEnum.height);
-            CSS.Box.RemoveCSS(BoxPropertiesEnum.minHeight);
+            CSS.Box.RemoveCSS(BoxPropertiesEnum.Height);
+            CSS.Box.RemoveCSS(BoxPropertiesEnum.MinHeight);
 
 
             AddClass(CLASS_VERTICAL);

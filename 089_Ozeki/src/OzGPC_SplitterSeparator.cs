@@ -150,10 +150,10 @@ namespace Ozeki
 
             // As a horizontal bar the height and min-height equal SeparatorSize and the width
             // rules from vertical mode are dropped. The image width also equals SeparatorSize.
-            CSS.Box.RemoveCSS(BoxPropertiesEnum.width);
-            CSS.Box.RemoveCSS(BoxPropertiesEnum.minWidth);
+            CSS.Box.RemoveCSS(BoxPropertiesEnum.Width);
+            CSS.Box.RemoveCSS(BoxPropertiesEnum.MinWidth);
 
-            Img.CSS.Box.RemoveCSS(BoxPropertiesEnum.minHeight);
+            Img.CSS.Box.RemoveCSS(BoxPropertiesEnum.MinHeight);
 
             AddClass(CLASS_HORIZONTAL);
             CSS.Box.MinHeight = SeparatorSize.ToString() + "px";
@@ -173,9 +173,9 @@ namespace Ozeki
 
             // Only min-height is removed. Width and min-width become SeparatorSize, and so does
             // the image height.
-            CSS.Box.RemoveCSS(BoxPropertiesEnum.minHeight);
+            CSS.Box.RemoveCSS(BoxPropertiesEnum.MinHeight);
 
-            Img.CSS.Box.RemoveCSS(BoxPropertiesEnum.minWidth);
+            Img.CSS.Box.RemoveCSS(BoxPropertiesEnum.MinWidth);
 
             AddClass(CLASS_VERTICAL);
             CSS.Box.MinWidth = SeparatorSize.ToString() + "px";

@@ -59,7 +59,7 @@ namespace Ozeki
 			if (maxLength > 0) MessageBox.MaxLength = maxLength;
 
 			MessageLabel						= new OzGPC_Label();
-			MessageLabel.CSS.Box.Display		= BoxDisplay.BLOCK;		MessageLabel.CSSUpdate();
+			MessageLabel.CSS.Box.Display		= BoxDisplay.Block;		MessageLabel.CSSUpdate();
 
 			// The same call runs on load and on every key-up, so the count is right before any
 			// typing.

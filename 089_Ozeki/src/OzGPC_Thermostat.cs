@@ -27,7 +27,7 @@ namespace Ozeki
 			Temperature					= initValue;
 
 			Model.BackgroundImage		= "Thermostat/Images/conical.png";
-            Model.DegreeLabel.Visibility = OzVisibility.hidden;
+            Model.DegreeLabel.Visibility = OzVisibility.Hidden;
             Model.DegreeLabel.ID		= ID + "Degree";
 			UserCanChange				= true;
 

@@ -6,7 +6,7 @@ public class OzGPC_TimeLabel : OzGPC_DateTimeLabel
     /// <summary>
     /// Shows only the time part of the given value.
     /// </summary>
-    public OzGPC_TimeLabel(DateTime dateTime) : base(dateTime, DateTimeType.TimeOnly)
+    public OzGPC_TimeLabel(DateTime dateTime) : base(dateTime, DateTimeType.Time)
     {
     }
 }    

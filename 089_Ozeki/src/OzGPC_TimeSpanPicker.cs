@@ -63,13 +63,13 @@ namespace Ozeki
         {
             Content = new OzGPC_List()
             {
-                Orientation = OzListItemType.Across,
+                Orientation = OzListItemType.Horizontal,
                 ItemDistance = "5px"
             };
 
             Label = new OzGPC_Label();
             TimeValue = new OzGPC_NumberPickerDouble();
-            TimeValue.NumberType = NumberPickerType.Increment;
+            TimeValue.NumberType = NumberPickerType.Integer;
             this.TimeValue.MinValue = 1d;
             this.TimeValue.CSS.Box.Width = "40px";
             TimeValue.CSSUpdate();

@@ -18,7 +18,7 @@ namespace Ozeki
         public OzGPC_TitleContentStatus()
             : base()
         {
-            this.Orientation = OzListItemType.DownToUp;
+            this.Orientation = OzListItemType.Vertical;
             this.ItemDistance = "0";
 
             Title = new OzGPC_Container();

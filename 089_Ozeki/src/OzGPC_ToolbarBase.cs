@@ -18,7 +18,7 @@ namespace Ozeki
         public OzGPC_ToolbarBase()
             : base()
         {
-            this.Orientation = OzListItemType.Across;
+            this.Orientation = OzListItemType.Horizontal;
             this.AddClass("Toolbar");
         }
     }

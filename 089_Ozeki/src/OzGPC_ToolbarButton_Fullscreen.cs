@@ -25,7 +25,7 @@ namespace Ozeki
             gpcToFullscreen.CSSUpdate();
             OnLoad = "FullScreenToolbarOnload(" + gpcToFullscreen.ID + ");";
             Add(gpcToFullscreen);
-            JS.Script.InitScript(OzScriptType.ClientSide); //hamarabb lefusson le, mint betoltodik a js, 
+            JS.Script.InitScript(OzScriptType.OnClick); //hamarabb lefusson le, mint betoltodik a js, 
             JS.Script.OnClick.Function = new OzJSFunction("SetFullscreen(" + gpcToFullscreen.ID + ");");
         }
     }

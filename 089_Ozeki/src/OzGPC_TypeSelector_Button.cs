@@ -16,14 +16,14 @@ namespace Ozeki
         /// <param name="iconpath">Path to icon describing the type</param>
         public OzGPC_TypeSelector_Button(Type t, string label, string iconpath) : base()
         {
-            Orientation = OzListItemType.Default;
+            Orientation = OzListItemType.Vertical;
             ItemDistance = "0";
 
             T = t;
 
             // The loading image is prepended to the default click handler, so it shows before the
             // existing click script runs.
-            JS.Script.InitScript(OzScriptType.Function);
+            JS.Script.InitScript(OzScriptType.OnClick);
             var js = JS.Script.OnClick.Function.Default;
             JS.Script.OnClick.Function = new OzJSFunction("LoadingImage(this); " + js);
 

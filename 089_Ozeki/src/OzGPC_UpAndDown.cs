@@ -29,7 +29,7 @@ namespace Ozeki
         public OzGPC_Container Down { get; set;}
         public event EventHandler<OzArrowArgs> OnChange;
 
-        public OzGPC_UpAndDown(OzListItemType type = OzListItemType.Both)
+        public OzGPC_UpAndDown(OzListItemType type = OzListItemType.Vertical)
         {
             Orientation = type;
             // No spacing, so the two arrows touch.

@@ -20,7 +20,7 @@ namespace Ozeki
 		/// </summary>
 		protected virtual void Init()
 		{
-			Orientation = OzListItemType.Columns;
+			Orientation = OzListItemType.Vertical;
 			ItemDistance = "0";
 			IsResponsive = true;
 			CSS.Box.Overflow = BoxOverflow.Auto;

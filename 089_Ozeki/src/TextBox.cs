@@ -51,7 +51,7 @@ public class OzGPC_TextBoxNUnicodePreview : OzGPC_TextBox
         LabelID = CyneTraStrings.RandomString(8);
         LabelClass = "emojiPreview";
 
-        CSS.Box.AlignSelf = BoxAlignItems.flex_start;  // align label = align textbox
+        CSS.Box.AlignSelf = BoxAlignItems.Flex_Start;  // align label = align textbox
         CSSUpdate();
 
         // The script call needs both the box id and the label id, so LabelID must be set before
@@ -133,7 +133,7 @@ public class OzGPC_IPTextBox : OzGPC_List, IOzInputCollection, IName
     /// </summary>
     public OzGPC_IPTextBox()
     {
-        Orientation = OzListItemType.horizontal;
+        Orientation = OzListItemType.Horizontal;
         ItemDistance = "0";
         AddClass("IPAddress");
 

@@ -46,7 +46,7 @@ namespace Ozeki
                 CSS =
                 {
                     Background = { Background = "#cad5fe" },
-                    Box = { Width = "100%", Display = BoxDisplay.InlineBlock, Flex = "1" }
+                    Box = { Width = "100%", Display = BoxDisplay.Inline_Block, Flex = "1" }
                 }
             };
             retval.CSSUpdate();
@@ -66,7 +66,7 @@ namespace Ozeki
                     Content = getLeftPanel(),
                     CSS =
                     {
-                        Box = { Display = BoxDisplay.InlineBlock, Flex = "1" }
+                        Box = { Display = BoxDisplay.Inline_Block, Flex = "1" }
                     }
                 };
                 retval.CSSUpdate();
@@ -103,7 +103,7 @@ namespace Ozeki
                 Content = createCenterContent(top, bottom),
                 CSS =
                 {
-                    Box = { Display = BoxDisplay.InlineBlock, Flex = "1", Width = "100%"  }
+                    Box = { Display = BoxDisplay.Inline_Block, Flex = "1", Width = "100%"  }
                 }
             };
             retval.CSSUpdate();
@@ -133,7 +133,7 @@ namespace Ozeki
                     Content = getRightPanel(),
                     CSS =
                     {
-                        Box = { Display = BoxDisplay.InlineBlock, Flex = "1" }
+                        Box = { Display = BoxDisplay.Inline_Block, Flex = "1" }
                     }
                 };
                 retval.CSSUpdate();

@@ -14,6 +14,11 @@ namespace Ozeki
         public OzHttpResp Response { get; protected set; }
         public OzHttpSession Session { get; protected set; }
 
+        /// <summary>
+        /// The listener context of the request, when there is one.
+        /// </summary>
+        public IOzHttpListenerContext Context => Request?.Context;
+
         public OzAjaxUpdateArgs()
         {
             RequestParameters = new Dictionary<string, string>();

@@ -240,6 +240,15 @@ namespace Ozeki
         }
 
         /// <summary>
+        /// The element's tag name, for components whose model takes one.
+        /// </summary>
+        public string Tag
+        {
+            get { return Model?.Tag; }
+            set { if (Model != null) Model.Tag = value; }
+        }
+
+        /// <summary>
         /// Extra attribute text written into the element as is.
         /// </summary>
         public string CustomData
@@ -350,6 +359,14 @@ namespace Ozeki
         }
 
         /// <summary>
+        /// The head elements the component needs, for those who render it themselves.
+        /// </summary>
+        public List<OzHtmlHead> GetHeadElements()
+        {
+            return HeadElements() ?? new List<OzHtmlHead>();
+        }
+
+        /// <summary>
         /// Runs before the first rendering only.
         /// </summary>
         protected virtual void IndexOnce(OzHttpRequestParams r)
@@ -357,10 +374,17 @@ namespace Ozeki
         }
 
         /// <summary>
-        /// Runs each time before the component is rendered for a request: registers its head
-        /// elements and its OnLoad script. Subclasses update their model here.
+        /// Runs each time before the component is rendered for a request; subclasses update their
+        /// model here.
         /// </summary>
         public virtual void IndexB(OzHttpRequestParams r)
+        {
+        }
+
+        /// <summary>
+        /// Registers the head elements and the OnLoad script of the component for the request.
+        /// </summary>
+        private void registerHeadAndOnLoad(OzHttpRequestParams r)
         {
             if (r == null)
                 return;
@@ -372,19 +396,32 @@ namespace Ozeki
                     r.Response.AddHead(heads);
             }
 
-            if (!string.IsNullOrEmpty(OnLoad))
+            string onLoad = OnLoad;
+            if (IsAjaxDisabled)
+                onLoad = "ajaxDisabled = true; " + onLoad;
+            if (!string.IsNullOrEmpty(onLoad))
             {
                 if (r.ForceRefresh && r.Response != null)
-                    r.Response.ExecuteInCurrentResponse(OnLoad);
+                    r.Response.ExecuteInCurrentResponse(onLoad);
                 else
-                    r.OnLoads?.Add(OnLoad);
+                    r.OnLoads?.Add(onLoad);
             }
+        }
+
+        /// <summary>
+        /// The page showing this component stops polling for ajax updates.
+        /// </summary>
+        public bool IsAjaxDisabled { get; private set; }
+
+        public void DisableAjax()
+        {
+            IsAjaxDisabled = true;
         }
 
         /// <summary>
         /// Renders the component as a page of its own.
         /// </summary>
-        public virtual OzHttpRespPage Index(OzHttpRequestParams r)
+        public virtual OzHttpRespPage Index(OzHttpRequestParams r = null)
         {
             var page = new OzHttpRespPage();
             page.Body = EvaluteToString(r);
@@ -425,6 +462,7 @@ namespace Ozeki
             }
 
             IndexB(r);
+            registerHeadAndOnLoad(r);
             markSent(r);
             return IndexAsHTML(r) ?? "";
         }
@@ -498,6 +536,21 @@ namespace Ozeki
         }
 
         /// <summary>
+        /// The version a browser was last sent. A page is downloaded before its tab has an ID, so
+        /// a tab without an entry of its own takes the one of its session.
+        /// </summary>
+        private bool tryGetSentVersion(OzHttpRequestParams r, string key, out int sent)
+        {
+            if (_sentVersions.TryGetValue(key, out sent))
+                return true;
+            string sessionKey = r.Session.SessionId + "|";
+            if (sessionKey == key || !_sentVersions.TryGetValue(sessionKey, out sent))
+                return false;
+            _sentVersions[key] = sent;
+            return true;
+        }
+
+        /// <summary>
         /// Marks the component changed: every browser showing it gets it again at its next poll.
         /// </summary>
         public virtual void Refresh()
@@ -505,6 +558,28 @@ namespace Ozeki
             Interlocked.Increment(ref _version);
             if (SocketLinkEnabled && !IsDisposed)
                 Socket.Refresh();
+        }
+
+        /// <summary>
+        /// Sends the component again after its classes changed.
+        /// </summary>
+        public void RefreshClass()
+        {
+            Refresh();
+        }
+
+        /// <summary>
+        /// Runs a script: in the given response, else in the browsers of the given session, else
+        /// in every browser that shows the component.
+        /// </summary>
+        public void Execute(string script, OzHttpResp resp = null, OzHttpSession session = null)
+        {
+            if (resp != null)
+                resp.ExecuteInCurrentResponse(script);
+            else if (session != null)
+                session.Execute(script);
+            else
+                ExecuteInAllBrowsers(script);
         }
 
         /// <summary>
@@ -516,11 +591,11 @@ namespace Ozeki
         }
 
         /// <summary>
-        /// Disposes a component that may be null.
+        /// Disposes a component or other disposable that may be null.
         /// </summary>
-        public static void DisposeAndNull(OzGPC gpc)
+        public static void DisposeAndNull(object item)
         {
-            gpc?.Dispose();
+            (item as IDisposable)?.Dispose();
         }
 
         /// <summary>
@@ -604,7 +679,7 @@ namespace Ozeki
         protected virtual void IndexAjax_UpdateIfNeeded(OzHttpRequestParams r)
         {
             string key = browserKey(r);
-            if (key != null && _sentVersions.TryGetValue(key, out int sent) && sent != _version)
+            if (key != null && tryGetSentVersion(r, key, out int sent) && sent != _version)
             {
                 r.Response?.AddAjaxUpdate(ID, EvaluteToString(r));
                 sendExecutes(r);

@@ -52,18 +52,18 @@ namespace Ozeki
         /// <summary>
         /// Ticks the box; with eventRaise the OnChecked handlers run too.
         /// </summary>
-        public void Check(bool eventRaise = false)
+        public void Check(bool eventRaise = false, OzHttpRequestParams request = null)
         {
             Checked = true;
             if (eventRaise)
-                CallOnChecked(null);
+                CallOnChecked(request);
         }
 
-        public void UnCheck(bool eventRaise = false)
+        public void UnCheck(bool eventRaise = false, OzHttpRequestParams request = null)
         {
             Checked = false;
             if (eventRaise)
-                CallOnUnChecked(null);
+                CallOnUnChecked(request);
         }
 
         protected virtual void CallOnChecked(OzHttpRequestParams request)

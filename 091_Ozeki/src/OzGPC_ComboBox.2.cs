@@ -141,6 +141,17 @@ namespace Ozeki
             return gpc;
         }
 
+        /// <summary>
+        /// Adds an option with a text and the value sent back for it.
+        /// </summary>
+        public OzGPC_Option AddOption(string text, string value)
+        {
+            var gpc = new OzGPC_Option(text, value);
+            if (value is T t)
+                gpc.Object = t;
+            return AddOption(gpc);
+        }
+
         public OzGPC_Option AddOption(OzGPC_Option option)
         {
             if (option == null)
@@ -151,7 +162,7 @@ namespace Ozeki
             return option;
         }
 
-        public void AddOption(OzGPC_Option option, int index)
+        public void InsertOption(OzGPC_Option option, int index)
         {
             if (option == null)
                 return;
@@ -163,11 +174,11 @@ namespace Ozeki
         /// <summary>
         /// Adds the empty first choice when the combo box has one.
         /// </summary>
-        protected void AddNullOption()
+        public void AddNullOption()
         {
             if (_nullOption == null)
                 return;
-            AddOption(new OzGPC_Option(_nullOption, NULL_OPTION_ID, false), 0);
+            InsertOption(new OzGPC_Option(_nullOption, NULL_OPTION_ID, false), 0);
         }
 
         /// <summary>
@@ -182,6 +193,24 @@ namespace Ozeki
                     option.Dispose();
                 options.Clear();
             }
+        }
+
+        /// <summary>
+        /// The text of the empty first choice, or null when there is none.
+        /// </summary>
+        public string NullOptionName => _nullOption;
+
+        /// <summary>
+        /// Selects the option with this value text.
+        /// </summary>
+        protected virtual void SetSelected(string value)
+        {
+            int index;
+            List<OzGPC_Option> options = Options;
+            lock (options)
+                index = options.FindIndex(x => x.Value == value);
+            if (index >= 0)
+                SetSelectedOption(index);
         }
 
         public void SetSelectedOption(int index)

@@ -42,9 +42,9 @@ namespace Ozeki
             List<OzGPC_Option> options = Options;
             if (options == null)
                 return false;
-            OzGPC_Option[] copy;
+            List<OzGPC_Option> copy;
             lock (options)
-                copy = options.ToArray();
+                copy = new List<OzGPC_Option>(options);
             return IndexChildren(copy, function);
         }
 

@@ -43,6 +43,15 @@ namespace Ozeki
         }
 
         /// <summary>
+        /// Shows another component and sends the change to the browsers.
+        /// </summary>
+        public void Change(OzGPC content)
+        {
+            Content = content;
+            Refresh();
+        }
+
+        /// <summary>
         /// Disposes the content and leaves the container empty.
         /// </summary>
         public void DisposeContent()

@@ -28,7 +28,7 @@ namespace Ozeki
             Append(sb, Visibility);
             Append(sb, JS);
             Append(sb, CustomData);
-            if (!string.IsNullOrEmpty(TitleAttribute)) Append(sb, "title='" + TitleAttribute + "'");
+            if (!string.IsNullOrEmpty(TitleAttribute)) Append(sb, "title='" + System.Net.WebUtility.HtmlEncode(TitleAttribute) + "'");
             sb.Append('>');
             Append(sb, Content, req);
             sb.Append("</").Append(tag).Append('>');

@@ -4,7 +4,7 @@ namespace Ozeki
     /// A titled frame around a component.
     /// </summary>
     [OzA_Model(typeof(OzGPC_GroupBox_Model), "GroupBox")]
-    public class OzGPC_GroupBox : OzGPC
+    public class OzGPC_GroupBox : OzGPC_Container
     {
         /// <summary>
         /// How the group box shows: Normal, as a hint box (Info), collapsible (UpDown), or never.
@@ -23,23 +23,28 @@ namespace Ozeki
         {
         }
 
-        public OzGPC_GroupBox(OzGPC title, OzGPC content)
+        public OzGPC_GroupBox(OzGPC_Label title, OzGPC content)
         {
             Class = "GroupBox";
             Title = title;
             Content = content;
         }
 
-        public OzGPC Title
+        public OzGPC_Label Title
         {
-            get { return Model?.Title; }
+            get { return Model?.Title as OzGPC_Label; }
             set { if (Model != null) Model.Title = value; }
         }
 
-        public OzGPC Content
+        /// <summary>
+        /// Shows the content of a collapsed group box.
+        /// </summary>
+        public void ShowContent()
         {
-            get { return Model?.Content; }
-            set { if (Model != null) Model.Content = value; }
+            if (Content == null)
+                return;
+            Content.Visibility = OzVisibility.Visible;
+            Content.Refresh();
         }
 
         private GroupBoxInfo _info;
@@ -59,7 +64,7 @@ namespace Ozeki
 
         public override string ToString()
         {
-            return OzGPC_Label.GetLabelTextOfGPC(Title) ?? base.ToString();
+            return Title?.Text ?? base.ToString();
         }
     }
 }

@@ -6,10 +6,9 @@ namespace Ozeki
     /// <summary>
     /// A fieldset with its title as legend.
     /// </summary>
-    public class OzGPC_GroupBox_Model : OzGPC_Model
+    public class OzGPC_GroupBox_Model : OzGPC_Container_Model
     {
         public OzGPC Title { get; set; }
-        public OzGPC Content { get; set; }
 
         public override string GetHTML(OzHttpRequestParams req = null)
         {
@@ -43,7 +42,6 @@ namespace Ozeki
         public override void Dispose()
         {
             Title?.Dispose(); Title = null;
-            Content?.Dispose(); Content = null;
             base.Dispose();
         }
     }

@@ -21,7 +21,8 @@ namespace Ozeki
         {
             var sb = new StringBuilder();
             sb.Append(Prefix);
-            sb.Append("<a id=\"").Append(ID).Append("\"");
+            string tag = string.IsNullOrEmpty(Tag) ? "a" : Tag;
+            sb.Append('<').Append(tag).Append(" id=\"").Append(ID).Append("\"");
             if (Href != null)
                 sb.Append(" href=\"").Append(WebUtility.HtmlEncode(Href)).Append("\"");
             if (!string.IsNullOrEmpty(Target))
@@ -37,7 +38,7 @@ namespace Ozeki
             if (!string.IsNullOrEmpty(TitleAttribute)) Append(sb, "title='" + WebUtility.HtmlEncode(TitleAttribute) + "'");
             sb.Append('>');
             Append(sb, Content, req);
-            sb.Append("</a>");
+            sb.Append("</").Append(tag).Append('>');
             sb.Append(Postfix);
             return sb.ToString();
         }

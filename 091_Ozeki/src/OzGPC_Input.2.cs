@@ -109,7 +109,7 @@ namespace Ozeki
         /// <summary>
         /// Raises OnInputValueChanged with the current value.
         /// </summary>
-        public virtual void CallOnInputValueChange(OzAjaxUpdateArgs args)
+        protected virtual void CallOnInputValueChange(OzAjaxUpdateArgs args)
         {
             OnInputValueChanged?.Invoke(this, new OzAjaxUpdateArgs_WithItemT<T>(args, Value));
         }

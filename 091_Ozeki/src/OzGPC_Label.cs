@@ -139,18 +139,27 @@ namespace Ozeki
             }
         }
 
+        public OzGPC_Label(string text, OzColor color) : this(text)
+        {
+            Color = color;
+        }
+
         public OzGPC_Label(string text, string fontSize) : this(text)
         {
             CSS.Text.FontSize = fontSize;
             CSSUpdate();
         }
 
-        public OzGPC_Label(string text, string fontSize, bool bold, OzColor color) : this(text, fontSize)
+        public OzGPC_Label(string text, string fontSize, OzColor color) : this(text, fontSize, false, color)
+        {
+        }
+
+        public OzGPC_Label(string text, string fontSize, bool bold, OzColor? color = null) : this(text, fontSize)
         {
             if (bold)
                 CSS.Text.FontWeight = OzFontWeight.Bold;
-            if (color != null)
-                CSS.Color.Color = color;
+            if (color.HasValue)
+                CSS.Color.Color = color.Value;
             CSSUpdate();
         }
 

@@ -69,12 +69,12 @@ namespace Ozeki
                     {
                         case OzListItemType.Horizontal:
                         case OzListItemType.Horizontal_Stretched:
-                        case OzListItemType.Horizontal_Floating_Stretched:
+                        case OzListItemType.Horizontal_Flex:
                             ListStyle.Horizontal.Add(ID);
                             break;
                         case OzListItemType.Vertical:
                         case OzListItemType.Vertical_Stretched:
-                        case OzListItemType.Vertical_Floating_Stretched:
+                        case OzListItemType.Vertical_Flex:
                             ListStyle.Vertical.Add(ID);
                             break;
                     }
@@ -85,12 +85,12 @@ namespace Ozeki
                     {
                         case OzListItemType.Horizontal:
                         case OzListItemType.Horizontal_Stretched:
-                        case OzListItemType.Horizontal_Floating_Stretched:
+                        case OzListItemType.Horizontal_Flex:
                             stretchedStyle = GetItemDistanceHorizontal();
                             break;
                         case OzListItemType.Vertical:
                         case OzListItemType.Vertical_Stretched:
-                        case OzListItemType.Vertical_Floating_Stretched:
+                        case OzListItemType.Vertical_Flex:
                             stretchedStyle = GetItemDistanceVertical();
                             break;
                     }

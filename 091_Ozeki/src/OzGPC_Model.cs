@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Net;
 using System.Reflection;
+using System.Linq;
 using System.Text;
 
 namespace Ozeki
@@ -41,7 +42,7 @@ namespace Ozeki
             Append(sb, Enabled);
             Append(sb, Visibility);
             Append(sb, CustomData);
-            if (!string.IsNullOrEmpty(TitleAttribute)) Append(sb, "title='" + TitleAttribute + "'");
+            if (!string.IsNullOrEmpty(TitleAttribute)) Append(sb, "title='" + WebUtility.HtmlEncode(TitleAttribute) + "'");
             sb.Append(">");
 
             foreach (PropertyInfo p in GetType().GetProperties(BindingFlags.Public | BindingFlags.Instance))
@@ -79,11 +80,19 @@ namespace Ozeki
             return function(child);
         }
 
-        protected bool IndexChildren(IEnumerable<OzGPC> children, Func<OzGPC, bool> function)
+        /// <summary>
+        /// A list given as one child is visited as a component, not item by item.
+        /// </summary>
+        protected bool IndexChildren(OzGPC_List child, Func<OzGPC, bool> function)
+        {
+            return IndexChildren((OzGPC)child, function);
+        }
+
+        protected bool IndexChildren<TItem>(IEnumerable<TItem> children, Func<OzGPC, bool> function) where TItem : OzGPC
         {
             if (children == null)
                 return false;
-            foreach (OzGPC child in children)
+            foreach (TItem child in children.ToArray())
             {
                 if (IndexChildren(child, function))
                     return true;

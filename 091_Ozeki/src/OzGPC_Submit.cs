@@ -21,6 +21,17 @@ namespace Ozeki
             Class = OzGPC_Button.DefaultButton;
         }
 
+        public new OzGPC_Submit_Model Model => base.Model as OzGPC_Submit_Model;
+
+        /// <summary>
+        /// Whether the button submits its form or is a plain button.
+        /// </summary>
+        public OzSubmitInputType InputType
+        {
+            get { return Model?.InputType == "button" ? OzSubmitInputType.Button : OzSubmitInputType.Submit; }
+            set { if (Model != null) Model.InputType = value == OzSubmitInputType.Button ? "button" : "submit"; }
+        }
+
         /// <summary>
         /// A click that the component does not allow (disabled) goes no further.
         /// </summary>

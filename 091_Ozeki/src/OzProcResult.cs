@@ -18,6 +18,27 @@ public enum OzProcResult : byte {
     /// <summary>
     /// Pending
     /// </summary>
-    [OzA_NiceTypeName("Pending")] Pending
+    [OzA_NiceTypeName("Pending")] Pending,
+
+    // The names below are the results the callers of the different parts test for.
+    [OzA_NiceTypeName("Success")] Success,
+    [OzA_NiceTypeName("OK")] OK,
+    [OzA_NiceTypeName("Processed")] Processed,
+    [OzA_NiceTypeName("Ignored")] Ignored,
+    [OzA_NiceTypeName("FAIL")] FAIL,
+    [OzA_NiceTypeName("Failed")] Failed,
+    [OzA_NiceTypeName("MessageNotHandled")] MessageNotHandled,
+    [OzA_NiceTypeName("RemoteProcessing")] RemoteProcessing,
+    [OzA_NiceTypeName("NOPROCESS")] NOPROCESS,
+    [OzA_NiceTypeName("MessageHandled")] MessageHandled,
+    [OzA_NiceTypeName("Error")] Error,
+    [OzA_NiceTypeName("ERROR_UNKNOWN_COMMAND")] ERROR_UNKNOWN_COMMAND,
+    [OzA_NiceTypeName("Done")] Done,
+    [OzA_NiceTypeName("Unknown")] Unknown,
+    [OzA_NiceTypeName("Submitted")] Submitted,
+    [OzA_NiceTypeName("PROCESS")] PROCESS,
+    [OzA_NiceTypeName("DoneAsync")] DoneAsync,
+    [OzA_NiceTypeName("Decision")] Decision,
+    [OzA_NiceTypeName("Accepted")] Accepted
 
 }

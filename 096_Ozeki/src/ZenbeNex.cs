@@ -11,7 +11,7 @@ namespace Ozeki;
 /// Path helpers for the starter. Most helpers report failure as false, an empty value or a log line
 /// instead of throwing.
 /// </summary>
-public static class ZenbeNex
+public static partial class ZenbeNex
 {
     public const string COMMENTED_LINE = "#";
 

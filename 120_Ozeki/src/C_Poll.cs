@@ -31,7 +31,7 @@ namespace Ozeki
 					GroupBox = "Startup",
 					TabPage = "Advanced",
 					GroupBoxHidden = true,
-					LabelPosition = OzA.LabelPosition.FloatLeft)]
+					LabelPosition = OzA.LabelPosition.Before_top_left)]
 		public override bool ConnectOnStartup { get; set; }
 		#endregion
 
@@ -199,7 +199,7 @@ namespace Ozeki
 			After = "Write log events on every poll",
 			Description = "This connection issues periodic requests to find outgoing messages. You can log these requests.",
 			Label = "",
-			LabelPosition = OzA.LabelPosition.FloatLeft)]
+			LabelPosition = OzA.LabelPosition.Before_top_left)]
 		public bool UsePollingLog { get; set; }
 		#endregion
 

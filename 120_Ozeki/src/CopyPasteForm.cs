@@ -53,7 +53,7 @@ namespace Ozeki
         {
             OzGPC_Label label = new OzGPC_Label(text);
             OzGPC_List list = new OzGPC_List();
-            list.Orientation = OzListItemType.Row;
+            list.Orientation = OzListItemType.Horizontal;
             list.ItemDistance = "10px";
 
             if (items != null)

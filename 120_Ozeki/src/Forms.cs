@@ -191,14 +191,14 @@ namespace Ozeki
                 if (!createDefaultInstance(item, out error)) return new OzGPC_Label(error);
 
                 OzFormFactory factory = new OzFormFactory("");
-               factory.TabControlStyle = OzGPC_TabControl.TabControlStyle.TopMenu;
+               factory.TabControlStyle = OzGPC_TabControl.TabControlStyle.Topline;
                 OzGForm_Style styleCFG = new OzGForm_Style();       
                 // The new form replaces the stored one without disposing or unsubscribing the
                 // previous form, so only the latest form is cleaned up by Dispose.
                 this.form = factory.Create(item, styleCFG, null);
                 this.form.ActionType = OzGPC_GForm.OzGFormActionType.New;
            
-                this.form.Visibility = OzVisibility.Show;
+                this.form.Visibility = OzVisibility.Visible;
 
                 SubscribeForEvents(form);
             }
@@ -253,13 +253,13 @@ namespace Ozeki
             if (item == null)
                 return new OzGPC_Label("No data object was provided, for the Veldafen form");
             OzFormFactory factory = new OzFormFactory("");
-            factory.TabControlStyle = OzGPC_TabControl.TabControlStyle.TopMenu;
+            factory.TabControlStyle = OzGPC_TabControl.TabControlStyle.Topline;
             // As with the insert form, any earlier form is overwritten without being disposed;
             // only this one is unsubscribed later.
             this.form = factory.Create(item, formStyle, itemDesc);
             this.form.ActionType = OzGPC_GForm.OzGFormActionType.Modify;            
         
-            this.form.Visibility = OzVisibility.Show;
+            this.form.Visibility = OzVisibility.Visible;
            
             this.SubscribeForEvents(form);
             return form;
@@ -314,13 +314,13 @@ namespace Ozeki
             GroupBoxWidth = "400px";
             // Empty means no tab control width is set, while group boxes default to 400px.
             TabControlWidth = string.Empty;
-            DisplayStyle = OzFormStyle.TableStyle;
-            ViewStyle = OzFormViewMode.Section;
+            DisplayStyle = OzFormStyle.FullForm;
+            ViewStyle = OzFormViewMode.View;
             // Null here means every field is required, following the comment on
             // RequiredProperties.
             RequiredProperties = null;
             RequiredPropertyStyle = new ConcurrentDictionary<string, string>();
-            ButtonType = OzButtonSet.Save_Cancel;
+            ButtonType = OzButtonSet.OkCancel;
             IsDescriptionEnabled = true;
             IsTabcontrolEnabled = true;
         }

@@ -22,7 +22,7 @@ namespace Ozeki {
 
     [DataContract(Name="OzConf_P_WebsocketServerDotNet", Namespace="Ozeki")]
     public class OzConf_P_WebsocketServerDotNet : OzConf_P_Server {
-        [OzA_Form("CanLogWebsocketServerComm", Label = "", Type = typeof(OzGPC_CheckBox), LabelPosition=OzA.LabelPosition.Right, GroupBox = "Logging", After = "Log websocket level communication", TabPage = "Logs")]
+        [OzA_Form("CanLogWebsocketServerComm", Label = "", Type = typeof(OzGPC_CheckBox), LabelPosition=OzA.LabelPosition.Before_middle_right, GroupBox = "Logging", After = "Log websocket level communication", TabPage = "Logs")]
         [DataMember]
         public override bool CanLogCommunication { get; set; }
         

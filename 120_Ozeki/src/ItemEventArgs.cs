@@ -12,9 +12,9 @@ namespace Ozeki
         public OzUpdateEventType UpdateType { get; private set; }
 
         /// <summary>
-        /// UpdateType stays None when the caller does not give the kind of update.
+        /// UpdateType stays Undefined when the caller does not give the kind of update.
         /// </summary>
-        public ItemEventArgs(OzManagedItem item, OzUpdateEventType type = OzUpdateEventType.None)
+        public ItemEventArgs(OzManagedItem item, OzUpdateEventType type = OzUpdateEventType.Undefined)
         {
             Item = item;
             UpdateType = type;

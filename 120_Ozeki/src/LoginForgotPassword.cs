@@ -86,7 +86,7 @@ namespace Ozeki
         {
             OzGPC_LoginForgotPassword loginForgot = new OzGPC_LoginForgotPassword();
             // This aligns the form to the top and centers it horizontally.
-            this.CSS.Box.AlignItems = BoxAlignItems.Start;
+            this.CSS.Box.AlignItems = BoxAlignItems.Flex_Start;
             this.CSS.Box.JustifyContent = BoxJustifyContent.Center;
             this.CSSUpdate();
             this.Content = loginForgot;

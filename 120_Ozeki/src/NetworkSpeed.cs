@@ -23,7 +23,7 @@ namespace Ozeki
         /// <param name="interval">Interval in ms, for scheduling, by default 1000.</param>
         public OzNetworkSpeed(int interval = 1000)
         {
-            timer = new Timer();
+            timer = new System.Timers.Timer();
             timer.Interval = interval;
             timer.Elapsed += timer_Tick;
         }

@@ -214,7 +214,7 @@ namespace Ozeki
 
         public override OzVisibility GetVisiblity()
         {
-            return OzVisibility.Advanced;
+            return OzVisibility.Visible;
         }
 
         public virtual string HomeURL
@@ -457,7 +457,7 @@ namespace Ozeki
 
         protected virtual void CreateRootPage()
         {
-            AppSitemap = (OzGSN)OzSiteMap.Instance.AddChild(AppName, OzVisibility.Default, "");
+            AppSitemap = (OzGSN)OzSiteMap.Instance.AddChild(AppName, OzVisibility.Visible, "");
             AppSitemap.Prefix = AppName;
             // Only administrators get access by default; SetupAccess runs last so overrides can
             // extend this.

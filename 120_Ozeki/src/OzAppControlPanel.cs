@@ -104,22 +104,22 @@ namespace Ozeki
             //access rights
             var ag = OzUserGroupManager.Instance.GroupAdministrators;
             main.AllowedUserGroups.Add(ag);
-            var file = main.AddChild(PageName_File, OzVisibility.AlwaysVisible, "");
-            file.AddChildType(PageName_Home, PageName_Home, typeof(Page_ControlPanel_Home), OzVisibility.Default, "Home.svg");
+            var file = main.AddChild(PageName_File, OzVisibility.Visible, "");
+            file.AddChildType(PageName_Home, PageName_Home, typeof(Page_ControlPanel_Home), OzVisibility.Visible, "Home.svg");
 
-            var system = main.AddChild("Settings", OzVisibility.AlwaysVisible, "");
+            var system = main.AddChild("Settings", OzVisibility.Visible, "");
 
-            system.AddChildType("Settings", General_settings, typeof(Page_ControlPanel_Home), OzVisibility.Default, "OzGPC_SmartWelcome_Cog.svg");
-            system.AddChildType("Home&Settings_NavigationPanel_SelectedPanel=" + Connections, Connections, typeof(Page_ControlPanel_Home), OzVisibility.Default, "PowerCord_top_menu.svg");
-            system.AddChildType("Home&Settings_NavigationPanel_SelectedPanel=" + Routes, Routes, typeof(Page_ControlPanel_Home), OzVisibility.Default, "RouteLeftToRight_top_menu.svg");
-            system.AddChildType("Users", UsersPageUrl, typeof(Page_ControlPanel_Home), OzVisibility.Default, "TwoUsers_top_menu.svg");
+            system.AddChildType("Settings", General_settings, typeof(Page_ControlPanel_Home), OzVisibility.Visible, "OzGPC_SmartWelcome_Cog.svg");
+            system.AddChildType("Home&Settings_NavigationPanel_SelectedPanel=" + Connections, Connections, typeof(Page_ControlPanel_Home), OzVisibility.Visible, "PowerCord_top_menu.svg");
+            system.AddChildType("Home&Settings_NavigationPanel_SelectedPanel=" + Routes, Routes, typeof(Page_ControlPanel_Home), OzVisibility.Visible, "RouteLeftToRight_top_menu.svg");
+            system.AddChildType("Users", UsersPageUrl, typeof(Page_ControlPanel_Home), OzVisibility.Visible, "TwoUsers_top_menu.svg");
             // Serial ports is registered but always hidden, so its URL works while no menu item is
             // shown for it.
-            system.AddChildType("Home&Settings_NavigationPanel_SelectedPanel=" + Serial_ports, Serial_ports, typeof(Page_ControlPanel_Home), OzVisibility.AlwaysHidden, "serial_ports_top_menu.svg");
+            system.AddChildType("Home&Settings_NavigationPanel_SelectedPanel=" + Serial_ports, Serial_ports, typeof(Page_ControlPanel_Home), OzVisibility.Hidden, "serial_ports_top_menu.svg");
             //help
-            var help = main.AddChild(PageName_Help, OzVisibility.AlwaysVisible, "");
-            help.AddChildType(PageName_Help, PageName_Help, typeof(Page_Help), OzVisibility.Default, "Info.svg");
-            help.AddChildType(PageName_Events, PageName_Events, typeof(Page_SystemEvents), OzVisibility.Default, "sysevents_top_menu.svg");
+            var help = main.AddChild(PageName_Help, OzVisibility.Visible, "");
+            help.AddChildType(PageName_Help, PageName_Help, typeof(Page_Help), OzVisibility.Visible, "Info.svg");
+            help.AddChildType(PageName_Events, PageName_Events, typeof(Page_SystemEvents), OzVisibility.Visible, "sysevents_top_menu.svg");
             // Must run after Page_Help has registered Page_SystemReset; otherwise GetNodeUrl gets
             // index -1 and the link selects no panel.
             AddHelp(help, typeof(Page_SystemReset), "system_reset_top_menu.svg");
@@ -130,14 +130,14 @@ namespace Ozeki
         {
             // The menu URL holds the page's position in Page_Help.HelpPages, so changing the
             // registration order moves every help link.
-            helpMenu.AddChildType("Help&" + Page_Help.GetNodeUrl(type), OzA_NiceTypeName.Get(type).Name, typeof(Page_Help), OzVisibility.Default, iconString);
+            helpMenu.AddChildType("Help&" + Page_Help.GetNodeUrl(type), OzA_NiceTypeName.Get(type).Name, typeof(Page_Help), OzVisibility.Visible, iconString);
         }
 
         public override void CreatePages()
         {
             // The app's sitemap node stays hidden from the site menu and is limited to
             // administrators; the pages added below hang from it.
-            AppSitemap = OzSiteMap.Instance.AddChild(AppName, OzVisibility.AlwaysHidden, "");
+            AppSitemap = OzSiteMap.Instance.AddChild(AppName, OzVisibility.Hidden, "");
             AppSitemap.Prefix = AppName;
             var ag = OzUserGroupManager.Instance.GroupAdministrators;
             AppSitemap.AllowedUserGroups.Add(ag);
@@ -156,11 +156,11 @@ namespace Ozeki
 
         private void createStandardPages()
         {
-            AppSitemap.AddChildType(PageName_Home, typeof(Page_ControlPanel_Home), OzVisibility.Default, "OzGPC_SmartWelcome_Cog.svg");
-            AppSitemap.AddChildType(Users, typeof(Page_AuthenticationSettings), OzVisibility.Default, "User_top_menu.svg");
-            AppSitemap.AddChildType(PageName_Events, typeof(Page_SystemEvents), OzVisibility.Default, "Info.svg");
-            AppSitemap.AddChildType(PageName_Help, typeof(Page_Help), OzVisibility.Default, "Info.svg");
-            AppSitemap.AddChildType(PageName_Settings, typeof(Page_SystemSettings), OzVisibility.Default, "Info.svg");
+            AppSitemap.AddChildType(PageName_Home, typeof(Page_ControlPanel_Home), OzVisibility.Visible, "OzGPC_SmartWelcome_Cog.svg");
+            AppSitemap.AddChildType(Users, typeof(Page_AuthenticationSettings), OzVisibility.Visible, "User_top_menu.svg");
+            AppSitemap.AddChildType(PageName_Events, typeof(Page_SystemEvents), OzVisibility.Visible, "Info.svg");
+            AppSitemap.AddChildType(PageName_Help, typeof(Page_Help), OzVisibility.Visible, "Info.svg");
+            AppSitemap.AddChildType(PageName_Settings, typeof(Page_SystemSettings), OzVisibility.Visible, "Info.svg");
             createEntityHelp();
         }
 

@@ -12,7 +12,7 @@ namespace Ozeki
 {
     [OzA_NiceTypeName("AppExe", Plural = "Apps")]
     [DataContract(Name = "OzAppExe", Namespace = "Ozeki")]
-    [OzA_ListHeader(CheckBoxVisible = OzVisibility.Hidden, DeleteButtonVisible = OzVisibility.Hidden, AddButtonVisible=OzVisibility.Hidden, RowClickBehaviour = OzEnum_RowClickBehaviour.LinkClick, Label = "Task manager")]
+    [OzA_ListHeader(CheckBoxVisible = OzVisibility.Hidden, DeleteButtonVisible = OzVisibility.Hidden, AddButtonVisible=OzVisibility.Hidden, RowClickBehaviour = OzEnum_RowClickBehaviour.Details, Label = "Task manager")]
     public class OzAppExe : OzAppExeBase
     {
         public string AppPath;

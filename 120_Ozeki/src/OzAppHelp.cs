@@ -67,15 +67,15 @@ namespace Ozeki
             var m = new OzGSN(PageName_Home);
             m.Prefix = AppName;
 
-            var mf = m.AddChild(PageName_File, OzVisibility.VisibleWithChildren, "");
+            var mf = m.AddChild(PageName_File, OzVisibility.Visible, "");
             mf.AddChildType(PageName_Password, typeof(Page_ChangePassword), OzVisibility.Visible, "passw_change_top_menu.svg");
             mf.AddChildType(PageName_2FA, typeof(Page_TwoFactorSetup), OzVisibility.Visible, "lock-locked.svg");
             // Panel index 1 assumes Page_RemoteAccess is the second type registered in
             // registerHelpAboutNavpanelPages. Reordering that list sends this link to another tab.
             mf.AddLink("Remote access",
                 "/?a=About&About_NavigationPanel_SelectedPanel=1" + CyneTraStrings.NoCacheRandomString(),
-                "OzGPC_RemoteAccessPage_icon.svg", OzTargetPage.Self);
-            var mHelp = m.AddChild(PageName_Help, OzVisibility.VisibleWithChildren, "");
+                "OzGPC_RemoteAccessPage_icon.svg", OzTargetPage._self);
+            var mHelp = m.AddChild(PageName_Help, OzVisibility.Visible, "");
             mHelp.AddChildType(PageName_About, typeof(Page_HelpApp_About), OzVisibility.Visible, "OzekiLogo_top_menu.svg");
 
             return m;

@@ -37,6 +37,16 @@ namespace Ozeki
             DeleteTask(this.FirstOrDefault(x => x.ExecutingApp == app && x.SessionID == sessionID && x.URL == url));
         }
 
+        /// <summary>
+        /// Removes the windows that match, e.g. all of a closed session.
+        /// </summary>
+        public int Remove(System.Func<OzApplicationInstance, bool> match)
+        {
+            var matching = this.Where(match).ToList();
+            foreach (var task in matching) Remove(task);
+            return matching.Count;
+        }
+
         public bool IsTaskRunningInSession(OzApp app, string sessionID)
         {
             return this.Any(x => x.ExecutingApp == app && x.SessionID == sessionID);

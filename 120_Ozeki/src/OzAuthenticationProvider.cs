@@ -62,6 +62,14 @@ namespace Ozeki
             return ToString();
         }
 
+        /// <summary>
+        /// Changes the password of a user of this provider; this base cannot.
+        /// </summary>
+        public virtual OzPasswordChangeResultWithUser ChangePassword(string userID, string newPassword, string oldPassword)
+        {
+            return new OzPasswordChangeResultWithUser(userID, OzPasswordChangeResult.Name.PasswordChangeNotSupported, ToString() + " cannot change passwords.");
+        }
+
         public virtual void Start() { }
 
         public virtual void Stop() { }

@@ -34,6 +34,16 @@ namespace Ozeki
             return res;
         }
 
+        public override OzPasswordChangeResultWithUser ChangePassword(string userID, string newPassword, string oldPassword)
+        {
+            OzPowerPassword power = OzConnectionManager.Instance[userID]?.PowerHost.GetPower<OzPowerPassword>();
+            if (power == null)
+                return new OzPasswordChangeResultWithUser(userID, OzPasswordChangeResult.Name.UserNotFound, "User '" + userID + "' not found");
+            if (!power.ChangePassword(oldPassword, newPassword))
+                return new OzPasswordChangeResultWithUser(userID, OzPasswordChangeResult.Name.PasswordNotChanged, "The old password is not correct.");
+            return new OzPasswordChangeResultWithUser(userID);
+        }
+
         public override string ToString()
         {
             return "Basic authentication";

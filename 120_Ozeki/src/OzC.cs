@@ -694,24 +694,26 @@ namespace Ozeki
         }
 
         /// <summary>
-        /// A message task has arrived for this connection. By default it is answered by the
-        /// system message handling or kept in the In queue.
+        /// A message task has arrived for this connection. By default system messages are handled
+        /// and other messages are kept in the In queue; either way the submit is accepted
+        /// (Accepted). Ignored makes the engine reject the submit; Rejected, Pending or Decision
+        /// mean the connection reports the result itself later.
         /// </summary>
         public virtual OzProcResult In(OzMessageDeliveryTask task)
         {
             if (task == null || task.Message == null)
             {
-                return OzProcResult.Failed;
+                return OzProcResult.Ignored;
             }
             if (OzMH_SystemMessages.In(this, task.Message.Text, task.Message) == OzProcResult.Processed)
             {
-                return OzProcResult.Success;
+                return OzProcResult.Accepted;
             }
             if (Msg != null && Msg.Qm != null)
             {
                 Msg.Qm.In.Add(task);
             }
-            return OzProcResult.Success;
+            return OzProcResult.Accepted;
         }
 
         /// <summary>

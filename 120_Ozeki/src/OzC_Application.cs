@@ -9,7 +9,7 @@ namespace Ozeki
     [Serializable]
     [OzA_NiceTypeName("Application", ShortName = "Application")]
     [OzA_Description("An application can use the connections to send and receive messages.")]
-    [OzA_FormHeader(DescriptionLabel = "Please specify the application details. Make sure to provide a unique application name.", DisplayStyle = OzFormStyle.Form, ButtonType = OzButtonSet.Accept_Cancel)]
+    [OzA_FormHeader(DescriptionLabel = "Please specify the application details. Make sure to provide a unique application name.", DisplayStyle = OzFormStyle.FullForm, ButtonType = OzButtonSet.OkCancel)]
     [DataContract(Name = "OzC_Application", Namespace = "Ozeki")]
     [OzA_Icon(@"OzDatabaseConnection.svg")]
     [OzA_TypeDescription(BaseType = true)]

@@ -573,7 +573,7 @@ namespace Ozeki
 
         [OzA_ComboOption]
         [OzA_Validator(typeof(OzValidator_ConnectionNameDuplication))]
-        [OzA_Form("NameAtDomain", Visibility = OzVisibility.Normal)]
+        [OzA_Form("NameAtDomain", Visibility = OzVisibility.Visible)]
         public override string NameAtDomain
         {
             get

@@ -26,7 +26,7 @@ namespace Ozeki
         
         [OzA_ComboOption]
         [OzA_Validator(typeof(OzValidator_ConnectionNameDuplication))]
-        [OzA_Form("NameAtDomain",Visibility=OzVisibility.ReadonlyHidden)]
+        [OzA_Form("NameAtDomain",Visibility=OzVisibility.Hidden)]
         public override string NameAtDomain
         {
             set
@@ -106,7 +106,7 @@ namespace Ozeki
             }
         }
 
-        [OzA_Form("Password",GroupBox="Login information", LabelPosition=OzA.LabelPosition.Left, Type=typeof(OzGPC_PasswordBoxSimple), TabPage="General", Label="Password", Order=1)]                    
+        [OzA_Form("Password",GroupBox="Login information", LabelPosition=OzA.LabelPosition.Before_middle_left, Type=typeof(OzGPC_PasswordBoxSimple), TabPage="General", Label="Password", Order=1)]                    
         public virtual String Password
         {
             set 

@@ -19,7 +19,7 @@ namespace Ozeki
 
         [OzA_Form("Authentication",
             Type = typeof(OzGPC_ComboBox4ManagedItemRefGlobal),
-            LabelPosition = OzA.LabelPosition.AboveTheElement,
+            LabelPosition = OzA.LabelPosition.Above,
             Order = 1200,
             GroupBox = "User authentication",
             TabPage = "Advanced",

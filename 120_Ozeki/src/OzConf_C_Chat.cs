@@ -15,7 +15,7 @@ namespace Ozeki
         /// Null counts as empty.
         /// </summary>
         [DataMember]
-        [OzA_Form("ToAddressOutgoing", Type = typeof(OzGPC_TextBox), Label = "To", LabelPosition = OzA.LabelPosition.OverTheInput, Description = "Specify the recipient address for outgoing messages.", GroupBoxHidden = true, GroupBox = "To address (outgoing)", TabPage = "Advanced", Order = 93, Popup = "This is useful if you wish to forward your message as an SMS or E-mail. You can put a phone number or an e-mail address here.")]
+        [OzA_Form("ToAddressOutgoing", Type = typeof(OzGPC_TextBox), Label = "To", LabelPosition = OzA.LabelPosition.Above, Description = "Specify the recipient address for outgoing messages.", GroupBoxHidden = true, GroupBox = "To address (outgoing)", TabPage = "Advanced", Order = 93, Popup = "This is useful if you wish to forward your message as an SMS or E-mail. You can put a phone number or an e-mail address here.")]
         public virtual string ToAddressOutgoing
         {
             get;

@@ -14,7 +14,7 @@ public class OzConf_Desktop : OzConf, IOzUpdateNotification
 	private string _backgroundAbsolutePath;
 
 	[DataMember]
-	[OzA_Form("BackgroundImage", Label = "Background image", LabelPosition = OzA.LabelPosition.Right, Type = typeof(OzGPC_DesktopBackgroundUpload), GroupBox = "Customization", TabPage = "Desktop", Description = "Upload a custom background for your desktop.")]
+	[OzA_Form("BackgroundImage", Label = "Background image", LabelPosition = OzA.LabelPosition.Before_middle_right, Type = typeof(OzGPC_DesktopBackgroundUpload), GroupBox = "Customization", TabPage = "Desktop", Description = "Upload a custom background for your desktop.")]
 	public string BackgroundAbsolutePath
 	{
 		get
@@ -42,19 +42,19 @@ public class OzConf_Desktop : OzConf, IOzUpdateNotification
 	public string BackgroundRelativePath { get; set; }
 
 	[DataMember]
-	[OzA_Form("FontColor", Label = "", Type = typeof(OzGPC_ColorPicker), GroupBox = "Icon", TabPage = "Colors", LabelPosition = OzA.LabelPosition.Right, After = "<b>Font color</b>", CSSStyle = "max-width: 50px;", Description = "Set the font color of your desktop icons.")]
+	[OzA_Form("FontColor", Label = "", Type = typeof(OzGPC_ColorPicker), GroupBox = "Icon", TabPage = "Colors", LabelPosition = OzA.LabelPosition.Before_middle_right, After = "<b>Font color</b>", CSSStyle = "max-width: 50px;", Description = "Set the font color of your desktop icons.")]
 	public OzColor FontColor { get; set; }
 
 	[DataMember]
-	[OzA_Form("InvertIconColors", Label = "", LabelPosition = OzA.LabelPosition.Right, GroupBox = "Icon", TabPage = "Colors", After = "<b>Invert icon colors</b>", Description = "Invert desktop icon colors.", Popup = "When checked, darker desktop icons become lighter in color.")]
+	[OzA_Form("InvertIconColors", Label = "", LabelPosition = OzA.LabelPosition.Before_middle_right, GroupBox = "Icon", TabPage = "Colors", After = "<b>Invert icon colors</b>", Description = "Invert desktop icon colors.", Popup = "When checked, darker desktop icons become lighter in color.")]
 	public bool InvertIconColors { get; set; }
 
 	[DataMember]
-	[OzA_Form("BackgroundColor", Label = "", Type = typeof(OzGPC_ColorPicker), LabelPosition = OzA.LabelPosition.Right, GroupBox = "Background", TabPage = "Colors", After = "<b>Desktop background color</b>", CSSStyle = "max-width: 50px;", Description = "Set the background color of your desktop.")]
+	[OzA_Form("BackgroundColor", Label = "", Type = typeof(OzGPC_ColorPicker), LabelPosition = OzA.LabelPosition.Before_middle_right, GroupBox = "Background", TabPage = "Colors", After = "<b>Desktop background color</b>", CSSStyle = "max-width: 50px;", Description = "Set the background color of your desktop.")]
 	public OzColor BackgroundColor { get; set; }
 
 	[DataMember]
-	[OzA_Form("TaskBarColor", Label = "", Type = typeof(OzGPC_ColorPicker), LabelPosition = OzA.LabelPosition.Right, GroupBox = "Taskbar", TabPage = "Colors", After = "<b>Taskbar background color</b>", CSSStyle = "max-width: 50px;", Description = "Set the color of your taskbar.")]
+	[OzA_Form("TaskBarColor", Label = "", Type = typeof(OzGPC_ColorPicker), LabelPosition = OzA.LabelPosition.Before_middle_right, GroupBox = "Taskbar", TabPage = "Colors", After = "<b>Taskbar background color</b>", CSSStyle = "max-width: 50px;", Description = "Set the color of your taskbar.")]
 	public OzColor TaskBarColor { get; set; }
 
 	protected override string GetCaption()

@@ -40,7 +40,7 @@ namespace Ozeki
         Popup = "Use this if your system accepts file formats that cannot currently be verified by the content validator. Supported formats will still be checked strictly, while unsupported formats will be accepted without binary signature validation.",
         TabPage = "General",
         GroupBox = "File upload validation",
-        Visibility = OzVisibility.ReadOnly)]
+        Visibility = OzVisibility.Visible)]
         public bool SkipUnsupportedFileContentValidation => true;
 
         /// <summary>

@@ -18,7 +18,7 @@ namespace Ozeki
         [DataMember]
         [OzA_Form("Sender address", TabPage = TABPAGE_ADVANCED
             , GroupBox = groupBoxName, Order = 500, GroupBoxHidden = true,
-            Label = "From", LabelPosition = OzA.LabelPosition.LeftOnNewLine,
+            Label = "From", LabelPosition = OzA.LabelPosition.Above,
             Description = "Specify the sender address for incoming messages. This can be a phone number for SMS, an e-mail address or any other address you wish to use as the default message sender.")]
         public string SenderAddress { get; set; }
     }

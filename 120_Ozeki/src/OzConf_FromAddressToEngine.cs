@@ -20,7 +20,7 @@ namespace Ozeki
         /// </summary>
         [DataMember]
         [OzA_Form("ReplaceFromAddress", Label = "From", Type = typeof(OzGPC_TextArea),
-         LabelPosition = OzA.LabelPosition.Top, TabPage = "General", GroupBox = groupBoxName, GroupBoxHidden = false,
+         LabelPosition = OzA.LabelPosition.Above, TabPage = "General", GroupBox = groupBoxName, GroupBoxHidden = false,
          Order = 90, Description = "Specify the sender address for outgoing messages. "+
           "This can be a phone number for SMS, an e-mail address or any other address you wish to use as the default message sender. If you list multiple addresses, the system will pick a random address from the list.",
 
@@ -33,7 +33,7 @@ namespace Ozeki
         /// </summary>
         [DataMember]
         [OzA_Form("SetupRouting", Label = "", Type = typeof(OzGPC_CheckBox),
-           LabelPosition = OzA.LabelPosition.Top, TabPage = "General", GroupBox = groupBoxName,
+           LabelPosition = OzA.LabelPosition.Above, TabPage = "General", GroupBox = groupBoxName,
            Order = 92, After = "Create inbound routes for the above addresses")]
         public bool SetupRouting { get; set; }
         #endregion

@@ -14,7 +14,7 @@ public class OzConf_HttpsClient
     /// When true, server certificates are not validated against the system policy.
     /// </summary>
     [DataMember]
-    [OzA_Form("SSLAcceptAllCertificates", Label = "", LabelPosition = OzA.LabelPosition.After, After = "Accept all certificates", Description = "If you use secure HTTP (HTTPS), to access the HTTP server, you may configure how HTTPS requests should be handled", Popup = @"The default policy is the system policy, that is usally setup to only accept certificates issued by an authorized certificate authorities.", TabPage = TABPAGE_ADVANCED, GroupBox = GROUPBOX_HTTPS, GroupBoxHidden = true)]
+    [OzA_Form("SSLAcceptAllCertificates", Label = "", LabelPosition = OzA.LabelPosition.Before, After = "Accept all certificates", Description = "If you use secure HTTP (HTTPS), to access the HTTP server, you may configure how HTTPS requests should be handled", Popup = @"The default policy is the system policy, that is usally setup to only accept certificates issued by an authorized certificate authorities.", TabPage = TABPAGE_ADVANCED, GroupBox = GROUPBOX_HTTPS, GroupBoxHidden = true)]
     public bool SSLAcceptAllCertificates { get; set; }
 
     [DataMember]
@@ -22,7 +22,7 @@ public class OzConf_HttpsClient
     public OzSslProtocolVersion SSLVersion { get; set; }
 
     [DataMember]
-    [OzA_Form("Certificate", Label = "Certificate (.pfx or .p12)", Description = "Optionally you may upload an SSL certificate in pfx format.", Type = typeof(OzGPC_UploaderCertificate), LabelPosition = OzA.LabelPosition.After, GroupBox = GROUPBOX_CLIENT_CERTIFICATE, TabPage = TABPAGE_ADVANCED, GroupBoxHidden = true)]
+    [OzA_Form("Certificate", Label = "Certificate (.pfx or .p12)", Description = "Optionally you may upload an SSL certificate in pfx format.", Type = typeof(OzGPC_UploaderCertificate), LabelPosition = OzA.LabelPosition.Before, GroupBox = GROUPBOX_CLIENT_CERTIFICATE, TabPage = TABPAGE_ADVANCED, GroupBoxHidden = true)]
     public string? CertificatePath { get; set; }
 
     [DataMember]

@@ -45,21 +45,21 @@ namespace Ozeki
 
         [DataMember]
         [OzA_Form("Diagnostics", TabPage = "Advanced", GroupBox = "Diagnostics", Label = "",
-        LabelPosition = OzA.LabelPosition.After, After = "Enable diagnostic data collection",
+        LabelPosition = OzA.LabelPosition.Before, After = "Enable diagnostic data collection",
         Description = "If you enable diagnostics, information will be gathered during runtime about the system performance. Please note that this will lead to increased memory usage and CPU utilization.",
         Popup = "Uncheck if unsure", Type = typeof(OzGPC_CheckBox))]
         public bool EnableDiagnostics { get; set; }
 
         [DataMember]
         [OzA_Form("Hardware", TabPage = "Advanced", GroupBox = "Hardware", Label = "",
-            LabelPosition = OzA.LabelPosition.After, After = "Disable MAC verification",
+            LabelPosition = OzA.LabelPosition.Before, After = "Disable MAC verification",
             Description = "If your system doesn't have an Ethernet card, or the hardware address of this card is changing " +
                           "frequently, you can disable MAC verification", Popup = "Uncheck if unsure", Type = typeof(OzGPC_CheckBox))]
         public bool DisableMACCheck { get; set; }
 
         [DataMember]
         [OzA_Form("DisablePublicIpDiscovery", TabPage = "Advanced", GroupBox = "Public IP discovery", Label = "",
-            LabelPosition = OzA.LabelPosition.After, After = "Disable public IP discovery",
+            LabelPosition = OzA.LabelPosition.Before, After = "Disable public IP discovery",
             Description = "The system sends an HTTP request to " +
                           "<a href=\"http://checkip.dyndns.org/\" target=\"_blank\">http://checkip.dyndns.org/</a> " +
                           "to detect the public IP address. " +

@@ -24,7 +24,7 @@ namespace Ozeki
         /// Enable the limitation for the destination address.
         /// </summary>
         [DataMember]
-        [OzA_Form("EnableAddressLimit", Label = "", LabelPosition = OzA.LabelPosition.Right, After = "Apply this limitation", TabPage = "General", GroupBox = "Address limit", Description= "Limit the number of messages sent to the same address.")]
+        [OzA_Form("EnableAddressLimit", Label = "", LabelPosition = OzA.LabelPosition.Before_middle_right, After = "Apply this limitation", TabPage = "General", GroupBox = "Address limit", Description= "Limit the number of messages sent to the same address.")]
         public bool EnableAddressLimit { get; set; }
         /// <summary>
         /// Maximum messages per day
@@ -37,7 +37,7 @@ namespace Ozeki
         /// Enable the limitation for the same content sent to the destination address.
         /// </summary>
         [DataMember]
-        [OzA_Form("EnableContentLimit", Label = "", LabelPosition = OzA.LabelPosition.Right, After = "Apply this limitation", TabPage = "General", GroupBox = "Content limit", Description = "Limit the number of messages with the same content sent to the same address.")]
+        [OzA_Form("EnableContentLimit", Label = "", LabelPosition = OzA.LabelPosition.Before_middle_right, After = "Apply this limitation", TabPage = "General", GroupBox = "Content limit", Description = "Limit the number of messages with the same content sent to the same address.")]
         public bool EnableContentLimit { get; set; }
         /// <summary>
         /// Maximum messages with the same content for the destination address.
@@ -50,7 +50,7 @@ namespace Ozeki
         /// Enable the limitation for the total number of messages.
         /// </summary>
         [DataMember]
-        [OzA_Form("EnableTotalLimit", Label = "", LabelPosition = OzA.LabelPosition.Right, After = "Apply this limitation", TabPage = "General", GroupBox = "Total limit", Description = "Limit the maximum number of messages sent through the system daily.")]
+        [OzA_Form("EnableTotalLimit", Label = "", LabelPosition = OzA.LabelPosition.Before_middle_right, After = "Apply this limitation", TabPage = "General", GroupBox = "Total limit", Description = "Limit the maximum number of messages sent through the system daily.")]
         public bool EnableTotalLimit { get; set; }
         /// <summary>
         /// Maximum messages 

@@ -26,7 +26,7 @@ namespace Ozeki
         }
 
         [DataMember]
-        [OzA_Form("Certificate", Label="Certificate (.pfx)", Description = "Optionally you may upload an SSL certificate in pfx format. This certificate will be sent to the remote party, to verify you. If you do not upload a certificate, a self signed certificate will be generated.",  Type = typeof(OzGPC_UploaderCertificate), LabelPosition = OzA.LabelPosition.Left, Order=101, Popup="This field is optional. If an SSL connection is established, your system sends a certificate to the remote party, so he can check if it is truly you. You may setup the certificate to send by uploading it here. If you don't upload anything, a self signed certificate will be generated.", GroupBox=GroupBox_SSL, TabPage="Advanced", GroupBoxHidden=true)]
+        [OzA_Form("Certificate", Label="Certificate (.pfx)", Description = "Optionally you may upload an SSL certificate in pfx format. This certificate will be sent to the remote party, to verify you. If you do not upload a certificate, a self signed certificate will be generated.",  Type = typeof(OzGPC_UploaderCertificate), LabelPosition = OzA.LabelPosition.Before_middle_left, Order=101, Popup="This field is optional. If an SSL connection is established, your system sends a certificate to the remote party, so he can check if it is truly you. You may setup the certificate to send by uploading it here. If you don't upload anything, a self signed certificate will be generated.", GroupBox=GroupBox_SSL, TabPage="Advanced", GroupBoxHidden=true)]
         public string CertificatePath { get; set;}
 
         /// <summary>
@@ -39,11 +39,11 @@ namespace Ozeki
         public string CertificatePassword { get; set; }
 
         [DataMember]
-        [OzA_Form("DoNotAcceptCertChange", Label = "", LabelPosition=OzA.LabelPosition.Left, Order = 110, After = "Do not accept remote certificate change", TabPage = "Advanced", GroupBox = GroupBox_SSLValidation, Popup="When this option is checked and the remote certificate changes, the connection will be terminated.")]
+        [OzA_Form("DoNotAcceptCertChange", Label = "", LabelPosition=OzA.LabelPosition.Before_middle_left, Order = 110, After = "Do not accept remote certificate change", TabPage = "Advanced", GroupBox = GroupBox_SSLValidation, Popup="When this option is checked and the remote certificate changes, the connection will be terminated.")]
         public bool DoNotAcceptCertChange { get; set; }
 
         [DataMember]
-        [OzA_Form("ExportCert", Label = "", LabelPosition = OzA.LabelPosition.Left, Order = 111, After = "Export received certificate", TabPage = "Advanced", GroupBox = GroupBox_SSLValidation, Popup="Check if you wish to download the certificate you have received.")]
+        [OzA_Form("ExportCert", Label = "", LabelPosition = OzA.LabelPosition.Before_middle_left, Order = 111, After = "Export received certificate", TabPage = "Advanced", GroupBox = GroupBox_SSLValidation, Popup="Check if you wish to download the certificate you have received.")]
         public bool ExportReceivedCert { get; set; }
 
         [DataMember]
@@ -53,11 +53,11 @@ namespace Ozeki
         public string ReceivedCertThumbPrint { get; set; }
 
         [DataMember]
-        [OzA_Form("RemotePartyValidation", Label = "", LabelPosition = OzA.LabelPosition.Left, Order = 102, GroupBox = GroupBox_SSLValidation, TabPage = "Advanced", GroupBoxHidden=true, Description = "Please select a remote party validation policy.", Popup="If you select System verified certificates, the certificates will be validated by your opreating system e.g. Windows (or Linux). Your operating system has a set of known certificate authorities, such as Verisign, Comodo, Symantec, etc. If they have issued the certificate it will be accepted.<BR><BR>If you select CA verified certificates, you must also upload a certificate for validation, for example a certificate containing the issuer's CA public key, or the certificate your remote party uses. In this case the uploaded cert will be used to verify the remote party, which gives better protecting than the built in OS (Windows or Linux) validation. ")]
+        [OzA_Form("RemotePartyValidation", Label = "", LabelPosition = OzA.LabelPosition.Before_middle_left, Order = 102, GroupBox = GroupBox_SSLValidation, TabPage = "Advanced", GroupBoxHidden=true, Description = "Please select a remote party validation policy.", Popup="If you select System verified certificates, the certificates will be validated by your opreating system e.g. Windows (or Linux). Your operating system has a set of known certificate authorities, such as Verisign, Comodo, Symantec, etc. If they have issued the certificate it will be accepted.<BR><BR>If you select CA verified certificates, you must also upload a certificate for validation, for example a certificate containing the issuer's CA public key, or the certificate your remote party uses. In this case the uploaded cert will be used to verify the remote party, which gives better protecting than the built in OS (Windows or Linux) validation. ")]
         public OzSSLValidationEnum RemotePartyValidation { get; set; }
 
         [DataMember]
-        [OzA_Form("AcceptableCert", Type = typeof(OzGPC_UploaderCertificate), TabPage = "Advanced", GroupBox = GroupBox_SSLValidation, GroupBoxHidden = true, LabelPosition = OzA.LabelPosition.Left, Label = "Certificate for validation (.pfx)",  Description = "Optionally you may upload a certificate for validation", Popup="This field is optional. If an SSL connection is established, this certificate is used to check if the remote party is truly the one you expect.<BR><BR>You may upload the certificate of the CA that issued the remote party's cert. <BR><BR>You may also upload the certificate of the remote party.<BR><BR>This verification is great for preventing man in the middle attacks. It is enough for this certificate to include only the public key of the issuer. ", Order = 103)]
+        [OzA_Form("AcceptableCert", Type = typeof(OzGPC_UploaderCertificate), TabPage = "Advanced", GroupBox = GroupBox_SSLValidation, GroupBoxHidden = true, LabelPosition = OzA.LabelPosition.Before_middle_left, Label = "Certificate for validation (.pfx)",  Description = "Optionally you may upload a certificate for validation", Popup="This field is optional. If an SSL connection is established, this certificate is used to check if the remote party is truly the one you expect.<BR><BR>You may upload the certificate of the CA that issued the remote party's cert. <BR><BR>You may also upload the certificate of the remote party.<BR><BR>This verification is great for preventing man in the middle attacks. It is enough for this certificate to include only the public key of the issuer. ", Order = 103)]
         public string AcceptableCert { get; set; }
 
         public bool EnableSimplePassthrough { get; set; }

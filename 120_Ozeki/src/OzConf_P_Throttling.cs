@@ -10,7 +10,7 @@ namespace Ozeki
 	{
 
 		[System.Runtime.Serialization.DataMember]
-		[OzA_Form("LimitSpeed", Label = "", After = "Limit speed", LabelPosition = OzA.LabelPosition.Right, GroupBoxHidden = true, GroupBox = "Speed limit", TabPage = "Advanced", Type = typeof(OzGPC_CheckBox), Popup = "Throttling keeps event time slots between messages. This requires the messages passing through at variable rate to be buffered. You may increase the buffer size if the source rate is varying greatly.", Description = "In this groupbox you may setup a speed limit for this connection. Please fill in the following input fields." )]
+		[OzA_Form("LimitSpeed", Label = "", After = "Limit speed", LabelPosition = OzA.LabelPosition.Before_middle_right, GroupBoxHidden = true, GroupBox = "Speed limit", TabPage = "Advanced", Type = typeof(OzGPC_CheckBox), Popup = "Throttling keeps event time slots between messages. This requires the messages passing through at variable rate to be buffered. You may increase the buffer size if the source rate is varying greatly.", Description = "In this groupbox you may setup a speed limit for this connection. Please fill in the following input fields." )]
 		public bool LimitSpeed { get; set; }
 
 

@@ -93,7 +93,7 @@ namespace Ozeki
         // This configuration could help to sort all the Websocket client configurations. 
         [DataMember]
         [OzA_List("Configuration name")]
-        [OzA_Order(Direction = OzOrderDirection.ASC)]
+        [OzA_Order(Direction = OzOrderDirection.Ascending)]
         public override string Name
         {
             // Only a getter is overridden, so the value always comes from the base class.

@@ -13,7 +13,7 @@ public class OzConf_Proxy
     [DataMember]
     public bool IsDefaultProxyDisabled { get; set; }
 
-    [OzA_Form("IsDefaultProxyEnabled", Label = "", LabelPosition = OzA.LabelPosition.After, After = "Enable default proxy", Description = "If enabled, the application will use the default proxy settings provided through environment variables.", Popup = "If you are not sure, make sure this is checked.<br><br>" +
+    [OzA_Form("IsDefaultProxyEnabled", Label = "", LabelPosition = OzA.LabelPosition.Before, After = "Enable default proxy", Description = "If enabled, the application will use the default proxy settings provided through environment variables.", Popup = "If you are not sure, make sure this is checked.<br><br>" +
 "The environment variables used for default initialization on Windows and Unix-based platforms are: <code>HTTP_PROXY</code>, <code>HTTPS_PROXY</code>, <code>ALL_PROXY</code>, <code>NO_PROXY</code>.<br>" +
 "For more information, see the .NET documentation:<br>" +
 "<a href=\"https://learn.microsoft.com/en-us/dotnet/api/system.net.http.httpclient.defaultproxy#remarks\" target=\"_blank\">HttpClient.DefaultProxy Property</a>.<br><br>" +
@@ -34,7 +34,7 @@ public class OzConf_Proxy
     public string? DefaultProxyPassword { get; set; }
 
     [DataMember]
-    [OzA_Form("ProxyEnabled", Label = "", LabelPosition = OzA.LabelPosition.After, After = "Enable custom proxy", Popup = "If you are not sure, make sure this is NOT checked.<br><br>" +
+    [OzA_Form("ProxyEnabled", Label = "", LabelPosition = OzA.LabelPosition.Before, After = "Enable custom proxy", Popup = "If you are not sure, make sure this is NOT checked.<br><br>" +
 "- If the proxy is not enabled on the form and no OS‑level proxy is configured, the request is sent directly.<br>" +
 "- If the proxy is not enabled on the form but an OS‑level proxy is configured, the request is sent through the OS proxy.<br>" +
 "- If the proxy is enabled on the form, the request is always sent through the specified proxy, regardless of whether an OS‑level proxy is configured.", GroupBoxHidden = true, Description = "If your organization operates a HTTP Proxy server, that is used to access the Internet, please provide it's details.", TabPage = TABPAGE_ADVANCED, GroupBox = GROUPBOX_PROXY_SERVER)]

@@ -8,7 +8,7 @@ namespace Ozeki
 	public class OzConf_SenderIDReminder : OzManagedItem
 	{
 		[OzA_Form("SenderIDReminder", Label = "", Type = typeof(OzGPC_Label), 
-            TabPage = "Advanced", LabelPosition = OzA.LabelPosition.LeftOnNewLine, GroupBox = "Sender ID", GroupBoxHidden = true,
+            TabPage = "Advanced", LabelPosition = OzA.LabelPosition.Above, GroupBox = "Sender ID", GroupBoxHidden = true,
             Description = "To specify the Sender ID for outgoing messages, please open the Powers tab and add the Sender ID power. This will enable the Sender ID customization functionality for this connection.",
             Order = 90)]
 		public string SenderIDHint

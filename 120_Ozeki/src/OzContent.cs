@@ -94,7 +94,7 @@ namespace Ozeki
         {
             get
             {
-                OzGPC_List tmp = new OzGPC_List() { Orientation = OzListItemType.Row };
+                OzGPC_List tmp = new OzGPC_List() { Orientation = OzListItemType.Horizontal };
                 tmp.Add(GetDescriptionGPC());
 
                 // GetPreviewContent may return null when no form properties exist; this line calls
@@ -113,7 +113,7 @@ namespace Ozeki
             if (!string.IsNullOrEmpty(MessageText))
             {
                 OzGPC_List fileDownload_list = new OzGPC_List();
-                fileDownload_list.Orientation = OzListItemType.InlineBlock;
+                fileDownload_list.Orientation = OzListItemType.Horizontal;
                 fileDownload_list.ItemDistance = "5px";
                 OzGPC typeIconForPreview = GetTypeIconForPreview();
                 if (typeIconForPreview != null)
@@ -194,12 +194,12 @@ namespace Ozeki
             table.RefreshStyle();
 
             OzGPC_Label content_label = new OzGPC_Label(this.M.EntityDescription.NiceTypeName);
-            content_label.CSS.Text.WordWrap = TextWordWrap.BreakWord;
+            content_label.CSS.Text.WordWrap = TextWordWrap.Break_Word;
             content_label.CSS.Text.FontWeight = OzFontWeight.Bold;
             content_label.CSS.Box.MaxWidth = "500px";
             content_label.CSSUpdate();
             OzGPC_TableRow headerRow = new OzGPC_TableRow();
-            headerRow.CSS.Text.TextAlign = TextAlign.Start;
+            headerRow.CSS.Text.TextAlign = TextAlign.Left;
             headerRow.RefreshStyle();
             headerRow.AddTableData(content_label, 1);
             table.AddRow(headerRow);
@@ -240,7 +240,7 @@ namespace Ozeki
                     if (!string.IsNullOrEmpty(contentString) & valid)
                     {
                         OzGPC_TableRow row = new OzGPC_TableRow();
-                        row.CSS.Text.TextAlign = TextAlign.Start;
+                        row.CSS.Text.TextAlign = TextAlign.Left;
                         row.RefreshStyle();
                         OzGPC_Label labelForDesc = null;
 
@@ -280,7 +280,7 @@ namespace Ozeki
                             labelForDesc.CSSUpdate();
 
                             OzGPC_Label contentLabel = new OzGPC_Label(contentString);
-                            contentLabel.CSS.Text.WordWrap = TextWordWrap.BreakWord;
+                            contentLabel.CSS.Text.WordWrap = TextWordWrap.Break_Word;
                             contentLabel.CSS.Box.MaxWidth = "500px";
                             contentLabel.CSSUpdate();
 

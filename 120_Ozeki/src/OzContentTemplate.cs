@@ -71,7 +71,7 @@ namespace Ozeki
 
         [DataMember]
         [OzA_NiceTypeName("Comments")]
-        [OzA_Form("Comments", GroupBox = "Comment", Label = "Comments", Order = 200, Type = typeof(OzGPC_TextArea), LabelPosition = OzA.LabelPosition.Top, CSSStyle = "width: 100%; height: 8em;")]
+        [OzA_Form("Comments", GroupBox = "Comment", Label = "Comments", Order = 200, Type = typeof(OzGPC_TextArea), LabelPosition = OzA.LabelPosition.Above, CSSStyle = "width: 100%; height: 8em;")]
         public virtual string Comments { get; set; }
     }
 }

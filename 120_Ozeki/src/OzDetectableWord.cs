@@ -41,7 +41,7 @@ namespace Ozeki
         [OzA_List("Name")]
         [OzA_SQLColumn("name")]
         [OzA_NiceTypeName("Name")]
-        [OzA_Fork(OzA_Fork.ForkMode.IfObject)]
+        [OzA_Fork(OzA_Fork.ForkMode.CopySerialized)]
         [OzA_Validator(typeof(OzValidator_NotEmpty))]
         [DataMember]
         public override string Name

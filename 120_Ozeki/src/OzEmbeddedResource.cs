@@ -8,7 +8,7 @@ namespace Ozeki
     /// A named resource (a file the web GUI serves, an icon, a template) taken from an assembly, a
     /// directory or a cache. The raw bytes may be gzip compressed; Decompress gives the content.
     /// </summary>
-    public abstract class OzEmbeddedResource
+    public abstract class OzEmbeddedResource : IDisposable
     {
         public string Name { get; protected set; }
 
@@ -59,6 +59,13 @@ namespace Ozeki
             int q = path.IndexOfAny(new[] { '?', '#' });
             if (q >= 0) path = path.Substring(0, q);
             return Path.GetExtension(path).ToLowerInvariant();
+        }
+
+        /// <summary>
+        /// Frees what the resource holds (e.g. an open file).
+        /// </summary>
+        public virtual void Dispose()
+        {
         }
 
         public override string ToString()

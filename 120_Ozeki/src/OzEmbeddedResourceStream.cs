@@ -18,6 +18,15 @@ namespace Ozeki
             _stream = stream;
         }
 
+        public override void Dispose()
+        {
+            lock (_sync)
+            {
+                _stream?.Dispose();
+                _stream = null;
+            }
+        }
+
         public override byte[] GetRawBytes()
         {
             lock (_sync)

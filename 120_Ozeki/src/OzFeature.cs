@@ -17,7 +17,7 @@ namespace Ozeki
     /// </summary>
     [OzA_NiceTypeName("Program feature")]
     [DataContract(Name = "OzFeature", Namespace = "Ozeki")]
-    [OzA_FormHeader(DescriptionLabel = "Program features provide a set of functionality you can use in your application.", DisplayStyle = OzFormStyle.Normal, ButtonType = OzButtonSet.Save)]
+    [OzA_FormHeader(DescriptionLabel = "Program features provide a set of functionality you can use in your application.", DisplayStyle = OzFormStyle.FullForm, ButtonType = OzButtonSet.Ok)]
     public class OzFeature : OzManagedItemWithName
     {
 

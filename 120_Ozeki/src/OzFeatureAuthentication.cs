@@ -388,8 +388,7 @@ namespace Ozeki
 			_hbeSessionTimeout = OzFeatureBackground.Instance.BackgroundThreadCPUAsync.Schedule(
 				"OzFeatureAuthentication/SessionTimeout",
 				checkSessionTimeout,
-				TimeSpan.FromMinutes(1),
-				repeat: true);
+				TimeSpan.FromMinutes(1));
 		}
 
 		void stopSessionTimeout()

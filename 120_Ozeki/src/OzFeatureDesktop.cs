@@ -72,7 +72,7 @@ namespace Ozeki
         /// </summary>
         protected override void DoAddSitemapNodes()
         {
-            DesktopGSN = OzSiteMap.Instance.AddChildType("Desktop", typeof(Page_Desktop), OzVisibility.Hidden, "Desktop_top_menu.svg", UserSessionType.Global_Session);
+            DesktopGSN = OzSiteMap.Instance.AddChildType("Desktop", typeof(Page_Desktop), OzVisibility.Hidden, "Desktop_top_menu.svg", OzSessionType.SessionBased);
             DesktopGSN.AllowedUserGroups.Add(OzUserGroupManager.Instance.GroupSystemUsers);
             DesktopGSN.AllowedUserGroups.Add(OzUserGroupManager.Instance.GroupAdministrators);
             OzGPC_SessionContainer<Page_Desktop> pageContainer = DesktopGSN.GetComponent("Main") as OzGPC_SessionContainer<Page_Desktop>;
@@ -91,13 +91,13 @@ namespace Ozeki
 
         private void addTaskBar(OzGSN gsn)
         {
-            gsn.SetStatusbar(new OzGPC_SessionContainer<OzGPC_TaskbarContainer>(UserSessionType.Global_Session));
+            gsn.SetStatusbar(new OzGPC_SessionContainer<OzGPC_TaskbarContainer>(OzSessionType.SessionBased));
 
         }
 
         private void addRecycleBin()
         {
-            OzSiteMap.Instance.AddChildType("RecycleBin", typeof(Page_RecycleBin), OzVisibility.Visible, "", UserSessionType.Global_Session);
+            OzSiteMap.Instance.AddChildType("RecycleBin", typeof(Page_RecycleBin), OzVisibility.Visible, "", OzSessionType.SessionBased);
 
         }
 

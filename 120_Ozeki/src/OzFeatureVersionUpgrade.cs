@@ -274,7 +274,7 @@ public class OzFeatureVersionUpgrade : OzFeature
         if (path.StartsWith(ZenbeNex.OzekiCommonDir, StringComparison.InvariantCultureIgnoreCase))
             return true;
 
-        var tempPath = Path.Combine(ZenbeNex.OzekiDir, "Common");
+        var tempPath = Path.Combine(ZenbeNex.OzekiDir(), "Common");
         if (path.StartsWith(tempPath, StringComparison.InvariantCultureIgnoreCase))
             return true;
 

@@ -173,7 +173,7 @@ namespace Ozeki
             }
             if (typeNameLabel != null)
             {
-                typeNameLabel.CSS.Text.FontWeight = OzFontWeight.C700;
+                typeNameLabel.CSS.Text.FontWeight = OzFontWeight.x700;
                 typeNameLabel.CSSUpdate();
                 typeAndDesc.Add(typeNameLabel);
             }
@@ -440,7 +440,7 @@ namespace Ozeki
                 inputGpc.JS.Script.OnKeyUp.Function = new OzJSFunction("GeneratedKeyUp(event, '" + form.Ok.ID + "');");
             }
 
-            if (_style.ViewStyle == OzFormViewMode.ReadOnly)
+            if (_style.ViewStyle == OzFormViewMode.View)
             {
                 inputGpc.Enabled = false;
             }
@@ -570,7 +570,7 @@ namespace Ozeki
             {
                 switch (prop.FormAttr.BelowType)
                 {
-                    case OzA.BelowType.OmittedLabel:
+                    case OzA.BelowType.None:
                         // Collections already span both columns, so the empty spacer cell is
                         // skipped and the note lines up under the input.
                         if (!(ozgpc is IOzInputCollection))
@@ -610,25 +610,25 @@ namespace Ozeki
             {
                 case OzA.LabelPosition.None:
                     break;
-                case OzA.LabelPosition.LeftTop:
+                case OzA.LabelPosition.Before:
                     LabelPositionSet(BoxVerticalAlign.Middle, csslabel, Generatorclassright, lname, ref tr);
                     break;
-                case OzA.LabelPosition.LeftCenter:
+                case OzA.LabelPosition.Before_top_left:
                     LabelPositionSet(BoxVerticalAlign.Middle, csslabel, Generatorclassleft, lname, ref tr);
                     break;
-                case OzA.LabelPosition.RightTop:
+                case OzA.LabelPosition.Before_top_right:
                     LabelPositionSet(BoxVerticalAlign.Middle, csslabel, Generatorclassright, lname, ref tr);
                     break;
-                case OzA.LabelPosition.RightMiddle:
+                case OzA.LabelPosition.Before_middle_left:
                     LabelPositionSet(BoxVerticalAlign.Bottom, csslabel, Generatorclassleft, lname, ref tr);
                     break;
-                case OzA.LabelPosition.RightBottom:
+                case OzA.LabelPosition.Before_middle_right:
                     LabelPositionSet(BoxVerticalAlign.Bottom, csslabel, Generatorclassright, lname, ref tr);
                     break;
-                case OzA.LabelPosition.CenterLeft:
+                case OzA.LabelPosition.Before_bottom_left:
                     LabelPositionSet(BoxVerticalAlign.Sub, csslabel, Generatorclassleft, lname, ref tr);
                     break;
-                case OzA.LabelPosition.CenterRight:
+                case OzA.LabelPosition.Before_bottom_right:
                     LabelPositionSet(BoxVerticalAlign.Sub, csslabel, Generatorclassright, lname, ref tr);
                     break;
                 case OzA.LabelPosition.Above:
@@ -740,7 +740,7 @@ namespace Ozeki
         private void AddInputLinesToForm(OzGPC_GForm form)
         {
             // A read-only view switches the form action to Modify.
-            if (_style.ViewStyle == OzFormViewMode.ReadOnly)
+            if (_style.ViewStyle == OzFormViewMode.View)
             {
                 form.ActionType = OzGPC_GForm.OzGFormActionType.Modify;
             }

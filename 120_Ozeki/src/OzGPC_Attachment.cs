@@ -29,7 +29,7 @@ namespace Ozeki
         /// </summary>
         public OzGPC_Attachment(string abspath, bool deleteable = true)
         {
-            Orientation = OzListItemType.row;
+            Orientation = OzListItemType.Horizontal;
             ItemDistance = "3px";
             CSS.Box.MinHeight = "16px";
             CSSUpdate();
@@ -59,7 +59,7 @@ namespace Ozeki
 
             // The label and the file size use the path as passed in, not the resolved _abspath.
             OzGPC_Label oLabel = new OzGPC_Label(Path.GetFileName(abspath));
-            oLabel.CSS.Text.WhiteSpace = TextWhiteSpace.nowrap;
+            oLabel.CSS.Text.WhiteSpace = TextWhiteSpace.Nowrap;
             oLabel.CSSUpdate();
 
             if (!relativePath.StartsWith("/"))
@@ -68,14 +68,14 @@ namespace Ozeki
             }
 
             // label & download
-            Add(new OzGPC_Hyperlink(relativePath, oLabel, OzTargetPage.Blank) { Download = true });
+            Add(new OzGPC_Hyperlink(relativePath, oLabel, OzTargetPage._blank) { Download = true });
             // fileSize
             Add(new OzGPC_FileSize(abspath, true));
 
             if (_deleteable)
             {
                 delImage = new OzGPC_Image("kuka_16x16.png");
-                delImage.JS.Script.InitScript(OzScriptType.Icon);
+                delImage.JS.Script.InitScript(OzScriptType.OnClick);
                 delImage.Class = "attachmentdelete";
                 delImage.JS.OnClick += I_OnClick;
                 Add(delImage);

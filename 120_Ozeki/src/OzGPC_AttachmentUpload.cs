@@ -101,7 +101,7 @@ namespace Ozeki
 
             AttachmentDisplay = new OzGPC_List()
             {
-                Orientation = OzListItemType.column,
+                Orientation = OzListItemType.Vertical,
                 ItemDistance = "3px"
             };
 
@@ -120,8 +120,8 @@ namespace Ozeki
                 Filemanager.CSS.Box.Width = "100%";
                 Filemanager.CSS.Box.MarginLeft = "10px";
 
-                Orientation = OzListItemType.row;
-                CSS.Box.AlignItems = BoxAlignItems.end;
+                Orientation = OzListItemType.Horizontal;
+                CSS.Box.AlignItems = BoxAlignItems.Flex_End;
                 CSS.Box.Height = "58px";
 
                 CSSUpdate();

@@ -108,7 +108,7 @@ namespace Ozeki
             
             // A random suffix makes each link URL unique, so the browser does not serve a cached
             // details page.
-            OzGPC result = new OzGPC_Hyperlink(getConnectionURL(connection) + CyneTraStrings.NoCacheRandomString(), linked,OzTargetPage.Same);
+            OzGPC result = new OzGPC_Hyperlink(getConnectionURL(connection) + CyneTraStrings.NoCacheRandomString(), linked,OzTargetPage._self);
             result.AddClass("BlueConnectionStatusPreviewHyperlink");
    
             return result;
@@ -118,11 +118,11 @@ namespace Ozeki
         {
             OzGPC linked = new OzGPC_Label(CyneTraStrings.GetFrontWithDots(connection.EntityDescription.NiceTypeNameShort,20));            
             linked.AddClass("BlueConnectionStatusPreviewName");            
-            OzGPC_Hyperlink link = new OzGPC_Hyperlink(getConnectionURL(connection) + CyneTraStrings.NoCacheRandomString(), linked, OzTargetPage.Same);          
+            OzGPC_Hyperlink link = new OzGPC_Hyperlink(getConnectionURL(connection) + CyneTraStrings.NoCacheRandomString(), linked, OzTargetPage._self);          
             link.AddClass("BlueConnectionStatusPreviewName");
 
             OzGPC_List result = new OzGPC_List() { Orientation = OzListItemType.Horizontal, ItemDistance = "1px"
-                                                   , CSS = { Box = { Display = BoxDisplay.InlineTable} }
+                                                   , CSS = { Box = { Display = BoxDisplay.Inline_Table} }
                                                  };
             result.CSSUpdate();
          

@@ -85,7 +85,7 @@ namespace Ozeki
             htmlLabel.CSSUpdate();
 
             OzGPC_List titleAndInstallList = new OzGPC_List();
-            titleAndInstallList.Orientation = OzListItemType.HorizontalWrap;
+            titleAndInstallList.Orientation = OzListItemType.Horizontal_Flex;
             titleAndInstallList.ItemDistance = "5px";
             titleAndInstallList.CSS.Box.MarginTop = "0";
             titleAndInstallList.CSSUpdate();
@@ -108,7 +108,7 @@ namespace Ozeki
         /// </summary>
         protected virtual OzGPC CreateInstallLink(string installLink, OzGPC installLabel)
         {
-            return new OzGPC_Hyperlink(installLink, installLabel, OzTargetPage.SelfPage);
+            return new OzGPC_Hyperlink(installLink, installLabel, OzTargetPage._self);
         }
 
     }

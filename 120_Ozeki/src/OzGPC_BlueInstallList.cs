@@ -106,7 +106,7 @@ namespace Ozeki
                     if (this.Orientation == OzListItemType.Horizontal)
                     {
                         OzGPC_HRVertical hr = new OzGPC_HRVertical("auto", "1px");
-                        hr.Style = HRStyle.Transparent;
+                        hr.Style = HRStyle.Style2;
                         this.Add(hr);
                     }
                 }

@@ -17,7 +17,7 @@ namespace Ozeki
             CSSUpdate();
             // Clears the important flag on the container's style before setting its column layout.
             Container.CSS.IsImportant = null;
-            Container.CSS.Box.FlexDirection= BoxFlexDirection.column;
+            Container.CSS.Box.FlexDirection= BoxFlexDirection.Column;
             Container.CSS.Box.PaddingLeft = "0";
             Container.CSS.Box.PaddingRight = "0";
             Container.CSSUpdate();

@@ -19,7 +19,7 @@ namespace Ozeki
         public OzGPC_BlueToolbar()
             : base()
         {
-            Orientation = OzListItemType.Inline;
+            Orientation = OzListItemType.Horizontal;
             ItemDistance = "0";
             ID = "Toolbar";
             AddClass("BlueToolbar");
@@ -36,7 +36,7 @@ namespace Ozeki
             : base(rightContent, "OzAppDialer_image.svg", true)
         {
             string link = "/" + app.AppName;
-            AddIcon("Home", new OzGPC_ToolbarButton("Home.svg", "Home"), false, false, link, OzTargetPage.Current);
+            AddIcon("Home", new OzGPC_ToolbarButton("Home.svg", "Home"), false, false, link, OzTargetPage._self);
         }
     }
 

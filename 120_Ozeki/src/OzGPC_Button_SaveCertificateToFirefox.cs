@@ -23,7 +23,7 @@ namespace Ozeki
 				_config.SaveToFirefox();
 				e.Session.Execute("alert('Certificate saved to Firefox.')");
 			}
-			return OzEventPropagation.Undefined;
+			return OzEventPropagation.Continue;
 		}
 	}
 }

@@ -23,7 +23,7 @@ namespace Ozeki
 				_config.SaveToMyStoreIfNotStored();
 				e.Session.Execute("alert('Certificate saved to \\'My\\' store.')");
 			}
-			return OzEventPropagation.Undefined;
+			return OzEventPropagation.Continue;
 		}
 	}
 }

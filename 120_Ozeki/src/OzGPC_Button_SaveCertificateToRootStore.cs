@@ -23,7 +23,7 @@ namespace Ozeki
 				_config.SaveToRootStoreIfNotStored();
 				e.Session.Execute("alert('Certificate saved to \\'Root\\' store.')");
 			}
-			return OzEventPropagation.Undefined;
+			return OzEventPropagation.Continue;
 		}
 	}
 }

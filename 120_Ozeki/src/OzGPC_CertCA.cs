@@ -19,15 +19,15 @@ namespace Ozeki
 
         protected OzGPC_CertCA(OzCertificateEdited certificate, string title, string description)
         {
-            this.Orientation = OzListItemType.TopToBottom;
+            this.Orientation = OzListItemType.Vertical;
             this.ItemDistance = "20px";
             this.Add(new OzGPC_SectionTitle(title, description));
 
             OzGForm_Style style = new OzGForm_Style()
             {
                 GroupBoxWidth = "100%",
-                ButtonType = OzButtonSet.Modify,
-                DisplayStyle = OzFormStyle.Simple_SingleColumn
+                ButtonType = OzButtonSet.OkCancel,
+                DisplayStyle = OzFormStyle.FullForm
             };
             this._form = new OzFormFactory("").Create(certificate, style);
             this._form.OnModify += Form_OnModify;

@@ -385,7 +385,7 @@ namespace Ozeki
                 hideInputForm();
                 return true;
             }
-            else if (result == OzPasswordChangeResult.Name.UnableTo)
+            else if (result == OzPasswordChangeResult.Name.PasswordChangeNotSupported)
             {
                 _submitResult.Text = "Password change is not supported.";
             }

@@ -69,7 +69,7 @@ namespace Ozeki
             _lines.Add(cb.Name, x);
 
             OzGPC_List content = new OzGPC_List();
-            content.Orientation = OzListItemType.l_right;
+            content.Orientation = OzListItemType.Horizontal;
             content.ItemDistance = "8px";
             string label = x.Name;
             content.AddItems(cb, new OzGPC_Label(label));

@@ -86,7 +86,7 @@ namespace Ozeki
                 }
 
                 // The border colour rule is removed so the border does not keep an earlier colour.
-                this.CSS.Border.RemoveCSS(BorderPropertiesEnum.BorderColorRule);
+                this.CSS.Border.RemoveCSS(BorderPropertiesEnum.Color);
                 this.Color = color;
                 if (flag) this.Refresh();
             }

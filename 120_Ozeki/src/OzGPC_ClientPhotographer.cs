@@ -62,9 +62,9 @@ namespace Ozeki
                 if(value != null)
                 {
                     _buttonTakesPhoto = false;
-                    _camera.CSS.Box.Display = BoxDisplay.none;
+                    _camera.CSS.Box.Display = BoxDisplay.None;
                     _camera.RefreshStyle();
-                    Preview.CSS.Box.Display = BoxDisplay.block;
+                    Preview.CSS.Box.Display = BoxDisplay.Block;
                     Preview.RefreshStyle();
                 }
             }
@@ -105,7 +105,7 @@ namespace Ozeki
             Add(cameraControlButtons());
             // Preview starts hidden because nothing has been captured yet; it becomes visible once
             // a path is set or a photo is taken.
-            Preview.CSS.Box.Display = BoxDisplay.none;
+            Preview.CSS.Box.Display = BoxDisplay.None;
             Preview.FileBox.CSS.Background.Background = "None";
             Preview.FileBox.CSS.Border.Border = "None";
             Preview.FileBox.CSSUpdate();
@@ -118,11 +118,11 @@ namespace Ozeki
             CameraCombo.ID = ID + "_cameraCombo";
             CameraCombo.CSS.Box.MarginTop = "0px";
             CameraCombo.CSS.Box.MinWidth = "300px";
-            CameraCombo.CSS.Box.Display = BoxDisplay.none;
+            CameraCombo.CSS.Box.Display = BoxDisplay.None;
             CameraCombo.CSSUpdate();
             // The change handler calls the client-side OnCameraChanged first and only then reports
             // the change to the server.
-            CameraCombo.JS.Script.InitScript(OzScriptType.OnInit);
+            CameraCombo.JS.Script.InitScript(OzScriptType.OnChange);
             CameraCombo.JS.Script.OnChange.Function = new OzJSFunction("OnCameraChanged(event); clientAction(this.id, ca='OnChange');");
             CameraCombo.SetValue(OzClientCameraResolutions.mediaLow);
             return CameraCombo;
@@ -165,7 +165,7 @@ namespace Ozeki
             _buttonTakePhoto.AddClass("cameraButton");
             _buttonTakePhoto.JS.OnClick += TakePhoto_OnClick;
 
-            var buttonHolder = new OzGPC_List() { Orientation = OzListItemType.horizontal };
+            var buttonHolder = new OzGPC_List() { Orientation = OzListItemType.Horizontal };
             buttonHolder.AddItems(_buttonEnableCamera, _buttonTakePhoto);
             return buttonHolder;
         }
@@ -185,9 +185,9 @@ namespace Ozeki
         {
             if (_buttonTakesPhoto)
             {
-                _camera.CSS.Box.Display = BoxDisplay.none;
+                _camera.CSS.Box.Display = BoxDisplay.None;
                 _camera.RefreshStyle();
-                Preview.CSS.Box.Display = BoxDisplay.block;
+                Preview.CSS.Box.Display = BoxDisplay.Block;
                 Preview.RefreshStyle();
                 Preview.FileBox.CSS.Background.Background = "None";
                 Preview.FileBox.CSS.Border.Border = "None";
@@ -201,9 +201,9 @@ namespace Ozeki
             }
             else
             {
-                _camera.CSS.Box.Display = BoxDisplay.block;
+                _camera.CSS.Box.Display = BoxDisplay.Block;
                 _camera.RefreshStyle();
-                Preview.CSS.Box.Display = BoxDisplay.none;
+                Preview.CSS.Box.Display = BoxDisplay.None;
                 Preview.RefreshStyle();
                 _buttonTakePhoto.Label = "Take photo";
                 _buttonTakePhoto.Refresh();
@@ -304,7 +304,7 @@ namespace Ozeki
     [OzA_Icon("Camera_TypeIcon.svg", Mini16x16 = "OzPictureFile_PhotographedMini.png")]
     [OzA_Description("Use your camera to take a picture")]
     [DataContract(Name = "OzPictureFile_Photographed", Namespace = "Ozeki")]
-    [OzA_FormHeader(DisplayStyle = OzFormStyle.vertical, DescriptionLabel = "You may take a picture by enabling the camera and using the Take photo button.")]
+    [OzA_FormHeader(DisplayStyle = OzFormStyle.FullForm, DescriptionLabel = "You may take a picture by enabling the camera and using the Take photo button.")]
     public class OzPictureFile_Photographed : OzPictureFile
     {
         protected const string TabPage_Photo = "Photo";

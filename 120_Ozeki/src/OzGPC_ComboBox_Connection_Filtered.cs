@@ -364,7 +364,7 @@ namespace Ozeki {
 			//icon
 			var icon = new OzGPC_Image("OzGPC_SmartWelcome_Cog.svg");
 			icon.AddClass("ComboFilterIcon");
-			icon.JS.Script.InitScript(OzScriptType.Click);
+			icon.JS.Script.InitScript(OzScriptType.OnClick);
 			icon.JS.Script.OnClick.Function = new OzJSFunction("ToggleMultiCheckBox('" + container.ID + "');");
 
 			// Client-side script wires the cog icon and the dropdown container together by their

@@ -29,7 +29,7 @@ namespace Ozeki {
                     return;
                 }
             }
-            _connectionMsgBox = new OzGPC_MessageBox("", "", OzMessageBoxType.Info);
+            _connectionMsgBox = new OzGPC_MessageBox("", "", OzMessageBoxType.Ok);
 			OzGPC_ConnectionConnectSwitch t = new OzGPC_ConnectionConnectSwitch(b, _connectionMsgBox);
 			Add(t);
             Add(_connectionMsgBox);

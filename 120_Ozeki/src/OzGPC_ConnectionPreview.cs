@@ -118,7 +118,7 @@ namespace Ozeki
             // A random no-cache suffix is appended so that the browser loads the details page
             // fresh.
             string url = getConnectionURL(connection) + CyneTraStrings.NoCacheRandomString();
-            OzGPC h = new OzGPC_Hyperlink(url, lc, OzTargetPage.Self);
+            OzGPC h = new OzGPC_Hyperlink(url, lc, OzTargetPage._self);
             h.AddClass("BlueConnectionStatusPreviewHyperlink");
             return h;
         }
@@ -165,7 +165,7 @@ namespace Ozeki
             l.CSSUpdate();
 
             string url = getConnectionURL(connection)+CyneTraStrings.NoCacheRandomString();
-		    OzGPC pp = new OzGPC_Hyperlink(url, l, OzTargetPage.Self);
+		    OzGPC pp = new OzGPC_Hyperlink(url, l, OzTargetPage._self);
             pp.AddClass("BlueConnectionStatusPreviewName");
 		    return pp;
 		}

@@ -46,7 +46,7 @@ namespace Ozeki
             Add(CreateIcon());
 
             //Enables On.Click.
-            JS.Script.InitScript(OzScriptType.Head);
+            JS.Script.InitScript(OzScriptType.OnClick);
 
             // With no connection, or a connection that is not in client mode, only the icon is
             // shown, with no status indicator and no event handlers.

@@ -25,10 +25,10 @@ namespace Ozeki
 
             // Inline-block display lets the item take its width from its content inside the
             // dropdown list.
-            item.CSS.Box.Display = BoxDisplay.inline_block;
+            item.CSS.Box.Display = BoxDisplay.Inline_Block;
             item.CSSUpdate();
 
-            item.JS.Script.InitScript(OzScriptType.Click);
+            item.JS.Script.InitScript(OzScriptType.OnClick);
 
             item.JS.Script.OnClick.Function = new OzJSFunction(item.GetCloseJS());
             Add<OzGPC_ContextMenuItem>(item);

@@ -20,7 +20,7 @@ namespace Ozeki
                 // The right-pointing arrow glyph is floated right to mark an entry that opens a
                 // submenu.
                 OzGPC_Label label = new OzGPC_Label("&#9658;", OzGPC_Label.ContentMode.HTML);
-                label.CSS.Box.Float = BoxFloat.right;
+                label.CSS.Box.Float = BoxFloat.Right;
                 label.CSSUpdate();
 
                 OzGPC_Label menuNameLabel = new OzGPC_Label(menu.Name);

@@ -70,7 +70,7 @@ namespace Ozeki
 
         protected void AddLeftMenu(OzGPC source, OzGPC_ContextMenu menuLeft)
         {
-            source.JS.Script.InitScript(OzScriptType.Click);
+            source.JS.Script.InitScript(OzScriptType.OnClick);
             // The click handler opens the left menu, reports the click to the server, then stops
             // propagation so enclosing elements do not get the same click.
             source.JS.Script.OnClick.Function = new OzJSFunction(@" OzContextMenuFunction(this.id, event, true); clientAction(this.id, 'ca=OnClick'); event.stopPropagation();");
@@ -80,7 +80,7 @@ namespace Ozeki
             // "btn1" gives "btn1_contextMenuLeft".
             MenuLeft.ID = source.ID + "_contextMenuLeft";
 
-            (MenuLeft as OzGPC).CSS.Box.Display = BoxDisplay.none;
+            (MenuLeft as OzGPC).CSS.Box.Display = BoxDisplay.None;
             MenuLeft.CSSUpdate();
 
             // Unlike the right menu, this add has no Contains check, so attaching the same left
@@ -90,7 +90,7 @@ namespace Ozeki
 
         protected void AddRightMenu(OzGPC source, OzGPC_ContextMenu menuRight)
         {
-            source.JS.Script.InitScript(OzScriptType.ContextMenu);
+            source.JS.Script.InitScript(OzScriptType.OnContextMenu);
             // Returning false suppresses the browser's own context menu so only this one appears.
             source.JS.Script.OnContextMenu.Function = new OzJSFunction(@" OzContextMenuFunction(this.id, event, false); clientAction(this.id, 'ca=OnContextMenu'); return false;");
 
@@ -99,7 +99,7 @@ namespace Ozeki
             // without an ID clash.
             MenuRight.ID = source.ID + "_contextMenu";
 
-            (MenuRight as OzGPC).CSS.Box.Display = BoxDisplay.none;
+            (MenuRight as OzGPC).CSS.Box.Display = BoxDisplay.None;
             MenuRight.CSSUpdate();
 
             if (!base.Contains(menuRight))

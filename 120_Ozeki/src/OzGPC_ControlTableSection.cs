@@ -187,7 +187,7 @@ namespace Ozeki
         /// Returns null for a null value; without a label the value cell spans both columns so rows
         /// stay aligned.
         /// </summary>
-        public OzGPC_TableData AddValueTD(string label, OzGPC value, OzVisibility visibility = OzVisibility.Normal)
+        public OzGPC_TableData AddValueTD(string label, OzGPC value, OzVisibility visibility = OzVisibility.Visible)
         {
             if (value == null)
                 return null;

@@ -14,7 +14,7 @@ namespace Ozeki
         {
             _combobox = combobox;
             Class = "HyperLink";
-            JS.Script.InitScript(OzScriptType.LocalGPCAction);
+            JS.Script.InitScript(OzScriptType.OnClick);
         }
 
         public override OzEventPropagation CallOnClick(OzAjaxUpdateArgs e)

@@ -66,7 +66,7 @@ public class OzGPC_DesktopIcon : OzGPC_ContextMenuList
 	protected static OzGPC_ContextMenuItem AddContextMenuItem(string iconPath, string label, OzGPC_ContextMenu menu, string listID = null)
 	{
 		OzGPC_List oz_GPC_List = new OzGPC_List();
-		oz_GPC_List.Orientation = OzListItemType.Floated;
+		oz_GPC_List.Orientation = OzListItemType.Horizontal;
 		oz_GPC_List.ItemDistance = "5px";
 		oz_GPC_List.CSS.Box.AlignItems = BoxAlignItems.Center;
 		oz_GPC_List.CSSUpdate();

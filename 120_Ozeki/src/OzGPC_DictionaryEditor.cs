@@ -308,7 +308,7 @@ namespace Ozeki
                     return;
                 
                 OzGForm_Style style = new OzGForm_Style();
-                style.DisplayStyle = OzFormStyle.TwoColumn;
+                style.DisplayStyle = OzFormStyle.FullForm;
                 foreach (var item in items)
                 {
                     string key = item.Key.ToString();
@@ -425,7 +425,7 @@ namespace Ozeki
                     {
                         OzValueUpdater valueUpdater = new OzValueUpdater();
                         OzGForm_Style style = new OzGForm_Style();
-                        style.DisplayStyle = OzFormStyle.TwoColumn;
+                        style.DisplayStyle = OzFormStyle.FullForm;
                         var gpcDict = (reflect.GeneratedInput as OzGForm_InputData).Input as OzGPC_DictionaryEditor<TK, TV>;
 
                         if (gpcDict != null)

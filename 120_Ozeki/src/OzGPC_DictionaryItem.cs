@@ -10,9 +10,9 @@ namespace Ozeki
         public OzGPC_DictionaryItem()
         {
             // Places the key/value control and the button side by side, aligned at the start.
-            Orientation = OzListItemType.l_right;
+            Orientation = OzListItemType.Horizontal;
             ItemDistance = "5px";
-            this.CSS.Box.AlignItems = BoxAlignItems.Start;
+            this.CSS.Box.AlignItems = BoxAlignItems.Flex_Start;
             this.CSSUpdate();
         }
 

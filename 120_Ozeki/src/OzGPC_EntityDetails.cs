@@ -92,7 +92,7 @@ namespace Ozeki
         {
             OzGPC_List contentList = new OzGPC_List()
             {
-                Orientation = OzListItemType.Horisontal,
+                Orientation = OzListItemType.Horizontal,
                 ItemDistance = "0",
                 IsResponsive = true,
                 CSS =
@@ -153,7 +153,7 @@ namespace Ozeki
 
             OzGPC_List itemContent = new OzGPC_List()
             {
-                Orientation = OzListItemType.Horisontal,
+                Orientation = OzListItemType.Horizontal,
             };
             itemContent.CSS.Box.Flex = "0 0 auto";
             itemContent.CSSUpdate();
@@ -472,7 +472,7 @@ namespace Ozeki
 
             OzGPC_List listContent = new OzGPC_List()
             {
-                Orientation = OzListItemType.Horisontal,
+                Orientation = OzListItemType.Horizontal,
                 ItemDistance = "5px"
             };
 
@@ -983,7 +983,7 @@ namespace Ozeki
                 idStr = CyneTraStrings.RandomIntString();
             }
 
-            var dtabcontrol = new OzGPC_TabControl(TabPosition.Under, OzGPC_TabControl.TabControlStyle.Default, OzContentStoreMode.Slave);
+            var dtabcontrol = new OzGPC_TabControl(TabPosition.Bottom, OzGPC_TabControl.TabControlStyle.Topline, OzContentStoreMode.ClientSide);
             // Gives the control a stable ID, the prefix followed by the item ID. For an item with
             // ID "42" the result is "EntityDetails_TabControl_42". Items without a managed ID get
             // a random suffix.
@@ -1133,7 +1133,7 @@ namespace Ozeki
             configForm.Form.CSSUpdate();
             // The Cancel button is hidden; the form lives in a tab, so there is no dialog for it
             // to close.
-            configForm.Form.Cancel.CSS.Box.Display = BoxDisplay.none;
+            configForm.Form.Cancel.CSS.Box.Display = BoxDisplay.None;
             configForm.Form.Cancel.CSSUpdate();
             return configForm;
         }
@@ -1286,7 +1286,7 @@ namespace Ozeki
 
         public OzGPC_EntityDetails(OzHttpRequestParams r, object item)
         {
-            this.Orientation = OzListItemType.NoBorder;
+            this.Orientation = OzListItemType.Vertical;
 
             this.ItemDistance = "0";
 

@@ -29,7 +29,7 @@ namespace Ozeki
 
 		public OzGPC_EnvelopeDeliveryTaskDetails(OzMessageDeliveryTask task)
 		{
-			Orientation = OzListItemType.VerticalBlockPriority;
+			Orientation = OzListItemType.Vertical;
 			_task = task;
 			InitCSS();
 			
@@ -56,14 +56,14 @@ namespace Ozeki
 
 		private OzGPC createHeader()
 		{
-			OzGPC_List header = new OzGPC_List() { Orientation = OzListItemType.HorizontalInline, ItemDistance = "5px" };
+			OzGPC_List header = new OzGPC_List() { Orientation = OzListItemType.Horizontal, ItemDistance = "5px" };
 			header.AddClass("MessagePreviewHeader");
 			
 			// Must run before the mark button list is built, because that list adds
 			// _markAsImportant.
 			createMark();
 
-			OzGPC_List functionButtons = new OzGPC_List() { Orientation = OzListItemType.HorizontalInline, ItemDistance = "0.5em" };
+			OzGPC_List functionButtons = new OzGPC_List() { Orientation = OzListItemType.Horizontal, ItemDistance = "0.5em" };
 			functionButtons.CSS.Box.AlignItems = BoxAlignItems.Center;
 			functionButtons.CSS.Box.MarginLeft = "auto";
 			functionButtons.CSSUpdate();
@@ -90,7 +90,7 @@ namespace Ozeki
 			functionButtons.Add(_deleteButton);
 
 			OzGPC_List markButton = new OzGPC_List();
-			markButton.Orientation = OzListItemType.HorizontalInline;
+			markButton.Orientation = OzListItemType.Horizontal;
 			markButton.ItemDistance = "5px";
 			markButton.Class += " NGEnvelopeFunctionLabel";
 			markButton.Add(_markAsImportant);
@@ -259,7 +259,7 @@ namespace Ozeki
 		private OzGPC_TabControl CreateTabControl(OzMessageDeliveryTask task)
 		{
 			// The tab content area gets flex "1 0 0" so it fills the height left under the tabs.
-			OzGPC_TabControl tabControl = new OzGPC_TabControl(TabPosition.Top, OzGPC_TabControl.TabControlStyle.Default, OzContentStoreMode.PageContent);
+			OzGPC_TabControl tabControl = new OzGPC_TabControl(TabPosition.Top, OzGPC_TabControl.TabControlStyle.Topline, OzContentStoreMode.ClientSide);
 			tabControl.CSS.Box.Height = "100%";
 			tabControl.CSSUpdate();
 			tabControl.Model.Bottom.CSS.Box.Flex = "1 0 0";

@@ -99,11 +99,11 @@ namespace Ozeki
 
             FileBox = new OzGPC_List
             {
-                Orientation = OzListItemType.Items,
+                Orientation = OzListItemType.Vertical,
                 ItemDistance = "0"
             };
             FileBox.AddClass("FileUploadBox");
-            FileBox.JS.Script.InitScript(OzScriptType.onclick);
+            FileBox.JS.Script.InitScript(OzScriptType.OnClick);
             // Clicking anywhere in the box opens the hidden input's file picker.
             FileBox.JS.Script.OnClick.Function = new OzJSFunction(Uploader.ID + "_input.click();");
 
@@ -152,7 +152,7 @@ namespace Ozeki
 
         private void SetUploaderStyle()
         {
-            Uploader.JS.Script.InitScript(OzScriptType.onchange);
+            Uploader.JS.Script.InitScript(OzScriptType.OnChange);
             // Choosing a file clicks the hidden upload button, so upload starts on selection.
             Uploader.JS.Script.OnChange.Function = new OzJSFunction(Uploader.UploadButton.ID + ".click(); console.log('onchange');");
             Uploader.CSS.Box.Display = BoxDisplay.None;

@@ -22,10 +22,10 @@ namespace Ozeki
             FileUpload = new OzGPC_FileUpload(name, to);
             FileUpload.Visibility = OzVisibility.Visible;
             FileUpload.UploadButton.Visibility = OzVisibility.Visible;
-            FileUpload.JS.Script.InitScript(OzScriptType.onchange);
+            FileUpload.JS.Script.InitScript(OzScriptType.OnChange);
             FileUpload.JS.Script.OnChange.Function = new OzJSFunction("FileUpload(" + FileUpload.ID + "_input);");
 
-            ozgpc.JS.Script.InitScript(OzScriptType.onclick);
+            ozgpc.JS.Script.InitScript(OzScriptType.OnClick);
             ozgpc.JS.Script.OnClick.Function = new OzJSFunction("$('#" + FileUpload.ID + "_input').click();");
 
             Add(ozgpc);

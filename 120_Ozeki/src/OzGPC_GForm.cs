@@ -303,7 +303,7 @@ namespace Ozeki
         {
             Model.ButtonList = new OzGPC_List
             {
-                Orientation = OzListItemType.Hor,
+                Orientation = OzListItemType.Horizontal,
                 ItemDistance = "0",
             };
             CreateOKButton();
@@ -322,7 +322,7 @@ namespace Ozeki
             // clearing the previously added buttons
             Model.ButtonList.Clear(true);
 
-            if (formStyle.DisplayStyle == OzFormStyle.Embedded) { return; }
+            if (formStyle.DisplayStyle == OzFormStyle.PartialForm) { return; }
 
             // adding the buttons corresponding the formStyle
             OzGPC buttons = createButtonList(formStyle);
@@ -333,18 +333,18 @@ namespace Ozeki
         {
             OzGPC_List flist = new OzGPC_List
             {
-                Orientation = OzListItemType.Ver,
+                Orientation = OzListItemType.Vertical,
                 ItemDistance = "10px"
             };
 
             flist.CSS.Box.MarginRight = "0.5em";
-            flist.CSS.Box.JustifyContent = BoxJustifyContent.FlexEnd;
+            flist.CSS.Box.JustifyContent = BoxJustifyContent.Flex_End;
             flist.CSSUpdate();
 
             // Any other button set leaves the inner list empty, so no buttons are shown.
             switch (formStyle.ButtonType)
             {
-                case OzButtonSet.OkOnly:
+                case OzButtonSet.Ok:
                     // Only creates a new button when the current one is null or disposed; the
                     // handler is attached again on creation.
                     CreateOKButton();
@@ -678,13 +678,13 @@ namespace Ozeki
         {
             switch (formStyle.DisplayStyle)
             {
-                case OzFormStyle.AsDefault:
+                case OzFormStyle.FullForm:
                     // The Window and Embedded styles hide the title with an inline style; the
                     // default style shows it.
                     Model.HideTitle = string.Empty;
                     break;
-                case OzFormStyle.Window:
-                case OzFormStyle.Embedded:
+                case OzFormStyle.FullFormWithoutHeader:
+                case OzFormStyle.PartialForm:
                     Model.HideTitle = "style='display: none;'";
                     break;
             }

@@ -187,7 +187,7 @@ namespace Ozeki
         /// </summary>
         private void GridItemSelected(T item, bool isrefresh)
         {
-            if (Grid.Display.ViewStyle == OzFormViewMode.ViewSingle || Grid.Display.ViewStyle == OzFormViewMode.Edit)
+            if (Grid.Display.ViewStyle == OzFormViewMode.View || Grid.Display.ViewStyle == OzFormViewMode.Edit)
             {
                 if (_selectedRecord != null && _selectedRecord.ID == item.ID)
                 {
@@ -233,7 +233,7 @@ namespace Ozeki
             if (itemDesc.HasAttribute<OzA_ListHeader>())
             {
                 OzEnum_RowClickBehaviour headerAttribute = itemDesc.Attribute<OzA_ListHeader>().RowClickBehaviour;
-                return headerAttribute == OzEnum_RowClickBehaviour.SelectAndEdit || headerAttribute == OzEnum_RowClickBehaviour.Edit;
+                return headerAttribute == OzEnum_RowClickBehaviour.Form || headerAttribute == OzEnum_RowClickBehaviour.Form;
             }
 
             return true;

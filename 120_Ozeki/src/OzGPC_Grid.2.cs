@@ -347,7 +347,7 @@ namespace Ozeki
             // attribute.
             if (ItemDescription.OrderDefined)
             {
-                OzA_ListHeader attr = ItemDescription.OrderByProperty.ListAttr;
+                OzA_ListHeader attr = ItemDescription.OrderByProperty.ListAttr as OzA_ListHeader;
                 if (attr != null)
                 {
                     OzItemOrder itemOrder = new OzItemOrder()
@@ -571,7 +571,7 @@ namespace Ozeki
             }
             switch (propDesc.ListAttr.Visible)
             {
-                case OzVisibility.NotVisible:
+                case OzVisibility.Hidden:
                     return true;
 
                 case OzVisibility.Visible:
@@ -917,7 +917,7 @@ namespace Ozeki
         private void addColumnHeader(OzGridCell item, List<OzGPC_GridTableColumnHeader> headerList)
         {
             OzGPC_GridTableColumnHeader headerV1 = createColumnHeaderGPC(item);
-            if (item.ListAttribute.Collapse == OzA_List.OzCollapse.Mobile1)
+            if (item.ListAttribute.Collapse == OzA_List.OzCollapse.MobilePhone)
             {
                 headerV1.AddClass("MobileTD");
             }
@@ -1368,7 +1368,7 @@ namespace Ozeki
             // decides the display mode.
             if (Model.Paging.CSS.Box.Display == BoxDisplay.None)
             {
-                Model.Paging.CSS.Box.RemoveCSS(BoxPropertiesEnum.DISPLAY);
+                Model.Paging.CSS.Box.RemoveCSS(BoxPropertiesEnum.Display);
                 RefreshPaging(refresh);
             }
         }
@@ -1735,7 +1735,7 @@ namespace Ozeki
             int selected = SelectedRows.Count;
             int total = Filter.Total;
             // Without checkboxes the label shows only the total, such as "12 items".
-            string selectedCount = FilterManager.CheckBoxesVisible == OzVisibility.NotVisible
+            string selectedCount = FilterManager.CheckBoxesVisible == OzVisibility.Hidden
                 ? getItemCount(total)
                 : getSelectedCount(selected, total);
             // Returns true only when the text changed, so callers send a refresh to the browser
@@ -1920,7 +1920,7 @@ namespace Ozeki
 
             if (index > -1 && panel != null)
             {
-                panel.CSS.Box.Display = BoxDisplay.InitialOrNormal;
+                panel.CSS.Box.Display = BoxDisplay.Initial;
                 panel.CSSUpdate();
 
                 //Create the TR and put into the list.
@@ -1952,13 +1952,13 @@ namespace Ozeki
                 if (rows[index + 1].IsPreview == true)
                 {
                     OzGPC_GridTableData cell = rows[index + 1].Model.Get(0);
-                    if (cell.Element.CSS.Box.Display == BoxDisplay.InitialOrNormal)
+                    if (cell.Element.CSS.Box.Display == BoxDisplay.Initial)
                     {
                         cell.Element.CSS.Box.Display = BoxDisplay.None;
                     }
                     else if (cell.Element.CSS.Box.Display == BoxDisplay.None)
                     {
-                        cell.Element.CSS.Box.Display = BoxDisplay.InitialOrNormal;
+                        cell.Element.CSS.Box.Display = BoxDisplay.Initial;
                     }
 
                     cell.Element.RefreshStyle();
@@ -2022,8 +2022,8 @@ namespace Ozeki
                 return false;
             }
             var behaivorType = itemDescription.Attribute<OzA_ListHeader>().RowClickBehaviour;
-            return behaivorType == OzEnum_RowClickBehaviour.PreviewAndDetails
-                || behaivorType == OzEnum_RowClickBehaviour.PreviewOnly;
+            return behaivorType == OzEnum_RowClickBehaviour.Both
+                || behaivorType == OzEnum_RowClickBehaviour.Preview;
         }
 
         private bool IsDetailsRowClickEnabled()
@@ -2034,7 +2034,7 @@ namespace Ozeki
                 return false;
             }
             var behaivorType = itemDescription.Attribute<OzA_ListHeader>().RowClickBehaviour;
-            return behaivorType == OzEnum_RowClickBehaviour.DetailsOnly;
+            return behaivorType == OzEnum_RowClickBehaviour.Details;
         }
         #endregion
         protected virtual void Table_SelectionChanged(object sender, TableSelectionChangedArgs e)
@@ -2292,7 +2292,7 @@ namespace Ozeki
 
         private void addEmptyMessageBox()
         {
-            Model.MessageBox = new OzGPC_MessageBox("", "", OzMessageBoxType.Information);
+            Model.MessageBox = new OzGPC_MessageBox("", "", OzMessageBoxType.Ok);
         }
 
         private void addGrid()

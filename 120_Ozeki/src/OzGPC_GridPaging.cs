@@ -110,7 +110,7 @@ namespace Ozeki
                         // are removed, so clicking the current page does nothing.
                         currentElement.CSS.Basic.RemoveCSS(BasicUIPropertiesEnum.Cursor);
                         currentElement.JS.OnClick -= pageNumber_OnClick;
-                        currentElement.JS.Script.RemoveScript(OzScriptType.onclick);
+                        currentElement.JS.Script.RemoveScript(OzScriptType.OnClick);
                         currentElement.Refresh();
                     }
                     else
@@ -289,7 +289,7 @@ namespace Ozeki
         private void decorateUnSelectedPage(OzGPC_Label page)
         {
             page.CSS.Basic.Cursor = BasicUICursor.Pointer;
-            page.JS.Script.InitScript(OzScriptType.onclick);
+            page.JS.Script.InitScript(OzScriptType.OnClick);
             page.JS.OnClick += pageNumber_OnClick;
             page.CSSUpdate();
         }
@@ -430,7 +430,7 @@ namespace Ozeki
                 ItemDistance = "10px",
             };
 
-            Model.Elements.CSS.Box.AlignItems = BoxAlignItems.center;
+            Model.Elements.CSS.Box.AlignItems = BoxAlignItems.Center;
             Model.Elements.CSSUpdate();
 
             FromItem = fromitem;

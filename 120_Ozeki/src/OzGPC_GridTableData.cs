@@ -43,7 +43,7 @@ namespace Ozeki
             Title = Cell.ListAttribute.Name;
 
             // Only columns marked not to collapse get MobileTD.
-            if (Cell.ListAttribute.Collapse == OzA_List.OzCollapse.no)
+            if (Cell.ListAttribute.Collapse == OzA_List.OzCollapse.None)
             {
                 AddClass("MobileTD");
             }

@@ -52,7 +52,7 @@ namespace Ozeki
                 _checkHeader.SetHead(CheckCombo);
                 // The check column must not act as a sort header, so any click wiring is removed.
                 _checkHeader.JS.OnClick -= Elem_OnHeaderClick;
-                _checkHeader.JS.Script.RemoveScript(OzScriptType.onclick);
+                _checkHeader.JS.Script.RemoveScript(OzScriptType.OnClick);
                 modelData.Add(_checkHeader);
             }
 
@@ -99,10 +99,10 @@ namespace Ozeki
                 if (elem.Name == filter.Order.PropertyName)
                 {
                     _selectedHeader = elem;
-                    elem.SetOrderMode(filter.Order.Direction);
+                    elem.SetOrderMode(filter.Order.Direction, false);
                 }
 
-                item.JS.Script.InitScript(OzScriptType.onclick);
+                item.JS.Script.InitScript(OzScriptType.OnClick);
                 item.JS.OnClick += Elem_OnHeaderClick;
             }
         }

@@ -41,12 +41,12 @@ namespace Ozeki
             //Open in same window if request came from the browser,
             if (requestParams.Session.IsOurEmbeddedBrowser())
             {
-                Target = OzTargetPage.SameFrame;
+                Target = OzTargetPage._self;
             }
             else
             {
                 //If it's user's Web browser open in new one
-                Target = OzTargetPage.BlankPage;
+                Target = OzTargetPage._blank;
             }
             base.IndexB(requestParams);
         }

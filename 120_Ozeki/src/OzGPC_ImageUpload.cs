@@ -20,14 +20,14 @@ namespace Ozeki
 		/// </summary>
 		public OzGPC_ImageUpload(string to = "Uploads\\Images\\", bool needPSD = true)
 		{
-			Orientation = OzListItemType.VERTICAL;
+			Orientation = OzListItemType.Vertical;
 			ItemDistance = "10px";
 
 			Image = new OzGPC_Image();
-			Image.CSS.Box.Display = BoxDisplay.block;
+			Image.CSS.Box.Display = BoxDisplay.Block;
 			Image.CSS.Box.MaxHeight = "60px";
 			Image.CSS.Box.MaxWidth = "60px";
-			Image.CSS.Image.ObjectFit = ObjectFit.Scale_Down;
+			Image.CSS.Image.ObjectFit = ObjectFit.ScaleDown;
 			Image.CSSUpdate();
 			Add(Image);
 

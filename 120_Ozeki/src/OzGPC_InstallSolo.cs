@@ -167,7 +167,7 @@ namespace Ozeki
 		private OzGPC_GForm createForm(OzC obj)
 		{
 			var style = new OzGForm_Style();
-			style.ButtonType = OzButtonSet.None;
+			style.ButtonType = OzButtonSet.Ok;
 			style.IsDescriptionEnabled = true;
 			style.IsTabcontrolEnabled = true;
 

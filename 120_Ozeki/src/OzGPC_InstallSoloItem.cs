@@ -43,7 +43,7 @@ namespace Ozeki
 
 		private void setup()
 		{
-			Orientation = OzListItemType.HORIZONTAL;
+			Orientation = OzListItemType.Horizontal;
 			CSS.Box.Width = "100%";
 			CSS.Box.MarginLeft = "0px";
 			AddClass(CLASS_INSTALLITEM);
@@ -65,7 +65,7 @@ namespace Ozeki
 		{
 			var ret = new OzGPC_Label(entityDesc.Attribute<OzA_NiceTypeName>().Name);
 			ret.CSS.Text.FontSize = "13px";
-			ret.CSS.Text.FontWeight = OzFontWeight.Medium;
+			ret.CSS.Text.FontWeight = OzFontWeight.x500;
 			ret.CSS.Box.Margin = "auto 5px auto auto";
 			ret.CSSUpdate();
 			return ret;
@@ -102,7 +102,7 @@ namespace Ozeki
 		private OzGPC createInstallLabel()
 		{
 			_installLabel = new OzGPC_Label("Install", "13px");
-			_installLabel.CSS.Text.TextDecoration = TextDecoration.underline;
+			_installLabel.CSS.Text.TextDecoration = TextDecoration.Underline;
 			_installLabel.CSS.Color.Color = OzColor.Blue;
 			_installLabel.CSSUpdate();
 			return _installLabel;
@@ -111,7 +111,7 @@ namespace Ozeki
 		private OzGPC createRightList()
 		{
 			OzGPC_List list = new OzGPC_List();
-			list.Orientation = OzListItemType.VERTICAL;
+			list.Orientation = OzListItemType.Vertical;
 			list.ItemDistance = "5px";
 			list.CSS.Box.MarginTop = "0";
 			list.CSSUpdate();
@@ -131,9 +131,9 @@ namespace Ozeki
 		private void createClickHandler()
 		{
 			// InitScript(Click) is called before OnClick is attached, on both clickable parts.
-			_iconImage.JS.InitScript(OzScriptType.Click);
+			_iconImage.JS.InitScript(OzScriptType.OnClick);
 			_iconImage.JS.OnClick += onclickInstall;
-			_installLabel.JS.InitScript(OzScriptType.Click);
+			_installLabel.JS.InitScript(OzScriptType.OnClick);
 			_installLabel.JS.OnClick += onclickInstall;
 		}
 

@@ -15,7 +15,7 @@ namespace Ozeki
         protected OzItemManager<T> ItemManager;
         public OzGPC_GWF<T> GWF { get; set; }
 
-        public OzGPC_ItemManager(OzItemManager<T> itemManager) : this(itemManager, OzAdminType.Normal)
+        public OzGPC_ItemManager(OzItemManager<T> itemManager) : this(itemManager, OzAdminType.GridWithForm)
         {
             
         }

@@ -1,4 +1,5 @@
 using System;
+using Elements = Ozeki;
 
 namespace Ozeki
 {
@@ -15,7 +16,7 @@ namespace Ozeki
         public OzGPC_LogPanel()
             : base()
         {
-            this.Orientation = Elements.OzListItemType.Body;
+            this.Orientation = Elements.OzListItemType.Vertical;
             this.ItemDistance = "0";
         }
 

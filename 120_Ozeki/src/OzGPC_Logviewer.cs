@@ -671,7 +671,7 @@ namespace Ozeki
             var rightList = createRightList();
             var List = new OzGPC_List()
             {
-                Orientation = OzListItemType.Orizontal,
+                Orientation = OzListItemType.Horizontal,
 
                 ItemDistance = "0",
                 IsResponsive = true,
@@ -688,7 +688,7 @@ namespace Ozeki
             var label = ceateLogFileLabel();
             TitleList = new OzGPC_List()
             {
-                Orientation = OzListItemType.Orizontal,
+                Orientation = OzListItemType.Horizontal,
 
                 ItemDistance = "5px"
             };
@@ -728,7 +728,7 @@ namespace Ozeki
 
             var List = new OzGPC_List()
             {
-                Orientation = OzListItemType.Orizontal,
+                Orientation = OzListItemType.Horizontal,
 
                 ItemDistance = "5px"
             };

@@ -1,4 +1,5 @@
 using System;
+using Elements = Ozeki;
 using System.Collections.Generic;
 using System.Linq;
 
@@ -124,7 +125,7 @@ namespace Ozeki
             var searchBox = createRightList();
             OzGPC_List logHeaderList = new OzGPC_List()
             {
-                Orientation = Elements.OzListItemType.Column,
+                Orientation = Elements.OzListItemType.Vertical,
                 ItemDistance = "0",
                 IsResponsive = true
             };
@@ -160,7 +161,7 @@ namespace Ozeki
             _downloadLink = new OzGPC_LogviewerHyperLink(ItemLogSource, "Events");
 
             TitleList = new OzGPC_List();
-            TitleList.Orientation = Elements.OzListItemType.Column;
+            TitleList.Orientation = Elements.OzListItemType.Vertical;
             TitleList.ItemDistance = "5px";
             TitleList.CSS.Box.AlignItems = Elements.BoxAlignItems.Center;
             TitleList.CSSUpdate();
@@ -177,7 +178,7 @@ namespace Ozeki
             createRefreshButton();
 
             OzGPC_List switchList = new OzGPC_List() { ItemDistance="5px"};
-            switchList.Orientation = Elements.OzListItemType.Column;
+            switchList.Orientation = Elements.OzListItemType.Vertical;
             switchList.AddClass("LogSwitchButton");
             switchList.AddItems(_labelUpdate, _buttonRefreshSiwtch, _buttonClear, _buttonRefresh);
             return switchList;
@@ -223,7 +224,7 @@ namespace Ozeki
         {
             _buttonRefresh = new OzGPC_Image("/Refresh.svg");
             _buttonRefresh.Class = "GridFilterGreyButton";
-            _buttonRefresh.JS.Script.InitScript(Elements.OzScriptType.OnclickDefault);
+            _buttonRefresh.JS.Script.InitScript(Elements.OzScriptType.OnClick);
             _buttonRefresh.JS.OnClick += Refresh_OnClick;
         }
 
@@ -419,7 +420,7 @@ namespace Ozeki
                 }
             }
 
-            var json = htmlstrings.SerializeJsonToString();
+            var json = OzSerialize.SerializeJsonToString(htmlstrings);
 
             onload = $"LogViewerFastOnload('{ID}', {json});";
             r.OnLoads.Add(onload);
@@ -482,7 +483,7 @@ namespace Ozeki
                     htmlStrings.Add(rhtml);
                 }
 
-                string jsonstr = htmlStrings.SerializeJsonToString();
+                string jsonstr = OzSerialize.SerializeJsonToString(htmlStrings);
 
                 // The queue is cleared inside the same lock as the copy. Entries logged meanwhile
                 // wait for the next poll instead of being lost.

@@ -1,4 +1,5 @@
 using System;
+using Elements = Ozeki;
 using System.IO;
 
 namespace Ozeki
@@ -57,7 +58,7 @@ namespace Ozeki
             base.CSS.Box.MarginLeft = "8px";
             this.CSSUpdate();
 
-            this.JS.Script.InitScript(Elements.OzScriptType.OnclickDefault);
+            this.JS.Script.InitScript(Elements.OzScriptType.OnClick);
         }
 
         /// <summary>
@@ -71,7 +72,7 @@ namespace Ozeki
                 OzLogConsumer logConsumer = OzSystemLogger.GetPrimaryCacheConsumer(_logSource);
                 if (logConsumer == null)
                 {
-                    return OzEventPropagation.StopPropagation;
+                    return OzEventPropagation.Kill;
                 }
 
                 var logmessages = logConsumer.GetLogCacheCopy();
@@ -86,7 +87,7 @@ namespace Ozeki
             }
             catch { }
 
-            return OzEventPropagation.PreventDefault;
+            return OzEventPropagation.Kill;
         }
     }
 }

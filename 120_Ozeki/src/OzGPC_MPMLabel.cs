@@ -63,11 +63,11 @@ namespace Ozeki
 
         public OzGPC_MPMLabel(OzC c)
         {
-            Orientation = OzListItemType.FlowRight;
+            Orientation = OzListItemType.Horizontal;
             ItemDistance = "3px";
 
             CSS.Box.Margin = "0px";
-            CSS.Box.Display = BoxDisplay.InlineBlock;
+            CSS.Box.Display = BoxDisplay.Inline_Block;
             CSSUpdate();
 
             C = c;

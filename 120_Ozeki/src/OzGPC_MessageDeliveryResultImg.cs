@@ -13,17 +13,17 @@ public class OzGPC_MessageDeliveryResultImg : OzGPC_Image
             case OzMessageDeliveryStatus.Delivered:
             case OzMessageDeliveryStatus.Viewed:
                 Src = "green_connected.png";
-                this.CSS.Box.Display = BoxDisplay.inline_block;
+                this.CSS.Box.Display = BoxDisplay.Inline_Block;
                 break;
             case OzMessageDeliveryStatus.PartiallySubmitted:
             case OzMessageDeliveryStatus.PartiallyDelivered:
             case OzMessageDeliveryStatus.SubmitFailed:
             case OzMessageDeliveryStatus.DeliveryFailed:
                 Src = "red_disconnected.png";
-                this.CSS.Box.Display = BoxDisplay.inline_block;
+                this.CSS.Box.Display = BoxDisplay.Inline_Block;
                 break;
             case OzMessageDeliveryStatus.NotYetSubmitted:
-                this.CSS.Box.Display= BoxDisplay.none;
+                this.CSS.Box.Display= BoxDisplay.None;
                 break;
         }
                     // The size is fixed for every status, hidden ones included.

@@ -79,7 +79,7 @@ public class OzGPC_MessageHistory : OzGPC_List
         iTop.Add(iMesDelvTask);
 
         refreshButton= new OzGPC_Image("refresh.svg");
-        refreshButton.JS.Script.InitScript(OzScriptType.OzExtendedGPC);
+        refreshButton.JS.Script.InitScript(OzScriptType.OnClick);
         refreshButton.JS.OnClick+= JS_OnClick;
         refreshButton.CSS.Box.Width="28px";
         refreshButton.CSSUpdate();

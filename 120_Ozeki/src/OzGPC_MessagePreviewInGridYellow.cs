@@ -77,7 +77,7 @@ namespace Ozeki
             this._markAsImportant = new OzGPC_Label(MarkasImportant);
             // Click propagation is stopped so that toggling importance does not also trigger the
             // grid row's own click handling.
-            this._markAsImportant.JS.Script.InitScript(OzScriptType.Run_Batch, null);
+            this._markAsImportant.JS.Script.InitScript(OzScriptType.OnClick, null);
             this._markAsImportant.JS.Script.OnClick.Function.IsStopPropagation = true;
             this._markAsImportant.JS.OnClick += MarkAsImportant_OnClick;
             OzGPC_List controllsRow = new OzGPC_List()

@@ -29,7 +29,7 @@ namespace Ozeki
 
         public OzGPC_MessageQueue(OzQueue[] queueList, string[] labels)
         {
-            _topTabControl = new OzGPC_TabControl(TabPosition.Top, OzGPC_TabControl.TabControlStyle.Basic, OzContentStoreMode.Memory)
+            _topTabControl = new OzGPC_TabControl(TabPosition.Top, OzGPC_TabControl.TabControlStyle.Topline, OzContentStoreMode.ServerSide)
             {
                 ID = queueList[0].Name + "_TabControl"
             };
@@ -175,7 +175,7 @@ namespace Ozeki
             OzGPC_Grid<OzMessageDeliveryTask> grid;
             if (GridCreator == null)
             {
-                grid = q.Admin(eDesc, OzAdminType.VIEW) as OzGPC_Grid<OzMessageDeliveryTask>;
+                grid = q.Admin(eDesc, OzAdminType.Grid) as OzGPC_Grid<OzMessageDeliveryTask>;
             }
             else
             {

@@ -26,8 +26,8 @@ namespace Ozeki
         {
             tagTableContainer = new OzGPC_Container();
             updateTagCache();
-            Add_Title("Message tags");
-            Add_Label(description);
+            this.Add_Title("Message tags");
+            this.Add_Label(description);
             Add(tagTableContainer);
         }
 

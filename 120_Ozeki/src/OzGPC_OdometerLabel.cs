@@ -11,11 +11,11 @@ namespace Ozeki
         public OzGPC_OdometerLabel(OzC c)
         {
             C = c;
-            Orientation = OzListItemType.FlowRight;
+            Orientation = OzListItemType.Horizontal;
             ItemDistance = "3px";
 
             CSS.Box.Margin = "0px";
-            CSS.Box.Display = BoxDisplay.InlineBlock;
+            CSS.Box.Display = BoxDisplay.Inline_Block;
             CSSUpdate();
 
             valueLabel = new OzGPC_Label(0);

@@ -24,7 +24,7 @@ namespace Ozeki
         // Constructs a new OzGPC_OpenNewForm object from the provided href and title string
         // Note: title text converted to OzGPC_Label anyway
         // Note: TargetPage is set to page
-        public OzGPC_OpenNewForm(string href, string title) : base(href, new OzGPC_Label(title), OzTargetPage.page)
+        public OzGPC_OpenNewForm(string href, string title) : base(href, new OzGPC_Label(title), OzTargetPage._self)
         {
 
         }
@@ -32,7 +32,7 @@ namespace Ozeki
         // OzGPC_OpenNewForm
         // Constructs a new OzGPC_OpenNewForm object from the provided href and linkTitle OzGPC object.
         // Note: TargetPage is set to page
-        public OzGPC_OpenNewForm(string href, OzGPC title) : base(href, title, OzTargetPage.page)
+        public OzGPC_OpenNewForm(string href, OzGPC title) : base(href, title, OzTargetPage._self)
         {
 
         }
@@ -56,7 +56,7 @@ namespace Ozeki
         // OzGPC_OpenNewForm
         // Constructs a new OzGPC_OpenNewForm object from the given type name and href + OzGPC title
         // Note: TargetPage is set to page
-        public OzGPC_OpenNewForm(string typeName, string href, OzGPC title) : base(href, title, OzTargetPage.page)
+        public OzGPC_OpenNewForm(string typeName, string href, OzGPC title) : base(href, title, OzTargetPage._self)
         {
             // SetHref is a virtual call from a constructor. A subclass override runs before that
             // subclass's own constructor body, so it must not depend on fields set there.

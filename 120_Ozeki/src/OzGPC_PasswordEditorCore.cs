@@ -210,7 +210,7 @@ namespace Ozeki
         private OzGPC_Image CreateTooltip()
         {
             OzGPC_Image img = new OzGPC_Image("question.svg"){Class="PasswordEditorTooltip"};
-            OzGPC_UL tooltipText = new OzGPC_UL(OzGPC_UL.Mode.Symbols);
+            OzGPC_UL tooltipText = new OzGPC_UL(OzGPC_UL.Mode.UL);
             tooltipText.AddItem(new OzGPC_LI(new OzGPC_Label("Minimum " + _policy.AtLeastCharacters + " characters.")));
             if (_policy.Digit)
                 tooltipText.AddItem(new OzGPC_LI(new OzGPC_Label("Must contain a number.")));

@@ -121,7 +121,7 @@ namespace Ozeki
                 return;
            
             var fileName = Path.GetFileName(_downUrl);
-            var hyperLink = new OzGPC_Hyperlink(_downUrl, new OzGPC_Label(fileName), OzTargetPage.Blank);
+            var hyperLink = new OzGPC_Hyperlink(_downUrl, new OzGPC_Label(fileName), OzTargetPage._blank);
             hyperLink.Download = true;
 
             _downloadLink.Content = hyperLink;

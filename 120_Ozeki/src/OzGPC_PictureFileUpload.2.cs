@@ -69,9 +69,9 @@ namespace Ozeki
         {
             Uploader = new OzGPC_FileUpload("", "Uploads");
             Uploader.Extension = "image/*";
-            Uploader.UploadButton.Visibility = OzVisibility.visible;
-            Uploader.Visibility = OzVisibility.visible;
-            Uploader.JS.Script.InitScript(OzScriptType.OnInit);
+            Uploader.UploadButton.Visibility = OzVisibility.Visible;
+            Uploader.Visibility = OzVisibility.Visible;
+            Uploader.JS.Script.InitScript(OzScriptType.OnChange);
             // Picking a file clicks the upload button on the client at once, so no separate upload
             // step is needed.
             Uploader.JS.Script.OnChange.Function = new OzJSFunction(Uploader.UploadButton.ID + ".click(); ");

@@ -193,7 +193,7 @@ namespace Ozeki
 
         public OzGPC_PictureFileInput()
         {
-            Orientation = OzListItemType.Vertical_VisualTable;
+            Orientation = OzListItemType.Vertical;
             ItemDistance = OzPixel.Format(5);
             CSS.Box.Display = BoxDisplay.Inline_Block;
             CSS.Box.Width = "300px";
@@ -236,7 +236,7 @@ namespace Ozeki
         public OzGPC_PictureFileInput(bool displayTextBox, params string[] placetoupload) : this()
         {
             if(!displayTextBox)
-                FileNameBox.Visibility = OzVisibility.Invisible;
+                FileNameBox.Visibility = OzVisibility.Hidden;
 
             string uploadToAppend = Path.Combine(placetoupload);
             if (!string.IsNullOrEmpty(uploadToAppend))

@@ -37,7 +37,7 @@ namespace Ozeki
             this._centerList.Add(list_rightSide, "100%", "auto");
             this.Add(this._centerList);
 
-            this.CSS.Box.AlignItems = BoxAlignItems.FlexStart;
+            this.CSS.Box.AlignItems = BoxAlignItems.Flex_Start;
 
             this.CSSUpdate();
         }

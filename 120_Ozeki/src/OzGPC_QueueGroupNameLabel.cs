@@ -18,7 +18,7 @@ namespace Ozeki
         public OzGPC_QueueGroupNameLabel(OzGPC labelText, params OzQueue[] qs)
             : base()
         {
-            Orientation = OzListItemType.Line;
+            Orientation = OzListItemType.Horizontal;
             ItemDistance = "5px";
             Add(labelText);
             _countLabel = new OzGPC_Label();

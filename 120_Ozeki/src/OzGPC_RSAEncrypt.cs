@@ -44,7 +44,7 @@ namespace Ozeki
             _rSAPrivatekey = new OzGPC_TextArea("privateKey", "", "", 5, 80);
 
             // Outer row: keys+text column | buttons column | keys+text column
-            var publicList = new OzGPC_List { Orientation = OzListItemType.Horz };
+            var publicList = new OzGPC_List { Orientation = OzListItemType.Horizontal };
 
             var leftPanel = new OzGPC_List();
             leftPanel.Add(new OzGPC_Label("RSA public key"));

@@ -27,7 +27,7 @@ namespace Ozeki
                 "                                                                    click 'Sign' to get the content signature.");
             Add(title);
 
-            Add_FormOpen();
+            this.Add_FormOpen();
 
             OzGPC_Table table = new OzGPC_Table();
 
@@ -49,7 +49,7 @@ namespace Ozeki
             table.AddRow();
 
             Add(table);
-            Add_FormClose();
+            this.Add_FormClose();
         }
 
 

@@ -21,7 +21,7 @@ namespace Ozeki
                 "                        the text and the signature and click 'Verify' to verify the content-signature pair.");
             Add(title);
 
-            Add_FormOpen();
+            this.Add_FormOpen();
 
             OzGPC_Table table = new OzGPC_Table();
 
@@ -48,7 +48,7 @@ namespace Ozeki
 
             Add(table);
 
-            Add_FormClose();
+            this.Add_FormClose();
         }
 
         /// <summary>

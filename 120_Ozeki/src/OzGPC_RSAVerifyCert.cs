@@ -31,20 +31,20 @@ namespace Ozeki
             OzGPC_SectionTitle title = new OzGPC_SectionTitle("Verify cert", "Check if the file is signed with the given certificate.");
             Add(title);
 
-            Add_FormOpen();
+            this.Add_FormOpen();
 
             // An empty extension list is passed for the signed file, while the certificate
             // uploader is limited to .pfx and .p12 files.
             _uploaderSignedFile = new OzGPC_UploaderWithExtension("", getSavePath());
-            Add_GPCWithHeader("Signed file", _uploaderSignedFile);
+            this.Add_GPCWithHeader("Signed file", _uploaderSignedFile);
 
             _uploaderCert = new OzGPC_UploaderWithExtension(".pfx, .p12", getSavePath());
-            Add_GPCWithHeader("Certificate", _uploaderCert);
+            this.Add_GPCWithHeader("Certificate", _uploaderCert);
 
             _tbPassword = new OzGPC_PasswordBox();
             _tbPassword.CSS.Box.Width = "340px";
             _tbPassword.CSSUpdate();
-            Add_GPCWithHeader("Certificate password", _tbPassword);
+            this.Add_GPCWithHeader("Certificate password", _tbPassword);
 
             _btnVerify = new OzGPC_Submit("Verify");
             _btnVerify.JS.OnClick += Verify_OnClick;

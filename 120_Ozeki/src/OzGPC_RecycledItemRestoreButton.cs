@@ -19,6 +19,6 @@ public class OzGPC_RecycledItemRestoreButton : OzGPC_Button
 			// A null item makes the click do nothing.
 			_item.Restore();
 		}
-		return OzEventPropagation.Propagate;
+		return OzEventPropagation.Continue;
 	}
 }

@@ -52,7 +52,7 @@ public class OzGPC_Routes : OzGPC_BluePanel {
         if (!String.IsNullOrEmpty(href)) {
             layout.ItemDistance = "0";
             layout.CSS.Box.Flex = "100 1 0";
-            layout.CSS.Box.JustifyContent = BoxJustifyContent.SpaceBetween;
+            layout.CSS.Box.JustifyContent = BoxJustifyContent.Space_Between;
             layout.CSS.Box.MinHeight = "40px";
             layout.CSS.Box.Margin = "0.5em";
             layout.CSSUpdate();
@@ -93,7 +93,7 @@ public class OzGPC_Routes : OzGPC_BluePanel {
     /// </summary>
     protected virtual void SetGridStyle(OzAdminType type) {
         if (type == OzAdminType.Grid) {
-            PageGrid.Grid.Display.HeadVisibility = OzVisibility.Hide;
+            PageGrid.Grid.Display.HeadVisibility = OzVisibility.Hidden;
             PageGrid.Grid.Model.IsFooterHidden = true;
         }
     }

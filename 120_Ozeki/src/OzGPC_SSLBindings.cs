@@ -14,7 +14,7 @@ namespace Ozeki
 
         public OzGPC_SSLBindings()
         {
-            Orientation = OzListItemType.VERTICAL;
+            Orientation = OzListItemType.Vertical;
             ItemDistance = "20px";
             var title = new OzGPC_SectionTitle("HTTPS/SSL certificate bindings",
                 "This component lists all of the HTTPS/SSL certificate bindings in your system." +

@@ -43,7 +43,7 @@ namespace Ozeki
 			ozl2.AddClass("savedusers-titlelbl");
 			OzGPC_List desclist = new OzGPC_List()
 			{
-				Orientation = OzListItemType.Column,
+				Orientation = OzListItemType.Vertical,
 				ItemDistance = "15px"
 			};
 
@@ -52,7 +52,7 @@ namespace Ozeki
 
 			OzGPC_List alllist = new OzGPC_List()
 			{
-				Orientation = OzListItemType.Column,
+				Orientation = OzListItemType.Vertical,
 				ItemDistance = "15px"
 			};
 			alllist.Add(logoimg);
@@ -89,7 +89,7 @@ namespace Ozeki
 		private void updateSavedUserList(OzHttpRequestParams r)
 		{
 			OzGPC_List finallist = new OzGPC_List();
-			finallist.Orientation = OzListItemType.Wrap;
+			finallist.Orientation = OzListItemType.Horizontal_Flex;
 			finallist.ItemDistance = "10px";
 			finallist.CSSUpdate();
 
@@ -133,9 +133,9 @@ namespace Ozeki
 			forgetcol.CSS.Color.Color = OzColor.Gray;
 			forgetcol.CSSUpdate();
 
-			OzGPC_UserSelect ozs = new OzGPC_UserSelect(username, "", "Login", "user.svg", OzTargetPage.Self);
+			OzGPC_UserSelect ozs = new OzGPC_UserSelect(username, "", "Login", "user.svg", OzTargetPage._self);
 			ozs.Icon = new OzGPC_Null();
-			ozs.Button.JS.InitScript(OzScriptType.Custom, null);
+			ozs.Button.JS.InitScript(OzScriptType.OnClick, null);
 			// Appending preventDefault and "return false" stops the button's own navigation, so
 			// only the LoginFormPost call runs.
 			ozs.Button.JS.Script.OnClick.Function.Custom = createOnClickFunction(username) + " event.preventDefault(); return false;";
@@ -147,13 +147,13 @@ namespace Ozeki
 		}
 		private OzGPC createGPCforNewUser(OzHttpSession s)
 		{
-			OzGPC_UserSelect ozs = new OzGPC_UserSelect("Other account", "Add another account", "Other account", "/Help/Ozeki3D.svg", OzTargetPage.Self);
+			OzGPC_UserSelect ozs = new OzGPC_UserSelect("Other account", "Add another account", "Other account", "/Help/Ozeki3D.svg", OzTargetPage._self);
 			ozs.Username = new OzGPC_Null();
 			ozs.Icon = new OzGPC_Null();
 			ozs.Usernote.CSS.Color.Color = OzColor.Gray;
 			ozs.Usernote.CSSUpdate();
 			ozs.Button.Class = "OzGrayControlButton OzControlButton";
-			ozs.Button.JS.InitScript(OzScriptType.Custom, null);
+			ozs.Button.JS.InitScript(OzScriptType.OnClick, null);
 			ozs.Button.JS.Script.OnClick.Function.Custom = createOnClickFunctionOther() + " event.preventDefault(); return false;";
 			ozs.Button.JS.Script.OnClick.Function.SendDefault = false;
 			ozs.CSS.Box.Width = "200px";

@@ -466,7 +466,7 @@ namespace Ozeki
             _menu.SetIcon("ozekilogo.ico");
 
             // The head script must be set up before OnClick is given a function.
-            _menu.MenuNameList.JS.Script.InitScript(OzScriptType.Head);
+            _menu.MenuNameList.JS.Script.InitScript(OzScriptType.OnClick);
             _menu.MenuNameList.JS.Script.OnClick.Function = new OzJSFunction("WindowsStartMenuUserLabel();");
 
 

@@ -449,7 +449,7 @@ namespace Ozeki
             MenuNameList.Class = "ListItem";
 
             MenuNameList.CSS.Box.Height = "100%";
-            MenuNameList.CSS.Box.Display = BoxDisplay.block;
+            MenuNameList.CSS.Box.Display = BoxDisplay.Block;
             MenuNameList.CSSUpdate();
 
             MenuNameList.Add(MenuNameLabel);

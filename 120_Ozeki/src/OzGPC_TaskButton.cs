@@ -95,7 +95,7 @@ namespace Ozeki
             _icon.AddClass("OzTaskButtonIcon");
 
             _buttonList = new OzGPC_List();
-            _buttonList.Orientation = OzListItemType.Row;
+            _buttonList.Orientation = OzListItemType.Horizontal;
             _buttonList.ItemDistance = "5px";
             _buttonList.AddClass("OzTaskButton");
 
@@ -249,7 +249,7 @@ namespace Ozeki
         private OzGPC_ContextMenuItem AddContextMenuItem(string iconPath, string label, OzGPC_ContextMenu menu)
         {
             OzGPC_List item = new OzGPC_List();
-            item.Orientation = OzListItemType.Row;
+            item.Orientation = OzListItemType.Horizontal;
             item.ItemDistance = "5px";
             item.CSS.Box.AlignItems = BoxAlignItems.Center;
             item.CSSUpdate();
@@ -288,7 +288,7 @@ namespace Ozeki
             {
                 return;
             }
-            _icon.InvertSVGColor(OzSVGInvertStyle.Invert);
+            _icon.InvertSVGColor(OzSVGInvertStyle.BlackToWhite);
         }
 
 
@@ -307,7 +307,7 @@ namespace Ozeki
             {
                 return;
             }
-            _icon.InvertSVGColor(OzSVGInvertStyle.Revert);
+            _icon.InvertSVGColor(OzSVGInvertStyle.WhiteToBlack);
         }
 
 

@@ -35,7 +35,7 @@ namespace Ozeki
         {
             // Start menu, tasks, tray and clock are laid out in one row, spread out by
             // SpaceBetween.
-            Orientation = OzListItemType.HorizontalFlex;
+            Orientation = OzListItemType.Horizontal_Flex;
             ItemDistance = "5px";
 
             SetCSSStyle();
@@ -55,7 +55,7 @@ namespace Ozeki
 
         private void SetCSSStyle()
         {
-            CSS.Box.JustifyContent = BoxJustifyContent.SpaceBetween;
+            CSS.Box.JustifyContent = BoxJustifyContent.Space_Between;
             CSS.Box.AlignItems = BoxAlignItems.Center;
             CSSUpdate();
         }

@@ -26,7 +26,7 @@ namespace Ozeki
 
         public OzGPC_TestDevice(OzC device)
         {
-            Orientation = OzListItemType.Col;
+            Orientation = OzListItemType.Vertical;
             ItemDistance = "0";
             _device = device;
             
@@ -70,7 +70,7 @@ namespace Ozeki
             DateLabel = new OzGPC_Label();
             OzGPC_Label connectSuccessLabel = new OzGPC_Label("Success. Your connection is working.");
             SuccessList = new OzGPC_List();
-            SuccessList.Orientation = OzListItemType.Row;
+            SuccessList.Orientation = OzListItemType.Horizontal;
             SuccessList.ItemDistance = "10px";
             SuccessList.CSS.Box.MarginLeft = "20px";
             SuccessList.CSS.Box.AlignItems = BoxAlignItems.Center;
@@ -84,12 +84,12 @@ namespace Ozeki
             _redImg.Class += " ConnectedImageSize";
             ErrorLabel = new OzGPC_Label("Error occured during test.");
             ErrorList = new OzGPC_List();
-            ErrorList.Orientation = OzListItemType.Col;
+            ErrorList.Orientation = OzListItemType.Vertical;
             ErrorList.CSS.Box.MarginLeft = "20px";
             ErrorList.CSSUpdate();
 
             OzGPC_List firstErrorList = new OzGPC_List();
-            firstErrorList.Orientation = OzListItemType.Row;
+            firstErrorList.Orientation = OzListItemType.Horizontal;
             firstErrorList.CSS.Box.AlignItems = BoxAlignItems.Center;
             firstErrorList.CSSUpdate();
             firstErrorList.AddItems(_redImg, ErrorLabel);

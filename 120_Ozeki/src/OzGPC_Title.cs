@@ -67,7 +67,7 @@ namespace Ozeki
             // button.
             list.CSS.Box.Width = "auto";
             list.CSS.Box.Display = BoxDisplay.Inline;
-            list.CSS.Text.WhiteSpace = TextWhiteSpace.NoWrap;
+            list.CSS.Text.WhiteSpace = TextWhiteSpace.Nowrap;
             // CSS changes are applied only after CSSUpdate, so set every property before calling
             // it.
             list.CSSUpdate();

@@ -38,7 +38,7 @@ namespace Ozeki
             return c;
         }
 
-        public OzGPC_TitleBar(OzApp app, OzListItemType listItemType = OzListItemType.horizontal, string listItemDistance = "0")
+        public OzGPC_TitleBar(OzApp app, OzListItemType listItemType = OzListItemType.Horizontal, string listItemDistance = "0")
         {
             App = app;
             Orientation = listItemType;
@@ -55,10 +55,10 @@ namespace Ozeki
 
         private OzGPC createLeftContent()
         {
-            LeftContent = new OzGPC_List() { Orientation = OzListItemType.horizontal , ItemDistance = "5px" };
+            LeftContent = new OzGPC_List() { Orientation = OzListItemType.Horizontal , ItemDistance = "5px" };
             LeftContent.AddClass(bluetitlebar_left_css);
-            LeftContent.CSS.Box.AlignItems = BoxAlignItems.center;
-            LeftContent.CSS.Box.JustifyContent = BoxJustifyContent.flexStart;
+            LeftContent.CSS.Box.AlignItems = BoxAlignItems.Center;
+            LeftContent.CSS.Box.JustifyContent = BoxJustifyContent.Flex_Start;
             LeftContent.CSSUpdate();
             addHomeLink(LeftContent);
             _labelContainer = new OzGPC_Container();
@@ -73,15 +73,15 @@ namespace Ozeki
             OzGPC_Image logo = new OzGPC_Image(Labeling.CubeLogo2D);
             logo.Class = bluetitlebar_logo_css;
 
-            var homeLink = new OzGPC_List() { Orientation = OzListItemType.horizontal, ItemDistance = "4px" };
-            homeLink.CSS.Box.AlignItems = BoxAlignItems.center;
+            var homeLink = new OzGPC_List() { Orientation = OzListItemType.Horizontal, ItemDistance = "4px" };
+            homeLink.CSS.Box.AlignItems = BoxAlignItems.Center;
             homeLink.CSSUpdate();
             homeLink.Add(logo);            
             var brandName = new OzGPC_Label(Labeling.BrandName);
             brandName.AddClass(bluetitlebar_left_css);
             brandName.HideIfScreenSmall = true;
             homeLink.Add(brandName);
-            OzGPC_Hyperlink hyperlink = new OzGPC_Hyperlink("/", homeLink, OzTargetPage.self);  
+            OzGPC_Hyperlink hyperlink = new OzGPC_Hyperlink("/", homeLink, OzTargetPage._self);  
             leftContent.Add(hyperlink);
         }
 
@@ -108,7 +108,7 @@ namespace Ozeki
         protected OzGPC CreateUsernameLabel()
         {
             createUserDetailsList();
-            var contentSpan = new OzGPC_List() { Orientation = OzListItemType.horizontal, ItemDistance = "auto"};
+            var contentSpan = new OzGPC_List() { Orientation = OzListItemType.Horizontal, ItemDistance = "auto"};
             contentSpan.AddClass(bluetitlebar_right_css);
             contentSpan.Add(_userDetailsList);
             return contentSpan;
@@ -118,7 +118,7 @@ namespace Ozeki
 
         private void createUserDetailsList()
         {
-            _userDetailsList = new OzGPC_List() { Orientation = OzListItemType.horizontal, ItemDistance = "0px" };
+            _userDetailsList = new OzGPC_List() { Orientation = OzListItemType.Horizontal, ItemDistance = "0px" };
             _userDetailsList.AddClass(bluetitlebar_userinfo_css);
             createAvailabilityImage();
             createUserNameLabel();

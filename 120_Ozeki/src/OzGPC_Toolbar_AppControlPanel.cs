@@ -10,15 +10,15 @@ namespace Ozeki
             string settingsString = @"/" + app.AppName;
             // The Home button opens the Connections panel directly, which is also what the home
             // page selects when no panel is given.
-            AddIcon("Home&Settings_NavigationPanel_SelectedPanel=Connections", new OzGPC_ToolbarButton(iconName: "Home.svg", text: "Home", ToolTip: "Control panel settings"), enableWhenSelected: false, isToggle: false, targetPage: settingsString, clickAction: OzTargetPage.Background);
+            AddIcon("Home&Settings_NavigationPanel_SelectedPanel=Connections", new OzGPC_ToolbarButton(imgPath: "Home.svg", caption: "Home", hint: "Control panel settings"), enableWhenSelected: false, isToggle: false, targetPage: settingsString, clickAction: OzTargetPage._self);
             this.AddSeparator(false);
-            AddIcon("Users", new OzGPC_ToolbarButton(iconName: "User_top_menu.svg", text: "Users", ToolTip: "Setup users and groups"), enableWhenSelected: false, isToggle: false, targetPage: settingsString, clickAction: OzTargetPage.Background);
+            AddIcon("Users", new OzGPC_ToolbarButton(imgPath: "User_top_menu.svg", caption: "Users", hint: "Setup users and groups"), enableWhenSelected: false, isToggle: false, targetPage: settingsString, clickAction: OzTargetPage._self);
             // Events, Settings and Help act as toggles; Home and Users do not.
-            AddIcon("Events", new OzGPC_ToolbarButton(iconName: "sysevents_top_menu.svg", text: "Events", ToolTip: "You may take a look at the event log"), enableWhenSelected: false, isToggle: true, targetPage: settingsString, clickAction: OzTargetPage.Background);
+            AddIcon("Events", new OzGPC_ToolbarButton(imgPath: "sysevents_top_menu.svg", caption: "Events", hint: "You may take a look at the event log"), enableWhenSelected: false, isToggle: true, targetPage: settingsString, clickAction: OzTargetPage._self);
             AddSeparator(false);
-            AddIcon("Settings", new OzGPC_ToolbarButton(iconName: "OzGPC_SmartWelcome_Cog.svg", text: "Settings", ToolTip: "Configure your system"), enableWhenSelected: false, isToggle: true, targetPage: settingsString, clickAction: OzTargetPage.Background);
+            AddIcon("Settings", new OzGPC_ToolbarButton(imgPath: "OzGPC_SmartWelcome_Cog.svg", caption: "Settings", hint: "Configure your system"), enableWhenSelected: false, isToggle: true, targetPage: settingsString, clickAction: OzTargetPage._self);
             AddSeparator(false);
-            AddIcon("Help", new OzGPC_ToolbarButton(iconName: "Info.svg", text: "Help", ToolTip: "View help"), enableWhenSelected: false, isToggle: true, targetPage: settingsString, clickAction: OzTargetPage.Background);
+            AddIcon("Help", new OzGPC_ToolbarButton(imgPath: "Info.svg", caption: "Help", hint: "View help"), enableWhenSelected: false, isToggle: true, targetPage: settingsString, clickAction: OzTargetPage._self);
         }
     }
 }

@@ -53,14 +53,14 @@ namespace Ozeki
                     false,
                     false,
                     appPrefix,
-                    OzTargetPage.Self
+                    OzTargetPage._self
                     );
                 AddSeparator(false);
             }
 
             // Password and 2FA links are shown to every user, without a permission check.
-            AddIcon("/?a=Password" + CyneTraStrings.NoCacheRandomString(), new OzGPC_ToolbarButton("passw_change_top_menu.svg", "Password"), false, false, appPrefix, OzTargetPage.Self);
-            AddIcon("/?a=2FA" + CyneTraStrings.NoCacheRandomString(), new OzGPC_ToolbarButton("lock-locked.svg", "2FA"), false, false, appPrefix, OzTargetPage.Self);
+            AddIcon("/?a=Password" + CyneTraStrings.NoCacheRandomString(), new OzGPC_ToolbarButton("passw_change_top_menu.svg", "Password"), false, false, appPrefix, OzTargetPage._self);
+            AddIcon("/?a=2FA" + CyneTraStrings.NoCacheRandomString(), new OzGPC_ToolbarButton("lock-locked.svg", "2FA"), false, false, appPrefix, OzTargetPage._self);
 
             if (OzAppHelp.Instance.RemoteAccessPage.CanView(request.Session.UserID))
             {
@@ -69,7 +69,7 @@ namespace Ozeki
                     false,
                     false,
                     appPrefix,
-                    OzTargetPage.Self
+                    OzTargetPage._self
                     );
 
                 // Being allowed to view the remote access page is what marks the user as admin for

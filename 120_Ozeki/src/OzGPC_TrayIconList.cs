@@ -6,7 +6,7 @@ namespace Ozeki
     {
         public OzGPC_TrayIconList()
         {
-            Orientation = OzListItemType.Column;
+            Orientation = OzListItemType.Vertical;
             ItemDistance = "5px";
             CSS.Box.AlignItems = BoxAlignItems.Center;
             CSSUpdate();
@@ -44,7 +44,7 @@ namespace Ozeki
 
             // Removing the display property rather than setting a value restores the item's
             // default display.
-            item.CSS.Box.RemoveCSS(BoxPropertiesEnum.display);
+            item.CSS.Box.RemoveCSS(BoxPropertiesEnum.Display);
             item.RefreshStyle();
         }
     }

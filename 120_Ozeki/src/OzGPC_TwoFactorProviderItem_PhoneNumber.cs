@@ -47,7 +47,7 @@ namespace Ozeki
 			var resendButton = new OzGPC_Hyperlink(ClientActionResend);
 			resendButton.CSS.Box.MarginRight = "auto";
 			resendButton.CSSUpdate();
-			resendButton.JS.InitScript(OzScriptType.Lazy);
+			resendButton.JS.InitScript(OzScriptType.OnClick);
 			// The hyperlink posts a client action back to this component instead of navigating;
 			// OnClientActionReceived matches the "ca" value against ClientActionResend.
 			resendButton.JS.Script.OnClick.Function = new OzJSFunction($"clientAction('{this.ID}', 'ca={ClientActionResend}'); event.preventDefault();");

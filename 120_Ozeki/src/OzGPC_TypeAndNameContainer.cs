@@ -9,7 +9,7 @@ namespace Ozeki
 
         public OzGPC_TypeAndNameContainer(OzManagedItemWithName item)
         {
-            Orientation = OzListItemType.InlineBlock;
+            Orientation = OzListItemType.Horizontal;
             ItemDistance = "5px";
 
             OzA_Icon iconAttr = item.EntityDescription.Icon;
@@ -50,12 +50,12 @@ namespace Ozeki
             string url = connection.GetURL();
             if (string.IsNullOrEmpty(url))
             {
-                this.Name = Add_Label(name);
+                this.Name = this.Add_Label(name);
             }
             else
             {
                 // The URL is passed in the "a" query parameter.
-                this.Name = Add_Link("/?a=" + url, name);
+                this.Name = this.Add_Link("/?a=" + url, name);
             }
         }
     }

@@ -4,7 +4,7 @@ namespace Ozeki
     {
         public OzGPC_TypeWithDescription(OzC c)
         {
-            Orientation = OzListItemType.Row;
+            Orientation = OzListItemType.Horizontal;
             ItemDistance = "5px";
             this.Add_Label(c.EntityDescription.NiceTypeNameShort, "auto", "auto");
             Add(new OzGPC_PopUpDesc(c.GetShortDescGPC()));

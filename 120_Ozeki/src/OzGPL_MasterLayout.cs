@@ -15,12 +15,30 @@ namespace Ozeki
             if (r != null && r.Context != null && r.Context.Response.IsClosed)
                 return null;
 
+            if (r != null)
+            {
+                if (AjaxDisabled)
+                    r.OnLoads.Add("ajaxDisabled = true;");
+                if (WebsocketDisabled)
+                    r.OnLoads.Add("websocketDisabled = true;");
+            }
+
             string body = BuildHTMLBody(ozgsn, r);
             if (r != null && r.Context != null && r.Context.Response.IsClosed)
                 return null;
 
             return new OzHttpRespPage(body);
         }
+
+        /// <summary>
+        /// Pages of this layout do not poll for ajax updates.
+        /// </summary>
+        public bool AjaxDisabled { get; set; }
+
+        /// <summary>
+        /// Pages of this layout get no web socket updates.
+        /// </summary>
+        public bool WebsocketDisabled { get; set; }
 
         /// <summary>
         /// The HTML of the page body.

@@ -33,7 +33,7 @@ namespace Ozeki
         {
             Name = name ?? string.Empty;
             Children = new List<OzGSN>();
-            Visibility = OzVisibility.Default;
+            Visibility = OzVisibility.Visible;
         }
 
         public OzGSN(string name, string url)
@@ -63,6 +63,11 @@ namespace Ozeki
         public string OnClickJS { get; set; }
 
         public OzVisibility Visibility { get; set; }
+
+        /// <summary>
+        /// Where a link opens (for nodes added with AddLink).
+        /// </summary>
+        public OzTargetPage Target { get; set; }
 
         public OzGSN Parent { get; private set; }
 
@@ -122,9 +127,17 @@ namespace Ozeki
         /// <summary>
         /// A folder: a node without a page of its own.
         /// </summary>
-        public OzGSN AddChild(string name, OzVisibility visibility = OzVisibility.Default, string icon = "")
+        public OzGSN AddChild(string name, OzVisibility visibility = OzVisibility.Visible, string icon = "")
         {
             return AddChild(new OzGSN(name) { Icon = icon }, visibility);
+        }
+
+        /// <summary>
+        /// A menu entry that leads to a fixed address instead of a page of its own.
+        /// </summary>
+        public OzGSN AddLink(string label, string href, string icon, OzTargetPage target)
+        {
+            return AddChild(new OzGSN(label, href) { Icon = icon, Target = target }, OzVisibility.Visible);
         }
 
         public OzGSN AddChild(string name, string label, OzGPC page, OzVisibility visibility)
@@ -138,7 +151,7 @@ namespace Ozeki
         /// A page whose component of the given type is built for each session (or as the session
         /// type says).
         /// </summary>
-        public OzGSN AddChildType(string name, Type pageType, OzVisibility visibility = OzVisibility.Default, string icon = "", OzSessionType sessionType = OzSessionType.SessionBased)
+        public OzGSN AddChildType(string name, Type pageType, OzVisibility visibility = OzVisibility.Visible, string icon = "", OzSessionType sessionType = OzSessionType.SessionBased)
         {
             return AddChildType(name, null, pageType, visibility, icon, sessionType);
         }
@@ -264,6 +277,33 @@ namespace Ozeki
                 foreach (OzGSN child in children) queue.Enqueue(child);
             }
             return null;
+        }
+
+        /// <summary>
+        /// Puts a separator after this entry in its menu: a sibling node named "-".
+        /// </summary>
+        public OzGSN AddSeparator()
+        {
+            OzGSN menu = Parent ?? this;
+            return menu.AddChild(new OzGSN("-"), OzVisibility.Visible);
+        }
+
+        /// <summary>
+        /// The names from the root down to this node, e.g. "Home/Help/About".
+        /// </summary>
+        public string GetBreadCrumb()
+        {
+            var parts = new List<string>();
+            for (OzGSN n = this; n != null; n = n.Parent) parts.Insert(0, n.Name);
+            return string.Join("/", parts);
+        }
+
+        /// <summary>
+        /// "Help/About" gives { "Help", "About" }.
+        /// </summary>
+        public static string[] SplitPathToTreeNodes(string path)
+        {
+            return (path ?? string.Empty).Split(new[] { '/' }, StringSplitOptions.RemoveEmptyEntries);
         }
 
         /// <summary>

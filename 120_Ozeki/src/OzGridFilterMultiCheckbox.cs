@@ -85,7 +85,7 @@ namespace Ozeki
         protected virtual OzGPC_CheckBox createCheckbox(TKey item, bool isChecked = false, bool init = false)
         {
             var checkbox = new OzGPC_CheckBox(item.ToString(), isChecked);
-            checkbox.OnInputValueChanged += Checkbox_OnInputValueChanged;
+            checkbox.OnInputValueChanged += Check_OnInputValueChanged;
             return checkbox;
         }
 
@@ -99,7 +99,7 @@ namespace Ozeki
             return list;
         }
 
-        private void Checkbox_OnInputValueChanged(object sender, OzAjaxUpdateArgs_WithItemT<bool> e)
+        protected void Check_OnInputValueChanged(object sender, OzAjaxUpdateArgs_WithItemT<bool> e)
         {
             OnFilterMethod();
             OnCheckInputValueChanged();
@@ -110,7 +110,7 @@ namespace Ozeki
             foreach (var checkbox in CheckList.Values)
             {
                 if (checkbox == null) continue;
-                checkbox.OnInputValueChanged -= Checkbox_OnInputValueChanged;
+                checkbox.OnInputValueChanged -= Check_OnInputValueChanged;
             }
             CheckList.Clear();
             Items?.Clear(true);

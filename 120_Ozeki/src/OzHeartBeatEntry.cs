@@ -9,7 +9,7 @@ namespace Ozeki
     /// </summary>
     [Serializable]
     [OzA_NiceTypeName("Scheduled job")]
-    [OzA_ListHeader(CheckBoxVisible = OzVisibility.Invisible, DeleteButtonVisible = OzVisibility.Invisible)]
+    [OzA_ListHeader(CheckBoxVisible = OzVisibility.Hidden, DeleteButtonVisible = OzVisibility.Hidden)]
     public class OzHeartBeatEntry : OzManagedItem
     {
         [OzA_List("Message")]

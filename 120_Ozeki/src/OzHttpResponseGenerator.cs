@@ -13,7 +13,7 @@ namespace Ozeki
     /// Serves the pages of the site map: finds the browser's session, the page named by the "a"
     /// parameter (after the redirections), lets its layout render it and writes the HTML; Ajax
     /// requests get the changed components and pending scripts as JSON. Visitors not logged in
-    /// reach only the pages open to guests and are sent to the login page otherwise.
+    /// reach only the pages open to guests and get the login page in place of the others.
     /// </summary>
     public class OzHttpResponseGenerator : OzHttpRequestFilter
     {
@@ -121,14 +121,14 @@ namespace Ozeki
                 gsn = findPage(r, pageName);
             }
 
+            // A visitor who may not see the page gets the login page in its place, so the
+            // browser shows the requested page once logged in.
             if (gsn != null && !isAllowed(gsn, session))
             {
-                if (r.DownloadMode == OzHttpDownloadMode.PageDownload)
-                {
-                    sendRedirect(context, "/?a=" + OzSiteMap.PageName_Login, 302);
-                    return true;
-                }
-                gsn = null;
+                pageName = OzSiteMap.PageName_Login;
+                gsn = r.DownloadMode == OzHttpDownloadMode.PageDownload ? findPage(r, pageName) : null;
+                if (gsn != null && !isAllowed(gsn, session))
+                    gsn = null;
             }
 
             if (gsn == null)

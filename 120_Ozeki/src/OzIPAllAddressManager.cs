@@ -24,7 +24,7 @@ namespace Ozeki
             {
                 // Routes are sorted by destination, then metric, so FirstOrDefault picks the
                 // lowest-metric route among entries with the same destination.
-                IOrderedEnumerable<OzIpRoutingEntry> routes = OzIpRoutingTable.Routes().OrderBy(s => s.NetworkDestination).ThenBy(x => x.Metric);
+                IOrderedEnumerable<OzIpRoutingEntry> routes = OzIpRoutingTable.GetRoutes().OrderBy(s => s.NetworkDestination).ThenBy(x => x.Metric);
 
                 foreach (IPAddress ip in AllIPAddress)
                 {

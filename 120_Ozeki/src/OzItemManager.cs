@@ -96,7 +96,7 @@ namespace Ozeki
     /// constraints, keeps them in its persistence (memory only until MakePersistent gives it a
     /// folder), answers queries, builds the admin pages and raises an event for each change.
     /// </summary>
-    [DataContract(Name = "OzItemManager", Namespace = "Ozeki")]
+    [DataContract(Name = "OzItemManagerOf{0}", Namespace = "Ozeki")]
     public class OzItemManager<T> : OzItemManager, ICollection<T> where T : OzManagedItem, new()
     {
         private OzPersistence<T> _persistence;
@@ -707,6 +707,16 @@ namespace Ozeki
             return MasterRemove(item, true, dispose);
         }
 
+        public bool Remove(string id)
+        {
+            return Remove(id, true);
+        }
+
+        public void Remove(IEnumerable<T> items)
+        {
+            Remove(items, true);
+        }
+
         public bool Remove(string id, bool dispose)
         {
             T item = this[id];
@@ -719,6 +729,18 @@ namespace Ozeki
         public bool RemoveWithoutEvent(T item)
         {
             return MasterRemove(item, false, false);
+        }
+
+        public void RemoveWithoutEvent(IEnumerable<T> items)
+        {
+            if (items == null)
+            {
+                return;
+            }
+            foreach (T item in items.ToList())
+            {
+                MasterRemove(item, false, false);
+            }
         }
 
         public void Remove(IEnumerable<T> items, bool dispose)
@@ -750,6 +772,11 @@ namespace Ozeki
                 return false;
             }
 
+            if (!Contains(item))
+            {
+                return false;
+            }
+
             foreach (var c in constraintsCopy())
             {
                 if (!c.Remove(item))
@@ -759,11 +786,6 @@ namespace Ozeki
                     OnItemDeleteFailed?.Invoke(this, new OzItemListArgsWithMessage<T>(item, errorMessage));
                     return false;
                 }
-            }
-
-            if (!Contains(item))
-            {
-                return false;
             }
 
             PersistentStorage.TryRemove(item);

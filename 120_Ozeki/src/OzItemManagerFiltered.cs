@@ -10,7 +10,7 @@ namespace Ozeki
     /// a filter. Adds, updates and removals go to that manager; its events are passed on for the
     /// items in view.
     /// </summary>
-    [DataContract(Name = "OzItemManagerFiltered", Namespace = "Ozeki")]
+    [DataContract(Name = "OzItemManagerFilteredOf{0}", Namespace = "Ozeki")]
     public class OzItemManagerFiltered<T> : OzItemManager<T> where T : OzManagedItem, new()
     {
         private OzItemManager<T> _source;

@@ -8,7 +8,7 @@ namespace Ozeki
     /// An item manager that keeps its items in a set order: new items go to the end or to the
     /// place Insert names, SwapItems exchanges two, and Select returns them in that order.
     /// </summary>
-    [DataContract(Name = "OzItemManagerOrdered", Namespace = "Ozeki")]
+    [DataContract(Name = "OzItemManagerOrderedOf{0}", Namespace = "Ozeki")]
     public class OzItemManagerOrdered<T> : OzItemManager<T> where T : OzManagedItem, new()
     {
         private List<string> _order;

@@ -6,7 +6,7 @@ namespace Ozeki
     /// A set of items chosen from another manager (the selection source); the items stay owned by
     /// the source, so removing one from the selection never disposes it.
     /// </summary>
-    [DataContract(Name = "OzItemManagerSelection", Namespace = "Ozeki")]
+    [DataContract(Name = "OzItemManagerSelectionOf{0}", Namespace = "Ozeki")]
     public class OzItemManagerSelection<T> : OzItemManager<T> where T : OzManagedItem, new()
     {
         private OzItemManager<T> _selectionSource;

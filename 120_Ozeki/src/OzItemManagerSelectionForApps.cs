@@ -5,7 +5,7 @@ namespace Ozeki
     /// <summary>
     /// The items an application has chosen from a source manager, named after the application.
     /// </summary>
-    [DataContract(Name = "OzItemManagerSelectionForApps", Namespace = "Ozeki")]
+    [DataContract(Name = "OzItemManagerSelectionForAppsOf{0}", Namespace = "Ozeki")]
     public class OzItemManagerSelectionForApps<T> : OzItemManagerSelection<T> where T : OzManagedItem, new()
     {
         public string AppName { get; private set; }

@@ -40,6 +40,24 @@ namespace Ozeki
             }
         }
 
+        /// <summary>
+        /// A message with a marker before it, e.g. "-->" and "<--" for data sent and received.
+        /// With prefixEachLine every line of a multi-line message gets the marker; with
+        /// writeToBootConsole the line goes to the boot console too.
+        /// </summary>
+        public static void Log(OzLogSource logSource, LogLevel logLevel, string prefix, string message,
+            bool prefixEachLine = false, bool writeToBootConsole = false)
+        {
+            prefix ??= string.Empty;
+            message ??= string.Empty;
+            if (prefixEachLine)
+                message = message.Replace("\r\n", "\n").TrimEnd('\n').Replace("\n", Environment.NewLine + prefix);
+
+            Log(logSource, logLevel, prefix + message);
+            if (writeToBootConsole)
+                OzSystemLogger.WriteSysLog(prefix + message);
+        }
+
         public static void Log(OzLogSource[] logSources, LogLevel logLevel, string message)
         {
             if (logSources == null)

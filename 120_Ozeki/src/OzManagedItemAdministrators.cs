@@ -30,7 +30,7 @@ namespace Ozeki
 
         private void setStyle()
         {
-            this.CSS.Box.Display = BoxDisplay.flex;
+            this.CSS.Box.Display = BoxDisplay.Flex;
             this.CSS.Box.Flex = "1";
             CSSUpdate();
         }
@@ -217,7 +217,7 @@ namespace Ozeki
             IsResponsive = true;
             this.CSS.Box.Flex = "1";
             this.CSS.Box.Height = "100%";
-            this.CSS.Box.AlignItems = BoxAlignItems.stretch;
+            this.CSS.Box.AlignItems = BoxAlignItems.Stretch;
             CSSUpdate();
         }
 
@@ -241,7 +241,7 @@ namespace Ozeki
 
             // disable remove checkbox and the remove button
             SelectedGrid.Display.RemoveVisible = OzVisibility.Hidden;
-            SelectedGrid.DeleteButton.CSS.Box.Display = BoxDisplay.none;
+            SelectedGrid.DeleteButton.CSS.Box.Display = BoxDisplay.None;
             SelectedGrid.DeleteButton.CSSUpdate();
         }
 
@@ -253,8 +253,8 @@ namespace Ozeki
                 CSS = { 
                     Box = {
                         Padding = "2em",
-                        AlignItems = BoxAlignItems.center,
-                        JustifyContent = BoxJustifyContent.center
+                        AlignItems = BoxAlignItems.Center,
+                        JustifyContent = BoxJustifyContent.Center
                     } 
                 }
             };

@@ -25,7 +25,7 @@ namespace Ozeki
         [OzA_Form("Name", Type = typeof(OzGPC_TextBox), TabPage = "General", GroupBox = "Identification",
             Order = -1000)]
         [OzA_List("Name", Order = -1000)]
-        [OzA_Order(Direction = OzOrderDirection.ASC)]
+        [OzA_Order(Direction = OzOrderDirection.Ascending)]
         public override string Name
         {
             get => GetName();

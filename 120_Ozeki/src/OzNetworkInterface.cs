@@ -33,7 +33,7 @@ namespace Ozeki
         [DataMember]
         [OzA_SQLColumn("name")]
         [OzA_NiceTypeName("Name")]
-        [OzA_Fork(OzA_Fork.ForkMode.InheritIfNotSet)]
+        [OzA_Fork(OzA_Fork.ForkMode.CopyReference)]
         public override string Name
         {
             get

@@ -164,7 +164,7 @@ namespace Ozeki
             if (!ipProps.GetIPv4Properties().IsDhcpEnabled)
                 return OzIpAddress.IPType.Static;
 
-            return OzIpAddress.IPType.Dhcp;
+            return OzIpAddress.IPType.DHCP;
         }
 
         private static string GetDefaultGateway(IPInterfaceProperties ipProps, AddressFamily family)

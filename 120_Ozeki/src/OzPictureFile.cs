@@ -14,7 +14,7 @@ namespace Ozeki
     [OzA_Icon("OzPictureFile.png", Mini16x16 = "OzPictureFileMini.png")]
     [OzA_NiceTypeName("Picture file", ShortName = "Picture")]
 
-    [OzA_FormHeader(DisplayStyle = OzFormStyle.None)]
+    [OzA_FormHeader(DisplayStyle = OzFormStyle.FullFormWithoutHeader)]
 
     [KnownType(typeof(OzPictureFile_Uploaded))]
     [KnownType(typeof(OzPictureFile_Photographed))]
@@ -72,7 +72,7 @@ namespace Ozeki
         public string FileName => Path.GetFileName(RelativePath);
 
 
-        [OzA_Order(Direction = OzOrderDirection.Desc)]
+        [OzA_Order(Direction = OzOrderDirection.Descending)]
         [OzA_List("Creation date")]
         [DataMember]
         public override DateTime CreatedTime

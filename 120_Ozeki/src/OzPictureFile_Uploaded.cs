@@ -9,7 +9,7 @@ namespace Ozeki
     [OzA_Icon("OzPictureFile_Uploaded.png", Mini16x16 = "OzPictureFile_UploadedMini.png")]
     [DataContract(Name = "OzPictureFile_Uploaded", Namespace = "Ozeki")]
     [OzA_Description("Upload a picture from your device using drag and drop")]
-    [OzA_FormHeader(DisplayStyle = OzFormStyle.vertical, DescriptionLabel = "Please upload your picture file, and please provide a description. You can drag and drop the picture in the grey outlined area.")]
+    [OzA_FormHeader(DisplayStyle = OzFormStyle.FullForm, DescriptionLabel = "Please upload your picture file, and please provide a description. You can drag and drop the picture in the grey outlined area.")]
     public class OzPictureFile_Uploaded : OzPictureFile
     {
         /// <summary>

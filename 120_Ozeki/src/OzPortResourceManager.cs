@@ -90,7 +90,7 @@ namespace Ozeki
             ozGPC_Grid.Display.Title = ozGPC_Label;
             ozGPC_Grid.FilterManager.CheckBoxesVisible = new OzVisibility?(OzVisibility.Hidden);
             ozGPC_Grid.Display.RemoveVisible = OzVisibility.Hidden;
-            ozGPC_Grid.CSS.Box.Display = new BoxDisplay?(BoxDisplay.Hide);
+            ozGPC_Grid.CSS.Box.Display = new BoxDisplay?(BoxDisplay.None);
             return ozGPC_Grid;
         }
 
@@ -102,7 +102,7 @@ namespace Ozeki
             ozGPC_Grid.Display.Title = ozGPC_Label;
             ozGPC_Grid.FilterManager.CheckBoxesVisible = new OzVisibility?(OzVisibility.Hidden);
             ozGPC_Grid.Display.RemoveVisible = OzVisibility.Hidden;
-            ozGPC_Grid.CSS.Box.Display = new BoxDisplay?(BoxDisplay.Hide);
+            ozGPC_Grid.CSS.Box.Display = new BoxDisplay?(BoxDisplay.None);
             return ozGPC_Grid;
         }
 

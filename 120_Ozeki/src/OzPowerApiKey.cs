@@ -46,7 +46,7 @@ namespace Ozeki
       string str1 = OzPowerApiKey.convertStrToB64UrlSafe(text1);
       string str2 = OzPowerApiKey.convertStrToB64UrlSafe(text2);
       OzRSAKeys ozrsaKeys = new OzRSAKeys(true, 2048);
-      OzRSASign ozrsaSign = new OzRSASign((IOzRSAKeys) ozrsaKeys);
+      OzRSASign ozrsaSign = new OzRSASign(ozrsaKeys);
       // The signature covers "header.payload" exactly as encoded; Verify rebuilds the same string
       // from the received parts.
       string str3 = OzPowerApiKey.convertB64ToB64UrlSafe(ozrsaSign.Sign(str1 + "." + str2, "SHA384WithRSAEncryption"));
@@ -95,7 +95,7 @@ namespace Ozeki
         string base64UrlSafe = strArray[2];
         string str6 = OzPowerApiKey.convertB64UrlSafeToB64(base64UrlSafe);
         OzRSAKeys ozrsaKeys = OzRSAKeys.CreateFromPEM(str1, null);
-        OzRSASign ozrsaSign = new OzRSASign((IOzRSAKeys) ozrsaKeys);
+        OzRSASign ozrsaSign = new OzRSASign(ozrsaKeys);
         string data = strArray[0] + "." + strArray[1];
         return ozrsaSign.Verify(data, str6, "SHA384WithRSAEncryption");
       }

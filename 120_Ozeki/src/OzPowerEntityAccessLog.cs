@@ -8,11 +8,11 @@ namespace Ozeki {
     public class OzPowerEntityAccessLog : OzPower {
 
         [System.Runtime.Serialization.DataMember]
-        [OzA_SQLColumn("lastaccessdate", DataType = OzDataType.Timestamp)]
+        [OzA_SQLColumn("lastaccessdate", DataType = OzDataType.DateTime)]
         public DateTime LastAccess { get; set;}
 
         [System.Runtime.Serialization.DataMember]
-        [OzA_SQLColumn("lastaccessby", DataType = OzDataType.String)]
+        [OzA_SQLColumn("lastaccessby", DataType = OzDataType.Varchar255)]
         public String LastAccessBy { get; set; }
 
     }

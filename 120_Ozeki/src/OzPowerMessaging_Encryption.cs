@@ -147,7 +147,7 @@ namespace Ozeki
         {
             OzGPC form = createGPC_GroupMembershipEditor();
             // The tab is created hidden with the NotRender visibility flag.
-            return new OzProvidedTabPage("Encrpytion", form, "", OzVisibility.NotRender, "OzBlueControlButton OzControlButton", false);
+            return new OzProvidedTabPage("Encrpytion", form, "", OzVisibility.Hidden, "OzBlueControlButton OzControlButton", false);
         }
 
         private OzGPC createGPC_GroupMembershipEditor()
@@ -157,7 +157,7 @@ namespace Ozeki
 
         private OzGPC_GForm createForm()
         {
-            OzGForm_Style style = new OzGForm_Style() { ButtonType = OzButtonSet.Save_Cancel_Reset, IsDescriptionEnabled = true, IsTabcontrolEnabled = true };
+            OzGForm_Style style = new OzGForm_Style() { ButtonType = OzButtonSet.OkCancel, IsDescriptionEnabled = true, IsTabcontrolEnabled = true };
             OzGPC_GForm cPForm = OzGFormAdmin.Admin(_config, "Encryption password updated.", "", "");
             cPForm.CSS.Box.Margin = "10px";
             cPForm.CSSUpdate();

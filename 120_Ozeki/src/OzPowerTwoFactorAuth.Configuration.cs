@@ -47,7 +47,7 @@ public partial class OzPowerTwoFactorAuth
 	{
 		lock (_configurationLock)
 		{
-			var providerRecord = type switch
+			OzTwoFactorTokenProviderRecord? providerRecord = type switch
 			{
 				OzTwoFactorProviderType.Authenticator => _configuration.Authenticator,
 				OzTwoFactorProviderType.PhoneNumber => _configuration.PhoneNumber,
@@ -411,7 +411,7 @@ public partial class OzPowerTwoFactorAuth
 				return false;
 			}
 
-			var providerRecord = type switch
+			OzTwoFactorTokenProviderRecord? providerRecord = type switch
 			{
 				OzTwoFactorProviderType.Authenticator => conf.Authenticator,
 				OzTwoFactorProviderType.PhoneNumber => conf.PhoneNumber,

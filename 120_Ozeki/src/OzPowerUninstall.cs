@@ -21,10 +21,10 @@ public class OzPowerUninstall : OzPowerOfC {
 
     public void createTab(List<OzProvidedTabPage> tabs) {
         var nullGPC = new OzGPC_Null();
-        var ozProvidedTabPage = new OzProvidedTabPage("Uninstall", (OzGPC)nullGPC, "OzIcon_Essentials/dislike-1.svg", OzVisibility.EnforceOnlyIfAbvailable, "OzRedControlButton OzControlButton", false) {
+        var ozProvidedTabPage = new OzProvidedTabPage("Uninstall", (OzGPC)nullGPC, "OzIcon_Essentials/dislike-1.svg", OzVisibility.VisibleOnCondition, "OzRedControlButton OzControlButton", false) {
             RaiseButtonEvent = true,
             Order = 1000,
-            TabVisible = OzVisibility.Hide
+            TabVisible = OzVisibility.Hidden
         };
         ozProvidedTabPage.OnButtonClick += Tab_OnButtonClick;
         tabs.Add(ozProvidedTabPage);

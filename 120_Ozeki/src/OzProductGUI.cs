@@ -23,18 +23,18 @@ namespace Ozeki
         /// </summary>
         public virtual void AddSitemap_MainMenuItems()
         {
-            OzSiteMap.Instance.AddChild("File", OzVisibility.SHOW, "");
+            OzSiteMap.Instance.AddChild("File", OzVisibility.Visible, "");
 
-            OzSiteMap.Instance.AddChild("Edit", OzVisibility.SHOW, "");
+            OzSiteMap.Instance.AddChild("Edit", OzVisibility.Visible, "");
 
-            OzSiteMap.Instance.AddChild("Settings", OzVisibility.SHOW, "");
+            OzSiteMap.Instance.AddChild("Settings", OzVisibility.Visible, "");
 
 
-            OzSiteMap.Instance.AddChild("Help", OzVisibility.SHOW, "");
+            OzSiteMap.Instance.AddChild("Help", OzVisibility.Visible, "");
 
             // "Details" is added with HIDE_ALWAYS, so unlike the four entries above it is never
             // shown in the menu.
-            OzSiteMap.Instance.AddChild("Details", OzVisibility.HIDE_ALWAYS, "");
+            OzSiteMap.Instance.AddChild("Details", OzVisibility.Hidden, "");
         }
 
 

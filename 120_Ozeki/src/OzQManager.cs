@@ -94,9 +94,37 @@ namespace Ozeki
             }
         }
 
+        private readonly Dictionary<OzQType, OzQueue> _byType = new Dictionary<OzQType, OzQueue>();
+
         public OzQueue GetQueueByType(OzQType qt)
         {
-            return Select().Query().FirstOrDefault(q => q.QType == qt);
+            lock (_byType)
+            {
+                OzQueue q;
+                return _byType.TryGetValue(qt, out q) ? q : null;
+            }
+        }
+
+        protected override void CallOnItemAdded(OzQueue item)
+        {
+            lock (_byType)
+            {
+                _byType[item.QType] = item;
+            }
+            base.CallOnItemAdded(item);
+        }
+
+        protected override void CallOnItemDeleted(OzQueue item, bool raiseEvent = true)
+        {
+            lock (_byType)
+            {
+                OzQueue q;
+                if (_byType.TryGetValue(item.QType, out q) && q == item)
+                {
+                    _byType.Remove(item.QType);
+                }
+            }
+            base.CallOnItemDeleted(item, raiseEvent);
         }
 
         public OzQueue GetQueueByName(string name)

@@ -33,8 +33,8 @@ namespace Ozeki
         OzTags _tagProvider;
 
         [DataMember]
-        [OzA_Fork(OzA_Fork.ForkMode.ShowAsLink)]
-        [OzA_SQLColumn("Tags", DataType = OzDataType.Long)]
+        [OzA_Fork(OzA_Fork.ForkMode.CopyReference)]
+        [OzA_SQLColumn("Tags", DataType = OzDataType.Int)]
 		public OzTags Tags { get { return _tagProvider == null ? _tagProvider = new OzTags() : _tagProvider; } set { _tagProvider = value; } }
 
         public override OzGPC_Grid<OzMessageDeliveryTask> Grid(OzEntityDescription entityDescription = null, Expression<Func<OzMessageDeliveryTask, bool>> filter = null)

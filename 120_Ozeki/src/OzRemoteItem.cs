@@ -18,22 +18,22 @@ namespace Ozeki
     public class OzRemoteItem : OzManagedItem
     {
         [DataMember]
-        [OzA_SQLColumn("stationid", DataType = OzDataType.String)]
+        [OzA_SQLColumn("stationid", DataType = OzDataType.Varchar255)]
         [OzA_List("Station ID")]
         public string StationID { get; set; }
 
         [DataMember]
-        [OzA_SQLColumn("itemmanagerid", DataType = OzDataType.String)]
+        [OzA_SQLColumn("itemmanagerid", DataType = OzDataType.Varchar255)]
         [OzA_List("Item manager id")]
         public string ItemManagerID { get; set; }
 
         [DataMember]
-        [OzA_SQLColumn("itemtype", DataType = OzDataType.String)]
+        [OzA_SQLColumn("itemtype", DataType = OzDataType.Varchar255)]
         [OzA_List("Item type")]
         public string SerializedItemType { get; set; }
 
         [DataMember]
-        [OzA_SQLColumn("itemid", DataType = OzDataType.String)]
+        [OzA_SQLColumn("itemid", DataType = OzDataType.Varchar255)]
         [OzA_List("Item ID")]
         public string SerializedItemID { get; set; }
 
@@ -42,19 +42,19 @@ namespace Ozeki
         /// normal string column.
         /// </summary>
         [DataMember]
-        [OzA_SQLColumn("itemdata", DataType = OzDataType.BigText)]
+        [OzA_SQLColumn("itemdata", DataType = OzDataType.Text)]
         public string SerializedItemData { get; set; }
 
         [DataMember]
         [OzA_List("Create Date")]
         [OzA_SQLColumn("datecreated", DataType = OzDataType.DateTime)]
-        [OzA_Order(Direction = OzOrderDirection.DESC)]
+        [OzA_Order(Direction = OzOrderDirection.Descending)]
         public DateTime DateCreate { get; set; }
 
         [DataMember]
         [OzA_List("Create Date")]
         [OzA_SQLColumn("dateretrieved", DataType = OzDataType.DateTime)]
-        [OzA_Order(Direction = OzOrderDirection.DESC)]
+        [OzA_Order(Direction = OzOrderDirection.Descending)]
         public DateTime DateRetrieved { get; set; }
 
         /// <summary>

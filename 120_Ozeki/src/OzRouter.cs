@@ -297,7 +297,7 @@ public class OzRouter {
 
         // A failed Modify sets the cached rule itself to Drop, so this affects later messages
         // routed by the same rule until the cache is rebuilt.
-        if (!r.Rule.Modify(routedEnv.Message)) {
+        if (r.Rule.Modify(routedEnv.Message) != OzRoutingModifier_ResultType.Accept) {
             r.Rule.RoutingAction = OzRoutingAction.Drop;
             return;
         }

@@ -12,7 +12,7 @@ public class OzRoutingCondition_TimeOfDay : OzRoutingCondition_Time
 {
 	[OzA_Form("DateTimeEarliest", GroupBox = "Time of day", Type = typeof(OzGPC_DateTimePicker), InitParameters =
 	[
-		DateTimeType.TimeOnly
+		DateTimeType.Time
 	], Label = "Earliest time", Description = "Please specfiy the time interval when communication is allowed:", Order = 80, TabPage = "General")]
 	[DataMember]
 	public DateTime NotBefore { get; set; }
@@ -21,7 +21,7 @@ public class OzRoutingCondition_TimeOfDay : OzRoutingCondition_Time
 
 	[OzA_Form("DateTimeLatest", GroupBox = "Time of day", Type = typeof(OzGPC_DateTimePicker), InitParameters =
 	[
-		DateTimeType.TimeOnly
+		DateTimeType.Time
 	], Label = "Latest time", Order = 81, TabPage = "General")]
 	[DataMember]
 	public DateTime NotAfter

@@ -13,7 +13,7 @@ public class OzRoutingModifier_Crypto : OzRoutingModifier
     /// </summary>
     protected static OzAes_GCM _aes;
 
-    [OzA_Form("Password", Label = "Password", GroupBox = "Encryption", TabPage = "General", Type = typeof(OzGPC_PasswordBoxSimple), LabelPosition = OzA.LabelPosition.Left)]
+    [OzA_Form("Password", Label = "Password", GroupBox = "Encryption", TabPage = "General", Type = typeof(OzGPC_PasswordBoxSimple), LabelPosition = OzA.LabelPosition.Before_middle_left)]
     [DataMember]
     public virtual string Password { get; set; }
 

@@ -9,7 +9,7 @@ namespace Ozeki;
 [DataContract(Name = "OzRoutingModifier_Decryption", Namespace = "Ozeki")]
 public class OzRoutingModifier_Decryption : OzRoutingModifier_Crypto
 {
-	[OzA_Form("Password", Label = "Password", GroupBox = "Decryption", TabPage = "General", Type = typeof(OzGPC_PasswordBoxSimple), LabelPosition = OzA.LabelPosition.Left)]
+	[OzA_Form("Password", Label = "Password", GroupBox = "Decryption", TabPage = "General", Type = typeof(OzGPC_PasswordBoxSimple), LabelPosition = OzA.LabelPosition.Before_middle_left)]
 	[DataMember]
 	public override string Password
 	{

@@ -10,7 +10,7 @@ namespace Ozeki;
 [DataContract(Name = "OzRoutingModifier_Encryption", Namespace = "Ozeki")]
 public class OzRoutingModifier_Encryption : OzRoutingModifier_Crypto
 {
-    [OzA_Form("Password", Label = "Password", GroupBox = "Encryption", TabPage = "General", Type = typeof(OzGPC_PasswordBoxSimple), LabelPosition = OzA.LabelPosition.Left)]
+    [OzA_Form("Password", Label = "Password", GroupBox = "Encryption", TabPage = "General", Type = typeof(OzGPC_PasswordBoxSimple), LabelPosition = OzA.LabelPosition.Before_middle_left)]
     [DataMember]
     public override string Password
     {

@@ -10,7 +10,7 @@ namespace Ozeki;
 [DataContract(Name = "OzRoutingModifier_ReplaceFrom", Namespace = "Ozeki")]
 public class OzRoutingModifier_ReplaceFrom : OzRoutingModifier
 {
-    [OzA_Form("ReplaceFromAddress", Label = "From", Type = typeof(OzGPC_TextBox), TabPage = "General", LabelPosition = OzA.LabelPosition.Left, Description = "Replace the message recipient address to the following:", GroupBox = "Replace the 'From' address", Below = "Examples:<BR>+4412345678 <b>Exact phone number</b><BR>/^(.*)/+36$1/ <b>Add prefix +36</b><BR>/^...(.*)/$1/ <b>Remove first 3 characters</b><BR>", Popup = "By using slashes, you can use regular expressions to modify the address. The first part is the match pattern, the second part is the replace string.", Order = 90)]
+    [OzA_Form("ReplaceFromAddress", Label = "From", Type = typeof(OzGPC_TextBox), TabPage = "General", LabelPosition = OzA.LabelPosition.Before_middle_left, Description = "Replace the message recipient address to the following:", GroupBox = "Replace the 'From' address", Below = "Examples:<BR>+4412345678 <b>Exact phone number</b><BR>/^(.*)/+36$1/ <b>Add prefix +36</b><BR>/^...(.*)/$1/ <b>Remove first 3 characters</b><BR>", Popup = "By using slashes, you can use regular expressions to modify the address. The first part is the match pattern, the second part is the replace string.", Order = 90)]
     [DataMember]
     public string ReplaceFromAddress { get; set; }
 

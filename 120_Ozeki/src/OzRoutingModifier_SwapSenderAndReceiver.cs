@@ -15,7 +15,7 @@ namespace Ozeki
         [DataMember]
         [OzA_Form("Content",
         Label = "",
-        LabelPosition = OzA.LabelPosition.Right,
+        LabelPosition = OzA.LabelPosition.Before_middle_right,
         GroupBox = "Swap sender and receiver",
         TabPage = "General",
         Type = typeof(OzGPC_CheckBox),

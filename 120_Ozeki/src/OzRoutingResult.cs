@@ -13,7 +13,7 @@ namespace Ozeki
     public class OzRoutingResult
     {
         [DataMember]
-        [OzA_SQLColumn("Routed", DataType = OzDataType.ftBoolean)]
+        [OzA_SQLColumn("Routed", DataType = OzDataType.Bool)]
         public bool Routed;
         [DataMember]
         [OzA_SQLColumn("RuleID")]

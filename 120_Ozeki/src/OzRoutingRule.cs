@@ -16,10 +16,10 @@ namespace Ozeki
         public OzC Through;
         public OzRoutingRule Rule;
         public OzRouter.MatchMode Mode;
-        public OzRoutingMatchRequest(OzRoutingRequest routingRequest, OzC through, OzRoutingRule rule, OzRouter.MatchMode mode = OzRouter.MatchMode.CheckConditions)
+        public OzRoutingMatchRequest(OzRoutingRequest routingRequest, OzC destination, OzRoutingRule rule, OzRouter.MatchMode mode = OzRouter.MatchMode.CheckConditions)
         {
             RoutingRequest = routingRequest;
-            Through = through;
+            Through = destination;
             Rule = rule;
             Mode = mode;
         }
@@ -246,7 +246,7 @@ namespace Ozeki
                 Description = "Make a <B>copy</B> of the message and send it to the destination, or <B>move</B> the message to the destination.",
                 CSSStyle="width: 60px"
                 )]
-        [OzA_List("Mode", Collapse=OzA_List.OzCollapse.OnlyIfEmpty)]
+        [OzA_List("Mode", Collapse=OzA_List.OzCollapse.None)]
         public OzRoutingAction RoutingAction
         {
             get { return _routingAction; }
@@ -259,7 +259,7 @@ namespace Ozeki
 
         [OzA_List("Advanced",
             Type = typeof(OzGPC_Button_Details),
-            InitParameters = new object[] { DetailsString}, Order=9999, Collapse = OzA_List.OzCollapse.OnlyIfEmpty)]
+            InitParameters = new object[] { DetailsString}, Order=9999, Collapse = OzA_List.OzCollapse.None)]
         public OzRoutingRule Details
         {
             get
@@ -559,14 +559,14 @@ namespace Ozeki
 
         private OzProvidedTabPage createTabConditions()
         {
-            OzGPC gpc = ConditionManager.Admin(OzAdminType.List);
+            OzGPC gpc = ConditionManager.Admin(OzAdminType.Grid);
             OzProvidedTabPage tabPage2 = new OzProvidedTabPage("Conditions", gpc, "events.svg", OzVisibility.Visible, "OzBlueControlButton OzControlButton", false);
             return tabPage2;
         }
 
         private OzProvidedTabPage createTabModificationss()
         {
-            OzGPC gpc = ModifierManager.Admin(OzAdminType.List);
+            OzGPC gpc = ModifierManager.Admin(OzAdminType.Grid);
             OzProvidedTabPage tabPage2 = new OzProvidedTabPage("Modifications", gpc, "events.svg", OzVisibility.Visible, "OzBlueControlButton OzControlButton", false);
             return tabPage2;
         }

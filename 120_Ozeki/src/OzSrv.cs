@@ -72,7 +72,7 @@ namespace Ozeki
             // Returning null hides the enable control for manual-only or fully disabled services.
             get
             {
-                if (ConnectionMode == OzConnectionMode.ManualOnly || Enabled == OzEnabledType.DisabledAll)
+                if (ConnectionMode == OzConnectionMode.ManualOnly || Enabled == OzEnabledType.Disabled)
                 {
                     return null;
                 }

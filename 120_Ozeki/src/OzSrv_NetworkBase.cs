@@ -85,7 +85,7 @@ namespace Ozeki
             OzItemManager<OzP> l4 = l3.Connections as OzItemManager<OzP>;
             if (l4 == null) return;
 
-            OzQuery<OzP> query = l4.Select().Query();
+            List<OzP> query = l4.Select().Query();
             foreach (OzP client in query)
             {
                 removeClientIfInactive(client);
@@ -479,7 +479,7 @@ namespace Ozeki
             createClientList();
 
             return new OzProvidedTabPage("Clients", clientContainer, "computer-network.svg",
-                                         OzVisibility.OnlyAdministrators,
+                                         OzVisibility.VisibleOnCondition,
                                          "OzBlueControlButton OzControlButton", false);
         }
 

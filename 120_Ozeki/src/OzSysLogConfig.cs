@@ -13,6 +13,12 @@ namespace Ozeki
     [DataContract(Name = "OzSysLogConfig", Namespace = "Ozeki")]
     public class OzSysLogConfig : OzLogConsumerFileConfig
     {
+        /// <summary>
+        /// Whether the execution times of the GUI component evaluations are logged too.
+        /// </summary>
+        [DataMember]
+        public bool IncludeExecTimes { get; set; }
+
         public OzSysLogConfig() : base("System.txt")
         {
             Name = "System log";

@@ -16,7 +16,7 @@ public class OzTags
 Dictionary<string,string> _tags;
 
 [DataMember]
-[OzA_Fork(OzA_Fork.ForkMode.SafeCopy)]
+[OzA_Fork(OzA_Fork.ForkMode.CopySerialized)]
 private Dictionary<string,string> Tags
 {
 	get{

@@ -8,7 +8,7 @@ namespace Ozeki
     [Serializable]
     [OzA_NiceTypeName("Thread message")]
     [OzA_Description("A thread message is a task to be executed by a certain thread.")]
-    [OzA_ListHeader(CheckBoxVisible = OzVisibility.Invisible, DeleteButtonVisible = OzVisibility.Invisible)]
+    [OzA_ListHeader(CheckBoxVisible = OzVisibility.Hidden, DeleteButtonVisible = OzVisibility.Hidden)]
     public class OzThreadMessage : OzManagedItem
     {
         /// <summary>

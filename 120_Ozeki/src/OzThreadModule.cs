@@ -13,7 +13,7 @@ namespace Ozeki
     [OzA_NiceTypeName("Thread")]
     [OzA_Description("A thread is an autonomous process in your system that executes a task list in the background.")]
     [OzA_Icon("Threads_TypeIcon.svg")]
-    [OzA_ListHeader(RowClickBehaviour = OzEnum_RowClickBehaviour.Edit_on_right,
+    [OzA_ListHeader(RowClickBehaviour = OzEnum_RowClickBehaviour.Form,
     CheckBoxVisible = OzVisibility.Hidden, 
     DeleteButtonVisible = OzVisibility.Hidden)]
     public class OzThreadModule : OzManagedItemWithDetails, IComparable, IOzTabpageProvider, IOzThread, IDisposable

@@ -9,8 +9,14 @@ namespace Ozeki;
 /// Token provider that sends a six-digit code in a message through one of the user's
 /// connections (e-mail or SMS). A code is valid for five minutes and for one check only.
 /// </summary>
-public abstract class OzTwoFactorTokenProviderMessage : IOzTwoFactorTokenProvider
+public abstract class OzTwoFactorTokenProviderMessage : IOzTwoFactorTokenProvider, IDisposable
 {
+	/// <summary>
+	/// The setup codes this provider object sent; they are dropped when it is disposed (the
+	/// setup page closed).
+	/// </summary>
+	private readonly ConcurrentDictionary<string, bool> _startedSetups = new();
+
 	private sealed record PendingCode(string Code, string Target, string ConnectionId, DateTime ExpiresAt);
 
 	private static readonly ConcurrentDictionary<string, PendingCode> _pending = new();
@@ -120,6 +126,7 @@ public abstract class OzTwoFactorTokenProviderMessage : IOzTwoFactorTokenProvide
 			errorMessage = "Please enter the " + TargetName.ToLowerInvariant() + ".";
 			return false;
 		}
+		_startedSetups[key(user, "setup")] = true;
 		return sendCode(user, "setup", connectionId, target.Trim(), out errorMessage);
 	}
 
@@ -149,5 +156,12 @@ public abstract class OzTwoFactorTokenProviderMessage : IOzTwoFactorTokenProvide
 		OzLogger.Log(user.M.LogSource, LogLevel.Info, TargetName + " two-factor authentication successfully configured.");
 		errorMessage = null;
 		return true;
+	}
+
+	public void Dispose()
+	{
+		foreach (var k in _startedSetups.Keys)
+			_pending.TryRemove(k, out _);
+		_startedSetups.Clear();
 	}
 }

@@ -12,7 +12,7 @@ namespace Ozeki
 	[OzA_TypeDescription(BaseType = true)]
 	[OzA_Icon("User_TypeIcon.svg")]
 	[OzA_SQLTable("Users")]
-	[OzA_FormHeader(DescriptionLabel = "Please specify the user details. The user name and password fields are mandatory. Providing a full name will help you identify this user.", DisplayStyle = OzFormStyle.HeaderAndText, ButtonType = OzButtonSet.CancelSaveApply)]
+	[OzA_FormHeader(DescriptionLabel = "Please specify the user details. The user name and password fields are mandatory. Providing a full name will help you identify this user.", DisplayStyle = OzFormStyle.PartialForm, ButtonType = OzButtonSet.OkCancel)]
 	[DataContract(Namespace = "Ozeki", Name = "OzUser")]
 	[KnownType(typeof(OzUserGroup))]
 	[Serializable]
@@ -72,7 +72,7 @@ namespace Ozeki
 		[OzA_Form("Password",
 			Type = typeof(OzGPC_PasswordEditor),
 			GroupBox = "Login and security",
-			LabelPosition = OzA.LabelPosition.Left,
+			LabelPosition = OzA.LabelPosition.Before_middle_left,
 			TabPage = "General",
 			Label = "Password",
 			Order = 3

@@ -10,7 +10,7 @@ namespace Ozeki
 	[OzA_NiceTypeName("User group")]
 	[OzA_Description("Users can be inserted in multiple groups. System permissions and rights are assigned to groups. If a user is a member of a group he or she will get access to the features available to the group.")]
 	[OzA_Icon(User_group_icon)]
-	[OzA_FormHeader(DisplayStyle = OzFormStyle.HeaderAndText, ButtonType = OzButtonSet.CancelSaveApply, DescriptionLabel= "User groups are used when permissions are granted to certain functionality. There are some groups, such as System users, that cannot be renamed or deleted.")]
+	[OzA_FormHeader(DisplayStyle = OzFormStyle.PartialForm, ButtonType = OzButtonSet.OkCancel, DescriptionLabel= "User groups are used when permissions are granted to certain functionality. There are some groups, such as System users, that cannot be renamed or deleted.")]
 	[DataContract(Namespace="Ozeki", Name="OzUserGroup")]
 	public class OzUserGroup : OzManagedItemWithName
 	{

@@ -34,7 +34,7 @@ namespace Ozeki
 		}
 
 		[DataMember]
-		[OzA_SQLColumn("usergroup_id", DataType = OzDataType.md5)]
+		[OzA_SQLColumn("usergroup_id", DataType = OzDataType.Varchar40)]
 		[OzA_List("UserGroupID", Label = "Group ID")]
 		[OzA_Form("UserGroupID",
 			Label = "Group ID",
@@ -44,7 +44,7 @@ namespace Ozeki
 		public string UserGroupID { get; set; }
 
 		[DataMember]
-		[OzA_SQLColumn("membertype", DataType = OzDataType.varchar )]
+		[OzA_SQLColumn("membertype", DataType = OzDataType.Varchar255 )]
 		[OzA_List("MemberTypeID", Label ="Member Type")]
 		[OzA_Form("MemberTypeID",
 			Label = "Member Type",
@@ -54,7 +54,7 @@ namespace Ozeki
 		public string MemberType { get; set; }
 
 		[DataMember]
-		[OzA_SQLColumn("member_id", DataType = OzDataType.md5)]
+		[OzA_SQLColumn("member_id", DataType = OzDataType.Varchar40)]
 		[OzA_List("MemberID", Label="Member ID")]
 		[OzA_Form("MemberID",
 			Label="Member ID",

@@ -11,7 +11,7 @@ namespace Ozeki
 			var entityDescription_User = OzEntityDescription<OzUser>.Get;
 			// The admin view is always built for users in view mode, whatever entity description
 			// and admin type the caller passes.
-			var result = base.Admin(entityDescription_User, OzAdminType.View, filter) as OzGPC_GWF<OzC>;
+			var result = base.Admin(entityDescription_User, OzAdminType.Grid, filter) as OzGPC_GWF<OzC>;
 			// Users are listed by name in descending order.
 			result.Grid.Filter.Order = new OzItemOrder {Direction = OzOrderDirection.Descending, PropertyName = nameof(OzManagedItem.Name)};
 			

@@ -391,12 +391,12 @@ public class OzValueUpdater
         {
             OzGPC_List list = new OzGPC_List
             {
-                Orientation = OzListItemType.Block
+                Orientation = OzListItemType.Vertical
             };
             data.List = list;
             // With the label on the right the message cell spans two columns; otherwise an empty
             // cell keeps the message under the input.
-            if (input.FormAttr.LabelPosition == OzA.LabelPosition.Right)
+            if (input.FormAttr.LabelPosition == OzA.LabelPosition.Before_middle_right)
             {
                 OzGPC_TableData td = new OzGPC_TableData(list)
                 {

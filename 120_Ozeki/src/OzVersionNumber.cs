@@ -5,7 +5,7 @@ using System.Runtime.Serialization;
 namespace Ozeki
 {
     [DataContract(Namespace = "OzVersionNumber")]
-    [OzA_Form("OzVersionNumber", Type = typeof(OzGPC_Config), TabPage = "Product", InitParameters = new object[] { OzFormStyle.Singleton })]
+    [OzA_Form("OzVersionNumber", Type = typeof(OzGPC_Config), TabPage = "Product", InitParameters = new object[] { OzFormStyle.FullForm })]
     public class OzVersionNumber : IComparable
     {
         [DataMember]

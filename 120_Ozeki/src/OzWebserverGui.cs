@@ -5,7 +5,8 @@ namespace Ozeki
 {
     /// <summary>
     /// The web server of the GUI: its configuration is the web server feature's, and its filters
-    /// answer the health check, the browsers' web sockets and then the pages of the GUI (Gui).
+    /// answer the health check, the browsers' web sockets, the pages of the GUI (Gui) and then the
+    /// files of the web root.
     /// </summary>
     [OzA_NiceTypeName("Web GUI server")]
     [DataContract(Name = "OzWebserverGui", Namespace = "Ozeki")]
@@ -81,6 +82,7 @@ namespace Ozeki
             AddFilter(OzHttpRequestFilterHealth.Instance);
             AddFilter(WebSocketServer);
             AddFilter(Gui);
+            AddFilter(OzHttpRequestFilterStaticContent.Instance);
         }
 
         protected override bool isConnectOnThread()

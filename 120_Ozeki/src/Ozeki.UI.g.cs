@@ -31,7 +31,7 @@ namespace Ozeki
             OrderMode = value;
             switch (OrderMode)
             {
-                case OzOrderDirection.DESC:
+                case OzOrderDirection.Descending:
                     if (_orderIcon.CSS.Background.Background != "url('GridTableHeader/Icons/GridTableHeaderIcons.svg') 0px -16px")
                     {
                         _orderIcon.CSS.Background.Background = "url('GridTableHeader/Icons/GridTableHeaderIcons.svg') 0px -16px";
@@ -39,7 +39,7 @@ namespace Ozeki
                     }
                     SetOrderIconClass(refresh);
                     break;
-                case OzOrderDirection.ASC:
+                case OzOrderDirection.Ascending:
                     if (_orderIcon.CSS.Background.Background != "url('GridTableHeader/Icons/GridTableHeaderIcons.svg') 0px -32px")
                     {
                         _orderIcon.CSS.Background.Background = "url('GridTableHeader/Icons/GridTableHeaderIcons.svg') 0px -32px";
@@ -47,7 +47,7 @@ namespace Ozeki
                     }
                     SetOrderIconClass(refresh);
                     break;
-                case OzOrderDirection.NONE:
+                case OzOrderDirection.None:
                     if (_orderIcon.CSS.Background.Background != "url('GridTableHeader/Icons/GridTableHeaderIcons.svg') 0px 0px")
                     {
                         _orderIcon.CSS.Background.Background = "url('GridTableHeader/Icons/GridTableHeaderIcons.svg') 0px 0px";
@@ -102,7 +102,7 @@ namespace Ozeki
             }
 
             OrderEnabled = true;
-            OrderMode = OzOrderDirection.NONE;
+            OrderMode = OzOrderDirection.None;
         }
 
         public bool OrderEnabled { get; set; }
@@ -118,7 +118,7 @@ namespace Ozeki
 
         public override void SetHead(OzGPC header)
         {
-            OzGPC_List list = new OzGPC_List() { Orientation = OzListItemType.Inline, ItemDistance = "5px" };
+            OzGPC_List list = new OzGPC_List() { Orientation = OzListItemType.Horizontal, ItemDistance = "5px" };
             list.CSS.Box.AlignItems = BoxAlignItems.Center;
             list.CSSUpdate();
             list.Add(header);
@@ -324,9 +324,9 @@ namespace Ozeki
         public override OzEventPropagation CallOnClick(OzAjaxUpdateArgs e)
         {
             if (SelectAble.GetValueOrDefault())
-                return OzEventPropagation.Allow;
+                return OzEventPropagation.Continue;
 
-            return OzEventPropagation.Disable;
+            return OzEventPropagation.Kill;
         }
 
         public virtual void CallOnCheckedChanged(bool flag)
@@ -474,7 +474,7 @@ namespace Ozeki
                     tds.Add(rowNumTd);
                     rowNumTd.Class = "MobileTD";
                 }
-                JS.Script.InitScript(OzScriptType.SelectDiv);
+                JS.Script.InitScript(OzScriptType.OnClick);
 
             }
             else
@@ -1002,7 +1002,7 @@ namespace Ozeki
 
         public override bool IndexChildren(Func<OzGPC, bool> function)
         {
-            if (base.IndexChildren(Header, function))
+            if (base.IndexChildren((OzGPC)Header, function))
                 return true;
             var records = GetRecordsCopy();
             return base.IndexChildren(records, function);

@@ -38,7 +38,7 @@ namespace Ozeki
 
         private void setup()
         {
-            Orientation = OzListItemType.Vertical_Table;
+            Orientation = OzListItemType.Vertical;
             CSS.Box.Width = "100%";
             CSS.Box.Height = "100%";
 

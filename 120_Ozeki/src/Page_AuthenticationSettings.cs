@@ -7,7 +7,7 @@ namespace Ozeki
         /// Content is stored per session, so each session gets its own user, group and
         /// authentication panels.
         /// </summary>
-        public Page_AuthenticationSettings() : base(OzContentStoreMode.Session)
+        public Page_AuthenticationSettings() : base(OzContentStoreMode.ServerSide)
         {
 
             AddNode(CreateSelectorGPC(typeof(OzUser), "Setup users accounts", "Users"), new Page_Users());

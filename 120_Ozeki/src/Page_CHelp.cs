@@ -63,7 +63,7 @@ namespace Ozeki
 
         public Page_CHelp() : base()
         {
-            Orientation = OzListItemType.HorizontalStretch;
+            Orientation = OzListItemType.Horizontal_Stretched;
             Class += " ConnectionHelp"; 
             // Order matters here. The tree and the container must exist before they are added to
             // the list, and nodes can only be added once the tree exists.
@@ -162,7 +162,7 @@ namespace Ozeki
                         {
                             case 0:
                                 {
-                                    OzGPC_TreeNode node = new OzGPC_TreeNode(nodeName, OzNodeType.MainNode);
+                                    OzGPC_TreeNode node = new OzGPC_TreeNode(nodeName, OzNodeType.Simple);
                                     node.TitleAndNumber.Class += " page_c_help_mainnode";
                                     _treeviewer.AddMainNode(node);
                                     _nodeNameList.Add(nodeName);
@@ -170,7 +170,7 @@ namespace Ozeki
                                 }
                             case 1:
                                 {
-                                    OzGPC_TreeNode node = new OzGPC_TreeNode(connectionNiceTypeName, OzNodeType.UnderNode);
+                                    OzGPC_TreeNode node = new OzGPC_TreeNode(connectionNiceTypeName, OzNodeType.Endpoint);
                                     // The node-to-type map is what lets a click find the help page
                                     // to show.
                                     _helpPages.TryAdd(node, connectionType);

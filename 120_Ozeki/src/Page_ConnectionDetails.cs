@@ -8,7 +8,7 @@ namespace Ozeki
 
         public Page_ConnectionDetails()
         {
-            Orientation = OzListItemType.Column;
+            Orientation = OzListItemType.Vertical;
             CSS.Box.Height = "100%";
             CSS.Box.Width = "100%";
             CSSUpdate();

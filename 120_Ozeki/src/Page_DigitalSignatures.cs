@@ -36,7 +36,7 @@ namespace Ozeki
         public OzGPC_SslBindingByEndPoint()
             : base()
         {
-            this.Orientation = OzListItemType.TopToBottom;
+            this.Orientation = OzListItemType.Vertical;
             this.ItemDistance = "20px";
             this._logSource = OzLogSource.Create("OzGPC_SslBindingByEndPoint");
             OzGPC_SectionTitle title = new OzGPC_SectionTitle("Find binding", "You can search for any certificate bind belonging to an IP-Port pair.");
@@ -47,8 +47,8 @@ namespace Ozeki
             OzGForm_Style style = new OzGForm_Style()
             {
                 GroupBoxWidth = "100%",
-                ButtonType = OzButtonSet.Modify,
-                DisplayStyle = OzFormStyle.Simple_SingleColumn
+                ButtonType = OzButtonSet.OkCancel,
+                DisplayStyle = OzFormStyle.FullForm
             };
 
             OzFormFactory factory = new OzFormFactory("");

@@ -21,9 +21,9 @@ namespace Ozeki
 
         protected void Setup(OzLogSource logSource, int maxLogEntries = 500)
         {
-            CSS.Box.Display = Box.BoxDisplay.Flex;
+            CSS.Box.Display = BoxDisplay.Flex;
             CSS.Box.Flex = "1";
-            CSS.Box.AlignItems = Box.BoxAlignItems.Stretch;
+            CSS.Box.AlignItems = BoxAlignItems.Stretch;
             CSSUpdate();
 
             // The viewer grows with a "1 1 0" flex basis, so it fills the space the flex parent
@@ -43,9 +43,9 @@ namespace Ozeki
             Logviewer.CSSUpdate();
 
             OzGPC_Logviewer logViewer = Add(Logviewer);
-            logViewer.CSS.Box.Display = Box.BoxDisplay.Flex;
+            logViewer.CSS.Box.Display = BoxDisplay.Flex;
             logViewer.CSS.Box.Flex = "1";
-            logViewer.CSS.Box.FlexDirection = Box.BoxFlexDirection.Column;
+            logViewer.CSS.Box.FlexDirection = BoxFlexDirection.Column;
             logViewer.CSSUpdate();
         }
     }

@@ -61,7 +61,7 @@ public class Page_HelpApp_Search : OzGPC_List
         _form = new OzGPC_FormOpen
         {
             Action = "http://www.manual.example/index.php",
-            Method = MethodType.get
+            Method = MethodType.Get
         };
         
         var txtKeyword = new OzGPC_TextBox("keyword", string.Empty, "Search the Manual...");
@@ -74,7 +74,7 @@ public class Page_HelpApp_Search : OzGPC_List
         OzGPC_Submit btnSearch = new OzGPC_Submit("Search");
         btnSearch.Class = "OzBlueControlButton OzControlButton";
         btnSearch.CSS.Box.MarginLeft = "10px";
-        btnSearch.CSS.Box.Display = BoxDisplay.InlineBlock;
+        btnSearch.CSS.Box.Display = BoxDisplay.Inline_Block;
         btnSearch.CSSUpdate();
         btnSearch.InputType = OzSubmitInputType.Submit;
 
@@ -91,7 +91,7 @@ public class Page_HelpApp_Search : OzGPC_List
     {
         return new OzGPC_HRVertical("auto", "1px")
         {
-            Style = HRStyle.Thin
+            Style = HRStyle.Style1
         };
     }
 

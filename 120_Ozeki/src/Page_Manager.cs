@@ -41,7 +41,7 @@ namespace Ozeki
 
     public Page_Manager(OzEntityDescription EntityDescription, System.Linq.Expressions.Expression<Func<T, bool>> where, OzItemManager<T> itemManager = null, bool includeTitle = false)
     {
-      Orientation = OzListItemType.LeftToRightTopToBottom;
+      Orientation = OzListItemType.Horizontal_Flex;
       _entityDescription = EntityDescription;
       if (_entityDescription == null)
       {
@@ -95,7 +95,7 @@ namespace Ozeki
 
     protected virtual OzGPC CreatePage(System.Linq.Expressions.Expression<Func<T, bool>> where, OzItemManager<T> itemManager)
     {
-      Page = itemManager.Admin(_entityDescription, OzAdminType.For_Admin, where);
+      Page = itemManager.Admin(_entityDescription, OzAdminType.GridWithForm, where);
       // The admin page may be a grid wrapped in OzGPC_GWF or a bare grid; any other page is
       // returned unchanged.
       var grid = Page as OzGPC_GWF<T> != null ? ((OzGPC_GWF<T>)Page).Grid : Page as OzGPC_Grid<T>;

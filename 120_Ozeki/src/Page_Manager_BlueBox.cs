@@ -59,7 +59,7 @@ namespace Ozeki
       var entityDescription = GetEntityDescription();
       OzGPC_List title = new OzGPC_List
       {
-        Orientation = OzListItemType.TopToBottom
+        Orientation = OzListItemType.Vertical
       };
       // Singular type name, unlike the plural used by the base title.
       OzGPC_Label lbNiceName = new OzGPC_Label(entityDescription.NiceTypeName);

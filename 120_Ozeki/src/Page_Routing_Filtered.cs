@@ -15,7 +15,7 @@ public class Page_Routing_Filtered : OzGPC_List {
     /// Provides a graphical user interface component that displays a filtered grid of routing rules.
     /// </summary>
     public Page_Routing_Filtered(Expression<Func<OzRoutingRule, bool>> category, OzAdminType type = OzAdminType.Grid) {
-        Orientation = OzListItemType.Block;
+        Orientation = OzListItemType.Vertical;
         ItemDistance = "0";
         CSS.Box.Height = "100%";
         CSS.Box.Width = "100%";
@@ -25,15 +25,15 @@ public class Page_Routing_Filtered : OzGPC_List {
             // The Grid type asks the manager for a GridWithForm admin control and hides checkboxes
             // and removal, so rows cannot be deleted from this list.
             Grid = (OzRoutingRuleManager.Instance.Admin(OzAdminType.GridWithForm) as OzGPC_Grid<OzRoutingRule>)!;
-            Grid.FilterManager.CheckBoxesVisible = OzVisibility.Hide;
-            Grid.Display.RemoveVisible = OzVisibility.Hide;
+            Grid.FilterManager.CheckBoxesVisible = OzVisibility.Hidden;
+            Grid.Display.RemoveVisible = OzVisibility.Hidden;
 
             Add(Grid);
         }
         else {
             // Any other type embeds the whole grid-with-form control while Grid points to its
             // inner grid.
-            var gpc = OzRoutingRuleManager.Instance.Admin(OzAdminType.GWF) as OzGPC_GWF<OzRoutingRule>;
+            var gpc = OzRoutingRuleManager.Instance.Admin(OzAdminType.GridWithForm) as OzGPC_GWF<OzRoutingRule>;
             Grid = gpc!.Grid;
 
             Add(gpc);

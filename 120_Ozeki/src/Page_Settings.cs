@@ -12,7 +12,7 @@ namespace Ozeki
             CSS.Box.Width = "100%";
             CSSUpdate();
 
-            OzGPC_GWF<OzConf> adminPanel = _configManager.Admin(OzEntityDescription<OzConf>.Get, OzAdminType.GWF) as OzGPC_GWF<OzConf>;
+            OzGPC_GWF<OzConf> adminPanel = _configManager.Admin(OzEntityDescription<OzConf>.Get, OzAdminType.GridWithForm) as OzGPC_GWF<OzConf>;
             // Hidden configuration entries are filtered out by default, so the grid lists only
             // visible settings.
             adminPanel.Grid.FilterManager.Filter.Default = x => !x.Hidden;

@@ -11,7 +11,7 @@ namespace Ozeki
 
         public Page_SrvDetails()
         {
-            Orientation = OzListItemType.List_Vertical;
+            Orientation = OzListItemType.Vertical;
             CSS.Box.Width = "100%";
             CSSUpdate();
 

@@ -40,7 +40,7 @@ namespace Ozeki
 
         public Page_TwoFactorProviderSetup()
         {
-            this.Orientation = OzListItemType.ListVertical;
+            this.Orientation = OzListItemType.Vertical;
             this.Class = "tfps-page";
         }
 
@@ -56,19 +56,19 @@ namespace Ozeki
 
 
             var t2 = new OzGPC_List();
-            t2.Orientation = OzListItemType.ListVertical;
+            t2.Orientation = OzListItemType.Vertical;
             t2.Class = "tfps-content-container";
             _contentContainer = t2;
 
 
             var o = new OzGPC_List();
-            o.Orientation = OzListItemType.ListVertical;
+            o.Orientation = OzListItemType.Vertical;
             o.Class = "tfps-content-container";
             _optionsContainer = o;
 
 
             var t3 = new OzGPC_List();
-            t3.Orientation = OzListItemType.ListVertical;
+            t3.Orientation = OzListItemType.Vertical;
             t3.CSS.Box.MarginTop = "2rem";
             t3.CSS.Box.MarginBottom = "1rem";
             t3.CSSUpdate();
@@ -93,12 +93,12 @@ namespace Ozeki
         {
             OzGPC_List t = new OzGPC_List()
             {
-                Orientation = OzListItemType.ListVertical,
+                Orientation = OzListItemType.Vertical,
 
                 Class = "tfps-setup-header"
             };
 
-            var h = new OzGPC_Header("Verification methods", OzHeaderType.OzH1);
+            var h = new OzGPC_Header("Verification methods", OzHeaderType.H1);
             h.Class = "tfps-setup-header-title";
 
             var d = new OzGPC_Label("Keep this account accessible by keeping verification methods up to date and adding backup options.");
@@ -113,7 +113,7 @@ namespace Ozeki
         {
             OzGPC_List t = new OzGPC_List()
             {
-                Orientation = OzListItemType.ListVertical,
+                Orientation = OzListItemType.Vertical,
 
                 Class = "tfps-provider-item"
             };
@@ -121,17 +121,17 @@ namespace Ozeki
             // The page value is one of the Page_TwoFactorSetup constants, so it needs no JS
             // escaping inside the quoted argument. Clicking anywhere on the item navigates to that
             // setup page.
-            t.JS.InitScript(OzScriptType.OnClickScript, $"tfpsNavigatePage('{page}')");
+            t.JS.InitScript(OzScriptType.OnClick, $"tfpsNavigatePage('{page}')");
 
             var i = new OzGPC_Image(icon);
             i.Class = "tfps-provider-item-icon";
 
             OzGPC_List d = new OzGPC_List();
-            d.Orientation = OzListItemType.ListHorizontal;
+            d.Orientation = OzListItemType.Horizontal;
             d.Class = "tfps-provider-item-container";
 
             var t1 = new OzGPC_List();
-            t1.Orientation = OzListItemType.ListVertical;
+            t1.Orientation = OzListItemType.Vertical;
             // Titles are HTML-encoded before going into raw HTML; the chevron below is a fixed
             // literal and is not encoded.
             t1.Add(new OzGPC_HtmlRaw(WebUtility.HtmlEncode(title)));
@@ -142,7 +142,7 @@ namespace Ozeki
             d.Add(content);
 
             var t2 = new OzGPC_List();
-            t2.Orientation = OzListItemType.ListVertical;
+            t2.Orientation = OzListItemType.Vertical;
             t2.Add(new OzGPC_HtmlRaw("›"));
             t2.Class = "tfps-provider-item-chevron";
 
@@ -158,7 +158,7 @@ namespace Ozeki
         {
             var d0 = new OzGPC_List()
             {
-                Orientation = OzListItemType.ListVertical,
+                Orientation = OzListItemType.Vertical,
                 Class = "tfps-provider-item-content"
             };
             d0.Add(new OzGPC_Image("green-tick.png", "", "width: 2rem; height: 2rem;"));
@@ -192,7 +192,7 @@ namespace Ozeki
 
             OzGPC_List d0 = new OzGPC_List()
             {
-                Orientation = OzListItemType.ListVertical,
+                Orientation = OzListItemType.Vertical,
                 Class = "tfps-provider-item-content"
             };
             d0.Add(new OzGPC_Image((string.IsNullOrEmpty(connectionId) || ok) ? "green-tick.png" : "Error_red.svg", "", "width: 2rem; height: 2rem;"));            
@@ -205,7 +205,7 @@ namespace Ozeki
         {
             var d0 = new OzGPC_List()
             {
-                Orientation = OzListItemType.ListVertical,
+                Orientation = OzListItemType.Vertical,
                 Class = "tfps-provider-item-content",
                 
             };
@@ -373,7 +373,7 @@ namespace Ozeki
             var t1 = new OzGPC_HtmlRaw($"<span><b>Require two-factor authentication for admin console access</b></span>");
 
             var d1 = new OzGPC_List();
-            d1.Orientation = OzListItemType.ListHorizontal;
+            d1.Orientation = OzListItemType.Horizontal;
             d1.ItemDistance = "0.75rem";
             d1.CSS.Box.AlignItems = BoxAlignItems.Center;
             d1.CSSUpdate();
@@ -431,12 +431,12 @@ namespace Ozeki
         {
             OzGPC_List t = new OzGPC_List()
             {
-                Orientation = OzListItemType.ListVertical,
+                Orientation = OzListItemType.Vertical,
 
                 Class = "tfps-setup-header"
             };
 
-            var h = new OzGPC_Header("Options", OzHeaderType.OzH2);
+            var h = new OzGPC_Header("Options", OzHeaderType.H2);
             h.Class = "tfps-setup-header-title";
 
 

@@ -99,7 +99,7 @@ namespace Ozeki
             iconButton.JS.InitScript(OzScriptType.OnClick, "tfpsNavigatePage('setup')");
             iconButton.Add(icon);
 
-            var headerGpc = new OzGPC_Header("Authenticator app", OzHeaderType.One);
+            var headerGpc = new OzGPC_Header("Authenticator app", OzHeaderType.H1);
             headerGpc.CSS.Box.Margin = "0";
             headerGpc.CSSUpdate();
             containerGpc.Add(iconButton);
@@ -117,7 +117,7 @@ namespace Ozeki
             list.Orientation = OzListItemType.Vertical;
             list.Class = "tfps-dialog";
 
-            var headerGpc = new OzGPC_Header("Set up authenticator app", OzHeaderType.Two);
+            var headerGpc = new OzGPC_Header("Set up authenticator app", OzHeaderType.H2);
             headerGpc.Class = "tfps-dialog-title";
 
             var containerGpc = new OzGPC_Container();
@@ -150,7 +150,7 @@ namespace Ozeki
             var qrCode = OzQRImageHandler.Instance.GetQRImage(qrCodeUri);
             qrCode.CSS.Box.Width = "200px";
             qrCode.CSS.Box.Height = "200px";
-            qrCode.CSS.Box.AlignSelf = BoxAlignItems.CENTER;
+            qrCode.CSS.Box.AlignSelf = BoxAlignItems.Center;
             qrCode.CSS.Box.MarginBottom = "2rem";
             qrCode.CSSUpdate();
 
@@ -413,7 +413,7 @@ namespace Ozeki
         {
             var providerContainer = new OzGPC_List()
             {
-                Orientation = OzListItemType.VerticalLeft,
+                Orientation = OzListItemType.Vertical,
                 ItemDistance = "0.25rem",
             };
 
@@ -438,7 +438,7 @@ namespace Ozeki
         {
             var providerContainer = new OzGPC_List()
             {
-                Orientation = OzListItemType.VerticalLeft,
+                Orientation = OzListItemType.Vertical,
                 ItemDistance = "0.25rem",
             };
 

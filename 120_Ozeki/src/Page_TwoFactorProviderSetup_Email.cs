@@ -42,7 +42,7 @@ namespace Ozeki
         /// </summary>
         public Page_TwoFactorProviderSetup_Email()
         {
-            Orientation = OzListItemType.Stacked;
+            Orientation = OzListItemType.Vertical;
             Class = "tfps-page";
             CSS.Box.MaxWidth = "500px";
             CSS.Box.Margin = "0";
@@ -61,13 +61,13 @@ namespace Ozeki
             description.Class = "tfps-desc";
 
             OzGPC_List turnOnSection = new OzGPC_List();
-            turnOnSection.Orientation = OzListItemType.Stacked;
+            turnOnSection.Orientation = OzListItemType.Vertical;
             turnOnSection.CSS.Box.MarginTop = "2rem";
             turnOnSection.CSSUpdate();
             _turnOnSection = turnOnSection;
 
             OzGPC_List contentContainer = new OzGPC_List();
-            contentContainer.Orientation = OzListItemType.Stacked;
+            contentContainer.Orientation = OzListItemType.Vertical;
             contentContainer.Class = "tfps-content-container";
             _contentContainer = contentContainer;
 
@@ -93,7 +93,7 @@ namespace Ozeki
         {
             OzGPC_List titleSection = new OzGPC_List()
             {
-                Orientation = OzListItemType.Stacked,
+                Orientation = OzListItemType.Vertical,
                 Class = "tfps-title-row"
             };
 
@@ -103,7 +103,7 @@ namespace Ozeki
             backArrow.CSSUpdate();
 
             OzGPC_List backButton = new OzGPC_List();
-            backButton.Orientation = OzListItemType.Stacked;
+            backButton.Orientation = OzListItemType.Vertical;
             backButton.Class = "tfps-provider-item-iconbtn";
             backButton.CSS.Box.Padding = "1rem";
             backButton.CSSUpdate();
@@ -125,14 +125,14 @@ namespace Ozeki
         private OzGPC CreateDialog(OzGPC content)
         {
             OzGPC_List dialog = new OzGPC_List();
-            dialog.Orientation = OzListItemType.Stacked;
+            dialog.Orientation = OzListItemType.Vertical;
             dialog.Class = "tfps-dialog-overlay";
 
             OzGPC_List dialogContainer = new OzGPC_List();
-            dialogContainer.Orientation = OzListItemType.Stacked;
+            dialogContainer.Orientation = OzListItemType.Vertical;
             dialogContainer.Class = "tfps-dialog";
 
-            OzGPC_Header dialogTitle = new OzGPC_Header("Set up email address", OzHeaderType.L3);
+            OzGPC_Header dialogTitle = new OzGPC_Header("Set up email address", OzHeaderType.H3);
             dialogTitle.Class = "tfps-dialog-title";
 
             // Enable dynamic swapping by wrapping content in a dedicated container
@@ -161,7 +161,7 @@ namespace Ozeki
         private OzGPC CreateDialogContentEmail()
         {
             OzGPC_List dialogContent = new OzGPC_List();
-            dialogContent.Orientation = OzListItemType.Stacked;
+            dialogContent.Orientation = OzListItemType.Vertical;
             dialogContent.Class = "tfps-dialog-content";
 
             OzGPC_HtmlRaw selectTitle = new OzGPC_HtmlRaw()
@@ -196,7 +196,7 @@ namespace Ozeki
             _infoHtml = new OzGPC_HtmlRaw();
 
             OzGPC_List buttons = new OzGPC_List();
-            buttons.Orientation = OzListItemType.Stacked;
+            buttons.Orientation = OzListItemType.Vertical;
             buttons.Class = "tfps-dialog-buttons";
 
             OzGPC_Button cancelButton = new OzGPC_Button("Cancel");
@@ -227,7 +227,7 @@ namespace Ozeki
         private OzGPC CreateDialogContentVerify(string email)
         {
             OzGPC_List dialogContent = new OzGPC_List();
-            dialogContent.Orientation = OzListItemType.Stacked;
+            dialogContent.Orientation = OzListItemType.Vertical;
             dialogContent.Class = "tfps-dialog-content";
 
             OzGPC_Label description = new OzGPC_Label(
@@ -261,7 +261,7 @@ namespace Ozeki
             };
 
             OzGPC_List buttons = new OzGPC_List();
-            buttons.Orientation = OzListItemType.Stacked;
+            buttons.Orientation = OzListItemType.Vertical;
             buttons.Class = "tfps-dialog-buttons";
 
             OzGPC_Button backButton = new OzGPC_Button("Back");
@@ -475,7 +475,7 @@ namespace Ozeki
         {
             // The section is cleared with disposal and rebuilt on every change. Without a user it
             // stays empty.
-            _contentContainer!.Clear(dispose: true);
+            _contentContainer!.Clear(isDispose: true);
 
             if (_currentUser == null)
             {
@@ -505,7 +505,7 @@ namespace Ozeki
         {
             OzGPC_List infoSection = new OzGPC_List()
             {
-                Orientation = OzListItemType.Column,
+                Orientation = OzListItemType.Vertical,
                 ItemDistance = "0.25rem",
             };
             infoSection.CSS.Text.FontSize = "1.75rem";
@@ -551,7 +551,7 @@ namespace Ozeki
         {
             OzGPC_List infoSection = new OzGPC_List()
             {
-                Orientation = OzListItemType.Column,
+                Orientation = OzListItemType.Vertical,
                 ItemDistance = "0.25rem",
             };
             infoSection.CSS.Text.FontSize = "1.75rem";
@@ -569,7 +569,7 @@ namespace Ozeki
 
             OzGPC_List container = new OzGPC_List()
             {
-                Orientation = OzListItemType.Stacked,
+                Orientation = OzListItemType.Vertical,
                 Class = "tfps-provider-item tfps-provider-item--static"
             };
 
@@ -578,7 +578,7 @@ namespace Ozeki
             icon.Class = "tfps-provider-item-icon";
 
             OzGPC_List contentList = new OzGPC_List();
-            contentList.Orientation = OzListItemType.None;
+            contentList.Orientation = OzListItemType.Undefined;
             contentList.Class = "tfps-provider-item-container";
             contentList.Add(infoSection);
 
@@ -592,7 +592,7 @@ namespace Ozeki
         {
             OzGPC_List container = new OzGPC_List()
             {
-                Orientation = OzListItemType.Stacked,
+                Orientation = OzListItemType.Vertical,
                 Class = "tfps-provider-item tfps-provider-item--static"
             };
 
@@ -600,7 +600,7 @@ namespace Ozeki
             iconImage.Class = "tfps-provider-item-icon";
 
             OzGPC_List contentList = new OzGPC_List();
-            contentList.Orientation = OzListItemType.None;
+            contentList.Orientation = OzListItemType.Undefined;
             contentList.Class = "tfps-provider-item-container";
             contentList.Add(content);
 
@@ -613,7 +613,7 @@ namespace Ozeki
             removeIcon.CSSUpdate();
 
             OzGPC_List removeBtn = new OzGPC_List();
-            removeBtn.Orientation = OzListItemType.Stacked;
+            removeBtn.Orientation = OzListItemType.Vertical;
             removeBtn.Class = "tfps-provider-item-iconbtn";
             removeBtn.JS.InitScript(OzScriptType.OnClick, null);
             removeBtn.JS.Script.OnClick.Function =
@@ -731,7 +731,7 @@ namespace Ozeki
         private void RefreshTurnOnSection()
         {
             // Cleared with disposal before rebuilding, as in RefreshProviders.
-            _turnOnSection!.Clear(dispose: true);
+            _turnOnSection!.Clear(isDispose: true);
 
             if (_currentUser == null)
             {

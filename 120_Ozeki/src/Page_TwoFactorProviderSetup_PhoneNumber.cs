@@ -38,7 +38,7 @@ namespace Ozeki
 
         public Page_TwoFactorProviderSetup_PhoneNumber()
         {
-            this.Orientation = OzListItemType.TopToBottom;
+            this.Orientation = OzListItemType.Vertical;
             this.Class = "tfps-page";
             CSS.Box.MaxWidth = "500px";
             CSS.Box.Margin = "0";
@@ -48,12 +48,12 @@ namespace Ozeki
             OzGPC_Label explanation = new OzGPC_Label("A verification code will be sent to this number when signing in.<br><br>Ensure the configured service provider connection remains available at all times. If the configured connection is removed, the system will not offer this 2FA option.", OzGPC_Label.ContentMode.HTMLInclude);
             explanation.Class = "tfps-desc";
             _turnOnSection = new OzGPC_List(); // <- Reference to turn on section
-            _turnOnSection.Orientation = OzListItemType.TopToBottom;
+            _turnOnSection.Orientation = OzListItemType.Vertical;
             _turnOnSection.CSS.Box.MarginTop = "2rem";
             _turnOnSection.CSSUpdate();
 
             _contentContainer = new OzGPC_List(); // <- Reference to content container
-            _contentContainer.Orientation = OzListItemType.TopToBottom;
+            _contentContainer.Orientation = OzListItemType.Vertical;
             _contentContainer.Class = "tfps-content-container";
 
             Add(titleSection);
@@ -77,7 +77,7 @@ namespace Ozeki
         private OzGPC CreateTitleSection()
         {
             OzGPC_List titleRow = new OzGPC_List();
-            titleRow.Orientation = OzListItemType.TopToBottom;
+            titleRow.Orientation = OzListItemType.Vertical;
             titleRow.Class = "tfps-title-row";
             OzGPC_Image backImg = new OzGPC_Image("arrow_back_24dp_000000_FILL0_wght600_GRAD0_opsz40.svg");
             backImg.CSS.Box.Width = "3rem";
@@ -85,11 +85,11 @@ namespace Ozeki
             backImg.CSSUpdate();
 
             OzGPC_List backBtn = new OzGPC_List();
-            backBtn.Orientation = OzListItemType.TopToBottom;
+            backBtn.Orientation = OzListItemType.Vertical;
             backBtn.Class = "tfps-provider-item-iconbtn";
             backBtn.CSS.Box.Padding = "1rem";
             backBtn.CSSUpdate();
-            backBtn.JS.InitScript(OzScriptType.OnAfterPageLoad, "tfpsNavigatePage('setup')");
+            backBtn.JS.InitScript(OzScriptType.OnClick, "tfpsNavigatePage('setup')");
             backBtn.Add(backImg);
 
             OzGPC_Header configHeader = new OzGPC_Header("Phone number for 2FA", OzHeaderType.H2);
@@ -105,11 +105,11 @@ namespace Ozeki
         private OzGPC CreateDialog(OzGPC content)
         {
             OzGPC_List overlay = new OzGPC_List();
-            overlay.Orientation = OzListItemType.TopToBottom;
+            overlay.Orientation = OzListItemType.Vertical;
             overlay.Class = "tfps-dialog-overlay";
 
             OzGPC_List dialog = new OzGPC_List();
-            dialog.Orientation = OzListItemType.TopToBottom;
+            dialog.Orientation = OzListItemType.Vertical;
             dialog.Class = "tfps-dialog";
 
             OzGPC_Header header = new OzGPC_Header("Set up phone number", OzHeaderType.H3);
@@ -138,7 +138,7 @@ namespace Ozeki
         private OzGPC CreateDialogContentPhoneNumber()
         {
             OzGPC_List content = new OzGPC_List();
-            content.Orientation = OzListItemType.TopToBottom;
+            content.Orientation = OzListItemType.Vertical;
             content.Class = "tfps-dialog-content";
 
             OzGPC_HtmlRaw intro = new OzGPC_HtmlRaw();
@@ -169,7 +169,7 @@ namespace Ozeki
             _infoHtml = new OzGPC_HtmlRaw(); // <- Reserved space for error messages or similar information
 
             OzGPC_List buttons = new OzGPC_List();
-            buttons.Orientation = OzListItemType.TopToBottom;
+            buttons.Orientation = OzListItemType.Vertical;
             buttons.Class = "tfps-dialog-buttons";
 
             OzGPC_Button closeBtn = new OzGPC_Button("Cancel");
@@ -196,7 +196,7 @@ namespace Ozeki
         private OzGPC CreateDialogContentVerify(string phoneNumber)
         {
             OzGPC_List content = new OzGPC_List();
-            content.Orientation = OzListItemType.TopToBottom;
+            content.Orientation = OzListItemType.Vertical;
             content.Class = "tfps-dialog-content";
 
             // The phone number is user input, so it is HTML-encoded before being shown.
@@ -221,7 +221,7 @@ namespace Ozeki
             info.Html = "<i style=\"margin-top:1rem;color:#6b7280;\">Didn't receive the SMS? Close this dialog and check the account's <b>Outbox</b> for a message with the subject <b>Your " + Labeling.ProductTitle + " verification code is: ******</b>. Click on the message to view the delivery history and find out why it failed to send.</i>";
 
             OzGPC_List buttons = new OzGPC_List();
-            buttons.Orientation = OzListItemType.TopToBottom;
+            buttons.Orientation = OzListItemType.Vertical;
             buttons.Class = "tfps-dialog-buttons";
 
             OzGPC_Button backBtn = new OzGPC_Button("Back");
@@ -460,14 +460,14 @@ namespace Ozeki
         private OzGPC CreateProviderItemModify(OzTwoFactorTokenProviderRecordPhoneNumber record)
         {
             OzGPC_List stack = new OzGPC_List();
-            stack.Orientation = OzListItemType.LeftToRight;
+            stack.Orientation = OzListItemType.Horizontal;
             stack.ItemDistance = "0.25rem";
             stack.CSS.Text.FontSize = "1.75rem";
             stack.CSSUpdate();
 
             OzGPC_Hyperlink hyper = new OzGPC_Hyperlink("", "Edit");
             // Passing null clears any on-load script so only the click handler below runs.
-            hyper.JS.InitScript(OzScriptType.OnAfterPageLoad, null);
+            hyper.JS.InitScript(OzScriptType.OnClick, null);
             // preventDefault stops the hyperlink's own navigation so only the client action runs.
             hyper.JS.Script.OnClick.Function = new OzJSFunction($"clientAction('{this.ID}', 'ca={ClientActionOpenModifyDialog}'); event.preventDefault();");
 
@@ -509,7 +509,7 @@ namespace Ozeki
         private OzGPC CreateItemAddPhoneNumber(bool enabled)
         {
             OzGPC_List alignCenter = new OzGPC_List();
-            alignCenter.Orientation = OzListItemType.TopDown;
+            alignCenter.Orientation = OzListItemType.Vertical;
             OzGPC_Button button = new OzGPC_Button("Add number phone for 2FA", "100%");
             button.Enabled = enabled;
             button.Class = "OzBlueControlButton OzControlButton";
@@ -527,7 +527,7 @@ namespace Ozeki
         private OzGPC CreateProviderItem(string icon, OzGPC content)
         {
             OzGPC_List item = new OzGPC_List();
-            item.Orientation = OzListItemType.TopToBottom;
+            item.Orientation = OzListItemType.Vertical;
             item.Class = "tfps-provider-item tfps-provider-item--static";
 
             OzGPC_Image img = new OzGPC_Image(icon);
@@ -546,9 +546,9 @@ namespace Ozeki
             delImg.CSSUpdate();
 
             OzGPC_List delBtn = new OzGPC_List();
-            delBtn.Orientation = OzListItemType.TopToBottom;
+            delBtn.Orientation = OzListItemType.Vertical;
             delBtn.Class = "tfps-provider-item-iconbtn";
-            delBtn.JS.InitScript(OzScriptType.OnAfterPageLoad, null);
+            delBtn.JS.InitScript(OzScriptType.OnClick, null);
             delBtn.JS.Script.OnClick.Function = new OzJSFunction($"clientAction('{this.ID}', 'ca={ClientActionDeleteProvider}');");
             delBtn.Add(delImg);
 

@@ -3,7 +3,7 @@ namespace Ozeki
     public class Page_UserSettings : OzGPC_NavigationPanel
     {
         public Page_UserSettings()
-            :base( OzContentStoreMode.Session)
+            :base( OzContentStoreMode.ServerSide)
         {
             // The page for the session's user is added at render time, not here, because the user
             // is not known yet.

@@ -40,7 +40,7 @@ namespace Ozeki
 
         [DataMember]
         [OzA_ComboOption]
-        [OzA_Form("UseSSL", Type = typeof(OzGPC_CheckBox), LabelPosition = OzA.LabelPosition.Right, GroupBoxHidden = true, Label = "", TabPage = "Advanced",
+        [OzA_Form("UseSSL", Type = typeof(OzGPC_CheckBox), LabelPosition = OzA.LabelPosition.Before_middle_right, GroupBoxHidden = true, Label = "", TabPage = "Advanced",
         GroupBox = "SSL", After = "Use SSL connection", Order = 99,
         Description = "Use SSL connection to encrypt the communication.",
         Popup = "This protocol does not offer encryption by default. People monitoring the network might be able to read the messages sent through the link. Ozeki offers an extra SSL connection layer above the TCP/IP link. Enable this option to require SSL. If you enable this option, this SSL layer.")]
@@ -53,7 +53,7 @@ namespace Ozeki
             UseSSL = false;
         }
 
-        [OzA_Details_ControlTable("ExportedCert", Section = "Received certificate", Type=typeof(OzGPC_Downloadlink), LabelVisibility = OzVisibility.Normal)]
+        [OzA_Details_ControlTable("ExportedCert", Section = "Received certificate", Type=typeof(OzGPC_Downloadlink), LabelVisibility = OzVisibility.Visible)]
         public string ExportedCert{ get{ if (SSLServerConfig == null) { return string.Empty; } return SSLServerConfig.ReceivedCertPath;} }
 
         protected void InitSSLProtocolLayer()

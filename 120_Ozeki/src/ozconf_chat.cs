@@ -60,7 +60,7 @@ namespace Ozeki
         /// An empty or null value means no redirection, as the popup asks to leave it blank.
         /// </summary>
         [DataMember]
-        [OzA_Form("EdirectTargetDomain",Label="Target domaint",Type=typeof(OzGPC_TextBox),TabPage="Advanced",LabelPosition= OzA.LabelPosition.Horizontal, GroupBoxHidden = true, GroupBox = "Redirection", Description = "You may redirect incoming connection requests to the relay controller of a specified domain.", Popup = "Please provide the name of the target domain, where the incoming requests should be redirected to! Leave blank if unsure!")]
+        [OzA_Form("EdirectTargetDomain",Label="Target domaint",Type=typeof(OzGPC_TextBox),TabPage="Advanced",LabelPosition= OzA.LabelPosition.Before, GroupBoxHidden = true, GroupBox = "Redirection", Description = "You may redirect incoming connection requests to the relay controller of a specified domain.", Popup = "Please provide the name of the target domain, where the incoming requests should be redirected to! Leave blank if unsure!")]
         public string RedirectTargetDomain { get; set; }
 
         [DataMember]

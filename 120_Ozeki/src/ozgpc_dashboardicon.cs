@@ -54,7 +54,7 @@ namespace Ozeki
             if(active)
                 AddClass("OzDashboardIconActive");
 
-            this.List = new OzGPC_List() { Orientation = OzListItemType.Flex };
+            this.List = new OzGPC_List() { Orientation = OzListItemType.Horizontal_Flex };
             // The height is set before CSSUpdate so that it takes effect.
             List.CSS.Box.Height = "auto";
             List.CSSUpdate();
@@ -85,7 +85,7 @@ namespace Ozeki
                 return;
             }
 
-            OzGPC_Hyperlink hyperlink = new OzGPC_Hyperlink(href, List, OzTargetPage.NewPage);
+            OzGPC_Hyperlink hyperlink = new OzGPC_Hyperlink(href, List, OzTargetPage._blank);
             hyperlink.Class = "ozdashboard-icon-and-content";
             Add(hyperlink);
         }
@@ -120,7 +120,7 @@ namespace Ozeki
 	/// </summary>
 	public class Page_QuickStart : OzGPC_List {
         public Page_QuickStart() : base() {
-			Orientation = OzListItemType.Flex;
+			Orientation = OzListItemType.Horizontal_Flex;
             ItemDistance = "0";
             init();
         }

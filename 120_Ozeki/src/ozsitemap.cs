@@ -7,7 +7,7 @@ namespace Ozeki
 		public OzGSN Child { get; private set; }
 		public OzVisibility Visible { get; private set; }
 		public string Icon { get; private set; }
-		public OzGSNChildAddedArgs(OzGSN child, OzVisibility visibility = OzVisibility.PlaceInTopMenu, string icon = "")
+		public OzGSNChildAddedArgs(OzGSN child, OzVisibility visibility = OzVisibility.Visible, string icon = "")
 		{
 			Child = child;
 			Visible = visibility;

@@ -116,16 +116,16 @@ public class OzGPC_ToolbarHTML : OzGPC_ToolbarBase
         {
             // Buttons use separate scripts to allow multiple instances of the toolbar
             // to be used with different editors (multiple editors)
-            Bold.JS.Script.InitScript(OzScriptType.Client, $"setHTMLFormat('{value}', '<b>', '</b>');");
-            Italic.JS.Script.InitScript(OzScriptType.Client, $"setHTMLFormat('{value}', '<i>', '</i>');");
-            Underline.JS.Script.InitScript(OzScriptType.Client, $"setHTMLFormat('{value}', '<u>', '</u>');");
+            Bold.JS.Script.InitScript(OzScriptType.OnClick, $"setHTMLFormat('{value}', '<b>', '</b>');");
+            Italic.JS.Script.InitScript(OzScriptType.OnClick, $"setHTMLFormat('{value}', '<i>', '</i>');");
+            Underline.JS.Script.InitScript(OzScriptType.OnClick, $"setHTMLFormat('{value}', '<u>', '</u>');");
 
             // Inner quotes are written as &quot; because the tag text itself sits inside
             // single-quoted script arguments.
-            JustifyLeft.JS.Script.InitScript(OzScriptType.Client, $"setHTMLFormat('{value}', '<p align=&quot;left&quot;>', '</p>');");
-            JustifyCenter.JS.Script.InitScript(OzScriptType.Client, $"setHTMLFormat('{value}', '<p align=&quot;center&quot;>', '</p>');");
-            JustifyRight.JS.Script.InitScript(OzScriptType.Client, $"setHTMLFormat('{value}', '<p align=&quot;right&quot;>', '</p>');");
-            JustifyFull.JS.Script.InitScript(OzScriptType.Client, $"setHTMLFormat('{value}', '<p align=&quot;justify&quot;>', '</p>');");
+            JustifyLeft.JS.Script.InitScript(OzScriptType.OnClick, $"setHTMLFormat('{value}', '<p align=&quot;left&quot;>', '</p>');");
+            JustifyCenter.JS.Script.InitScript(OzScriptType.OnClick, $"setHTMLFormat('{value}', '<p align=&quot;center&quot;>', '</p>');");
+            JustifyRight.JS.Script.InitScript(OzScriptType.OnClick, $"setHTMLFormat('{value}', '<p align=&quot;right&quot;>', '</p>');");
+            JustifyFull.JS.Script.InitScript(OzScriptType.OnClick, $"setHTMLFormat('{value}', '<p align=&quot;justify&quot;>', '</p>');");
         }
     }
 

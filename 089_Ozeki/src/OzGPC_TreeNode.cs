@@ -1,0 +1,47 @@
+using System.Collections.Generic;
+
+namespace Ozeki
+{
+    /// <summary>
+    /// A node of a tree view: its title (with an optional number) and its child nodes.
+    /// </summary>
+    public class OzGPC_TreeNode : OzGPC_List
+    {
+        public OzGPC_Label Title { get; private set; }
+        public OzGPC_Label Number { get; private set; }
+        public OzGPC_List TitleAndNumber { get; private set; }
+        public OzGPC_List Children { get; private set; }
+        public OzNodeType NodeType { get; private set; }
+        public OzGPC_TreeNode ParentNode { get; internal set; }
+
+        public OzGPC_TreeNode(string title, OzNodeType nodeType = OzNodeType.Simple)
+        {
+            NodeType = nodeType;
+            Orientation = OzListItemType.Vertical;
+            AddClass("TreeNode");
+
+            Title = new OzGPC_Label(title);
+            Title.AddClass("TreeNodeTitle");
+            Number = new OzGPC_Label("");
+            Number.AddClass("TreeNodeNumber");
+            TitleAndNumber = new OzGPC_List { Orientation = OzListItemType.Horizontal };
+            TitleAndNumber.AddClass("TreeNodeHeader");
+            TitleAndNumber.Add(Title);
+            TitleAndNumber.Add(Number);
+            TitleAndNumber.JS.Script.InitScript(OzScriptType.OnClick, "clientAction('" + ID + "', 'ca=OnNodeClicked'); event.stopPropagation();");
+
+            Children = new OzGPC_List { Orientation = OzListItemType.Vertical };
+            Children.AddClass("TreeNodeChildren");
+
+            Add(TitleAndNumber);
+            Add(Children);
+        }
+
+        public void AddChild(OzGPC_TreeNode node)
+        {
+            node.ParentNode = this;
+            Children.Add(node);
+            Number.Text = Children.Count.ToString();
+        }
+    }
+}

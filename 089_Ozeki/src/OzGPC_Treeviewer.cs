@@ -1,0 +1,121 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace Ozeki
+{
+    /// <summary>
+    /// A tree of nodes; a click on a node's title raises OnNodeClicked.
+    /// </summary>
+    public class OzGPC_Treeviewer : OzGPC_List
+    {
+        private readonly List<OzGPC_TreeNode> _allNodes = new List<OzGPC_TreeNode>();
+        private readonly OzContentStoreMode _mode;
+
+        public event EventHandler<NodeClickedArgs> OnNodeClicked;
+
+        protected override List<OzHtmlHead> HeadElements()
+        {
+            List<OzHtmlHead> list = base.HeadElements();
+            list.Add(new OzHtmlHead_CSS("Treeviewer/Treeviewer.css"));
+            list.Add(new OzHtmlHead_Script("Treeviewer/TreeviewerBase.js"));
+            return list;
+        }
+
+        public OzGPC_Treeviewer(OzContentStoreMode mode = OzContentStoreMode.ClientSide)
+        {
+            _mode = mode;
+            Orientation = OzListItemType.Vertical;
+            AddClass("Treeviewer");
+        }
+
+        public OzGPC_Treeviewer(string id, OzContentStoreMode mode = OzContentStoreMode.ClientSide) : this(mode)
+        {
+            ID = id;
+        }
+
+        /// <summary>
+        /// Shows the number of child nodes beside each title.
+        /// </summary>
+        public bool IsNumberEnabled { get; set; } = true;
+
+        public List<OzGPC_TreeNode> AllNode
+        {
+            get
+            {
+                lock (_allNodes)
+                    return _allNodes.ToList();
+            }
+        }
+
+        public void AddMainNode(OzGPC_TreeNode node)
+        {
+            if (node == null)
+                return;
+            register(node);
+            Add(node);
+        }
+
+        /// <summary>
+        /// Adds a node under a parent; without a parent it becomes a main node.
+        /// </summary>
+        public void AddSubNode(OzGPC_TreeNode node, OzGPC_TreeNode parent)
+        {
+            if (node == null)
+                return;
+            if (parent == null)
+            {
+                AddMainNode(node);
+                return;
+            }
+            register(node);
+            parent.AddChild(node);
+        }
+
+        /// <summary>
+        /// Opens the first main node, showing its children.
+        /// </summary>
+        public void OpenFirstNode()
+        {
+            OzGPC_TreeNode first;
+            lock (_allNodes)
+                first = _allNodes.FirstOrDefault(x => x.ParentNode == null);
+            if (first == null)
+                return;
+            first.AddClass("TreeNodeOpen");
+            first.Refresh();
+        }
+
+        private void register(OzGPC_TreeNode node)
+        {
+            node.Number.Visible = IsNumberEnabled;
+            lock (_allNodes)
+                _allNodes.Add(node);
+        }
+
+        /// <summary>
+        /// The nodes' clicks arrive here because their IDs are not on the page separately.
+        /// </summary>
+        public override bool IndexAjax_UpdateRequestedByID(OzHttpRequestParams r)
+        {
+            OzGPC_TreeNode node;
+            lock (_allNodes)
+                node = _allNodes.FirstOrDefault(x => x.ID == r?.GPCID);
+            if (node != null && r.TryGetParam("ca", out string ca) && ca == "OnNodeClicked")
+            {
+                OnNodeClicked?.Invoke(this, new NodeClickedArgs(node, r));
+                return true;
+            }
+            return base.IndexAjax_UpdateRequestedByID(r);
+        }
+
+        public override void Dispose()
+        {
+            if (IsDisposed)
+                return;
+            lock (_allNodes)
+                _allNodes.Clear();
+            base.Dispose();
+        }
+    }
+}

@@ -1,0 +1,189 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+
+namespace Ozeki
+{
+    /// <summary>
+    /// What the GUI knows about a type: its display names, description, icon, the details page
+    /// and ID parameter used to show an item, its type selector, and its described properties.
+    /// Create returns one shared description per type; Fork gives a copy to change.
+    /// </summary>
+    public class OzEntityDescription
+    {
+        private static readonly ConcurrentDictionary<Type, OzEntityDescription> _descriptions = new ConcurrentDictionary<Type, OzEntityDescription>();
+
+        public static OzEntityDescription Create(Type type)
+        {
+            if (type == null)
+                return null;
+            return _descriptions.GetOrAdd(type, t => new OzEntityDescription(t));
+        }
+
+        public static OzEntityDescription Get<TItem>()
+        {
+            return Create(typeof(TItem));
+        }
+
+        /// <summary>
+        /// The icon of the type, or an empty string.
+        /// </summary>
+        public static string GetIcon(Type type)
+        {
+            return Create(type)?.Icon?.Name ?? string.Empty;
+        }
+
+        public Type T { get; private set; }
+        public OzA_Icon Icon { get; set; }
+        public string DetailsPageName { get; set; }
+        public string IDName { get; set; }
+        public Type TypeSelector { get; set; }
+
+        private List<OzPropertyDesc> _properties;
+        private List<OzFieldDescription> _fields;
+
+        private OzEntityDescription(Type type)
+        {
+            T = type;
+            Icon = GetCustomAttribute(typeof(OzA_Icon)) as OzA_Icon;
+            IDName = "id";
+        }
+
+        private string _niceTypeName;
+        private string _niceTypeNamePlural;
+
+        /// <summary>
+        /// The display name of the type; a fork may be given another.
+        /// </summary>
+        public string NiceTypeName
+        {
+            get { return _niceTypeName ?? OzA_NiceTypeName.GetName(T); }
+            set { _niceTypeName = value; }
+        }
+
+        public string NiceTypeNameShort
+        {
+            get
+            {
+                string shortName = Attribute<OzA_NiceTypeName>()?.ShortName;
+                return string.IsNullOrEmpty(shortName) ? NiceTypeName : shortName;
+            }
+        }
+
+        public string NiceTypeNamePlural
+        {
+            get
+            {
+                if (_niceTypeNamePlural != null)
+                    return _niceTypeNamePlural;
+                string plural = Attribute<OzA_NiceTypeName>()?.Plural;
+                return string.IsNullOrEmpty(plural) ? NiceTypeName + "s" : plural;
+            }
+            set { _niceTypeNamePlural = value; }
+        }
+
+        /// <summary>
+        /// The display name made safe for file and folder names.
+        /// </summary>
+        public string NiceTypeNameFileName => CyneTraStrings.ToFileName(NiceTypeName ?? T.Name);
+
+        /// <summary>
+        /// The name with a lower-case first letter, for use inside a sentence.
+        /// </summary>
+        public string NiceTypeNameLCFrist
+        {
+            get
+            {
+                string lc = Attribute<OzA_NiceTypeName>()?.LCFrist;
+                if (!string.IsNullOrEmpty(lc))
+                    return lc;
+                string name = NiceTypeName ?? "";
+                return name.Length == 0 ? name : char.ToLowerInvariant(name[0]) + name.Substring(1);
+            }
+        }
+
+        public string Description => Attribute<OzA_Description>()?.Description;
+        public string Description100 => Attribute<OzA_Description>()?.Description100;
+
+        public TAttribute Attribute<TAttribute>() where TAttribute : System.Attribute
+        {
+            return GetCustomAttribute(typeof(TAttribute)) as TAttribute;
+        }
+
+        public bool HasAttribute<TAttribute>() where TAttribute : System.Attribute
+        {
+            return Attribute<TAttribute>() != null;
+        }
+
+        public System.Attribute GetCustomAttribute(Type attributeType)
+        {
+            if (T == null || attributeType == null)
+                return null;
+            return T.GetCustomAttributes(attributeType, true).OfType<System.Attribute>().FirstOrDefault();
+        }
+
+        /// <summary>
+        /// The public instance properties of the type.
+        /// </summary>
+        public List<OzPropertyDesc> Properties
+        {
+            get
+            {
+                if (_properties == null)
+                    _properties = T.GetProperties(BindingFlags.Public | BindingFlags.Instance)
+                        .Where(p => p.GetIndexParameters().Length == 0)
+                        .Select(p => new OzPropertyDesc(p, T)).ToList();
+                return _properties;
+            }
+        }
+
+        /// <summary>
+        /// The properties shown in lists, in their list order.
+        /// </summary>
+        public List<OzPropertyDesc> ListProperties => Properties.Where(p => p.ListAttr != null).OrderBy(p => p.ListAttr.Order).ToList();
+
+        public List<OzFieldDescription> Fields
+        {
+            get
+            {
+                if (_fields == null)
+                    _fields = T.GetFields(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance)
+                        .Select(f => new OzFieldDescription(f)).ToList();
+                return _fields;
+            }
+        }
+
+        public List<OzPropertyDesc> GetPropertiesWithAttribute(Type attributeType)
+        {
+            return Properties.Where(p => p.HasAttribute(attributeType)).ToList();
+        }
+
+        /// <summary>
+        /// The list property the items are ordered by by default: the first whose list
+        /// attribute asks for an order column.
+        /// </summary>
+        public OzPropertyDesc OrderByProperty => ListProperties.FirstOrDefault(p => (p.ListAttr as OzA_ListHeader)?.OrderColumn == true);
+
+        public bool OrderDefined => OrderByProperty != null;
+
+        public OzOrderDirection OrderByDirection { get; set; } = OzOrderDirection.Ascending;
+
+        /// <summary>
+        /// A copy sharing nothing that can be changed with the original.
+        /// </summary>
+        public OzEntityDescription Fork()
+        {
+            var copy = (OzEntityDescription)MemberwiseClone();
+            copy._properties = _properties?.Select(p => new OzPropertyDesc(p)).ToList();
+            copy._fields = _fields?.ToList();
+            return copy;
+        }
+
+        public override string ToString()
+        {
+            return NiceTypeName;
+        }
+    }
+}

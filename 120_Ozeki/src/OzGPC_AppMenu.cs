@@ -1,0 +1,30 @@
+namespace Ozeki
+{
+    /// <summary>
+    /// The menu of an application: the pages under the application's sitemap node, those the
+    /// user may view.
+    /// </summary>
+    public class OzGPC_AppMenu : OzGPC_MenuResponsive
+    {
+        private readonly OzGSN _root;
+
+        public OzGPC_AppMenu(OzGSN root)
+        {
+            _root = root;
+            AddClass("bluemainmenu");
+            Model.ClearItems();
+            CreateMenu();
+        }
+
+        /// <summary>
+        /// The base constructor calls this before the root is known; it adds nothing then.
+        /// </summary>
+        protected override void CreateMenu(OzHttpRequestParams requestParams = null)
+        {
+            if (_root == null)
+                return;
+            foreach (OzGSN item in _root.Children.ToArray())
+                Add(item, requestParams);
+        }
+    }
+}

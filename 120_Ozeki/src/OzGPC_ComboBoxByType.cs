@@ -1,0 +1,53 @@
+using System;
+using System.Linq;
+
+namespace Ozeki
+{
+    /// <summary>
+    /// Lists the items of a manager that are of the given type; the value is the chosen item's
+    /// ID. typeSelector, when given, is the selector used to add new items of the type.
+    /// </summary>
+    public class OzGPC_ComboBoxByType : OzGPC_ComboBox
+    {
+        private readonly OzItemManager _manager;
+        private readonly Type _type;
+
+        public Type TypeSelector { get; private set; }
+
+        public OzGPC_ComboBoxByType(string name, OzItemManager manager, Type type, Type typeSelector = null) : base(name, null)
+        {
+            _manager = manager;
+            _type = type;
+            TypeSelector = typeSelector;
+            fill();
+        }
+
+        private void fill()
+        {
+            Clear();
+            if (_manager == null)
+                return;
+            foreach (OzManagedItem item in _manager.GetItems().Where(x => x != null && (_type == null || _type.IsInstanceOfType(x))))
+                AddOption(new OzGPC_Option(item.ToString(), item.ID, item.ID, item.ID == Value));
+            if (SelectedIndex < 0 && Options.Count > 0)
+                SetSelectedOption(0);
+        }
+
+        /// <summary>
+        /// Selects the item with this ID.
+        /// </summary>
+        protected override void SetSelected(string value)
+        {
+            Value = value;
+        }
+
+        public override void IndexB(OzHttpRequestParams r)
+        {
+            string selected = Value;
+            fill();
+            if (selected != null)
+                Value = selected;
+            base.IndexB(r);
+        }
+    }
+}
