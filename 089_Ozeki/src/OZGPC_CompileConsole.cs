@@ -35,7 +35,7 @@ public class OzGPC_CompileConsole : OzGPC_List_FullWidth
 	public void ClearErrors()
 	{
 		// Clears without a refresh; the next append call refreshes the log.
-		_consoleLog.Clear(refresh: false);
+		_consoleLog.Clear();
 	}
 
 	public void AppendErrors(List<string> eventLogEntries)

@@ -417,7 +417,7 @@ namespace Ozeki
                 base.IndexB(r);
                 return;
             }
-            if (r != null && r.RequestParamList.ContainsKey("mode") && r.DownloadMode == OzHttpDownloadMode.Continue)
+            if (r != null && r.RequestParamList.ContainsKey("mode") && r.DownloadMode == OzHttpDownloadMode.PageDownload)
             {
                 ChangeContent(r);
             }

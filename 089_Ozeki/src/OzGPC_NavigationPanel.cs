@@ -397,7 +397,7 @@ namespace Ozeki
             _lastUpdatedTab = string.Empty;
 
             // Selection through request parameters is applied only to full HTML page requests.
-            if (r.DownloadMode != OzHttpDownloadMode.HTML)
+            if (r.DownloadMode != OzHttpDownloadMode.PageDownload)
                 return;
 
             var selectedDict = r.RequestParamList

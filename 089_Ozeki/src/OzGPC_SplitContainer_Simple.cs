@@ -29,7 +29,7 @@ namespace Ozeki
                 color4
             };
 
-            return new OzLinearGradient(OzGradientDirection.toRight, colors);
+            return new OzLinearGradient(OzGradientDirection.LeftToRight, colors);
         }
     }
 }

@@ -50,7 +50,7 @@ namespace Ozeki
             OzGradientColor gColor2 = new OzGradientColor(color2, 50);
             OzGradientColor gColor3 = new OzGradientColor(color1, 100);
             List<OzGradientColor> gradColors = new List<OzGradientColor> { gColor1, gColor2, gColor3 };
-            SeparatorColor = new OzLinearGradient(OzGradientDirection.toBottom, gradColors);
+            SeparatorColor = new OzLinearGradient(OzGradientDirection.TopToBottom, gradColors);
         }
 
         /// <summary>

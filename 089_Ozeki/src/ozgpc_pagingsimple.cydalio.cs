@@ -12,7 +12,7 @@ namespace Ozeki
     {
         public OzGPC_PagingSimple() : base()
         {
-            Orientation = OzGPC_List.OzListItemType.Paging;
+            Orientation = OzListItemType.Vertical;
             this.Class = "PagingSimple OzDefaultVerticalList";
         }
 

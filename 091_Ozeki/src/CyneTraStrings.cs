@@ -298,6 +298,11 @@ namespace Ozeki
             return s == null ? string.Empty : HttpUtility.UrlEncode(s);
         }
 
+        public static string UrlEncode(string s, Encoding encoding)
+        {
+            return s == null ? string.Empty : HttpUtility.UrlEncode(s, encoding ?? Encoding.UTF8);
+        }
+
         public static string UrlDecode(string s)
         {
             return s == null ? string.Empty : HttpUtility.UrlDecode(s);

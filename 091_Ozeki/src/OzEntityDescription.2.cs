@@ -22,6 +22,14 @@ namespace Ozeki
             return _descriptions.GetOrAdd(type, t => new OzEntityDescription(t));
         }
 
+        /// <summary>
+        /// The description of the item's runtime type.
+        /// </summary>
+        public static OzEntityDescription Create(object item)
+        {
+            return Create(item?.GetType());
+        }
+
         public static OzEntityDescription Get<TItem>()
         {
             return Create(typeof(TItem));

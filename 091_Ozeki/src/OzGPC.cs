@@ -591,6 +591,18 @@ namespace Ozeki
         }
 
         /// <summary>
+        /// Creates a component of the given type for a displayed value: the constructor gets the
+        /// value followed by the attribute's init parameters, e.g. (path, "", "width:32px").
+        /// </summary>
+        public static OzGPC Create(Type type, object value, object[] initParameters)
+        {
+            var args = new object[1 + (initParameters?.Length ?? 0)];
+            args[0] = value;
+            initParameters?.CopyTo(args, 1);
+            return (OzGPC)Activator.CreateInstance(type, args);
+        }
+
+        /// <summary>
         /// Disposes a component or other disposable that may be null.
         /// </summary>
         public static void DisposeAndNull(object item)

@@ -281,19 +281,19 @@ namespace Ozeki
                 var state = ManagedConnection.ConnectionState;
 
                 //Already connected, no need for the keep alive connection mgmt.
-                if (state == OzConnectionState.Open)
+                if (state == OzConnectionState.Connected)
                 {
                     return;
                 }
-                if (state == OzConnectionState.Opening)
+                if (state == OzConnectionState.Connecting)
                 {
                     return;
                 }
-                if (ManagedConnection.DesiredConnectionState == OzDesiredConnectionState.Offline)
+                if (ManagedConnection.DesiredConnectionState == OzDesiredConnectionState.Disconnected)
                 {
                     return;
                 }
-                //state == OzConnectionState.Closed or Closing at this point.
+                //state == OzConnectionState.Disconnected or Disconnecting at this point.
 
                 int ticks = Environment.TickCount; //Env.TickCount is faster than DateTime.Now
                 // Environment.TickCount wraps to negative after about 24.9 days. A current tick
@@ -461,7 +461,7 @@ namespace Ozeki
 
         private void KeepAliveSendPacketIfNecessary()
         {
-            if (ManagedConnection.ConnectionState != OzConnectionState.Open)
+            if (ManagedConnection.ConnectionState != OzConnectionState.Connected)
             {
                 return;
             }
@@ -491,7 +491,7 @@ namespace Ozeki
 
                 int ticks = Environment.TickCount; //Env.TickCount is faster than DateTime.Now
 
-                if (ManagedConnection.ConnectionState != OzConnectionState.Open)
+                if (ManagedConnection.ConnectionState != OzConnectionState.Connected)
                 {
                     LastDataSentOrReceivedTick = ticks; //Blow off reconnecting line :)
                     return;

@@ -81,7 +81,7 @@ namespace Ozeki
 
             if (ConfigKeepAlive.TimerConfig.KeepConnectionEnabled)
             {
-                DesiredConnectionState = OzDesiredConnectionState.Online;
+                DesiredConnectionState = OzDesiredConnectionState.Connected;
                 KeepAliveTimer.EnableConnectionManagement();
             }
 
@@ -121,7 +121,7 @@ namespace Ozeki
             // starts a fresh reconnect interval instead of continuing an earlier one.
             KeepAliveTimer.ResetReconnectTimer();
 
-            DesiredConnectionState = OzDesiredConnectionState.Online;
+            DesiredConnectionState = OzDesiredConnectionState.Connected;
             KeepAliveTimer.EnableConnectionManagement();
             Connect();
 
@@ -140,7 +140,7 @@ namespace Ozeki
             setupTimerConfig(timerConfig);
 
             KeepAliveTimer.ResetReconnectTimer();      
-            DesiredConnectionState = OzDesiredConnectionState.Online;
+            DesiredConnectionState = OzDesiredConnectionState.Connected;
             KeepAliveTimer.EnableConnectionManagement();
             return ConnectAndWait();
         }
@@ -196,7 +196,7 @@ namespace Ozeki
             // the timer can bring the connection back online.
             if (!ConfigKeepAlive.TimerConfig.KeepConnectionEnabled)
             {
-                DesiredConnectionState = OzDesiredConnectionState.Offline;
+                DesiredConnectionState = OzDesiredConnectionState.Disconnected;
 
                 KeepAliveTimer.DisableConnectionManagement();
             }
@@ -223,7 +223,7 @@ namespace Ozeki
                 // The desired state is set to Offline and management disabled before
                 // disconnecting, so the timer does not start a reconnect in reaction to this
                 // disconnect.
-                DesiredConnectionState = OzDesiredConnectionState.Offline;
+                DesiredConnectionState = OzDesiredConnectionState.Disconnected;
                 KeepAliveTimer.DisableConnectionManagement();
                 Disconnect();
             }
@@ -233,7 +233,7 @@ namespace Ozeki
                 // disconnecting, so connection management, which stays enabled, can reconnect
                 // later.
                 Disconnect();
-                DesiredConnectionState = OzDesiredConnectionState.Online;
+                DesiredConnectionState = OzDesiredConnectionState.Connected;
             }
         }
 

@@ -197,7 +197,7 @@ namespace Ozeki
 
         /// <summary>
         /// A null Client means an outbound connect is needed, which finishes in ConnectCallback, so
-        /// Pending is returned; an existing Client is an adopted inbound socket and is Connected at
+        /// Unknown is returned (createNewClient sets the state itself); an existing Client is an adopted inbound socket and is Connected at
         /// once.
         /// </summary>
         protected override OzConnectionState PerformConnect()
@@ -209,7 +209,7 @@ namespace Ozeki
                     if (Client == null)
                     {
                         createNewClient();
-                        return OzConnectionState.Pending;
+                        return OzConnectionState.Unknown;
                     }
                     
                     return setupExistingClient();
@@ -481,9 +481,9 @@ namespace Ozeki
             string msg = "";
             if (!String.IsNullOrEmpty(emsg)) msg = "Connection to '" + RemoteEndPoint + "' is down. " + emsg;
             
-            // callDisconnectProcedure is false because the socket is closed here directly, not by
-            // PerformDisconnect.
-            Disconnect(msg, callDisconnectProcedure: false);
+            // The desired state is kept (false), so a lost link can be reconnected; the socket is
+            // closed here too in case PerformDisconnect did not reach it.
+            Disconnect(msg, false);
             
             closeClientIfPossible();
         }

@@ -148,7 +148,7 @@ namespace Ozeki
                     if (_porthandler == null)
                     {
                         OzLogger.Log(M.LogSource, LogLevel.EXTRA, "[TCP server] Cannot start listener at " + ConfigOfTCPServer.ListenPort + ". The port might be reserved.");
-                        return OzConnectionState.Failed;
+                        return OzConnectionState.Disconnected;
                     }
                     ConfigOfTCPServer.ListenPort = _porthandler.Port;
 					
@@ -161,14 +161,14 @@ namespace Ozeki
 					_listenThread.Start();
 
                     OzLogger.Log(M.LogSource, LogLevel.NORM, "[TCP server] Listener started on port " + ConfigOfTCPServer.ListenPort);
-					return OzConnectionState.Success;
+					return OzConnectionState.Connected;
 				}
 				catch ( Exception ex )
 				{
                     OzLogger.Log(M.LogSource, LogLevel.EXTRA, "[TCP server] Cannot start listener at " + Config + ". " + ex.Message);
                     if (_portManager != null)
                         _portManager.ReleasePort(_porthandler);
-                    return OzConnectionState.Failed;
+                    return OzConnectionState.Disconnected;
 				}
 			}
 		}

@@ -144,7 +144,7 @@ namespace Ozeki
                         _porthandler = _portManager.RegisterClientPort(this, System.Net.Sockets.ProtocolType.Udp, (Client.Client.LocalEndPoint as IPEndPoint).Port);
                     }
                     _connected = true;
-					return OzConnectionState.Success;
+					return OzConnectionState.Connected;
 				}
 				else
 				{
@@ -158,13 +158,13 @@ namespace Ozeki
 						server.AddClient(this);
 					}
                     _connected = true;
-                    return OzConnectionState.Success;
+                    return OzConnectionState.Connected;
 				}
 			}
 			catch ( Exception ex )
 			{
                 OzLogger.Log(M.LogSource, LogLevel.EXTRA, "[UDP client] Could not setup UDP connection to " + config + ". " + ex.Message);
-                return OzConnectionState.Failed;
+                return OzConnectionState.Disconnected;
 			}
 		}
 

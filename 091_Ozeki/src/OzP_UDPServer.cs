@@ -116,13 +116,13 @@ namespace Ozeki
                 OzLogger.Log(M.LogSource, LogLevel.NORM, "[UDP server] Listener started on port " + config.ListenPort);
                 
                 beginReceive();
-                return OzConnectionState.Success; // this means it got connected. No more waiting
+                return OzConnectionState.Connected; // this means it got connected. No more waiting
             }
             catch ( Exception ex )
 			{
                 OzLogger.Log(M.LogSource, LogLevel.EXTRA, "[UDP server] Cannot start UDP listener at " + config.Name + ". " + ex.Message);
                 _portManager.ReleasePort(_porthandler);
-				return OzConnectionState.Failed;
+				return OzConnectionState.Disconnected;
 			}
 		}
 

@@ -210,12 +210,11 @@ namespace Ozeki
                 return;
             }
 
-            // With no retries left the task leaves its queue and is reported as a rejected submit
-            // with DeliveryFailed status.
+            // With no retries left the task leaves its queue and is reported as a rejected submit.
             String logMessage = "Message removed (" + request.EventName + "). Maximum number of tries exceeded.";
             OzLogger.Log(LogSource, LogLevel.Trace, logMessage);
             removeFromQueue(request.Task);
-			OzSubmitReport report = new OzSubmitReport(this.ID, OzSubmitReport.SubmitStatusType.DeliveryFailed, "", logMessage);
+			OzSubmitReport report = new OzSubmitReport(this.ID, OzSubmitReport.SubmitStatusType.Rejected, "", logMessage);
 			Msg.ReportSubmitRejected(request.Task, report);
 		}
 
@@ -385,11 +384,11 @@ namespace Ozeki
         }
 
         /// <summary>
-        /// Unknown is skipped since it stands for no real queue.
+        /// None is skipped since it stands for no real queue.
         /// </summary>
         protected void RequestProcessingForQueue(OzQType qt)
         {
-            if (qt == OzQType.Unknown)
+            if (qt == OzQType.None)
             {
                 return;
             }

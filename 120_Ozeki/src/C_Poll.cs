@@ -372,7 +372,7 @@ namespace Ozeki
             }
 
             // A client-initiated connection polls only while it is connected.
-            if (C.ConnectionMode == OzConnectionMode.InnitiatedByClient && C.ConnectionState != OzConnectionStates.Connected)
+            if (C.ConnectionMode == OzConnectionMode.InnitiatedByClient && C.ConnectionState != OzConnectionState.Connected)
             {
                 return false;
             }

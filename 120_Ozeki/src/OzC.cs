@@ -562,7 +562,7 @@ namespace Ozeki
             }
         }
 
-        public OzGPC LastActionLabel
+        public OzGPC_Label LastActionLabel
         {
             get { return new OzGPC_Label(LastAction); }
         }

@@ -395,7 +395,7 @@ namespace Ozeki
             // inform the sender
             if (task.RoutingResult.From != null)
             {
-                var sr = new OzSubmitReport(ID, OzSubmitReport.SubmitStatusType.Accepted, e.TransferMessage);
+                var sr = new OzSubmitReport(ID, OzSubmitReport.SubmitStatusType.Submitted, e.TransferMessage);
                 task.Message.AddSubmitReport(sr);
                 task.RoutingResult.From.Msg.SubmitPorgress(task, 100);
             }

@@ -77,7 +77,7 @@ namespace Ozeki
         {
             base.InitLoadedOrCreated(createAction);
 
-            if (createAction == OzCreateAction.WasCreated)
+            if (createAction == OzCreateAction.Created)
             {
                 _authProvider = new OzManagedItem_RefGlobal<OzAuthenticationProvider>();
                 _authProvider.Item = OzAuthenticationProviderManager.Instance.DefaultAuthenticationProvider;

@@ -47,9 +47,9 @@ namespace Ozeki
         /// </summary>
         protected override bool HandleOnUpdated(OzUpdateEventType type)
         {
-            // Only local updates raise the event, so updates arriving from elsewhere do not
-            // trigger autostart handlers.
-            if (type == OzUpdateEventType.LOCAL)
+            // Only Updated events raise the event, so other update kinds do not trigger autostart
+            // handlers.
+            if (type == OzUpdateEventType.Updated)
                 OnAutoExecConfigUpdated.Raise(this, new OzEventArgs<string>(AutoStartApp));
             // The base handler runs after the event in every case.
             return base.HandleOnUpdated(type);

@@ -54,7 +54,7 @@ namespace Ozeki
 		/// </summary>
 		protected override void InitLoadedOrCreated(OzCreateAction createAction)
 		{
-			if (createAction == OzCreateAction.NewItem)
+			if (createAction == OzCreateAction.Created)
 			{
 				SavePasswords = true;
 				SessionTimeout = false;

@@ -22,7 +22,7 @@ namespace Ozeki
         {
             get
             {
-                return "etx:" + CyneTraStrings.ToHexString(this.etx);
+                return "etx:" + CyneTraStrings.ToHexString(new[] { this.etx });
             }
         }
     }

@@ -78,7 +78,7 @@ namespace Ozeki
         protected override void InitLoadedOrCreated(OzCreateAction createAction)
         {
             base.InitLoadedOrCreated(createAction);
-            if(createAction == OzCreateAction.LoadedFromIO)
+            if(createAction == OzCreateAction.Loaded)
             {
                 ExportReceivedCert = true;
             }

@@ -37,7 +37,7 @@ namespace Ozeki
         /// </summary>
         /// <typeparam name="T">The type of the configuration we are looking for</typeparam>
         /// <returns>The found and selected configuration</returns>
-        public T SelectByType<T>() where T : OzConf
+        public T SelectByType<T>() where T : OzConf, new()
         {
             // The stored ID of a config equals its type's nice type name, so that name is used to
             // find it.

@@ -52,12 +52,12 @@ public class OzDesktopManager : OzItemManager<OzDesktop>
 
 				foreach (OzDesktopShortcut item in items)
 				{
-					// Shortcuts are saved before the desktop itself, and mark_as_changed false
-					// keeps these writes from flagging the items as changed.
-					desktopShortcutManager.MasterUpdate(item, mark_as_changed: false);
+					// Shortcuts are saved before the desktop itself, and raiseEvent false
+					// keeps these writes from raising update events.
+					desktopShortcutManager.MasterUpdate(item, raiseEvent: false);
 				}
 			}
-			MasterUpdate(desktop, mark_as_changed: false);
+			MasterUpdate(desktop, raiseEvent: false);
 		}
 	}
 }

@@ -267,8 +267,8 @@ namespace Ozeki
             OzTypeSelector_Reg<OzPowerDiagnostics>.RegisterType(typeof(OzPowerTesting));
             OzTypeSelector_Reg<OzPowerDiagnostics>.RegisterType(typeof(OzPowerHttpSessions));
 
-            OzEntityDescription<OzPowerMessagingBase>.Get.TypeSelector = typeof(OzTypeSelector_PowerMessaging);
-            OzTypeSelector_Reg<OzPower>.RegisterType(typeof(OzPowerMessagingBase));
+            OzEntityDescription<OzPowerMessaging>.Get.TypeSelector = typeof(OzTypeSelector_PowerMessaging);
+            OzTypeSelector_Reg<OzPower>.RegisterType(typeof(OzPowerMessaging));
             OzTypeSelector_Reg<OzPowerMessaging>.RegisterType(typeof(OzPowerMessaging_Compose));
             OzTypeSelector_Reg<OzPowerMessaging>.RegisterType(typeof(OzPowerFolderListNice));
             OzTypeSelector_Reg<OzPowerMessaging>.RegisterType(typeof(OzPowerMessaging_MPM));

@@ -44,9 +44,9 @@ namespace Ozeki
 
 		protected override void DoStop()
 		{
-			// Only services not already NotConnected are stopped; Disconnect would return early
+			// Only services not already Disconnected are stopped; Disconnect would return early
 			// for them anyway.
-			foreach (var s in OzSrvManager.Instance.Select().Where(x => x.ConnectionState != OzConnectionState.NotConnected).Query())
+			foreach (var s in OzSrvManager.Instance.Select().Where(x => x.ConnectionState != OzConnectionState.Disconnected).Query())
 			{
 				s.Disconnect();
 			}

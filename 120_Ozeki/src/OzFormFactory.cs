@@ -570,7 +570,7 @@ namespace Ozeki
             {
                 switch (prop.FormAttr.BelowType)
                 {
-                    case OzA.BelowType.None:
+                    case OzA.BelowType.UnderInput:
                         // Collections already span both columns, so the empty spacer cell is
                         // skipped and the note lines up under the input.
                         if (!(ozgpc is IOzInputCollection))

@@ -41,7 +41,7 @@ namespace Ozeki
         {
             // The title bar is placed above the menu toggle in a single vertical stack.
             OzGPC_TitleBar rowChild1 = new OzGPC_TitleBar(App);
-            var menu = createMenuShowHideDiv(icoNameStyleArr: "icon-bar-white");
+            var menu = createMenuShowHideDiv(iconBar: "icon-bar-white");
 
             OzGPC_List stack = new OzGPC_List()
             {

@@ -124,7 +124,7 @@ namespace Ozeki
             // the change to the server.
             CameraCombo.JS.Script.InitScript(OzScriptType.OnChange);
             CameraCombo.JS.Script.OnChange.Function = new OzJSFunction("OnCameraChanged(event); clientAction(this.id, ca='OnChange');");
-            CameraCombo.SetValue(OzClientCameraResolutions.mediaLow);
+            CameraCombo.SetValue(OzClientCameraResolutions.Low);
             return CameraCombo;
         }
 

@@ -92,7 +92,7 @@ namespace Ozeki {
 
 		/// <summary>
 		/// Hidden by default: every OzApp subtype plus the type of any connection whose visibility
-		/// is InstancesOnly, each added once.
+		/// is Hidden, each added once.
 		/// </summary>
 		private void LoadExcludes() {
 			if (_defaultHide != null) {
@@ -101,7 +101,7 @@ namespace Ozeki {
 			Type[] hideTypes = OzReflection.FindDerivedTypesInAllAssemblies(typeof(OzApp), false);
 			_defaultHide = new List<Type>(hideTypes);
 			var availableDefault = OzConnectionManager.Instance.Select()
-				.Where(x => x.GetVisiblity() == OzConnectionVisibility.InstancesOnly)
+				.Where(x => x.GetVisiblity() == OzVisibility.Hidden)
 				.Query().Select(x => x.GetType());
 			foreach(Type t in availableDefault) {
 				if(!_defaultHide.Contains(t)) {
@@ -384,7 +384,7 @@ namespace Ozeki {
 			OzQuery<OzC> items = OzConnectionManager.Instance.Select();
 			// Checkbox labels are the distinct nice type names of visible connections, plus any
 			// OzC_Any, sorted so the order is stable.
-			List<string> nameOfItems = items.Where(x => x.GetVisiblity() == OzConnectionVisibility.Visible
+			List<string> nameOfItems = items.Where(x => x.GetVisiblity() == OzVisibility.Visible
 				|| x is OzC_Any).Query().Select(x => x.EntityDescription.NiceTypeName)
 				.Distinct().ToList();
 			nameOfItems.Sort();

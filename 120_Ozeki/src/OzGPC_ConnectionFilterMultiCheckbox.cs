@@ -115,7 +115,7 @@ public class OzGPC_ConnectionFilterMultiCheckbox<T, Tkey> : OzGridFilterMultiChe
         _defaultHide.AddRange(appTypes);
 
         var conns = OzConnectionManager.Instance.Select()
-            .Where(x => x.GetVisiblity() == OzConnectionVisibility.System)
+            .Where(x => x.GetVisiblity() == OzVisibility.Hidden)
             .Query()
             .Select(x => x.GetType());
 

@@ -106,7 +106,7 @@ namespace Ozeki
                 if (defItemMng != null)
                 {
                     string reasonIfFalse;
-                    defItemMng.MasterAdd(obj, OzUpdateEventType.Insertion, out reasonIfFalse);
+                    defItemMng.MasterAdd(obj, OzUpdateEventType.Added, out reasonIfFalse);
                     // Cancelling the enclosing form ends the flow here, so no rollback or second
                     // add happens.
                     gform.CallOnCancel(e);

@@ -46,7 +46,7 @@ public class OzGPC_DesktopIcon : OzGPC_ContextMenuList
 		{
 			_move = CreateMoveButton(_hyperlink.ID, oz_GPC_ContextMenu);
 		}
-		Setups(_hyperlink, oz_GPC_ContextMenu, arrangeAutomatically: false);
+		Setups(_hyperlink, oz_GPC_ContextMenu, menuIsLeft: false);
 	}
 
 	protected OzGPC CreateDeleteButton(string listID, OzGPC_ContextMenu menu)

@@ -68,7 +68,7 @@ public class OzGPC_DesktopRecycleBin : OzGPC_DesktopIcon
 		{
 			_move = CreateMoveButton(_hyperlink.ID, menu);
 		}
-		Setups(_hyperlink, menu, arrangeAutomatically: false);
+		Setups(_hyperlink, menu, menuIsLeft: false);
     }
 
 	private void FilesItem_OnItemDeleted(object sender, OzEventArgs<OzDesktopShortcut> e)

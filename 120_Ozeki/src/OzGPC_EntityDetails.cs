@@ -467,7 +467,7 @@ namespace Ozeki
             // label on top left
             if (labelGPC != null)
             {
-                tcs.Table.AddItem(labelGPC, widthCol: "auto", widthCont: "auto");
+                tcs.Table.AddItem(labelGPC, width: "auto");
             }
 
             OzGPC_List listContent = new OzGPC_List()
@@ -489,7 +489,7 @@ namespace Ozeki
                 listContent.Add(contentGPC);
             }
 
-            var tableDatum = tcs.Table.AddItem(listContent, widthCol: "auto", widthCont: "auto");
+            var tableDatum = tcs.Table.AddItem(listContent, width: "auto");
 
             // Without a label the content spans both columns, so a row never leaves an empty label
             // cell.
@@ -662,11 +662,11 @@ namespace Ozeki
         }
 
         /// <summary>
-        /// Only RefreshRequest updates trigger a refresh; other update types are ignored here.
+        /// Only Updated events trigger a refresh; other update types are ignored here.
         /// </summary>
         private void Item_OnUpdated(object sender, OzArgsItemUpdate e)
         {
-            if (e.UpdateEventType == OzUpdateEventType.RefreshRequest)
+            if (e.UpdateEventType == OzUpdateEventType.Updated)
             {
                 RefreshEntityDetails();
             }

@@ -1020,7 +1020,7 @@ namespace Ozeki
                 }
                 else if (!string.IsNullOrEmpty(_popupMessageOnOK))
                 {
-                    e.Response.Alert(_popupMessageOnOK, "Message");
+                    e.Response.Alert(_popupMessageOnOK);
                 }
             }
             catch { }

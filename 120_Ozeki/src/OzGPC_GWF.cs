@@ -389,12 +389,12 @@ namespace Ozeki
         }
 
         /// <summary>
-        /// On a content load the URL picks the form: type opens an insert form, name selects that
+        /// On a page load the URL picks the form: type opens an insert form, name selects that
         /// record, and neither closes the form.
         /// </summary>
         public override void IndexB(OzHttpRequestParams r)
         {
-            if (r.DownloadMode == OzHttpDownloadMode.Content)
+            if (r.DownloadMode == OzHttpDownloadMode.PageDownload)
             {
                 string name = null;
                 if (r.RequestParamList.TryGetValue("type", out name))

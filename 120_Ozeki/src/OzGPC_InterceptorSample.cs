@@ -63,7 +63,7 @@ namespace Ozeki
             {
                 // A packet that is not a string gets its bytes rebuilt from the edited text
                 // through a plain OzPDU.
-                data.PDU!.Bytes = new OzPDU(CyneTraStrings.StringToByteArray(v)).Bytes;
+                ((OzPDU)data.PDU!).Bytes = new OzPDU(CyneTraStrings.StringToByteArray(v)).Bytes;
             }
             // Clearing the box here keeps the next held packet from inheriting this packet's text.
             _currentInComing.Clear();
@@ -83,7 +83,7 @@ namespace Ozeki
             }
             else
             {
-                data.PDU!.Bytes = new OzPDU(CyneTraStrings.StringToByteArray(v)).Bytes;
+                ((OzPDU)data.PDU!).Bytes = new OzPDU(CyneTraStrings.StringToByteArray(v)).Bytes;
             }
             _currentOutGoing.Clear();
         }
@@ -276,10 +276,8 @@ namespace Ozeki
             inputGroup.ItemDistance = "20px";
             inputGroup.CSS.Box.Width = "45%";
             inputGroup.CSSUpdate();
-            inputGroup
-                .Add_Title("Incoming")
-
-            .Add_Label("Current PDU");
+            inputGroup.Add_Title("Incoming");
+            inputGroup.Add_Label("Current PDU");
             _currentInComing = new();
             _currentInComing.CSS.Box.MinHeight = "40px";
             _currentInComing.CSS.Box.Width = "100%";
@@ -371,11 +369,10 @@ namespace Ozeki
             _addToOutTb.CSS.Box.MinHeight = "40px";
             _addToOutTb.CSS.Box.Width = "100%";
             _addToOutTb.CSSUpdate();
-            outGoingGroup
-            .Add_Title("Outgoing")
-            .Add(_addToOutTb)
-            .Add(addToOutBtn)
-            .Add_Label("Queue");
+            outGoingGroup.Add_Title("Outgoing");
+            outGoingGroup.Add(_addToOutTb);
+            outGoingGroup.Add(addToOutBtn);
+            outGoingGroup.Add_Label("Queue");
             _outGoingQueue = new();
             _outGoingQueue.CSS.Box.Width = "100%";
             _outGoingQueue.CSSUpdate();
@@ -393,9 +390,8 @@ namespace Ozeki
             .Add_Label(text: "Auto: (sec)");
             writeTimeOutTb = new OzGPC_TextBox("autoDeleteOut", _interceptor.WriteTimeOut.ToString());
             writeTimeOutTb.OnInputValueChanged += WriteTimeOutTb_OnChange;
-            outGoingGroup
-            .Add(writeTimeOutTb)
-            .Add_Label("Current PDU");
+            outGoingGroup.Add(writeTimeOutTb);
+            outGoingGroup.Add_Label("Current PDU");
             _currentOutGoing = new();
             _currentOutGoing.CSS.Box.MinHeight = "40px";
             _currentOutGoing.CSS.Box.Width = "100%";

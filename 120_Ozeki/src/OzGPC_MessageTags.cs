@@ -34,7 +34,7 @@ namespace Ozeki
         private void updateTagCache()
         {
             OzGPC_Table table = new OzGPC_Table();
-            table.CSS.Box.Width = styleValue.HundredPercent;
+            table.CSS.Box.Width = "100%";
             table.SetAlternateStyle();
             table.CSSUpdate();
 

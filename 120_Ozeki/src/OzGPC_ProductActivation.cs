@@ -122,7 +122,7 @@ namespace Ozeki
 
             // Finds the stored code with the same serial number. If there is none, a new entry is
             // added, so each serial is stored only once.
-            OzLicenseCode newItem = OzLicenseCodeManager.Instance.Select().Where(x => x.SerialNumber == LicenseInfo.SerialNumber).FirstOrDefault();
+            OzLicenseCode newItem = OzLicenseCodeManager.Instance.Select().Where(x => x.SerialNumber == LicenseInfo.SerialNumber).First();
 
             if (newItem == null)
             {

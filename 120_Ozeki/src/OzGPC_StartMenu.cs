@@ -219,7 +219,7 @@ namespace Ozeki
                     return;
 
                 // The menu links to the app's HomeURL, not to the URL stored in the file.
-                url = (referredApp as IOzOpenable).HomeURL;
+                url = referredApp.HomeURL;
 
                 // The display name is the path relative to the programs directory with forward
                 // slashes, for example "\Tools\Editor.lnk" becomes "/Tools/Editor" and the GSN

@@ -7,7 +7,7 @@ namespace Ozeki
             Orientation = OzListItemType.Horizontal;
             ItemDistance = "5px";
             this.Add_Label(c.EntityDescription.NiceTypeNameShort, "auto", "auto");
-            Add(new OzGPC_PopUpDesc(c.GetShortDescGPC()));
+            Add(new OzGPC_PopUpDesc(c.GetShortDescGPC().GetHTML()));
         }
     }
 }

@@ -743,6 +743,16 @@ namespace Ozeki
             }
         }
 
+        /// <summary>
+        /// Removes (and disposes) every item that matches; returns how many were removed.
+        /// </summary>
+        public int Remove(Func<T, bool> match)
+        {
+            var matching = this.Where(match).ToList();
+            Remove(matching, true);
+            return matching.Count;
+        }
+
         public void Remove(IEnumerable<T> items, bool dispose)
         {
             if (items == null)

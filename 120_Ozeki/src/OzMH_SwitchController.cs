@@ -109,8 +109,8 @@ namespace Ozeki
                     // lock is taken inside the job, so the whole on-wait-off sequence holds c for
                     // its full duration.
                     OzFeatureBackground.Instance.BackgroundThreadCPUAsync.RunJobAsync(
-                        className : nameof(OzMH_SwitchController)+"/"+nameof(handle_OnDelay),
-                        job       : delegate () {
+                        source: nameof(OzMH_SwitchController)+"/"+nameof(handle_OnDelay),
+                        action: delegate () {
                         lock (c)
                         {
                             c.SendSwitchOnOff(true, msg);
@@ -166,8 +166,8 @@ namespace Ozeki
                         return false;
 
                     OzFeatureBackground.Instance.BackgroundThreadCPUAsync.RunJobAsync(
-                        className: nameof(OzMH_SwitchController)+"/"+nameof(handle_InpulseTimes),
-                        job      : delegate ()
+                        source: nameof(OzMH_SwitchController)+"/"+nameof(handle_InpulseTimes),
+                        action: delegate ()
                         {
                             lock (c)
                             {
@@ -227,8 +227,8 @@ namespace Ozeki
                         return false;
 
                     OzFeatureBackground.Instance.BackgroundThreadCPUAsync.RunJobAsync(
-                        className: nameof(OzMH_SwitchController)+"/"+nameof(handle_InpulseLowTimes),
-                        job      : delegate () 
+                        source: nameof(OzMH_SwitchController)+"/"+nameof(handle_InpulseLowTimes),
+                        action: delegate () 
                         {
                             lock (c)
                             {
@@ -286,8 +286,8 @@ namespace Ozeki
                         return false;
 
                     OzFeatureBackground.Instance.BackgroundThreadCPUAsync.RunJobAsync(
-                        className: nameof(OzMH_SwitchController)+"/"+nameof(handle_OffDelay),
-                        job      : delegate ()
+                        source: nameof(OzMH_SwitchController)+"/"+nameof(handle_OffDelay),
+                        action: delegate ()
                         {
                             lock (c)
                             {

@@ -132,8 +132,8 @@ namespace Ozeki
                     // inside the job, so other commands on c wait until the whole timed sequence
                     // finishes.
                     OzFeatureBackground.Instance.BackgroundThreadCPUAsync.RunJobAsync(
-                        className: nameof(OzMH_SwitchControllerMultichannel)+"/"+nameof(handle_OnDelay),
-                        job      : delegate () 
+                        source: nameof(OzMH_SwitchControllerMultichannel)+"/"+nameof(handle_OnDelay),
+                        action: delegate () 
                         {
                             lock (c)
                             {
@@ -207,8 +207,8 @@ namespace Ozeki
                         return false;
 
                     OzFeatureBackground.Instance.BackgroundThreadCPUAsync.RunJobAsync(
-                        className: nameof(OzMH_SwitchControllerMultichannel)+"/"+nameof(handle_OffDelay),
-                        job      : delegate ()
+                        source: nameof(OzMH_SwitchControllerMultichannel)+"/"+nameof(handle_OffDelay),
+                        action: delegate ()
                         {
                             lock (c)
                             {
@@ -300,8 +300,8 @@ namespace Ozeki
                         return false;
 
                     OzFeatureBackground.Instance.BackgroundThreadCPUAsync.RunJobAsync(
-                        className: nameof(OzMH_SwitchControllerMultichannel)+"/"+nameof(handle_InpulseTimes),
-                        job      : delegate ()
+                        source: nameof(OzMH_SwitchControllerMultichannel)+"/"+nameof(handle_InpulseTimes),
+                        action: delegate ()
                         {
                             lock (c)
                             {
@@ -395,8 +395,8 @@ namespace Ozeki
                         return false;
 
                     OzFeatureBackground.Instance.BackgroundThreadCPUAsync.RunJobAsync(
-                        className: nameof(OzMH_SwitchControllerMultichannel)+"/"+nameof(handle_InpulseLowTimes),
-                        job      : delegate ()
+                        source: nameof(OzMH_SwitchControllerMultichannel)+"/"+nameof(handle_InpulseLowTimes),
+                        action: delegate ()
                         {
                             lock (c)
                             {

@@ -104,7 +104,7 @@ namespace Ozeki
 
             // The combo box offers the whole selection source. Items already in the selection are
             // taken out so the same item cannot be added twice.
-            ComboBox = new OzGPC_ComboBox4ItemManager<T>(ItemManagerSelection.SelectionSource, "", null, null);
+            ComboBox = new OzGPC_ComboBox4ItemManager<T>(ItemManagerSelection.SelectionSource, "", (string)null, null);
             foreach (var item in itemManagerSelection.Select().Query())
             {
                 ComboBox.TryRemove(item);

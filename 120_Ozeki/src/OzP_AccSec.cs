@@ -41,7 +41,7 @@ namespace Ozeki
             // same name, so "abc" becomes "Decoded(abc)" and the key argument takes no part.
             OzPDUString res = new OzPDUString(decode(ConfigOfProtocol.encryptionKey, dps));
             data = res;
-            return PDUReceivedResultType.DataUnderstood;
+            return PDUReceivedResultType.SendToLayerAbove;
         }
 
         /// <summary>

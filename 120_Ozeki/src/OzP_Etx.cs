@@ -56,11 +56,11 @@ namespace Ozeki
             
             if (!inputBuffer.ToString().Contains(ConfEtx.etx))
             { // Keep buffering input until we encounter an etx segment
-                return PDUReceivedResultType.Unknown;
+                return PDUReceivedResultType.DoNothing;
             }
 
             passToUpperLayer();
-            return PDUReceivedResultType.Unknown;
+            return PDUReceivedResultType.DoNothing;
         }
 
         private void passToUpperLayer()

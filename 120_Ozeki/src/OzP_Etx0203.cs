@@ -51,7 +51,7 @@ namespace Ozeki
                 this.inputBuffer = newInputBuffer;
                 while (this.processInputBuffer()) ;
             }
-            return PDUReceivedResultType.Unknown;
+            return PDUReceivedResultType.DoNothing;
         }
 
         private bool processInputBuffer()

@@ -51,7 +51,7 @@ namespace Ozeki
                 {
                 }
             }
-            return PDUReceivedResultType.Unknown;
+            return PDUReceivedResultType.DoNothing;
         }
 
         private bool processInputBuffer()

@@ -46,11 +46,11 @@ namespace Ozeki
             
             if (Locate(dataStr.Bytes, ConfEtx.etx) == -1)
             { // Keep buffering input until we encounter an etx segment
-                return PDUReceivedResultType.Unknown;
+                return PDUReceivedResultType.DoNothing;
             }
 
             passToUpperLayer();
-            return PDUReceivedResultType.Unknown;
+            return PDUReceivedResultType.DoNothing;
         }
 
         private void passToUpperLayer()

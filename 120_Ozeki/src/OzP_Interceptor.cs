@@ -305,7 +305,7 @@ namespace Ozeki
         protected override PDUReceivedResultType ProcessDataReceivedFromLayerBelow(ref object data)
         {
             ReceiveDataAsync(data);
-            return PDUReceivedResultType.NeedsFurtherProcessByLayerAbove;
+            return PDUReceivedResultType.SendToLayerAbove;
         }
 
         public override string ToString()

@@ -32,12 +32,12 @@ namespace Ozeki
 			if (!lPDU.Decode(((OzPDUString)data).ToString().Trim()))
 			{
 				OzLogger.Log(M.LogSource, LogLevel.Error, "Could not decode data line PDU '" + ((OzPDUString)data).ToString() + "'");
-				return PDUReceivedResultType.Malformed;
+				return PDUReceivedResultType.InvalidDataReceived;
 			}
 
 			data = lPDU;
 
-			return PDUReceivedResultType.Delivered;
+			return PDUReceivedResultType.SendToLayerAbove;
 		}
 
 		protected override OzProcResult PerformSendData(object data, out string transferReferenceIDorErrorMessage)

@@ -67,7 +67,7 @@ namespace Ozeki
                 waitForInitialDataTimeout = OzFeatureBackground.Instance.BackgroundThreadCPUAsync.
                     Schedule("OzP_PortDiscovery/PerformConnect", WaitingForDataTimeout, DateTime.Now.AddSeconds(10));
             }
-            return OzConnectionState.Opening;
+            return OzConnectionState.Connecting;
         }
 
         protected override void PerformDisconnect()
@@ -104,11 +104,11 @@ namespace Ozeki
             {
                 if (operationMode == OperationMode.Forward)
                 {
-                    return PDUReceivedResultType.Send_To_UpperLayer;
+                    return PDUReceivedResultType.SendToLayerAbove;
                 }
                 if (LayerAbove != null)
                 {
-                    return PDUReceivedResultType.Send_To_UpperLayer;
+                    return PDUReceivedResultType.SendToLayerAbove;
                 }
                 pduSegments.Add(data);
                 string segment = data.ToString();
@@ -129,7 +129,7 @@ namespace Ozeki
                     }
                 }
             }
-            return PDUReceivedResultType.Unknown;
+            return PDUReceivedResultType.DoNothing;
         }
 
         private void installProtocolStack(OzP protocol)

@@ -31,7 +31,7 @@ namespace Ozeki
 		{
 			object o = OzSerialize.Deserialize_Env_FromBytes(((OzPDU)data).Bytes, false, null, out string strErrMessage);
 			data = (OzManagedItem)o;
-			return PDUReceivedResultType.Delivered;
+			return PDUReceivedResultType.SendToLayerAbove;
 		}
 
 		protected override Ozeki.OzProcResult PerformSendData(object data, out string transferReferenceIDorErrorMessage)

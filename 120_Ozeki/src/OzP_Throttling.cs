@@ -31,9 +31,9 @@ namespace Ozeki
 		{
 			if (!CanAddPduToBuffer(data)) 
             {
-				return PDUReceivedResultType.FilteredOut;
+				return PDUReceivedResultType.DoNothing;
 			}
-			return PDUReceivedResultType.Delivered;
+			return PDUReceivedResultType.SendToLayerAbove;
 		}
 
         public event EventHandler<OzPDUArgsThrottlingRelevant> OnThrottlingRelevant;

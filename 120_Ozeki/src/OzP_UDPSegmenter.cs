@@ -65,14 +65,14 @@ namespace Ozeki
                 }
                 else {
                     if (pduByteArray.Length < _metaTagsInSegment) {
-                        return PDUReceivedResultType.Malformed;
+                        return PDUReceivedResultType.InvalidDataReceived;
                     }
 
                     var sn = pduByteArray[1] * 256 + pduByteArray[2]; // seq number
                     var total = pduByteArray[3]; // ? of ?
                     int no = pduByteArray[4];
                     if (total == 0 || no < 1 || no > total) {
-                        return PDUReceivedResultType.Malformed;
+                        return PDUReceivedResultType.InvalidDataReceived;
                     }
                     payLoad = new byte[pduByteArray.Length - 5];
                     System.Buffer.BlockCopy(pduByteArray, 5, payLoad, 0, payLoad.Length);
@@ -84,7 +84,7 @@ namespace Ozeki
                     Byte[][] buffer = _inputBuffer[sn];
 
                     if (no > buffer.Length) {
-                        return PDUReceivedResultType.Malformed;
+                        return PDUReceivedResultType.InvalidDataReceived;
                     }
 
                     buffer[no-1] = payLoad;
@@ -94,7 +94,7 @@ namespace Ozeki
 
                     for (int i = 0; i < buffer.Length; i++) {
                         if (buffer[i] == null) {
-                            return PDUReceivedResultType.WaitingForMorePackets;
+                            return PDUReceivedResultType.DoNothing;
                         }
                         totalsize += buffer[i].Length;
                     }
@@ -109,7 +109,7 @@ namespace Ozeki
 
                     data = new OzPDUString(result);
 
-                    return PDUReceivedResultType.Delivered;
+                    return PDUReceivedResultType.SendToLayerAbove;
                 }
             }
         }

@@ -213,7 +213,7 @@ namespace Ozeki
         /// </summary>
         protected override bool HandleOnUpdated(OzUpdateEventType type)
         {
-            if (type != OzUpdateEventType.Delete)
+            if (type != OzUpdateEventType.Deleted)
                 return true;
             string absolutePath = AbsolutePath;
 

@@ -117,7 +117,7 @@ namespace Ozeki
             {
                 return ozPortHandler;
             }
-            OzLogger.Log(OzPortResourceManager_Mini.LogSource, LogLevel.Warning, string.Concat(new string[]
+            OzLogger.Log(this.LogSource, LogLevel.Warning, string.Concat(new string[]
             {
                 "Unknown error occured while registering ",
                 prefered.ToString(),

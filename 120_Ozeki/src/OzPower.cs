@@ -71,12 +71,12 @@ namespace Ozeki
         #region OnUpdated
 
         /// <summary>
-        /// Sealed so an unattached power (no owner yet) skips LoadingDone handling; subclasses
+        /// Sealed so an unattached power (no owner yet) skips Loaded handling; subclasses
         /// override HandleOnUpdated2 instead.
         /// </summary>
         protected sealed override bool HandleOnUpdated(OzUpdateEventType type)
         {
-            if (type == OzUpdateEventType.LoadingDone && _owner == null)
+            if (type == OzUpdateEventType.Loaded && _owner == null)
                 return true;
             return HandleOnUpdated2(type);
         }

@@ -63,7 +63,7 @@ namespace Ozeki
 
     public void LogOut()
     {
-      foreach (OzHttpSession ozHttpSession in OzHttpSessionManager.Instance.Select().Where<OzHttpSession>((Expression<Func<OzHttpSession, bool>>) (x => x.UserID == this.C.ID)).Query())
+      foreach (OzHttpSession ozHttpSession in OzHttpSessionManager.Instance.Select().Where((Expression<Func<OzHttpSession, bool>>) (x => x.UserID == this.C.ID)).Query())
         ozHttpSession.LogoutAndGoToLogin();
     }
 

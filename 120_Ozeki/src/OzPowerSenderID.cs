@@ -50,7 +50,7 @@ namespace Ozeki
 
             // Only child updates restart the interceptor so a changed address list takes effect;
             // other update types leave it as it is.
-            if (type != OzUpdateEventType.UpdateChild) return;
+            if (type != OzUpdateEventType.Updated) return;
 
             // Stop must run before Start, or a second interceptor would be registered next to the
             // old one.
@@ -199,13 +199,13 @@ namespace Ozeki
             if (Owner == null) return;
             
             // Removing the power deletes its generated routes and creates none.
-            if (type == OzUpdateEventType.Remove)
+            if (type == OzUpdateEventType.Deleted)
             {
                 deleteRoutes();
                 return;
             }
 
-            if(type == OzUpdateEventType.Insert || type == OzUpdateEventType.UpdateChild)
+            if(type == OzUpdateEventType.Added || type == OzUpdateEventType.Updated)
             {
                 updateRoutes();
             }

@@ -19,7 +19,7 @@ namespace Ozeki
             else if (typeof(IOzPowerHost).IsAssignableFrom(ent.GetType()))
             {
                 OzPowerHost tempHost = (ent as IOzPowerHost).PowerHost;
-                System.Type[] powerTypes = tempHost.GetPowers();
+                var powerTypes = tempHost.GetPowers();
                 foreach (System.Type type in powerTypes)
                 {
                     if (type == propertyInfo.OwnerType)
@@ -46,7 +46,7 @@ namespace Ozeki
             else if (typeof(IOzPowerHost).IsAssignableFrom(ent.GetType()))
             {
                 OzPowerHost tempHost = (ent as IOzPowerHost).PowerHost;
-                System.Type[] powerTypes = tempHost.GetPowers();
+                var powerTypes = tempHost.GetPowers();
                 foreach (System.Type type in powerTypes)
                 {
                     if (type == propertyInfo.OwnerType)

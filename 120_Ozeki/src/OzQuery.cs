@@ -391,10 +391,10 @@ namespace Ozeki
 			{
 				switch (filter.Order.Direction)
 				{
-					case OzOrderDirection.Asc:
+					case OzOrderDirection.Ascending:
 						this.OrderBy(orderby);
 						break;
-					case OzOrderDirection.Desc:
+					case OzOrderDirection.Descending:
 						this.OrderByDescending(orderby);
 						break;
 				}

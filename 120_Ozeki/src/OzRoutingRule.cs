@@ -553,7 +553,7 @@ namespace Ozeki
         {
             OzGPC_ConfigFormRoute conf = new OzGPC_ConfigFormRoute(this);
             
-            OzProvidedTabPage tabPage = new OzProvidedTabPage("Configure", conf, "configure.svg", OzVisibility.Visible, "OzBlueControlButton OzControlButton", new bool?(false));
+            OzProvidedTabPage tabPage = new OzProvidedTabPage("Configure", conf, "configure.svg", OzVisibility.Visible, "OzBlueControlButton OzControlButton", false);
             return tabPage;
         }
 

@@ -270,7 +270,7 @@ namespace Ozeki
 		/// </summary>
 		public void Disconnect(string reason, bool adjustDesiredState, bool useThread = true)
 		{
-			if (this.ConnectionState == OzConnectionState.NotConnected)
+			if (this.ConnectionState == OzConnectionState.Disconnected)
 			{
 				return;
 			}
@@ -278,7 +278,7 @@ namespace Ozeki
 		}
 
 		/// <summary>
-		/// The order is always Disconnecting, then PerformDisconnect, then NotConnected, so a
+		/// The order is always Disconnecting, then PerformDisconnect, then Disconnected, so a
 		/// subclass releases its resources between the two events.
 		/// </summary>
 		private void disconnectSteps(bool adjustDesiredState)
@@ -315,13 +315,13 @@ namespace Ozeki
 
 		protected virtual void CallOnDisconnected()
 		{
-			if (this.ConnectionState == OzConnectionState.NotConnected)
+			if (this.ConnectionState == OzConnectionState.Disconnected)
 			{
 				return;
 			}
 
 			OzLogger.Log(this.M.LogSource, LogLevel.Normal, "Stopped " + this.EntityDescription.NiceTypeName + "(" + this.Name + ")");
-			this.ConnectionState = OzConnectionState.NotConnected;
+			this.ConnectionState = OzConnectionState.Disconnected;
 
 			OnDisconnected.Raise(this, new OzConnEventArgs(this), (exp) =>
 				{

@@ -543,7 +543,7 @@ namespace Ozeki
             ActiveUsers = new OzItemManagerSelection<OzC>();
             ActiveUsers.SelectionSource = OzConnectionManager.Instance;
 
-            if (createAction == OzCreateAction.Create)
+            if (createAction == OzCreateAction.Created)
             {
                 Conf_Srv_NetworkService = new OzConf_SrvNetworkService();
                 Conf_Srv_NetworkService.SetAuthProviderToNetworkUser();

@@ -13,7 +13,7 @@ namespace Ozeki
 			// and admin type the caller passes.
 			var result = base.Admin(entityDescription_User, OzAdminType.Grid, filter) as OzGPC_GWF<OzC>;
 			// Users are listed by name in descending order.
-			result.Grid.Filter.Order = new OzItemOrder {Direction = OzOrderDirection.Descending, PropertyName = nameof(OzManagedItem.Name)};
+			result.Grid.Filter.Order = new OzItemOrder {Direction = OzOrderDirection.Descending, PropertyName = nameof(OzManagedItemWithName.Name)};
 			
 			return result;
 		}

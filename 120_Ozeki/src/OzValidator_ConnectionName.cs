@@ -44,7 +44,7 @@ namespace Ozeki
 
             OzGPC_GForm form = sender as OzGPC_GForm;
             // On a create form the submitted value must equal the object's current NameAtDomain.
-            if (form != null && form.ActionType == ActionType.Create)
+            if (form != null && form.ActionType == OzGPC_GForm.OzGFormActionType.New)
             {                
                 if (connection.NameAtDomain != value)
                 {
@@ -107,7 +107,7 @@ namespace Ozeki
 
             OzGPC_GForm form = sender as OzGPC_GForm;
             // On a create form the submitted value must equal the object's current Name.
-            if (form != null && form.ActionType == ActionType.Create)
+            if (form != null && form.ActionType == OzGPC_GForm.OzGFormActionType.New)
             {
                 if (connection.Name != value)
                 {

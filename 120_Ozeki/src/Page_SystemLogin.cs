@@ -112,7 +112,7 @@ namespace Ozeki
          // Requests carrying a Username parameter get no embedded-browser notification.
          if (r.RequestParamList.ContainsKey("Username")) return false;
          if (!r.Session.IsOurEmbeddedBrowser()) return false;
-         var b = new OzBCM_SuccessfulLogout();
+         var b = new OzBCM_SuccessfulLogout(r.Session.UserID, r.Session.Domain);
          notifJS = b.EncodeToJS();
          return true;
       }

@@ -10,7 +10,7 @@ namespace Ozeki
 
             // Lists only OzUser entries whose visibility value is 1 and that hold GUI access
             // power.
-            var gwf = OzUserManager.Instance.Admin(OzEntityDescription<OzUser>.Get,
+            var gwf = OzUserManager.Instance.Admin(OzEntityDescription<OzUser>.Get, OzAdminType.GridWithForm,
                 filter: x => (int)x.GetVisiblity()==1 && x is OzUser && x.PowerHost.HasPower<OzPowerGUIAccess>()
                 );
 

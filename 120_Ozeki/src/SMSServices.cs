@@ -93,7 +93,7 @@ namespace Ozeki
 
         protected sealed override void PerformInitLoadedOrCreated2(OzCreateAction createAction)
         {
-            if (createAction == OzCreateAction.Create)
+            if (createAction == OzCreateAction.Created)
             {
                 createSSL();
             }

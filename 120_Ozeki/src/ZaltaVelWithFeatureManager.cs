@@ -7,7 +7,8 @@ namespace Ozeki
 {
     /// <summary>
     /// Kernel built from program features. Start runs Initalization, which a product kernel
-    /// overrides to register its own features before calling this base. The base then runs every
+    /// overrides to register its own features before calling this base. The base starts the log,
+    /// then runs every
     /// OzLoader subclass found in the loaded assemblies through its three stages, each stage on
     /// all loaders before the next: CreateTypes, CreateFeatures, CreateApps. Last it initializes
     /// and starts the registered features.
@@ -18,6 +19,10 @@ namespace Ozeki
 
         public virtual void Initalization()
         {
+            // The log is started first (with the background jobs it runs on), so the loaders'
+            // stages and every feature after them are logged.
+            OzFeatureLogging.Instance.Initialize();
+
             _loaders = CreateLoaders();
 
             RunLoaderStage("CreateTypes", l => l.CreateTypes(this));

@@ -1,0 +1,16 @@
+using System.Runtime.Serialization;
+
+namespace Ozeki
+{
+  /// <summary>
+  /// Marks an item whose powers can be chosen by the user; the chosen powers live in the
+  /// owner's PowerHost.
+  /// </summary>
+  [OzA_NiceTypeName("Power selector", ShortName = "Powers")]
+  [OzA_Icon("OzIcon_manufacturing/024-hydraulic car.svg")]
+  [OzA_Description("Select the powers of this item")]
+  [DataContract(Name = "OzPowerPowerSelector", Namespace = "Ozeki")]
+  public class OzPowerPowerSelector : OzPowerOfC
+  {
+  }
+}
