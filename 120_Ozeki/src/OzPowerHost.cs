@@ -182,8 +182,9 @@ namespace Ozeki
             foreach (var dependency in power.GetDependencies())
                 createPower(dependency);
 
-            power.Owner = Owner;
+            // Registered before the owner is set: OwnerSet may ask the host for its powers.
             _powers[powerType] = power;
+            power.Owner = Owner;
             PowersCreated = true;
 
             var typeName = powerType.AssemblyQualifiedName;

@@ -30,6 +30,14 @@ namespace Ozeki
             RunLoaderStage("CreateApps", l => l.CreateApps(this));
 
             OzFeatureManager.Instance.InitializeFeatures();
+
+            // The web GUI's site map, before the features start serving: the fixed main menu,
+            // then the pages every feature registers.
+            if (OzWebserverGui.Instance.Gui is OzProductGUI gui)
+            {
+                gui.AddSitemap_MainMenuItems();
+                gui.AddSitemap_RegisteredItems();
+            }
         }
 
         protected override void Start()

@@ -1,3 +1,5 @@
+// Stand-in for the MagicBytesValidator library (file types recognised by their leading bytes), which no
+// served package provides: a small table of common signatures, only what the upload controls call.
 namespace MagicBytesValidator.Models;
 
 /// <summary>

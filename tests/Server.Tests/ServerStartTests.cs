@@ -1,0 +1,86 @@
+using System.Diagnostics;
+using System.Net;
+using Xunit;
+
+namespace Server.Tests;
+
+/// <summary>
+/// Starts the program as the README does: the starter beside Server.dll boots it from the boot.ini
+/// the build lays there, and the web server answers on its configured HTTP port.
+/// </summary>
+public sealed class ServerFixture : IDisposable
+{
+    public const string Url = "http://127.0.0.1:9513/";
+    private readonly Process _process;
+    private readonly HttpClient _client = new HttpClient { Timeout = TimeSpan.FromSeconds(10) };
+
+    public ServerFixture()
+    {
+        string root = AppContext.BaseDirectory;
+        while (!File.Exists(Path.Combine(root, "Ozeki.sln"))) root = Path.GetDirectoryName(root);
+        string configuration = new DirectoryInfo(AppContext.BaseDirectory).Parent.Name;
+        string serverDir = Path.Combine(root, "Server", "bin", configuration, "net10.0");
+        var start = new ProcessStartInfo("dotnet") { WorkingDirectory = serverDir, RedirectStandardInput = true, RedirectStandardOutput = true };
+        start.ArgumentList.Add(Path.Combine(serverDir, "Starter.dll"));
+        start.ArgumentList.Add("/foreground");
+        _process = Process.Start(start);
+        _process.BeginOutputReadLine();
+    }
+
+    /// <summary>
+    /// Waits for the web server, which listens once the kernel has started its features.
+    /// </summary>
+    public async Task<HttpResponseMessage> GetAsync(string query)
+    {
+        for (int i = 0; ; i++)
+        {
+            try
+            {
+                return await _client.GetAsync(Url + query);
+            }
+            catch (HttpRequestException) when (i < 120 && !_process.HasExited)
+            {
+                await Task.Delay(500);
+            }
+        }
+    }
+
+    public void Dispose()
+    {
+        _process.Kill(entireProcessTree: true);
+        _process.WaitForExit();
+    }
+}
+
+public class ServerStartTests : IClassFixture<ServerFixture>
+{
+    private readonly ServerFixture _server;
+
+    public ServerStartTests(ServerFixture server)
+    {
+        _server = server;
+    }
+
+    [Fact]
+    public async Task StartedProgramServesTheLoginPage()
+    {
+        var response = await _server.GetAsync("");
+        string html = await response.Content.ReadAsStringAsync();
+
+        Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+        Assert.Contains("<title>Login</title>", html);
+        Assert.Contains("name=\"Password\"", html);
+        Assert.Contains(response.Headers.GetValues("Set-Cookie"), c => c.StartsWith("OzSessionID="));
+    }
+
+    [Fact]
+    public async Task GuestGetsTheLoginPageForAProtectedPageAndThe404PageForAnUnknownOne()
+    {
+        string home = await (await _server.GetAsync("?a=Home")).Content.ReadAsStringAsync();
+        Assert.Contains("<title>Login</title>", home);
+
+        string unknown = await (await _server.GetAsync("?a=NoSuchPage")).Content.ReadAsStringAsync();
+        Assert.Contains("<title>404</title>", unknown);
+        Assert.DoesNotContain("name=\"Password\"", unknown);
+    }
+}
