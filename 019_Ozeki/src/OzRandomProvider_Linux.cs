@@ -1,3 +1,5 @@
+using System.Web.Security;
+
 namespace Ozeki
 {
     public class OzRandomProvider_Linux : OzRandomProviderBouncy
@@ -5,6 +7,14 @@ namespace Ozeki
         public static void TakeOver()
         {
             OzRandomProvider.SetInstance(new OzRandomProvider_Linux());
+        }
+
+        /// <summary>
+        /// Password generation uses System.Web Membership instead of the inherited Bouncy provider.
+        /// </summary>
+        public override string RandomPassword(int length, int numberOfNonAlphanumericCharacters)
+        {
+            return Membership.GeneratePassword(length, numberOfNonAlphanumericCharacters);
         }
     }
 }
