@@ -13,8 +13,12 @@ namespace Ozeki
         [DataMember]
         private int _argb;
 
-        [DataMember]
+        // Not a DataMember: a colour that is no known one holds 0, which the enum has no name for;
+        // the known colour is stored through its number below.
         private OzKnownColor _known;
+
+        [DataMember(Name = "_known")]
+        private int KnownNumber { get { return (int)_known; } set { _known = (OzKnownColor)value; } }
 
         [DataMember]
         private bool _hasValue;

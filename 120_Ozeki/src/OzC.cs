@@ -304,6 +304,7 @@ namespace Ozeki
             catch (Exception ex)
             {
                 OzLogger.Log(LogSource, LogLevel.Error, "Could not start connection " + ID + ". " + ex.Message);
+                OzLogger.Log(LogSource, LogLevel.Debug, ex.ToString());
             }
 
             if (waiting != null)

@@ -58,7 +58,8 @@ namespace Ozeki
 			CreatePower(typeof(OzPowerGroupMember));
 			CreatePower(typeof(OzPowerPassword));
 			PowerHost.GetPower<OzPowerGroupMember>().Add(OzUserGroupManager.GroupName_Guests);
-			Msg.DisableTaskDeliverableChecking = true;
+			if (Msg != null)
+				Msg.DisableTaskDeliverableChecking = true;
 		}
 	}
 }
