@@ -341,12 +341,13 @@ namespace Ozeki
         }
 
         /// <summary>
-        /// Protects the type of the given item.
+        /// Adds the item, then protects its type (the protection refuses later adds of that type).
         /// </summary>
         public void AddProtectedType(T item)
         {
             if (item != null)
             {
+                Add(item);
                 AddProtectedType(item.GetType());
             }
         }

@@ -30,19 +30,31 @@ public sealed class ServerFixture : IDisposable
     /// <summary>
     /// Waits for the web server, which listens once the kernel has started its features.
     /// </summary>
-    public async Task<HttpResponseMessage> GetAsync(string query)
+    public async Task<HttpResponseMessage> GetAsync(string query, HttpClient client = null)
     {
         for (int i = 0; ; i++)
         {
             try
             {
-                return await _client.GetAsync(Url + query);
+                return await (client ?? _client).GetAsync(Url + query);
             }
             catch (HttpRequestException) when (i < 120 && !_process.HasExited)
             {
                 await Task.Delay(500);
             }
         }
+    }
+
+    /// <summary>
+    /// A browser of its own: it keeps its session cookie in its own CookieContainer.
+    /// </summary>
+    public static HttpClient NewBrowser() =>
+        new HttpClient(new HttpClientHandler { CookieContainer = new CookieContainer() }) { Timeout = TimeSpan.FromSeconds(10) };
+
+    public static async Task<string> PostFormAsync(HttpClient browser, string query, Dictionary<string, string> form)
+    {
+        var response = await browser.PostAsync(Url + query, new FormUrlEncodedContent(form));
+        return await response.Content.ReadAsStringAsync();
     }
 
     public void Dispose()
@@ -82,5 +94,21 @@ public class ServerStartTests : IClassFixture<ServerFixture>
         string unknown = await (await _server.GetAsync("?a=NoSuchPage")).Content.ReadAsStringAsync();
         Assert.Contains("<title>404</title>", unknown);
         Assert.DoesNotContain("name=\"Password\"", unknown);
+    }
+
+    [Fact]
+    public async Task WrongPasswordStaysOnTheLoginPageAndTheRightOneGetsPastIt()
+    {
+        using HttpClient browser = ServerFixture.NewBrowser();
+        await _server.GetAsync("", browser);
+
+        string failed = await ServerFixture.PostFormAsync(browser, "", new() { ["Username"] = "admin", ["Password"] = "wrong" });
+        Assert.Contains("Invalid username or password", failed);
+        Assert.Contains("<title>Login</title>", await (await _server.GetAsync("", browser)).Content.ReadAsStringAsync());
+
+        await ServerFixture.PostFormAsync(browser, "", new() { ["Username"] = "admin", ["Password"] = "admin" });
+        string home = await (await _server.GetAsync("", browser)).Content.ReadAsStringAsync();
+        Assert.Contains("<title>Desktop</title>", home);
+        Assert.DoesNotContain("name=\"Password\"", home);
     }
 }
