@@ -263,12 +263,14 @@ namespace Ozeki
         }
 
         /// <summary>
-        /// Wildcard match ignoring case: '*' stands for any text, '?' for one character.
+        /// Wildcard match ignoring case: '*' stands for any text, '?' for one character. A pattern
+        /// enclosed in slashes ("/.*word.*/") is a regular expression the whole text must match.
         /// </summary>
         public static bool PatternMatch(string pattern, string text)
         {
             if (pattern == null || text == null) return false;
             string regex = "^" + Regex.Escape(pattern).Replace("\\*", ".*").Replace("\\?", ".") + "$";
+            if (pattern.Length > 1 && pattern.StartsWith("/") && pattern.EndsWith("/")) regex = "^(?:" + pattern.Substring(1, pattern.Length - 2) + ")$";
             return Regex.IsMatch(text, regex, RegexOptions.IgnoreCase | RegexOptions.Singleline);
         }
 
