@@ -304,7 +304,6 @@ namespace Ozeki
             catch (Exception ex)
             {
                 OzLogger.Log(LogSource, LogLevel.Error, "Could not start connection " + ID + ". " + ex.Message);
-                OzLogger.Log(LogSource, LogLevel.Debug, ex.ToString());
             }
 
             if (waiting != null)
