@@ -396,7 +396,7 @@ namespace Ozeki {
             ItemDistance = "0px";
             CSS.Border.Border = "1px solid #cecece";
             CSS.Box.Width = "300px";
-            CSS.Text.WhiteSpace = TextWhiteSpace.nowrap;
+            CSS.Text.WhiteSpace = TextWhiteSpace.Nowrap;
             CSSUpdate();
 
             CSSUpdate();

@@ -60,9 +60,9 @@ namespace Ozeki
             _audioTextToSpeech.CSSUpdate();
             // Player and file name are hidden; in this dialog playback is only through the
             // speaker.
-            _audioTextToSpeech.Player.CSS.Box.Display = BoxDisplay.NONE;
+            _audioTextToSpeech.Player.CSS.Box.Display = BoxDisplay.None;
             _audioTextToSpeech.Player.CSSUpdate();
-            _audioTextToSpeech.FileNameBox.CSS.Box.Display = BoxDisplay.NONE;
+            _audioTextToSpeech.FileNameBox.CSS.Box.Display = BoxDisplay.None;
             _audioTextToSpeech.FileNameBox.CSSUpdate();
             _audioTextToSpeech.TxtArea.CSS.Box.MinWidth = "300px";
             _audioTextToSpeech.TxtArea.CSSUpdate();

@@ -46,7 +46,7 @@ namespace Ozeki
 
         private void setupForm()
         {
-            form.CSS.Box.AlignItems = BoxAlignItems.End;        // Align Items
+            form.CSS.Box.AlignItems = BoxAlignItems.Flex_End;        // Align Items
             form.CSSUpdate();
 
             form.Ok.Value = "Start test call";

@@ -23,7 +23,7 @@ namespace Ozeki
             _sheetSelector = new OzGPC_List();
             _sheetSelector.Orientation = OzListItemType.vertical;
             _sheetSelector.ItemDistance = "10px";
-            _sheetSelector.CSS.Box.Display = BoxDisplay.none;
+            _sheetSelector.CSS.Box.Display = BoxDisplay.None;
             _sheetSelector.CSSUpdate();
 
             var sheetLab = new OzGPC_Label("Sheet:");
@@ -33,7 +33,7 @@ namespace Ozeki
             _sheetSelector.Add(_sheetNameLabel);
 
             _sheetNameCombo = new OzGPC_ComboBox<string>();
-            _sheetNameCombo.CSS.Box.Display = BoxDisplay.none;
+            _sheetNameCombo.CSS.Box.Display = BoxDisplay.None;
             _sheetNameCombo.CSS.Box.Width = "190px";
             _sheetNameCombo.CSS.Text.FontSize = fontSize;
             _sheetNameCombo.CSSUpdate();
@@ -59,13 +59,13 @@ namespace Ozeki
         /// </summary>
         private void switchToSheetSelectorLabel(string sheetName)
         {
-            _sheetSelector.CSS.Box.Display = BoxDisplay.none;
+            _sheetSelector.CSS.Box.Display = BoxDisplay.None;
             _sheetSelector.CSSUpdate();
 
-            _sheetNameCombo.CSS.Box.Display = BoxDisplay.none;
+            _sheetNameCombo.CSS.Box.Display = BoxDisplay.None;
             _sheetNameCombo.CSSUpdate();
 
-            _sheetNameLabel.CSS.Box.Display = BoxDisplay.none;
+            _sheetNameLabel.CSS.Box.Display = BoxDisplay.None;
             _sheetNameLabel.CSSUpdate();
 
             _sheetNameLabel.Text = sheetName;
@@ -80,12 +80,12 @@ namespace Ozeki
         /// </summary>
         private void switchToSheetSelectorCombo(List<string> sheetNames)
         {
-            _sheetNameLabel.CSS.Box.Display = BoxDisplay.none;
+            _sheetNameLabel.CSS.Box.Display = BoxDisplay.None;
             _sheetNameLabel.CSSUpdate();
             _sheetNameLabel.Text = "";
             _sheetNameLabel.Refresh();
 
-            _sheetNameCombo.CSS.Box.Display = BoxDisplay.inline;
+            _sheetNameCombo.CSS.Box.Display = BoxDisplay.Inline;
             _sheetNameCombo.CSSUpdate();
             _sheetNameCombo.Options.Clear();
             _sheetNameCombo.AddOptions(sheetNames);
@@ -100,7 +100,7 @@ namespace Ozeki
         /// </summary>
         private void displaySheetSelector(Dictionary<string, DataTable> sheets)
         {
-            _sheetSelector.CSS.Box.Display = BoxDisplay.inline_block;
+            _sheetSelector.CSS.Box.Display = BoxDisplay.Inline_Block;
             _sheetSelector.CSSUpdate();
             _sheetSelector.Refresh();
 
@@ -536,7 +536,7 @@ namespace Ozeki
             _fileNameDisplay.Orientation = OzListItemType.vertical;
             _fileNameDisplay.ItemDistance = "10px";
 
-            _fileNameDisplay.CSS.Box.Display = BoxDisplay.none;
+            _fileNameDisplay.CSS.Box.Display = BoxDisplay.None;
             _fileNameDisplay.CSS.Box.MinWidth = "340px";
             _fileNameDisplay.CSSUpdate();
 
@@ -552,7 +552,7 @@ namespace Ozeki
         }
         private void displayFileName(string filename)
         {
-            _fileNameDisplay.CSS.Box.Display = BoxDisplay.block;
+            _fileNameDisplay.CSS.Box.Display = BoxDisplay.Block;
             _fileNameDisplay.CSSUpdate();
             _fileNameDisplay.Refresh();
 

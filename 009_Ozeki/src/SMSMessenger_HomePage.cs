@@ -93,7 +93,7 @@ namespace Ozeki
             LeftBlueBox.CaptionLeft.Content.AddClass("BlueBoxLabelOverflow");
 
             // safari requires its parent to overflow hidden
-            LeftBlueBox.Main.CSS.Box.OverflowX = BoxOverflow.hidden;
+            LeftBlueBox.Main.CSS.Box.OverflowX = BoxOverflow.Hidden;
             LeftBlueBox.Main.CSSUpdate();
 
             LeftBlueBox.CSS.Box.MaxWidth = "250px";

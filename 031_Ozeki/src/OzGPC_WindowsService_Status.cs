@@ -44,7 +44,7 @@ namespace Ozeki
             Add_Label(status.ToString(),"auto","auto");
             Add(imgStatus,"16px","16px");
 
-            CSS.Box.JustifyContent = BoxJustifyContent.end;
+            CSS.Box.JustifyContent = BoxJustifyContent.Flex_End;
             CSSUpdate();
         }
     }

@@ -180,7 +180,7 @@ namespace Ozeki
           ItemDistance = "0"
         };
         _recentLocationList.AddClass("RecentLocationsList");
-        _recentLocationList.CSS.Box.Display = BoxDisplay.none;
+        _recentLocationList.CSS.Box.Display = BoxDisplay.None;
         _recentLocationList.CSSUpdate();
         // The history is reversed for display, so data-index maps back to the original order. For
         // example, with 3 items, display index 0 gets data-index 2.

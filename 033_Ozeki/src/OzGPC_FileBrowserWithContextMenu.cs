@@ -29,7 +29,7 @@ namespace Ozeki
         private void Init(Page_FileManager_Home home, OzFM root)
         {
             CSS.Box.MarginRight = "5px";
-            CSS.Box.OverflowX = BoxOverflow.scroll;
+            CSS.Box.OverflowX = BoxOverflow.Scroll;
             CSSUpdate();
 
             Home = home;

@@ -467,9 +467,9 @@ namespace Ozeki
             }
             else
             {
-                _selectAll.CSS.Box.Display = BoxDisplay.Hidden;
-                _selectInvert.CSS.Box.Display = BoxDisplay.Hidden;
-                _selectNone.CSS.Box.Display = BoxDisplay.Hidden;
+                _selectAll.CSS.Box.Display = BoxDisplay.None;
+                _selectInvert.CSS.Box.Display = BoxDisplay.None;
+                _selectNone.CSS.Box.Display = BoxDisplay.None;
             }
             _selectAll.CSSUpdate();
             _selectInvert.CSSUpdate();

@@ -29,7 +29,7 @@ namespace Ozeki
             Class = null;
             if (record.IsTemp)
             {
-                CSS.Box.Display = BoxDisplay.Hidden;
+                CSS.Box.Display = BoxDisplay.None;
                 CSSUpdate();
                 return;
             }

@@ -52,7 +52,7 @@ namespace Ozeki
 
             ContextMenu = new OzGPC_ContextMenu("FileMenu");
             ContextMenu.ID = source.ID + "_contextMenu";
-            ContextMenu.CSS.Box.Display = BoxDisplay.InlineBlock;
+            ContextMenu.CSS.Box.Display = BoxDisplay.Inline_Block;
             ContextMenu.CSSUpdate();
 
             source.JS.Script.InitScript(OzScriptType.OnContextMenu);

@@ -35,7 +35,7 @@ namespace Ozeki{
 
 			_itemOpen = AddMenuItem("Open", string.Empty);
 			_itemOpen.JS.OnClick += Open_OnClick;
-			_itemOpen.CSS.Text.FontWeight = OzFontWeight.B;
+			_itemOpen.CSS.Text.FontWeight = OzFontWeight.Bold;
 			// The CSS classes added to each item let the client show or hide it for the kind of
 			// row clicked, such as a drive, folder or recent file.
 			_itemOpen.AddClass(ShowIfFileSupportedClass);

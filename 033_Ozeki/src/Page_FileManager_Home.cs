@@ -102,7 +102,7 @@ namespace Ozeki
 		{
 			OzGPC_SplitContainer split = new OzGPC_SplitContainer(1, OzOrientation.Vertical);
 			split.CSS.Box.Width = "100%";
-			split.CSS.Box.OverflowY = BoxOverflow.auto;
+			split.CSS.Box.OverflowY = BoxOverflow.Auto;
 			split.CSSUpdate();
 			split.SetContent(1, leftContainer);
 			split.SetContent(2, rightContainer);

@@ -35,7 +35,7 @@ namespace Ozeki
         /// </summary>
         private void HideAndClear()
         {
-            CSS.Box.Display = BoxDisplay.none;
+            CSS.Box.Display = BoxDisplay.None;
             RefreshStyle();
 
             UnsubFromHints();
@@ -73,7 +73,7 @@ namespace Ozeki
                 item.OnHintItemSelected += Hint_OnHintItemSelected;
                 _bodyList.Add(item);
             }
-            CSS.Box.Display = BoxDisplay.block;
+            CSS.Box.Display = BoxDisplay.Block;
             RefreshStyle();
 
             _bodyList.Refresh();
@@ -146,7 +146,7 @@ namespace Ozeki
             AddClass("StatusHint");
 
             // Starts hidden; ShowHint switches the display to block.
-            CSS.Box.Display = BoxDisplay.none;
+            CSS.Box.Display = BoxDisplay.None;
             CSSUpdate();
 
             CreateBody();

@@ -107,7 +107,7 @@ namespace Ozeki
         {
             OzGPC l= new OzGPC_Label("Immediate delivery.");
             l.CSS.Color.ColorStr = "#007600";
-            l.CSS.Text.FontWeight = OzFontWeight.Semibold;
+            l.CSS.Text.FontWeight = OzFontWeight.x600;
             l.CSS.Text.FontSize = "16px";
             l.CSS.Box.MarginTop = "12px";
             l.CSS.Box.MarginBottom = "12px";

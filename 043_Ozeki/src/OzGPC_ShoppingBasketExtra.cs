@@ -89,7 +89,7 @@ namespace Ozeki
             OzGPC_List namedesclist = new OzGPC_List();
             namedesclist.ItemDistance = "5px";
             OzGPC_Label namelbl = new OzGPC_Label(ProductExtra.Title);
-            namelbl.CSS.Text.FontWeight = OzFontWeight.Semibold;
+            namelbl.CSS.Text.FontWeight = OzFontWeight.x600;
             namelbl.CSS.Box.MarginTop = "5px";
             namelbl.CSSUpdate();
             namedesclist.Add(namelbl);

@@ -18,7 +18,7 @@ namespace Ozeki
             this.Orientation = OzListItemType.Horizontal;
             this.IsResponsive = true;
             this.CSS.Box.Width = "100%";
-            this.CSS.Box.AlignItems = BoxAlignItems.Start;
+            this.CSS.Box.AlignItems = BoxAlignItems.Flex_Start;
             this.CSSUpdate();
 
             this.ExportButton = this.Add_Button("Export");

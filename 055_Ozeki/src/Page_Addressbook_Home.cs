@@ -117,7 +117,7 @@ namespace Ozeki
             top.CSS.Text.FontSize = "14px";
             top.CSS.Text.FontWeight = OzFontWeight.Bold;
             top.CSS.Color.Color = OzColorTranslator.FromHtml("#303060");
-            top.CSS.Box.AlignItems = BoxAlignItems.Start;
+            top.CSS.Box.AlignItems = BoxAlignItems.Flex_Start;
             top.CSSUpdate();
         }
         private void FormatFooter(OzGPC footer)
@@ -180,7 +180,7 @@ namespace Ozeki
             // its type.
             firstRow.JS.Script.InitScript(OzScriptType.OnScriptLoad);
             firstRow.JS.OnClick += QuickAddressbook_OnClick;
-            firstRow.CSS.Box.AlignItems = BoxAlignItems.Start;
+            firstRow.CSS.Box.AlignItems = BoxAlignItems.Flex_Start;
             firstRow.CSS.Basic.Cursor = BasicUICursor.Pointer;
             firstRow.CSSUpdate();
 

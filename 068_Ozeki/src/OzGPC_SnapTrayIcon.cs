@@ -59,7 +59,7 @@ namespace Ozeki
 			}
 			else
 			{
-				CSS.Box.Display = BoxDisplay.InlineBlock;
+				CSS.Box.Display = BoxDisplay.Inline_Block;
 			}
 			CSSUpdate();
 			base.IndexB(requestParams);

@@ -115,7 +115,7 @@ namespace Ozeki
 
 			var label = new OzGPC_Label(name);
 			label.CSS.Text.FontSize = "14px";
-			label.CSS.Text.WhiteSpace = TextWhiteSpace.NoWrap;
+			label.CSS.Text.WhiteSpace = TextWhiteSpace.Nowrap;
 			label.CSS.Basic.TextOverflow = BasicUITextOverflow.Ellipsis;
 			label.CSS.Box.MaxWidth = "120px";
 			label.CSS.Box.Overflow = BoxOverflow.Hidden;

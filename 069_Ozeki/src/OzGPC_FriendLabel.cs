@@ -172,7 +172,7 @@ namespace Ozeki
 
             OzGPC label = new OzGPC_Label(name);
             label.CSS.Text.FontSize = "14px";
-            label.CSS.Text.WhiteSpace = TextWhiteSpace.NoWrap;
+            label.CSS.Text.WhiteSpace = TextWhiteSpace.Nowrap;
             label.CSS.Basic.TextOverflow = BasicUITextOverflow.Ellipsis;
             // NoWrap, ellipsis and hidden overflow together cut names longer than 120px with "..."
             // instead of wrapping them.

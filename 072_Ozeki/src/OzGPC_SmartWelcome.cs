@@ -188,7 +188,7 @@ namespace Ozeki
             // widening the table.
             var label=(OzGPC) table.AddItem_Label(OzFeatureEncryption.RSAKey.PublicKey);
             label.CSS.Box.Width = "400px";
-            label.CSS.Text.WordWrap =TextWordWrap.Wrap;
+            label.CSS.Text.WordWrap =TextWordWrap.Break_Word;
             label.CSSUpdate();
             table.AddRow();
 

@@ -14,9 +14,9 @@ namespace Ozeki
 
         public Page_ChatServer_ChatClient()
         {
-            CSS.Box.Display = BoxDisplay.FLEX;
+            CSS.Box.Display = BoxDisplay.Flex;
             CSS.Box.Flex = "1";
-            CSS.Box.AlignItems = BoxAlignItems.CENTER;
+            CSS.Box.AlignItems = BoxAlignItems.Center;
             CSSUpdate();
 
             OzGPC child = createIFrame();

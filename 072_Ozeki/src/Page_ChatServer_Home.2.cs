@@ -33,9 +33,9 @@ namespace Ozeki
 
         public Page_ChatServer_Home()
         {
-            CSS.Box.Display = BoxDisplay.FLEX;
+            CSS.Box.Display = BoxDisplay.Flex;
             CSS.Box.Flex = "1";
-            CSS.Box.AlignItems = BoxAlignItems.CENTER;
+            CSS.Box.AlignItems = BoxAlignItems.Center;
             CSSUpdate();
 
             Add(createSetupInstructions());
@@ -48,7 +48,7 @@ namespace Ozeki
             lst.CSS.Box.MaxWidth = "500px";
             lst.CSS.Box.Padding = "10px";
             lst.CSS.Text.FontSize = "16px";
-            lst.CSS.Text.TextAlign = TextAlign.CENTER;
+            lst.CSS.Text.TextAlign = TextAlign.Center;
             lst.CSSUpdate();
             lst.Add(showLanAccess());
             lst.Add(openBrowser());
@@ -116,14 +116,14 @@ Ozeki Chat Proxy service by filling out the following form.
         /// </summary>
         void showInternetConfigForm()
         {
-            _internetSetupForm.CSS.Box.Display = BoxDisplay.BLOCK;
+            _internetSetupForm.CSS.Box.Display = BoxDisplay.Block;
             _internetSetupForm.CSSUpdate();
             this.Refresh();
         }
 
         void hideInternetConfigForm()
         {
-            _internetSetupForm.CSS.Box.Display = BoxDisplay.NONE;
+            _internetSetupForm.CSS.Box.Display = BoxDisplay.None;
             _internetSetupForm.CSSUpdate();
             this.Refresh();
         }
@@ -133,7 +133,7 @@ Ozeki Chat Proxy service by filling out the following form.
             var lst = new OzGPC_List();
 
             var label1 = new OzGPC_Label("myaccount.example username:");
-            label1.CSS.Text.FontWeight = OzFontWeight.BOLD;
+            label1.CSS.Text.FontWeight = OzFontWeight.Bold;
             label1.CSSUpdate();
             lst.Add(label1);
             // Prefilled from the saved account, so the form shows the last credentials that signed
@@ -150,7 +150,7 @@ Ozeki Chat Proxy service by filling out the following form.
             lst.Add(_usernameErrorLabel);
 
             var label2 = new OzGPC_Label("myaccount.example password:");
-            label2.CSS.Text.FontWeight = OzFontWeight.BOLD;
+            label2.CSS.Text.FontWeight = OzFontWeight.Bold;
             label2.CSSUpdate();
             lst.Add(label2);
             _inputPassword = new OzGPC_PasswordBoxSimple("myozekipassword");
@@ -174,7 +174,7 @@ your name is John, you can call your workspace: john.chat.example.
 ";
             lst.Add(new OzGPC_HtmlRaw(label3text));
             var label3 = new OzGPC_Label("workspace name:");
-            label3.CSS.Text.FontWeight = OzFontWeight.BOLD;
+            label3.CSS.Text.FontWeight = OzFontWeight.Bold;
             label3.CSSUpdate();
             lst.Add(label3);
 
@@ -327,14 +327,14 @@ change your workspace name, use the following button.
 
         void showInternetOpenLink()
         {
-            _internetOpenLink.CSS.Box.Display = BoxDisplay.BLOCK;
+            _internetOpenLink.CSS.Box.Display = BoxDisplay.Block;
             _internetOpenLink.CSSUpdate();
             this.Refresh();
         }
 
         void hideInternetOpenLink()
         {
-            _internetOpenLink.CSS.Box.Display = BoxDisplay.NONE;
+            _internetOpenLink.CSS.Box.Display = BoxDisplay.None;
             _internetOpenLink.CSSUpdate();
             this.Refresh();
         }
@@ -411,14 +411,14 @@ Proxy service.
 
         void showExplainInternetOffer()
         {
-            _internetOffer.CSS.Box.Display = BoxDisplay.BLOCK;
+            _internetOffer.CSS.Box.Display = BoxDisplay.Block;
             _internetOffer.CSSUpdate();
             this.Refresh();
         }
 
         void hideExplainInternetOffer()
         {
-            _internetOffer.CSS.Box.Display = BoxDisplay.NONE;
+            _internetOffer.CSS.Box.Display = BoxDisplay.None;
             _internetOffer.CSSUpdate();
             this.Refresh();
         }
@@ -623,14 +623,14 @@ Proxy service.
             var btn = (h.Content as OzGPC_Button);
             btn.Label = url;
             btn.Refresh();
-            h.CSS.Box.Display = BoxDisplay.BLOCK;
+            h.CSS.Box.Display = BoxDisplay.Block;
             h.CSSUpdate();
             h.Refresh();
         }
 
         void hideInternetChatButton(OzGPC_Hyperlink h)
         {
-            h.CSS.Box.Display = BoxDisplay.NONE;
+            h.CSS.Box.Display = BoxDisplay.None;
             h.CSSUpdate();
             h.Refresh();
         }

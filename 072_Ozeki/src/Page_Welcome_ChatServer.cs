@@ -25,7 +25,7 @@ namespace Ozeki
         public Page_Welcome_ChatServer() : base(OzAppChatServer.Instance, OzListItemType.HorizontalNoFlip, "0")
         {
             CSS.Box.Width = "100%";
-            CSS.Box.Display = BoxDisplay.InlineBlock;
+            CSS.Box.Display = BoxDisplay.Inline_Block;
             CSSUpdate();
 
             AddClass("Home");

@@ -52,7 +52,7 @@ namespace Ozeki
             // narrow screens.
             container.IsResponsive = true;
 
-            OzGPC_Container separator = CreateSeparator(OzOrientation.horizontal);
+            OzGPC_Container separator = CreateSeparator(OzOrientation.Horizontal);
             // The separator is added with width "auto" and height "100%" so it spans the full
             // height of the row beside the text.
             container.Add(separator, "auto", "100%");

@@ -77,7 +77,7 @@ namespace Ozeki
                 ItemDistance = "10px",
             };
 
-            listHorizontal.CSS.Box.AlignItems = BoxAlignItems.center;
+            listHorizontal.CSS.Box.AlignItems = BoxAlignItems.Center;
             listHorizontal.CSSUpdate();
 
             return listHorizontal;

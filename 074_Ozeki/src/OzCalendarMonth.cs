@@ -768,7 +768,7 @@ namespace Ozeki
 		void setup()
 		{
 			_label.CSS.Box.Overflow= BoxOverflow.Hidden;
-			_label.CSS.Text.WhiteSpace= TextWhiteSpace.NoWrap;
+			_label.CSS.Text.WhiteSpace= TextWhiteSpace.Nowrap;
 			_label.CSS.Text.TextOverflow= TextOverflow.Ellipsis;
 			_label.CSSUpdate();
 

@@ -47,7 +47,7 @@ namespace Ozeki
 
             OzGPC_List topList = new OzGPC_List();
             topList.Orientation = OzListItemType.Horizontal;
-            topList.CSS.Box.Display = BoxDisplay.block;
+            topList.CSS.Box.Display = BoxDisplay.Block;
             topList.CSSUpdate();
             list.Add<OzGPC_List>(topList);
             OzGPC_List vl = new OzGPC_List();

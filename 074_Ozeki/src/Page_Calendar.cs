@@ -224,7 +224,7 @@ namespace Ozeki
             {
                 return;
             }
-            _form.CSS.Box.Display = BoxDisplay.none;
+            _form.CSS.Box.Display = BoxDisplay.None;
             _form.CSSUpdate();
             _form.Refresh();
         }

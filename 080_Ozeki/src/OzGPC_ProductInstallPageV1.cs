@@ -172,7 +172,7 @@ namespace Ozeki {
 				ProgressColor = "#156cc2",//darkblue
 				ProgressBackgroundColor = "#dedede" //gray
 			};
-			_progress.CSS.Box.Visibility = BoxVisibility.Invisible;
+			_progress.CSS.Box.Visibility = BoxVisibility.Hidden;
 			_progress.CSS.Box.MaxWidth = "80px";
 			_progress.CSS.Box.Height = "10px";
 			_progress.CSS.Box.MarginTop = "2%";

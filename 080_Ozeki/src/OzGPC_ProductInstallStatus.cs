@@ -242,7 +242,7 @@ namespace Ozeki
 
             _greenPipe = new OzGPC_Image("green-tick.png");
             // The tick stays hidden until showGreenPipe runs on a successful product install.
-            _greenPipe.CSS.Box.Display = BoxDisplay.Hidden;
+            _greenPipe.CSS.Box.Display = BoxDisplay.None;
             _greenPipe.CSS.Box.Width = "16px";
             _greenPipe.CSSUpdate();
 
@@ -262,7 +262,7 @@ namespace Ozeki
             if (_greenPipe == null || _greenPipe.IsDisposed)
                 return;
 
-            _greenPipe.CSS.Box.Display = BoxDisplay.Auto;
+            _greenPipe.CSS.Box.Display = BoxDisplay.Initial;
             _greenPipe.CSSUpdate();
             _greenPipe.Refresh();
         }

@@ -181,7 +181,7 @@ namespace Ozeki
             {
                 var content = new OzGPC_ProductSoftwareActions(this);
 
-                content.CSS.Box.Display = BoxDisplay.inline_block;
+                content.CSS.Box.Display = BoxDisplay.Inline_Block;
                 content.CSSUpdate();
 
                 return content;

@@ -40,7 +40,7 @@ namespace Ozeki
             this.CSS.Box.Padding = PX(10);
             this.CSS.Box.Width = PC(100);
             this.CSS.Border.Width = PX(1);
-            this.CSS.Border.Style = OzBorderStyle.solid;
+            this.CSS.Border.Style = OzBorderStyle.Solid;
             this.CSS.Border.ColorStr = "#cecece";
             this.CSS.Border.Radius = PX(5);
             this.CSS.Background.ColorStr = "#dedede";
@@ -56,14 +56,14 @@ namespace Ozeki
             var balanceLabel = new OzGPC_Label();
             balanceLabel.Text = "Add credits";
             balanceLabel.CSS.Text.FontSize = PX(36);
-            balanceLabel.CSS.Text.FontWeight = OzFontWeight.bold;
+            balanceLabel.CSS.Text.FontWeight = OzFontWeight.Bold;
             balanceLabel.CSSUpdate();
             Add(balanceLabel);
 
             var summalyLabel = new OzGPC_Label();
             summalyLabel.Text = "Use positive numbers to add credits, use negative to take away.";
             summalyLabel.CSS.Text.FontSize = PX(24);
-            summalyLabel.CSS.Text.FontWeight = OzFontWeight.normal;
+            summalyLabel.CSS.Text.FontWeight = OzFontWeight.Normal;
             summalyLabel.CSSUpdate();
             Add(summalyLabel);
 
@@ -71,7 +71,7 @@ namespace Ozeki
             // Suggested starting value for the amount field.
             _balanceToAdd.Value = "100";
             _balanceToAdd.CSS.Text.FontSize = PX(36);
-            _balanceToAdd.CSS.Text.FontWeight = OzFontWeight.normal;
+            _balanceToAdd.CSS.Text.FontWeight = OzFontWeight.Normal;
             _balanceToAdd.CSSUpdate();
             Add(_balanceToAdd);
 

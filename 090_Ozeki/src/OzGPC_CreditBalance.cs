@@ -76,7 +76,7 @@ namespace Ozeki
             // displayed.
             this.CSS.Box.Padding = PX(10);
             this.CSS.Border.Width = PX(1);
-            this.CSS.Border.Style = OzBorderStyle.solid;
+            this.CSS.Border.Style = OzBorderStyle.Solid;
             this.CSS.Border.ColorStr = "#cecece";
             this.CSS.Border.Radius = PX(5);
             this.CSS.Background.ColorStr = "#dedede";
@@ -85,14 +85,14 @@ namespace Ozeki
             var balanceLabel = new OzGPC_Label();
             balanceLabel.Text = "Credits";
             balanceLabel.CSS.Text.FontSize = PX(36);
-            balanceLabel.CSS.Text.FontWeight = OzFontWeight.bold;
+            balanceLabel.CSS.Text.FontWeight = OzFontWeight.Bold;
             balanceLabel.CSSUpdate();
             Add(balanceLabel);
 
             _balanceLabel = new OzGPC_Label();
             _balanceLabel.Text = _previousBalance.ToString();
             _balanceLabel.CSS.Text.FontSize = PX(120);
-            _balanceLabel.CSS.Text.FontWeight = OzFontWeight.bold;
+            _balanceLabel.CSS.Text.FontWeight = OzFontWeight.Bold;
             _balanceLabel.CSSUpdate();
             Add(_balanceLabel);
         }

@@ -33,7 +33,7 @@ namespace Ozeki
 			this.CSS.Box.Width = PC(100);
 			this.CSS.Box.Padding = PX(10);
 			this.CSS.Border.Width = PX(1);
-			this.CSS.Border.Style = OzBorderStyle.solid;
+			this.CSS.Border.Style = OzBorderStyle.Solid;
 			this.CSS.Border.ColorStr = "#cecece";
 			this.CSS.Border.Radius = PX(5);
 			this.CSS.Background.ColorStr = "#dedede";
@@ -63,14 +63,14 @@ namespace Ozeki
 			var balanceLabel = new OzGPC_Label();
 			balanceLabel.Text = "Auto topup";
 			balanceLabel.CSS.Text.FontSize = PX(36);
-			balanceLabel.CSS.Text.FontWeight = OzFontWeight.bold;
+			balanceLabel.CSS.Text.FontWeight = OzFontWeight.Bold;
 			balanceLabel.CSSUpdate();
 			Add(balanceLabel);
 
 			var summalyLabel = new OzGPC_Label();
 			summalyLabel.Text = "Automatically topup the credits of this user.";
 			summalyLabel.CSS.Text.FontSize = PX(24);
-			summalyLabel.CSS.Text.FontWeight = OzFontWeight.normal;
+			summalyLabel.CSS.Text.FontWeight = OzFontWeight.Normal;
 			summalyLabel.CSSUpdate();
 			Add(summalyLabel);
 

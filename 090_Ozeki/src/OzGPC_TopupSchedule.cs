@@ -47,7 +47,7 @@ namespace Ozeki
 			this.CSS.Box.Width = PC(100);
 			this.CSS.Box.Padding = PX(10);
 			this.CSS.Border.Width = PX(1);
-			this.CSS.Border.Style = OzBorderStyle.solid;
+			this.CSS.Border.Style = OzBorderStyle.Solid;
 			this.CSS.Border.ColorStr = "#cecece";
 			this.CSS.Border.Radius = PX(5);
 			this.CSS.Background.ColorStr = "#dedede";
@@ -107,7 +107,7 @@ namespace Ozeki
 			var balanceLabel = new OzGPC_Label();
 			balanceLabel.Text = "Schedule";
 			balanceLabel.CSS.Text.FontSize = PX(36);
-			balanceLabel.CSS.Text.FontWeight = OzFontWeight.bold;
+			balanceLabel.CSS.Text.FontWeight = OzFontWeight.Bold;
 			balanceLabel.CSSUpdate();
 			Add(balanceLabel);
 
@@ -120,7 +120,7 @@ namespace Ozeki
 			_lastTopupDateLabel = new OzGPC_Label();
 			_lastTopupDateLabel.Text = _previousTopupDate.ToString();
 			_lastTopupDateLabel.CSS.Text.FontSize = PX(36);
-			_lastTopupDateLabel.CSS.Text.FontWeight = OzFontWeight.bold;
+			_lastTopupDateLabel.CSS.Text.FontWeight = OzFontWeight.Bold;
 			_lastTopupDateLabel.CSSUpdate();
 			Add(_lastTopupDateLabel);
 
@@ -133,7 +133,7 @@ namespace Ozeki
 			_nextTopupDateLabel = new OzGPC_Label();
 			_nextTopupDateLabel.Text = _powerCredits.GetNextTopupDate();
 			_nextTopupDateLabel.CSS.Text.FontSize = PX(36);
-			_nextTopupDateLabel.CSS.Text.FontWeight = OzFontWeight.bold;
+			_nextTopupDateLabel.CSS.Text.FontWeight = OzFontWeight.Bold;
 			_nextTopupDateLabel.CSSUpdate();
 			Add(_nextTopupDateLabel);
 		}

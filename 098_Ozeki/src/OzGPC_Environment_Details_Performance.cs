@@ -10,7 +10,7 @@ namespace Ozeki
         public OzGPC_Environment_Details_Performance() : base()
         {
             CSS.Box.Width = "100%";
-            CSS.Box.Display = BoxDisplay.TableCell;
+            CSS.Box.Display = BoxDisplay.Table_Cell;
             CSSUpdate();
 
             OzGPC_List environmentDetails = new OzGPC_List();
@@ -21,7 +21,7 @@ namespace Ozeki
             Hardware = new OzGPC_Environment_Hardware();
             Software = new OzGPC_Environment_Software();
 
-            Resource.CSS.Box.Display = BoxDisplay.TableCell;
+            Resource.CSS.Box.Display = BoxDisplay.Table_Cell;
             Resource.CSSUpdate();
 
             // Dictionary order gives the column order here, so Hardware comes before Software.

@@ -85,7 +85,7 @@ namespace Ozeki
             var SystemDataList = new OzGPC_List();
             SystemDataList.Class = "SystemDataList";
             SystemDataList.CSS.Box.MarginBottom = "15px";
-            SystemDataList.CSS.Box.Display = BoxDisplay.TableCell;
+            SystemDataList.CSS.Box.Display = BoxDisplay.Table_Cell;
             SystemDataList.CSSUpdate();
 
 

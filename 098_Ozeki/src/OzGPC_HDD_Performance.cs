@@ -105,7 +105,7 @@ namespace Ozeki
             OzGPC_HDD_Info typeInfo = new OzGPC_HDD_Info(typedata, "transparent");
             vlist2.Add(typeInfo);
 
-            vlist2.CSS.Text.WhiteSpace = TextWhiteSpace.NoWrap;
+            vlist2.CSS.Text.WhiteSpace = TextWhiteSpace.Nowrap;
             vlist2.CSSUpdate();
 
             // The chart's size is fixed in pixels; the info list takes the rest of the responsive

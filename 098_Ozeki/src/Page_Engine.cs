@@ -15,7 +15,7 @@ namespace Ozeki
 	{
 		public Page_Engine():base()
 		{
-			CSS.Box.Display = BoxDisplay.flex;
+			CSS.Box.Display = BoxDisplay.Flex;
 			CSSUpdate();
 			Init();
 		}

@@ -51,10 +51,10 @@ namespace Ozeki
         protected void TableAddRow(OzGPC label, OzGPC combobox)
         {
             var labeltabledata = new OzGPC_TableData(label);
-            labeltabledata.CSS.Text.WhiteSpace = TextWhiteSpace.NoBreak;
+            labeltabledata.CSS.Text.WhiteSpace = TextWhiteSpace.Nowrap;
             labeltabledata.CSSUpdate();
             var comboboxtabledata = new OzGPC_TableData(combobox);
-            comboboxtabledata.CSS.Text.WhiteSpace = TextWhiteSpace.NoBreak;
+            comboboxtabledata.CSS.Text.WhiteSpace = TextWhiteSpace.Nowrap;
             comboboxtabledata.CSSUpdate();
             var tablerow = new OzGPC_TableRow();
             tablerow.AddTableData(labeltabledata);

@@ -146,11 +146,11 @@ namespace Ozeki
 			OzGPC_TableRow row = new OzGPC_TableRow();
 			OzGPC c1 = row.AddTableData(createToLabel());
 			c1.CSS.Box.Width = "80px";
-			c1.CSS.Box.VerticalAlign = BoxVerticalAlign.MIDDLE;
+			c1.CSS.Box.VerticalAlign = BoxVerticalAlign.Middle;
 			c1.CSSUpdate();
 			row.AddTableData(createRecipients());
 			OzGPC_TableData c3_4 = row.AddTableData(createAttachmentContainer());
-			c3_4.CSS.Box.VerticalAlign = BoxVerticalAlign.MIDDLE;
+			c3_4.CSS.Box.VerticalAlign = BoxVerticalAlign.Middle;
 			c3_4.CSS.Box.Width = "30%";
 			c3_4.CSSUpdate();
 			// Spans three rows so the attachment box sits beside To, Template and Subject.
@@ -163,7 +163,7 @@ namespace Ozeki
 			OzGPC_TableRow row = new OzGPC_TableRow();
 
 			OzGPC_Label l_templte = new OzGPC_Label("Template:");
-			l_templte.CSS.Text.FontWeight = OzFontWeight.BOLD;
+			l_templte.CSS.Text.FontWeight = OzFontWeight.Bold;
 			l_templte.CSSUpdate();
 			OzGPC c1 = row.AddTableData(l_templte);
 			c1.CSS.Box.Width = "80px";
@@ -181,7 +181,7 @@ namespace Ozeki
 			OzGPC_TableRow row = new OzGPC_TableRow();
 
 			OzGPC_Label l_subject = new OzGPC_Label("Subject:");
-			l_subject.CSS.Text.FontWeight = OzFontWeight.BOLD;
+			l_subject.CSS.Text.FontWeight = OzFontWeight.Bold;
 			l_subject.CSSUpdate();
 			_subjectBox = new OzGPC_TextBox();
 			_subjectBox.CSS.Box.Width = "100%";
@@ -216,7 +216,7 @@ namespace Ozeki
 		private OzGPC createToLabel()
 		{
 			OzGPC l_to = new OzGPC_Label("To:");
-			l_to.CSS.Text.FontWeight = OzFontWeight.BOLD;
+			l_to.CSS.Text.FontWeight = OzFontWeight.Bold;
 			l_to.CSSUpdate();
 			return l_to;
 		}

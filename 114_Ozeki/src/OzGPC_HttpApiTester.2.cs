@@ -242,7 +242,7 @@ namespace Ozeki
 			submitBtn.AddClass("OzBlueControlButton OzControlButton");
 			submitBtn.CSS.Box.MarginTop = "5px";
 			submitBtn.CSS.Box.Height = "30px";
-			submitBtn.CSS.Box.AlignSelf = BoxAlignItems.End;
+			submitBtn.CSS.Box.AlignSelf = BoxAlignItems.Flex_End;
 			submitBtn.CSSUpdate();
 			submitBtn.JS.OnClick += submit_OnClick;
 

@@ -232,7 +232,7 @@ namespace Ozeki
         {
             // Flex grow of 1 with stretch alignment lets the page fill the available space, so the
             // frame's 100% width and height resolve to the full area.
-            this.CSS.Box.Display = BoxDisplay.InlineBlock;
+            this.CSS.Box.Display = BoxDisplay.Inline_Block;
             this.CSS.Box.Flex = "1";
             this.CSS.Box.AlignItems = BoxAlignItems.Stretch;
             // Applies the CSS changes made above; without it the box settings would not take

@@ -108,7 +108,7 @@ namespace Ozeki
         OzGPC createFromNameLabel(string fromConnectionTag)
         {
             OzGPC label = new OzGPC_Label(fromConnectionTag);
-            label.CSS.Text.FontWeight = OzFontWeight.normal;
+            label.CSS.Text.FontWeight = OzFontWeight.Normal;
             label.CSSUpdate();
             return label;
         }
@@ -263,7 +263,7 @@ namespace Ozeki
             body.Orientation = OzListItemType.horizontal;
             body.ItemDistance = "0";
             body.CSS.Box.Width = "100%";
-            body.CSS.Box.OverflowX = BoxOverflow.hidden;
+            body.CSS.Box.OverflowX = BoxOverflow.Hidden;
             body.CSSUpdate();
 
             OzGPC chatBalloon = CreateChatBalloon(message);

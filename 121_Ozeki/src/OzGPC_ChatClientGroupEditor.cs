@@ -123,7 +123,7 @@ namespace Ozeki
                 CSS = {
                     Box = {
                         Width = "100%",
-                        AlignItems = BoxAlignItems.Start,
+                        AlignItems = BoxAlignItems.Flex_Start,
                         Flex = "1",
                         OverflowY = BoxOverflow.Auto
                     }
@@ -202,7 +202,7 @@ namespace Ozeki
                 CSS = {
                     Box = {
                         Width = "100%",
-                        AlignItems = BoxAlignItems.Start,
+                        AlignItems = BoxAlignItems.Flex_Start,
                         Flex = "1",
                         OverflowY = BoxOverflow.Auto
                     }

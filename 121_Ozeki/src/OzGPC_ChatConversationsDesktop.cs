@@ -150,9 +150,9 @@ namespace Ozeki
             }
             else
 			{
-                if (CSS.Box.Display == BoxDisplay.NoDisplay)
+                if (CSS.Box.Display == BoxDisplay.None)
                     return;
-                CSS.Box.Display = BoxDisplay.NoDisplay;
+                CSS.Box.Display = BoxDisplay.None;
             }
 
             CSSUpdate();

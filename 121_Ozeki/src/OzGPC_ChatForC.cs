@@ -9,7 +9,7 @@ namespace Ozeki {
 			friendC = c;
 			CSS.Box.Width = "100%";
 			CSS.Box.Flex = "1";
-			CSS.Box.Display = BoxDisplay.block;
+			CSS.Box.Display = BoxDisplay.Block;
 			CSSUpdate();
 		}
 

@@ -213,7 +213,7 @@ namespace Ozeki
                 ItemDistance = "5px"
             };
             reportsContainer.AddClass("ChatMessageDetails");
-            reportsContainer.CSS.Box.Display = BoxDisplay.inline_block;
+            reportsContainer.CSS.Box.Display = BoxDisplay.Inline_Block;
             reportsContainer.CSSUpdate();
 
             appendReports(reportsContainer, message);

@@ -93,7 +93,7 @@ namespace Ozeki {
 		}
 
 		private void HideContent(OzGPC ozgpc) {
-			ozgpc.CSS.Box.Display = BoxDisplay.none;
+			ozgpc.CSS.Box.Display = BoxDisplay.None;
 			ozgpc.CSSUpdate();
 		}
 
@@ -181,7 +181,7 @@ namespace Ozeki {
 
 		private void createConversationWindow() {
 			_conversationWindow = new OzGPC_Container();
-			_conversationWindow.CSS.Box.Display = BoxDisplay.block;
+			_conversationWindow.CSS.Box.Display = BoxDisplay.Block;
 			_conversationWindow.CSS.Box.Flex = "1";
 			_conversationWindow.CSS.Box.Width = "100%";
 			_conversationWindow.CSSUpdate();
@@ -281,7 +281,7 @@ namespace Ozeki {
 		public override void OnClientActionReceived(OzHttpRequestParams request) {
 
 			if (_conversationWindow.Content == null) {
-				_conversationButton.CSS.Box.Display = BoxDisplay.none;
+				_conversationButton.CSS.Box.Display = BoxDisplay.None;
 				_conversationButton.RefreshStyle();
 			}
 
@@ -320,7 +320,7 @@ namespace Ozeki {
 						_splitter.SetMinRange(2, 330);
 					}
 
-					_footer.CSS.Box.Display = BoxDisplay.none;
+					_footer.CSS.Box.Display = BoxDisplay.None;
 					_footer.RefreshStyle();
 					showAll();
 				}

@@ -216,7 +216,7 @@ namespace Ozeki
             LockIcon.OnLoad = "InitLockIcon(" + LockIcon.ID + ",'" + PasswordBox.ID + "');";
             LockIcon.JS.InitScript(OzScriptType.JS_Function, null);
             LockIcon.JS.OnDoubleClick += JS_LockIcon_OnDoubleClick;
-            LockIcon.CSS.Basic.Cursor = BasicUICursor.pointer;
+            LockIcon.CSS.Basic.Cursor = BasicUICursor.Pointer;
             LockIcon.CSS.Box.Width = "20px";
             LockIcon.CSS.Box.Height = "20px";
             LockIcon.CSS.Box.Margin = "auto 4px";
@@ -396,10 +396,10 @@ namespace Ozeki
             PasswordBox.PassBox.OnLoad = "PassBoxTimerInit('" + PasswordBox.InputID + "');";
 
             PasswordBox.CSS.Box.Flex = "1";
-            PasswordBox.CSS.Box.AlignItems = BoxAlignItems.start;
+            PasswordBox.CSS.Box.AlignItems = BoxAlignItems.Flex_Start;
             PasswordBox.CSS.Box.MarginTop = "1px";
             PasswordBox.CSS.Box.MarginRight = "8px";
-            PasswordBox.CSS.Box.Visibility = BoxVisibility.hidden;
+            PasswordBox.CSS.Box.Visibility = BoxVisibility.Hidden;
             PasswordBox.CSSUpdate();
 
             PasswordBox.PassBox.AddClass("EncryptionPassbox");
@@ -990,7 +990,7 @@ namespace Ozeki
             TitleBar.CSS.Background.ColorStr = "#c5d2ff";
             TitleBar.CSSUpdate();
 
-            TitleBar.Logo.CSS.Box.Display = BoxDisplay._default;
+            TitleBar.Logo.CSS.Box.Display = BoxDisplay.Initial;
             TitleBar.Logo.CSSUpdate();
 
             return TitleBar;
@@ -1289,7 +1289,7 @@ namespace Ozeki
 
             // In read-only mode the first pane's display is reset so that the balloon list stays
             // shown above the password row.
-            SplitterAboveEditor.Contents[1].CSS.Box.Display = BoxDisplay._default;
+            SplitterAboveEditor.Contents[1].CSS.Box.Display = BoxDisplay.Initial;
             SplitterAboveEditor.Contents[1].CSSUpdate();
 
             SplitterAboveEditor.SetContent(2, plist);

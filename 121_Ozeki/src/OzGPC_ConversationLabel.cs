@@ -40,14 +40,14 @@ namespace Ozeki
                 CSS = {
                     Text = {
                         FontSize = "14px",
-                        WhiteSpace = TextWhiteSpace.nowrap
+                        WhiteSpace = TextWhiteSpace.Nowrap
                     },
                     Basic = {
-                        TextOverflow = BasicUITextOverflow.ellipsis
+                        TextOverflow = BasicUITextOverflow.Ellipsis
                     },
                     Box = {
                         MaxWidth = "120px",
-                        Overflow = BoxOverflow.hidden,
+                        Overflow = BoxOverflow.Hidden,
                         MarginLeft =  "6px"
                     }
                 }
@@ -62,7 +62,7 @@ namespace Ozeki
         /// </summary>
         public void AddCSSFontWeightBold()
         {
-            _nameLbl.CSS.Text.FontWeight = OzFontWeight.bold;
+            _nameLbl.CSS.Text.FontWeight = OzFontWeight.Bold;
             _nameLbl.CSSUpdate();
             _nameLbl.Refresh();
         }

@@ -24,7 +24,7 @@ namespace Ozeki {
 			Orientation = OzListItemType.Horizontal;
             ItemDistance = "5px";
 			CSS.Background.Color = OzColor.FromArgbHexa("#185E8F");
-			CSS.Box.AlignItems = BoxAlignItems.center;
+			CSS.Box.AlignItems = BoxAlignItems.Center;
 			CSS.Box.Padding = "2px 10px 1px 4px";
 			CSSUpdate();
 		}

@@ -50,7 +50,7 @@ namespace Ozeki
             this.ScrollForNewMessagesLabel = new OzGPC_Label("Scroll down to new messages");
             ScrollForNewMessagesLabel.ID = "ChatScrollIndicationLabelID";
             ScrollForNewMessagesLabel.AddClass("ChatNewMessagesFlag");
-            ScrollForNewMessagesLabel.CSS.Box.Display = BoxDisplay.Hide;
+            ScrollForNewMessagesLabel.CSS.Box.Display = BoxDisplay.None;
             ScrollForNewMessagesLabel.CSSUpdate();
             ScrollForNewMessagesLabel.JS.Script.InitScript();
             ScrollForNewMessagesLabel.JS.Script.OnClick.Function = new OzJSFunction(
@@ -105,7 +105,7 @@ namespace Ozeki
             {
                 Orientation = OzListItemType.Horizontal,
                 ItemDistance = "5px",
-                CSS = { Box = { AlignItems = BoxAlignItems.FlexEnd, MarginRight = "1em" } }
+                CSS = { Box = { AlignItems = BoxAlignItems.Flex_End, MarginRight = "1em" } }
             };
             l.CSSUpdate();
             l.Add(_fontIncrease);

@@ -56,7 +56,7 @@ namespace Ozeki
         {
             OzGPC_List checkSmileContainer = new OzGPC_List { Orientation = OzListItemType.Horizontal, ItemDistance = "5px" };
             checkSmileContainer.CSS.Box.MarginLeft = "5px";
-            checkSmileContainer.CSS.Box.AlignItems = BoxAlignItems.Start;
+            checkSmileContainer.CSS.Box.AlignItems = BoxAlignItems.Flex_Start;
             checkSmileContainer.CSSUpdate();
             checkSmileContainer.Add(_checkboxsmile);
             checkSmileContainer.Add(new OzGPC_Label("Automatic smile replace"));

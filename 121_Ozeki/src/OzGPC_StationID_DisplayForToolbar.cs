@@ -12,7 +12,7 @@ private OzGPC createNiceID(string deviceNumber){
     var niceID=new OzGPC_Label(sid);
     niceID.CSS.Add("font-stretch", "expanded");
     niceID.CSS.Text.FontSize = "32px";
-    niceID.CSS.Text.FontWeight = OzFontWeight.Heavier;
+    niceID.CSS.Text.FontWeight = OzFontWeight.Bolder;
     niceID.CSS.Color.ColorStr = "#185e8f";
     niceID.JS.InitScript(OzScriptType.OnDoubleClick, null);
     niceID.JS.OnDoubleClick += JS_OnDoubleClick;
@@ -39,7 +39,7 @@ private OzGPC createPassword(string devicePass){
     var pwd=new OzGPC_Label(devicePass);
     pwd.CSS.Add("font-stretch", "expanded");
     pwd.CSS.Text.FontSize = "20px";
-    pwd.CSS.Text.FontWeight = OzFontWeight.Heavier;
+    pwd.CSS.Text.FontWeight = OzFontWeight.Bolder;
     pwd.CSS.Color.ColorStr = "#185e8f";
     pwd.CSSUpdate();
 

@@ -84,9 +84,9 @@ namespace Ozeki
 
         void setInitialCSS()
         {
-            CSS.Box.Display = BoxDisplay.flex;
+            CSS.Box.Display = BoxDisplay.Flex;
             CSS.Box.Flex = "1";
-            CSS.Box.AlignItems = BoxAlignItems.stretch;
+            CSS.Box.AlignItems = BoxAlignItems.Stretch;
 
             CSSUpdate();
         }

@@ -100,7 +100,7 @@ namespace Ozeki
         private OzGPC createEditButton()
         {
             OzGPC gpc = new OzGPC_Button_Url("/?a=" + OzHttpUtility.UrlEncode("Cluster IP address"), "Edit");
-            gpc.CSS.Box.AlignSelf = BoxAlignItems.FlexStart;
+            gpc.CSS.Box.AlignSelf = BoxAlignItems.Flex_Start;
             gpc.CSSUpdate();
             return gpc;
         }

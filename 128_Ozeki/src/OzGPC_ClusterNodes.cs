@@ -65,7 +65,7 @@ namespace Ozeki
             // matches OzAppCluster.PageName_Computers.
             OzGPC_Hyperlink result = new OzGPC_Hyperlink("/" + OzHttpUtility.UrlEncode(OzAppCluster.Instance.AppName) + "/?a=Computers", gpc);
             result.Target = OzTargetPage.SelfFrame;
-            result.CSS.Text.TextDecoration = TextDecoration.NoDecoration;
+            result.CSS.Text.TextDecoration = TextDecoration.None;
             result.CSSUpdate();
             return result;
         }

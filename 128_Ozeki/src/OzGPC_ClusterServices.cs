@@ -56,7 +56,7 @@ namespace Ozeki
             // space, for the link to open that page.
             OzGPC_Hyperlink result = new OzGPC_Hyperlink("/" + OzHttpUtility.UrlEncode(OzAppCluster.Instance.AppName) + "/?a=Synchronized services", gpc);
             result.Target = OzTargetPage.SelfFrame;
-            result.CSS.Text.TextDecoration = TextDecoration.NoDecoration;
+            result.CSS.Text.TextDecoration = TextDecoration.None;
             result.CSSUpdate();
             return result;
         }

@@ -42,7 +42,7 @@ namespace Ozeki
         {
             Orientation = OzListItemType.Column;
             ItemDistance = "0";
-            CSS.Box.JustifyContent = BoxJustifyContent.Space_between;
+            CSS.Box.JustifyContent = BoxJustifyContent.Space_Between;
             CSSUpdate();
 
             this.Add(createCurrentStatusLabel(), "100%", "auto");
@@ -73,7 +73,7 @@ namespace Ozeki
                     Box =
                     {
                         AlignItems = BoxAlignItems.Center,
-                        JustifyContent = BoxJustifyContent.Space_between
+                        JustifyContent = BoxJustifyContent.Space_Between
                     }
                 }
             };
@@ -111,7 +111,7 @@ namespace Ozeki
             e.Add(_startImage);
             e.Add(startLabel);
             e.CSS.Box.AlignItems = BoxAlignItems.Center;
-            e.CSS.Box.JustifyContent = BoxJustifyContent.Space_between;
+            e.CSS.Box.JustifyContent = BoxJustifyContent.Space_Between;
             e.CSSUpdate();
             _startCircle.Content = e;
             return _startCircle;
@@ -138,7 +138,7 @@ namespace Ozeki
             e.Add(_stopImage);
             e.Add(stopLabel);
             e.CSS.Box.AlignItems = BoxAlignItems.Center;
-            e.CSS.Box.JustifyContent = BoxJustifyContent.Space_between;
+            e.CSS.Box.JustifyContent = BoxJustifyContent.Space_Between;
             e.CSSUpdate();
             _stopCircle.Content = e;
             // The Stop circle starts disabled and has no handler. SetRunningState enables it.
@@ -156,8 +156,8 @@ namespace Ozeki
                 {
                     Box =
                     {
-                        AlignItems = BoxAlignItems.Start,
-                        JustifyContent = BoxJustifyContent.Start
+                        AlignItems = BoxAlignItems.Flex_Start,
+                        JustifyContent = BoxJustifyContent.Flex_Start
                     }
                 }
             };
@@ -167,14 +167,14 @@ namespace Ozeki
             i.CSS.Text.FontWeight = OzFontWeight.Bold;
             i.CSS.Box.Display = BoxDisplay.Flex;
             i.CSS.Box.AlignItems = BoxAlignItems.Center;
-            i.CSS.Box.JustifyContent = BoxJustifyContent.Space_between;
+            i.CSS.Box.JustifyContent = BoxJustifyContent.Space_Between;
             i.CSSUpdate();
             e.Add(i);
             _status = new OzGPC_Label("-");
             _status.CSS.Text.FontSize = "24px";
             _status.CSS.Box.Display = BoxDisplay.Flex;
             _status.CSS.Box.AlignItems = BoxAlignItems.Center;
-            _status.CSS.Box.JustifyContent = BoxJustifyContent.Space_between;
+            _status.CSS.Box.JustifyContent = BoxJustifyContent.Space_Between;
             _status.CSSUpdate();
             e.Add(_status);
             // The status label starts as "-". The state setters compare against "Started" and

@@ -22,7 +22,7 @@ namespace Ozeki
         {
             CSS.Box.Width = "100%";
             CSS.Box.Flex = "1";
-            CSS.Box.FlexDirection = BoxFlexDirection.column;
+            CSS.Box.FlexDirection = BoxFlexDirection.Column;
             CSSUpdate();
         }
         

@@ -41,8 +41,8 @@ namespace Ozeki
             title.ItemDistance = "3px";
             title.Add(CreateLink(conn));
             title.Add(CreateNameLabel(conn));
-            title.CSS.Box.AlignItems = BoxAlignItems.flex_start;
-            title.CSS.Box.Display = BoxDisplay.flex;
+            title.CSS.Box.AlignItems = BoxAlignItems.Flex_Start;
+            title.CSS.Box.Display = BoxDisplay.Flex;
             title.CSSUpdate();
             OzGPC_List titlewithicon = new OzGPC_List();
             titlewithicon.Orientation = OzListItemType.Horizontal;

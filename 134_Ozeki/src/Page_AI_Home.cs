@@ -190,9 +190,9 @@ namespace Ozeki
 
 		public Page_AI_Home()
 		{
-            this.CSS.Box.Display = BoxDisplay.block;
+            this.CSS.Box.Display = BoxDisplay.Block;
             this.CSS.Box.Flex = "1";
-            this.CSS.Box.AlignItems = BoxAlignItems.center;
+            this.CSS.Box.AlignItems = BoxAlignItems.Center;
             CSSUpdate();
         }
 

@@ -8,9 +8,9 @@ namespace Ozeki
         {
             // Flex 1 lets the page fill the free space, and the label is centered. CSSUpdate
             // applies the settings.
-            CSS.Box.Display = BoxDisplay.flex;
+            CSS.Box.Display = BoxDisplay.Flex;
             CSS.Box.Flex = "1";
-            CSS.Box.AlignItems = BoxAlignItems.center;
+            CSS.Box.AlignItems = BoxAlignItems.Center;
             CSSUpdate();
 
            

@@ -24,7 +24,7 @@ namespace Ozeki
         public OzGPC_VideoRecordingPreview(string path)
             :base()
         {
-            CSS.Box.RemoveCSS(BoxPropertiesEnum.CMNPROPS_BOX_HEIGHT);
+            CSS.Box.RemoveCSS(BoxPropertiesEnum.Height);
             this.CSSUpdate();
 
             AutoPlay = false;

@@ -11,7 +11,7 @@ namespace Ozeki
         public Page_CameraRecorder_Cameras()
         {
             CSS.Box.Width = "100%";
-            CSS.Box.Display = BoxDisplay.Flexible;
+            CSS.Box.Display = BoxDisplay.Flex;
             CSSUpdate();
 
             var desc = OzEntityDescription.Get<OzC_Camera>();

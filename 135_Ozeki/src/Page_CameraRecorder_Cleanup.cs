@@ -22,7 +22,7 @@ namespace Ozeki
         {
             // The page's CSS is set even when no config exists, and then Content becomes null.
             CSS.Box.Width = "100%";
-            CSS.Box.Display = BoxDisplay.Flexible;
+            CSS.Box.Display = BoxDisplay.Flex;
             CSSUpdate();
             //-------------------------------
             OzConf_CameraRecorder config = OzAppCameraRecorder.Instance.GetDefaultConfig();

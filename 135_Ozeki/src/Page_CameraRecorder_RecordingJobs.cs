@@ -8,7 +8,7 @@ namespace Ozeki
         public Page_CameraRecorder_RecordingJobs()
         {
             CSS.Box.Width = "100%";
-            CSS.Box.Display = BoxDisplay.Flexible;
+            CSS.Box.Display = BoxDisplay.Flex;
             CSSUpdate();
             // A null filter shows every recording job, and the type selector decides which job
             // kinds can be created.

@@ -8,7 +8,7 @@ namespace Ozeki
         public Page_CameraRecorder_Recordings()
         {
             CSS.Box.Width = "100%";
-            CSS.Box.Display = BoxDisplay.Flexible;
+            CSS.Box.Display = BoxDisplay.Flex;
             CSSUpdate();
             var itemview = new OzGPC_ItemManagerView<OzVideoRecording>(
                 OzVideoRecordingManager.Instance,

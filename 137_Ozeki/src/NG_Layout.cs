@@ -12,7 +12,7 @@ namespace Ozeki
             IsResponsive = true;
             OzAjaxTimerJS ajaxTimerJS = new OzAjaxTimerJS();
 
-            ajaxTimerJS.CSS.Box.Display = BoxDisplay.NoneButJS;
+            ajaxTimerJS.CSS.Box.Display = BoxDisplay.None;
             ajaxTimerJS.CSSUpdate();
 
             Add(ajaxTimerJS);

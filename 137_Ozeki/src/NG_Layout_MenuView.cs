@@ -25,12 +25,12 @@ namespace Ozeki
             _leftContainer.Content = null;
             _leftContainer.CSS.Box.Width = "290px";
             _leftContainer.CSS.Box.MaxWidth = "290px";
-            _leftContainer.CSS.Box.Display = BoxDisplay.InlineBlock;
+            _leftContainer.CSS.Box.Display = BoxDisplay.Inline_Block;
             _leftContainer.CSSUpdate();
 
             _rightContainer = new OzGPC_Container();
             _rightContainer.Content = null;
-            _rightContainer.CSS.Box.Display = BoxDisplay.InlineBlock;
+            _rightContainer.CSS.Box.Display = BoxDisplay.Inline_Block;
             _rightContainer.CSS.Box.Flex = "1";
             _rightContainer.CSS.Box.Overflow = BoxOverflow.Hidden;
             _rightContainer.CSSUpdate();

@@ -12,7 +12,7 @@ namespace Ozeki
             container.Content = content;
             container.CSS.Box.Width = "100%";
             container.CSS.Box.MaxWidth = "100%";
-            container.CSS.Box.Display = BoxDisplay.InlineBlock;
+            container.CSS.Box.Display = BoxDisplay.Inline_Block;
             container.CSSUpdate();
 
             AddItems(container);

@@ -36,9 +36,9 @@ namespace Ozeki
 
             ChatBalloon = new OzGPC_ChatBalloon(direction, messageText);
             ChatBalloon.CSS.Box.Width = "100%";
-            ChatBalloon.CSS.Box.Display = BoxDisplay.block;
+            ChatBalloon.CSS.Box.Display = BoxDisplay.Block;
             ChatBalloon.CSS.Box.Flex = "1 0 0";
-            ChatBalloon.CSS.Basic.BoxSizing = BasicUIBoxSizing.borderbox;
+            ChatBalloon.CSS.Basic.BoxSizing = BasicUIBoxSizing.BorderBox;
             ChatBalloon.CSSUpdate();
 
             ChatBalloon.Content.CSS.Box.Width = "100%";
@@ -51,12 +51,12 @@ namespace Ozeki
             Sms = sms;
             Header = new OzGPC_Label(sms.From);
             Header.CSS.Box.MarginLeft = "10px";
-            Header.CSS.Text.FontWeight = OzFontWeight.bold;
+            Header.CSS.Text.FontWeight = OzFontWeight.Bold;
             Header.CSSUpdate();
 
             if (direction == OzGPC_ChatBalloon.ArrowDirection.Right)
             {
-                CSS.Box.AlignSelf = BoxAlignItems.flex_end;
+                CSS.Box.AlignSelf = BoxAlignItems.Flex_End;
                 CSSUpdate();
             }
 
@@ -203,11 +203,11 @@ namespace Ozeki
             {
                 case OzGPC_ChatBalloon.ArrowDirection.Left:
                     ChatBalloon.ChatStyle = OzGPC_ChatBalloon.ArrowDirection.Left;
-                    CSS.Box.AlignSelf = BoxAlignItems.flex_start;
+                    CSS.Box.AlignSelf = BoxAlignItems.Flex_Start;
                     break;
                 case OzGPC_ChatBalloon.ArrowDirection.Right:
                     ChatBalloon.ChatStyle = OzGPC_ChatBalloon.ArrowDirection.Right;
-                    CSS.Box.AlignSelf = BoxAlignItems.flex_end;
+                    CSS.Box.AlignSelf = BoxAlignItems.Flex_End;
                     break;
             }
             CSSUpdate();

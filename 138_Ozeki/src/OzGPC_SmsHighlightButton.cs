@@ -32,7 +32,7 @@ namespace Ozeki
         {
             if (_sms.IsVisibleOnGui)
             {
-                CSS.Box.Visibility = BoxVisibility.Unspecified;
+                CSS.Box.Visibility = BoxVisibility.Inherit;
             }
             else
             {

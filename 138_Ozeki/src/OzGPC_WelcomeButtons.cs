@@ -87,7 +87,7 @@ namespace Ozeki
         {
             // Floated right, so it lines up at the far edge rather than after the counter.
             FullscreenButton = new OzGPC_ButtonFullscreen(ozgpcToFullscreen, "Fullscreen");
-            FullscreenButton.CSS.Box.Display = BoxDisplay.InlineBlock;
+            FullscreenButton.CSS.Box.Display = BoxDisplay.Inline_Block;
             FullscreenButton.CSS.Box.Float = BoxFloat.Right;
             FullscreenButton.CSS.Box.MarginBottom = "5px";
             FullscreenButton.CSSUpdate();
@@ -119,7 +119,7 @@ namespace Ozeki
             OzGPC_List counterPanel = new OzGPC_List()
             {
                 Orientation = OzListItemType.HorizontalList,
-                CSS = { Box = { Display = BoxDisplay.InlineFlex } }
+                CSS = { Box = { Display = BoxDisplay.Inline_Flex } }
             };
             counterPanel.CSSUpdate();
             counterPanel.Add(nextMessage);

@@ -28,7 +28,7 @@ namespace Ozeki
             moderation = OzWallSmsMessageManager.Instance.Admin(OzAdminType.Moderation) as OzGPC_Grid<OzWallSmsMessage>;
             // Paging is hidden, so only the first five messages are ever shown here.
             moderation.Display.ItemsPerPage = 5;
-            moderation.Model.Paging.CSS.Box.Visibility = BoxVisibility.hidden;
+            moderation.Model.Paging.CSS.Box.Visibility = BoxVisibility.Hidden;
             moderation.Model.Paging.CSSUpdate();
             return moderation;
         }

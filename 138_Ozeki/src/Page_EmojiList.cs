@@ -61,7 +61,7 @@ namespace Ozeki
 
 
             OzGPC_List emojis = new OzGPC_List();
-            emojis.CSS.Box.Display = BoxDisplay.flex;
+            emojis.CSS.Box.Display = BoxDisplay.Flex;
             emojis.CSSUpdate();
 
             var point = from.Substring(2);

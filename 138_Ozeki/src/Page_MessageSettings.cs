@@ -8,7 +8,7 @@ namespace Ozeki
             // and stacks them on narrow screens.
             Orientation = OzListItemType.oz_row;
             CSS.Box.Width = "100%";
-            CSS.Box.FlexWrap = BoxFlexWrap.wrap;
+            CSS.Box.FlexWrap = BoxFlexWrap.Wrap;
             CSSUpdate();
             IsResponsive = true;
 

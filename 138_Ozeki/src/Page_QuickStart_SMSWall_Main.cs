@@ -222,7 +222,7 @@ namespace Ozeki
             // Assignment replaces any class set by OzGPC_DashboardIcon rather than adding to it.
             _postMessage.Class = "ozdashboard-icon-and-content";
             // Turning off text selection stops repeated clicks from highlighting the icon's text.
-            _postMessage.CSS.Box.UserSelect = BoxUserSelect.none;
+            _postMessage.CSS.Box.UserSelect = BoxUserSelect.None;
             _postMessage.CSSUpdate();
             _postMessage.JS.Script.InitScript(OzScriptType.click);
             _postMessage.JS.OnClick += PostMessage_OnClick;

@@ -888,7 +888,7 @@ namespace Ozeki
                             }
                             else
                             {
-                                _display[0].CSS.Box.AlignItems = Ozeki.BoxAlignItems.FlexStart;
+                                _display[0].CSS.Box.AlignItems = Ozeki.BoxAlignItems.Flex_Start;
                                 _display[0].CSSUpdate();
                             }
                         }
@@ -906,7 +906,7 @@ namespace Ozeki
                                 _display.Insert(0, CreateNumberContainer(number, false), "auto", "auto");
                             }
                             else                            {
-                                _display[0].CSS.Box.AlignItems = Ozeki.BoxAlignItems.FlexEnd;
+                                _display[0].CSS.Box.AlignItems = Ozeki.BoxAlignItems.Flex_End;
                                 _display[0].CSSUpdate();
                             }
                         }
@@ -924,7 +924,7 @@ namespace Ozeki
                                 _display.Add(CreateNumberContainer(number, true));
                             }
                             else                            {
-                                _display[_display.Count - 1].CSS.Box.AlignItems = Ozeki.BoxAlignItems.FlexStart;
+                                _display[_display.Count - 1].CSS.Box.AlignItems = Ozeki.BoxAlignItems.Flex_Start;
                                 _display[_display.Count - 1].CSSUpdate();
                             }
                         }
@@ -942,7 +942,7 @@ namespace Ozeki
                                 _display.Add(CreateNumberContainer(number, false));
                             }
                             else                            {
-                                _display[_display.Count - 1].CSS.Box.AlignItems = Ozeki.BoxAlignItems.FlexEnd;
+                                _display[_display.Count - 1].CSS.Box.AlignItems = Ozeki.BoxAlignItems.Flex_End;
                                 _display[_display.Count - 1].CSSUpdate();
                             }
                         }
@@ -970,11 +970,11 @@ namespace Ozeki
             cont.Add(_headerLabel);
             if (left)
             {
-                cont.CSS.Box.AlignItems = Ozeki.BoxAlignItems.FlexStart;
+                cont.CSS.Box.AlignItems = Ozeki.BoxAlignItems.Flex_Start;
             }
             else
             {
-                cont.CSS.Box.AlignItems = Ozeki.BoxAlignItems.FlexEnd;
+                cont.CSS.Box.AlignItems = Ozeki.BoxAlignItems.Flex_End;
             }
             cont.CSSUpdate();
             return cont;

@@ -26,7 +26,7 @@ namespace Ozeki
             res.CSSUpdate();
             // "contents" removes the cancel button's own box, leaving only its children in the
             // layout.
-            res.CancelButton.CSS.Box.Display = BoxDisplay.contents;
+            res.CancelButton.CSS.Box.Display = BoxDisplay.Contents;
             res.CancelButton.CSSUpdate();
 
             if (gsn != null)

@@ -118,7 +118,7 @@ namespace Ozeki
             var l_color3 = new OzGradientColor(OzColorTranslator.FromHtml("#dbdce2"), 90);
             var l_color4 = new OzGradientColor(OzColorTranslator.FromHtml("#303060"), 100);
             var l_colors = new System.Collections.Generic.List<OzGradientColor>() { l_color1, l_color2, l_color3, l_color4 };
-            return new OzLinearGradient(OzGradientDirection.ToBottom, l_colors);
+            return new OzLinearGradient(OzGradientDirection.TopToBottom, l_colors);
         }
 
         private OzGPC createDataInContainer()

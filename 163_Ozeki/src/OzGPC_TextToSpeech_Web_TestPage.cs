@@ -227,7 +227,7 @@ namespace Ozeki
 
             // The test page makes the text area fill its container, removing the fixed width
             // limits set in the test control.
-            testGPC.TextArea.CSS.Basic.Resize = BasicUIResize.none;
+            testGPC.TextArea.CSS.Basic.Resize = BasicUIResize.None;
             testGPC.TextArea.CSS.Box.MinWidth = "unset";
             testGPC.TextArea.CSS.Box.MaxWidth = "unset";
 

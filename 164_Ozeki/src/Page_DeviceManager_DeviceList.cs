@@ -18,7 +18,7 @@ namespace Ozeki
 
             this._baseDeviceType = baseDeviceType;
 
-            this.CSS.Box.Display = BoxDisplay.InlineBlock;
+            this.CSS.Box.Display = BoxDisplay.Inline_Block;
             this.CSS.Box.Width = "100%";
             this.CSSUpdate();
         }

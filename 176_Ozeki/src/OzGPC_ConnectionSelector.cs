@@ -166,7 +166,7 @@ namespace Ozeki
 			_checkList.AddClass("ComboFilterList");
 			_checkContainer = new OzGPC_ContainerObject();
 			GPC_classes = GPC_classes + " MultiCheckboxContainer";
-			_checkContainer.CSS.Box.Display = BoxDisplay.InlineBlock;
+			_checkContainer.CSS.Box.Display = BoxDisplay.Inline_Block;
 			_checkContainer.CSS.Box.Width = "max-content";
 			_checkContainer.CSS.Box.Padding = "0 30px 0 0";
 			_checkContainer.CSS.Box.MaxHeight = "160px";

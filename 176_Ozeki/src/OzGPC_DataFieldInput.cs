@@ -261,7 +261,7 @@ namespace Ozeki
             }
             // Applied after any CSSLabel so that pre-wrap wins over a white-space rule given
             // there.
-            _label.CSS.Text.WhiteSpace = TextWhiteSpace.PreWrap;
+            _label.CSS.Text.WhiteSpace = TextWhiteSpace.Pre_Wrap;
             _label.CSSUpdate();
 
         }

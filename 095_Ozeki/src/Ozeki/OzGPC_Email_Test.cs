@@ -62,7 +62,7 @@ namespace Ozeki
             _form.OnModify += Form_OnModify;
             _form.OnCancel += Form_OnCancel;
             _form.Ok.Value = "Send";
-            _form.CSS.Box.AlignItems = BoxAlignItems.Start;
+            _form.CSS.Box.AlignItems = BoxAlignItems.Flex_Start;
             _form.CSSUpdate();
         }
         private void Form_OnCancel(object sender, OzAjaxUpdateArgs_WithItem e)
