@@ -44,7 +44,7 @@ namespace Ozeki
         [OzA_ComboOption]
         [OzA_List("Country name")]
         [OzA_Form("Country name", Label = "Country name", Order = 0, GroupBox = "Identification")]
-        [OzA_Order(Direction = OzOrderDirection.DESC)]
+        [OzA_Order(Direction = OzOrderDirection.Descending)]
         [OzA_Validator(typeof(OzValidator_NotEmpty))]
         public override string Name
         {

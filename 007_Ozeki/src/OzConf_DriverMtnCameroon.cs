@@ -181,7 +181,7 @@ namespace Ozeki
             TabPage = TABPAGE_SMS_NOTIFICATION, GroupBox = GROUPBOX_GET_RECEIVED_SMS_SETTINGS,
             Label = "Check SMS messages every",
             After = "seconds",
-            Below = "(0 means never).", BelowType = OzA.BelowType.BelowLabel,
+            Below = "(0 means never).", BelowType = OzA.BelowType.Total,
             CSSStyle = "width: 50px;")]
         public int SMSMessagesCheckingTimeLimit { get; set; }
 
@@ -248,7 +248,7 @@ namespace Ozeki
         [OzA_Form("cbUseUserSenderName",
             TabPage = TABPAGE_SEND_SMS, GroupBox = GROUPBOX_ADDITIONAL_PARAMETERS,
             Label = "Use",
-            Below = "Use the sender name of the originator user.", BelowType = OzA.BelowType.BelowChoice)]
+            Below = "Use the sender name of the originator user.", BelowType = OzA.BelowType.UnderInput)]
         public bool UseSenderName { get; set; }
 
         /// <summary>

@@ -99,7 +99,7 @@ namespace Ozeki
             OzGPC comboPanel = createVoiceSelectorCombo();
 
 
-            OzGPC_List listV = new OzGPC_List() { Orientation = OzListItemType.ColumnList };
+            OzGPC_List listV = new OzGPC_List() { Orientation = OzListItemType.Vertical };
             listV.CSS.Background.Color = OzColor.LightGray;
             listV.CSS.Box.Padding = "5px";
             listV.CSSUpdate();
@@ -237,7 +237,7 @@ namespace Ozeki
         {
             OzGPC_List list = new OzGPC_List()
             {
-                Orientation = OzListItemType.RowList
+                Orientation = OzListItemType.Horizontal
             };
             OzGPC_Label langugageLabel = new OzGPC_Label("Language:");
             langugageLabel.CSS.Text.FontWeight = OzFontWeight.Bold;

@@ -27,7 +27,7 @@ namespace Ozeki
             setupForm();
             form.OnSubmit += Form_OnSubmit;
 
-            _inputList = new OzGPC_List { Orientation = OzListItemType.Form };
+            _inputList = new OzGPC_List { Orientation = OzListItemType.Vertical };
             _inputList.Add<OzGPC_GForm>(form);
             _inputList.Class += " InputList";
 

@@ -152,7 +152,7 @@ namespace Ozeki
         OzGPC createFirstRowCheckbox()
         {
             var container = new OzGPC_List();
-            container.Orientation = OzListItemType.HorizontalList;
+            container.Orientation = OzListItemType.Horizontal;
             container.CSS.Box.MarginRight = "10px";
             container.CSS.Box.MarginTop = "13px";
             container.CSSUpdate();

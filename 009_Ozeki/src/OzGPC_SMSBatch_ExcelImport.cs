@@ -21,7 +21,7 @@ namespace Ozeki
         private void createSheetSelector()
         {
             _sheetSelector = new OzGPC_List();
-            _sheetSelector.Orientation = OzListItemType.vertical;
+            _sheetSelector.Orientation = OzListItemType.Vertical;
             _sheetSelector.ItemDistance = "10px";
             _sheetSelector.CSS.Box.Display = BoxDisplay.None;
             _sheetSelector.CSSUpdate();
@@ -533,7 +533,7 @@ namespace Ozeki
         private void createFilenameDisplay()
         {
             _fileNameDisplay = new OzGPC_List();
-            _fileNameDisplay.Orientation = OzListItemType.vertical;
+            _fileNameDisplay.Orientation = OzListItemType.Vertical;
             _fileNameDisplay.ItemDistance = "10px";
 
             _fileNameDisplay.CSS.Box.Display = BoxDisplay.None;

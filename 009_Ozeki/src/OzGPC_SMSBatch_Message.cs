@@ -328,7 +328,7 @@ namespace Ozeki
 
             OzGPC_TabControl TabConnected =
                 new OzGPC_TabControl(TabPosition.Left,
-                    OzGPC_TabControl.TabControlStyle.Modern,
+                    OzGPC_TabControl.TabControlStyle.Fullpage,
                     OzContentStoreMode.CreateOrUpdate)
                 {
                     ID = "TabControlComposer_" + IDfromC,

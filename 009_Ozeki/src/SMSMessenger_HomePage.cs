@@ -48,7 +48,7 @@ namespace Ozeki
         public Page_SMSMessenger_Main(OzHttpRequestParams r, OzC c)
         {
             C = c;
-            this.Orientation = OzListItemType.BlueBox;
+            this.Orientation = OzListItemType.Vertical;
             this.ItemDistance = "0";
             this.CSS.Box.Width = "100%";
             this.CSS.Box.Height = "100%";
@@ -60,7 +60,7 @@ namespace Ozeki
         {
             OzGPC_List HorizontalListLayout = new OzGPC_List
             {
-                Orientation = OzListItemType.Row,
+                Orientation = OzListItemType.Horizontal,
                 ItemDistance = "0",
                 IsResponsive = true,
             };
@@ -130,7 +130,7 @@ namespace Ozeki
             imageInfoContainer = new OzGPC_Container();
             UpdateImageInfo();
             CreateQuickLinks();
-            OzGPC_List footerPair = new OzGPC_List() { Orientation = OzListItemType.Column };
+            OzGPC_List footerPair = new OzGPC_List() { Orientation = OzListItemType.Vertical };
             footerPair.CSS.Box.Flex = "0 0 auto";
             footerPair.CSSUpdate();
             footerPair.AddItems(new OzGPC[] { imageInfoContainer, _quickLinks });
@@ -325,7 +325,7 @@ namespace Ozeki
                 currentTable.Table.AddItem(label, "auto", "auto");
             }
 
-            OzGPC_List itemlist = new OzGPC_List() { Orientation = OzListItemType.Column, ItemDistance = "5px" };
+            OzGPC_List itemlist = new OzGPC_List() { Orientation = OzListItemType.Vertical, ItemDistance = "5px" };
 
             if (button != null)
             {
@@ -440,7 +440,7 @@ namespace Ozeki
 
             // initially set
             OzGPC_TabControl DefaultTabControl = new OzGPC_TabControl(
-                    TabPosition.Top, OzGPC_TabControl.TabControlStyle.NavigationTabs, OzContentStoreMode.ContentStore)
+                    TabPosition.Top, OzGPC_TabControl.TabControlStyle.Fullpage, OzContentStoreMode.ContentStore)
             {
                 ID = TabControlPrefix + connectionId,
                 CSS = { Box = { Flex = "1", Height = "100%" } },

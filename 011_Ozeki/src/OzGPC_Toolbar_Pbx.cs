@@ -19,14 +19,14 @@ namespace Ozeki
 		{
 			// For example, an app named "PBX" gives the link "/PBX".
 			string defRef = "/" + app.AppName;
-			AddIcon("Home", new OzGPC_ToolbarButton("Home.svg", "Home"), false, false, defRef, OzTargetPage.NewWindow);
+			AddIcon("Home", new OzGPC_ToolbarButton("Home.svg", "Home"), false, false, defRef, OzTargetPage._blank);
 			AddSeparator(true);
 
-			AddIcon("Events", new OzGPC_ToolbarButton("sysevents_top_menu.svg", "Events"), false, false, defRef ,OzTargetPage.NewWindow);
-			AddIcon("Advanced", new OzGPC_ToolbarButton("OzGPC_SmartWelcome_Cog.svg", "Advanced"), false, false, defRef, OzTargetPage.NewWindow);
+			AddIcon("Events", new OzGPC_ToolbarButton("sysevents_top_menu.svg", "Events"), false, false, defRef ,OzTargetPage._blank);
+			AddIcon("Advanced", new OzGPC_ToolbarButton("OzGPC_SmartWelcome_Cog.svg", "Advanced"), false, false, defRef, OzTargetPage._blank);
 			AddSeparator(true);
 
-			AddIcon("About", new OzGPC_ToolbarButton("Info.svg", "About"), false,false, defRef, OzTargetPage.NewWindow);
+			AddIcon("About", new OzGPC_ToolbarButton("Info.svg", "About"), false,false, defRef, OzTargetPage._blank);
 		}
 	}
 }

@@ -10,6 +10,6 @@ namespace Ozeki
 			RegisterTypeSelector(new Ozeki.PBX.OzGPC_TypeSelector_PbxExtension());
 		}
 
-		protected override OzGPC_BlueInstallList CreateInstallList() { return new OzGPC_PbxComponentInstallList(OzListItemType.New); }
+		protected override OzGPC_BlueInstallList CreateInstallList() { return new OzGPC_PbxComponentInstallList(OzListItemType.Vertical); }
 	}
 }

@@ -11,6 +11,6 @@ namespace Ozeki
 			RegisterTypeSelector(new OzGPC_EntityTypeSelector_OutsideLines());
 		}
 
-		protected override OzGPC_BlueInstallList CreateInstallList() { return new OzGPC_PbxComponentInstallList(OzListItemType.New); }
+		protected override OzGPC_BlueInstallList CreateInstallList() { return new OzGPC_PbxComponentInstallList(OzListItemType.Vertical); }
 	}
 }

@@ -17,7 +17,7 @@ namespace Ozeki
 			CSSUpdate();
 
 			OzEntityDescription entityDescription = OzEntityDescription<OzC_PbxExtension>.Get;
-			OzGPC_GWF<OzC> extensionsAdmin = new OzGPC_GWF<OzC>(OzConnectionManager.Instance, entityDescription, OzListItemType.TabLeftIcon);
+			OzGPC_GWF<OzC> extensionsAdmin = new OzGPC_GWF<OzC>(OzConnectionManager.Instance, entityDescription, OzListItemType.Horizontal);
 			// The default filters are cleared so only the numbered-extension filter applies.
 			extensionsAdmin.Grid.Filter.Clear();
 			extensionsAdmin.Grid.Filter.Add(x => x is IOzPbxExtensionWithNumber);

@@ -47,7 +47,7 @@ namespace Ozeki
         private string _ldapserver;
 
         [OzA_NiceTypeName("Name")]
-        [OzA_Order(Direction = OzOrderDirection.ReverseDesc)]
+        [OzA_Order(Direction = OzOrderDirection.Ascending)]
         [DataMember] [OzA_Validator(typeof(OzValidator_NotEmpty))]
         [OzA_Form("Name", Type = typeof(OzGPC_TextBox),
                   Label = "Address book name",

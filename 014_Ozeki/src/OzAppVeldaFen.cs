@@ -260,7 +260,7 @@ namespace Ozeki
                 new OzGPC_ToolbarButton("Home.svg", "Home"),
                 false, false,
                 parentPath,
-                OzTargetPage.Self
+                OzTargetPage._self
             );
 
             this.Toolbar.AddSeparator(false);

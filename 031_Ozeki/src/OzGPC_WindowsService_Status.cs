@@ -14,7 +14,7 @@ namespace Ozeki
         /// the right end of the row.
         /// </summary>
         public void init(ServiceControllerStatus status) {
-            Orientation = OzListItemType.Horisontal;
+            Orientation = OzListItemType.Horizontal;
             ItemDistance = "5px";
 
             var imgStatus = new OzGPC_Image();

@@ -27,7 +27,7 @@ namespace Ozeki
         /// Init must run before the drag-and-drop and context-menu setup, because those add classes
         /// to TitleAndNumber, which only holds the header after Init.
         /// </summary>
-        public OzGPC_FileBrowserNode(OzGPC_FileBrowser fileBrowser, OzFM fm, bool isOpened = false, OzNodeType type = OzNodeType.Title) : base(type, false)
+        public OzGPC_FileBrowserNode(OzGPC_FileBrowser fileBrowser, OzFM fm, bool isOpened = false, OzNodeType type = OzNodeType.Simple) : base(type, false)
         {
             this.FM = fm;
             FileBrowser = fileBrowser;
@@ -146,7 +146,7 @@ namespace Ozeki
 
             // Only Title nodes get the expand arrow handler; Single nodes (files) hide the arrow,
             // because they have no children.
-            if (type == OzNodeType.Title)
+            if (type == OzNodeType.Simple)
             {
                 ImgContainer.JS.Script.OnClick.Function.Custom = "FileNodeDropDown(this, '" + ID + "');";
                 ImgContainer.JS.Script.OnClick.Function.SendDefault = true;
@@ -203,7 +203,7 @@ namespace Ozeki
             {
                 // Drives start expanded; every other child starts closed.
                 var isOpened = item.Type == OzFM_ItemType.Drive;
-                var type = item is OzFM_File ? OzNodeType.Single : OzNodeType.Title;
+                var type = item is OzFM_File ? OzNodeType.Endpoint : OzNodeType.Simple;
 
                 var node = new OzGPC_FileBrowserNode(FileBrowser, item, isOpened, type);
                 FileBrowser.AddSubNode(node, this);
@@ -302,7 +302,7 @@ namespace Ozeki
 
             if (relevantItem(e.Item))
             {
-                var type = e.Item is OzFM_File ? OzNodeType.Single : OzNodeType.Title;
+                var type = e.Item is OzFM_File ? OzNodeType.Endpoint : OzNodeType.Simple;
                 var node = new OzGPC_FileBrowserNode(FileBrowser, e.Item, false, type);
 
                 // Children are built before the node is attached to this parent.

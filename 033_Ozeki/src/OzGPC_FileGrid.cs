@@ -487,7 +487,7 @@ namespace Ozeki
             ActionsButtons.Add(_selectNone);
             _selectInvert = new OzGPC_FileManagerSelectInvert();
             ActionsButtons.Add(_selectInvert);
-            ActionsButtons.ActionList.Orientation = OzListItemType.HorizontalWrap;
+            ActionsButtons.ActionList.Orientation = OzListItemType.Horizontal;
             ActionsButtons.ActionList.CSSUpdate();
 
             _selectAll.JS.OnClick += SelectAll_OnClick;
@@ -638,7 +638,7 @@ namespace Ozeki
             AddClass("FileManagerGrid");   
             //Style
             Display.ItemsPerPage = int.MaxValue;
-            Display.ViewStyle = OzFormViewMode.Mini;
+            Display.ViewStyle = OzFormViewMode.None;
             FilterManager.IndexVisible = OzVisibility.Hidden;
             Display.Title.Visibility = OzVisibility.Hidden;
             Display.RemoveVisible = OzVisibility.Hidden;

@@ -13,7 +13,7 @@ namespace Ozeki
         public OzHttpRequestParamsBasic Request;
 
         public OzGPC_FileManager_MessageBox(string text, string caption = "",
-                                            OzMessageBoxType type = OzMessageBoxType.OK)
+                                            OzMessageBoxType type = OzMessageBoxType.Ok)
             : base(text, caption, type)
         {
         }

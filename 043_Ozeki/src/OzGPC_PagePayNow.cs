@@ -87,7 +87,7 @@ namespace Ozeki
 
         private void setup()
         {
-            Orientation = OzListItemType.TopToBottom;
+            Orientation = OzListItemType.Vertical;
             ItemDistance = "8px";
             CSS.Box.PaddingRight = "10px";
             CSSUpdate();

@@ -18,7 +18,7 @@ namespace Ozeki
 
         private void setup()
         {
-            Orientation = OzListItemType.TopToBottom;
+            Orientation = OzListItemType.Vertical;
             ItemDistance = "8px";
         }
 

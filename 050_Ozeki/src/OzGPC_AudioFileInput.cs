@@ -85,7 +85,7 @@ public class OzGPC_AudioFileInput : OzGPC_List, IInput<string>
 
     public OzGPC_AudioFileInput()
     {
-        Orientation = OzListItemType.Div;
+        Orientation = OzListItemType.Vertical;
         ItemDistance = "5px";
         FileNameBox = new OzGPC_TextBox();
         // Disabled so the name reflects only the stored file and cannot be typed over.

@@ -14,7 +14,7 @@ public class Page_AddressBook : OzGPC_List
 
    public Page_AddressBook()
    {
-      Orientation = OzListItemType.VerticalAutosize;
+      Orientation = OzListItemType.Vertical;
 
       IDKey = OzEntityDescription<OzAddressBook>.Get.IDName;
 
@@ -72,7 +72,7 @@ public class Page_AddressBook : OzGPC_List
          {
             // A fresh popup is created per selected book, and the earlier one is disposed first.
             PopupDispose();
-            _popup = new OzGPC_MessageBox("", "", OzMessageBoxType.Success);
+            _popup = new OzGPC_MessageBox("", "", OzMessageBoxType.Ok);
             Add(_popup);
             _addressbook.OnRefreshed += _addressbook_OnUpdated;
          }
@@ -168,7 +168,7 @@ public class Page_AddressBookManager : OzGPC_List
       OzAddressbookManager.Instance.OnItemCountChanged += Instance_OnItemCountChanged;
 
       var gwf = OzAddressbookManager.Instance.Admin();
-      _popup = new OzGPC_MessageBox("", "", OzMessageBoxType.Success);
+      _popup = new OzGPC_MessageBox("", "", OzMessageBoxType.Ok);
       Add(sectionTitle);
       Add(_popup);
       Add(gwf, "100%", "auto");

@@ -14,8 +14,8 @@ namespace Ozeki
     [OzA_TypeDescription(BaseType = true)]
     [DataContract(Name = "OzAddressBook", Namespace = "Ozeki")]
     [OzA_ListHeader]
-    [OzA_FormHeader(ButtonType = OzButtonSet.SaveCancel,
-                    DisplayStyle = OzFormStyle.Default,
+    [OzA_FormHeader(ButtonType = OzButtonSet.OkCancel,
+                    DisplayStyle = OzFormStyle.FullForm,
                     DescriptionLabel = "You must define a unique name for each address book. After you have created an address book you will be presentedwith the option to add contact details.")]
     [OzA_Description("In this page you can create or import address books.\r\n" +
                      "                You can setup multiple address books and keep them up to date. " +

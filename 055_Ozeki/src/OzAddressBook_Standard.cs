@@ -21,7 +21,7 @@ namespace Ozeki
         /// </summary>
         [OzA_SQLColumn("Name", NotNull = true)]
         [OzA_NiceTypeName("Name")]
-        [OzA_Order(Direction = OzOrderDirection.Asc)]
+        [OzA_Order(Direction = OzOrderDirection.Ascending)]
         [OzA_Form("Name", Type = typeof(OzGPC_TextBox), Label = "Address book name", GroupBox = "Identification", TabPage = "General", Description = "Please provide a unique name for this address book")]
         [OzA_List("Address book name")]
         [OzA_ComboOption()]

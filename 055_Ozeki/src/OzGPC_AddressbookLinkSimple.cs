@@ -10,7 +10,7 @@ namespace Ozeki
         {
             string url = GetUrl(manager);
             var label = new OzGPC_Label(manager.Name);
-            Init(url, label, OzTargetPage.Content);
+            Init(url, label, OzTargetPage._self);
         }
 
         private string GetUrl(OzManagedItem c)

@@ -9,8 +9,8 @@ namespace Ozeki
             var key = "/" + OzAppAddressBook.Instance.AppName;
 
             // Advanced, command:
-            this.AddIcon("Home", new OzGPC_ToolbarButton("/Home.svg", "Home"), false, false, key, OzTargetPage.SITEMAP_KEY);
-            this.AddIcon("Export", new OzGPC_ToolbarButton("/AddressBook_top_menu.svg", "Export"), false, false, key, OzTargetPage.SITEMAP_KEY);
+            this.AddIcon("Home", new OzGPC_ToolbarButton("/Home.svg", "Home"), false, false, key, OzTargetPage._self);
+            this.AddIcon("Export", new OzGPC_ToolbarButton("/AddressBook_top_menu.svg", "Export"), false, false, key, OzTargetPage._self);
         }
     }
 }

@@ -12,7 +12,7 @@ namespace Ozeki
         public Page_AddressbookExport()
             : base()
         {
-            this.Orientation = OzListItemType.HorizontalWrap;
+            this.Orientation = OzListItemType.Horizontal;
             this.ItemDistance = "0";
             this.IsResponsive = true;
 

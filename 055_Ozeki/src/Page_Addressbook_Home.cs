@@ -32,7 +32,7 @@ namespace Ozeki
         private void displayAddressBook()
         {
             // GPC:
-            this.Orientation = OzListItemType.HorizontalWrap;
+            this.Orientation = OzListItemType.Horizontal;
             this.ItemDistance = "0";
             this.IsResponsive = true;
 

@@ -185,7 +185,7 @@ namespace Ozeki
         /// <param name="userID">The user identifier.</param>
         public Page_Notepad_Home(string filePath, string userID)
         {
-            Orientation = OzListItemType.List;
+            Orientation = OzListItemType.Vertical;
             ItemDistance = "0";
 
             InitCSS();
@@ -367,7 +367,7 @@ namespace Ozeki
             switch (messageBox.MessageBoxName)
             {
                 case "Save":
-                    if (e.Result != OzMessageBoxResult.OK)
+                    if (e.Result != OzMessageBoxResult.Ok)
                     {
                         return;
                     }
@@ -383,7 +383,7 @@ namespace Ozeki
                     }
                     break;
                 case "NewFile":
-                    if (e.Result != OzMessageBoxResult.OK)
+                    if (e.Result != OzMessageBoxResult.Ok)
                     {
                         NavigateToHome(e.Request);
                         return;
@@ -464,7 +464,7 @@ namespace Ozeki
             {
                 ShowMessageBox(
                     OzValidator_FileName.LongDescriptionMessage,
-                    OzMessageBoxType.Alert,
+                    OzMessageBoxType.Ok,
                     e.Request,
                     "InvalidFile");
                 return;

@@ -17,8 +17,8 @@ namespace Ozeki
 	[OzA_Icon("OzIcon_postal_service/018-letter-5.svg")]
 	[OzA_FormHeader(
 		DescriptionLabel = "The loopback connection takes outgoing messages and returns them as incoming.",
-		DisplayStyle = OzFormStyle.Normal,
-		ButtonType = OzButtonSet.SaveOrCancel
+		DisplayStyle = OzFormStyle.FullForm,
+		ButtonType = OzButtonSet.OkCancel
 	)]
 	public class OzC_LoopbackConnection : OzC_TesterConnection, IOzSMSNetConnection, IOzMonitored
 	{

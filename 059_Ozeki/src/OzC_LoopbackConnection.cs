@@ -20,8 +20,8 @@ namespace Ozeki
 	[System.Runtime.Serialization.DataContract(Name = "OzC_LoopbackConnection", Namespace = "Ozeki")]
 	[OzA_FormHeader(
 		DescriptionLabel = "The loopback connection takes outgoing messages and returns them as incoming.",
-		DisplayStyle = OzFormStyle.Default,
-		ButtonType = OzButtonSet.Normal
+		DisplayStyle = OzFormStyle.FullForm,
+		ButtonType = OzButtonSet.OkCancel
 	)]
 	public class OzC_LoopbackConnection : OzC_TesterConnection, IOzSMSNetConnection, IOzMonitored
 	{

@@ -13,7 +13,7 @@ namespace Ozeki
     [OzA.OzA_TypeDescription(BaseType = true)]
     [OzA.OzA_Icon("User_TypeIcon.svg")]
     [DataContract(Name = "OzC_Tester", Namespace="Ozeki")]
-    [OzA.OzA_FormHeader(DescriptionLabel = "Please specify the test details.", DisplayStyle = OzFormStyle.Default, ButtonType=OzButtonSet.None)] 
+    [OzA.OzA_FormHeader(DescriptionLabel = "Please specify the test details.", DisplayStyle = OzFormStyle.FullForm, ButtonType=OzButtonSet.None)] 
     public class OzC_Tester : OzC
     {
         public override String CreateName(Type t)

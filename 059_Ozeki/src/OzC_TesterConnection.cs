@@ -21,8 +21,8 @@ namespace Ozeki
 	[System.Runtime.Serialization.DataContract(Name = "OzC_TesterConnection", Namespace = "Ozeki")]
 	[OzA_FormHeader(
 		DescriptionLabel = "The tester connection will eat incoming messages. It also can return delivery reports.",
-		DisplayStyle = OzFormStyle.Default,
-		ButtonType = OzButtonSet.Normal
+		DisplayStyle = OzFormStyle.FullForm,
+		ButtonType = OzButtonSet.OkCancel
 	)]
 	public class OzC_TesterConnection : OzC_Tester, IOzSMSConnection, IOzSMSNetConnection, IOzMonitored
 	{

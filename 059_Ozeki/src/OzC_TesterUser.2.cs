@@ -20,8 +20,8 @@ namespace Ozeki
 	[DataContract(Namespace = "Ozeki", Name = "OzC_TesterUser")]
 	[OzA_FormHeader(
 		DescriptionLabel = "The tester user can be used to simulate traffic bursts or continuous traffic.",
-		DisplayStyle = OzFormStyle.Normal,
-		ButtonType = OzButtonSet.SaveOrCancel)]
+		DisplayStyle = OzFormStyle.FullForm,
+		ButtonType = OzButtonSet.OkCancel)]
 	[OzA_Icon("OzIcon_postal_service/020-express.svg")]
 	[OzA_TypeDescription(BaseType = true)]
 	public class OzC_TesterUser : OzC_Tester, IOzSMSApplication, IOzMonitored

@@ -18,7 +18,7 @@ namespace Ozeki
     [OzA.OzA_TypeDescription(BaseType = true)]
     [OzA.OzA_Icon("OzIcon_postal_service/020-express.svg")]
     [DataContract(Name = "OzC_TesterUser", Namespace="Ozeki")]
-    [OzA.OzA_FormHeader(DescriptionLabel = "The tester user can be used to simulate traffic bursts or continuous traffic.", DisplayStyle = OzFormStyle.Default, ButtonType=OzButtonSet.None)] 
+    [OzA.OzA_FormHeader(DescriptionLabel = "The tester user can be used to simulate traffic bursts or continuous traffic.", DisplayStyle = OzFormStyle.FullForm, ButtonType=OzButtonSet.None)] 
     public class OzC_TesterUser : OzC_Tester, IOzSMSApplication, IOzMonitored
     {
         public override String CreateName(Type t)
@@ -174,7 +174,7 @@ namespace Ozeki
         private OzGPC getTest_Continuous_Send()
         {
             OzGPC_List ret = new OzGPC_List();
-            ret.Orientation = OzListItemType.Column;
+            ret.Orientation = OzListItemType.Vertical;
             ret.CSS.Box.Padding = "10px";
             ret.CSSUpdate();
 
@@ -213,7 +213,7 @@ namespace Ozeki
         {
             OzGPC_List ret = new OzGPC_List
             {
-                Orientation = OzListItemType.Row,
+                Orientation = OzListItemType.Horizontal,
                 ItemDistance = "10px",
                 CSS = { Box = { PaddingTop = "25px", Padding = "10px", } }
             };
@@ -428,14 +428,14 @@ namespace Ozeki
         private OzGPC getTest_OneClick_Send()
         {
             OzGPC_List ret = new OzGPC_List();
-            ret.Orientation = OzListItemType.Column;
+            ret.Orientation = OzListItemType.Vertical;
             ret.CSS.Box.Padding = "10px";
             ret.CSSUpdate();
 
             createTitleAndDescription_Burst(ret);
 
             OzGPC_List block = new OzGPC_List();
-            block.Orientation = OzListItemType.Row;
+            block.Orientation = OzListItemType.Horizontal;
             block.CSS.Box.PaddingLeft = "10px";
             block.CSSUpdate();
 

@@ -15,8 +15,8 @@ namespace Ozeki
 	[OzA_Icon("User_TypeIcon.svg")]
 	[OzA_FormHeader(
 		DescriptionLabel = "Please specify the test details.",
-		DisplayStyle = OzFormStyle.Normal,
-		ButtonType = OzButtonSet.SaveOrCancel
+		DisplayStyle = OzFormStyle.FullForm,
+		ButtonType = OzButtonSet.OkCancel
 	)]
 	public class OzC_Tester : OzC
 	{
@@ -86,8 +86,8 @@ namespace Ozeki
     [DataContract(Namespace = "Ozeki", Name = "OzC_TesterConnection")]
     [OzA_FormHeader(
         DescriptionLabel = "The tester connection will eat incoming messages. It also can return delivery reports.",
-        DisplayStyle = OzFormStyle.Normal,
-        ButtonType = OzButtonSet.SaveOrCancel)]
+        DisplayStyle = OzFormStyle.FullForm,
+        ButtonType = OzButtonSet.OkCancel)]
     [OzA_Icon("OzIcon_postal_service/008-letters.svg")]
     [OzA_TypeDescription(BaseType = true)]
     public class OzC_TesterConnection : OzC_Tester, IOzSMSNetConnection, IOzMonitored

@@ -37,7 +37,7 @@ namespace Ozeki
         public string SQLSelectReceiveStatement { get; set; }
 
         [DataMember]
-        [OzA_Form("SQLInsertstatement", Order = 150, Label = "", TabPage = "Receive", GroupBox = "Receiving", LabelPosition = OzA.LabelPosition.Above, Type = typeof(OzGPC_CodeEditor), InitParameters = new object[] { SolvaVexSyntax.Sql }, CSSStyle = "height:160px; width:450px", Description = "SQL INSERT statement used for inserting records about incoming calls", Below = "Prior to insert, prepare the message text for special characters", BelowType = OzA.BelowType.Warning)]
+        [OzA_Form("SQLInsertstatement", Order = 150, Label = "", TabPage = "Receive", GroupBox = "Receiving", LabelPosition = OzA.LabelPosition.Above, Type = typeof(OzGPC_CodeEditor), InitParameters = new object[] { SolvaVexSyntax.Sql }, CSSStyle = "height:160px; width:450px", Description = "SQL INSERT statement used for inserting records about incoming calls", Below = "Prior to insert, prepare the message text for special characters", BelowType = OzA.BelowType.UnderInput)]
         public override string SQLInsertStatement { get; set; }
 
         protected override void createDefaultScripts()

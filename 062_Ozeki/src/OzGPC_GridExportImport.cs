@@ -80,7 +80,7 @@ namespace Ozeki
             var img = new OzGPC_Image("export_download.svg");
             img.CSS.Box.Width = img.CSS.Box.Height = "16px";
             img.CSSUpdate();
-            _link = new OzGPC_Hyperlink("", img,OzTargetPage.Just_Download);
+            _link = new OzGPC_Hyperlink("", img,OzTargetPage._self);
             _link.CSS.Box.Display = BoxDisplay.None;
             _link.CSSUpdate();
             _link.Download = true;

@@ -7,7 +7,7 @@ namespace Ozeki
     public class OzConf_C_EmailClient_ForSMTPServer : OzManagedItem
     {
         [DataMember]
-        [OzA_Form("SMTPServer", GroupBox = "SMTP Server", TabPage = "Delivery reports", TabpageMode = OzA_Form.DisplayMode.Flatten)]
+        [OzA_Form("SMTPServer", GroupBox = "SMTP Server", TabPage = "Delivery reports", TabpageMode = OzA_Form.DisplayMode.AllowOverride)]
         public virtual OzConf_EmailClient_SMTPServerDetails SMTPServer
         {
             get;
@@ -15,7 +15,7 @@ namespace Ozeki
         }
 
         [DataMember]
-        [OzA_Form("StatusReports", TabpageMode = OzA_Form.DisplayMode.Flatten, TabPage = "Delivery reports")]
+        [OzA_Form("StatusReports", TabpageMode = OzA_Form.DisplayMode.AllowOverride, TabPage = "Delivery reports")]
         public virtual OzConf_EmailClient_StatusReports StatusReports
         {
             get;

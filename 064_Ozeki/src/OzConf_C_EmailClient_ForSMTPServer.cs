@@ -11,7 +11,7 @@ namespace Ozeki
 	public class OzConf_C_EmailClient_ForSMTPServer : OzManagedItem
 	{
 		[DataMember]
-		[OzA_Form("SMTPServer", TabPage = "Delivery reports", GroupBox = "SMTP Server", TabpageMode = OzA_Form.DisplayMode.Normal)]
+		[OzA_Form("SMTPServer", TabPage = "Delivery reports", GroupBox = "SMTP Server", TabpageMode = OzA_Form.DisplayMode.AllowOverride)]
 		public virtual OzConf_EmailClient_SMTPServerDetails SMTPServer
 		{
 			get;
@@ -19,7 +19,7 @@ namespace Ozeki
 		}
 
 		[DataMember]
-		[OzA_Form("StatusReports", TabPage = "Delivery reports", TabpageMode = OzA_Form.DisplayMode.Normal)]
+		[OzA_Form("StatusReports", TabPage = "Delivery reports", TabpageMode = OzA_Form.DisplayMode.AllowOverride)]
 		public virtual OzConf_EmailClient_StatusReports StatusReports
 		{
 			get;

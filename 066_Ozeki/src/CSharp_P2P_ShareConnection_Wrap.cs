@@ -136,7 +136,7 @@ namespace Ozeki
 		private OzGPC_GForm createForm()
 			{
             OzGForm_Style style = new OzGForm_Style();
-            style.ButtonType = OzButtonSet.Add;
+            style.ButtonType = OzButtonSet.OkCancel;
             style.IsDescriptionEnabled = true;
             style.IsTabcontrolEnabled = true;
 
@@ -151,7 +151,7 @@ namespace Ozeki
             form.CSS.Box.Margin = "10px";
             form.CSSUpdate();
             form.FormStyle = style;
-            form.ActionType = OzGPC_GForm.OzGFormActionType.AddOrModify;
+            form.ActionType = OzGPC_GForm.OzGFormActionType.Modify;
 
 			return form;
 			}

@@ -31,7 +31,7 @@ namespace Ozeki
             var serialLabel = new OzGPC_Label("Enter serial number", "14px", OzColor.FromName("#185e8f"));
             serialLabel.CSS.Text.TextDecoration = TextDecoration.Underline;
             serialLabel.CSSUpdate();
-            var serialLink = new OzGPC_Hyperlink(pageURL, serialLabel, OzTargetPage.Self);
+            var serialLink = new OzGPC_Hyperlink(pageURL, serialLabel, OzTargetPage._self);
             serialLink.CSS.Box.Margin = "20px auto 0px auto";
             serialLink.CSSUpdate();
             ContentList.Add(serialLink);

@@ -128,7 +128,7 @@ namespace Ozeki
 			if (messageBox == null)
 				return;
 
-			if (e.Result != OzMessageBoxResult.Yes)
+			if (e.Result != OzMessageBoxResult.Ok)
 				return;
 
 			string path = messageBox.FilePath;

@@ -176,7 +176,7 @@ namespace Ozeki { // namespace
     	///  Version of the device.
     	/// </summary>
     	[DataMember]
-		[OzA_List("Version", Type=typeof(OzGPC_Label), Collapse=OzA_List.OzCollapse.Left)]
+		[OzA_List("Version", Type=typeof(OzGPC_Label), Collapse=OzA_List.OzCollapse.None)]
     	public System.Version Version{
 			get{
 				// The local station always reports the running master version, whatever value was

@@ -8,7 +8,7 @@ namespace Ozeki
     /// the server as HTTP basic authentication.
     /// </summary>
     [DataContract(Namespace = "Ozeki", Name = "OzConfigOfUploadServer")]
-    [OzA_FormHeader(DescriptionLabel = "The configuration of the P2P upload server.", DisplayStyle = OzFormStyle.BothColumn)]
+    [OzA_FormHeader(DescriptionLabel = "The configuration of the P2P upload server.", DisplayStyle = OzFormStyle.FullForm)]
     [OzA_NiceTypeName("File exchange server")]
     [OzA_Description("The configuration of the P2P upload server. You can specify the upload url and authentication for the file exchange.")]
     public class OzConfigOfUploadServer : OzConf_P

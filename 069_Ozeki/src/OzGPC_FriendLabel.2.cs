@@ -12,7 +12,7 @@ namespace Ozeki
 		public OzGPC_FriendLabel(OzFriend friend)
 		{
 			Friend = friend;
-			base.Orientation = OzListItemType.Row;
+			base.Orientation = OzListItemType.Horizontal;
 			AddClass("chatFriend");
 			base.ItemDistance = "0px";
 

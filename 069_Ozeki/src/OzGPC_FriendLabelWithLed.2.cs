@@ -9,7 +9,7 @@ namespace Ozeki
 
 		public OzGPC_FriendLabelWithLed(OzFriend friend)
 		{
-			base.Orientation = OzListItemType.Row;
+			base.Orientation = OzListItemType.Horizontal;
 			base.ItemDistance = "0px";
 			_friend = friend;
 

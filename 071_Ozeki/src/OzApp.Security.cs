@@ -145,7 +145,7 @@ namespace Ozeki
             CSSUpdate();
             _title = new OzGPC_SectionTitle("Generate MD5 Hash", "The\u00A0MD5 algorithm\u00A0is a widely used\u00A0hash function\u00A0producing a 128-bit\u00A0hash value. \r\n            Although MD5 was initially designed to be used as a\u00A0cryptographic hash function, it has been found to suffer from extensive vulnerabilities. \r\n            It can still be used as a\u00A0checksum\u00A0to verify\u00A0data integrity, but only against unintentional corruption.");
 
-            OzGPC_TabControl tControl = new OzGPC_TabControl(TabPosition.Up);
+            OzGPC_TabControl tControl = new OzGPC_TabControl(TabPosition.Top);
             // The instance is stored, but both click handlers call the static OzMD5 methods.
             _md5 = new OzMD5();
 

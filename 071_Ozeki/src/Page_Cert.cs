@@ -47,7 +47,7 @@ namespace Ozeki
         {
             OzGPC_TabControl tabsVerify = new OzGPC_TabControl();
             tabsVerify.CSS.Box.Width = "100%";
-            tabsVerify.TabStyle = OzGPC_TabControl.TabControlStyle.Tabs;
+            tabsVerify.TabStyle = OzGPC_TabControl.TabControlStyle.Fullpage;
             tabsVerify.AddTab("Check signature", new OzGPC_VerifyCert());
             tabsVerify.AddTab("Test HTTPS", new OzGPC_HTTPSServerTest());
             tabsVerify.CSSUpdate();
@@ -67,7 +67,7 @@ namespace Ozeki
 
             _downloadLink = new OzGPC_Hyperlink(RelativeFilePath);
 
-            OzGPC_TabControl installerTabs = new OzGPC_TabControl(TabPosition.Top, OzGPC_TabControl.TabControlStyle.Tabs);
+            OzGPC_TabControl installerTabs = new OzGPC_TabControl(TabPosition.Top, OzGPC_TabControl.TabControlStyle.Fullpage);
             installerTabs.CSS.Box.Flex = "1";
             installerTabs.CSSUpdate();
 

@@ -46,7 +46,7 @@ namespace Ozeki
 
         private void AddTreeNode_Intorduction()
         {
-            OzGPC_TreeNode introductionNode = new OzGPC_TreeNode(IntroductionNodeTitle, OzNodeType.MainNode);
+            OzGPC_TreeNode introductionNode = new OzGPC_TreeNode(IntroductionNodeTitle, OzNodeType.Simple);
             _treeViewHelp.AddMainNode(introductionNode);
             // Only marks the node active; the content pane stays empty until a node is clicked.
             _treeViewHelp.SetActiveNode(introductionNode);
@@ -54,13 +54,13 @@ namespace Ozeki
 
         private void AddTreeNode_ExternalServer()
         {
-            OzGPC_TreeNode externalTreeNode = new OzGPC_TreeNode(ServerTreeNodeTitle, OzNodeType.MainNode);
+            OzGPC_TreeNode externalTreeNode = new OzGPC_TreeNode(ServerTreeNodeTitle, OzNodeType.Simple);
             _treeViewHelp.AddMainNode(externalTreeNode);
 
-            OzGPC_TreeNode PHP = new OzGPC_TreeNode(PHPTreeNodeTitle, OzNodeType.SubNode);
+            OzGPC_TreeNode PHP = new OzGPC_TreeNode(PHPTreeNodeTitle, OzNodeType.Endpoint);
             _treeViewHelp.AddSubNode(PHP, externalTreeNode);
 
-            OzGPC_TreeNode ASP = new OzGPC_TreeNode(ASPTreeNodeTitle, OzNodeType.SubNode);
+            OzGPC_TreeNode ASP = new OzGPC_TreeNode(ASPTreeNodeTitle, OzNodeType.Endpoint);
             _treeViewHelp.AddSubNode(ASP, externalTreeNode);
 
             // The PHP and ASP editors are built here, so they exist only once the external server

@@ -21,7 +21,7 @@ namespace Ozeki
         {
             var url = "/" + app.AppName;
             // icons
-            AddIcon("Home", new OzGPC_ToolbarButton("/Home.svg", "Home"), useLoading: false, loadingClone: false, url, OzTargetPage.IFRAME);
+            AddIcon("Home", new OzGPC_ToolbarButton("/Home.svg", "Home"), useLoading: false, loadingClone: false, url, OzTargetPage._self);
             AddSeparator();
 
             _startButton = new OzGPC_ToolbarButton("/start-enabled.png", "Start");
@@ -38,12 +38,12 @@ namespace Ozeki
             AddIcon(_stopButton, useLoading: false, loadingClone: false);
             AddSeparator();
 
-            AddIcon("Chat control", new OzGPC_ToolbarButton("users3plus.svg", "Users"), useLoading: false, loadingClone: false, url, OzTargetPage.IFRAME);
-            AddIcon("Chat client", new OzGPC_ToolbarButton("MessageSettings_top_menu.svg", "Chat"), useLoading: false, loadingClone: false, url, OzTargetPage.IFRAME);
-            AddIcon("Events", new OzGPC_ToolbarButton("Page_Events_icon.svg", "Events"), useLoading: false, loadingClone: false, url, OzTargetPage.IFRAME);
+            AddIcon("Chat control", new OzGPC_ToolbarButton("users3plus.svg", "Users"), useLoading: false, loadingClone: false, url, OzTargetPage._self);
+            AddIcon("Chat client", new OzGPC_ToolbarButton("MessageSettings_top_menu.svg", "Chat"), useLoading: false, loadingClone: false, url, OzTargetPage._self);
+            AddIcon("Events", new OzGPC_ToolbarButton("Page_Events_icon.svg", "Events"), useLoading: false, loadingClone: false, url, OzTargetPage._self);
             AddSeparator();
-            AddIcon("Preferences", new OzGPC_ToolbarButton("OzGPC_SmartWelcome_Cog.svg", "Advanced", "Settings"), useLoading: false, loadingClone: false, url, OzTargetPage.IFRAME);
-            AddIcon("About", new OzGPC_ToolbarButton("Info.svg", "About", "About"), false, true, url, OzTargetPage.IFRAME);
+            AddIcon("Preferences", new OzGPC_ToolbarButton("OzGPC_SmartWelcome_Cog.svg", "Advanced", "Settings"), useLoading: false, loadingClone: false, url, OzTargetPage._self);
+            AddIcon("About", new OzGPC_ToolbarButton("Info.svg", "About", "About"), false, true, url, OzTargetPage._self);
 
             updateIconStates();
             // Subscribes to a singleton, so the handlers must be removed in Dispose or the

@@ -32,7 +32,7 @@ namespace Ozeki
 
         public OzGPC_UploadServer()
         {
-            Orientation = OzListItemType.HorizontalNoFlip;
+            Orientation = OzListItemType.Horizontal;
             IsResponsive = true;
             CSS.Box.Width = "100%";
             CSSUpdate();

@@ -238,7 +238,7 @@ namespace Ozeki
         private void setup()
         {
             ItemDistance = "20px";
-            Orientation = OzListItemType.Block;
+            Orientation = OzListItemType.Vertical;
             CSS.Box.Width = "100%";
             CSS.Box.Margin = "10px";
             CSSUpdate();

@@ -12,7 +12,7 @@ namespace Ozeki
 
         public Page_ChatServerSettings() : base()
         {
-            this.Orientation = OzListItemType.List;
+            this.Orientation = OzListItemType.Vertical;
             this.IsResponsive = true;
 
             this.CSS.Box.Width = "100%";

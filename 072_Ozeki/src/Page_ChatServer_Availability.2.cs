@@ -5,7 +5,7 @@ namespace Ozeki
 	public class Page_ChatServer_Availability : OzGPC_TabControl
 	{
 		public Page_ChatServer_Availability()
-			: base(TabPosition.TopLeft, OzGPC_TabControl.TabControlStyle.Container, OzContentStoreMode.None)
+			: base(TabPosition.Top, OzGPC_TabControl.TabControlStyle.Fullpage, OzContentStoreMode.None)
 		{
 			CSS.Box.Width = "100%";
 			CSS.Box.Height = "100%";

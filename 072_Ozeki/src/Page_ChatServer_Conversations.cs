@@ -16,7 +16,7 @@ namespace Ozeki
     public class Page_ChatServer_Conversations : OzGPC_TabControl
     {
         public Page_ChatServer_Conversations()
-            : base(TabPosition.top)
+            : base(TabPosition.Top)
         {
             CSS.Box.Width = "100%";
             CSSUpdate();

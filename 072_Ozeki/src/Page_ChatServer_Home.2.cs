@@ -80,7 +80,7 @@ workspace address to open the user interface in a browser.
             var url = "http://" + OzFeatureMyComputer.Instance.IPAddress + ":" + FenreRaChatServer.Instance.ConfigWebserver.HttpPort;
             var button = new OzGPC_Button(url);
             button.AddClass("OzGreenControlButton OzControlButton");
-            var btnLink = new OzGPC_Hyperlink(url, button, OzTargetPage.SELF);
+            var btnLink = new OzGPC_Hyperlink(url, button, OzTargetPage._self);
             return btnLink;
         }
 
@@ -192,7 +192,7 @@ your name is John, you can call your workspace: john.chat.example.
             }
             _inputWorkspaceName = new OzGPC_TextBox("myworkspace", "", "john");
             _inputWorkspaceName.Value = workspaceNameHack;
-            lst2.Orientation = OzListItemType.VERTICAL;
+            lst2.Orientation = OzListItemType.Vertical;
             lst2.Add(_inputWorkspaceName);
             lst2.Add(new OzGPC_Label(".chat.example"));
             lst.Add(lst2);
@@ -608,7 +608,7 @@ Proxy service.
             var url = "https://" + FenreRaChatServer.Instance.ConfigChatServer.WorkspaceName;
             var button = new OzGPC_Button(url);
             button.AddClass("OzOrangeControlButton OzControlButton");
-            var btnLink = new OzGPC_Hyperlink(url, button, OzTargetPage.SELF);
+            var btnLink = new OzGPC_Hyperlink(url, button, OzTargetPage._self);
             return btnLink;
         }
 

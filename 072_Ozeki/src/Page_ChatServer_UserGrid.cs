@@ -7,7 +7,7 @@ namespace Ozeki
     {
         public Page_ChatServer_UserGrid()
         {
-            Orientation = OzListItemType.VerticalFlip;
+            Orientation = OzListItemType.Vertical;
             OzGPC userGrid = createUserGrid();
             Add(userGrid, "100%", "100%");
         }

@@ -14,7 +14,7 @@ namespace Ozeki
 
         private void CreateTabs()
         {
-            OzGPC_TabControl tabControl = new OzGPC_TabControl(TabPosition.Top, OzGPC_TabControl.TabControlStyle.ViewBlock);
+            OzGPC_TabControl tabControl = new OzGPC_TabControl(TabPosition.Top, OzGPC_TabControl.TabControlStyle.Fullpage);
             tabControl.ID = "IMClient_TabControl";
             tabControl.CSS.Box.Flex = "1";
             tabControl.CSSUpdate();

@@ -16,7 +16,7 @@ namespace Ozeki
     {
 
         public Page_QuickStart_Chat()
-            : base(TabPosition.top)
+            : base(TabPosition.Top)
         {
             AddTab("Quick start", new Page_QuickStart_Chat_Main());
             AddTab("Network", new Page_QuickStart_Chat_Network());

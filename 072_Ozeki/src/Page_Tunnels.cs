@@ -14,7 +14,7 @@ namespace Ozeki
         private void CreateTabs()
         {
             // Create the tab container
-            var tc = new OzGPC_TabControl( TabPosition.Left, OzGPC_TabControl.TabControlStyle.RoundedCorner );
+            var tc = new OzGPC_TabControl( TabPosition.Left, OzGPC_TabControl.TabControlStyle.Fullpage );
             
             // Flex
             tc.CSS.Box.Flex = "1";

@@ -78,14 +78,14 @@ namespace Ozeki
         {
             if (orientation == OzOrientation.Horizontal)
             {
-                var separator = new OzGPC_HR() {Style = HRStyle.Default, CSS = {Box = {Margin = "0"}}};
+                var separator = new OzGPC_HR() {Style = HRStyle.Style1, CSS = {Box = {Margin = "0"}}};
                 separator.CSSUpdate();
 
                 return separator;
             }
             else
             {
-                var separator = new OzGPC_HRVertical() {Style = HRStyle.Default, CSS = {Box = {Margin = "0"}}};
+                var separator = new OzGPC_HRVertical() {Style = HRStyle.Style1, CSS = {Box = {Margin = "0"}}};
                 separator.CSSUpdate();
 
                 return separator;
@@ -121,7 +121,7 @@ namespace Ozeki
 
         protected OzGPC TakeMeToTheDashboard()
         {
-            var list = new OzGPC_List() { Orientation = OzListItemType.Inline, ItemDistance = "1em" };
+            var list = new OzGPC_List() { Orientation = OzListItemType.Horizontal, ItemDistance = "1em" };
             list.AddClass("NavigateCheckbox");
 
             list.Add(TakeMeCheckbox);

@@ -22,7 +22,7 @@ namespace Ozeki
         private string developertitle = "Automate";
         private string developertext = "Use the Ozeki Application Programming Interface (API), to communicate automatically. With the API it is very easy to track user/device availability and to send and receive messages.";
 
-        public Page_Welcome_ChatServer() : base(OzAppChatServer.Instance, OzListItemType.HorizontalNoFlip, "0")
+        public Page_Welcome_ChatServer() : base(OzAppChatServer.Instance, OzListItemType.Horizontal, "0")
         {
             CSS.Box.Width = "100%";
             CSS.Box.Display = BoxDisplay.Inline_Block;

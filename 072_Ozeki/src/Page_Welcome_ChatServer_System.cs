@@ -46,7 +46,7 @@ namespace Ozeki
         private OzGPC CreateRightContainer()
         {
             OzGPC_List container = new OzGPC_List();
-            container.Orientation = OzListItemType.horizontal;
+            container.Orientation = OzListItemType.Horizontal;
             container.ItemDistance = "10px";
             // Responsive layout lets the separator and introduction wrap instead of overflowing on
             // narrow screens.
@@ -102,7 +102,7 @@ namespace Ozeki
         private OzGPC_Hyperlink GetPlatformLink(string platform, string icon, string href)
         {
             OzGPC_List content = new OzGPC_List();
-            content.Orientation = OzListItemType.horizontal;
+            content.Orientation = OzListItemType.Horizontal;
             content.ItemDistance = "10px";
 
             content.Add(new OzGPC_Image(icon), "32px", "32px");

@@ -427,14 +427,14 @@ namespace Ozeki
         /// </summary>
         bool ConfigureRotateFlip()
         {
-            if (Config.RotateFlip != OzRotateFlipType.Disabled)
+            if (Config.RotateFlip != OzRotateFlipType.RotateNoneFlipNone)
             {
                 RotateFlip.Rotate = Config.RotateFlip;
                 return true;
             }
             else
             {
-                RotateFlip.Rotate = OzRotateFlipType.Disabled;
+                RotateFlip.Rotate = OzRotateFlipType.RotateNoneFlipNone;
                 return false;
             }
         }

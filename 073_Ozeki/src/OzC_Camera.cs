@@ -335,11 +335,11 @@ public class OzC_Camera : OzC_Video, IOzCameraConnection {
     }
 
     bool ConfigureRotateFlip() {
-        if (Config.RotateFlip != OzRotateFlipType.None) {
+        if (Config.RotateFlip != OzRotateFlipType.RotateNoneFlipNone) {
             RotateFlip.Rotate = Config.RotateFlip;
             return true;
         } else {
-            RotateFlip.Rotate = OzRotateFlipType.None;
+            RotateFlip.Rotate = OzRotateFlipType.RotateNoneFlipNone;
             return false;
         }
     }

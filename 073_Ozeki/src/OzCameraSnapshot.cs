@@ -74,7 +74,7 @@ namespace Ozeki
         /// </summary>
         [DataMember]
         [OzA_List("Create date")]
-        [OzA_Order(Direction = OzOrderDirection.descending)]
+        [OzA_Order(Direction = OzOrderDirection.Descending)]
         public DateTime CreateDate { get; set; }
 
         public OzCameraSnapshot(string path)

@@ -69,7 +69,7 @@ namespace Ozeki
             PeriodicCapture = false;
             CaptureInterval = 5; // sec
 
-            RotateFlip = OzRotateFlipType.NoRotateNoFlip;
+            RotateFlip = OzRotateFlipType.RotateNoneFlipNone;
 
             ConnectOnStartup = true;
         }

@@ -69,7 +69,7 @@ namespace Ozeki
         }
         public OzGPC_AudioFileInput()
         {
-            Orientation = OzListItemType.vertical;
+            Orientation = OzListItemType.Vertical;
 
             ItemDistance = "5px";
 

@@ -73,7 +73,7 @@ namespace Ozeki
         {
             OzGPC_List listHorizontal = new OzGPC_List()
             {
-                Orientation=OzListItemType.horizontal,
+                Orientation=OzListItemType.Horizontal,
                 ItemDistance = "10px",
             };
 
@@ -94,7 +94,7 @@ namespace Ozeki
             var oldValue = (OzRotateFlipType)item;
             switch (oldValue)
             {
-                case OzRotateFlipType.NoRotateNoFlip: setGPCValues(false, false, OzCameraRotateType.NoRotate);
+                case OzRotateFlipType.RotateNoneFlipNone: setGPCValues(false, false, OzCameraRotateType.NoRotate);
                     return;
                 case OzRotateFlipType.RotateNoneFlipX: setGPCValues(true, false, OzCameraRotateType.NoRotate);
                     return;
@@ -166,7 +166,7 @@ namespace Ozeki
                     return true;
 
                 case OzCameraRotateType.Rotate180:
-                    to = OzRotateFlipType.NoRotateNoFlip;
+                    to = OzRotateFlipType.RotateNoneFlipNone;
                     return true;
 
                 case OzCameraRotateType.Rotate270:
@@ -245,7 +245,7 @@ namespace Ozeki
             switch (rotate)
             {
                 case OzCameraRotateType.NoRotate:
-                    to = OzRotateFlipType.NoRotateNoFlip;
+                    to = OzRotateFlipType.RotateNoneFlipNone;
                     return true;
 
                 case OzCameraRotateType.Rotate90:

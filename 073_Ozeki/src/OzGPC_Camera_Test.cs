@@ -266,7 +266,7 @@ namespace Ozeki
 
             OzGPC_Image ptzToggleButton = new OzGPC_Image($"arrow_4direction.svg");
             ptzToggleButton.AddClass("PTZToggleButton");
-            ptzToggleButton.InvertSVGColor(OzSVGInvertStyle.AddStyle);
+            ptzToggleButton.InvertSVGColor(OzSVGInvertStyle.BlackToWhite);
 
             ptzToggleButton.JS.Script.InitScript(OzScriptType.Click, $"$('#{ptzContainer.ID}').toggle();");
            // Index 1 places the toggle right after the refresh button.

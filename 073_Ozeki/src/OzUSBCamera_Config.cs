@@ -4,7 +4,7 @@ using System.Runtime.Serialization;
 namespace Ozeki
 {
     [DataContract(Name = "OzUSBCamera_Config", Namespace = "Ozeki")]
-    [OzA_FormHeader(ButtonType = OzButtonSet.save, DisplayStyle = OzFormStyle.normal, DescriptionLabel = "")]
+    [OzA_FormHeader(ButtonType = OzButtonSet.Ok, DisplayStyle = OzFormStyle.FullForm, DescriptionLabel = "")]
     [KnownType("GetKnownTypes")]
     public class OzUSBCamera_Config : OzConf_BaseCamera
     {

@@ -787,7 +787,7 @@ namespace Ozeki
 
 			OzGPC_List l= new OzGPC_List();
 
-			l.Orientation= OzListItemType.HorizontalAlignLeft;
+			l.Orientation= OzListItemType.Horizontal;
 
 			l.ItemDistance= "10px";
 
@@ -945,7 +945,7 @@ namespace Ozeki
 
 			OzGPC_List list= new OzGPC_List();
 
-			list.Orientation = OzListItemType.VerticalAlignLeft;
+			list.Orientation = OzListItemType.Vertical;
 			list.ItemDistance= "5px";
 
 			foreach(string choice in options)

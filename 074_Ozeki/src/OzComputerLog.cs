@@ -24,11 +24,11 @@ namespace Ozeki
         /// </summary>
         [System.Runtime.Serialization.DataMember]
         [OzA_List("Date")]
-        [OzA_Order(Direction = OzOrderDirection.Descening)]
+        [OzA_Order(Direction = OzOrderDirection.Descending)]
         public string Date { get; set; }
 
         [System.Runtime.Serialization.DataMember]
-        [OzA_Order(Direction = OzOrderDirection.Descening)]
+        [OzA_Order(Direction = OzOrderDirection.Descending)]
         public string Log { get; set; }
 
 

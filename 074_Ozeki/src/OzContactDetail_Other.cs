@@ -38,7 +38,7 @@ namespace Ozeki
         /// Lists sort ascending by this value. Because it returns Name, entries with a null keyword
         /// have no value to sort on.
         /// </summary>
-        [OzA_Order(Direction=OzOrderDirection.Asc)]
+        [OzA_Order(Direction=OzOrderDirection.Ascending)]
         [OzA_List("Keyword")]
         public override string Keyword
         {

@@ -77,10 +77,10 @@ namespace Ozeki
         private OzGPC createContent_LoggedinUser()
         {
             OzGPC_List container = new OzGPC_List();
-            container.Orientation = OzListItemType.HorizontalIncreasingX;
+            container.Orientation = OzListItemType.Horizontal;
             container.ItemDistance = "2px";
             OzGPC_List inner = new OzGPC_List();
-            inner.Orientation = OzListItemType.LeftToRight;
+            inner.Orientation = OzListItemType.Horizontal;
             inner.ItemDistance = "10px";
             inner.Add(createUserNameLabel());
             inner.Add(createLogoutButton());

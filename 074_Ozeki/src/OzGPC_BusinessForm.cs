@@ -20,7 +20,7 @@ namespace Ozeki
             OzGForm_Style gFormStyle = new OzGForm_Style();
             gFormStyle.GroupBoxWidth = "100%";
             gFormStyle.ButtonType = OzButtonSet.None;
-            gFormStyle.DisplayStyle = OzFormStyle.GroupsStacked;
+            gFormStyle.DisplayStyle = OzFormStyle.FullForm;
             OzFormFactory formFactory = new OzFormFactory("");
             _form = formFactory.Create(_businessEntity, gFormStyle);
             _form.OnModify += form_OnModify;

@@ -20,7 +20,7 @@ namespace Ozeki
 
         private void setup()
         {
-            this.Orientation = OzListItemType.Horizontal_Scroll;
+            this.Orientation = OzListItemType.Horizontal;
             this.ItemDistance = "5px";
             this.CSS.Background.ColorStr = "#ECEEFF";
             this.CSS.Border.Border = "1px solid #cecece";

@@ -22,7 +22,7 @@ namespace Ozeki
             CSS.Box.Height = "100%";
             CSSUpdate();
 
-            Orientation = OzListItemType._Auto;
+            Orientation = OzListItemType.Undefined;
             createContainer();
             buildForm();
         }

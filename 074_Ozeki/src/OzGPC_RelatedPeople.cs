@@ -51,7 +51,7 @@ namespace Ozeki
             topList.CSSUpdate();
             list.Add<OzGPC_List>(topList);
             OzGPC_List vl = new OzGPC_List();
-            vl.Orientation = OzListItemType.Horizontal_Scroll;
+            vl.Orientation = OzListItemType.Horizontal;
             topList.Add<OzGPC_List>(vl);
             int cnt = 0;
             // Current is null only before the first MoveNext, so the first page starts iteration
@@ -69,7 +69,7 @@ namespace Ozeki
                 if (cnt == 3)
                 {
                     vl = new OzGPC_List();
-                    vl.Orientation = OzListItemType.Horizontal_Scroll;
+                    vl.Orientation = OzListItemType.Horizontal;
                     topList.Add<OzGPC_List>(vl);
                 }
             }
@@ -80,7 +80,7 @@ namespace Ozeki
         private void setup()
         {
             this.AjaxRefreshMode = OzAjaxRefreshMode.Full;
-            this.Orientation = OzListItemType.GridTable;
+            this.Orientation = OzListItemType.Vertical;
         }
 
         OzGPC createCard(OzPersonRelationship person)

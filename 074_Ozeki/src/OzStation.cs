@@ -28,7 +28,7 @@ namespace Ozeki
 		[OzA_SQLColumn("datelastseen", DataType = OzDataType.DATETIME)]
 		[DataMember]
 		[OzA_List("LastSeen")]
-		[OzA_Order(Direction = OzOrderDirection.DESCENDING)]
+		[OzA_Order(Direction = OzOrderDirection.Descending)]
 		public DateTime LastSeen { get; set; }
 
 		/// <summary>

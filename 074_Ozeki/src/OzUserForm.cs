@@ -37,7 +37,7 @@ namespace Ozeki
         [OzA_Validator(typeof(OzValidator_NotEmpty))]
         [OzA_List("Name", Order = -1000)]
         [OzA_Form("Name", Type = typeof(OzGPC_TextBox), TabPage = "General", Description = "Please provide a name for your form.", GroupBox = "Form", Order = 10)]
-        [OzA_Order(Direction = OzOrderDirection.Up)]
+        [OzA_Order(Direction = OzOrderDirection.Ascending)]
         public override string Name { get => base.Name; set => base.Name = value; }
 
         [DataMember]
@@ -48,7 +48,7 @@ namespace Ozeki
         [DataMember]
         [OzA_List("FormTitle", Order = 150)]
         [OzA_Form("FormTitle", Type = typeof(OzGPC_TextBox), TabPage = "General", Popup = "This can be the same as the name", Description = "Please provide a title to display on top of your form.", GroupBox = "Form", Order = 10)]
-        [OzA_Order(Direction = OzOrderDirection.Up)]
+        [OzA_Order(Direction = OzOrderDirection.Ascending)]
         public string Title { get; set; }
 
         [DataMember]

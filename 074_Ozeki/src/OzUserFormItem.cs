@@ -58,7 +58,7 @@ namespace Ozeki
 		/// 20, 30) leave room to insert 15 without renumbering.
 		/// </summary>
 		[DataMember]
-		[OzA_Order(Direction = OzOrderDirection.ASCENDING)]
+		[OzA_Order(Direction = OzOrderDirection.Ascending)]
 		[OzA_Form("GroupBox", Type = typeof(OzGPC_NumberPickerInt), Order = 125, Label = "Order", Popup = "Enter a number to determine the order in the form.<bR><bR>It is a good practice to assign order by increments of 10. For example if you set orders like: 10,20,30 it will be easy to insert a field with an order of 15 into a form without complete reordering", GroupBox = "Form", TabPage = "General")]
 		[OzA_List("Order", Type = typeof(OzGPC_Label))]
 		public int Order { get; set; }

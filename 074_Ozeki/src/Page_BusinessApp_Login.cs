@@ -36,7 +36,7 @@ namespace Ozeki
         private OzGPC displayTitle()
         {
             OzGPC_List titleContainer = new OzGPC_List();
-            titleContainer.Orientation = OzListItemType.LeftToRight;
+            titleContainer.Orientation = OzListItemType.Horizontal;
             titleContainer.ItemDistance = "10px";
             titleContainer.CSS.Box.MarginTop = "100px";
             titleContainer.CSS.Box.MarginLeft = "auto";

@@ -20,7 +20,7 @@ namespace Ozeki
 		public override string Name { get; set; }
 
 		[System.Runtime.Serialization.DataMemberAttribute()]
-		[OzA_Form("CanLogSerialComm", Label = "", Type = typeof(OzGPC_CheckBox), GroupBoxMode = OzA_Form.DisplayMode.Normal, GroupBox = "Log level", GroupBoxHidden = true, LabelPosition = OzA.LabelPosition.Right, TabPage = TAB_Advanced, Order = 1010, After = "Log serial communication")]
+		[OzA_Form("CanLogSerialComm", Label = "", Type = typeof(OzGPC_CheckBox), GroupBoxMode = OzA_Form.DisplayMode.AllowOverride, GroupBox = "Log level", GroupBoxHidden = true, LabelPosition = OzA.LabelPosition.Right, TabPage = TAB_Advanced, Order = 1010, After = "Log serial communication")]
 		public override bool CanLogCommunication { get; set; }
 
 		/// <summary>
@@ -30,7 +30,7 @@ namespace Ozeki
 		private int _baudRate;
 		[System.Runtime.Serialization.DataMemberAttribute()]
 		[OzResource(typeof(OzBaudRateList))]
-		[OzA_Form("BaudRate", Label = "Baud rate", GroupBoxMode = OzA_Form.DisplayMode.Normal, GroupBox = Port_details, TabPage = TAB_Advanced, Order = 1020, LabelPosition = OzA.LabelPosition.Left, Popup = "Sets the bit/sec seed of the serial port. Common baud rates are: <UL><LI>9600</LI><LI>14400</LI><LI>19200</LI><LI>28800</LI><LI>38400</LI><LI>56000</LI><LI>57600</LI><LI>115200</LI><LI>128000</LI><LI>153600</LI><LI>230400</LI><LI>256000</LI><LI>460800</LI><LI>921600</LI></UL>", Description = "Set the speed of the serial communication on the port", After = "Bit/sec")]
+		[OzA_Form("BaudRate", Label = "Baud rate", GroupBoxMode = OzA_Form.DisplayMode.AllowOverride, GroupBox = Port_details, TabPage = TAB_Advanced, Order = 1020, LabelPosition = OzA.LabelPosition.Left, Popup = "Sets the bit/sec seed of the serial port. Common baud rates are: <UL><LI>9600</LI><LI>14400</LI><LI>19200</LI><LI>28800</LI><LI>38400</LI><LI>56000</LI><LI>57600</LI><LI>115200</LI><LI>128000</LI><LI>153600</LI><LI>230400</LI><LI>256000</LI><LI>460800</LI><LI>921600</LI></UL>", Description = "Set the speed of the serial communication on the port", After = "Bit/sec")]
 		public int BaudRate
 		{
 			get { return _baudRate; }
@@ -45,20 +45,20 @@ namespace Ozeki
 		}
 
 		[System.Runtime.Serialization.DataMemberAttribute()]
-		[OzA_Form("DataBits", Label = "Data bits", GroupBoxMode = OzA_Form.DisplayMode.Normal, GroupBox = Port_details, GroupBoxHidden = true, TabPage = TAB_Advanced, Order = 1030, Popup = "The number of data bits in each character can be 5 (for Baudot code), 6 (rarely used), 7 (for true ASCII), 8 (for most kinds of data), or 9 (rarely used).", After = "Bit/Char")]
+		[OzA_Form("DataBits", Label = "Data bits", GroupBoxMode = OzA_Form.DisplayMode.AllowOverride, GroupBox = Port_details, GroupBoxHidden = true, TabPage = TAB_Advanced, Order = 1030, Popup = "The number of data bits in each character can be 5 (for Baudot code), 6 (rarely used), 7 (for true ASCII), 8 (for most kinds of data), or 9 (rarely used).", After = "Bit/Char")]
 		public int DataBits { get; set; }
 
 		[System.Runtime.Serialization.DataMemberAttribute()]
-		[OzA_Form("Parity", Label = "Parity", Type = typeof(OzGPC_ComboBox_Enum<Parity>), GroupBoxMode = OzA_Form.DisplayMode.Normal, GroupBox = Port_details, GroupBoxHidden = true, TabPage = TAB_Advanced, Order = 1031, Popup = "Parity is a method of detecting errors in transmission.")]
+		[OzA_Form("Parity", Label = "Parity", Type = typeof(OzGPC_ComboBox_Enum<Parity>), GroupBoxMode = OzA_Form.DisplayMode.AllowOverride, GroupBox = Port_details, GroupBoxHidden = true, TabPage = TAB_Advanced, Order = 1031, Popup = "Parity is a method of detecting errors in transmission.")]
 		public Parity Parity { get; set; }
 
 		[System.Runtime.Serialization.DataMemberAttribute()]
-		[OzA_Form("StopBits", Label = "Stop bits", Type = typeof(OzGPC_ComboBox_Enum<StopBits>), GroupBoxMode = OzA_Form.DisplayMode.Normal, GroupBox = Port_details, GroupBoxHidden = true, TabPage = TAB_Advanced, Order = 1032, Popup = "Stop bits sent at the end of every character allow the receiving hardware to detect the end of a character and to resynchronise with the character stream.", After = "Bits")]
+		[OzA_Form("StopBits", Label = "Stop bits", Type = typeof(OzGPC_ComboBox_Enum<StopBits>), GroupBoxMode = OzA_Form.DisplayMode.AllowOverride, GroupBox = Port_details, GroupBoxHidden = true, TabPage = TAB_Advanced, Order = 1032, Popup = "Stop bits sent at the end of every character allow the receiving hardware to detect the end of a character and to resynchronise with the character stream.", After = "Bits")]
 		public StopBits StopBits { get; set; }
 
 		private Handshake _handShake;
 		[System.Runtime.Serialization.DataMemberAttribute()]
-		[OzA_Form("HandShake", Label = "Handshake", Type = typeof(OzGPC_ComboBox_Enum<Handshake>), GroupBoxMode = OzA_Form.DisplayMode.Normal, GroupBox = Port_details, GroupBoxHidden = true, TabPage = TAB_Advanced, Order = 1033, Popup = "The receiver device on the serial port may use signals in the interface to pause and resume data transmission.")]
+		[OzA_Form("HandShake", Label = "Handshake", Type = typeof(OzGPC_ComboBox_Enum<Handshake>), GroupBoxMode = OzA_Form.DisplayMode.AllowOverride, GroupBox = Port_details, GroupBoxHidden = true, TabPage = TAB_Advanced, Order = 1033, Popup = "The receiver device on the serial port may use signals in the interface to pause and resume data transmission.")]
 		public Handshake HandShake {
 			get { return _handShake; }
 			set
@@ -75,7 +75,7 @@ namespace Ozeki
 		/// When set, writes are delayed and split into 64-byte chunks; see portSendBinaryData.
 		/// </summary>
 		[System.Runtime.Serialization.DataMemberAttribute()]
-		[OzA_Form("Port speed", Label = "Slow speed", GroupBoxMode = OzA_Form.DisplayMode.Normal, GroupBox = Port_details, GroupBoxHidden = true, TabPage = TAB_Advanced, Order = 1040, Popup = "Some devices cannot handle high amount of data. If this checkbox is enabled a delay is inserted in the communication after every 64 bytes of traffic. Leave unchecked if unsure.")]
+		[OzA_Form("Port speed", Label = "Slow speed", GroupBoxMode = OzA_Form.DisplayMode.AllowOverride, GroupBox = Port_details, GroupBoxHidden = true, TabPage = TAB_Advanced, Order = 1040, Popup = "Some devices cannot handle high amount of data. If this checkbox is enabled a delay is inserted in the communication after every 64 bytes of traffic. Leave unchecked if unsure.")]
 		public bool SlowModem { get; set; }
 
 		const string TAB_Advanced = "Advanced";

@@ -87,7 +87,7 @@ namespace Ozeki
 			{
 				if (ConnectionMode == OzConnectionMode.Automatic)
 					return new OzGPC_Label("Not available");
-				return new OzGPC_ConnectionConnectSwitch(this, new OzGPC_MessageBox("", "", OzMessageBoxType.Connection));
+				return new OzGPC_ConnectionConnectSwitch(this, new OzGPC_MessageBox("", "", OzMessageBoxType.Ok));
 			}
 		}
 		#endregion Connected property

@@ -53,7 +53,7 @@ namespace Ozeki
 					return new OzGPC_Label("Not available");
 				}
 
-				return new OzGPC_ConnectionConnectSwitch(this, new OzGPC_MessageBox("", "", OzMessageBoxType.Information));
+				return new OzGPC_ConnectionConnectSwitch(this, new OzGPC_MessageBox("", "", OzMessageBoxType.Ok));
 			}
 
 		}

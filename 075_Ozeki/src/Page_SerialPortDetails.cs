@@ -128,7 +128,7 @@ namespace Ozeki
 		public Page_SerialPorts()
 		{
 			// VerticalStretched lets the admin list use the full width below the title.
-			Orientation = OzListItemType.VerticalStretched;
+			Orientation = OzListItemType.Vertical_Stretched;
 
 			OzGPC_SectionTitle title = new OzGPC_SectionTitle("Serial ports");
 			title.Content = new OzGPC_Label("On this page you may configure the physical serial ports \r\n            " +

@@ -23,7 +23,7 @@ namespace Ozeki
 
     public OzGPC_ButtonWithProgress(string label, string htmlClass)
     {
-      Orientation = OzListItemType.Vertically;
+      Orientation = OzListItemType.Vertical;
       ItemDistance = "3px";
       OriginalButtonClass = htmlClass;
       createButton(label, htmlClass);

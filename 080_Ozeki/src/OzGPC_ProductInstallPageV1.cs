@@ -89,7 +89,7 @@ namespace Ozeki {
 			name.AddClass("nameLabel");
 			OzGPC_Label urlLabel1 = new OzGPC_Label(_product.ProductHeader.SellerName);
 			urlLabel1.AddClass("urlLabel");
-			link = new OzGPC_Hyperlink(_product.ProductHeader.SellerUrl, urlLabel1, OzTargetPage.NewTab);
+			link = new OzGPC_Hyperlink(_product.ProductHeader.SellerUrl, urlLabel1, OzTargetPage._blank);
 			link.AddClass("links");
 		}
 
@@ -108,7 +108,7 @@ namespace Ozeki {
 			urlLabel2.AddClass("urlLabel");
 			name = new OzGPC_Label("Website: ", true);
 			name.AddClass("nameLabel");
-			link = new OzGPC_Hyperlink(_product.ProductHeader.ProductUrl, urlLabel2, OzTargetPage.NewTab);
+			link = new OzGPC_Hyperlink(_product.ProductHeader.ProductUrl, urlLabel2, OzTargetPage._blank);
 			link.AddClass("links");
 			link.AddClass("linkProduct");
 		}
@@ -125,7 +125,7 @@ namespace Ozeki {
 			name.AddClass("nameLabel");
 			OzGPC_Label urlLabel3 = new OzGPC_Label(_product.ProductHeader.ProductEmail);
 			urlLabel3.AddClass("urlLabel");
-			link = new OzGPC_Hyperlink(_product.ProductHeader.ProductEmail, urlLabel3, OzTargetPage.NewTab);
+			link = new OzGPC_Hyperlink(_product.ProductHeader.ProductEmail, urlLabel3, OzTargetPage._blank);
 			link.AddClass("links");
 			link.AddClass("linkProduct");
 		}
@@ -196,7 +196,7 @@ namespace Ozeki {
 		}
 
 		private void createTabPages() {
-			OzGPC_TabControl tabControl = new OzGPC_TabControl(TabPosition.Top, OzGPC_TabControl.TabControlStyle.MsDoc);
+			OzGPC_TabControl tabControl = new OzGPC_TabControl(TabPosition.Top, OzGPC_TabControl.TabControlStyle.Fullpage);
 			tabControl.ShowOnSmallScreenOnly = false;
 			tabControl.AddClass("ProductInstallPageTabControl");
 			tabControl.CSS.Box.MarginTop = "2%";

@@ -24,7 +24,7 @@ namespace Ozeki
 
         private void Init()
         {
-            Orientation = OzListItemType.Column;
+            Orientation = OzListItemType.Vertical;
             AddClass("previewWindow");
             CreateProductImage();
             CreateProductName();
@@ -88,7 +88,7 @@ namespace Ozeki
             nameHeartList.Add(name);
             nameHeartList.Add(heart);
 
-            nameHeartList.Orientation = OzListItemType.Row;
+            nameHeartList.Orientation = OzListItemType.Horizontal;
             nameHeartList.ItemDistance = "10px;";
 
             nameHeartList.AddClass("productNameList");
@@ -172,7 +172,7 @@ namespace Ozeki
 
             var listInButton = new OzGPC_List()
             {
-                Orientation = OzListItemType.Row,
+                Orientation = OzListItemType.Horizontal,
                 ItemDistance = "15px"
             };
 

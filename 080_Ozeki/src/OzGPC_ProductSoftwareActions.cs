@@ -98,7 +98,7 @@ namespace Ozeki
       // Overrides may return null here, and the list is filled with whatever is returned.
       OzGPC_Button uninstall = CreateButton_Uninstall(_software);
       OzGPC_List list = new OzGPC_List();
-      list.Orientation = OzListItemType.Horizontally;
+      list.Orientation = OzListItemType.Horizontal;
       list.ItemDistance = "10px";
       list.Add(open);
       list.Add(uninstall);

@@ -26,7 +26,7 @@ namespace Ozeki
         [OzA_List("Icon", Type = typeof(OzGPC_Image), InitParameters = new object[] { "", "width:32px; height:32px" })]
         public string Icon { get { return Software.ProductHeader.Icon; } }
         [OzA_List("Title")]
-        [OzA_Order(Direction = OzOrderDirection.Asc)]
+        [OzA_Order(Direction = OzOrderDirection.Ascending)]
         public string Title { get { return Software.Title; } }
         [OzA_List("Version")]
         public string Version { get { return Software.Version; } }

@@ -62,7 +62,7 @@ namespace Ozeki
         [OzA_SQLColumn("name")]
         [OzA_ComboOption]
         [OzA_NiceTypeName("Name")]
-        [OzA_Order(Direction = OzOrderDirection.ASC)]
+        [OzA_Order(Direction = OzOrderDirection.Ascending)]
         public override string Name
         {
             get => base.Name;

@@ -114,7 +114,7 @@ namespace Ozeki
         }
 
         [OzA_List("Title", Order = 1)]
-        [OzA_Order(Direction = OzOrderDirection.ascending)]
+        [OzA_Order(Direction = OzOrderDirection.Ascending)]
         public string Title
         {
             get
@@ -133,14 +133,14 @@ namespace Ozeki
         }
 
         [OzA_List("Version", Order = 2)]
-        [OzA_Order(Direction = OzOrderDirection.ascending)]
+        [OzA_Order(Direction = OzOrderDirection.Ascending)]
         public string Version
         {
             get { return Product.Version; }
         }
 
         [OzA_ComboOption]
-        [OzA_Order(Direction = OzOrderDirection.ascending)]
+        [OzA_Order(Direction = OzOrderDirection.Ascending)]
         public string TitleAndVersion
         {
             get { return Product.Title + " " + Product.Version; }

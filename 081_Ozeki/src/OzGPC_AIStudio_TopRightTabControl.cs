@@ -29,7 +29,7 @@ namespace Ozeki
 			this.HideIfScreenSmall = true;
 
 			var titlePanal = new OzGPC_List ();
-			titlePanal.Orientation = OzListItemType.RowWrap;
+			titlePanal.Orientation = OzListItemType.Horizontal;
 			titlePanal.CSS.Box.PaddingBottom = "6px";
 			titlePanal.CSSUpdate();
 
@@ -39,7 +39,7 @@ namespace Ozeki
 			titleImage.CSSUpdate ();
 
 			var buttonPanal = new OzGPC_List ();
-			buttonPanal.Orientation = OzListItemType.RowWrap;
+			buttonPanal.Orientation = OzListItemType.Horizontal;
 			buttonPanal.AddClass ("tabMenuContainer");
 
 			_chatButton = new OzGPC_List ();
@@ -81,7 +81,7 @@ namespace Ozeki
 			titlePanal.Add (titleImage);
 
 
-			var chatTabControl = new OzGPC_Hyperlink ("?a=Home", chatButtonWrapper, OzTargetPage.ContentPage);
+			var chatTabControl = new OzGPC_Hyperlink ("?a=Home", chatButtonWrapper, OzTargetPage._self);
 			chatTabControl.CSS.Color.Color = OzColor.Black;
 			chatTabControl.CSS.Box.MarginLeft = "0";
 			chatTabControl.CSSUpdate ();

@@ -113,7 +113,7 @@ namespace Ozeki
             return new OzGPC_Hyperlink(
                 getConnectionURL(chatbot) + CyneTraStrings.NoCacheRandomString(),
                 textlabel,
-                OzTargetPage.CurrentFrame);
+                OzTargetPage._self);
         }
 
         private string getConnectionURL(OzC connection)

@@ -24,12 +24,12 @@ namespace Ozeki
 
 			aimodel = model;
 			var ctLinkStatus = new OzGPC_List();
-			ctLinkStatus.Orientation = OzListItemType.BlockLine;
+			ctLinkStatus.Orientation = OzListItemType.Vertical;
 			ctLinkStatus.Add(CreateLink(aimodel));
 			ctLinkStatus.Add(createSatusLine(aimodel));
 
 			var ctIconLinkStatus = new OzGPC_List();
-			ctIconLinkStatus.Orientation = OzListItemType.Inline;
+			ctIconLinkStatus.Orientation = OzListItemType.Horizontal;
 			ctIconLinkStatus.ItemDistance = "8px";
 			ctIconLinkStatus.Add(createIcon(aimodel));
 			ctIconLinkStatus.Add(ctLinkStatus);
@@ -80,7 +80,7 @@ namespace Ozeki
 			linkBodyLabel.CSS.Box.OverflowX = BoxOverflow.Hidden;
 			linkBodyLabel.CSSUpdate();
 
-			return new OzGPC_Hyperlink(getConnectionURL(model) + CyneTraStrings.NoCacheRandomString(), linkBodyLabel, OzTargetPage.Self);
+			return new OzGPC_Hyperlink(getConnectionURL(model) + CyneTraStrings.NoCacheRandomString(), linkBodyLabel, OzTargetPage._self);
 		}
 
 		private string getConnectionURL(OzAIModel aimodel)

@@ -55,13 +55,13 @@ public class Page_AI_Gateway : Page3Panels
 	{
 		// The edit link is pulled up and to the left with margins so that it lines up with the
 		// grid header.
-		var editLink = new OzGPC_Hyperlink("?a=" + link, new OzGPC_Image("/editplus.svg"), OzTargetPage.Self);
+		var editLink = new OzGPC_Hyperlink("?a=" + link, new OzGPC_Image("/editplus.svg"), OzTargetPage._self);
 		editLink.CSS.Box.MarginRight = "3px";
 		editLink.CSS.Box.MarginTop = "-8px";
 		editLink.CSSUpdate();
 
 		var routes = new OzGPC_Routes_NiceGrid(expression, link, OzAdminType.Compact);
-		routes.PageGrid.Orientation = OzListItemType.BlockLine;
+		routes.PageGrid.Orientation = OzListItemType.Vertical;
 		routes.PageGrid.Grid.ActionsButtons.Add(editLink);
 		routes.PageGrid.Grid.Display.Title = CreateRoutesHeader(headerTitle, headerImg);
 		routes.PageGrid.Grid.Model.HeaderStyle = "min-height:unset";
@@ -75,7 +75,7 @@ public class Page_AI_Gateway : Page3Panels
 
 	private OzGPC CreateRoutesHeader(string title, string arrowImg)
 	{
-		var header = new OzGPC_List() { Orientation = OzListItemType.Inline, ItemDistance = "5px" };
+		var header = new OzGPC_List() { Orientation = OzListItemType.Horizontal, ItemDistance = "5px" };
 		header.CSS.Box.Flex = "1";
 		header.CSS.Box.AlignItems = BoxAlignItems.Center;
 		header.CSSUpdate();

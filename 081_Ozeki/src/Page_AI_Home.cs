@@ -50,7 +50,7 @@ namespace Ozeki
 		private OzGPC createChatdialog()
 		{
 			var chat = new OzGPC_List ();
-			chat.Orientation = OzListItemType.Column;
+			chat.Orientation = OzListItemType.Vertical;
 			chat.CSS.Box.Width = "100%";
 			chat.CSS.Box.Height = "100%";
 			chat.CSSUpdate ();
@@ -93,7 +93,7 @@ namespace Ozeki
 			ClearButton.JS.OnClick += Clear_OnClick;
 
 			var panal = new OzGPC_List ();
-			panal.Orientation = OzListItemType.Row;
+			panal.Orientation = OzListItemType.Horizontal;
 			panal.CSS.Box.Width = "100%";
 			panal.CSS.Box.Padding = "5px";
 			panal.CSS.Background.ColorStr = "#eceefb";
@@ -179,15 +179,15 @@ namespace Ozeki
 
 			var addModelLabel = new OzGPC_Button ("Add new AI model...");
 			addModelLabel.Class = "OzBlueControlButton OzControlButton";
-			var addModel = new OzGPC_Hyperlink ("?a=AIModels", addModelLabel, OzTargetPage.ContentPage);
+			var addModel = new OzGPC_Hyperlink ("?a=AIModels", addModelLabel, OzTargetPage._self);
 
 			var addBotLabel = new OzGPC_Button ("Add new Chat bot...");
 			addBotLabel.Class = "OzGreenControlButton OzControlButton";
-			var addBot = new OzGPC_Hyperlink ("?a=AIBots", addBotLabel, OzTargetPage.ContentPage);
+			var addBot = new OzGPC_Hyperlink ("?a=AIBots", addBotLabel, OzTargetPage._self);
 
 			var addPanal = new OzGPC_List();
 			addPanal.ItemDistance = "10px";
-			addPanal.Orientation = OzListItemType.Row;
+			addPanal.Orientation = OzListItemType.Horizontal;
 			addPanal.CSS.Box.MarginLeft = "auto";
 			addPanal.CSS.Box.MarginRight = "auto";
 			addPanal.CSSUpdate ();

@@ -27,7 +27,7 @@ namespace Ozeki
             HideIfScreenSmall = true;
 
             OzGPC_List wrapper = new OzGPC_List();
-            wrapper.Orientation = OzListItemType.Inline;
+            wrapper.Orientation = OzListItemType.Horizontal;
             wrapper.CSS.Box.PaddingBottom = "6px";
             wrapper.CSSUpdate();
 
@@ -37,7 +37,7 @@ namespace Ozeki
             logo.CSSUpdate();
 
             OzGPC_List tabItems = new OzGPC_List();
-            tabItems.Orientation = OzListItemType.Inline;
+            tabItems.Orientation = OzListItemType.Horizontal;
             tabItems.AddClass("tabMenuContainer");
 
             _managementButton = new OzGPC_List();
@@ -66,7 +66,7 @@ namespace Ozeki
 
             // The Management tab's target is fixed at construction, so its click handler can embed
             // the href once here.
-            OzGPC_Hyperlink link = new OzGPC_Hyperlink("?a=Home", buttonWrapper, OzTargetPage.AppPage);
+            OzGPC_Hyperlink link = new OzGPC_Hyperlink("?a=Home", buttonWrapper, OzTargetPage._self);
             link.CSS.Color.Color = OzColor.Black;
             link.CSS.Box.MarginLeft = "0";
             link.CSSUpdate();

@@ -55,12 +55,12 @@ namespace Ozeki
         {
             // The edit button opens the full routing page in a tab, filtered to one direction by
             // the ViewRoutes parameter in link.
-            var editButton = new OzGPC_Hyperlink( "?a=" + link, new OzGPC_Image( OzAppSMSGw_Resources.EditGif ), OzTargetPage.Tab );
+            var editButton = new OzGPC_Hyperlink( "?a=" + link, new OzGPC_Image( OzAppSMSGw_Resources.EditGif ), OzTargetPage._blank );
             editButton.CSS.Box.MarginRight = "3px";
             editButton.CSS.Box.MarginTop = "-8px";
             editButton.CSSUpdate();
             var grid = new OzGPC_Routes_NiceGrid( expression, link, OzAdminType.Full );
-            grid.PageGrid.Orientation = OzListItemType.Col;
+            grid.PageGrid.Orientation = OzListItemType.Vertical;
             grid.PageGrid.Grid.ActionsButtons.Add( editButton );
             grid.PageGrid.Grid.Display.Title = CreateRoutesHeader( headerTitle, headerImg );
             grid.PageGrid.Grid.Model.HeaderStyle = "min-height:unset";
@@ -76,7 +76,7 @@ namespace Ozeki
         /// </summary>
         private OzGPC CreateRoutesHeader( string title, string arrowImg )
         {
-            var list = new OzGPC_List() { Orientation = OzListItemType.Row, ItemDistance = "5px" };
+            var list = new OzGPC_List() { Orientation = OzListItemType.Horizontal, ItemDistance = "5px" };
             list.CSS.Box.Flex = "1";
             list.CSS.Box.AlignItems = BoxAlignItems.Center;
             list.CSSUpdate();

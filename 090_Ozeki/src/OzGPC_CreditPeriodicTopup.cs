@@ -81,7 +81,7 @@ namespace Ozeki
 		private OzGPC_GForm createForm()
 		{
 			OzGForm_Style S = new OzGForm_Style();
-			S.ButtonType = OzButtonSet.DefaultButtons;
+			S.ButtonType = OzButtonSet.OkCancel;
 			S.IsDescriptionEnabled = true;
 			S.IsTabcontrolEnabled = true;
 
@@ -93,7 +93,7 @@ namespace Ozeki
 
 			formTopup.FormStyle = S;
 			// Ajax submission keeps the admin on the page after saving.
-			formTopup.ActionType = OzGPC_GForm.OzGFormActionType.AjaxForm;
+			formTopup.ActionType = OzGPC_GForm.OzGFormActionType.Modify;
 
 			subscribeFormEvents(formTopup);
 

@@ -22,6 +22,7 @@ namespace Ozeki
             Table = new TableProperties(this);
             List = new ListProperties(this);
             Image = new ImageProperties(this);
+            Transform = new TransformProperties(this);
         }
 
         public BoxProperties Box { get; private set; }
@@ -33,6 +34,7 @@ namespace Ozeki
         public TableProperties Table { get; private set; }
         public ListProperties List { get; private set; }
         public ImageProperties Image { get; private set; }
+        public TransformProperties Transform { get; private set; }
 
         /// <summary>
         /// When true every rule is written with "!important"; null or false writes them plainly.

@@ -9,6 +9,8 @@ namespace Ozeki
         Ok,
 
         /// <summary>Ok and Cancel buttons</summary>
-        OkCancel
+        OkCancel,
+        /// <summary>No buttons</summary>
+        None
     }
 }

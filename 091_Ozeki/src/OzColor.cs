@@ -108,6 +108,26 @@ namespace Ozeki
 
         public int ToArgb() { return ToDrawingColor().ToArgb(); }
 
+        /// <summary>
+        /// "#RRGGBB" for a style rule, also for named colours; alpha is left out.
+        /// </summary>
+        public string ToHexString() { return "#" + R.ToString("X2") + G.ToString("X2") + B.ToString("X2"); }
+
+        /// <summary>
+        /// The colour whose alpha, red, green and blue are each the average of the given colours'.
+        /// </summary>
+        public static OzColor FormArgbAvg(params OzColor[] colors)
+        {
+            if (colors == null || colors.Length == 0) return Empty;
+            int a = 0, r = 0, g = 0, b = 0;
+            foreach (OzColor c in colors)
+            {
+                a += c.A; r += c.R; g += c.G; b += c.B;
+            }
+            int n = colors.Length;
+            return FromArgb(a / n, r / n, g / n, b / n);
+        }
+
         public OzKnownColor ToKnownColor() { return _known; }
 
         public float GetBrightness() { return ToDrawingColor().GetBrightness(); }
@@ -140,5 +160,11 @@ namespace Ozeki
         public static OzColor LightGray { get { return FromKnownColor(OzKnownColor.LightGray); } }
         public static OzColor DarkGray { get { return FromKnownColor(OzKnownColor.DarkGray); } }
         public static OzColor Azure { get { return FromKnownColor(OzKnownColor.Azure); } }
+        public static OzColor Silver { get { return FromKnownColor(OzKnownColor.Silver); } }
+        public static OzColor OrangeRed { get { return FromKnownColor(OzKnownColor.OrangeRed); } }
+        public static OzColor LightBlue { get { return FromKnownColor(OzKnownColor.LightBlue); } }
+        public static OzColor LightCyan { get { return FromKnownColor(OzKnownColor.LightCyan); } }
+        public static OzColor Firebrick { get { return FromKnownColor(OzKnownColor.Firebrick); } }
+        public static OzColor MediumSeaGreen { get { return FromKnownColor(OzKnownColor.MediumSeaGreen); } }
     }
 }

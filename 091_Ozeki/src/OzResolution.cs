@@ -23,6 +23,20 @@ public struct OzResolution : IEquatable<OzResolution>
 	/// </summary>
 	public double Ratio => Height == 0 ? 0 : (double)Width / Height;
 
+	/// <summary>
+	/// Number of pixels, width times height.
+	/// </summary>
+	public int GetPixels() => Width * Height;
+
+	/// <summary>
+	/// Whichever of the two has a pixel count nearer to this one; the first on a tie.
+	/// </summary>
+	public OzResolution GetClosest(OzResolution first, OzResolution second)
+	{
+		long pixels = GetPixels();
+		return Math.Abs(first.GetPixels() - pixels) <= Math.Abs(second.GetPixels() - pixels) ? first : second;
+	}
+
 	public bool Equals(OzResolution other) => Width == other.Width && Height == other.Height;
 
 	public override bool Equals(object obj) => obj is OzResolution r && Equals(r);

@@ -212,11 +212,11 @@ namespace Ozeki
 			//---------------------
 			// Default settings
 			//---------------------
-			Toolbar.AddIcon("Home", new OzGPC_ToolbarButton("Home.svg", "Home"), false, false, URL, OzTargetPage.SameExistingWindow);
+			Toolbar.AddIcon("Home", new OzGPC_ToolbarButton("Home.svg", "Home"), false, false, URL, OzTargetPage._self);
 
 			// Add icon to the toolbar
-			Toolbar.AddIcon(PageName_Hardware, new OzGPC_ToolbarButton("OzIcon_tech_support/038-cd.svg", PageName_Hardware), false, false, URL, OzTargetPage.SameExistingWindow);
-			Toolbar.AddIcon(PageName_Engine, new OzGPC_ToolbarButton("Page_Engine_top_menu.svg", PageName_Engine), false, false, URL, OzTargetPage.SameExistingWindow);
+			Toolbar.AddIcon(PageName_Hardware, new OzGPC_ToolbarButton("OzIcon_tech_support/038-cd.svg", PageName_Hardware), false, false, URL, OzTargetPage._self);
+			Toolbar.AddIcon(PageName_Engine, new OzGPC_ToolbarButton("Page_Engine_top_menu.svg", PageName_Engine), false, false, URL, OzTargetPage._self);
 
 			Toolbar.AddSeparator();
 
@@ -225,7 +225,7 @@ namespace Ozeki
 
 			Toolbar.AddSeparator();
 
-			Toolbar.AddIcon("About", new OzGPC_ToolbarButton("Info.svg", "About", "About"), false, true, URL, OzTargetPage.SameExistingWindow);
+			Toolbar.AddIcon("About", new OzGPC_ToolbarButton("Info.svg", "About", "About"), false, true, URL, OzTargetPage._self);
 
 			Toolbar.SetRightContent(createClock());
 
@@ -270,7 +270,7 @@ namespace Ozeki
 			// below update the buttons at once.
 			OzFeatureMyComputer.TurnOnDiagnostics();
 
-			OzGPC_ListDialog.ShowMessage(Toolbar, OzDialogType.Success, "Diagnostics Enabled. Please restart the Ozeki service for changes to take effect");
+			OzGPC_ListDialog.ShowMessage(Toolbar, OzDialogType.Info, "Diagnostics Enabled. Please restart the Ozeki service for changes to take effect");
 
 			OzFeatureMyComputer.EnableDiagnostics = true;
 			// Both buttons are refreshed so the client sees the swapped enabled states without
@@ -305,7 +305,7 @@ namespace Ozeki
 			OzFeatureMyComputer.TurnOffDiagnostics();
 
 
-			OzGPC_ListDialog.ShowMessage(Toolbar, OzDialogType.Success, "Diagnostics Disabled. Please restart the Ozeki service for changes to take effect");
+			OzGPC_ListDialog.ShowMessage(Toolbar, OzDialogType.Info, "Diagnostics Disabled. Please restart the Ozeki service for changes to take effect");
 
 			OzFeatureMyComputer.EnableDiagnostics = false;
 			_buttonOn.Enabled = true;

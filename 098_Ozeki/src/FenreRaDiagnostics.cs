@@ -162,13 +162,13 @@ namespace Ozeki{
 			// Base path for the toolbar links, "/Diagnostics" with the current AppName.
 			string s = "/" + AppName;
 
-			Toolbar.AddIcon("Home", new OzGPC_ToolbarButton("Home.svg", "Home"), false, false, s, OzTargetPage.Current);
-			Toolbar.AddIcon(PageName_Hardware, new OzGPC_ToolbarButton("OzIcon_tech_support/038-cd.svg", PageName_Hardware), false, false, s, OzTargetPage.Current);
-			Toolbar.AddIcon(PageName_Engine, new OzGPC_ToolbarButton("Page_Engine_top_menu.svg", PageName_Engine), false, false, s, OzTargetPage.Current);
+			Toolbar.AddIcon("Home", new OzGPC_ToolbarButton("Home.svg", "Home"), false, false, s, OzTargetPage._self);
+			Toolbar.AddIcon(PageName_Hardware, new OzGPC_ToolbarButton("OzIcon_tech_support/038-cd.svg", PageName_Hardware), false, false, s, OzTargetPage._self);
+			Toolbar.AddIcon(PageName_Engine, new OzGPC_ToolbarButton("Page_Engine_top_menu.svg", PageName_Engine), false, false, s, OzTargetPage._self);
 			Toolbar.AddSeparator(false);
 			AddOnOffButton();
 			Toolbar.AddSeparator(false);
-			Toolbar.AddIcon("About", new OzGPC_ToolbarButton("Info.svg", "About", "About"), false, true, s, OzTargetPage.Current);
+			Toolbar.AddIcon("About", new OzGPC_ToolbarButton("Info.svg", "About", "About"), false, true, s, OzTargetPage._self);
 			Toolbar.SetRightContent(createClock());
 			
 		}

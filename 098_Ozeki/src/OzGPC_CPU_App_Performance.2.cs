@@ -29,7 +29,7 @@ namespace Ozeki
             //-----------------------------
             //TitleList
             //-----------------------------
-            OzGPC_List titleList = new OzGPC_List() { Orientation = OzListItemType.OzeListHorizontal };
+            OzGPC_List titleList = new OzGPC_List() { Orientation = OzListItemType.Horizontal };
             titleList.AddClass("ChartTitleList");
             string appName = Labeling.BrandName;
             OzGPC_Label cpuName = new OzGPC_Label("CPU usage of " + appName + " (%)") { Class = "ChartTitle" };
@@ -95,11 +95,11 @@ namespace Ozeki
 
         private OzGPC_List GetDataList(string processname)
         {
-            OzGPC_List list = new OzGPC_List() { Orientation = OzListItemType.OzeListTitleValuePairs };
-            OzGPC_List list1 = new OzGPC_List() { Orientation = OzListItemType.OzeListTitleValuePairs };
-            OzGPC_List list2 = new OzGPC_List() { Orientation = OzListItemType.OzeListTitleValuePairs };
+            OzGPC_List list = new OzGPC_List() { Orientation = OzListItemType.Vertical };
+            OzGPC_List list1 = new OzGPC_List() { Orientation = OzListItemType.Vertical };
+            OzGPC_List list2 = new OzGPC_List() { Orientation = OzListItemType.Vertical };
 
-            OzGPC_List lists = new OzGPC_List() { Orientation = OzListItemType.OzeListHorizontal, IsResponsive = true, CSS = { Box = { MaxWidth = "600px" } } };
+            OzGPC_List lists = new OzGPC_List() { Orientation = OzListItemType.Horizontal, IsResponsive = true, CSS = { Box = { MaxWidth = "600px" } } };
             lists.CSSUpdate();
 
             //processid

@@ -19,7 +19,7 @@ namespace Ozeki
             appPerformance = new OzGPC_CPU_App_Performance();
 
             OzGPC_TabControl tabControl = new OzGPC_TabControl();
-            tabControl.TabStyle = OzGPC_TabControl.TabControlStyle.Default;
+            tabControl.TabStyle = OzGPC_TabControl.TabControlStyle.Fullpage;
             tabControl.CSS.Box.Width = "100%";
             tabControl.CSSUpdate();
 

@@ -71,7 +71,7 @@ namespace Ozeki
             Type deviceSelector = OzEntityDescription.Create(type).TypeSelector;
             if (deviceSelector == null)
             {
-                OzGPC_TreeNode tree = new OzGPC_TreeNode(new OzGPC_Label(name), OzNodeType.Leaf, false);
+                OzGPC_TreeNode tree = new OzGPC_TreeNode(new OzGPC_Label(name), OzNodeType.Endpoint, false);
                 OzItemManager itemManager = manager as OzItemManager;
                 if (itemManager != null)
                 {
@@ -82,7 +82,7 @@ namespace Ozeki
                 return tree;
             }
 
-            var returnValue = new OzGPC_TreeNode(new OzGPC_Label(name), OzNodeType.Container, false);
+            var returnValue = new OzGPC_TreeNode(new OzGPC_Label(name), OzNodeType.Simple, false);
             OzTypeSelector sel = Activator.CreateInstance(deviceSelector) as OzTypeSelector;
             if (sel != null)
             {

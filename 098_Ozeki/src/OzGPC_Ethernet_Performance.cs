@@ -66,7 +66,7 @@ namespace Ozeki
             if (interfaces.Count > 1)
             {
                 OzGPC_TabControl TabControl = new OzGPC_TabControl();
-                TabControl.TabStyle = OzGPC_TabControl.TabControlStyle.VerticalTab;
+                TabControl.TabStyle = OzGPC_TabControl.TabControlStyle.Fullpage;
                 TabControl.CSS.Box.Width = "100%";
                 TabControl.CSSUpdate();
 

@@ -15,7 +15,7 @@ namespace Ozeki
             this.CSS.Box.Width = "100%";
             this.CSSUpdate();
             _tabcontrol = new OzGPC_TabControl();
-            _tabcontrol.TabStyle = OzGPC_TabControl.TabControlStyle.Elegant;
+            _tabcontrol.TabStyle = OzGPC_TabControl.TabControlStyle.Fullpage;
             _tabcontrol.CSS.Box.Width = "100%";
             // Lets the tab control take the remaining space of this list.
             _tabcontrol.CSS.Box.Flex = "1";

@@ -32,7 +32,7 @@ public class OzGPC_RAM_App_Performance: OzGPC_List
 	public OzGPC_RAM_App_Performance()
 	{
 		// Full orientation with 5px spacing stacks the titles, charts and figure list.
-		Orientation = OzListItemType.Full;
+		Orientation = OzListItemType.Vertical_Stretched;
 		ItemDistance = "5px";
 
 		var lineChartData1 = new LineChartData();
@@ -74,7 +74,7 @@ public class OzGPC_RAM_App_Performance: OzGPC_List
 		var memory = new OzGPC_Label(OzSystemInformationManager_Ram.RamCapacityLabel);
 			memory.Class = "RamSize";
 
-		var title1_L_List = new OzGPC_List() { Orientation = OzListItemType.Inline, ItemDistance = "0" };
+		var title1_L_List = new OzGPC_List() { Orientation = OzListItemType.Horizontal, ItemDistance = "0" };
 		title1_L_List.AddClass("ChartTitleList");
 		title1_L_List.Add(title1_L);
 		title1_L_List.Add(memory);

@@ -22,7 +22,7 @@ public class OzGPC_RAM_Performance: OzGPC_Performance
 		appPerformance = new OzGPC_RAM_App_Performance();
 
 		var tabControl = new OzGPC_TabControl();
-		tabControl.TabStyle = OzGPC_TabControl.TabControlStyle.Tab;
+		tabControl.TabStyle = OzGPC_TabControl.TabControlStyle.Fullpage;
 		tabControl.CSS.Box.Width = "100%";
 		tabControl.CSSUpdate();
 

@@ -26,7 +26,7 @@ public class OzGPC_RAM_Total_Performance: OzGPC_Performance
 		var memory = new OzGPC_Label(OzMemoryInformationProvider.Instance.RamCapacity);
 			memory.Class = "RamSize";
 
-		var title1_L_List = new OzGPC_List() { Orientation = OzListItemType.Inline, ItemDistance = "0" };
+		var title1_L_List = new OzGPC_List() { Orientation = OzListItemType.Horizontal, ItemDistance = "0" };
 		title1_L_List.AddClass("ChartTitleList");
 		title1_L_List.Add(title1_L);
 		title1_L_List.Add(memory);

@@ -51,7 +51,7 @@ namespace Ozeki
             Add(leftList);
             var hr = new OzGPC_HRVertical("auto", "1px");
             hr.Class = "VerticalHR";
-            hr.Style = HRStyle.Normal;
+            hr.Style = HRStyle.Style1;
 
             var hrContainer = new OzGPC_Container();
             hrContainer.Class = "HRContainer";

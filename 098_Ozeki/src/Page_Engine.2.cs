@@ -39,7 +39,7 @@ public class Page_Engine: OzGPC_List
 		_destinationGrid.FilterManager.CheckBoxesVisible = OzVisibility.Hidden;
 		SetDestinationFilter();
 
-		var destFrame = new OzGPC_List() { Orientation = OzListItemType.Full };
+		var destFrame = new OzGPC_List() { Orientation = OzListItemType.Vertical_Stretched };
 		destFrame.AddItems(_destinationGrid);
 
 		tabControl.AddTab("Destinations", destFrame);

@@ -116,7 +116,7 @@ namespace Ozeki
       }
     }
 
-    [OzA_List("JobName", Label="Job name", Collapse=OzA_List.OzCollapse.Small)]
+    [OzA_List("JobName", Label="Job name", Collapse=OzA_List.OzCollapse.MobilePhone)]
     [OzA_Details_ControlTable("JobName", Label="Job name", Section="General")]
     public string JobName
     {

@@ -11,7 +11,7 @@ namespace Ozeki
         /// </summary>
         public OzGPC_JobContent_PopUp(OzDialerJobRequest job)
         {
-            Orientation = OzListItemType.List;
+            Orientation = OzListItemType.Vertical;
             Add(new OzGPC_Label(job.ContentToDeliver.Name));
             var previewpopup = getPreviewPopup(job);
             Add(new OzGPC_PopUpDesc(previewpopup));

@@ -91,7 +91,7 @@ namespace Ozeki
     [OzA_Icon("OzSMSMessage.svg", Mini16x16 = "OzSMSMessage_TextMessageMini.png")]
     [DataContract(Name = "OzQuickSMS",
         Namespace = "Ozeki")]
-    [OzA_FormHeader(DisplayStyle = OzFormStyle.Paragraph, DescriptionLabel =
+    [OzA_FormHeader(DisplayStyle = OzFormStyle.FullForm, DescriptionLabel =
         "Text SMS messages are usually less then 160 characters long. If the character count exceeds this length, the message is sent through the network using " +
         "multiple SMS-es.")]
     public class OzSMSQuickStart : OzQuickMessage<OzQuickSMSMessage>

@@ -14,7 +14,7 @@ namespace Ozeki
         Namespace = "Ozeki")]
     [OzA_NiceTypeName("E-mail message", ShortName = "E-mail")]
     [OzA_Icon("OzEmailClient.svg", Mini16x16 = "email@_top_menu.svg")]
-    [OzA_FormHeader(DisplayStyle = OzFormStyle.Paragraph, DescriptionTitle = "Compose E-mail", DescriptionLabel =
+    [OzA_FormHeader(DisplayStyle = OzFormStyle.FullForm, DescriptionTitle = "Compose E-mail", DescriptionLabel =
         "Please compose your E-mail message. Please provide the subject and the message content. Optionally you may attach one or more files to the e-mail.")]
     public class OzEmailQuickStart : OzQuickMessage<OzQuickEmailMessage>
     {

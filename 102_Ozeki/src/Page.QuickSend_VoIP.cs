@@ -66,7 +66,7 @@ namespace Ozeki
 
             OzFormFactory fact = new OzFormFactory("");
             OzGForm_Style formStyle = new OzGForm_Style();
-            formStyle.ButtonType = OzButtonSet.NoButton;
+            formStyle.ButtonType = OzButtonSet.None;
             formStyle.IsDescriptionEnabled = false;
             formStyle.IsTabcontrolEnabled = false;
             formStyle.RequiredProperties = RequiredProperties;

@@ -465,21 +465,21 @@ namespace Ozeki
             label1.CSS.Text.TextAlign = OzCSS_Text.TextAlign.Center;
             label1.CSSUpdate();
 
-            OzGPC_Hyperlink hyper1 = new OzGPC_Hyperlink(target, label1, OzTargetPage.SamePage);
+            OzGPC_Hyperlink hyper1 = new OzGPC_Hyperlink(target, label1, OzTargetPage._self);
             row.AddTableData(new OzGPC_TableData(hyper1));
 
             OzGPC_Label label2 = new OzGPC_Label("Database<BR>(SQL)");
             label2.CSS.Text.TextAlign = OzCSS_Text.TextAlign.Center;
             label2.CSSUpdate();
 
-            OzGPC_Hyperlink hyper2 = new OzGPC_Hyperlink(target, label2, OzTargetPage.SamePage);
+            OzGPC_Hyperlink hyper2 = new OzGPC_Hyperlink(target, label2, OzTargetPage._self);
             row.AddTableData(new OzGPC_TableData(hyper2));
  
             OzGPC_Label label3 = new OzGPC_Label("Active<BR>Directory");
             label3.CSS.Text.TextAlign = OzCSS_Text.TextAlign.Center;
             label3.CSSUpdate();
 
-            OzGPC_Hyperlink hyper3 = new OzGPC_Hyperlink(target, label3, OzTargetPage.SamePage);
+            OzGPC_Hyperlink hyper3 = new OzGPC_Hyperlink(target, label3, OzTargetPage._self);
             row.AddTableData(new OzGPC_TableData(hyper3));
 
             row.CSS.Text.TextAlign = OzCSS_Text.TextAlign.Center;

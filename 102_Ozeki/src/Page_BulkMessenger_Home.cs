@@ -30,7 +30,7 @@ namespace Ozeki
         private OzGPC CreateTabControl()
         {
             // Tab order here sets the order shown, and Quick Start comes first.
-            var tabcontrol = new OzGPC_TabControl(TabPosition.Top, OzGPC_TabControl.TabControlStyle.Standard, default(OzContentStoreMode));
+            var tabcontrol = new OzGPC_TabControl(TabPosition.Top, OzGPC_TabControl.TabControlStyle.Fullpage, default(OzContentStoreMode));
             tabcontrol.CSS.Box.Width = "100%";
             tabcontrol.CSSUpdate();
 

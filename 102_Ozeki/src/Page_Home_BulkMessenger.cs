@@ -68,7 +68,7 @@ namespace Ozeki
 
             // Links to the same QuickStart action that Index redirects to. The app name is
             // URL-encoded because it may hold spaces or other characters unsafe in a path.
-            OzGPC_Hyperlink hyperlink = new OzGPC_Hyperlink("/" + OzHttpUtility.UrlEncode(OzAppBulkMessenger.Instance.AppName) + "/?a=QuickStart", button, OzTargetPage.SamePage);
+            OzGPC_Hyperlink hyperlink = new OzGPC_Hyperlink("/" + OzHttpUtility.UrlEncode(OzAppBulkMessenger.Instance.AppName) + "/?a=QuickStart", button, OzTargetPage._self);
 
             l.Add<OzGPC_Image>(image);
             l.Add<OzGPC_Label>(title);

@@ -204,7 +204,7 @@ namespace Ozeki
 			this._body.CSS.Box.Height = "400px";
 			this._body.CSS.Box.MinHeight = "400px";
 			this._body.CSSUpdate();
-			OzGPC_List l = new OzGPC_List() { Orientation = OzListItemType.InlineBlock };
+			OzGPC_List l = new OzGPC_List() { Orientation = OzListItemType.Horizontal };
 			l.Add<OzGPC_CodeContentEditor>(this._body);
 			OzGPC_TableData c7_8_9 = row.AddTableData(l);
 			// Body spans all three columns under the rows above.
@@ -226,7 +226,7 @@ namespace Ozeki
 			_recipients = new OzGPC_AddressListEditor("");
 			_recipients.CSS.Box.Width = "100%";
 			_recipients.CSSUpdate();
-			_recipients.Orientation = OzListItemType.Block;
+			_recipients.Orientation = OzListItemType.Vertical;
 			_recipients.Combo.InputBox.CSS.Box.Width = "100%";
 			_recipients.Combo.InputBox.CSSUpdate();
 			return _recipients;
@@ -234,7 +234,7 @@ namespace Ozeki
 
 		private OzGPC createAttachmentContainer()
 		{
-			_attachment = new OzGPC_AttachmentUpload(OzGPC_AttachmentUpload.OzAttachmentStyle.HorizPaperclip, true);
+			_attachment = new OzGPC_AttachmentUpload(OzGPC_AttachmentUpload.OzAttachmentStyle.QuickEmail, true);
 			_attachment.CSS.Box.Height = "100%";
 			_attachment.CSSUpdate();
 			return _attachment;
@@ -269,7 +269,7 @@ namespace Ozeki
 
 		private void logAndDisplayWarning(string errorMsg)
 		{
-			OzGPC_ListDialog.ShowMessage(this, OzDialogType.WARNING, errorMsg);
+			OzGPC_ListDialog.ShowMessage(this, OzDialogType.Warning, errorMsg);
 			OzLogger.Log(FenreRaBulkMessenger.Instance.LogSource, LogLevel.WARNING, errorMsg);
 		}
 

@@ -15,7 +15,7 @@ namespace Ozeki
         public OzGPC_GPSMap(OzC_GPSBase g)
             : base()
         {
-            this.Orientation = OzListItemType.Stack;
+            this.Orientation = OzListItemType.Vertical;
             CSS.Box.Flex = "1";
             CSS.Box.Width = "100%";
             CSS.Box.Height = "100%";

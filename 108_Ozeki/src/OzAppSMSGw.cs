@@ -517,7 +517,7 @@ namespace Ozeki
 
             // Returns null when gsn is null, so callers that use the result, such as the uninstall
             // item, depend on the menu already existing.
-            return gsn.AddLink(name, url, icon, OzTargetPage.Self);
+            return gsn.AddLink(name, url, icon, OzTargetPage._self);
         }
 
         //========================================================
@@ -1417,7 +1417,7 @@ namespace Ozeki
         private OzGSN createHelpMenu(OzGSN mainMenu)
         {
             OzGSN helpMenu = mainMenu.AddChild("Help");
-            helpMenu.AddLink("Online documentation", "http://www.sms-docs.example", "onlineDocumentation_top_menu.png", OzTargetPage.Blank);
+            helpMenu.AddLink("Online documentation", "http://www.sms-docs.example", "onlineDocumentation_top_menu.png", OzTargetPage._blank);
             helpMenu.AddChildType(PageName_SMSGateway_Activation, typeof(Page_ProductActivation), OzVisibility._HomePageItem, "ProductActivation_top_menu.svg");
             helpMenu.AddSeparator();
             helpMenu.AddChildType(PageName_SMSGatewayAbout, typeof(Page_About), OzVisibility._HomePageItem, "Info.svg").AllowedUserGroups.Add(OzUserGroupManager.Instance.GroupAdministrators);

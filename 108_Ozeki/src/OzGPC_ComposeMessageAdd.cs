@@ -70,7 +70,7 @@ namespace Ozeki
             {
                 messageUrl = "javascript:void()"; //name js onclick triggers
             }
-            OzGPC_Hyperlink hl = new OzGPC_Hyperlink(messageUrl, _name, OzTargetPage.Popup);
+            OzGPC_Hyperlink hl = new OzGPC_Hyperlink(messageUrl, _name, OzTargetPage._blank);
 
             OzGPC_List buttonAndLink = new OzGPC_List { Orientation = OzListItemType.Horizontal, ItemDistance = "5px" };
             buttonAndLink.CSS.Box.AlignItems = BoxAlignItems.Center;

@@ -178,8 +178,8 @@ namespace Ozeki
             {
                 FontSize = 18
             };
-            _commandsMainNode = new OzGPC_TreeNode(commandsMainLabel, OzNodeType.Main, true);
-            _examplesMainNode = new OzGPC_TreeNode(exampleMainLabel, OzNodeType.Main, false);
+            _commandsMainNode = new OzGPC_TreeNode(commandsMainLabel, OzNodeType.Simple, true);
+            _examplesMainNode = new OzGPC_TreeNode(exampleMainLabel, OzNodeType.Simple, false);
             _treeviewer.AddMainNode(_commandsMainNode);
             _treeviewer.AddMainNode(_examplesMainNode);
             _treeviewer.OnNodeClicked += treeviewer_OnNodeClicked;
@@ -251,7 +251,7 @@ namespace Ozeki
                 }
             }
 
-            OzGPC_TreeNode node = new OzGPC_TreeNode(OzA_NiceTypeName.GetName(type), OzNodeType.Sub, false);
+            OzGPC_TreeNode node = new OzGPC_TreeNode(OzA_NiceTypeName.GetName(type), OzNodeType.Endpoint, false);
             // Node instances are unique keys, so TryAdd always succeeds here.
             _helpNodes.TryAdd(node, type);
             _treeviewer.AddSubNode(node, mainNode);

@@ -176,7 +176,7 @@ namespace Ozeki
 		{
 			var urlRowList = new OzGPC_List()
 			{
-				Orientation = OzListItemType.LeftToRight,
+				Orientation = OzListItemType.Horizontal,
 				ItemDistance = "10px",
 			};
 			urlRowList.CSS.Box.Width = "100%";
@@ -191,7 +191,7 @@ namespace Ozeki
 
 			var dataRowList = new OzGPC_List()
 			{
-				Orientation = OzListItemType.LeftToRight,
+				Orientation = OzListItemType.Horizontal,
 				ItemDistance = "10px",
 			};
 			dataRowList.CSS.Box.Width = "100%";

@@ -737,7 +737,7 @@ namespace Ozeki.Browser.CEF
                 var cacheDir = Path.Combine(ZenbeNex.DataDir, "Web", "Cookies");
                 Directory.CreateDirectory(cacheDir);
                 string suffix = CyneTraStrings.md5(OzFeatureMyComputer.HardwareID);
-                string agent = OzA_NiceTypeName.Get(OzEmbeddedBrowserType.CEF);
+                string agent = OzA_NiceTypeName.Get(OzEmbeddedBrowserType.CefSharp);
                 CefSettings settings = new()
                 {
                     MultiThreadedMessageLoop = true,

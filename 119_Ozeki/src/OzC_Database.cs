@@ -27,7 +27,7 @@ namespace Ozeki
     [OzA_NiceTypeName("Database connection", ShortName = "SQL queries")]
     [OzA_Icon(@"SQL_Database_TypeIcon.svg", Mini16x16 = @"OzDatabaseConnection_Mini.svg")]
     [OzA_Description("This is a Database connection. It allows you to execute SQL queries on your database tables.")]
-    [OzA_FormHeader(ButtonType = OzButtonSet.Create_Cancel, DisplayStyle = OzFormStyle.Normal, DescriptionLabel = "Please provide the database configuration details. You may connect to MySQL, Microsoft SQL server, Oracle, etc.")]
+    [OzA_FormHeader(ButtonType = OzButtonSet.OkCancel, DisplayStyle = OzFormStyle.FullForm, DescriptionLabel = "Please provide the database configuration details. You may connect to MySQL, Microsoft SQL server, Oracle, etc.")]
     [System.Runtime.Serialization.DataContract(Name = "OzC_Database", Namespace = "Ozeki")]
     [System.Runtime.Serialization.KnownType(typeof(OzConf_C_Database))]
     public class OzC_Database : OzC_Chat, IOzTabpageProvider, IOzDatabaseConnection, IOzChat

@@ -10,7 +10,7 @@ namespace Ozeki
     [DataContract(Name = "OzConf_C_Database", Namespace = "Ozeki")]
     [OzA_NiceTypeName("Database connection config", ShortName="Database config")]
     [KnownType("GetKnownTypes")]
-    [OzA_FormHeader( ButtonType = OzButtonSet.PRIMARY, DisplayStyle = OzFormStyle.TRIPPLE, DescriptionLabel = "Please provide the database configuration.")]
+    [OzA_FormHeader( ButtonType = OzButtonSet.OkCancel, DisplayStyle = OzFormStyle.FullForm, DescriptionLabel = "Please provide the database configuration.")]
     public class OzConf_C_Database : OzConf_C_Chat
     {
 

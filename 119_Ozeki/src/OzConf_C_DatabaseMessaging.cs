@@ -61,7 +61,7 @@ namespace Ozeki
         public virtual string SQLUpdateOnDeliveryFailure { get; set; }
 
         [DataMember]
-        [OzA_Form("SQLInsertstatement" , Order = 150, Label = "", Description = "SQL INSERT statement used for inserting incoming messages", Below = "Prior to insert, prepare the message text for special characters", BelowType = OzA.BelowType.NOTE, TabPage = TabPageReceive, GroupBox = GROUPBOX_SQL_RECEIVING_SETTINGS, Type = typeof(OzGPC_CodeEditor), InitParameters = new object[] { SolvaVexSyntax.SQL }, CSSStyle = "height:160px; width:450px", LabelPosition = OzA.LabelPosition.TOP)]
+        [OzA_Form("SQLInsertstatement" , Order = 150, Label = "", Description = "SQL INSERT statement used for inserting incoming messages", Below = "Prior to insert, prepare the message text for special characters", BelowType = OzA.BelowType.UnderInput, TabPage = TabPageReceive, GroupBox = GROUPBOX_SQL_RECEIVING_SETTINGS, Type = typeof(OzGPC_CodeEditor), InitParameters = new object[] { SolvaVexSyntax.SQL }, CSSStyle = "height:160px; width:450px", LabelPosition = OzA.LabelPosition.TOP)]
         public virtual string SQLInsertStatement { get; set; }
 
         [DataMember]

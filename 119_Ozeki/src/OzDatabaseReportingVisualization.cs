@@ -41,7 +41,7 @@ namespace Ozeki
             dataDisplay.FilterToConnectionID = FilterToConnectionID;
 
             OzGPC_List dvList = new OzGPC_List();
-            dvList.Orientation = OzListItemType.BOTTOM_TO_TOP;
+            dvList.Orientation = OzListItemType.Vertical;
             dvList.Add(filterForm);
             dvList.Add(dataDisplay);
 

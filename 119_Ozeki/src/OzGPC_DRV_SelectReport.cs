@@ -39,7 +39,7 @@ namespace Ozeki
 
         public OzGPC_DRV_SelectReport()
         {
-            Orientation = OzListItemType.BOTTOM_TO_TOP;
+            Orientation = OzListItemType.Vertical;
             CSS.Box.Padding = "10px";
             ItemDistance = "5px";
             CSSUpdate();
@@ -54,7 +54,7 @@ namespace Ozeki
         OzGPC createSourceAndFormatRow()
         {
             OzGPC_List lst = new OzGPC_List();
-            lst.Orientation = OzListItemType.LEFT_TO_RIGHT;
+            lst.Orientation = OzListItemType.Horizontal;
             lst.ItemDistance = "5px";
             lst.CSSUpdate();
 
@@ -86,7 +86,7 @@ namespace Ozeki
         OzGPC createDatePickerRow()
         {
             OzGPC_List lst = new OzGPC_List();
-            lst.Orientation = OzListItemType.LEFT_TO_RIGHT;
+            lst.Orientation = OzListItemType.Horizontal;
             lst.ItemDistance = "5px";
             lst.CSSUpdate();
 

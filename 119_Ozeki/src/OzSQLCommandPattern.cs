@@ -5,7 +5,7 @@ namespace Ozeki
     [DataContract]
     [OzA_NiceTypeName("SQL command pattern", ShortName = "Pattern")]
     [OzA_Description("If the connection is not available, the queries will be store if the query match with these pattern. Use regular expressions.")]
-    [OzA_FormHeader(DisplayStyle = OzFormStyle.TRIPPLE, ButtonType = OzButtonSet.DEFAULT, DescriptionLabel = "Please set your expression to filter the queries.")]
+    [OzA_FormHeader(DisplayStyle = OzFormStyle.FullForm, ButtonType = OzButtonSet.OkCancel, DescriptionLabel = "Please set your expression to filter the queries.")]
     public class OzSQLCommandPattern : OzManagedItem
     {
         [DataMember]

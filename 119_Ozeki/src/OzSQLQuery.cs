@@ -464,7 +464,7 @@ namespace Ozeki
         /// </summary>
         public override List<T> SelectItems(OzItemFilter<T> filter)
         {
-            if (filter != null && filter.SortMode == OzSortMode.AfterSql)
+            if (filter != null && filter.SortMode == OzSortMode.AfterQuery)
             {
                 return SelectItemsAfterQuery(filter);
             }

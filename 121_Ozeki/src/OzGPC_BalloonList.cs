@@ -475,7 +475,7 @@ namespace Ozeki {
 		/// reports them again. Once all are viewed, or the list is read-only, the call is stripped.
 		/// </summary>
 		string createMessageViewedJS(OzGPC_ChatBalloonOfMessages chatMessageGPC) {
-			if (chatMessageGPC.ArrowDirection == OzGPC_ChatBalloon.ArrowDirection.Outgoing)
+			if (chatMessageGPC.ArrowDirection == OzGPC_ChatBalloon.ArrowDirection.Right)
 				return string.Empty;
 			string viewMessageCommand = " MessageViewed('" + ID + "'); ";
 
@@ -494,7 +494,7 @@ namespace Ozeki {
 		}
 
 		string createJS_ClearTypeingIndication(OzGPC_ChatBalloonOfMessages chatMessageGPC) {
-			if (chatMessageGPC.ArrowDirection != OzGPC_ChatBalloon.ArrowDirection.Incoming)
+			if (chatMessageGPC.ArrowDirection != OzGPC_ChatBalloon.ArrowDirection.Left)
 				return string.Empty;
 			return " StopTyping(); ";
 		}

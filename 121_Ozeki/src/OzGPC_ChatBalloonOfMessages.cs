@@ -74,7 +74,7 @@ namespace Ozeki
 
             var header = new OzGPC_List();
 
-            if (arrowDirection == OzGPC_ChatBalloon.ArrowDirection.left)
+            if (arrowDirection == OzGPC_ChatBalloon.ArrowDirection.Left)
             {
                 header.CSS.Box.MarginLeft = "15px";
                 header.CSS.Text.FontSize = "10px";
@@ -260,14 +260,14 @@ namespace Ozeki
         OzGPC createBody(OzMessage message)
         {
             var body = new OzGPC_List();
-            body.Orientation = OzListItemType.horizontal;
+            body.Orientation = OzListItemType.Horizontal;
             body.ItemDistance = "0";
             body.CSS.Box.Width = "100%";
             body.CSS.Box.OverflowX = BoxOverflow.Hidden;
             body.CSSUpdate();
 
             OzGPC chatBalloon = CreateChatBalloon(message);
-            if (ArrowDirection == OzGPC_ChatBalloon.ArrowDirection.left)
+            if (ArrowDirection == OzGPC_ChatBalloon.ArrowDirection.Left)
             {
                 chatBalloon.AddClass("ChatBalloonLeft");
             }
@@ -324,7 +324,7 @@ namespace Ozeki
         {
            // Right balloons belong to the conversation owner; only those answer resend and delete
            // requests below.
-           var isSender = ArrowDirection == OzGPC_ChatBalloon.ArrowDirection.right;
+           var isSender = ArrowDirection == OzGPC_ChatBalloon.ArrowDirection.Right;
             var chatMessageGPC = createChatMessageGPC_WithContextMenu(isSender,
                 message, _readOnly);
             chatMessageGPC.OnMessageDeleteRequested += chatMessageGPC_WithContextMenu_OnMessageDeleteRequested;
@@ -347,7 +347,7 @@ namespace Ozeki
             }
             else
             {
-                if (ArrowDirection == OzGPC_ChatBalloon.ArrowDirection.left)
+                if (ArrowDirection == OzGPC_ChatBalloon.ArrowDirection.Left)
                 {
                     ChatBalloon.Background = Background_Left;
 
@@ -380,7 +380,7 @@ namespace Ozeki
                 return;
             }
 
-            if (ArrowDirection != OzGPC_ChatBalloon.ArrowDirection.right)
+            if (ArrowDirection != OzGPC_ChatBalloon.ArrowDirection.Right)
             {
                 return;
             }
@@ -406,7 +406,7 @@ namespace Ozeki
                 return;
             }
 
-            if (ArrowDirection != OzGPC_ChatBalloon.ArrowDirection.right)
+            if (ArrowDirection != OzGPC_ChatBalloon.ArrowDirection.Right)
             {
                 return;
             }

@@ -425,7 +425,7 @@ namespace Ozeki
         {
             this.Account = account;
 
-            this.Orientation = OzListItemType.Ordered;
+            this.Orientation = OzListItemType.Vertical;
             this.Class = "ChatClient_Home_Flex";
 
             this.created = false;

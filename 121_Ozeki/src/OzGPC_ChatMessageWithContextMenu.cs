@@ -94,7 +94,7 @@ namespace Ozeki
             _isWrittenByConversationOwner = isWrittenByConversationOwner;
             _readOnly = readOnly;
 
-            base.Orientation = OzListItemType.Inline;
+            base.Orientation = OzListItemType.Horizontal;
             base.ItemDistance = "0";
             base.CustomData = "data-msgid='" + Message.ID + "'";
             base.CSS.Box.Width = "100%";
@@ -408,7 +408,7 @@ namespace Ozeki
             OzGPC_Span marker = CreateMarker();
             OzGPC_List subContainer = new OzGPC_List()
             {
-                Orientation = OzListItemType.Inline,
+                Orientation = OzListItemType.Horizontal,
                 ItemDistance = "5px",
             };
             subContainer.CSS.Box.MarginLeft = "10px";

@@ -79,7 +79,7 @@ namespace Ozeki
             icon.CSSUpdate();
             
             OzGPC_List innerList = new OzGPC_List();
-			innerList.Orientation = OzListItemType.Inline;
+			innerList.Orientation = OzListItemType.Horizontal;
 			innerList.ItemDistance = "10px";
 			innerList.CSS.Box.AlignItems = BoxAlignItems.Center;
             innerList.CSSUpdate();
@@ -114,7 +114,7 @@ namespace Ozeki
 
 			var content = new OzGPC_List
 			{
-				Orientation = OzListItemType.Inline,
+				Orientation = OzListItemType.Horizontal,
 				CSS =
 				{
 					Box =
@@ -164,7 +164,7 @@ namespace Ozeki
 
         
             _loadingContainer = new OzGPC_List();
-            _loadingContainer.Orientation = OzListItemType.Inline;
+            _loadingContainer.Orientation = OzListItemType.Horizontal;
             _loadingContainer.AddClass("loadingContainer");
             _loadingContainer.CSS.Text.TextAlign = TextAlign.Center;
             // The indicator starts hidden and is shown only by Search() and hidden again by
@@ -339,7 +339,7 @@ namespace Ozeki
             _displayHeaderAndFooter = displayHeaderAndFooter;
             _instantSearch = instantSearch;
 
-            Orientation = OzListItemType.Box;
+            Orientation = OzListItemType.Vertical;
             ItemDistance = "0";
             CSS.Box.Margin = "10px";
             CSSUpdate();
@@ -586,7 +586,7 @@ namespace Ozeki
         {
             var result = new OzGPC_List()
             {
-                Orientation = OzListItemType.Box,
+                Orientation = OzListItemType.Vertical,
                 ItemDistance = "3px"
             };
 
@@ -621,7 +621,7 @@ namespace Ozeki
 
             var result = new OzGPC_List
             {
-                Orientation = OzListItemType.Box,
+                Orientation = OzListItemType.Vertical,
                 CSS =
                 {
                     Box =

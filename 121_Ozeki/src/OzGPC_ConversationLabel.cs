@@ -9,7 +9,7 @@ namespace Ozeki
         private OzGPC_Label _nameLbl;
         public OzGPC_ConversationLabel(OzFriend myself, OzConversation conversation)
         {
-            Orientation = OzListItemType.Inline;
+            Orientation = OzListItemType.Horizontal;
             ItemDistance = "0px";
             AddClass("chatFriend");
 

@@ -30,7 +30,7 @@ namespace Ozeki
         {
             OzGPC_Hyperlink hl = new OzGPC_Hyperlink("http://" + Labeling.ProductDomain, "Ozeki")
             {
-                Target = OzTargetPage.Current
+                Target = OzTargetPage._self
             };
             hl.AddClass("OzekiLink");
             return hl;

@@ -1,8 +1,8 @@
-namespace Ozeki{public class OzGPC_StationID_DisplayForToolbar: OzGPC_List{    private OzGPC_Label stationIDLabel;public OzGPC_StationID_DisplayForToolbar(){Orientation=OzListItemType.Block; ItemDistance="3px"; Class+=" HideIfScreenSmall"; CSS.Box.Float=BoxFloat.Left;CSS.Text.TextAlign=TextAlign.Center;CSS.Box.MarginRight = "10px"; CSS.Box.MarginTop = "-16px";CSSUpdate();Add(createStationID(OzFeatureMyComputer.StationID));
+namespace Ozeki{public class OzGPC_StationID_DisplayForToolbar: OzGPC_List{    private OzGPC_Label stationIDLabel;public OzGPC_StationID_DisplayForToolbar(){Orientation=OzListItemType.Vertical; ItemDistance="3px"; Class+=" HideIfScreenSmall"; CSS.Box.Float=BoxFloat.Left;CSS.Text.TextAlign=TextAlign.Center;CSS.Box.MarginRight = "10px"; CSS.Box.MarginTop = "-16px";CSSUpdate();Add(createStationID(OzFeatureMyComputer.StationID));
 }
 private OzGPC createNiceID(string deviceNumber){ 
     //for Render
-    OzGPC_List niceIdBox=new OzGPC_List(){ Orientation = OzListItemType.Inline, ItemDistance="3px", CSS = { Box = { MarginLeft = "auto" } } }; 
+    OzGPC_List niceIdBox=new OzGPC_List(){ Orientation = OzListItemType.Horizontal, ItemDistance="3px", CSS = { Box = { MarginLeft = "auto" } } }; 
     niceIdBox.CSSUpdate();
 
     //Nice ID
@@ -23,7 +23,7 @@ private OzGPC createNiceID(string deviceNumber){
     return niceIdBox;
 }
 private OzGPC createPassword(string devicePass){ 
-    OzGPC_List passwordBox=new OzGPC_List(){ Orientation = OzListItemType.Inline, ItemDistance="14px", CSS = { Box = { MarginLeft = "auto" } } }; 
+    OzGPC_List passwordBox=new OzGPC_List(){ Orientation = OzListItemType.Horizontal, ItemDistance="14px", CSS = { Box = { MarginLeft = "auto" } } }; 
     passwordBox.CSSUpdate();
 
     //Password Text

@@ -51,11 +51,11 @@ namespace Ozeki
             }
             if (r.Session.IsMobileChatUser() && !r.Session.IsOurEmbeddedBrowser())
             {
-                _desktopLink.Target = OzTargetPage.New;
+                _desktopLink.Target = OzTargetPage._blank;
             }
             else
             {
-                _desktopLink.Target = OzTargetPage.Current;
+                _desktopLink.Target = OzTargetPage._self;
             }
         }
 

@@ -7,7 +7,7 @@ namespace Ozeki
     {
         public Page_ChatServer_FriendsAtClient()
         {
-            Orientation = OzListItemType.flexrow;
+            Orientation = OzListItemType.Horizontal_Flex;
 
             OzGPC admin = OzFriendManagerOfClient.Instance.Admin();
             Add(admin, "100%", "auto");

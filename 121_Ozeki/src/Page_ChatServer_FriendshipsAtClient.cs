@@ -7,7 +7,7 @@ namespace Ozeki
     {
         public Page_ChatServer_FriendshipsAtClient()
         {
-            Orientation = OzListItemType.flexrow;
+            Orientation = OzListItemType.Horizontal_Flex;
 
             OzGPC admin = OzFriendshipManagerOfClient.Instance.Admin();
             Add(admin, "100%", "auto");

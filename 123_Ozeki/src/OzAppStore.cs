@@ -309,7 +309,7 @@ namespace Ozeki
                 false,
                 false,
                 prefix,
-                OzTargetPage.NewTab);
+                OzTargetPage._blank);
 
             Toolbar.AddSeparator();
 
@@ -324,7 +324,7 @@ namespace Ozeki
                             false,
                             false,
                             prefix,
-                            OzTargetPage.NewTab);
+                            OzTargetPage._blank);
 
             //Advanced section
             Toolbar.AddIcon("Advanced",
@@ -332,7 +332,7 @@ namespace Ozeki
                             false,
                             false,
                             prefix,
-                            OzTargetPage.NewTab);
+                            OzTargetPage._blank);
         }
 
         public override string AppName

@@ -65,7 +65,7 @@ namespace Ozeki
 
 		[DataMember]
 		[OzA_List("IsProduct", Label = "Product", Order = 790)]
-		[OzA_Order(Direction = OzOrderDirection.DESC)]
+		[OzA_Order(Direction = OzOrderDirection.Descending)]
 		public bool IsProduct { get; set; }
 
 

@@ -61,7 +61,7 @@ namespace Ozeki
 
                 var pr = new OzGPC_ProductCard(product, "Let's take a look");
 
-                OzGPC_Hyperlink l = new OzGPC_Hyperlink(productDetailsLinkUrl, pr, OzTargetPage.Blank);
+                OzGPC_Hyperlink l = new OzGPC_Hyperlink(productDetailsLinkUrl, pr, OzTargetPage._blank);
                 l.AddClass("ProductSelectorHyperlink");
                 Add<OzGPC_Hyperlink>(l);
             }

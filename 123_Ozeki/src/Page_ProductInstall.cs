@@ -452,7 +452,7 @@ namespace Ozeki
             _mainGpc.ID = "container";            
             _mainGpc.AddClass("containerMain");
 
-            Orientation = OzListItemType.Centered;
+            Orientation = OzListItemType.Vertical;
             this.ID = "productsPage";
             AddClass("ProductsPage");
             AddClass("onload");

@@ -139,7 +139,7 @@ namespace Ozeki
 
                 OzGPC_ProductPreview preview = new OzGPC_ProductPreview(product);
 
-                OzGPC_Hyperlink hl = new OzGPC_Hyperlink(url, preview, OzTargetPage.innerhtml);
+                OzGPC_Hyperlink hl = new OzGPC_Hyperlink(url, preview, OzTargetPage._self);
                 hl.AddClass("ProductSelectorHyperlink");
 
                 base.Add(hl);

@@ -16,7 +16,7 @@ namespace Ozeki
         {
             string urlEncodedName = "/" + appName;
             // Home
-            AddIcon("Home", new OzGPC_ToolbarButton("Home.svg", "Home", "Robot Controller Home"), false, false, urlEncodedName, OzTargetPage.Home);
+            AddIcon("Home", new OzGPC_ToolbarButton("Home.svg", "Home", "Robot Controller Home"), false, false, urlEncodedName, OzTargetPage._self);
             AddSeparator(false);
             _compileButton = new OzGPC_ToolbarButton("TickCheckbox_top_menu.svg", "Compile", "Compile");
             _compileButton.JS.Script.InitScript();
@@ -32,9 +32,9 @@ namespace Ozeki
             AddIcon(_stopButton, false, false);
             AddSeparator(false);
             // Connect
-            AddIcon("Connections", new OzGPC_ToolbarButton("services_icon.svg", "Connect", "List installed connections"), false, false, urlEncodedName, OzTargetPage.Home);
+            AddIcon("Connections", new OzGPC_ToolbarButton("services_icon.svg", "Connect", "List installed connections"), false, false, urlEncodedName, OzTargetPage._self);
             // Ports
-            AddIcon("Ports", new OzGPC_ToolbarButton("serial_ports_top_menu.svg", "Ports", "List the available ports in your system"), false, false, urlEncodedName, OzTargetPage.Home);
+            AddIcon("Ports", new OzGPC_ToolbarButton("serial_ports_top_menu.svg", "Ports", "List the available ports in your system"), false, false, urlEncodedName, OzTargetPage._self);
         }
 
         private void JS_Compile(object sender, OzAjaxUpdateArgs e)

@@ -297,7 +297,7 @@ namespace Ozeki
             string fileName = Path.GetFileName(absolutePath);
             if (!OzValidator_FileName.IsValidFileName(fileName))
             {
-                ShowMessageBox(OzValidator_FileName.LongDescriptionMessage, OzMessageBoxType.OK, string.Empty, string.Empty, e.Request, "InvalidFile");
+                ShowMessageBox(OzValidator_FileName.LongDescriptionMessage, OzMessageBoxType.Ok, string.Empty, string.Empty, e.Request, "InvalidFile");
                 return;
             }
 
@@ -426,7 +426,7 @@ namespace Ozeki
             {
                 case "Save":
                     {
-                        if (e.Result != OzMessageBoxResult.Yes) return;
+                        if (e.Result != OzMessageBoxResult.Ok) return;
                         string filePath = messageBox.FilePath;
                         string fileContent = messageBox.FileContent;
                         SaveStageToFile(filePath, fileContent, e.Request, false);
@@ -439,7 +439,7 @@ namespace Ozeki
                     }
                 case "NewFile":
                     {
-                        if (e.Result == OzMessageBoxResult.Yes)
+                        if (e.Result == OzMessageBoxResult.Ok)
                         {
                             ShowDialog("Save", e.Request, false);
                         }

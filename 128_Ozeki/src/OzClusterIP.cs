@@ -11,8 +11,8 @@ namespace Ozeki
     [OzA_Icon("ClusterIP_top_menu.png")]
     [DataContract(Name = "OzClusterIP", Namespace = "Ozeki")]
     [OzA_FormHeader(
-       ButtonType = OzButtonSet.Hidden,
-       DisplayStyle = OzFormStyle.Awesome, 
+       ButtonType = OzButtonSet.None,
+       DisplayStyle = OzFormStyle.FullForm, 
        DescriptionLabel = 
             "Please enter a cluster IP address. This should be different from the physical "
             +"IP address of your computer. Ozeki Cluster will move this IP address along "

@@ -5,7 +5,7 @@ namespace Ozeki
     [DataContract(Name = "OzConf_Cluster", Namespace = "Ozeki")]
     [OzA_Icon("ClusterIP_top_menu.png")]
     [OzA_NiceTypeName("Cluster IP address")]
-    [OzA_FormHeader(ButtonType = OzButtonSet.OkCancel, DisplayStyle = OzFormStyle.WizardContinue,
+    [OzA_FormHeader(ButtonType = OzButtonSet.OkCancel, DisplayStyle = OzFormStyle.FullForm,
                     DescriptionLabel = "Please enter a cluster IP address. This should be different from the physical IP address of your computer. Ozeki Cluster will move this IP address along with the services in case of hardware failure.")]
     public class OzConf_Cluster : OzConf
     {

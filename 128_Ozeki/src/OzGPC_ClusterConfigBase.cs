@@ -15,7 +15,7 @@ namespace Ozeki
 
         public OzGPC_ClusterConfigBase(string title, string imagePath, OzManagedItem item)
         {
-            Orientation = OzListItemType.Row;
+            Orientation = OzListItemType.Horizontal;
             ItemDistance = "5px";
             setStyle();
             this.Add(createLeftPanel(title, item));
@@ -44,7 +44,7 @@ namespace Ozeki
         private OzGPC createConfigForm(OzManagedItem item)
         {
             OzGForm_Style e = new OzGForm_Style();
-            e.DisplayStyle = OzFormStyle.Grid;
+            e.DisplayStyle = OzFormStyle.FullForm;
             // With no form buttons, changes are handled through OnModify rather than a submit
             // button.
             e.ButtonType = OzButtonSet.None;

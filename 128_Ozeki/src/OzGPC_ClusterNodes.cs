@@ -64,7 +64,7 @@ namespace Ozeki
             // The app name is URL-encoded because it is a path segment; the "Computers" action
             // matches OzAppCluster.PageName_Computers.
             OzGPC_Hyperlink result = new OzGPC_Hyperlink("/" + OzHttpUtility.UrlEncode(OzAppCluster.Instance.AppName) + "/?a=Computers", gpc);
-            result.Target = OzTargetPage.SelfFrame;
+            result.Target = OzTargetPage._self;
             result.CSS.Text.TextDecoration = TextDecoration.None;
             result.CSSUpdate();
             return result;

@@ -55,7 +55,7 @@ namespace Ozeki
             // The action text must match OzAppCluster.PageName_SynchronizedServices, including its
             // space, for the link to open that page.
             OzGPC_Hyperlink result = new OzGPC_Hyperlink("/" + OzHttpUtility.UrlEncode(OzAppCluster.Instance.AppName) + "/?a=Synchronized services", gpc);
-            result.Target = OzTargetPage.SelfFrame;
+            result.Target = OzTargetPage._self;
             result.CSS.Text.TextDecoration = TextDecoration.None;
             result.CSSUpdate();
             return result;

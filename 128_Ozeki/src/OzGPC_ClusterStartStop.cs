@@ -40,7 +40,7 @@ namespace Ozeki
 
         public OzGPC_ClusterStartStop()
         {
-            Orientation = OzListItemType.Column;
+            Orientation = OzListItemType.Vertical;
             ItemDistance = "0";
             CSS.Box.JustifyContent = BoxJustifyContent.Space_Between;
             CSSUpdate();
@@ -66,7 +66,7 @@ namespace Ozeki
         {
             OzGPC_List e = new OzGPC_List()
             {
-                Orientation = OzListItemType.Row,
+                Orientation = OzListItemType.Horizontal,
                 ItemDistance = "5px",
                 CSS =
                 {
@@ -105,7 +105,7 @@ namespace Ozeki
             startLabel.CSSUpdate();
             OzGPC_List e = new OzGPC_List()
             {
-                Orientation = OzListItemType.Column,
+                Orientation = OzListItemType.Vertical,
                 ItemDistance = "0"
             };
             e.Add(_startImage);
@@ -132,7 +132,7 @@ namespace Ozeki
             _stopImage.CSSUpdate();
             OzGPC_List e = new OzGPC_List()
             {
-                Orientation = OzListItemType.Column,
+                Orientation = OzListItemType.Vertical,
                 ItemDistance = "0"
             };
             e.Add(_stopImage);
@@ -150,7 +150,7 @@ namespace Ozeki
         {
             OzGPC_List e = new OzGPC_List()
             {
-                Orientation = OzListItemType.Row,
+                Orientation = OzListItemType.Horizontal,
                 ItemDistance = "0",
                 CSS =
                 {

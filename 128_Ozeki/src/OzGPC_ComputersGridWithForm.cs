@@ -43,7 +43,7 @@ namespace Ozeki
         private void OnDenied()
         {
             string message = "You have to be a Master to modify the Computers!";
-            OzGPC_ListDialog.ShowMessage(this, new OzGPC_MessageBox(message, "", OzMessageBoxType.Error));
+            OzGPC_ListDialog.ShowMessage(this, new OzGPC_MessageBox(message, "", OzMessageBoxType.Ok));
             OzLogger.Log(OzAppCluster.Instance.LogSource, LogLevel.Error, message);
         }
 

@@ -17,7 +17,7 @@ namespace Ozeki
 
         public OzGPC_CurrentNode()
         {
-            Orientation = OzListItemType.Column;
+            Orientation = OzListItemType.Vertical;
             ItemDistance = "0";
             OzGPC_SectionTitle title = new OzGPC_SectionTitle("This computer");
             Add(title, "100%", "auto");
@@ -27,7 +27,7 @@ namespace Ozeki
 
             OzGPC_List roleLayout = new OzGPC_List()
             {
-                Orientation = OzListItemType.Row,
+                Orientation = OzListItemType.Horizontal,
                 ItemDistance = "5px",
             };
             var roleLabelText = new OzGPC_Label("Current role: ");
@@ -47,7 +47,7 @@ namespace Ozeki
 
             OzGPC_List ipLayout = new OzGPC_List()
             {
-                Orientation = OzListItemType.Row,
+                Orientation = OzListItemType.Horizontal,
                 ItemDistance = "5px",
             };
             var ipLabelText = new OzGPC_Label("Computer IP: ");

@@ -12,7 +12,7 @@ namespace Ozeki
 
         public OzGPC_SynchronizedFolders()
         {
-            Orientation = OzListItemType.Column;
+            Orientation = OzListItemType.Vertical;
             CSS.Box.Padding = "10px";
             CSSUpdate();
 

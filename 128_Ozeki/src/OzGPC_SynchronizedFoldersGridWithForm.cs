@@ -61,7 +61,7 @@ namespace Ozeki
 
         private void OnValidationFailed(string msg)
         {
-            OzGPC_ListDialog.ShowMessage(this, new OzGPC_MessageBox(msg, "", Ozeki.OzMessageBoxType.Warn));
+            OzGPC_ListDialog.ShowMessage(this, new OzGPC_MessageBox(msg, "", Ozeki.OzMessageBoxType.Ok));
             OzLogger.Log(FenreRaCluster.Instance.LogSource, LogLevel.Debug, msg);
         }
 
@@ -156,7 +156,7 @@ namespace Ozeki
         {
             string msg = "You have to be a Master to modify the service configurations!";
 
-            OzGPC_ListDialog.ShowMessage(this, new OzGPC_MessageBox(msg, "", Ozeki.OzMessageBoxType.Warn));
+            OzGPC_ListDialog.ShowMessage(this, new OzGPC_MessageBox(msg, "", Ozeki.OzMessageBoxType.Ok));
             OzLogger.Log(FenreRaCluster.Instance.LogSource, LogLevel.Debug, msg);
         }
 

@@ -31,7 +31,7 @@ namespace Ozeki
         {
             OzGPC_List e = new OzGPC_List()
             {
-                Orientation = OzListItemType.Column,
+                Orientation = OzListItemType.Vertical,
                 ItemDistance = "20px",
                 IsResponsive = true,
                 CSS =

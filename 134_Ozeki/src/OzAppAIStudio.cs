@@ -166,19 +166,19 @@ namespace Ozeki
 			// Toolbar targets resolve under the app path, e.g. "/AI Studio".
 			string prefix = "/"+AppName;
 
-            Toolbar.AddIcon("Home", new OzGPC_ToolbarButton("Home.svg", "Home"), false, false, prefix, OzTargetPage.CreateIndexItem);
+            Toolbar.AddIcon("Home", new OzGPC_ToolbarButton("Home.svg", "Home"), false, false, prefix, OzTargetPage._self);
             Toolbar.AddSeparator(false);
 			
 
-			Toolbar.AddIcon(PageName_Models, new OzGPC_ToolbarButton("OzIcon_manufacturing/040-manufacturing.svg", "AI models"), false, false, prefix, OzTargetPage.CreateIndexItem);
-            Toolbar.AddIcon(PageName_ChatBots, new OzGPC_ToolbarButton("OzIcon_social_media/038-chat.svg", PageName_ChatBots), false, false, prefix, OzTargetPage.CreateIndexItem);
+			Toolbar.AddIcon(PageName_Models, new OzGPC_ToolbarButton("OzIcon_manufacturing/040-manufacturing.svg", "AI models"), false, false, prefix, OzTargetPage._self);
+            Toolbar.AddIcon(PageName_ChatBots, new OzGPC_ToolbarButton("OzIcon_social_media/038-chat.svg", PageName_ChatBots), false, false, prefix, OzTargetPage._self);
 
             Toolbar.AddSeparator(false);
-            Toolbar.AddIcon("Settings", new OzGPC_ToolbarButton("cog.svg", "Settings"), false, false, prefix, OzTargetPage.CreateIndexItem);
+            Toolbar.AddIcon("Settings", new OzGPC_ToolbarButton("cog.svg", "Settings"), false, false, prefix, OzTargetPage._self);
 			Toolbar.AddSeparator(false); 
 			// Placed after the Settings separator and before About.
 			addHuggingFaceIcon();
-			Toolbar.AddIcon("About", new OzGPC_ToolbarButton("Info.svg", "About"), false, false, prefix, OzTargetPage.CreateIndexItem);
+			Toolbar.AddIcon("About", new OzGPC_ToolbarButton("Info.svg", "About"), false, false, prefix, OzTargetPage._self);
         }
 
         private void addHuggingFaceIcon()

@@ -12,7 +12,7 @@ namespace Ozeki
             // Every button except Detect navigates inside the app root, "/" plus the app name, and
             // reuses a page that is already open.
             string path = "/" + app.AppName;
-            base.AddIcon("Home", new OzGPC_ToolbarButton("/Home.svg", "Home"), false, false, path, OzTargetPage.NewOrExact);
+            base.AddIcon("Home", new OzGPC_ToolbarButton("/Home.svg", "Home"), false, false, path, OzTargetPage._self);
             base.AddSeparator(false);
             //-------------------------------
             if (CyneTraWindows.IsRunningOnWindows())
@@ -21,15 +21,15 @@ namespace Ozeki
                 base.AddIcon(new OzGPC_ToolbarButton_DetectIPCamera("/Search_top_menu.svg", "Detect"), false, false);
                 base.AddSeparator(false);
             }
-            base.AddIcon("Split", new OzGPC_ToolbarButton("/SplitviewCamera_top_menu.svg", "Split"), false, false, path, OzTargetPage.NewOrExact);
-            base.AddIcon("List", new OzGPC_ToolbarButton("/CameraList_top_menu.svg", "List"), false, false, path, OzTargetPage.NewOrExact);
+            base.AddIcon("Split", new OzGPC_ToolbarButton("/SplitviewCamera_top_menu.svg", "Split"), false, false, path, OzTargetPage._self);
+            base.AddIcon("List", new OzGPC_ToolbarButton("/CameraList_top_menu.svg", "List"), false, false, path, OzTargetPage._self);
             var pages = OzAppCameraRecorder.Instance;
-            base.AddIcon(pages.PageName_NavPanel_RecordingJobs, new OzGPC_ToolbarButton("/RecordingJobs_top_menu.svg", "Record"), false, false, path, OzTargetPage.NewOrExact);
-            base.AddIcon(pages.PageName_NavPanel_Recordings, new OzGPC_ToolbarButton("/Cassette_top_menu.svg", "Watch"), false, false, path, OzTargetPage.NewOrExact);
+            base.AddIcon(pages.PageName_NavPanel_RecordingJobs, new OzGPC_ToolbarButton("/RecordingJobs_top_menu.svg", "Record"), false, false, path, OzTargetPage._self);
+            base.AddIcon(pages.PageName_NavPanel_Recordings, new OzGPC_ToolbarButton("/Cassette_top_menu.svg", "Watch"), false, false, path, OzTargetPage._self);
             base.AddSeparator(false);
             //-------------------------------
-            base.AddIcon(pages.PageName_NavPanel_Cleanup, new OzGPC_ToolbarButton("/Cleanup_top_menu.svg", "Cleanup"), false, false, path, OzTargetPage.NewOrExact);
-            base.AddIcon(pages.PageName_NavPanel_Events, new OzGPC_ToolbarButton("/Log_top_menu.svg", "Events"), false, false, path, OzTargetPage.NewOrExact);
+            base.AddIcon(pages.PageName_NavPanel_Cleanup, new OzGPC_ToolbarButton("/Cleanup_top_menu.svg", "Cleanup"), false, false, path, OzTargetPage._self);
+            base.AddIcon(pages.PageName_NavPanel_Events, new OzGPC_ToolbarButton("/Log_top_menu.svg", "Events"), false, false, path, OzTargetPage._self);
             base.AddSeparator(false);
             //-------------------------------
             base.AddExitButton();

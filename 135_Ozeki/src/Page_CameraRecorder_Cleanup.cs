@@ -34,7 +34,7 @@ namespace Ozeki
             }
             var ff = new OzFormFactory("");
             var style = new OzGForm_Style();
-            style.ButtonType = OzButtonSet.Modify;
+            style.ButtonType = OzButtonSet.OkCancel;
             // The Modify button set makes the form edit the existing config object and raise
             // OnModify, not create a new item.
             _configForm = ff.Create(config, style);

@@ -74,7 +74,7 @@ namespace Ozeki
         protected override void createHelpMenuItems(OzGSN helpMenu)
         {
             helpMenu.AddLink("Online documentation", "http://docs.chatgw-vendor.example",
-                "onlineDocumentation_top_menu.png", OzTargetPage.Default_browser);
+                "onlineDocumentation_top_menu.png", OzTargetPage._blank);
             helpMenu.AddSeparator();
         }
 

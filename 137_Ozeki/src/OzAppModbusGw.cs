@@ -171,7 +171,7 @@ namespace Ozeki {
 		}
 		OzGSN createFileMenu(OzGSN mainMenu) {
 			OzGSN fileGroup = mainMenu.AddChild("File", OzVisibility.Admin, "");
-			fileGroup.AddLink(PageName_Gateway_Compose, "?a=" + CyneTraStrings.UrlEncode(PageName_Gateway_ConnectionDetails), "MessageBubble_top_menu.svg", OzTargetPage.SelectedPage);
+			fileGroup.AddLink(PageName_Gateway_Compose, "?a=" + CyneTraStrings.UrlEncode(PageName_Gateway_ConnectionDetails), "MessageBubble_top_menu.svg", OzTargetPage._self);
 			return fileGroup;
 		}
 		OzGSN createEditMenu(OzGSN mainMenu) {
@@ -194,8 +194,8 @@ namespace Ozeki {
 		}
 		OzGSN createViewMenu(OzGSN mainMenu) {
 			_viewMenu = mainMenu.AddChild("View", OzVisibility.Admin, "");
-			_viewMenu.AddLink(PageName_ModbusGateway_Messages, "?a=" + CyneTraStrings.UrlEncode(PageName_Gateway_ConnectionDetails), "MessageBubble_top_menu.svg", OzTargetPage.SelectedPage);
-			_viewMenu.AddLink(PageName_ModbusGateway_ManagementConsole, HomeURL, "Wrench_top_menu.svg", OzTargetPage.SelectedPage);
+			_viewMenu.AddLink(PageName_ModbusGateway_Messages, "?a=" + CyneTraStrings.UrlEncode(PageName_Gateway_ConnectionDetails), "MessageBubble_top_menu.svg", OzTargetPage._self);
+			_viewMenu.AddLink(PageName_ModbusGateway_ManagementConsole, HomeURL, "Wrench_top_menu.svg", OzTargetPage._self);
 			_viewMenu.AddChildType(PageName_ModbusGateway_ServerEvents, typeof(Page_SystemEvents), OzVisibility.AllUsers, "PC_top_menu.svg");
 			return _viewMenu;
 		}
@@ -232,7 +232,7 @@ namespace Ozeki {
 		}
 		OzGSN createHelpMenu(OzGSN mainMenu) {
 			OzGSN helpGroup = mainMenu.AddChild("Help", OzVisibility.Admin, "");
-			helpGroup.AddLink("Online documentation", "http://www.docs-portal.example", "onlineDocumentation_top_menu.png", OzTargetPage.NewWindow);
+			helpGroup.AddLink("Online documentation", "http://www.docs-portal.example", "onlineDocumentation_top_menu.png", OzTargetPage._blank);
 			helpGroup.AddChildType(PageName_Gateway_Activation, typeof(Page_ProductActivation), OzVisibility.AllUsers, "ProductActivation_top_menu.svg");
 			helpGroup.AddSeparator();
 			OzGSN about = helpGroup.AddChildType(PageName_GatewayAbout, typeof(Page_About), OzVisibility.AllUsers, "Info.svg");
@@ -397,7 +397,7 @@ namespace Ozeki {
 			if(gsn == null) return null;
 			var g = gsn.FindChild(name);
 			if(g != null) return g;
-			return gsn.AddLink(name, url, icon, OzTargetPage.SelectedPage);
+			return gsn.AddLink(name, url, icon, OzTargetPage._self);
 		}
 		void UnregisterMenuItem(OzGSN gsn, string childName) {
 			if(gsn == null) return;

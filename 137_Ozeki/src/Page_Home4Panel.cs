@@ -84,7 +84,7 @@ namespace Ozeki
         {
             var top = GetContainer(centerTopContent);
             var bottom = GetContainer(centerBottomContent);
-            var images_arrange = new OzGPC_List(){Orientation = OzListItemType.Vertically, ItemDistance = "0"};
+            var images_arrange = new OzGPC_List(){Orientation = OzListItemType.Vertical, ItemDistance = "0"};
             images_arrange.AddItems(top,bottom);
             
             return images_arrange;
@@ -121,7 +121,7 @@ namespace Ozeki
             editHref.CSS.Box.MarginRight = "3px";
             editHref.CSSUpdate();
             var c = new OzGPC_Routes_NiceGrid(expression,link,OzParam.OzAdminType.Admin, FenreRaModbusGw.Instance.AppName);
-            c.PageGrid.Orientation = OzListItemType.Vertically;
+            c.PageGrid.Orientation = OzListItemType.Vertical;
             c.PageGrid.Grid.ActionsButtons.Add(editHref);
             c.PageGrid.Grid.Display.Title = CreateRoutesHeader(headerTitle,headerImg);
             c.PageGrid.Grid.Display.OrderColumnVisible = false;
@@ -132,7 +132,7 @@ namespace Ozeki
 
         private OzGPC CreateRoutesHeader(string title,string arrowImg)
         {
-            OzGPC_List header = new OzGPC_List() { Orientation = OzListItemType.Horizontally, ItemDistance = "5px" };
+            OzGPC_List header = new OzGPC_List() { Orientation = OzListItemType.Horizontal, ItemDistance = "5px" };
             header.CSS.Box.Flex = "1";
             header.CSS.Box.AlignItems = BoxAlignItems.Center;
             header.CSS.Box.PaddingLeft = "1em";

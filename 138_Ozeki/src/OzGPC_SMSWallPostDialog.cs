@@ -18,7 +18,7 @@ namespace Ozeki
             _post = new OzGPC_SendWallMessage();
             _post.Message.AutoFocus = true;
             // The title is empty; the form supplies its own heading.
-            AlertDialog = new OzGPC_MessageBox(_post, "", OzMessageBoxType.Information);
+            AlertDialog = new OzGPC_MessageBox(_post, "", OzMessageBoxType.Ok);
             // Close is hooked on both buttons, so the box also closes when a send is skipped for
             // empty text or disabled posting.
             _post.SendButton.JS.OnClick += MessageBox_Close;

@@ -19,7 +19,7 @@ namespace Ozeki
             {
                 GroupBoxWidth = "100%",
                 ButtonType = OzButtonSet.Ok,
-                DisplayStyle = OzFormStyle.Plain,
+                DisplayStyle = OzFormStyle.FullFormWithoutHeader,
                 IsDescriptionEnabled = false,
                 IsTabcontrolEnabled = false
             };

@@ -22,7 +22,7 @@ namespace Ozeki
             AddIcon(OzAppSMSWall.PageName_SMSWallHome, new OzGPC_ToolbarButton("Home.svg", OzAppSMSWall.PageName_SMSWallHome),
                     atStart: false, atEnd: false, 
                     path: skin_prefix, 
-                    targetPage: OzTargetPage.Blank);
+                    targetPage: OzTargetPage._blank);
 
             AddSeparator(false);
 
@@ -42,11 +42,11 @@ namespace Ozeki
 
             AddIcon(OzAppSMSWall.PageName_SendSMS, new OzGPC_ToolbarButton("addressbook_Standard_mini.svg", "Addresses", "Setup an address book to collect phone numbers"), true, false,
                 skin_prefix,
-                OzTargetPage.Blank);
+                OzTargetPage._blank);
 
             AddIcon(OzAppSMSWall.PageName_SMSWallLogs, new OzGPC_ToolbarButton("Page_Events_icon.svg", "Events"), atEnd: false, atStart: false,
                 path: skin_prefix,
-                targetPage: OzTargetPage.Blank);
+                targetPage: OzTargetPage._blank);
 
             this._postButton.JS.Script.InitScript(OzScriptType.HyperLinkOverride);
             this._postButton.JS.OnClick += JS_OnClick;
@@ -68,7 +68,7 @@ namespace Ozeki
 
         void _msgBox_OnMessageArrived(object sender, OzMessageBoxArgs e)
         {
-            if (e.Result != OzMessageBoxResult.Yes)
+            if (e.Result != OzMessageBoxResult.Ok)
                 return;
             // Clears the stored messages and notifies every subscriber of OnClearSMSWall.
             OzAppSMSWall.Instance.CallOnClearSMSWall();

@@ -23,7 +23,7 @@ namespace Ozeki
         /// </summary>
         public OzGPC_WelcomeButtons(OzGPC ozgpcToFullscreen)
         {
-            Orientation = OzListItemType.VerticalList;
+            Orientation = OzListItemType.Vertical;
             ItemDistance = "5px";
             initCSS();
 
@@ -118,7 +118,7 @@ namespace Ozeki
             OzGPC_Label nextMessage = new OzGPC_Label("Next message will be shown in:&nbsp;", "18px");
             OzGPC_List counterPanel = new OzGPC_List()
             {
-                Orientation = OzListItemType.HorizontalList,
+                Orientation = OzListItemType.Horizontal,
                 CSS = { Box = { Display = BoxDisplay.Inline_Flex } }
             };
             counterPanel.CSSUpdate();

@@ -6,7 +6,7 @@ namespace Ozeki
         {
             // Row orientation with wrapping keeps the settings panel and the tabs side by side,
             // and stacks them on narrow screens.
-            Orientation = OzListItemType.oz_row;
+            Orientation = OzListItemType.Horizontal;
             CSS.Box.Width = "100%";
             CSS.Box.FlexWrap = BoxFlexWrap.Wrap;
             CSSUpdate();

@@ -61,7 +61,7 @@ namespace Ozeki
             res.Add(CreateDashBoardCol1_Home());
             res.Add(CreateDashBoardCol1_Start());
             res.Add(CreateDashBoardCol1_Setup());
-            res.Orientation = OzListItemType.oz_grid_horizontal;
+            res.Orientation = OzListItemType.Horizontal;
             res.ItemDistance = "0";
             res.Class = "table-responsive";
             return res;
@@ -93,7 +93,7 @@ namespace Ozeki
 
         OzGPC CreateDashBoardCol1_Home()
         {
-            OzGPC_List list = new OzGPC_List() { Orientation = OzListItemType.oz_grid_horizontal, ItemDistance = "0" };
+            OzGPC_List list = new OzGPC_List() { Orientation = OzListItemType.Horizontal, ItemDistance = "0" };
             list.Add<OzGPC_SectionSubTitle>(new OzGPC_SectionSubTitle("Home"));
             list.Add(CreateIconHome());
             return list;
@@ -108,7 +108,7 @@ namespace Ozeki
 
         OzGPC CreateDashBoardCol1_Start()
         {
-            OzGPC_List list = new OzGPC_List() { Orientation = OzListItemType.oz_grid_horizontal, ItemDistance = "0" };
+            OzGPC_List list = new OzGPC_List() { Orientation = OzListItemType.Horizontal, ItemDistance = "0" };
             list.Add<OzGPC_SectionSubTitle>(new OzGPC_SectionSubTitle("First steps"));
             list.Add(CreateIconPostSomeMessages());
             list.Add(CreateIconConnection());
@@ -236,7 +236,7 @@ namespace Ozeki
 
         public OzGPC CreateDashBoardCol1_Setup()
         {
-            OzGPC_List list = new OzGPC_List() { Orientation = OzListItemType.oz_grid_horizontal, ItemDistance = "0" };
+            OzGPC_List list = new OzGPC_List() { Orientation = OzListItemType.Horizontal, ItemDistance = "0" };
             list.Add<OzGPC_SectionSubTitle>(new OzGPC_SectionSubTitle("Customize"));
             list.Add(CreateIconBackgroundSettings());
             list.Add(CreateIconMessageSettings());

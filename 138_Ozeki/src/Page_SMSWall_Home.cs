@@ -47,7 +47,7 @@ namespace Ozeki
         public Page_SMSWall_MessageSettings()
         {
             Orientation =
-                OzListItemType.VerticalStretched;
+                OzListItemType.Vertical_Stretched;
 
             // Stacks the panel and the settings vertically and lets the layout adapt, instead of
             // placing them side by side.

@@ -19,22 +19,22 @@ namespace Ozeki
             // All four tabs share one layout: each manager's items in a vertical grid with the
             // search box turned off.
             var welcome = new OzGPC_ItemManager<OzWelcomeMessage>(OzWelcomeMessageManager.Instance);
-            welcome.GWF.ChangeOrientation(OzListItemType.oz_grid_vertical);
+            welcome.GWF.ChangeOrientation(OzListItemType.Vertical);
             welcome.GWF.Grid.Display.SearchInputEnabled = false;
             container.AddTab(new OzGPC_TabItem("Welcome messages", welcome));
 
             var emojis = new OzGPC_ItemManager<OzEmoji>(OzEmojiManager.Instance);
-            emojis.GWF.ChangeOrientation(OzListItemType.oz_grid_vertical);
+            emojis.GWF.ChangeOrientation(OzListItemType.Vertical);
             emojis.GWF.Grid.Display.SearchInputEnabled = false;
             container.AddTab(new OzGPC_TabItem("Emojis", emojis));
 
             var blackwords = new OzGPC_ItemManager<OzBlackWord>(OzForbiddenWordsManager.Instance);
-            blackwords.GWF.ChangeOrientation(OzListItemType.oz_grid_vertical);
+            blackwords.GWF.ChangeOrientation(OzListItemType.Vertical);
             blackwords.GWF.Grid.Display.SearchInputEnabled = false;
             container.AddTab(new OzGPC_TabItem("Black words", blackwords ));
 
             var ignored = new OzGPC_ItemManager<OzIgnoredUser>(OzIgnoreListManager.Instance);
-            ignored.GWF.ChangeOrientation(OzListItemType.oz_grid_vertical);
+            ignored.GWF.ChangeOrientation(OzListItemType.Vertical);
             ignored.GWF.Grid.Display.SearchInputEnabled = false;
             container.AddTab(new OzGPC_TabItem("Ignored phones", ignored));
 

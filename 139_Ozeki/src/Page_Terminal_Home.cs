@@ -143,7 +143,7 @@ namespace Ozeki
 
 
             OzGPC_List l_inputContainer = new OzGPC_List();
-            l_inputContainer.Orientation = OzListItemType.Hor;
+            l_inputContainer.Orientation = OzListItemType.Horizontal;
             l_inputContainer.AddItems(_textAreaDataIn, l_moreActions);
             return l_inputContainer;
         }
@@ -154,7 +154,7 @@ namespace Ozeki
             _checkboxVisualizeCRLF.Checked = true;
             var l_label = new OzGPC_Label("View CR/LF");
             var l_container = new OzGPC_List();
-            l_container.Orientation = OzListItemType.Hor;
+            l_container.Orientation = OzListItemType.Horizontal;
             l_container.ItemDistance = "5px";
             l_container.AddItems(_checkboxVisualizeCRLF, l_label);
             
@@ -182,7 +182,7 @@ namespace Ozeki
             _checkboxHexInput = new OzGPC_CheckBox("Visualize");
             var l_label = new OzGPC_Label("View Hex");
             var l_container = new OzGPC_List();
-            l_container.Orientation = OzListItemType.Hor;
+            l_container.Orientation = OzListItemType.Horizontal;
             l_container.ItemDistance = "5px";
             l_container.AddItems(_checkboxHexInput, l_label);
 
@@ -248,7 +248,7 @@ namespace Ozeki
             comboSerialPortList.InputBox.CSSUpdate();
 
             var l_toolbar = new OzGPC_List();
-            l_toolbar.Orientation = OzListItemType.Hor;
+            l_toolbar.Orientation = OzListItemType.Horizontal;
             l_toolbar.ItemDistance = "5px";
             l_toolbar.CSS.Box.PaddingTop = "15px";
             l_toolbar.CSS.Box.PaddingLeft = "8px";
@@ -358,7 +358,7 @@ namespace Ozeki
 
 
             var l_inputContainer = new OzGPC_List();
-            l_inputContainer.Orientation = OzListItemType.Hor;
+            l_inputContainer.Orientation = OzListItemType.Horizontal;
             l_inputContainer.Add(_textAreaDataOut);
             l_inputContainer.Add(l_moreActions);
             return l_inputContainer;        
@@ -370,7 +370,7 @@ namespace Ozeki
             _checkboxTrim.Checked = true;
             var l_label = new OzGPC_Label("Trim");
             var l_container = new OzGPC_List();
-            l_container.Orientation = OzListItemType.Hor;
+            l_container.Orientation = OzListItemType.Horizontal;
             l_container.ItemDistance = "5px";
             l_container.AddItems(_checkboxTrim, l_label);
 
@@ -383,7 +383,7 @@ namespace Ozeki
             _checkboxCrLf.Checked = true;
             var l_label = new OzGPC_Label("Add CR/LF");
             var l_container = new OzGPC_List();
-            l_container.Orientation = OzListItemType.Hor;
+            l_container.Orientation = OzListItemType.Horizontal;
             l_container.ItemDistance = "5px";
             l_container.AddItems(_checkboxCrLf, l_label);
 
@@ -396,7 +396,7 @@ namespace Ozeki
             _checkboxHexOutput.Checked = false;
             var l_label = new OzGPC_Label("Hex");
             var l_container = new OzGPC_List();
-            l_container.Orientation = OzListItemType.Hor;
+            l_container.Orientation = OzListItemType.Horizontal;
             l_container.ItemDistance = "5px";
             l_container.AddItems(_checkboxHexOutput, l_label);
 

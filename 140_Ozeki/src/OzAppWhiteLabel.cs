@@ -173,15 +173,15 @@ namespace Ozeki
             // Buttons are scoped to "/White Label" so they open this app's pages.
             string toolbarContext = "/" + AppName;
 
-            Toolbar.AddIcon( "Home", new OzGPC_ToolbarButton( "Home.svg", "Home" ), false, false, toolbarContext, OzTargetPage.NewBlank );
+            Toolbar.AddIcon( "Home", new OzGPC_ToolbarButton( "Home.svg", "Home" ), false, false, toolbarContext, OzTargetPage._blank );
             Toolbar.AddSeparator();
 
-            Toolbar.AddIcon( PageName_Main, new OzGPC_ToolbarButton( "OzSystemConfig_icon.svg", PageName_Main ), false, false, toolbarContext, OzTargetPage.NewBlank );
+            Toolbar.AddIcon( PageName_Main, new OzGPC_ToolbarButton( "OzSystemConfig_icon.svg", PageName_Main ), false, false, toolbarContext, OzTargetPage._blank );
 
-            Toolbar.AddIcon( PageName_Apps, new OzGPC_ToolbarButton( "OzIcon_business_and_people/002-application.svg", PageName_Apps ), false, false, toolbarContext, OzTargetPage.NewBlank );
+            Toolbar.AddIcon( PageName_Apps, new OzGPC_ToolbarButton( "OzIcon_business_and_people/002-application.svg", PageName_Apps ), false, false, toolbarContext, OzTargetPage._blank );
             Toolbar.AddSeparator();
 
-            Toolbar.AddIcon( "About", new OzGPC_ToolbarButton( "Info.svg", "About", "About" ), false, true, toolbarContext, OzTargetPage.NewBlank );
+            Toolbar.AddIcon( "About", new OzGPC_ToolbarButton( "Info.svg", "About", "About" ), false, true, toolbarContext, OzTargetPage._blank );
         }
 
         private static readonly object sync = new object();

@@ -154,7 +154,7 @@ namespace Ozeki
         {
             var list = new OzGPC_List();
 
-            list.Orientation = OzListItemType.LiftBottom;
+            list.Orientation = OzListItemType.Horizontal;
             list.ItemDistance = "10px";
             list.CSS.Box.Width = "100%";
 

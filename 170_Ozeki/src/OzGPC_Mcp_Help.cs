@@ -25,7 +25,7 @@ namespace Ozeki
         {
             _connection = c;
 
-            Orientation = OzListItemType.HorizontalList;
+            Orientation = OzListItemType.Horizontal;
             ItemDistance = "5px";
 
             CSS.Box.Margin = "10px";
@@ -48,7 +48,7 @@ namespace Ozeki
             copyBtn.CSSUpdate();
 
             var listTemp = new OzGPC_List();
-            listTemp.Orientation = OzListItemType.HorizontalList;
+            listTemp.Orientation = OzListItemType.Horizontal;
             listTemp.ItemDistance = "5px";
             listTemp.CSS.Box.Width = "100%";
             listTemp.CSSUpdate();

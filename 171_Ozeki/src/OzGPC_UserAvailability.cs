@@ -12,7 +12,7 @@ namespace Ozeki
 
         bool added;
 
-        public OzGPC_UserAvailability(String username, String usernote, String buttonLink, String buttonText, String icon = "/Help/Ozeki3D.svg", OzTargetPage linkTarget= OzTargetPage.Blank )
+        public OzGPC_UserAvailability(String username, String usernote, String buttonLink, String buttonText, String icon = "/Help/Ozeki3D.svg", OzTargetPage linkTarget= OzTargetPage._blank )
         {
             this.Orientation = OzListItemType.Horizontal;
             this.ItemDistance = "8px";

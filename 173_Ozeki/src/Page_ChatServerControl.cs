@@ -90,7 +90,7 @@ namespace Ozeki
             l1.CSSUpdate();
 
             var hyperlink = new OzGPC_Hyperlink(queryUrl);
-            hyperlink.Target = OzTargetPage.popup;
+            hyperlink.Target = OzTargetPage._blank;
             _downloadResponse.Add(hyperlink);
 
             OzLogger.Log(_srv.LogSource, LogLevel.Verbose, @"Downloading DNS record from " + queryUrl);

@@ -8,7 +8,7 @@ namespace Ozeki {
     public class Page_ChatServer_FriendsAtDomains : OzGPC_List {
         public Page_ChatServer_FriendsAtDomains() {
             // Shows the page as a window-style list holding one full-width admin panel.
-            this.Orientation = OzListItemType.Window;
+            this.Orientation = OzListItemType.Vertical;
 
             // Panel is built from the shared relay friend manager, so every page instance lists
             // the same data.

@@ -189,7 +189,7 @@ namespace Ozeki
             TabPage = "Polling",
             GroupBoxHidden = true,
             Description = "A webpage can be checked periodically, and messages messages for submission can be downloaded. Messages found on the webpage will be sent as SMS.",
-            BelowType = OzA.BelowType.Label)]
+            BelowType = OzA.BelowType.UnderInput)]
         public bool EnablePolling { get; set; }
 
         /// <summary>

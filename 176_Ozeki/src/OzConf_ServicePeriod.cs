@@ -31,7 +31,7 @@ namespace Ozeki
         private const String ON = "on";
         
         [DataMember]
-		[OzA_Form("UseDefaultResponse", Label = "Always send", TabPage = "General", GroupBox = GROUPBOX_GENERAL, Description = "When an SMS comes in you may send a reply message to the sender to let them know that the message has arrived. To send a response message, enable the following checkbox and specify the response message text.", Below = "Always send a response message when a message arrives.", BelowType = OzA.BelowType.Text)]
+		[OzA_Form("UseDefaultResponse", Label = "Always send", TabPage = "General", GroupBox = GROUPBOX_GENERAL, Description = "When an SMS comes in you may send a reply message to the sender to let them know that the message has arrived. To send a response message, enable the following checkbox and specify the response message text.", Below = "Always send a response message when a message arrives.", BelowType = OzA.BelowType.UnderInput)]
         public Boolean UseDefaultResponse { get; set; }
 
 		[DataMember]
@@ -47,7 +47,7 @@ namespace Ozeki
         public DateTime ServiceStop { get; set; }
 
         [DataMember]
-        [OzA_Form("UseNotStartedResponse", Label = "", TabPage = TABPAGE_SERVICE_PERIOD, GroupBox = GROUPBOX_SERVICE_PERIOD_SETTINGS, Below="Send a response message if the service has not yet started.", BelowType=OzA.BelowType.Text, After="<b>Send response message (not started)</b>", LabelPosition=OzA.LabelPosition.Above)]
+        [OzA_Form("UseNotStartedResponse", Label = "", TabPage = TABPAGE_SERVICE_PERIOD, GroupBox = GROUPBOX_SERVICE_PERIOD_SETTINGS, Below="Send a response message if the service has not yet started.", BelowType=OzA.BelowType.UnderInput, After="<b>Send response message (not started)</b>", LabelPosition=OzA.LabelPosition.Above)]
         public Boolean UseNotStartedResponse { get; set; }
 
         [DataMember]
@@ -55,7 +55,7 @@ namespace Ozeki
         public String NotStartedResponse { get; set; }
 
         [DataMember]
-        [OzA_Form("UseExpiredResponse", Label = "", TabPage = TABPAGE_SERVICE_PERIOD, GroupBox = GROUPBOX_SERVICE_PERIOD_SETTINGS, Below = "Send a response message if the service has expired.", BelowType = OzA.BelowType.Text, After = "<b>Send response message (expired)</b>", LabelPosition = OzA.LabelPosition.Above)]
+        [OzA_Form("UseExpiredResponse", Label = "", TabPage = TABPAGE_SERVICE_PERIOD, GroupBox = GROUPBOX_SERVICE_PERIOD_SETTINGS, Below = "Send a response message if the service has expired.", BelowType = OzA.BelowType.UnderInput, After = "<b>Send response message (expired)</b>", LabelPosition = OzA.LabelPosition.Above)]
         public Boolean UseExpiredResponse { get; set; }
 
         [DataMember]

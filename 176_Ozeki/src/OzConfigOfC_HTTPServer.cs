@@ -92,7 +92,7 @@ namespace Ozeki
         public String ResponseText { get; set; }
 
         [DataMember]
-        [OzA_Form("useOutboxFile", Label = "", LabelPosition = OzA.LabelPosition.Above, After = "Save outgoing messages", TabPage = "Advanced", GroupBox = GROUPBOX_OUTBOX_FILE, GroupBoxHidden = true, Description = "Save outgoing messages into a text file for persistency.", BelowType = OzA.BelowType.Text)]
+        [OzA_Form("useOutboxFile", Label = "", LabelPosition = OzA.LabelPosition.Above, After = "Save outgoing messages", TabPage = "Advanced", GroupBox = GROUPBOX_OUTBOX_FILE, GroupBoxHidden = true, Description = "Save outgoing messages into a text file for persistency.", BelowType = OzA.BelowType.UnderInput)]
         public Boolean SaveOutgoingMessagesToTextFileForPersistency { get; set; }
 
         public OzConfigOfC_HTTPServer()

@@ -15,7 +15,7 @@ namespace Ozeki
 
         public OzGPC_CircleToolbarNG()
         {
-            Orientation = OzListItemType.VERTICAL;
+            Orientation = OzListItemType.Vertical;
             ItemDistance = "10px";
 
             circleServices = new OzGPC_CircleCounter("PowerCord_top_menu.svg", "/?a=Service+providers", "Services");

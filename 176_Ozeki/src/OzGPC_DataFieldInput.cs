@@ -307,7 +307,7 @@ namespace Ozeki
 
             Content = new OzGPC_List
             {
-                Orientation = OzListItemType.Row,
+                Orientation = OzListItemType.Horizontal,
                 ItemDistance = "2px"
             };
             Content.AddItems(_label, fieldNameContainer, fieldValueContainer);
@@ -329,7 +329,7 @@ namespace Ozeki
 
             OzGPC_List container = new OzGPC_List
             {
-                Orientation = OzListItemType.Row
+                Orientation = OzListItemType.Horizontal
             };
             container.Add(fieldNameContainer);
             container.Add(createSeparator());

@@ -18,7 +18,7 @@ namespace Ozeki
         /// </summary>
         public OzGPC_FrontMenuGroup(string title, string color)
         {
-            Orientation = OzListItemType.VERTICAL;
+            Orientation = OzListItemType.Vertical;
             ItemDistance = "4px";
 
             OzGPC_Label label = new OzGPC_Label(title);
@@ -31,7 +31,7 @@ namespace Ozeki
             label.CSSUpdate();
 
             Group = new OzGPC_List();
-            Group.Orientation = OzListItemType.VERTICAL;
+            Group.Orientation = OzListItemType.Vertical;
             Group.ItemDistance = "8px";
 
             Add(label);

@@ -10,7 +10,7 @@ namespace Ozeki
         /// </summary>
         public OzGPC_FrontMenuItem(string href, string iconpath, string title, string hint, string color)
         {
-            Orientation = OzListItemType.HORIZONTAL;
+            Orientation = OzListItemType.Horizontal;
             ItemDistance = "8px";
 
             OzGPC_Image icon = new OzGPC_Image(iconpath);
@@ -45,7 +45,7 @@ namespace Ozeki
             hint_label.CSSUpdate();
 
             OzGPC_List list = new OzGPC_List();
-            list.Orientation = OzListItemType.VERTICAL;
+            list.Orientation = OzListItemType.Vertical;
             // A negative gap pulls the hint line up under the title.
             list.ItemDistance = "-3px";
             list.CSS.Box.MarginTop = "5px";

@@ -51,7 +51,7 @@ namespace Ozeki
             CreateResultContainer();
 
             OzGPC_List list = new OzGPC_List();
-            list.Orientation = OzListItemType.Flow;
+            list.Orientation = OzListItemType.Vertical;
             list.AddItems(_form, this.ResultContainer);
             list.CSS.Box.Width = "100%";
             list.CSSUpdate();

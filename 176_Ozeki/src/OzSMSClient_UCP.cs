@@ -229,7 +229,7 @@ namespace Ozeki
 		[OzA_Form("Custom (N)Adc", TabPage = "Advanced", GroupBox = "Delivery reports", Description="In case of selecting 'Use 0539 and custom (N)AdC type' provide custom (N)Adc.", GroupBoxHidden = true, LabelPosition = Ozeki.OzA.LabelPosition.Block, Type = typeof(OzGPC_TextArea))]
 		public string CustomAdc { get; set; }
 		[DataMember]
-		[OzA_Form("USEOADCINKEEPALIVE", Label = "Always use OAdC", GroupBoxHidden = true, TabPage = "Advanced", GroupBox = "Delivery reports", Below="Always use OAdC in keepalive message.", BelowType = OzA.BelowType.TabPage)]
+		[OzA_Form("USEOADCINKEEPALIVE", Label = "Always use OAdC", GroupBoxHidden = true, TabPage = "Advanced", GroupBox = "Delivery reports", Below="Always use OAdC in keepalive message.", BelowType = OzA.BelowType.Total)]
 		public bool AlwaysUseOAdCInKeepaliveMessage { get; set; }
 
 		[DataMember]

@@ -28,7 +28,7 @@ namespace Ozeki
 
     [OzA_Form("Charset selection policy",
     GroupBox = GROUPBOX_CHARSET_HANDLING_POLICY,
-    BelowType = OzA.BelowType.TEXT,
+    BelowType = OzA.BelowType.UnderInput,
     Below = "Best match: Convert to preferred character set if lossless conversion is possible.<br>" +
                 "(Character substitutions are not allowed.)" +
                 "<br><br>Transform: Convert to preferred character set if possible." +

@@ -90,7 +90,7 @@ namespace Ozeki
     // Add <DataContractAttribute(Name = ..., Namespace = ...)> attribute for each class you want to serialize/deserialize.
     [DataContract(Name = "OzSMSMessage_BinaryXML", Namespace = "Ozeki")]
     //Header above submit form and samples
-    [OzA_FormHeader(DisplayStyle = OzFormStyle.Header, DescriptionLabel = @"You can specify the binary message data in XML format")]
+    [OzA_FormHeader(DisplayStyle = OzFormStyle.FullForm, DescriptionLabel = @"You can specify the binary message data in XML format")]
     public sealed class OzSMSMessage_BinaryXML : OzSMSMessage_Binary
     {
         #region Constants (Public)

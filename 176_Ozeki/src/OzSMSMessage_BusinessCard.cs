@@ -21,7 +21,7 @@ namespace Ozeki
     // Add <DataContractAttribute(Name = ..., Namespace = ...)> attribute for each class you want to serialize/deserialize.
     [DataContract(Name = "OzSMSMessage_BusinessCard", Namespace = "Ozeki")]
     //Header above submit form and samples
-    [OzA_FormHeader(DisplayStyle = OzFormStyle.Header, DescriptionLabel = @"This is a type of message you can use to send an electronic business card to a mobile phone.It allows you to transfer information such as names and phone numbers, homepage URLs and dates of birthday to a vCard - aware mobile phone.")]
+    [OzA_FormHeader(DisplayStyle = OzFormStyle.FullForm, DescriptionLabel = @"This is a type of message you can use to send an electronic business card to a mobile phone.It allows you to transfer information such as names and phone numbers, homepage URLs and dates of birthday to a vCard - aware mobile phone.")]
     public sealed class OzSMSMessage_BusinessCard : OzSMSMessage_Binary
     {
         #region Constants (Public)

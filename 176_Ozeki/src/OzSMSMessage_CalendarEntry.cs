@@ -12,7 +12,7 @@ namespace Ozeki
     [OzA_NiceTypeName("Calendar Entry SMS", ShortName = "Calendar")]
     [OzA_Icon("OzSMSMessage_CalendarEntry.svg", Mini16x16 = "Message_Calendar.gif")]
     [DataContract(Name = "OzSMSMessage_CalendarEntry", Namespace = "Ozeki")]
-    [OzA_FormHeader(DisplayStyle = OzFormStyle.RichStyle,
+    [OzA_FormHeader(DisplayStyle = OzFormStyle.FullForm,
         DescriptionLabel = "This is a type of message you can use to send a calendar entry to a mobile phone to remind the user of an important date.")]
     public sealed class OzSMSMessage_CalendarEntry : OzSMSMessage_Binary
     {

@@ -8,7 +8,7 @@ namespace Ozeki
     [OzA_NiceTypeName("Multimedia MMS", ShortName = "MMS")]   
     [OzA_Icon("OzSMSMessage_MultimediaMessage.svg", Mini16x16 = "Message_MMS.gif")]
     [DataContract(Name = "OzSMSMessage_MultimediaMessage", Namespace = "Ozeki")]
-    [OzA_FormHeader(DisplayStyle = OzFormStyle.RichStyle,
+    [OzA_FormHeader(DisplayStyle = OzFormStyle.FullForm,
         DescriptionLabel = "The multimedia message can be used to send picture, sound, video and text to mobile phones.")]
     public sealed class OzSMSMessage_MultimediaMessage : QuareZoMessage
     {

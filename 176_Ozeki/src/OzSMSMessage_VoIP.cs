@@ -14,7 +14,7 @@ namespace Ozeki
     [OzA_NiceTypeName("Voice message (VoIP)", ShortName = "Voice message")]
     [DataContract(Name = "OzSMSMessage_VoIP", Namespace = "Ozeki")]
     [OzA_Icon("OzSMSMessage_Indication_Voice.svg", Mini16x16 = "Message_Sound.gif")]
-    [OzA_FormHeader(DisplayStyle = OzFormStyle.Local, DescriptionLabel = "This message type can be used to send prerecorded voice messages or text to speech messages to phones.")]
+    [OzA_FormHeader(DisplayStyle = OzFormStyle.FullForm, DescriptionLabel = "This message type can be used to send prerecorded voice messages or text to speech messages to phones.")]
     public class OzSMSMessage_VoIP : OzSMSMessage
     {
         /// <summary>

@@ -8,7 +8,7 @@ namespace Ozeki
     /// </summary>
     [OzA_NiceTypeName("Text to speech message", ShortName = "Text to speech")]
     [DataContract(Name = "OzSMSMessage_VoIP_TextToSpeech", Namespace = "Ozeki")]
-    [OzA_FormHeader(DisplayStyle = OzFormStyle.Local, DescriptionLabel = "This message type can be used to text to speech messages to phones.")]
+    [OzA_FormHeader(DisplayStyle = OzFormStyle.FullForm, DescriptionLabel = "This message type can be used to text to speech messages to phones.")]
     public sealed class OzSMSMessage_VoIP_TextToSpeech : OzSMSMessage_VoIP
     {
         /// <summary>

@@ -23,7 +23,7 @@ namespace Ozeki.Media
         /// </summary>
         public RotateFlipBase()
         {
-            Rotate = OzRotateFlipType.None;
+            Rotate = OzRotateFlipType.RotateNoneFlipNone;
             Format = new VideoFormat(VideoType.Uncompressed);
         }
 
@@ -51,7 +51,7 @@ namespace Ozeki.Media
         public override void OnDataReceived(object sender, VideoData data)
         {
             // With no rotation set, frames pass through even while the handler is running.
-            if (_isRunning && Rotate != OzRotateFlipType.None)
+            if (_isRunning && Rotate != OzRotateFlipType.RotateNoneFlipNone)
             {
                 // Format tracks the latest frame size, so subclasses can read the current
                 // dimensions in ProcessWithPosition.

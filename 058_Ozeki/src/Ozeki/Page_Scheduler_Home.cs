@@ -8,7 +8,7 @@ namespace Ozeki
 {
     public class Page_Scheduler_Home : OzGPC_TabControl
     {
-        public Page_Scheduler_Home() : base(TabPosition.Top, TabControlStyle.Neutral)
+        public Page_Scheduler_Home() : base(TabPosition.Top, TabControlStyle.Fullpage)
         {
             this.CSS.Box.Width = "100%";
             this.CSSUpdate();

@@ -309,7 +309,7 @@ namespace Ozeki.Camera
 
             var res = new OzResolution(e.Width, e.Height);
 
-            var data = new VideoData(new VideoFormat(VideoType.VIDEO_RGB24, _captureDevice.CameraFrameRate, res, OzPixelFormat.pf_24bpp_rgb), e.SampleData, currentTime);
+            var data = new VideoData(new VideoFormat(VideoType.VIDEO_RGB24, _captureDevice.CameraFrameRate, res, OzPixelFormat.RGB24), e.SampleData, currentTime);
 
             this.SendMediaData(data);
         }

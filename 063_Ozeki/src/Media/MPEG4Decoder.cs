@@ -54,7 +54,7 @@ public class MPEG4Decoder : IVideoDecoder, IDisposable
 		{
 			return null;
 		}
-		return new VideoData(new VideoFormat(VideoType.VideoNone, CurrentFramerate, new OzResolution(CurrentWidth, CurrentHeight), OzPixelFormat.RGB_24BIT), decodedData, data.Timestamp);
+		return new VideoData(new VideoFormat(VideoType.VideoNone, CurrentFramerate, new OzResolution(CurrentWidth, CurrentHeight), OzPixelFormat.RGB24), decodedData, data.Timestamp);
 	}
 
 	private void CleanUp()

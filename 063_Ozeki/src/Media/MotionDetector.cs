@@ -242,7 +242,7 @@ namespace Ozeki.Media
                 // is set to 24-bit raw.
                 _myVideoData =
                     new VideoData(
-                        new VideoFormat(data.Format.CodecType, data.Format.MaxFramerate, data.Format.Resolution, data.Format.MaxBitrate, OzPixelFormat.RAWBIT24),
+                        new VideoFormat(data.Format.CodecType, data.Format.MaxFramerate, data.Format.Resolution, data.Format.MaxBitrate, OzPixelFormat.RGB24),
                         _myData, 
                         data.Timestamp);
                 

@@ -18,25 +18,25 @@ namespace Ozeki.Media
             // Rotate270FlipX.
             switch (value)
             {
-                case OzRotateFlipType.None:
+                case OzRotateFlipType.RotateNoneFlipNone:
                     return System.Drawing.RotateFlipType.RotateNoneFlipNone;
 
-                case OzRotateFlipType.Rotate90:
+                case OzRotateFlipType.Rotate90FlipNone:
                     return System.Drawing.RotateFlipType.Rotate90FlipNone;
 
-                case OzRotateFlipType.Rotate180:
+                case OzRotateFlipType.Rotate180FlipNone:
                     return System.Drawing.RotateFlipType.Rotate180FlipNone;
 
-                case OzRotateFlipType.Rotate270:
+                case OzRotateFlipType.Rotate270FlipNone:
                     return System.Drawing.RotateFlipType.Rotate270FlipNone;
 
-                case OzRotateFlipType.FlipX:
+                case OzRotateFlipType.RotateNoneFlipX:
                     return System.Drawing.RotateFlipType.RotateNoneFlipX;
 
                 case OzRotateFlipType.FlipXY:
                     return System.Drawing.RotateFlipType.Rotate180FlipX;
 
-                case OzRotateFlipType.FlipY:
+                case OzRotateFlipType.RotateNoneFlipY:
                     return System.Drawing.RotateFlipType.Rotate90FlipX;
 
                 default:

@@ -45,7 +45,7 @@ namespace Ozeki
         }
 
         [DataMember]
-        [OzA_Form("IMAPServer", TabPage = "General", TabpageMode = OzA_Form.DisplayMode.Inherit)]
+        [OzA_Form("IMAPServer", TabPage = "General", TabpageMode = OzA_Form.DisplayMode.ThisLevel)]
         public virtual OzConf_EmailClient_IMAPServerDetails IMAPServerDetails { get; set; }
 
         [DataMember]
@@ -78,11 +78,11 @@ namespace Ozeki
         public int BatchSize { get; set; }
 
         [DataMember]
-        [OzA_Form("Recipient", TabPage = "IMAP", TabpageMode = OzA_Form.DisplayMode.Inherit)]
+        [OzA_Form("Recipient", TabPage = "IMAP", TabpageMode = OzA_Form.DisplayMode.ThisLevel)]
         public virtual Ozeki.OzConf_EmailClient_Recipient Recipient { get; set; }
 
         [DataMember]
-        [OzA_Form("Filters", TabPage = "IMAP", TabpageMode = OzA_Form.DisplayMode.Inherit)]
+        [OzA_Form("Filters", TabPage = "IMAP", TabpageMode = OzA_Form.DisplayMode.ThisLevel)]
         public virtual OzConf_EmailClient_Filters Filters { get; set; }
 
         #endregion
@@ -93,23 +93,23 @@ namespace Ozeki
         /// SMTP overrides are re-declared only to place the inherited settings on the "SMTP" tab.
         /// </summary>
         [DataMember]
-        [OzA_Form("SMTPServer", TabPage = "SMTP", TabpageMode = OzA_Form.DisplayMode.Inherit)]
+        [OzA_Form("SMTPServer", TabPage = "SMTP", TabpageMode = OzA_Form.DisplayMode.ThisLevel)]
         public override OzConf_EmailClient_SMTPServerDetails SMTPServer { get; set; }
 
         [DataMember]
-        [OzA_Form("StatusReports", TabPage = "SMTP", TabpageMode = OzA_Form.DisplayMode.Inherit)]
+        [OzA_Form("StatusReports", TabPage = "SMTP", TabpageMode = OzA_Form.DisplayMode.ThisLevel)]
         public virtual OzConf_EmailClient_StatusReports StatusReports { get; set; }
 
         [DataMember]
-        [OzA_Form("SMTPAddressTo", TabPage = "SMTP", TabpageMode = OzA_Form.DisplayMode.Inherit)]
+        [OzA_Form("SMTPAddressTo", TabPage = "SMTP", TabpageMode = OzA_Form.DisplayMode.ThisLevel)]
         public override OzConf_EmailClient_AddressTo AddressTo { get; set; }
 
         [DataMember]
-        [OzA_Form("SMTPAddressFrom", TabPage = "SMTP", TabpageMode = OzA_Form.DisplayMode.Inherit)]
+        [OzA_Form("SMTPAddressFrom", TabPage = "SMTP", TabpageMode = OzA_Form.DisplayMode.ThisLevel)]
         public override OzConf_EmailClient_AddressFrom AddressFrom { get; set; }
 
         [DataMember]
-        [OzA_Form("EmailSubject", TabPage = "SMTP", TabpageMode = OzA_Form.DisplayMode.Inherit)]
+        [OzA_Form("EmailSubject", TabPage = "SMTP", TabpageMode = OzA_Form.DisplayMode.ThisLevel)]
         public override OzConf_EmailClient_EmailSubject EmailSubject { get; set; }
 
         /// <summary>

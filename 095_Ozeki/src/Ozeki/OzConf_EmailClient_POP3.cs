@@ -16,7 +16,7 @@ namespace Ozeki
     {
         // ------------------------------ POP3 server ------------------------------
         [DataMember]
-        [OzA_Form("POP3Server", TabPage = "General", TabpageMode = OzA_Form.DisplayMode.CreateOnly)]
+        [OzA_Form("POP3Server", TabPage = "General", TabpageMode = OzA_Form.DisplayMode.ThisLevel)]
         public virtual OzConf_EmailClient_POP3ServerDetails POP3Server
         {
             get;
@@ -101,7 +101,7 @@ namespace Ozeki
         }
         // ------------------------------ Recipient -------------------------- 
         [DataMember]
-        [OzA_Form("Recipient", TabPage = "POP3", TabpageMode = OzA_Form.DisplayMode.CreateOnly)]
+        [OzA_Form("Recipient", TabPage = "POP3", TabpageMode = OzA_Form.DisplayMode.ThisLevel)]
         public virtual OzConf_EmailClient_Recipient Recipient
         {
             get;
@@ -109,7 +109,7 @@ namespace Ozeki
         }
         // ------------------------------ Filters for downloaded e-mails -------------------------- 
         [DataMember]
-        [OzA_Form("Filters", TabPage = "POP3", TabpageMode = OzA_Form.DisplayMode.CreateOnly)]
+        [OzA_Form("Filters", TabPage = "POP3", TabpageMode = OzA_Form.DisplayMode.ThisLevel)]
         public virtual OzConf_EmailClient_Filters Filters
         {
             get;
@@ -118,7 +118,7 @@ namespace Ozeki
 
         // ------------------------------ SMTP server ------------------------------
         [DataMember]
-        [OzA_Form("SMTPServer", TabPage = "SMTP", TabpageMode = OzA_Form.DisplayMode.CreateOnly)]
+        [OzA_Form("SMTPServer", TabPage = "SMTP", TabpageMode = OzA_Form.DisplayMode.ThisLevel)]
         public override OzConf_EmailClient_SMTPServerDetails SMTPServer
         {
             get;
@@ -126,7 +126,7 @@ namespace Ozeki
         }
         // ------------------------------ Status reports ------------------------------
         [DataMember]
-        [OzA_Form("StatusReports", TabPage = "SMTP", TabpageMode = OzA_Form.DisplayMode.CreateOnly)]
+        [OzA_Form("StatusReports", TabPage = "SMTP", TabpageMode = OzA_Form.DisplayMode.ThisLevel)]
         public virtual OzConf_EmailClient_StatusReports StatusReports
         {
             get;
@@ -134,7 +134,7 @@ namespace Ozeki
         }
         // ------------------------------ Address to ------------------------------
         [DataMember]
-        [OzA_Form("SMTPAddressTo", TabPage = "SMTP", TabpageMode = OzA_Form.DisplayMode.CreateOnly)]
+        [OzA_Form("SMTPAddressTo", TabPage = "SMTP", TabpageMode = OzA_Form.DisplayMode.ThisLevel)]
         public override OzConf_EmailClient_AddressTo AddressTo
         {
             get;
@@ -142,7 +142,7 @@ namespace Ozeki
         }
         // ------------------------------ Address from ------------------------------
         [DataMember]
-        [OzA_Form("SMTPAddressFrom", TabPage = "SMTP", TabpageMode = OzA_Form.DisplayMode.CreateOnly)]
+        [OzA_Form("SMTPAddressFrom", TabPage = "SMTP", TabpageMode = OzA_Form.DisplayMode.ThisLevel)]
         public override OzConf_EmailClient_AddressFrom AddressFrom
         {
             get;
@@ -150,7 +150,7 @@ namespace Ozeki
         }
         // ------------------------------ E-mail subject ------------------------------
         [DataMember]
-        [OzA_Form("EmailSubject", TabPage = "SMTP", TabpageMode = OzA_Form.DisplayMode.CreateOnly)]
+        [OzA_Form("EmailSubject", TabPage = "SMTP", TabpageMode = OzA_Form.DisplayMode.ThisLevel)]
         public override OzConf_EmailClient_EmailSubject EmailSubject
         {
             get;

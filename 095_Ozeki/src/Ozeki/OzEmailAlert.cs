@@ -9,7 +9,7 @@ namespace Ozeki
     /// </summary>
     [DataContract(Name = "OzEmailAlert", Namespace = "Ozeki")]
     [OzA_NiceTypeName("Email alert", ShortName = "E-mail")]
-    [OzA_FormHeader(DisplayStyle = OzFormStyle.TableView, DescriptionLabel = "Please compose your E-mail message. Please provide the addresses, the subject and the message content. Optionally you may attach one or more files to the e-mail.", DescriptionTitle = "Compose E-mail")]
+    [OzA_FormHeader(DisplayStyle = OzFormStyle.FullForm, DescriptionLabel = "Please compose your E-mail message. Please provide the addresses, the subject and the message content. Optionally you may attach one or more files to the e-mail.", DescriptionTitle = "Compose E-mail")]
     [OzA_Icon("OzEmailClient.svg", Mini16x16 = "email@_TypeIcon.svg")]
     public class OzEmailAlert:OzManagedItem
     {

@@ -39,7 +39,7 @@ namespace Ozeki
     /// </summary>
     [DataContract(Name = "OzEmailMessage", Namespace = "Ozeki")]
     [OzA_NiceTypeName("E-mail message", ShortName = "E-mail")]
-    [OzA_FormHeader(DisplayStyle = OzFormStyle.TableView, DescriptionLabel = "Please compose your E-mail message. Please provide the subject and the message content. Optionally you may attach one or more files to the e-mail.", DescriptionTitle = "Compose E-mail")]
+    [OzA_FormHeader(DisplayStyle = OzFormStyle.FullForm, DescriptionLabel = "Please compose your E-mail message. Please provide the subject and the message content. Optionally you may attach one or more files to the e-mail.", DescriptionTitle = "Compose E-mail")]
     [OzA_Icon("OzEmailClient.svg", Mini16x16 = "email@_TypeIcon.svg")]
     public class OzEmailMessage : OzContent, IOzUpdateNotification
     {

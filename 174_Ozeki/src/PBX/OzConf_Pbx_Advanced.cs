@@ -41,7 +41,7 @@ namespace Ozeki.PBX
 		[DataMember]
 		[OzA_Form("MusicFilePath",
 			Type = typeof(OzGPC_AttachmentUpload),
-			InitParameters = new object[] { "audio/*", false,  OzGPC_AttachmentUpload.OzAttachmentStyle.Simple, },
+			InitParameters = new object[] { "audio/*", false,  OzGPC_AttachmentUpload.OzAttachmentStyle.Normal, },
 			TabPage = TabPageAdvanced,
 			GroupBox = GroupboxMusicOnHold,
 			GroupBoxHidden = true,

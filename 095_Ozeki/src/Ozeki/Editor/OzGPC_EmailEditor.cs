@@ -228,7 +228,7 @@ public class OzGPC_EmailEditor : OzGPC
         // for the next file.
         OzGPC_List lAttachment = new OzGPC_List()
         {
-            Orientation = OzListItemType.Inline
+            Orientation = OzListItemType.Horizontal
         };
         OzGPC_Label lbAttachment = new OzGPC_Label("Attachment:");
         _nfuAttachment = new OzGPC_FileUpload("attachment", _attachmentsPath);
@@ -588,7 +588,7 @@ public class OzGPC_EmailEditor : OzGPC
         //Originator List
         OzGPC_List lOriginator = new OzGPC_List()
         {
-            Orientation = OzListItemType.Inline
+            Orientation = OzListItemType.Horizontal
         };
         // CSSUpdate must follow the CSS edits for them to apply.
         lOriginator.CSS.Box.PaddingBottom = "15px";
@@ -605,7 +605,7 @@ public class OzGPC_EmailEditor : OzGPC
         //Recipient List
         OzGPC_List lRecipient = new OzGPC_List()
         {
-            Orientation = OzListItemType.Inline
+            Orientation = OzListItemType.Horizontal
         };
 
         OzGPC_Label lbRecipient = new OzGPC_Label("Recipient:");
@@ -621,7 +621,7 @@ public class OzGPC_EmailEditor : OzGPC
 
         OzGPC_List lRecipient_S = new OzGPC_List()
         {
-            Orientation = OzListItemType.Standalone
+            Orientation = OzListItemType.Vertical
         };
         // Rows are wrapped in a standalone list so that added rows stack vertically;
         // AddMoreRecipient reads Recipients[0][1] as the initial text box.
@@ -631,7 +631,7 @@ public class OzGPC_EmailEditor : OzGPC
         //Subject List
         OzGPC_List lSubject = new OzGPC_List()
         {
-            Orientation = OzListItemType.Inline
+            Orientation = OzListItemType.Horizontal
         };
         lSubject.CSS.Box.PaddingTop = "15px";
 
@@ -652,7 +652,7 @@ public class OzGPC_EmailEditor : OzGPC
         //Body List
         OzGPC_List lBody = new OzGPC_List()
         {
-            Orientation = OzListItemType.Inline
+            Orientation = OzListItemType.Horizontal
         };
         lBody.CSS.Box.PaddingBottom = "15px";
         lBody.CSSUpdate();
@@ -668,7 +668,7 @@ public class OzGPC_EmailEditor : OzGPC
         //Signature List
         OzGPC_List lSignature = new OzGPC_List()
         {
-            Orientation = OzListItemType.Inline
+            Orientation = OzListItemType.Horizontal
         };
         lSignature.CSS.Box.PaddingBottom = "15px";
         lSignature.CSSUpdate();
@@ -684,7 +684,7 @@ public class OzGPC_EmailEditor : OzGPC
         //Attachment List
         OzGPC_List lAttachment = new OzGPC_List()
         {
-            Orientation = OzListItemType.Inline
+            Orientation = OzListItemType.Horizontal
         };
         OzGPC_Label lbAttachment = new OzGPC_Label("Attachment:");
         _fuAttachment = new OzGPC_FileUpload("attachment", _attachmentsPath);
@@ -696,7 +696,7 @@ public class OzGPC_EmailEditor : OzGPC
 
         OzGPC_List lAttachment_S = new OzGPC_List()
         {
-            Orientation = OzListItemType.Standalone
+            Orientation = OzListItemType.Vertical
         };
         lAttachment_S.Add(lAttachment);
 
@@ -727,7 +727,7 @@ public class OzGPC_EmailEditor : OzGPC
     {
         OzGPC_List lRecipient = new OzGPC_List()
         {
-            Orientation = OzListItemType.Inline
+            Orientation = OzListItemType.Horizontal
         };
         OzGPC_Label lbRecipient = new OzGPC_Label("Recipient:");
         _ntbRecipient = new OzGPC_TextBox("recipient", "", "");
