@@ -37,6 +37,14 @@ namespace Ozeki
         {
         }
 
+        /// <summary>
+        /// Hex text as FromArgbHexa reads it, e.g. "52D726" or "#52D726".
+        /// </summary>
+        public OzColor(string hexa)
+        {
+            this = FromArgbHexa(hexa);
+        }
+
         internal System.Drawing.Color ToDrawingColor()
         {
             if (_known != 0) return System.Drawing.Color.FromKnownColor((System.Drawing.KnownColor)_known);
