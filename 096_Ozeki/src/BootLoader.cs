@@ -46,7 +46,7 @@ namespace Ozeki
     /// Ozeki.Media.Mp4, Version=2.0.7.0, Culture=neutral, PublicKey=null
     /// Ozeki.Media.MessagingInterface, Version=7.0.160.1309, Culture=neutral, PublicKey=null
     /// </summary>
-    public static class BootLoader
+    public partial class BootLoader
     {
         public const string LogSource = "BootLoader";
 

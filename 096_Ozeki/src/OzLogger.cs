@@ -7,10 +7,16 @@ namespace Ozeki;
 /// Writes each log line to the console and to a file in Logs/Log_MM.txt beside the starter, one
 /// file per month.
 /// </summary>
-public static class OzLogger
+public static partial class OzLogger
 {
     public static void Log(string logSource, LogLevel level, string logMessage)
     {
+        if (OnLogWrite != null)
+        {
+            Log(OzLogSource.Create(logSource), level, logMessage);
+            return;
+        }
+
         if (_loggingDisabled)
         {
             return;

@@ -9,7 +9,7 @@ namespace Ozeki
     /// Static entry point for the starter. All state is held in static fields, so one process runs
     /// exactly one mode, which is chosen by ParseCommandLineParameters before Launch.
     /// </summary>
-    public static class OzProgram
+    internal static class OzProgram
     {
         /// <summary>
         /// This is overwritten by "/name=..." during argument parsing. StartService,

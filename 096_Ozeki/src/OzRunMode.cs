@@ -7,6 +7,17 @@ namespace Ozeki
     {
         Console,
         ServiceWindows,
-        ServiceLinux
+        ServiceLinux,
+
+        // How the server it boots runs: the product settings and the kernels set it at start-up
+        // (ProgramInit.Mode), and the restart and reset pages read it.
+        Service,
+        Server,
+        Production,
+        ConsoleApp,
+        UserInterface,
+        WinForms,
+        ForegroundPlugin,
+        SystemTrayPluginSingle
     }
 }

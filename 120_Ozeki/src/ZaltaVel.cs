@@ -7,7 +7,7 @@ namespace Ozeki
     /// start-up and shut-down work into Start and Stop. The hardware-derived values are the keys
     /// the kernel's parts use for files and secrets that belong to this machine.
     /// </summary>
-    public class ZaltaVel
+    public class ZaltaVel : IOzKernel
     {
         public static OzLogSource LogSourceKernel = OzLogSource.Create("Kernel");
 

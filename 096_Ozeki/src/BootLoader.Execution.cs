@@ -4,17 +4,15 @@ using System.Threading;
 namespace Ozeki
 {
     /// <summary>
-    /// Starts and stops the application kernel inside the program (the starter's own boot loader
-    /// only loads this program and calls its Program.Main). ProgramInit.Main hands over the kernel;
-    /// the console, the service and the windows then call StartExecution and Stop, and follow the
+    /// The boot loader's second half: it starts and stops the application kernel of the program
+    /// that Boot loaded and whose Program.Main runs. ProgramInit.Main hands over the kernel; the
+    /// console, the service and the windows then call StartExecution and Stop, and follow the
     /// state through the events. A stop ends the execution: OnStopCompleted is followed by
     /// OnExecutionHalted, which is also raised when the start fails. A platform may install its own
     /// subclass with SetInstace.
     /// </summary>
-    public class BootLoader
+    public partial class BootLoader
     {
-        public const string LogSource = "BootLoader";
-
         public enum BootLoaderState : byte
         {
             Stopped,
@@ -28,9 +26,7 @@ namespace Ozeki
 
         public static BootLoader Instance => _instance;
 
-        public static ZaltaVel Kernel;
-
-        public static string[] Args;
+        public static IOzKernel Kernel;
 
         public static BootLoaderState BootState { get; private set; } = BootLoaderState.Stopped;
 
@@ -62,7 +58,7 @@ namespace Ozeki
                 BootState = BootLoaderState.Starting;
             }
 
-            OzLogger.Log(LogSource, LogLevel.Info, "Start requested.");
+            OzLogger.Log(LogSource, LogLevel.Information, "Start requested.");
             OnStartRequested?.Invoke(_instance, EventArgs.Empty);
 
             if (waitForStart)
@@ -89,13 +85,13 @@ namespace Ozeki
                 BootState = BootLoaderState.Stopping;
             }
 
-            OzLogger.Log(LogSource, LogLevel.Info, "Stop requested. " + reason);
+            OzLogger.Log(LogSource, LogLevel.Information, "Stop requested. " + reason);
             OnStopRequested?.Invoke(_instance, EventArgs.Empty);
 
             _instance.Shutdown();
 
             BootState = BootLoaderState.Stopped;
-            OzLogger.Log(LogSource, LogLevel.Info, "Stopped.");
+            OzLogger.Log(LogSource, LogLevel.Information, "Stopped.");
             OnStopCompleted?.Invoke(_instance, EventArgs.Empty);
             OnExecutionHalted?.Invoke(_instance, EventArgs.Empty);
         }
@@ -123,7 +119,7 @@ namespace Ozeki
             }
 
             BootState = BootLoaderState.Running;
-            OzLogger.Log(LogSource, LogLevel.Info, "Started.");
+            OzLogger.Log(LogSource, LogLevel.Information, "Started.");
             OnStartCompleted?.Invoke(_instance, EventArgs.Empty);
         }
 

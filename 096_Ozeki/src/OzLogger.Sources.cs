@@ -3,12 +3,13 @@ using System;
 namespace Ozeki
 {
     /// <summary>
-    /// The program's logging entry point: every part logs through a log source here. Each message
-    /// is handed to OnLogWrite, which OzSystemLogger hooks to deliver it to the consumers (console,
-    /// log files, log viewers) on its logger thread. Before the system logger runs, messages go to
-    /// the boot console only (when one is attached).
+    /// The program's logging entry point, shared by the starter and the server it boots: every
+    /// part logs through a log source here. Once a log system hooks OnLogWrite (the server's
+    /// OzSystemLogger, which delivers to the consoles, log files and log viewers), each message is
+    /// handed to it; before that, and after it unhooks, the starter's console and month file take
+    /// the lines.
     /// </summary>
-    public static class OzLogger
+    public static partial class OzLogger
     {
         public static OzLogSource DefaultLogSource = OzLogSource.Create("Default");
 
@@ -22,17 +23,17 @@ namespace Ozeki
 
         public static void Log(OzLogSource logSource, LogLevel logLevel, string message)
         {
-            var logMessage = new OzLogMessage(logSource ?? DefaultLogSource, logLevel, message);
+            logSource ??= DefaultLogSource;
             var handler = OnLogWrite;
             if (handler == null)
             {
-                OzSystemLogger.WriteSysLog(logMessage.ToString());
+                Log(logSource.Name, logLevel, message);
                 return;
             }
 
             try
             {
-                handler(logMessage.LogSource, new OzLoggerEventArgs(logMessage));
+                handler(logSource, new OzLoggerEventArgs(new OzLogMessage(logSource, logLevel, message)));
             }
             catch
             {
@@ -43,7 +44,7 @@ namespace Ozeki
         /// <summary>
         /// A message with a marker before it, e.g. "-->" and "<--" for data sent and received.
         /// With prefixEachLine every line of a multi-line message gets the marker; with
-        /// writeToBootConsole the line goes to the boot console too.
+        /// writeToBootConsole the line goes to the starter's console too.
         /// </summary>
         public static void Log(OzLogSource logSource, LogLevel logLevel, string prefix, string message,
             bool prefixEachLine = false, bool writeToBootConsole = false)
@@ -55,7 +56,7 @@ namespace Ozeki
 
             Log(logSource, logLevel, prefix + message);
             if (writeToBootConsole)
-                OzSystemLogger.WriteSysLog(prefix + message);
+                logToScreen(prefix + message);
         }
 
         public static void Log(OzLogSource[] logSources, LogLevel logLevel, string message)
@@ -65,11 +66,6 @@ namespace Ozeki
 
             foreach (var logSource in logSources)
                 Log(logSource, logLevel, message);
-        }
-
-        public static void Log(string logSourceName, LogLevel logLevel, string message)
-        {
-            Log(OzLogSource.Create(logSourceName), logLevel, message);
         }
 
         public static void Reset(OzLogSource logSource)
