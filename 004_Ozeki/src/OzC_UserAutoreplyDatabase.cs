@@ -80,16 +80,16 @@ namespace Ozeki
             OzMessage message = task.Message;
             if (message.IsSystemMessage())
             {
-                return OzProcResult.Consumed;
+                return OzProcResult.Processed;
             }
             if (servicePeriod(message))
             {
-                return OzProcResult.Consumed;
+                return OzProcResult.Processed;
             }
 
             sendAutoReplyMessage(message);
 
-            return OzProcResult.Consumed;
+            return OzProcResult.Processed;
         }
 
         private void sendAutoReplyMessage(OzMessage message)

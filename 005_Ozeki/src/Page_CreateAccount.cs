@@ -265,14 +265,14 @@ namespace Ozeki
                 // this runs.
                 if (OzValmeNia_WebClient.Instance.AccountSetSecurityQuestions(_account, securityQuestions, out errorMessage))
                 {
-                    log(LogLevel.Bussiness, "Account successfully created for " + _account.ToString());
+                    log(LogLevel.Information, "Account successfully created for " + _account.ToString());
                     // On success only the questions form is hidden; the account form stays hidden,
                     // leaving just the feedback message.
                     hideSecurityQuestionsForm();
                 }
                 else
                 {
-                    log(LogLevel.Bussiness, "Security questions update error. " + errorMessage);
+                    log(LogLevel.Information, "Security questions update error. " + errorMessage);
                 }
             }
         }

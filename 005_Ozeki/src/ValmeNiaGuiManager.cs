@@ -34,7 +34,7 @@ namespace Ozeki
             catch (Exception l_exception)
             {
                 string errorMessage = "Error while creating account page. " + l_exception.Message;
-                OzLogger.Log(OzFeatureValmeNia.Instance.LogSource, LogLevel.INFO, errorMessage);
+                OzLogger.Log(OzFeatureValmeNia.Instance.LogSource, LogLevel.Information, errorMessage);
             }
         }
     }

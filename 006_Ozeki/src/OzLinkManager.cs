@@ -100,7 +100,7 @@ namespace Ozeki
         {
             LocalServers = new List<OzP>();
             OzConf_Chat config = OzFeatureP2PTransport.Config;
-            OzLogger.Log(OzFeatureP2PTransport.Instance.LogSource, LogLevel.Message, "[LinkManager] P2P host listener " + GetType().Name + " started at: '" + config.ServerConfig.ListenPort + "'");
+            OzLogger.Log(OzFeatureP2PTransport.Instance.LogSource, LogLevel.Information, "[LinkManager] P2P host listener " + GetType().Name + " started at: '" + config.ServerConfig.ListenPort + "'");
             createListener(config);
             subscribeForNetworkChanged();
         }
@@ -234,7 +234,7 @@ namespace Ozeki
 
             var pdu = (OzPDU_S2S) e.PDU;
 
-            OzLogger.Log(M.LogSource, LogLevel.Message, "[Data in] from " + conn.LayerBelowToTheBottom.RemoteEndPoint + ". " + pdu);
+            OzLogger.Log(M.LogSource, LogLevel.Information, "[Data in] from " + conn.LayerBelowToTheBottom.RemoteEndPoint + ". " + pdu);
 
             ReceiveData(conn, pdu);
         }
@@ -285,7 +285,7 @@ namespace Ozeki
 
         void LocalServer_OnDisconnected(object sender, OzConnEventArgs e)
         {
-            OzLogger.Log(M.LogSource, LogLevel.Message, "[LinkManager] The P2P subsytem is down (" + e.ConnHandler + ").");
+            OzLogger.Log(M.LogSource, LogLevel.Information, "[LinkManager] The P2P subsytem is down (" + e.ConnHandler + ").");
         }
 
         void LocalServer_OnClientDisconnected(object sender, OzConnEventArgs e)
@@ -365,7 +365,7 @@ namespace Ozeki
             if (conn.Owner == null)
             {
 
-                OzLogger.Log(M.LogSource, LogLevel.Message, "[LinkManager] Welcome message received from unregistered client " + conn.RemoteEndPoint + ". My endpoint is " + conn.LocalEndPoint);
+                OzLogger.Log(M.LogSource, LogLevel.Information, "[LinkManager] Welcome message received from unregistered client " + conn.RemoteEndPoint + ". My endpoint is " + conn.LocalEndPoint);
                 LocalServer_OnConnectionRegistered(this, new OzConnEventArgs(conn));
             }
 
@@ -378,20 +378,20 @@ namespace Ozeki
 
             if (link.welcomeReceived > 2) 
             {
-                OzLogger.Log(link.M.LogSource, LogLevel.Message, "[LinkManager] Welcome message received again (3rd) from " + conn.RemoteEndPoint + ". My endpoint is " + conn.LocalEndPoint);
+                OzLogger.Log(link.M.LogSource, LogLevel.Information, "[LinkManager] Welcome message received again (3rd) from " + conn.RemoteEndPoint + ". My endpoint is " + conn.LocalEndPoint);
 
                 received_3rdWelcomeMessage_On_EstablishedLink(link, conn, pdu);
                 return;
             }
             else if (link.welcomeReceived > 1) 
             {
-                OzLogger.Log(link.M.LogSource, LogLevel.Message, "[LinkManager] Welcome message received again (2nd) from " + conn.RemoteEndPoint + ". My endpoint is " + conn.LocalEndPoint);
+                OzLogger.Log(link.M.LogSource, LogLevel.Information, "[LinkManager] Welcome message received again (2nd) from " + conn.RemoteEndPoint + ". My endpoint is " + conn.LocalEndPoint);
 
                 received_2ndWelcomeMessage_On_EstablishedLink(link, conn, pdu);
                 return;
             }
 
-            OzLogger.Log(link.M.LogSource, LogLevel.Message, "[LinkManager] Welcome message received to create the link " + conn.RemoteEndPoint + ". My endpoint is " + conn.LocalEndPoint);
+            OzLogger.Log(link.M.LogSource, LogLevel.Information, "[LinkManager] Welcome message received to create the link " + conn.RemoteEndPoint + ". My endpoint is " + conn.LocalEndPoint);
             received_WelcomeMessage_On_NonEstablishedLink(link, conn, pdu);
         }
 
@@ -430,7 +430,7 @@ namespace Ozeki
             var keep = conn.Stack.FindLayerByType<OzP_P2PTransport_Encoder>();
             if (pdu.Priority > keep.Priority)
             {
-                OzLogger.Log(this.LogSource, LogLevel.Message, "Accepting remote link ID");
+                OzLogger.Log(this.LogSource, LogLevel.Information, "Accepting remote link ID");
 
                 link.Priority = pdu.Priority + new Random().Next(1000);
                 keep.Priority = link.Priority;
@@ -462,7 +462,7 @@ namespace Ozeki
             string currentStationID = link.RemoteStationID;
             if (pdu.MyStationID == currentStationID)
             {
-                OzLogger.Log(link.M.LogSource, LogLevel.Message, "[LinkManager] Matching link id. Accepting connection. " + link.RemoteEndPoint + ".");
+                OzLogger.Log(link.M.LogSource, LogLevel.Information, "[LinkManager] Matching link id. Accepting connection. " + link.RemoteEndPoint + ".");
                 sendWelcomeAck(link, pdu);
                 return true;
             }
@@ -486,7 +486,7 @@ namespace Ozeki
 
             if (existingLink == link)
             {
-                OzLogger.Log(link.M.LogSource, LogLevel.Message, "[LinkManager] Link accepted. Sending Welcome Ack. " + link.RemoteEndPoint + ".");
+                OzLogger.Log(link.M.LogSource, LogLevel.Information, "[LinkManager] Link accepted. Sending Welcome Ack. " + link.RemoteEndPoint + ".");
                 sendWelcomeAck(link, pdu);
                 return true;
             }
@@ -543,14 +543,14 @@ namespace Ozeki
 
         void received_WelcomeMessageAckAsClient(OzP2PLink link, OzPDU_S2S_WelcomeAck pdu)
         {
-            OzLogger.Log(M.LogSource, LogLevel.Message, "[LinkManager] Welcome ack received as client. " + link.RemoteStationID);
+            OzLogger.Log(M.LogSource, LogLevel.Information, "[LinkManager] Welcome ack received as client. " + link.RemoteStationID);
 
             if (link.RemoteStationID == link.requestedID) // Nothing to do
             {
                 finalizeP2PConnectionSetup(link, pdu);
                 return;
             }
-            OzLogger.Log(M.LogSource, LogLevel.Message, "[LinkManager] Rename requested. " + link.RemoteStationID);
+            OzLogger.Log(M.LogSource, LogLevel.Information, "[LinkManager] Rename requested. " + link.RemoteStationID);
 
 
             string oldID = link.RemoteStationID;
@@ -559,16 +559,16 @@ namespace Ozeki
             if (FindLinkForRemoteStation(link.requestedID, out connectionToKill))
             {
 
-                OzLogger.Log(new OzLogSource[] { M.LogSource, link.LogSource }, LogLevel.Message, "   ", "[Handshake In / remove] Connection will be removed " + link.requestedID + ".");
+                OzLogger.Log(new OzLogSource[] { M.LogSource, link.LogSource }, LogLevel.Information, "   ", "[Handshake In / remove] Connection will be removed " + link.requestedID + ".");
 
                 mergeConnection(oldID, connectionToKill, link);
                 base.Remove(connectionToKill);
                 link.RemoteStationID = link.requestedID;
 
-                OzLogger.Log(new OzLogSource[] { M.LogSource, link.LogSource }, LogLevel.Message, "   ", "[Handshake In / remove] Connection removed. " + link.requestedID + ".");
+                OzLogger.Log(new OzLogSource[] { M.LogSource, link.LogSource }, LogLevel.Information, "   ", "[Handshake In / remove] Connection removed. " + link.requestedID + ".");
 
             }
-            OzLogger.Log(M.LogSource, LogLevel.Message, "[LinkManager] Calling on station renamed. " + link.RemoteStationID);
+            OzLogger.Log(M.LogSource, LogLevel.Information, "[LinkManager] Calling on station renamed. " + link.RemoteStationID);
             CallOnP2PStationRenamed(new OzP2PStationsRenamedArgs(oldID, link.requestedID));
             finalizeP2PConnectionSetup(link, pdu);
             return;
@@ -637,9 +637,9 @@ namespace Ozeki
         {
             string newID = pdu.MyStationID;
             string oldID = link.RemoteStationID;
-            OzLogger.Log(link.M.LogSource, LogLevel.Message, "[LinkManager] Link rename requsted from " + oldID + " to " + newID + ". (" + link.RemoteEndPoint + ").");
+            OzLogger.Log(link.M.LogSource, LogLevel.Information, "[LinkManager] Link rename requsted from " + oldID + " to " + newID + ". (" + link.RemoteEndPoint + ").");
 
-            OzLogger.Log(M.LogSource, LogLevel.Message, "[Handshake In / Rename request] Station rename request from " + oldID + " to " + newID + ". (" + link.RemoteEndPoint + ").");
+            OzLogger.Log(M.LogSource, LogLevel.Information, "[Handshake In / Rename request] Station rename request from " + oldID + " to " + newID + ". (" + link.RemoteEndPoint + ").");
 
             link.RemoteStationID = newID;
 
@@ -657,7 +657,7 @@ namespace Ozeki
             if (isQualifiedVersion(link, pdu))
                 return false;
 
-            OzLogger.Log(link.M.LogSource, LogLevel.Message, "[LinkManager] Rejecting connection. Old, unsupported version. " + link.RemoteEndPoint + ".");
+            OzLogger.Log(link.M.LogSource, LogLevel.Information, "[LinkManager] Rejecting connection. Old, unsupported version. " + link.RemoteEndPoint + ".");
             // this link should not be fed with data from upper layers nor it's queue should be feeded
             link.RelevantForUpperLayers = false;
             sendWelcomeNack(link, pdu, "Version outdated");
@@ -698,7 +698,7 @@ namespace Ozeki
 
         void finalizeP2PConnectionSetup(OzP2PLink link, OzPDU_S2S_WelcomeAck pdu)
         {
-            OzLogger.Log(M.LogSource, LogLevel.Message, "[LinkManager] Finalizing link setup. " + link.RemoteStationID);
+            OzLogger.Log(M.LogSource, LogLevel.Information, "[LinkManager] Finalizing link setup. " + link.RemoteStationID);
 
             link.ConnectionState = OzConnectionState.Connected;
             link.RemoteStationPublicKey = pdu.MyPublicKey;
@@ -715,9 +715,9 @@ namespace Ozeki
         {
             _connectionEventReportThread.RunJobSync("OzLinkManager/ReportConnectionEstablished", () =>
             {
-                OzLogger.Log(M.LogSource, LogLevel.Message, "[LinkManager] Calling connection established. " + link.RemoteStationID);
+                OzLogger.Log(M.LogSource, LogLevel.Information, "[LinkManager] Calling connection established. " + link.RemoteStationID);
                 CallOnP2PConnectionEstablished(link, pdu.MyPublicKey);
-                OzLogger.Log(M.LogSource, LogLevel.Message, "[LinkManager] Calling connection established completed. " + link.RemoteStationID);
+                OzLogger.Log(M.LogSource, LogLevel.Information, "[LinkManager] Calling connection established completed. " + link.RemoteStationID);
             });
         }
 
@@ -737,7 +737,7 @@ namespace Ozeki
 
         void received_WelcomeMessageAckAsServer(OzP2PLink link, OzPDU_S2S_WelcomeAck pdu)
         {
-            OzLogger.Log(M.LogSource, LogLevel.Message, "[LinkManager] Welcome ack received as server. " + link.RemoteStationID);
+            OzLogger.Log(M.LogSource, LogLevel.Information, "[LinkManager] Welcome ack received as server. " + link.RemoteStationID);
 
 
             if (link.RemoteStationID == link.requestedID) // Nothing to do
@@ -764,7 +764,7 @@ namespace Ozeki
 
             string endpoint = clientProtocol.LayerBelowToTheBottom.ProtocolName.ToLower() + "://" + clientProtocol.LayerBelowToTheBottom.RemoteEndPoint;
 
-            OzLogger.Log(M.LogSource, LogLevel.Message, "[LinkManager] Incomming connection from " + endpoint + ". My endpoint is " + clientProtocol.LocalEndPoint);
+            OzLogger.Log(M.LogSource, LogLevel.Information, "[LinkManager] Incomming connection from " + endpoint + ". My endpoint is " + clientProtocol.LocalEndPoint);
 
             subscribeForConnEvents(clientProtocol);
 
@@ -794,7 +794,7 @@ namespace Ozeki
         #region Receive Client connection
         void myConnectionConnected_AsServer(OzP conn)
         {
-            OzLogger.Log(M.LogSource, LogLevel.Message, "[LinkManager] Connected incoming connection from " + conn.RemoteEndPoint + ". My endpoint is: " + conn.LocalEndPoint);
+            OzLogger.Log(M.LogSource, LogLevel.Information, "[LinkManager] Connected incoming connection from " + conn.RemoteEndPoint + ". My endpoint is: " + conn.LocalEndPoint);
 
             try
             {
@@ -843,7 +843,7 @@ namespace Ozeki
             M.LogSource = OzLogSource.Create("P2P links");
             OzLogConsumerFile.CreateLogFile(M.LogSource, Path.Combine("P2P","P2P links"));
             OzSystemLogger.ExcludeFromSyslog(M.LogSource);
-            OzLogger.Log(LogSource, LogLevel.Message, "------------- [Linkmanager] Boot -------------");
+            OzLogger.Log(LogSource, LogLevel.Information, "------------- [Linkmanager] Boot -------------");
         }
         private void requestClientConnectionSetup(OzP2PLink link)
         {
@@ -930,12 +930,12 @@ namespace Ozeki
 
             if (conn.ConnectionState == OzConnectionState.Connecting)
             {
-                OzLogger.Log(M.LogSource, LogLevel.Message, "[LinkManager]"+ OzA_NiceTypeName.Get(p2pLink.ConnectionSetupType) + " to remote is under connection setup (waiting for response). '" + p2pLink.Name + "'. " + p2pLink.RemoteEndPoint);
+                OzLogger.Log(M.LogSource, LogLevel.Information, "[LinkManager]"+ OzA_NiceTypeName.Get(p2pLink.ConnectionSetupType) + " to remote is under connection setup (waiting for response). '" + p2pLink.Name + "'. " + p2pLink.RemoteEndPoint);
                 return true;
             }
             else if (conn.ConnectionState == OzConnectionState.Connected)
             {
-                OzLogger.Log(M.LogSource, LogLevel.Message, "[LinkManager]" + OzA_NiceTypeName.Get(p2pLink.ConnectionSetupType) + " to remote already exists for domain '" + p2pLink.Name + "'. " + p2pLink.RemoteStationID + ", " + p2pLink.RemoteEndPoint);
+                OzLogger.Log(M.LogSource, LogLevel.Information, "[LinkManager]" + OzA_NiceTypeName.Get(p2pLink.ConnectionSetupType) + " to remote already exists for domain '" + p2pLink.Name + "'. " + p2pLink.RemoteStationID + ", " + p2pLink.RemoteEndPoint);
 
                 // It is possible, that the prior connection was waiting for the queued data to send once the link is connected. 
                 // If the link is reused, we have to send the data, forcing the link to reconnect after the data has been sent.
@@ -1018,7 +1018,7 @@ namespace Ozeki
         private void stopListener()
 
         {
-            OzLogger.Log(M.LogSource, LogLevel.Message, "[LinkManager] Disabling P2P subsystem. (ID: " + ID + ")");
+            OzLogger.Log(M.LogSource, LogLevel.Information, "[LinkManager] Disabling P2P subsystem. (ID: " + ID + ")");
 
             if (LocalServers == null) return;
             if (LocalServers.Count == 0) return;
@@ -1065,7 +1065,7 @@ namespace Ozeki
 
         void LocalServer_OnConnected(object sender, OzConnEventArgs e)
         {
-            OzLogger.Log(M.LogSource, LogLevel.Message, "[LinkManager] Setting up P2P subsystem (" + e.ConnHandler + ").");
+            OzLogger.Log(M.LogSource, LogLevel.Information, "[LinkManager] Setting up P2P subsystem (" + e.ConnHandler + ").");
 
             CallOnTransportReady();
         }
@@ -1099,7 +1099,7 @@ namespace Ozeki
             {
                 string msg = "[LinkManager] Link creation requested with empty details." + (string.IsNullOrEmpty(remoteStationID) ? " No remote station ID." : "") + (string.IsNullOrEmpty(remoteEndpoint) ? " No remote endpoint." : "");
 
-                OzLogger.Log(LogSource, LogLevel.Message, msg);
+                OzLogger.Log(LogSource, LogLevel.Information, msg);
                 return;
             }
 
@@ -1118,23 +1118,23 @@ namespace Ozeki
 
         private void recreateExistingLink(string remoteStationID, string remoteEndpoint, OzP2PLink link)
         {
-            OzLogger.Log(this.LogSource, LogLevel.Message, "[LinkManager] Reconnecting link to " + remoteStationID + ", " + remoteEndpoint);
+            OzLogger.Log(this.LogSource, LogLevel.Information, "[LinkManager] Reconnecting link to " + remoteStationID + ", " + remoteEndpoint);
 
             if (link.ConnectionSetupType == OzConnectionSetupType.Temporary_Client && link.ConnectionState == OzConnectionState.Connected)
             {
-                OzLogger.Log(M.LogSource, LogLevel.Message, "[LinkManager] Client link not created, because an outgoing connected link with the same station ID is found to " + remoteStationID + ", " + remoteEndpoint);
+                OzLogger.Log(M.LogSource, LogLevel.Information, "[LinkManager] Client link not created, because an outgoing connected link with the same station ID is found to " + remoteStationID + ", " + remoteEndpoint);
                 OnLinkEstablished.Raise(this, new OzP2PConnectionEstablishedArgs(remoteStationID, link.RemoteEndPoint, link.RemoteStationPublicKey, link.ConnectionSetupType));
             }
             else if (link.ConnectionSetupType == OzConnectionSetupType.Temporary_Client && link.ConnectionState != OzConnectionState.Connecting) // outgoing, but not connected
             {
-                OzLogger.Log(M.LogSource, LogLevel.Message, "[LinkManager] Client link will be created, because an outgoing temporary NOT connected link with the same station ID is found to " + remoteStationID + ", " + remoteEndpoint);
+                OzLogger.Log(M.LogSource, LogLevel.Information, "[LinkManager] Client link will be created, because an outgoing temporary NOT connected link with the same station ID is found to " + remoteStationID + ", " + remoteEndpoint);
                 Remove("[LinkManager] New link will be created", link);
 
                 findOrCreateClientLink(remoteStationID, remoteEndpoint);
             }
             else if (link.ConnectionSetupType == OzConnectionSetupType.Temporary_Server) // incoming, waiting response
             {
-                OzLogger.Log(M.LogSource, LogLevel.Message, "[LinkManager] Client link not created, because an incoming link with the same station ID is found to " + remoteStationID + ", " + remoteEndpoint);
+                OzLogger.Log(M.LogSource, LogLevel.Information, "[LinkManager] Client link not created, because an incoming link with the same station ID is found to " + remoteStationID + ", " + remoteEndpoint);
                 OnLinkEstablished.Raise(this, new OzP2PConnectionEstablishedArgs(remoteStationID, link.RemoteEndPoint, link.RemoteStationPublicKey, link.ConnectionSetupType));
             }
             else if (link.ConnectionSetupType == OzConnectionSetupType.Dynamic_Client) // Dynamic Links
@@ -1152,7 +1152,7 @@ namespace Ozeki
         /// <returns></returns>
         OzP2PLink findOrCreateClientLink(string remoteStationId, string remoteEndpoint)
         {
-            OzLogger.Log(this.LogSource, LogLevel.Message, "[LinkManager] Creating new P2P link to " + remoteStationId + ", " + remoteEndpoint);
+            OzLogger.Log(this.LogSource, LogLevel.Information, "[LinkManager] Creating new P2P link to " + remoteStationId + ", " + remoteEndpoint);
 
             OzP2PLink createdplp2p = AddLink_Client(remoteStationId, remoteEndpoint);
             requestClientConnectionSetup(createdplp2p);
@@ -1224,11 +1224,11 @@ namespace Ozeki
 
             if (string.IsNullOrEmpty(p2pLink.RemoveReason))
             {
-                OzLogger.Log(M.LogSource, LogLevel.Message, "[LinkManager] P2PLink removed for (" + p2pLink.RemoteStationID + ", " + p2pLink.RemoteEndPoint + ").");
+                OzLogger.Log(M.LogSource, LogLevel.Information, "[LinkManager] P2PLink removed for (" + p2pLink.RemoteStationID + ", " + p2pLink.RemoteEndPoint + ").");
             }
             else
             {
-                OzLogger.Log(M.LogSource, LogLevel.Message, "[LinkManager] P2PLink removed for (" + p2pLink.RemoteStationID + ", " + p2pLink.RemoteEndPoint + "). Reason: " + p2pLink.RemoveReason);
+                OzLogger.Log(M.LogSource, LogLevel.Information, "[LinkManager] P2PLink removed for (" + p2pLink.RemoteStationID + ", " + p2pLink.RemoteEndPoint + "). Reason: " + p2pLink.RemoveReason);
             }
 
             cleanupLinkBeforeRemove(p2pLink);
@@ -1462,7 +1462,7 @@ namespace Ozeki
             if (linkRemoved(connectionToRename, "Welcome PDU DUP", pdu.MyStationID))
                 return;
 
-            OzLogger.Log(M.LogSource, LogLevel.Message, "[Handshake In] Welcome PDU DUP received from " + pdu.MyStationID + " (" + fromConn.RemoteEndPoint + ").");
+            OzLogger.Log(M.LogSource, LogLevel.Information, "[Handshake In] Welcome PDU DUP received from " + pdu.MyStationID + " (" + fromConn.RemoteEndPoint + ").");
 
             if (connectionToRename.ConnectionSetupType == OzConnectionSetupType.Temporary_Server)
             {
@@ -1485,7 +1485,7 @@ namespace Ozeki
         {
             if (!this.ContainsKey(link.ID))
             {
-                OzLogger.Log(M.LogSource, LogLevel.Message, "[Handshake In] " + pduName + " received from " + remoteStationID + ". This connection no longer exists. Message dropped.");
+                OzLogger.Log(M.LogSource, LogLevel.Information, "[Handshake In] " + pduName + " received from " + remoteStationID + ". This connection no longer exists. Message dropped.");
                 cleanupLinkBeforeRemove(link);
                 return true;
             }
@@ -1860,7 +1860,7 @@ namespace Ozeki
         #region Connection/Disconnection
         void myConnectionConnected_AsClient(OzP conn)
         {
-            OzLogger.Log(M.LogSource, LogLevel.Message, "[LinkManager] Connected client to " + conn.RemoteEndPoint + ". My endpoint is: " + conn.LocalEndPoint);
+            OzLogger.Log(M.LogSource, LogLevel.Information, "[LinkManager] Connected client to " + conn.RemoteEndPoint + ". My endpoint is: " + conn.LocalEndPoint);
 
 
 
@@ -1871,7 +1871,7 @@ namespace Ozeki
                 OzP2PLink linkInList;
                 if (!FindLinkForRemoteStation(link.RemoteStationID, out linkInList) || linkInList != link || link.Connection != conn)
                 {
-                    OzLogger.Log(this.LogSource, LogLevel.Message, "[LinkManager] Disconnecting. Deleted connection. The owner link was removed." + link.RemoteStationID);
+                    OzLogger.Log(this.LogSource, LogLevel.Information, "[LinkManager] Disconnecting. Deleted connection. The owner link was removed." + link.RemoteStationID);
                     link.Connection = conn; // We need this, so we can clear the queue
                     cleanupLink(link);
                     return;
@@ -1932,11 +1932,11 @@ namespace Ozeki
             string endpoint = conn.RemoteEndPoint;
 
 
-            OzLogger.Log(M.LogSource, LogLevel.Message, "[Data out] to " + endpoint + ". " + pdu);
+            OzLogger.Log(M.LogSource, LogLevel.Information, "[Data out] to " + endpoint + ". " + pdu);
 
             // we are here, so we will not check if there is a new connection, because this thread would not send the other connection and maybe it shouldn't wait either
             string failreason;
-            if (conn.SendData(pdu, out failreason) == OzProcResult.Fail)
+            if (conn.SendData(pdu, out failreason) == OzProcResult.FAIL)
             {
                 OzLogger.Log(M.LogSource, LogLevel.Warning, "[Data out error] send failed. " + endpoint + ". " + failreason);
             }

@@ -279,7 +279,7 @@ namespace Ozeki
                 return false;
             }
 
-            OzLogger.Log(OzFeatureP2PTransport.Instance.LogSource, LogLevel.Infop,
+            OzLogger.Log(OzFeatureP2PTransport.Instance.LogSource, LogLevel.Information,
                 messageCount + " messages are waiting to be downloaded.");
 
             return true;

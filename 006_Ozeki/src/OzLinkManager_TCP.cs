@@ -77,7 +77,7 @@ namespace Ozeki
             LocalServers.Add(server);
             subscribeForLocalServerEvents(server);
 
-            OzLogger.Log(M.LogSource, LogLevel.Infop, "Creating P2P subsystem. Listening for incoming connections on TCP port " + config.ServerConfig.ListenPort);
+            OzLogger.Log(M.LogSource, LogLevel.Information, "Creating P2P subsystem. Listening for incoming connections on TCP port " + config.ServerConfig.ListenPort);
         }
 
         public static OzP CreateServer(OzConf_Chat config)

@@ -289,13 +289,13 @@ namespace Ozeki
                 if (response == null)
                 {
                     Logger(OZDRVMTN_ERROR_ERRORWHILESENDING, "Empty response received from server.");
-                    return OzProcResult.Bad;
+                    return OzProcResult.Failed;
                 }
 
                 if (string.IsNullOrEmpty(response.result))
                 {
                     Logger(OZDRVMTN_ERROR_ERRORWHILESENDING, "Unknown error has occured.");
-                    return OzProcResult.Bad;
+                    return OzProcResult.Failed;
                 }
 
                 // The operator's result replaces the local ID. In Get mode the status query uses
@@ -316,7 +316,7 @@ namespace Ozeki
             catch (Exception ex)
             {
                 Logger(OZDRVMTN_ERROR_ERRORDURINGSENDSMS, ex.Message);
-                return OzProcResult.Bad;
+                return OzProcResult.Failed;
             }
         }
 
@@ -407,7 +407,7 @@ namespace Ozeki
         {
             if (isError(errorCode))
             {
-                return LogLevel.Alert;
+                return LogLevel.Error;
             }
             else if (isInfo(errorCode))
             {
@@ -419,7 +419,7 @@ namespace Ozeki
             }
             else
             {
-                return LogLevel.Alert;
+                return LogLevel.Error;
             }
         }
 

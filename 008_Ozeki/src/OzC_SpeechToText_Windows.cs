@@ -68,7 +68,7 @@ namespace Ozeki
                 return false;
             }
 
-            OzLogger.Log(M.LogSource, LogLevel.Highlight, "Initialized with " + words.Count + " words.");
+            OzLogger.Log(M.LogSource, LogLevel.Information, "Initialized with " + words.Count + " words.");
             SpeechToText = Ozeki.Media.SpeechToText.CreateInstance(words);
             string speechRecognizer = Config.RecognizerID;
 
@@ -102,7 +102,7 @@ namespace Ozeki
             // Confidence is a fraction; for example 0.87 becomes 87.0 so it can be compared with
             // the percentage in AccuracyLevel.
             var accuracyPercent = e.Confidence * 100.0;
-            OzLogger.Log(M.LogSource, LogLevel.Highlight, "Word recognized: '" + e.Word + "' with accuracy: " + accuracyPercent + "%");
+            OzLogger.Log(M.LogSource, LogLevel.Information, "Word recognized: '" + e.Word + "' with accuracy: " + accuracyPercent + "%");
 
             // Strictly greater: a recognition exactly at the threshold is logged but not
             // forwarded.
@@ -139,7 +139,7 @@ namespace Ozeki
                 // not disconnect or connect a second time.
                 if (speechDetectionEnabled)
                 {
-                    OzLogger.Log(LogSource, LogLevel.Highlight, "Disable message received. Speech detection is disabled.");
+                    OzLogger.Log(LogSource, LogLevel.Information, "Disable message received. Speech detection is disabled.");
                     speechDetectionEnabled = false;
                     Connector.Disconnect(Microphone, SpeechToText);
                 }
@@ -150,7 +150,7 @@ namespace Ozeki
             {
                 if (!speechDetectionEnabled)
                 {
-                    OzLogger.Log(LogSource, LogLevel.Highlight, "Enable message received. Speech detection is enabeld.");
+                    OzLogger.Log(LogSource, LogLevel.Information, "Enable message received. Speech detection is enabeld.");
                     speechDetectionEnabled = true;
                     Connector.Connect(Microphone, SpeechToText);
                 }

@@ -154,7 +154,7 @@ namespace Ozeki
             engine.OnSpeakCompleted += Engine_OnSpeakCompleted;
             engine.SpeakAsyncIntoWavFile(text, fileNameFull);
 
-            OzLogger.Log(LogSource, LogLevel.Highlight, "Saving text as audio file: " + fileNameFull);
+            OzLogger.Log(LogSource, LogLevel.Information, "Saving text as audio file: " + fileNameFull);
         }
 
         private void Engine_OnSpeakCompleted(object sender, FileSystemEventArgs e)

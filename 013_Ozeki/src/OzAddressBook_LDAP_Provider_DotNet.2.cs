@@ -74,7 +74,7 @@ namespace Ozeki
                     }
                     catch (Exception err)
                     {
-                        OzLogger.Log(addressbook.LogSource, LogLevel.Err, $"LDAP search failed: {err.Message}.");
+                        OzLogger.Log(addressbook.LogSource, LogLevel.Error, $"LDAP search failed: {err.Message}.");
                     }
                 }
             });

@@ -70,7 +70,7 @@ namespace Ozeki
             LayerBelow.SendData(commandToSend, out transferRefOrErrorMsg);
             // Delayed means the result is reported later through CallOnSubmitSuccessful or
             // CallOnSubmitFailed.
-            return OzProcResult.Delayed;
+            return OzProcResult.Pending;
         }
 
         public override void CallOnSubmitFailed(object pdu, string errorMessage)

@@ -61,7 +61,7 @@ namespace Ozeki
         /// </summary>
         public override OzProcResult In(OzMessageDeliveryTask task)
         {
-            if (task.Message.IsSystemMessage()) return OzProcResult.RightBack;
+            if (task.Message.IsSystemMessage()) return OzProcResult.Ignored;
             return base.In(task);
         }
     }

@@ -661,7 +661,7 @@ public class OzC_AIPhone : OzC_TelephoneVoIP, IOzSMSNetConnection, IOzMonitored
             // Forwarded transcripts carry this tag and must not be spoken.
             if (msg.Tags.ContainsTag("Ignore"))
             {
-                return OzProcResult.HandledHere;
+                return OzProcResult.Processed;
             }
 
             // "/" becomes a comma and "*" and "#" are dropped before speech synthesis.
@@ -712,7 +712,7 @@ public class OzC_AIPhone : OzC_TelephoneVoIP, IOzSMSNetConnection, IOzMonitored
             }
         }
 
-        return OzProcResult.HandledHere;
+        return OzProcResult.Processed;
     }
 
     private bool findActiveCall(OzMessage msg, out OzPhoneCall4ContentDelivery call)

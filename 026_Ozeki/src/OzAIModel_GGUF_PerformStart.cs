@@ -79,7 +79,7 @@ namespace Ozeki
                     {
                         // After an exception ret stays false, the returned error is null and
                         // executorLoadError is not updated.
-                        OzLogger.Log(LogSource, LogLevel.Fatal, "Model startup error. " + ex.Message);
+                        OzLogger.Log(LogSource, LogLevel.Error, "Model startup error. " + ex.Message);
                     }
                 }
 
@@ -114,7 +114,7 @@ namespace Ozeki
 
             try
             {
-                OzLogger.Log(LogSource, LogLevel.Statistics, "Using model: " + modelPath);
+                OzLogger.Log(LogSource, LogLevel.Information, "Using model: " + modelPath);
 
                 // Held while the header is parsed and the weights are loaded for this path.
                 lock (GetModelFileLock(modelPath))
@@ -141,7 +141,7 @@ namespace Ozeki
                     }
                 }
 
-                OzLogger.Log(LogSource, LogLevel.Statistics, "Model loaded successfully.");
+                OzLogger.Log(LogSource, LogLevel.Information, "Model loaded successfully.");
 
                 return true;
             }
@@ -235,10 +235,10 @@ namespace Ozeki
         {
             // Uses the current culture, e.g. 8030261248 becomes "8,030,261,248" with an English
             // culture.
-            OzLogger.Log(LogSource, LogLevel.Statistics, "Model context size: " + model.ContextSize.ToString("#,##0") + " tokens");
-            OzLogger.Log(LogSource, LogLevel.Statistics, "Model parameter count: " + model.ParameterCount.ToString("#,##0"));
-            OzLogger.Log(LogSource, LogLevel.Statistics, "Model size: " + model.SizeInBytes.ToString("#,##0") + " bytes (" + CyneTraStrings.ReadableFileSize(model.SizeInBytes) + ")");
-            OzLogger.Log(LogSource, LogLevel.Statistics, "Model embedding vector length:" + model.EmbeddingSize.ToString("#,##0"));
+            OzLogger.Log(LogSource, LogLevel.Information, "Model context size: " + model.ContextSize.ToString("#,##0") + " tokens");
+            OzLogger.Log(LogSource, LogLevel.Information, "Model parameter count: " + model.ParameterCount.ToString("#,##0"));
+            OzLogger.Log(LogSource, LogLevel.Information, "Model size: " + model.SizeInBytes.ToString("#,##0") + " bytes (" + CyneTraStrings.ReadableFileSize(model.SizeInBytes) + ")");
+            OzLogger.Log(LogSource, LogLevel.Information, "Model embedding vector length:" + model.EmbeddingSize.ToString("#,##0"));
         }
 
         /// <summary>
@@ -250,13 +250,13 @@ namespace Ozeki
             if (!OzGGUFFile.Create(path, out GGUFFile, out error))
                 return false;
 
-            OzLogger.Log(LogSource, LogLevel.Statistics, "[GGUF] Version: " + GGUFFile.VersionNumber);
-            OzLogger.Log(LogSource, LogLevel.Statistics, "[GGUF] Metas: " + GGUFFile.MDCount);
-            OzLogger.Log(LogSource, LogLevel.Statistics, "[GGUF] Tensors: " + GGUFFile.TensorCount);
-            OzLogger.Log(LogSource, LogLevel.Statistics, "[GGUF] Architecture: " + GGUFFile.Architecture);
+            OzLogger.Log(LogSource, LogLevel.Information, "[GGUF] Version: " + GGUFFile.VersionNumber);
+            OzLogger.Log(LogSource, LogLevel.Information, "[GGUF] Metas: " + GGUFFile.MDCount);
+            OzLogger.Log(LogSource, LogLevel.Information, "[GGUF] Tensors: " + GGUFFile.TensorCount);
+            OzLogger.Log(LogSource, LogLevel.Information, "[GGUF] Architecture: " + GGUFFile.Architecture);
 
             string metaDescriptions = GGUFFile.MetaDescriptions();
-            OzLogger.Log(LogSource, LogLevel.Statistics, "[GGUF]", metaDescriptions, false, false);
+            OzLogger.Log(LogSource, LogLevel.Information, "[GGUF]", metaDescriptions, false, false);
 
             return true;
         }

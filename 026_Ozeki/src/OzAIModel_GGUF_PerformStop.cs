@@ -11,7 +11,7 @@ namespace Ozeki
             if (IsStarted == false)
                 return;
 
-            OzLogger.Log(LogSource, LogLevel.Statistics, "Unloading model");
+            OzLogger.Log(LogSource, LogLevel.Information, "Unloading model");
             // The weights are disposed before the executor that uses them is dropped;
             // base.PerformStop runs last.
             model.Dispose();

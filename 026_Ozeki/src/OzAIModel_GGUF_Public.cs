@@ -121,7 +121,7 @@ namespace Ozeki
 
             string performanceReportStr = report.StringReport();
 
-            OzLogger.Log(LogSource, LogLevel.Statistics, performanceReportStr);
+            OzLogger.Log(LogSource, LogLevel.Information, performanceReportStr);
 
             return response;
         }

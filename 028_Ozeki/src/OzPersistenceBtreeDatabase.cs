@@ -193,7 +193,7 @@ namespace Ozeki
             Database = new OzDatabaseEngine(Path.Combine(Config.DirectoryName, "db"), ConfigBtreeDatabase.Serialize, ConfigBtreeDatabase.Deserialize);
             if (!Database.Open(out errorMessage, false))
             {
-                OzLogger.Log(Manager.LogSource, LogLevel.Emergency, "Could not open database. " + errorMessage);
+                OzLogger.Log(Manager.LogSource, LogLevel.Error, "Could not open database. " + errorMessage);
                 return;
             }
 
@@ -204,7 +204,7 @@ namespace Ozeki
             {
                 if (!Database.Rebuild(out var items, out errorMessage))
                 {
-                    OzLogger.Log(Manager.LogSource, LogLevel.Emergency, "Could not load database. " + errorMessage);
+                    OzLogger.Log(Manager.LogSource, LogLevel.Error, "Could not load database. " + errorMessage);
                 }
 
 
@@ -342,7 +342,7 @@ namespace Ozeki
             if (item == null)
             {
                 errorMessage = "Could not change ID from '" + oldKey + "' to '" + newKey + "'. The item was not found.";
-                OzLogger.Log(Manager.LogSource, LogLevel.Emergency, errorMessage);
+                OzLogger.Log(Manager.LogSource, LogLevel.Error, errorMessage);
                 return false;
             }
 

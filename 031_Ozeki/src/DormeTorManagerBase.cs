@@ -31,7 +31,7 @@ namespace Ozeki
             }
             catch (Exception ex)
             {
-                OzLogger.Log(M.LogSource, LogLevel.CRIT, ex.Message);
+                OzLogger.Log(M.LogSource, LogLevel.Error, ex.Message);
 
                 return false;
             }
@@ -157,7 +157,7 @@ namespace Ozeki
                 return;
             }
 
-            OzLogger.Log(M.LogSource, LogLevel.VRB, "Windows Service installed: " + item.Name);
+            OzLogger.Log(M.LogSource, LogLevel.Trace, "Windows Service installed: " + item.Name);
             base.CallOnItemAdded(item);
         }
 
@@ -181,7 +181,7 @@ namespace Ozeki
                     return;
                 }
 
-                OzLogger.Log(M.LogSource, LogLevel.VRB, "Windows Service updated: " + item.Name);
+                OzLogger.Log(M.LogSource, LogLevel.Trace, "Windows Service updated: " + item.Name);
                 base.CallOnItemUpdated(item, raiseEvent);
             });
         }
@@ -205,7 +205,7 @@ namespace Ozeki
                     return;
                 }
 
-                OzLogger.Log(M.LogSource, LogLevel.VRB, "Windows Service uninstalled: " + item.Name);
+                OzLogger.Log(M.LogSource, LogLevel.Trace, "Windows Service uninstalled: " + item.Name);
                 base.CallOnItemDeleted(item, raiseEvent);
             });
         }
@@ -237,7 +237,7 @@ namespace Ozeki
             }
             catch (Exception ex)
             {
-                OzLogger.Log(M.LogSource, LogLevel.CRIT, ex.Message);
+                OzLogger.Log(M.LogSource, LogLevel.Error, ex.Message);
 
                 return false;
             }
@@ -257,7 +257,7 @@ namespace Ozeki
             }
             catch (Exception ex)
             {
-                OzLogger.Log(M.LogSource, LogLevel.CRIT, ex.Message);
+                OzLogger.Log(M.LogSource, LogLevel.Error, ex.Message);
                 return false;
             }
         }
@@ -410,7 +410,7 @@ namespace Ozeki
             }
             catch (Exception ex)
             {
-                OzLogger.Log(M.LogSource, LogLevel.CRIT, ex.Message);
+                OzLogger.Log(M.LogSource, LogLevel.Error, ex.Message);
                 return false;
             }
         }
@@ -464,7 +464,7 @@ namespace Ozeki
             }
             catch (Exception ex)
             {
-                OzLogger.Log(M.LogSource, LogLevel.CRIT, ex.Message);
+                OzLogger.Log(M.LogSource, LogLevel.Error, ex.Message);
                 return OzServiceControllerStatus.Stopped;
             }
         }
@@ -568,7 +568,7 @@ namespace Ozeki
             }
             catch (Exception ex)
             {
-                OzLogger.Log(M.LogSource, LogLevel.CRIT, ex.Message);
+                OzLogger.Log(M.LogSource, LogLevel.Error, ex.Message);
                 return false;
             }
         }
@@ -627,7 +627,7 @@ namespace Ozeki
                 return true;
             }
             catch (Exception ex) {
-                OzLogger.Log(M.LogSource, LogLevel.CRIT, ex.Message);
+                OzLogger.Log(M.LogSource, LogLevel.Error, ex.Message);
 
                 return false;
             }
@@ -679,7 +679,7 @@ namespace Ozeki
             }
             catch (Exception ex)
             {
-                OzLogger.Log(M.LogSource, LogLevel.CRIT, ex.Message);
+                OzLogger.Log(M.LogSource, LogLevel.Error, ex.Message);
                 return false;
             }
         }

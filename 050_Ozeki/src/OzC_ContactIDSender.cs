@@ -179,9 +179,9 @@ namespace Ozeki
 			}
 			else
 			{
-				OzLogger.Log(LogSource, LogLevel.Important, "This is not a contact id message, and it was not recognized by any alert keywords. Contact ID messages are a set of 7 integers separated by colons.");
+				OzLogger.Log(LogSource, LogLevel.Information, "This is not a contact id message, and it was not recognized by any alert keywords. Contact ID messages are a set of 7 integers separated by colons.");
 				task.Message.AddToDeliveryHistory("This is not a contact id message, and it was not recognized by any alert keywords");
-				return OzProcResult.Failure;
+				return OzProcResult.Failed;
 			}
 		}
 

@@ -55,7 +55,7 @@ namespace Ozeki
 			// the copy matches a reference the router has already seen.
 			returnSubmitReport(task, out submitRef);
 			loopbackMessage(task, submitRef);
-			return OzProcResult.ForkedOrManaged;
+			return OzProcResult.Processed;
 		}
 
 		private void returnSubmitReport(OzMessageDeliveryTask task, out string submitRef)

@@ -198,7 +198,7 @@ namespace Ozeki
 				return OzProcResult.Accepted;
 
 			registerForDeliveryReport(task);
-			return OzProcResult.DoNothing;
+			return OzProcResult.Ignored;
 		}
 
 		private void limitSpeed()

@@ -495,7 +495,7 @@ namespace Ozeki
 		#region Task processing
 		public override OzProcResult In(OzMessageDeliveryTask task)
 		{
-			return OzProcResult.Consumed;
+			return OzProcResult.Processed;
         }
 
         public override void ProcessSubmitAccepted(OzMessageDeliveryTask task)

@@ -187,7 +187,7 @@ namespace Ozeki
             int mstart = qstart;
             user.Busy.SetBusy("Test queuing");
 
-            OzLogger.Log(user.LogSource, LogLevel.Verbose, "Queueing started with " + count.ToString() + " messages. Round " + (round++).ToString());
+            OzLogger.Log(user.LogSource, LogLevel.Trace, "Queueing started with " + count.ToString() + " messages. Round " + (round++).ToString());
 
             OzMessageDeliveryTask[] messages = new OzMessageDeliveryTask[count + 2];
 

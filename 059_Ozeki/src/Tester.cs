@@ -68,7 +68,7 @@ namespace Ozeki
 
 		public override OzProcResult In(OzMessageDeliveryTask task)
 		{
-			return OzProcResult.Consumed;
+			return OzProcResult.Processed;
 		}
 
 		public override string CreateName(Type t)
@@ -252,9 +252,9 @@ namespace Ozeki
             }
 
             // Without delivery report testing the message is consumed with no submit report.
-            if (!this.IsDeliveryReportTesting) return OzProcResult.Consumed;
+            if (!this.IsDeliveryReportTesting) return OzProcResult.Processed;
             registerForDeliveryReport(task);
-            return OzProcResult.ForkedOrManaged;
+            return OzProcResult.Processed;
         }
 
         #region Powers and forms

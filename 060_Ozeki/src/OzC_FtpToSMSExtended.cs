@@ -754,16 +754,16 @@ namespace Ozeki
         public override OzProcResult In(OzMessageDeliveryTask task)
         {
             var textMsg = task.Message.Text;
-            if (OzMH_Help.In(this, textMsg, task.Message) == OzProcResult.STOP)
-                return OzProcResult.STOP;
+            if (OzMH_Help.In(this, textMsg, task.Message) == OzProcResult.Processed)
+                return OzProcResult.Processed;
 
-            if (OzMH_SystemMessages.In(this, textMsg, task.Message) == OzProcResult.STOP)
-                return OzProcResult.STOP;
+            if (OzMH_SystemMessages.In(this, textMsg, task.Message) == OzProcResult.Processed)
+                return OzProcResult.Processed;
 
             if (ProcessSendResult(task, ConfigOfImpl.LocalStoragePathInbox, true))
-                return OzProcResult.STOP;
+                return OzProcResult.Processed;
 
-            return OzProcResult.CONTINUE;
+            return OzProcResult.Ignored;
         }
 
         /// <summary>
@@ -1138,9 +1138,9 @@ namespace Ozeki
 
                     if (_timer.Enabled)
                     {
-                        OzLogger.Log(this.LogSource, LogLevel.INFO, "FTP download period: " + interval + " sec.");
-                        OzLogger.Log(this.LogSource, LogLevel.INFO, "FTP Address: " + ConfigOfImpl.ServerAddress + ":" + ConfigOfImpl.Port);
-                        OzLogger.Log(this.LogSource, LogLevel.INFO, "FTP Username: " + ConfigOfImpl.Username);
+                        OzLogger.Log(this.LogSource, LogLevel.Information, "FTP download period: " + interval + " sec.");
+                        OzLogger.Log(this.LogSource, LogLevel.Information, "FTP Address: " + ConfigOfImpl.ServerAddress + ":" + ConfigOfImpl.Port);
+                        OzLogger.Log(this.LogSource, LogLevel.Information, "FTP Username: " + ConfigOfImpl.Username);
                         // Runs one sync at once instead of waiting a full interval. It passes
                         // _timer as the sender so the check in Timer_OnElapsed accepts the call.
                         Timer_OnElapsed(_timer, null);
@@ -1152,7 +1152,7 @@ namespace Ozeki
                 }
                 else
                 {
-                    OzLogger.Log(this.LogSource, LogLevel.INFO, "Download period is empty.");
+                    OzLogger.Log(this.LogSource, LogLevel.Information, "Download period is empty.");
                 }
             }
             catch (Exception ex)

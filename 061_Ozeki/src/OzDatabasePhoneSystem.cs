@@ -50,12 +50,12 @@ namespace Ozeki
         
             if (findAndExecuteScriptWithNumber(call, callParams, callerID))
             {
-                OzLogger.Log(LogSource, LogLevel.Report, "Call received from callerID: " + callerID + ". Serving call with dedicated script for this number.");
+                OzLogger.Log(LogSource, LogLevel.Information, "Call received from callerID: " + callerID + ". Serving call with dedicated script for this number.");
                 return;
             }
             if (findAndExecuteScriptWithNumber(call, callParams, "default"))
             {
-                OzLogger.Log(LogSource, LogLevel.Report, "Call received from callerID: " + callerID + ". Serving call with default script.");
+                OzLogger.Log(LogSource, LogLevel.Information, "Call received from callerID: " + callerID + ". Serving call with default script.");
                 return;
             }
 
@@ -158,7 +158,7 @@ namespace Ozeki
                     logprestring = call.CallerIDAsCaller + "->" + call.DialInfo.DialedString + ": ";
                 }
             }
-            OzLogger.Log(LogSource, LogLevel.Report, logprestring + "Call state changed from " + OzA_NiceTypeName.Get(e.PrevState) + " to " + OzA_NiceTypeName.Get(e.State));
+            OzLogger.Log(LogSource, LogLevel.Information, logprestring + "Call state changed from " + OzA_NiceTypeName.Get(e.PrevState) + " to " + OzA_NiceTypeName.Get(e.State));
         }
         private void updateStateInDBIncoming(string dbid, OzIVRCallHandler rh, PBXLocalCall call, CallStateChangedArgs e)
         {
@@ -216,7 +216,7 @@ namespace Ozeki
 
         public bool RunRequestScript(string requestOzML, string dialAddress, string dbid, out string error)
         {
-            OzLogger.Log(LogSource, LogLevel.Report, "Call request found in database with ID: " + dbid +". Dialstring included: " + dialAddress);
+            OzLogger.Log(LogSource, LogLevel.Information, "Call request found in database with ID: " + dbid +". Dialstring included: " + dialAddress);
 
             // Trimming first lets the "<" check and the integer parse in auto-detection see the
             // first real character.
@@ -292,7 +292,7 @@ namespace Ozeki
                     logprestring = call.CallerIDAsCaller + "->" + call.DialInfo.DialedString + ": ";
                 }
             }
-            OzLogger.Log(LogSource, LogLevel.Report, logprestring + "Call state changed from " + OzA_NiceTypeName.Get(e.PrevState) + " to " + OzA_NiceTypeName.Get(e.State));
+            OzLogger.Log(LogSource, LogLevel.Information, logprestring + "Call state changed from " + OzA_NiceTypeName.Get(e.PrevState) + " to " + OzA_NiceTypeName.Get(e.State));
         }
         private bool prepareRequest(ref string ozml, string dialed, out string errorMessage)
         {
@@ -478,14 +478,14 @@ namespace Ozeki
             {
                 note = ". No additional SQL script lookup requests will be written to the log, but script lookups will take place according to the configuration.";
             }
-            OzLogger.Log(this.M.LogSource, LogLevel.Report, "Script lookup: " + SQLSelectSendStringEvaluated + note);
+            OzLogger.Log(this.M.LogSource, LogLevel.Information, "Script lookup: " + SQLSelectSendStringEvaluated + note);
         }
 
         private bool verifySQLScriptLookupResult(OzSQLCommand SQL)
         {
             if(SQL.IsSuccess == false)
             {
-                OzLogger.Log(this.M.LogSource, LogLevel.Rise, "The SQL statement could not be executed '" + SQL.SQL + "'. " + SQL.ExceptionObject.Message);
+                OzLogger.Log(this.M.LogSource, LogLevel.Error, "The SQL statement could not be executed '" + SQL.SQL + "'. " + SQL.ExceptionObject.Message);
                 return false;
             }
             if (SQL.Results.Length < 1)
@@ -496,12 +496,12 @@ namespace Ozeki
             // it contains the script.
             if (SQL.ColumnNames.Length != 1)
             {
-                OzLogger.Log(this.M.LogSource, LogLevel.Rise, "The field count for the result set should be 1: ozml. Results are not processed.");
+                OzLogger.Log(this.M.LogSource, LogLevel.Error, "The field count for the result set should be 1: ozml. Results are not processed.");
                 return false;
             }
             if (this.CanLogCommunication && SQL.Results.Length != 0)
             {
-                OzLogger.Log(this.M.LogSource, LogLevel.Report, "OzML script found in the database");
+                OzLogger.Log(this.M.LogSource, LogLevel.Information, "OzML script found in the database");
             }
             return true;
         }
@@ -627,7 +627,7 @@ namespace Ozeki
             {
                 if (String.IsNullOrEmpty(SQLupdateMessageEvaluated))
                 {
-                    OzLogger.Log(LogSource, LogLevel.Rise, "Cannot execute SQL command. The command seems to be empty.");
+                    OzLogger.Log(LogSource, LogLevel.Error, "Cannot execute SQL command. The command seems to be empty.");
                     return;
                 }
                 // The statement is written to the daily SQL log before it runs. Failures are only
@@ -698,7 +698,7 @@ namespace Ozeki
 
             if (OzPbxExtensionManager.Instance == null)
             {
-                OzLogger.Log(LogSource, LogLevel.Rise, "Cannot connect extension, PBX service is not running!");
+                OzLogger.Log(LogSource, LogLevel.Error, "Cannot connect extension, PBX service is not running!");
                 CallOnDisconnected();
                 return;
             }

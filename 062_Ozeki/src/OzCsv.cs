@@ -41,7 +41,7 @@ namespace Ozeki
             }
             catch (Exception ex)
             {
-                OzLogger.Log(logSource, LogLevel.Fatal, "OzCsv is not working: " + ex.Message);
+                OzLogger.Log(logSource, LogLevel.Error, "OzCsv is not working: " + ex.Message);
                 return;
             }
             finally
@@ -150,7 +150,7 @@ namespace Ozeki
             }
             catch (Exception ex)
             {
-                OzLogger.Log(logSource, LogLevel.Fatal, ex.Message);
+                OzLogger.Log(logSource, LogLevel.Error, ex.Message);
                 CallOnExportProgress(100, null);
                 return;
             }

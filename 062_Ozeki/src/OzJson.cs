@@ -55,7 +55,7 @@ namespace Ozeki
             }
             catch (Exception ex)
             {
-                OzLogger.Log(logSource, LogLevel.Fatal, "OzJson is not working: " + ex.Message);
+                OzLogger.Log(logSource, LogLevel.Error, "OzJson is not working: " + ex.Message);
                 return;
             }
         }
@@ -101,7 +101,7 @@ namespace Ozeki
             }
             catch (Exception ex)
             {
-                OzLogger.Log(logSource, LogLevel.Fatal, ex.Message);
+                OzLogger.Log(logSource, LogLevel.Error, ex.Message);
                 CallOnExportProgress(100, null);
                 return;
             }

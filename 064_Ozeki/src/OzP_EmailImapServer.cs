@@ -329,7 +329,7 @@ namespace Ozeki
 		protected override OzProcResult PerformSendData(object data, out string transferReferenceIDorErrorMessage)
 		{
 			transferReferenceIDorErrorMessage = "The E-mail SMTP server cannot be used to deliver messages. This feature is not yet implemented. Use an e-mail client connection instead.";
-			return OzProcResult.Failure;
+			return OzProcResult.Failed;
 		}
 
 		/// <summary>
@@ -340,7 +340,7 @@ namespace Ozeki
 			OzPDUString pdu = new OzPDUString(str);
 			string transferReferenceID;
 			if (this.SendDataToLayerBelow(pdu, out transferReferenceID) ==
-				OzProcResult.Failure)
+				OzProcResult.Failed)
 			{
 				OzLogger.Log(M.LogSource, LogLevel.Protocol, "Could not send data to network client: " + str);
 

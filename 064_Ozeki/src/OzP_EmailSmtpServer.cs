@@ -85,13 +85,13 @@ namespace Ozeki
 			}
 			catch (Exception e)
 			{
-				OzLogger.Log(M.LogSource, LogLevel.Err, "Could not parse incoming e-mail message. " + e.Message);
+				OzLogger.Log(M.LogSource, LogLevel.Error, "Could not parse incoming e-mail message. " + e.Message);
 				return;
 			}
 
 			if (!IsEmailHeaderAuthentication(parsedMessage))
 			{
-				OzLogger.Log(M.LogSource, LogLevel.Err, "Could not authenticate user with 'X-Ozeki-Auth: user;pass' header. ");
+				OzLogger.Log(M.LogSource, LogLevel.Error, "Could not authenticate user with 'X-Ozeki-Auth: user;pass' header. ");
 				return;
 			}
 
@@ -150,7 +150,7 @@ namespace Ozeki
 		private void convertEmailToMessages(string from, List<string> to, OzEmailMessageParser parsedMessage)
 		{
 			var attch = parsedMessage.MessagePart.MessageParts == null ? 0 : parsedMessage.MessagePart.MessageParts.Count;
-			OzLogger.Log(M.LogSource, LogLevel.Inf, "E-mail received. From: " + from + " To: " + string.Join(",", to) + " " + parsedMessage.Headers.Subject + " Attachments: " + attch);
+			OzLogger.Log(M.LogSource, LogLevel.Information, "E-mail received. From: " + from + " To: " + string.Join(",", to) + " " + parsedMessage.Headers.Subject + " Attachments: " + attch);
 
 			foreach (string currentTo in to)
 			{
@@ -192,7 +192,7 @@ namespace Ozeki
 			if (parsedMessage.Headers.DateSent > OzDateTime.Now.AddHours(-1 * tooOldHours))
 				return true;
 
-			OzLogger.Log(M.LogSource, LogLevel.Wrn, @"E-mail is too old according to the SMTP server configuration. It is not accepted.");
+			OzLogger.Log(M.LogSource, LogLevel.Warning, @"E-mail is too old according to the SMTP server configuration. It is not accepted.");
 			return false;
 		}
 
@@ -722,12 +722,12 @@ namespace Ozeki
 
 			if (response.Result == null || response.Result.Status != OzAuthenticationStatus.SUCCESSFUL)
 			{
-				OzLogger.Log(LogSource, LogLevel.Err, @"Login failed for user " + user + @"." + (response.Result == null ? "" : @"Reason: " + response.Result.ErrorMessage));
+				OzLogger.Log(LogSource, LogLevel.Error, @"Login failed for user " + user + @"." + (response.Result == null ? "" : @"Reason: " + response.Result.ErrorMessage));
 				this.Authenticated = false;
 			}
 			else
 			{
-				OzLogger.Log(LogSource, LogLevel.Inf, @"Successful login for user " + user + @".");
+				OzLogger.Log(LogSource, LogLevel.Information, @"Successful login for user " + user + @".");
 				this.Authenticated = true;
 			}
 			
@@ -776,7 +776,7 @@ namespace Ozeki
 		protected override OzProcResult PerformSendData(object data, out string transferReferenceIDorErrorMessage)
 		{
 			transferReferenceIDorErrorMessage = "The E-mail SMTP server cannot be used to deliver messages. This feature is not yet implemented. Use an e-mail client connection instead.";
-			return OzProcResult.Fail;
+			return OzProcResult.FAIL;
 		}
 
 		void send(string str)
@@ -784,9 +784,9 @@ namespace Ozeki
 			OzPDUString pdu = new OzPDUString(str);
 
 			string errorMsg;
-			if (SendDataToLayerBelow(pdu, out errorMsg) == OzProcResult.Fail)
+			if (SendDataToLayerBelow(pdu, out errorMsg) == OzProcResult.FAIL)
 			{
-				OzLogger.Log(M.LogSource, LogLevel.Wrn, "Could not send data to network client: " + str);
+				OzLogger.Log(M.LogSource, LogLevel.Warning, "Could not send data to network client: " + str);
 				Disconnect();
 			}
 		}

@@ -64,7 +64,7 @@ namespace Ozeki
                 OzFeatureAuthentication.Instance.Authenticate(GetAuthenticationProvider(), e.Item);
                 if (e.Item.Result == null || e.Item.Result.Status != OzAuthenticationStatus.Successful)
                 {
-                    OzLogger.Log(M.LogSource, LogLevel.info, "Login failed with username " + e.Item.Request.Username + ". Using authentication provider " + provider.ToString());
+                    OzLogger.Log(M.LogSource, LogLevel.Information, "Login failed with username " + e.Item.Request.Username + ". Using authentication provider " + provider.ToString());
                     return;
                 }
             }
@@ -78,7 +78,7 @@ namespace Ozeki
                 e.Item.Result = result;
             }
 
-            OzLogger.Log(M.LogSource, LogLevel.debug, "Successful login with username " + e.Item.Request.Username + ". Using authentication provider " + provider.ToString());
+            OzLogger.Log(M.LogSource, LogLevel.Debug, "Successful login with username " + e.Item.Request.Username + ". Using authentication provider " + provider.ToString());
             OzC_NetworkUserBase c;
             string sessionid;
             // Binds the session to its user account. The returned user and session ID are not used

@@ -145,7 +145,7 @@ namespace Ozeki
 		public override OzProcResult In(OzMessageDeliveryTask task)
 		{
 			if (task.Message.IsSystemMessage())
-				return OzProcResult.Finished;
+				return OzProcResult.Processed;
 
 			this.CallOnMessageReceived(task.Message);
 			return OzProcResult.Success;

@@ -320,7 +320,7 @@ namespace Ozeki
 			if (av.RSAPublicKey != search.RSAPublicKey)
 			{
 				av.RSAPublicKey = search.RSAPublicKey;
-				OzLogger.Log(OzFeatureP2P.Instance.LogSource, LogLevel.Verbose, "RSA key change requested by " + search.ToCsv());
+				OzLogger.Log(OzFeatureP2P.Instance.LogSource, LogLevel.Trace, "RSA key change requested by " + search.ToCsv());
 				updated = true;
 			}
 

@@ -260,7 +260,7 @@ namespace Ozeki
             msg.Tags.AddTag("ToConnectionOriginal", task.Message.ToConnection);
             msg.Tags.AddTag("ToAddressOriginal", task.Message.ToAddress);
 
-            OzLogger.Log(LogSource, LogLevel.Message, "[" + getToName(msg) + "] <--- " + msg.Text);
+            OzLogger.Log(LogSource, LogLevel.Information, "[" + getToName(msg) + "] <--- " + msg.Text);
             // A message without a recipient address fails here, and the reason is recorded in the
             // original message's delivery history.
             if (!setTo(msg))
@@ -269,7 +269,7 @@ namespace Ozeki
                 task.Message.AddToDeliveryHistory(reason);
                 OzLogger.Log(LogSource, LogLevel.Error, "Connection send message to the chat network " + task.ToString() + ". Reason: " + reason);
 
-                return OzProcResult.Failure;
+                return OzProcResult.Failed;
             }
 
             setFromAddressesForChatNetwork(msg);
@@ -333,7 +333,7 @@ namespace Ozeki
 
             _started = true;
 
-            OzLogger.Log(LogSource, LogLevel.Message, "Logging into chat account " + Account.NameAtDomain);
+            OzLogger.Log(LogSource, LogLevel.Information, "Logging into chat account " + Account.NameAtDomain);
             subscribeAccountEvents();
             Account.Login();
         }
@@ -376,7 +376,7 @@ namespace Ozeki
 
         private void Account_OnLoginSuccessful(object sender, EventArgs e)
         {
-            OzLogger.Log(LogSource, LogLevel.Message, "Login to chat network successful.");
+            OzLogger.Log(LogSource, LogLevel.Information, "Login to chat network successful.");
             Account.GoAvailable();
             CallOnConnected();
         }
@@ -417,7 +417,7 @@ namespace Ozeki
             localMsg.Tags.AddTag("ToStationOriginal", e.Item.ToStation);
 
             setSenderDisplayName(localMsg);
-            OzLogger.Log(LogSource, LogLevel.Message, "[" + getFromName(localMsg) + "] ---> " + localMsg.Text);
+            OzLogger.Log(LogSource, LogLevel.Information, "[" + getFromName(localMsg) + "] ---> " + localMsg.Text);
 
             Msg.Out(localMsg);
         }

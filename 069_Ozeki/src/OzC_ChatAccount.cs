@@ -248,7 +248,7 @@ namespace Ozeki {
 				string reason = "Invalid recipient address for chat message. You must provide the connection address in name@domain format";
 				task.Message.AddToDeliveryHistory(reason);
 				OzLogger.Log(LogSource, LogLevel.Warning, "Connection send message to the chat network " + task.ToString() + ". Reason: " + reason);
-				return OzProcResult.Fail;
+				return OzProcResult.FAIL;
 			}
 			// Done after setTo: the recipient checks compare against the account name, not the
 			// message's From fields.

@@ -1194,7 +1194,7 @@ namespace Ozeki
         {
             if (!Messages.ContainsKey(msgId))
             {
-                OzLogger.Log(OzFeatureP2P.Instance.LogSource, LogLevel.WARNING, "MessageSubmitted report received, but no matching message could be identified in converation " + String.Join(";", participantIDs) + ". Submit report dropped.");
+                OzLogger.Log(OzFeatureP2P.Instance.LogSource, LogLevel.Warning, "MessageSubmitted report received, but no matching message could be identified in converation " + String.Join(";", participantIDs) + ". Submit report dropped.");
                 return;
             }
 

@@ -53,7 +53,7 @@ namespace Ozeki
                     return;
 
                 File.Delete(path);
-                OzLogger.Log(OzFeatureBackground.Instance.LogSource, LogLevel.Message, "Removed expired file: " + fileName);
+                OzLogger.Log(OzFeatureBackground.Instance.LogSource, LogLevel.Information, "Removed expired file: " + fileName);
             }
             catch (Exception ex)
             {

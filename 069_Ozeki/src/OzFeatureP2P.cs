@@ -87,7 +87,7 @@ namespace Ozeki {
             if (OperationMode == OzChatOperationModeType.Off) return;
             if (featureInitialized) return;
             featureInitialized = true;
-            OzLogger.Log(LogSource, LogLevel.Activity, "------------------- BOOT -------------------");
+            OzLogger.Log(LogSource, LogLevel.Information, "------------------- BOOT -------------------");
             
             ChatNetwork.Initialize();
             OzUserGroupManager.Instance.FindOrCreateGroup("Chat", true);
@@ -335,7 +335,7 @@ namespace Ozeki {
             LogSourceS2S = OzLogSource.Create("P2PS2S");
             OzLogConsumerFile.CreateLogFile(LogSourceS2S, Path.Combine("P2P", "P2P S2S"));
             OzSystemLogger.ExcludeFromSyslog(LogSourceS2S);
-            OzLogger.Log(LogSourceS2S, LogLevel.Fatal, "--------------- Boot --------------------");
+            OzLogger.Log(LogSourceS2S, LogLevel.Error, "--------------- Boot --------------------");
         }
         #endregion
     }

@@ -182,7 +182,7 @@ namespace Ozeki
 			}
 			catch (Exception ex)
 			{
-				OzLogger.Log(OzFeatureP2P.Instance.LogSource, LogLevel.Minimal, "Cannot parse friendship from '"+csv+"' "+ex.Message);
+				OzLogger.Log(OzFeatureP2P.Instance.LogSource, LogLevel.Information, "Cannot parse friendship from '"+csv+"' "+ex.Message);
 				return null;
 			}
 			

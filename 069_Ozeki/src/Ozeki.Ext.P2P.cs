@@ -115,7 +115,7 @@ public class OzFeatureP2P : OzFeature
             return;
         }
         featureInitialized = true;
-        OzLogger.Log(LogSource, LogLevel.Event, "------------------- BOOT -------------------");
+        OzLogger.Log(LogSource, LogLevel.Information, "------------------- BOOT -------------------");
         OzChatClientSimple.LoggingEnabled = Config.LogCommunication;
         ChatNetwork.Initialize();
         // Creating the chat users group here lets assignViewRightsForChatUsersToHelpApp find the

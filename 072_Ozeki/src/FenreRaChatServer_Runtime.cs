@@ -232,7 +232,7 @@ namespace Ozeki
             }
             catch (Exception ex)
             {
-                OzLogger.Log(logSourceTunnel, LogLevel.Failure, "Tunnel (" + ConfigChatServer.WorkspaceName + ")? creation failed to " + ConfigChatServer.ProxyHost + ":" + ConfigChatServer.ProxyPort + " -> localhost:" + ConfigWebserver.HttpPort + ". " + ex.Message);
+                OzLogger.Log(logSourceTunnel, LogLevel.Error, "Tunnel (" + ConfigChatServer.WorkspaceName + ")? creation failed to " + ConfigChatServer.ProxyHost + ":" + ConfigChatServer.ProxyPort + " -> localhost:" + ConfigWebserver.HttpPort + ". " + ex.Message);
                 // After an exception, currentTunnelState keeps its previous value. reconnectTunnel
                 // retries only if that value is not Connected.
                 startReconnectTimer();

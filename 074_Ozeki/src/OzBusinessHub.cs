@@ -59,7 +59,7 @@ namespace Ozeki
             OzSystemLogger.ExcludeFromSyslog(businessProcedure.M.LogSource);
             // The file consumer is created for the hub's log source rather than the procedure's.
             OzLogConsumerFile.CreateLogFile(M.LogSource, Path.Combine("BusinessProcedures", logName.ToFileName()));
-            OzLogger.Log(businessProcedure.M.LogSource, LogLevel.Alert, "Business procedure triggered " + logName);
+            OzLogger.Log(businessProcedure.M.LogSource, LogLevel.Error, "Business procedure triggered " + logName);
         }
 
 
@@ -103,15 +103,15 @@ namespace Ozeki
         {
             if (isDestinedForBusinessProcedure(task.Message))
             {
-                return OzProcResult.Ok;
+                return OzProcResult.OK;
             }
 
             if (isBusinessProcedureStartMessage(task.Message))
             {
-                return OzProcResult.Ok;
+                return OzProcResult.OK;
             }
 
-            return OzProcResult.Ok;
+            return OzProcResult.OK;
         }
 
         private bool isDestinedForBusinessProcedure(OzMessage message)
@@ -127,7 +127,7 @@ namespace Ozeki
                 
             if (businessProcedureAsIOzMessaging == null)
             {
-                OzLogger.Log(LogSource, LogLevel.Alert, "This business procedure does not accept messages: " + businessProcedure);
+                OzLogger.Log(LogSource, LogLevel.Error, "This business procedure does not accept messages: " + businessProcedure);
                 // Returns true even when the procedure rejects messages, so the message is treated
                 // as consumed. It is not used as a start message.
                 return true;
@@ -278,7 +278,7 @@ namespace Ozeki
             // Only a freshly created hub starts handlers here. Loaded hubs skip this step.
             if (createAction != OzCreateAction.Created) return;
 
-            OzLogger.Log(LogSource, LogLevel.Alert, "Starting business hub");
+            OzLogger.Log(LogSource, LogLevel.Error, "Starting business hub");
 
             startEventHandler();
         }

@@ -29,7 +29,7 @@ namespace Ozeki
             {
                 if (!condition.ConditionStands(context))
                 {
-                    OzLogger.Log(LogSource, LogLevel.Alert,
+                    OzLogger.Log(LogSource, LogLevel.Error,
                         "Business procedure " + BusinessProcedureTypeID +
                         " is not triggered by business event " + BusinesEventTypeID +
                         ", because business condition " + OzA_NiceTypeName.Get(condition.GetType()) + " does not stand."

@@ -102,7 +102,7 @@ namespace Ozeki
 			GPC.Refresh();
 
 			// the message has been completly processed:
-			return OzProcResult.Received;
+			return OzProcResult.Processed;
 		}
 
 		/// <summary>
@@ -130,7 +130,7 @@ namespace Ozeki
 			GPC.Refresh();
 
 			// the message has been completly processed:
-			return OzProcResult.Received;
+			return OzProcResult.Processed;
 		}
 
 		/// <summary>
@@ -177,7 +177,7 @@ namespace Ozeki
 			GPC.Refresh();
 
 			// the message has been completly processed:
-			return OzProcResult.Received;
+			return OzProcResult.Processed;
 		}
 
 		#endregion

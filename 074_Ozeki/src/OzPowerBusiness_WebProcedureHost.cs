@@ -52,7 +52,7 @@ namespace Ozeki
                     return processManagedItemMessage(task.Message, decodedSysMsg);
                 }
 
-                return OzProcResult.NotExequted;
+                return OzProcResult.Ignored;
             }
             else
             {

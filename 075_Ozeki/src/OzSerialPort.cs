@@ -259,7 +259,7 @@ namespace Ozeki
     private bool openPortSynchronized()
     {
       var txt = ("Opening port " + (this.Configuration.Name) + ", Speed: " + Configuration.BaudRate.ToString());
-      OzLogger.Log(M.LogSource, LogLevel.Generic, txt);
+      OzLogger.Log(M.LogSource, LogLevel.Information, txt);
       if (string.IsNullOrEmpty(Configuration.Name))
         return false;
       var prtName = OzSerialPortList.extractPortName(this.Configuration.Name);
@@ -466,7 +466,7 @@ namespace Ozeki
         if (this._com == null)
         {
           transferReferenceIDorErrorMessage = "The serial port is not connected";
-          return OzProcResult.Failure;
+          return OzProcResult.Failed;
         }
         bool res = false;
         // The nested lock on _com matches _portAccessLock, since _com is only replaced under that
@@ -494,7 +494,7 @@ namespace Ozeki
         else
         {
           transferReferenceIDorErrorMessage = "Could not write any bytes to the serial port";
-          return OzProcResult.Failure;
+          return OzProcResult.Failed;
         }
       }
     }

@@ -23,7 +23,7 @@ namespace Ozeki
 			// throw.
 			serialGUI.displayIncomingDataFromDeviceAttached(data);
 			transferReferenceIDorErrorMessage = "";
-			return OzProcResult.Ok;
+			return OzProcResult.OK;
 		}
 
 		private void GUI_OnSendDataToAttachedDevice(object sender, OzPDUTransferEventArgs e)
@@ -486,7 +486,7 @@ namespace Ozeki
 				return OzProcResult.Error;
 			}
 			transferReferenceIDorErrorMessage = "";
-			return OzProcResult.Ok;
+			return OzProcResult.OK;
 		}
 	}
 }

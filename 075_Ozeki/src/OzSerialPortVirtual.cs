@@ -162,7 +162,7 @@ namespace Ozeki
 			}
 
 			transferReferenceIDorErrorMessage = "";
-			return OzProcResult.Ok;
+			return OzProcResult.OK;
 		}
 
 		#region IOzSerialPort Members

@@ -74,7 +74,7 @@ public class OzC_VoIPCall : OzC, IOzNotificationChannel
 	{
 		task.Message.AddToDeliveryHistory("VoIP call initiated");
 		makeCall(ConfigOfVoIPCall.NumberToDial);
-		return OzProcResult.Ok;
+		return OzProcResult.OK;
 	}
 
 	private void makeCall(string numberToDial)

@@ -312,7 +312,7 @@ namespace Ozeki
             addTextToInstallDetails("Install failed: " + e.Item1.NamePlusVersion +". " +e.Item2, LogLevel.Error);
         }
 
-        private void addTextToInstallDetails(string text, LogLevel logLevel = LogLevel.Log)
+        private void addTextToInstallDetails(string text, LogLevel logLevel = LogLevel.Information)
         {
             if (this._installDetails == null || this._installDetails.IsDisposed)
                 return;

@@ -226,7 +226,7 @@ namespace Ozeki
                 return false;
             }
 
-            OzLogger.Log(_logSourceInstaller, LogLevel.WARNING, "Product already installed: " + software);
+            OzLogger.Log(_logSourceInstaller, LogLevel.Warning, "Product already installed: " + software);
             return true;
         }
         /// <summary>
@@ -299,7 +299,7 @@ namespace Ozeki
             var dependencyInfoHeaders = store.ProductInfos.Select().Where(x => x.Name == name && new Version(x.Version) >= version).Query();
             if (dependencyInfoHeaders.Count == 0)
             {
-                OzLogger.Log(_logSourceInstaller, LogLevel.WARNING, "Cannot find product information header, click on update: " + namePlusVersion);
+                OzLogger.Log(_logSourceInstaller, LogLevel.Warning, "Cannot find product information header, click on update: " + namePlusVersion);
                 return false;
             }
             var dependencyInfoHeader = dependencyInfoHeaders.OrderByDescending(x => new Version(x.Version)).First();
@@ -353,7 +353,7 @@ namespace Ozeki
             var dependencyInfoHeaders = store.ProductInfos.Select().Where(x => x.Name == name && new Version(x.Version) >= version).Query();
             if (dependencyInfoHeaders.Count == 0)
             {
-                OzLogger.Log(_logSourceInstaller, LogLevel.WARNING, "Cannot find product information, click on update: " + namePlusVersion);
+                OzLogger.Log(_logSourceInstaller, LogLevel.Warning, "Cannot find product information, click on update: " + namePlusVersion);
                 return false;
             }
             var dependencyInfoHeader = dependencyInfoHeaders.OrderByDescending(x => new Version(x.Version)).First();
@@ -563,7 +563,7 @@ namespace Ozeki
                 return false;
             }
             var message = "Part cannot be installed because it is already installed: " + getPartNameWithStore(software);
-            OzLogger.Log(LogSource, LogLevel.WARNING, message);
+            OzLogger.Log(LogSource, LogLevel.Warning, message);
             callOnSoftwareInstallationFailed(software, message);
             Remove(queueItem);
             return true;
@@ -594,7 +594,7 @@ namespace Ozeki
             }
 
             var message = "Part will not be installed because there is a newer version in the install queue: " + getPartNameWithStore(software);
-            OzLogger.Log(LogSource, LogLevel.WARNING, message);
+            OzLogger.Log(LogSource, LogLevel.Warning, message);
             Remove(queueItem);
             callOnSoftwareInstallationFailed(software, message);
             return true;
@@ -607,7 +607,7 @@ namespace Ozeki
                 return false;
             }
             var message = "Part removed from install queue because there is a newer version installed: " + getPartNameWithStore(software);
-            OzLogger.Log(LogSource, LogLevel.WARNING, message);
+            OzLogger.Log(LogSource, LogLevel.Warning, message);
             Remove(queueItem);
             callOnSoftwareInstallationFailed(software, message);
             return true;
@@ -639,7 +639,7 @@ namespace Ozeki
             var service = default(DormeTor);
             if (!OzServiceProvider.Instance.TryGetService(PACKAGE_NAME_INSTALLER, out service))
             {
-                OzLogger.Log(_logSourceInstaller, LogLevel.WARNING, "Ozeki Installer service is not installed!");
+                OzLogger.Log(_logSourceInstaller, LogLevel.Warning, "Ozeki Installer service is not installed!");
                 return;
             }
             StopServiceOrKillProcess(service);
@@ -662,7 +662,7 @@ namespace Ozeki
             var service = default(DormeTor);
             if (!OzServiceProvider.Instance.TryGetService(PACKAGE_NAME_INSTALLER, out service))
             {
-                OzLogger.Log(_logSourceInstaller, LogLevel.WARNING, "Ozeki Installer service is not started!");
+                OzLogger.Log(_logSourceInstaller, LogLevel.Warning, "Ozeki Installer service is not started!");
                 return;
             }
             OzServiceProvider.Instance.TryStart(service);
@@ -698,7 +698,7 @@ namespace Ozeki
             var service = default(DormeTor);
             if (!OzServiceProvider.Instance.TryGetService("Ozeki", out service))
             {
-                OzLogger.Log(_logSourceInstaller, LogLevel.WARNING, "Ozeki service is not installed!");
+                OzLogger.Log(_logSourceInstaller, LogLevel.Warning, "Ozeki service is not installed!");
                 replaceOldFilesWithNewOnes();
                 clearResourceCache();
                 return;
@@ -725,7 +725,7 @@ namespace Ozeki
                 return;
             }
 
-            OzLogger.Log(_logSourceInstaller, LogLevel.WARNING, "Cannot stop '" + service.DisplayName + "' service. Killing process...");
+            OzLogger.Log(_logSourceInstaller, LogLevel.Warning, "Cannot stop '" + service.DisplayName + "' service. Killing process...");
             if (string.IsNullOrEmpty(service.BinaryPath))
             {
                 return;
@@ -748,7 +748,7 @@ namespace Ozeki
                 var processes = Process.GetProcessesByName(processName);
                 if (processes.Length == 0)
                 {
-                    OzLogger.Log(_logSourceInstaller, LogLevel.WARNING, "Cannot find process: " + processName);
+                    OzLogger.Log(_logSourceInstaller, LogLevel.Warning, "Cannot find process: " + processName);
                     return true;
                 }
                 processes[0].Kill();

@@ -190,7 +190,7 @@ namespace Ozeki
 		
 		private void downloadUninstalledDependencies(OzProductSoftware software)
 		{
-			OzLogger.Log(LogSource, LogLevel.Verbose, "Downloading dependencies of part " + software);
+			OzLogger.Log(LogSource, LogLevel.Trace, "Downloading dependencies of part " + software);
 
 			var deps = software.DependenciesOnPlatform;
 			if (deps == null || deps.Length == 0) { return; }
@@ -200,7 +200,7 @@ namespace Ozeki
 				var shouldDownload = isDependencyDownloadNeeded(dep);
 				if (shouldDownload)
 				{
-					OzLogger.Log(LogSource, LogLevel.Verbose, "Dependency: " + dep +" [Requesting download]");
+					OzLogger.Log(LogSource, LogLevel.Trace, "Dependency: " + dep +" [Requesting download]");
 					downloadPart(dep, software.ProductHeader.StoreURL);
 				}
 			}
@@ -214,25 +214,25 @@ namespace Ozeki
 		{
 			if (IsReady(depNamePlusVersion))
 			{
-				OzLogger.Log(LogSource, LogLevel.Verbose, "Dependency: " + depNamePlusVersion+" [Already scheduled for installation]");
+				OzLogger.Log(LogSource, LogLevel.Trace, "Dependency: " + depNamePlusVersion+" [Already scheduled for installation]");
 				return false;
 			}
 			
 			if (OzInstalledManager.Instance.IsInstalled(depNamePlusVersion))
 			{
-				OzLogger.Log(LogSource, LogLevel.Verbose, "Dependency: " + depNamePlusVersion + " [Already installed]");
+				OzLogger.Log(LogSource, LogLevel.Trace, "Dependency: " + depNamePlusVersion + " [Already installed]");
 				return false;
 			}
 
 			if (OzInstalledManager.Instance.IsNewerVersionInstalled(depNamePlusVersion))
 			{
-				OzLogger.Log(LogSource, LogLevel.Verbose, "Dependency: " + depNamePlusVersion + " [Newer version installed]");
+				OzLogger.Log(LogSource, LogLevel.Trace, "Dependency: " + depNamePlusVersion + " [Newer version installed]");
 				return false;
 			}
 
 			if (isScheduledDownload(depNamePlusVersion))
 			{
-				OzLogger.Log(LogSource, LogLevel.Verbose, "Dependency: " + depNamePlusVersion + " [Already scheduled for download]");
+				OzLogger.Log(LogSource, LogLevel.Trace, "Dependency: " + depNamePlusVersion + " [Already scheduled for download]");
 				return false;
 			}
 			return true;

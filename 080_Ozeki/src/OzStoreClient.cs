@@ -726,13 +726,13 @@ namespace Ozeki
             bool ok = OzHttpClient.HttpGET(url, out response, out errorMessage);
             if (!ok)
             {
-                OzLogger.Log(CombinedLogSource, LogLevel.WARNING, "Error whild downloading " + url + ". " + errorMessage);
+                OzLogger.Log(CombinedLogSource, LogLevel.Warning, "Error whild downloading " + url + ". " + errorMessage);
                 return null;
             }
 
             if (response == "Not found")
             {
-                OzLogger.Log(CombinedLogSource, LogLevel.WARNING, "Product" + productName + " not found.");
+                OzLogger.Log(CombinedLogSource, LogLevel.Warning, "Product" + productName + " not found.");
                 return null;
             }
 
@@ -740,7 +740,7 @@ namespace Ozeki
             {
                 latestVersion = new Version(response);
                 // This successful lookup is logged at WARNING level.
-                OzLogger.Log(CombinedLogSource, LogLevel.WARNING, "Product" + productName + " latest version: " + response);
+                OzLogger.Log(CombinedLogSource, LogLevel.Warning, "Product" + productName + " latest version: " + response);
             }
             catch
             {
@@ -1956,7 +1956,7 @@ namespace Ozeki
             // the queued installation.
             if (!CyneTraWindows.IsCurrentPlatformSupported(software.Platforms))
             {
-                OzLogger.Log(CombinedLogSource, LogLevel.WARNING, "The part received does not support the current operating system. Part dropped: " + software);
+                OzLogger.Log(CombinedLogSource, LogLevel.Warning, "The part received does not support the current operating system. Part dropped: " + software);
                 return;
             }
 
@@ -2319,13 +2319,13 @@ namespace Ozeki
             OzProductSoftware software = productSigned.Part;
             if (!software.IsProduct)
             {
-                OzLogger.Log(CombinedLogSource, LogLevel.WARNING, "The part received as a product is not actually a product. Part dropped: " + software);
+                OzLogger.Log(CombinedLogSource, LogLevel.Warning, "The part received as a product is not actually a product. Part dropped: " + software);
                 return;
             }
 
             if (!CyneTraWindows.IsCurrentPlatformSupported(software.Platforms))
             {
-                OzLogger.Log(CombinedLogSource, LogLevel.WARNING, "The product received does not support the current operating system. Product dropped: " + software);
+                OzLogger.Log(CombinedLogSource, LogLevel.Warning, "The product received does not support the current operating system. Product dropped: " + software);
                 return;
             }
 

@@ -15,7 +15,7 @@ namespace Ozeki
         public bool GetStoreAssignment(string stationID, out string storeUrl)
         {
             string u = OzekiStoreAssignmentUrl + "&stationid=" + stationID + CyneTraStrings.NoCacheRandomString();
-            OzLogger.Log(LogSource, LogLevel.DebugVerbose, "Downloading store assignment. " + u);
+            OzLogger.Log(LogSource, LogLevel.Trace, "Downloading store assignment. " + u);
             string resp, error;
             if (!OzHttpClient.HttpGET(u, out resp, out error))
             {
@@ -88,7 +88,7 @@ namespace Ozeki
         private void addOzekiStore_CenteralStoreAssignment()
         {
             string u = OzekiStoreAssignmentUrl + "&stationid=" + OzFeatureMyComputer.StationID + CyneTraStrings.NoCacheRandomString();
-            OzLogger.Log(LogSource, LogLevel.DebugVerbose, "Downloading store assignment. " + u);
+            OzLogger.Log(LogSource, LogLevel.Trace, "Downloading store assignment. " + u);
             string resp, error;
             if (!OzHttpClient.HttpGET(u, out resp, out error))
             {
@@ -283,7 +283,7 @@ namespace Ozeki
                 {
                     continue;
                 }
-                OzLogger.Log(OzFeatureInstaller.Instance.LogSource, LogLevel.DebugVerbose, "Downloading update: " + update.NamePlusVersion + " (" + store.Url + ")");
+                OzLogger.Log(OzFeatureInstaller.Instance.LogSource, LogLevel.Trace, "Downloading update: " + update.NamePlusVersion + " (" + store.Url + ")");
                 int w = (int)Math.Round((float)x / (float)cnt * 100.0f);
                 x++;
                 store.DownloadPartForInstallation(update.NamePlusVersion, w, installAfterDownload);

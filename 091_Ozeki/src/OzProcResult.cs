@@ -22,23 +22,26 @@ public enum OzProcResult : byte {
 
     // The names below are the results the callers of the different parts test for.
     [OzA_NiceTypeName("Success")] Success,
-    [OzA_NiceTypeName("OK")] OK,
     [OzA_NiceTypeName("Processed")] Processed,
     [OzA_NiceTypeName("Ignored")] Ignored,
     [OzA_NiceTypeName("FAIL")] FAIL,
     [OzA_NiceTypeName("Failed")] Failed,
-    [OzA_NiceTypeName("MessageNotHandled")] MessageNotHandled,
     [OzA_NiceTypeName("RemoteProcessing")] RemoteProcessing,
-    [OzA_NiceTypeName("NOPROCESS")] NOPROCESS,
-    [OzA_NiceTypeName("MessageHandled")] MessageHandled,
     [OzA_NiceTypeName("Error")] Error,
     [OzA_NiceTypeName("ERROR_UNKNOWN_COMMAND")] ERROR_UNKNOWN_COMMAND,
     [OzA_NiceTypeName("Done")] Done,
     [OzA_NiceTypeName("Unknown")] Unknown,
     [OzA_NiceTypeName("Submitted")] Submitted,
-    [OzA_NiceTypeName("PROCESS")] PROCESS,
     [OzA_NiceTypeName("DoneAsync")] DoneAsync,
     [OzA_NiceTypeName("Decision")] Decision,
-    [OzA_NiceTypeName("Accepted")] Accepted
+    [OzA_NiceTypeName("Accepted")] Accepted,
+
+    // The message handlers' other names for "handled" and "not handled": one value each, so a
+    // caller that tests a handler's result matches whichever name the handler returns.
+    [OzA_NiceTypeName("OK")] OK = Processed,
+    [OzA_NiceTypeName("PROCESS")] PROCESS = Processed,
+    [OzA_NiceTypeName("MessageHandled")] MessageHandled = Processed,
+    [OzA_NiceTypeName("NOPROCESS")] NOPROCESS = Ignored,
+    [OzA_NiceTypeName("MessageNotHandled")] MessageNotHandled = Ignored
 
 }

@@ -190,7 +190,7 @@ namespace Ozeki
                 string str = "The message text is empty. Message dropped. " + message.ToString();
                 OzLogger.Log(this.LogSource, LogLevel.Error, str);
                 task.Message.AddSubmitReport(new OzSubmitReport(this.ID, OzSubmitReport.SubmitStatusType.SubmitFailed, "", str));
-                return OzProcResult.ERROR;
+                return OzProcResult.Error;
             }
             if (message.IsSystemMessage())
                 return OzProcResult.OK;
@@ -199,7 +199,7 @@ namespace Ozeki
                 string str = "Could not find a valid recipient for SMS messaging in message.";
                 OzLogger.Log(this.LogSource, LogLevel.Error, str + message.ToString());
                 task.Message.AddSubmitReport(new OzSubmitReport(this.ID, OzSubmitReport.SubmitStatusType.SubmitFailed, "", str));
-                return OzProcResult.ERROR;
+                return OzProcResult.Error;
             }
             return this.Submit(task);
         }
@@ -212,7 +212,7 @@ namespace Ozeki
             OzProtocolStack protocolStack = this.ProtocolStack;
             if (protocolStack != null)
                 return protocolStack.SendData((object)task, out errorMessage);
-            return OzProcResult.ERROR;
+            return OzProcResult.Error;
         }
 
         /// <summary>
@@ -240,7 +240,7 @@ namespace Ozeki
             if (e.PDU == null)
                 return;
             OzMessageDeliveryTask pdu = e.PDU as OzMessageDeliveryTask;
-            OzSubmitReport submitReport = new OzSubmitReport(this.ID, OzProcResult.ERROR, pdu.Message.ID, e.TransferMessage);
+            OzSubmitReport submitReport = new OzSubmitReport(this.ID, OzProcResult.Error, pdu.Message.ID, e.TransferMessage);
             pdu.Message.AddSubmitReport(submitReport);
             // The report passed on is the message's SubmitReport, taken after the new report was
             // added to it.

@@ -274,7 +274,7 @@ namespace Ozeki
     {
       try
       {
-        OzLogger.Log(LogSource, LogLevel.Verbose, "Generating reports...");
+        OzLogger.Log(LogSource, LogLevel.Trace, "Generating reports...");
         initExportPathVariables();
         // create full dir tree, otherwise report generator will fail
         ZenbeNex.CreateDirIfNe(Path.GetDirectoryName(ReportPathCsv));
@@ -317,7 +317,7 @@ namespace Ozeki
       var export = sender as OzExportImport<OzMessageDeliveryTask>;
       if (export == null) { return; }
       wireDownExportEvents(export);
-      OzLogger.Log(LogSource, LogLevel.Verbose,
+      OzLogger.Log(LogSource, LogLevel.Trace,
                    "Report generated: " + Path.GetFileName(e.Path)
       );
       CallOnPropertyChanged(ReportPathCsvLinkAttrName);
@@ -377,7 +377,7 @@ namespace Ozeki
       // it also calls delta queries and makes persistent, but does not save file
       _taskManager.UpdateItem(task);
       OzLogger.Log(
-        LogSource, LogLevel.Verbose,
+        LogSource, LogLevel.Trace,
         "Message submit successful. "+task.Message
       );
       OzMessageDeliveryTask tmp;
@@ -398,7 +398,7 @@ namespace Ozeki
       // it also calls delta queries and makes persistent, but does not save file
       _taskManager.UpdateItem(task);
       OzLogger.Log(
-        LogSource, LogLevel.Verbose,
+        LogSource, LogLevel.Trace,
         "Message submit failed. "+taskReceived.Message
       );
       OzMessageDeliveryTask tmp;
@@ -580,13 +580,13 @@ namespace Ozeki
     {
       DonePopupMessageDeliveryCompleted = false;
       var startTime = OzDateTime.Now;
-      OzLogger.Log(LogSource, LogLevel.Verbose, "Job execution started.");
+      OzLogger.Log(LogSource, LogLevel.Trace, "Job execution started.");
       callOnStarted();
       workSafe();
       callOnStopped();
       var totalTime = OzDateTime.Now - startTime;
       OzLogger.Log(
-        LogSource, LogLevel.Verbose,
+        LogSource, LogLevel.Trace,
         "Job execution stopped. "+
         "Success: "+SuccessCount+" ("+GetSuccessRateText()+"), "+
         "Failure: "+FailureCount+" ("+GetFailureRateText()+"), "+

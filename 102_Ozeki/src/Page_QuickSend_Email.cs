@@ -270,7 +270,7 @@ namespace Ozeki
 		private void logAndDisplayWarning(string errorMsg)
 		{
 			OzGPC_ListDialog.ShowMessage(this, OzDialogType.WARNING, errorMsg);
-			OzLogger.Log(FenreRaBulkMessenger.Instance.LogSource, LogLevel.WARNING, errorMsg);
+			OzLogger.Log(FenreRaBulkMessenger.Instance.LogSource, LogLevel.Warning, errorMsg);
 		}
 
 		/// <summary>

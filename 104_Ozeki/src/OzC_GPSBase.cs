@@ -57,7 +57,7 @@ namespace Ozeki
                 OnGPSDataReceived,
                 this,
                 new OzGPSDataArgs(data),
-                exception => OzLogger.Log(M.LogSource, LogLevel.Exception, @"Could not perform OnGPSData received event. " + exception.Message));
+                exception => OzLogger.Log(M.LogSource, LogLevel.Error, @"Could not perform OnGPSData received event. " + exception.Message));
         }
         #endregion //EVENTS
 
@@ -190,13 +190,13 @@ namespace Ozeki
         {
             // System messages are not for this connection
             if (task.Message.IsSystemMessage())
-                return OzProcResult.SkipNext;
+                return OzProcResult.Processed;
 
             // System commands are always different from a user command. So we can assume that a user command is only string data
             if (task.Message.Text.ToLowerInvariant() == "read")
             {
                 Out_ToEngine(task, this.GetCurrentPosition());
-                return OzProcResult.Handled;
+                return OzProcResult.Processed;
             }
 
             return base.In(task);

@@ -146,7 +146,7 @@ namespace Ozeki
 
                     if (handleIncomingGPSData(task.Message))
                     {
-                        return OzProcResult.SUCCESS;
+                        return OzProcResult.Success;
                     }
 
                     break;
@@ -170,7 +170,7 @@ namespace Ozeki
 
             Markers.Add(info);
 
-            return OzProcResult.SUCCESS;
+            return OzProcResult.Success;
         }
 
         private OzProcResult caseOfDeleteMarker(string text, string[] parameters)
@@ -189,7 +189,7 @@ namespace Ozeki
             var list = Markers.Select().Where(x => x.LocationString == info.ToString()).Query();
             Markers.Remove(list);
 
-            return OzProcResult.SUCCESS;
+            return OzProcResult.Success;
         }
 
         /// <summary>
@@ -295,7 +295,7 @@ namespace Ozeki
                 Markers.Remove(list);
             }
 
-            return OzProcResult.SUCCESS;
+            return OzProcResult.Success;
         }
 
         /// <summary>
@@ -323,7 +323,7 @@ namespace Ozeki
 
             Markers.Add(info);
 
-            return OzProcResult.SUCCESS;
+            return OzProcResult.Success;
         }
 
         #endregion Functions

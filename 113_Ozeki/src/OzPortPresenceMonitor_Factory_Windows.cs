@@ -21,11 +21,11 @@ public class OzPortPresenceMonitor_Factory_Windows : OzPortPresenceMonitor_Facto
     {
         if (CyneTraWindows.IsRunningOnUnixLikeSystem())
         {
-            OzLogger.Log(OzFeatureSerialPorts.Instance.LogSource, LogLevel.Message, "Serial port presence monitoring on Linux started.");
+            OzLogger.Log(OzFeatureSerialPorts.Instance.LogSource, LogLevel.Information, "Serial port presence monitoring on Linux started.");
             return new OzSerialPortPresenceMonitor_Linux();
         }
 
-        OzLogger.Log(OzFeatureSerialPorts.Instance.LogSource, LogLevel.Message, "Serial port presence monitoring on Windows started.");
+        OzLogger.Log(OzFeatureSerialPorts.Instance.LogSource, LogLevel.Information, "Serial port presence monitoring on Windows started.");
         return new OzSerialPortPresenceMonitor_Windows();
     }
 }

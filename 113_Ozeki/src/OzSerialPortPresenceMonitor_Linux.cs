@@ -13,7 +13,7 @@ public class OzSerialPortPresenceMonitor_Linux : IPortPresenceMonitor
     void callOnPortListChanged()
     {
         string aaa = string.Join(", ", currentPortNameList);
-        OzLogger.Log(OzFeatureSerialPorts.Instance.LogSource, LogLevel.Message, "Port list changed to: " + aaa);
+        OzLogger.Log(OzFeatureSerialPorts.Instance.LogSource, LogLevel.Information, "Port list changed to: " + aaa);
         OnPortListChanged.Raise(this, EventArgs.Empty);
     }
 
@@ -22,7 +22,7 @@ public class OzSerialPortPresenceMonitor_Linux : IPortPresenceMonitor
         // The first scan becomes the baseline, so ports present at start raise no change event.
         currentPortNameList = GetPortNames();
         string aaa = string.Join(", ", currentPortNameList);
-        OzLogger.Log(OzFeatureSerialPorts.Instance.LogSource, LogLevel.Message, "Ports: " + aaa);
+        OzLogger.Log(OzFeatureSerialPorts.Instance.LogSource, LogLevel.Information, "Ports: " + aaa);
 
         hbe = OzFeatureBackground.Instance.BackgroundThreadCPUAsync.Schedule("OzSerialPortPresenceMonitor_Linux",
             this.checkPortList,

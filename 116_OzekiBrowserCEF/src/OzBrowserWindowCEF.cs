@@ -789,7 +789,7 @@ namespace Ozeki.Browser.CEF
             }
             catch { }
 
-            OzLogger.Log(OzFeatureCEF.Instance.LogSource, LogLevel.Important, $"Cannot find {Labeling.OzekiLogo} file. Using default WinForms icon.");
+            OzLogger.Log(OzFeatureCEF.Instance.LogSource, LogLevel.Information, $"Cannot find {Labeling.OzekiLogo} file. Using default WinForms icon.");
             return null;
         }
         public static void Shutdown()

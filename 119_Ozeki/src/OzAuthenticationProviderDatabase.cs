@@ -86,7 +86,7 @@ namespace Ozeki
 
             if (DatabaseConnection == null || DatabaseConnection.ConnectionState == 0)
             {
-                OzLogger.Log(M.LogSource, LogLevel.WARNING, "The database is not connected. Please enable startup connection before using database authentication!");
+                OzLogger.Log(M.LogSource, LogLevel.Warning, "The database is not connected. Please enable startup connection before using database authentication!");
                 OzAuthenticationResult result_connection_not_OK=new OzAuthenticationResult(this, request, OzAuthenticationStatus.FAILURE, "");
                 CallOnAuthenticationResult(result_connection_not_OK);
               
@@ -107,7 +107,7 @@ namespace Ozeki
                 }
                 else
                 {
-                    OzLogger.Log(M.LogSource, LogLevel.WARNING, "Invalid query or result count is zero.");
+                    OzLogger.Log(M.LogSource, LogLevel.Warning, "Invalid query or result count is zero.");
                     OzAuthenticationResult result_invalid= new OzAuthenticationResult(this, request, OzAuthenticationStatus.FAILURE, "Invalid query or result count is zero.");
                     CallOnAuthenticationResult(result_invalid);
                     return result_invalid ;

@@ -819,9 +819,9 @@ namespace Ozeki
                     if (!LoadResult(SQLRequest, Result, out errorMessage))
                     {
                         string msg = "Cannot process command result. " + errorMessage + ". SQL: " + sql;
-                        OzLogger.Log(this.M.LogSource, LogLevel.Fatal, msg);
+                        OzLogger.Log(this.M.LogSource, LogLevel.Error, msg);
                         if (SQLRequest.LogSource != null)
-                            OzLogger.Log(SQLRequest.LogSource, LogLevel.Fatal, msg);
+                            OzLogger.Log(SQLRequest.LogSource, LogLevel.Error, msg);
                     }
                     else
                     {

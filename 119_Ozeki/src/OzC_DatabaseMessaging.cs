@@ -966,11 +966,11 @@ ALTER TABLE ozekimessageout ADD INDEX (id); ");
         public override OzProcResult In(OzMessageDeliveryTask task)
         {
             if (task.Message.IsSystemMessage())
-                return OzProcResult.Postponed;
+                return OzProcResult.Pending;
             Msg.Qm.In.Add(task);
             MessageThread.RunJobSync("OzC_DatabaseMessaging/In", processInbox);
 
-            return OzProcResult.Postponed;
+            return OzProcResult.Pending;
         }
 
         private void processInbox()

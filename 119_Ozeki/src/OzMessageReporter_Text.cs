@@ -167,7 +167,7 @@ namespace Ozeki
                 {
                     closeFile();
                 }
-                OzLogger.Log(LogSource, LogLevel.Verbose, "Opening: " + fileName);
+                OzLogger.Log(LogSource, LogLevel.Trace, "Opening: " + fileName);
                 try
                 {
                     ZenbeNex.CreateDirIfNe(this.Dir);
@@ -275,7 +275,7 @@ namespace Ozeki
         /// </summary>
         public override void Connect()
         {
-            OzLogger.Log(LogSource, LogLevel.Verbose, "Using directory: " + Dir + ".");
+            OzLogger.Log(LogSource, LogLevel.Trace, "Using directory: " + Dir + ".");
             ZenbeNex.CreateDirIfNe(this.Dir);
             startTimer();
         }

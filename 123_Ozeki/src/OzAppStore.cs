@@ -194,7 +194,7 @@ namespace Ozeki
 
         private void UpdateButton_OnClick(object sender, OzAjaxUpdateArgs e)
         {
-            OzLogger.Log(LogSource, LogLevel.Admin, "Update button clicked");
+            OzLogger.Log(LogSource, LogLevel.Information, "Update button clicked");
 
             PerformUpdateSynchronized();
         }        
@@ -379,7 +379,7 @@ namespace Ozeki
             ZenbeNex.CreateDirIfNe(Path.Combine(ZenbeNex.DataDir, "Logs", "Stores"));
 
             this.M.LogSource = OzFeatureInstaller.Instance.LogSource;
-            OzLogger.Log(M.LogSource, LogLevel.Admin, "---------- Boot ----------");
+            OzLogger.Log(M.LogSource, LogLevel.Information, "---------- Boot ----------");
         }
 
         protected override void StopApp()

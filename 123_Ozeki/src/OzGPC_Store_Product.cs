@@ -29,7 +29,7 @@ namespace Ozeki
 
         private void RefreshButton_OnClick(object sender, OzAjaxUpdateArgs e)
         {
-            OzLogger.Log(OzGPC.LogSourceGPC, LogLevel.Admin, "Refresh button clicked");
+            OzLogger.Log(OzGPC.LogSourceGPC, LogLevel.Information, "Refresh button clicked");
 
             OzFeatureInstaller.Instance.PerformRefreshSynchronized();
         }
@@ -345,7 +345,7 @@ namespace Ozeki
 
         private void log(string message)
         {
-            OzLogger.Log(OzFeatureInstaller.Instance.LogSource, LogLevel.Admin, "Store update request: " + message);
+            OzLogger.Log(OzFeatureInstaller.Instance.LogSource, LogLevel.Information, "Store update request: " + message);
             // The label shows the whole accumulated text, with a line break added at the end.
             _labelUpdateInfo.Text = message + "<BR>";
             _labelUpdateInfo.Refresh();

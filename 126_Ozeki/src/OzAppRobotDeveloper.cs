@@ -135,7 +135,7 @@ namespace Ozeki
             }
             else
             {
-                OzLogger.Log(LogSource, LogLevel.InfoWhite,
+                OzLogger.Log(LogSource, LogLevel.Information,
                     "The robot script is scheduled to start automatically in " + AppConfig.StartDelay + " seconds.");
                 OzFeatureBackground.Instance.BackgroundThreadCPUAsync.Schedule(
                     "OzAppRobotDeveloper/AutoStartScript",
@@ -147,7 +147,7 @@ namespace Ozeki
 
         private void startScript()
         {
-            OzLogger.Log(LogSource, LogLevel.InfoWhite, "The robot script is starting now.");
+            OzLogger.Log(LogSource, LogLevel.Information, "The robot script is starting now.");
             string launchScript = SolvaVexExecutor_Robot.Instance.Load();
             SolvaVexExecutor_Robot.Instance.Run(launchScript);
         }
@@ -189,7 +189,7 @@ namespace Ozeki
             // The message is handed to the script executor and is still kept in the queue.
             SolvaVexExecutor_Robot.Instance.OnMessageReceived(msg);
 
-            return OzProcResult.KeepMessage;
+            return OzProcResult.Accepted;
         }
 
         public override string AppName

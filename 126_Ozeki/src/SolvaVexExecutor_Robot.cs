@@ -164,7 +164,7 @@ namespace Ozeki
         public void CallOnDisplayEvents(List<string> error)
         {
             OnDisplayEvents.Raise(null, new OzEventArgs<List<string>>(error),
-                ex => OzLogger.Log(OzAppRobotDeveloper.Instance.LogSource, LogLevel.Fatal,
+                ex => OzLogger.Log(OzAppRobotDeveloper.Instance.LogSource, LogLevel.Error,
                     "Error while displaying events in code execution. " + ex));
         }
 
@@ -178,7 +178,7 @@ namespace Ozeki
         public void CallOnDisplayAppMessages(List<string> error)
         {
             OnDisplayAppMessages.Raise(null, new OzEventArgs<List<string>>(error),
-                ex => OzLogger.Log(OzAppRobotDeveloper.Instance.LogSource, LogLevel.Fatal,
+                ex => OzLogger.Log(OzAppRobotDeveloper.Instance.LogSource, LogLevel.Error,
                     "Error while displaying app messages in code execution. " + ex));
         }
 

@@ -53,7 +53,7 @@ public class OzC_PHP : OzC, IOzSMSApplication, IOzMonitored, IOzUpdateNotificati
     /// System messages are not passed to the script, and base.In is not called for them either.
     /// </summary>
     public override OzProcResult In(OzMessageDeliveryTask task) {
-        if (task.Message.IsSystemMessage()) return OzProcResult.Fine;
+        if (task.Message.IsSystemMessage()) return OzProcResult.OK;
         processMessage(task);
         return base.In(task);
     }

@@ -261,7 +261,7 @@ namespace Ozeki
         {
             OzMessage message = task.Message;
             // System messages are cancelled and never reach the wall.
-            if (message.IsSystemMessage()) return OzProcResult.Cancel;
+            if (message.IsSystemMessage()) return OzProcResult.Ignored;
             PostMessageToWall(message);
             return OzProcResult.Success;
         }

@@ -117,7 +117,7 @@ namespace Ozeki
         {
             if (task.Message.IsSystemMessage())
             {
-                return OzProcResult.Pass;
+                return OzProcResult.Ignored;
             }
 
             // The text is lowercased here and the match is also case-insensitive.
@@ -130,7 +130,7 @@ namespace Ozeki
                     if (Orientation == null)
                     {
                         OzLogger.Log(LogSource, LogLevel.Error, "Cannot get device orientation, data is null.");
-                        return OzProcResult.Pass;
+                        return OzProcResult.Ignored;
                     }
                     string message = CreateMessage(Orientation);
                     SendResponseMessage(task, message);

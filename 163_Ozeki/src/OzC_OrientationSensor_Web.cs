@@ -135,7 +135,7 @@ namespace Ozeki
             // System messages are passed on without being checked for a query.
             if (task.Message.IsSystemMessage())
             {
-                return OzProcResult.Continue;
+                return OzProcResult.Ignored;
             }
 
             // Lower-casing here is redundant with IgnoreCase but harmless; the patterns contain no
@@ -151,13 +151,13 @@ namespace Ozeki
                     if (Orientation == null)
                     {
                         OzLogger.Log(LogSource, LogLevel.Error, "Cannot get device orientation, data is null.");
-                        return OzProcResult.Continue;
+                        return OzProcResult.Ignored;
                     }
 
                     string messageText = CreateMessage(Orientation);
                     Out_ToEngine(task, messageText);
                     // An answered query is finished so no other handler processes it.
-                    return OzProcResult.Finish;
+                    return OzProcResult.Processed;
                 }
             }
 

@@ -145,19 +145,19 @@ namespace Ozeki
 
             // Subscription, help and system commands are tried in order and take precedence over
             // grammar updates.
-            if (OzMH_SubscriptionHandler.In(this, task) == OzProcResult.Finish)
+            if (OzMH_SubscriptionHandler.In(this, task) == OzProcResult.Processed)
             {
-                return OzProcResult.Finish;
+                return OzProcResult.Processed;
             }
 
-            if (OzMH_Help.In(this, text, task.Message) == OzProcResult.Finish)
+            if (OzMH_Help.In(this, text, task.Message) == OzProcResult.Processed)
             {
-                return OzProcResult.Finish;
+                return OzProcResult.Processed;
             }
 
-            if (OzMH_SystemMessages.In(this, text, task.Message) == OzProcResult.Finish)
+            if (OzMH_SystemMessages.In(this, text, task.Message) == OzProcResult.Processed)
             {
-                return OzProcResult.Finish;
+                return OzProcResult.Processed;
             }
 
             // Any other non-empty user message replaces the grammar with its comma-separated
@@ -169,7 +169,7 @@ namespace Ozeki
                 // Empty entries from doubled commas are kept.
                 var grammar = text.Split(',').Select(x => x.Trim()).ToList();
                 CallOnGrammarChanged(grammar);
-                return OzProcResult.Finish;
+                return OzProcResult.Processed;
             }
 
             return base.In(task);

@@ -77,7 +77,7 @@ namespace Ozeki
 
             if (message.IsSystemMessage())
             {
-                return OzProcResult.Pass;
+                return OzProcResult.Ignored;
             }
 
             string text = message.Text;

@@ -24,17 +24,17 @@ namespace Ozeki
         {
             string message = task.Message.Text.Trim();
 
-            if (OzMH_SystemMessages.In(this, message, task.Message) == OzProcResult.ProcessFinished)
-            { return OzProcResult.ProcessFinished; }
+            if (OzMH_SystemMessages.In(this, message, task.Message) == OzProcResult.Processed)
+            { return OzProcResult.Processed; }
 
-            if (OzMH_Help.In(this, message, task.Message) == OzProcResult.ProcessFinished)
-            { return OzProcResult.ProcessFinished; }
+            if (OzMH_Help.In(this, message, task.Message) == OzProcResult.Processed)
+            { return OzProcResult.Processed; }
 
-            if (handleBeep(message) == OzProcResult.ProcessFinished)
-            { return OzProcResult.ProcessFinished; }
+            if (handleBeep(message) == OzProcResult.Processed)
+            { return OzProcResult.Processed; }
 
-            if (OzMH_Buzzer.In(this, message) == OzProcResult.ProcessFinished)
-            { return OzProcResult.ProcessFinished; }
+            if (OzMH_Buzzer.In(this, message) == OzProcResult.Processed)
+            { return OzProcResult.Processed; }
 
             return base.In(task);
         }
@@ -47,12 +47,12 @@ namespace Ozeki
         {
             if (speakerOff(message))
             {
-                return OzProcResult.ProcessFinished;
+                return OzProcResult.Processed;
             }
 
             if (hungarianAnthem(message))
             {
-                return OzProcResult.ProcessFinished;
+                return OzProcResult.Processed;
             }
 
             // Commas and spaces both separate fields, so "20,C5,300" and "20 C5 300" parse the
@@ -61,7 +61,7 @@ namespace Ozeki
 
             if (parts.Length != 3)
             {
-                return OzProcResult.DidNotMatch;
+                return OzProcResult.Ignored;
             }
 
             //strings
@@ -74,7 +74,7 @@ namespace Ozeki
             // matters.
             if (!Byte.TryParse(vol_str, out volume) || volume < 0 || volume > 100)
             {
-                return OzProcResult.DidNotMatch;
+                return OzProcResult.Ignored;
             }
 
             ushort tonefreq;
@@ -83,7 +83,7 @@ namespace Ozeki
             if (((!UInt16.TryParse(freq_str, out tonefreq)) && (!TryConvertNote(freq_str, out tonefreq)))
                 || (tonefreq < 250) || (tonefreq > 10000))
             {
-                return OzProcResult.DidNotMatch;
+                return OzProcResult.Ignored;
             }
 
             ushort toneduration;
@@ -91,14 +91,14 @@ namespace Ozeki
             // is accepted.
             if (!UInt16.TryParse(dur_str, out toneduration) || toneduration < 0)
             {
-                return OzProcResult.DidNotMatch;
+                return OzProcResult.Ignored;
             }
 
             playFreqM2M(volume, tonefreq, toneduration);
             // Blocks the caller for the tone's length plus 100 ms, so a 300 ms tone holds the
             // thread for 400 ms.
             Thread.Sleep(toneduration + 100);
-            return OzProcResult.ProcessFinished;
+            return OzProcResult.Processed;
         }
 
         private bool speakerOff(string message)

@@ -100,7 +100,7 @@ namespace Ozeki
         {
             if (task.Message.IsSystemMessage())
             {
-                return OzProcResult.NoProcess;
+                return OzProcResult.NOPROCESS;
             }
 
             string message = task.Message.Text.Trim();
@@ -108,7 +108,7 @@ namespace Ozeki
             // A bare "read" is left to the base class.
             if (message.ToLowerInvariant() == "read")
             {
-                return OzProcResult.NoProcess;
+                return OzProcResult.NOPROCESS;
             }
 
             // The handlers are tried in order and the first one that succeeds handles the message;
@@ -149,7 +149,7 @@ namespace Ozeki
             int prefixpos = message.ToLowerInvariant().IndexOf(prefix);
             if (prefixpos == -1)
             {
-                return OzProcResult.NoProcess;
+                return OzProcResult.NOPROCESS;
             }
 
             // An empty name is still sent; the name is packed ASCII with a 0x84 prefix and a 0
@@ -192,7 +192,7 @@ namespace Ozeki
             message = Regex.Replace(message, @"\s+", " ");
             if (!message.StartsWith("read button"))
             {
-                return OzProcResult.NoProcess;
+                return OzProcResult.NOPROCESS;
             }
 
             string[] parameters;
@@ -203,11 +203,11 @@ namespace Ozeki
             }
             if (parameters[0].ToLowerInvariant() != "read")
             {
-                return OzProcResult.NoProcess;
+                return OzProcResult.NOPROCESS;
             }
             if (parameters.Length < 3)
             {
-                return OzProcResult.NoProcess;
+                return OzProcResult.NOPROCESS;
             }
 
             string command = parameters[2].ToLowerInvariant();
@@ -239,7 +239,7 @@ namespace Ozeki
                     ReadButton(OzBrickButton.Back, task);
                     break;
                 default:
-                    return OzProcResult.NoProcess;
+                    return OzProcResult.NOPROCESS;
             }
             return OzProcResult.Success;
         }
@@ -269,7 +269,7 @@ namespace Ozeki
         {
             if (message != "read name")
             {
-                return OzProcResult.NoProcess;
+                return OzProcResult.NOPROCESS;
             }
             this.requestBrickName();
             return OzProcResult.Success;

@@ -76,9 +76,9 @@ namespace Ozeki
 		{
 			string messageText = task.Message.Text.ToLowerInvariant().Trim();
 
-			if (this.handleRecalibrate(messageText) == OzProcResult.finished)
+			if (this.handleRecalibrate(messageText) == OzProcResult.Processed)
 			{
-				return OzProcResult.finished;
+				return OzProcResult.Processed;
 			}
 
 			return base.In(task);
@@ -92,11 +92,11 @@ namespace Ozeki
 				if (m.Success)
 				{
 					this.RecalibrateSensor();
-					return OzProcResult.finished;
+					return OzProcResult.Processed;
 				}
 			}
 
-			return OzProcResult.ignored;
+			return OzProcResult.Ignored;
 		}
 
 		public override string GetHelpMsg()

@@ -614,44 +614,44 @@ namespace Ozeki
         /// Handles messages from the QManager, (the messages which are put into the QManager). 
         /// </summary>
         /// <param name="task">The OzMessageDeliveryTask to check.</param>
-        /// <returns>OzProcResult: OzProcResult.Ok or OzProcResult.Reject.</returns>
+        /// <returns>OzProcResult: OzProcResult.OK or OzProcResult.Rejected.</returns>
         public override OzProcResult In(OzMessageDeliveryTask task)
         {
-            if (handleFileMessage(task.Message) == OzProcResult.Ok)
+            if (handleFileMessage(task.Message) == OzProcResult.OK)
             {
-                return OzProcResult.Ok;
+                return OzProcResult.OK;
             }
 
             if (task.Message.IsSystemMessage())
             {
-                return OzProcResult.Reject;
+                return OzProcResult.Rejected;
             }
 
             var text = task.Message.Text.Trim();
 
-            if (handleDrawMessage(text) == OzProcResult.Ok)
+            if (handleDrawMessage(text) == OzProcResult.OK)
             {
-                return OzProcResult.Ok;
+                return OzProcResult.OK;
             }
 
-            if (handleEmojiMessage(text) == OzProcResult.Ok)
+            if (handleEmojiMessage(text) == OzProcResult.OK)
             {
-                return OzProcResult.Ok;
+                return OzProcResult.OK;
             }
 
-            if (handleFilePath(text) == OzProcResult.Ok)
+            if (handleFilePath(text) == OzProcResult.OK)
             {
-                return OzProcResult.Ok;
+                return OzProcResult.OK;
             }
 
-            if (OzMH_Help.In(this, text, task.Message) == OzProcResult.Ok)
+            if (OzMH_Help.In(this, text, task.Message) == OzProcResult.OK)
             {
-                return OzProcResult.Ok;
+                return OzProcResult.OK;
             }
 
-            if (OzMH_SystemMessages.In(this, text, task.Message) == OzProcResult.Ok)
+            if (OzMH_SystemMessages.In(this, text, task.Message) == OzProcResult.OK)
             {
-                return OzProcResult.Ok;
+                return OzProcResult.OK;
             }
 
             return base.In(task);
@@ -663,7 +663,7 @@ namespace Ozeki
             var words = message.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
             if (words.Length == 0)
             {
-                return OzProcResult.Reject;
+                return OzProcResult.Rejected;
             }
 
             var first = words[0].Trim().ToLowerInvariant();
@@ -730,31 +730,31 @@ namespace Ozeki
 
                     break;
                 default:
-                    return OzProcResult.Reject;
+                    return OzProcResult.Rejected;
             }
 
             if (data == null)
             {
-                return OzProcResult.Reject;
+                return OzProcResult.Rejected;
             }
 
             OzLogger.Log(LogSource, LogLevel.Info, $"Setting LCD to {message}");
             var data2 = CyneTraStrings.ConcatByteArrays(OzProtocolLego.DIRECT_COMMAND_REPLY_PREFIX1, data);
             SendLegoData(data2, null);
 
-            return OzProcResult.Ok;
+            return OzProcResult.OK;
         }
 
         private OzProcResult handleEmojiMessage(string text)
         {
             if (string.IsNullOrEmpty(text))
             {
-                return OzProcResult.Reject;
+                return OzProcResult.Rejected;
             }
 
             if (OzLegoImageFactory.Instance == null)
             {
-                return OzProcResult.Reject;
+                return OzProcResult.Rejected;
             }
 
             if (!OzEmoji.IsTextOnlyEmoji(text))
@@ -762,7 +762,7 @@ namespace Ozeki
                 var emoji = OzEmojiManager.Instance.FirstOrDefault(x => x.Name == text);
                 if (emoji == null)
                 {
-                    return OzProcResult.Reject;
+                    return OzProcResult.Rejected;
                 }
 
                 text = OzEmoji.GetEmojiByUnicode(emoji.Unicode);
@@ -781,60 +781,60 @@ namespace Ozeki
             var img = OzLegoImageFactory.Instance.CreateImageFromEmoji(emojiText);
             if (img == null)
             {
-                return OzProcResult.Reject;
+                return OzProcResult.Rejected;
             }
 
             SendEmoji(img);
 
-            return OzProcResult.Ok;
+            return OzProcResult.OK;
         }
 
         private OzProcResult handleFilePath(string text)
         {
             if (string.IsNullOrEmpty(text) || !File.Exists(text))
             {
-                return OzProcResult.Reject;
+                return OzProcResult.Rejected;
             }
 
             if (OzLegoImageFactory.Instance == null)
             {
-                return OzProcResult.Reject;
+                return OzProcResult.Rejected;
             }
 
             var mimeType = OzHTTPContentType.GetMimeType(Path.GetExtension(text));
             if (!mimeType.StartsWith("image"))
             {
-                return OzProcResult.Reject;
+                return OzProcResult.Rejected;
             }
 
             var img = OzLegoImageFactory.Instance.CreateImageFromPath(text);
             if (img == null)
             {
-                return OzProcResult.Reject;
+                return OzProcResult.Rejected;
             }
 
             SendEmoji(img);
 
-            return OzProcResult.Ok;
+            return OzProcResult.OK;
         }
 
         private OzProcResult handleFileMessage(OzMessage msg)
         {
             if (!msg.IsSystemMessage())
             {
-                return OzProcResult.Reject;
+                return OzProcResult.Rejected;
             }
 
             var sysMsg = OzMessageSystem.Decode(msg);
             if (sysMsg == null || sysMsg.Command != "FILE_MESSAGE")
             {
-                return OzProcResult.Reject;
+                return OzProcResult.Rejected;
             }
 
             // Check required parameters
             if (!sysMsg.Params.ContainsKey("CONVID") || !sysMsg.Params.ContainsKey("CONTENT"))
             {
-                return OzProcResult.Reject;
+                return OzProcResult.Rejected;
             }
 
             var convId = sysMsg.Params["CONVID"];

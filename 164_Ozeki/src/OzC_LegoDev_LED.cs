@@ -39,19 +39,19 @@ namespace Ozeki
 
 			// Colour names are tried before help and system commands, so they take precedence on
 			// the same word.
-			if(this.handleColorMessage(messageText) == OzProcResult.finished)
+			if(this.handleColorMessage(messageText) == OzProcResult.Processed)
 			{
-				return OzProcResult.finished;
+				return OzProcResult.Processed;
 			}
 
-			if(OzMH_Help.In(this, messageText, task.Message) == OzProcResult.finished)
+			if(OzMH_Help.In(this, messageText, task.Message) == OzProcResult.Processed)
 			{
-				return OzProcResult.finished;
+				return OzProcResult.Processed;
 			}
 
-			if(OzMH_SystemMessages.In(this, messageText, task.Message) == OzProcResult.finished)
+			if(OzMH_SystemMessages.In(this, messageText, task.Message) == OzProcResult.Processed)
 			{
-				return OzProcResult.finished;
+				return OzProcResult.Processed;
 			}
 
 			return base.In(task);
@@ -104,10 +104,10 @@ namespace Ozeki
 					break;
 
 				default:
-					return OzProcResult.ignored;
+					return OzProcResult.Ignored;
 			}
 
-			return OzProcResult.finished;
+			return OzProcResult.Processed;
 		}
 
 		public override string GetHelpMsg()

@@ -99,19 +99,19 @@ namespace Ozeki
 		{
 			string messageText = task.Message.Text.ToLowerInvariant().Trim();
 
-			if(this.handleSensorMessage(task.Message) == OzProcResult.finished)
+			if(this.handleSensorMessage(task.Message) == OzProcResult.Processed)
 			{
-				return OzProcResult.finished;
+				return OzProcResult.Processed;
 			}
 
-			if(OzMH_Help.In(this, messageText, task.Message) == OzProcResult.finished)
+			if(OzMH_Help.In(this, messageText, task.Message) == OzProcResult.Processed)
 			{
-				return OzProcResult.finished;
+				return OzProcResult.Processed;
 			}
 
-			if(OzMH_SystemMessages.In(this, messageText, task.Message) == OzProcResult.finished)
+			if(OzMH_SystemMessages.In(this, messageText, task.Message) == OzProcResult.Processed)
 			{
-				return OzProcResult.finished;
+				return OzProcResult.Processed;
 			}
 
 			return base.In(task);
@@ -142,10 +142,10 @@ namespace Ozeki
 				byte[] data = this.GetSensorData(port, 0);
 				byte[] tags = new byte[] { 153, port };
 				this.SendLegoData(data, tags);
-				return OzProcResult.finished;
+				return OzProcResult.Processed;
 			}
 
-			return OzProcResult.ignored;
+			return OzProcResult.Ignored;
 		}
 
 		protected bool messageOnEveryPoll(string msg, string mode)

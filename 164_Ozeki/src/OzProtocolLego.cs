@@ -424,7 +424,7 @@ namespace Ozeki {
 
             SendDataToLayerBelow(dat, out transferReferenceIDorErrorMessage);
 
-            return OzProcResult.SubmittedSuccessfully;
+            return OzProcResult.Successful;
         }
 
         private OzPDU addLength(OzPDU pdu) {

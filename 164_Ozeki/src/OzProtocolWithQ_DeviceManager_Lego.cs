@@ -104,10 +104,10 @@ namespace Ozeki
         /// </summary>
         private void detectDevices()
         {
-            OzLogger.Log(LogSource, LogLevel.Verbose, "Detecting Lego devices...");
+            OzLogger.Log(LogSource, LogLevel.Trace, "Detecting Lego devices...");
             foreach (byte port in OzProtocolLego.BRICK_PORTLIST)
             {
-                OzLogger.Log(LogSource, LogLevel.Verbose, "Detecting device on port " + port.ToString());
+                OzLogger.Log(LogSource, LogLevel.Trace, "Detecting device on port " + port.ToString());
                 detectDeviceOnPort(port);
             }
         }

@@ -115,7 +115,7 @@ namespace Ozeki
             OzPDU pdu = (OzPDU)data;
             Send(pdu);
             transferReferenceIDorErrorMessage = "";
-            return OzProcResult.Queued;
+            return OzProcResult.Pending;
         }
 
         private void Send(OzPDU data)

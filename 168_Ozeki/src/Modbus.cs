@@ -7,11 +7,11 @@ namespace Ozeki {
 		/// other handlers.
 		/// </summary>
 		public static OzProcResult In(IOzMH_SerialPortParams c, string stringRep, OzMessage msg) {
-			if (handle_ReadBaudRate(c, stringRep, msg)) return OzProcResult.Stop;
-			if (handle_SetBaudRate(c, stringRep, msg)) return OzProcResult.Stop;
-			if (handle_ReadParity(c, stringRep, msg)) return OzProcResult.Stop;
-			if (handle_SetParity(c, stringRep, msg)) return OzProcResult.Stop;
-			return OzProcResult.Continue;
+			if (handle_ReadBaudRate(c, stringRep, msg)) return OzProcResult.Processed;
+			if (handle_SetBaudRate(c, stringRep, msg)) return OzProcResult.Processed;
+			if (handle_ReadParity(c, stringRep, msg)) return OzProcResult.Processed;
+			if (handle_SetParity(c, stringRep, msg)) return OzProcResult.Processed;
+			return OzProcResult.Ignored;
 		}
 
 		public static string GetHelp() {
@@ -93,9 +93,9 @@ namespace Ozeki {
 
 	public class OzMH_SetSlaveID {
 		public static OzProcResult In(IOzMH_SetSlaveID c, string stringRep, OzMessage msg) {
-			if (handle_ReadSlaveID(c, stringRep, msg)) return OzProcResult.Stop;
-			if (handle_SetSlaveID(c, stringRep, msg)) return OzProcResult.Stop;
-			return OzProcResult.Continue;
+			if (handle_ReadSlaveID(c, stringRep, msg)) return OzProcResult.Processed;
+			if (handle_SetSlaveID(c, stringRep, msg)) return OzProcResult.Processed;
+			return OzProcResult.Ignored;
 		}
 		public static string GetHelp() {
 			return "<B>getSlaveID</B> - Read the slave ID of the device" + "\r\n" + "<B>setSlaveID,1</B> - Set the slave ID of the device to 1 [valid values: 1-247]";

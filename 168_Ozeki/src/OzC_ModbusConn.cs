@@ -122,17 +122,17 @@ namespace Ozeki
 		public override OzProcResult In(OzMessageDeliveryTask task)
 		{
 			string cmdText = task.Message.Text;
-			if(OzMH_Help.In(this,cmdText,task.Message) == OzProcResult.CMD_OK)
+			if(OzMH_Help.In(this,cmdText,task.Message) == OzProcResult.Processed)
 			{
-				return OzProcResult.CMD_OK;
+				return OzProcResult.Processed;
 			}
-			if(OzMH_SystemMessages.In(this,cmdText,task.Message) == OzProcResult.CMD_OK)
+			if(OzMH_SystemMessages.In(this,cmdText,task.Message) == OzProcResult.Processed)
 			{
-				return OzProcResult.CMD_OK;
+				return OzProcResult.Processed;
 			}
-			if(OzMH_SubscriptionHandler.In(this, task)== OzProcResult.CMD_OK)
+			if(OzMH_SubscriptionHandler.In(this, task)== OzProcResult.Processed)
 			{
-				return OzProcResult.CMD_OK;
+				return OzProcResult.Processed;
 			}
 			return sendHexMessage(task);
 		}
@@ -157,14 +157,14 @@ namespace Ozeki
 			if (String.IsNullOrEmpty(hexStr))
 			{
 				OzLogger.Log(LogSource, LogLevel.Error, "Cannot send an empty message");
-				return OzProcResult.CMD_ERROR;
+				return OzProcResult.Error;
 			}
 
 			hexStr = hexStr.Trim();
 			if (!CyneTraStrings.IsHexString(hexStr))
 			{
 				OzLogger.Log(LogSource, LogLevel.Error, "Cannot send message. This is not a hex string '"+ hexStr+"'");
-				return OzProcResult.CMD_ERROR;
+				return OzProcResult.Error;
 			}
 
 			// Only a ConnectionState of 1 allows sending. Any other state, or no protocol, is
@@ -172,7 +172,7 @@ namespace Ozeki
 			if (Protocol == null || Protocol.ConnectionState != 1)
 			{
 				OzLogger.Log(LogSource, LogLevel.Error, "Cannot send message. The modbus link is down.");
-				return OzProcResult.CMD_ERROR;
+				return OzProcResult.Error;
 			}
 	
 			// The sender is subscribed before the frame goes out, so a quick reply still reaches
@@ -181,7 +181,7 @@ namespace Ozeki
 			// The bytes go out exactly as typed. No checksum is added here.
 			OzPDU pdu = new OzPDU(CyneTraStrings.FromHexStringFast(hexStr));
 			Protocol.SendData(pdu);
-			return OzProcResult.CMD_OK;
+			return OzProcResult.Processed;
 		}
 		
 		

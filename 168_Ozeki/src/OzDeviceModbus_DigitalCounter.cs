@@ -100,21 +100,21 @@ namespace Ozeki
 		{
 			string cmdText = task.Message.Text;
 
-			if (OzMH_Help.In(this,cmdText, task.Message) == OzProcResult.CMD_OK)
-					return OzProcResult.CMD_OK;
-			if (OzMH_SystemMessages.In(this,cmdText, task.Message) == OzProcResult.CMD_OK)
-					return OzProcResult.CMD_OK;
-			if (OzMH_DigitalCounter.In(this,cmdText,task.Message) == OzProcResult.CMD_OK)
-					return OzProcResult.CMD_OK;
-			if (OzMH_SetSlaveID.In(this,cmdText,task.Message) == OzProcResult.CMD_OK)
-					return OzProcResult.CMD_OK;
-			if (OzMH_SerialPortParams.In(this,cmdText,task.Message) == OzProcResult.CMD_OK)
-					return OzProcResult.CMD_OK;
-			if (OzMH_SubscriptionHandler.In(this,task) == OzProcResult.CMD_OK)
-					return OzProcResult.CMD_OK;
+			if (OzMH_Help.In(this,cmdText, task.Message) == OzProcResult.Processed)
+					return OzProcResult.Processed;
+			if (OzMH_SystemMessages.In(this,cmdText, task.Message) == OzProcResult.Processed)
+					return OzProcResult.Processed;
+			if (OzMH_DigitalCounter.In(this,cmdText,task.Message) == OzProcResult.Processed)
+					return OzProcResult.Processed;
+			if (OzMH_SetSlaveID.In(this,cmdText,task.Message) == OzProcResult.Processed)
+					return OzProcResult.Processed;
+			if (OzMH_SerialPortParams.In(this,cmdText,task.Message) == OzProcResult.Processed)
+					return OzProcResult.Processed;
+			if (OzMH_SubscriptionHandler.In(this,task) == OzProcResult.Processed)
+					return OzProcResult.Processed;
 
 
-			return OzProcResult.CMD_ERROR;
+			return OzProcResult.Error;
 		}
 		public override string GetHelpMsg()
 		{

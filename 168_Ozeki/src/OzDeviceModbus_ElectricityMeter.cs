@@ -50,7 +50,7 @@ namespace Ozeki
         /// Processes the incoming message
         /// </summary>
         /// <param name="task">Message delivery task which contains the incoming Text message</param>
-        /// <returns>Returns OzProcResult.Used if the message is processed, or OzProcResult.Error if one of the message handlers reported an error</returns>
+        /// <returns>Returns OzProcResult.Processed if the message is processed, or OzProcResult.Error if one of the message handlers reported an error</returns>
         public override OzProcResult In(OzMessageDeliveryTask task)
         {
             // One text command is offered to every handler in turn, and each ignores what it does
@@ -80,7 +80,7 @@ namespace Ozeki
                 return OzProcResult.Error;
 
             // Used is returned even when no handler recognised the text.
-            return OzProcResult.Used;
+            return OzProcResult.Processed;
         }///////////////////////////////////////
 
         /// <summary>

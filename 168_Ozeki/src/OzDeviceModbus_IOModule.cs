@@ -91,16 +91,16 @@ namespace Ozeki
 
 			// Help and system messages are tried before the I/O commands, and subscription
 			// commands are tried last. Unmatched text is an error, not a raw send.
-			if (OzMH_Help.In(this,cmdText, task.Message) == OzProcResult.CMD_OK)
-					return OzProcResult.CMD_OK;
-			if (OzMH_SystemMessages.In(this,cmdText, task.Message) == OzProcResult.CMD_OK)
-					return OzProcResult.CMD_OK;
-			if (OzMH_IOModule.In(this,cmdText, task.Message) == OzProcResult.CMD_OK)
-					return OzProcResult.CMD_OK;
-			if (OzMH_SubscriptionHandler.In(this,task) == OzProcResult.CMD_OK)
-					return OzProcResult.CMD_OK;
+			if (OzMH_Help.In(this,cmdText, task.Message) == OzProcResult.Processed)
+					return OzProcResult.Processed;
+			if (OzMH_SystemMessages.In(this,cmdText, task.Message) == OzProcResult.Processed)
+					return OzProcResult.Processed;
+			if (OzMH_IOModule.In(this,cmdText, task.Message) == OzProcResult.Processed)
+					return OzProcResult.Processed;
+			if (OzMH_SubscriptionHandler.In(this,task) == OzProcResult.Processed)
+					return OzProcResult.Processed;
 
-			return OzProcResult.CMD_ERROR;
+			return OzProcResult.Error;
 		}
 		/// <summary>
 		/// Method `GetHelpMsg`

@@ -81,18 +81,18 @@ namespace Ozeki
 			// config changes apply without a restart.
 			ChannelCount = (byte)ConfigOfC.IntChannelCount;
 			string cmdText = task.Message.Text;
-			if (OzMH_Help.In(this,cmdText, task.Message) == OzProcResult.CMD_OK)
-					return OzProcResult.CMD_OK;
-			if (OzMH_SystemMessages.In(this,cmdText, task.Message) == OzProcResult.CMD_OK)
-					return OzProcResult.CMD_OK;
-			if (OzMH_SwitchControllerMultichannel.In(this,cmdText, task.Message) == OzProcResult.CMD_OK)
-					return OzProcResult.CMD_OK;
-			if (OzMH_SwitchController.In(this,cmdText, task.Message) == OzProcResult.CMD_OK)
-					return OzProcResult.CMD_OK;
-			if (OzMH_SubscriptionHandler.In(this,task) == OzProcResult.CMD_OK)
-					return OzProcResult.CMD_OK;
+			if (OzMH_Help.In(this,cmdText, task.Message) == OzProcResult.Processed)
+					return OzProcResult.Processed;
+			if (OzMH_SystemMessages.In(this,cmdText, task.Message) == OzProcResult.Processed)
+					return OzProcResult.Processed;
+			if (OzMH_SwitchControllerMultichannel.In(this,cmdText, task.Message) == OzProcResult.Processed)
+					return OzProcResult.Processed;
+			if (OzMH_SwitchController.In(this,cmdText, task.Message) == OzProcResult.Processed)
+					return OzProcResult.Processed;
+			if (OzMH_SubscriptionHandler.In(this,task) == OzProcResult.Processed)
+					return OzProcResult.Processed;
 
-			return OzProcResult.CMD_ERROR;
+			return OzProcResult.Error;
 		}
 		public override string GetHelpMsg()
 		{

@@ -89,25 +89,25 @@ namespace Ozeki
         {
             string command = task.Message.Text;
 
-            if (OzMH_Help.In(this, command, task.Message) == OzProcResult.PROCESSED)
-                return OzProcResult.PROCESSED;
+            if (OzMH_Help.In(this, command, task.Message) == OzProcResult.Processed)
+                return OzProcResult.Processed;
 
-            if (OzMH_SystemMessages.In(this, command, task.Message) == OzProcResult.PROCESSED)
-                return OzProcResult.PROCESSED;
+            if (OzMH_SystemMessages.In(this, command, task.Message) == OzProcResult.Processed)
+                return OzProcResult.Processed;
 
-            if (OzMH_TempSensorWithOffset.In(this, command, task.Message) == OzProcResult.PROCESSED)
-                return OzProcResult.PROCESSED;
+            if (OzMH_TempSensorWithOffset.In(this, command, task.Message) == OzProcResult.Processed)
+                return OzProcResult.Processed;
 
-            if (OzMH_AnalogSensor.In(this, command, task.Message) == OzProcResult.PROCESSED)
-                return OzProcResult.PROCESSED;
+            if (OzMH_AnalogSensor.In(this, command, task.Message) == OzProcResult.Processed)
+                return OzProcResult.Processed;
 
-            if (OzMH_SetSlaveID.In(this, command, task.Message) == OzProcResult.PROCESSED)
-                return OzProcResult.PROCESSED;
+            if (OzMH_SetSlaveID.In(this, command, task.Message) == OzProcResult.Processed)
+                return OzProcResult.Processed;
 
-            if (OzMH_SubscriptionHandler.In(this, task) == OzProcResult.PROCESSED)
-                return OzProcResult.PROCESSED;
+            if (OzMH_SubscriptionHandler.In(this, task) == OzProcResult.Processed)
+                return OzProcResult.Processed;
 
-            return OzProcResult.UNPROCESSED;
+            return OzProcResult.NOPROCESS;
         }
 
         public override string GetHelpMsg()

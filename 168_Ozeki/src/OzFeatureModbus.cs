@@ -31,7 +31,7 @@ namespace Ozeki
 			OzLicenseCode code = OzLicenseCodeManager.Instance.GetBestLicenseCode(OzFeatureModbus.ProductCode);
 			if (code == null)
 			{
-				OzLogger.Log(this.LogSource, LogLevel.SYSTEM, "Could not install trial license");
+				OzLogger.Log(this.LogSource, LogLevel.Error, "Could not install trial license");
 			}
 
 			return code;

@@ -28,13 +28,13 @@ namespace Ozeki
                 }
                 else
                 {
-                    OzLogger.Log(OzFeatureModbus.Instance.LogSource, LogLevel.SYSTEM, "Your modbus license has expired. Stopping modbus services.");
+                    OzLogger.Log(OzFeatureModbus.Instance.LogSource, LogLevel.Error, "Your modbus license has expired. Stopping modbus services.");
                     // Each line is disconnected and gets its own log entry; the same thing repeats
                     // on every check while the licence stays expired.
                     foreach (OzC conn in modbusConns)
                     {
                         conn.Disconnect("");
-                        OzLogger.Log(conn.LogSource, LogLevel.SYSTEM, "Your modbus license has expired. This line is disconnected. Please purchase a license.");
+                        OzLogger.Log(conn.LogSource, LogLevel.Error, "Your modbus license has expired. This line is disconnected. Please purchase a license.");
                     }
                 }
             }

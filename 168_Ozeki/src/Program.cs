@@ -120,31 +120,31 @@ namespace Ozeki {
 		/// </summary>
 		public override OzProcResult In(OzMessageDeliveryTask task) {
 			string stringRep = task.Message.Text;
-			if (OzMH_SystemMessages.In(this, stringRep, task.Message) == OzProcResult.Stop) {
-				return OzProcResult.Stop;
+			if (OzMH_SystemMessages.In(this, stringRep, task.Message) == OzProcResult.Processed) {
+				return OzProcResult.Processed;
 			}
 
-			if (OzMH_Help.In(this, stringRep, task.Message) == OzProcResult.Stop) {
-				return OzProcResult.Stop;
+			if (OzMH_Help.In(this, stringRep, task.Message) == OzProcResult.Processed) {
+				return OzProcResult.Processed;
 			}
 
-			if (OzMH_TempAndHumiditySensor.In(this, stringRep, task.Message) == OzProcResult.Stop) {
-				return OzProcResult.Stop;
+			if (OzMH_TempAndHumiditySensor.In(this, stringRep, task.Message) == OzProcResult.Processed) {
+				return OzProcResult.Processed;
 			}
 
-			if (OzMH_AnalogSensor.In(this, stringRep, task.Message) == OzProcResult.Stop) {
-				return OzProcResult.Stop;
+			if (OzMH_AnalogSensor.In(this, stringRep, task.Message) == OzProcResult.Processed) {
+				return OzProcResult.Processed;
 			}
 
-			if (OzMH_SetSlaveID.In(this, stringRep, task.Message) == OzProcResult.Stop) {
-				return OzProcResult.Stop;
+			if (OzMH_SetSlaveID.In(this, stringRep, task.Message) == OzProcResult.Processed) {
+				return OzProcResult.Processed;
 			}
 
-			if (OzMH_SubscriptionHandler.In(this, task) == OzProcResult.Stop) {
-				return OzProcResult.Stop;
+			if (OzMH_SubscriptionHandler.In(this, task) == OzProcResult.Processed) {
+				return OzProcResult.Processed;
 			}
 
-			return OzProcResult.Continue;
+			return OzProcResult.Ignored;
 		}
 
 		public override string GetHelpMsg() {

@@ -432,7 +432,7 @@ internal class OzMcpServer
 
     private void LogInfo(IOzHttpListenerContext context, OzC? user, string message)
     {
-        Log(context, user, LogLevel.Message, message);
+        Log(context, user, LogLevel.Information, message);
     }
 
     private void LogWarn(IOzHttpListenerContext context, OzC? user, string message)
@@ -444,11 +444,11 @@ internal class OzMcpServer
     {
         if (exception != null)
         {
-            Log(context, user, LogLevel.Errors, message + " " + exception.Message);
+            Log(context, user, LogLevel.Error, message + " " + exception.Message);
         }
         else
         {
-            Log(context, user, LogLevel.Errors, message);
+            Log(context, user, LogLevel.Error, message);
         }
     }
 
@@ -474,12 +474,12 @@ internal class OzMcpServer
 
         if (LogHttpRequests)
         {
-            OzLogger.Log(LogSource, LogLevel.Message, $"{remote} -->", requestString);
+            OzLogger.Log(LogSource, LogLevel.Information, $"{remote} -->", requestString);
         }
 
         if (user != null && user.CanLogCommunication)
         {
-            OzLogger.Log(user.LogSource, LogLevel.Message, $"{remote} -->", requestString);
+            OzLogger.Log(user.LogSource, LogLevel.Information, $"{remote} -->", requestString);
         }
     }
 
@@ -490,12 +490,12 @@ internal class OzMcpServer
 
         if (LogHttpRequests)
         {
-            OzLogger.Log(LogSource, LogLevel.Message, $"{remote} <--", responseString);
+            OzLogger.Log(LogSource, LogLevel.Information, $"{remote} <--", responseString);
         }
 
         if (user != null && user.CanLogCommunication)
         {
-            OzLogger.Log(user.LogSource, LogLevel.Message, $"{remote} <--", responseString);
+            OzLogger.Log(user.LogSource, LogLevel.Information, $"{remote} <--", responseString);
         }
     }
 

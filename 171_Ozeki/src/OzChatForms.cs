@@ -99,10 +99,10 @@ namespace Ozeki
         public override OzProcResult In(OzMessageDeliveryTask task)
         {
             if (dispatch(task))
-                return OzProcResult.Avail;
+                return OzProcResult.Processed;
             if (filledOutForm(task))
-                return OzProcResult.Avail;
-            return OzProcResult.Refused;
+                return OzProcResult.Processed;
+            return OzProcResult.Rejected;
         }
 
         private bool dispatch(OzMessageDeliveryTask task)

@@ -48,7 +48,7 @@ namespace Ozeki
         {
             if (dispatch(task))
                 return OzProcResult.Done;
-            return OzProcResult.Continue;
+            return OzProcResult.Ignored;
         }
 
         bool dispatch(OzMessageDeliveryTask task)

@@ -182,7 +182,7 @@ namespace Ozeki
         {
             if (message.CreateDate.AddMinutes(10) < DateTime.Now)
             {
-                OzLogger.Log(this.LogSource, LogLevel.INFO, "Message is older then 10 minutes. It is not forwarded to the application. " + message.ToString());
+                OzLogger.Log(this.LogSource, LogLevel.Information, "Message is older then 10 minutes. It is not forwarded to the application. " + message.ToString());
                 return;
             }
 

@@ -25,7 +25,7 @@ namespace Ozeki
         {
             if (string.IsNullOrEmpty(domainname))
             {
-                OzLogger.Log(M.LogSource, LogLevel.error, "Query of empty domain name. " + Environment.StackTrace.ToString());
+                OzLogger.Log(M.LogSource, LogLevel.Error, "Query of empty domain name. " + Environment.StackTrace.ToString());
                 return false;
             }
             return true;
@@ -149,15 +149,15 @@ namespace Ozeki
 
             if (string.IsNullOrEmpty(domain))
             {
-                OzLogger.Log(M.LogSource, LogLevel.error, "Are you sure you are looking for the DNS record for an empty domain?'");
+                OzLogger.Log(M.LogSource, LogLevel.Error, "Are you sure you are looking for the DNS record for an empty domain?'");
                 return OzDownloadResult.notfound;
             }
 
-            OzLogger.Log(M.LogSource, LogLevel.debug, "DNS query: '" + httpURL + "'.");
+            OzLogger.Log(M.LogSource, LogLevel.Debug, "DNS query: '" + httpURL + "'.");
             string text;
             if (!OzHttpClient.HttpGET(httpURL, out text))
             {
-                OzLogger.Log(M.LogSource, LogLevel.error, "DNS result: DNS server offline. Query: '" + httpURL + "'.");
+                OzLogger.Log(M.LogSource, LogLevel.Error, "DNS result: DNS server offline. Query: '" + httpURL + "'.");
                 server.registerOfflineState();
 
                 return OzDownloadResult.offline;
@@ -165,7 +165,7 @@ namespace Ozeki
 
             if (text.Contains("status: not found"))
             {
-                OzLogger.Log(M.LogSource, LogLevel.error, "DNS result: Domain not found. Query: '" + httpURL + "'.");
+                OzLogger.Log(M.LogSource, LogLevel.Error, "DNS result: Domain not found. Query: '" + httpURL + "'.");
                 return OzDownloadResult.notfound;
             }
             
@@ -175,7 +175,7 @@ namespace Ozeki
 
             if (!dnsRecord.Parse(text))
             {
-                OzLogger.Log(M.LogSource, LogLevel.error, "   ", "DNS result: Invalid DNS record. Query: '" + httpURL + "'. Received:\r\n'" + CyneTraStrings.GetFrontWithDots(text, 300) + "'",true/*Multiline*/,false);
+                OzLogger.Log(M.LogSource, LogLevel.Error, "   ", "DNS result: Invalid DNS record. Query: '" + httpURL + "'. Received:\r\n'" + CyneTraStrings.GetFrontWithDots(text, 300) + "'",true/*Multiline*/,false);
                 return OzDownloadResult.offline;//DNS server provided an invalid response    
             }
 
@@ -186,7 +186,7 @@ namespace Ozeki
             record.Downloaded = OzDateTime.Now;
 
 
-            OzLogger.Log(M.LogSource, LogLevel.debug, "   ", "DNS result: OK. Domain: '" + domain + "'.\r\n" + dnsRecord, true/*Multiline*/,false);
+            OzLogger.Log(M.LogSource, LogLevel.Debug, "   ", "DNS result: OK. Domain: '" + domain + "'.\r\n" + dnsRecord, true/*Multiline*/,false);
             OzChatDNSRecordManager.Instance.UpdateItem(record);
 
             CallOnDNSRecordDownloaded(record);
@@ -242,7 +242,7 @@ namespace Ozeki
 
             if (!dnsRecord.Parse(sb.ToString()))
             {
-                OzLogger.Log(M.LogSource, LogLevel.error, "DNS result: Invalid DNS record.");
+                OzLogger.Log(M.LogSource, LogLevel.Error, "DNS result: Invalid DNS record.");
                 return false;
             }
 
@@ -343,13 +343,13 @@ namespace Ozeki
         {
             if (dnsRecord == null)
             {
-                OzLogger.Log(M.LogSource, LogLevel.error, "Cannot merge DNS records. The first record was null.");
+                OzLogger.Log(M.LogSource, LogLevel.Error, "Cannot merge DNS records. The first record was null.");
                 return dnsRecordReferenced;
             }
 
             if (dnsRecordReferenced == null)
             {
-                OzLogger.Log(M.LogSource, LogLevel.error, "Cannot merge DNS records. The second record was null.");
+                OzLogger.Log(M.LogSource, LogLevel.Error, "Cannot merge DNS records. The second record was null.");
                 return dnsRecordReferenced;
             }
 
@@ -538,14 +538,14 @@ namespace Ozeki
             ret.Append("domkey=" + registrationKey);
 
             //Send Register to ozekiDNS
-            OzLogger.Log(OzFeatureP2PS2S.Instance.M.LogSource, LogLevel.debug, "DNS:", "Registering new DNS record for domain: " + domain, true, false);
+            OzLogger.Log(OzFeatureP2PS2S.Instance.M.LogSource, LogLevel.Debug, "DNS:", "Registering new DNS record for domain: " + domain, true, false);
 
             string postData = ret.ToString();
 
             bool result = PostToDNS(postData, out string log);
 
 
-            OzLogger.Log(OzFeatureP2PS2S.Instance.M.LogSource, LogLevel.info, "DNS:",log, true, false);
+            OzLogger.Log(OzFeatureP2PS2S.Instance.M.LogSource, LogLevel.Information, "DNS:",log, true, false);
 
             return result;
         }
@@ -560,7 +560,7 @@ namespace Ozeki
             if (dnsRecord.GetValue(field) == value)
                 return true;
 
-            OzLogger.Log(M.LogSource, LogLevel.debug, "Updating DNS record: " + domain + ", " + field + ", " + value);
+            OzLogger.Log(M.LogSource, LogLevel.Debug, "Updating DNS record: " + domain + ", " + field + ", " + value);
 
             dnsRecord.SetValue(field, value);
 
@@ -629,7 +629,7 @@ namespace Ozeki
             
             string logMessage = "Updating DNS server: " + address + ";";
             logBuilder.Append(logMessage);
-            OzLogger.Log(M.LogSource, LogLevel.debug, logMessage);
+            OzLogger.Log(M.LogSource, LogLevel.Debug, logMessage);
 
             if (address == null)
             {
@@ -643,20 +643,20 @@ namespace Ozeki
             {
                 logMessage = "Failed to communicate with DNS server at: " + address + ". Error details: " + exceptionMessage;
                 logBuilder.Append(logMessage);
-                OzLogger.Log(M.LogSource, LogLevel.error, logMessage);
+                OzLogger.Log(M.LogSource, LogLevel.Error, logMessage);
          
                 return false;
             }
 
             logMessage = "DNS server update result: " + serverResponse;
             logBuilder.Append(logMessage);
-            OzLogger.Log(M.LogSource, LogLevel.debug, logMessage);
+            OzLogger.Log(M.LogSource, LogLevel.Debug, logMessage);
 
             if (string.IsNullOrEmpty(serverResponse))
             {
                 logMessage = "No response received from DNS server at" + address + ". Error details: " + exceptionMessage;
                 logBuilder.Append(logMessage);
-                OzLogger.Log(M.LogSource, LogLevel.error, logMessage);
+                OzLogger.Log(M.LogSource, LogLevel.Error, logMessage);
           
                 return false;
             }
@@ -665,7 +665,7 @@ namespace Ozeki
             {
                 logMessage = "DNS operation failed. Server response: " + serverResponse;
                 logBuilder.Append(logMessage);
-                OzLogger.Log(M.LogSource, LogLevel.error, logMessage);
+                OzLogger.Log(M.LogSource, LogLevel.Error, logMessage);
                 return false;
             }
             else
@@ -729,7 +729,7 @@ namespace Ozeki
             OzLogConsumerFile.CreateLogFile(M.LogSource, System.IO.Path.Combine("P2P", "DNSClient"));
             OzSystemLogger.ExcludeFromSyslog(M.LogSource);
 
-            OzLogger.Log(M.LogSource, LogLevel.info, "----------------- Boot ------------------");
+            OzLogger.Log(M.LogSource, LogLevel.Information, "----------------- Boot ------------------");
         }
 
        

@@ -132,12 +132,12 @@ namespace Ozeki
 		{
 			if (value.Length < 3 || value.Length > 250)
 			{
-				OzLogger.Log(M.LogSource, LogLevel.FatalError,"Invalid domain name '" + CyneTraStrings.GetFrontWithDots(value,50) + "'. The length should be between 3 and 250 characters");
+				OzLogger.Log(M.LogSource, LogLevel.Error,"Invalid domain name '" + CyneTraStrings.GetFrontWithDots(value,50) + "'. The length should be between 3 and 250 characters");
 				return false;
 			}
 			if (Regex.Replace(value, @"[^a-zA-Z0-9_.-@]", "_", RegexOptions.IgnoreCase) != value)
 			{
-				OzLogger.Log(M.LogSource, LogLevel.FatalError,"Invalid characters in domain name '" + value + "'.");
+				OzLogger.Log(M.LogSource, LogLevel.Error,"Invalid characters in domain name '" + value + "'.");
 				return false;
 			}
 			return true;
@@ -609,18 +609,18 @@ namespace Ozeki
 				{
 					if (!parseLine(line.Trim()))
 					{
-						OzLogger.Log(M.LogSource, LogLevel.FatalError,"Invalid line in DNS record: '" + CyneTraStrings.GetFrontWithDots(line,200) + "'");
+						OzLogger.Log(M.LogSource, LogLevel.Error,"Invalid line in DNS record: '" + CyneTraStrings.GetFrontWithDots(line,200) + "'");
 						return false;
 					}
 				}
 				if (Name.StartsWith(undefined_prefix))
 				{
-					OzLogger.Log(M.LogSource, LogLevel.FatalError, "Invalid DNS record. It does not contain a domain name.");
+					OzLogger.Log(M.LogSource, LogLevel.Error, "Invalid DNS record. It does not contain a domain name.");
 					return false;
 				}
 				if (!IsValidDomainName(Name))
 				{
-					OzLogger.Log(M.LogSource, LogLevel.FatalError, "Invalid DNS record. Invalid domain name.");
+					OzLogger.Log(M.LogSource, LogLevel.Error, "Invalid DNS record. Invalid domain name.");
 					return false;
 				}
 				return true;
@@ -706,7 +706,7 @@ namespace Ozeki
 		{
 			if (!val.Contains(",")) 
 			{
-				OzLogger.Log(M.LogSource, LogLevel.FatalError,"Invalid DNS record. The directory server entry does not contain a public key.");
+				OzLogger.Log(M.LogSource, LogLevel.Error,"Invalid DNS record. The directory server entry does not contain a public key.");
 				return false;
 			}
 			string[] parts = val.Split(C2.ComaChar);
@@ -720,7 +720,7 @@ namespace Ozeki
 		{
 			if (!val.Contains(",")) 
 			{
-				OzLogger.Log(M.LogSource, LogLevel.FatalError,"Invalid DNS record. The station entry does not contain a public key.");
+				OzLogger.Log(M.LogSource, LogLevel.Error,"Invalid DNS record. The station entry does not contain a public key.");
 				return false;
 			}
 			string[] parts = val.Split(C2.ComaChar);

@@ -288,7 +288,7 @@ namespace Ozeki
 			OzLogConsumerFile.CreateLogFile(M.LogSource, Path.Combine("P2P", "RemoteStations"));
 			OzSystemLogger.ExcludeFromSyslog(M.LogSource);
 
-			OzLogger.Log(M.LogSource, LogLevel.FATAL, "---------------- (Remote stations) Boot ----------------");
+			OzLogger.Log(M.LogSource, LogLevel.Error, "---------------- (Remote stations) Boot ----------------");
 		}
 
 

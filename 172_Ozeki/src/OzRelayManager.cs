@@ -357,7 +357,7 @@ namespace Ozeki
                     return;
                 }
 
-                OzLogger.Log(combinedLogSource, LogLevel.Important, "[RelayManager] Link creation to " + relay.StationID + " requested by " + source);
+                OzLogger.Log(combinedLogSource, LogLevel.Information, "[RelayManager] Link creation to " + relay.StationID + " requested by " + source);
 
                 // Before Start has created the worker thread, requests are only remembered,
                 // without duplicates. Start replays them through createPendingRequests.
@@ -435,7 +435,7 @@ namespace Ozeki
             // retried later.
             if (wasRelayConnectionAttemptNotLongAgo(relay.StationID))
             {
-                OzLogger.Log(combinedLogSource, LogLevel.Important, "[RelayManager] Create link result: Link creation cancelled. Last attempt happened less than 5 seconds ago. " + relay.StationID);
+                OzLogger.Log(combinedLogSource, LogLevel.Information, "[RelayManager] Create link result: Link creation cancelled. Last attempt happened less than 5 seconds ago. " + relay.StationID);
                 scheduleFutureReconnect(relay);
                 return;
             }
@@ -451,7 +451,7 @@ namespace Ozeki
             // check apply to the target, not the original station.
             if (redirectRelayIfNeeded(ref relay))
             {
-                OzLogger.Log(combinedLogSource, LogLevel.Important, "[RelayManager] Create link result: Relay redirection used from " + relay.StationID + " to " + relay.RedirectToStationID);
+                OzLogger.Log(combinedLogSource, LogLevel.Information, "[RelayManager] Create link result: Relay redirection used from " + relay.StationID + " to " + relay.RedirectToStationID);
             }
 
             // Discovery creates a Temporary link. Without the upgrade it would not be kept as a
@@ -474,7 +474,7 @@ namespace Ozeki
         {
             if (_stopRequested)
                 return;
-            OzLogger.Log(combinedLogSource, LogLevel.Important, "[RelayManager] Relay connection was not made possible by the discovery layer for relay: " + relay.StationID);
+            OzLogger.Log(combinedLogSource, LogLevel.Information, "[RelayManager] Relay connection was not made possible by the discovery layer for relay: " + relay.StationID);
             OnLinkLostStationID(relay.StationID);
             keepAlive_ScheduleReconnect(relay);
         }
@@ -1126,14 +1126,14 @@ namespace Ozeki
                 if (OzScheduledReconnectManager.Instance.ContainsRelay(relay))
                     return;
 
-                OzLogger.Log(combinedLogSource, LogLevel.Important, "[RelayManager] Keepalive. Adding relay to scheduled reconnect request list: " + relay.StationID + " " + relay.NetworkEndpointCandidatesInList);
+                OzLogger.Log(combinedLogSource, LogLevel.Information, "[RelayManager] Keepalive. Adding relay to scheduled reconnect request list: " + relay.StationID + " " + relay.NetworkEndpointCandidatesInList);
                 setupScheduledReconnectRequest(relay);
 
                 // One 10-second timer serves every scheduled relay. It is created with the first
                 // entry and unscheduled when the last is removed.
                 if (hbeKeepAlive == null)
                 {
-                    OzLogger.Log(combinedLogSource, LogLevel.Important, "[RelayManager] Keepalive enabled.");
+                    OzLogger.Log(combinedLogSource, LogLevel.Information, "[RelayManager] Keepalive enabled.");
                     hbeKeepAlive = OzFeatureBackground.Instance.BackgroundThreadCPUAsync.Schedule(
                         "OzRelayManager/KeepAlive",
                         keepAlive_reconnectRelays,
@@ -1154,14 +1154,14 @@ namespace Ozeki
             // link is found connected. Delays are therefore 10 s, 12 s, 14.4 s, 17.28 s and so on.
             relay.DateOfNextReconnect = relay.DateOfConnectionLostScheduledForReconnect.AddSeconds(relay.KeepAliveMultiplier * 10);
             string logMessage = "[RelayManager] Keepalive. Will try to connect to relay in " + Math.Round(relay.KeepAliveMultiplier * 10) + " seconds at " + relay.DateOfNextReconnect.ToString("yyyy-MM-dd HH:mm:ss") + ". Relay:" + relay.StationID;
-            OzLogger.Log(combinedLogSource, LogLevel.Important, logMessage);
-            OzLogger.Log(relay.LogSource, LogLevel.Important, logMessage);
+            OzLogger.Log(combinedLogSource, LogLevel.Information, logMessage);
+            OzLogger.Log(relay.LogSource, LogLevel.Information, logMessage);
 
             OzScheduledReconnectManager.Instance.AddRelay(relay, relay.DateOfNextReconnect);
         }
         private void keepAlive_Remove(OzP2PRemoteStation relay)
         {
-            OzLogger.Log(combinedLogSource, LogLevel.Important, "[RelayManager] Keepalive removing requested: " + relay.StationID);
+            OzLogger.Log(combinedLogSource, LogLevel.Information, "[RelayManager] Keepalive removing requested: " + relay.StationID);
             lock (OzScheduledReconnectManager.Instance)
             {
                 // Cleared even when the relay is not on the list, so callers can always rely on it
@@ -1172,14 +1172,14 @@ namespace Ozeki
                     return;
 
                 string logMessage = "[RelayManager] Keepalive. Removing relay from scheduled reconnect request list: " + relay.StationID;
-                OzLogger.Log(relay.LogSource, LogLevel.Important, logMessage);
-                OzLogger.Log(combinedLogSource, LogLevel.Important, logMessage);
+                OzLogger.Log(relay.LogSource, LogLevel.Information, logMessage);
+                OzLogger.Log(combinedLogSource, LogLevel.Information, logMessage);
                 OzScheduledReconnectManager.Instance.RemoveRelay(relay);
                 if (OzScheduledReconnectManager.Instance.Count == 0)
                 {
                     string logMessage2 = "[RelayManager] Keepalive disabled.";
-                    OzLogger.Log(relay.LogSource, LogLevel.Important, logMessage2);
-                    OzLogger.Log(combinedLogSource, LogLevel.Important, logMessage2);
+                    OzLogger.Log(relay.LogSource, LogLevel.Information, logMessage2);
+                    OzLogger.Log(combinedLogSource, LogLevel.Information, logMessage2);
 
                     OzFeatureBackground.Instance.BackgroundThreadCPUAsync.Unschedule(hbeKeepAlive);
                     hbeKeepAlive = null;
@@ -1187,26 +1187,26 @@ namespace Ozeki
                 else
                 {
                     string logMessage3 = "[RelayManager] Keepalive reconnect checks will continue with " + OzScheduledReconnectManager.Instance.Count + " relays.";
-                    OzLogger.Log(combinedLogSource, LogLevel.Important, logMessage3);
+                    OzLogger.Log(combinedLogSource, LogLevel.Information, logMessage3);
                 }
             }
         }
 
         private void keepAlive_reconnectRelays()
         {
-            OzLogger.Log(combinedLogSource, LogLevel.Important, "[RelayManager] Keepalive check requested.");
+            OzLogger.Log(combinedLogSource, LogLevel.Information, "[RelayManager] Keepalive check requested.");
             // A cheap unlocked check lets an overlapping timer tick return at once. The re-check
             // under keepAliveLock makes the skip exact.
             if (keepAliveInProgress)
             {
-                OzLogger.Log(combinedLogSource, LogLevel.Important, "[RelayManager] Keepalive check not done. Keepalive check in progress.");
+                OzLogger.Log(combinedLogSource, LogLevel.Information, "[RelayManager] Keepalive check not done. Keepalive check in progress.");
                 return;
             }
             lock (keepAliveLock)
             {
                 if (keepAliveInProgress)
                     return;
-                OzLogger.Log(combinedLogSource, LogLevel.Important, "[RelayManager] Keepalive check started.");
+                OzLogger.Log(combinedLogSource, LogLevel.Information, "[RelayManager] Keepalive check started.");
                 keepAliveInProgress = true;
                 try
                 {
@@ -1216,7 +1216,7 @@ namespace Ozeki
                 {
                     OzLogger.Log(combinedLogSource, LogLevel.Error, "[RelayManager] Keepalive error. " + ex.Message);
                 }
-                OzLogger.Log(combinedLogSource, LogLevel.Important, "[RelayManager] Keepalive check completed.");
+                OzLogger.Log(combinedLogSource, LogLevel.Information, "[RelayManager] Keepalive check completed.");
                 // Reset outside the try, so an exception in one scan does not block all later
                 // scans.
                 keepAliveInProgress = false;
@@ -1233,7 +1233,7 @@ namespace Ozeki
                 relaysInScheduledList = OzScheduledReconnectManager.Instance.Select().Query().Select(x => x.ID).ToList();
             }
             if (relaysInScheduledList.Count > 0)
-                OzLogger.Log(combinedLogSource, LogLevel.Important, "[RelayManager] Keepalive check. " + relaysInScheduledList.Count + " relays found in reconnect list.");
+                OzLogger.Log(combinedLogSource, LogLevel.Information, "[RelayManager] Keepalive check. " + relaysInScheduledList.Count + " relays found in reconnect list.");
 
             foreach (string relayID in relaysInScheduledList)
             {
@@ -1249,7 +1249,7 @@ namespace Ozeki
             if (relay == null)
             {
                 string logMessage = "[RelayManager] Keepalive. Removing relay from reconnect list, because corresponding station ID not found. Relay:" + relayID;
-                OzLogger.Log(combinedLogSource, LogLevel.Important, logMessage);
+                OzLogger.Log(combinedLogSource, LogLevel.Information, logMessage);
                 // A station deleted from the store would otherwise stay on the list and keep the
                 // timer running forever.
                 OzScheduledReconnectManager.Instance.Remove(relayID, true);
@@ -1259,13 +1259,13 @@ namespace Ozeki
             if (!isKeepAlive_connectionShouldHappenNow(relay))
             {
                 string logMessage = "[RelayManager] Keepalive. Relay is not scheduled to reconnect yet. Relay:" + relayID;
-                OzLogger.Log(combinedLogSource, LogLevel.Important, logMessage);
+                OzLogger.Log(combinedLogSource, LogLevel.Information, logMessage);
                 return;
             }
 
             string logMessage2 = "[RelayManager] Keepalive. Connection requested to relay " + relay.StationID;
-            OzLogger.Log(relay.LogSource, LogLevel.Important, logMessage2);
-            OzLogger.Log(combinedLogSource, LogLevel.Important, logMessage2);
+            OzLogger.Log(relay.LogSource, LogLevel.Information, logMessage2);
+            OzLogger.Log(combinedLogSource, LogLevel.Information, logMessage2);
 
             // Growth stops once the multiplier reaches 1440, so the largest value is just under
             // 1440 × 1.2 = 1728. That caps the wait below 17280 seconds, about 4.8 hours.
@@ -1296,8 +1296,8 @@ namespace Ozeki
             else
             {
                 string logMessage3 = "[RelayManager] Keepalive. The service domaines have moved from relay " + relay.StationID + ". Reconnect not needed.";
-                OzLogger.Log(relay.LogSource, LogLevel.Important, logMessage3);
-                OzLogger.Log(combinedLogSource, LogLevel.Important, logMessage3);
+                OzLogger.Log(relay.LogSource, LogLevel.Information, logMessage3);
+                OzLogger.Log(combinedLogSource, LogLevel.Information, logMessage3);
             }
         }
 
@@ -1315,8 +1315,8 @@ namespace Ozeki
                 return false;
             }
             string logMessage = "[RelayManager] Keepalive. Date of connection lost is " + relay.DateOfConnectionLostScheduledForReconnect.ToString() + ", now is " + now.ToString() + ". Reconnect should happen now for " + relay.StationID + " " + relay.NetworkEndpoint;
-            OzLogger.Log(relay.LogSource, LogLevel.Important, logMessage);
-            OzLogger.Log(combinedLogSource, LogLevel.Important, logMessage);
+            OzLogger.Log(relay.LogSource, LogLevel.Information, logMessage);
+            OzLogger.Log(combinedLogSource, LogLevel.Information, logMessage);
             return true;
         }
 
@@ -1366,7 +1366,7 @@ namespace Ozeki
 
         private void removeServicedDomainFromRelay(OzP2PRemoteStation relay, string domain)
         {
-            OzLogger.Log(combinedLogSource, LogLevel.Important, "[RelayManager] DNS Update. Domain '" + domain + "' is no longer served by relay: " + relay.StationID);
+            OzLogger.Log(combinedLogSource, LogLevel.Information, "[RelayManager] DNS Update. Domain '" + domain + "' is no longer served by relay: " + relay.StationID);
             relay.ServicedDomainsRemove(domain);
             setupRelayConnectionsForDomain(domain);
         }
@@ -1386,7 +1386,7 @@ namespace Ozeki
             if (RedirectIncomingRequestsTo == null)
                 return false;
 
-            OzLogger.Log(M.LogSource, LogLevel.Important, "[RelayManager] Relay redirection request sent to " + toStationID + ". Please go to " + RedirectIncomingRequestsTo.RelayStationID + " at " + RedirectIncomingRequestsTo.RelayEndpoint);
+            OzLogger.Log(M.LogSource, LogLevel.Information, "[RelayManager] Relay redirection request sent to " + toStationID + ". Please go to " + RedirectIncomingRequestsTo.RelayStationID + " at " + RedirectIncomingRequestsTo.RelayEndpoint);
             OzPDU_S2S_Redirect pdu_s2s_redirect = new OzPDU_S2S_Redirect(RedirectIncomingRequestsTo.RelayStationID, RedirectIncomingRequestsTo.RelayEndpoint, RedirectIncomingRequestsTo.RelayPublicKey);
             OzDeliveryQueueImmediate.Instance.QueueForDelivery(pdu_s2s_redirect, toStationID, 0);
             return true;
@@ -1404,7 +1404,7 @@ namespace Ozeki
             if (fromStation == null)
                 return;
 
-            OzLogger.Log(fromStation.LogSource, LogLevel.Important, "[RelayManager] Relay redirection registered from " + fromStationID + " to " + toStationID);
+            OzLogger.Log(fromStation.LogSource, LogLevel.Information, "[RelayManager] Relay redirection registered from " + fromStationID + " to " + toStationID);
 
             OzP2PRemoteStation toStation = CreateOrUpdateRelay(toStationID, toStationPublicKey, toStationNetworkEndPoint);
 
@@ -1547,7 +1547,7 @@ namespace Ozeki
                 relay.DateOfLastSuccessfulConnection = OzDateTime.Now;
                 OzP2PRemoteStationManager.Instance.UpdateItem(relay);
 
-                OzLogger.Log(M.LogSource, LogLevel.Important, "[RelayManager] Relay connection established " + relay.StationID + " (" + relay.NetworkEndpoint + ")");
+                OzLogger.Log(M.LogSource, LogLevel.Information, "[RelayManager] Relay connection established " + relay.StationID + " (" + relay.NetworkEndpoint + ")");
                 FixRelayDns(relay, e.RSAPublicKey);
 
                 // A redirecting node answers an incoming peer with the redirect instead of
@@ -1560,7 +1560,7 @@ namespace Ozeki
             catch (Exception ex)
             {
                 string logMessage = "[RelayManager] Keepalive. OnLinkEstablishedNow error: " + ex.Message;
-                OzLogger.Log(combinedLogSource, LogLevel.Important, logMessage);
+                OzLogger.Log(combinedLogSource, LogLevel.Information, logMessage);
             }
         }
 
@@ -1589,12 +1589,12 @@ namespace Ozeki
             relay.IsDiscoveryInProgress = false;
 
             string logMessage = "[RelayManager] Keepalive. Discovery finished. Removing relay from scheduled reconnect request list: " + relay.StationID;
-            OzLogger.Log(combinedLogSource, LogLevel.Important, logMessage);
+            OzLogger.Log(combinedLogSource, LogLevel.Information, logMessage);
             // Once a link is up, the relay is dropped from the reconnect list. This also turns the
             // keepalive timer off when the list becomes empty.
             keepAlive_Remove(relay);
             logMessage = "[RelayManager] Keepalive. Discovery finished. Removing relay completed. from scheduled reconnect request list: " + relay.StationID;
-            OzLogger.Log(combinedLogSource, LogLevel.Important, logMessage);
+            OzLogger.Log(combinedLogSource, LogLevel.Information, logMessage);
         }
 
         public void FixRelayDns(OzP2PRemoteStation relay, string publicKey)
@@ -1711,7 +1711,7 @@ namespace Ozeki
                 return;
             }
 
-            OzLogger.Log(M.LogSource, LogLevel.Important, "[RelayManager] Reconnecting to relay after DNS update " + relay.StationID + " (" + relay.NetworkEndpoint + ")");
+            OzLogger.Log(M.LogSource, LogLevel.Information, "[RelayManager] Reconnecting to relay after DNS update " + relay.StationID + " (" + relay.NetworkEndpoint + ")");
             Master_CreateLinkToRelay("Reconnect after DNS update", relay);
         }
 
@@ -1739,7 +1739,7 @@ namespace Ozeki
 
             foreach (OzP2PRemoteStation relay in domains)
             {
-                OzLogger.Log(M.LogSource, LogLevel.Important, "[RelayManager] Creating link to relay " + relay.StationID + " (" + relay.NetworkEndpoint + ")");
+                OzLogger.Log(M.LogSource, LogLevel.Information, "[RelayManager] Creating link to relay " + relay.StationID + " (" + relay.NetworkEndpoint + ")");
                 if (relay.StationID == OzFeatureMyComputer.StationID)
                     continue;      // localhost should have no network connection
                 if (stations.Contains(relay.StationID))
@@ -1960,7 +1960,7 @@ namespace Ozeki
 
         private void Instance_OnWakeUp(object sender, EventArgs e)
         {
-            OzLogger.Log(combinedLogSource, LogLevel.Important, "[RelayManager] Waking up from sleep.");
+            OzLogger.Log(combinedLogSource, LogLevel.Information, "[RelayManager] Waking up from sleep.");
             // Links are rebuilt 15 seconds after wake-up rather than at once, to give the network
             // time to come back.
             OzFeatureBackground.Instance.BackgroundThreadCPUAsync.Schedule("OzRelayManager/Instance_OnWakeUp", createLinksOnWakeup, OzDateTime.Now.AddSeconds(15), false);
@@ -1968,7 +1968,7 @@ namespace Ozeki
 
         private void createLinksOnWakeup()
         {
-            OzLogger.Log(combinedLogSource, LogLevel.Important, "[RelayManager] Waking up from sleep/reconnecting links.");
+            OzLogger.Log(combinedLogSource, LogLevel.Information, "[RelayManager] Waking up from sleep/reconnecting links.");
             createLinks("createLinksOnWakeup");
         }
         #endregion
@@ -2114,7 +2114,7 @@ namespace Ozeki
         }
         protected override void SafeDispose()
         {
-            OzLogger.Log(combinedLogSource, LogLevel.Important, "[RelayManager] Keepalive / Relay manager disposed.");
+            OzLogger.Log(combinedLogSource, LogLevel.Information, "[RelayManager] Keepalive / Relay manager disposed.");
             base.SafeDispose();
         }
 

@@ -97,14 +97,14 @@ namespace Ozeki
             if (_relayRegistrationSent) return;
             _relayRegistrationSent = true;
 
-            OzLogger.Log(LogSource, LogLevel.INFO, "Registering domain controller of " + Domain + " in relay.");
+            OzLogger.Log(LogSource, LogLevel.Information, "Registering domain controller of " + Domain + " in relay.");
 
             OzPDU_U2U_DomainControllerRegistrationInRelay pdu = new OzPDU_U2U_DomainControllerRegistrationInRelay(Domain, OzFeatureEncryption.RSAKey.PublicKey);
             OzChatDNSRecord record = OzChatDNSClient.Instance.LookupDNSRecord(Domain, true);
 
             if (record == null)
             {
-                OzLogger.Log(OzFeatureP2P.Instance.M.LogSource, LogLevel.WARNING, "Cannot send message to relay of domain '" + Domain + "'. Domain does not exist. " + pdu.ToString());
+                OzLogger.Log(OzFeatureP2P.Instance.M.LogSource, LogLevel.Warning, "Cannot send message to relay of domain '" + Domain + "'. Domain does not exist. " + pdu.ToString());
                 return;
             }
 
@@ -199,7 +199,7 @@ namespace Ozeki
         {
             M.LogSource = OzFeatureP2P.Instance.LogSource;
             InitLogFileForChat();
-            OzLogger.Log(LogSourceChat, LogLevel.INFO, "----------------- Boot ----------------");
+            OzLogger.Log(LogSourceChat, LogLevel.Information, "----------------- Boot ----------------");
         }
 
 
@@ -344,7 +344,7 @@ namespace Ozeki
         public bool OnP2PMessageReceived(OzPDU_U2U pdu)
         {
             string msg = "--> Received: " + pdu.ToString() + "\r\nFrom: '" + pdu.FromConnectionAndStation + "'\r\nTo: '" + pdu.ToConnectionAndStation + "'";
-            OzLogger.Log(LogSourceChat, LogLevel.INFO, "   ", msg, true, false);
+            OzLogger.Log(LogSourceChat, LogLevel.Information, "   ", msg, true, false);
             string username, domain, station;
             CyneTraStrings.GetUsernameAndDomainAndStation(pdu.FromConnectionAndStation, out username, out domain, out station);
             try
@@ -447,7 +447,7 @@ namespace Ozeki
         }
         private void processFromStation_RegistrationRequest(OzPDU_U2U_StationRegistrationInDomainController_Request pdu)
         {
-            OzLogger.Log(M.LogSource, LogLevel.INFO, "Station registration request received from '" + pdu.ToString() + ".");
+            OzLogger.Log(M.LogSource, LogLevel.Information, "Station registration request received from '" + pdu.ToString() + ".");
             string fromUsername;
             string fromDomain;
             string fromStation;
@@ -472,7 +472,7 @@ namespace Ozeki
 
                 OzPDU_U2U_StationRegistrationInDomainController_Response pdu2 = new OzPDU_U2U_StationRegistrationInDomainController_Response(OzRegistrationType.REGISTRATION_SUCCESSFUL, remote.StationPassword, "");
 
-                OzLogger.Log(M.LogSource, LogLevel.INFO, "Sending station registration response. Successful registration.");
+                OzLogger.Log(M.LogSource, LogLevel.Information, "Sending station registration response. Successful registration.");
                 this.sendResponse(remote.RSAPublicKey, pdu.FromConnectionAndStation, pdu2);
             }
         }
@@ -507,7 +507,7 @@ namespace Ozeki
 
         private void processFromUser_FriendDeleteRequest(OzPDU_U2U_FriendshipDeleteRequest pdu)
         {
-            OzLogger.Log(M.LogSource, LogLevel.INFO, "Friend delete request received from '" + pdu.InitiatingFriendID + "' to '" + pdu.TargetFriendID + "'.");
+            OzLogger.Log(M.LogSource, LogLevel.Information, "Friend delete request received from '" + pdu.InitiatingFriendID + "' to '" + pdu.TargetFriendID + "'.");
             OzFriend fromFriend = OzFriend.CreateFromID(pdu.InitiatingFriendID);
             OzFriend toFriend = OzFriend.CreateFromID(pdu.TargetFriendID);
 
@@ -518,7 +518,7 @@ namespace Ozeki
 
         private void processFromUser_FriendSearchRequest(OzPDU_U2U_FriendSearchRequest pdu)
         {
-            OzLogger.Log(M.LogSource, LogLevel.INFO, "Friend search request received. Query:  '" + pdu.SearchQuery + "' ");
+            OzLogger.Log(M.LogSource, LogLevel.Information, "Friend search request received. Query:  '" + pdu.SearchQuery + "' ");
 
             string query = prepareSearchQuery(pdu.SearchQuery);
 
@@ -550,7 +550,7 @@ namespace Ozeki
 
         private void sendFriendSearchResponse(string from, OzPDU_U2U_FriendSearchRequest request, string searchQuery, List<OzFriend> searchResult)
         {
-            OzLogger.Log(M.LogSource, LogLevel.INFO, "Returning friend search response for '" + searchQuery + "', with " + searchResult.Count + " result(s).");
+            OzLogger.Log(M.LogSource, LogLevel.Information, "Returning friend search response for '" + searchQuery + "', with " + searchResult.Count + " result(s).");
             OzPDU_U2U_FriendSearchResponse response = new OzPDU_U2U_FriendSearchResponse();
             response.SearchQuery = searchQuery;
             response.SetSearchResult(searchResult);
@@ -559,7 +559,7 @@ namespace Ozeki
 
         private void processFromUser_FriendshipRequest(OzPDU_U2U_FriendshipRequest pdu)
         {
-            OzLogger.Log(M.LogSource, LogLevel.INFO, "Friendship request received from '" + pdu.InitiatingFriendID + "' to '" + pdu.TargetFriendID + "'.");
+            OzLogger.Log(M.LogSource, LogLevel.Information, "Friendship request received from '" + pdu.InitiatingFriendID + "' to '" + pdu.TargetFriendID + "'.");
             string fromUsername;
             string fromDomain;
             string fromStation;
@@ -569,7 +569,7 @@ namespace Ozeki
 
             if (this.isBlackListedBy(toFriend, fromFriend))
             {
-                OzLogger.Log(M.LogSource, LogLevel.INFO, "Friendship request dropped because of black listed member");
+                OzLogger.Log(M.LogSource, LogLevel.Information, "Friendship request dropped because of black listed member");
                 return;
             }
 
@@ -620,7 +620,7 @@ namespace Ozeki
         private void processFromUser_LoginRequest(OzPDU_U2U_LoginRequest loginPDU)
         {
             string username = loginPDU.Username + "@" + loginPDU.Domain;
-            OzLogger.Log(M.LogSource, LogLevel.INFO, "Login request received. " + username);
+            OzLogger.Log(M.LogSource, LogLevel.Information, "Login request received. " + username);
 
             string fromUsername;
             string fromDomain;
@@ -649,7 +649,7 @@ namespace Ozeki
 
             if (result.Status == OzAuthenticationStatus.Accepted)
             {
-                OzLogger.Log(M.LogSource, LogLevel.INFO, "User authentication request accepted by the authentication provider. Username: " + username);
+                OzLogger.Log(M.LogSource, LogLevel.Information, "User authentication request accepted by the authentication provider. Username: " + username);
 
                 OzFriend friend = this.registerFriend(loginPDU);
                 this.registerFriendAtStation(friend, loginPDU);
@@ -658,7 +658,7 @@ namespace Ozeki
             }
             else
             {
-                OzLogger.Log(M.LogSource, LogLevel.WARNING, "User authentication request rejected by the authentication provider. Username: " + username);
+                OzLogger.Log(M.LogSource, LogLevel.Warning, "User authentication request rejected by the authentication provider. Username: " + username);
                 sendLoginResponse(loginPDU, OzAuthenticationStatus.Rejected, result.ErrorMessage, null);
             }
         }
@@ -702,7 +702,7 @@ namespace Ozeki
 
             if (IsLocalChatService(request))
             {
-                OzLogger.Log(M.LogSource, LogLevel.INFO, "User authentication accepted for local chat service: " + request.FromConnectionAndStation);
+                OzLogger.Log(M.LogSource, LogLevel.Information, "User authentication accepted for local chat service: " + request.FromConnectionAndStation);
                 status = OzAuthenticationStatus.Accepted;
             }
 
@@ -799,7 +799,7 @@ namespace Ozeki
 
             if (av.StationID != fromStation)
             {
-                OzLogger.Log(this.LogSource, LogLevel.WARNING, "Friend availability update not accepted for other stations");
+                OzLogger.Log(this.LogSource, LogLevel.Warning, "Friend availability update not accepted for other stations");
                 return;
             }
 
@@ -847,7 +847,7 @@ namespace Ozeki
             if (updatedStation.RSAPublicKey != station.RSAPublicKey)
             {
                 updatedStation.RSAPublicKey = station.RSAPublicKey;
-                OzLogger.Log(this.LogSource, LogLevel.WARNING, "Station RSA public key updated. Why?");
+                OzLogger.Log(this.LogSource, LogLevel.Warning, "Station RSA public key updated. Why?");
                 OzRegisteredStationInDomainControllerManager.Instance.UpdateItem(updatedStation);
             }
 

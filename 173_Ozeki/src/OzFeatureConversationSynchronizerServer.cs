@@ -5,7 +5,7 @@ namespace Ozeki
     {
         protected override void DoInitialize()
         {
-            OzLogger.Log(OzFeatureP2PFileExchangeServer.Instance.LogSource, LogLevel.Initialization, "------------------- Boot ----------------");
+            OzLogger.Log(OzFeatureP2PFileExchangeServer.Instance.LogSource, LogLevel.Information, "------------------- Boot ----------------");
             ((OzWebserver)OzWebserverGui.Instance).InsertFilter(OzHttpRequestFilterConversatinSynchronizer.Instance);
             base.DoInitialize();
         }

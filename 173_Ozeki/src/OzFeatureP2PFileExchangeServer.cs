@@ -13,7 +13,7 @@ namespace Ozeki
         
         protected override void DoInitialize()
         {
-            OzLogger.Log(OzFeatureP2PFileExchangeServer.Instance.LogSource, LogLevel.Initialization, "------------------- Boot ----------------");
+            OzLogger.Log(OzFeatureP2PFileExchangeServer.Instance.LogSource, LogLevel.Information, "------------------- Boot ----------------");
             ((OzWebserver)OzWebserverGui.Instance).InsertFilter(OzHttpRequestFilterP2PFileUpload.Instance);
             base.DoInitialize();
         }

@@ -63,7 +63,7 @@ namespace Ozeki
             catch (Exception ex)
             {
                 OzLogger.Log(OzFeatureP2PFileExchangeServer.Instance.LogSource,
-                             LogLevel.Errors,
+                             LogLevel.Error,
                              "Error in P2P File Exchange server. " +
                              " Client: " + context.Request.RemoteEndPoint + 
                              " Request: " + context.Request.RawUrl + 
@@ -213,7 +213,7 @@ namespace Ozeki
         private void Delete(Dictionary<string, string> dictionary, IOzHttpListenerContext context)
         {
             OzLogger.Log(OzFeatureP2PFileExchangeServer.Instance.LogSource,
-                         LogLevel.Verbose,
+                         LogLevel.Trace,
                          "Delete (" + context.Request.RemoteEndPoint + "): " + context.Request.RawUrl);
             try
             {
@@ -245,7 +245,7 @@ namespace Ozeki
         {
             //@stationId={0}&filename={1}
             OzLogger.Log(OzFeatureP2PFileExchangeServer.Instance.LogSource,
-                        LogLevel.Verbose,
+                        LogLevel.Trace,
                         "Download (" + context.Request.RemoteEndPoint + "): " + context.Request.RawUrl);
 
             string stationID, fileName;
@@ -258,7 +258,7 @@ namespace Ozeki
         private bool Download(string stationID, string fileName, IOzHttpListenerContext context)
         {
             OzLogger.Log(OzFeatureP2PFileExchangeServer.Instance.LogSource,
-                         LogLevel.Verbose,
+                         LogLevel.Trace,
                          "Local download (" + context.Request.RemoteEndPoint + "): " + context.Request.RawUrl);
 
             string filePath = Path.Combine(Path.Combine(OzFeatureP2PFileExchangeServer.Instance.FileExchangeConfig.UploadDirectory, stationID), fileName);
@@ -289,7 +289,7 @@ namespace Ozeki
         private void Upload(Dictionary<string, string> dictionary, IOzHttpListenerContext context)
         {
             OzLogger.Log(OzFeatureP2PFileExchangeServer.Instance.LogSource,
-                         LogLevel.Verbose, 
+                         LogLevel.Trace, 
                          "Upload ("+context.Request.RemoteEndPoint+"): " + context.Request.RawUrl);
 
             string stationID, hash;
@@ -304,7 +304,7 @@ namespace Ozeki
                 if (CheckFileSize(context, out len))
                 {
                     OzLogger.Log(OzFeatureP2PFileExchangeServer.Instance.LogSource,
-                                 LogLevel.Verbose,
+                                 LogLevel.Trace,
                                  "Upload not accepted. File size problem: " + len.ReadableFileSize() + ". (" + context.Request.RemoteEndPoint + "): " + context.Request.RawUrl);
                     OzHttpRequestQueue.WriteEmptyResponse(413, context);
                     return;
@@ -317,7 +317,7 @@ namespace Ozeki
                 if (!IsInsideUploadDirectory(path))
                 {
                     OzLogger.Log(OzFeatureP2PFileExchangeServer.Instance.LogSource,
-                                 LogLevel.Errors,
+                                 LogLevel.Error,
                                  "Upload failed. Reason: invalid target path. Request (" + context.Request.RemoteEndPoint + "): " + context.Request.RawUrl);
                     OzHttpRequestFilterStaticContent.Response_404(context);
                     return;
@@ -328,7 +328,7 @@ namespace Ozeki
                 if (!OzHttpRequestFilterFileUpload.SaveFile(path, context.Request, null, out failureReason))
                 {
                     OzLogger.Log(OzFeatureP2PFileExchangeServer.Instance.LogSource,
-                                 LogLevel.Errors,
+                                 LogLevel.Error,
                                  "Upload failed. Reason: " + failureReason+". Request ("+context.Request.RemoteEndPoint+"): "+context.Request.RawUrl);
                     OzHttpRequestFilterStaticContent.Response_404(context);
                     return;
@@ -336,14 +336,14 @@ namespace Ozeki
                 var fileSize = ZenbeNex.FileSize(path);
 
                 OzLogger.Log(OzFeatureP2PFileExchangeServer.Instance.LogSource,
-                             LogLevel.Verbose,
+                             LogLevel.Trace,
                              "Uploaded file saved at " + path + " (" + fileSize + "). Request (" + context.Request.RemoteEndPoint + "): " + context.Request.RawUrl);
                 OzHttpRequestQueue.WriteEmptyResponse(context);
             }
             catch (Exception ex)
             {
                 OzLogger.Log(OzFeatureP2PFileExchangeServer.Instance.LogSource,
-                             LogLevel.Errors,
+                             LogLevel.Error,
                              "Upload failed. Reason: " + ex.Message+". Request ("+context.Request.RemoteEndPoint+"): "+context.Request.RawUrl);
                 OzHttpRequestFilterStaticContent.Response_404(context);
             }

@@ -26,7 +26,7 @@ namespace Ozeki
 
         private void UploadDNS_OnClick(object sender, OzAjaxUpdateArgs e)
         {
-            OzLogger.Log(_srv.LogSource, LogLevel.Verbose, @"DNS upload requested on GUI");
+            OzLogger.Log(_srv.LogSource, LogLevel.Trace, @"DNS upload requested on GUI");
 
             var result = new StringBuilder();
 
@@ -34,14 +34,14 @@ namespace Ozeki
             {
                 const string s = "This domain provides user authentication services, so an update of the Domain controller service record is going to be performed.";
                 result.Append(s+"<BR>");
-                OzLogger.Log(_srv.LogSource, LogLevel.Verbose, s);
+                OzLogger.Log(_srv.LogSource, LogLevel.Trace, s);
 
                 OzDomainController.GetInstance(_srv).UpdateDNS();
             }
             if (_srv.ProvidesConnectionSetup)
             {
                 const string s = "This domain provides connection setup services, so an update of the Relay service record is performed.";
-                OzLogger.Log(_srv.LogSource, LogLevel.Verbose, s);
+                OzLogger.Log(_srv.LogSource, LogLevel.Trace, s);
                 result.Append(s + "<BR>");
                 OzRelayController.Instance.UpdateDNS(_srv, true);
             }
@@ -68,7 +68,7 @@ namespace Ozeki
 
         private void DownloadDNS_OnClick1(object sender, OzAjaxUpdateArgs e)
         {
-            OzLogger.Log(_srv.LogSource, LogLevel.Verbose, @"DNS download requested on GUI");
+            OzLogger.Log(_srv.LogSource, LogLevel.Trace, @"DNS download requested on GUI");
 
             _downloadResponse.Clear(false);
 
@@ -93,7 +93,7 @@ namespace Ozeki
             hyperlink.Target = OzTargetPage.popup;
             _downloadResponse.Add(hyperlink);
 
-            OzLogger.Log(_srv.LogSource, LogLevel.Verbose, @"Downloading DNS record from " + queryUrl);
+            OzLogger.Log(_srv.LogSource, LogLevel.Trace, @"Downloading DNS record from " + queryUrl);
             string r, raw;
             if (!OzHttpClient.HttpGET(queryUrl, out r, out raw))
             {
@@ -108,7 +108,7 @@ namespace Ozeki
             textArea.CSS.Box.MaxWidth = "initial";
             textArea.CSSUpdate();
             _downloadResponse.Add(textArea);
-            OzLogger.Log(_srv.LogSource, LogLevel.Verbose, "DNS: ", r);
+            OzLogger.Log(_srv.LogSource, LogLevel.Trace, "DNS: ", r);
         }
 
         private OzGPC dnsControl()

@@ -232,7 +232,7 @@ namespace Ozeki
 			OzSystemLogger.ExcludeFromSyslog(base.LogSource);
 
 			// A boot marker separates runs within the same file.
-			OzLogger.Log(base.LogSource, LogLevel.Event, "--------------- Boot --------------------");
+			OzLogger.Log(base.LogSource, LogLevel.Information, "--------------- Boot --------------------");
 			
 			setupLogginSipTransport();
 			setupLogginPBXSessions();
@@ -249,7 +249,7 @@ namespace Ozeki
 
 			OzSystemLogger.ExcludeFromSyslog(LogSourceSIPTransport);
 
-			OzLogger.Log(LogSourceSIPTransport, LogLevel.Event, "--------------- Boot --------------------");
+			OzLogger.Log(LogSourceSIPTransport, LogLevel.Information, "--------------- Boot --------------------");
 			
 			attachSIPLogger();
 		}
@@ -281,7 +281,7 @@ namespace Ozeki
 
 			OzSystemLogger.ExcludeFromSyslog(LogSourcePBXSessions);
 
-			OzLogger.Log(LogSourcePBXSessions, LogLevel.Event, "--------------- Boot --------------------");
+			OzLogger.Log(LogSourcePBXSessions, LogLevel.Information, "--------------- Boot --------------------");
 
 			attachPBXSessionLogger();
 		}
@@ -311,7 +311,7 @@ namespace Ozeki
 
 			OzSystemLogger.ExcludeFromSyslog(LogSourcePBXCallManager);
 
-			OzLogger.Log(LogSourcePBXCallManager, LogLevel.Event, "--------------- Boot --------------------");
+			OzLogger.Log(LogSourcePBXCallManager, LogLevel.Information, "--------------- Boot --------------------");
 		}
 
 		#endregion

@@ -208,7 +208,7 @@ namespace Ozeki
 			// absent is read through GetParameter.
 			if(Values.Length < 2)
 			{
-				OzLogger.Log(logSource, LogLevel.WARNING, "For OzPDU_CIMD2_01_Operation_LoginRequest, the minimum number of fields must be 2, not " + Values.Length.ToString());
+				OzLogger.Log(logSource, LogLevel.Warning, "For OzPDU_CIMD2_01_Operation_LoginRequest, the minimum number of fields must be 2, not " + Values.Length.ToString());
 			}
 
 			UI = GetParameter(PARAMID_USER_IDENTITY, Values);

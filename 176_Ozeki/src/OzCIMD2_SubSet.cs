@@ -105,7 +105,7 @@ namespace Ozeki
 			// A count other than 1 is only logged; Password is still read.
 			if(Values.Length != 1)
 			{
-				OzLogger.Log(logSource, LogLevel.WARNING, "For OzPDU_CIMD2_01_Operation_LoginRequest, the number of fields must be 1, not " + Values.Length.ToString());
+				OzLogger.Log(logSource, LogLevel.Warning, "For OzPDU_CIMD2_01_Operation_LoginRequest, the number of fields must be 1, not " + Values.Length.ToString());
 			}
 
 			Password = GetParameter(PARAMID_PASSWORD, Values);

@@ -93,7 +93,7 @@ namespace Ozeki
 			// A count other than 3 is only logged; all three fields are still read.
 			if(Values.Length != 3)
 			{
-				OzLogger.Log(logSource, LogLevel.WARNING, "For OzPDU_CIMD2_03_SubmitMessage_ResNegative, the number of fields must be 3, not " + Values.Length.ToString());
+				OzLogger.Log(logSource, LogLevel.Warning, "For OzPDU_CIMD2_03_SubmitMessage_ResNegative, the number of fields must be 3, not " + Values.Length.ToString());
 			}
 
 			DA = GetParameter(PARAMID_DESTINATION_ADDRESS, Values);
@@ -219,7 +219,7 @@ namespace Ozeki
 			// A count other than 2 is only logged; both fields are still read.
 			if(Values.Length != 2)
 			{
-				OzLogger.Log(logSource, LogLevel.WARNING, "For OzPDU_CIMD2_03_SubmitMessage_ResPositive, the number of fields must be 2, not " + Values.Length.ToString());
+				OzLogger.Log(logSource, LogLevel.Warning, "For OzPDU_CIMD2_03_SubmitMessage_ResPositive, the number of fields must be 2, not " + Values.Length.ToString());
 			}
 
 			DA = GetParameter(PARAMID_DESTINATION_ADDRESS, Values);
@@ -537,7 +537,7 @@ namespace Ozeki
 			// This method reads the values of the PDU.
 			if(Values.Length < FieldCounter++)
 			{
-				OzLogger.Log(logSource, LogLevel.WARNING,
+				OzLogger.Log(logSource, LogLevel.Warning,
 					"For OzPDU_CIMD2_03_Operation_SubmitMessage, " +
 					"the number of fields should be greater " +
 					"then 1 ");

@@ -113,7 +113,7 @@ namespace Ozeki
         private OzProcResult Submit(OzMessageDeliveryTask task)
         {
             OzMessage env = task.Message;
-            OzProcResult rejected = OzProcResult.TaskFail;
+            OzProcResult rejected = OzProcResult.Failed;
 
             if (rejectIfNeeded(env, ref rejected))
             {
@@ -907,7 +907,7 @@ namespace Ozeki
             string messageText = task.Message.Text;
             if (string.IsNullOrEmpty(task.Message.Text))
             {
-                return OzProcResult.TaskFail;
+                return OzProcResult.Failed;
             }
             if (OzMH_SystemMessages.In(this, messageText, task.Message) == OzProcResult.Success)
             {
@@ -918,7 +918,7 @@ namespace Ozeki
             {
                 return OzProcResult.Success;
             }
-            return OzProcResult.TaskFail;
+            return OzProcResult.Failed;
         }
 
 		#endregion

@@ -48,7 +48,7 @@ namespace Ozeki
 			}
 
 			OzMessageDeliveryTask task = new OzMessageDeliveryTask(message);
-			OzLogger.Log(LogSource, LogLevel.Detail, "Message received. " + task);
+			OzLogger.Log(LogSource, LogLevel.Debug, "Message received. " + task);
 			Msg.Out(task);
 			if ( PowerHost.HasPower<OzPowerSubscribers>() )
 				PowerHost.GetPower<OzPowerSubscribers>().SubscriptionManager.Out_ToSubscribers(message);
@@ -149,7 +149,7 @@ namespace Ozeki
 					msg.FromAddress = Conf_C_SMSClient.TelephoneNumber;
 					return;
 				}
-				OzLogger.Log(LogSource, LogLevel.Event, 
+				OzLogger.Log(LogSource, LogLevel.Information, 
 					"The telephone number specified for this connection in the configuration form is not valied."
 					+Conf_C_SMSClient.TelephoneNumber);
 			}
@@ -245,7 +245,7 @@ namespace Ozeki
 				return;
 			}
 			if ( Config.CanLogMessageDetails )
-				OzLogger.Log(LogSource, LogLevel.Detail, 
+				OzLogger.Log(LogSource, LogLevel.Debug, 
 					"Delivery report received. " + msg);
 
 			string id = msg.Tags.GetTag("SubmitReference");
@@ -375,9 +375,9 @@ namespace Ozeki
 			if ( string.IsNullOrEmpty(msg.Text) )
 			{
 				string msg2 = "The message text is empty. Message dropped. " + msg;
-				OzLogger.Log(LogSource, LogLevel.Event, msg2);
+				OzLogger.Log(LogSource, LogLevel.Information, msg2);
 				task.Message.AddSubmitReport(new OzSubmitReport(ID, OzSubmitReport.SubmitStatusType.Rejected, "", msg2));
-				return OzProcResult.Fail;
+				return OzProcResult.FAIL;
 			}
 
 			// This runs before the system-message check, so system messages are subject to it too.
@@ -400,13 +400,13 @@ namespace Ozeki
 				if ( ! tryToConvertAddressToPhoneNumber(address, out phone) )
 				{
 					string explanation = "Recipient '"+address+"' is not a valid phone number.";
-					OzLogger.Log(LogSource, LogLevel.Event, explanation + " " + msg);
+					OzLogger.Log(LogSource, LogLevel.Information, explanation + " " + msg);
 					task.Message.AddSubmitReport(new OzSubmitReport(ID, OzSubmitReport.SubmitStatusType.Rejected, "", explanation));
-					return OzProcResult.Fail; // the raw address could not be converted to a phone number
+					return OzProcResult.FAIL; // the raw address could not be converted to a phone number
 				}
 
 				string msg2 = "Recipient address is converted from '"+address+"' to '"+phone+"' to make it suitable for SMS messaging.";
-				OzLogger.Log(LogSource, LogLevel.Event, msg2);
+				OzLogger.Log(LogSource, LogLevel.Information, msg2);
 				task.Message.AddToDeliveryHistory(msg2);
 				task.Message.ToAddress = phone;
 			}
@@ -415,9 +415,9 @@ namespace Ozeki
 			if ( string.IsNullOrEmpty(address) )
 			{
 				string msg2 = "Could not find a valid recipient for SMS messaging in message.";
-				OzLogger.Log(LogSource, LogLevel.Event, msg2 + msg);
+				OzLogger.Log(LogSource, LogLevel.Information, msg2 + msg);
 				task.Message.AddSubmitReport(new OzSubmitReport(ID, OzSubmitReport.SubmitStatusType.Rejected, "", msg2));
-				return OzProcResult.Fail;
+				return OzProcResult.FAIL;
 			}
 
 			return Submit(task);
@@ -472,7 +472,7 @@ namespace Ozeki
 			// stack fails the submit.
 			OzProtocolStack stack = ProtocolStack;
 			if ( stack==null )
-				return OzProcResult.Fail;
+				return OzProcResult.FAIL;
 			return stack.SendData(task, out reference);
 		}
 //------------------------------------------------------------------------------

@@ -138,7 +138,7 @@ namespace Ozeki
 			// A count other than 5 is only logged; all five fields are still read.
 			if(Values.Length != 5)
 			{
-				OzLogger.Log(logSource, LogLevel.WARNING, "For OzPDU_CIMD2_04_EnquireStatus_ResPositive, the number of fields must be 5, not " + Values.Length.ToString());
+				OzLogger.Log(logSource, LogLevel.Warning, "For OzPDU_CIMD2_04_EnquireStatus_ResPositive, the number of fields must be 5, not " + Values.Length.ToString());
 			}
 
 			DA = GetParameter(PARAMID_DESTINATION_ADDRESS, Values);

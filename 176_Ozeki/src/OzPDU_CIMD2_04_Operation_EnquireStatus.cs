@@ -106,7 +106,7 @@ namespace Ozeki
 			// A count other than 2 is only logged; both fields are still read.
 			if(Values.Length != 2)
 			{
-				OzLogger.Log(logSource, LogLevel.WARNING, "For OzPDU_CIMD2_04_Operation_EnquireStatus, the number of fields must be 2, not " + Values.Length.ToString());
+				OzLogger.Log(logSource, LogLevel.Warning, "For OzPDU_CIMD2_04_Operation_EnquireStatus, the number of fields must be 2, not " + Values.Length.ToString());
 			}
 
 			DA = GetParameter(PARAMID_DESTINATION_ADDRESS, Values);

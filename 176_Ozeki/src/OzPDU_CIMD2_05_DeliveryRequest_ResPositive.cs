@@ -78,7 +78,7 @@ namespace Ozeki
 			// A count other than 1 is only logged; Count is still read.
 			if(Values.Length != 1)
 			{
-				OzLogger.Log(logSource, LogLevel.WARNING, "For OzPDU_CIMD2_05_DeliveryRequest_ResPositive, the number of fields must be 1, not " + Values.Length.ToString());
+				OzLogger.Log(logSource, LogLevel.Warning, "For OzPDU_CIMD2_05_DeliveryRequest_ResPositive, the number of fields must be 1, not " + Values.Length.ToString());
 			}
 
 			Count = GetParameter(PARAMID_MESSAGE_COUNT, Values);

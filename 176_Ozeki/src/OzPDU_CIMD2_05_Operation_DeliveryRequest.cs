@@ -82,7 +82,7 @@ namespace Ozeki
 			// A count other than 1 is only logged; Mode is still read.
 			if(Values.Length != 1)
 			{
-				OzLogger.Log(logSource, LogLevel.WARNING, "For OzPDU_CIMD2_05_Operation_DeliveryRequest, the number of fields must be 1, not " + Values.Length.ToString());
+				OzLogger.Log(logSource, LogLevel.Warning, "For OzPDU_CIMD2_05_Operation_DeliveryRequest, the number of fields must be 1, not " + Values.Length.ToString());
 			}
 			Mode = GetParameter(PARAMID_DELIVERY_REQUEST_MODE, Values);
 		}

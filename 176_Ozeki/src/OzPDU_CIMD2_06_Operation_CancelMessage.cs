@@ -131,7 +131,7 @@ namespace Ozeki
 			// A count other than 3 is only logged; all three fields are still read.
 			if(Values.Length != 3)
 			{
-				OzLogger.Log(logSource, LogLevel.WARNING, "For OzPDU_CIMD2_06_Operation_CancelMessage, the number of fields must be 3, not " + Values.Length.ToString());
+				OzLogger.Log(logSource, LogLevel.Warning, "For OzPDU_CIMD2_06_Operation_CancelMessage, the number of fields must be 3, not " + Values.Length.ToString());
 			}
 
 			SCTS = GetParameter(PARAMID_SERVICE_CENTRE_TIME_STAMP, Values);

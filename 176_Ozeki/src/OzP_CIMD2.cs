@@ -357,7 +357,7 @@ public class OzP_CIMD2 : OzP_NetworkServiceWithKeepalive
 				if (data is OzPDU_SMS_MO_SUBMIT_REPORT)
 					{
 						transferReferenceIDorErrorMessage = "Submit reports are not supported by CIMD2";
-						return OzProcResult.NotSupported;
+						return OzProcResult.Rejected;
 					}
 
 				return isClient() ? PerformSendDataAsClient(data, out transferReferenceIDorErrorMessage) : PerformSendDataAsServer(data, out transferReferenceIDorErrorMessage);

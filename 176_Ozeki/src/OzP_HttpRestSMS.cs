@@ -409,7 +409,7 @@ namespace Ozeki
 
                 submitReferenceOrErrorMessage = ReadSubmitReference(reqParams, jsonRoot);
 
-                return OzProcResult.Ok;
+                return OzProcResult.OK;
             }
             catch (Exception ex)
             {
@@ -496,12 +496,12 @@ namespace Ozeki
             if (!OzHttpClient.HttpDownload(downParams))
             {
                 // On failure only the request is logged, because there may be no response.
-                OzLogger.Log(LogSource, LogLevel.Verbose, "-->", downParams.LogRequest);
+                OzLogger.Log(LogSource, LogLevel.Trace, "-->", downParams.LogRequest);
                 return false;
             }
 
-            OzLogger.Log(LogSource, LogLevel.Verbose, "-->", downParams.LogRequest);
-            OzLogger.Log(LogSource, LogLevel.Verbose, "<--", downParams.LogResponse);
+            OzLogger.Log(LogSource, LogLevel.Trace, "-->", downParams.LogRequest);
+            OzLogger.Log(LogSource, LogLevel.Trace, "<--", downParams.LogResponse);
             return true;
         }
 

@@ -42,7 +42,7 @@ namespace Ozeki{
         private OzSMSPDUList EncodeAsSubmitReport(OzMessage msg)
         {
             if (ConfigOfSAR.CanLogSAR) {
-                OzLogger.Log(M.LogSource, LogLevel.Detail, "Encoding information: encoding as submit report.");
+                OzLogger.Log(M.LogSource, LogLevel.Debug, "Encoding information: encoding as submit report.");
             }
             return convertToSubmitReportPDUList(msg);
         }
@@ -513,7 +513,7 @@ namespace Ozeki{
             if (pdu is OzPDU_SMS_MO_DELIVERY_REPORT) return true;
 
             if (ConfigOfSAR.CanLogSAR) {
-                OzLogger.Log(M.LogSource, LogLevel.Detail, "Message successfully sent. " + env + ". " +
+                OzLogger.Log(M.LogSource, LogLevel.Debug, "Message successfully sent. " + env + ". " +
                                                         "Reference Id: '" + refString + "'.");
             }
             return true;
@@ -574,11 +574,11 @@ namespace Ozeki{
 
             if (pdu is OzPDU_SMS_MO_DELIVERY_REPORT) {
                 if (ConfigOfSAR.CanLogSAR) {
-                    OzLogger.Log(M.LogSource, LogLevel.Detail, "Delivery report sent. " + pdu);
+                    OzLogger.Log(M.LogSource, LogLevel.Debug, "Delivery report sent. " + pdu);
                 }
             }
             else if (pduList.Count > 1 && (ConfigOfSAR.CanLogSAR)) {
-                OzLogger.Log(M.LogSource, LogLevel.Detail, "Message partially sent. " + msg.Task + ". Progress: " + soFarSentPercentage + ". Partial Reference Id: '" + transferReferenceID + "'.");
+                OzLogger.Log(M.LogSource, LogLevel.Debug, "Message partially sent. " + msg.Task + ". Progress: " + soFarSentPercentage + ". Partial Reference Id: '" + transferReferenceID + "'.");
             }
             CallOnSubmitSuccessfulPartially(msg.Task, soFarSentPercentage, "", transferReferenceID);
             return processed;
@@ -636,20 +636,20 @@ namespace Ozeki{
             object envelope = null;
             if (!pdu.TempTags.TryGetValue("OriginalMessage", out envelope)) {
                 errorMessage = "Could not find envelope of PDU. " + "'" + pdu.ToString() + "" + "'" + ".";
-                OzLogger.Log(M.LogSource, LogLevel.Detail, errorMessage);
+                OzLogger.Log(M.LogSource, LogLevel.Debug, errorMessage);
                 return false;
             }
 
             m = envelope as OzMessageWithPDUList;
             if (m == null) {
                 errorMessage = "The envelope is not a PDU list.";
-                OzLogger.Log(M.LogSource, LogLevel.Detail, errorMessage);
+                OzLogger.Log(M.LogSource, LogLevel.Debug, errorMessage);
                 return false;
             }
 
             if (m.PDUList == null) {
                 errorMessage = "Could not find PDU list of envelope. " + "" + m.Msg + "" + ".";
-                OzLogger.Log(M.LogSource, LogLevel.Detail, errorMessage);
+                OzLogger.Log(M.LogSource, LogLevel.Debug, errorMessage);
                 return false;
             }
 
@@ -704,7 +704,7 @@ namespace Ozeki{
             unregisterFromTimeout(env);
             createErrorReport(env.Msg, errorMessage);
             task = env.Task;
-            OzLogger.Log(M.LogSource, LogLevel.Detail, "Message submit failed. " + env.Msg + ". " + "Error: " + errorMessage + ".");
+            OzLogger.Log(M.LogSource, LogLevel.Debug, "Message submit failed. " + env.Msg + ". " + "Error: " + errorMessage + ".");
             return true;
         }
 
@@ -729,7 +729,7 @@ namespace Ozeki{
             var pduList = createSMSPDUList(SMSMessage);
 
             if (ConfigOfSAR.CanLogSAR) {
-                OzLogger.Log(M.LogSource, LogLevel.Detail, "Encoding information: " +
+                OzLogger.Log(M.LogSource, LogLevel.Debug, "Encoding information: " +
                                                         "Message length is " + SMSMessage.MessageText.Length + ". " +
                                                         "It is encoded as " + OzA_NiceTypeName.Get(SMSMessage.Charset) + ". " +
                                                         "It will be sent in " + pduList.Count + " message(s).");
@@ -746,7 +746,7 @@ namespace Ozeki{
             }
             if (string.IsNullOrEmpty(smsMessage.From)) {
                 smsMessage.From = "000000";
-                OzLogger.Log(M.LogSource, LogLevel.Aspect, "Encoding information: " +
+                OzLogger.Log(M.LogSource, LogLevel.Debug, "Encoding information: " +
                     "The sender address in the message was empty. " +
                     "Using sender address: " + 0);
                 return true;
@@ -986,7 +986,7 @@ namespace Ozeki{
         /// </summary>
         /// <param name="data">Data to deliver.</param>
         /// <param name="transferReferenceIDorErrorMessage">The transfer reference is if OzProcResult.Processed or an error message if OzProcResult.ProcessingError is returned.
-        /// This string is null if OzProcResult.Postpone has been returned.
+        /// This string is null if OzProcResult.Pending has been returned.
         /// </param>
         /// <returns>The outcome of CPU processing the data.</returns>
         protected override OzProcResult PerformSendData(object data, out string transferReferenceIDorErrorMessage)
@@ -1012,7 +1012,7 @@ namespace Ozeki{
                 return OzProcResult.Rejected;
             }
             transferReferenceIDorErrorMessage = "";
-            return OzProcResult.Postpone;
+            return OzProcResult.Pending;
         }
 
         private OzProcResult encodeToPDUs(OzMessageWithPDUList msgWithPDUList, out string transferReferenceIDorErrorMessage)
@@ -1027,7 +1027,7 @@ namespace Ozeki{
             }
             msgWithPDUList.PDUList = pduList;
             transferReferenceIDorErrorMessage = "";
-            return OzProcResult.Postpone;
+            return OzProcResult.Pending;
         }
 
         private OzProcResult submitPDUList(OzMessageWithPDUList msgWithPDUList, out string transferReferenceIDorErrorMessage)
@@ -1038,19 +1038,19 @@ namespace Ozeki{
                 return OzProcResult.Rejected;
             }
             if (!(pduItems[0] is OzPDU_SMS_MO_DELIVERY_REPORT) && ConfigOfSAR.CanLogSAR) {
-                OzLogger.Log(M.LogSource, LogLevel.Detail, "Sending message (" + msgWithPDUList.PDUList.Count + " parts). " + msgWithPDUList.Msg);
+                OzLogger.Log(M.LogSource, LogLevel.Debug, "Sending message (" + msgWithPDUList.PDUList.Count + " parts). " + msgWithPDUList.Msg);
             }
 
             foreach (var pduItem in pduItems) {
                 pduItem.TempTags.TryAdd("OriginalMessage", msgWithPDUList);
                 OzProcResult result = sendPDU(pduItem, out transferReferenceIDorErrorMessage);
-                if (result != OzProcResult.Postpone)
+                if (result != OzProcResult.Pending)
                 {
                     return result;
                 }
             }
             transferReferenceIDorErrorMessage = "";
-            return OzProcResult.Postpone;
+            return OzProcResult.Pending;
         }
 
         private OzProcResult sendPDU(OzPDU_SMS pdu, out string transferReferenceIDorErrorMessage)
@@ -1069,7 +1069,7 @@ namespace Ozeki{
             {
                 return OzProcResult.Rejected;
             }
-            return OzProcResult.Postpone;
+            return OzProcResult.Pending;
         }
 
         /// <summary>

@@ -136,7 +136,7 @@ namespace Ozeki
         //------------------------------------------------------------------------------
         private OzProcResult sendSNPP_PDU(OzPDU_SNPP pdu)
         {
-            if (pdu == null) return OzProcResult.prError;
+            if (pdu == null) return OzProcResult.Error;
             OzPDU rawPdu = createRawPDU(pdu);
             string e;
             // The error text from the layer below is discarded.
@@ -245,10 +245,10 @@ namespace Ozeki
             if (sms == null)
             {
                 transferReferenceIDorErrorMessage = "This is not an SMS PDU.";
-                return OzProcResult.prError;
+                return OzProcResult.Error;
             }
             createPDUsForSMSMessage(sms);
-            return OzProcResult.prTransferReferenceIDorErrorMessage;
+            return OzProcResult.Successful;
         }
 
         private void createPDUsForSMSMessage(OzPDU_SMS sms)

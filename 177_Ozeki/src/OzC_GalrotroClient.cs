@@ -129,7 +129,7 @@ namespace Ozeki
 			}
 			else
 			{
-				OzLogger.Log(LogSource, LogLevel.Minimal, "Client registered in request filter.");
+				OzLogger.Log(LogSource, LogLevel.Information, "Client registered in request filter.");
 			}
 		}
 
@@ -140,7 +140,7 @@ namespace Ozeki
 				return;
 			}
 
-			OzLogger.Log(LogSource, LogLevel.Minimal, "Client unregistered from request filter.");
+			OzLogger.Log(LogSource, LogLevel.Information, "Client unregistered from request filter.");
 		}
 
 		#endregion

@@ -68,7 +68,7 @@ namespace Ozeki
             if (!ConfigOfImpl.CanLogCommunication)
                 return;
 
-            OzLogger.Log(this.LogSource, LogLevel.CONTENT, prefix, data, false, false);
+            OzLogger.Log(this.LogSource, LogLevel.Trace, prefix, data, false, false);
         }
 
         private bool containsParam(Dictionary<string, string> data, string paramName)
@@ -380,7 +380,7 @@ namespace Ozeki
             if (pdu == null)
             {
                 transferReferenceIdOrErrorMessage = "Unsupported PDU format.";
-                return OzProcResult.ERROR;
+                return OzProcResult.Error;
             }
 
             return send(pdu, out transferReferenceIdOrErrorMessage);
@@ -398,20 +398,20 @@ namespace Ozeki
             {
                 transferReferenceIdOrErrorMessage = "HTTP request error occurred. " + downParams.Error;
                 OzLogger.Log(LogSource, LogLevel.ERROR, transferReferenceIdOrErrorMessage);
-                return OzProcResult.ERROR;
+                return OzProcResult.Error;
             }
 
             if (downParams.ResponseStatusCode != System.Net.HttpStatusCode.OK)
             {
                 transferReferenceIdOrErrorMessage = getHttpErrorMessage(downParams);
-                return OzProcResult.ERROR;
+                return OzProcResult.Error;
             }
 
             Dictionary<string, string> respParams;
             if (!tryParseQueryString(downParams.ResponseString, out respParams))
             {
                 transferReferenceIdOrErrorMessage = "Could not parse response. Response: " + downParams.ResponseString;
-                return OzProcResult.ERROR;
+                return OzProcResult.Error;
             }
 
             try
@@ -421,7 +421,7 @@ namespace Ozeki
             catch (OzGalrotroException exc)
             {
                 transferReferenceIdOrErrorMessage = exc.Message + " Response: " + downParams.ResponseString;
-                return OzProcResult.ERROR;
+                return OzProcResult.Error;
             }
         }
 
@@ -434,11 +434,11 @@ namespace Ozeki
                 string errorMsg = getParamStr(resp, "errormsg", "No error description.");
 
                 transferReferenceIdOrErrorMessage = errorMsg + " Error code: " + asyncStatusCode.ToString();
-                return OzProcResult.ERROR;
+                return OzProcResult.Error;
             }
 
             transferReferenceIdOrErrorMessage = getParamStr(resp, "id");
-            return OzProcResult.SUCCESS;
+            return OzProcResult.Success;
         }
 
         private Dictionary<string, string> createSmsParams(OzPDU_SMS pdu)
@@ -525,15 +525,15 @@ namespace Ozeki
             if (!OzHttpClient.HttpDownload(downParams))
             {
                 if (ConfigOfImpl.CanLogCommunication)
-                    OzLogger.Log(LogSource, LogLevel.CONTENT, "-->", downParams.LogRequest, false, false);
+                    OzLogger.Log(LogSource, LogLevel.Trace, "-->", downParams.LogRequest, false, false);
 
                 return false;
             }
 
             if (ConfigOfImpl.CanLogCommunication)
             {
-                OzLogger.Log(LogSource, LogLevel.CONTENT, "-->", downParams.LogRequest, false, false);
-                OzLogger.Log(LogSource, LogLevel.CONTENT, "<--", downParams.LogResponse, false, false);
+                OzLogger.Log(LogSource, LogLevel.Trace, "-->", downParams.LogRequest, false, false);
+                OzLogger.Log(LogSource, LogLevel.Trace, "<--", downParams.LogResponse, false, false);
             }
 
             return true;

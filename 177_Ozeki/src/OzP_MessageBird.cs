@@ -293,7 +293,7 @@ namespace Ozeki
             catch
             {
                 transferReferenceIDorErrorMessage = "Invalid recipient address: " + message.TP_RA.Address;
-                return OzProcResult.Failure;
+                return OzProcResult.Failed;
             }
 
             //Body
@@ -346,7 +346,7 @@ namespace Ozeki
             catch (Exception ex)
             {
                 transferReferenceIDorErrorMessage = rollUpEx(ex);
-                return OzProcResult.Failure;
+                return OzProcResult.Failed;
             }
 
             return processResult(result, out transferReferenceIDorErrorMessage);
@@ -389,7 +389,7 @@ namespace Ozeki
             {
                 submitReferenceOrErrorMessage = "Status result not found in MessageBird response.";
                 OzLogger.Log(LogSource, LogLevel.Debug, submitReferenceOrErrorMessage);
-                return OzProcResult.Failure;
+                return OzProcResult.Failed;
             }
 
             Recipient resultForRecipient = result.Recipients.Items[0];
@@ -403,7 +403,7 @@ namespace Ozeki
             else
             {
                 submitReferenceOrErrorMessage = "Message not accepted. MesssageBird status: " + resultForRecipient.Status.ToString();
-                return OzProcResult.Failure;
+                return OzProcResult.Failed;
             }
         }
 

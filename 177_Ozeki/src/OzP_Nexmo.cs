@@ -103,7 +103,7 @@ namespace Ozeki
 
 			if (Config.CanLogCommunication)
 			{
-				OzLogger.Log(LogSource, LogLevel.Minimal, "Received request from Nexmo: " + data);
+				OzLogger.Log(LogSource, LogLevel.Information, "Received request from Nexmo: " + data);
 			}
 
 			var requestParams = new Dictionary<string, string>();
@@ -277,7 +277,7 @@ namespace Ozeki
 		/// <param name="to">Recipient</param>
 		/// <param name="text">Message text</param>
 		/// <param name="transferReferenceIDorErrorMessage">Transfer reference id or error message</param>
-		/// <returns>OzProcResult.Success if message successfully submitted, otherwise OzProcResult.FatalError</returns>
+		/// <returns>OzProcResult.Success if message successfully submitted, otherwise OzProcResult.Rejected</returns>
 		public OzProcResult SendData(string from, string to, string text, out string transferReferenceIDorErrorMessage)
 		{
 			transferReferenceIDorErrorMessage = string.Empty;
@@ -286,13 +286,13 @@ namespace Ozeki
 			{
 				transferReferenceIDorErrorMessage = "Cannot send message, " + to + " is not a valid phone number!";
 				OzLogger.Log(LogSource, LogLevel.Error, transferReferenceIDorErrorMessage);
-				return OzProcResult.FatalError;
+				return OzProcResult.Rejected;
 			}
 
 			var requestParams = generateRequestParams(from, to, text);
 			if (Config.CanLogCommunication)
 			{
-				OzLogger.Log(LogSource, LogLevel.Minimal, "Sending request: " + maskSecret(requestParams));
+				OzLogger.Log(LogSource, LogLevel.Information, "Sending request: " + maskSecret(requestParams));
 			}
 			var requestParamsBytes = Encoding.UTF8.GetBytes(requestParams);
 
@@ -322,7 +322,7 @@ namespace Ozeki
 
 				if (Config.CanLogCommunication)
 				{
-					OzLogger.Log(LogSource, LogLevel.Minimal, "Received response: " + responseString);
+					OzLogger.Log(LogSource, LogLevel.Information, "Received response: " + responseString);
 				}
 
 				return processResponse(responseString, out transferReferenceIDorErrorMessage);
@@ -332,7 +332,7 @@ namespace Ozeki
 				if (response != null) { response.Close(); }
 				OzLoggerAdvanced.LogException(LogSource, ex, "An error occured while sending request to Nexmo.");
 			}
-			return OzProcResult.FatalError;
+			return OzProcResult.Rejected;
 		}
 
 		private string generateRequestParams(string from, string to, string text)
@@ -378,25 +378,25 @@ namespace Ozeki
 		private OzProcResult processResponse(string responseString, out string transferIDOrErrorMessage)
 		{
 			transferIDOrErrorMessage = string.Empty;
-			if (string.IsNullOrEmpty(responseString)) return OzProcResult.FatalError;
+			if (string.IsNullOrEmpty(responseString)) return OzProcResult.Rejected;
 
 			var nexmoResponse = OzSerialize.DeserializeJSON<OzNexmoResponse>(responseString);
 			if (nexmoResponse == null || nexmoResponse.MessageCount == 0)
 			{
-				return OzProcResult.FatalError;
+				return OzProcResult.Rejected;
 			}
 			var singleResult = nexmoResponse.Messages[0];
 			transferIDOrErrorMessage = singleResult.MessageID;
 
 			var status = singleResult.Status;
-			var logLevel = LogLevel.Minimal;
+			var logLevel = LogLevel.Information;
 			if (status != OzNexmoMessageStatus.Success)
 			{
 				transferIDOrErrorMessage = OzA_NiceTypeName.Get(status);
 				logLevel = LogLevel.Error;
 			}
 
-			var result = (status == OzNexmoMessageStatus.Success) ? OzProcResult.Success : OzProcResult.FatalError;
+			var result = (status == OzNexmoMessageStatus.Success) ? OzProcResult.Success : OzProcResult.Rejected;
 			OzLogger.Log(LogSource, logLevel, "Message response: " + singleResult.ToString());
 			return result;
 		}

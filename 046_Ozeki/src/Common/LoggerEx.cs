@@ -28,7 +28,7 @@ namespace Ozeki.Common
         {
             // Exact match only: a target set to any other network level does not count, however
             // the levels are ordered.
-            return Logger.Loggers.Values.Any(logger => logger.NetworkLogLevel == LogLevel.NetworkTrace);
+            return Logger.Loggers.Values.Any(logger => logger.NetworkLogLevel == LogLevel.Trace);
         }
     }
 }

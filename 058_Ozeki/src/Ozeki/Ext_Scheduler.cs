@@ -156,7 +156,7 @@ namespace Ozeki
         {
             try
             {
-                OzLogger.Log(log, LogLevel.INFORMATION, taskname + ": Task started!");
+                OzLogger.Log(log, LogLevel.Information, taskname + ": Task started!");
                 OzMessage m = new OzMessage();
                 m.FromConnection = id;
                 if (!String.IsNullOrEmpty(connection))
@@ -180,7 +180,7 @@ namespace Ozeki
         {
             if (task.Message.IsSystemMessage())
             {
-                return OzProcResult.Drop;
+                return OzProcResult.Ignored;
             }
 
             string text = task.Message.Text;
@@ -191,7 +191,7 @@ namespace Ozeki
 
                 if (String.IsNullOrEmpty(taskname))
                 {
-                    return OzProcResult.Drop;
+                    return OzProcResult.Ignored;
                 }
 
                 taskname = taskname.Replace("'", "").Replace("\"", "");
@@ -206,7 +206,7 @@ namespace Ozeki
                     {
                         OzOneTimeTaskManager.Instance.Remove(delOneTaskTask);
                     }
-                    return OzProcResult.Terminate;
+                    return OzProcResult.Processed;
                 }
             }
 
@@ -218,7 +218,7 @@ namespace Ozeki
             msgText = msgText.TrimStart();
             if (!msgText.StartsWith("schedule"))
             {
-                return OzProcResult.Drop;
+                return OzProcResult.Ignored;
             }
 
             List<string> lines = new List<string>();
@@ -236,24 +236,24 @@ namespace Ozeki
                 }
             }
             if (lines.Count < 2)   {
-                return OzProcResult.Drop;
+                return OzProcResult.Ignored;
             }
             //check string has date or day field
             System.Text.RegularExpressions.Match match = System.Text.RegularExpressions.Regex.Match(msgText, @"(\d{4}).(\d{2}|\d{1}).(\d{2}|\d{1}) (\d{2}|\d{1}):(\d{2}|\d{1})", System.Text.RegularExpressions.RegexOptions.IgnoreCase | System.Text.RegularExpressions.RegexOptions.CultureInvariant);
             if (!match.Success)
             {
-                return OzProcResult.Drop;
+                return OzProcResult.Ignored;
             }
 
             DateTime result;
             if (!DateTime.TryParse(match.Value, out result))
             {
-                return OzProcResult.Drop;
+                return OzProcResult.Ignored;
             }
 
             if (DateTime.Now > result)
             {
-                return OzProcResult.Drop;
+                return OzProcResult.Ignored;
             }
             else
             {
@@ -261,14 +261,14 @@ namespace Ozeki
                 {
                     if (OzOneTimeTaskManager.Instance.Select().Query().Exists((x)=> x.Name == lines[0]))
                     {
-                        return OzProcResult.Drop;
+                        return OzProcResult.Ignored;
                     }
                     var task = new OzOneTimeTask(lines, result);
                     OzOneTimeTaskManager.Instance.Add(task);
                 }
             }
 
-            return OzProcResult.Terminate;
+            return OzProcResult.Processed;
         }
 
         private bool SplitWithMarker(List<string> lines, char ch, char marker, ref bool sign, ref string s, ref string t)
@@ -307,7 +307,7 @@ namespace Ozeki
         {
             _syncScheduledExecution = new object();
             setupLogging();
-            OzLogger.Log(SchedulerLogSource, LogLevel.INFORMATION, "Starting task scheduler");
+            OzLogger.Log(SchedulerLogSource, LogLevel.Information, "Starting task scheduler");
             _lastCheck = OzDateTime.RoundUp(DateTime.Now, TimeSpan.FromMinutes(1));
             startHealthChecktimer();
             scheduleExecution();
@@ -315,7 +315,7 @@ namespace Ozeki
 
         private void startHealthChecktimer()
         {
-            OzLogger.Log(SchedulerLogSource, LogLevel.INFORMATION, "Starting load monitor");
+            OzLogger.Log(SchedulerLogSource, LogLevel.Information, "Starting load monitor");
             this.warningDisabled = 0;
             this.lastRun = new System.Timers.Timer(150000);
             this.lastRun.Elapsed += LastRun_Elapsed;
@@ -324,7 +324,7 @@ namespace Ozeki
 
         private void scheduleExecution()
         {
-            OzLogger.Log(SchedulerLogSource, LogLevel.INFORMATION, "Registering tasks");
+            OzLogger.Log(SchedulerLogSource, LogLevel.Information, "Registering tasks");
             _entry = OzFeatureBackground.Instance.BackgroundThreadCPUAsync.Schedule("OzAppScheduler/scheduleExecution", ()=> {
                 RepeatedExecute();
                 OnTimeExecute();
@@ -337,7 +337,7 @@ namespace Ozeki
             {
                 if (this.warningDisabled++ >= 10)
                 {
-                    OzLogger.Log(this.LogSources, LogLevel.WARNING, "The last scheduled task lookup happened more then 5 minutes ago! The system might be overloaded");
+                    OzLogger.Log(this.LogSources, LogLevel.Warning, "The last scheduled task lookup happened more then 5 minutes ago! The system might be overloaded");
                 }
             }
             else
@@ -348,7 +348,7 @@ namespace Ozeki
 
         protected override void StopApp()
         {
-            OzLogger.Log(SchedulerLogSource, LogLevel.INFORMATION, "Unegistering tasks");
+            OzLogger.Log(SchedulerLogSource, LogLevel.Information, "Unegistering tasks");
             this.lastRun.Stop();
             OzFeatureBackground.Instance.BackgroundThreadCPUAsync.Unschedule(_entry);
         }
@@ -386,7 +386,7 @@ namespace Ozeki
         {
             if (_isRunning)
             {
-                OzLogger.Log(SchedulerLogSource, LogLevel.INFORMATION, AppName + " app still running.");
+                OzLogger.Log(SchedulerLogSource, LogLevel.Information, AppName + " app still running.");
                 return;
             }
 
@@ -394,13 +394,13 @@ namespace Ozeki
             {
                 if (_isRunning)
                 {
-                    OzLogger.Log(SchedulerLogSource, LogLevel.INFORMATION, AppName + " app still running.");
+                    OzLogger.Log(SchedulerLogSource, LogLevel.Information, AppName + " app still running.");
                     return;
                 }
 
                 DateTime now = OzDateTime.RoundUp(DateTime.Now, TimeSpan.FromMinutes(1));
                 List<OzRepeatedTask> automaticTasks = OzRepeatedTaskManager.Instance.Select().Query();
-                OzLogger.Log(SchedulerLogSource, LogLevel.INFORMATION, "Checking if tasks are due (" + automaticTasks.Count + " tasks). Checking for interval: "+_lastCheck + " - " + now);
+                OzLogger.Log(SchedulerLogSource, LogLevel.Information, "Checking if tasks are due (" + automaticTasks.Count + " tasks). Checking for interval: "+_lastCheck + " - " + now);
 
                 if (automaticTasks.Count == 0)
                 {

@@ -332,18 +332,18 @@ public class OzP_OZX : OzP_NetworkServiceWithKeepalive
         if (_authState == AuthState.NotAuthenticated)
         {
             _authState = AuthState.Authenticated;
-            OzLogger.Log(M.LogSource, LogLevel.INFORMATION, "Successful login.");
-            OzLogger.Log(M.LogSource, LogLevel.INFORMATION, "Connection online.");
+            OzLogger.Log(M.LogSource, LogLevel.Information, "Successful login.");
+            OzLogger.Log(M.LogSource, LogLevel.Information, "Connection online.");
 
             SetConnectionState(OzConnectionState.Connected, null);
         }
         else
-            OzLogger.Log(M.LogSource, LogLevel.INFORMATION, "Connection was already established. No connection procedure performed.");
+            OzLogger.Log(M.LogSource, LogLevel.Information, "Connection was already established. No connection procedure performed.");
     }
 
     private void HandleLoginFailed(string error)
     {
-        OzLogger.Log(M.LogSource, LogLevel.INFORMATION, "Connection failed. The remote OZX server returned an error. Error: " + error);
+        OzLogger.Log(M.LogSource, LogLevel.Information, "Connection failed. The remote OZX server returned an error. Error: " + error);
         Disconnect();
     }
 

@@ -120,9 +120,9 @@ namespace Ozeki
 				// handed to the control panel.
 				task.Message.ToConnection = EmailClient.ID;
 				OzAppControlPanel.Instance.Out(task);
-				return OzProcResult.Ok;
+				return OzProcResult.OK;
 			}
-			return OzProcResult.Error_ObjectRemoved;
+			return OzProcResult.Error;
 		}
 
 		#endregion

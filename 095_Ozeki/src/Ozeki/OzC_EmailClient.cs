@@ -261,7 +261,7 @@ public class OzC_EmailClient : OzC_Messaging_Email, IOzHumanMessaging_Send, IOzC
     public override OzProcResult In(OzMessageDeliveryTask task)
     {
         if (task.Message.IsSystemMessage())
-            return OzProcResult.Continue;
+            return OzProcResult.Ignored;
 
         var to = task.Message.ToAddress;
         if (string.IsNullOrEmpty(to) || !CyneTraStrings.IsEmail(to))
@@ -314,7 +314,7 @@ public class OzC_EmailClient : OzC_Messaging_Email, IOzHumanMessaging_Send, IOzC
         Msg.LogMessageEvent(task,
             "Successfully submitted/processed by " + ID + ". Reference: " + submitReference);
 
-        return OzProcResult.Continue;
+        return OzProcResult.Ignored;
     }
 
     public OzProcResult AttachSubmitFailedReport(OzMessageDeliveryTask task, string errorMessage)
@@ -328,7 +328,7 @@ public class OzC_EmailClient : OzC_Messaging_Email, IOzHumanMessaging_Send, IOzC
         task.Message.AddSubmitReport(submitReport);
         Msg.LogMessageEvent(task,
             "Error while processing message at " + ID + ". " + errorMessage);
-        return OzProcResult.Aborted;
+        return OzProcResult.Failed;
     }
 
     public bool Send(OzEmailMessageWithTo msg, out string err)

@@ -54,7 +54,7 @@ namespace Ozeki.PBX
             _context = new OzApi_ContextPbx(call, null);
             _context.User = c;
 
-            OzLogger.Log(c.LogSource, LogLevel.System, _context + " - Incoming call " + call);
+            OzLogger.Log(c.LogSource, LogLevel.Information, _context + " - Incoming call " + call);
 
             engine = new OzMLEngine(_context);
 			engine.OnCompleted += (s, e) => { OnCompleted(); };
@@ -86,7 +86,7 @@ namespace Ozeki.PBX
 
 			if (e.State.IsCallEnded())
 			{
-				OzLogger.Log(_context.User.LogSource, LogLevel.System, _context + " - Exiting call");
+				OzLogger.Log(_context.User.LogSource, LogLevel.Information, _context + " - Exiting call");
 				OnCompleted();
 			}
 			else if (e.State.IsRinging())
@@ -104,7 +104,7 @@ namespace Ozeki.PBX
                 if (other != null)
                     callId = other.Owner.ExtensionID;
 
-                OzLogger.Log(_context.User.LogSource, LogLevel.System, _context + " - Executing OzML script. " + callId + " -> " + c.Owner.ExtensionID);
+                OzLogger.Log(_context.User.LogSource, LogLevel.Information, _context + " - Executing OzML script. " + callId + " -> " + c.Owner.ExtensionID);
 
                 var data = new IncomingCallNotification(c.CallID, callId, c.Owner.ExtensionID);
                 var ozmlParsed = ReplaceParams(_incomingOzml, data);

@@ -130,7 +130,7 @@ namespace Ozeki.PBX
                     return;
                 }
 
-                OzLogger.Log(LogSource, LogLevel.Log, "Closed.");
+                OzLogger.Log(LogSource, LogLevel.Information, "Closed.");
                 _closed = true;
 
                 if (SIPClient != null)

@@ -436,10 +436,10 @@ namespace Ozeki.Smpp
             outgoingPDU.Tags.TryAdd(attachName, attachValue);
 
             OzProcResult result = SendToLayerBelow(outgoingPDU);
-            if (result == OzProcResult.Fatal)
+            if (result == OzProcResult.Rejected)
                 return result;
 
-            return OzProcResult.Later;
+            return OzProcResult.Pending;
         }
         /// <summary>
         /// Reply to a command from a peer that has not logged in: a generic_nack with
@@ -1201,7 +1201,7 @@ namespace Ozeki.Smpp
                 if (pduSMS == null)
                 {
                     transferReferenceIDorErrorMessage = "the data to send is not an SMS PDU";
-                    return OzProcResult.Fatal;
+                    return OzProcResult.Rejected;
                 }
 
                 return requestSubmitSM_AsClient(pduSMS, out transferReferenceIDorErrorMessage);
@@ -1211,7 +1211,7 @@ namespace Ozeki.Smpp
             if (pduSMS_forServer == null)
             {
                 transferReferenceIDorErrorMessage = "the data to send is not an SMS PDU";
-                return OzProcResult.Fatal;
+                return OzProcResult.Rejected;
             }
 
             return requestDeliverSM_AsServer(pduSMS_forServer, out transferReferenceIDorErrorMessage);
@@ -1250,7 +1250,7 @@ namespace Ozeki.Smpp
 
             OzProcResult res = SendDataToLayerBelow(new OzPDU(buffData), out str_ErrorInfo);
 
-            if (res == OzProcResult.Fatal)
+            if (res == OzProcResult.Rejected)
                 OzLogger.Log(M.LogSource, LogLevel.Error, "Could not send data. " + str_ErrorInfo + " Data: " + CyneTraStrings.ToHexString(buffData));
 
             return res;

@@ -1448,7 +1448,7 @@ namespace Ozeki.Smpp
             catch
             {
                 OzLogger.Log(LogSource, LogLevel.Error, "Could not encode SMS messages int UCP PDU. " + sms.ToString());
-                return OzProcResult.ErrorPerm;
+                return OzProcResult.Rejected;
             }
 
             OzPDU rawdata = createRawPDU(ucppdu);
@@ -1511,10 +1511,10 @@ namespace Ozeki.Smpp
             OzPDU_SMS sms = data as OzPDU_SMS;
             transferReferenceIDorErrorMessage = "";
             
-            if (sms == null) { transferReferenceIDorErrorMessage = "This is not an SMS PDU"; return OzProcResult.ErrorPerm; }
+            if (sms == null) { transferReferenceIDorErrorMessage = "This is not an SMS PDU"; return OzProcResult.Rejected; }
 
             OzPDU_UCP_OT_51_SubmitShortMessage submitucp = create_PDU_51_Operation_SubmitShortMessage(sms);
-            if (submitucp == null) { transferReferenceIDorErrorMessage = "Unsupported character set"; return OzProcResult.ErrorPerm; }
+            if (submitucp == null) { transferReferenceIDorErrorMessage = "Unsupported character set"; return OzProcResult.Rejected; }
             submitucp.Tag = sms;
 
             setMessageClass(sms, submitucp);

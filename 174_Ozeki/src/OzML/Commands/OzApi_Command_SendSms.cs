@@ -128,7 +128,7 @@ class OzApi_Command_SendSms : OzApi_Command_Abstract
 		// connection answers this address, not to the caller.
 		sms.ToConnection = "Any_SMS_Connection@localhost";
 		sms.Text = Message;
-		OzLogger.Log(context.User.LogSource, LogLevel.Ok, context.ToString() + " - Sending SMS. " + sms.ToString());
+		OzLogger.Log(context.User.LogSource, LogLevel.Information, context.ToString() + " - Sending SMS. " + sms.ToString());
 
 		OzMessageDeliveryTask task = new OzMessageDeliveryTask(sms);
 		context.User.Msg.Out(task);

@@ -423,7 +423,7 @@ class OzApi_Command_Speak : OzApi_Command_Abstract
 		// wired up.
 		_speech.Stopped += speechStopped;
 
-		OzLogger.Log(context.User.LogSource, LogLevel.Ok, context + " - Speak: " + Text);
+		OzLogger.Log(context.User.LogSource, LogLevel.Information, context + " - Speak: " + Text);
 		// Returns OK at once; completion comes later, from Stopped or from the session ending.
 		_speech.AddAndStartText(Text);
 
@@ -443,7 +443,7 @@ class OzApi_Command_Speak : OzApi_Command_Abstract
 
 		_sender.AttachToCall(context.Call);
 
-		OzLogger.Log(context.User.LogSource, LogLevel.Ok, context + " - Speak: " + Text);
+		OzLogger.Log(context.User.LogSource, LogLevel.Information, context + " - Speak: " + Text);
 		_speech.AddAndStartText(Text);
 
 		return new OzApi_CommandResultStandard(OzApi_ResponseCodes.OK);

@@ -99,7 +99,7 @@ class OzApi_Command_Unhold : OzApi_Command_Abstract
 		// repeating Unhold does nothing and reports no error.
 		if (session.SessionState == SessionState.Hold)
 		{
-			OzLogger.Log(context.User.LogSource, LogLevel.Ok, context + " - Unhold");
+			OzLogger.Log(context.User.LogSource, LogLevel.Information, context + " - Unhold");
 			session.Unhold();
 		}
 
