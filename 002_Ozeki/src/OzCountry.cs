@@ -23,7 +23,7 @@ namespace Ozeki
         /// </summary>
         [DataMember(Name = "Id")]
         [OzA_Details_ControlTable("ID", Section = "Identification")]
-        [OzA_SQLPrimaryColumn("id", IncludeInInsert = false, NotNull = true, Constraints = "AUTO_INCREMENT", DataType = OzDataType.SQL_INT)]
+        [OzA_SQLPrimaryColumn("id", IncludeInInsert = false, NotNull = true, Constraints = "AUTO_INCREMENT", DataType = OzDataType.Int)]
         public override string ID
         {
             get

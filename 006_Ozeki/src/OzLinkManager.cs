@@ -785,7 +785,7 @@ namespace Ozeki
             conn.Owner = p2pLink;
             p2pLink.Connection = conn;
             string item_ID;
-            MasterAdd(p2pLink, OzUpdateEventType.New, out item_ID);
+            MasterAdd(p2pLink, OzUpdateEventType.Added, out item_ID);
 
             return p2pLink;
         }
@@ -1169,7 +1169,7 @@ namespace Ozeki
             upgradeLinkToPermenant(link);
 
             string item_ID;
-            MasterAdd(link, OzUpdateEventType.New, out item_ID);
+            MasterAdd(link, OzUpdateEventType.Added, out item_ID);
 
             return link;
         }

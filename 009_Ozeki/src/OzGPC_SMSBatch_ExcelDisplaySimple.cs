@@ -107,7 +107,7 @@ namespace Ozeki
 
                 // Any error from MasterAdd is written to error and then ignored, so the row is
                 // skipped without notice.
-                rows.MasterAdd(row, OzUpdateEventType.Add, out error);
+                rows.MasterAdd(row, OzUpdateEventType.Added, out error);
             }
             return new OzGPC_GridSimple(rows, grid_design);
         }

@@ -160,7 +160,7 @@ namespace Ozeki
         /// </summary>
         protected override bool HandleOnUpdated(OzUpdateEventType type)
         {
-            if (type == OzUpdateEventType.Modify)
+            if (type == OzUpdateEventType.Updated)
             {
                 Import();
             }

@@ -47,7 +47,7 @@ namespace Ozeki
 
     protected sealed override void PerformInitLoadedOrCreated( OzCreateAction createAction )
     {
-      if( createAction == OzCreateAction.Create )
+      if( createAction == OzCreateAction.Created )
       {
         // A newly created device starts disconnected; only a welcome line moves it to connected.
         CallOnDisconnected();

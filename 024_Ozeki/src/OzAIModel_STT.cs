@@ -60,7 +60,7 @@ namespace Ozeki
         /// </summary>
         protected override void InitLoadedOrCreated2(OzCreateAction createAction)
         {
-            if (createAction != OzCreateAction.CreatedNewFile)
+            if (createAction != OzCreateAction.Created)
                 return;
 
             modelPath = (@"C:\AIModels\ggml-large-v3-turbo.bin");

@@ -48,7 +48,7 @@ namespace Ozeki
         /// </summary>
         protected override void InitLoadedOrCreated2(OzCreateAction createAction)
         {
-            if (createAction != OzCreateAction.CreatedNewFile)
+            if (createAction != OzCreateAction.Created)
                 return;
 
             TTSURL = ("http://localhost:5002/api/tts?text={prompt}&speaker_id=p230");

@@ -615,7 +615,7 @@ public class OzC_AIPhone : OzC_TelephoneVoIP, IOzSMSNetConnection, IOzMonitored
             Conf_TextToSpeech_Server = OzTextToSpeech_Server.GetDefaultConf();
         }        
 
-        if (createAction == OzCreateAction.Create)
+        if (createAction == OzCreateAction.Created)
         {
             // Defaults for new items only; loaded items keep their saved prompt and greeting.
             Prompt = "{prompt} Reply in less then 15 words.";

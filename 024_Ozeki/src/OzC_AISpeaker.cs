@@ -118,7 +118,7 @@ namespace Ozeki
                 Conf_TextToSpeech_Server = OzTextToSpeech_Server.GetDefaultConf();
             }
 
-            if (createAction == OzCreateAction.Create || string.IsNullOrEmpty(CallSign))
+            if (createAction == OzCreateAction.Created || string.IsNullOrEmpty(CallSign))
             {
                 CallSign = "Hey George";
                 UseCallSign = false;
@@ -126,7 +126,7 @@ namespace Ozeki
 
             // Unlike the start phrase, the prompt default is set only for new items. An empty
             // saved prompt stays empty, and the plain text is sent.
-            if (createAction == OzCreateAction.Create)
+            if (createAction == OzCreateAction.Created)
             {
                 Prompt = "Give a short answer, {prompt}";
                 UsePrompt = false;

@@ -116,7 +116,7 @@ namespace Ozeki
 
             // A blank start phrase is reset to the default even on load, and the phrase check is
             // then switched off.
-            if (createAction == OzCreateAction.Create || string.IsNullOrEmpty(CallSign))
+            if (createAction == OzCreateAction.Created || string.IsNullOrEmpty(CallSign))
             {
                 CallSign = "Hey George";
                 UseCallSign = false;

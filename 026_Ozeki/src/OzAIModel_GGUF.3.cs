@@ -260,7 +260,7 @@ public class OzAIModel_GGUF : OzAIModel, IOzAITemperature
 	/// </summary>
 	protected override void InitLoadedOrCreated2(OzCreateAction createAction)
 	{
-		if (createAction != OzCreateAction.ManuallyCreated)
+		if (createAction != OzCreateAction.Created)
 			return;
 
 		modelPath = @"C:\AIModels\Meta-Llama-3.1-8B-Instruct-Q4_K_M.gguf";

@@ -42,7 +42,7 @@ namespace Ozeki
       if (_fileManagerHome != null && _dir != null)
         _fileManagerHome.NavigateToDirectory(_dir, e.Request);
       // Stops propagation, so a click on a crumb does not also reach the container.
-      return OzEventPropagation.Stop;
+      return OzEventPropagation.Kill;
     }
   }
 

@@ -46,7 +46,7 @@ namespace Ozeki
             OzEventPropagation propagation = base.CallOnClick(e);
             // When a base handler stops propagation, no selection is raised. The hint's action
             // does not run and the panel stays open.
-            if (propagation == OzEventPropagation.Stop)
+            if (propagation == OzEventPropagation.Kill)
                 return propagation;
 
             OnHintItemSelected.Raise(this, new OzAjaxUpdateArgsWithTrayStatusHint(e, StatusHint), null);

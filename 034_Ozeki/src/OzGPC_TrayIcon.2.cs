@@ -75,7 +75,7 @@ namespace Ozeki
         public override OzEventPropagation CallOnClick(OzAjaxUpdateArgs e)
         {
             var baseResult = base.CallOnClick(e);
-            if (baseResult == OzEventPropagation.Reject)
+            if (baseResult == OzEventPropagation.Kill)
             {
                 return baseResult;
             }

@@ -57,7 +57,7 @@ namespace Ozeki
         public override OzEventPropagation CallOnClick(OzAjaxUpdateArgs e)
         {
             OzEventPropagation propagation = base.CallOnClick(e);
-            if (propagation == OzEventPropagation.Stop)
+            if (propagation == OzEventPropagation.Kill)
                 return propagation;
 
             // Left click is raised only when no base handler stopped propagation.

@@ -83,7 +83,7 @@ namespace Ozeki
 
         private static void limitLoadedExtensions()
         {
-            OzFeatureExtensions.ExtensionLoadMode = OzExtensionLoadMode.AllowList;
+            OzFeatureExtensions.ExtensionLoadMode = OzExtensionLoadMode.LoadLimited;
             OzFeatureExtensions.AllowedExtensions.Add("Ozeki.Platform.Ext.SysDrawing");
             OzFeatureExtensions.AllowedExtensions.Add("Ozeki.Platform.Ext.Windows");
             OzFeatureExtensions.AllowedExtensions.Add("Ozeki.Ext.TrayIcon");

@@ -419,7 +419,7 @@ namespace Ozeki
 
 			setupLogging();
 
-			if (createAction == OzCreateAction.New)
+			if (createAction == OzCreateAction.Created)
 			{
 				// first log for new jobs
 				StateUpdated = OzDateTime.Now;
@@ -433,7 +433,7 @@ namespace Ozeki
 
 		protected override bool HandleOnUpdated(OzUpdateEventType type)
 		{
-			if (type == OzUpdateEventType.OnDelete)
+			if (type == OzUpdateEventType.Deleted)
 			{
 				destroyLogging();
 				removeJobDir();

@@ -44,7 +44,7 @@ namespace Ozeki
         /// </summary>
         protected override bool HandleOnUpdated(OzUpdateEventType type)
         {
-            if(type == OzUpdateEventType.Changed || type == OzUpdateEventType.Deleted)
+            if(type == OzUpdateEventType.Updated || type == OzUpdateEventType.Deleted)
             {
                 this.MakePersistent(OzAppAddressBook.Instance);
             }

@@ -181,7 +181,7 @@ namespace Ozeki
         {
             base.HandleOnUpdated(type);
 
-            if(type == OzUpdateEventType.Inserted || type == OzUpdateEventType.Updated)
+            if(type == OzUpdateEventType.Added || type == OzUpdateEventType.Updated)
             {
                 Import(false);
             }

@@ -77,7 +77,7 @@ namespace Ozeki
                 base.Add(m);
                 // One Add update event is raised per contact, so a large merge raises as many
                 // events as it has items.
-                CallOnUpdated(OzUpdateEventType.Add);
+                CallOnUpdated(OzUpdateEventType.Added);
             }
 
             // Success is reported only after every merged contact has been added.

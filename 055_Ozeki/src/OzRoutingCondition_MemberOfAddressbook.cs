@@ -68,7 +68,7 @@ namespace Ozeki
         protected override void InitLoadedOrCreated(OzCreateAction createAction)
         {
             // New conditions start disabled so an unconfigured book check never filters traffic.
-            if (createAction == OzCreateAction.New)
+            if (createAction == OzCreateAction.Created)
                 PerformCheck = false;
         }
 

@@ -40,7 +40,7 @@ namespace Ozeki
 
         public override OzPersistanceType IsPersistent()
         {
-            return OzPersistanceType.MemoryOnly;
+            return OzPersistanceType.Memory;
         }
 
         protected override void CreateDefaultConfig()

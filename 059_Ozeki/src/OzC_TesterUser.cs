@@ -45,7 +45,7 @@ namespace Ozeki
 
         public override OzPersistanceType IsPersistent()
         {
-            return OzPersistanceType.None;
+            return OzPersistanceType.Memory;
         }
 
         protected override void CreateDefaultConfig()

@@ -32,7 +32,7 @@ namespace Ozeki
 			// Flip only after sending, so the argument always names the state being switched to.
 			_isVisible = !_isVisible;
 
-			return OzEventPropagation.Stop;
+			return OzEventPropagation.Kill;
 		}
 
 		private bool IsAppOpen(OzHttpRequestParams r)

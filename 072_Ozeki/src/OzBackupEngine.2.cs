@@ -263,7 +263,7 @@ namespace Ozeki
                 if (item != null)
                 {
                     var managedItem = item as OzManagedItem;
-                    ItemManager.MasterAdd(managedItem, OzUpdateEventType.Insert, out statusMessage);
+                    ItemManager.MasterAdd(managedItem, OzUpdateEventType.Added, out statusMessage);
                 }
             }
 

@@ -80,7 +80,7 @@ namespace Ozeki
         {
             // Loaded entries keep their stored flag. Only a newly created one is forced to
             // disabled.
-            if (createAction != OzCreateAction.EntityCreated) return;
+            if (createAction != OzCreateAction.Created) return;
 
             ProxyEnabled = false;
         }

@@ -89,7 +89,7 @@ namespace Ozeki
         /// </summary>
         protected override void InitLoadedOrCreated(OzCreateAction createAction)
         {
-            if (createAction == OzCreateAction.EntityCreated)
+            if (createAction == OzCreateAction.Created)
             {
                 HttpsPortEnabled = true;
                 Port = CHATSERVER_HTTPS_PORT;

@@ -92,7 +92,7 @@ namespace Ozeki
         protected override bool HandleOnUpdated(OzUpdateEventType type)
         {
             // Removes the image file from disk when the snapshot item is deleted.
-            if (type == OzUpdateEventType.deleted)
+            if (type == OzUpdateEventType.Deleted)
                 ZenbeNex.DeleteFile(AbsolutePath);
             return base.HandleOnUpdated(type);
         }

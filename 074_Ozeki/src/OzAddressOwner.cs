@@ -16,7 +16,7 @@ namespace Ozeki
 	{
 		[DataMember(Name = "Id")]
 		[OzA_Form("ID", Type = typeof(OzGPC_HiddenInput), Label = "_EMPTY_")]
-		[OzA_SQLPrimaryColumn("id", DataType = OzDataType.INT, NotNull = true, Constraints = "AUTO_INCREMENT",
+		[OzA_SQLPrimaryColumn("id", DataType = OzDataType.Int, NotNull = true, Constraints = "AUTO_INCREMENT",
 			IncludeInInsert = false)]
 		public override string ID
 		{
@@ -46,15 +46,15 @@ namespace Ozeki
 		}
 
 		[DataMember]
-		[OzA_SQLColumn("address_id", DataType = OzDataType.INT)]
+		[OzA_SQLColumn("address_id", DataType = OzDataType.Int)]
 		public string AddressID { get; set; }
 
 		[DataMember]
-		[OzA_SQLColumn("owner_id", DataType = OzDataType.INT)]
+		[OzA_SQLColumn("owner_id", DataType = OzDataType.Int)]
 		public string OwnerID { get; set; }
 
 		[DataMember]
-		[OzA_SQLColumn("ownertype_id", DataType = OzDataType.INT)]
+		[OzA_SQLColumn("ownertype_id", DataType = OzDataType.Int)]
 		public string OwnerTypeID { get; set; }
 	}
 

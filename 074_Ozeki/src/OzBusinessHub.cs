@@ -219,7 +219,7 @@ namespace Ozeki
 
         public override OzPersistanceType IsPersistent()
         {
-            return OzPersistanceType.PersistInFile;
+            return OzPersistanceType.Files;
         }
 
         public override OzConnectionMode ConnectionMode

@@ -29,7 +29,7 @@ namespace Ozeki
         public override OzPersistanceType IsPersistent()
         {
             // currently there is no reason to persist this object
-            return OzPersistanceType.None;
+            return OzPersistanceType.Memory;
         }
 
         /// <summary>

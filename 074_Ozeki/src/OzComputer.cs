@@ -329,7 +329,7 @@ namespace Ozeki
 		/// </summary>
 		protected override bool HandleOnUpdated(OzUpdateEventType type)
 		{
-			if ((type == OzUpdateEventType.Loaded) || (type == OzUpdateEventType.Created))
+			if ((type == OzUpdateEventType.Loaded) || (type == OzUpdateEventType.Added))
 				SetupLogging();
 			return base.HandleOnUpdated(type);
 		}

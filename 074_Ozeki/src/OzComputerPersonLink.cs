@@ -29,11 +29,11 @@ namespace Ozeki
 		public override string B { get; set; }
 
 		[DataMember]
-		[OzA_SQLColumn("firstseen", DataType = OzDataType.DATETIME)]
+		[OzA_SQLColumn("firstseen", DataType = OzDataType.DateTime)]
 		public DateTime FirstSeen { get; set; }
 
 		[DataMember]
-		[OzA_SQLColumn("lastseen", DataType = OzDataType.DATETIME)]
+		[OzA_SQLColumn("lastseen", DataType = OzDataType.DateTime)]
 		public DateTime LastSeen { get; set; }
 
 		public OzComputerPersonLink()

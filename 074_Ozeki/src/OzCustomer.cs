@@ -36,7 +36,7 @@ namespace Ozeki
         [DataMember(Name = "Id")]
         [OzA_Details_ControlTable("ID", Section = "Identification")]
         [OzA_SQLPrimaryColumn("id",
-            DataType = OzDataType.Integer,
+            DataType = OzDataType.Int,
             NotNull = true,
             Constraints = "AUTO_INCREMENT",
             IncludeInInsert = false)]

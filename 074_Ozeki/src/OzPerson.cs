@@ -25,7 +25,7 @@ namespace Ozeki
 		/// </summary>
 		[DataMember(Name = "Id")]
 		[OzA_Details_ControlTable("ID", Section = "Identification")]
-		[OzA_SQLPrimaryColumn("id", DataType = OzDataType.INT, NotNull = true, Constraints = "AUTO_INCREMENT",
+		[OzA_SQLPrimaryColumn("id", DataType = OzDataType.Int, NotNull = true, Constraints = "AUTO_INCREMENT",
 			IncludeInInsert = false)]
 		public override string ID
 		{

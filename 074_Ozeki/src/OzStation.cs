@@ -14,18 +14,18 @@ namespace Ozeki
 	[DataContract(Name = "OzStation", Namespace = "Ozeki")]
 	public class OzStation : OzManagedItemWithDetails
 	{
-		[OzA_SQLColumn("hardwareid", DataType = OzDataType.TEXT)]
+		[OzA_SQLColumn("hardwareid", DataType = OzDataType.Text)]
 		[OzA_List("Hardware ID")]
 		[OzA_Details_ControlTable("Hardware ID", Section = "Computer")]
 		[DataMember]
 		public string HardwareID { get; set; }
 
-		[OzA_SQLColumn("datecreated", DataType = OzDataType.DATETIME)]
+		[OzA_SQLColumn("datecreated", DataType = OzDataType.DateTime)]
 		[DataMember]
 		[OzA_List("Created")]
 		public DateTime CreateDate { get; set; }
 
-		[OzA_SQLColumn("datelastseen", DataType = OzDataType.DATETIME)]
+		[OzA_SQLColumn("datelastseen", DataType = OzDataType.DateTime)]
 		[DataMember]
 		[OzA_List("LastSeen")]
 		[OzA_Order(Direction = OzOrderDirection.DESCENDING)]
@@ -35,12 +35,12 @@ namespace Ozeki
 		/// DeviceName and OS have SQL columns but no DataMember, so they are stored in the table
 		/// yet left out of data-contract serialization.
 		/// </summary>
-		[OzA_SQLColumn("devicename", DataType = OzDataType.TEXT)]
+		[OzA_SQLColumn("devicename", DataType = OzDataType.Text)]
 		[OzA_List("Device name")]
 		[OzA_Details_ControlTable("Device name", Section = "Computer")]
 		public string DeviceName { get; set; }
 
-		[OzA_SQLColumn("os", DataType = OzDataType.TEXT)]
+		[OzA_SQLColumn("os", DataType = OzDataType.Text)]
 		[OzA_List("OS")]
 		[OzA_Details_ControlTable("OS", Section = "Computer", Type = typeof(OzGPC_LabelShortened_Expand))]
 		public string OS { get; set; }

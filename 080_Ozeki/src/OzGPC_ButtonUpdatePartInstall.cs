@@ -31,7 +31,7 @@ namespace Ozeki
                 store?.DownloadPartForInstallation(_partAvailable.NamePlusVersion, 100, true);
             }
                 );
-            return OzEventPropagation.OzContinue;
+            return OzEventPropagation.Continue;
         }
     }
 }

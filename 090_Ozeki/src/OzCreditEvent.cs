@@ -30,7 +30,7 @@ namespace Ozeki
 		[DataMember]
 		[OzA_List("DateCreated", Order = 10)]
 		[OzA_Form("DateCreated", Order = 10, Label = "Created", Type = typeof(OzGPC_TextBox))]
-		[OzA_SQLColumn("datecreated", DataType = OzDataType.Datetime)]
+		[OzA_SQLColumn("datecreated", DataType = OzDataType.DateTime)]
 		[OzA_Order]
 		[OzA_ComboOption]
 		public DateTime DateCreated { get; set; }

@@ -58,7 +58,7 @@ namespace Ozeki
 
         public override OzPersistanceType IsPersistent()
         {
-            return OzPersistanceType.DontPersistObject;
+            return OzPersistanceType.Memory;
         }
 
         public override OzConnectionMode ConnectionMode

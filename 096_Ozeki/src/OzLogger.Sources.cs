@@ -68,6 +68,15 @@ namespace Ozeki
                 Log(logSource, logLevel, message);
         }
 
+        public static void Log(OzLogSource[] logSources, LogLevel logLevel, string prefix, string message)
+        {
+            if (logSources == null)
+                return;
+
+            foreach (var logSource in logSources)
+                Log(logSource, logLevel, prefix, message);
+        }
+
         public static void Reset(OzLogSource logSource)
         {
             OnReset?.Invoke(logSource, EventArgs.Empty);

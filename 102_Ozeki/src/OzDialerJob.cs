@@ -676,7 +676,7 @@ namespace Ozeki
     {
       switch (type)
       {
-        case OzUpdateEventType.ItemLoadedFromDb:
+        case OzUpdateEventType.Loaded:
           taskManagerMakePersistent();
           generateTasksAsync();
           break;
@@ -684,7 +684,7 @@ namespace Ozeki
           _taskManager.Clear();
           removeReports();
           break;
-        case OzUpdateEventType.ItemUpdated:
+        case OzUpdateEventType.Updated:
           taskManagerMakePersistent();
           generateTasksAsync();
           reloadStatusAsync();

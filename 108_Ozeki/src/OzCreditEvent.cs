@@ -30,7 +30,7 @@ namespace Ozeki
 			set { base.ID = value; }
 		}
 		//.................................................
-		[OzA_SQLColumn("datecreated", DataType = OzDataType.Datetime)]
+		[OzA_SQLColumn("datecreated", DataType = OzDataType.DateTime)]
 		[OzA_List("DateCreated", Order=10)]
 		[OzA_Form("DateCreated", Label = "Created", Order = 10, Type = typeof(OzGPC_TextBox))]
 		[OzA_Order]

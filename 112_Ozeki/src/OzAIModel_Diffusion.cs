@@ -89,7 +89,7 @@ namespace Ozeki
         /// </summary>
         protected override void InitLoadedOrCreated2(OzCreateAction createAction)
         {
-            if (createAction != OzCreateAction.New)
+            if (createAction != OzCreateAction.Created)
             {
                 return;
             }

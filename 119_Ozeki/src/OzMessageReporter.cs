@@ -334,7 +334,7 @@ namespace Ozeki
             // Created connects the reporter and Updated restarts it with the current settings; any
             // other event type only reaches the base.
             base.HandleOnUpdated(type);
-            if (type == OzUpdateEventType.Created)
+            if (type == OzUpdateEventType.Added)
             {
                 DoConnect();
             }

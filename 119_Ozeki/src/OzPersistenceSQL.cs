@@ -325,7 +325,7 @@ namespace Ozeki
                         {
                             sqlColumn = new OzA_SQLPrimaryColumn("id")
                             {
-                                DataType = OzDataType.INTEGER, NotNull = true, Constraints = "AUTO_INCREMENT PRIMARY KEY"
+                                DataType = OzDataType.Int, NotNull = true, Constraints = "AUTO_INCREMENT PRIMARY KEY"
                             };
                         }
                         else

@@ -135,7 +135,7 @@ namespace Ozeki
                     {
                         return "'" + (DateTime.MinValue).ToString("yyyy-MM-dd HH:mm:ss") + "'";
                     }
-                case OzDataType.Numeric:
+                case OzDataType.Int:
                     {
                         if (value.ToString() == "")
                             return "0";
@@ -156,13 +156,13 @@ namespace Ozeki
                         }
 
                     }
-                case OzDataType.Boolean:
+                case OzDataType.Bool:
                     {
                         if ((bool)value)
                             return "1";
                         return "0";
                     }
-                case OzDataType.Decimal:
+                case OzDataType.Double:
                     return CyneTraStrings.FromDoubleInvariant((double)value);
                 default:
                     return "'" + sqlEscape(value.ToString()) + "'";

@@ -26,26 +26,26 @@ namespace Ozeki
             }
             if (type == typeof(int))
             {
-                return OzPersistenceSQL_Base.GetValueToInsert(OzDataType.INTEGER, value);
+                return OzPersistenceSQL_Base.GetValueToInsert(OzDataType.Int, value);
             }
             if (type == typeof(double))
             {
-                return OzPersistenceSQL_Base.GetValueToInsert(OzDataType.DOUBLE, value);
+                return OzPersistenceSQL_Base.GetValueToInsert(OzDataType.Double, value);
             }
             if (type == typeof(bool))
             {
-                return OzPersistenceSQL_Base.GetValueToInsert(OzDataType.BOOL, value);
+                return OzPersistenceSQL_Base.GetValueToInsert(OzDataType.Bool, value);
             }
             if (type == typeof(DateTime))
             {
-                return OzPersistenceSQL_Base.GetValueToInsert(OzDataType.DATETIME, value);
+                return OzPersistenceSQL_Base.GetValueToInsert(OzDataType.DateTime, value);
             }
 
             // IsNumericType is called on the Type object itself, not on a value. The type code of
             // a Type is Object, so this test is always false here, and only IsEnum matters.
             if (IsNumericType(type) || type.IsEnum)
             {
-                return OzPersistenceSQL_Base.GetValueToInsert(OzDataType.INTEGER, value);
+                return OzPersistenceSQL_Base.GetValueToInsert(OzDataType.Int, value);
             }
 
             // A value typed as object is always written as NULL, whatever it holds.

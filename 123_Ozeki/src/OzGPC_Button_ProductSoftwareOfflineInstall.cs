@@ -30,7 +30,7 @@ namespace Ozeki
 		         }
 	         });
 
-	        return OzEventPropagation.Stop;
+	        return OzEventPropagation.Kill;
         }
 
         /// <summary>

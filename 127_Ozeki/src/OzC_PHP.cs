@@ -139,7 +139,7 @@ public class OzC_PHP : OzC, IOzSMSApplication, IOzMonitored, IOzUpdateNotificati
     protected override bool HandleOnUpdated(OzUpdateEventType type) {
         bool retB = base.HandleOnUpdated(type);
         switch (type) {
-            case OzUpdateEventType.New:
+            case OzUpdateEventType.Added:
             case OzUpdateEventType.Updated:
             // The file is rewritten on every create, update or reconfigure, so the script on disk
             // matches Config before the next run.

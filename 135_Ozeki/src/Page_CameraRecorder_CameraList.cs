@@ -110,7 +110,7 @@ namespace Ozeki
 
             // The whole current set is fed through the same path as a live "item added" event, so
             // the empty-list label is handled in one place.
-            UpdateCameraList(lst, OzUpdateEventType.ItemAdded, isRefresh);
+            UpdateCameraList(lst, OzUpdateEventType.Added, isRefresh);
             // The selected camera object survives a rebuild, so its new list item is looked up
             // here and re-marked; the old item reference is replaced.
             SetSelectedClass(isRefresh);
@@ -166,7 +166,7 @@ namespace Ozeki
             // Non-camera connections are ignored above; a single camera is wrapped in a list to
             // reuse the batch update with a refresh.
             var lst = new List<OzC> { e.Item };
-            UpdateCameraList(lst, OzUpdateEventType.ItemAdded, true);
+            UpdateCameraList(lst, OzUpdateEventType.Added, true);
         }
 
         // Connection manager.OnItemDeleted event method.
@@ -178,7 +178,7 @@ namespace Ozeki
                 return;
             }
             var lst = new List<OzC> { e.Item };
-            UpdateCameraList(lst, OzUpdateEventType.ItemDeleted, true);
+            UpdateCameraList(lst, OzUpdateEventType.Deleted, true);
         }
 
         // Creates an element for the camera list.
@@ -283,10 +283,10 @@ namespace Ozeki
 
                 switch (type)
                 {
-                    case OzUpdateEventType.ItemAdded:
+                    case OzUpdateEventType.Added:
                         AddCamera(camera);
                         break;
-                    case OzUpdateEventType.ItemDeleted:
+                    case OzUpdateEventType.Deleted:
                         RemoveCamera(camera);
                         break;
                 }

@@ -41,7 +41,7 @@ namespace Ozeki
         /// </summary>
         protected override void InitLoadedOrCreated( OzCreateAction createAction )
         {
-            if ( createAction != OzCreateAction.FirstTimeCreate ) { return; }
+            if ( createAction != OzCreateAction.Created ) { return; }
 
             BrandName = "CONTOSO";
 

@@ -41,7 +41,7 @@ namespace Ozeki
         /// </summary>
         protected sealed override void InitLoadedOrCreated2(OzCreateAction createAction)
         {
-            if (createAction == OzCreateAction.Create)
+            if (createAction == OzCreateAction.Created)
             {
                 Speed = OzWebSpeechSpeedEnum.Speed0;
             }

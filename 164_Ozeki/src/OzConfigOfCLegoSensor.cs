@@ -127,7 +127,7 @@ namespace Ozeki
         {
             // Only newly created configs get the port reset to None, so loaded configs keep their
             // saved port.
-            if (createAction == OzCreateAction.CreatedNew)
+            if (createAction == OzCreateAction.Created)
             {
                 Port = OzLegoSensorInputPort.None;
             }

@@ -43,7 +43,7 @@ namespace Ozeki
         {
             // Defaults apply only to a newly created config. A loaded config keeps its stored
             // ActiveLow and channel count.
-            if (createAction == OzCreateAction.CreateDefault)
+            if (createAction == OzCreateAction.Created)
             {
                 //Default value for config of normal relay
                 ActiveLow = false;

@@ -166,7 +166,7 @@ namespace Ozeki
             if (forms.Count == 0)
                 return false;
             String retMsg;
-            forms[0].ItemManager.MasterAdd(item, OzUpdateEventType.Add, out retMsg);
+            forms[0].ItemManager.MasterAdd(item, OzUpdateEventType.Added, out retMsg);
             return true;
         }
 
@@ -182,7 +182,7 @@ namespace Ozeki
             if (forms.Count == 0)
                 return false;
             String retMsg;
-            forms[0].ItemManager.MasterAdd(item, OzUpdateEventType.Add, out retMsg);
+            forms[0].ItemManager.MasterAdd(item, OzUpdateEventType.Added, out retMsg);
             return true;
         }
 

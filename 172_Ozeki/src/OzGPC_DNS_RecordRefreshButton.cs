@@ -17,7 +17,7 @@ namespace Ozeki
             // cache instead of fetching fresh.
             OzChatDNSClient.Instance.ClearDNSDownloadCache();
             OzChatDNSClient.Instance.LookupDNSRecord(_domain);
-            return OzEventPropagation.Stop;
+            return OzEventPropagation.Kill;
         }
 	}
 }

@@ -632,7 +632,7 @@ namespace Ozeki
             if (ServicedDomains == null)
                 ServicedDomains = new List<string>();
 
-            if (createAction == OzCreateAction.Create)
+            if (createAction == OzCreateAction.Created)
             {
                 DateOfCreation = OzDateTime.Now;
                 // A new station expires seven days after creation.

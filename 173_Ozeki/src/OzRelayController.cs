@@ -125,7 +125,7 @@ namespace Ozeki
         /// </summary>
         protected override void PerformInitLoadedOrCreated3(OzCreateAction createAction)
         {
-            if (createAction == OzCreateAction.LoadedFromFile && (_instance != null))
+            if (createAction == OzCreateAction.Loaded && (_instance != null))
                 throw new Exception("Cannot create multiple relay services on this computer.");
 
             _instance = this;

@@ -82,7 +82,7 @@ namespace Ozeki
         {
             // UseSSL is reset only on create. Subclasses continue their own init through
             // PerformInitLoadedOrCreated3, because this override is sealed.
-            if (createAction == OzCreateAction.Create)
+            if (createAction == OzCreateAction.Created)
             {
                 UseSSL = false;
             }

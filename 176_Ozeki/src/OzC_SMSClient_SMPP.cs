@@ -81,8 +81,8 @@ DescriptionTitle="IP SMS connections (SMS)", Order = -990)]
 		}
 		public override OzPersistanceType IsPersistent()
 		{
-			// OzPersistanceType.Nothing is returned for this component.
-			return OzPersistanceType.Nothing;
+			// OzPersistanceType.Memory is returned for this component.
+			return OzPersistanceType.Memory;
 		}
 		public override OzConnectionMode ConnectionMode
 		{

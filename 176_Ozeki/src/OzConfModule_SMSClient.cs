@@ -48,7 +48,7 @@ namespace Ozeki
         {
             // Only a newly created configuration gets a fresh timer with 30-second keep-alive
             // pings. A loaded one keeps its saved values.
-            if (createAction == OzCreateAction.Create)
+            if (createAction == OzCreateAction.Created)
             {
                 this.TimerConfig = new OzConf_KeepAliveTimer();
                 this.TimerConfig.KeepalivePingsEnabled = true;
@@ -139,7 +139,7 @@ namespace Ozeki
 
             // New configurations default to a fixed sender ID. Loaded ones keep their saved
             // Overridable value.
-            if (createAction == OzCreateAction.Create)
+            if (createAction == OzCreateAction.Created)
             {
                 this.Overridable = false;
             }

@@ -193,7 +193,7 @@ namespace Ozeki
         {
             // Defaults are only applied to new items; loaded items keep their stored values, so
             // members added later stay null or zero there.
-            if (createAction == OzCreateAction.NewItemCreated)
+            if (createAction == OzCreateAction.Created)
             {
                 PhoneNumber = "";
                 SmsServiceUrl = "https://127.0.0.1:9511/api";

@@ -359,7 +359,7 @@ namespace Ozeki
             base.InitLoadedOrCreated(createAction);
             // Defaults are set only for brand new objects, so loaded or copied configurations keep
             // their own values.
-            if (createAction == OzCreateAction.CreateNew)
+            if (createAction == OzCreateAction.Created)
             {
                 HttpBasicAuthUsername = string.Empty;
                 HttpBasicAuthPassword = string.Empty;

@@ -111,7 +111,7 @@ namespace Ozeki.PBX
 			base.InitLoadedOrCreated(createAction);
 			// Defaults are applied only to newly created settings, so loaded settings keep their
 			// stored values.
-			if (createAction == OzCreateAction.CreatedNew)
+			if (createAction == OzCreateAction.Created)
 			{
 				initDefault();
 			}

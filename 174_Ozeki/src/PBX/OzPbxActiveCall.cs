@@ -194,7 +194,7 @@ namespace Ozeki.PBX
 
         private void CallSession_SessionStateChanged(object sender, SessionStateChangeEventArgs e)
         {
-            CallOnUpdated(OzUpdateEventType.Update);
+            CallOnUpdated(OzUpdateEventType.Updated);
             // The row update and the property change notification come before logging, so the
             // display does not wait on the log.
             CallOnPropertyChanged("CallState");

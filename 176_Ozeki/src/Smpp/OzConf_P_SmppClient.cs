@@ -143,7 +143,7 @@ namespace Ozeki.Smpp
     {
       base.InitLoadedOrCreated(createAction);
 
-      if (createAction == OzCreateAction.Create)
+      if (createAction == OzCreateAction.Created)
       {
         // These defaults are set only for a new configuration, so older saved data missing a
         // member keeps its deserialized value.
