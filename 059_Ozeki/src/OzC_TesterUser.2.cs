@@ -40,7 +40,7 @@ namespace Ozeki
 
         public override OzPersistanceType IsPersistent()
         {
-            return OzPersistanceType.MemoryOnly;
+            return OzPersistanceType.Memory;
         }
 
         protected override void CreateDefaultConfig()
@@ -495,7 +495,7 @@ namespace Ozeki
 		#region Task processing
 		public override OzProcResult In(OzMessageDeliveryTask task)
 		{
-			return OzProcResult.Consumed;
+			return OzProcResult.Processed;
         }
 
         public override void ProcessSubmitAccepted(OzMessageDeliveryTask task)

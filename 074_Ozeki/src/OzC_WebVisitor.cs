@@ -29,7 +29,7 @@ namespace Ozeki
         public override OzPersistanceType IsPersistent()
         {
             // currently there is no reason to persist this object
-            return OzPersistanceType.None;
+            return OzPersistanceType.Memory;
         }
 
         /// <summary>
@@ -102,7 +102,7 @@ namespace Ozeki
 			GPC.Refresh();
 
 			// the message has been completly processed:
-			return OzProcResult.Received;
+			return OzProcResult.Processed;
 		}
 
 		/// <summary>
@@ -130,7 +130,7 @@ namespace Ozeki
 			GPC.Refresh();
 
 			// the message has been completly processed:
-			return OzProcResult.Received;
+			return OzProcResult.Processed;
 		}
 
 		/// <summary>
@@ -177,7 +177,7 @@ namespace Ozeki
 			GPC.Refresh();
 
 			// the message has been completly processed:
-			return OzProcResult.Received;
+			return OzProcResult.Processed;
 		}
 
 		#endregion
