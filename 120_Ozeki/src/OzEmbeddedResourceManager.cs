@@ -574,6 +574,10 @@ namespace Ozeki
         {
             var assemblies = OzReflection.GetAssemblies();
 
+            // The program's own files (the web GUI's scripts and style sheets), also where the
+            // list above misses the assembly that holds this code (a program started by the starter).
+            CacheResourcesFromAssembly(typeof(OzEmbeddedResourceManager).Assembly);
+
             foreach (var assembly in assemblies)
             {
                 CacheResourcesFromAssembly(assembly);

@@ -4,8 +4,9 @@ using System.IO;
 namespace Ozeki
 {
     /// <summary>
-    /// Serves the files of the web root (the web server configuration's WWWRoot); paths that
-    /// would leave the root are refused.
+    /// Serves the files of the web root (the web server configuration's WWWRoot), then the
+    /// program's own resources (the web GUI's scripts and style sheets); paths that would leave
+    /// the root are refused.
     /// </summary>
     public class OzHttpRequestFilterStaticContent : OzHttpRequestFilter
     {
@@ -21,7 +22,50 @@ namespace Ozeki
         {
             string root = OzFeatureWebserver.Config?.WWWRoot ?? OzFeatureWebserver.WWWRoot;
             string path = Uri.UnescapeDataString(context.Request.Url?.AbsolutePath ?? "/");
-            return ResponseFromWWWRoot(context, root, path);
+            return ResponseFromWWWRoot(context, root, path) || ResponseFromResource(context, path);
+        }
+
+        /// <summary>
+        /// Sends the resource the path names and returns true, or returns false when there is none.
+        /// Pages name their files relative to their own path ("LoginForm/3/LoginForm.css" from
+        /// "/Control Panel/"), so leading folders are dropped one by one until a resource name ends
+        /// with the rest, slashes read as dots. A resource of the program comes before a file of
+        /// the resource cache (where the joined files are kept), which is written once and kept
+        /// over updates.
+        /// </summary>
+        public static bool ResponseFromResource(IOzHttpListenerContext context, string requestPath)
+        {
+            if (!Path.HasExtension(requestPath))
+                return false;
+            string[] parts = requestPath.Split(new[] { '/', '\\' }, StringSplitOptions.RemoveEmptyEntries);
+            var manager = OzEmbeddedResourceManager.Instance;
+            for (int i = 0; i < parts.Length; i++)
+            {
+                string name = string.Join(".", parts, i, parts.Length - i);
+                if (manager.TryGetResource(name, out OzEmbeddedResource resource, false) || manager.TryGetResource(name, out resource, true))
+                {
+                    using (resource)
+                        return ResponseFromBytes(context, resource.Name, resource.Decompress());
+                }
+            }
+            return false;
+        }
+
+        /// <summary>
+        /// Sends the bytes as the file of the given name, its type taken from the name.
+        /// </summary>
+        public static bool ResponseFromBytes(IOzHttpListenerContext context, string fileName, byte[] data)
+        {
+            if (data == null)
+                return false;
+            var response = context.Response;
+            response.StatusCode = 200;
+            response.ContentType = OzHTTPContentType.GetMimeType(OzEmbeddedResource.GetExtension(fileName));
+            response.ContentLength64 = data.Length;
+            if (!string.Equals(context.Request.HttpMethod, "HEAD", StringComparison.OrdinalIgnoreCase))
+                response.OutputStream.Write(data, 0, data.Length);
+            response.Close();
+            return true;
         }
 
         /// <summary>

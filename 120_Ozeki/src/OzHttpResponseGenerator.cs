@@ -210,6 +210,12 @@ namespace Ozeki
         }
 
         /// <summary>
+        /// What every document links: the browser side of the GUI (events, polling, replies) and
+        /// the base style sheet.
+        /// </summary>
+        public static readonly OzHtmlHead[] DocumentHeads = { new OzHtmlHead_CSS("DefaultLayout.css"), new OzHtmlHead_Script("WebGui.js") };
+
+        /// <summary>
         /// A layout that gives back a whole document is sent as it is; a body gets the document
         /// around it with the head elements and onload scripts collected during rendering.
         /// </summary>
@@ -220,7 +226,8 @@ namespace Ozeki
             if (start.StartsWith("<!DOCTYPE", StringComparison.OrdinalIgnoreCase) || start.StartsWith("<html", StringComparison.OrdinalIgnoreCase))
                 return body;
 
-            var heads = new List<OzHtmlHead>(r.Response.GetHeads());
+            var heads = new List<OzHtmlHead>(DocumentHeads);
+            heads.AddRange(r.Response.GetHeads().Where(h => !heads.Contains(h)));
             if (page != null)
                 heads.AddRange(page.Heads.Where(h => !heads.Contains(h)));
 
@@ -247,8 +254,9 @@ namespace Ozeki
             {
                 sb.AppendLine("<script>");
                 sb.AppendLine("window.addEventListener('load', function() {");
+                // Each component's script runs on its own, so one that fails stops no other.
                 foreach (var script in scripts)
-                    sb.AppendLine(script);
+                    sb.AppendLine("try { " + script + "\n} catch (e) { console.error(e); }");
                 sb.AppendLine("});");
                 sb.AppendLine("</script>");
             }
