@@ -15,6 +15,7 @@ var OzGui = {
     pollInterval: 1000,
     queue: Promise.resolve(),
     stopped: false,
+    live: false,
 
     // One ID per browser tab, kept over reloads of the tab; the server keeps what each tab saw.
     tabID: function () {
@@ -69,18 +70,18 @@ var OzGui = {
         return self.queue;
     },
 
-    // A reply that is no JSON list (the session ended, the page is gone) reloads the page, once:
-    // a page that answers so again right after its reload stops polling instead of looping.
+    // A reply that is no JSON list means the page is gone for this visitor (e.g. the session
+    // ended): a page that answered before is reloaded, so the server shows what stands there now
+    // (the login page); one that never answered (the login page shown in place of another) just
+    // stops polling.
     reply: function (resp, text) {
         var items;
         try { items = JSON.parse(text); } catch (e) { items = null; }
         if (!Array.isArray(items)) {
-            var last = Number(sessionStorage.getItem('OzGuiReload') || 0);
-            if (Date.now() - last < 30000) { this.stopped = true; return; }
-            sessionStorage.setItem('OzGuiReload', String(Date.now()));
-            location.reload();
+            if (this.live) location.reload(); else this.stopped = true;
             return;
         }
+        this.live = true;
         for (var i = 0; i < items.length; i++) {
             try { this.apply(items[i]); } catch (e) { console.error('web GUI ' + items[i].type + ' failed', e); }
         }
