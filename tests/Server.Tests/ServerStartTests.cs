@@ -1,5 +1,6 @@
 using System.Diagnostics;
 using System.Net;
+using System.Text.Json;
 using Xunit;
 
 namespace Server.Tests;
@@ -110,5 +111,47 @@ public class ServerStartTests : IClassFixture<ServerFixture>
         string home = await (await _server.GetAsync("", browser)).Content.ReadAsStringAsync();
         Assert.Contains("<title>Desktop</title>", home);
         Assert.DoesNotContain("name=\"Password\"", home);
+    }
+
+    [Fact]
+    public async Task PagesLinkTheBrowserScriptAndTheLinkedFilesAreServedWithTheirType()
+    {
+        using HttpClient browser = ServerFixture.NewBrowser();
+        string html = await (await _server.GetAsync("", browser)).Content.ReadAsStringAsync();
+        Assert.Contains("src=\"WebGui.js?v=", html);
+        Assert.Contains("href=\"DefaultLayout.css?v=", html);
+        Assert.Contains("href=\"LoginForm/3/LoginForm.css?v=", html);
+
+        var script = await _server.GetAsync("WebGui.js?v=1", browser);
+        Assert.Equal(HttpStatusCode.OK, script.StatusCode);
+        Assert.Equal("application/javascript", script.Content.Headers.ContentType.MediaType);
+        Assert.Contains("function clientAction(", await script.Content.ReadAsStringAsync());
+
+        // Linked relative to a page in an application folder.
+        var css = await _server.GetAsync("Control%20Panel/LoginForm/3/LoginForm.css", browser);
+        Assert.Equal(HttpStatusCode.OK, css.StatusCode);
+        Assert.Equal("text/css", css.Content.Headers.ContentType.MediaType);
+
+        Assert.Equal(HttpStatusCode.NotFound, (await _server.GetAsync("NoSuchFile.js", browser)).StatusCode);
+    }
+
+    // The request clientAction sends: the page's own URL, the action in the body.
+    [Fact]
+    public async Task ClientActionOfTheLoginFormGetsAnUpdateOrAnExecute()
+    {
+        using HttpClient browser = ServerFixture.NewBrowser();
+        string page = await (await _server.GetAsync("?a=Login", browser)).Content.ReadAsStringAsync();
+        string id = System.Text.RegularExpressions.Regex.Match(page, "id=\"(gpc\\d+)\" class=\"LoginForm\"").Groups[1].Value;
+        Dictionary<string, string> action(string password) => new()
+        {
+            ["Username"] = "admin", ["Password"] = password, ["ca"] = "Login",
+            ["mode"] = "AjaxUpdate", ["id"] = id, ["browsertabid"] = "T1", ["boottick"] = "0"
+        };
+
+        var failed = JsonSerializer.Deserialize<List<Dictionary<string, string>>>(await ServerFixture.PostFormAsync(browser, "?a=Login", action("wrong")));
+        Assert.Contains(failed, x => x["type"] == "Update" && x["id"] == id && x["data"].Contains("Invalid username or password"));
+
+        var passed = JsonSerializer.Deserialize<List<Dictionary<string, string>>>(await ServerFixture.PostFormAsync(browser, "?a=Login", action("admin")));
+        Assert.Contains(passed, x => x["type"] == "Execute" && x["data"].Contains("a=Home"));
     }
 }
