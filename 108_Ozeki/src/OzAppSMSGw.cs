@@ -705,7 +705,7 @@ namespace Ozeki
                 return;
             }
 
-            if (c.GetDefaultRouteOption() == OzDefaultRouteOption.Create_No_Route)
+            if (c.GetDefaultRouteOption() == OzDefaultRouteOption.Disabled)
             {
                 return;
             }

@@ -140,7 +140,8 @@ namespace Ozeki
     /// </summary>
     public enum OzDefaultRouteOption : int 
     {
-        Enabled, Disabled, DefaultRouteTarget, DefaultRouteSource 
+        Enabled, Disabled, DefaultRouteTarget, DefaultRouteSource,
+        Create_Destination_Only, AllowAll, OutputDeviceOnly, SendMessageToAllRoutes
     }
 
     #endregion

@@ -16,7 +16,7 @@ namespace Ozeki
     [OzA_NiceTypeName("Connection")]
     [OzA_Icon("OzC_Net_TypeIcon.svg")]
     [DataContract(Name = "OzC", Namespace = "Ozeki")]
-    public class OzC : OzManagedItemWithVisibleName, IOzPowerHost, IOzConnectionManagement, IOzLogSource, IOzUpdateNotification
+    public class OzC : OzManagedItemWithVisibleName, IOzPowerHost, IOzConnectionManagement, IOzLogSource, IOzUpdateNotification, IOzTabControlProvider
     {
         public const string MSG_Config = "config";
 
@@ -102,6 +102,17 @@ namespace Ozeki
 
         public string IconPath { get; set; }
 
+        [NonSerialized] private OzGPC_TabControl _tabControl;
+
+        /// <summary>
+        /// The tab control of the details page shown for this connection (set by the page).
+        /// </summary>
+        public OzGPC_TabControl TabControl
+        {
+            get { return _tabControl; }
+            set { _tabControl = value; }
+        }
+
         #endregion
 
         #region Configuration
@@ -161,6 +172,29 @@ namespace Ozeki
         {
             return false;
         }
+
+        /// <summary>
+        /// True for connections that can only send a message that names its recipient (SMS,
+        /// e-mail ...).
+        /// </summary>
+        public virtual bool IsToAddressRequired()
+        {
+            return false;
+        }
+
+        /// <summary>
+        /// Which default routes the gateway apps create for this connection.
+        /// </summary>
+        public virtual OzDefaultRouteOption GetDefaultRouteOption()
+        {
+            return OzDefaultRouteOption.Enabled;
+        }
+
+        /// <summary>
+        /// When set, the connection logs the data it exchanges with the other side.
+        /// </summary>
+        [DataMember]
+        public virtual bool CanLogCommunication { get; set; }
 
         protected virtual bool IsLogToFile()
         {
@@ -403,11 +437,40 @@ namespace Ozeki
         }
 
         /// <summary>
+        /// Queues the job on the connection's message thread and returns at once; without a
+        /// thread it runs on the caller's.
+        /// </summary>
+        public void RunOnMainThreadAsync(string source, Action action)
+        {
+            OzThreadModule thread = _messageThread;
+            if (thread == null)
+            {
+                action();
+                return;
+            }
+            thread.RunJobAsync(source, action);
+        }
+
+        /// <summary>
         /// Runs the reporting job (submit and delivery results) on the message thread.
         /// </summary>
         public void RunOnReportThreadSync(string source, Action action)
         {
             RunOnMainThreadSync(source, action);
+        }
+
+        /// <summary>
+        /// Runs when the connection is removed for good (not when the program stops): the powers
+        /// get ready for the uninstall, then PerformUninstall runs.
+        /// </summary>
+        public void PrepareForUninstall()
+        {
+            PowerHost.GetPowers_PrepareForUninstall();
+            PerformUninstall();
+        }
+
+        protected virtual void PerformUninstall()
+        {
         }
 
         protected override void SafeDispose()
@@ -470,7 +533,7 @@ namespace Ozeki
             OzConnectionState initial = InitConnectionState();
             if (initial == OzConnectionState.Connected)
             {
-                setConnected();
+                CallOnConnected();
             }
             else
             {
@@ -478,10 +541,16 @@ namespace Ozeki
             }
         }
 
+        /// <summary>
+        /// Runs the connect steps: the state goes to Connecting, the powers get ready, OnConnecting
+        /// is raised and PerformConnect runs. A connection that is connected at once reaches
+        /// Connected inside PerformConnect; one that binds later stays Connecting until it calls
+        /// CallOnConnected (or CallOnDisconnected when the attempt fails).
+        /// </summary>
         public void Connect()
         {
             _desiredConnectionState = OzDesiredConnectionState.Connected;
-            if (_connectionState == OzConnectionState.Connected)
+            if (_connectionState == OzConnectionState.Connected || _connectionState == OzConnectionState.Connecting)
             {
                 return;
             }
@@ -494,8 +563,76 @@ namespace Ozeki
                 }
             }
             _connectionState = OzConnectionState.Connecting;
+            ConnectionStateInfo = "Connecting";
+            foreach (OzPower p in getPowers())
+            {
+                p.GetReadyForConnect();
+            }
             OnConnecting?.Invoke(this, new OzConnEventArgs(this));
+            try
+            {
+                PerformConnect();
+            }
+            catch (Exception ex)
+            {
+                OzLogger.Log(LogSource, LogLevel.Error, "Could not connect " + ID + ". " + ex.Message);
+                callOnDisconnected(ex.Message);
+            }
+        }
+
+        /// <summary>
+        /// Opens the connection. By default the connection is connected at once; a connection that
+        /// binds later overrides it, starts its work and calls CallOnConnected when it is done.
+        /// </summary>
+        protected virtual void PerformConnect()
+        {
+            CallOnConnected();
+        }
+
+        /// <summary>
+        /// Closes the connection. By default the connection is disconnected at once; after it
+        /// returns the connection is disconnected in any case.
+        /// </summary>
+        protected virtual void PerformDisconnect()
+        {
+            CallOnDisconnected();
+        }
+
+        /// <summary>
+        /// Reports that the connection is up: the state becomes Connected, OnConnected is raised,
+        /// messaging starts and the connection manager is told. Does nothing when already
+        /// connected.
+        /// </summary>
+        public void CallOnConnected()
+        {
+            if (_connectionState == OzConnectionState.Connected)
+            {
+                return;
+            }
+            BeforeCallOnConnected();
             setConnected();
+            AfterCallOnConnected();
+        }
+
+        /// <summary>
+        /// Reports that the connection is down (closed, lost or the connect attempt failed). Does
+        /// nothing when already disconnected.
+        /// </summary>
+        public void CallOnDisconnected()
+        {
+            callOnDisconnected("");
+        }
+
+        protected virtual void BeforeCallOnConnected()
+        {
+        }
+
+        protected virtual void AfterCallOnConnected()
+        {
+        }
+
+        protected virtual void BeforeCallOnDisconnected()
+        {
         }
 
         private void setConnected()
@@ -513,6 +650,10 @@ namespace Ozeki
         public void Disconnect(string reason = "")
         {
             _desiredConnectionState = OzDesiredConnectionState.Disconnected;
+            foreach (OzPower p in getPowers())
+            {
+                p.GetReadyForDisConnect();
+            }
             setDisconnected(reason);
         }
 
@@ -530,6 +671,10 @@ namespace Ozeki
             setDisconnected(reason);
         }
 
+        /// <summary>
+        /// Disconnecting, then PerformDisconnect, then Disconnected, so the connection releases
+        /// its resources between the two events.
+        /// </summary>
         private void setDisconnected(string reason)
         {
             if (_connectionState == OzConnectionState.Disconnected)
@@ -538,6 +683,24 @@ namespace Ozeki
             }
             _connectionState = OzConnectionState.Disconnecting;
             OnDisconnecting?.Invoke(this, new OzConnEventArgs(this, reason));
+            try
+            {
+                PerformDisconnect();
+            }
+            catch (Exception ex)
+            {
+                OzLogger.Log(LogSource, LogLevel.Error, "Could not disconnect " + ID + ". " + ex.Message);
+            }
+            callOnDisconnected(reason);
+        }
+
+        private void callOnDisconnected(string reason)
+        {
+            if (_connectionState == OzConnectionState.Disconnected)
+            {
+                return;
+            }
+            BeforeCallOnDisconnected();
             _connectionState = OzConnectionState.Disconnected;
             ConnectionStateInfo = string.IsNullOrEmpty(reason) ? "Disconnected" : "Disconnected. " + reason;
             if (Msg != null)
@@ -546,6 +709,20 @@ namespace Ozeki
             }
             OnDisconnected?.Invoke(this, new OzConnEventArgs(this, reason));
             OzConnectionManager.Instance.CallOnConnectionDisconnected(this);
+        }
+
+        private List<OzPower> getPowers()
+        {
+            List<OzPower> powers = new List<OzPower>();
+            foreach (Type t in PowerHost.GetPowers())
+            {
+                OzPower p = PowerHost.GetPower(t);
+                if (p != null)
+                {
+                    powers.Add(p);
+                }
+            }
+            return powers;
         }
 
         #endregion

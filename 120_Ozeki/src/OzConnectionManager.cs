@@ -697,7 +697,7 @@ namespace Ozeki
         {
             // The powers are prepared for uninstall before the delete event, and the item is
             // disposed only after the event handlers have run.
-            item.PowerHost.GetPowers_PrepareForUninstall();
+            item.PrepareForUninstall();
             base.CallOnItemDeleted(item, raiseEvent);
             item.Dispose();
         }

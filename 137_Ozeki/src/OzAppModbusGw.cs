@@ -721,7 +721,7 @@ namespace Ozeki {
 			if(c.GetVisiblity() == OzVisibility.None) {
 				return;
 			}
-			if(c.GetDefaultRouteOption() == OzDefaultRouteOption.No) {
+			if(c.GetDefaultRouteOption() == OzDefaultRouteOption.Disabled) {
 				return;
 			}
 			// No rule is created for either the No or the AllowAll default-route option.
