@@ -345,7 +345,7 @@ namespace Ozeki
       if (data.Task == null)
         return;
       OzDeliveryReport deliveryReport = new OzDeliveryReport();
-      deliveryReport.DeliveryStatus = OzDeliveryReport.DeliveryStatusType.DeliveredSuccessfully;
+      deliveryReport.DeliveryStatus = OzDeliveryReport.DeliveryStatusType.Delivered;
       deliveryReport.DeliveryDate = OzDateTime.Now;
       data.Task.RoutingResult.From.Msg.Delivered(data.Task.ID, deliveryReport, this, true);
     }
@@ -355,7 +355,7 @@ namespace Ozeki
       if( data.Task == null )
         return;
       var deliveryReport = new OzDeliveryReport();
-      deliveryReport.DeliveryStatus = OzDeliveryReport.DeliveryStatusType.FailedInGateway;
+      deliveryReport.DeliveryStatus = OzDeliveryReport.DeliveryStatusType.NotDelivered;
       deliveryReport.DeliveryDate = OzDateTime.Now;
       data.Task.RoutingResult.From.Msg.DeliveryFailed(data.Task.ID, deliveryReport, this, true);
     }

@@ -44,7 +44,7 @@ namespace Ozeki
 		{
 			if (!IsDeliveryReportTesting) return;
 			string submitRef		= task.Message.Tags.GetTag(TagName_SubmitRef);
-			OzDeliveryReport dr		= this.CreateDeliveryReport(task, submitRef, OzDeliveryReport.DeliveryStatusType.Failed);
+			OzDeliveryReport dr		= this.CreateDeliveryReport(task, submitRef, OzDeliveryReport.DeliveryStatusType.NotDelivered);
 			this.ReportDelivered(dr);
 		}
 

@@ -122,7 +122,7 @@ namespace Ozeki
 			if (!IsDeliveryReportTesting)
 				return;
 			string SubmitRef = task.Message.Tags.GetTag(TagName_SubmitRef);
-			OzDeliveryReport DR = CreateDeliveryReport(task, SubmitRef, OzDeliveryReport.DeliveryStatusType.Undelivered);
+			OzDeliveryReport DR = CreateDeliveryReport(task, SubmitRef, OzDeliveryReport.DeliveryStatusType.NotDelivered);
 			ReportDelivered(DR);
 		}
 	}

@@ -230,7 +230,7 @@ namespace Ozeki
 				// The final status is fixed at registration. rnd.Next(100) gives 0..99, so a rate
 				// of 25 makes about a quarter of the reports Undelivered.
 				if (rnd.Next(100) < DeliveryReportUndeliveredRate)
-					DRStatus = OzDeliveryReport.DeliveryStatusType.Undelivered;
+					DRStatus = OzDeliveryReport.DeliveryStatusType.NotDelivered;
 				else
 					DRStatus = OzDeliveryReport.DeliveryStatusType.Delivered;
 				OzDeliveryReport DR = this.CreateDeliveryReport(task, SubmitRef, DRStatus);

@@ -118,7 +118,7 @@ namespace Ozeki
                 // Next(4) returns 0 to 3, so about one message in four gets a Failed report and
                 // the rest get Delivered.
                 if (rnd.Next(4) == 1)
-                    delStatus = OzDeliveryReport.DeliveryStatusType.Failed;
+                    delStatus = OzDeliveryReport.DeliveryStatusType.NotDelivered;
                 else
                     delStatus = OzDeliveryReport.DeliveryStatusType.Delivered;
 

@@ -2416,7 +2416,7 @@ namespace Ozeki
 				DeliveredToAddress = null,
 				DeliveredToStation = report.StationId,
 				DeliveryDate = report.ReportCreatedAt,
-				DeliveryStatus = OzDeliveryReport.DeliveryStatusType.DeliveredToTerminal,
+				DeliveryStatus = OzDeliveryReport.DeliveryStatusType.Delivered,
 				StatusMessage = "delivered",
 				SubmitReference = report.MessageID,
 			};

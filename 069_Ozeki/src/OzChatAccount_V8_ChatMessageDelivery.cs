@@ -83,7 +83,7 @@ namespace Ozeki
 
             OzDeliveryReport dr = new OzDeliveryReport();
             dr.DeliveryDate = pdu.GetReceivedDate();
-            dr.DeliveryStatus = OzDeliveryReport.DeliveryStatusType.DR_Delivered;
+            dr.DeliveryStatus = OzDeliveryReport.DeliveryStatusType.Delivered;
             dr.DeliveredToConnection = pdu.ReceivedByConnection;
             dr.DeliveredToAddress = pdu.ReceivedByAddress;
             dr.DeliveredToStation = pdu.ReceivedByStation;

@@ -50,7 +50,7 @@ namespace Ozeki
         }
         public void ProcessLoginDeliveryResult(OzChatAccount acc, OzDeliveryReport submitReport)
         {
-            if (submitReport.DeliveryStatus == OzDeliveryReport.DeliveryStatusType.Failed)
+            if (submitReport.DeliveryStatus == OzDeliveryReport.DeliveryStatusType.NotDelivered)
                 CallOnLoginFailed(acc, "Could not delivery login request. " + submitReport.StatusMessage);
         }
         public void processFromDomainController_LoginResponse(OzChatAccount acc, OzPDU_U2U_LoginResponse pdu)

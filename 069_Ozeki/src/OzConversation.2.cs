@@ -172,7 +172,7 @@ namespace Ozeki
             C.RunOnMainThreadAsync("OzConversation/Conversation_OnMessageSend", () => C.In(task));
 
 
-            OzDeliveryReport report = new OzDeliveryReport(C.ID, OzDeliveryReport.DeliveryStatusType.DeliveredToStation, msg.ID, "Delivered directly");
+            OzDeliveryReport report = new OzDeliveryReport(C.ID, OzDeliveryReport.DeliveryStatusType.Delivered, msg.ID, "Delivered directly");
             MessageReceivedByOtherParticipant(msg.ID, report);
 
             OzViewReport viewReport = new OzViewReport(C.ID, OzDateTime.Now);

@@ -113,7 +113,7 @@ namespace Ozeki
         {
             OzDeliveryReport dlv = new OzDeliveryReport();
             dlv.DeliveryDate = task.Message.ReceivedDate;
-            dlv.DeliveryStatus = OzDeliveryReport.DeliveryStatusType.DeliveriSucceed;
+            dlv.DeliveryStatus = OzDeliveryReport.DeliveryStatusType.Delivered;
             dlv.DeliveredToConnection = task.Message.ToConnection;
             dlv.DeliveredToAddress = task.Message.ToAddress;
             dlv.DeliveredToStation = OzFeatureMyComputer.StationID;

@@ -66,7 +66,7 @@ namespace Ozeki
             OzDeliveryReport deliveryReport = new OzDeliveryReport();
             deliveryReport.SubmitReference = pdu.MessageID;
             deliveryReport.DeliveryDate = pdu.DeliveryDate;
-            deliveryReport.DeliveryStatus = OzDeliveryReport.DeliveryStatusType.DeliverySuccessful;
+            deliveryReport.DeliveryStatus = OzDeliveryReport.DeliveryStatusType.Delivered;
             CallOnDataReceived(deliveryReport);
 
             OzPDU_OZX_Send_DeliverySuccess_Resp resp = new OzPDU_OZX_Send_DeliverySuccess_Resp();
@@ -80,7 +80,7 @@ namespace Ozeki
             OzDeliveryReport deliveryReport = new OzDeliveryReport();
             deliveryReport.SubmitReference = pdu.MessageID;
             deliveryReport.DeliveryDate = pdu.DeliveryFailedDate;
-            deliveryReport.DeliveryStatus = OzDeliveryReport.DeliveryStatusType.DeliveryFailed;
+            deliveryReport.DeliveryStatus = OzDeliveryReport.DeliveryStatusType.NotDelivered;
             CallOnDataReceived(deliveryReport);
 
             OzPDU_OZX_Send_DeliveryFailed_Resp resp = new OzPDU_OZX_Send_DeliveryFailed_Resp();

@@ -578,7 +578,7 @@ namespace Ozeki
 			dr.DeliveryReportReceivedOnConnection = C.ID;
 			dr.ToAddress = task.Message.ToAddress;
 			dr.FromAddress = task.Message.FromAddress;
-			dr.DeliveryStatus = OzDeliveryReport.DeliveryStatusType.Rejected;
+			dr.DeliveryStatus = OzDeliveryReport.DeliveryStatusType.NotDelivered;
 			dr.StatusMessage = "Insufficient credits";
 			dr.SubmitReference=submitRef;
 			

@@ -21,8 +21,19 @@ namespace Ozeki
             [OzA_NiceTypeName("Delivered")]
             Delivered,
             [OzA_NiceTypeName("Not delivered")]
-            NotDelivered
+            NotDelivered,
+            /// <summary>
+            /// Not final yet: the receiver still tries to deliver the message.
+            /// </summary>
+            [OzA_NiceTypeName("Pending")]
+            Pending
         }
+
+        /// <summary>
+        /// When the report was made.
+        /// </summary>
+        [DataMember(IsRequired = false, EmitDefaultValue = false)]
+        public DateTime CreateDate;
 
         [OzA_SQLColumn("DeliveryDate", DataType = OzDataType.DateTime)]
         [DataMember(IsRequired = false, EmitDefaultValue = false)]
@@ -48,14 +59,54 @@ namespace Ozeki
         [DataMember]
         public string FromAddress;
 
+        /// <summary>
+        /// The recipient address of the message the report is about.
+        /// </summary>
+        [OzA_SQLColumn("ToAddress")]
+        [DataMember]
+        public string ToAddress;
+
         [OzA_SQLColumn("DeliveredToAddress")]
         [DataMember]
         public string DeliveredToAddress;
 
+        [OzA_SQLColumn("DeliveredToConnection")]
+        [DataMember]
+        public string DeliveredToConnection;
+
+        [OzA_SQLColumn("DeliveredToStation")]
+        [DataMember(IsRequired = false)]
+        public string DeliveredToStation;
+
+        /// <summary>
+        /// The connection the report came in on.
+        /// </summary>
+        [OzA_SQLColumn("DeliveryReportReceivedThrough")]
+        [DataMember(IsRequired = false)]
+        public string DeliveryReportReceivedOnConnection;
+
         public OzDeliveryReport()
         {
             DeliveryDate = OzDateTime.Now;
+            CreateDate = DeliveryDate;
             DeliveryStatus = DeliveryStatusType.Unknown;
+        }
+
+        public OzDeliveryReport(string deliveredToConnection, DeliveryStatusType status, string reference, string statusMessage)
+            : this()
+        {
+            DeliveredToConnection = deliveredToConnection;
+            DeliveryStatus = status;
+            SubmitReference = reference;
+            StatusMessage = statusMessage;
+        }
+
+        /// <summary>
+        /// A copy with the same ID.
+        /// </summary>
+        public OzDeliveryReport Fork()
+        {
+            return M.Fork() as OzDeliveryReport;
         }
 
         public override string ToString()

@@ -154,7 +154,7 @@ namespace Ozeki
             
 				var dr = new OzDeliveryReport();
 				dr.DeliveryDate = pdu.GetReceivedDate();
-				dr.DeliveryStatus = OzDeliveryReport.DeliveryStatusType.Ok_Recevied;
+				dr.DeliveryStatus = OzDeliveryReport.DeliveryStatusType.Delivered;
 				dr.DeliveredToAddress = pdu.ReceivedByConnection + "@" + pdu.ReceivedByStation;
 				
             	ret.AddToDeliveryReportList(dr);

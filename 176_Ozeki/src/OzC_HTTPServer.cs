@@ -185,7 +185,7 @@ namespace Ozeki
         public override void ProcessUndelivered(OzMessageDeliveryTask task)
         {
             OzDeliveryReport status = new OzDeliveryReport();
-            status.DeliveryStatus = OzDeliveryReport.DeliveryStatusType.Undelivered;
+            status.DeliveryStatus = OzDeliveryReport.DeliveryStatusType.NotDelivered;
             status.DeliveryDate = OzDateTime.Now;
             task.RoutingResult.From.Msg.DeliveryFailed(task.ID, status, this, true);
         }
@@ -296,7 +296,7 @@ namespace Ozeki
                 deliveryStatus.DeliveryDate = OzDateTime.Now;
                 deliveryStatus.FromAddress = from;
                 deliveryStatus.DeliveredToAddress = to;
-                deliveryStatus.DeliveryStatus = OzDeliveryReport.DeliveryStatusType.Undelivered;
+                deliveryStatus.DeliveryStatus = OzDeliveryReport.DeliveryStatusType.NotDelivered;
                 deliveryStatus.StatusMessage = "Error reported at " + deliveryStatus.DeliveryDate;
                 OzRouterDeliveryReport.Instance.ProcessDeliveryReport(this, deliveryStatus);
             }

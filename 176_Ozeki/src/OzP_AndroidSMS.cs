@@ -566,7 +566,7 @@ namespace Ozeki
                 ToAddress = data.Recipient,
                 SubmitDate = data.SubmitDateTimestamp > 0 ? OzDateTime.UnixToDateTime(data.SubmitDateTimestamp) : DateTime.MinValue,
                 SubmitReference = data.MessageID,
-                DeliveryStatus = data.Status == "ok" ? OzDeliveryReport.DeliveryStatusType.Delivered : OzDeliveryReport.DeliveryStatusType.Failed,
+                DeliveryStatus = data.Status == "ok" ? OzDeliveryReport.DeliveryStatusType.Delivered : OzDeliveryReport.DeliveryStatusType.NotDelivered,
                 DeliveryDate = data.DeliveryDateTimestamp > 0 ? OzDateTime.UnixToDateTime(data.DeliveryDateTimestamp) : DateTime.MinValue,
                 DeliveredToAddress = data.Recipient,
                 StatusMessage = data.ErrorMessage,

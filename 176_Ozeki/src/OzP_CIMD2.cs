@@ -533,10 +533,10 @@ public class OzP_CIMD2 : OzP_NetworkServiceWithKeepalive
 		private OzDeliveryReport.DeliveryStatusType decodeDst(OzPDU_CIMD2_23_Operation_DeliverStatusReport pdu)
 			{
 				if (pdu.SC == "4")
-					return OzDeliveryReport.DeliveryStatusType.Success;
+					return OzDeliveryReport.DeliveryStatusType.Delivered;
 
 				if (pdu.SC == "3")
-					return OzDeliveryReport.DeliveryStatusType.Fail;
+					return OzDeliveryReport.DeliveryStatusType.NotDelivered;
 
 				return OzDeliveryReport.DeliveryStatusType.Unknown;
 			}
@@ -1616,7 +1616,7 @@ public class OzP_CIMD2 : OzP_NetworkServiceWithKeepalive
 
 		private string createStatusCode(OzPDU_SMS_MO_DELIVERY_REPORT sms)
 			{
-				if (sms.TP_ST.Value == OzDeliveryReport.DeliveryStatusType.Success)
+				if (sms.TP_ST.Value == OzDeliveryReport.DeliveryStatusType.Delivered)
 					return "4";
 
 				if (sms.TP_ST.Value == OzDeliveryReport.DeliveryStatusType.Unknown)

@@ -171,7 +171,7 @@ namespace Ozeki
             }
             // Only a Successful status goes to the submitted URL. Every other status goes to the
             // error URL, which must then be set.
-            if (sms.TP_ST.GetEnumValue() == OzDeliveryReport.DeliveryStatusType.Successful)
+            if (sms.TP_ST.GetEnumValue() == OzDeliveryReport.DeliveryStatusType.Delivered)
             {
                 return Submit(ConfigOfImpl.URL_Report_Submitted, null, true, sms, out transferReferenceIDorErrorMessage);
             }
@@ -198,7 +198,7 @@ namespace Ozeki
                 return OzProcResult.Error;
             }
             // Uses the same success/error split as submit reports, but with the delivered URL.
-            if (sms.TP_ST.GetEnumValue() == OzDeliveryReport.DeliveryStatusType.Successful)
+            if (sms.TP_ST.GetEnumValue() == OzDeliveryReport.DeliveryStatusType.Delivered)
             {
                 return Submit(ConfigOfImpl.URL_Report_Delivered, null, true, sms, out transferReferenceIDorErrorMessage);
             }

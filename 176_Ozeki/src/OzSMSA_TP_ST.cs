@@ -61,13 +61,13 @@ namespace Ozeki
             }
             else if (value <= 0x3F)
             {
-                return OzDeliveryReport.DeliveryStatusType.Failed;
+                return OzDeliveryReport.DeliveryStatusType.NotDelivered;
             }
             else if (value <= 0x5F)
             {
                 return OzDeliveryReport.DeliveryStatusType.Pending;
             }
-            return OzDeliveryReport.DeliveryStatusType.Failed;
+            return OzDeliveryReport.DeliveryStatusType.NotDelivered;
         }
         
         /// <summary>
@@ -85,7 +85,7 @@ namespace Ozeki
                 case OzDeliveryReport.DeliveryStatusType.Pending :
                     this.IntValue = 0x45;
                     return;
-                case OzDeliveryReport.DeliveryStatusType.Failed :
+                case OzDeliveryReport.DeliveryStatusType.NotDelivered :
                     this.IntValue = 0x49;
                     return;
             }

@@ -289,11 +289,11 @@ namespace Ozeki
                 case 1: // In progress
                 case 5: // No answer
                 case 6: // No answer
-                    pdu.TP_ST.Value = OzDeliveryReport.DeliveryStatusType.StillTryingStatus;
+                    pdu.TP_ST.Value = OzDeliveryReport.DeliveryStatusType.Pending;
                     break;
 
                 case 4: // Delivered
-                    pdu.TP_ST.Value = OzDeliveryReport.DeliveryStatusType.Success;
+                    pdu.TP_ST.Value = OzDeliveryReport.DeliveryStatusType.Delivered;
                     break;
 
                 case 2: // Expired
@@ -301,7 +301,7 @@ namespace Ozeki
                 case 7: // Withdrawn
                 case 8: // Deleted
                 case 9: // Deleted due to withdrawal
-                    pdu.TP_ST.Value = OzDeliveryReport.DeliveryStatusType.Fail;
+                    pdu.TP_ST.Value = OzDeliveryReport.DeliveryStatusType.NotDelivered;
                     break;
 
 

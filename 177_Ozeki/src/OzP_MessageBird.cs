@@ -204,11 +204,11 @@ namespace Ozeki
             //Status
             if (statusString == "delivered")
             {
-                message.TP_ST.Value = OzDeliveryReport.DeliveryStatusType.AcceptedMessage;
+                message.TP_ST.Value = OzDeliveryReport.DeliveryStatusType.Delivered;
             }
             else
             {
-                message.TP_ST.Value = OzDeliveryReport.DeliveryStatusType.TemporaryError;
+                message.TP_ST.Value = OzDeliveryReport.DeliveryStatusType.Pending;
             }
             //Recipient
             string recipient;

@@ -128,7 +128,7 @@ namespace Ozeki
             // Only status "1" counts as delivered. Every other value, including an empty one, is
             // reported as TimedOut.
             report.DeliveryStatus = (status == "1")
-                ? OzDeliveryReport.DeliveryStatusType.Delivered : OzDeliveryReport.DeliveryStatusType.TimedOut;
+                ? OzDeliveryReport.DeliveryStatusType.Delivered : OzDeliveryReport.DeliveryStatusType.NotDelivered;
             report.DeliveryDate = OzDateTime.Now;
             report.DeliveredToAddress = "";
             // The readable meaning is shown before the raw code. For example, desc "DELIVRD" with

@@ -427,9 +427,9 @@ namespace ozDrvOrionTelekom
         {
             switch (dr.DeliveryStatus)
             {
-                case OzDeliveryReport.DeliveryStatusType.DELIVERED: return DeliveryStatus.Success;
-                case OzDeliveryReport.DeliveryStatusType.FAILED: return DeliveryStatus.Failed;
-                case OzDeliveryReport.DeliveryStatusType.UNKNOWN:
+                case OzDeliveryReport.DeliveryStatusType.Delivered: return DeliveryStatus.Success;
+                case OzDeliveryReport.DeliveryStatusType.NotDelivered: return DeliveryStatus.Failed;
+                case OzDeliveryReport.DeliveryStatusType.Unknown:
                 default: return DeliveryStatus.Unknown;
             }
         }

@@ -52,7 +52,7 @@ public class OzP_OZX : OzP_NetworkServiceWithKeepalive
         OzDeliveryReport rep = new OzDeliveryReport();
         rep.SubmitReference = pdu.MessageID;
         rep.DeliveryDate = pdu.DeliveryFailedDate;
-        rep.DeliveryStatus = OzDeliveryReport.DeliveryStatusType.Failed;
+        rep.DeliveryStatus = OzDeliveryReport.DeliveryStatusType.NotDelivered;
 
         CallOnDataReceived(rep);
 

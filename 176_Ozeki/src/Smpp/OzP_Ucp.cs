@@ -157,7 +157,7 @@ namespace Ozeki.Smpp
             sms.TP_ST.Reason = decodeRsn(pdu);
             decodePayload(pdu, sms);
 
-            if (dst != OzDeliveryReport.DeliveryStatusType.SM_STATUS_PENDING) CallOnDataReceived(sms);
+            if (dst != OzDeliveryReport.DeliveryStatusType.Pending) CallOnDataReceived(sms);
 
             string resid = createResponseID(pdu);
 
@@ -175,9 +175,9 @@ namespace Ozeki.Smpp
 
         OzDeliveryReport.DeliveryStatusType decodeDst(OzPDU_UCP_OT_53_DeliveryNotification pdu)
         {
-            if (pdu.Dst == "0") return OzDeliveryReport.DeliveryStatusType.SM_STATUS_RECEIVED;
-            if (pdu.Dst == "1") return OzDeliveryReport.DeliveryStatusType.SM_STATUS_PENDING;
-            return OzDeliveryReport.DeliveryStatusType.SM_STATUS_ERROR;
+            if (pdu.Dst == "0") return OzDeliveryReport.DeliveryStatusType.Delivered;
+            if (pdu.Dst == "1") return OzDeliveryReport.DeliveryStatusType.Pending;
+            return OzDeliveryReport.DeliveryStatusType.NotDelivered;
         }
 
         string decodeRsn(OzPDU_UCP_OT_53_DeliveryNotification pdu)
@@ -233,15 +233,15 @@ namespace Ozeki.Smpp
 
         string createDst(OzPDU_SMS_MO_DELIVERY_REPORT sms)
         {
-            if (sms.TP_ST.Value == OzDeliveryReport.DeliveryStatusType.SM_STATUS_RECEIVED) return "0";
-            if (sms.TP_ST.Value == OzDeliveryReport.DeliveryStatusType.SM_STATUS_PENDING) return "1";
+            if (sms.TP_ST.Value == OzDeliveryReport.DeliveryStatusType.Delivered) return "0";
+            if (sms.TP_ST.Value == OzDeliveryReport.DeliveryStatusType.Pending) return "1";
             return "2";
         }
 
         string createRsn(OzPDU_SMS_MO_DELIVERY_REPORT sms)
         {
-            if (sms.TP_ST.Value == OzDeliveryReport.DeliveryStatusType.SM_STATUS_RECEIVED) return "";
-            if (sms.TP_ST.Value == OzDeliveryReport.DeliveryStatusType.SM_STATUS_ERROR) return "108"; // delivery failed
+            if (sms.TP_ST.Value == OzDeliveryReport.DeliveryStatusType.Delivered) return "";
+            if (sms.TP_ST.Value == OzDeliveryReport.DeliveryStatusType.NotDelivered) return "108"; // delivery failed
             return ""; // pending is not an error in itself
         }
 
