@@ -172,7 +172,7 @@ namespace Ozeki {
                 if(sr.messageInfo[0].submitResult == "OK") {
                     OzLogger.Log(LogSource, LogLevel.Information, "Message " + message.ID + " successfully sent. SMSC responded with: " + sr.messageInfo[0].submitResultDesc + ".");
                     string uid = sr.messageInfo[0].messageID;
-                    OzSubmitReport hreport = new OzSubmitReport(ID, OzSubmitReport.SubmitStatusType.SubmitSucceeded, uid);
+                    OzSubmitReport hreport = new OzSubmitReport(ID, OzSubmitReport.SubmitStatusType.Submitted, uid);
                     task.Message.AddSubmitReport(hreport);
                     return OzProcResult.Success;
                 } else {

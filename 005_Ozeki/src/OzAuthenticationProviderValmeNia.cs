@@ -33,7 +33,7 @@ namespace Ozeki
             {
                 if (l_httpSession.IsOurEmbeddedBrowser())
                 {
-                    l_result = new OzAuthenticationResult(this, request, OzAuthenticationStatus.Failed, "Valmenia authentication is not allowed in the chat client");
+                    l_result = new OzAuthenticationResult(this, request, OzAuthenticationStatus.UserLogonFailed, "Valmenia authentication is not allowed in the chat client");
                     CallOnAuthenticationResult(l_result);
                     return l_result;
                 }
@@ -58,13 +58,13 @@ namespace Ozeki
                 {
                     l_state.Account = l_account;
                 }
-                l_result = new OzAuthenticationResult(this, request, OzAuthenticationStatus.Success);
+                l_result = new OzAuthenticationResult(this, request, OzAuthenticationStatus.UserSuccessfullyLoggedIn);
                 CallOnAuthenticationResult(l_result);
                 return l_result;
             }
 
             //Not found or error - return reason
-            l_result = new OzAuthenticationResult(this, request, OzAuthenticationStatus.Failed, l_errorMessage);
+            l_result = new OzAuthenticationResult(this, request, OzAuthenticationStatus.UserLogonFailed, l_errorMessage);
             CallOnAuthenticationResult(l_result);
             return l_result;
         }

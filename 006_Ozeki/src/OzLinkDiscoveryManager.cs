@@ -53,7 +53,7 @@ namespace Ozeki
 
       // A highly reliable link counts as success, yet the out endpoint then holds the failed
       // cached value or null.
-      if(OzLinkAggregator.Instance.GetLinkInformation(remoteStationID).ConnectionReliability == OzConnectionReliability.HighlyReliable)
+      if(OzLinkAggregator.Instance.GetLinkInformation(remoteStationID).ConnectionReliability == OzConnectionReliability.VeryReliable)
       {
         return true;
       }

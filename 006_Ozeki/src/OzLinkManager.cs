@@ -197,7 +197,7 @@ namespace Ozeki
                 return;
             }
 
-            if (connectionToRename.ConnectionSetupType == OzConnectionSetupType.Temporary_Server)
+            if (connectionToRename.ConnectionSetupType == OzConnectionSetupType.Temporary_Incoming)
             {
                 OzLogger.Log(M.LogSource, LogLevel.Error, "[Handshake Error] Welcome PDU NACK received (" + pdu.Reason + ") " + pdu.MyStationID + " (" + fromConn.RemoteEndPoint + "). Closing connection.");
 
@@ -373,7 +373,7 @@ namespace Ozeki
 
             link.welcomeReceived++;
 
-            if (link.ConnectionSetupType == OzConnectionSetupType.Temporary_Server && link.welcomeReceived < 3)
+            if (link.ConnectionSetupType == OzConnectionSetupType.Temporary_Incoming && link.welcomeReceived < 3)
                 sendWelcome(link);  // If we are server and we haven't already sent welcome, we respond with welcome
 
             if (link.welcomeReceived > 2) 
@@ -515,7 +515,7 @@ namespace Ozeki
 
             link.requestedID = pdu.MyStationID;
 
-            if (link.ConnectionSetupType == OzConnectionSetupType.Temporary_Server)
+            if (link.ConnectionSetupType == OzConnectionSetupType.Temporary_Incoming)
             {
                 received_WelcomeMessageAckAsServer(link, pdu);
             }
@@ -598,7 +598,7 @@ namespace Ozeki
 
         void destroyLowerPriorityLink(OzP2PLink link, OzPDU_S2S_Welcome pdu, OzP2PLink existinglink)
         {
-            if (existinglink.ConnectionSetupType == OzConnectionSetupType.Temporary_Server && link.ConnectionSetupType == OzConnectionSetupType.Temporary_Server)
+            if (existinglink.ConnectionSetupType == OzConnectionSetupType.Temporary_Incoming && link.ConnectionSetupType == OzConnectionSetupType.Temporary_Incoming)
             {
                 destroyExisting_KeepNew(link, pdu, existinglink);
                 return;
@@ -781,7 +781,7 @@ namespace Ozeki
         /// <returns></returns>
         private OzP2PLink AddLink_Server(string remoteStationID, string remoteEndpoint, OzP conn = null)
         {
-            OzP2PLink p2pLink = new OzP2PLink(OzConnectionSetupType.Temporary_Server, remoteStationID, remoteEndpoint);
+            OzP2PLink p2pLink = new OzP2PLink(OzConnectionSetupType.Temporary_Incoming, remoteStationID, remoteEndpoint);
             conn.Owner = p2pLink;
             p2pLink.Connection = conn;
             string item_ID;
@@ -1120,19 +1120,19 @@ namespace Ozeki
         {
             OzLogger.Log(this.LogSource, LogLevel.Message, "[LinkManager] Reconnecting link to " + remoteStationID + ", " + remoteEndpoint);
 
-            if (link.ConnectionSetupType == OzConnectionSetupType.Temporary_Client && link.ConnectionState == OzConnectionState.Connected)
+            if (link.ConnectionSetupType == OzConnectionSetupType.Temporary_Outgoing && link.ConnectionState == OzConnectionState.Connected)
             {
                 OzLogger.Log(M.LogSource, LogLevel.Message, "[LinkManager] Client link not created, because an outgoing connected link with the same station ID is found to " + remoteStationID + ", " + remoteEndpoint);
                 OnLinkEstablished.Raise(this, new OzP2PConnectionEstablishedArgs(remoteStationID, link.RemoteEndPoint, link.RemoteStationPublicKey, link.ConnectionSetupType));
             }
-            else if (link.ConnectionSetupType == OzConnectionSetupType.Temporary_Client && link.ConnectionState != OzConnectionState.Connecting) // outgoing, but not connected
+            else if (link.ConnectionSetupType == OzConnectionSetupType.Temporary_Outgoing && link.ConnectionState != OzConnectionState.Connecting) // outgoing, but not connected
             {
                 OzLogger.Log(M.LogSource, LogLevel.Message, "[LinkManager] Client link will be created, because an outgoing temporary NOT connected link with the same station ID is found to " + remoteStationID + ", " + remoteEndpoint);
                 Remove("[LinkManager] New link will be created", link);
 
                 findOrCreateClientLink(remoteStationID, remoteEndpoint);
             }
-            else if (link.ConnectionSetupType == OzConnectionSetupType.Temporary_Server) // incoming, waiting response
+            else if (link.ConnectionSetupType == OzConnectionSetupType.Temporary_Incoming) // incoming, waiting response
             {
                 OzLogger.Log(M.LogSource, LogLevel.Message, "[LinkManager] Client link not created, because an incoming link with the same station ID is found to " + remoteStationID + ", " + remoteEndpoint);
                 OnLinkEstablished.Raise(this, new OzP2PConnectionEstablishedArgs(remoteStationID, link.RemoteEndPoint, link.RemoteStationPublicKey, link.ConnectionSetupType));
@@ -1162,7 +1162,7 @@ namespace Ozeki
         OzP2PLink AddLink_Client(string remoteStationID, string remoteEndpoint)
         {
 
-            OzP2PLink link = new OzP2PLink(OzConnectionSetupType.Temporary_Client, remoteStationID, remoteEndpoint);
+            OzP2PLink link = new OzP2PLink(OzConnectionSetupType.Temporary_Outgoing, remoteStationID, remoteEndpoint);
 
             removeLinksForRemoteStationID("Rename from undefined ID", remoteStationID);  
 
@@ -1464,7 +1464,7 @@ namespace Ozeki
 
             OzLogger.Log(M.LogSource, LogLevel.Message, "[Handshake In] Welcome PDU DUP received from " + pdu.MyStationID + " (" + fromConn.RemoteEndPoint + ").");
 
-            if (connectionToRename.ConnectionSetupType == OzConnectionSetupType.Temporary_Server)
+            if (connectionToRename.ConnectionSetupType == OzConnectionSetupType.Temporary_Incoming)
             {
                 OzLogger.Log(M.LogSource, LogLevel.Error, "[Handshake Error] Welcome PDU DUP received by server " + pdu.MyStationID + " (" + fromConn.RemoteEndPoint + "). Closing connection.");
                 Remove(connectionToRename);

@@ -344,7 +344,7 @@ namespace Ozeki
 			welcomeReceived = 0;
 			ConnectionSetupLock = new object();
 
-			ConnectionState = OzConnectionState.Pending;
+			ConnectionState = OzConnectionState.Connecting;
 
 			setupLogging();
 			ResetAge();

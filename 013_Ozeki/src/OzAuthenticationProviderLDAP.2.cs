@@ -132,7 +132,7 @@ namespace Ozeki
                     if (!context.ValidateCredentials(username, password))
                     {
                         var result = new Ozeki.OzAuthenticationResult(this, request, 
-                            OzAuthenticationStatus.Denied, "");
+                            OzAuthenticationStatus.UserLogonFailed, "");
                         CallOnAuthenticationResult(result);
                         return result;
                     }
@@ -140,7 +140,7 @@ namespace Ozeki
                     if (!RequireGroupMembership)
                     {
                         var result = new OzAuthenticationResult(this, request,
-                            OzAuthenticationStatus.Accepted, "");
+                            OzAuthenticationStatus.UserSuccessfullyLoggedIn, "");
                         CallOnAuthenticationResult(result);
                         return result;
                     }
@@ -159,7 +159,7 @@ namespace Ozeki
                     if (uc != null && studentGroup != null && uc.IsMemberOf(studentGroup))
                     {
                         var result = new OzAuthenticationResult(this, request,
-                            OzAuthenticationStatus.Accepted, "");
+                            OzAuthenticationStatus.UserSuccessfullyLoggedIn, "");
                         // The user's number is tried first. loadTags never overwrites an existing
                         // SenderID, so the group's number is used only when the user has none.
                         if (UseTelephoneNumberAsSenderID && loadTags(context, uc, tags))
@@ -181,7 +181,7 @@ namespace Ozeki
                                 if (currentUsername == username)
                                 {
                                     var result = new OzAuthenticationResult(this, request,
-                                        OzAuthenticationStatus.Accepted, "");
+                                        OzAuthenticationStatus.UserSuccessfullyLoggedIn, "");
                                     if (UseTelephoneNumberAsSenderID && loadTags(context, user, tags))
                                         result.Tags = tags;
                                     if (UseTelephoneNumberAsSenderID && loadTags(context, studentGroup, tags))
@@ -198,7 +198,7 @@ namespace Ozeki
                                     if (currentUsername == username)
                                     {
                                         var result = new OzAuthenticationResult(this, request,
-                                            OzAuthenticationStatus.Accepted, "");
+                                            OzAuthenticationStatus.UserSuccessfullyLoggedIn, "");
                                         if (UseTelephoneNumberAsSenderID && loadTags(context, user, tags))
                                             result.Tags = tags;
                                         if (UseTelephoneNumberAsSenderID && loadTags(context, studentGroup, tags))
@@ -216,7 +216,7 @@ namespace Ozeki
                                     if (currentUsername == username)
                                     {
                                         var result = new OzAuthenticationResult(this, request,
-                                            OzAuthenticationStatus.Accepted, "");
+                                            OzAuthenticationStatus.UserSuccessfullyLoggedIn, "");
                                         if (UseTelephoneNumberAsSenderID && loadTags(context, user, tags))
                                             result.Tags = tags;
                                         if (UseTelephoneNumberAsSenderID && loadTags(context, studentGroup, tags))
@@ -245,7 +245,7 @@ namespace Ozeki
                         if (userOu == Container.ToUpperInvariant())
                         {
                             var result = new OzAuthenticationResult(this, request,
-                                OzAuthenticationStatus.Accepted, "");
+                                OzAuthenticationStatus.UserSuccessfullyLoggedIn, "");
                             CallOnAuthenticationResult(result);
                             return result;
                         }
@@ -254,7 +254,7 @@ namespace Ozeki
 
                 {
                     var result = new Ozeki.OzAuthenticationResult(this, request,
-                        OzAuthenticationStatus.Denied, "");
+                        OzAuthenticationStatus.UserLogonFailed, "");
                     CallOnAuthenticationResult(result);
                     return result;
                 }
@@ -262,14 +262,14 @@ namespace Ozeki
             catch (System.DirectoryServices.DirectoryServicesCOMException dse)
             {
                 var result = new Ozeki.OzAuthenticationResult(this, request,
-                    OzAuthenticationStatus.Failure, dse.Message);
+                    OzAuthenticationStatus.UserLogonFailed, dse.Message);
                 CallOnAuthenticationResult(result);
                 return result;
             }
             catch (Exception ex)
             {
                 var result = new Ozeki.OzAuthenticationResult(this, request,
-                    OzAuthenticationStatus.Denied, ex.Message);
+                    OzAuthenticationStatus.UserLogonFailed, ex.Message);
                 CallOnAuthenticationResult(result);
                 return result;
             }

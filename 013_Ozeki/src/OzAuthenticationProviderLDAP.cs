@@ -118,7 +118,7 @@ namespace Ozeki
 
 					if (!searchDomain.ValidateCredentials(userId, userPassword))
 					{
-						var authenticationUnsecessfulResult = new OzAuthenticationResult(this, request, OzAuthenticationStatus.Failure, "");
+						var authenticationUnsecessfulResult = new OzAuthenticationResult(this, request, OzAuthenticationStatus.UserLogonFailed, "");
 						CallOnAuthenticationResult(authenticationUnsecessfulResult);
 						return authenticationUnsecessfulResult;
 					}
@@ -127,7 +127,7 @@ namespace Ozeki
 
 					if (!RequireGroupMembership)
 					{
-						var authenticationSecessfulResult = new OzAuthenticationResult(this, request, OzAuthenticationStatus.Success, "");
+						var authenticationSecessfulResult = new OzAuthenticationResult(this, request, OzAuthenticationStatus.UserSuccessfullyLoggedIn, "");
 						CallOnAuthenticationResult(authenticationSecessfulResult);
 						return authenticationSecessfulResult;
 					}
@@ -148,7 +148,7 @@ namespace Ozeki
 					if (user != null && group != null && user.IsMemberOf(group))
 					{
 
-						var authenticationSecessfulResult = new OzAuthenticationResult(this, request, OzAuthenticationStatus.Success, "");
+						var authenticationSecessfulResult = new OzAuthenticationResult(this, request, OzAuthenticationStatus.UserSuccessfullyLoggedIn, "");
 
 						// The user's number is tried before the group's. loadTags never replaces
 						// an existing SenderID, so the group number is used only when the user has
@@ -181,7 +181,7 @@ namespace Ozeki
 
 							if (principalName == userId)
 							{
-								var authenticationSecessfulResult = new OzAuthenticationResult(this, request, OzAuthenticationStatus.Success, "");
+								var authenticationSecessfulResult = new OzAuthenticationResult(this, request, OzAuthenticationStatus.UserSuccessfullyLoggedIn, "");
 
 								if (UseTelephoneNumberAsSenderID && loadTags(searchDomain, principal, tags))
 								{
@@ -204,7 +204,7 @@ namespace Ozeki
 
 								if (principalName == userId)
 								{
-									var authenticationSecessfulResult = new OzAuthenticationResult(this, request, OzAuthenticationStatus.Success, "");
+									var authenticationSecessfulResult = new OzAuthenticationResult(this, request, OzAuthenticationStatus.UserSuccessfullyLoggedIn, "");
 
 									if (UseTelephoneNumberAsSenderID && loadTags(searchDomain, principal, tags))
 									{
@@ -226,7 +226,7 @@ namespace Ozeki
 							// InitLoadedOrCreated.
 							if (GetProperty(searchDomain, principal, LoginFieldName, out principalName) && principalName == userId)
 							{
-								var authenticationSecessfulResult = new OzAuthenticationResult(this, request, OzAuthenticationStatus.Success, "");
+								var authenticationSecessfulResult = new OzAuthenticationResult(this, request, OzAuthenticationStatus.UserSuccessfullyLoggedIn, "");
 
 								if (UseTelephoneNumberAsSenderID && loadTags(searchDomain, principal, tags))
 								{
@@ -259,13 +259,13 @@ namespace Ozeki
 						string tmpGroup = GetContainer(user1.DistinguishedName);
 						if (tmpGroup.ToUpperInvariant() == Container.ToUpperInvariant())
 						{
-							var authenticationSecessfulResult = new OzAuthenticationResult(this, request, OzAuthenticationStatus.Success, "");
+							var authenticationSecessfulResult = new OzAuthenticationResult(this, request, OzAuthenticationStatus.UserSuccessfullyLoggedIn, "");
 							CallOnAuthenticationResult(authenticationSecessfulResult);
 							return authenticationSecessfulResult;
 						}
 					}
 
-					var authenticationUnsecessfulResult = new OzAuthenticationResult(this, request, OzAuthenticationStatus.Failure, "");
+					var authenticationUnsecessfulResult = new OzAuthenticationResult(this, request, OzAuthenticationStatus.UserLogonFailed, "");
 					CallOnAuthenticationResult(authenticationUnsecessfulResult);
 					return authenticationUnsecessfulResult;
 				}
@@ -274,13 +274,13 @@ namespace Ozeki
 			{
 				// Directory COM errors are reported as Error. Every other exception is reported as
 				// Failure, and both carry the message.
-				var authenticationUnsecessfulResult = new OzAuthenticationResult(this, request, OzAuthenticationStatus.Error, exc.Message);
+				var authenticationUnsecessfulResult = new OzAuthenticationResult(this, request, OzAuthenticationStatus.UserLogonFailed, exc.Message);
 				CallOnAuthenticationResult(authenticationUnsecessfulResult);
 				return authenticationUnsecessfulResult;
 			}
 			catch (Exception exc)
 			{
-				var authenticationUnsecessfulResult = new OzAuthenticationResult(this, request, OzAuthenticationStatus.Failure, exc.Message);
+				var authenticationUnsecessfulResult = new OzAuthenticationResult(this, request, OzAuthenticationStatus.UserLogonFailed, exc.Message);
 				CallOnAuthenticationResult(authenticationUnsecessfulResult);
 				return authenticationUnsecessfulResult;
 			}

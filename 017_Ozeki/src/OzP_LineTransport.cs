@@ -40,22 +40,22 @@ namespace Ozeki
             OzPDULineProtocol pdu = data as OzPDULineProtocol;
             if (!this.validatePdu(pdu))
             {
-                return PDUReceivedResultType.Failed;
+                return PDUReceivedResultType.InvalidDataReceived;
             }
 
             if (!this.validateChecksum(pdu))
             {
-                return PDUReceivedResultType.Failed;
+                return PDUReceivedResultType.InvalidDataReceived;
             }
 
             if (!this.handleAckPDU(pdu))
             {
-                return PDUReceivedResultType.Failed;
+                return PDUReceivedResultType.InvalidDataReceived;
             }
 
             if (!this.handleDuplicateMessage(pdu))
             {
-                return PDUReceivedResultType.Failed;
+                return PDUReceivedResultType.InvalidDataReceived;
             }
 
             // Stored only after the duplicate check passes, so a PDU that fails any check never
@@ -64,7 +64,7 @@ namespace Ozeki
 
             try
             {
-                return this.ParseIncomingPDU(pdu) ? PDUReceivedResultType.Processed : PDUReceivedResultType.Failed;
+                return this.ParseIncomingPDU(pdu) ? PDUReceivedResultType.DoNothing : PDUReceivedResultType.InvalidDataReceived;
             }
             catch (Exception e)
             {
@@ -74,7 +74,7 @@ namespace Ozeki
                     $"Error during onDataReceived '{pdu}' on port: '{this.PortName}'. Reason: {e.Message}.");
             }
 
-            return PDUReceivedResultType.Failed;
+            return PDUReceivedResultType.InvalidDataReceived;
         }
 
         private bool ParseIncomingPDU(OzPDULineProtocol pdu)

@@ -172,7 +172,7 @@ namespace Ozeki
 
       // Every PDU is reported as processed, even ones logged as invalid, so none is passed further
       // up.
-      return PDUReceivedResultType.Processed;
+      return PDUReceivedResultType.DoNothing;
     }
 
     OzC_DeviceSerial findDeviceFromPDU(OzPDULineProtocol pdu)

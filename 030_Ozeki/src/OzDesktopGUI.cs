@@ -65,7 +65,7 @@ namespace Ozeki
                 case OzBCMCommandTypes.CloseBrowser:
                     CaseOfCloseBrowser(callbackMessage);
                     break;
-                case OzBCMCommandTypes.CloseWindow:
+                case OzBCMCommandTypes.CloseWindows:
                     CaseOfCloseWindows(callbackMessage);
                     break;
                 case OzBCMCommandTypes.ConversationCreated:

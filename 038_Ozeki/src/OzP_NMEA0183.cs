@@ -47,7 +47,7 @@ namespace Ozeki
         protected override PDUReceivedResultType ProcessDataReceivedFromLayerBelow(ref object data)
         {
             var pdu = data as OzPDUString;
-            if (pdu == null) return PDUReceivedResultType.ErrorLogMessage;
+            if (pdu == null) return PDUReceivedResultType.InvalidDataReceived;
 
             lock (_inputBuffer)
             {
@@ -57,7 +57,7 @@ namespace Ozeki
                 if (_firstSentence) stripLeadingGarbage();
                 if (!_firstSentence) parseNMEASentences();
 
-                return PDUReceivedResultType.Passed;
+                return PDUReceivedResultType.DoNothing;
             }
         }
 

@@ -18,7 +18,7 @@ public class OzProduct : OzManagedItemWithDetails
 {
   #region Class fields
 
-  [OzA_Fork(OzA_Fork.ForkMode.Later)]
+  [OzA_Fork(OzA_Fork.ForkMode.CopySerialized)]
   protected OzProductHeader _productheader;
 
   [DataMember]

@@ -101,12 +101,11 @@ namespace Ozeki
             var authResult = provider.Authenticate(authRequest);
             switch (authResult.Status)
             {
-                case OzAuthenticationStatus.Failed:
+                case OzAuthenticationStatus.UserLogonFailed:
                 case OzAuthenticationStatus.UserNotFound:
-                case OzAuthenticationStatus.WrongPassword:
                     result = createResonse(OzApi_ResponseCodes.ErrorAccessDenied, "Invalid username or password");
                     break;
-                case OzAuthenticationStatus.Successful:
+                case OzAuthenticationStatus.UserSuccessfullyLoggedIn:
                 default:
                     string secret; string errorMessage;
                     if (!loadOrCreateUserSecret(username, out secret, out errorMessage))

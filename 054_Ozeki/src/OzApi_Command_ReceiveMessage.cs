@@ -60,13 +60,13 @@ public class OzApi_Command_ReceiveMessage : OzApi_Command
                 queue = user.Msg.Qm.GetQueueByType(OzQType.Out);
                 return queue.Select().Query();
             case "sent":
-                queue = user.Msg.Qm.GetQueueByType(OzQType.Sent);
+                queue = user.Msg.Qm.GetQueueByType(OzQType.Out_Submit_Accepted);
                 return queue.Select().Query();
             case "notsent":
-                queue = user.Msg.Qm.GetQueueByType(OzQType.NotSent);
+                queue = user.Msg.Qm.GetQueueByType(OzQType.Out_Submit_Rejected);
                 return queue.Select().Query();
             case "delete":
-                queue = user.Msg.Qm.GetQueueByType(OzQType.Del);
+                queue = user.Msg.Qm.GetQueueByType(OzQType.Deleted);
                 return queue.Select().Query();
         }
 

@@ -59,7 +59,7 @@ namespace Ozeki
         {
             get
             {
-                return OzMessagingModeType.Persistent;
+                return OzMessagingModeType.Mod_Execute_Normal;
             }
         }
 

@@ -61,7 +61,7 @@ namespace Ozeki
 		private void returnSubmitReport(OzMessageDeliveryTask task, out string submitRef)
 		{
 			submitRef = CyneTraStrings.RandomString();
-			OzSubmitReport sr = new OzSubmitReport(this.ID, OzSubmitReport.SubmitStatusType.Accepted, submitRef);
+			OzSubmitReport sr = new OzSubmitReport(this.ID, OzSubmitReport.SubmitStatusType.Submitted, submitRef);
 			Msg.ReportSubmitAccepted(task, sr);
 		}
 
@@ -84,7 +84,7 @@ namespace Ozeki
 			// of sending it back to this connection.
 			mout.ToConnection	= null;
 			mout.Tags.AddTag(TagName_SubmitRef, submitRef);
-			mout.DeliveryStatus = OzMessageDeliveryStatus.ReadyToSend;
+			mout.DeliveryStatus = OzMessageDeliveryStatus.NotYetSubmitted;
 			Msg.Out(mout);
 		}
 

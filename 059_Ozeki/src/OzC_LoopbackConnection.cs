@@ -63,7 +63,7 @@ namespace Ozeki
 		private void returnSubmitReport(OzMessageDeliveryTask task, out string submitRef)
 		{
 			submitRef = CyneTraStrings.RandomString();
-			OzSubmitReport SR = new(ID, OzSubmitReport.SubmitStatusType.Accepted, submitRef);
+			OzSubmitReport SR = new(ID, OzSubmitReport.SubmitStatusType.Submitted, submitRef);
 			this.Msg.ReportSubmitAccepted(task, SR);
 		}
 
@@ -83,7 +83,7 @@ namespace Ozeki
 			OutgoingMessage.FromConnection = ID;
 			OutgoingMessage.ToConnection = null;
 			OutgoingMessage.Tags.AddTag(TagName_SubmitRef, submitRef);
-			OutgoingMessage.DeliveryStatus = OzMessageDeliveryStatus.Undelivered;
+			OutgoingMessage.DeliveryStatus = OzMessageDeliveryStatus.NotYetSubmitted;
 			
 			Msg.Out(OutgoingMessage);
 		}

@@ -39,7 +39,7 @@ namespace Ozeki
         {
             base.CreateDefaultConfig();
 
-            Config.Cleanup.CleanupPolicy = OzCleanupModeType.KeepLime;
+            Config.Cleanup.CleanupPolicy = OzCleanupModeType.CleanupAfter;
 
         }
 

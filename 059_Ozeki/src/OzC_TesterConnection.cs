@@ -222,7 +222,7 @@ namespace Ozeki
 		private void registerForDeliveryReport(OzMessageDeliveryTask task)
 		{
 			string SubmitRef = CyneTraStrings.RandomString();
-			OzSubmitReport Sr = new OzSubmitReport(ID, OzSubmitReport.SubmitStatusType.Accepted, SubmitRef);
+			OzSubmitReport Sr = new OzSubmitReport(ID, OzSubmitReport.SubmitStatusType.Submitted, SubmitRef);
 			if (IsDeliveryReportTesting) {
 				string PreferedReference = getPreferredReference(task);
 				OzRouterDeliveryReport.Instance.CreateEntry(this, task, SubmitRef, PreferedReference);

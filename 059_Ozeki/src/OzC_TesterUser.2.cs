@@ -46,16 +46,16 @@ namespace Ozeki
         protected override void CreateDefaultConfig()
         {
             base.CreateDefaultConfig();
-            this.Config.Cleanup.CleanupPolicy = OzCleanupModeType.CleanupImmediately;
+            this.Config.Cleanup.CleanupPolicy = OzCleanupModeType.CleanupOnSubmitReport;
         }
 
         #region Delivery request
         public override OzDeliveryReportMethod IsDeliveryReportRequested()
         {
             if (IsDeliveryReportRequest)
-                return OzDeliveryReportMethod.DeliverDeliveryReport;
+                return OzDeliveryReportMethod.ReportOnly;
             else
-                return OzDeliveryReportMethod.NoDeliveryReport;
+                return OzDeliveryReportMethod.None;
         }
         #endregion
 

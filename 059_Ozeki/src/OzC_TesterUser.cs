@@ -52,13 +52,13 @@ namespace Ozeki
         {
             base.CreateDefaultConfig();
 
-            Config.Cleanup.CleanupPolicy = OzCleanupModeType.KeepLime;
+            Config.Cleanup.CleanupPolicy = OzCleanupModeType.CleanupAfter;
         }
 
         public override OzDeliveryReportMethod IsDeliveryReportRequested()
         {
             if (IsDeliveryReportRequest == true)
-                return OzDeliveryReportMethod.Request;
+                return OzDeliveryReportMethod.ReportOnly;
             return OzDeliveryReportMethod.None;
         }
 

@@ -63,7 +63,7 @@ namespace Ozeki
 		protected override void CreateDefaultConfig()
 		{
 			base.CreateDefaultConfig();
-			this.Config.Cleanup.CleanupPolicy = OzCleanupModeType.CleanupImmediately;
+			this.Config.Cleanup.CleanupPolicy = OzCleanupModeType.CleanupOnSubmitReport;
 		}
 
 		public override OzProcResult In(OzMessageDeliveryTask task)
@@ -105,7 +105,7 @@ namespace Ozeki
         private void registerForDeliveryReport(OzMessageDeliveryTask task)
         {
             string submitRef = CyneTraStrings.RandomString();
-            OzSubmitReport srep = new OzSubmitReport(ID, OzSubmitReport.SubmitStatusType.Accepted, submitRef);
+            OzSubmitReport srep = new OzSubmitReport(ID, OzSubmitReport.SubmitStatusType.Submitted, submitRef);
 
             if (IsDeliveryReportTesting)
             {

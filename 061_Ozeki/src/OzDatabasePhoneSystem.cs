@@ -678,7 +678,7 @@ namespace Ozeki
         }
         public override OzDeliveryReportMethod IsDeliveryReportRequested()
         {
-            return OzDeliveryReportMethod.Always;
+            return OzDeliveryReportMethod.ReportOnly;
         }
         public override OzConnectionMode ConnectionMode { get { return OzConnectionMode.Reverse; } }
 

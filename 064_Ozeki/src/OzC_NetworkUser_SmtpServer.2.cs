@@ -254,7 +254,7 @@ namespace Ozeki
 
         public override OzDeliveryReportMethod IsDeliveryReportRequested()
         {
-            return OzDeliveryReportMethod.OnInternalForward;
+            return OzDeliveryReportMethod.ReportOnly;
         }
 
         protected override bool IsMultiClientSupported()

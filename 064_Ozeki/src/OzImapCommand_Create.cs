@@ -20,7 +20,7 @@ namespace Ozeki
                     var newOozkey = OzImapFolderNameMatch.ConvertToSystemQName(oldImapName);
                     // The new queue key is derived from the IMAP name; the original IMAP name is
                     // kept in the Imap_Folder_Name tag.
-                    var queue = qm.CreateQ(newOozkey, OzQType.FolderToStore);
+                    var queue = qm.CreateQ(newOozkey, OzQType.Standard);
                     queue.Tags.AddTag("Imap_Folder_Name", oldImapName);
                     qm.UpdateItem(queue);
                 }

@@ -55,7 +55,7 @@ namespace Ozeki
             OzAuthenticationRequestSynchronized result = Session.Auth.CallOnLoginRequest(user, pass, Session.LayerAboveToTheTop);
             // A missing result counts as a failed login, the same as any status other than a valid
             // login.
-            if (result.Result == null || result.Result.Status != OzAuthenticationStatus.VaildLogin)
+            if (result.Result == null || result.Result.Status != OzAuthenticationStatus.UserSuccessfullyLoggedIn)
             {
                 OzLogger.Log(Session.LogSource, LogLevel.Error, "Login failed for user " + user + "." + (result.Result == null ? "" : "Reason: " + result.Result.ErrorMessage));
                 // Failure resets the state to NotAuthenticated, so the response reports a NO.

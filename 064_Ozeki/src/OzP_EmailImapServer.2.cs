@@ -171,7 +171,7 @@ namespace Ozeki
             // When the layer directly below is the TCP server itself, the connection is refused.
             if (LayerBelowToTheBottom is OzP_TCPServer)
             {
-                return OzConnectionState.DisconnectAll;
+                return OzConnectionState.Disconnected;
             }
 
             closeAfterWrite = false;
@@ -223,7 +223,7 @@ namespace Ozeki
                 {
                     sendData(responseMessage);
                 }
-                return PDUReceivedResultType.ProcessedByOtherPReqToBeReturned;
+                return PDUReceivedResultType.DoNothing;
             }
         }
 

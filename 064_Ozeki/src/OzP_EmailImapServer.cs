@@ -218,7 +218,7 @@ namespace Ozeki
 					sendData(responseData);
 				}
 
-				return PDUReceivedResultType.Processed;
+				return PDUReceivedResultType.DoNothing;
 			}
 		}
 

@@ -256,7 +256,7 @@ namespace Ozeki
             {
                 send(text);
             }
-            return PDUReceivedResultType.Ok;
+            return PDUReceivedResultType.DoNothing;
         }
 
         /// <summary>
@@ -271,7 +271,7 @@ namespace Ozeki
             var authenticationResult = this.Auth.CallOnLoginRequest(user, pass, this.LayerAboveToTheTop);
 
             // Result handling
-            if (authenticationResult.Result == null || authenticationResult.Result.Status != OzAuthenticationStatus.Accepted)
+            if (authenticationResult.Result == null || authenticationResult.Result.Status != OzAuthenticationStatus.UserSuccessfullyLoggedIn)
             {
                 OzLogger.Log(LogSource, LogLevel.Error, "Login failed for user " + user + "." + (authenticationResult.Result == null ? "" : "Reason: " + authenticationResult.Result.ErrorMessage));
                 Authenticated = false;

@@ -106,7 +106,7 @@ namespace Ozeki
 				send(responseData);
 			}
 
-			return PDUReceivedResultType.Processed;
+			return PDUReceivedResultType.DoNothing;
 		}
 
 		public string onLineReceived(OzPDUString pdu, out bool disconnect)
@@ -289,7 +289,7 @@ namespace Ozeki
 		{
 			OzAuthenticationRequestSynchronized authReq = Auth.CallOnLoginRequest(user, pass, this.LayerAboveToTheTop);
 			if (authReq.Result == null ||
-				authReq.Result.Status != OzAuthenticationStatus.Ok)
+				authReq.Result.Status != OzAuthenticationStatus.UserSuccessfullyLoggedIn)
 			{
 				OzLogger.Log(LogSource, LogLevel.Error, "Login failed for user " + user + "." + ((authReq.Result == null) ? "" : "Reason: " + authReq.Result.ErrorMessage));
 				Authenticated = false;

@@ -705,7 +705,7 @@ namespace Ozeki
 			if (!string.IsNullOrEmpty(result))
 				send(result);
 
-			return PDUReceivedResultType.Stay_Connected;
+			return PDUReceivedResultType.DoNothing;
 		}
 
 		void setupIfNoAuthRequired()
@@ -720,7 +720,7 @@ namespace Ozeki
 		{
 			OzAuthenticationRequestSynchronized response = Auth.CallOnLoginRequest(user, pass, LayerAboveToTheTop);
 
-			if (response.Result == null || response.Result.Status != OzAuthenticationStatus.SUCCESSFUL)
+			if (response.Result == null || response.Result.Status != OzAuthenticationStatus.UserSuccessfullyLoggedIn)
 			{
 				OzLogger.Log(LogSource, LogLevel.Err, @"Login failed for user " + user + @"." + (response.Result == null ? "" : @"Reason: " + response.Result.ErrorMessage));
 				this.Authenticated = false;

@@ -49,7 +49,7 @@ namespace Ozeki
                     e.Item, TimeSpan.FromSeconds(8));
                 // A null result counts as failure, so a provider that does not answer in time
                 // leaves the sender unregistered.
-                if (e.Item.Result == null || e.Item.Result.Status != OzAuthenticationStatus.Successful)
+                if (e.Item.Result == null || e.Item.Result.Status != OzAuthenticationStatus.UserSuccessfullyLoggedIn)
                 {
                     OzLogger.Log(M.LogSource, LogLevel.Error, "Login failed with username " + e.Item.Request.Username
                      + ". Using authentication provider " + provider.ToString());
@@ -60,7 +60,7 @@ namespace Ozeki
                 provider = new OzAuthenticationProvider();
                 ((OzManagedItemWithName)provider).Name = "SMTP authnetication disabled";
                 var res = new OzAuthenticationResult(provider, e.Item.Request,
-                    OzAuthenticationStatus.Successful, "");
+                    OzAuthenticationStatus.UserSuccessfullyLoggedIn, "");
                 e.Item.Result = res;
             }
             OzLogger.Log(M.LogSource, LogLevel.Info, "Successful login with username " + e.Item.Request.Username

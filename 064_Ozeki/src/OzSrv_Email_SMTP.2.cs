@@ -31,7 +31,7 @@ namespace Ozeki
 				// On failure the method returns before findNetworkClientC, so no client user is
 				// looked up or created.
 				OzFeatureAuthentication.Instance.Authenticate(GetAuthenticationProvider(), e.Item);
-				if (e.Item.Result == null || e.Item.Result.Status != OzAuthenticationStatus.Authenticated)
+				if (e.Item.Result == null || e.Item.Result.Status != OzAuthenticationStatus.UserSuccessfullyLoggedIn)
 				{
 					OzLogger.Log(M.LogSource, LogLevel.Information, "Login failed with username " + e.Item.Request.Username + ". Using authentication provider " + authP.ToString());
 					return;
@@ -43,7 +43,7 @@ namespace Ozeki
 				// into the request.
 				authP = new OzAuthenticationProvider();
 				authP.Name = "SMTP authnetication disabled";
-				var auResult = new OzAuthenticationResult(authP, e.Item.Request, OzAuthenticationStatus.Authenticated, "");
+				var auResult = new OzAuthenticationResult(authP, e.Item.Request, OzAuthenticationStatus.UserSuccessfullyLoggedIn, "");
 				e.Item.Result = auResult;
 			}
 			OzLogger.Log(M.LogSource, LogLevel.Success, "Successful login with username " + e.Item.Request.Username + ". Using authentication provider " + authP.ToString());

@@ -62,7 +62,7 @@ namespace Ozeki
             if (Conf_P_EmailSmtpServer.SMTPAuthenticationMethod != OzConf_P_EmailSmtpServer.AuthMode.None)
             {
                 OzFeatureAuthentication.Instance.Authenticate(GetAuthenticationProvider(), e.Item);
-                if (e.Item.Result == null || e.Item.Result.Status != OzAuthenticationStatus.Successful)
+                if (e.Item.Result == null || e.Item.Result.Status != OzAuthenticationStatus.UserSuccessfullyLoggedIn)
                 {
                     OzLogger.Log(M.LogSource, LogLevel.info, "Login failed with username " + e.Item.Request.Username + ". Using authentication provider " + provider.ToString());
                     return;
@@ -74,7 +74,7 @@ namespace Ozeki
                 provider = new OzAuthenticationProvider();
                 provider.Name = "SMTP authnetication disabled";
 
-                var result = new OzAuthenticationResult(provider, e.Item.Request, OzAuthenticationStatus.Successful, "");
+                var result = new OzAuthenticationResult(provider, e.Item.Request, OzAuthenticationStatus.UserSuccessfullyLoggedIn, "");
                 e.Item.Result = result;
             }
 

@@ -471,7 +471,7 @@ namespace Ozeki
 		#region members SubscribeToConnection
 		/// <summary>Enter the connection ID you wish to subscribe to.</summary>
 		[DataMember()]
-		[OzA_NiceTypeName("Subscribe to"),OzA_Fork(OzA_Fork.ForkMode.Trigger)]
+		[OzA_NiceTypeName("Subscribe to"),OzA_Fork(OzA_Fork.ForkMode.CopySerialized)]
 		[OzA_Form("SubscribeToConnection",TabPage="General",GroupBox="Subscribe",Label="Connection",Description="Enter the connection ID you wish to subscribe to.",Below="e.g.: mygps@mydomain.com")]
 		[OzA_Validator(typeof(OzValidator_NotEmpty))]
 		[OzA_List("Subscribe to connection")]
@@ -480,7 +480,7 @@ namespace Ozeki
 		#region members SubscribeToAddress
 		/// <summary>Enter the address you wish to subscribe to.</summary>
 		[DataMember()]
-		[OzA_Fork(OzA_Fork.ForkMode.Trigger)]
+		[OzA_Fork(OzA_Fork.ForkMode.CopySerialized)]
 		[OzA_Form("SubscribeToAddress",TabPage="General",GroupBox="Subscribe",Description="Enter the address you wish to subscribe to.",After="optional",Popup="Leave empty if unsure",Below="e.g.: johnsmith@mydomain.com")]
 		[OzA_List("Subscribe to address")]
 		public string SubscribeToAddress { get; set; }

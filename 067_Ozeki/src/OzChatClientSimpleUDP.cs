@@ -206,7 +206,7 @@ namespace Ozeki
             _udpClient = new OzP_UDPClient(conf);
 
             // Must be set before connecting so the UDP client aims to stay running.
-            _udpClient.DesiredConnectionState = OzDesiredConnectionState.Running;
+            _udpClient.DesiredConnectionState = OzDesiredConnectionState.Connected;
 
             _udpClient.OnConnected += new EventHandler<OzConnEventArgs>(_udpClient_OnConnected);
             _udpClient.OnDisconnected += new EventHandler<OzConnEventArgs>(_udpClient_OnDisconnected);
@@ -222,7 +222,7 @@ namespace Ozeki
             Connected = false;
             this.stopPing();
 
-            _udpClient.DesiredConnectionState = OzDesiredConnectionState.Closed;
+            _udpClient.DesiredConnectionState = OzDesiredConnectionState.Disconnected;
 
             _udpClient.OnDataReceived -= new EventHandler<OzPDUTransferEventArgs>(_udpClient_OnDataReceived);
             _udpClient.OnConnected -= new EventHandler<OzConnEventArgs>(_udpClient_OnConnected);

@@ -96,7 +96,7 @@ namespace Ozeki{
 			// The three checks run in order and each reports LoginFailed itself; ret is null only
 			// when true is returned.
 			if (OzFeatureP2P.Config.ChatLoginMode == OzConf_P2P.OzChatLoginMode.Disabled) {
-				ret = new OzAuthenticationResult(this, request, OzAuthenticationStatus.LoginFailed, "Chat user logins are disabled.");
+				ret = new OzAuthenticationResult(this, request, OzAuthenticationStatus.UserLogonFailed, "Chat user logins are disabled.");
 				CallOnAuthenticationResult(ret);
 				return false;
 			}
@@ -104,15 +104,15 @@ namespace Ozeki{
 
 			OzHttpSession session = request.StateObject as OzHttpSession;
 			if (session == null) {
-				ret = new OzAuthenticationResult(this, request, OzAuthenticationStatus.LoginFailed, "Chat user logins are only allowed from a webbrowser or the ozeki chat client.");
+				ret = new OzAuthenticationResult(this, request, OzAuthenticationStatus.UserLogonFailed, "Chat user logins are only allowed from a webbrowser or the ozeki chat client.");
 				CallOnAuthenticationResult(ret);
 				return false;
 			}
 
 			// Only reached when a session exists, so IsLocalClient is never read from a null
 			// session.
-			if (OzFeatureP2P.Config.ChatLoginMode == OzConf_P2P.OzChatLoginMode.LocalOnly && session.IsLocalClient == false) {
-				ret = new OzAuthenticationResult(this, request, OzAuthenticationStatus.LoginFailed, "Chat user logins are not allowed from remote browsers.");
+			if (OzFeatureP2P.Config.ChatLoginMode == OzConf_P2P.OzChatLoginMode.Local && session.IsLocalClient == false) {
+				ret = new OzAuthenticationResult(this, request, OzAuthenticationStatus.UserLogonFailed, "Chat user logins are not allowed from remote browsers.");
 				CallOnAuthenticationResult(ret);
 				return false;
 			}
@@ -158,7 +158,7 @@ namespace Ozeki{
 
 		/// <summary> </summary>
 		protected void reportPendingState(OzAuthenticationRequest request, out OzAuthenticationResult ret) {
-			ret = new OzAuthenticationResult(this, request, OzAuthenticationStatus.LoginWaitingResponse, "");
+			ret = new OzAuthenticationResult(this, request, OzAuthenticationStatus.Pending, "");
 			CallOnAuthenticationResult(ret);
 		}
 		
@@ -186,11 +186,11 @@ namespace Ozeki{
 
 			OzAuthenticationResult ret;
 			if (IsSuccess) {
-				ret = new OzAuthenticationResult(this, req, OzAuthenticationStatus.LoginSuccessful, errorMessage);
+				ret = new OzAuthenticationResult(this, req, OzAuthenticationStatus.UserSuccessfullyLoggedIn, errorMessage);
 				handleSuccessfulLogin(account, req);
 			}
 			else {
-				ret = new OzAuthenticationResult(this, req, OzAuthenticationStatus.LoginFailed, errorMessage);
+				ret = new OzAuthenticationResult(this, req, OzAuthenticationStatus.UserLogonFailed, errorMessage);
 				// On failure CallOnAuthenticationResult runs here and again below, so failure
 				// listeners receive the result twice.
 				CallOnLoginProgress(req, "Login failed: " + errorMessage);

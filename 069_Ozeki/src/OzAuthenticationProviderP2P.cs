@@ -36,7 +36,7 @@ namespace Ozeki
             OzAuthenticationResult result;
             if (IsSuccess)
             {
-                result = new OzAuthenticationResult(this, session, OzAuthenticationStatus.Success, errorMessage);
+                result = new OzAuthenticationResult(this, session, OzAuthenticationStatus.UserSuccessfullyLoggedIn, errorMessage);
                 handleSuccessfulLogin(account, session);
 
             }

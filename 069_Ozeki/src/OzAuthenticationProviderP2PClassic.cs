@@ -66,7 +66,7 @@ namespace Ozeki
             // The exact names "admin" and "Guest" are rejected. The comparison is case-sensitive.
             if (request.Username == "admin" || request.Username == "Guest")
             {
-                ret = new OzAuthenticationResult(this, request, OzAuthenticationStatus.Failed, "The " + request.Username + " user cannot be used as a chat user");
+                ret = new OzAuthenticationResult(this, request, OzAuthenticationStatus.UserLogonFailed, "The " + request.Username + " user cannot be used as a chat user");
                 base.CallOnAuthenticationResult(ret);
                 return false;
             }
@@ -74,7 +74,7 @@ namespace Ozeki
             // Later steps cast StateObject to OzHttpSession, so anything else is refused here.
             if (!(request.StateObject is OzHttpSession))
             {
-                ret = new OzAuthenticationResult(this, request, OzAuthenticationStatus.Failed, "The login request did not contain a login session");
+                ret = new OzAuthenticationResult(this, request, OzAuthenticationStatus.UserLogonFailed, "The login request did not contain a login session");
                 base.CallOnAuthenticationResult(ret);
                 return false;
             }
@@ -82,7 +82,7 @@ namespace Ozeki
             domain = determineDomain(request);
             if (domain == "localhost")
             {
-                ret = new OzAuthenticationResult(this, request, OzAuthenticationStatus.Failed, "The login request did not contain a valid chat domain");
+                ret = new OzAuthenticationResult(this, request, OzAuthenticationStatus.UserLogonFailed, "The login request did not contain a valid chat domain");
                 base.CallOnAuthenticationResult(ret);
                 return false;
             }
@@ -277,7 +277,7 @@ namespace Ozeki
             base.CallOnLoginProgress(request, "Relay connection state: " + regstatus.ToString());
             // The domain-at-relay flag is shown only while unregistered, to help explain why
             // registration has not happened yet.
-            if (regstatus == OzRegistrationType.NotRegistered)
+            if (regstatus == OzRegistrationType.Unregistered)
             {
                 var isReg = dom.DomainAvailableAtRelay.ToString();
                 base.CallOnLoginProgress(request, "Domain at relay: " + isReg);

@@ -85,7 +85,7 @@ namespace Ozeki
 
             if (request.Username == "admin" || request.Username == "Guest")
             {
-                ret = new OzAuthenticationResult(this, request, OzAuthenticationStatus.Error,
+                ret = new OzAuthenticationResult(this, request, OzAuthenticationStatus.UserLogonFailed,
                     "The " + request.Username + " user cannot be used as a chat user");
                 base.CallOnAuthenticationResult(ret);
                 return false;
@@ -93,7 +93,7 @@ namespace Ozeki
 
             if (!(request.StateObject is OzHttpSession))
             {
-                ret = new OzAuthenticationResult(this, request, OzAuthenticationStatus.Error,
+                ret = new OzAuthenticationResult(this, request, OzAuthenticationStatus.UserLogonFailed,
                         "The login request did not contain a login session");
                 base.CallOnAuthenticationResult(ret);
                 return false;
@@ -103,7 +103,7 @@ namespace Ozeki
             domain = determineDomain(request);
             if (domain == "localhost" && server == null)
             {
-                ret = new OzAuthenticationResult(this, request, OzAuthenticationStatus.Error,
+                ret = new OzAuthenticationResult(this, request, OzAuthenticationStatus.UserLogonFailed,
                         "The login request did not contain a valid chat domain");
                 base.CallOnAuthenticationResult(ret);
                 return false;

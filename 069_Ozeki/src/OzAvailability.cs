@@ -256,7 +256,7 @@ namespace Ozeki
 			TypeNameNice = OzA_NiceTypeName.GetName(type);
 			RSAPublicKey = OzFeatureEncryption.RSAKey.PublicKey;
 
-			if (C.ConnectionState == OzConnectionState.CONNECTED)
+			if (C.ConnectionState == OzConnectionState.Connected)
 			{
 				SetConnected();
 			}
@@ -281,7 +281,7 @@ namespace Ozeki
 			TypeNameNice = Account.TypeNameNice;
 			RSAPublicKey = OzFeatureEncryption.RSAKey.PublicKey;
 
-			if (Account.ConnectionState == OzConnectionState.CONNECTED)
+			if (Account.ConnectionState == OzConnectionState.Connected)
 			{
 				SetConnected();
 			}
@@ -486,18 +486,18 @@ namespace Ozeki
 		/// </summary>
 		public void SetDisconnected()
 		{
-			if (this.ConnectionState == OzConnectionState.CONNECTED)
+			if (this.ConnectionState == OzConnectionState.Connected)
 			{
 				this.LastSeenDate = OzDateTime.Now;
 			}
 
-			this.ConnectionState = OzConnectionState.DISCONNECTED;
+			this.ConnectionState = OzConnectionState.Disconnected;
 			this.ConnectionStateInfo = "Disconnected";
 		}
 
 		public void SetConnected()
 		{
-			this.ConnectionState = OzConnectionState.CONNECTED;
+			this.ConnectionState = OzConnectionState.Connected;
 			this.ConnectionStateInfo = "Connected";
 
 			this.LastSeenDate = OzDateTime.Now;
@@ -511,7 +511,7 @@ namespace Ozeki
 			this.ConnectionState = connectionState;
 			this.ConnectionStateInfo = stateInfo;
 
-			if (this.ConnectionState == OzConnectionState.CONNECTED)
+			if (this.ConnectionState == OzConnectionState.Connected)
 			{
 				this.LastSeenDate = OzDateTime.Now;
 			}

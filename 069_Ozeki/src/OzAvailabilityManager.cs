@@ -256,13 +256,13 @@ namespace Ozeki
 			// No matching entry counts as Offline. Otherwise one Online entry is enough to return
 			// Online.
 			if (avs.Count == 0)
-				return OzConnectionState.Offline;
+				return OzConnectionState.Disconnected;
 
 			foreach (var av in avs)
-				if (av.ConnectionState == OzConnectionState.Online)
-					return OzConnectionState.Online;
+				if (av.ConnectionState == OzConnectionState.Connected)
+					return OzConnectionState.Connected;
 
-			return OzConnectionState.Offline;
+			return OzConnectionState.Disconnected;
 		}
 
 		/// <summary>
@@ -306,7 +306,7 @@ namespace Ozeki
 			{
 				av.ConnectionState = search.ConnectionState;
 				// LastSeenDate is set only on a change to Online, not on every update.
-				if (av.ConnectionState == OzConnectionState.Online)
+				if (av.ConnectionState == OzConnectionState.Connected)
 					av.LastSeenDate = OzDateTime.Now;
 				updated = true;
 			}

@@ -220,7 +220,7 @@ namespace Ozeki
 
         public override OzDeliveryReportMethod IsDeliveryReportRequested()
         {
-            return OzDeliveryReportMethod.No;
+            return OzDeliveryReportMethod.None;
         }
 
         protected override void PerformConnect()

@@ -47,7 +47,7 @@ namespace Ozeki
 
         private void OnChatMessageSubmitReportReceived(OzPDU_U2U_ChatMessage pdu, OzSubmitReport submitReport)
         {
-            if (submitReport.SubmitStatus != OzSubmitReport.SubmitStatusType.SSR_Ok)
+            if (submitReport.SubmitStatus != OzSubmitReport.SubmitStatusType.Submitted)
                 return;
 
             if (!isChatMessage(pdu))

@@ -29,7 +29,7 @@ namespace Ozeki
 
 		protected override OzConnectionState InitConnectionState()
 		{
-			return OzConnectionState.Online;
+			return OzConnectionState.Connected;
 		}
 
 		[OzA_ComboOption]

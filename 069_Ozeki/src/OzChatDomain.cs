@@ -60,10 +60,10 @@ namespace Ozeki {
 				OzLogger.Log(this.logSources, LogLevel.Error,  "[Security warning] Relay public key received, does not match public key published in DNS for domain " + DomainName + ". Received: " + received_key +". DNS: "+ DNSRecord.RelayPublicKey + ". Relay connection refused.");
 				_relayConnectionEstablished = false;
 				_relay = null;
-				RelayRegistrationState = OzRegistrationType.Started;
+				RelayRegistrationState = OzRegistrationType.Registering;
 				return;
 			}
-			RelayRegistrationState = OzRegistrationType.Success;
+			RelayRegistrationState = OzRegistrationType.Registered;
 			OzLogger.Log(this.logSources, LogLevel.Debug,  "Relay registration... network link up. Relay: "+ received_endpoint + ". Domain " + DomainName);
 			OzChatDomainManager.Instance.CallOnDomainConnection_Established(this.DomainName);
 		}
@@ -79,7 +79,7 @@ namespace Ozeki {
 			OzLogger.Log(OzLinkManager_Combined.Instance.M.LogSource,LogLevel.Info,"[Domain: "+DomainName+"] Relay connection lost.");
 			
 			OzLogger.Log(this.logSources, LogLevel.Debug, "Relay connection lost for domain "+DomainName);
-			RelayRegistrationState = OzRegistrationType.Started;
+			RelayRegistrationState = OzRegistrationType.Registering;
 			OzChatDomainManager.Instance.CallOnDomainConnection_Lost(this.DomainName, "Relay connection lost");
 		}
 
@@ -90,11 +90,11 @@ namespace Ozeki {
 			// Success maps to Up and Redirecting to Warning. Every other state shows Down.
 			get
 			{
-				if (RelayRegistrationState == OzRegistrationType.Success)
-					return OzConnectionState.Up;
+				if (RelayRegistrationState == OzRegistrationType.Registered)
+					return OzConnectionState.Connected;
 				if(RelayRegistrationState == OzRegistrationType.Redirecting)
 					return OzConnectionState.Warning;
-				return OzConnectionState.Down;
+				return OzConnectionState.Disconnected;
 			}
 		}
 
@@ -282,7 +282,7 @@ namespace Ozeki {
 		private void Init()
 		{
 			initLogging();
-			RelayRegistrationState = OzRegistrationType.Started;
+			RelayRegistrationState = OzRegistrationType.Registering;
 		}
 
 		private void initLogging()

@@ -355,7 +355,7 @@ namespace Ozeki
 
         private bool postponeLoginCreateRelayConnectionFirst(OzChatDomain dom)
         {
-            if (dom.RelayRegistrationState == OzRegistrationType.None)
+            if (dom.RelayRegistrationState == OzRegistrationType.Unregistered)
             {
                 return false;
             }
@@ -369,7 +369,7 @@ namespace Ozeki
 
         private bool postponeLoginRelayRegistrationIsInProgress(OzChatDomain dom)
         {
-            if (dom.RelayRegistrationState != OzRegistrationType.Inprogress)
+            if (dom.RelayRegistrationState != OzRegistrationType.Registering)
             {
                 return false;
             }

@@ -45,7 +45,7 @@ namespace Ozeki
         }
         public void ProcessLoginSubmitResult(OzChatAccount acc, OzSubmitReport submitReport)
         {
-            if (submitReport.SubmitStatus == OzSubmitReport.SubmitStatusType.Failed)
+            if (submitReport.SubmitStatus == OzSubmitReport.SubmitStatusType.Rejected)
                 CallOnLoginFailed(acc, "Could not submit login request. " + submitReport.StatusMessage);
         }
         public void ProcessLoginDeliveryResult(OzChatAccount acc, OzDeliveryReport submitReport)
@@ -55,7 +55,7 @@ namespace Ozeki
         }
         public void processFromDomainController_LoginResponse(OzChatAccount acc, OzPDU_U2U_LoginResponse pdu)
         {
-            if (pdu.GetResult() == OzAuthenticationStatus.Authenticated)
+            if (pdu.GetResult() == OzAuthenticationStatus.UserSuccessfullyLoggedIn)
             {
                 OzRSAKeys keys = new OzRSAKeys(true, 2048);
                 // The private key returned by the controller is decrypted with the account

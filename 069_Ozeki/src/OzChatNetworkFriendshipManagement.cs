@@ -192,10 +192,10 @@ namespace Ozeki
             if (e.Item2.Availability == OzChatUserAvailabilty.Online) {
                 // The friend object and the availability store are updated separately. Both must
                 // change, or the two views of the friend diverge.
-                f.ConnectionState = OzConnectionState.Available;
+                f.ConnectionState = OzConnectionState.Connected;
             }
             else {
-                f.ConnectionState = OzConnectionState.NotAvailable;
+                f.ConnectionState = OzConnectionState.Disconnected;
             }
 
             // To Availability

@@ -438,7 +438,7 @@ namespace Ozeki
             report.SubmittedToConnection = submittedMsg.ToConnection + "@" + acc.Domain;
             report.SubmittedToAddress = submittedMsg.ToAddress;
             report.SubmitResultDate = submitDate;
-            report.SubmitStatus = OzSubmitReport.SubmitStatusType.Success;
+            report.SubmitStatus = OzSubmitReport.SubmitStatusType.Submitted;
             report.StatusMessage = "Successfully submitted.";
 
             acc.HandleSubmitReport(clone, report);
@@ -497,13 +497,13 @@ namespace Ozeki
             // A submit report is produced on both outcomes, and always carries the original msg
             // and not the network copy.
             if (!trySendMessage(account, conversation, msg, out string errorMessage)) {
-                sendResult.SubmitStatus = OzSubmitReport.SubmitStatusType.Failure;
+                sendResult.SubmitStatus = OzSubmitReport.SubmitStatusType.Rejected;
                 sendResult.StatusMessage = errorMessage;
                 account.HandleSubmitReport(msg, sendResult);
                 return;
             }
 
-            sendResult.SubmitStatus = OzSubmitReport.SubmitStatusType.Success;
+            sendResult.SubmitStatus = OzSubmitReport.SubmitStatusType.Submitted;
             sendResult.StatusMessage = "Successfully submitted.";
             account.HandleSubmitReport(msg, sendResult);
         }

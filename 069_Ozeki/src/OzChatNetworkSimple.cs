@@ -591,7 +591,7 @@ namespace Ozeki
             report.SubmittedToConnection = submittedMessage.ToConnection + "@" + client.Name;
             report.SubmittedToAddress = submittedMessage.ToAddress;
             report.SubmitResultDate = sdt;
-            report.SubmitStatus = OzSubmitReport.SubmitStatusType.Successful;
+            report.SubmitStatus = OzSubmitReport.SubmitStatusType.Submitted;
             report.StatusMessage = "Successfully submitted.";
 
             acc.HandleSubmitReportReceived(sentMockMessage, report);
@@ -860,13 +860,13 @@ namespace Ozeki
             // Successful.
             if (!trySendMessage(account, friend, msg, out errorMessage))
             {
-                report.SubmitStatus = OzSubmitReport.SubmitStatusType.Fault;
+                report.SubmitStatus = OzSubmitReport.SubmitStatusType.Rejected;
                 report.StatusMessage = errorMessage;
                 account.HandleSubmitReportReceived(msg, report);
             }
             else
             {
-                report.SubmitStatus = OzSubmitReport.SubmitStatusType.Successful;
+                report.SubmitStatus = OzSubmitReport.SubmitStatusType.Submitted;
                 report.StatusMessage = "Successfully submitted.";
                 account.HandleSubmitReportReceived(msg, report);
             }

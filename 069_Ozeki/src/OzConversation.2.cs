@@ -1209,7 +1209,7 @@ namespace Ozeki
             Messages.UpdateItem(msg);
 
             // The report is stored in either case; only the raised event depends on the status.
-            if (submitReport.SubmitStatus == OzSubmitReport.SubmitStatusType.SubmitSuccess)
+            if (submitReport.SubmitStatus == OzSubmitReport.SubmitStatusType.Submitted)
             {
                 Messages.CallOnItemUpdatedWithReason(msg, OzMessageUpdateReason.IsSubmitted);
             }

@@ -124,7 +124,7 @@ namespace Ozeki
             // connection events.
             _connectionState = OzConnectionState.Disconnected;
             DesiredConnectionState = OzDesiredConnectionState.Disconnected;
-            ConnectionMode = OzConnectionMode.Manual;
+            ConnectionMode = OzConnectionMode.ManualOnly;
             Enabled = OzEnabledType.Disabled;
         }
 

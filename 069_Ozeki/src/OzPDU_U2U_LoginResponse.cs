@@ -55,15 +55,15 @@ namespace Ozeki
 		{
 			// Any text but the exact success value, null included, reads as Denied.
 			if (Result == LOGINRESULT_UserSuccessfullyLoggedOn)
-				return OzAuthenticationStatus.Authenticated;
+				return OzAuthenticationStatus.UserSuccessfullyLoggedIn;
 			else
-				return OzAuthenticationStatus.Denied;
+				return OzAuthenticationStatus.UserLogonFailed;
 		}
 
 		public void SetResult(OzAuthenticationStatus result)
 		{
 			// Every status other than Authenticated is sent as a logon failure.
-			if ( result == OzAuthenticationStatus.Authenticated)
+			if ( result == OzAuthenticationStatus.UserSuccessfullyLoggedIn)
 				Result = LOGINRESULT_UserSuccessfullyLoggedOn;
 			else
 				Result = LOGINRESULT_UserLogonFailed;

@@ -77,7 +77,7 @@ namespace Ozeki
 
         public override OzItemManager<OzConf> GetConfigManager() => OzSecurityConfigManager.Instance;
 
-        public override OzMessagingModeType MessagingMode => OzMessagingModeType.Mode4_UsesAppDataFolder;
+        public override OzMessagingModeType MessagingMode => OzMessagingModeType.Mod_Execute_Normal;
 
         protected override OzAppLabeling DefaultLabel()
         {

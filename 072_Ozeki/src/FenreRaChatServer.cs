@@ -76,7 +76,7 @@ namespace Ozeki
         /// <summary>
         /// Messaging is turned off for this application.
         /// </summary>
-        public override OzMessagingModeType MessagingMode { get { return OzMessagingModeType.Disabled; } }
+        public override OzMessagingModeType MessagingMode { get { return OzMessagingModeType.NonMessaging; } }
 
         protected override FenreRaLabeling DefaultLabel()
         {

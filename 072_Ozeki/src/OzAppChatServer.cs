@@ -59,7 +59,7 @@ namespace Ozeki
         public override String Slogen { get { return "Setup your own chat network, to communicate with people or devices."; } }
         public override String Icon { get { return IM_desktop_icon; } }
 
-        public override OzMessagingModeType MessagingMode { get { return OzMessagingModeType.ChatServer; } }
+        public override OzMessagingModeType MessagingMode { get { return OzMessagingModeType.Mod_Execute_Normal; } }
 
         public override void CreatePages()
         {

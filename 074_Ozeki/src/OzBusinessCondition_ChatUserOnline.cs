@@ -35,7 +35,7 @@ namespace Ozeki
                  return false;
             }
             
-            if ( conn.ConnectionState != OzConnectionState.Ok ) {
+            if ( conn.ConnectionState != OzConnectionState.Connected ) {
                  return false;
             }
             

@@ -20,12 +20,12 @@ namespace Ozeki
         /// </summary>
         public virtual void Start()
         {
-            ConnectionState = OzConnectionState.Ok;
+            ConnectionState = OzConnectionState.Connected;
         }
 
         public OzBusinessEventHandler()
 		{
-			ConnectionState =  OzConnectionState.Null;
+			ConnectionState =  OzConnectionState.Unknown;
         }
 
         

@@ -150,7 +150,7 @@ namespace Ozeki
 
             OzAuthenticationResult authResult = AuthenticationProvider.Authenticate(authReq);
 
-            if (authResult.Status == OzAuthenticationStatus.Authenticated)
+            if (authResult.Status == OzAuthenticationStatus.UserSuccessfullyLoggedIn)
             {
                 CallOnLoginSuccess(session, username);
                 session.AddOrUpdatePersistentSessionData(SESSIONVAR_APPLOGIN_USERNAME, username);

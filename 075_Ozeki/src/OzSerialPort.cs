@@ -107,7 +107,7 @@ namespace Ozeki
 		/// The serial port is disconnected by default
 		/// </summary>
 		public override OzConnectionMode ConnectionMode
-		{ get { return OzConnectionMode.Manual; } }
+		{ get { return OzConnectionMode.ManualOnly; } }
 
 		#endregion
 

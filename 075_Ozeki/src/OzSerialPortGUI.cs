@@ -401,7 +401,7 @@ namespace Ozeki
 				return OzConnectionState.Connected;
 			}
 			OzLogger.Log(M.LogSource, LogLevel.Critical, "Cannot start process: '" + Config.ExeFile + "'. Reason: File does not exist");
-			return OzConnectionState.ConnectFailed;
+			return OzConnectionState.Disconnected;
 		}
 
 		private void readInputInBackground()

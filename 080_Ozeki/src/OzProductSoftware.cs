@@ -233,7 +233,7 @@ namespace Ozeki
         #endregion
 
 
-        [OzA_Fork(OzA_Fork.ForkMode.children)]
+        [OzA_Fork(OzA_Fork.ForkMode.CopySerialized)]
         public List<OzInstallAction> InstallActions
         {
             get

@@ -148,7 +148,7 @@ public class OzAppAI : OzAppGw
 
 	private void createDefaultRoute(string name, OzC a, OzC b)
 	{
-		var route = new OzRoutingRule(name, a, b, OzRoutingAction.Forward, false, false);
+		var route = new OzRoutingRule(name, a, b, OzRoutingAction.Move, false, false);
 		// Inserting at index 0 puts the route ahead of every existing rule.
 		OzRoutingRuleManager.Instance.Insert(0, route);
 	}

@@ -77,7 +77,7 @@ namespace Ozeki
         {
             get
             {
-                return OzMessagingModeType.AppSGW;
+                return OzMessagingModeType.Mod_Execute_Normal;
             }
         }
         /// <summary>

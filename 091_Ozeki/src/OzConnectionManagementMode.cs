@@ -13,6 +13,11 @@ namespace Ozeki
 
         /// <summary>Keep connection and maintain it by sending a "ping" from time to time</summary>
         [OzA_NiceTypeName("Keep connection and send keepalive")]
-        KeepConnectionAndPing = 0x02
+        KeepConnectionAndPing = 0x02,
+        /// <summary>
+        /// Made and dropped on demand.
+        /// </summary>
+        [OzA_NiceTypeName("Dynamic")]
+        Dynamic = 0x03
     }
 }

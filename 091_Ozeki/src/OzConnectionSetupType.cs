@@ -13,6 +13,16 @@ namespace Ozeki
 
         /// <summary>Temporary inbound connection.</summary>
         [OzA_NiceTypeName("Temporary incoming connection")]
-        Temporary_Incoming = 2
+        Temporary_Incoming = 2,
+        [OzA_NiceTypeName("Dynamic client connection")]
+        Dynamic_Client,
+        [OzA_NiceTypeName("HTTP connection")]
+        HTTP,
+        [OzA_NiceTypeName("Incoming control connection")]
+        IncomingControlConnection,
+        [OzA_NiceTypeName("Outgoing connection")]
+        Outgoing,
+        [OzA_NiceTypeName("Temporary connection")]
+        Temporary
     }
 }

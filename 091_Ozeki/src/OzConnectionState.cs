@@ -35,6 +35,31 @@ namespace Ozeki
         [OzA_NiceTypeName("Unknown")]
         [OzA_Icon("OzOffline.png")]
         public const byte Unknown = (byte)4;
+
+        /// <summary>
+        /// Presence of a chat user who is online: away from the computer, busy.
+        /// </summary>
+        [OzA_NiceTypeName("Away")]
+        [OzA_Icon("OzOffline.png")]
+        public const byte Away = (byte)5;
+
+        [OzA_NiceTypeName("Busy")]
+        [OzA_Icon("OzOffline.png")]
+        public const byte Busy = (byte)6;
+
+        /// <summary>
+        /// Up, but with a problem to look at (e.g. a registration that is being redirected).
+        /// </summary>
+        [OzA_NiceTypeName("Warning")]
+        [OzA_Icon("OzOffline.png")]
+        public const byte Warning = (byte)7;
+
+        /// <summary>
+        /// A wanted state: the item is no longer needed and is not to be connected again.
+        /// </summary>
+        [OzA_NiceTypeName("Removed")]
+        [OzA_Icon("OzOffline.png")]
+        public const byte Removed = (byte)8;
         
         /// <summary>
         /// A default-constructed struct holds 0, which is Disconnected.
@@ -66,6 +91,14 @@ namespace Ozeki
                         return "Disconnecting";
                     case OzConnectionState.Unknown:
                         return "Unknown";
+                    case OzConnectionState.Away:
+                        return "Away";
+                    case OzConnectionState.Busy:
+                        return "Busy";
+                    case OzConnectionState.Warning:
+                        return "Warning";
+                    case OzConnectionState.Removed:
+                        return "Removed";
                     default:
                         return string.Empty;
                 }
@@ -91,6 +124,14 @@ namespace Ozeki
                     return OzConnectionState.Disconnecting;
                 case "Unknown":
                     return OzConnectionState.Unknown;
+                case "Away":
+                    return OzConnectionState.Away;
+                case "Busy":
+                    return OzConnectionState.Busy;
+                case "Warning":
+                    return OzConnectionState.Warning;
+                case "Removed":
+                    return OzConnectionState.Removed;
                 default:
                     return OzConnectionState.Disconnected;
             }
@@ -130,6 +171,10 @@ namespace Ozeki
                     case OzConnectionState.Disconnecting:
                         return "OzOffline.png";
                     case OzConnectionState.Unknown:
+                    case OzConnectionState.Away:
+                    case OzConnectionState.Busy:
+                    case OzConnectionState.Warning:
+                    case OzConnectionState.Removed:
                         return "OzOffline.png";
                     default:
                         return string.Empty;
@@ -184,7 +229,7 @@ namespace Ozeki
         #endregion
 
         /// <summary>
-        /// Accepts any byte without checking it, so values above 4 are possible and produce empty
+        /// Accepts any byte without checking it, so values above 8 are possible and produce empty
         /// labels and icons.
         /// </summary>
         public static implicit operator OzConnectionState(byte otherType)

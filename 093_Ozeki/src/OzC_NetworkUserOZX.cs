@@ -83,7 +83,7 @@ namespace Ozeki
 
         public override OzDeliveryReportMethod IsDeliveryReportRequested()
         {
-            return OzDeliveryReportMethod.RequestedForAll;
+            return OzDeliveryReportMethod.ReportOnly;
         }
 
         /// <summary>

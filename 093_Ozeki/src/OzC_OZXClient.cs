@@ -65,7 +65,7 @@ namespace Ozeki
         {
             get
             {
-                return OzConnectionMode.Manual;
+                return OzConnectionMode.ManualOnly;
             }
         }
 
@@ -79,7 +79,7 @@ namespace Ozeki
 
         public override OzDeliveryReportMethod IsDeliveryReportRequested()
         {
-            return OzDeliveryReportMethod.RequestedForAll;
+            return OzDeliveryReportMethod.ReportOnly;
         }
 
         protected override bool IsLogToFile()
@@ -189,7 +189,7 @@ namespace Ozeki
             {
                 string str = "The message text is empty. Message dropped. " + message.ToString();
                 OzLogger.Log(this.LogSource, LogLevel.Error, str);
-                task.Message.AddSubmitReport(new OzSubmitReport(this.ID, OzSubmitReport.SubmitStatusType.SubmitFailed, "", str));
+                task.Message.AddSubmitReport(new OzSubmitReport(this.ID, OzSubmitReport.SubmitStatusType.Rejected, "", str));
                 return OzProcResult.ERROR;
             }
             if (message.IsSystemMessage())
@@ -198,7 +198,7 @@ namespace Ozeki
             {
                 string str = "Could not find a valid recipient for SMS messaging in message.";
                 OzLogger.Log(this.LogSource, LogLevel.Error, str + message.ToString());
-                task.Message.AddSubmitReport(new OzSubmitReport(this.ID, OzSubmitReport.SubmitStatusType.SubmitFailed, "", str));
+                task.Message.AddSubmitReport(new OzSubmitReport(this.ID, OzSubmitReport.SubmitStatusType.Rejected, "", str));
                 return OzProcResult.ERROR;
             }
             return this.Submit(task);

@@ -31,7 +31,7 @@ namespace Ozeki
                 this.OutboxConfig.MaxSize = 25000;
             if (this.CleanupPolicy != OzCleanupModeType.Undefined)
                 return;
-            this.CleanupPolicy = OzCleanupModeType.AggressiveRemoval;
+            this.CleanupPolicy = OzCleanupModeType.CleanupOnSubmitReport;
         }
 
         [DataMember]

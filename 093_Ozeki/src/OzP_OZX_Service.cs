@@ -169,7 +169,7 @@ namespace Ozeki
             string username = pdu.Username;
             string password = pdu.Password;
             OzAuthenticationRequestSynchronized reqsync = Auth.CallOnLoginRequest(username, password, this);
-            if (reqsync.Result.Status == OzAuthenticationStatus.Authenticated)
+            if (reqsync.Result.Status == OzAuthenticationStatus.UserSuccessfullyLoggedIn)
             {
                 _authState = AuthState.Authenticated;
                 returnLoginSuccessResp();
@@ -359,7 +359,7 @@ namespace Ozeki
                 SendLoginRequestAsClient();
                 return OzConnectionState.Connecting;
             }
-            return OzConnectionState.Online;
+            return OzConnectionState.Connected;
         }
 
         private void HandleLoginSuccess()
@@ -369,7 +369,7 @@ namespace Ozeki
                 _authState = AuthState.Authenticated;
                 OzLogger.Log(M.LogSource, LogLevel.Info, "Successful login.");
                 OzLogger.Log(M.LogSource, LogLevel.Info, "Connection online.");
-                SetConnectionState(OzConnectionState.Online, null);
+                SetConnectionState(OzConnectionState.Connected, null);
                 return;
             }
             OzLogger.Log(M.LogSource, LogLevel.Info, "Connection was already established. No connection procedure performed.");
@@ -400,7 +400,7 @@ namespace Ozeki
 
                 processInputBuffer();
             }
-            return PDUReceivedResultType.DataOk;
+            return PDUReceivedResultType.DoNothing;
         }
 
         private void processInputBuffer()

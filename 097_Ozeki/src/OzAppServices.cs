@@ -24,7 +24,7 @@ namespace Ozeki
         public override string Icon { get => Desktop_Icon; }
         public override string BrandName { get => string.Empty; }
 
-        public override OzMessagingModeType MessagingMode { get => OzMessagingModeType.Auto; }
+        public override OzMessagingModeType MessagingMode { get => OzMessagingModeType.Mod_Execute_Normal; }
         protected override OzAppLabeling DefaultLabel()
         {
             return OzAppLabeling_Services.Instance;

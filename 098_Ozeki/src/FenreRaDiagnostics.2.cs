@@ -117,7 +117,7 @@ namespace Ozeki
 			get
 			{
 				// This app neither sends nor receives messages, so it reports no messaging mode.
-				return OzMessagingModeType.NoMessaging;
+				return OzMessagingModeType.NonMessaging;
 			}
 		}
 

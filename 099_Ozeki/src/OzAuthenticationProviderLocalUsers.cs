@@ -50,19 +50,19 @@ namespace Ozeki
 
             if (userFound == false)
             {
-                OzAuthenticationResult noResult = new OzAuthenticationResult(this, request, OzAuthenticationStatus.Error404, "");
+                OzAuthenticationResult noResult = new OzAuthenticationResult(this, request, OzAuthenticationStatus.UserNotFound, "");
                 base.CallOnAuthenticationResult(noResult);
                 return noResult;
             }
 
             if (result == true)
             {
-                OzAuthenticationResult okResult = new OzAuthenticationResult(this, request, OzAuthenticationStatus.Ok, "");
+                OzAuthenticationResult okResult = new OzAuthenticationResult(this, request, OzAuthenticationStatus.UserSuccessfullyLoggedIn, "");
                 base.CallOnAuthenticationResult(okResult);
                 return okResult;
             }
 
-            OzAuthenticationResult failResult = new OzAuthenticationResult(this, request, OzAuthenticationStatus.Error401, "");
+            OzAuthenticationResult failResult = new OzAuthenticationResult(this, request, OzAuthenticationStatus.UserLogonFailed, "");
             base.CallOnAuthenticationResult(failResult);
             return failResult;
         }

@@ -755,7 +755,7 @@ namespace Ozeki
         if (message == null) { continue; }
         var report = message.SubmitReport;
         if (report == null) { continue; }
-        if (report.SubmitStatus == OzSubmitReport.SubmitStatusType.Accepted)
+        if (report.SubmitStatus == OzSubmitReport.SubmitStatusType.Submitted)
         { success++; }
         else { failure++; }
       }

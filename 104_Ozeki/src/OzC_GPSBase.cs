@@ -67,7 +67,7 @@ namespace Ozeki
 
         public override OzConnectionMode ConnectionMode
         {
-            get { return OzConnectionMode.Listen; }
+            get { return OzConnectionMode.Listener; }
         }
 
         [OzA_Form("Config", TabPage = "General")]

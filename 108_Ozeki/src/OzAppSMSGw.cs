@@ -96,7 +96,7 @@ namespace Ozeki
         {
             get
             {
-                return OzMessagingModeType.Gateway;
+                return OzMessagingModeType.Mod_Execute_Normal;
             }
         }
         #endregion
@@ -462,7 +462,7 @@ namespace Ozeki
         {
             // Connect and Disconnect entries are offered only for connections in manual connection
             // mode.
-            if (c.ConnectionMode != OzConnectionMode.Manual)
+            if (c.ConnectionMode != OzConnectionMode.ManualOnly)
             {
                 return;
             }
@@ -734,7 +734,7 @@ namespace Ozeki
                                 "in_" + c.Name,
                                 C_AnySMSServiceProvider,
                                 c,
-                                OzRoutingAction.Send,
+                                OzRoutingAction.Move,
                                 false,
                                 false);
 

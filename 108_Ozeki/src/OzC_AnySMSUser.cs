@@ -47,7 +47,7 @@ namespace Ozeki
 			Domain = "localhost";
 			// Excludes other OzC_Any placeholders, so one "any" connection never matches another,
 			// and only counts applications whose state is Up.
-			Condition = (x => (!(x is OzC_Any) && x is IOzSMSApplication) && x.ConnectionState == OzConnectionState.Up);
+			Condition = (x => (!(x is OzC_Any) && x is IOzSMSApplication) && x.ConnectionState == OzConnectionState.Connected);
 		}
 		//........................................................................
 		protected override bool IsLogToFile()

@@ -233,7 +233,7 @@ namespace Ozeki
 
 			// Only the first matching connection is checked; the message waits until that one is
 			// Up.
-			if (selected[0].ConnectionState == OzConnectionState.Up) return true;
+			if (selected[0].ConnectionState == OzConnectionState.Connected) return true;
 
 			return false;
 		}

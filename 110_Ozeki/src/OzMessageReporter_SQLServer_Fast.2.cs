@@ -131,7 +131,7 @@ namespace Ozeki
 
         public override void Connect()
         {
-            DesiredConnectionState = OzDesiredConnectionState.Start;
+            DesiredConnectionState = OzDesiredConnectionState.Connected;
             createDatabaseConnection();
 
             if (DatabaseConnection == null)
@@ -159,7 +159,7 @@ namespace Ozeki
 
         public override void Disconnect(string reason = "")
         {
-            DesiredConnectionState = OzDesiredConnectionState.Stop;
+            DesiredConnectionState = OzDesiredConnectionState.Disconnected;
 
             if (DatabaseConnection == null)
             {

@@ -100,7 +100,7 @@ public class OzMessageReporter_SQLServer_Fast : OzMessageReporter, IOzConnection
 
     public OzConnectionMode ConnectionMode
     {
-        get { return OzConnectionMode.Manual; }
+        get { return OzConnectionMode.ManualOnly; }
     }
     #endregion
     

@@ -572,33 +572,33 @@ namespace Ozeki {
         public OzApi_ResponseManager() {
             // Order matters: GetMessage takes the first entry with a given code, so a code listed
             // twice resolves to the earlier message.
-            infos.Add(new OzApi_ResponseInfo(OzApi_ResponseCodes.Ok, "Command successfully executed", OzApi_CommandCategory.Common));
-            infos.Add(new OzApi_ResponseInfo(OzApi_ResponseCodes.InvalidParameter, "Missing or invalid parameter '{0}' for command '{1}'", OzApi_CommandCategory.Common));
-            infos.Add(new OzApi_ResponseInfo(OzApi_ResponseCodes.NotImplementedCommand, "Not implemented command: '{0}'", OzApi_CommandCategory.Common));
-            infos.Add(new OzApi_ResponseInfo(OzApi_ResponseCodes.InappropriateCommand, "Command '{0}' cannot be used here", OzApi_CommandCategory.Common));
-            infos.Add(new OzApi_ResponseInfo(OzApi_ResponseCodes.ParseError, "Error occured during parsing message: '{0}'", OzApi_CommandCategory.Common));
-            infos.Add(new OzApi_ResponseInfo(OzApi_ResponseCodes.AuthRequired, "Authentication required", OzApi_CommandCategory.Common));
-            infos.Add(new OzApi_ResponseInfo(OzApi_ResponseCodes.AuthFailed, "Authentication failed, bad username or password", OzApi_CommandCategory.Common));
-            infos.Add(new OzApi_ResponseInfo(OzApi_ResponseCodes.ForbiddenUser, "User is not allowed to use API in ACL", OzApi_CommandCategory.Common));
-            infos.Add(new OzApi_ResponseInfo(OzApi_ResponseCodes.ForbiddenAddress, "Use API from this address is forbidden", OzApi_CommandCategory.Common));
+            infos.Add(new OzApi_ResponseInfo(OzApi_ResponseCodes.Ok, "Command successfully executed", OzApi_CommandCategory.Misc));
+            infos.Add(new OzApi_ResponseInfo(OzApi_ResponseCodes.InvalidParameter, "Missing or invalid parameter '{0}' for command '{1}'", OzApi_CommandCategory.Misc));
+            infos.Add(new OzApi_ResponseInfo(OzApi_ResponseCodes.NotImplementedCommand, "Not implemented command: '{0}'", OzApi_CommandCategory.Misc));
+            infos.Add(new OzApi_ResponseInfo(OzApi_ResponseCodes.InappropriateCommand, "Command '{0}' cannot be used here", OzApi_CommandCategory.Misc));
+            infos.Add(new OzApi_ResponseInfo(OzApi_ResponseCodes.ParseError, "Error occured during parsing message: '{0}'", OzApi_CommandCategory.Misc));
+            infos.Add(new OzApi_ResponseInfo(OzApi_ResponseCodes.AuthRequired, "Authentication required", OzApi_CommandCategory.Misc));
+            infos.Add(new OzApi_ResponseInfo(OzApi_ResponseCodes.AuthFailed, "Authentication failed, bad username or password", OzApi_CommandCategory.Misc));
+            infos.Add(new OzApi_ResponseInfo(OzApi_ResponseCodes.ForbiddenUser, "User is not allowed to use API in ACL", OzApi_CommandCategory.Misc));
+            infos.Add(new OzApi_ResponseInfo(OzApi_ResponseCodes.ForbiddenAddress, "Use API from this address is forbidden", OzApi_CommandCategory.Misc));
 
-            infos.Add(new OzApi_ResponseInfo(OzApi_ResponseCodes.CallConnectFailed, "Call connect to '{0}' failed with result state '{1}'", OzApi_CommandCategory.Api));
-            infos.Add(new OzApi_ResponseInfo(OzApi_ResponseCodes.ApiExtensionUnavailable, "API extension '{0}' unavailable, please check configuration or permissions", OzApi_CommandCategory.Api));
-            infos.Add(new OzApi_ResponseInfo(OzApi_ResponseCodes.SmsDestinationNotFound, "Destination of the SMS is not found", OzApi_CommandCategory.Api));
-            infos.Add(new OzApi_ResponseInfo(OzApi_ResponseCodes.EmailDestinationNotFound, "Destination of the Email is not found", OzApi_CommandCategory.Api));
-            infos.Add(new OzApi_ResponseInfo(OzApi_ResponseCodes.MessageQueueFull, "Message queue Full. Message not accepted.", OzApi_CommandCategory.Api));
-            infos.Add(new OzApi_ResponseInfo(OzApi_ResponseCodes.MessageThrottled, "Message throttled (message sending speed exceeded the allowed limit). Message not accepted.", OzApi_CommandCategory.Api));
-            infos.Add(new OzApi_ResponseInfo(OzApi_ResponseCodes.MessageQueueError, "Unknown error occured while enqueing. Message not accepted", OzApi_CommandCategory.Api));
+            infos.Add(new OzApi_ResponseInfo(OzApi_ResponseCodes.CallConnectFailed, "Call connect to '{0}' failed with result state '{1}'", OzApi_CommandCategory.ApiExtension));
+            infos.Add(new OzApi_ResponseInfo(OzApi_ResponseCodes.ApiExtensionUnavailable, "API extension '{0}' unavailable, please check configuration or permissions", OzApi_CommandCategory.ApiExtension));
+            infos.Add(new OzApi_ResponseInfo(OzApi_ResponseCodes.SmsDestinationNotFound, "Destination of the SMS is not found", OzApi_CommandCategory.ApiExtension));
+            infos.Add(new OzApi_ResponseInfo(OzApi_ResponseCodes.EmailDestinationNotFound, "Destination of the Email is not found", OzApi_CommandCategory.ApiExtension));
+            infos.Add(new OzApi_ResponseInfo(OzApi_ResponseCodes.MessageQueueFull, "Message queue Full. Message not accepted.", OzApi_CommandCategory.ApiExtension));
+            infos.Add(new OzApi_ResponseInfo(OzApi_ResponseCodes.MessageThrottled, "Message throttled (message sending speed exceeded the allowed limit). Message not accepted.", OzApi_CommandCategory.ApiExtension));
+            infos.Add(new OzApi_ResponseInfo(OzApi_ResponseCodes.MessageQueueError, "Unknown error occured while enqueing. Message not accepted", OzApi_CommandCategory.ApiExtension));
 
-            infos.Add(new OzApi_ResponseInfo(OzApi_ResponseCodes.CallNotFound, "Call not found with ID '{0}'", OzApi_CommandCategory.CallControl));
-            infos.Add(new OzApi_ResponseInfo(OzApi_ResponseCodes.InvalidCallState, "{0} command cannot be used if the call is not established.", OzApi_CommandCategory.CallControl));
+            infos.Add(new OzApi_ResponseInfo(OzApi_ResponseCodes.CallNotFound, "Call not found with ID '{0}'", OzApi_CommandCategory.ThirdPartyCallControl));
+            infos.Add(new OzApi_ResponseInfo(OzApi_ResponseCodes.InvalidCallState, "{0} command cannot be used if the call is not established.", OzApi_CommandCategory.ThirdPartyCallControl));
 
-            infos.Add(new OzApi_ResponseInfo(OzApi_ResponseCodes.ConfigNotFound, "Configuration for type '{0}' not found", OzApi_CommandCategory.Config));
-            infos.Add(new OzApi_ResponseInfo(OzApi_ResponseCodes.InvalidConfig, "Invalid configuration for type {0}", OzApi_CommandCategory.Config));
-            infos.Add(new OzApi_ResponseInfo(OzApi_ResponseCodes.ConfigAlreadyExists, "Extension configuration already exists", OzApi_CommandCategory.Config));
+            infos.Add(new OzApi_ResponseInfo(OzApi_ResponseCodes.ConfigNotFound, "Configuration for type '{0}' not found", OzApi_CommandCategory.SystemConfiguration));
+            infos.Add(new OzApi_ResponseInfo(OzApi_ResponseCodes.InvalidConfig, "Invalid configuration for type {0}", OzApi_CommandCategory.SystemConfiguration));
+            infos.Add(new OzApi_ResponseInfo(OzApi_ResponseCodes.ConfigAlreadyExists, "Extension configuration already exists", OzApi_CommandCategory.SystemConfiguration));
 
-            infos.Add(new OzApi_ResponseInfo(OzApi_ResponseCodes.CallSetupFailed, "Could not setup call.", OzApi_CommandCategory.CallControl));
-            infos.Add(new OzApi_ResponseInfo(OzApi_ResponseCodes.CommandNotFound, "Command not found.", OzApi_CommandCategory.Common));
+            infos.Add(new OzApi_ResponseInfo(OzApi_ResponseCodes.CallSetupFailed, "Could not setup call.", OzApi_CommandCategory.ThirdPartyCallControl));
+            infos.Add(new OzApi_ResponseInfo(OzApi_ResponseCodes.CommandNotFound, "Command not found.", OzApi_CommandCategory.Misc));
         }
 
         /// <summary>
@@ -614,7 +614,7 @@ namespace Ozeki {
             // Common entries are always included, whatever codes holds. Example: codes
             // {CallNotFound} gives every Common entry plus the CallNotFound entry. codes must not
             // be null, because Contains is reached for the non-Common entries.
-            return infos.Where(r => r.Category == OzApi_CommandCategory.Common || codes.Contains(r.Code)).ToList();
+            return infos.Where(r => r.Category == OzApi_CommandCategory.Misc || codes.Contains(r.Code)).ToList();
         }
 
         /// <summary>

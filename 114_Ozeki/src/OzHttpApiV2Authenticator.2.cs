@@ -136,7 +136,7 @@ namespace Ozeki
             }
 
             OzAuthenticationResponse response = authProvider.Authenticate(authRequest);
-            if (response.Status != OzAuthenticationStatus.Success)
+            if (response.Status != OzAuthenticationStatus.UserSuccessfullyLoggedIn)
             {
                 throw OzHttpApiV2Exception.Unauthorized("Invalid username, password, or API key.");
             }

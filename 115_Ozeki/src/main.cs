@@ -135,7 +135,7 @@ namespace Ozeki
         {
             get
             {
-                return OzMessagingModeType.Regular;
+                return OzMessagingModeType.Mod_Execute_Normal;
             }
         }
 

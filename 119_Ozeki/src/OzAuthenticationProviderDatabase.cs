@@ -87,7 +87,7 @@ namespace Ozeki
             if (DatabaseConnection == null || DatabaseConnection.ConnectionState == 0)
             {
                 OzLogger.Log(M.LogSource, LogLevel.WARNING, "The database is not connected. Please enable startup connection before using database authentication!");
-                OzAuthenticationResult result_connection_not_OK=new OzAuthenticationResult(this, request, OzAuthenticationStatus.FAILURE, "");
+                OzAuthenticationResult result_connection_not_OK=new OzAuthenticationResult(this, request, OzAuthenticationStatus.UserLogonFailed, "");
                 CallOnAuthenticationResult(result_connection_not_OK);
               
                 return result_connection_not_OK;
@@ -101,14 +101,14 @@ namespace Ozeki
                 if (cmd.IsSuccess == true && cmd.Results.Length > 0)
                 {
                     // return that we authenticated him
-                    OzAuthenticationResult result = new OzAuthenticationResult(this, request, OzAuthenticationStatus.SUCCESS, "");
+                    OzAuthenticationResult result = new OzAuthenticationResult(this, request, OzAuthenticationStatus.UserSuccessfullyLoggedIn, "");
                     CallOnAuthenticationResult(result);
                     return result;
                 }
                 else
                 {
                     OzLogger.Log(M.LogSource, LogLevel.WARNING, "Invalid query or result count is zero.");
-                    OzAuthenticationResult result_invalid= new OzAuthenticationResult(this, request, OzAuthenticationStatus.FAILURE, "Invalid query or result count is zero.");
+                    OzAuthenticationResult result_invalid= new OzAuthenticationResult(this, request, OzAuthenticationStatus.UserLogonFailed, "Invalid query or result count is zero.");
                     CallOnAuthenticationResult(result_invalid);
                     return result_invalid ;
                 }
@@ -116,7 +116,7 @@ namespace Ozeki
             catch (Exception e)
             {
                 OzLogger.Log(M.LogSource, LogLevel.ERROR, "An exception occured during database authentication. " + e.Message + " " + e.StackTrace);
-                OzAuthenticationResult result_error=new OzAuthenticationResult(this, request, OzAuthenticationStatus.FAILURE, e.Message);
+                OzAuthenticationResult result_error=new OzAuthenticationResult(this, request, OzAuthenticationStatus.UserLogonFailed, e.Message);
                 CallOnAuthenticationResult(result_error);
                 return result_error;
             }

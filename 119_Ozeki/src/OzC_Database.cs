@@ -1008,8 +1008,8 @@ namespace Ozeki
         {
             get
             {
-                if (MessagingDisabled) return OzMessagingModeType.None;
-                return OzMessagingModeType.All;
+                if (MessagingDisabled) return OzMessagingModeType.NonMessaging;
+                return OzMessagingModeType.Mod_Execute_Normal;
             }
         }
 

@@ -100,7 +100,7 @@ namespace Ozeki
 
         public override OzDeliveryReportMethod IsDeliveryReportRequested()
         {
-            return OzDeliveryReportMethod.ForAll;
+            return OzDeliveryReportMethod.ReportOnly;
         }
 
         public override string CreateName(Type t)

@@ -366,7 +366,7 @@ namespace Ozeki {
 
         public virtual OzConnectionState ConnectionState {
             get {
-                if (DatabaseConnection == null) { return OzConnectionState.NotConnected; }
+                if (DatabaseConnection == null) { return OzConnectionState.Disconnected; }
                 return DatabaseConnection.ConnectionState;
             }
         }

@@ -321,7 +321,7 @@ namespace Ozeki
                 }
                 else
                 {
-                    return OzConnectionState.Down;
+                    return OzConnectionState.Disconnected;
                 }
             }
         }

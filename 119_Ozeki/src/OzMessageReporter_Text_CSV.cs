@@ -217,7 +217,7 @@ namespace Ozeki
         /// <summary>
         /// Gets the connection mode.
         /// </summary>
-        public OzConnectionMode ConnectionMode { get { return OzConnectionMode.DatabaseClient; } }
+        public OzConnectionMode ConnectionMode { get { return OzConnectionMode.Client; } }
 
         /// <summary>
         /// The configuration object

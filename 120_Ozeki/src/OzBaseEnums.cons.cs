@@ -633,6 +633,13 @@ namespace Ozeki
         [OzA_NiceTypeName("Registering")]
         [OzA_Icon("OzOnline.svg")]
         Registering = 3,
+
+        /// <summary>
+        /// The registrar sent the station on to another one; the registration goes on there.
+        /// </summary>
+        [OzA_NiceTypeName("Redirecting")]
+        [OzA_Icon("OzOnline.svg")]
+        Redirecting = 4,
     }
 
     #endregion

@@ -11,7 +11,11 @@ namespace Ozeki
         Unknown = -1,
         System = 0,
         User = 1,
-        Assistant = 2
+        Assistant = 2,
+        /// <summary>
+        /// Documents given to the model as context.
+        /// </summary>
+        Documents = 3
     }
 
 }

@@ -246,7 +246,7 @@ namespace Ozeki
             OzSubmitReport[] rejectedReports = submitReports.Where(r => r.SubmitStatus == OzSubmitReport.SubmitStatusType.Rejected).ToArray();
             appendSubmitReports(container, rejectedReports, "Rejected:");
 
-            OzSubmitReport[] successReports = submitReports.Where(r => r.SubmitStatus == OzSubmitReport.SubmitStatusType.Success).ToArray();
+            OzSubmitReport[] successReports = submitReports.Where(r => r.SubmitStatus == OzSubmitReport.SubmitStatusType.Submitted).ToArray();
             appendSubmitReports(container, successReports, "Send to:");
         }
 
@@ -505,7 +505,7 @@ namespace Ozeki
                 if (Message.IsSubmitted)
                     addMenuItems_ModifyOptions();
 
-                if (Message.DeliveryStatus == OzMessageDeliveryStatus.Failed)
+                if (Message.DeliveryStatus == OzMessageDeliveryStatus.DeliveryFailed)
                     addMenuItems_ResendOptions();
             }
 

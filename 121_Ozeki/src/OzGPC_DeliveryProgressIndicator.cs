@@ -45,26 +45,23 @@ namespace Ozeki
 
             switch (message.DeliveryStatus)
             {
-                case OzMessageDeliveryStatus.stored:
-                case OzMessageDeliveryStatus.submitted_uploaded:
+                case OzMessageDeliveryStatus.Submitted:
                     AddClass(ClassDeliveryStatusSubmitted);
                     break;
 
-                case OzMessageDeliveryStatus.delivered_delivered:
-                case OzMessageDeliveryStatus.delivered_downloaded:
+                case OzMessageDeliveryStatus.Delivered:
                     AddClass(ClassDeliveryStatusDelivered);
                     break;
 
-                case OzMessageDeliveryStatus.viewed:
+                case OzMessageDeliveryStatus.Viewed:
                     AddClass(ClassDeliveryStatusViewed);
                     break;
 
-                case OzMessageDeliveryStatus.empty_failed:
-                case OzMessageDeliveryStatus.submitted_failed:
+                case OzMessageDeliveryStatus.SubmitFailed:
                     AddClass(ClassDeliveryStatusSubmitFailed);
                     break;
 
-                case OzMessageDeliveryStatus.deliveredempty_waiting:
+                case OzMessageDeliveryStatus.NotYetSubmitted:
                 default:
                     AddClass(ClassDeliveryStatusSending);
                     break;

@@ -65,7 +65,7 @@ namespace Ozeki
 
         public override OzMessagingModeType MessagingMode
         {
-            get { return OzMessagingModeType.Ozeki; }
+            get { return OzMessagingModeType.Mod_Execute_Normal; }
         }
 
         /***********************************************************************

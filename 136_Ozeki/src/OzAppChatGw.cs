@@ -191,7 +191,7 @@ namespace Ozeki
         private void createDefaultRoute(string name, OzC a, OzC b)
         {
             // Builds a plain Route rule from a to b, with both boolean options false.
-            OzRoutingRule default_from = new OzRoutingRule(name, a, b, OzRoutingAction.Route, false, false);
+            OzRoutingRule default_from = new OzRoutingRule(name, a, b, OzRoutingAction.Move, false, false);
             // Inserted at position 0, so each new rule goes ahead of existing rules; "out_admin"
             // ends up above "in_admin".
             OzRoutingRuleManager.Instance.Insert(0, default_from);

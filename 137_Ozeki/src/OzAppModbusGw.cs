@@ -58,7 +58,7 @@ namespace Ozeki {
 		{
 			get
 			{
-				return OzMessagingModeType.MessagingMode_Connections;
+				return OzMessagingModeType.Mod_Execute_Normal;
 			}
 		}
 
@@ -369,7 +369,7 @@ namespace Ozeki {
 		}
 		void RegisterConnectDisconnect(OzC c, OzGSN gsn, string menuName) {
 			// Connect and Disconnect entries appear only for connections in NetClient mode.
-			if(c.ConnectionMode != OzConnectionMode.NetClient) return;
+			if(c.ConnectionMode != OzConnectionMode.Client) return;
 			string urlBase = detailsPagePrefix + c.ID + "&Action=";
 			RegisterMenuItem(gsn, menuName + "/Connect", urlBase + "Connect", "PowerCord_top_menu.svg");
 			RegisterMenuItem(gsn, menuName + "/Disconnect", urlBase + "Disconnect", "CrosslinedPowerCord_top_menu.svg");
@@ -743,7 +743,7 @@ namespace Ozeki {
 			if(OzRoutingRuleManager.Instance.ContainsKey("defout_mod")) {
 				return;
 			}
-			var r = new OzRoutingRule("defout_mod", (OzC) C_AnyModbusUser, (OzC) C_AnyModbusConnection, OzRoutingAction.Send, false, false);
+			var r = new OzRoutingRule("defout_mod", (OzC) C_AnyModbusUser, (OzC) C_AnyModbusConnection, OzRoutingAction.Move, false, false);
 			OzRoutingRuleManager.Instance.Add(r);
 		}
 		

@@ -101,7 +101,7 @@ namespace Ozeki
             if (OzRoutingRuleManager.Instance.ContainsKey(routeName)) return;
 
             OzRoutingRule rule = new OzRoutingRule(routeName, i, OzAppSMSWall.Instance,
-                                                   OzRoutingAction.MoveAndForward, true, true);
+                                                   OzRoutingAction.Move, true, true);
             // Inserted at index 0, so this rule comes ahead of the existing rules.
             OzRoutingRuleManager.Instance.Insert(0, rule);
         }

@@ -39,7 +39,7 @@ namespace Ozeki
 
         public override OzMessagingModeType MessagingMode
         {
-            get { return OzMessagingModeType.MessagingApp; }
+            get { return OzMessagingModeType.Mod_Execute_Normal; }
         }
 
         protected override OzAppLabeling DefaultLabel()

@@ -18,7 +18,7 @@ namespace Ozeki
     {
         public override OzConnectionMode ConnectionMode
         {
-            get { return OzConnectionMode.SendOnly; }
+            get { return OzConnectionMode.Out; }
         }
 
         public OzGPC GetGPC()

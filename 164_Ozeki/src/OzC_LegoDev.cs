@@ -36,7 +36,7 @@ namespace Ozeki
 		{ 
                 if (createAction == OzCreateAction.Loaded)
                 {
-                    SetConnectionState(OzConnectionState.Offline);
+                    SetConnectionState(OzConnectionState.Disconnected);
                 }
                 PerformInitLoadedOrCreated2(createAction);
 		}
@@ -62,7 +62,7 @@ namespace Ozeki
 
 		protected override OzConnectionState InitConnectionState()
 		{
-			return OzConnectionState.Offline;
+			return OzConnectionState.Disconnected;
 		}
 
 		[OzA_Form("Config", TabPage = "General")]

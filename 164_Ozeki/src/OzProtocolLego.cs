@@ -381,7 +381,7 @@ namespace Ozeki {
                 }
             }
 
-            return PDUReceivedResultType.OK;
+            return PDUReceivedResultType.DoNothing;
         }
 
         private void pduReceived(OzPDU pdu) {

@@ -1329,7 +1329,7 @@ namespace Ozeki
             OzPDU pdu = data as OzPDU;
             if (readFileSystem(pdu))
             {
-                return PDUReceivedResultType.Handled;
+                return PDUReceivedResultType.DoNothing;
             }
 
             bool readingSensorResult = readSensors(pdu);
@@ -1340,14 +1340,14 @@ namespace Ozeki
 
             if (readingSensorResult)
             {
-                return PDUReceivedResultType.Handled;
+                return PDUReceivedResultType.DoNothing;
             }
 
             string address = getDeviceAddress(pdu);
             OzC device = DeviceManager.FindDeviceByID(address);
             if (device == null)
             {
-                return PDUReceivedResultType.Unhandled;
+                return PDUReceivedResultType.DoNothing;
             }
 
             if (device is IOzManagedDevice manDev)
@@ -1355,7 +1355,7 @@ namespace Ozeki
                 manDev.HandleDataReceived(pdu);
             }
 
-            return PDUReceivedResultType.Handled;
+            return PDUReceivedResultType.DoNothing;
         }
 
         #endregion TO_STACK

@@ -21,7 +21,7 @@ namespace Ozeki
         {
             // Identifies this connection type as Bluetooth serial, as opposed to other Lego
             // connection modes.
-            get { return OzConnectionMode.Legoconnectionwasmadethoughbluetoothserialports; }
+            get { return OzConnectionMode.Bluetooth; }
         }
 
         /// <summary>

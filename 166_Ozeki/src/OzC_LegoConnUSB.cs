@@ -28,7 +28,7 @@ namespace Ozeki
             ConfigOfCLegoConn.ConnectOnStartup = false;
         }
 
-        public override OzConnectionMode ConnectionMode { get { return OzConnectionMode.ClientMode; } }
+        public override OzConnectionMode ConnectionMode { get { return OzConnectionMode.Client; } }
 
         /// <summary>
         /// Builds the port from the connection's port settings and turns on communication logging,

@@ -77,7 +77,7 @@ namespace Ozeki
             if (Port == null)
                 return;
 
-            if (Port.ConnectionState != OzConnectionState.DISCONNECTED)
+            if (Port.ConnectionState != OzConnectionState.Disconnected)
             {
                 Port.Disconnect();
             }

@@ -93,7 +93,7 @@ namespace Ozeki
         {
             get
             {
-                return OzConnectionMode.Autoconnect;
+                return OzConnectionMode.Automatic;
             }
         }
 

@@ -24,7 +24,7 @@ namespace Ozeki
             // Fewer than four bytes cannot hold the LRC characters and the trailing two bytes.
             if (bytes.Length < 4)
             {
-                return PDUReceivedResultType.PartialPDU;
+                return PDUReceivedResultType.DoNothing;
             }
             // Frame: ':' followed by hex data, two LRC hex characters, then the two-byte trailer.
             // The LRC is the two characters just before the trailer.
@@ -44,11 +44,11 @@ namespace Ozeki
                 OzLogger.Log(this.LogSource, LogLevel.Warning, "LRC error for data '" + bytes.ToHexString() + "'. Dropping packet.");
                 // A mismatched frame is logged and reported as partial, so it never reaches the
                 // layers above.
-                return PDUReceivedResultType.PartialPDU;
+                return PDUReceivedResultType.DoNothing;
             }
 
             pdu.Bytes = asciiBytes;
-            return PDUReceivedResultType.CompletePDU;
+            return PDUReceivedResultType.SendToLayerAbove;
         }
 
         protected override OzProcResult PerformSendData(object data, out string transferReferenceIDorErrorMessage)

@@ -45,7 +45,7 @@ namespace Ozeki
             // Fewer than three bytes cannot hold data plus the two CRC bytes.
             if (bytes.Length < 3)
             {
-                return PDUReceivedResultType.PartialPDU;
+                return PDUReceivedResultType.DoNothing;
             }
             // The last two bytes hold the CRC16 checksum
             byte[] byteCrc16 = CyneTraStrings.GetByteArraySubstring(bytes, bytes.Length - 2, 2);
@@ -58,12 +58,12 @@ namespace Ozeki
             {
                 OzLogger.Log(this.LogSource, LogLevel.Warning, "CRC16 error for data '" + bytes.ToHexString() + "'. Dropping packet.");
                 // A bad frame is logged and reported as partial, so it is not passed up.
-                return PDUReceivedResultType.PartialPDU;
+                return PDUReceivedResultType.DoNothing;
             }
 
             // The CRC is stripped, and only the address and PDU go up.
             pdu.Bytes = byteDataWithoutCrc16;
-            return PDUReceivedResultType.CompletePDU;
+            return PDUReceivedResultType.SendToLayerAbove;
         }
 
         /// <summary>

@@ -77,7 +77,7 @@ namespace Ozeki
             // Fewer than six bytes cannot hold a header, so the code waits for more data.
             if (inputBuffer.Length < 6)
             {
-                return PDUReceivedResultType.PartialPDU;
+                return PDUReceivedResultType.DoNothing;
             }
 
             // Emits every complete frame in the buffer. An incomplete tail stays for the next
@@ -95,7 +95,7 @@ namespace Ozeki
 
             // Always reports partial, because frames are already passed up through
             // CallOnDataReceived.
-            return PDUReceivedResultType.PartialPDU;
+            return PDUReceivedResultType.DoNothing;
         }
 
         private byte[] getPDUfromInputBuffer()

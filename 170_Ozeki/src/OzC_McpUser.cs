@@ -33,7 +33,7 @@ namespace Ozeki
         protected override void CreateDefaultConfig()
         {
             var config = new OzConf_C_McpUser();
-            config.Cleanup.CleanupPolicy = OzCleanupModeType.DeleteByCreationTime;
+            config.Cleanup.CleanupPolicy = OzCleanupModeType.CleanupAfter;
             config.Cleanup.ValidityTime = TimeSpan.FromHours(1);
 
             Config = config;

@@ -78,7 +78,7 @@ internal class OzHttpRequestFilter_Mcp : OzHttpRequestFilter
         }
 
         var result = Conf_AuthProvider.AuthProvider.Item.Authenticate(auth);
-        if (result.Status != OzAuthenticationStatus.Success)
+        if (result.Status != OzAuthenticationStatus.UserSuccessfullyLoggedIn)
         {
             context.Response.StatusCode = 401;
             context.Response.Close();

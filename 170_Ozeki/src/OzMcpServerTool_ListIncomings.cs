@@ -80,7 +80,7 @@ namespace Ozeki
             // missing user is reported as an internal error, not a client error.
             var user = request.Context?.User ?? throw new OzMcpProtocolException(OzMcpErrorCode.InternalError, "User context is missing.");
 
-            var incomingQueue = user.Msg.Qm.GetQueueByType(OzQType.IncomingQueue);
+            var incomingQueue = user.Msg.Qm.GetQueueByType(OzQType.In);
             // The list is not paged or filtered; its size is bounded only by the one-hour cleanup.
             var messages = incomingQueue.Select().Query();
 

@@ -34,14 +34,14 @@ namespace Ozeki
                 return;
             }
 
-            updateVisitorMyAvailability(friendMySelf, OzConnectionState.CONNECTED);
+            updateVisitorMyAvailability(friendMySelf, OzConnectionState.Connected);
             setupFriendship(friendMySelf, AutoFriend);
         }
 
         OzAvailability updateVisitorMyAvailability(OzFriend friendVisitor, OzConnectionState connectionState)
         {
             OzAvailability A = new OzAvailability(friendVisitor);
-            if (connectionState == OzConnectionState.CONNECTED)
+            if (connectionState == OzConnectionState.Connected)
             {
                 A.SetConnected();
             }

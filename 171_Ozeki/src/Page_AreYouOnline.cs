@@ -120,7 +120,7 @@ namespace Ozeki
 
             Friend = new OzFriend(C.ConfigOfImpl.AutoFriendship.Friend);
 
-            currentContent = OzConnectionState.UNKNOWN;
+            currentContent = OzConnectionState.Unknown;
 
             subscribeForAvailabilityUpdate();
         }
@@ -139,14 +139,14 @@ namespace Ozeki
                 return;
             }
 
-            if (ConnectionState == OzConnectionState.CONNECTED)
+            if (ConnectionState == OzConnectionState.Connected)
             {
-                currentContent = OzConnectionState.CONNECTED;
+                currentContent = OzConnectionState.Connected;
                 Content = createContentForOnline();
             }
             else
             {
-                currentContent = OzConnectionState.DISCONNECTED;
+                currentContent = OzConnectionState.Disconnected;
                 Content = createContentForOffline();
             }
             if (sendThroughSocket)

@@ -18,7 +18,7 @@ namespace Ozeki
             {
                 return "";
             }
-            if (OzAvailabilityManagerOfClient.Instance.GetConnectionState(ConnectionID) == OzConnectionState.CONNECTED)
+            if (OzAvailabilityManagerOfClient.Instance.GetConnectionState(ConnectionID) == OzConnectionState.Connected)
             {
                 return "Connected";
             }

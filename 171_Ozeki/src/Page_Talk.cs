@@ -140,14 +140,14 @@ namespace Ozeki
 				OzFriend friendVisitor = OzFriend.CreateFromC(UserGuestC);
 				friendVisitor.Address = VisitorAlias;
 
-				updateVisitorAvailability(friendVisitor, OzConnectionState.CONNECTED);
+				updateVisitorAvailability(friendVisitor, OzConnectionState.Connected);
 		  }
 
 		  public void BrowserTab_Disconnected(OzHttpSession session, string url, string browserTabID)
 		  {
 				OzFriend friendVisitor = OzFriend.CreateFromC(UserGuestC);
 				friendVisitor.Address = VisitorAlias;
-				updateVisitorAvailability(friendVisitor, OzConnectionState.DISCONNECTED);
+				updateVisitorAvailability(friendVisitor, OzConnectionState.Disconnected);
 		  }
 
         public void Session_Constructed(OzHttpRequestParamsBasic request)
@@ -240,7 +240,7 @@ namespace Ozeki
 				OzFriend friendVisitor = OzFriend.CreateFromC(UserGuestC);
 				friendVisitor.Address = VisitorAlias;
 
-				updateVisitorAvailability(friendVisitor, OzConnectionState.CONNECTED);
+				updateVisitorAvailability(friendVisitor, OzConnectionState.Connected);
 				setupFriendship(friendVisitor, AutoFriend);
 
 				OzConversation conversation = OzConversationManagerLocal.Instance.FindOrCreateConversation(new OzFriend[] { AutoFriend, friendVisitor });
@@ -255,7 +255,7 @@ namespace Ozeki
 		  OzAvailability updateVisitorAvailability(OzFriend friendVisitor, OzConnectionState connectionState)
 		  {
 				OzAvailability A = new OzAvailability(friendVisitor);
-				if (connectionState == OzConnectionState.CONNECTED)
+				if (connectionState == OzConnectionState.Connected)
 				{
 					 A.SetConnected();
 				}

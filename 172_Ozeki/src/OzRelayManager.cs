@@ -486,7 +486,7 @@ namespace Ozeki
             // with a connected state counts as connected.
             if (currentConnection.ConnectionReliability != OzConnectionReliability.Unknown)
             {
-                if (currentConnection.ConnectionState != OzConnectionDescription.CONNECTION_CONNECTED_STATE)
+                if (currentConnection.ConnectionState != OzConnectionState.Connected)
                 {
                     return false;
                 }
@@ -671,7 +671,7 @@ namespace Ozeki
             }
 
             OzConnectionDescription connectionInformation = OzFeatureP2PS2S.S2S_LinkAvailability.GetLinkInformation(relayStationID);
-            if (connectionInformation.ConnectionState == OzConnectionDescription.CONNECTION_CONNECTED_STATE)
+            if (connectionInformation.ConnectionState == OzConnectionState.Connected)
             {
                 publicKey = connectionInformation.PublicKey;
                 return true;
@@ -1381,7 +1381,7 @@ namespace Ozeki
         public bool sendRedirectResponseIfNeeded(string toStationID, OzConnectionSetupType connectionSetupType)
         {
             // Redirects are only answered on links the peer opened to us.
-            if (connectionSetupType != OzConnectionSetupType.Incoming)
+            if (connectionSetupType != OzConnectionSetupType.Temporary_Incoming)
                 return false;
             if (RedirectIncomingRequestsTo == null)
                 return false;
@@ -1583,7 +1583,7 @@ namespace Ozeki
         {
             // During discovery, only an Incoming link ends it. Outgoing links are the probes
             // themselves and must not stop the discovery.
-            if (relay.IsDiscoveryInProgress && (setupType != OzConnectionSetupType.Incoming))
+            if (relay.IsDiscoveryInProgress && (setupType != OzConnectionSetupType.Temporary_Incoming))
                 return;
 
             relay.IsDiscoveryInProgress = false;
@@ -1841,11 +1841,11 @@ namespace Ozeki
         private void CallOnRelayConnectionEstablished_SendRelayRegReq(OzP2PRemoteStation relay)
         {
             // if already registered, skip event
-            if (relay.ConnectionState == OzConnectionDescription.CONNECTION_CONNECTED_STATE && relay.IsRegisteredInRemoteRelay)
+            if (relay.ConnectionState == OzConnectionState.Connected && relay.IsRegisteredInRemoteRelay)
             {
                 return;
             }
-            relay.ConnectionState = OzConnectionDescription.CONNECTION_CONNECTED_STATE;
+            relay.ConnectionState = OzConnectionState.Connected;
 
             // Not required by me
             if (!relay.IsConnectionRequestedByMe)
@@ -1890,7 +1890,7 @@ namespace Ozeki
             }
             // The lost event fires only on a connected-to-disconnected transition, so repeated
             // failures of a dropped link raise it once.
-            if (relay.ConnectionState != OzConnectionDescription.CONNECTION_CONNECTED_STATE)
+            if (relay.ConnectionState != OzConnectionState.Connected)
             {
                 return;
             }

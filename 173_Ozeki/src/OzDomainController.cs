@@ -430,7 +430,7 @@ namespace Ozeki
 
         protected override OzConnectionState InitConnectionState()
         {
-            return OzConnectionState.OfflineState;
+            return OzConnectionState.Disconnected;
         }
 
         protected override void PerformConnect()
@@ -462,7 +462,7 @@ namespace Ozeki
             {
                 string msg = "No directory service is provided for this domain: " + toDomain + ".";
                 OzLogger.Log(M.LogSource, LogLevel.ERROR, msg);
-                OzPDU_U2U_StationRegistrationInDomainController_Response pdu2 = new OzPDU_U2U_StationRegistrationInDomainController_Response(OzRegistrationType.REGISTRATION_FAILED, "", msg);
+                OzPDU_U2U_StationRegistrationInDomainController_Response pdu2 = new OzPDU_U2U_StationRegistrationInDomainController_Response(OzRegistrationType.Rejected, "", msg);
                 this.sendResponse(pdu.RSAPublicKey, pdu.FromConnectionAndStation, pdu2);
                 return;
             }
@@ -470,7 +470,7 @@ namespace Ozeki
             {
                 OzRegisteredStationInDirectory remote = saveStationInformation(fromStation, pdu);
 
-                OzPDU_U2U_StationRegistrationInDomainController_Response pdu2 = new OzPDU_U2U_StationRegistrationInDomainController_Response(OzRegistrationType.REGISTRATION_SUCCESSFUL, remote.StationPassword, "");
+                OzPDU_U2U_StationRegistrationInDomainController_Response pdu2 = new OzPDU_U2U_StationRegistrationInDomainController_Response(OzRegistrationType.Registered, remote.StationPassword, "");
 
                 OzLogger.Log(M.LogSource, LogLevel.INFO, "Sending station registration response. Successful registration.");
                 this.sendResponse(remote.RSAPublicKey, pdu.FromConnectionAndStation, pdu2);
@@ -488,7 +488,7 @@ namespace Ozeki
             ret.ModelName = request.ModelName;
             ret.HardwareCategory = request.HardwareCategory;
             ret.HardwareID = request.HardwareID;
-            ret.ConnectionState = OzConnectionState.OnlineState;
+            ret.ConnectionState = OzConnectionState.Connected;
             ret.Updated = OzDateTime.Now;
 
             GetStationPassword(request, ret);
@@ -631,7 +631,7 @@ namespace Ozeki
             {
                 string msg2 = "This domain is not configured at this server";
                 OzLogger.Log(M.LogSource, LogLevel.ERROR, "Login failed for user " + loginPDU.Username + "@" + loginPDU.Domain + ": " + msg2);
-                sendLoginResponse(loginPDU, OzAuthenticationStatus.Rejected, msg2, null);
+                sendLoginResponse(loginPDU, OzAuthenticationStatus.UserLogonFailed, msg2, null);
                 return;
             }
             OzAuthenticationProvider authenticationProvider = this.Server.Config.DomainAuthProvider;
@@ -640,14 +640,14 @@ namespace Ozeki
             if (!canLogin(loginPDU.FromConnectionAndStation, loginPDU, authenticationProvider, out errorMessage))
             {
                 OzLogger.Log(M.LogSource, LogLevel.ERROR, "Login error for user " + loginPDU.Username + "@" + loginPDU.Domain + ": " + errorMessage);
-                sendLoginResponse(loginPDU, OzAuthenticationStatus.Rejected, errorMessage, null);
+                sendLoginResponse(loginPDU, OzAuthenticationStatus.UserLogonFailed, errorMessage, null);
                 return;
             }
 
             OzAuthenticationResult result =
                 authenticate(loginPDU.FromConnectionAndStation, loginPDU, authenticationProvider);
 
-            if (result.Status == OzAuthenticationStatus.Accepted)
+            if (result.Status == OzAuthenticationStatus.UserSuccessfullyLoggedIn)
             {
                 OzLogger.Log(M.LogSource, LogLevel.INFO, "User authentication request accepted by the authentication provider. Username: " + username);
 
@@ -659,7 +659,7 @@ namespace Ozeki
             else
             {
                 OzLogger.Log(M.LogSource, LogLevel.WARNING, "User authentication request rejected by the authentication provider. Username: " + username);
-                sendLoginResponse(loginPDU, OzAuthenticationStatus.Rejected, result.ErrorMessage, null);
+                sendLoginResponse(loginPDU, OzAuthenticationStatus.UserLogonFailed, result.ErrorMessage, null);
             }
         }
 
@@ -689,7 +689,7 @@ namespace Ozeki
         private OzAuthenticationResult authenticate(string from, OzPDU_U2U_LoginRequest request, OzAuthenticationProvider authProvider)
         {
             OzAuthenticationResult ret = authenticateLocalChatService(request, authProvider);
-            if (ret.Status == OzAuthenticationStatus.Accepted)
+            if (ret.Status == OzAuthenticationStatus.UserSuccessfullyLoggedIn)
             {
                 return ret;
             }
@@ -703,7 +703,7 @@ namespace Ozeki
             if (IsLocalChatService(request))
             {
                 OzLogger.Log(M.LogSource, LogLevel.INFO, "User authentication accepted for local chat service: " + request.FromConnectionAndStation);
-                status = OzAuthenticationStatus.Accepted;
+                status = OzAuthenticationStatus.UserSuccessfullyLoggedIn;
             }
 
             return new OzAuthenticationResult(authProvider, null, status, "");
@@ -837,10 +837,10 @@ namespace Ozeki
         {
             OzRegisteredStationInDirectory updatedStation = OzRegisteredStationInDomainControllerManager.Instance.FindOrCreateItem(station.StationID);
 
-            if (updatedStation.ConnectionState == OzConnectionState.OfflineState &&
-                station.ConnectionState == OzConnectionState.OnlineState)
+            if (updatedStation.ConnectionState == OzConnectionState.Disconnected &&
+                station.ConnectionState == OzConnectionState.Connected)
             {
-                updatedStation.ConnectionState = OzConnectionState.OnlineState;
+                updatedStation.ConnectionState = OzConnectionState.Connected;
                 OzRegisteredStationInDomainControllerManager.Instance.UpdateItem(updatedStation);
             }
 

@@ -254,7 +254,7 @@ namespace Ozeki
 			
 			message.Tags.AddTag("Position", position.ToString());
 			
-			var submitReport = new OzSubmitReport("RelayController@localhost@" + OzFeatureMyComputer.StationID, OzSubmitReport.SubmitStatusType.Ok_SubmitSuccessful);
+			var submitReport = new OzSubmitReport("RelayController@localhost@" + OzFeatureMyComputer.StationID, OzSubmitReport.SubmitStatusType.Submitted);
 			message.AddSubmitReport(submitReport);
 
 			//save the message into diaolg at the relay
@@ -1409,7 +1409,7 @@ private OzServicedDomainControllerManager registeredDomainControllers
             {
                 dss.Add(dc.ToCsv());
             }
-            OzPDU_U2U_StationRegistrationInRelay_Response rst = new OzPDU_U2U_StationRegistrationInRelay_Response(OzRegistrationType.Ok_Registered, dss.ToArray());
+            OzPDU_U2U_StationRegistrationInRelay_Response rst = new OzPDU_U2U_StationRegistrationInRelay_Response(OzRegistrationType.Registered, dss.ToArray());
 			//Send URL to upload server if any exists
 			this.getUpladServerDetails(pdu, rst);
             OzChatClient.Instance.MasterSendMessage(this.LogSource, pdu.PublicKey, pdu.ToConnectionAndStation, pdu.FromConnectionAndStation, rst);

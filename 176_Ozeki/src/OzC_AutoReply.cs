@@ -57,9 +57,9 @@ namespace Ozeki
             // reports and not requesting them.
             if (ConfigOfAutoReply.IsDeliveryReportRequested)
             {
-                return OzDeliveryReportMethod.Individual;
+                return OzDeliveryReportMethod.ReportOnly;
             }
-            return OzDeliveryReportMethod.NotRequested;
+            return OzDeliveryReportMethod.None;
         }
         /// <summary>
         /// Getter of the <see cref="OzConfigOfCAutoReply"/>

@@ -125,7 +125,7 @@ namespace Ozeki
             //Create submit report
             OzSubmitReport submitReport1 = new OzSubmitReport(
                 ID,
-                OzSubmitReport.SubmitStatusType.InternalSuccess,
+                OzSubmitReport.SubmitStatusType.Submitted,
                 env.ID);
 
             env.AddSubmitReport(submitReport1);
@@ -971,7 +971,7 @@ namespace Ozeki
 
         public override OzDeliveryReportMethod IsDeliveryReportRequested()
         {
-            return OzDeliveryReportMethod.Asynch;
+            return OzDeliveryReportMethod.ReportOnly;
         }
 
         public OzConfigOfC_HTTPServer ConfigOfImpl

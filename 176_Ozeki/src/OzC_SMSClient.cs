@@ -309,7 +309,7 @@ namespace Ozeki
 
 		public override OzDeliveryReportMethod IsDeliveryReportRequested()
 		{
-			return OzDeliveryReportMethod.SmscDeliveryReport;
+			return OzDeliveryReportMethod.ReportOnly;
 		}
 
 		/// <summary>

@@ -27,7 +27,7 @@ namespace Ozeki
         public override OzDeliveryReportMethod IsDeliveryReportRequested()
         {
             // Returns Credit as the delivery report method.
-            return OzDeliveryReportMethod.Credit;
+            return OzDeliveryReportMethod.ReportOnly;
         }
 
         protected override void PerformConnect2()

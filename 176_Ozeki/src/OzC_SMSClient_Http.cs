@@ -113,7 +113,7 @@ namespace Ozeki
         /// <summary>
         /// Returns that this component can operate only in outgoing connection mode.
         /// </summary>
-        public override OzConnectionMode ConnectionMode { get { return OzConnectionMode.Outgoing; } }
+        public override OzConnectionMode ConnectionMode { get { return OzConnectionMode.Out; } }
 
         public override string ConfigDescription
         {
@@ -124,11 +124,11 @@ namespace Ozeki
         }
 
         /// <summary>
-        /// Returns <see cref="OzDeliveryReportMethod.Http"/> since this client supports delivery reception via 'http' messages.
+        /// Returns <see cref="OzDeliveryReportMethod.ReportOnly"/> since this client supports delivery reception via 'http' messages.
         /// </summary>
         public override OzDeliveryReportMethod IsDeliveryReportRequested()
         {
-            return OzDeliveryReportMethod.Http;
+            return OzDeliveryReportMethod.ReportOnly;
         }
     }
 }

@@ -67,7 +67,7 @@ namespace Ozeki
 
         public override OzDeliveryReportMethod IsDeliveryReportRequested()
         {
-            return OzDeliveryReportMethod.PerRequest;
+            return OzDeliveryReportMethod.ReportOnly;
         }
 
         protected override void PerformConnect2()

@@ -88,7 +88,7 @@ DescriptionTitle="IP SMS connections (SMS)", Order = -990)]
 		{
 			get
 			{
-				return OzConnectionMode.ClientMode;
+				return OzConnectionMode.Client;
 			}
 		}
 		public override string ConfigDescription
@@ -103,8 +103,8 @@ DescriptionTitle="IP SMS connections (SMS)", Order = -990)]
 		{
 			// Reports are asked from the SMSC only when the SMPP config requests them.
 			if ( !Conf_C_SMSClient_SMPP.SmppClientConfig.DeliveryReportRequest )
-				return OzDeliveryReportMethod.NoDeliveryReport;
-			return OzDeliveryReportMethod.SmscDeliveryReport;
+				return OzDeliveryReportMethod.None;
+			return OzDeliveryReportMethod.ReportOnly;
 		}
 		protected override int GetWindowSize()
 		{

@@ -14,7 +14,7 @@ using System.Runtime.Serialization;
             #region PUBLIC
 
             //------------------------------------------------------------------------------
-            public override OzConnectionMode ConnectionMode { get { return OzConnectionMode.NetworkClient; } }
+            public override OzConnectionMode ConnectionMode { get { return OzConnectionMode.Client; } }
 
             #endregion
 

@@ -199,19 +199,19 @@ namespace Ozeki {
         /// Convenience accessors are marked never to fork, so copies take the underlying attributes
         /// rather than these derived views.
         /// </summary>
-        [OzA_Fork(Mode = OzA_Fork.ForkMode.Never)]
+        [OzA_Fork(Mode = OzA_Fork.ForkMode.Ignore)]
         public DateTime NiceSentTime { set { SentTime.Value = value;  }}
 
-        [OzA_Fork(Mode = OzA_Fork.ForkMode.Never)]
+        [OzA_Fork(Mode = OzA_Fork.ForkMode.Ignore)]
         public DateTime NiceReceivedTime { set { ReceivedTime.Value = value; } }
 
-        [OzA_Fork(Mode = OzA_Fork.ForkMode.Never)]
+        [OzA_Fork(Mode = OzA_Fork.ForkMode.Ignore)]
         public string NiceRecipient { get { return TP_DA.Address; } set { TP_DA.Set(value);  } }
 
-        [OzA_Fork(Mode = OzA_Fork.ForkMode.Never)]
+        [OzA_Fork(Mode = OzA_Fork.ForkMode.Ignore)]
         public string NiceOriginator { get { return TP_OA.Address; } set { TP_OA.Set(value);  } }
         
-        [OzA_Fork(Mode = OzA_Fork.ForkMode.Never)]
+        [OzA_Fork(Mode = OzA_Fork.ForkMode.Ignore)]
         public bool UdhPresent
         {
             get
@@ -225,18 +225,18 @@ namespace Ozeki {
                 return TP_UD.Udh.Bytes.Length > 0;
             }
         }
-        [OzA_Fork(Mode = OzA_Fork.ForkMode.Never)]
+        [OzA_Fork(Mode = OzA_Fork.ForkMode.Ignore)]
         public string UdhHexString
         {
             get { return CyneTraStrings.ToHexString( TP_UD.Udh.Bytes ); }
         }
 
-        [OzA_Fork(Mode = OzA_Fork.ForkMode.Never)]
+        [OzA_Fork(Mode = OzA_Fork.ForkMode.Ignore)]
         public string UdHexString
         {
             get { return CyneTraStrings.ToHexString( TP_UD.Bytes ); }
         }
-        [OzA_Fork(Mode = OzA_Fork.ForkMode.Never)]
+        [OzA_Fork(Mode = OzA_Fork.ForkMode.Ignore)]
         public string UdWithoutUdhHexString
         {
             get { return CyneTraStrings.ToHexString( TP_UD.PayloadBytes ); }
@@ -252,7 +252,7 @@ namespace Ozeki {
                 return TP_DA;
             }
         }
-        [OzA_Fork(Mode = OzA_Fork.ForkMode.Never)]
+        [OzA_Fork(Mode = OzA_Fork.ForkMode.Ignore)]
         public bool DeliveryReportReqested
         {
             get
@@ -273,7 +273,7 @@ namespace Ozeki {
 
         #region Temp Tags
 
-        [OzA_Fork(OzA_Fork.ForkMode.Always)]
+        [OzA_Fork(OzA_Fork.ForkMode.CopySerialized)]
         [XmlIgnore]
         public virtual ConcurrentDictionary<string, object> TempTags {
             // Created lazily on first read. GetTempTagIfExists reads the backing field directly,

@@ -272,13 +272,13 @@ namespace Ozeki
             {
                 // A failed login send leaves the connection in the Created state; no timeout check
                 // is scheduled.
-                return OzConnectionState.Created;
+                return OzConnectionState.Disconnected;
             }
 
             // We are connected.
-            SetConnectionState(OzConnectionState.Establishing, "Login required");
+            SetConnectionState(OzConnectionState.Connecting, "Login required");
             scheduleTimeoutCheck();
-            return OzConnectionState.Establishing;
+            return OzConnectionState.Connecting;
         }
 
         private OzProcResult submitLogin()
@@ -379,12 +379,12 @@ namespace Ozeki
             var dataPdu = data as OzPDUString;
             if (dataPdu == null)
             {
-                return PDUReceivedResultType.Error;
+                return PDUReceivedResultType.InvalidDataReceived;
             }
 
             var dataStr = Encoding.UTF8.GetString(dataPdu.Bytes);
             dispatch(dataStr);
-            return PDUReceivedResultType.Success;
+            return PDUReceivedResultType.DoNothing;
         }
 
         private void dispatch(string data)
@@ -426,7 +426,7 @@ namespace Ozeki
                 return;
             }
 
-            if (ConnectionState != OzConnectionState.Establishing)
+            if (ConnectionState != OzConnectionState.Connecting)
             {
                 // We are not connected or the connection is being terminated.
                 return;
@@ -441,7 +441,7 @@ namespace Ozeki
             }
 
             logInfo("Login success.");
-            SetConnectionState(OzConnectionState.Established, "Login success.");
+            SetConnectionState(OzConnectionState.Connected, "Login success.");
         }
 
         private void handleIncomingSms(OzPDU_AndroidSMS_SMS data)
@@ -505,14 +505,14 @@ namespace Ozeki
 
         private void callOnSubmitSuccessful(OzMessageDeliveryTask task, string transferReferenceId)
         {
-            var submitReport = new OzSubmitReport(ID, OzSubmitReport.SubmitStatusType.Success, transferReferenceId);
+            var submitReport = new OzSubmitReport(ID, OzSubmitReport.SubmitStatusType.Submitted, transferReferenceId);
             task.Message.AddSubmitReport(submitReport);
             CallOnSubmitSuccessful(task, transferReferenceId);
         }
 
         private void callOnSubmitFailed(OzMessageDeliveryTask task, string errorMessage)
         {
-            var submitReport = new OzSubmitReport(ID, OzSubmitReport.SubmitStatusType.Failed, "", errorMessage);
+            var submitReport = new OzSubmitReport(ID, OzSubmitReport.SubmitStatusType.Rejected, "", errorMessage);
             task.Message.AddSubmitReport(submitReport);
             CallOnSubmitFailed(task, errorMessage);
         }

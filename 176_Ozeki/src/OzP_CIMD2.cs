@@ -237,12 +237,12 @@ public class OzP_CIMD2 : OzP_NetworkServiceWithKeepalive
 
 		private OzConnectionState ConnectAsClient()
 			{
-				SetConnectionState(OzConnectionState.ConnectionStatePendingLogin);
+				SetConnectionState(OzConnectionState.Connecting);
 
 				if (Config is OzConf_CIMD2Client)
 					{
 						sendLoginRequest();
-						return OzConnectionState.ConnectionStatePendingLogin;
+						return OzConnectionState.Connecting;
 					}
 				OzLogger.Log(LogSource, LogLevel.Error, "Invalid configuration type for CIMD2 protocol");
 				return OzConnectionState.Disconnected;
@@ -300,7 +300,7 @@ public class OzP_CIMD2 : OzP_NetworkServiceWithKeepalive
 				if (receivedData is OzPDU_CIMD2_01_LoginRequest_ResPositive)
 					{
 						OzLogger.Log(LogSource, LogLevel.Info, "Successful login");
-						SetConnectionState(OzConnectionState.ConnectionStateActive);
+						SetConnectionState(OzConnectionState.Connected);
 					}
 				else if (receivedData is OzPDU_CIMD2_01_LoginRequest_ResNegative)
 					{
@@ -575,7 +575,7 @@ public class OzP_CIMD2 : OzP_NetworkServiceWithKeepalive
 		/// </summary>
 		private void handleSubmitResp_Rejected(OzPDU_CIMD2_ResNegative response, OzPDU_SMS pdu)
 			{
-				OzSubmitReport.SubmitStatusType status = OzSubmitReport.SubmitStatusType.Error;
+				OzSubmitReport.SubmitStatusType status = OzSubmitReport.SubmitStatusType.Rejected;
 				string errorText = response.ET;
 				string errorMessage = "";
 
@@ -599,7 +599,7 @@ public class OzP_CIMD2 : OzP_NetworkServiceWithKeepalive
 
 		private void handleSubmitResp_Accepted(OzPDU_CIMD2_ResPositive response, OzPDU_SMS pdu)
 			{
-				OzSubmitReport.SubmitStatusType status = OzSubmitReport.SubmitStatusType.Success;
+				OzSubmitReport.SubmitStatusType status = OzSubmitReport.SubmitStatusType.Submitted;
 				string refSCTS = "TRN:" + response.Header.PN + ";" + OzDateTime.NowMySQLString;
 
 				if (response is OzPDU_CIMD2_03_SubmitMessage_ResPositive)
@@ -698,16 +698,16 @@ public class OzP_CIMD2 : OzP_NetworkServiceWithKeepalive
 				OzPDU_CIMD2 recivedData = parseReceivedData(data as OzPDUString);
 
 				if (recivedData == null)
-					return PDUReceivedResultType.PDUProcessedHere;
+					return PDUReceivedResultType.DoNothing;
 
 				// While the login is pending, every parsed PDU is treated as the login answer,
 				// whatever its operation code.
-				if (ConnectionState == OzConnectionState.ConnectionStatePendingLogin)
+				if (ConnectionState == OzConnectionState.Connecting)
 					handleLoginResponse(recivedData);
 				else
 					handleIncomingPDU(recivedData);
 
-				return PDUReceivedResultType.PDUProcessedHere;
+				return PDUReceivedResultType.DoNothing;
 			}
 
 		private OzPDU_CIMD2 parseReceivedData(OzPDUString data)
@@ -1368,7 +1368,7 @@ public class OzP_CIMD2 : OzP_NetworkServiceWithKeepalive
 
 				OzAuthenticationRequestSynchronized authResult = Auth.CallOnLoginRequest(username, password, LayerAboveToTheTop);
 
-				if (authResult.Result == null || authResult.Result.Status != OzAuthenticationStatus.Success)
+				if (authResult.Result == null || authResult.Result.Status != OzAuthenticationStatus.UserSuccessfullyLoggedIn)
 					{
 						peerLoggedIn = false;
 						string reason = authResult.Result == null ? "" : "Reason: " + authResult.Result.ErrorMessage;
@@ -1411,7 +1411,7 @@ public class OzP_CIMD2 : OzP_NetworkServiceWithKeepalive
 				lastSCTS = OzDateTime.DateTimeToUnix(System.DateTime.Now);
 				ConfCIMD2Server.TimerConfig.KeepalivePingsEnabled = false;
 				ConfCIMD2Server.TimerConfig.KeepConnectionEnabled = false;
-				return OzConnectionState.ConnectionStateActive;
+				return OzConnectionState.Connected;
 			}
 
 

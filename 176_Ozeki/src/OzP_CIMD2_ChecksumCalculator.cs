@@ -75,7 +75,7 @@ namespace Ozeki {
                 return base.ProcessDataReceivedFromLayerBelow( ref data );
             
             // Reached only on a checksum mismatch. The frame is reported as lost, not passed up.
-            return PDUReceivedResultType.PDULost;
+            return PDUReceivedResultType.InvalidDataReceived;
         }
 
 

@@ -586,7 +586,7 @@ namespace Ozeki{
 
         private void createSubmitReport(OzMessage msg, string refString)
         {
-            var submitReport = new OzSubmitReport(ID, OzSubmitReport.SubmitStatusType.Success, refString);
+            var submitReport = new OzSubmitReport(ID, OzSubmitReport.SubmitStatusType.Submitted, refString);
             msg.AddSubmitReport(submitReport);
         }
 
@@ -710,7 +710,7 @@ namespace Ozeki{
 
         private void createErrorReport(OzMessage msg, string errorMessage)
         {
-            OzSubmitReport submitReport = new OzSubmitReport(ID, OzSubmitReport.SubmitStatusType.Failure, "Error", errorMessage);
+            OzSubmitReport submitReport = new OzSubmitReport(ID, OzSubmitReport.SubmitStatusType.Rejected, "Error", errorMessage);
             msg.AddSubmitReport(submitReport);
         }
 
@@ -888,7 +888,7 @@ namespace Ozeki{
                         OzFeatureBackground.Instance.Run("OzP_SAR/CleanupTimedOutEnvelopes", OzJobClass.Regular, delegate() {
                             const string errorMessage = "Timeout. No submit response received for SMS.";
                             OzSubmitReport submitReport = new OzSubmitReport(ID,
-                                                                             OzSubmitReport.SubmitStatusType.Failure,
+                                                                             OzSubmitReport.SubmitStatusType.Rejected,
                                                                              "", errorMessage);
                             env.Msg.AddSubmitReport(submitReport);                                         
                             CallOnSubmitFailed(env, errorMessage);
@@ -950,7 +950,7 @@ namespace Ozeki{
         protected override PDUReceivedResultType ProcessDataReceivedFromLayerBelow(ref object data)
         {
             var smsPDU = data as OzPDU_SMS;
-            if (smsPDU == null) return PDUReceivedResultType.Unrecognized;
+            if (smsPDU == null) return PDUReceivedResultType.DoNothing;
 
             if (smsPDU.SAR_TotalNumberOfParts() > 1 && ConfigOfSAR.CanLogSAR) {
                 OzLoggerAdvanced.LogDebug("Received SMS PDU with multipart reference: " +
@@ -958,9 +958,9 @@ namespace Ozeki{
                     " of " + smsPDU.SAR_TotalNumberOfParts());
             }
 
-            if (processDeliverReport(smsPDU, ref data) == PDUReceivedResultType.Processed)
+            if (processDeliverReport(smsPDU, ref data) == PDUReceivedResultType.SendToLayerAbove)
             {
-                return PDUReceivedResultType.Processed;
+                return PDUReceivedResultType.SendToLayerAbove;
             }
 
             return processTextMessage(smsPDU, ref data);
@@ -968,17 +968,17 @@ namespace Ozeki{
 
         private PDUReceivedResultType processDeliverReport(OzPDU_SMS smsPDU, ref object data)
         {
-            if (!(smsPDU is OzPDU_SMS_MO_DELIVERY_REPORT)) return PDUReceivedResultType.Unrecognized;
+            if (!(smsPDU is OzPDU_SMS_MO_DELIVERY_REPORT)) return PDUReceivedResultType.DoNothing;
 
             data = convertPDUToMessage((OzPDU_SMS_MO_DELIVERY_REPORT) smsPDU);
-            return PDUReceivedResultType.Processed;
+            return PDUReceivedResultType.SendToLayerAbove;
         }
 
         private PDUReceivedResultType processTextMessage(OzPDU_SMS smsPDU, ref object data)
         {
             data = handleReceivedSMS(data as OzPDU_SMS);
-            if (data == null) return PDUReceivedResultType.Unrecognized;
-            return PDUReceivedResultType.Processed;
+            if (data == null) return PDUReceivedResultType.DoNothing;
+            return PDUReceivedResultType.SendToLayerAbove;
         }
 
         /// <summary>

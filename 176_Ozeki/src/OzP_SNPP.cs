@@ -82,7 +82,7 @@ namespace Ozeki
             // A null result means the line could not be parsed. The send lock is then kept and the
             // queue is not advanced.
             pduIn = parseReceivedData(data as OzPDUString);
-            if (pduIn == null) return PDUReceivedResultType.rtDataForwaredUpToLayerAbove;
+            if (pduIn == null) return PDUReceivedResultType.SendToLayerAbove;
             // Any parsed reply, positive or negative, ends the current send.
             if (pduUnderSend != null)
             {
@@ -90,7 +90,7 @@ namespace Ozeki
             }
             // After the lock is released, the next queued command, if any, is sent.
             pduAvailable();
-            return PDUReceivedResultType.rtDataForwaredUpToLayerAbove;
+            return PDUReceivedResultType.SendToLayerAbove;
         }
 
         #region PARSING

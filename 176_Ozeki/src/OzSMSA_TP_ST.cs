@@ -100,13 +100,13 @@ namespace Ozeki
             this.EValue = status;
             switch (status)
             {
-                case OzSubmitReport.SubmitStatusType.Accepted :
+                case OzSubmitReport.SubmitStatusType.Submitted :
                     this.IntValue = 0x00;
                     return;
-                case OzSubmitReport.SubmitStatusType.Pending :
+                case OzSubmitReport.SubmitStatusType.NotYetSubmitted :
                     this.IntValue = 0x45;
                     return;
-                case OzSubmitReport.SubmitStatusType.Failed :
+                case OzSubmitReport.SubmitStatusType.Rejected :
                     this.IntValue = 0x49;
                     return;
             }

@@ -73,10 +73,10 @@ namespace Ozeki
 		/// <summary>
 		/// This device supports delivery reports
 		/// </summary>
-		/// <returns>OzDeliveryReportMethod.Pdu</returns>
+		/// <returns>OzDeliveryReportMethod.ReportOnly</returns>
 		public override OzDeliveryReportMethod IsDeliveryReportRequested()
 		{
-			return OzDeliveryReportMethod.Pdu;
+			return OzDeliveryReportMethod.ReportOnly;
 		}
 
 		protected override void PerformConnect2()

@@ -28,7 +28,7 @@ namespace Ozeki
 
         public override OzDeliveryReportMethod IsDeliveryReportRequested()
         {
-            return OzDeliveryReportMethod.EmbeddedInTask;
+            return OzDeliveryReportMethod.ReportOnly;
         }
 
         #region Config / Details

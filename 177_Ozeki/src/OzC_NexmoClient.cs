@@ -29,7 +29,7 @@ namespace Ozeki
 
         public override OzDeliveryReportMethod IsDeliveryReportRequested()
         {
-            return OzDeliveryReportMethod.Request;
+            return OzDeliveryReportMethod.ReportOnly;
         }
 
         public OzConf_C_Nexmo ClientConfig

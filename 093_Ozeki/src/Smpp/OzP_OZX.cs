@@ -146,7 +146,7 @@ public class OzP_OZX : OzP_NetworkServiceWithKeepalive
         string username = pdu.Username;
         string password = pdu.Password;
         OzAuthenticationRequestSynchronized t = Auth.CallOnLoginRequest(username, password, this);
-        if (t.Result.Status == OzAuthenticationStatus.Success)
+        if (t.Result.Status == OzAuthenticationStatus.UserSuccessfullyLoggedIn)
         {
             _authState = AuthState.Authenticated;
             returnLoginSuccessResp();
@@ -416,7 +416,7 @@ public class OzP_OZX : OzP_NetworkServiceWithKeepalive
             processInputBuffer();
         }
 
-        return PDUReceivedResultType.OK;
+        return PDUReceivedResultType.DoNothing;
     }
 
     private void processInputBuffer()

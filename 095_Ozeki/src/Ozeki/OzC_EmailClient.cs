@@ -305,7 +305,7 @@ public class OzC_EmailClient : OzC_Messaging_Email, IOzHumanMessaging_Send, IOzC
     {
         var submitReport = new OzSubmitReport
         {
-            SubmitStatus = OzSubmitReport.SubmitStatusType.Accepted,
+            SubmitStatus = OzSubmitReport.SubmitStatusType.Submitted,
             SubmittedToConnection = task.RoutingResult.ThroughConnectionID,
             SubmitReference = submitReference
         };
@@ -321,7 +321,7 @@ public class OzC_EmailClient : OzC_Messaging_Email, IOzHumanMessaging_Send, IOzC
     {
         var submitReport = new OzSubmitReport
         {
-            SubmitStatus = OzSubmitReport.SubmitStatusType.Failed,
+            SubmitStatus = OzSubmitReport.SubmitStatusType.Rejected,
             StatusMessage = errorMessage
         };
 

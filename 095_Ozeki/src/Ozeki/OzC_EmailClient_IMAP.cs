@@ -210,13 +210,13 @@ namespace Ozeki
         {
             get
             {
-                return OzConnectionMode.Outgoing;
+                return OzConnectionMode.Out;
             }
         }
 
         public override OzDeliveryReportMethod IsDeliveryReportRequested()
         {
-            return OzDeliveryReportMethod.SMTP;
+            return OzDeliveryReportMethod.ReportOnly;
         }
 
         [OzA_Form("MailboxReset", Type = typeof(OzGPC_Button_MailboxReset), Description = "To reset your mailbox, use the following button. Note that all your e-mail messages will be processed again, after reset. This could lead to duplicate sending.", Label = "", LabelPosition = OzA.LabelPosition.Right, TabPage = "Advanced", GroupBox = "Mailbox reset", GroupBoxHidden = true, Order = 1000)]

@@ -39,7 +39,7 @@ namespace Ozeki
             Config = new OzConf_EmailClient_POP3();
         }
 
-        public override OzConnectionMode ConnectionMode => OzConnectionMode.PassiveClient;
+        public override OzConnectionMode ConnectionMode => OzConnectionMode.Client;
 
         /// <summary>
         /// This connection never asks for delivery reports itself; status mails go out through
@@ -47,7 +47,7 @@ namespace Ozeki
         /// </summary>
         public override OzDeliveryReportMethod IsDeliveryReportRequested()
         {
-            return OzDeliveryReportMethod.Off;
+            return OzDeliveryReportMethod.None;
         }
 
         private bradeRex.OzPop3Client pop3Connection;

@@ -31,7 +31,7 @@ namespace Ozeki.PBX
 
             if (null == r)
             {
-                OzAuthenticationResult result2 = new OzAuthenticationResult(this, request, OzAuthenticationStatus.Failed, "Request is not a SIP authentication request");
+                OzAuthenticationResult result2 = new OzAuthenticationResult(this, request, OzAuthenticationStatus.UserLogonFailed, "Request is not a SIP authentication request");
                 CallOnAuthenticationResult(result2);
 
                 return result2;
@@ -45,7 +45,7 @@ namespace Ozeki.PBX
 
             if (null == c)
             {
-                OzAuthenticationResult res = new OzAuthenticationResult(this, r, OzAuthenticationStatus.Failed, "User '" + username + "' not found");
+                OzAuthenticationResult res = new OzAuthenticationResult(this, r, OzAuthenticationStatus.UserLogonFailed, "User '" + username + "' not found");
                 CallOnAuthenticationResult(res);
 
                 return res;
@@ -61,14 +61,14 @@ namespace Ozeki.PBX
 
             if (md5 == pwdResponseFromSip)
             {
-                OzAuthenticationResult result = new OzAuthenticationResult(this, r, OzAuthenticationStatus.Success, "");
+                OzAuthenticationResult result = new OzAuthenticationResult(this, r, OzAuthenticationStatus.UserSuccessfullyLoggedIn, "");
                 CallOnAuthenticationResult(result);
 
                 return result;
             }
             else
             {
-                OzAuthenticationResult result = new OzAuthenticationResult(this, r, OzAuthenticationStatus.Failed, "Invalid username or password");
+                OzAuthenticationResult result = new OzAuthenticationResult(this, r, OzAuthenticationStatus.UserLogonFailed, "Invalid username or password");
                 CallOnAuthenticationResult(result);
 
                 return result;

@@ -36,7 +36,7 @@ namespace Ozeki.PBX
         /// </summary>
         public void OnCalled(Ozeki.VoIP.IPBXCall call, IncomingCallParams callParams)
         {
-            if (this.ConnectionState != OzConnectionState.ConnectionUp)
+            if (this.ConnectionState != OzConnectionState.Connected)
             {
                 call.Reject();
                 return;

@@ -150,7 +150,7 @@ namespace Ozeki.PBX
                 Uri = requestAuthInfo.Uri
             };
             OzFeatureAuthentication.Instance.Authenticate(_authProvider, request);
-            if (request.Result == null || request.Result.Status != OzAuthenticationStatus.Ok)
+            if (request.Result == null || request.Result.Status != OzAuthenticationStatus.UserSuccessfullyLoggedIn)
             {
                 OzLogger.Log(_logSource, LogLevel.Error,
                     String.Format("Authentication failed with extension: {0} . Using authentication provider " + _authProvider,

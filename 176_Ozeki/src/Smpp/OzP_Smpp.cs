@@ -299,7 +299,7 @@ namespace Ozeki.Smpp
         }
         private void handleDeliverSMResp_Rejected(OzPDU_Smpp response, OzPDU_SMS pduPart, string messageReferenceString)
         {
-            OzSubmitReport.SubmitStatusType submitStatus = OzSubmitReport.SubmitStatusType.Error;
+            OzSubmitReport.SubmitStatusType submitStatus = OzSubmitReport.SubmitStatusType.Rejected;
             string submissionErrorCode = OzA_NiceTypeName.Get(response.Header.CommandStatus.EValue);
 
             pduPart.SubmitReport = new OzSubmitReport(ID, submitStatus, "", submissionErrorCode);
@@ -312,7 +312,7 @@ namespace Ozeki.Smpp
         }
         private void handleDeliverSMResp_Accepted(OzPDU_Smpp request, OzPDU_SMS pduPart, string messageReferenceString)
         {
-            OzSubmitReport.SubmitStatusType submitStatus = OzSubmitReport.SubmitStatusType.Ok;
+            OzSubmitReport.SubmitStatusType submitStatus = OzSubmitReport.SubmitStatusType.Submitted;
 
             pduPart.SubmitReport = new OzSubmitReport(ID, submitStatus, messageReferenceString);
             
@@ -350,7 +350,7 @@ namespace Ozeki.Smpp
         }
         private void handleSubmitSMResp_Rejected(OzPDU_Smpp response, OzPDU_SMS pduPart, string messageReferenceString)
         {
-            OzSubmitReport.SubmitStatusType submitStatus = OzSubmitReport.SubmitStatusType.Error;
+            OzSubmitReport.SubmitStatusType submitStatus = OzSubmitReport.SubmitStatusType.Rejected;
             string submissionErrorCode = OzA_NiceTypeName.Get(response.Header.CommandStatus.EValue);
 
             pduPart.SubmitReport = new OzSubmitReport(ID, submitStatus, "", submissionErrorCode);
@@ -369,7 +369,7 @@ namespace Ozeki.Smpp
         }
         private void handleSubmitSMResp_Accepted(OzPDU_Smpp request, OzPDU_SMS pduPart, string messageReferenceString)
         {
-            OzSubmitReport.SubmitStatusType submitStatus = OzSubmitReport.SubmitStatusType.Ok;
+            OzSubmitReport.SubmitStatusType submitStatus = OzSubmitReport.SubmitStatusType.Submitted;
 
             pduPart.SubmitReport = new OzSubmitReport(ID, submitStatus, messageReferenceString);
 
@@ -655,7 +655,7 @@ namespace Ozeki.Smpp
             OzSmpp_CommandStatus.StatusName status = OzSmpp_CommandStatus.StatusName.ESME_ROK;
 
             // A missing result counts as a failed login, the same as a non-Ok status.
-            if (tAuthenRequest.Result == null || tAuthenRequest.Result.Status != OzAuthenticationStatus.Ok)
+            if (tAuthenRequest.Result == null || tAuthenRequest.Result.Status != OzAuthenticationStatus.UserSuccessfullyLoggedIn)
             {
                 logFailedLogin(pdu, tAuthenRequest);
                 status = OzSmpp_CommandStatus.StatusName.ESME_RBINDFAIL;
@@ -921,7 +921,7 @@ namespace Ozeki.Smpp
                 SendBindRequestAsClient();
                 return OzConnectionState.Connecting;
             }
-            return OzConnectionState.Online;
+            return OzConnectionState.Connected;
         }
         /// <summary>
         /// Only the first successful bind response moves a Closed session to Bound, and later ones
@@ -957,7 +957,7 @@ namespace Ozeki.Smpp
         {
             OzLogger.Log(M.LogSource, LogLevel.Info, "Successful login.");
             OzLogger.Log(M.LogSource, LogLevel.Info, "Connection online.");
-            SetConnectionState(OzConnectionState.Online);
+            SetConnectionState(OzConnectionState.Connected);
         }
         /// <summary>
         /// Sends unbind only when bound and the bottom transport is still up. Otherwise nothing is
@@ -1107,7 +1107,7 @@ namespace Ozeki.Smpp
 
             OzPDU_Smpp pdusmpp ;
             if (!decodePDU((OzPDU)pdu, out pdusmpp))
-                return PDUReceivedResultType.PDUDropped;
+                return PDUReceivedResultType.DoNothing;
 
             pdu = pdusmpp;
 
@@ -1121,7 +1121,7 @@ namespace Ozeki.Smpp
 
             processingSpeed += (Environment.TickCount - processingTicks);
 
-            return PDUReceivedResultType.PDUDropped;
+            return PDUReceivedResultType.DoNothing;
         }
         /// <summary>
         /// A header that is too short, or a command whose body cannot be decoded, disconnects the

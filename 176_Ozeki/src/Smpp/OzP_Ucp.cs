@@ -544,7 +544,7 @@ namespace Ozeki.Smpp
                 sendLoginRequest();
                 return OzConnectionState.Connecting;
             } OzLogger.Log(LogSource, LogLevel.Error, "Invalid configuration type for UCP protocol");
-            return OzConnectionState.NotConnected;
+            return OzConnectionState.Disconnected;
         }
  
         void sendLoginRequest()
@@ -1183,7 +1183,7 @@ namespace Ozeki.Smpp
         void handleSubmitSMResp_Rejected(OzPDU_UCP_ResNegative response, OzPDU_SMS pduPart)
         {
             string systemMessage = response.SM;
-            pduPart.SubmitReport = new OzSubmitReport(ID, OzSubmitReport.SubmitStatusType.Failed, "", systemMessage);
+            pduPart.SubmitReport = new OzSubmitReport(ID, OzSubmitReport.SubmitStatusType.Rejected, "", systemMessage);
 
             string errorText = "Submit error";
             try
@@ -1200,7 +1200,7 @@ namespace Ozeki.Smpp
         void handleSubmitSMResp_Accepted(OzPDU_UCP_50_ResPositive response, OzPDU_SMS pduPart)
         {
             string reference = CyneTraStrings.Tail(pduPart.NiceRecipient, 7) + "_" + getTimeStampFromMessageReference(response.SM);
-            pduPart.SubmitReport = new OzSubmitReport(ID, OzSubmitReport.SubmitStatusType.Successful, reference);
+            pduPart.SubmitReport = new OzSubmitReport(ID, OzSubmitReport.SubmitStatusType.Submitted, reference);
 
             string referenceInfo = "  with Reference Id: '" + reference + "'.";
             OzLogger.Log(M.LogSource, LogLevel.Info, "Message part sent as sequence " + response.header.TRN + " was accepted by remote server." + referenceInfo);
@@ -1237,7 +1237,7 @@ namespace Ozeki.Smpp
             string pass = OzPDU_UCP_IRAEncoder.DecodeFromIRA(inucp_pdu.PWD);
 
             OzAuthenticationRequestSynchronized r = Auth.CallOnLoginRequest(user, pass, LayerAboveToTheTop);
-            if (r.Result == null || r.Result.Status != OzAuthenticationStatus.Successful)
+            if (r.Result == null || r.Result.Status != OzAuthenticationStatus.UserSuccessfullyLoggedIn)
             {
                 OzLogger.Log(M.LogSource, LogLevel.Error, "Login failed for user (OAdC) " + user + "." + ((r.Result == null) ? "" : "Reason: " + r.Result.ErrorMessage));
                 respdu = new OzPDU_UCP_ResNegative(inucp_pdu.header.TRN, inucp_pdu.header.OT,
@@ -1261,16 +1261,16 @@ namespace Ozeki.Smpp
         {
             OzPDU_UCP inubop = parseReceivedData(data as OzPDUString);
 
-            if (inubop == null) return PDUReceivedResultType.ForMeProcessed;
+            if (inubop == null) return PDUReceivedResultType.DoNothing;
 
             if (ConnectionState == (byte)OzConnectionState.Connecting)
             {
                 handleLoginResponse(inubop);
-                return PDUReceivedResultType.ForMeProcessed;
+                return PDUReceivedResultType.DoNothing;
             }
 
             handleIncomingPDU(inubop);
-            return PDUReceivedResultType.ForMeProcessed;
+            return PDUReceivedResultType.DoNothing;
         }
 
         /// <summary>

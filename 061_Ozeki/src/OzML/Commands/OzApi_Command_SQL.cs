@@ -60,7 +60,7 @@ namespace Ozeki.OzML.Commands
 
         public override OzApi_CommandCategory Category
         {
-            get { return OzApi_CommandCategory.Basic; }
+            get { return OzApi_CommandCategory.Misc; }
         }
 
         private const string simpleExampleSQL =

@@ -3,7 +3,7 @@ namespace Ozeki.OzML.Notifications
     /// <summary>
     /// Sent when the SQL command is called.
     /// </summary>
-    [OzA_Api_NotificationDescription("SQL", "Sent when the SQL command is called.", OzApi_CommandCategory.Basic)]
+    [OzA_Api_NotificationDescription("SQL", "Sent when the SQL command is called.", OzApi_CommandCategory.Misc)]
     public class SQLNotification : OzApi_CommandResultNotification
     {
         public const string NotificationType = "SQL";

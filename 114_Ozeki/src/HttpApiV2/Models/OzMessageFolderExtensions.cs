@@ -34,7 +34,7 @@ namespace Ozeki.HttpApiV2.Models
 
         /// <summary>
         /// Any value outside the six falls back to the inbox queue, matching ToApiName. Deleted
-        /// maps to OzQType.Delete.
+        /// maps to OzQType.Deleted.
         /// </summary>
         public static OzQueue GetQueue(this OzMessageFolder folder, OzC user)
         {
@@ -43,11 +43,11 @@ namespace Ozeki.HttpApiV2.Models
             return folder switch
             {
                 OzMessageFolder.Inbox => user.Msg.Qm.In,
-                OzMessageFolder.Outbox => user.Msg.Qm.GetQueueByType(OzQType.Outbox),
-                OzMessageFolder.Postponed => user.Msg.Qm.GetQueueByType(OzQType.Postponed),
-                OzMessageFolder.Sent => user.Msg.Qm.GetQueueByType(OzQType.Sent),
-                OzMessageFolder.NotSent => user.Msg.Qm.GetQueueByType(OzQType.NotSent),
-                OzMessageFolder.Deleted => user.Msg.Qm.GetQueueByType(OzQType.Delete),
+                OzMessageFolder.Outbox => user.Msg.Qm.GetQueueByType(OzQType.Out),
+                OzMessageFolder.Postponed => user.Msg.Qm.GetQueueByType(OzQType.Out_Submit_Postponed),
+                OzMessageFolder.Sent => user.Msg.Qm.GetQueueByType(OzQType.Out_Submit_Accepted),
+                OzMessageFolder.NotSent => user.Msg.Qm.GetQueueByType(OzQType.Out_Submit_Rejected),
+                OzMessageFolder.Deleted => user.Msg.Qm.GetQueueByType(OzQType.Deleted),
                 _ => user.Msg.Qm.In
             };
         }

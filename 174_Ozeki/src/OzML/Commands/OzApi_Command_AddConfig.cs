@@ -90,7 +90,7 @@ namespace Ozeki.OzML.Commands
 
         public override OzApi_CommandCategory Category
         {
-			get { return OzApi_CommandCategory.SystemConfig; }
+			get { return OzApi_CommandCategory.SystemConfiguration; }
         }
 
         /// <summary>

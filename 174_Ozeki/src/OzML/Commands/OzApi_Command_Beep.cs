@@ -73,7 +73,7 @@ namespace Ozeki.OzML.Commands
         {
 			get
 			{
-				return OzApi_CommandCategory.CallControl;
+				return OzApi_CommandCategory.ThirdPartyCallControl;
 			}
         }
 

@@ -198,7 +198,7 @@ namespace Ozeki.OzML.Commands
         {
             get
             {
-                return OzApi_CommandCategory.PbxCall;
+                return OzApi_CommandCategory.ThirdPartyCallControl;
             }
         }
 

@@ -85,7 +85,7 @@ namespace Ozeki.OzML.Commands
         }
         public override OzApi_CommandCategory Category
         {
-            get { return OzApi_CommandCategory.General; }
+            get { return OzApi_CommandCategory.Misc; }
         }
 
         public override OzApi_CommandResultStandard OnStarted(OzApi_Context context)

@@ -73,7 +73,7 @@ namespace Ozeki.OzML.Commands
         /// </summary>
         public override OzApi_CommandCategory Category
         {
-            get { return OzApi_CommandCategory.Management; }
+            get { return OzApi_CommandCategory.Misc; }
         }
 
         public override OzApi_CommandResultStandard OnStarted(OzApi_Context context)

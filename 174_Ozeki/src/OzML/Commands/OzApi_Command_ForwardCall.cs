@@ -85,7 +85,7 @@ namespace Ozeki.OzML.Commands
         public override OzApi_CommandCategory Category
         {
             get
-            { return OzApi_CommandCategory.BasicCallControl; }
+            { return OzApi_CommandCategory.ThirdPartyCallControl; }
         }
 
         /// <summary>

@@ -71,7 +71,7 @@ namespace Ozeki.OzML.Commands
         /// </summary>
         public override OzApi_CommandCategory Category
         {
-            get { return OzApi_CommandCategory.Management; }
+            get { return OzApi_CommandCategory.Misc; }
         }
 
         /// <summary>

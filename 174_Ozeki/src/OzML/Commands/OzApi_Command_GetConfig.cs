@@ -69,7 +69,7 @@ namespace Ozeki.OzML.Commands
         /// </summary>
         public override OzApi_CommandCategory Category
         {
-            get { return OzApi_CommandCategory.Configuration; }
+            get { return OzApi_CommandCategory.SystemConfiguration; }
         }
 
         /// <summary>

@@ -136,7 +136,7 @@ namespace Ozeki.OzML.Commands
         /// </summary>
         public override OzApi_CommandCategory Category
         {
-            get { return OzApi_CommandCategory.General; }
+            get { return OzApi_CommandCategory.Misc; }
         }
 
         /// <summary>

@@ -86,7 +86,7 @@ namespace Ozeki.OzML.Commands
         /// <summary>
         /// Gets the category of the command. Command categories are used in the Response Code Configuration partial view.
         /// </summary>
-        public override OzApi_CommandCategory Category => OzApi_CommandCategory.Call;
+        public override OzApi_CommandCategory Category => OzApi_CommandCategory.ThirdPartyCallControl;
 
         /// <summary>
         /// Gets the possible responses of the command.

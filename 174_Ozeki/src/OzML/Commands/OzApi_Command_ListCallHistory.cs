@@ -137,7 +137,7 @@ namespace Ozeki.OzML.Commands
         /// <summary>
         /// Gets the category of the command. Command categories are used in the Response Code Configuration partial view.
         /// </summary>
-        public override OzApi_CommandCategory Category => OzApi_CommandCategory.CallHistory;
+        public override OzApi_CommandCategory Category => OzApi_CommandCategory.Reporting;
 
         public OzApi_Command_ListCallHistory()
         {

@@ -51,7 +51,7 @@ namespace Ozeki.OzML.Commands
         /// <summary>
         /// Gets the category of the command. Command categories are used in the Response Code Configuration partial view.
         /// </summary>
-        public override OzApi_CommandCategory Category => OzApi_CommandCategory.Configuration;
+        public override OzApi_CommandCategory Category => OzApi_CommandCategory.SystemConfiguration;
 
         /// <summary>
         /// This function is called when the command starts.

@@ -165,7 +165,7 @@ namespace Ozeki.OzML.Commands
         }
         public override List<OzApi_ResponseCodes> Responses { get { return new List<OzApi_ResponseCodes>() { OzApi_ResponseCodes.PlayFileMissingOrInvalid }; } }
 
-        public override OzApi_CommandCategory Category { get { return OzApi_CommandCategory.Control; } }
+        public override OzApi_CommandCategory Category { get { return OzApi_CommandCategory.ThirdPartyCallControl; } }
 
         #endregion
 

@@ -128,7 +128,7 @@ namespace Ozeki.OzML.Commands
 
         public override List<OzApi_ResponseCodes> Responses { get { return new List<OzApi_ResponseCodes>() { OzApi_ResponseCodes.CallNotFound }; } }
 
-        public override OzApi_CommandCategory Category { get { return OzApi_CommandCategory.Control; } }
+        public override OzApi_CommandCategory Category { get { return OzApi_CommandCategory.ThirdPartyCallControl; } }
 
         public override OzApi_CommandResultStandard OnStarted(OzApi_Context contextInput)
         {

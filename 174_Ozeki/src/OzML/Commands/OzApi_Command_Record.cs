@@ -195,7 +195,7 @@ namespace Ozeki.OzML.Commands
         {
             get
             {
-                return OzApi_CommandCategory.Peer_Call_Control;
+                return OzApi_CommandCategory.ThirdPartyCallControl;
             }
         }
 

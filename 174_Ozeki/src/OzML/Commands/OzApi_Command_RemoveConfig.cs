@@ -59,7 +59,7 @@ namespace Ozeki.OzML.Commands
         {
             get
             {
-                return OzApi_CommandCategory.Conference_Management;
+                return OzApi_CommandCategory.ThirdPartyCallControl;
             }
         }
 

@@ -132,7 +132,7 @@ namespace Ozeki.OzML.Commands
 
         public override OzApi_CommandCategory Category
         {
-            get { return OzApi_CommandCategory.Call_management; }
+            get { return OzApi_CommandCategory.ThirdPartyCallControl; }
         }
 
         /// <summary>

@@ -130,7 +130,7 @@ namespace Ozeki.OzML.Commands
         /// </summary>
         public override OzApi_CommandCategory Category
         {
-            get { return OzApi_CommandCategory.Sip_response; }
+            get { return OzApi_CommandCategory.Routing; }
         }
 
         /// <summary>

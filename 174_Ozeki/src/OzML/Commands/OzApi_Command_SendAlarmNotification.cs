@@ -160,7 +160,7 @@ namespace Ozeki.OzML.Commands
         public override List<OzApi_ResponseCodes> Responses => [OzApi_ResponseCodes.MissingOrInvalidParamter,
             OzApi_ResponseCodes.APIUnavailable,
             OzApi_ResponseCodes.ConnectionIssue];
-        public override OzApi_CommandCategory Category => OzApi_CommandCategory.Call;
+        public override OzApi_CommandCategory Category => OzApi_CommandCategory.ThirdPartyCallControl;
 
         public override OzApi_CommandResultStandard OnStarted(OzApi_Context context)
         {

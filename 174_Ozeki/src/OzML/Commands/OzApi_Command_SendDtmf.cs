@@ -42,7 +42,7 @@ namespace Ozeki.OzML.Commands
         public override bool ResponseSupported => true;
         public override bool NeedCall => false;
         public override List<OzApi_ResponseCodes> Responses => [OzApi_ResponseCodes.CallNotFound];
-        public override OzApi_CommandCategory Category => OzApi_CommandCategory.CallControl;
+        public override OzApi_CommandCategory Category => OzApi_CommandCategory.ThirdPartyCallControl;
 
         public override OzApi_CommandResultStandard OnStarted(OzApi_Context context)
         {

@@ -30,7 +30,7 @@ namespace Ozeki.OzML.Commands
         public override bool ResponseSupported => true;
         public override bool NeedCall => false;
         public override List<OzApi_ResponseCodes> Responses => new List<OzApi_ResponseCodes>() { OzApi_ResponseCodes.CommandNotExecuted };
-        public override OzApi_CommandCategory Category => OzApi_CommandCategory.Call;
+        public override OzApi_CommandCategory Category => OzApi_CommandCategory.ThirdPartyCallControl;
 
         public override OzApi_CommandResultStandard OnStarted(OzApi_Context contextInput)
         {

@@ -109,7 +109,7 @@ class OzApi_Command_SendSms : OzApi_Command_Abstract
 
 	public override OzApi_CommandCategory Category
 	{
-		get { return OzApi_CommandCategory.Simple; }
+		get { return OzApi_CommandCategory.Misc; }
 	}
 
 	public OzApi_Command_SendSms()

@@ -356,7 +356,7 @@ class OzApi_Command_Speak : OzApi_Command_Abstract
 
 	public override OzApi_CommandCategory Category
 	{
-		get { return OzApi_CommandCategory.Simple; }
+		get { return OzApi_CommandCategory.Misc; }
 	}
 
 	// A PBX context with a live call means the text is spoken into this extension's own call. Any

@@ -82,7 +82,7 @@ class OzApi_Command_Unhold : OzApi_Command_Abstract
 
 	public override OzApi_CommandCategory Category
 	{
-		get { return OzApi_CommandCategory.Advanced; }
+		get { return OzApi_CommandCategory.Misc; }
 	}
 
 	public override OzApi_CommandResultStandard OnStarted(OzApi_Context context)

@@ -241,7 +241,7 @@ namespace Ozeki.OzML.Commands
 		{
 			get
 			{
-				return OzApi_CommandCategory.Call;
+				return OzApi_CommandCategory.ThirdPartyCallControl;
 			}
 		}
 

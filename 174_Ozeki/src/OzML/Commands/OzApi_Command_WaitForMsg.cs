@@ -121,7 +121,7 @@ namespace Ozeki.OzML.Commands
 
         public override OzApi_CommandCategory Category
         {
-            get { return OzApi_CommandCategory.VoiceCommands; }
+            get { return OzApi_CommandCategory.ThirdPartyCallControl; }
         }
 
         protected List<OzApi_Command> CreateCommands(XElement cmdGroup)

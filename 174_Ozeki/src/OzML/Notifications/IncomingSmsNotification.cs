@@ -3,7 +3,7 @@ using OzPBXPluginAPI.Message.SMS;
 
 namespace Ozeki.OzML.Notifications
 {
-    [OzA_Api_NotificationDescription(NotificationType, "Sent when an API extension receives an SMS. This can be achived when the proper dialplan rules are set. The target URL is set in the HTTP API configuration.", OzApi_CommandCategory.CallControl)]
+    [OzA_Api_NotificationDescription(NotificationType, "Sent when an API extension receives an SMS. This can be achived when the proper dialplan rules are set. The target URL is set in the HTTP API configuration.", OzApi_CommandCategory.ThirdPartyCallControl)]
     public class IncomingSmsNotification : OzApi_CommandResultNotification
     {
         public const string NotificationType = "IncomingSMS";

@@ -2,7 +2,7 @@ using Ozeki.VoIP;
 
 namespace Ozeki.OzML.Notifications;
 
-[OzA_Api_NotificationDescription(NotificationType, "Sent when the GoTo command is called.", OzApi_CommandCategory.General)]
+[OzA_Api_NotificationDescription(NotificationType, "Sent when the GoTo command is called.", OzApi_CommandCategory.Misc)]
 public class GoToNotification : OzApi_CommandResultNotification
 {
     public new const string NotificationType = "GoTo";
@@ -13,7 +13,7 @@ public class GoToNotification : OzApi_CommandResultNotification
     }
 }
 
-[OzA_Api_NotificationDescription(NotificationType, "Sent after the alarm notification was successfully sent.", OzApi_CommandCategory.General)]
+[OzA_Api_NotificationDescription(NotificationType, "Sent after the alarm notification was successfully sent.", OzApi_CommandCategory.Misc)]
 public class AlarmSendResultNotification : OzApi_CommandResultNotification
 {
     public new const string NotificationType = "AlarmSent";
@@ -56,7 +56,7 @@ public class AlarmSendResultNotification : OzApi_CommandResultNotification
 }
 
 
-[OzA_Api_NotificationDescription(NotificationType, "Sent after a call command issued with an API extension, and when the outgoing call is answered.", OzApi_CommandCategory.General)]
+[OzA_Api_NotificationDescription(NotificationType, "Sent after a call command issued with an API extension, and when the outgoing call is answered.", OzApi_CommandCategory.Misc)]
 public class CallConnectedNotification : OzApi_CommandResultNotification
 {
     public new const string NotificationType = "CallConnected";
@@ -77,7 +77,7 @@ public class CallConnectedNotification : OzApi_CommandResultNotification
     }
 }
 
-[OzA_Api_NotificationDescription(NotificationType, "Sent after the call created after the blind transfer has ended.", OzApi_CommandCategory.General)]
+[OzA_Api_NotificationDescription(NotificationType, "Sent after the call created after the blind transfer has ended.", OzApi_CommandCategory.Misc)]
 public class CallFinishedNotification : OzApi_CommandResult
 {
     public new const string NotificationType = "CallFinished";
@@ -100,7 +100,7 @@ public class CallFinishedNotification : OzApi_CommandResult
     }
 }
 
-[OzA_Api_NotificationDescription(NotificationType, "Sent when the other extension sent DTMF digit or digits while a UserInput command is running. The target URL is set in that command.", OzApi_CommandCategory.General)]
+[OzA_Api_NotificationDescription(NotificationType, "Sent when the other extension sent DTMF digit or digits while a UserInput command is running. The target URL is set in that command.", OzApi_CommandCategory.Misc)]
 public class DtmfNotification : OzApi_CommandResultNotification
 {
     public new const string NotificationType = "DtmfEntered";
@@ -135,7 +135,7 @@ public class DtmfNotification : OzApi_CommandResultNotification
 }
 
 
-[OzA_Api_NotificationDescription(NotificationType, "Sent when an extension calls an API extension. The target URL is set in the HTTP API configuration.", OzApi_CommandCategory.General)]
+[OzA_Api_NotificationDescription(NotificationType, "Sent when an extension calls an API extension. The target URL is set in the HTTP API configuration.", OzApi_CommandCategory.Misc)]
 public class IncomingCallNotification : OzApi_CommandResultNotification
 {
     public new const string NotificationType = "IncomingCall";

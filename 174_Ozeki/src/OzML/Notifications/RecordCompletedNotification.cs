@@ -1,6 +1,6 @@
 namespace Ozeki.OzML.Notifications
 {
-    [OzA_Api_NotificationDescription(NotificationType, "Sent when a recording is finished regardless of success of the recording.", OzApi_CommandCategory.CallControl)]
+    [OzA_Api_NotificationDescription(NotificationType, "Sent when a recording is finished regardless of success of the recording.", OzApi_CommandCategory.ThirdPartyCallControl)]
     public class RecordCompletedNotification : OzApi_CommandResultNotification
     {
         /// <summary>

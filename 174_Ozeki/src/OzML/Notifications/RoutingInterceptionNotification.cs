@@ -2,7 +2,7 @@ using Ozeki.VoIP;
 
 namespace Ozeki.OzML.Notifications
 {
-    [OzA_Api_NotificationDescription(NotificationType, "Sent when a call routing decision has to be made on incoming calls. OZML reponse sent to this request can specify a destination, otherwise the dialplan will be used to route the call. The target URL is set in the HTTP API configuration.", OzApi_CommandCategory.RoutingInterception)]
+    [OzA_Api_NotificationDescription(NotificationType, "Sent when a call routing decision has to be made on incoming calls. OZML reponse sent to this request can specify a destination, otherwise the dialplan will be used to route the call. The target URL is set in the HTTP API configuration.", OzApi_CommandCategory.Routing)]
     public class RoutingInterceptionNotification : OzApi_CommandResultNotification
     {
         public const string NotificationType = "RoutingInterception";

@@ -3,7 +3,7 @@ using OzPBXPluginAPI.Message.SMS;
 
 namespace Ozeki.OzML.Notifications
 {
-    [OzA_Api_NotificationDescription(NotificationType, "Sent when the system reported that an SMS submitted before with the SendSMS command has reached its destination. The target URL is set in that command.", OzApi_CommandCategory.CallControl)]
+    [OzA_Api_NotificationDescription(NotificationType, "Sent when the system reported that an SMS submitted before with the SendSMS command has reached its destination. The target URL is set in that command.", OzApi_CommandCategory.ThirdPartyCallControl)]
     public class SmsDeliveryNotification : OzApi_CommandResultNotification
     {
         public const string NotificationType = "SMSDeliveryReport";
