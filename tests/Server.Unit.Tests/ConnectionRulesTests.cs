@@ -1,0 +1,98 @@
+using System.Reflection;
+using Ozeki;
+using Xunit;
+
+namespace Server.Unit.Tests;
+
+public class ConnectionRulesTests
+{
+    // A connection that binds later (as SMPP, e-mail or OZX do): PerformConnect only starts the
+    // work; the connection reports itself when the other side has answered.
+    class BindLaterConnection : OzC
+    {
+        public int ConnectAttempts;
+        public override OzMessagingModeType MessagingMode => OzMessagingModeType.NonMessaging;
+        public override OzThreadingModel ThreadModel() => OzThreadingModel.Disabled;
+        protected override void PerformConnect() => ConnectAttempts++;
+        public void Bound() => CallOnConnected();
+        public void BindFailed() => CallOnDisconnected();
+    }
+
+    class AtOnceConnection : OzC
+    {
+        public override OzMessagingModeType MessagingMode => OzMessagingModeType.NonMessaging;
+        public override OzThreadingModel ThreadModel() => OzThreadingModel.Disabled;
+    }
+
+    public ConnectionRulesTests()
+    {
+        // The connections tell the connection manager about their state; the test gives them a
+        // private, in-memory one instead of the program's manager kept on disk.
+        typeof(OzConnectionManager).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static)
+            .SetValue(null, Activator.CreateInstance(typeof(OzConnectionManager), nonPublic: true));
+    }
+
+    [Fact]
+    public void BindLaterConnectionIsConnectedOnlyWhenItReportsIt()
+    {
+        var c = new BindLaterConnection { Name = "smpp" };
+        int connected = 0, disconnected = 0;
+        c.OnConnected += (s, e) => connected++;
+        c.OnDisconnected += (s, e) => disconnected++;
+
+        c.Connect();
+        Assert.Equal(OzConnectionState.Connecting, c.ConnectionState);
+        c.Connect(); // a second request while the bind is under way starts no second bind
+        Assert.Equal(1, c.ConnectAttempts);
+        Assert.Equal(0, connected);
+
+        // The bind fails: down again, but the wish to be connected stays for the next attempt.
+        c.BindFailed();
+        Assert.Equal(OzConnectionState.Disconnected, c.ConnectionState);
+        Assert.Equal(OzDesiredConnectionState.Connected, c.DesiredConnectionState);
+
+        c.Connect();
+        c.Bound();
+        c.Bound();
+        Assert.Equal(OzConnectionState.Connected, c.ConnectionState);
+        Assert.Equal(1, connected);
+
+        c.Disconnect();
+        Assert.Equal(OzConnectionState.Disconnected, c.ConnectionState);
+        Assert.Equal(OzDesiredConnectionState.Disconnected, c.DesiredConnectionState);
+        Assert.Equal(2, disconnected);
+        c.Dispose();
+    }
+
+    [Fact]
+    public void ConnectionWithoutBindIsConnectedAtOnceAndDisconnectsBack()
+    {
+        var c = new AtOnceConnection { Name = "plain" };
+        c.Connect();
+        Assert.Equal(OzConnectionState.Connected, c.ConnectionState);
+        c.Disconnect();
+        Assert.Equal(OzConnectionState.Disconnected, c.ConnectionState);
+        c.Dispose();
+    }
+
+    [Fact]
+    public void ForkedMessageKeepsTheIdButChangesOnItsOwn()
+    {
+        var m = new OzMessage("alice@localhost", "+1", "bob@localhost", "+2", "hello");
+        m.AddTag("Conversation", "c1");
+        m.AddSubmitReport(new OzSubmitReport("bob@localhost", OzSubmitReport.SubmitStatusType.Submitted));
+
+        var f = m.Fork();
+        Assert.Equal(m.ID, f.ID);
+        Assert.Equal("hello", f.Text);
+        Assert.True(f.IsSubmitted);
+
+        f.AddTag("MessageIDOriginal", m.ID);
+        f.ClearReports();
+        f.CreateNewID();
+        Assert.NotEqual(m.ID, f.ID);
+        Assert.False(m.Tags.ContainsTag("MessageIDOriginal"));
+        Assert.Single(m.GetSubmitReportListCopy());
+        Assert.True(m.IsSubmitted);
+    }
+}
