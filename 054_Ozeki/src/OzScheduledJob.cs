@@ -228,9 +228,9 @@ namespace Ozeki
 			// create message delivery task
 			OzMessageDeliveryTask T = new OzMessageDeliveryTask(msg);
 			T.RaiseEvents = true;
-			T.OnSubmitted += Task_OnSubmitted;
-			T.OnSubmitFailed += Task_OnSubmitFailed;
-			T.OnDelivered += Task_OnDelivered;
+			T.OnTaskSubmitted += Task_OnSubmitted;
+			T.OnTaskSubmitFailed += Task_OnSubmitFailed;
+			T.OnTaskDelivered += Task_OnDelivered;
 
 			// add task to out queue
 			C.Msg.Out(T, false);

@@ -45,5 +45,19 @@ namespace Ozeki
             get { return _cleanup ??= new OzConf_Cleanup(); }
             set { _cleanup = value; }
         }
+
+        protected override void InitLoadedOrCreated(OzCreateAction createAction)
+        {
+            base.InitLoadedOrCreated(createAction);
+            InitLoadedOrCreated2(createAction);
+        }
+
+        /// <summary>
+        /// Runs when the configuration is created or loaded; subclasses fill in their defaults
+        /// (createAction Created) or mend what a loaded one lacks.
+        /// </summary>
+        protected virtual void InitLoadedOrCreated2(OzCreateAction createAction)
+        {
+        }
     }
 }

@@ -79,6 +79,22 @@ namespace Ozeki
             get { return Message == null ? "" : Message.Text; }
         }
 
+        /// <summary>
+        /// The sender address of the message.
+        /// </summary>
+        public string From
+        {
+            get { return Message == null ? "" : Message.FromAddress; }
+        }
+
+        /// <summary>
+        /// The recipient address of the message.
+        /// </summary>
+        public string To
+        {
+            get { return Message == null ? "" : Message.ToAddress; }
+        }
+
         public void CallOnTaskSubmitted()
         {
             OnTaskSubmitted?.Invoke(this, EventArgs.Empty);
