@@ -222,7 +222,7 @@ namespace Ozeki
 		private void registerForDeliveryReport(OzMessageDeliveryTask task)
 		{
 			string SubmitRef = CyneTraStrings.RandomString();
-			OzSubmitReport Sr = new OzSubmitReport(ID, OzSubmitReport.SubmitStatusType.Accepted, SubmitRef);
+			OzSubmitReport Sr = new OzSubmitReport(ID, OzSubmitReport.SubmitStatusType.Submitted, SubmitRef);
 			if (IsDeliveryReportTesting) {
 				string PreferedReference = getPreferredReference(task);
 				OzRouterDeliveryReport.Instance.CreateEntry(this, task, SubmitRef, PreferedReference);
@@ -230,7 +230,7 @@ namespace Ozeki
 				// The final status is fixed at registration. rnd.Next(100) gives 0..99, so a rate
 				// of 25 makes about a quarter of the reports Undelivered.
 				if (rnd.Next(100) < DeliveryReportUndeliveredRate)
-					DRStatus = OzDeliveryReport.DeliveryStatusType.Undelivered;
+					DRStatus = OzDeliveryReport.DeliveryStatusType.NotDelivered;
 				else
 					DRStatus = OzDeliveryReport.DeliveryStatusType.Delivered;
 				OzDeliveryReport DR = this.CreateDeliveryReport(task, SubmitRef, DRStatus);

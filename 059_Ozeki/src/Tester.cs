@@ -63,7 +63,7 @@ namespace Ozeki
 		protected override void CreateDefaultConfig()
 		{
 			base.CreateDefaultConfig();
-			this.Config.Cleanup.CleanupPolicy = OzCleanupModeType.CleanupImmediately;
+			this.Config.Cleanup.CleanupPolicy = OzCleanupModeType.CleanupOnSubmitReport;
 		}
 
 		public override OzProcResult In(OzMessageDeliveryTask task)
@@ -105,7 +105,7 @@ namespace Ozeki
         private void registerForDeliveryReport(OzMessageDeliveryTask task)
         {
             string submitRef = CyneTraStrings.RandomString();
-            OzSubmitReport srep = new OzSubmitReport(ID, OzSubmitReport.SubmitStatusType.Accepted, submitRef);
+            OzSubmitReport srep = new OzSubmitReport(ID, OzSubmitReport.SubmitStatusType.Submitted, submitRef);
 
             if (IsDeliveryReportTesting)
             {
@@ -118,7 +118,7 @@ namespace Ozeki
                 // Next(4) returns 0 to 3, so about one message in four gets a Failed report and
                 // the rest get Delivered.
                 if (rnd.Next(4) == 1)
-                    delStatus = OzDeliveryReport.DeliveryStatusType.Failed;
+                    delStatus = OzDeliveryReport.DeliveryStatusType.NotDelivered;
                 else
                     delStatus = OzDeliveryReport.DeliveryStatusType.Delivered;
 

@@ -172,7 +172,7 @@ namespace Ozeki
             C.RunOnMainThreadAsync("OzConversation/Conversation_OnMessageSend", () => C.In(task));
 
 
-            OzDeliveryReport report = new OzDeliveryReport(C.ID, OzDeliveryReport.DeliveryStatusType.DeliveredToStation, msg.ID, "Delivered directly");
+            OzDeliveryReport report = new OzDeliveryReport(C.ID, OzDeliveryReport.DeliveryStatusType.Delivered, msg.ID, "Delivered directly");
             MessageReceivedByOtherParticipant(msg.ID, report);
 
             OzViewReport viewReport = new OzViewReport(C.ID, OzDateTime.Now);
@@ -1209,7 +1209,7 @@ namespace Ozeki
             Messages.UpdateItem(msg);
 
             // The report is stored in either case; only the raised event depends on the status.
-            if (submitReport.SubmitStatus == OzSubmitReport.SubmitStatusType.SubmitSuccess)
+            if (submitReport.SubmitStatus == OzSubmitReport.SubmitStatusType.Submitted)
             {
                 Messages.CallOnItemUpdatedWithReason(msg, OzMessageUpdateReason.IsSubmitted);
             }

@@ -125,7 +125,7 @@ namespace Ozeki
             //Create submit report
             OzSubmitReport submitReport1 = new OzSubmitReport(
                 ID,
-                OzSubmitReport.SubmitStatusType.InternalSuccess,
+                OzSubmitReport.SubmitStatusType.Submitted,
                 env.ID);
 
             env.AddSubmitReport(submitReport1);
@@ -185,7 +185,7 @@ namespace Ozeki
         public override void ProcessUndelivered(OzMessageDeliveryTask task)
         {
             OzDeliveryReport status = new OzDeliveryReport();
-            status.DeliveryStatus = OzDeliveryReport.DeliveryStatusType.Undelivered;
+            status.DeliveryStatus = OzDeliveryReport.DeliveryStatusType.NotDelivered;
             status.DeliveryDate = OzDateTime.Now;
             task.RoutingResult.From.Msg.DeliveryFailed(task.ID, status, this, true);
         }
@@ -296,7 +296,7 @@ namespace Ozeki
                 deliveryStatus.DeliveryDate = OzDateTime.Now;
                 deliveryStatus.FromAddress = from;
                 deliveryStatus.DeliveredToAddress = to;
-                deliveryStatus.DeliveryStatus = OzDeliveryReport.DeliveryStatusType.Undelivered;
+                deliveryStatus.DeliveryStatus = OzDeliveryReport.DeliveryStatusType.NotDelivered;
                 deliveryStatus.StatusMessage = "Error reported at " + deliveryStatus.DeliveryDate;
                 OzRouterDeliveryReport.Instance.ProcessDeliveryReport(this, deliveryStatus);
             }
@@ -971,7 +971,7 @@ namespace Ozeki
 
         public override OzDeliveryReportMethod IsDeliveryReportRequested()
         {
-            return OzDeliveryReportMethod.Asynch;
+            return OzDeliveryReportMethod.ReportOnly;
         }
 
         public OzConfigOfC_HTTPServer ConfigOfImpl

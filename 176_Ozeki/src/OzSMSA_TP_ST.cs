@@ -61,13 +61,13 @@ namespace Ozeki
             }
             else if (value <= 0x3F)
             {
-                return OzDeliveryReport.DeliveryStatusType.Failed;
+                return OzDeliveryReport.DeliveryStatusType.NotDelivered;
             }
             else if (value <= 0x5F)
             {
                 return OzDeliveryReport.DeliveryStatusType.Pending;
             }
-            return OzDeliveryReport.DeliveryStatusType.Failed;
+            return OzDeliveryReport.DeliveryStatusType.NotDelivered;
         }
         
         /// <summary>
@@ -85,7 +85,7 @@ namespace Ozeki
                 case OzDeliveryReport.DeliveryStatusType.Pending :
                     this.IntValue = 0x45;
                     return;
-                case OzDeliveryReport.DeliveryStatusType.Failed :
+                case OzDeliveryReport.DeliveryStatusType.NotDelivered :
                     this.IntValue = 0x49;
                     return;
             }
@@ -100,13 +100,13 @@ namespace Ozeki
             this.EValue = status;
             switch (status)
             {
-                case OzSubmitReport.SubmitStatusType.Accepted :
+                case OzSubmitReport.SubmitStatusType.Submitted :
                     this.IntValue = 0x00;
                     return;
-                case OzSubmitReport.SubmitStatusType.Pending :
+                case OzSubmitReport.SubmitStatusType.NotYetSubmitted :
                     this.IntValue = 0x45;
                     return;
-                case OzSubmitReport.SubmitStatusType.Failed :
+                case OzSubmitReport.SubmitStatusType.Rejected :
                     this.IntValue = 0x49;
                     return;
             }

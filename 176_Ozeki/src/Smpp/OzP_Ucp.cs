@@ -157,7 +157,7 @@ namespace Ozeki.Smpp
             sms.TP_ST.Reason = decodeRsn(pdu);
             decodePayload(pdu, sms);
 
-            if (dst != OzDeliveryReport.DeliveryStatusType.SM_STATUS_PENDING) CallOnDataReceived(sms);
+            if (dst != OzDeliveryReport.DeliveryStatusType.Pending) CallOnDataReceived(sms);
 
             string resid = createResponseID(pdu);
 
@@ -175,9 +175,9 @@ namespace Ozeki.Smpp
 
         OzDeliveryReport.DeliveryStatusType decodeDst(OzPDU_UCP_OT_53_DeliveryNotification pdu)
         {
-            if (pdu.Dst == "0") return OzDeliveryReport.DeliveryStatusType.SM_STATUS_RECEIVED;
-            if (pdu.Dst == "1") return OzDeliveryReport.DeliveryStatusType.SM_STATUS_PENDING;
-            return OzDeliveryReport.DeliveryStatusType.SM_STATUS_ERROR;
+            if (pdu.Dst == "0") return OzDeliveryReport.DeliveryStatusType.Delivered;
+            if (pdu.Dst == "1") return OzDeliveryReport.DeliveryStatusType.Pending;
+            return OzDeliveryReport.DeliveryStatusType.NotDelivered;
         }
 
         string decodeRsn(OzPDU_UCP_OT_53_DeliveryNotification pdu)
@@ -233,15 +233,15 @@ namespace Ozeki.Smpp
 
         string createDst(OzPDU_SMS_MO_DELIVERY_REPORT sms)
         {
-            if (sms.TP_ST.Value == OzDeliveryReport.DeliveryStatusType.SM_STATUS_RECEIVED) return "0";
-            if (sms.TP_ST.Value == OzDeliveryReport.DeliveryStatusType.SM_STATUS_PENDING) return "1";
+            if (sms.TP_ST.Value == OzDeliveryReport.DeliveryStatusType.Delivered) return "0";
+            if (sms.TP_ST.Value == OzDeliveryReport.DeliveryStatusType.Pending) return "1";
             return "2";
         }
 
         string createRsn(OzPDU_SMS_MO_DELIVERY_REPORT sms)
         {
-            if (sms.TP_ST.Value == OzDeliveryReport.DeliveryStatusType.SM_STATUS_RECEIVED) return "";
-            if (sms.TP_ST.Value == OzDeliveryReport.DeliveryStatusType.SM_STATUS_ERROR) return "108"; // delivery failed
+            if (sms.TP_ST.Value == OzDeliveryReport.DeliveryStatusType.Delivered) return "";
+            if (sms.TP_ST.Value == OzDeliveryReport.DeliveryStatusType.NotDelivered) return "108"; // delivery failed
             return ""; // pending is not an error in itself
         }
 
@@ -544,7 +544,7 @@ namespace Ozeki.Smpp
                 sendLoginRequest();
                 return OzConnectionState.Connecting;
             } OzLogger.Log(LogSource, LogLevel.Error, "Invalid configuration type for UCP protocol");
-            return OzConnectionState.NotConnected;
+            return OzConnectionState.Disconnected;
         }
  
         void sendLoginRequest()
@@ -1183,7 +1183,7 @@ namespace Ozeki.Smpp
         void handleSubmitSMResp_Rejected(OzPDU_UCP_ResNegative response, OzPDU_SMS pduPart)
         {
             string systemMessage = response.SM;
-            pduPart.SubmitReport = new OzSubmitReport(ID, OzSubmitReport.SubmitStatusType.Failed, "", systemMessage);
+            pduPart.SubmitReport = new OzSubmitReport(ID, OzSubmitReport.SubmitStatusType.Rejected, "", systemMessage);
 
             string errorText = "Submit error";
             try
@@ -1200,7 +1200,7 @@ namespace Ozeki.Smpp
         void handleSubmitSMResp_Accepted(OzPDU_UCP_50_ResPositive response, OzPDU_SMS pduPart)
         {
             string reference = CyneTraStrings.Tail(pduPart.NiceRecipient, 7) + "_" + getTimeStampFromMessageReference(response.SM);
-            pduPart.SubmitReport = new OzSubmitReport(ID, OzSubmitReport.SubmitStatusType.Successful, reference);
+            pduPart.SubmitReport = new OzSubmitReport(ID, OzSubmitReport.SubmitStatusType.Submitted, reference);
 
             string referenceInfo = "  with Reference Id: '" + reference + "'.";
             OzLogger.Log(M.LogSource, LogLevel.Info, "Message part sent as sequence " + response.header.TRN + " was accepted by remote server." + referenceInfo);
@@ -1237,7 +1237,7 @@ namespace Ozeki.Smpp
             string pass = OzPDU_UCP_IRAEncoder.DecodeFromIRA(inucp_pdu.PWD);
 
             OzAuthenticationRequestSynchronized r = Auth.CallOnLoginRequest(user, pass, LayerAboveToTheTop);
-            if (r.Result == null || r.Result.Status != OzAuthenticationStatus.Successful)
+            if (r.Result == null || r.Result.Status != OzAuthenticationStatus.UserSuccessfullyLoggedIn)
             {
                 OzLogger.Log(M.LogSource, LogLevel.Error, "Login failed for user (OAdC) " + user + "." + ((r.Result == null) ? "" : "Reason: " + r.Result.ErrorMessage));
                 respdu = new OzPDU_UCP_ResNegative(inucp_pdu.header.TRN, inucp_pdu.header.OT,
@@ -1261,16 +1261,16 @@ namespace Ozeki.Smpp
         {
             OzPDU_UCP inubop = parseReceivedData(data as OzPDUString);
 
-            if (inubop == null) return PDUReceivedResultType.ForMeProcessed;
+            if (inubop == null) return PDUReceivedResultType.DoNothing;
 
             if (ConnectionState == (byte)OzConnectionState.Connecting)
             {
                 handleLoginResponse(inubop);
-                return PDUReceivedResultType.ForMeProcessed;
+                return PDUReceivedResultType.DoNothing;
             }
 
             handleIncomingPDU(inubop);
-            return PDUReceivedResultType.ForMeProcessed;
+            return PDUReceivedResultType.DoNothing;
         }
 
         /// <summary>
