@@ -270,6 +270,13 @@ namespace Ozeki
             return gpc.Index(r);
         }
 
+        public override string EvaluteToString(OzHttpRequestParams r)
+        {
+            if (IsDisposed)
+                return "";
+            return GetGPC(r).EvaluteToString(r);
+        }
+
         public OzGPC GetGPC(OzHttpRequestParamsBasic r)
         {
             if (IsDisposed)
