@@ -36,8 +36,7 @@ namespace Ozeki
 
         private OzScript get(OzScriptType type)
         {
-            Scripts.TryGetValue(type, out OzScript script);
-            return script;
+            return InitScript(type);
         }
 
         public OzScript OnMouseEnter => get(OzScriptType.OnMouseEnter);
