@@ -52,7 +52,7 @@ namespace Ozeki
         {
             // Runs one app at a time, so a slow app delays the rest. The timing below reports any
             // app whose start takes longer than 3 seconds.
-            foreach (OzC app in OzConnectionManager.Instance.Select().Where(x => x is OzApp).Query())
+            foreach (OzC app in OzAppMan_Installed.Instance.Select().Where(x => x is OzApp).Query())
             {                
                 DateTime started = OzDateTime.Now;
 
@@ -79,7 +79,6 @@ namespace Ozeki
 
         private void stopApps()
         {            
-            // Stopping goes over installed apps, while starting went over every OzApp connection.
             foreach (OzC app in OzAppMan_Installed.Instance.Select().Query())
             {
                 app.Stop();                
