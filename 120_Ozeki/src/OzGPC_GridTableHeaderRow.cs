@@ -96,7 +96,7 @@ namespace Ozeki
             {
                 OzGPC_GridTableColumnHeader elem = item as OzGPC_GridTableColumnHeader;
 
-                if (elem.Name == filter.Order.PropertyName)
+                if (filter?.Order != null && elem.Name == filter.Order.PropertyName)
                 {
                     _selectedHeader = elem;
                     elem.SetOrderMode(filter.Order.Direction, false);
