@@ -385,6 +385,7 @@ namespace Ozeki
             }
             Model.Paging.TotalNumberOfItems = Filter.Total;
             Model.Paging.FromItem = Filter.Start;
+            Model.Paging.ItemsPerPage = Display.ItemsPerPage;
             Model.Paging.UpdatePaging(refresh);
         }
         private void refreshGridAfterGridGeneration(bool refreshRequested)

@@ -24,7 +24,7 @@ namespace Ozeki
             {
                 string trimmed = path.Trim('/');
                 int slash = trimmed.IndexOf('/');
-                Prefix = System.Uri.UnescapeDataString(slash < 0 ? trimmed : trimmed.Substring(0, slash));
+                Prefix = System.Net.WebUtility.UrlDecode(slash < 0 ? trimmed : trimmed.Substring(0, slash));
             }
         }
     }

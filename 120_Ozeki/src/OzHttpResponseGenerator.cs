@@ -99,7 +99,9 @@ namespace Ozeki
 
             session.Touch(r.DownloadMode == OzHttpDownloadMode.PageDownload || parameters.ContainsKey("ca"));
 
-            var redirection = findRedirection(pageName, r);
+            // Redirections are keyed by the application folder and the page, e.g. "Home" at the root.
+            string folder = trimPath(path);
+            var redirection = findRedirection(folder == pageName ? pageName : folder + "/" + pageName, r);
             if (redirection != null && !string.Equals(trimPath(redirection.Target), trimPath(pageName), StringComparison.OrdinalIgnoreCase))
             {
                 if (redirection.Type == OzHttpRedirectType.Height404)
