@@ -170,7 +170,7 @@ namespace Ozeki
         public OzGSN AddChildLayoutType(string name, Type pageType, OzSessionType sessionType)
         {
             OzGSN child = AddChildType(name, pageType, OzVisibility.Hidden, "", sessionType);
-            child.PageLayout = new OzGPL_Empty();
+            child.PageLayout = new OzGPL_Main();
             return child;
         }
 
