@@ -9,9 +9,9 @@ namespace Ozeki
 		public override OzGPC Admin(OzEntityDescription entityDescription, OzAdminType type, Expression<Func<OzC, bool>> filter)
 		{
 			var entityDescription_User = OzEntityDescription<OzUser>.Get;
-			// The admin view is always built for users in view mode, whatever entity description
+			// The admin view is always built for users as a grid with its form, whatever entity description
 			// and admin type the caller passes.
-			var result = base.Admin(entityDescription_User, OzAdminType.Grid, filter) as OzGPC_GWF<OzC>;
+			var result = base.Admin(entityDescription_User, OzAdminType.GridWithForm, filter) as OzGPC_GWF<OzC>;
 			// Users are listed by name in descending order.
 			result.Grid.Filter.Order = new OzItemOrder {Direction = OzOrderDirection.Descending, PropertyName = nameof(OzManagedItemWithName.Name)};
 			
