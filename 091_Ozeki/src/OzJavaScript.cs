@@ -34,9 +34,13 @@ namespace Ozeki
             Scripts.TryRemove(type, out _);
         }
 
+        /// <summary>
+        /// A script asked for before InitScript is made empty: it reports nothing to the server
+        /// until its function says so (SendDefault).
+        /// </summary>
         private OzScript get(OzScriptType type)
         {
-            return InitScript(type);
+            return InitScript(type, string.Empty);
         }
 
         public OzScript OnMouseEnter => get(OzScriptType.OnMouseEnter);
