@@ -9,7 +9,7 @@ namespace Ozeki
     /// ToHtmlString and read back from the browser by TryParse.
     /// </summary>
     [OzA_Model(typeof(OzGPC_Input_Model), "Input")]
-    public class OzGPC_Input<T> : OzGPC_Input, IName
+    public class OzGPC_Input<T> : OzGPC_Input, IInput<T>
     {
         private T _value;
 
