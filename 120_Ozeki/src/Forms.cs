@@ -315,7 +315,6 @@ namespace Ozeki
             // Empty means no tab control width is set, while group boxes default to 400px.
             TabControlWidth = string.Empty;
             DisplayStyle = OzFormStyle.FullForm;
-            ViewStyle = OzFormViewMode.View;
             // Null here means every field is required, following the comment on
             // RequiredProperties.
             RequiredProperties = null;

@@ -12,7 +12,7 @@ namespace Ozeki
 	[OzA_TypeDescription(BaseType = true)]
 	[OzA_Icon("User_TypeIcon.svg")]
 	[OzA_SQLTable("Users")]
-	[OzA_FormHeader(DescriptionLabel = "Please specify the user details. The user name and password fields are mandatory. Providing a full name will help you identify this user.", DisplayStyle = OzFormStyle.PartialForm, ButtonType = OzButtonSet.OkCancel)]
+	[OzA_FormHeader(DescriptionLabel = "Please specify the user details. The user name and password fields are mandatory. Providing a full name will help you identify this user.", DisplayStyle = OzFormStyle.FullForm, ButtonType = OzButtonSet.OkCancel)]
 	[DataContract(Namespace = "Ozeki", Name = "OzUser")]
 	[KnownType(typeof(OzUserGroup))]
 	[Serializable]
@@ -284,6 +284,7 @@ namespace Ozeki
 
 		protected override void CreatePowers()
 		{
+			base.CreatePowers();
 			CreatePower(typeof(OzPowerEventLog));
 			CreatePower(typeof(OzPowerGUIAccess));
 			CreatePower(typeof(OzPowerGroupMember));
