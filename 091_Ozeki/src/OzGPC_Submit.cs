@@ -19,6 +19,8 @@ namespace Ozeki
             Value = value;
             Name = name;
             Class = OzGPC_Button.DefaultButton;
+            // The click is reported to the server like a button's, where the form handles it.
+            JS.Script.InitScript(OzScriptType.OnClick);
         }
 
         public new OzGPC_Submit_Model Model => base.Model as OzGPC_Submit_Model;
