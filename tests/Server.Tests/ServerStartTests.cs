@@ -64,7 +64,16 @@ public sealed class ServerFixture : IDisposable
     }
 }
 
-public class ServerStartTests : IClassFixture<ServerFixture>
+/// <summary>
+/// One program for every test class: they share its port and data folder.
+/// </summary>
+[CollectionDefinition("Server")]
+public class ServerCollection : ICollectionFixture<ServerFixture>
+{
+}
+
+[Collection("Server")]
+public class ServerStartTests
 {
     private readonly ServerFixture _server;
 
