@@ -34,10 +34,13 @@ namespace Ozeki
             Scripts.TryRemove(type, out _);
         }
 
+        /// <summary>
+        /// A script asked for before InitScript is made empty: it reports nothing to the server
+        /// until its function says so (SendDefault).
+        /// </summary>
         private OzScript get(OzScriptType type)
         {
-            Scripts.TryGetValue(type, out OzScript script);
-            return script;
+            return InitScript(type, string.Empty);
         }
 
         public OzScript OnMouseEnter => get(OzScriptType.OnMouseEnter);
