@@ -821,6 +821,9 @@ namespace Ozeki
                     return;
                 }
             }
+            // Started by the starter, the domain is named after the starter: the program's main
+            // assembly is then the one that holds the kernel.
+            ozekiAssemblyList.Add(typeof(OzReflection).Assembly);
         }
 
         /// <summary>
