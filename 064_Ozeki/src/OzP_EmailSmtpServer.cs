@@ -570,7 +570,7 @@ namespace Ozeki
 			string email = param.Substring(3, param.Length - 3);
 			email = parseEmailAddress(email);
 
-			if (CyneTraStrings.IsEmail(email))
+			if (CyneTraStrings.IsEmail2(email))
 			{
 				addEmailRecipient(email);
 				ret = "250 " + email + "... Recipient ok" + "\r\n";

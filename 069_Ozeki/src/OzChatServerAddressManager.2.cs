@@ -82,7 +82,7 @@ namespace Ozeki
 
 			response = response.Replace("[OK]", "").Trim();
 
-			string[] _lines = CyneTraStrings.ConvertToLines(response);
+			string[] _lines = CyneTraStrings.SplitToLines(response);
 
 			if (_lines.Length < 1 || _lines.Length > 3)
 			{

@@ -151,7 +151,7 @@ namespace Ozeki
 
             // Every "[OK]" in the text is removed, not only the leading one.
             response = response.Replace("[OK]", "").Trim();
-            string[] lines = CyneTraStrings.ConvertToLines(response);
+            string[] lines = CyneTraStrings.SplitToLines(response);
             // One to three lines are accepted, but only the first line is used.
             if (lines.Length < 1 || lines.Length > 3)
             {

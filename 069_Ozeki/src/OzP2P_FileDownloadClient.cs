@@ -178,11 +178,11 @@ namespace Ozeki
 
         private void startAsyncDownload(OzConfigOfUploadServer conf, NameValueCollection queryString, List<string> filePaths, OzFileDownloadStateObj stateObj)
         {
-            OzLogger.Log(LogSource, LogLevel.Debug, "Downloading from: " + conf.UploadServerURL + "?" + CyneTraStrings.NameValueCollectionToString(queryString));
+            OzLogger.Log(LogSource, LogLevel.Debug, "Downloading from: " + conf.UploadServerURL + "?" + CyneTraStrings.NameValueCollectionToQueryString(queryString));
             // start download
             OzHttpDownloadParams httpParams = new OzHttpDownloadParams();
             httpParams.Async = true;
-            httpParams.Url = conf.UploadServerURL + "?" + CyneTraStrings.NameValueCollectionToString(queryString);
+            httpParams.Url = conf.UploadServerURL + "?" + CyneTraStrings.NameValueCollectionToQueryString(queryString);
             httpParams.HttpBasicUsername = conf.UploadServerUsername;
             httpParams.HttpBasicPassword = conf.UploadServerPassword;
             httpParams.ProgressMonitor = this;

@@ -225,7 +225,7 @@ your name is John, you can call your workspace: john.chat.example.
             username = _inputUsername.Value;
             _usernameErrorLabel.Text = "";
             _usernameErrorLabel.Refresh();
-            if (string.IsNullOrEmpty(username) || !CyneTraStrings.IsEmail(username))
+            if (string.IsNullOrEmpty(username) || !CyneTraStrings.IsEmail2(username))
             {
                 _usernameErrorLabel.Text = "Invalid e-mail address. Please enter a valid email.";
                 _usernameErrorLabel.Refresh();

@@ -85,7 +85,7 @@ namespace Ozeki
         public int Size { get; set; }
 
         [OzA_List("Size", Order = 30)]
-        public string SizeLabel => CyneTraStrings.ReadableFileSize(this.Size, CyneTraStrings.SizeUnit.Kilobyte);
+        public string SizeLabel => CyneTraStrings.ReadableFileSize(this.Size, CyneTraStrings.SizeUnit.KB);
 
         [DataMember]
         [OzA_List("Product", Order = 40)]

@@ -76,7 +76,7 @@ namespace Ozeki
 
                     // Capacity is converted to megabytes and then divided by 1024, e.g. 8192 MB
                     // gives "8.0 GB, ".
-                    var info2 = (OzMemoryInformationProvider.Convert(memoryCapacity, ConversionRatio.Megabyte) / 1024d).ToString("0.0") + " GB, ";
+                    var info2 = (OzMemoryInformationProvider.Convert(memoryCapacity, ConversionRatio.Mega) / 1024d).ToString("0.0") + " GB, ";
                     info2 += memorySpeed + " MHz " + OzA_NiceTypeName.Get(Types[i]);
 
                     TryAddRow("Slot " + (i + 1).ToString(), info2);

@@ -353,7 +353,7 @@ namespace Ozeki.Browser.CEF
 
             // Cache-busting and page-view markers are stripped first, so two URLs that differ only
             // in those compare equal.
-            string normalized = CyneTraStrings.PageViewStringRemove(CyneTraStrings.NoCacheRandomStringRemove(url));
+            string normalized = CyneTraStrings.NoCacheRandomStringRemove(CyneTraStrings.NoCacheRandomStringRemove(url));
 
             // The fragment is cut before the query is split. Without this, "#x" would stay glued
             // to the last query part.

@@ -101,7 +101,7 @@ namespace Ozeki
 
                 if (type != null && speed != 0 && capacity != 0)
                 {
-                    SlotsTooltip += $"Slot {i + 1}: {OzMemoryInformationProvider.Convert(capacity, ConversionRatio.MiB) / 1024:0.0} GB, {speed} MHz";
+                    SlotsTooltip += $"Slot {i + 1}: {OzMemoryInformationProvider.Convert(capacity, ConversionRatio.Mega) / 1024:0.0} GB, {speed} MHz";
                 }
                 else
                 {
@@ -135,8 +135,8 @@ namespace Ozeki
         {
             // Rounded to two decimals before it is used as the divisor, so the percentage is taken
             // against the rounded total.
-            var TotalVisibleMemoryGB = Math.Round(OzMemoryInformationProvider.Convert(OzMemoryInformationProvider.Instance.TotalVisibleMemorySize, ConversionRatio.MiB), 2);
-            var FreePhysicalMemory = OzMemoryInformationProvider.Convert(OzMemoryInformationProvider.Instance.FreePhysicalMemory(), ConversionRatio.MiB);
+            var TotalVisibleMemoryGB = Math.Round(OzMemoryInformationProvider.Convert(OzMemoryInformationProvider.Instance.TotalVisibleMemorySize, ConversionRatio.Mega), 2);
+            var FreePhysicalMemory = OzMemoryInformationProvider.Convert(OzMemoryInformationProvider.Instance.FreePhysicalMemory(), ConversionRatio.Mega);
             var UsedRemRounded = Math.Round(Math.Round(TotalVisibleMemoryGB - FreePhysicalMemory, 2) / TotalVisibleMemoryGB * 100, 2);
             MemoryData = $"{UsedRemRounded}%";
 
@@ -153,7 +153,7 @@ namespace Ozeki
             VirtualMemorySize64 = Convert(Process.VirtualMemorySize64);
             WorkingSet64 = Convert(Process.WorkingSet64) + " ( " + WorkingSet64Percentage + " %)";
 
-            var totalVisibleMemorySizeInGiB = OzMemoryInformationProvider.Convert(OzMemoryInformationProvider.Instance.TotalVisibleMemorySize, ConversionRatio.MiB);
+            var totalVisibleMemorySizeInGiB = OzMemoryInformationProvider.Convert(OzMemoryInformationProvider.Instance.TotalVisibleMemorySize, ConversionRatio.Mega);
             // In-use memory is rebuilt from the rounded percentage rather than from free memory,
             // so InUseData and Available always sum to the total. For example, a 16 total at 50%
             // gives 8 and 8.
@@ -161,8 +161,8 @@ namespace Ozeki
             InUseData = usedMemory + " GB";
             Available = Math.Round(totalVisibleMemorySizeInGiB - usedMemory, 4) + " GB";
 
-            var FreeVirtualMemory = Math.Round(OzMemoryInformationProvider.Convert(OzMemoryInformationProvider.Instance.FreeVirtualMemory(), ConversionRatio.MiB), 4);
-            var TotalVirtualMemory = Math.Round(OzMemoryInformationProvider.Convert(OzMemoryInformationProvider.Instance.TotalVirtualMemorySize, ConversionRatio.MiB), 4);
+            var FreeVirtualMemory = Math.Round(OzMemoryInformationProvider.Convert(OzMemoryInformationProvider.Instance.FreeVirtualMemory(), ConversionRatio.Mega), 4);
+            var TotalVirtualMemory = Math.Round(OzMemoryInformationProvider.Convert(OzMemoryInformationProvider.Instance.TotalVirtualMemorySize, ConversionRatio.Mega), 4);
             // Committed memory is total virtual minus free virtual, after both have been rounded
             // to four places.
             var committed = Math.Round(TotalVirtualMemory - FreeVirtualMemory, 4);

@@ -72,7 +72,7 @@ namespace Ozeki
         protected override double GetCapacity()
         {
             //in kilobytes
-            return Math.Round(Convert(TotalVisibleMemorySize, ConversionRatio.Kilobyte), 4);
+            return Math.Round(Convert(TotalVisibleMemorySize, ConversionRatio.KiloByte), 4);
         }
     }
 }

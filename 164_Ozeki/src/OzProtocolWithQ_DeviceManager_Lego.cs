@@ -1176,7 +1176,7 @@ namespace Ozeki
                             {
                                 byte[] motorData = CyneTraStrings.GetByteArraySubstring(bytes, index, _responseSize);
                                 index += _responseSize;
-                                motorData = CyneTraStrings.AppendByteArrays(_expBytes, motorData);
+                                motorData = CyneTraStrings.ConcatByteArrays(_expBytes, motorData);
                                 motorData[1] = port;
                                 OzPDU motorPDU = new OzPDU(motorData);
                                 device.HandleDataReceived(motorPDU);
@@ -1187,7 +1187,7 @@ namespace Ozeki
                             int responseSize = device.ResponseSize;
                             byte[] data = CyneTraStrings.GetByteArraySubstring(bytes, index, responseSize);
                             index += responseSize;
-                            data = CyneTraStrings.AppendByteArrays(_expBytes, data);
+                            data = CyneTraStrings.ConcatByteArrays(_expBytes, data);
                             OzPDU responsePPDU = new OzPDU(data);
                             device.HandleDataReceived(responsePPDU);
                         }

@@ -21,7 +21,7 @@ namespace Ozeki
         public byte[] ToBytes()
         {
             // Function code followed by data, with no address or checksum.
-            return CyneTraStrings.AppendByteArrays(FunctionCode, Data);
+            return CyneTraStrings.ConcatByteArrays(FunctionCode, Data);
         }
     }
 }

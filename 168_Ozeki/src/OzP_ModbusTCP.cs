@@ -112,14 +112,14 @@ namespace Ozeki
                 return null;
             }
             // The header is stripped and only the payload goes up.
-            byte[] firstPacket = CyneTraStrings.ByteSubString(inputBuffer, 6, lengthOfPDU);
+            byte[] firstPacket = CyneTraStrings.GetByteArraySubstring(inputBuffer, 6, lengthOfPDU);
             if (inputBuffer.Length == (lengthOfPDU + 6))
             {
                 // The buffer is set back to null once it is consumed exactly.
                 inputBuffer = null;
                 return firstPacket;
             }
-            inputBuffer = CyneTraStrings.ByteSubString(inputBuffer, 6 + lengthOfPDU, inputBuffer.Length - 6 - lengthOfPDU);
+            inputBuffer = CyneTraStrings.GetByteArraySubstring(inputBuffer, 6 + lengthOfPDU, inputBuffer.Length - 6 - lengthOfPDU);
             return firstPacket;
         }
 

@@ -89,7 +89,7 @@ public class OzC_EmailClient : OzC_Messaging_Email, IOzHumanMessaging_Send, IOzC
             var fromEmailIsSet = false;
             var fromNameIsSet = false;
             var fromEmail = message.Tags.GetTag("From");
-            if (!string.IsNullOrEmpty(fromEmail) && CyneTraStrings.IsEmail(fromEmail))
+            if (!string.IsNullOrEmpty(fromEmail) && CyneTraStrings.IsEmail2(fromEmail))
             {
                 from = fromEmail;
                 name = fromEmail;
@@ -105,7 +105,7 @@ public class OzC_EmailClient : OzC_Messaging_Email, IOzHumanMessaging_Send, IOzC
 
             // Only used when the "From" tag gave no valid address. The FromName tag is not
             // overwritten.
-            if (!fromEmailIsSet && CyneTraStrings.IsEmail(message.FromAddress))
+            if (!fromEmailIsSet && CyneTraStrings.IsEmail2(message.FromAddress))
             {
                 from = message.FromAddress;
                 if (!fromNameIsSet)
@@ -143,7 +143,7 @@ public class OzC_EmailClient : OzC_Messaging_Email, IOzHumanMessaging_Send, IOzC
             var toNameIsSet = false;
 
             var toEmail = message.Tags.GetTag("To");
-            if (!string.IsNullOrEmpty(toEmail) && CyneTraStrings.IsEmail(toEmail))
+            if (!string.IsNullOrEmpty(toEmail) && CyneTraStrings.IsEmail2(toEmail))
             {
                 to = toEmail;
                 name = toEmail;
@@ -157,7 +157,7 @@ public class OzC_EmailClient : OzC_Messaging_Email, IOzHumanMessaging_Send, IOzC
                 toNameIsSet = true;
             }
 
-            if (!toEmailIsSet && CyneTraStrings.IsEmail(message.ToAddress))
+            if (!toEmailIsSet && CyneTraStrings.IsEmail2(message.ToAddress))
             {
                 to = message.ToAddress;
                 if (!toNameIsSet)
@@ -264,7 +264,7 @@ public class OzC_EmailClient : OzC_Messaging_Email, IOzHumanMessaging_Send, IOzC
             return OzProcResult.Continue;
 
         var to = task.Message.ToAddress;
-        if (string.IsNullOrEmpty(to) || !CyneTraStrings.IsEmail(to))
+        if (string.IsNullOrEmpty(to) || !CyneTraStrings.IsEmail2(to))
         {
             if (ConfigOfEmailClient != null && ConfigOfEmailClient.AddressTo != null &&
                 !string.IsNullOrEmpty(ConfigOfEmailClient.AddressTo.ToEmail))
@@ -272,7 +272,7 @@ public class OzC_EmailClient : OzC_Messaging_Email, IOzHumanMessaging_Send, IOzC
                 to = ConfigOfEmailClient.AddressTo.ToEmail;
             }
 
-            if (CyneTraStrings.IsEmail(to))
+            if (CyneTraStrings.IsEmail2(to))
             {
                 Msg.LogMessageEvent(task,
                     "Invalid or empty recipient address was found in the message at " + ID + ". " +

@@ -68,7 +68,7 @@ namespace Ozeki
             foreach (var item in recepients)
             {
                 // Adding receiver's address
-                if (CyneTraStrings.IsEmail(item))
+                if (CyneTraStrings.IsEmail2(item))
                 {
                     var reciever = new MailAddress(item);
                     email.To.Add(reciever);

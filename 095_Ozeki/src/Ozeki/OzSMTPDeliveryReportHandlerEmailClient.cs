@@ -49,7 +49,7 @@ public class OzSMTPDeliveryReportHandlerEmailClient : OzSMTPDeliveryReportHandle
         // The report's sender is the original message's ToAddress, so the report seems to come
         // from whoever the message was sent to.
         var from = task.Message.ToAddress;
-        if (!CyneTraStrings.IsEmail(from))
+        if (!CyneTraStrings.IsEmail2(from))
         {
             OzLogger.Log(LogSource, LogLevel.Debug,
                 $"Invalid or empty recipient address was found in the message {task.Message.ID} ('{from ?? ""}'). " +
@@ -69,7 +69,7 @@ public class OzSMTPDeliveryReportHandlerEmailClient : OzSMTPDeliveryReportHandle
     private MailAddress getFromAddress()
     {
         var from = _addressFrom.FromEmail;
-        if (!CyneTraStrings.IsEmail(from))
+        if (!CyneTraStrings.IsEmail2(from))
             throw new Exception("Invalid 'From' address. The address '" + from +
                                 "' does not seem like an e-mail address.");
         return new MailAddress(from, _addressFrom.FromName ?? "");
@@ -82,7 +82,7 @@ public class OzSMTPDeliveryReportHandlerEmailClient : OzSMTPDeliveryReportHandle
 
         // The report goes back to the original message's FromAddress.
         var to = task.Message.FromAddress;
-        if (!CyneTraStrings.IsEmail(to))
+        if (!CyneTraStrings.IsEmail2(to))
         {
             OzLogger.Log(LogSource, LogLevel.Debug,
                 $"Invalid or empty originator address was found in the message {task.Message.ID} ('{to ?? ""}'). " +
@@ -96,7 +96,7 @@ public class OzSMTPDeliveryReportHandlerEmailClient : OzSMTPDeliveryReportHandle
     private MailAddress getToAddress()
     {
         var to = _addressTo.ToEmail;
-        if (!CyneTraStrings.IsEmail(to))
+        if (!CyneTraStrings.IsEmail2(to))
             throw new Exception("Invalid 'To' address. The address '" + to +
                                 "' does not seem like an e-mail address.");
         return new MailAddress(to, _addressTo.ToName ?? "");
