@@ -157,7 +157,7 @@ namespace Ozeki
             var url = URL.Substring(0, idx);
             var rest = URL.Substring(idx + 1);
             p.Url = url;
-            p.RequestMethod = HTTPRequestMethod.Post;
+            p.RequestMethod = HTTPRequestMethod.POST;
             p.SetContentTypeToForm();
             p.PostData = rest;
             p.ResponseFilePath = saveToPath;

@@ -15,7 +15,7 @@ namespace Ozeki
         public OzAppProfileClient()
         {
             // set program mode
-            if (OzDeviceDescriptionHelper.Instance.OsType == Common.OsType.Windows)
+            if (OzDeviceDescriptionHelper.Instance.OsType == Common.OsType.Win)
             {
                 // On Windows the static flag decides the mode: with the built-in webserver the
                 // client runs as a single tray plugin, otherwise as a foreground plugin. Other

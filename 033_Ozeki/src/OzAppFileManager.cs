@@ -616,9 +616,9 @@ namespace Ozeki
             // Computer, server and workstation devices are named "My computer"; every other
             // category, including the default when no description helper exists, is named "My
             // device".
-            FileManagerRoot.Name = FileManagerRoot.HardwareCategory == OzHardwareCategory.Computer
-                                   || FileManagerRoot.HardwareCategory == OzHardwareCategory.Server
-                                   || FileManagerRoot.HardwareCategory == OzHardwareCategory.WorkStation ? "My computer" : "My device";
+            FileManagerRoot.Name = FileManagerRoot.HardwareCategory == OzHardwareCategory.DesktopPC
+                                   || FileManagerRoot.HardwareCategory == OzHardwareCategory.ServerPC
+                                   || FileManagerRoot.HardwareCategory == OzHardwareCategory.DesktopPC ? "My computer" : "My device";
 
             FileManagerRoot.FM_Refresh();
             OzLogger.Log(OzFeatureDesktop.Instance.LogSource, LogLevel.Info, "Filemanager InitFMRoot completed");

@@ -107,7 +107,7 @@ namespace Ozeki
       string path = _directory.AbsolutePath;
       // On Windows, backslashes in non-directory paths are doubled so they survive inside the JS
       // string literal.
-      if (CommonOS.Os == OsType.Windows)
+      if (CommonOS.Os == OsType.Win)
       {
         if (_directory is IOzFMDir)
         {

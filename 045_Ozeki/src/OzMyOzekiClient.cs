@@ -292,7 +292,7 @@ namespace Ozeki
     {
       switch (OzDeviceDescriptionHelper.Instance.OsType)
       {
-        case OsType.Windows:
+        case OsType.Win:
           return "windows";
         case OsType.Linux:
           return "linux";
@@ -789,7 +789,7 @@ namespace Ozeki
     {
       downParams = new OzHttpDownloadParams
       {
-        RequestMethod = HTTPRequestMethod.Get,
+        RequestMethod = HTTPRequestMethod.GET,
         Url = url
       };
       downParams.SetContentTypeToJSON();
@@ -803,7 +803,7 @@ namespace Ozeki
       var reqData = OzSerialize.SerializeNJSON(req);
       downParams = new OzHttpDownloadParams
       {
-        RequestMethod = HTTPRequestMethod.Post,
+        RequestMethod = HTTPRequestMethod.POST,
         Url = url
       };
       downParams.SetContentTypeToJSON();

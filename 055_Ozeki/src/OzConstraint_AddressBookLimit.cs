@@ -37,7 +37,7 @@ namespace Ozeki
         {
             switch (state)
             {
-                case OzLicenseState.Licensed:
+                case OzLicenseState.Activated:
                     if (limitation == null)
                     {
                         return 0;
@@ -47,7 +47,7 @@ namespace Ozeki
                         // int.Parse throws if the limitation value is not an integer string.
                         return int.Parse(limitation.GetValue());
                     }
-                case OzLicenseState.TimeLimitExpired:
+                case OzLicenseState.Expired:
                     return 0;
                 case OzLicenseState.NotLicensed:
                     return int.Parse(_defaultLimit.DefaultValue);

@@ -134,7 +134,7 @@ namespace Ozeki
 		/// </summary>
 		public bool IsTrial()
 		{
-			bool isRegistered = OzLicenseCodeManager.Instance.GetLicenseState(FenreRaSnap.ProductCode) == OzLicenseState.Registered;
+			bool isRegistered = OzLicenseCodeManager.Instance.GetLicenseState(FenreRaSnap.ProductCode) == OzLicenseState.Activated;
 			return (!isRegistered);
 		}
 

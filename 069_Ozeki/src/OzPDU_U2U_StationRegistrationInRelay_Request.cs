@@ -104,9 +104,9 @@ namespace Ozeki
 
 			switch(ret.HardwareCategory)
 			{
-				case OzHardwareCategory.Desktop: HardwareCategory = "DesktopPC"; break;
-				case OzHardwareCategory.Embedded: HardwareCategory = "EmbeddedPC"; break;
-				case OzHardwareCategory.Server: HardwareCategory = "ServerPC"; break;
+				case OzHardwareCategory.DesktopPC: HardwareCategory = "DesktopPC"; break;
+				case OzHardwareCategory.EmbeddedPC: HardwareCategory = "EmbeddedPC"; break;
+				case OzHardwareCategory.ServerPC: HardwareCategory = "ServerPC"; break;
 				case OzHardwareCategory.MobilePhone: HardwareCategory = "MobilePhone"; break;
 				case OzHardwareCategory.Tablet: HardwareCategory = "Tablet"; break;
 				default:
@@ -133,13 +133,13 @@ namespace Ozeki
 			switch(HardwareCategory)
 			{
 				case "DesktopPC":
-					hardware.HardwareCategory = OzHardwareCategory.Desktop;
+					hardware.HardwareCategory = OzHardwareCategory.DesktopPC;
 					break;
 				case "EmbeddedPC":
-					hardware.HardwareCategory = OzHardwareCategory.Embedded;
+					hardware.HardwareCategory = OzHardwareCategory.EmbeddedPC;
 					break;
 				case "ServerPC":
-					hardware.HardwareCategory = OzHardwareCategory.Server;
+					hardware.HardwareCategory = OzHardwareCategory.ServerPC;
 					break;
 				case "MobilePhone":
 					hardware.HardwareCategory = OzHardwareCategory.MobilePhone;

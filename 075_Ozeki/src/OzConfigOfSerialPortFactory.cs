@@ -11,7 +11,7 @@ namespace Ozeki
 		/// </summary>
 		public static OzConfigOfSerialPortWithPortName CreateConfig()
 		{
-			if (CommonOS.Os == OsType.Windows)
+			if (CommonOS.Os == OsType.Win)
 				return new OzConfigOfSerialPortWithPortName();			
 			return new OzConfigOfSerialPortWithEditableName();
 		}

@@ -195,11 +195,11 @@ namespace Ozeki
         {
             switch (HardwareCategory)
             {
-                case OzHardwareCategory.Desktop:
+                case OzHardwareCategory.DesktopPC:
                 case OzHardwareCategory.Laptop:
-                case OzHardwareCategory.Server:
+                case OzHardwareCategory.ServerPC:
                     return "mycomputer_icon.svg";
-                case OzHardwareCategory.Phone:
+                case OzHardwareCategory.MobilePhone:
                     return "mobile_device_icon.svg";
                 case OzHardwareCategory.Tablet:
                     return "tablet_device_icon.svg";

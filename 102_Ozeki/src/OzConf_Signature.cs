@@ -63,20 +63,20 @@ namespace Ozeki
 		/// </summary>
 		public void UpdateSignaturesForTrialVersion()
 		{
-			OzLicenseState licenseState = OzLicenseState.Valid;
+			OzLicenseState licenseState = OzLicenseState.Activated;
 			OzLicenseCode licenseCode = OzLicenseCodeManager.Instance.GetBestLicenseCode(FenreRaBulkMessenger.Instance.ProductCode);
 			if (null == licenseCode)
 			{
-				licenseState = OzLicenseState.License_notfound;
+				licenseState = OzLicenseState.NotLicensed;
 			}
 			else if (licenseCode.IsExpired)
 			{
-				licenseState = OzLicenseState.License_expired;
+				licenseState = OzLicenseState.Expired;
 			}
 			switch (licenseState)
 			{
-				case OzLicenseState.License_notfound:
-				case OzLicenseState.License_expired:
+				case OzLicenseState.NotLicensed:
+				case OzLicenseState.Expired:
 					this.SetTrialSignature();
 					break;
 			}

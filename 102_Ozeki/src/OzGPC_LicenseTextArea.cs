@@ -16,26 +16,26 @@ namespace Ozeki
 		/// </summary>
 		private void updateEnabledState()
 		{
-			OzLicenseState licenseState = OzLicenseState.Valid;
+			OzLicenseState licenseState = OzLicenseState.Activated;
 			OzLicenseCode licenseCode = OzLicenseCodeManager.Instance.GetBestLicenseCode(FenreRaBulkMessenger.Instance.ProductCode);
 			if (null == licenseCode)
 			{
-				licenseState = OzLicenseState.License_notfound;
+				licenseState = OzLicenseState.NotLicensed;
 			}
 			else if (licenseCode.IsExpired)
 			{
-				licenseState = OzLicenseState.License_expired;
+				licenseState = OzLicenseState.Expired;
 			}
 			switch (licenseState)
 			{
-				case OzLicenseState.License_notfound:
-				case OzLicenseState.License_expired:
+				case OzLicenseState.NotLicensed:
+				case OzLicenseState.Expired:
 					// Disabled and read-only together, so the text can be neither focused nor
 					// changed.
 					this.Enabled = false;
 					this.IsReadOnly = true;
 					break;
-				case OzLicenseState.Valid:
+				case OzLicenseState.Activated:
 					this.Enabled = true;
 					this.IsReadOnly = false;
 					break;

@@ -37,7 +37,7 @@ namespace Ozeki
 			downloadParams.Url = reqUrl;
 			if (string.IsNullOrEmpty(reqData))
 			{
-				downloadParams.RequestMethod = HTTPRequestMethod.Get;
+				downloadParams.RequestMethod = HTTPRequestMethod.GET;
 			}
 			else
 			{
@@ -47,7 +47,7 @@ namespace Ozeki
 				}
 
 				downloadParams.PostData = reqData;
-				downloadParams.RequestMethod = HTTPRequestMethod.Post;
+				downloadParams.RequestMethod = HTTPRequestMethod.POST;
 				downloadParams.SetContentTypeToForm();
 			}
 			downloadParams.DisableCertificateValidation = true;

@@ -678,7 +678,7 @@ namespace Ozeki
         /// <returns>true = check is positive and can not be sent.</returns>
         private bool CheckLimitation(out string message)
         {
-            if (OzLicenseCodeManager.Instance.GetLicenseState("OZ2CHT") != OzLicenseState.Valid)
+            if (OzLicenseCodeManager.Instance.GetLicenseState("OZ2CHT") != OzLicenseState.Activated)
             {
                 // When the license state is not valid, about one call in 30 (GetNext(0, 30) == 0)
                 // reports a limit.

@@ -124,7 +124,7 @@ namespace Ozeki
                 if (!String.IsNullOrEmpty(p.ProductHeader.DetailedDescriptionURL))
                 {
                     string _url, _content;
-                    OzHttpClient.HttpDownload(p.ProductHeader.DetailedDescriptionURL, HTTPRequestMethod.Get, out _content, out _url);
+                    OzHttpClient.HttpDownload(p.ProductHeader.DetailedDescriptionURL, HTTPRequestMethod.GET, out _content, out _url);
                     // Content is added only when the ID is not yet stored; the download still runs
                     // every time.
                     if(!OzDetailedDescriptionUrlManager.Instance.ContainsKey(p.ID))
@@ -134,7 +134,7 @@ namespace Ozeki
                 if (!String.IsNullOrEmpty(p.ProductHeader.ChangeLogURL))
                 {
                     string _url, _content;
-                    OzHttpClient.HttpDownload(p.ProductHeader.ChangeLogURL, HTTPRequestMethod.Get, out _content, out _url);
+                    OzHttpClient.HttpDownload(p.ProductHeader.ChangeLogURL, HTTPRequestMethod.GET, out _content, out _url);
                     if (!OzChangeLogUrlManager.Instance.ContainsKey(p.ID))
                         OzChangeLogUrlManager.Instance.Add(new OzChangeLogUrl(p.ID, _content));
                 }
@@ -142,7 +142,7 @@ namespace Ozeki
                 if (!String.IsNullOrEmpty(p.ProductHeader.HowToBuyURL))
                 {
                     string _url, _content;
-                    OzHttpClient.HttpDownload(p.ProductHeader.HowToBuyURL, HTTPRequestMethod.Get, out _content, out _url);
+                    OzHttpClient.HttpDownload(p.ProductHeader.HowToBuyURL, HTTPRequestMethod.GET, out _content, out _url);
                     if (!OzHowToBuyUrlManager.Instance.ContainsKey(p.ID))
                         OzHowToBuyUrlManager.Instance.Add(new OzHowToBuyUrl(p.ID, _content));
                 }

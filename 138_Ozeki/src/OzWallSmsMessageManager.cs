@@ -24,7 +24,7 @@ namespace Ozeki
         /// </summary>
         private bool CheckLimitation(OzWallSmsMessage sms)
         {
-            if (OzLicenseCodeManager.Instance.GetLicenseState(OzAppSMSWall.Instance.ProductCode) == OzLicenseState.Active)
+            if (OzLicenseCodeManager.Instance.GetLicenseState(OzAppSMSWall.Instance.ProductCode) == OzLicenseState.Activated)
             {
                 return true;
             }

@@ -24,7 +24,7 @@ namespace Ozeki
         public override OzP GetPortByName(string portName)
         {
             OzP port = null;
-            if (CommonOS.Os == OsType.Windows)
+            if (CommonOS.Os == OsType.Win)
             {
                 port = OzPortManager.Instance.FirstOrDefault(x => x.Name == portName);
             }

@@ -135,7 +135,7 @@ namespace Ozeki
 
             OzHttpDownloadParams downParams = new OzHttpDownloadParams()
             {
-                RequestMethod                  = HTTPRequestMethod.Type_POST,
+                RequestMethod                  = HTTPRequestMethod.POST,
                 Url                            = accessTokenUrl,
                 TimeoutInSec                   = ConfigOfImpl.RequestTimeoutInSec,
                 ProxyConfig                    = GetProxyConfig(),

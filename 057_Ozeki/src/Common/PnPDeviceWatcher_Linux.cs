@@ -39,12 +39,12 @@ namespace Ozeki.Common
         private void HandleCreated(object sender, FileSystemEventArgs e)
         {
             // The full path, such as /dev/video0, identifies the device.
-            base.CallOnPnpDeviceConnected(e.FullPath, OzPnPDeviceType.Video);
+            base.CallOnPnpDeviceConnected(e.FullPath, OzPnPDeviceType.Camera);
         }
 
         private void HandleDeleted(object sender, FileSystemEventArgs e)
         {
-            base.CallOnPnPDeviceDisconnected(e.FullPath, OzPnPDeviceType.Video);
+            base.CallOnPnPDeviceDisconnected(e.FullPath, OzPnPDeviceType.Camera);
         }
     }
 }

@@ -17,7 +17,7 @@ namespace Ozeki.Camera
         /// </summary>
         static WebCameraFactory()
         {
-            if (CommonOS.Os == OsType.Windows)
+            if (CommonOS.Os == OsType.Win)
             {
                 _instance = new WebCameraFactoryWindows();
             }

@@ -29,10 +29,10 @@ namespace Ozeki.Camera
         {
             switch (e.State)
             {
-                case OzPnPDeviceWatcherState.Added:
+                case OzPnPDeviceWatcherState.Connected:
                     AddCamera(e.ID);
                     break;
-                case OzPnPDeviceWatcherState.Removed:
+                case OzPnPDeviceWatcherState.Disconnected:
                     RemoveCamera(e.ID);
                     break;
             }

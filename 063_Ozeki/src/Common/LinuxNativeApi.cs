@@ -136,12 +136,12 @@ namespace Ozeki.Common
                         // dlopen looks for it.
                         switch (CommonOS.CPU)
                         {
-                            case CPUPlatform.x86:
+                            case CPUPlatform.X86:
                                 ResourceManager.UnpackX86Resources();
                                 dllPath = ResourceManager.GetX86ResourcePath();
                                 Console.WriteLine("Loading native api for x86");
                                 break;
-                            case CPUPlatform.x64:
+                            case CPUPlatform.X64:
                                 ResourceManager.UnpackX64Resources();
                                 dllPath = ResourceManager.GetX64ResourcePath();
                                 Console.WriteLine("Loading native api for X64");

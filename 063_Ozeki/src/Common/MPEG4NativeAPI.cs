@@ -197,7 +197,7 @@ namespace Ozeki.Common
         private static T GetDelegate<T>(string funcName) where T : class
         {
             // GetProcAddress and the module handle exist only on Windows.
-            if (CommonOS.Os != OsType.Windows) return null;   
+            if (CommonOS.Os != OsType.Win) return null;   
             IntPtr functionPtr = GetProcAddress(hModule, funcName);
             if (functionPtr == IntPtr.Zero)
             {
@@ -214,7 +214,7 @@ namespace Ozeki.Common
         private static void Init()
         {
             // On other systems hModule stays zero and every public call returns FAILED.
-            if (CommonOS.Os != OsType.Windows) return;
+            if (CommonOS.Os != OsType.Win) return;
 
             // Double-checked locking: the first test avoids the lock once loaded, and the second
             // inside stops two threads from unpacking and loading together.

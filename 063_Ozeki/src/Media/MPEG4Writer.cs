@@ -97,7 +97,7 @@ namespace Ozeki.Media
             // Delegates are assigned only for Windows and Linux.
             switch (CommonOS.Os)
             {
-                case OsType.WINDOWS:
+                case OsType.Win:
                     createMPEGWriter = MPEG4NativeAPI.CreateMPEGWriter;
                     initMPEGWriter_AV = MPEG4NativeAPI.InitMPEGWriter;
                     initMPEGWriter_V = MPEG4NativeAPI.InitMPEGWriter;
@@ -106,7 +106,7 @@ namespace Ozeki.Media
                     writeH264VideoData = MPEG4NativeAPI.WriteH264VideoData;
                     releaseMPEGWriter = MPEG4NativeAPI.ReleaseMPEG4Writer;
                     break;
-                case OsType.LINUX:
+                case OsType.Linux:
                     createMPEGWriter = CreateLinuxMPEGWriter;
                     initMPEGWriter_AV = InitLinuxMPEGWriter;
                     initMPEGWriter_V = InitLinuxMPEGWriter;

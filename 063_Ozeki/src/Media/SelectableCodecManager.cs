@@ -16,7 +16,7 @@ public class SelectableCodecManager : SelectableCodecManagerWrapper
 		AddCodecFactory(101, new DTMFEventCodec());
 		// These codecs are registered only on Windows. Of them, only G.722, G.726 at 16000, iLBC
 		// 20 ms, GSM, H.263 and H.263+ are enabled.
-		if (CommonOS.Os == OsType.Windows)
+		if (CommonOS.Os == OsType.Win)
 		{
 			AddCodecFactory(98, new CodecFactoryiLBC(20));
 			AddCodecFactory(9, new CodecFactoryG722());

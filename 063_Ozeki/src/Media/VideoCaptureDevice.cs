@@ -482,7 +482,7 @@ namespace Ozeki.Media
 
         private void WebCameraFactory_OnCameraDisconnected(object sender, OzPnPArgs e)
         {
-            if (e.State == OzPnPDeviceWatcherState.PNP_STATE_CONNECTED) return;
+            if (e.State == OzPnPDeviceWatcherState.Connected) return;
             string id = e.ID;
             // PnP IDs use backslashes where moniker display names use '#', and the comparison is
             // case-sensitive, so the ID is lowercased and converted before the substring match.

@@ -53,7 +53,7 @@ namespace Ozeki.Common
         {
             try
             {
-                OzPnPDeviceType pnpType = OzPnPDeviceType.UndefinedType;
+                OzPnPDeviceType pnpType = OzPnPDeviceType.Unknown;
 
                 ManagementBaseObject mbo = null;
                 string deviceId = null;
@@ -92,13 +92,13 @@ namespace Ozeki.Common
                                 switch (guid)
                                 {
                                     case "{6bdd1fc6-810f-11d0-bec7-08002be2092f}":
-                                        pnpType = OzPnPDeviceType.CameraType;
+                                        pnpType = OzPnPDeviceType.Camera;
                                         break;
                                     case "{c166523c-fe0c-4a94-a586-f1a80cfbbf3e}":
-                                        pnpType = OzPnPDeviceType.MicrophoneType;
+                                        pnpType = OzPnPDeviceType.Microphone;
                                         break;
                                     case "{4d36e972-e325-11ce-bfc1-08002be10318}":
-                                        pnpType = OzPnPDeviceType.SpeakerType;
+                                        pnpType = OzPnPDeviceType.Speaker;
                                         break;
                                 }
                                 break;
@@ -106,7 +106,7 @@ namespace Ozeki.Common
                     }
                 }
 
-                if (pnpType == OzPnPDeviceType.UndefinedType)
+                if (pnpType == OzPnPDeviceType.Unknown)
                     return;
 
                 switch (e.NewEvent.ClassPath.ClassName)
