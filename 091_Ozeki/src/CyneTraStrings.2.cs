@@ -106,6 +106,14 @@ namespace Ozeki
             return string.IsNullOrWhiteSpace(s) ? replacement : s;
         }
 
+        /// <summary>
+        /// The text for inside an SQL string literal: each ' doubled.
+        /// </summary>
+        public static string SQLEscape(string s)
+        {
+            return s == null ? string.Empty : s.Replace("'", "''");
+        }
+
         public static bool IsNullOrEmptyOrWhitespace(string s)
         {
             return string.IsNullOrWhiteSpace(s);
