@@ -23,7 +23,7 @@ namespace Ozeki
 		public static void Init()
 		{
 			Devices = new List<OzSystemInformationManager_HddDevice>();
-			OzHDDInformationProvider.Instance.OnDriversChanged += CallOnDriversChanged;
+			OzHDDInformationProvider.Instance.OnDriverChanged += CallOnDriversChanged;
 			OzSystemInformationManager.Timer.Elapsed += CallOnUpdate;
 			SetHddInformation();
 		}
