@@ -103,18 +103,6 @@ namespace Ozeki
             return true;
         }
 
-        /// <summary>
-        /// Sends the data as the content of a file of that name (typed by its extension).
-        /// </summary>
-        public static bool ResponseFromBytes(IOzHttpListenerContext context, string fileName, byte[] data)
-        {
-            using (var stream = new MemoryStream(data ?? new byte[0]))
-            {
-                send(context, Path.GetExtension(fileName ?? string.Empty), stream);
-            }
-            return true;
-        }
-
         private static void send(IOzHttpListenerContext context, string extension, Stream content)
         {
             var response = context.Response;
