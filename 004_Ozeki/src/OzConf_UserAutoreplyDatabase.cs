@@ -156,18 +156,18 @@ SELECT '$sender',messagetext from keywordresponse where keyword='$keyword'
         }
 
         [System.Runtime.Serialization.DataMember]
-        [OzA_Form("Date format string", TabPage = "General", GroupBox = "SQL advanced", LabelPosition = OzA.LabelPosition.Top_Left, CSSLabel = "width: 140px", Description = "Specify the date format used to create the date value for the SQL statements. Formating information: <a href='http://www.smsdocs.example/index.php?owpn=227' target='_blank'>http://www.smsdocs.example/index.php?owpn=227</a>")]
+        [OzA_Form("Date format string", TabPage = "General", GroupBox = "SQL advanced", LabelPosition = OzA.LabelPosition.Before_top_left, CSSLabel = "width: 140px", Description = "Specify the date format used to create the date value for the SQL statements. Formating information: <a href='http://www.smsdocs.example/index.php?owpn=227' target='_blank'>http://www.smsdocs.example/index.php?owpn=227</a>")]
         public string DateFormatString { get; set; }
 
 
         [System.Runtime.Serialization.DataMember]
         [OzA_Validator(typeof(OzValidator_Path), Parameters = new object[] { true })]
-        [OzA_Form("SQL script file", TabPage = TABPAGE_AUTOREPLY_SCRIPT, GroupBox = "Autoreply SQL script", LabelPosition = OzA.LabelPosition.Top_Left, Description = "The following file contains the SQL script to be executed when a message is received.")]
+        [OzA_Form("SQL script file", TabPage = TABPAGE_AUTOREPLY_SCRIPT, GroupBox = "Autoreply SQL script", LabelPosition = OzA.LabelPosition.Before_top_left, Description = "The following file contains the SQL script to be executed when a message is received.")]
         public string SQLScriptFile { get; set; }
 
 
         [System.Runtime.Serialization.DataMember]
-        [OzA_Form("AutoReplyScript", Label = "Auto reply script", TabPage = TABPAGE_AUTOREPLY_SCRIPT, GroupBox = "Autoreply SQL script", Type = typeof(OzGPC_TextArea), LabelPosition = OzA.LabelPosition.Left_Top, CSSStyle = "min-width: 330px; max-width: 400px; min-height: 100px; height: 220px; width: 330px;")]
+        [OzA_Form("AutoReplyScript", Label = "Auto reply script", TabPage = TABPAGE_AUTOREPLY_SCRIPT, GroupBox = "Autoreply SQL script", Type = typeof(OzGPC_TextArea), LabelPosition = OzA.LabelPosition.Before_top_left, CSSStyle = "min-width: 330px; max-width: 400px; min-height: 100px; height: 220px; width: 330px;")]
         public string SQLReplyScript { get; set; }
 
 

@@ -13,7 +13,7 @@ namespace Ozeki
 		[DataMember]
 		[OzA_Merge(Type = OzA_Merge.MergeType.OzWinner)]
 		[OzA_NiceTypeName("Name")]
-		[OzA_Form("FullName", Label="Name", Order=0, Type=typeof(OzGPC_TextBox), InitParameters=new object[]{"", "John Smith"}, TabPage="General", GroupBox="Your name", LabelPosition=OzA.LabelPosition.Top, CSSStyle="width: 100%; font-size:21px", Description = "Please enter your full name")]
+		[OzA_Form("FullName", Label="Name", Order=0, Type=typeof(OzGPC_TextBox), InitParameters=new object[]{"", "John Smith"}, TabPage="General", GroupBox="Your name", LabelPosition=OzA.LabelPosition.Above, CSSStyle="width: 100%; font-size:21px", Description = "Please enter your full name")]
 		[OzA_Details_ControlTable("FullName", Name="Full name", Section="Connection", Order=0)]
 		[OzA_List("FullName", Name="Full name", Order=0)]
 		public string FullName { get; set; }
@@ -27,7 +27,7 @@ namespace Ozeki
 		[OzA_ComboOption]
 		[OzA_Merge(Type = OzA_Merge.MergeType.Untouched)]
 		[OzA_List("Email", Type=typeof(OzGPC_MailTo))]
-		[OzA_Form("Email", Type=typeof(OzGPC_EmailBox), Label="Email", TabPage="General", GroupBox="Login and security", Order=2, Description = "Please enter your e-mail and pick a strong password. Your e-mail address will be your login name.", LabelPosition=OzA.LabelPosition.Top, CSSStyle="width: 100%; font-size:21px")]
+		[OzA_Form("Email", Type=typeof(OzGPC_EmailBox), Label="Email", TabPage="General", GroupBox="Login and security", Order=2, Description = "Please enter your e-mail and pick a strong password. Your e-mail address will be your login name.", LabelPosition=OzA.LabelPosition.Above, CSSStyle="width: 100%; font-size:21px")]
 		[OzA_Details_ControlTable("Email", Section="Connection", Order=12)]
 		public string Email { get; set; }
 
@@ -41,7 +41,7 @@ namespace Ozeki
 		[OzA_Details_ControlTable("Tel", Type=typeof(OzGPC_Label_PhoneNumber), Section="Connection", Order=11)]
 		[OzA_Validator(typeof(OzValidator_PhoneNumberEditor))]
 		[OzA_List("Tel", Type = typeof(OzGPC_Label_PhoneNumber))]
-		[OzA_Form("Tel", Type = typeof(OzGPC_PhoneNumberEditor), Label = "Mobile phone", GroupBox = "Mobile phone", Order = 6, TabPage = "General", LabelPosition = OzA.LabelPosition.Top, CSSStyle = "max-width: 100%; width: 100%; font-size:21px", Description = "Enter your mobile number for password recovery")]
+		[OzA_Form("Tel", Type = typeof(OzGPC_PhoneNumberEditor), Label = "Mobile phone", GroupBox = "Mobile phone", Order = 6, TabPage = "General", LabelPosition = OzA.LabelPosition.Above, CSSStyle = "max-width: 100%; width: 100%; font-size:21px", Description = "Enter your mobile number for password recovery")]
 		public string PhoneNumber { get; set; }
 
 		/// <summary>

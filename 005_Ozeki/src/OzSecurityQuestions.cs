@@ -14,7 +14,7 @@ namespace Ozeki
         [DataMember]
         [OzA_Form("Question1",
             Label = "Security question 1",
-            LabelPosition = OzA.LabelPosition.Left,
+            LabelPosition = OzA.LabelPosition.Before,
             TabPage = "General",
             GroupBox = "Security question 1",
             Order = 1,
@@ -57,7 +57,7 @@ namespace Ozeki
             TabPage = "General",
             GroupBox = "Security question 1",
             Order = 2,
-            LabelPosition = OzA.LabelPosition.Left,
+            LabelPosition = OzA.LabelPosition.Before,
             CSSStyle = "width: 100%; font-size:21px"
             )]
         [OzA_Validator(typeof(OzValidator_NotEmpty))]
@@ -66,7 +66,7 @@ namespace Ozeki
         [DataMember]
         [OzA_Form("Question2",
             Label = "Security question 2",
-            LabelPosition = OzA.LabelPosition.Left,
+            LabelPosition = OzA.LabelPosition.Before,
             TabPage = "General",
             GroupBox = "Security question 2",
             Order = 3,
@@ -109,7 +109,7 @@ namespace Ozeki
         TabPage = "General",
         GroupBox = "Security question 2",
         Order = 4,
-        LabelPosition = OzA.LabelPosition.Left,
+        LabelPosition = OzA.LabelPosition.Before,
         CSSStyle = "width: 100%; font-size:21px"
         )]
         [OzA_Validator(typeof(OzValidator_NotEmpty))]

@@ -49,7 +49,7 @@ namespace Ozeki
         InitParameters = new object[] { "", "John Smith" },
         TabPage = "General",
         GroupBox = "Your full name",
-        LabelPosition = OzA.LabelPosition.Left,
+        LabelPosition = OzA.LabelPosition.Before,
         CSSStyle = "width: 100%; font-size:21px",
         Description = "Please enter your full name"
         )]
@@ -82,7 +82,7 @@ namespace Ozeki
         GroupBox = "E-mail",
         Order = 2,
         Description = "Please enter your e-mail address. You will use this as your login name.",
-        LabelPosition = OzA.LabelPosition.Left,
+        LabelPosition = OzA.LabelPosition.Before,
         CSSStyle = "width: 100%; font-size:21px"
 
         )]
@@ -116,7 +116,7 @@ namespace Ozeki
         GroupBox = "Mobile phone",
         Order = 6,
         TabPage = "General",
-        LabelPosition = OzA.LabelPosition.Left,
+        LabelPosition = OzA.LabelPosition.Before,
         CSSStyle = "max-width: 100%; width: 100%; font-size:21px",
         Description = "Enter your mobile number (used for authentication)")]
         public string PhoneNumber
@@ -139,7 +139,7 @@ namespace Ozeki
         GroupBox = "Password",
         TabPage = "General",
         Description = "Please pick a strong password.",
-        LabelPosition = OzA.LabelPosition.Left,
+        LabelPosition = OzA.LabelPosition.Before,
         CSSStyle = "width: 100%; font-size:21px",
         Label = "Password",
         Order = 3)]

@@ -107,7 +107,7 @@ namespace Ozeki
         public OzProvidedTabPage createTab_Events()
         {
             OzGPC_Logviewer logViewer = new OzGPC_Logviewer(this.LogSource);
-            return new OzProvidedTabPage("Events", logViewer, "events.svg", OzVisibility.Basic, "OzBlueControlButton OzControlButton", false);
+            return new OzProvidedTabPage("Events", logViewer, "events.svg", OzVisibility.Visible, "OzBlueControlButton OzControlButton", false);
         }
 
         /// <summary>

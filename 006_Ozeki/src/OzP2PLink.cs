@@ -379,13 +379,13 @@ namespace Ozeki
 		public OzProvidedTabPage createTab_EventsP2P()
 		{
 			OzGPC_Logviewer nt_e = new OzGPC_Logviewer(LogSourceP2P);
-			return new OzProvidedTabPage("P2P", nt_e, "events.svg", OzVisibility.Connected, "OzBlueControlButton OzControlButton");
+			return new OzProvidedTabPage("P2P", nt_e, "events.svg", OzVisibility.VisibleOnCondition, "OzBlueControlButton OzControlButton");
 		}
 
 		public OzProvidedTabPage createTab_EventsNet()
 		{
 			OzGPC_Logviewer nt_e = new OzGPC_Logviewer(LogSource);
-			return new OzProvidedTabPage("Network", nt_e, "events.svg", OzVisibility.Connected, "OzBlueControlButton OzControlButton");
+			return new OzProvidedTabPage("Network", nt_e, "events.svg", OzVisibility.VisibleOnCondition, "OzBlueControlButton OzControlButton");
 		}
 		#endregion
 	}

@@ -57,7 +57,7 @@ namespace Ozeki
         /// </summary>
         [DataMember]
         [OzA_Form("tbSmsNotificationUrl", TabPage = TABPAGE_GENERAL, GroupBox = GROUPBOX_URL_SETTINGS,
-            Label = "SMS Notification Service URL", Type = typeof(OzGPC_TextArea_2Lines), LabelPosition = OzA.LabelPosition.Left,
+            Label = "SMS Notification Service URL", Type = typeof(OzGPC_TextArea_2Lines), LabelPosition = OzA.LabelPosition.Before,
             Description = "Please specify the URLs correlating with your connection.")]
         public string SMSNotificationServiceURL { get; set; }
 
@@ -66,7 +66,7 @@ namespace Ozeki
         /// </summary>
         [DataMember]
         [OzA_Form("tbGetReceivedSmsUrl", TabPage = TABPAGE_GENERAL, GroupBox = GROUPBOX_URL_SETTINGS,
-            Label = "Get Received SMS URL", Type = typeof(OzGPC_TextArea_2Lines), LabelPosition = OzA.LabelPosition.Left)]
+            Label = "Get Received SMS URL", Type = typeof(OzGPC_TextArea_2Lines), LabelPosition = OzA.LabelPosition.Before)]
         public string GetReceivedSMSURL { get; set; }
 
         /// <summary>
@@ -74,7 +74,7 @@ namespace Ozeki
         /// </summary>
         [DataMember]
         [OzA_Form("tbSendSmsUrl", TabPage = TABPAGE_GENERAL, GroupBox = GROUPBOX_URL_SETTINGS,
-            Label = "Send SMS URL", Type = typeof(OzGPC_TextArea_2Lines), LabelPosition = OzA.LabelPosition.Left)]
+            Label = "Send SMS URL", Type = typeof(OzGPC_TextArea_2Lines), LabelPosition = OzA.LabelPosition.Before)]
         public string SendSMSURL { get; set; }
 
         /// <summary>
@@ -83,7 +83,7 @@ namespace Ozeki
         /// </summary>
         [DataMember]
         [OzA_Form("tbIncomingMessageUrl", TabPage = TABPAGE_GENERAL, GroupBox = GROUPBOX_URL_SETTINGS,
-            Label = "Notify SMS Reception URL", Type = typeof(OzGPC_TextArea_2Lines), LabelPosition = OzA.LabelPosition.Left)]
+            Label = "Notify SMS Reception URL", Type = typeof(OzGPC_TextArea_2Lines), LabelPosition = OzA.LabelPosition.Before)]
         public string NotifySMSReceptionURL { get; set; }
 
         /// <summary>
@@ -91,7 +91,7 @@ namespace Ozeki
         /// </summary>
         [DataMember]
         [OzA_Form("tbDeliveryReceiptUrl", TabPage = TABPAGE_GENERAL, GroupBox = GROUPBOX_URL_SETTINGS,
-            Label = "Notify SMS Delivery Receipt URL", Type = typeof(OzGPC_TextArea_2Lines), LabelPosition = OzA.LabelPosition.Left)]
+            Label = "Notify SMS Delivery Receipt URL", Type = typeof(OzGPC_TextArea_2Lines), LabelPosition = OzA.LabelPosition.Before)]
         public string NotifySMSDeliveryReceiptURL { get; set; }
 
         #endregion
@@ -225,7 +225,7 @@ namespace Ozeki
         [OzA_Form("tbDeliveryStatusUrl",
             TabPage = TABPAGE_SEND_SMS, GroupBox = GROUPBOX_SEND_SMS_SETTINGS,
             Label = "Delivery Status URL",
-            Type = typeof(OzGPC_TextArea_2Lines), LabelPosition = OzA.LabelPosition.Left)]
+            Type = typeof(OzGPC_TextArea_2Lines), LabelPosition = OzA.LabelPosition.Before)]
         public string DeliveryStatusURL { get; set; }
         #endregion
 

@@ -19,7 +19,7 @@ namespace Ozeki
         [OzA_Form("Recognizer", Label = "Speech recognizer", TabPage = "General", GroupBox = "Speech",
             Description = "Please choose a speech recognizer if available.",
             Popup = "If there are no available speech recognizers, you should install them for your system language packs.",
-            LabelPosition = OzA.LabelPosition.left, CSSStyle = "width: 285px;",
+            LabelPosition = OzA.LabelPosition.Before, CSSStyle = "width: 285px;",
             Type = typeof(OzGPC_ComboBox_SpeechRecognizer))]
         public string RecognizerID { get; set; }
 

@@ -17,7 +17,7 @@ namespace Ozeki
         [OzA_Validator(typeof(OzValidator_NotEmpty))]
         [OzA_Form("Voice", Label = "Voice", TabPage = "General", GroupBox = "Speech",
             Description = "Please select the voice you wish to use for text to speech conversions.",
-            Popup = "Voice packages can be installed in your base Operating System.", LabelPosition = OzA.LabelPosition.left,
+            Popup = "Voice packages can be installed in your base Operating System.", LabelPosition = OzA.LabelPosition.Before,
             CSSStyle = "width: 285px;", Type = typeof(OzGPC_ComboVoiceSelector))]
         public VoiceInfo Voice { get; set; }
 

@@ -29,7 +29,7 @@ namespace Ozeki
         #region Attribs
 
         [DataMember]
-        [OzA_Form("PlaybackDeviceId", Label = "Playback device", LabelPosition = OzA.LabelPosition.left,
+        [OzA_Form("PlaybackDeviceId", Label = "Playback device", LabelPosition = OzA.LabelPosition.Before,
             Description = "Select the playback device.", Type = typeof(OzGPC_AudioDeviceSelector),
             TabPage = "General", GroupBox = "Text to speech")]
         public string PlaybackDeviceId
@@ -46,7 +46,7 @@ namespace Ozeki
 
         [DataMember]
         [OzA_Validator(typeof(OzValidator_NotEmpty))]
-        [OzA_Form("Text", Label = "Text", LabelPosition = OzA.LabelPosition.left,
+        [OzA_Form("Text", Label = "Text", LabelPosition = OzA.LabelPosition.Before,
             Description =
                 "Type the text to use for audio conversions.",
             Popup =
@@ -56,7 +56,7 @@ namespace Ozeki
         public string Text { get; set; }
 
         [DataMember]
-        [OzA_Form("Voice", Label = "Voice", LabelPosition = OzA.LabelPosition.left,
+        [OzA_Form("Voice", Label = "Voice", LabelPosition = OzA.LabelPosition.Before,
             Description = "Select the voice to use for text to speech conversions.",
             Popup = "Voice packages can be installed in the base operating system.",
             Type = typeof(OzGPC_ComboVoiceSelector), TabPage = "General", GroupBox = "Text to speech")]

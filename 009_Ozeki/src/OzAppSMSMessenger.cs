@@ -87,17 +87,17 @@ namespace Ozeki
         /// </summary>
         protected override void CreateGuiPages()
         {
-            var menuFile = AppSitemap.AddChild("File", OzVisibility.PageBanner);
-            menuFile.AddChildType("Home", typeof(Page_SMSMessenger_Home), OzVisibility.PageContent, "Home.svg");
-            menuFile.AddChildType(PageName_Batch, typeof(Page_SMSMessenger_BatchHost), OzVisibility.PageContent, Icon_Batch);
+            var menuFile = AppSitemap.AddChild("File", OzVisibility.Visible);
+            menuFile.AddChildType("Home", typeof(Page_SMSMessenger_Home), OzVisibility.Visible, "Home.svg");
+            menuFile.AddChildType(PageName_Batch, typeof(Page_SMSMessenger_BatchHost), OzVisibility.Visible, Icon_Batch);
 
-            var menuEdit = AppSitemap.AddChild("Edit", OzVisibility.PageBanner);
-            menuEdit.AddChildType(PageName_Addressbooks, typeof(Page_SMSMessenger_Addressbooks), OzVisibility.PageContent, "img_addressbook.svg");
-            menuEdit.AddChildType(PageName_Templates, typeof(Page_SMSMessenger_Templates), OzVisibility.PageContent, Icon_Templates);
-            menuEdit.AddChildType(PageName_SenderIDs, typeof(Page_SMSMessenger_SenderIDs), OzVisibility.PageContent, Icon_SenderID);
+            var menuEdit = AppSitemap.AddChild("Edit", OzVisibility.Visible);
+            menuEdit.AddChildType(PageName_Addressbooks, typeof(Page_SMSMessenger_Addressbooks), OzVisibility.Visible, "img_addressbook.svg");
+            menuEdit.AddChildType(PageName_Templates, typeof(Page_SMSMessenger_Templates), OzVisibility.Visible, Icon_Templates);
+            menuEdit.AddChildType(PageName_SenderIDs, typeof(Page_SMSMessenger_SenderIDs), OzVisibility.Visible, Icon_SenderID);
             
-            var menuHelp = AppSitemap.AddChild("Help", OzVisibility.PageBanner);
-            menuHelp.AddChildTypeWithInitParam("About", typeof(Page_App_About), new[] { this }, OzVisibility.PageContent, "Info.svg");
+            var menuHelp = AppSitemap.AddChild("Help", OzVisibility.Visible);
+            menuHelp.AddChildTypeWithInitParam("About", typeof(Page_App_About), new[] { this }, OzVisibility.Visible, "Info.svg");
         }
         
         /// <summary>

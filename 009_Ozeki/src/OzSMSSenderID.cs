@@ -25,7 +25,7 @@ namespace Ozeki
         GroupBox = "Sender ID",
         TabPage = "General",
         Label = "Sender ID",
-        LabelPosition = OzA.LabelPosition.Top,
+        LabelPosition = OzA.LabelPosition.Above,
         Description = "Please specify the Sender ID. The max length is 11 characters. You can use numbers or alphanumeric characters"
         )]
         public string SenderID { get; set; }

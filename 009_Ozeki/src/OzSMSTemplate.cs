@@ -26,7 +26,7 @@ namespace Ozeki
         GroupBox = "Template",
         TabPage = "General",
         Label = "Template text",
-        LabelPosition = OzA.LabelPosition.Left,
+        LabelPosition = OzA.LabelPosition.Before,
         Description = "Please write the SMS template. You may include keywords surrounded by hashtags. e.g. #FIRSTNAME#"
         )]
         public string Text { get; set; }

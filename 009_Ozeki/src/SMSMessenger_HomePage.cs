@@ -468,7 +468,7 @@ namespace Ozeki
                 return;
             }
 
-            if(tabPage.TabVisible == OzVisibility.Hide)
+            if(tabPage.TabVisible == OzVisibility.Hidden)
             {
                 return;
             }

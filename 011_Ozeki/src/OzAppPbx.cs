@@ -132,35 +132,35 @@ namespace Ozeki
 		/// </summary>
 		private void addPages()
 		{
-			AppSitemap.AddChild("File", OzVisibility.Right).AddChildType("Home", typeof(Page_PBX_Home), OzVisibility.Left, "home.svg");
-			OzGSN connectionsTabPage	= AppSitemap.AddChild("Connections", OzVisibility.Right);
+			AppSitemap.AddChild("File", OzVisibility.Visible).AddChildType("Home", typeof(Page_PBX_Home), OzVisibility.Visible, "home.svg");
+			OzGSN connectionsTabPage	= AppSitemap.AddChild("Connections", OzVisibility.Visible);
 			string connectionsPage_tabLink = "Home" + "&" + PBXPanelHomeID + "_SelectedPanel=";
 			connectionsTabPage.AddChildType(connectionsPage_tabLink + PageName_Extensions, PageName_Extensions, typeof(Page_PBX_Home),
-				OzVisibility.Left, "ozpbx-extension-type-icon.svg");
+				OzVisibility.Visible, "ozpbx-extension-type-icon.svg");
 			connectionsTabPage.AddChildType(connectionsPage_tabLink + PageName_OutsideLines, PageName_OutsideLines, typeof(Page_PBX_Home),
-				OzVisibility.Left, "oz-outside-line-icon.svg");
+				OzVisibility.Visible, "oz-outside-line-icon.svg");
 			connectionsTabPage.AddChildType(connectionsPage_tabLink + PageName_DialPlan, PageName_DialPlan, typeof(Page_PBX_Home),
-				OzVisibility.Left, "Page_Routing_icon.svg");
+				OzVisibility.Visible, "Page_Routing_icon.svg");
 			connectionsTabPage.AddChildType(connectionsPage_tabLink + PageName_Calls, PageName_Calls, typeof(Page_PBX_Home),
-				OzVisibility.Left, "OzTelephone_TypeIcon.svg");
+				OzVisibility.Visible, "OzTelephone_TypeIcon.svg");
 
 			// Registered hidden so the Features links that name "Advanced" have a target without a
 			// separate menu entry.
 			AppSitemap.AddChildType(PageName_Advanced, typeof(Page_PBX_Advanced), OzVisibility.Hidden);
 			// advanced is no smenu with parameter settings, because the navigation is placed inside page and because of the prefix is stored in both (hidden) the smenu and the form
-			OzGSN advancedTabPage	= AppSitemap.AddChild("Features", OzVisibility.Right);
+			OzGSN advancedTabPage	= AppSitemap.AddChild("Features", OzVisibility.Visible);
 			// The prefix must match Page_PBX_Advanced.PAGE_ID, and the suffix must match the
 			// navigation entry names of its pages.
 			string featuresPage_tabLink = "Advanced" + "&" + PBXPanelAdvancedID + "_SelectedPanel=";
-			advancedTabPage.AddChildType("Events", "Events", typeof(Page_PBX_EventsTab), OzVisibility.Left, "sysevents_top_menu.svg");
-			advancedTabPage.AddChildType(featuresPage_tabLink + PageName_Services, PageName_Services, typeof(Page_PBX_Advanced), OzVisibility.Left, "OzSystemConfig_icon.svg");
-			advancedTabPage.AddChildType(PageName_Users, PageName_Users, typeof(Page_AuthenticationSettings), OzVisibility.Left, "TwoUsers_top_menu.svg");
-			advancedTabPage.AddChildType(featuresPage_tabLink + PageName_Blacklist, PageName_Blacklist, typeof(Page_PBX_Advanced), OzVisibility.Left, "oz-list-icon.svg");
+			advancedTabPage.AddChildType("Events", "Events", typeof(Page_PBX_EventsTab), OzVisibility.Visible, "sysevents_top_menu.svg");
+			advancedTabPage.AddChildType(featuresPage_tabLink + PageName_Services, PageName_Services, typeof(Page_PBX_Advanced), OzVisibility.Visible, "OzSystemConfig_icon.svg");
+			advancedTabPage.AddChildType(PageName_Users, PageName_Users, typeof(Page_AuthenticationSettings), OzVisibility.Visible, "TwoUsers_top_menu.svg");
+			advancedTabPage.AddChildType(featuresPage_tabLink + PageName_Blacklist, PageName_Blacklist, typeof(Page_PBX_Advanced), OzVisibility.Visible, "oz-list-icon.svg");
 
-			OzGSN helpTabPage = AppSitemap.AddChild("Help", OzVisibility.Right);
+			OzGSN helpTabPage = AppSitemap.AddChild("Help", OzVisibility.Visible);
 			helpTabPage.AddLink(@"Online help", @"http://www.pbxvendor.example/", "OzContactDetail_Webpage.svg");
-			helpTabPage.AddChildType(PageName_Activation, PageName_Activation, typeof(Page_ProductActivation), OzVisibility.Left, "ProductActivation_top_menu.svg");
-			helpTabPage.AddChildTypeWithInitParam(@"About", typeof(Page_App_About), new[] { this }, OzVisibility.Left, "Info.svg");
+			helpTabPage.AddChildType(PageName_Activation, PageName_Activation, typeof(Page_ProductActivation), OzVisibility.Visible, "ProductActivation_top_menu.svg");
+			helpTabPage.AddChildTypeWithInitParam(@"About", typeof(Page_App_About), new[] { this }, OzVisibility.Visible, "Info.svg");
 		}
 
 		private void addDetailsPages()

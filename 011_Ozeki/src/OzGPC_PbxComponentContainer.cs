@@ -34,7 +34,7 @@ namespace Ozeki
 			{
 				var hiddenColumns = new OzList<string>() { "Details", "Type" };
 
-				var listPage = new OzGPC_ItemManagerView<OzC>(OzConnectionManager.Instance, x => x is T, _typeSelector.GetType(), null, OzAdminType.Desktop);
+				var listPage = new OzGPC_ItemManagerView<OzC>(OzConnectionManager.Instance, x => x is T, _typeSelector.GetType(), null, OzAdminType.Grid);
 				// The first item of the item manager view is dropped here when the view is not
 				// empty.
 				if (listPage.Count != 0)

@@ -1,7 +1,7 @@
 namespace Ozeki
 {
 	/// <summary>
-	/// Admin grid for blacklist entries, editable through OzAdminType.None.
+	/// Admin grid for blacklist entries, editable through OzAdminType.GridWithForm.
 	/// </summary>
 	[OzA_NiceTypeName("IP Blacklist")]
 	[OzA_Icon("oz-list-icon.svg")]
@@ -15,7 +15,7 @@ namespace Ozeki
             CSSUpdate();
 
 
-            OzGPC content = Ozeki.PBX.OzBlacklistEntryManager.Instance.Admin(OzAdminType.None);
+            OzGPC content = Ozeki.PBX.OzBlacklistEntryManager.Instance.Admin(OzAdminType.GridWithForm);
 			Add(content);
 		}
 	}

@@ -74,7 +74,7 @@ namespace Ozeki
 		{
 			// Only rules whose source is a PBX extension, or the any-extension placeholder, are
 			// listed here.
-			var result = new Page_Routing_Filtered(x => x.Source is IOzPbxExtension || x.Source is OzC_AnyPbxExtension, OzAdminType.Desktop);
+			var result = new Page_Routing_Filtered(x => x.Source is IOzPbxExtension || x.Source is OzC_AnyPbxExtension, OzAdminType.Grid);
 			result.Grid.Display.HeadVisibility = OzVisibility.Hidden;
 			// Order column and footer are hidden because this is a read-only summary.
 			result.Grid.Display.OrderColumnVisible = false;

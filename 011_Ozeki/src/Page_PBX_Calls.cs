@@ -22,7 +22,7 @@ namespace Ozeki
 
 		private void createActiveCallsTab(OzGPC_TabControl tabControl)
 		{
-			OzGPC_Grid<Ozeki.PBX.OzPbxActiveCall> administrator = Ozeki.PBX.OzPbxActiveCallsManager.Instance.Admin(OzAdminType.ReadOnly) as OzGPC_Grid<Ozeki.PBX.OzPbxActiveCall>;
+			OzGPC_Grid<Ozeki.PBX.OzPbxActiveCall> administrator = Ozeki.PBX.OzPbxActiveCallsManager.Instance.Admin(OzAdminType.Grid) as OzGPC_Grid<Ozeki.PBX.OzPbxActiveCall>;
 			// Row checkboxes are hidden because the grid is read-only and offers no row actions.
 			administrator.FilterManager.CheckBoxesVisible = OzVisibility.Hidden;
 
@@ -32,7 +32,7 @@ namespace Ozeki
 
 		private void createCallHistoryTab(OzGPC_TabControl tabControl)
 		{
-			OzGPC_Grid<Ozeki.PBX.OzCallHistoryEntry> administrator = Ozeki.PBX.OzCallHistoryManager.Instance.Admin(OzAdminType.ReadOnly) as OzGPC_Grid<Ozeki.PBX.OzCallHistoryEntry>;
+			OzGPC_Grid<Ozeki.PBX.OzCallHistoryEntry> administrator = Ozeki.PBX.OzCallHistoryManager.Instance.Admin(OzAdminType.Grid) as OzGPC_Grid<Ozeki.PBX.OzCallHistoryEntry>;
 			administrator.FilterManager.CheckBoxesVisible = OzVisibility.Hidden;
 
 			OzGPC_TabItem tab = new OzGPC_TabItem("Call history", administrator);

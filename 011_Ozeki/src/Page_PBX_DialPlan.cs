@@ -17,7 +17,7 @@ namespace Ozeki
 
 		private void init()
 		{
-			Page_Routing_Filtered routes = new Page_Routing_Filtered(x => (x.Source is Ozeki.PBX.IOzPbxExtension) || (x.Source is Ozeki.PBX.OzC_AnyPbxExtension), OzAdminType.None);
+			Page_Routing_Filtered routes = new Page_Routing_Filtered(x => (x.Source is Ozeki.PBX.IOzPbxExtension) || (x.Source is Ozeki.PBX.OzC_AnyPbxExtension), OzAdminType.GridWithForm);
 			// Adds a destination combo filter, with "- Destination -" as the unselected entry.
 			routes.Grid.FilterManager.AddComboGenericFilter<OzC>(null, x => x.Destination, "- Destination -");
 

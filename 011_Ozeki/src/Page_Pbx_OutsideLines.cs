@@ -57,7 +57,7 @@ namespace Ozeki
 			OzEntityDescription entityDescription = OzEntityDescription<OzC>.Get;
 			// The cast assumes Admin returns an OzGPC_GWF for this description. Any other return
 			// type gives null and fails on the next line.
-			OzGPC_GWF<OzC> linesAdmin = OzConnectionManager.Instance.Admin(entityDescription, OzAdminType.None, c => (c is OzC_OutsideLine) || (c is OzC_SMSClient)) as OzGPC_GWF<OzC>;
+			OzGPC_GWF<OzC> linesAdmin = OzConnectionManager.Instance.Admin(entityDescription, OzAdminType.GridWithForm, c => (c is OzC_OutsideLine) || (c is OzC_SMSClient)) as OzGPC_GWF<OzC>;
 			linesAdmin.Form.TypeSelectorType = typeof(OzTypeSelector_OutsideLinesAndSMSClients);
 			linesAdmin.Grid.Display.SetTitleLabel("Outside lines");
 			linesAdmin.AddButton.Label = "Create new Outside line";

@@ -15,7 +15,7 @@ namespace Ozeki
             CSSUpdate();
 
 
-            OzGPC content = Ozeki.PBX.OzSIPExtensionRegisterContainer.Instance.Admin(OzAdminType.ReadOnly);
+            OzGPC content = Ozeki.PBX.OzSIPExtensionRegisterContainer.Instance.Admin(OzAdminType.Grid);
 			Add(content);
 		}
 	}

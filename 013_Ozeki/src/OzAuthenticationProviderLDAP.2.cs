@@ -39,7 +39,7 @@ namespace Ozeki
         /// Container
         [DataMember]
         [OzA_Form("Container", Label = "Container",
-            LabelPosition = OzA.LabelPosition.OnTop, Type = typeof(OzGPC_TextArea),
+            LabelPosition = OzA.LabelPosition.Above, Type = typeof(OzGPC_TextArea),
             GroupBox = "Container options", TabPage = "General",
             Order = 3, InitParameters = new object[] { "Container", "", "OU=MyOrg,DC=domain,DC=com", 2, 1, 340, false },
             Description = "The container on the store to use as the root of the context.")]
@@ -48,7 +48,7 @@ namespace Ozeki
         /// RequireGroupMembership
         [DataMember]
         [OzA_Form("RequireGM", Label = "",
-            LabelPosition=OzA.LabelPosition.OnTop, After="Require group membership",
+            LabelPosition=OzA.LabelPosition.Above, After="Require group membership",
             Type = typeof(OzGPC_CheckBox),
             GroupBox = "Container options", TabPage = "General", Order = 4)]
         public bool RequireGroupMembership { get; set; }
@@ -62,7 +62,7 @@ namespace Ozeki
         /// UseTelephoneNumberAsSenderID
         [DataMember]
         [OzA_Form("UseTelephoneNumberAsSenderID", Label = "",
-            LabelPosition = OzA.LabelPosition.OnTop, Description = "You can use the telephone number in the LDAP directory entry as the Sender ID", After = "Use LDAP telephone number as Sender ID",
+            LabelPosition = OzA.LabelPosition.Above, Description = "You can use the telephone number in the LDAP directory entry as the Sender ID", After = "Use LDAP telephone number as Sender ID",
             Type = typeof(OzGPC_CheckBox),
             GroupBox = "Telephone number", TabPage = "General", Order = 6)]
         public bool UseTelephoneNumberAsSenderID { get; set; }

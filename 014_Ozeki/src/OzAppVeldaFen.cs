@@ -221,12 +221,12 @@ namespace Ozeki
         protected override void CreateGuiPages()
         {
             this.AppSitemap
-                .AddChild("File", OzVisibility.None, "")
-                .AddChildType("Home", typeof(Page_VeldaFen_Home), OzVisibility.Application, "Home.svg", OzSessionType.GroupAdministrators);
+                .AddChild("File", OzVisibility.Hidden, "")
+                .AddChildType("Home", typeof(Page_VeldaFen_Home), OzVisibility.Visible, "Home.svg", OzSessionType.GroupAdministrators);
 
 
-            this.AppSitemap.AddChild("Help", OzVisibility.None, "").
-                AddChildTypeWithInitParam("About", typeof(Page_App_About), new OzAppVeldaFen[] { this }, OzVisibility.Application, "Info.svg", OzSessionType.GroupAdministrators);
+            this.AppSitemap.AddChild("Help", OzVisibility.Hidden, "").
+                AddChildTypeWithInitParam("About", typeof(Page_App_About), new OzAppVeldaFen[] { this }, OzVisibility.Visible, "Info.svg", OzSessionType.GroupAdministrators);
 
             this.createDetailsPages();
         }

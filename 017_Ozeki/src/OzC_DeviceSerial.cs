@@ -101,7 +101,7 @@ namespace Ozeki
       CreatePower( typeof( OzPowerSubscribers ) );
     }
 
-    [OzA_Details_ControlTable( "DetectionLog", Section = "Log", Order = 1000, Type = typeof( OzGPC_DetectionLog ), LabelVisibility = OzVisibility.None )]
+    [OzA_Details_ControlTable( "DetectionLog", Section = "Log", Order = 1000, Type = typeof( OzGPC_DetectionLog ), LabelVisibility = OzVisibility.Hidden )]
     public IOzDetectionLogProvider_C DetectionLog
     {
       get { return this; }

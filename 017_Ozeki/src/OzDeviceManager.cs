@@ -353,7 +353,7 @@ namespace Ozeki
             Devices.MakePersistent(config);
         }
 
-        public OzGPC Admin(OzEntityDescription desc, OzAdminTypeForSelection adminType = OzAdminTypeForSelection.NewOrSelected)
+        public OzGPC Admin(OzEntityDescription desc, OzAdminTypeForSelection adminType = OzAdminTypeForSelection.GridWithForm)
         {
             return Devices.Admin(desc, adminType);
         }

@@ -512,19 +512,19 @@ public class OzC_AIPhone : OzC_TelephoneVoIP, IOzSMSNetConnection, IOzMonitored
     }
 
     [DataMember]
-    [OzA_Form("Welcome",    Label = "Welcome message",                                         LabelPosition = OzA.LabelPosition.Top, TabPage = "AI", GroupBox = "Welcome message",   Order = 39, Description = "Play a welcome greeting to the caller", Type = typeof(OzGPC_TextArea_3Lines))]
+    [OzA_Form("Welcome",    Label = "Welcome message",                                         LabelPosition = OzA.LabelPosition.Above, TabPage = "AI", GroupBox = "Welcome message",   Order = 39, Description = "Play a welcome greeting to the caller", Type = typeof(OzGPC_TextArea_3Lines))]
     public string WelcomeMessage { get; set; }
 
     [DataMember]
-    [OzA_Form("UseWelcomeMessage", GroupBox = "Welcome message", TabPage = "AI", Order = 80, Label = "", LabelPosition = OzA.LabelPosition.Top, Type = typeof(OzGPC_CheckBox), After = "Use welcome message")]
+    [OzA_Form("UseWelcomeMessage", GroupBox = "Welcome message", TabPage = "AI", Order = 80, Label = "", LabelPosition = OzA.LabelPosition.Above, Type = typeof(OzGPC_CheckBox), After = "Use welcome message")]
     public bool UseWelcomeMessage { get; set; }
 
     [DataMember]
-    [OzA_Form("Prompt", Label = "Prompt",    LabelPosition = OzA.LabelPosition.Top, TabPage = "AI", GroupBox = "Instruction", Order = 81, Description = "Forward the recognized text as the following prompt", Type = typeof(OzGPC_TextArea_2Lines))]
+    [OzA_Form("Prompt", Label = "Prompt",    LabelPosition = OzA.LabelPosition.Above, TabPage = "AI", GroupBox = "Instruction", Order = 81, Description = "Forward the recognized text as the following prompt", Type = typeof(OzGPC_TextArea_2Lines))]
     public string Prompt { get; set; }
 
     [DataMember]
-    [OzA_Form("usePrompt", GroupBox = "Instruction", TabPage = "AI", Order = 82, Label = "", LabelPosition = OzA.LabelPosition.Top, Type = typeof(OzGPC_CheckBox), After = "Use prompt")]
+    [OzA_Form("usePrompt", GroupBox = "Instruction", TabPage = "AI", Order = 82, Label = "", LabelPosition = OzA.LabelPosition.Above, Type = typeof(OzGPC_CheckBox), After = "Use prompt")]
     public bool UsePrompt { get; set; }
 
     [DataMember]
@@ -585,27 +585,27 @@ public class OzC_AIPhone : OzC_TelephoneVoIP, IOzSMSNetConnection, IOzMonitored
     public OzConf_SpeechToText_Server Conf_SpeechToText_Server { get; set; }
 
     [DataMember]
-    [OzA_Form("UseForwarding", TabPage = "Advanced", GroupBox = "Forwarding", Order = 139, Label = "", LabelPosition = OzA.LabelPosition.Top, Type = typeof(OzGPC_CheckBox), After = "Forward transcript")]
+    [OzA_Form("UseForwarding", TabPage = "Advanced", GroupBox = "Forwarding", Order = 139, Label = "", LabelPosition = OzA.LabelPosition.Above, Type = typeof(OzGPC_CheckBox), After = "Forward transcript")]
     public bool UseForwarding { get; set; }
 
     [DataMember]
-    [OzA_Form("ForwardTo", Label = "Forward to (e-mail or chat address)", LabelPosition = OzA.LabelPosition.Top, TabPage = "Advanced", GroupBox = "Forwarding", Order = 140, GroupBoxHidden = true, Description = "Forward completed conversation to e-mail or chat", Type = typeof(OzGPC_TextBox))]
+    [OzA_Form("ForwardTo", Label = "Forward to (e-mail or chat address)", LabelPosition = OzA.LabelPosition.Above, TabPage = "Advanced", GroupBox = "Forwarding", Order = 140, GroupBoxHidden = true, Description = "Forward completed conversation to e-mail or chat", Type = typeof(OzGPC_TextBox))]
     public string ForwardTo { get; set; }
 
     [DataMember]
-    [OzA_Form("UseScriptDownload", TabPage = "AI", GroupBox = "Script", Order = 141, Label = "", LabelPosition = OzA.LabelPosition.Top, Description = "A script is a set of instructions (a well written prompt) that tell the AI how to serve the call.", Type = typeof(OzGPC_CheckBox), After = "Download script")]
+    [OzA_Form("UseScriptDownload", TabPage = "AI", GroupBox = "Script", Order = 141, Label = "", LabelPosition = OzA.LabelPosition.Above, Description = "A script is a set of instructions (a well written prompt) that tell the AI how to serve the call.", Type = typeof(OzGPC_CheckBox), After = "Download script")]
     public bool UseScriptDownload { get; set; }
 
     [DataMember]
-    [OzA_Form("ScriptURL", Label = "Script URL", LabelPosition = OzA.LabelPosition.Top, TabPage = "AI", GroupBox = "Script", Order = 142, GroupBoxHidden = true, Type = typeof(OzGPC_UrlBox), CSSStyle = "width:340px")]
+    [OzA_Form("ScriptURL", Label = "Script URL", LabelPosition = OzA.LabelPosition.Above, TabPage = "AI", GroupBox = "Script", Order = 142, GroupBoxHidden = true, Type = typeof(OzGPC_UrlBox), CSSStyle = "width:340px")]
     public string ScriptURL { get; set; }
 
     [DataMember]
-    [OzA_Form("ScriptPrefix", Label = "Script prefix", LabelPosition = OzA.LabelPosition.Top, TabPage = "AI", GroupBox = "Script", Order = 143, Type = typeof(OzGPC_TextArea_3Lines))]
+    [OzA_Form("ScriptPrefix", Label = "Script prefix", LabelPosition = OzA.LabelPosition.Above, TabPage = "AI", GroupBox = "Script", Order = 143, Type = typeof(OzGPC_TextArea_3Lines))]
     public string ScriptPrefix { get; set; }
 
     [DataMember]    
-    [OzA_Form("ScriptPostfix", Label = "Script postfix", LabelPosition = OzA.LabelPosition.Top, TabPage = "AI", GroupBox = "Script", Order = 144, Type = typeof(OzGPC_TextArea_3Lines))]
+    [OzA_Form("ScriptPostfix", Label = "Script postfix", LabelPosition = OzA.LabelPosition.Above, TabPage = "AI", GroupBox = "Script", Order = 144, Type = typeof(OzGPC_TextArea_3Lines))]
     public string ScriptPostfix { get; set; }
 
     protected override void PerformInitLoadedOrCreated3(OzCreateAction createAction)

@@ -31,7 +31,7 @@ namespace Ozeki
 
         [DataMember]
         [OzA_Form("useCallSign", GroupBox = "Start phrase", TabPage = "AI", Order = 82, Label = "",
-            LabelPosition = OzA.LabelPosition.Right, Type = typeof(OzGPC_CheckBox), After = "Use start phrase")]
+            LabelPosition = OzA.LabelPosition.After, Type = typeof(OzGPC_CheckBox), After = "Use start phrase")]
         public bool UseCallSign { get; set; }
 
 
@@ -50,7 +50,7 @@ namespace Ozeki
 
         [DataMember]
         [OzA_Form("usePrompt", GroupBox = "Instruction", TabPage = "AI", Order = 84, Label = "",
-            LabelPosition = OzA.LabelPosition.Right, Type = typeof(OzGPC_CheckBox), After = "Use prompt")]
+            LabelPosition = OzA.LabelPosition.After, Type = typeof(OzGPC_CheckBox), After = "Use prompt")]
         public bool UsePrompt { get; set; }
 
 

@@ -30,7 +30,7 @@ namespace Ozeki
 
         [DataMember]
         [OzA_Form("useCallSign", GroupBox = "Start phrase", TabPage = "AI", Order = 82, Label = "",
-            LabelPosition = OzA.LabelPosition.Right, Type = typeof(OzGPC_CheckBox), After = "Use start phrase")]
+            LabelPosition = OzA.LabelPosition.After, Type = typeof(OzGPC_CheckBox), After = "Use start phrase")]
         public bool UseCallSign { get; set; }
 
         /// <summary>

@@ -11,7 +11,7 @@ namespace Ozeki
         /// </summary>
         [DataMember]
         [OzA_Form(nameof(Mic), Label = "Microphone", Type = typeof(OzGPC_ComboBox_Mics), Order = 48,
-            GroupBox = "Recording", TabPage = "Audio", LabelPosition = OzA.LabelPosition.Right,
+            GroupBox = "Recording", TabPage = "Audio", LabelPosition = OzA.LabelPosition.After,
             Description = "Please select the recording device you wish to use for speech to text.",
             CSSStyle = "width: 285px;")]
         public string Mic { get; set; }

@@ -52,7 +52,7 @@ public class OzAIModel_GGUF : OzAIModel, IOzAITemperature
 		TabPage = "General",
 		Description = "Specify model file path. The model should be in GGUF format.",
 		Below = "AI model files can be download in GGUF format from <a href='https://huggingface.co/models?library=gguf&sort=trending'>huggingface.co</a>. Save model files into C:\\AIModels ",
-		LabelPosition = OzA.LabelPosition.Aside2)]
+		LabelPosition = OzA.LabelPosition.Before)]
 	public string modelPath { get; set; }
 
 	[OzA_Form("ModelHelp", Label = "",
@@ -61,7 +61,7 @@ public class OzAIModel_GGUF : OzAIModel, IOzAITemperature
 		GroupBox = "Model",
 		TabPage = "General",
 		Description = "Select a model designed for text generation. Text generation models can be used in conversations to provide responses to user questions.",
-		LabelPosition = OzA.LabelPosition.Aside2)]
+		LabelPosition = OzA.LabelPosition.Before)]
 	public string ModelHelp => System.String.Empty;
 
 	[DataMember]
@@ -74,7 +74,7 @@ public class OzAIModel_GGUF : OzAIModel, IOzAITemperature
 		Description = "Specify the words to used to terminate response generation.",
 		Popup = "Separate words with a semicolon. These weres are called 'Antitokens' in AI.",
 		Below = "Leave unchanged if unsure",
-		LabelPosition = OzA.LabelPosition.Aside2)]
+		LabelPosition = OzA.LabelPosition.Before)]
 	public string AntiPrompts { get; set; }
 
 	[DataMember]
@@ -87,7 +87,7 @@ public class OzAIModel_GGUF : OzAIModel, IOzAITemperature
 		After = "Enable temperature customization",
 		Description = "You can customize the creativity level of your model, by setting a custom temperature value.",
 		Popup = "Do not enable this if you are unsure",
-		LabelPosition = OzA.LabelPosition.Aside2)]
+		LabelPosition = OzA.LabelPosition.Before)]
 	public bool UseTemperature { get; set; }
 
 	[DataMember]
@@ -162,7 +162,7 @@ public class OzAIModel_GGUF : OzAIModel, IOzAITemperature
 		"It uses a technique called tiling to reduce the number of memory reads and writes between the GPU's high bandwidth memory (HBM) and its on-chip SRAM1. " +
 		"This results in faster processing and more efficient use of memory resources",
 		TabPage = "HW",
-		LabelPosition = OzA.LabelPosition.Aside2)]
+		LabelPosition = OzA.LabelPosition.Before)]
 	public bool UseFlashAttention { get; set; }
 
 	[DataMember]

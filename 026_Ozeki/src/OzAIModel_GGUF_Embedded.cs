@@ -18,7 +18,7 @@ namespace Ozeki
     public class OzAIModel_GGUF_Embedded : OzAIModel_GGUF
     {
         [DataMember]
-        [OzA_Form("Name", Visibility = OzVisibility.Human)]
+        [OzA_Form("Name", Visibility = OzVisibility.Visible)]
         public override string Name { get => base.Name; set {
                 // A null or empty name is replaced with a random string, so the item always has a
                 // name when set or deserialized.

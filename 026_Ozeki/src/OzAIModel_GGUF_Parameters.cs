@@ -29,7 +29,7 @@ namespace Ozeki
         /// Specify the path of the model file. If the model path has changed the old model will need to be restarted.
         /// </summary>
         [DataMember]
-        [OzA_Form("ModelPath", GroupBox = "Model", TabPage = "General", Order = 40, Label = "Model", LabelPosition = OzA.LabelPosition.Left, Type = typeof(OzGPC_ComboAIModels), Description = "Specify model file path. The model should be in GGUF format.", Below = "AI model files can be download in GGUF format from <a href='https://huggingface.co/models?library=gguf&sort=trending'>huggingface.co</a>. Save model files into C:\\AIModels " )]
+        [OzA_Form("ModelPath", GroupBox = "Model", TabPage = "General", Order = 40, Label = "Model", LabelPosition = OzA.LabelPosition.Before, Type = typeof(OzGPC_ComboAIModels), Description = "Specify model file path. The model should be in GGUF format.", Below = "AI model files can be download in GGUF format from <a href='https://huggingface.co/models?library=gguf&sort=trending'>huggingface.co</a>. Save model files into C:\\AIModels " )]
         public string modelPath
         {
             get;
@@ -39,7 +39,7 @@ namespace Ozeki
         /// <summary>
         /// This is a label.
         /// </summary>
-        [OzA_Form("ModelHelp", GroupBox = "Model", TabPage = "General", Order = 45, Label = "", LabelPosition = OzA.LabelPosition.Left, Type = typeof(OzGPC_Label), Description = "Select a model designed for text generation. Text generation models can be used in conversations to provide responses to user questions.")]
+        [OzA_Form("ModelHelp", GroupBox = "Model", TabPage = "General", Order = 45, Label = "", LabelPosition = OzA.LabelPosition.Before, Type = typeof(OzGPC_Label), Description = "Select a model designed for text generation. Text generation models can be used in conversations to provide responses to user questions.")]
         public string ModelHelp
         {
             get
@@ -58,7 +58,7 @@ namespace Ozeki
         /// Note: the model can work without antitokens.
         /// </summary>
         [DataMember]
-        [OzA_Form("AntiPrompts", GroupBox = "Terminators", TabPage = "AI", Order = 190, GroupBoxHidden = true, Description = "Specify the words to used to terminate response generation.", Popup = "Separate words with a semicolon. These weres are called 'Antitokens' in AI.", Below = "Leave unchanged if unsure", Label = "Response end signal words", LabelPosition = OzA.LabelPosition.Left, Type = typeof(OzGPC_TextArea_3Lines) )]
+        [OzA_Form("AntiPrompts", GroupBox = "Terminators", TabPage = "AI", Order = 190, GroupBoxHidden = true, Description = "Specify the words to used to terminate response generation.", Popup = "Separate words with a semicolon. These weres are called 'Antitokens' in AI.", Below = "Leave unchanged if unsure", Label = "Response end signal words", LabelPosition = OzA.LabelPosition.Before, Type = typeof(OzGPC_TextArea_3Lines) )]
         public string AntiPrompts
         {
             // Semicolon separated; "\;" escapes a semicolon. Parsed on every request by
@@ -72,7 +72,7 @@ namespace Ozeki
         /// Use custom temperature or not
         /// </summary>
         [DataMember]
-        [OzA_Form("UseTemperature", GroupBox = "Creativity", TabPage = "AI", Order = 95, GroupBoxHidden= true, Type = typeof(OzGPC_CheckBox), Label = "", LabelPosition = OzA.LabelPosition.Left, After = "Enable temperature customization", Description = "You can customize the creativity level of your model, by setting a custom temperature value.", Popup = "Do not enable this if you are unsure"  )]
+        [OzA_Form("UseTemperature", GroupBox = "Creativity", TabPage = "AI", Order = 95, GroupBoxHidden= true, Type = typeof(OzGPC_CheckBox), Label = "", LabelPosition = OzA.LabelPosition.Before, After = "Enable temperature customization", Description = "You can customize the creativity level of your model, by setting a custom temperature value.", Popup = "Do not enable this if you are unsure"  )]
         public bool UseTemperature
         {
             get;
@@ -165,7 +165,7 @@ namespace Ozeki
         /// Specify if Flash Attention should be used or not.
         /// </summary>
         [DataMember]
-        [OzA_Form("UseFlashAttention", GroupBox = "Attention", TabPage = "HW", Order = 126, GroupBoxHidden = true, Type = typeof(OzGPC_CheckBox), Description = "You can improve response times by enabling flash attention", After = "Use flash attention", Label = "", LabelPosition = OzA.LabelPosition.Left, Popup = @"Flash Attention is an IO-aware exact attention algorithm designed to optimize memory usage during model inference. It uses a technique called tiling to reduce the number of memory reads and writes between the GPU's high bandwidth memory (HBM) and its on-chip SRAM1. This results in faster processing and more efficient use of memory resources")]
+        [OzA_Form("UseFlashAttention", GroupBox = "Attention", TabPage = "HW", Order = 126, GroupBoxHidden = true, Type = typeof(OzGPC_CheckBox), Description = "You can improve response times by enabling flash attention", After = "Use flash attention", Label = "", LabelPosition = OzA.LabelPosition.Before, Popup = @"Flash Attention is an IO-aware exact attention algorithm designed to optimize memory usage during model inference. It uses a technique called tiling to reduce the number of memory reads and writes between the GPU's high bandwidth memory (HBM) and its on-chip SRAM1. This results in faster processing and more efficient use of memory resources")]
         public bool UseFlashAttention
         {
             get;

@@ -29,7 +29,7 @@ namespace Ozeki
           
             // The tab is hidden and RaiseButtonEvent is set, so the page works as a button through
             // OnButtonClick.
-            OzProvidedTabPage page = new OzProvidedTabPage("Unload", ret, "OzIcon_Essentials/dislike.svg", OzVisibility.Show, "OzOrangeControlButton OzControlButton", false) { RaiseButtonEvent = true, Order = 1000, TabVisible = OzVisibility.Hide };
+            OzProvidedTabPage page = new OzProvidedTabPage("Unload", ret, "OzIcon_Essentials/dislike.svg", OzVisibility.Visible, "OzOrangeControlButton OzControlButton", false) { RaiseButtonEvent = true, Order = 1000, TabVisible = OzVisibility.Hidden };
 
             page.OnButtonClick += Unload_OnButtonClick;
 

@@ -22,7 +22,7 @@ namespace Ozeki
         /// The setter ignores assignments; the model shown under AIModel is always GGUFAIModel, and
         /// it can only be changed through that property.
         /// </summary>
-        [OzA_Form("AIModel", Visibility = OzVisibility.Human)]
+        [OzA_Form("AIModel", Visibility = OzVisibility.Visible)]
         public override OzAIModel AIModel { get => GGUFAIModel; set { } }
 
         public override string CreateName(Type t)
@@ -55,7 +55,7 @@ namespace Ozeki
 
             // The tab is visible only to administrators, and order 900 places it after tabs with
             // lower order values.
-            OzProvidedTabPage modelLogTabpage = new OzProvidedTabPage("Model", logviewer, "OzIcon_social_media/023-brainstorming.svg", OzVisibility.Admin, "OzPurpleControlButton OzControlButton", false);
+            OzProvidedTabPage modelLogTabpage = new OzProvidedTabPage("Model", logviewer, "OzIcon_social_media/023-brainstorming.svg", OzVisibility.AdminOnly, "OzPurpleControlButton OzControlButton", false);
             modelLogTabpage.Order = 900;
             tabs.Add(modelLogTabpage);
         }

@@ -525,20 +525,20 @@ namespace Ozeki
         private void createAppPages()
         {
             // Home
-            AppSitemap.AddChild("File", OzVisibility.OnlyExpand)
+            AppSitemap.AddChild("File", OzVisibility.Visible)
                 .AddChildType(PageName_Home, 
-                typeof(Page_FileManager_Home), OzVisibility.Has, "Home.svg");
+                typeof(Page_FileManager_Home), OzVisibility.Visible, "Home.svg");
 
             // Settings
-            AppSitemap.AddChild("Edit", OzVisibility.OnlyExpand)
+            AppSitemap.AddChild("Edit", OzVisibility.Visible)
                 .AddChildType(PageName_Settings,
-                typeof(Page_FileExtensionManager_Settings), OzVisibility.Has, "OzGPC_SmartWelcome_Cog.svg");
+                typeof(Page_FileExtensionManager_Settings), OzVisibility.Visible, "OzGPC_SmartWelcome_Cog.svg");
 
             // About
-            AppSitemap.AddChild("Help", OzVisibility.OnlyExpand)
+            AppSitemap.AddChild("Help", OzVisibility.Visible)
                 .AddChildTypeWithInitParam(PageName_About,
                 typeof(Page_App_About), new[] { OzAppLabeling_FileManager.Instance },
-                OzVisibility.Has, "OzekiLogo_top_menu.svg");
+                OzVisibility.Visible, "OzekiLogo_top_menu.svg");
         }
 
         /// <summary>

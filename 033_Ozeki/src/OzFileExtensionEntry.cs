@@ -38,7 +38,7 @@ namespace Ozeki
     [OzA_List("Icon", Width = "50px", Type = typeof(OzGPC_IconPreview))]
     [OzA_Form("Icon", Type = typeof(OzGPC_PictureFileUpload), 
       GroupBox = "Identification", TabPage = "General",
-      Label = "File icon", LabelPosition = OzA.LabelPosition.Bottom,
+      Label = "File icon", LabelPosition = OzA.LabelPosition.Below,
       Description = "Please upload an icon for your file extension.")]
     public string Icon { get; set; }
 
@@ -54,7 +54,7 @@ namespace Ozeki
       Type = typeof(OzGPC_TextArea),
       GroupBox = "Identification", 
       TabPage = "General",
-      LabelPosition = OzA.LabelPosition.Bottom,
+      LabelPosition = OzA.LabelPosition.Below,
       Description = "Please provide an URL for this file extension. " +
                     "This URL will be triggered when opening a file with the provided extension.")]
     public string Url { get; set; }

@@ -22,18 +22,18 @@ namespace Ozeki
 
         [DataMember]  // <- do not forget this if you create a new setting
         [OzA_Form("SuperPrompt", GroupBox = "Prompt", TabPage = "General", Order = 80, Type = typeof(OzGPC_TextArea_10Lines),
-            Label = "Prompt", LabelPosition = OzA.LabelPosition.AboveVertical, Description = "Write the prompt that will create the response.")]
+            Label = "Prompt", LabelPosition = OzA.LabelPosition.Above, Description = "Write the prompt that will create the response.")]
         public string SuperPrompt { get; set; }
         string defaultSuperPrompt;
 
 		[DataMember]  // <- do not forget this if you create a new setting
 		[OzA_Form("FormatAsHTML", GroupBox = "Format", TabPage = "AI", Order = 82, Type = typeof(OzGPC_CheckBox),
-			Label = "", LabelPosition = OzA.LabelPosition.AboveVertical, After ="Format as HTML", Description = "You can format the response as HTML to make it available for webapge copy-paste.")]
+			Label = "", LabelPosition = OzA.LabelPosition.Above, After ="Format as HTML", Description = "You can format the response as HTML to make it available for webapge copy-paste.")]
 		public bool FormatAsHTML { get; set; }
 
 		[DataMember]  // <- do not forget this if you create a new setting
 		[OzA_Form("FormatPrompt", GroupBox = "Format", TabPage = "AI", Order = 84, Type = typeof(OzGPC_TextArea_3Lines),
-			Label = "Format prompt", LabelPosition = OzA.LabelPosition.AboveVertical, Description = "The format prompt will be executed after the response is generated.")]
+			Label = "Format prompt", LabelPosition = OzA.LabelPosition.Above, Description = "The format prompt will be executed after the response is generated.")]
 		public string FormatPrompt { get; set; }
 		string defaultFormatPrompt;
 

@@ -34,7 +34,7 @@ namespace Ozeki
 		[OzA_Validator(typeof(OzValidator_NotEmpty))]
 		[OzA_Form("Script",
 			Label = "Source",
-			LabelPosition = OzA.LabelPosition.Top,
+			LabelPosition = OzA.LabelPosition.Above,
 			Type = typeof(OzGPC_CodeEditor),
 			InitParameters = new object[]{
 				SolvaVexSyntax.CS,

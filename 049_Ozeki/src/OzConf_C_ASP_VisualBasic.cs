@@ -37,7 +37,7 @@ End Namespace";
 		/// </summary>
 		[OzA_Form("Script",
 			Label = "Source",
-			LabelPosition = OzA.LabelPosition.Top,
+			LabelPosition = OzA.LabelPosition.Above,
 			Type = typeof(OzGPC_CodeEditor),
 			InitParameters = new object[]{
 				SolvaVexSyntax.VB,

@@ -536,7 +536,7 @@ namespace Ozeki
 		{
 			Page_ContactID_Docs gpc = new Page_ContactID_Docs();
 
-			var tab = new OzProvidedTabPage("Doc", gpc, null, OzVisibility.Default, "OzBlueControlButton OzControlButton", false);
+			var tab = new OzProvidedTabPage("Doc", gpc, null, OzVisibility.Visible, "OzBlueControlButton OzControlButton", false);
 			return tab;
 		}
 

@@ -26,7 +26,7 @@ namespace Ozeki
 		public OzPlaybackSource PlaybackSource { get; set; }
 
 		[DataMember]
-		[OzA_Form("TextToSpeech", Label = "Text to speech", LabelPosition = OzA.LabelPosition.Hidden, TabPage = TAB_PLAYBACK, GroupBox = "Text to speech", GroupBoxHidden = true, Type = typeof(OzGPC_TextArea), Description = "The text will be converted to speech and played into the call.")]
+		[OzA_Form("TextToSpeech", Label = "Text to speech", LabelPosition = OzA.LabelPosition.None, TabPage = TAB_PLAYBACK, GroupBox = "Text to speech", GroupBoxHidden = true, Type = typeof(OzGPC_TextArea), Description = "The text will be converted to speech and played into the call.")]
 		public string TextToSpeech { get; set; }
 
 		/// <summary>
@@ -34,7 +34,7 @@ namespace Ozeki
 		/// up.
 		/// </summary>
 		[DataMember]
-		[OzA_Form("AudioFilePath", Label = "Audio stream", LabelPosition = OzA.LabelPosition.Hidden, TabPage = TAB_PLAYBACK, GroupBox = "Audio stream", GroupBoxHidden = true, Type = typeof(OzGPC_AudioFileUpload), InitParameters = new object[] { ".mp3" }, Description = "The audio will be streamed into the call. Only the MP3 audio format is supported.")]
+		[OzA_Form("AudioFilePath", Label = "Audio stream", LabelPosition = OzA.LabelPosition.None, TabPage = TAB_PLAYBACK, GroupBox = "Audio stream", GroupBoxHidden = true, Type = typeof(OzGPC_AudioFileUpload), InitParameters = new object[] { ".mp3" }, Description = "The audio will be streamed into the call. Only the MP3 audio format is supported.")]
 		public string AudioFilePath { get; set; }
 	}
 }

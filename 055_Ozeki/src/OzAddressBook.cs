@@ -341,7 +341,7 @@ namespace Ozeki
             var ret = new List<OzProvidedTabPage>();
             // The Contacts tab is always first. The configuration tab is added only when one is
             // returned.
-            OzProvidedTabPage content = new OzProvidedTabPage(ListName_Contacts, Admin(), "contacts.svg", OzVisibility.Normal, "OzRedControlButton OzControlButton", true);
+            OzProvidedTabPage content = new OzProvidedTabPage(ListName_Contacts, Admin(), "contacts.svg", OzVisibility.Visible, "OzRedControlButton OzControlButton", true);
             ret.Add(content);
             if (this != null)
             {

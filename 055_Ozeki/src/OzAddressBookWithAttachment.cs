@@ -39,7 +39,7 @@ namespace Ozeki
         [OzA_Form("HelpLink", Label = "Template file", Type=typeof(OzGPC_Hyperlink), GroupBox = "Identification")]
         public string HelpLink { get { return this.GetHelpLink(); } }
 
-        [OzA_Form("Help", Type = typeof(OzGPC_Container), Label = "", LabelPosition = OzA.LabelPosition.InPlace, Order = 1001, CSSStyle = "width: 100%; max-width:407px;", TabPage = "Help", HideIfEmpty = true)]
+        [OzA_Form("Help", Type = typeof(OzGPC_Container), Label = "", LabelPosition = OzA.LabelPosition.None, Order = 1001, CSSStyle = "width: 100%; max-width:407px;", TabPage = "Help", HideIfEmpty = true)]
         public OzGPC Help { get { return GetHelpGPC(); } }
         #endregion
         /// <summary>

@@ -120,9 +120,9 @@ namespace Ozeki
 
             menu.Prefix = AppName;
             //File
-            menu.AddChild("File", OzVisibility.Show_Ignored).AddChildType("Home", typeof(Page_Addressbook_Home), OzVisibility.Show_Visible, "Home.svg");
+            menu.AddChild("File", OzVisibility.Visible).AddChildType("Home", typeof(Page_Addressbook_Home), OzVisibility.Visible, "Home.svg");
             //Help
-            menu.AddChild("Help", OzVisibility.Show_Ignored).AddChildTypeWithInitParam(PageName_AddressBookAbout, typeof(Page_App_About), new OzAppAddressBook[] { this }, OzVisibility.Show_Visible, "OzekiLogo_top_menu.svg");
+            menu.AddChild("Help", OzVisibility.Visible).AddChildTypeWithInitParam(PageName_AddressBookAbout, typeof(Page_App_About), new OzAppAddressBook[] { this }, OzVisibility.Visible, "OzekiLogo_top_menu.svg");
 
             return menu;
         }
@@ -131,7 +131,7 @@ namespace Ozeki
         /// </summary>
         public override void CreatePages()
         {
-            this.AppSitemap = OzSiteMap.Instance.AddChild(this.AppName, OzVisibility.Hide_WithChildren);
+            this.AppSitemap = OzSiteMap.Instance.AddChild(this.AppName, OzVisibility.Hidden);
             this.AppSitemap.Prefix = this.AppName;
             this.AppSitemap.AllowedUserGroups.Add(OzUserGroupManager.Instance.GroupAdministrators);
             this.AppSitemap.AllowedUserGroups.Add(OzUserGroupManager.Instance.GroupSystemUsers);
@@ -142,10 +142,10 @@ namespace Ozeki
 
 
 
-            this.AppSitemap.AddChildType("Home", typeof(Page_Addressbook_Home), OzVisibility.Show_Visible);
-            this.AppSitemap.AddChildTypeWithInitParam(PageName_AddressBookAbout, typeof(Page_App_About), new OzAppAddressBook[] { this }, OzVisibility.Hide_WithChildren);
+            this.AppSitemap.AddChildType("Home", typeof(Page_Addressbook_Home), OzVisibility.Visible);
+            this.AppSitemap.AddChildTypeWithInitParam(PageName_AddressBookAbout, typeof(Page_App_About), new OzAppAddressBook[] { this }, OzVisibility.Hidden);
             // The toolbar's "Export" key links here, so the page name must stay in step with it.
-            this.AppSitemap.AddChildType(PageName_AddressBookExport, typeof(Page_AddressbookExport), OzVisibility.Show_Visible);
+            this.AppSitemap.AddChildType(PageName_AddressBookExport, typeof(Page_AddressbookExport), OzVisibility.Visible);
 
             this.AppSitemap.AddDetailsPage<OzContact>(typeof(Page_ContactDetails), true);
             this.AppSitemap.AddDetailsPage<OzAddressBook>(true);

@@ -39,7 +39,7 @@ namespace Ozeki
             mainBox.Main.Content = exportList;
 
             var exportedList = new OzGPC_BlueBox();
-            var gpc = OzExportedAddressbookManager.Instance.Admin(OzAdminType.Simple) as OzGPC_Grid<OzExportedAddressbook>;
+            var gpc = OzExportedAddressbookManager.Instance.Admin(OzAdminType.Grid) as OzGPC_Grid<OzExportedAddressbook>;
             // Lets the download grid be filtered by export format.
             gpc.FilterManager.AddComboEnumFilter<OzExportImportTypes>(x => x.Format, "Please select");
           

@@ -125,9 +125,9 @@ namespace Ozeki
         {
             OzGSN home = new OzGSN("Home");
             home.Prefix = AppName;
-            home.AddChild("File", OzVisibility.HiddenForbidden, "").AddChild(new OzGSN(), OzVisibility.Visible);
-            home.AddChild(MenuName_Format, OzVisibility.HiddenForbidden, "").AddChild(new OzGSN(), OzVisibility.Visible);
-            home.AddChild("Help", OzVisibility.HiddenForbidden, "").AddChildTypeWithInitParam("About", typeof(Page_App_About), new[] { OzAppLabeling_Notepad.Instance }, OzVisibility.Hidden, "OzekiLogo_top_menu.svg");
+            home.AddChild("File", OzVisibility.Hidden, "").AddChild(new OzGSN(), OzVisibility.Visible);
+            home.AddChild(MenuName_Format, OzVisibility.Hidden, "").AddChild(new OzGSN(), OzVisibility.Visible);
+            home.AddChild("Help", OzVisibility.Hidden, "").AddChildTypeWithInitParam("About", typeof(Page_App_About), new[] { OzAppLabeling_Notepad.Instance }, OzVisibility.Hidden, "OzekiLogo_top_menu.svg");
 
             return home;
         }
@@ -183,10 +183,10 @@ namespace Ozeki
 
             OzGPC_SessionContainer<OzGPC_TitleBarNotepad> titleBar = new OzGPC_SessionContainer<OzGPC_TitleBarNotepad>(OzSessionType.PartialSingleton, this);
 
-            OzGSN fileButton = AppSitemap.AddChild("File", OzVisibility.HiddenForbidden, "").AddChild("Home", goal, OzVisibility.Hidden, "Home.svg");
+            OzGSN fileButton = AppSitemap.AddChild("File", OzVisibility.Hidden, "").AddChild("Home", goal, OzVisibility.Hidden, "Home.svg");
 
             OzGPC_SessionContainer<OzGPC_AppMenuNotepad> appMenu = new OzGPC_SessionContainer<OzGPC_AppMenuNotepad>(OzSessionType.PartialSingleton, CreateMenu(), fileButton);
-            AppSitemap.AddChild("Help", OzVisibility.HiddenForbidden, "")
+            AppSitemap.AddChild("Help", OzVisibility.Hidden, "")
                    .AddChildTypeWithInitParam("About", typeof(Page_App_About), new[] { OzAppLabeling_Notepad.Instance }, OzVisibility.Hidden, "OzekiLogo_top_menu.svg");
             AppSitemap.SetTitle(titleBar);
             AppSitemap.SetToolbar(null);

@@ -54,7 +54,7 @@ public class OzRepeatedTask : OzManagedItemWithName
 
 	[DataMember]
 	[OzA_Export("MessageText", 4)]
-	[OzA_Form("Message text", TabPage = "General", GroupBox = "Message", Type = typeof(OzGPC_TextArea), InitParameters = new object[5] { "", "", "", 4, 32 }, LabelPosition = OzA.LabelPosition.Top, CSSStyle = "width: 250px")]
+	[OzA_Form("Message text", TabPage = "General", GroupBox = "Message", Type = typeof(OzGPC_TextArea), InitParameters = new object[5] { "", "", "", 4, 32 }, LabelPosition = OzA.LabelPosition.Above, CSSStyle = "width: 250px")]
 	[OzA_List("Message text")]
 	public string MessageText { get; set; }
 

@@ -88,7 +88,7 @@ namespace Ozeki
 			Msg.Out(mout);
 		}
 
-		[OzA_Form("AddressSwap",TabPage = "Advanced", GroupBox ="Address swap", GroupBoxHidden = true, Description ="Enable the following checkbox to swap the sender and recipient addresses", Label ="", LabelPosition = OzA.LabelPosition.OnTheRight, After ="Swap sender and recipient")]
+		[OzA_Form("AddressSwap",TabPage = "Advanced", GroupBox ="Address swap", GroupBoxHidden = true, Description ="Enable the following checkbox to swap the sender and recipient addresses", Label ="", LabelPosition = OzA.LabelPosition.After, After ="Swap sender and recipient")]
 		[DataMember]
 		public bool IsAddressSwap {get; set;}
 

@@ -27,7 +27,7 @@ namespace Ozeki
 	public class OzC_TesterUser : OzC_Tester, IOzSMSApplication, IOzMonitored
 	{
         #region Delivery reports
-        [OzA_Form("DeliveryReportRequest", TabPage = "Advanced", GroupBox = "Delivery reports", GroupBoxHidden = true, Description = "Enable the following checkbox to request delivery reports", Label = "", LabelPosition = OzA.LabelPosition.OnTheRight, After = "Request delivery reports")]
+        [OzA_Form("DeliveryReportRequest", TabPage = "Advanced", GroupBox = "Delivery reports", GroupBoxHidden = true, Description = "Enable the following checkbox to request delivery reports", Label = "", LabelPosition = OzA.LabelPosition.After, After = "Request delivery reports")]
         [DataMember]
         public bool IsDeliveryReportRequest { get; set; }
         #endregion
@@ -478,7 +478,7 @@ namespace Ozeki
 		public OzProvidedTabPage createTab_TestBatch()
 		{
 			OzGPC controls = getTest_OneClick_Send();
-			OzProvidedTabPage ret = new OzProvidedTabPage("Batch", controls, "configure.svg", OzVisibility.Activated, "OzBlueControlButton OzControlButton", false);
+			OzProvidedTabPage ret = new OzProvidedTabPage("Batch", controls, "configure.svg", OzVisibility.VisibleOnCondition, "OzBlueControlButton OzControlButton", false);
 			ret.Order = -1000;
 			return ret;
 		}
@@ -486,7 +486,7 @@ namespace Ozeki
 		public OzProvidedTabPage createTab_TestCont()
 		{
 			OzGPC controls = getTest_Continuous_Send();
-			OzProvidedTabPage ret = new OzProvidedTabPage("Continuous", controls, "configure.svg", OzVisibility.Activated, "OzBlueControlButton OzControlButton", false);
+			OzProvidedTabPage ret = new OzProvidedTabPage("Continuous", controls, "configure.svg", OzVisibility.VisibleOnCondition, "OzBlueControlButton OzControlButton", false);
 			ret.Order = -900;
 			return ret;
 		}

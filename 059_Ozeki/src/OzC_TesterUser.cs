@@ -27,7 +27,7 @@ namespace Ozeki
         }
 
         [DataMember()]
-        [OzA.OzA_Form("DeliveryReportRequest", TabPage= "Advanced", GroupBox = "Delivery reports", GroupBoxHidden = true, Description="Enable the following checkbox to request delivery reports", Label = "", LabelPosition= OzA.LabelPosition.Right, After = "Request delivery reports")]
+        [OzA.OzA_Form("DeliveryReportRequest", TabPage= "Advanced", GroupBox = "Delivery reports", GroupBoxHidden = true, Description="Enable the following checkbox to request delivery reports", Label = "", LabelPosition= OzA.LabelPosition.After, After = "Request delivery reports")]
         public bool IsDeliveryReportRequest
         {
             get;
@@ -149,7 +149,7 @@ namespace Ozeki
         {
             var test = getTest_OneClick_Send();
 
-            var ret = new OzProvidedTabPage("Batch", test, "configure.svg", OzVisibility.Internal, "OzBlueControlButton OzControlButton", false);
+            var ret = new OzProvidedTabPage("Batch", test, "configure.svg", OzVisibility.VisibleOnCondition, "OzBlueControlButton OzControlButton", false);
 
             ret.Order = -1000;
 
@@ -164,7 +164,7 @@ namespace Ozeki
         {
             var test = getTest_Continuous_Send();
 
-            var ret = new OzProvidedTabPage("Continuous", test, "configure.svg", OzVisibility.Internal, "OzBlueControlButton OzControlButton", false);
+            var ret = new OzProvidedTabPage("Continuous", test, "configure.svg", OzVisibility.VisibleOnCondition, "OzBlueControlButton OzControlButton", false);
 
             ret.Order = -900;
 

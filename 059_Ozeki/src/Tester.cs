@@ -266,15 +266,15 @@ namespace Ozeki
             this.CreatePower(typeof(OzPowerUninstall));
         }
 
-        [OzA_Form("DeliveryReportTesting", TabPage = "Advanced", GroupBox = "Delivery reports", GroupBoxHidden = true, Description = "Enable the following checkbox to simulate delivery reports", Label = "", LabelPosition = OzA.LabelPosition.OnTheRight, After = "Return delivery reports")]
+        [OzA_Form("DeliveryReportTesting", TabPage = "Advanced", GroupBox = "Delivery reports", GroupBoxHidden = true, Description = "Enable the following checkbox to simulate delivery reports", Label = "", LabelPosition = OzA.LabelPosition.After, After = "Return delivery reports")]
         [DataMember]
         public bool IsDeliveryReportTesting { get; set; }
 
-        [OzA_Form("SubmitFailureTesting", TabPage = "Advanced", GroupBox = "Submit failures", GroupBoxHidden = true, Description = "Enable the following checkbox to simulate submit failures", Label = "", LabelPosition = OzA.LabelPosition.OnTheRight, After = "Simulate submit failures")]
+        [OzA_Form("SubmitFailureTesting", TabPage = "Advanced", GroupBox = "Submit failures", GroupBoxHidden = true, Description = "Enable the following checkbox to simulate submit failures", Label = "", LabelPosition = OzA.LabelPosition.After, After = "Simulate submit failures")]
         [DataMember]
         public bool IsSubmitFailureTesting { get; set; }
 
-        [OzA_Form("SubmitFailRate", Type = typeof(OzGPC_NumberPickerInt), TabPage = "Advanced", GroupBox = "Submit failures", GroupBoxHidden = true, After = "%", LabelPosition = OzA.LabelPosition.OnTheRight, Label = "Submit failure rate")]
+        [OzA_Form("SubmitFailRate", Type = typeof(OzGPC_NumberPickerInt), TabPage = "Advanced", GroupBox = "Submit failures", GroupBoxHidden = true, After = "%", LabelPosition = OzA.LabelPosition.After, Label = "Submit failure rate")]
         [DataMember]
         public int SubmitFailRate { get; set; }
         #endregion

@@ -9,7 +9,7 @@ namespace Ozeki
     public class OzConf_C_DatabaseCalls : OzConf_C_DatabaseMessaging
     {
         [DataMember]
-        [OzA_Form("ScriptContent", Order = 200, Description = "The msg field an contain various content formats. Please select which one you use.", TabPage = "Send", GroupBox = "Polling", LabelPosition = OzA.LabelPosition.Left, Label = "Script format", Type = typeof(OzGPC_ComboBox_Enum<OzCallScriptLocation>))]
+        [OzA_Form("ScriptContent", Order = 200, Description = "The msg field an contain various content formats. Please select which one you use.", TabPage = "Send", GroupBox = "Polling", LabelPosition = OzA.LabelPosition.Before, Label = "Script format", Type = typeof(OzGPC_ComboBox_Enum<OzCallScriptLocation>))]
         public OzCallScriptLocation ScriptContent { get; set; }
 
         [DataMember]

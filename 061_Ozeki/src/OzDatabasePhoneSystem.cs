@@ -809,7 +809,7 @@ namespace Ozeki
             set { this.Name = value; }
         }
 
-        [OzA_Form(Visibility = OzVisibility.Never)]
+        [OzA_Form(Visibility = OzVisibility.Hidden)]
         public override string NameAtDomain
         {
             get { return base.NameAtDomain; }

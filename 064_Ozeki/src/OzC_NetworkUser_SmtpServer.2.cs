@@ -165,7 +165,7 @@ namespace Ozeki
         [OzA_Form(
             "Password",
             GroupBox = "Login information",
-            LabelPosition = OzA.LabelPosition.LeftCentered,
+            LabelPosition = OzA.LabelPosition.Before_middle_left,
             Type = typeof(OzGPC_PasswordBoxSimple),
             TabPage = "General",
             Label = "Password",

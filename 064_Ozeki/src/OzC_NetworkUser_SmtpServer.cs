@@ -25,7 +25,7 @@ namespace Ozeki
 
         [OzA_ComboOption]
         [OzA_Validator(typeof (OzValidator_ConnectionNameDuplication))]
-        [OzA_Form("NameAtDomain", Visibility = OzVisibility.Management)]
+        [OzA_Form("NameAtDomain", Visibility = OzVisibility.Visible)]
         public override string NameAtDomain
         {
             get { return base.NameAtDomain; }

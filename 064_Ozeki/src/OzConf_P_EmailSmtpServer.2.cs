@@ -84,14 +84,14 @@ namespace Ozeki
 		public string AttachmentsDir { get; set; }
 
 		[DataMember]
-		[OzA_Form("PhoneNumberLocation", Label = "To address", LabelPosition = OzA.LabelPosition.Top, Type = typeof(OzGPC_ComboBox_Enum<OzEnumEmailRecipientType>), GroupBoxHidden = true, Description = "Select the recipient address processing method", Order = 1005, GroupBox = "Recipient", TabPage = "Advanced")]
+		[OzA_Form("PhoneNumberLocation", Label = "To address", LabelPosition = OzA.LabelPosition.Above, Type = typeof(OzGPC_ComboBox_Enum<OzEnumEmailRecipientType>), GroupBoxHidden = true, Description = "Select the recipient address processing method", Order = 1005, GroupBox = "Recipient", TabPage = "Advanced")]
 		public OzEnumEmailRecipientType EmailRecipeintType { get; set; }
 
 		/// <summary>
 		/// Without DataMember this value is not part of the data contract, so it is not carried by
 		/// contract serialization.
 		/// </summary>
-		[OzA_Form(nameof(UseInternationalPhoneNumberPrefix), Label = "", LabelPosition = OzA.LabelPosition.Top, After = "Add + sign to phone number", Type = typeof(OzGPC_CheckBox), Order = 1006, GroupBox = "Recipient", TabPage = "Advanced")]
+		[OzA_Form(nameof(UseInternationalPhoneNumberPrefix), Label = "", LabelPosition = OzA.LabelPosition.Above, After = "Add + sign to phone number", Type = typeof(OzGPC_CheckBox), Order = 1006, GroupBox = "Recipient", TabPage = "Advanced")]
 		public bool UseInternationalPhoneNumberPrefix { get; set; }
 
 		[DataMember]
@@ -99,7 +99,7 @@ namespace Ozeki
 		public OzSendAsSMS UseMessageText { get; set; }
 
 		[DataMember]
-		[OzA_Form(nameof(IsLimitMessageLength), Label = "", LabelPosition = OzA.LabelPosition.Top, Description = "The message text length can be limited. This is usefull, because e-mails can be very long.", After = "Limit message length to", Order = 1011, GroupBox = "Message text", TabPage = "Advanced")]
+		[OzA_Form(nameof(IsLimitMessageLength), Label = "", LabelPosition = OzA.LabelPosition.Above, Description = "The message text length can be limited. This is usefull, because e-mails can be very long.", After = "Limit message length to", Order = 1011, GroupBox = "Message text", TabPage = "Advanced")]
 		public bool IsLimitMessageLength { get; set; }
 
 		[DataMember]
@@ -107,7 +107,7 @@ namespace Ozeki
 		public int LimitMessageLength { get; set; }
 
 		[DataMember]
-		[OzA_Form(nameof(UseDateFilter), Label = "", LabelPosition = OzA.LabelPosition.Top, Type = typeof(OzGPC_CheckBox), After = "Do not accept old e-mails", Description = "E-mail messages can stay in the network for prolonged period of time. Enable the following option to prevent Ozeki from accepting old e-mail messages.", Order = 1110, GroupBox = "Date filter", TabPage = "Advanced")]
+		[OzA_Form(nameof(UseDateFilter), Label = "", LabelPosition = OzA.LabelPosition.Above, Type = typeof(OzGPC_CheckBox), After = "Do not accept old e-mails", Description = "E-mail messages can stay in the network for prolonged period of time. Enable the following option to prevent Ozeki from accepting old e-mail messages.", Order = 1110, GroupBox = "Date filter", TabPage = "Advanced")]
 		public bool UseDateFilter { get; set; }
 
 		/// <summary>

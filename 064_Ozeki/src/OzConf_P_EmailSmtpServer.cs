@@ -74,10 +74,10 @@ namespace Ozeki
         public string AttachmentsDir { get; set; }
 
         [DataMember]
-        [OzA_Form("PhoneNumberLocation", Label = "To address", LabelPosition = OzA.LabelPosition.Left, Type = typeof(OzGPC_ComboBox_Enum<OzEnumEmailRecipientType>), GroupBoxHidden = true, Description = "Select the recipient address processing method", Order = 1005, GroupBox = "Recipient", TabPage = "Advanced")]
+        [OzA_Form("PhoneNumberLocation", Label = "To address", LabelPosition = OzA.LabelPosition.Before, Type = typeof(OzGPC_ComboBox_Enum<OzEnumEmailRecipientType>), GroupBoxHidden = true, Description = "Select the recipient address processing method", Order = 1005, GroupBox = "Recipient", TabPage = "Advanced")]
         public OzEnumEmailRecipientType EmailRecipeintType { get; set; }
 
-        [OzA_Form("UseInternationalPhoneNumberPrefix", Label = "", LabelPosition = OzA.LabelPosition.Left, After = "Add + sign to phone number", Type = typeof(OzGPC_CheckBox), Order = 1006, GroupBox = "Recipient", TabPage = "Advanced")]
+        [OzA_Form("UseInternationalPhoneNumberPrefix", Label = "", LabelPosition = OzA.LabelPosition.Before, After = "Add + sign to phone number", Type = typeof(OzGPC_CheckBox), Order = 1006, GroupBox = "Recipient", TabPage = "Advanced")]
         public bool UseInternationalPhoneNumberPrefix { get; set; }
 
         [DataMember]
@@ -85,7 +85,7 @@ namespace Ozeki
         public OzSendAsSMS UseMessageText { get; set; }
 
         [DataMember]
-        [OzA_Form("IsLimitMessageLength", Label = "", LabelPosition = OzA.LabelPosition.Left, Description = "The message text length can be limited. This is usefull, because e-mails can be very long.", After = "Limit message length to", Order = 1011, GroupBox = "Message text", TabPage = "Advanced")]
+        [OzA_Form("IsLimitMessageLength", Label = "", LabelPosition = OzA.LabelPosition.Before, Description = "The message text length can be limited. This is usefull, because e-mails can be very long.", After = "Limit message length to", Order = 1011, GroupBox = "Message text", TabPage = "Advanced")]
         public bool IsLimitMessageLength { get; set; }
 
         /// <summary>
@@ -96,7 +96,7 @@ namespace Ozeki
         public int LimitMessageLength { get; set; }
 
         [DataMember]
-        [OzA_Form("UseDateFilter", Label = "", LabelPosition = OzA.LabelPosition.Left, Type = typeof(OzGPC_CheckBox), After = "Do not accept old e-mails", Description = "E-mail messages can stay in the network for prolonged period of time. Enable the following option to prevent Ozeki from accepting old e-mail messages.", Order = 1110, GroupBox = "Date filter", TabPage = "Advanced")]
+        [OzA_Form("UseDateFilter", Label = "", LabelPosition = OzA.LabelPosition.Before, Type = typeof(OzGPC_CheckBox), After = "Do not accept old e-mails", Description = "E-mail messages can stay in the network for prolonged period of time. Enable the following option to prevent Ozeki from accepting old e-mail messages.", Order = 1110, GroupBox = "Date filter", TabPage = "Advanced")]
         public bool UseDateFilter { get; set; }
 
         [DataMember]

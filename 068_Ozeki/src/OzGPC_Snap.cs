@@ -96,7 +96,7 @@ namespace Ozeki
             if (_connectionIDList == null) return;
             _connectionIDList.Clear();
             var connections = OzConnectionManager.Instance
-                .Select().Where(x => x.GetVisiblity() == OzVisibility.VisibiltyMode_VISIBLE)
+                .Select().Where(x => x.GetVisiblity() == OzVisibility.Visible)
                 .Select(x => x.ID).Distinct();
 
             _connectionIDList.AddRange(connections);
@@ -353,7 +353,7 @@ namespace Ozeki
             if (_databaseConnectionIDList == null) return;
             _databaseConnectionIDList.Clear();
             var connections = OzConnectionManager.Instance
-                .Select().Where(x => x.GetVisiblity() == OzVisibility.VisibiltyMode_VISIBLE && x is IOzDatabaseConnection)
+                .Select().Where(x => x.GetVisiblity() == OzVisibility.Visible && x is IOzDatabaseConnection)
                 .Query();
 
             foreach (var c in connections) _databaseConnectionIDList.Add(c.ID);                
@@ -421,7 +421,7 @@ namespace Ozeki
             if (_gamepadConnectionIDList == null) return;
             _gamepadConnectionIDList.Clear();
             var connections = OzConnectionManager.Instance
-                .Select().Where(x => x.GetVisiblity() == OzVisibility.VisibiltyMode_VISIBLE && x is OzC_Gamepad)
+                .Select().Where(x => x.GetVisiblity() == OzVisibility.Visible && x is OzC_Gamepad)
                 .Query();
             List<OzGamepadState> states = new List<OzGamepadState>();
             foreach (var c in connections)

@@ -51,7 +51,7 @@ namespace Ozeki { // namespace
     	/// </summary>
     	[DataMember]
 		[OzA_List("Station ID", Type=typeof(OzGPC_StationID))]
-		[OzA_Form("Station_ID", TabPage = "General", GroupBox = "Station ID", Label = "The station ID of this host", LabelPosition = OzA.LabelPosition.RightOfBoxIfPossible, Type = typeof(OzGPC_Label), Description = "The station ID is a globally unique id, that identifies a computer, a mobile phone or a smart device")]
+		[OzA_Form("Station_ID", TabPage = "General", GroupBox = "Station ID", Label = "The station ID of this host", LabelPosition = OzA.LabelPosition.After, Type = typeof(OzGPC_Label), Description = "The station ID is a globally unique id, that identifies a computer, a mobile phone or a smart device")]
     	public string StationID {get; set;}
 
 		string _domain;
@@ -161,14 +161,14 @@ namespace Ozeki { // namespace
     	///  RSA public key of station.
     	/// </summary>
     	[DataMember]
-		[OzA_Form("RSA",Order=50,Label="RSA public key of station", LabelPosition = OzA.LabelPosition.RightOfBoxIfPossible, Type=typeof(OzGPC_TextArea_10Lines), GroupBox="RSA", TabPage = "Advanced")]
+		[OzA_Form("RSA",Order=50,Label="RSA public key of station", LabelPosition = OzA.LabelPosition.After, Type=typeof(OzGPC_TextArea_10Lines), GroupBox="RSA", TabPage = "Advanced")]
     	public string RSAPublicKey{get; set;}
 
 		/// <summary>
     	///  RSA public key of user.
     	/// </summary>
     	[DataMember]
-		[OzA_Form("RSAPublicKeyUser",Order=60,Label="RSA public key of user", LabelPosition = OzA.LabelPosition.RightOfBoxIfPossible, Type=typeof(OzGPC_TextArea_10Lines), GroupBox="RSA", TabPage = "Advanced")]
+		[OzA_Form("RSAPublicKeyUser",Order=60,Label="RSA public key of user", LabelPosition = OzA.LabelPosition.After, Type=typeof(OzGPC_TextArea_10Lines), GroupBox="RSA", TabPage = "Advanced")]
     	public string RSAPublicKeyUser{get; set;}
 
 		System.Version _version = null;

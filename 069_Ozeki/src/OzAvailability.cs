@@ -366,7 +366,7 @@ namespace Ozeki
 
 		[DataMember]
 		[OzA_List("Station ID", Type = typeof(OzGPC_StationID))]
-		[OzA_Form("Station_ID", TabPage = "General", GroupBox = "Station ID", Label = "The station ID of this host", LabelPosition = OzA.LabelPosition.Left, Type = typeof(OzGPC_Label), Description = "The station ID is a globally unique id, that identifies a computer, a mobile phone or a smart device")]
+		[OzA_Form("Station_ID", TabPage = "General", GroupBox = "Station ID", Label = "The station ID of this host", LabelPosition = OzA.LabelPosition.Before, Type = typeof(OzGPC_Label), Description = "The station ID is a globally unique id, that identifies a computer, a mobile phone or a smart device")]
 		public string StationID { get; set; }
 
 		string _domain = null;
@@ -444,13 +444,13 @@ namespace Ozeki
 
 		[DataMember]
 		[OzA_Form("RSA", Order = 50, Label = "RSA public key of station",
-			LabelPosition = OzA.LabelPosition.Left, Type = typeof(OzGPC_TextArea_10Lines),
+			LabelPosition = OzA.LabelPosition.Before, Type = typeof(OzGPC_TextArea_10Lines),
 			GroupBox = "RSA", TabPage = "Advanced")]
 		public string RSAPublicKey { get; set; }
 
 		[DataMember]
 		[OzA_Form("RSAPublicKeyUser", Order = 60, Label = "RSA public key of user",
-			LabelPosition = OzA.LabelPosition.Left, Type = typeof(OzGPC_TextArea_10Lines),
+			LabelPosition = OzA.LabelPosition.Before, Type = typeof(OzGPC_TextArea_10Lines),
 			GroupBox = "RSA", TabPage = "Advanced")]
 		public string RSAPublicKeyUser { get; set; }
 

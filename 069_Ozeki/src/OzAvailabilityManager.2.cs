@@ -32,13 +32,13 @@ namespace Ozeki {
 
 			// A filter combo is added only for these two grid layouts; other admin types are
 			// returned unchanged.
-			if (type == OzAdminType.Normal_GridWithFilter) {
+			if (type == OzAdminType.GridWithForm) {
 				OzGPC_GWF<OzAvailability> gwf = retgpc as OzGPC_GWF<OzAvailability>;
 				// This assumes a GridWithFilter result is an OzGPC_GWF; any other type would make
 				// gwf null here.
 				grid = gwf.Grid;
 			}
-			else if (type == OzAdminType.Normal_JustTheGrid) {
+			else if (type == OzAdminType.Grid) {
 				grid = retgpc as OzGPC_Grid<OzAvailability>;
 			}
 

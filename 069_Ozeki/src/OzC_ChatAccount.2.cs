@@ -106,7 +106,7 @@ namespace Ozeki
             Description = "Please provide the workspace name. This is the hostname of the chat server you wish to use. You can download and setup your own chatserver by visiting https://chatservice.example",
             Popup = "To use the chat network, you need to connect to a chat server. You can use chatserver.example as your chat server or you can setup your own.",
             Label = "Workspace",
-            LabelPosition = OzA.LabelPosition.Up)]
+            LabelPosition = OzA.LabelPosition.Above)]
         public string Workspace
         {
             get
@@ -134,7 +134,7 @@ namespace Ozeki
             Description = "Please provide the username and password to connect to the chat network. Username should be in user@domain format.",
             Popup = "To use the chat network, create your chat domain. More information is available at www.chatdomain.example.",
             Label = "Username (E-mail)",
-            LabelPosition = OzA.LabelPosition.Up)]
+            LabelPosition = OzA.LabelPosition.Above)]
         public string UserName
         {
             get
@@ -198,7 +198,7 @@ namespace Ozeki
             Order = 40,
             Type = typeof(OzGPC_PasswordBox),
             Label = "Password",
-            LabelPosition = OzA.LabelPosition.Up)]
+            LabelPosition = OzA.LabelPosition.Above)]
         public string Password { get; set; }
 
         protected override void CreateDefaultConfig()

@@ -84,13 +84,13 @@ namespace Ozeki {
 		[OzA_Form("AccountName", GroupBox = "Account", TabPage = "General", Order = 35,
 			Type = typeof(OzGPC_TextBox), Description = "Please provide the username and password to connect to the chat network. Username should be in user@domain format.",
 			Popup = "To use the chat network, create your chat domain. More information is available at www.chatnetwork.example.",
-			Label = "Username", LabelPosition = OzA.LabelPosition.Left)]
+			Label = "Username", LabelPosition = OzA.LabelPosition.Before)]
 		public string NameAtDomain { get; set; }
 
 		[DataMember]
 		[OzA_Form("AccountPassword", GroupBox = "Account", TabPage = "General", Order = 35,
 			Type = typeof(OzGPC_PasswordBox),
-			Label = "Password", LabelPosition = OzA.LabelPosition.Left)]
+			Label = "Password", LabelPosition = OzA.LabelPosition.Before)]
 		public string Password { get; set; }
 
 		[DataMember]

@@ -54,28 +54,28 @@ namespace Ozeki
 		/// <summary>
 		/// Email, password, name, phone, picture and logging fields are hidden from the form.
 		/// </summary>
-		[OzA_Form("EmailAdddress", Visibility = OzVisibility.Hide)]
+		[OzA_Form("EmailAdddress", Visibility = OzVisibility.Hidden)]
 		public override string EmailAddress { get { return base.EmailAddress; } set { base.EmailAddress = value; } }
 
-		[OzA_Form("Password", Visibility = OzVisibility.Hide)]
+		[OzA_Form("Password", Visibility = OzVisibility.Hidden)]
 		public override string PasswordOnForm { get; set; }
 
 		[DataMember]
 		[OzA_Merge(Type = OzA_Merge.MergeType.MergeEmpty)]
-		[OzA_Form("FullName", Visibility = OzVisibility.Hide)]
+		[OzA_Form("FullName", Visibility = OzVisibility.Hidden)]
 		public override string FullName { get; set; }
 
 		[DataMember]
 		[OzA_Merge(Type = OzA_Merge.MergeType.MergeEmpty)]
-		[OzA_Form("Tel", Visibility = OzVisibility.Hide)]
+		[OzA_Form("Tel", Visibility = OzVisibility.Hidden)]
 		public override string PhoneNumber { get; set; }
 
 		[DataMember]
-		[OzA_Form("ProfilePicture", Visibility = OzVisibility.Hide)]
+		[OzA_Form("ProfilePicture", Visibility = OzVisibility.Hidden)]
 		public override string PicturePath { get; set; }
 
 		[DataMember]
-		[OzA_Form("CanLog", Visibility = OzVisibility.Hide)]
+		[OzA_Form("CanLog", Visibility = OzVisibility.Hidden)]
 		public override bool CanLogCommunication { get; set; }
 
 		public override bool IsLoginRequired()

@@ -100,7 +100,7 @@ namespace Ozeki {
 
         [DataMember]
 		[OzA_Details_ControlTable("Domain", Label="Domain", Section=ControlTableSection_Connection)]
-		[OzA_List(Name="Name", Label="Domain", Order = 0, Visible = OzVisibility.LargeOnly)] // To display the name properly in the List
+		[OzA_List(Name="Name", Label="Domain", Order = 0, Visible = OzVisibility.VisibleOnCondition)] // To display the name properly in the List
 		public override string Name
 		{
 			get { return base.Name; } 

@@ -15,7 +15,7 @@ namespace Ozeki
 		public const string TypeIcon_Big = "OzFeatureP2PFileExchangeConfig_icon.svg";
 		
 		[DataMember]
-		[OzA_Form("UploadDir", Label = "Upload directory", LabelPosition = OzA.LabelPosition.AfterTop, Type = typeof(OzGPC_TextArea), GroupBox = "Directory", TabPage = "General",
+		[OzA_Form("UploadDir", Label = "Upload directory", LabelPosition = OzA.LabelPosition.Above, Type = typeof(OzGPC_TextArea), GroupBox = "Directory", TabPage = "General",
 			Description = "When files are exchanged between peers, after the files are encrypted with the recipient's public key, they are uploaded to the server. " +
 				"Specify the location to store the files.", 
 			Popup = "Make sure, there is sufficient storage capacity if you operate a large chat network from this server")]

@@ -81,7 +81,7 @@ namespace Ozeki
 
 		[DataMember]
 		[OzA_Form("LogCommunication", Label = "", After = "Log HTTP communication", TabPage = "Advanced", GroupBox = "Logging", GroupBoxHidden = true,
-		 LabelPosition = OzA.LabelPosition.AfterTop, Type = typeof(OzGPC_CheckBox))]
+		 LabelPosition = OzA.LabelPosition.Above, Type = typeof(OzGPC_CheckBox))]
 		public bool LogCommunication { get; set; }
 
 

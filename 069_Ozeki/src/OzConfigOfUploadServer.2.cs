@@ -18,7 +18,7 @@ namespace Ozeki
         [DataMember]
         [OzA_Form("EnableFileExchange", After = "Enable file transfers", TabPage = "Advanced", Popup = "If this option is disabled only text messages can be sent in your chat network.",
             GroupBox = "File exchange", GroupBoxHidden = true,
-            LabelPosition = OzA.LabelPosition.RightWithoutLabel, Label = "",
+            LabelPosition = OzA.LabelPosition.After, Label = "",
             Description = "If you enable file transfers, your users can use your chat network to send files (documents, audio, video, screenshots, etc). " +
                 "Transferred files are stored on a file exchange server until they are downloaded by the recipient. " +
                 "These files are encrypted with the recipients public key, so you don't have to worry about security. Only the recipient will be able to decrypt them.")]
@@ -28,7 +28,7 @@ namespace Ozeki
         [DataMember]
         [OzA_Form("UseExternalFileExchangeServer", After = "Manual file exchange server config", TabPage = "Advanced",
             GroupBox = "File exchange server", Type = typeof(OzGPC_CheckBox),
-            LabelPosition = OzA.LabelPosition.RightWithoutLabel, Label = "",
+            LabelPosition = OzA.LabelPosition.After, Label = "",
             Description = "If you want to disable automatic configuration, please enable the following checkbox, and fill in the form below.")]
         public bool UseExternalFileExchangeServer { get; set; }
 

@@ -495,7 +495,7 @@ namespace Ozeki
 
         public bool KeySentToRelay = false;
         [DataMember]
-        [OzA.OzA_Form("AESPublicKey", Type = typeof(OzGPC_TextArea_10Lines), Label = "Public key", LabelPosition = OzA.LabelPosition.Middle, Order = 40, GroupBox = "AES", TabPage = "Advanced", Popup = "Clear this field to reset the key")]
+        [OzA.OzA_Form("AESPublicKey", Type = typeof(OzGPC_TextArea_10Lines), Label = "Public key", LabelPosition = OzA.LabelPosition.Before, Order = 40, GroupBox = "AES", TabPage = "Advanced", Popup = "Clear this field to reset the key")]
 
 
         public string AESKey { get; set; }
@@ -504,7 +504,7 @@ namespace Ozeki
         private OzRSAKeys RSAKeys
         { get; set; }
 
-        [OzA.OzA_Form("RSAPublicKey", Type = typeof(OzGPC_TextArea_10Lines), Label = "Public key", LabelPosition = OzA.LabelPosition.Middle, Order = 40, GroupBox = "RSA", TabPage = "Advanced", Popup = "Clear this field to reset the key")]
+        [OzA.OzA_Form("RSAPublicKey", Type = typeof(OzGPC_TextArea_10Lines), Label = "Public key", LabelPosition = OzA.LabelPosition.Before, Order = 40, GroupBox = "RSA", TabPage = "Advanced", Popup = "Clear this field to reset the key")]
         public string RSAPublicKey
         {
             get
@@ -518,7 +518,7 @@ namespace Ozeki
             }
         }
 
-        [OzA.OzA_Form("VerifiedByRelay", Type = typeof(OzGPC_CheckBox), Label = "", LabelPosition = OzA.LabelPosition.Middle, Order = 50, After = "Verified by relay", GroupBox = "RSA", TabPage = "Advanced")]
+        [OzA.OzA_Form("VerifiedByRelay", Type = typeof(OzGPC_CheckBox), Label = "", LabelPosition = OzA.LabelPosition.Before, Order = 50, After = "Verified by relay", GroupBox = "RSA", TabPage = "Advanced")]
         public bool KeyVerifiedByRelay { get; set; }
 
         [DataMember]

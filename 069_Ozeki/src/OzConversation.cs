@@ -155,13 +155,13 @@ namespace Ozeki
         #region Encryption
 
         [DataMember]
-        [OzA_Form("AESPublicKey", Order = 40, Label = "Public key", LabelPosition = OzA.LabelPosition.Top, Type = typeof(OzGPC_TextArea_10Lines), GroupBox = "AES", TabPage = "Advanced", Popup = "Clear this field to reset the key")]
+        [OzA_Form("AESPublicKey", Order = 40, Label = "Public key", LabelPosition = OzA.LabelPosition.Above, Type = typeof(OzGPC_TextArea_10Lines), GroupBox = "AES", TabPage = "Advanced", Popup = "Clear this field to reset the key")]
         public string AESKey { get; set; }
 
         [DataMember]
         private OzRSAKeys RSAKeys { get; set; }
 
-        [OzA_Form("RSAPublicKey", Order = 40, Label = "Public key", LabelPosition = OzA.LabelPosition.Top, Type = typeof(OzGPC_TextArea_10Lines), GroupBox="RSA", TabPage = "Advanced", Popup = "Clear this field to reset the key" )]
+        [OzA_Form("RSAPublicKey", Order = 40, Label = "Public key", LabelPosition = OzA.LabelPosition.Above, Type = typeof(OzGPC_TextArea_10Lines), GroupBox="RSA", TabPage = "Advanced", Popup = "Clear this field to reset the key" )]
         public string RSAPublicKey
         {
             get
@@ -172,7 +172,7 @@ namespace Ozeki
             }
         }
 
-        [OzA_Form("VerifiedByRelay", Order = 50, After = "Verified by relay", Label = "", LabelPosition = OzA.LabelPosition.Top, Type = typeof(OzGPC_CheckBox), GroupBox = "RSA", TabPage = "Advanced")]
+        [OzA_Form("VerifiedByRelay", Order = 50, After = "Verified by relay", Label = "", LabelPosition = OzA.LabelPosition.Above, Type = typeof(OzGPC_CheckBox), GroupBox = "RSA", TabPage = "Advanced")]
         public bool KeyVerifiedByRelay { get; set; }
 
         [DataMember]
@@ -474,7 +474,7 @@ namespace Ozeki
         private OzProvidedTabPage createTabPage_Messages()
         {
             var d = Messages.Admin();
-            var page = new OzProvidedTabPage( "Messages", d, "events.svg", OzVisibility.Root, "OzBlueControlButton OzControlButton", false );
+            var page = new OzProvidedTabPage( "Messages", d, "events.svg", OzVisibility.Visible, "OzBlueControlButton OzControlButton", false );
             return page;
         }
 

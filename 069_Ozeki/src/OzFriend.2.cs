@@ -309,7 +309,7 @@ namespace Ozeki
         [OzA_Form("RSAPublicKey ", 
             Order = 40,
             Label = "Public key", 
-            LabelPosition=OzA.LabelPosition.Left,
+            LabelPosition=OzA.LabelPosition.Before,
             Type=typeof(OzGPC_TextArea_10Lines),
             GroupBox="RSA", TabPage="Advanced",
             Popup="Clear this field to reset the key")]
@@ -363,7 +363,7 @@ namespace Ozeki
         [OzA_Form("RSAPrivateKeyPasswordHashSHA256",
             Order = 50,
             Label = "Key hash",
-            LabelPosition = OzA.LabelPosition.Left,
+            LabelPosition = OzA.LabelPosition.Before,
            Type = typeof(OzGPC_TextBox), 
             GroupBox = "RSA", 
             TabPage = "Advanced",

@@ -81,11 +81,11 @@ namespace Ozeki
 			// types come back unchanged.
 			OzGPC ozGPC = base.Admin(entityDescription, type, filter);
 			OzGPC_Grid<OzFriend> gpcGrid = null;
-			if (type == OzAdminType.Grid_WithFilters)
+			if (type == OzAdminType.GridWithForm)
 			{
 				gpcGrid = (ozGPC as OzGPC_GWF<OzFriend>).Grid;
 			}
-			else if (type == OzAdminType.Simple)
+			else if (type == OzAdminType.Grid)
 			{
 				gpcGrid = ozGPC as OzGPC_Grid<OzFriend>;
 			}

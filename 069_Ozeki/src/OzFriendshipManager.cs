@@ -96,9 +96,9 @@ namespace Ozeki {
 		public override OzGPC Admin(OzEntityDescription entityDescription, OzAdminType type, Expression<Func<OzFriendship,bool>> filter) {
 			OzGPC admin = base.Admin(entityDescription, type, filter);
 			OzGPC_Grid<OzFriendship> grid = null;
-			if (type == OzAdminType.Window) {
+			if (type == OzAdminType.GridWithForm) {
 				grid = (admin as OzGPC_GWF<OzFriendship>).Grid;
-			} else if (type == OzAdminType.Tab) {
+			} else if (type == OzAdminType.Grid) {
 				grid = admin as OzGPC_Grid<OzFriendship>;
 			}
 			if (grid != null) {

@@ -39,7 +39,7 @@ namespace Ozeki
         public void createTab(OzHttpRequestParams r, List<OzProvidedTabPage> tabs)
         {
             var gpc = createTab_ConfigureSignature();
-            var tabPage = new OzProvidedTabPage("Signature", gpc, "configure.svg", OzVisibility.Public, "OzBlueControlButton OzControlButton", false);
+            var tabPage = new OzProvidedTabPage("Signature", gpc, "configure.svg", OzVisibility.Guest, "OzBlueControlButton OzControlButton", false);
             tabs.Add(tabPage);
         }
 

@@ -42,7 +42,7 @@ namespace Ozeki
 			var gpc = createTab_ConfigureSignature();
 
 			// The tab is shown only at developer visibility.
-			OzProvidedTabPage tab = new OzProvidedTabPage("Signature", gpc, "configure.svg", OzVisibility.Devepoler, "OzBlueControlButton OzControlButton", false);
+			OzProvidedTabPage tab = new OzProvidedTabPage("Signature", gpc, "configure.svg", OzVisibility.AdminOnly, "OzBlueControlButton OzControlButton", false);
 			tabs.Add(tab);
 		}
 

@@ -29,7 +29,7 @@ namespace Ozeki
             // connection only.
             Expression<Func<OzAvailability, bool>> filter = x => x.ConnectionID == ID;
             var v = new OzGPC_ItemManagerView<OzAvailability>(OzAvailabilityManagerOfClient.Instance, filter);
-            return new OzProvidedTabPage("Devices", v, "", OzVisibility.Admin, "OzBlueControlButton OzControlButton", false);
+            return new OzProvidedTabPage("Devices", v, "", OzVisibility.AdminOnly, "OzBlueControlButton OzControlButton", false);
         }
     }
 

@@ -91,7 +91,7 @@ namespace Ozeki
         /// </summary>
         public override void CreatePages()
         {
-            AppSitemap = OzSiteMap.Instance.AddChild(AppName, OzVisibility.Main, "");
+            AppSitemap = OzSiteMap.Instance.AddChild(AppName, OzVisibility.Hidden, "");
             AppSitemap.Prefix = AppName;
             // Only the administrators group may reach these pages.
             AppSitemap.AllowedUserGroups.Add(OzUserGroupManager.Instance.GroupAdministrators);
@@ -117,12 +117,12 @@ namespace Ozeki
         {
             // Grouping node shown in the menu but not as a link; its children are the actual
             // pages.
-            OzGSN fileGSN = AppSitemap.AddChild("File", OzVisibility.InMenuNotLink, "");
-            fileGSN.AddChildType("Home", typeof(Page_Cert), OzVisibility.InToolbarAndMenu, Desktop_icon);
-            fileGSN.AddChildType(PageName_HTTPS, typeof(Page_Https), OzVisibility.InToolbarAndMenu, "Lock_www_toolbar.svg");
-            fileGSN.AddChildType(PageName_Sign, typeof(Page_Sign), OzVisibility.InToolbarAndMenu, "Signature_toolbar.svg");
-            fileGSN.AddChildType(PageName_Hash, typeof(Page_Hash), OzVisibility.InToolbarAndMenu, "Axe_toolbar.svg");
-            fileGSN.AddChildType(PageName_Crypt, typeof(Page_Encryption), OzVisibility.InToolbarAndMenu, "IOIOI_top_menu.svg");
+            OzGSN fileGSN = AppSitemap.AddChild("File", OzVisibility.Visible, "");
+            fileGSN.AddChildType("Home", typeof(Page_Cert), OzVisibility.Visible, Desktop_icon);
+            fileGSN.AddChildType(PageName_HTTPS, typeof(Page_Https), OzVisibility.Visible, "Lock_www_toolbar.svg");
+            fileGSN.AddChildType(PageName_Sign, typeof(Page_Sign), OzVisibility.Visible, "Signature_toolbar.svg");
+            fileGSN.AddChildType(PageName_Hash, typeof(Page_Hash), OzVisibility.Visible, "Axe_toolbar.svg");
+            fileGSN.AddChildType(PageName_Crypt, typeof(Page_Encryption), OzVisibility.Visible, "IOIOI_top_menu.svg");
         }
 
         private void addDetailsPages()
@@ -133,8 +133,8 @@ namespace Ozeki
 
         private void addAboutPage()
         {
-            var HelpGSN = AppSitemap.AddChild("Help", OzVisibility.InMenuNotLink);
-            HelpGSN.AddChildTypeWithInitParam("About", typeof(Page_App_About), new object[] { this }, OzVisibility.InToolbarAndMenu, "OzekiLogo_top_menu.svg");
+            var HelpGSN = AppSitemap.AddChild("Help", OzVisibility.Visible);
+            HelpGSN.AddChildTypeWithInitParam("About", typeof(Page_App_About), new object[] { this }, OzVisibility.Visible, "OzekiLogo_top_menu.svg");
         }
 
 

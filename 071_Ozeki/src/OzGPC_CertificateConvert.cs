@@ -156,7 +156,7 @@ namespace Ozeki
             href = '/' + href;
 
             _lblDownload.Href = href;
-            _lblDownload.Visibility = OzVisibility.InToolbarAndMenu;
+            _lblDownload.Visibility = OzVisibility.Visible;
             _lblDownload.Refresh();
         }
 
@@ -192,7 +192,7 @@ namespace Ozeki
             _lblDownload.Download = true; //https://www.w3schools.com/tags/att_hyperlink_download.asp
             // Hidden-state visibility until a conversion succeeds and switches it to
             // InToolbarAndMenu.
-            _lblDownload.Visibility = OzVisibility.Main;
+            _lblDownload.Visibility = OzVisibility.Hidden;
             Add(_lblDownload);
         }
 

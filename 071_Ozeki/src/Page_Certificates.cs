@@ -14,7 +14,7 @@ namespace Ozeki
 
             createTitle();
 
-            OzGPC admin = OzCertificateManager.Instance.Admin(OzAdminType.Table);
+            OzGPC admin = OzCertificateManager.Instance.Admin(OzAdminType.GridWithForm);
 
             if (admin is OzGPC_GWF<OzCertificate> gwf)
             {

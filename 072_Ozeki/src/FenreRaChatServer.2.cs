@@ -45,26 +45,26 @@ namespace Ozeki
 
             //build your app's sitemap
             // 'File'-menu
-            OzGSN FStmp = AppSitemap.AddChild("File", OzVisibility.ShowInMenuAndButtons, "");                       
-            FStmp.AddChildType("Home", typeof(Page_ChatServer_Home), OzVisibility.ShowInMenu, "Home.svg", OzSessionType.ActivatedPageSession);
+            OzGSN FStmp = AppSitemap.AddChild("File", OzVisibility.Visible, "");                       
+            FStmp.AddChildType("Home", typeof(Page_ChatServer_Home), OzVisibility.Visible, "Home.svg", OzSessionType.ActivatedPageSession);
             
-            OzGSN ESItmp = AppSitemap.AddChild("Edit", OzVisibility.ShowInMenuAndButtons, "");
+            OzGSN ESItmp = AppSitemap.AddChild("Edit", OzVisibility.Visible, "");
             // Both event pages use the same page type. The log source passed in decides which log
             // each one shows.
             ESItmp.AddChildTypeWithInitParam("Events", typeof(Page_Events), new object[] { OzFeatureMyOzeki.Instance.LogSource },
-                OzVisibility.ShowInMenu, "log_icon.png", OzSessionType.ActivatedPageSession);
+                OzVisibility.Visible, "log_icon.png", OzSessionType.ActivatedPageSession);
             ESItmp.AddChildTypeWithInitParam(PageName_TunnelEvents, typeof(Page_Events), new object[] { logSourceTunnel },
-                OzVisibility.ShowInMenu, "log_icon.png", OzSessionType.ActivatedPageSession);            
-            ESItmp.AddChildType("Preferences", typeof(Page_ChatServer_Settings), OzVisibility.ShowInMenu, "OzGPC_SmartWelcome_Cog.svg", OzSessionType.ActivatedPageSession);
-            ESItmp.AddChildType(PageName_ChatControlPanel, typeof(Page_ChatServer_ControlPanel), OzVisibility.ShowInMenu, "users3plus.svg", OzSessionType.ActivatedPageSession);
+                OzVisibility.Visible, "log_icon.png", OzSessionType.ActivatedPageSession);            
+            ESItmp.AddChildType("Preferences", typeof(Page_ChatServer_Settings), OzVisibility.Visible, "OzGPC_SmartWelcome_Cog.svg", OzSessionType.ActivatedPageSession);
+            ESItmp.AddChildType(PageName_ChatControlPanel, typeof(Page_ChatServer_ControlPanel), OzVisibility.Visible, "users3plus.svg", OzSessionType.ActivatedPageSession);
             
             // View-menu
-            OzGSN VStmp = AppSitemap.AddChild("View", OzVisibility.ShowInMenuAndButtons, "");
-            VStmp.AddChildType(PageName_ChatClient, typeof(Page_ChatServer_ChatClient), OzVisibility.ShowInMenu, "MessageSettings_top_menu.svg", OzSessionType.ActivatedPageSession); 
+            OzGSN VStmp = AppSitemap.AddChild("View", OzVisibility.Visible, "");
+            VStmp.AddChildType(PageName_ChatClient, typeof(Page_ChatServer_ChatClient), OzVisibility.Visible, "MessageSettings_top_menu.svg", OzSessionType.ActivatedPageSession); 
 
             // Help-menu
-            OzGSN HStmp = AppSitemap.AddChild("Help", OzVisibility.ShowInMenuAndButtons, "");
-            HStmp.AddChildTypeWithInitParam("About", typeof(Page_App_About), new object[] { this }, OzVisibility.ShowInMenu, "Info.svg", OzSessionType.ActivatedPageSession);            
+            OzGSN HStmp = AppSitemap.AddChild("Help", OzVisibility.Visible, "");
+            HStmp.AddChildTypeWithInitParam("About", typeof(Page_App_About), new object[] { this }, OzVisibility.Visible, "Info.svg", OzSessionType.ActivatedPageSession);            
 
             createDetailsPages();
         }

@@ -87,19 +87,19 @@ namespace Ozeki
 
         private void createAppPages()
         {
-            var file = AppSitemap.AddChild("File", OzVisibility.HomeAndMenu);
-            file.AddChildType("Home", typeof(Page_ChatServer_Home), OzVisibility.Menu, "Home.svg");
-            file.AddChildType("Advanced",typeof(Page_ChatServer_Advanced), OzVisibility.Menu, "Cog_TypeIcon.svg");
+            var file = AppSitemap.AddChild("File", OzVisibility.Visible);
+            file.AddChildType("Home", typeof(Page_ChatServer_Home), OzVisibility.Visible, "Home.svg");
+            file.AddChildType("Advanced",typeof(Page_ChatServer_Advanced), OzVisibility.Visible, "Cog_TypeIcon.svg");
 
-            var edit = AppSitemap.AddChild("Edit", OzVisibility.HomeAndMenu);
-            edit.AddChildType(PageName_Domains, typeof(Page_ChatServer_Domains), OzVisibility.Menu, "OzIcon_web_hosting/044-globe.svg");
-            edit.AddChildType(PageName_Users, typeof(Page_ChatServer_Users), OzVisibility.Menu, IM_user_icon);
-            edit.AddChildType(PageName_ServicesInstall, typeof(Page_ChatServer_ServiceInstall), OzVisibility.Menu, "OzGPC_SmartWelcome_Cog.svg");
-            edit.AddChildType(PageName_SmartDevices, typeof(Page_ChatServer_SmartDevices), OzVisibility.Menu, "SmartDevices_toolbar.svg");
+            var edit = AppSitemap.AddChild("Edit", OzVisibility.Visible);
+            edit.AddChildType(PageName_Domains, typeof(Page_ChatServer_Domains), OzVisibility.Visible, "OzIcon_web_hosting/044-globe.svg");
+            edit.AddChildType(PageName_Users, typeof(Page_ChatServer_Users), OzVisibility.Visible, IM_user_icon);
+            edit.AddChildType(PageName_ServicesInstall, typeof(Page_ChatServer_ServiceInstall), OzVisibility.Visible, "OzGPC_SmartWelcome_Cog.svg");
+            edit.AddChildType(PageName_SmartDevices, typeof(Page_ChatServer_SmartDevices), OzVisibility.Visible, "SmartDevices_toolbar.svg");
 
-            var help = AppSitemap.AddChild("Help", OzVisibility.HomeAndMenu);
-            help.AddChildTypeWithInitParam("About", typeof(Page_App_About), new OzAppLabeling_ChatServer[] { OzAppLabeling_ChatServer.Instance }, OzVisibility.Menu, "OzekiLogo_top_menu.svg");
-            help.AddChildType("Events", typeof(Page_Chat_EventsTab), OzVisibility.Menu, "Page_Events_icon.svg");
+            var help = AppSitemap.AddChild("Help", OzVisibility.Visible);
+            help.AddChildTypeWithInitParam("About", typeof(Page_App_About), new OzAppLabeling_ChatServer[] { OzAppLabeling_ChatServer.Instance }, OzVisibility.Visible, "OzekiLogo_top_menu.svg");
+            help.AddChildType("Events", typeof(Page_Chat_EventsTab), OzVisibility.Visible, "Page_Events_icon.svg");
         }
 
         private void createDetailsPages()

@@ -42,7 +42,7 @@ namespace Ozeki
         /// SSH tunerl enabled state
         /// </summary>
         [System.Runtime.Serialization.DataMember]
-        [OzA_Form("ProxyEnabled", TabPage = "General", GroupBox = "Proxy", Type = typeof(OzGPC_CheckBox), Label = "", LabelPosition = OzA.LabelPosition.Beginning, After = "Enable proxy server", Description = "A proxy server allows you to go online. It forwards traffic to your chatserver. \r\n                If you setup a proxy, you don't have to worry about static IP address allocation and firewall rules.")]
+        [OzA_Form("ProxyEnabled", TabPage = "General", GroupBox = "Proxy", Type = typeof(OzGPC_CheckBox), Label = "", LabelPosition = OzA.LabelPosition.Before, After = "Enable proxy server", Description = "A proxy server allows you to go online. It forwards traffic to your chatserver. \r\n                If you setup a proxy, you don't have to worry about static IP address allocation and firewall rules.")]
         public bool ProxyEnabled { get; set; }
 
         /// <summary>

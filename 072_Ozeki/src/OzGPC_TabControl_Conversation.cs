@@ -12,7 +12,7 @@ namespace Ozeki
     {
         public OzGPC_TabControl_Conversation()
         {
-            OzGPC editor = OzConversationManagerLocal.Instance.Admin(OzAdminType.inspect);
+            OzGPC editor = OzConversationManagerLocal.Instance.Admin(OzAdminType.Grid);
             this.AddTab(new OzGPC_TabItem("Local Conversations", editor));
             CSS.Box.Width = "100%";
             CSS.Box.Height = "100%";

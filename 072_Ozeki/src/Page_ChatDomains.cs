@@ -22,7 +22,7 @@ namespace Ozeki
         private OzGPC createDomainList()
         {
             OzEntityDescription domainDescription = OzEntityDescription.Create(typeof(OzSrvChat));            
-            var rf = OzSrvManager.Instance.Admin(domainDescription, OzAdminType.CreateUpdateDelete); 
+            var rf = OzSrvManager.Instance.Admin(domainDescription, OzAdminType.GridWithForm); 
             // The as cast gives null if Admin returns some other control type.
             return rf as OzGPC_GWF<OzSrv>;
         }

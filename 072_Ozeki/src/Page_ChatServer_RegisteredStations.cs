@@ -26,7 +26,7 @@ namespace Ozeki
 
             // The cast yields null if Admin returns another control type, and then a null grid is
             // added.
-            grid = OzP2PRemoteStationManager.Instance.Admin(OzAdminType.inspect) as OzGPC_Grid<OzP2PRemoteStation>;
+            grid = OzP2PRemoteStationManager.Instance.Admin(OzAdminType.Grid) as OzGPC_Grid<OzP2PRemoteStation>;
 
 
             Add(grid, x:"100%", y:"auto");

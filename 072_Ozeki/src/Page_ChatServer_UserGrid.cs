@@ -47,7 +47,7 @@ namespace Ozeki
                     return false;
                 if (x is OzDomainController)
                     return false;
-                if (x.GetVisiblity() == OzVisibility.Normal)
+                if (x.GetVisiblity() == OzVisibility.Visible)
                 {
                     if (x.ID == "Guest@localhost")
                         return false;

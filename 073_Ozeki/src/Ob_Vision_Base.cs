@@ -79,21 +79,21 @@ namespace Ozeki
         /// <summary>
         /// If checked, detected frames are saved as snapshot images
         /// </summary>
-        [OzA_Form("SaveDetectedSnapshots", Label = "", LabelPosition=OzA.LabelPosition.Right, TabPage = "Vision", GroupBox = "Detection", After = "Save detected snapshots", Description = "You can save detected frames as snapshot images")]
+        [OzA_Form("SaveDetectedSnapshots", Label = "", LabelPosition=OzA.LabelPosition.After, TabPage = "Vision", GroupBox = "Detection", After = "Save detected snapshots", Description = "You can save detected frames as snapshot images")]
         [DataMember]
         public bool SaveDetectedSnapshots { get; set; }
 
         /// <summary>
         /// Play sound on detection enabled or disabled
         /// </summary>
-        [OzA_Form("PlaySound", Label = "", LabelPosition = OzA.LabelPosition.Right, TabPage = "Vision", GroupBox = "Play sound", After = "Play sound on succesful detection", Description = "In case of detection, you can hear a beep from a chosen audio device")]
+        [OzA_Form("PlaySound", Label = "", LabelPosition = OzA.LabelPosition.After, TabPage = "Vision", GroupBox = "Play sound", After = "Play sound on succesful detection", Description = "In case of detection, you can hear a beep from a chosen audio device")]
         [DataMember]
         public virtual bool PlaySound { get; set; }
         
         /// <summary>
         /// Send message toggle
         /// </summary>
-        [OzA_Form("SendAlertMessage", Label = "", LabelPosition = OzA.LabelPosition.Right, TabPage = "General", GroupBox = "Alert message", After = "Send alert message", Order = 20)]
+        [OzA_Form("SendAlertMessage", Label = "", LabelPosition = OzA.LabelPosition.After, TabPage = "General", GroupBox = "Alert message", After = "Send alert message", Order = 20)]
         [DataMember]
         public bool SendAlertMessage { get; set; }
 
@@ -132,14 +132,14 @@ namespace Ozeki
         /// <summary>
         /// Text of the message to sent to desired destination provided in connection parameters.
         /// </summary>
-        [OzA_Form("Message", Label = "Message", TabPage = "General", GroupBox = "Alert message", Type = typeof(OzGPC_TextArea), Order = 26, LabelPosition = OzA.LabelPosition.Right)]
+        [OzA_Form("Message", Label = "Message", TabPage = "General", GroupBox = "Alert message", Type = typeof(OzGPC_TextArea), Order = 26, LabelPosition = OzA.LabelPosition.After)]
         [DataMember]
         public string Message { get; set; }
 
         /// <summary>
         /// Include snapshot as attachment of the sent alert message
         /// </summary>
-        [OzA_Form("IncludeSnapshot", Label = "", LabelPosition = OzA.LabelPosition.Right, TabPage = "General", GroupBox = "Alert message", Order = 28, After = "Include snapshot as attachment", Popup = "In this case, the snapshot is saved automatically.")]
+        [OzA_Form("IncludeSnapshot", Label = "", LabelPosition = OzA.LabelPosition.After, TabPage = "General", GroupBox = "Alert message", Order = 28, After = "Include snapshot as attachment", Popup = "In this case, the snapshot is saved automatically.")]
         [DataMember]
         public bool IncludeSnapshot { get; set; }
 

@@ -130,7 +130,7 @@ public class OzC_Camera : OzC_Video, IOzCameraConnection {
             var grid = OzCameraSnapshot_Manager.Instance.Admin(x => !x.IsHidden && x.DeviceID == ID) as OzGPC_GWF<OzCameraSnapshot>;
             grid.Grid.ActionsButtons.RemoveAll();
 
-            var tabBase = new OzProvidedTabPage("Snapshots", grid, "", OzVisibility.Show, "OzBlueControlButton OzControlButton", false);
+            var tabBase = new OzProvidedTabPage("Snapshots", grid, "", OzVisibility.Visible, "OzBlueControlButton OzControlButton", false);
             result.Add(tabBase);
         }
 

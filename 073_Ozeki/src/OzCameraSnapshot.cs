@@ -56,17 +56,17 @@ namespace Ozeki
             }
         }
         [DataMember] [OzA_SQLColumn("FileName")]
-        [OzA_Form("FileName", Label = "File", Type = typeof(OzGPC_Label), LabelPosition = OzA.LabelPosition.Left, CSSStyle = "max-width: 270px; word-break: break-word;", CSSLabel = "text-align: left;", GroupBox = "Snapshot")]
+        [OzA_Form("FileName", Label = "File", Type = typeof(OzGPC_Label), LabelPosition = OzA.LabelPosition.Before, CSSStyle = "max-width: 270px; word-break: break-word;", CSSLabel = "text-align: left;", GroupBox = "Snapshot")]
         [OzA_NiceTypeName("FileName")]
         public override string Name { get => base.Name; set => base.Name = value; }
 
         [DataMember]
         [OzA_List("Image", Type = typeof(OzGPC_ImageDownloadLink))]
-        [OzA_Form("ImagePath", Label = "Preview", LabelPosition = OzA.LabelPosition.Left, Type = typeof(OzGPC_Image), CSSStyle = "max-width: 340px; width: 100%; height: 100%;", GroupBox = "Snapshot")]
+        [OzA_Form("ImagePath", Label = "Preview", LabelPosition = OzA.LabelPosition.Before, Type = typeof(OzGPC_Image), CSSStyle = "max-width: 340px; width: 100%; height: 100%;", GroupBox = "Snapshot")]
         public string RelativePath { get; private set; }
         [DataMember]
         [OzA_List("Comment")]
-        [OzA_Form("Comment", Label = "Comment", LabelPosition = OzA.LabelPosition.Left, Type = typeof(OzGPC_TextArea), CSSStyle = "max-width: 340px; height: 60px;", GroupBox = "Snapshot")]
+        [OzA_Form("Comment", Label = "Comment", LabelPosition = OzA.LabelPosition.Before, Type = typeof(OzGPC_TextArea), CSSStyle = "max-width: 340px; height: 60px;", GroupBox = "Snapshot")]
         public string Comment { get; set; }
         /// <summary>
         /// The list sorts by this column newest first. It defaults to the moment the object is

@@ -7,7 +7,7 @@ namespace Ozeki
     {
         [DataMember]
         [OzA_Form("PeridodicCapture",
-            Label = "", LabelPosition = OzA.LabelPosition.Left,
+            Label = "", LabelPosition = OzA.LabelPosition.Before,
             TabPage = "Advanced",
             GroupBox = "Snapshot",
             GroupBoxHidden = true,
@@ -31,7 +31,7 @@ namespace Ozeki
 
         [DataMember]
         [OzA_Form("EnableOverlay",
-            Label = "", LabelPosition = OzA.LabelPosition.Left,
+            Label = "", LabelPosition = OzA.LabelPosition.Before,
             TabPage = "Advanced",
             GroupBox = "Overlay",
             GroupBoxHidden = true,
@@ -41,7 +41,7 @@ namespace Ozeki
 
         [DataMember]
         [OzA_Form("RotateFlip",
-            Label = "", LabelPosition = OzA.LabelPosition.Left,
+            Label = "", LabelPosition = OzA.LabelPosition.Before,
             TabPage = "Advanced",
             GroupBox = "Flip or rotate image",
             GroupBoxHidden = true,

@@ -12,7 +12,7 @@ namespace Ozeki
         {
             FileManager = new OzGPC_FileUploadDragNDrop();
             FileManager.Uploader.Extension = "audio/*";
-            FileManager.Uploader.UploadButton.Visibility = OzVisibility.Shown;
+            FileManager.Uploader.UploadButton.Visibility = OzVisibility.Visible;
 
             // Choosing a file clicks the hidden upload button from script, so the upload starts
             // without a separate click.

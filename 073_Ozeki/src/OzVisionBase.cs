@@ -66,11 +66,11 @@ namespace Ozeki
         }
 
         [DataMember]
-        [OzA_Form("SaveDetectedSnapshots", Label = "", LabelPosition = OzA.LabelPosition.Right, TabPage = "Vision", GroupBox = "Detection", After = "Save detected snapshots", Description = "You can save detected frames as snapshot images")]
+        [OzA_Form("SaveDetectedSnapshots", Label = "", LabelPosition = OzA.LabelPosition.After, TabPage = "Vision", GroupBox = "Detection", After = "Save detected snapshots", Description = "You can save detected frames as snapshot images")]
         public bool SaveDetectedSnapshots { get; set; }
 
         [DataMember]
-        [OzA_Form("PlaySound", Label = "", LabelPosition = OzA.LabelPosition.Right, TabPage = "Vision", GroupBox = "Play sound", After = "Play sound on succesful detection", Description = "In case of detection, you can hear a beep from a chosen audio device")]
+        [OzA_Form("PlaySound", Label = "", LabelPosition = OzA.LabelPosition.After, TabPage = "Vision", GroupBox = "Play sound", After = "Play sound on succesful detection", Description = "In case of detection, you can hear a beep from a chosen audio device")]
         public virtual bool PlaySound { get; set; }
 
         protected MediaConnector Connector { get; set; }
@@ -78,7 +78,7 @@ namespace Ozeki
 
         #region Send alert message after detection
         [DataMember]
-        [OzA_Form("SendAlertMessage", Label = "", LabelPosition = OzA.LabelPosition.Right, TabPage = TabPage_General, GroupBox = GroupBox_AlertMessage, Order = 20, After = "Send alert message")]
+        [OzA_Form("SendAlertMessage", Label = "", LabelPosition = OzA.LabelPosition.After, TabPage = TabPage_General, GroupBox = GroupBox_AlertMessage, Order = 20, After = "Send alert message")]
         public bool SendAlertMessage { get; set; }
         [OzA_Form("ToConnection", Label = "To connection", TabPage = TabPage_General, GroupBox = GroupBox_AlertMessage, Order = 22, Type = typeof(OzGPC_ComboBox_Connection_Filtered), InitParameters = new object[] { 99999, false })]
         public OzC ToConnection
@@ -96,10 +96,10 @@ namespace Ozeki
         [OzA_Form("ToAddress", Label = "To address", TabPage = TabPage_General, GroupBox = GroupBox_AlertMessage, Order = 24, CSSStyle = "width: 230px;")]
         public string ToAddress { get; set; }
         [DataMember]
-        [OzA_Form("Message", Label = "Message", LabelPosition = OzA.LabelPosition.Right, TabPage = TabPage_General, GroupBox = GroupBox_AlertMessage, Order = 26, Type = typeof(OzGPC_TextArea))]
+        [OzA_Form("Message", Label = "Message", LabelPosition = OzA.LabelPosition.After, TabPage = TabPage_General, GroupBox = GroupBox_AlertMessage, Order = 26, Type = typeof(OzGPC_TextArea))]
         public string Message { get; set; }
         [DataMember]
-        [OzA_Form("IncludeSnapshot", Label = "", LabelPosition = OzA.LabelPosition.Right, TabPage = TabPage_General, GroupBox = GroupBox_AlertMessage, Order = 28, After = "Include snapshot as attachment", Popup = "In this case, the snapshot is saved automatically.")]
+        [OzA_Form("IncludeSnapshot", Label = "", LabelPosition = OzA.LabelPosition.After, TabPage = TabPage_General, GroupBox = GroupBox_AlertMessage, Order = 28, After = "Include snapshot as attachment", Popup = "In this case, the snapshot is saved automatically.")]
         public bool IncludeSnapshot { get; set; }
         #endregion
 

@@ -17,7 +17,7 @@ namespace Ozeki
         public Type T;
         #region TriggerEvent
         [OzA_List("TriggerEvent")]
-        [OzA_Form("TriggerEvent", LabelPosition = OzA.LabelPosition.Left, TabPage = "General", GroupBox = "Trigger event", Description = "Please enter the name of the event that will trigger this proceudre.", Type = typeof(OzGPC_TextBox))]
+        [OzA_Form("TriggerEvent", LabelPosition = OzA.LabelPosition.Before, TabPage = "General", GroupBox = "Trigger event", Description = "Please enter the name of the event that will trigger this proceudre.", Type = typeof(OzGPC_TextBox))]
         [DataMember]
         public string TriggerEvent { get; set; }
         #endregion
@@ -111,12 +111,12 @@ namespace Ozeki
         protected OzProvidedTabPage createTabConditions()
         {
             OzGPC c = ConditionManager.Admin();
-            return new OzProvidedTabPage("Conditions", c, "events.svg", OzVisibility.Menu, "OzBlueControlButton OzControlButton", false);
+            return new OzProvidedTabPage("Conditions", c, "events.svg", OzVisibility.Visible, "OzBlueControlButton OzControlButton", false);
         }
         protected OzProvidedTabPage createTabTasks()
         {
             OzGPC c = TaskManager.Admin();
-            return new OzProvidedTabPage("Tasks", c, "events.svg", OzVisibility.Menu, "OzBlueControlButton OzControlButton", false);
+            return new OzProvidedTabPage("Tasks", c, "events.svg", OzVisibility.Visible, "OzBlueControlButton OzControlButton", false);
         }
     }
 }

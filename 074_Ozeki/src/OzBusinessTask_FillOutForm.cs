@@ -14,7 +14,7 @@ namespace Ozeki
         #region FormName
 
         [OzA_List("FormName")]
-        [OzA_Form("FormName", LabelPosition = OzA.LabelPosition.Left, TabPage = "General", GroupBox = "Form name", Description = "Design a form in the form designer and enter it's name here.", Type = typeof(OzGPC_TextBox))]
+        [OzA_Form("FormName", LabelPosition = OzA.LabelPosition.Before, TabPage = "General", GroupBox = "Form name", Description = "Design a form in the form designer and enter it's name here.", Type = typeof(OzGPC_TextBox))]
         [DataMember]
         public string FormName { get; set; }
 

@@ -15,7 +15,7 @@ namespace Ozeki
     {
         #region ThankYouText
         [OzA_List("ThankYouText")]
-        [OzA_Form("ThankYouText", LabelPosition = OzA.LabelPosition.Left, TabPage = "General", GroupBox = "Text", Description = "Enter the text of the thank you message.", Type = typeof(OzGPC_TextArea_10Lines))]
+        [OzA_Form("ThankYouText", LabelPosition = OzA.LabelPosition.Before, TabPage = "General", GroupBox = "Text", Description = "Enter the text of the thank you message.", Type = typeof(OzGPC_TextArea_10Lines))]
         [DataMember]
         public string ThankYouText { get; set; }
 

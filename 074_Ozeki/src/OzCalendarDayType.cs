@@ -73,7 +73,7 @@ namespace Ozeki
         [OzA_SQLColumn("explanation")]
         [OzA_Export("Explanation", 3)]
         [DataMember]
-        [OzA_Form("Explanation", Type = typeof(OzGPC_TextArea_2Lines), GroupBox = "Explanation", TabPage = "General", Label = "Explanation", LabelPosition = OzA.LabelPosition.Left, Description = "")]
+        [OzA_Form("Explanation", Type = typeof(OzGPC_TextArea_2Lines), GroupBox = "Explanation", TabPage = "General", Label = "Explanation", LabelPosition = OzA.LabelPosition.Before, Description = "")]
         public string Explanation { get; set; }
         #endregion
 

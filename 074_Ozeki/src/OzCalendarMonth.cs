@@ -1127,11 +1127,11 @@ namespace Ozeki
 		public string[] Options { get; set; }
 
 		[DataMember]
-		[OzA_Form("Session", Type= typeof(OzGPC_HiddenInput), Label= "_EMPTY_", Visibility= OzVisibility.Stored)]
+		[OzA_Form("Session", Type= typeof(OzGPC_HiddenInput), Label= "_EMPTY_", Visibility= OzVisibility.Hidden)]
 		public string Session { get; set; }
 
 		[DataMember]
-		[OzA_Form("Cookie1", Type= typeof(OzGPC_HiddenInput), Label= "_EMPTY_", Visibility= OzVisibility.Stored)]
+		[OzA_Form("Cookie1", Type= typeof(OzGPC_HiddenInput), Label= "_EMPTY_", Visibility= OzVisibility.Hidden)]
 		public string Cookie1 { get; set; }
 
 		public OzSelectOption()

@@ -98,7 +98,7 @@ namespace Ozeki
 		[System.Runtime.Serialization.DataMember]
 		[OzA_List("Comment")]
 		[OzA_Form("comment",
-			GroupBox = "Comment", TabPage = "General", Description = "You can add a custom comment to this computer", Label = "", LabelPosition = OzA.LabelPosition.Left,
+			GroupBox = "Comment", TabPage = "General", Description = "You can add a custom comment to this computer", Label = "", LabelPosition = OzA.LabelPosition.Before,
 			Type = typeof(OzGPC_TextArea_2Lines))]
 		[OzA_Details_ControlTable("Comment", Section = "Comment", Order = 1000)]
 		public string Comment { get; set; }
@@ -276,7 +276,7 @@ namespace Ozeki
 		{
 			// ListRemove lets the IP and Logs tabs remove entries from this computer's selection;
 			// the other tabs use the default admin view.
-			OzGPC c = IPAddresses.Admin(null, OzAdminTypeForSelection.ListRemove);
+			OzGPC c = IPAddresses.Admin(null, OzAdminTypeForSelection.Grid);
 			return new OzProvidedTabPage("IP", c, "events.svg", OzVisibility.Visible, "OzBlueControlButton OzControlButton", false) { ButtonVisible = OzVisibility.Hidden };
 		}
 
@@ -296,7 +296,7 @@ namespace Ozeki
 
 		private OzProvidedTabPage createTabLogs()
 		{
-			OzGPC c = ComputerLogs.Admin(null, OzAdminTypeForSelection.ListRemove);
+			OzGPC c = ComputerLogs.Admin(null, OzAdminTypeForSelection.Grid);
 			return new OzProvidedTabPage("Logs", c, "events.svg", OzVisibility.Visible, "OzBlueControlButton OzControlButton", false) { ButtonVisible = OzVisibility.Hidden };
 		}
 

@@ -46,7 +46,7 @@ namespace Ozeki
             {
                 gpc.AppendToLog(row);
             }
-            OzProvidedTabPage tab = new OzProvidedTabPage("Events", gpc, "events.svg", OzVisibility.Shown, "OzBlueControlButton OzControlButton");
+            OzProvidedTabPage tab = new OzProvidedTabPage("Events", gpc, "events.svg", OzVisibility.Visible, "OzBlueControlButton OzControlButton");
             // The tab button is hidden after construction, overriding the Shown value passed in.
             tab.ButtonVisible = OzVisibility.Hidden;
             return tab;

@@ -19,7 +19,7 @@ namespace Ozeki
 		
 		[System.Runtime.Serialization.DataMember]
 		[OzA_Form("Building",
-			GroupBox = "Detail", Label = "Building", LabelPosition = OzA.LabelPosition.Left)]
+			GroupBox = "Detail", Label = "Building", LabelPosition = OzA.LabelPosition.Before)]
 		[OzA_List("Building")]
 		public override string DataValue { get; set; }
 	}

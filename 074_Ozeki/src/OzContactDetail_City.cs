@@ -19,7 +19,7 @@ namespace Ozeki
 		
 		[System.Runtime.Serialization.DataMember]
 		[OzA_Form("City",
-			GroupBox = "Detail", Label = "City", LabelPosition = OzA.LabelPosition.Left)]
+			GroupBox = "Detail", Label = "City", LabelPosition = OzA.LabelPosition.Before)]
 		[OzA_List("City")]
 		public override string DataValue { get; set; }
 	}

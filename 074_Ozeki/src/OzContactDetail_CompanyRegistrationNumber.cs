@@ -19,7 +19,7 @@ namespace Ozeki
 		
 		[System.Runtime.Serialization.DataMember]
 		[OzA_Form("CompanyRegistrationNumber",
-			GroupBox = "Detail", Label = "Company Registration Number", LabelPosition = OzA.LabelPosition.Left)]
+			GroupBox = "Detail", Label = "Company Registration Number", LabelPosition = OzA.LabelPosition.Before)]
 		[OzA_List("CompanyRegistrationNumber")]
 		public override string DataValue { get; set; }
 	}

@@ -19,7 +19,7 @@ namespace Ozeki
 		
 		[System.Runtime.Serialization.DataMember]
 		[OzA_Form("Country",
-			GroupBox = "Detail", Label = "Country", LabelPosition = OzA.LabelPosition.Left)]
+			GroupBox = "Detail", Label = "Country", LabelPosition = OzA.LabelPosition.Before)]
 		[OzA_List("Country")]
 		public override string DataValue { get; set; }
 	}

@@ -34,7 +34,7 @@ namespace Ozeki
         /// </summary>
         [DataMember]
         [OzA_SQLColumn("Value")]
-        [OzA_Form("Description", GroupBox = "Detail", Label = "Description", LabelPosition = OzA.LabelPosition.ContinuedRight)]
+        [OzA_Form("Description", GroupBox = "Detail", Label = "Description", LabelPosition = OzA.LabelPosition.After)]
         [OzA_List("Description")]
         override public string DataValue{get; set;}
 

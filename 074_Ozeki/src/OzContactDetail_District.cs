@@ -19,7 +19,7 @@ namespace Ozeki
 		
 		[System.Runtime.Serialization.DataMember]
 		[OzA_Form("District",
-			GroupBox = "Detail", Label = "Town", LabelPosition = OzA.LabelPosition.Left)]
+			GroupBox = "Detail", Label = "Town", LabelPosition = OzA.LabelPosition.Before)]
 		[OzA_List("District")]
 		public override string DataValue { get; set; }
 	}

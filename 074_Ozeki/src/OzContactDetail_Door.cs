@@ -19,7 +19,7 @@ namespace Ozeki
 		
 		[System.Runtime.Serialization.DataMember]
 		[OzA_Form("Door",
-			GroupBox = "Detail", Label = "Door", LabelPosition = OzA.LabelPosition.Left)]
+			GroupBox = "Detail", Label = "Door", LabelPosition = OzA.LabelPosition.Before)]
 		[OzA_List("Door")]
 		public override string DataValue { get; set; }
 	}

@@ -19,7 +19,7 @@ namespace Ozeki
 		
 		[System.Runtime.Serialization.DataMember]
 		[OzA_Form("EUTaxNumber",
-			GroupBox = "Detail", Label = "EU Tax Number", LabelPosition = OzA.LabelPosition.Left)]
+			GroupBox = "Detail", Label = "EU Tax Number", LabelPosition = OzA.LabelPosition.Before)]
 		[OzA_List("EUTaxNumber")]
 		public override string DataValue { get; set; }
 	}

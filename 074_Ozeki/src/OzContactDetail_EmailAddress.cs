@@ -32,7 +32,7 @@ namespace Ozeki
         /// </summary>
         [DataMember]
         [OzA_SQLColumn("Value")]
-        [OzA_Form("Email", GroupBox = "Detail", Label = "Email", LabelPosition = OzA.LabelPosition.ContinuedRight)]
+        [OzA_Form("Email", GroupBox = "Detail", Label = "Email", LabelPosition = OzA.LabelPosition.After)]
         [OzA_List("Email")]
         [OzA_Validator(typeof(OzValidator_EmailAddress))]
         override public string DataValue{get; set;}

@@ -32,7 +32,7 @@ namespace Ozeki
         /// </summary>
         [DataMember]
         [OzA_SQLColumn("Value")]
-        [OzA_Form("Facebook URL", GroupBox = "Detail", Label = "Facebook URL", LabelPosition = OzA.LabelPosition.ContinuedRight)]
+        [OzA_Form("Facebook URL", GroupBox = "Detail", Label = "Facebook URL", LabelPosition = OzA.LabelPosition.After)]
         [OzA_List("Facebook URL")]
         [OzA_Validator(typeof(OzValidator_HttpURL))]
         override public string DataValue{get; set;}

@@ -19,7 +19,7 @@ namespace Ozeki
 		
 		[System.Runtime.Serialization.DataMember]
 		[OzA_Form("Floor",
-			GroupBox = "Detail", Label = "Floor", LabelPosition = OzA.LabelPosition.Left)]
+			GroupBox = "Detail", Label = "Floor", LabelPosition = OzA.LabelPosition.Before)]
 		[OzA_List("Floor")]
 		public override string DataValue { get; set; }
 	}

@@ -47,7 +47,7 @@ namespace Ozeki
             /// </summary>
             [DataMember]
             [OzA_SQLColumn("Value")]
-            [OzA_Form("Group", GroupBox = "Detail", Type = typeof(OzGPC_Label), Label = "Group", LabelPosition = OzA.LabelPosition.ContinuedRight)]
+            [OzA_Form("Group", GroupBox = "Detail", Type = typeof(OzGPC_Label), Label = "Group", LabelPosition = OzA.LabelPosition.After)]
             override public string DataValue{get; set;}
         }
         

@@ -31,7 +31,7 @@ namespace Ozeki
         /// </summary>
         [DataMember]
         [OzA_SQLColumn("Value")]
-        [OzA_Form("Linkedin URL", GroupBox = "Detail", Label = "Linkedin URL", LabelPosition = OzA.LabelPosition.ContinuedRight)]
+        [OzA_Form("Linkedin URL", GroupBox = "Detail", Label = "Linkedin URL", LabelPosition = OzA.LabelPosition.After)]
         [OzA_List("Linkedin URL")]
         [OzA_Validator(typeof(OzValidator_HttpURL))]
         override public string DataValue{get; set;}

@@ -30,7 +30,7 @@ namespace Ozeki
         /// </summary>
         [DataMember]
         [OzA_SQLColumn("Value")]
-        [OzA_Form("Name", GroupBox = "Detail", Label = "Name", LabelPosition = OzA.LabelPosition.ContinuedRight)]
+        [OzA_Form("Name", GroupBox = "Detail", Label = "Name", LabelPosition = OzA.LabelPosition.After)]
         [OzA_List("Name")]
         override public string DataValue{get; set;}
 

@@ -31,7 +31,7 @@ namespace Ozeki
         /// edited in the form as "Keyword".
         /// </summary>
         [DataMember]
-        [OzA_Form("Keyword", GroupBox = "Detail", Label = "Keyword", LabelPosition = OzA.LabelPosition.ContinuedRight)]
+        [OzA_Form("Keyword", GroupBox = "Detail", Label = "Keyword", LabelPosition = OzA.LabelPosition.After)]
         public string Name { get; set; }
 
         /// <summary>
@@ -53,7 +53,7 @@ namespace Ozeki
         /// same field.
         /// </summary>
         [DataMember]
-        [OzA_Form("Description", GroupBox = "Detail", Label = "Value", LabelPosition = OzA.LabelPosition.ContinuedRight)]
+        [OzA_Form("Description", GroupBox = "Detail", Label = "Value", LabelPosition = OzA.LabelPosition.After)]
         [OzA_List("Description")]
         override public string DataValue{get; set;}
     }

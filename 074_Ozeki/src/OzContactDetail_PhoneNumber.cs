@@ -34,7 +34,7 @@ namespace Ozeki
         [DataMember]
         [OzA_SQLColumn("Value")]
         [OzA_Validator(typeof(OzValidator_PhoneNumberEditor))]
-        [OzA_Form("Phone", GroupBox = "Detail", Type = typeof(OzGPC_PhoneNumberEditor), Label = "Phone number", LabelPosition = OzA.LabelPosition.ContinuedRight)]
+        [OzA_Form("Phone", GroupBox = "Detail", Type = typeof(OzGPC_PhoneNumberEditor), Label = "Phone number", LabelPosition = OzA.LabelPosition.After)]
         [OzA_List("Phone", Type = typeof(OzGPC_Label_PhoneNumber))]
         override public string DataValue{get; set;}
     }

@@ -33,7 +33,7 @@ namespace Ozeki
         /// </summary>
         [DataMember]
         [OzA_SQLColumn("Value")]
-        [OzA_Form("Profile picture", GroupBox = "Detail", Label = "Profile picture", LabelPosition = OzA.LabelPosition.ContinuedRight)]
+        [OzA_Form("Profile picture", GroupBox = "Detail", Label = "Profile picture", LabelPosition = OzA.LabelPosition.After)]
         [OzA_List("Profile picture")]
         override public string DataValue{get; set;}
     }

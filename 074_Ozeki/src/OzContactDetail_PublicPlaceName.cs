@@ -19,7 +19,7 @@ namespace Ozeki
 		
 		[System.Runtime.Serialization.DataMember]
 		[OzA_Form("PublicPlaceName",
-			GroupBox = "Detail", Label = "Public Place Name", LabelPosition = OzA.LabelPosition.Left)]
+			GroupBox = "Detail", Label = "Public Place Name", LabelPosition = OzA.LabelPosition.Before)]
 		[OzA_List("PublicPlaceName")]
 		public override string DataValue { get; set; }
 	}

@@ -19,7 +19,7 @@ namespace Ozeki
 		
 		[System.Runtime.Serialization.DataMember]
 		[OzA_Form("PublicPlaceStyle",
-			GroupBox = "Detail", Label = "Public Place Style", LabelPosition = OzA.LabelPosition.Left)]
+			GroupBox = "Detail", Label = "Public Place Style", LabelPosition = OzA.LabelPosition.Before)]
 		[OzA_List("PublicPlaceStyle")]
 		public override string DataValue { get; set; }
 	}

@@ -31,7 +31,7 @@ namespace Ozeki
         /// </summary>
         [DataMember]
         [OzA_SQLColumn("Value")]
-        [OzA_Form("Skype name" , GroupBox = "Detail", Label = "Skype name", LabelPosition = OzA.LabelPosition.ContinuedRight)]
+        [OzA_Form("Skype name" , GroupBox = "Detail", Label = "Skype name", LabelPosition = OzA.LabelPosition.After)]
         [OzA_List("Skype name")]
         override public string DataValue{get; set;}
     }

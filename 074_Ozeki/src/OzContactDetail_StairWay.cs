@@ -23,7 +23,7 @@ namespace Ozeki
         /// Free text with no validator, so any string, including empty, is accepted.
         /// </summary>
         [DataMember]
-        [OzA_Form("StairWay", GroupBox = "Detail", Label = "Stair Way", LabelPosition = OzA.LabelPosition.ContinuedRight)]
+        [OzA_Form("StairWay", GroupBox = "Detail", Label = "Stair Way", LabelPosition = OzA.LabelPosition.After)]
         [OzA_List("StairWay")]
         override public string DataValue{get; set;}
     }

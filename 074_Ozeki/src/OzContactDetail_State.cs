@@ -23,7 +23,7 @@ namespace Ozeki
         /// Unvalidated free text shown in both the form and the list.
         /// </summary>
         [DataMember]
-        [OzA_Form("State", GroupBox = "Detail", Label = "State", LabelPosition = OzA.LabelPosition.ContinuedRight)]
+        [OzA_Form("State", GroupBox = "Detail", Label = "State", LabelPosition = OzA.LabelPosition.After)]
         [OzA_List("State")]
         override public string DataValue{get; set;}
     }

@@ -23,7 +23,7 @@ namespace Ozeki
         /// No validator is attached, so any text is accepted.
         /// </summary>
         [DataMember]
-        [OzA_Form("StreetNumber", GroupBox = "Detail", Label = "Street Number", LabelPosition = OzA.LabelPosition.ContinuedRight)]
+        [OzA_Form("StreetNumber", GroupBox = "Detail", Label = "Street Number", LabelPosition = OzA.LabelPosition.After)]
         [OzA_List("StreetNumber")]
         override public string DataValue{get; set;}
     }

@@ -23,7 +23,7 @@ namespace Ozeki
         /// Kept as text with no validator, so any format is accepted.
         /// </summary>
         [DataMember]
-        [OzA_Form("TaxNumber", GroupBox = "Detail", Label = "Tax Number", LabelPosition = OzA.LabelPosition.ContinuedRight)]
+        [OzA_Form("TaxNumber", GroupBox = "Detail", Label = "Tax Number", LabelPosition = OzA.LabelPosition.After)]
         [OzA_List("TaxNumber")]
         override public string DataValue{get; set;}
     }

@@ -28,7 +28,7 @@ namespace Ozeki
 
         [DataMember]
         [OzA_SQLColumn("Value")]
-        [OzA_Form("Twitter URL", GroupBox = "Detail", Label = "Twitter URL", LabelPosition = OzA.LabelPosition.ContinuedRight)]
+        [OzA_Form("Twitter URL", GroupBox = "Detail", Label = "Twitter URL", LabelPosition = OzA.LabelPosition.After)]
         [OzA_List("Twitter URL")]
         [OzA_Validator(typeof(OzValidator_HttpURL))]
         override public string DataValue{get; set;}

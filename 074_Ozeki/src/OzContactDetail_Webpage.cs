@@ -32,7 +32,7 @@ namespace Ozeki
         /// </summary>
         [DataMember]
         [OzA_SQLColumn("Value")]
-        [OzA_Form("Webpage URL", GroupBox = "Detail", Label = "Webpage URL", LabelPosition = Ozeki.OzA.LabelPosition.ContinuedRight, 
+        [OzA_Form("Webpage URL", GroupBox = "Detail", Label = "Webpage URL", LabelPosition = Ozeki.OzA.LabelPosition.After, 
                   Below="e.g.: http://www.samplecompany.example")]
         [OzA_List("Webpage URL")]
         [OzA_Validator(typeof(OzValidator_HttpURL))]

@@ -22,7 +22,7 @@ namespace Ozeki
         /// Free text with no validator, so any format is accepted.
         /// </summary>
         [DataMember]
-        [OzA_Form("ZipCode", GroupBox = "Detail",Label = "Zip Code", LabelPosition = OzA.LabelPosition.ContinuedRight)]
+        [OzA_Form("ZipCode", GroupBox = "Detail",Label = "Zip Code", LabelPosition = OzA.LabelPosition.After)]
         [OzA_List("ZipCode")]
         override public string DataValue{get; set;}
     }

@@ -47,7 +47,7 @@ namespace Ozeki {
     [OzA_NiceTypeName( "Installed prodeuct" )]
     [OzA_Icon( "OzIcon_business_and_people/090-tv.svg" )]
     [OzA_Description( "This is an installed product" )]
-    [OzA_ListHeader( AddButtonVisible = OzVisibility.Invisible, RowClickBehaviour = OzEnum_RowClickBehaviour.Details )]
+    [OzA_ListHeader( AddButtonVisible = OzVisibility.Hidden, RowClickBehaviour = OzEnum_RowClickBehaviour.Details )]
     [DataContract( Name = "OzInstalledProduct", Namespace = "Ozeki" )]
     public class OzInstalledProduct : OzManagedItemWithName {
 

@@ -254,7 +254,7 @@ namespace Ozeki
                 }
                 else
                 {
-                    return OzA.LabelPosition.LeftMiddle;
+                    return OzA.LabelPosition.Before_middle_left;
                 }
             }
 

@@ -40,7 +40,7 @@ namespace Ozeki
 		public string ListLabel { get; set; }
 
 		[DataMember]
-		[OzA_Form("Description", Type = typeof(OzGPC_TextArea_2Lines), Order = 90, Label = "Description", GroupBox = "Form", TabPage = "General", LabelPosition = OzA.LabelPosition.ABOVE, Description = "Provide a description, that will appear above the input field. The length should not exceed two lines.")]
+		[OzA_Form("Description", Type = typeof(OzGPC_TextArea_2Lines), Order = 90, Label = "Description", GroupBox = "Form", TabPage = "General", LabelPosition = OzA.LabelPosition.Above, Description = "Provide a description, that will appear above the input field. The length should not exceed two lines.")]
 		public string Description { get; set; }
 
 		[DataMember]
@@ -104,7 +104,7 @@ namespace Ozeki
 		public string BelowLabel { get; set; }
 
 		[DataMember]
-		[OzA_Form("PopupLabel", Type = typeof(OzGPC_TextArea), Order = 240, Description = "Please write useful comments to help the user provide the input you require", Label = "Popup", GroupBox = "Popup", TabPage = "Advanced", LabelPosition = OzA.LabelPosition.ABOVE)]
+		[OzA_Form("PopupLabel", Type = typeof(OzGPC_TextArea), Order = 240, Description = "Please write useful comments to help the user provide the input you require", Label = "Popup", GroupBox = "Popup", TabPage = "Advanced", LabelPosition = OzA.LabelPosition.Above)]
 		public string PopupLabel { get; set; }
 
 		/// <summary>

@@ -192,7 +192,7 @@ namespace Ozeki
 
 			// ListVisibility and DisplayType are set only when the property has a list attribute;
 			// otherwise they keep their defaults.
-			ufi.ListVisibility = la.Visible == OzVisibility.VISIBLE;
+			ufi.ListVisibility = la.Visible == OzVisibility.Visible;
 
 			ufi.DisplayType = getListDisplayType(prop, la).Name;
 			return ufi;

@@ -23,7 +23,7 @@ namespace Ozeki
 		/// If true, newly discovered ports are connected automatically
 		/// </summary>
 		[DataMember]
-		[OzA_Form("Autoconnect", Type = typeof(OzGPC_CheckBox), Label = "Autoconnect", TabPage = "Autoconnect", GroupBox = "Connection", LabelPosition = OzA.LabelPosition.Left, Description = "If a new hardware (serial) device is attached to your system, Ozeki will try to connect to it to automatically. You can disable this behaviour if you want to setup devices manually.", After = "Connect automatically to devices when a port is discovered")]
+		[OzA_Form("Autoconnect", Type = typeof(OzGPC_CheckBox), Label = "Autoconnect", TabPage = "Autoconnect", GroupBox = "Connection", LabelPosition = OzA.LabelPosition.Before, Description = "If a new hardware (serial) device is attached to your system, Ozeki will try to connect to it to automatically. You can disable this behaviour if you want to setup devices manually.", After = "Connect automatically to devices when a port is discovered")]
 		public bool Autoconnect
 		{
 			// Read by the port manager both when it creates a port record and when a port appears

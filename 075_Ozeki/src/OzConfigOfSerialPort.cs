@@ -20,7 +20,7 @@ namespace Ozeki
 		public override string Name { get; set; }
 
 		[System.Runtime.Serialization.DataMemberAttribute()]
-		[OzA_Form("CanLogSerialComm", Label = "", Type = typeof(OzGPC_CheckBox), GroupBoxMode = OzA_Form.DisplayMode.Normal, GroupBox = "Log level", GroupBoxHidden = true, LabelPosition = OzA.LabelPosition.Right, TabPage = TAB_Advanced, Order = 1010, After = "Log serial communication")]
+		[OzA_Form("CanLogSerialComm", Label = "", Type = typeof(OzGPC_CheckBox), GroupBoxMode = OzA_Form.DisplayMode.Normal, GroupBox = "Log level", GroupBoxHidden = true, LabelPosition = OzA.LabelPosition.After, TabPage = TAB_Advanced, Order = 1010, After = "Log serial communication")]
 		public override bool CanLogCommunication { get; set; }
 
 		/// <summary>
@@ -30,7 +30,7 @@ namespace Ozeki
 		private int _baudRate;
 		[System.Runtime.Serialization.DataMemberAttribute()]
 		[OzResource(typeof(OzBaudRateList))]
-		[OzA_Form("BaudRate", Label = "Baud rate", GroupBoxMode = OzA_Form.DisplayMode.Normal, GroupBox = Port_details, TabPage = TAB_Advanced, Order = 1020, LabelPosition = OzA.LabelPosition.Left, Popup = "Sets the bit/sec seed of the serial port. Common baud rates are: <UL><LI>9600</LI><LI>14400</LI><LI>19200</LI><LI>28800</LI><LI>38400</LI><LI>56000</LI><LI>57600</LI><LI>115200</LI><LI>128000</LI><LI>153600</LI><LI>230400</LI><LI>256000</LI><LI>460800</LI><LI>921600</LI></UL>", Description = "Set the speed of the serial communication on the port", After = "Bit/sec")]
+		[OzA_Form("BaudRate", Label = "Baud rate", GroupBoxMode = OzA_Form.DisplayMode.Normal, GroupBox = Port_details, TabPage = TAB_Advanced, Order = 1020, LabelPosition = OzA.LabelPosition.Before, Popup = "Sets the bit/sec seed of the serial port. Common baud rates are: <UL><LI>9600</LI><LI>14400</LI><LI>19200</LI><LI>28800</LI><LI>38400</LI><LI>56000</LI><LI>57600</LI><LI>115200</LI><LI>128000</LI><LI>153600</LI><LI>230400</LI><LI>256000</LI><LI>460800</LI><LI>921600</LI></UL>", Description = "Set the speed of the serial communication on the port", After = "Bit/sec")]
 		public int BaudRate
 		{
 			get { return _baudRate; }

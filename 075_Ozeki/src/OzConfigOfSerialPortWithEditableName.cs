@@ -17,7 +17,7 @@ namespace Ozeki
     /// Alternatively this class may be replaced by an implementation where linux serial ports may be used
     /// </summary>
     [DataMemberAttribute()]
-    [OzA_Form("PortName", Label = "Port name", LabelPosition = OzA.LabelPosition.Right, Type = typeof(OzGPC_ComboSerialPortList_Editable), Description = "Please select or enter the serial port you wish to use", GroupBox = "Serial port", TabPage = "General")]
+    [OzA_Form("PortName", Label = "Port name", LabelPosition = OzA.LabelPosition.After, Type = typeof(OzGPC_ComboSerialPortList_Editable), Description = "Please select or enter the serial port you wish to use", GroupBox = "Serial port", TabPage = "General")]
     public override string Name { get => base.Name; set => base.Name = value; }
 
     #region constructor

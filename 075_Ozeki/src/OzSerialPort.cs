@@ -74,7 +74,7 @@ namespace Ozeki
 		/// </summary>
 		[DataMemberAttribute()]
     [OzA_Details_ControlTable(Name = "ConnectOnStartup", Label = "Startup", Section = "Connection", Popup = "Connect on startup")]
-    [OzA_Form("ConnectOnStartup", Label = "", Order = 10000, TabPage = "General", GroupBox = "Protocol", LabelPosition = OzA.LabelPosition.Right, Description = "Connect automatically when the system is started, and try to reconnect when the connection is lost.", After = "Connect on startup")]
+    [OzA_Form("ConnectOnStartup", Label = "", Order = 10000, TabPage = "General", GroupBox = "Protocol", LabelPosition = OzA.LabelPosition.After, Description = "Connect automatically when the system is started, and try to reconnect when the connection is lost.", After = "Connect on startup")]
     public virtual bool ConnectOnStartup { get; set; }
 		#endregion ConnectOnStartup property
 

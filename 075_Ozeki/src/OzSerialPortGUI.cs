@@ -95,7 +95,7 @@ namespace Ozeki
 				  "Chat",
 				  serialGUI,
 				"MessageSettings_top_menu.svg",
-				OzVisibility.Administrator,
+				OzVisibility.AdminOnly,
 				"OzRedControlButton OzControlButton",
 				true
 				 );

@@ -31,7 +31,7 @@ namespace Ozeki
 
 			OzGPC phyList = OzGPC_Image.CreateIconWithName("serial_ports_top_menu.svg", "Ports");
 			// The first tab holds the port manager's own admin list of ports.
-			OzGPC phyAdmin = OzPortManager.Instance.Admin(pd, OzAdminType.Content);
+			OzGPC phyAdmin = OzPortManager.Instance.Admin(pd, OzAdminType.GridWithForm);
 			phyAdmin.CSS.Box.Width = "100%";
 			phyAdmin.CSS.Box.Height = "100%";
 			phyAdmin.CSSUpdate();

@@ -134,7 +134,7 @@ namespace Ozeki
 			title.Content = new OzGPC_Label("On this page you may configure the physical serial ports \r\n            " +
 				"connected to your system and you may add and configure virtual serial ports and network ports.");
 			Add(title);
-			OzGPC list = OzPortManager.Instance.Admin(new OzPortDescription(), OzAdminType.Content);
+			OzGPC list = OzPortManager.Instance.Admin(new OzPortDescription(), OzAdminType.GridWithForm);
 			Add(list);
 		}
 	}

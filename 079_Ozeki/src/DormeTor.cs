@@ -10,7 +10,7 @@ namespace Ozeki
     [OzA_Icon("OzGPC_SmartWelcome_Cog.svg")]
     [OzA_NiceTypeName("Windows service", ShortName = "Service")]
     [OzA_Description("Windows service is a computer program that operates in the background.")]
-    [OzA_ListHeader("Service", EmptyRowVisible = OzVisibility.Hide, SelectionCountVisible = OzVisibility.Hide)]
+    [OzA_ListHeader("Service", EmptyRowVisible = OzVisibility.Hidden, SelectionCountVisible = OzVisibility.Hidden)]
     [OzA_FormHeader(DescriptionTitle = "Windows service", DescriptionLabel = "Windows service is a computer program that operates in the background.")]
     [DataContract(Name = "DormeTor", Namespace = "Ozeki")]
     public class DormeTor : OzManagedItemWithName

@@ -12,7 +12,7 @@ namespace Ozeki
   [OzA_Description("The install queue contains a list of software packages waiting to be installed.")]
   [DataContract(Name = "OzInstallQueueItem", Namespace = "Ozeki")]
   [OzA_FormHeader(DescriptionLabel = "The store contains applications you may setup on your system.", DescriptionTitle = "Store")]
-  [OzA_ListHeader(AddButtonVisible = OzVisibility.Hide)] 
+  [OzA_ListHeader(AddButtonVisible = OzVisibility.Hidden)] 
   public class OzInstallQueueItem : OzManagedItem
   {
     [DataMember]

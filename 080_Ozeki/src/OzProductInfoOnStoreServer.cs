@@ -9,7 +9,7 @@ namespace Ozeki
     [OzA_NiceTypeName("Stored product information", ShortName = "Stored")]
     [DataContract(Name = "OzProductInfoOnStoreServer", Namespace = "Ozeki")]
     [OzA_ListHeader(RowClickBehaviour = OzEnum_RowClickBehaviour.Modal,
-        AddButtonVisible = OzVisibility.No)]
+        AddButtonVisible = OzVisibility.Hidden)]
     public class OzProductInfoOnStoreServer : OzManagedItemWithName, IOzUpdateNotification
     {
         /// <summary>

@@ -366,7 +366,7 @@ namespace Ozeki
             get { return ProductHeader.Description; }
         }
 
-        [OzA_List("ShortDescription", Visible = OzVisibility.none)]
+        [OzA_List("ShortDescription", Visible = OzVisibility.Hidden)]
         public string ShortDescription
         {
             get { return ProductHeader.ShortDescription; }

@@ -160,7 +160,7 @@ namespace Ozeki
                 "Preview", 
                 new OzGPC_ProductCard(Product, "Let's take a look"),
                 "events.svg", 
-                OzVisibility.details,
+                OzVisibility.Visible,
                 "OzBlueControlButton OzControlButton");
 
             retVal.Add(tabProductPreview);
@@ -169,7 +169,7 @@ namespace Ozeki
                 "Install view",
                 new OzGPC_ProductInstallPage(Product),
                 "events.svg",
-                OzVisibility.details,
+                OzVisibility.Visible,
                 "OzBlueControlButton OzControlButton");
 
             retVal.Add(tabProductInstallPage);

@@ -8,7 +8,7 @@ namespace Ozeki
     [OzA_Icon("layers-image.svg")]
     [OzA_Description("Software packages installed on your system.")]
     [DataContract(Name = "OzProductSoftwareInstalled", Namespace = "Ozeki")]
-    [OzA_ListHeader(RowClickBehaviour = OzEnum_RowClickBehaviour.Modal, AddButtonVisible = OzVisibility.No)]
+    [OzA_ListHeader(RowClickBehaviour = OzEnum_RowClickBehaviour.Modal, AddButtonVisible = OzVisibility.Hidden)]
     public class OzProductSoftwareInstalled : OzProductSoftwareContainer, IOzTabpageProvider
     {
         private string _information;
@@ -105,7 +105,7 @@ namespace Ozeki
             // One install action per line in the tab.
             OzGPC_Label label = new OzGPC_Label(string.Join("<br>", this.Product.InstallActions));
             return new OzProvidedTabPage("Actions", label, "events.svg",
-                OzVisibility.Yes, "OzBlueControlButton OzControlButton", false);
+                OzVisibility.Visible, "OzBlueControlButton OzControlButton", false);
         }
     }
 }

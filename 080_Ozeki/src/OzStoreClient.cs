@@ -846,7 +846,7 @@ namespace Ozeki
         Description = "You may disable access to a store using the following checkbox.",
         Type = typeof(OzGPC_CheckBox),
         Label = "",
-        LabelPosition = OzA.LabelPosition.RightOver,
+        LabelPosition = OzA.LabelPosition.After,
         After = "This store is enabled",
         Order = 30
         )]

@@ -62,7 +62,7 @@ public class OzAppAI : OzAppGw
 
 	protected override void createEditMenuItems(OzGSN editMenu)
 	{
-		editMenu.AddChildType(PageName_AIModels, typeof(Page_AIStudio_Models), OzVisibility.InMenuAndOnUI, "OzIcon_manufacturing/040-manufacturing.svg");
+		editMenu.AddChildType(PageName_AIModels, typeof(Page_AIStudio_Models), OzVisibility.Visible, "OzIcon_manufacturing/040-manufacturing.svg");
 	}
 
 	protected override void createHelpMenuItems(OzGSN helpMenu)
@@ -80,27 +80,27 @@ public class OzAppAI : OzAppGw
 	public override void CreateGatewayPages()
 	{
 		// File Menu //
-		var fileMenu = AppSitemap.AddChild("File", OzVisibility.InMenu, "");
-		fileMenu.AddChildType(PageName_AIChat, typeof(Page_AI_Home), OzVisibility.InMenuAndOnUI, "MessageSettings_top_menu.svg");
+		var fileMenu = AppSitemap.AddChild("File", OzVisibility.Visible, "");
+		fileMenu.AddChildType(PageName_AIChat, typeof(Page_AI_Home), OzVisibility.Visible, "MessageSettings_top_menu.svg");
 		// The gateway page receives this app instance as its constructor argument and is only kept
 		// in the page cache, not shown in a menu.
-		fileMenu.AddChildTypeWithInitParam(PageName_AIGateway, typeof(Page_AI_Gateway), new object[] { this }, OzVisibility.InPageCache, "");
+		fileMenu.AddChildTypeWithInitParam(PageName_AIGateway, typeof(Page_AI_Gateway), new object[] { this }, OzVisibility.Hidden, "");
 
 		// Edit Menu
-		var editMenuChild = AppSitemap.AddChild("Edit", OzVisibility.InMenu, "");
-		editMenuChild.AddChildType(PageName_AIAgents, typeof(Page_AI_Agents), OzVisibility.InMenuAndOnUI, Icon_Toolbar_Connections());
-		editMenuChild.AddChildType(PageName_AIBots, typeof(Page_AI_Chatbots), OzVisibility.InMenuAndOnUI, "OzIcon_social_media/038-chat.svg");
-		editMenuChild.AddChildType(PageName_AIModels, typeof(Page_AIStudio_Models), OzVisibility.InMenuAndOnUI, "OzIcon_manufacturing/040-manufacturing.svg");
-		editMenuChild.AddChildType(PageName_AITools, typeof(Page_AIStudio_Tools), OzVisibility.InMenuAndOnUI, "OzIcon_manufacturing/040-manufacturing.svg");
-		editMenuChild.AddChildType(PageName_AIGPU, typeof(Page_AI_GPU), OzVisibility.InMenuAndOnUI, "OzIcon_web_hosting/analytics-1.svg");
+		var editMenuChild = AppSitemap.AddChild("Edit", OzVisibility.Visible, "");
+		editMenuChild.AddChildType(PageName_AIAgents, typeof(Page_AI_Agents), OzVisibility.Visible, Icon_Toolbar_Connections());
+		editMenuChild.AddChildType(PageName_AIBots, typeof(Page_AI_Chatbots), OzVisibility.Visible, "OzIcon_social_media/038-chat.svg");
+		editMenuChild.AddChildType(PageName_AIModels, typeof(Page_AIStudio_Models), OzVisibility.Visible, "OzIcon_manufacturing/040-manufacturing.svg");
+		editMenuChild.AddChildType(PageName_AITools, typeof(Page_AIStudio_Tools), OzVisibility.Visible, "OzIcon_manufacturing/040-manufacturing.svg");
+		editMenuChild.AddChildType(PageName_AIGPU, typeof(Page_AI_GPU), OzVisibility.Visible, "OzIcon_web_hosting/analytics-1.svg");
 		editMenuChild.AddSeparator();
-		editMenuChild.AddChildType("Advanced", typeof(Page_AI_Advanced), OzVisibility.InMenuAndOnUI, "OzGPC_SmartWelcome_Cog.svg");
+		editMenuChild.AddChildType("Advanced", typeof(Page_AI_Advanced), OzVisibility.Visible, "OzGPC_SmartWelcome_Cog.svg");
 
 		// Help Menu
-		var helpMenu = AppSitemap.AddChild("Help", OzVisibility.InMenu, "");
+		var helpMenu = AppSitemap.AddChild("Help", OzVisibility.Visible, "");
 		// The About page also receives this app instance as its constructor argument.
 		helpMenu.AddChildTypeWithInitParam("About", typeof(Page_App_About), new object[] { this },
-			OzVisibility.InMenuAndOnUI, "Info.svg");
+			OzVisibility.Visible, "Info.svg");
 	}
 
 	protected override void createDetailsPages()

@@ -15,7 +15,7 @@ namespace Ozeki
 		
 		protected override void Init()
 		{
-			AdminType = OzAdminType.Edit;
+			AdminType = OzAdminType.GridWithForm;
 			ItemManager = OzConfigManagerAI.Instance;
 		}
 	}

@@ -22,7 +22,7 @@ namespace Ozeki
             // The manager lists entities of the agent channel type.
             var ed = OzEntityDescription.Create(typeof(OzC_AIAgentChannel));
 
-            OzAdminType type = OzAdminType.WebAdmin;
+            OzAdminType type = OzAdminType.GridWithForm;
 
             return OzChatBotManager.Instance.Admin(
                     ed,

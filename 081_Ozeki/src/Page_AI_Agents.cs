@@ -18,6 +18,6 @@ public class Page_AI_Agents : OzGPC_Page
 	{
 		// The agent list is served by the chat bot manager, with a description of the agent type.
 		var descr = OzEntityDescription.Create(typeof(OzC_AIAgent));
-		return OzChatBotManager.Instance.Admin(descr, OzAdminType.Normal);
+		return OzChatBotManager.Instance.Admin(descr, OzAdminType.GridWithForm);
 	}
 }

@@ -19,6 +19,6 @@ public class Page_AI_Chatbots : OzGPC_Page
 	{
 		// Uses the same manager as the agents page; only the entity description differs.
 		var descr = OzEntityDescription.Create(typeof(OzC_ChatBot));
-		return OzChatBotManager.Instance.Admin(descr, OzAdminType.Normal);
+		return OzChatBotManager.Instance.Admin(descr, OzAdminType.GridWithForm);
 	}
 }

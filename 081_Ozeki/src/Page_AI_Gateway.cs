@@ -60,7 +60,7 @@ public class Page_AI_Gateway : Page3Panels
 		editLink.CSS.Box.MarginTop = "-8px";
 		editLink.CSSUpdate();
 
-		var routes = new OzGPC_Routes_NiceGrid(expression, link, OzAdminType.Compact);
+		var routes = new OzGPC_Routes_NiceGrid(expression, link, OzAdminType.Grid);
 		routes.PageGrid.Orientation = OzListItemType.BlockLine;
 		routes.PageGrid.Grid.ActionsButtons.Add(editLink);
 		routes.PageGrid.Grid.Display.Title = CreateRoutesHeader(headerTitle, headerImg);

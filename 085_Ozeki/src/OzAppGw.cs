@@ -120,14 +120,14 @@ namespace Ozeki
         }
         private OzGSN createFileMenu( OzGSN mainMenu )
         {
-            var fileMenu = mainMenu.AddChild( "File", Ozeki.OzVisibility.Allowed, "" );
+            var fileMenu = mainMenu.AddChild( "File", Ozeki.OzVisibility.Visible, "" );
             // The page name is URL-encoded because it travels as a query string value.
             fileMenu.AddLink( PageName_Gateway_Compose, "?a=" + CyneTraStrings.UrlEncode( PageName_Gateway_ConnectionDetails ), "MessageBubble_top_menu.svg", Ozeki.OzTargetPage.Tab );
             return fileMenu;
         }
         private OzGSN createEditMenu( OzGSN mainMenu )
         {
-            var editMenu = mainMenu.AddChild( "Edit", Ozeki.OzVisibility.Allowed, "" );
+            var editMenu = mainMenu.AddChild( "Edit", Ozeki.OzVisibility.Visible, "" );
             editMenu.AddChildType( PageName_Gateway_Routing, typeof( Page_RoutingAll ), Ozeki.OzVisibility.Visible, "RouteLeftToRight_top_menu.svg", OzSessionType.Asp );
             // Derived items land between Routing and Preferences because the hook runs between
             // those two calls.
@@ -175,7 +175,7 @@ namespace Ozeki
         }
         private OzGSN createViewMenu( OzGSN mainMenu )
         {
-            var viewMenu = mainMenu.AddChild( "View", Ozeki.OzVisibility.Allowed, "" );
+            var viewMenu = mainMenu.AddChild( "View", Ozeki.OzVisibility.Visible, "" );
             createViewMenuItems( viewMenu );
             viewMenu.AddChildType( "Events", typeof( Page_SystemEvents ), Ozeki.OzVisibility.Visible, "PC_top_menu.svg", OzSessionType.Asp );
             return viewMenu;
@@ -186,7 +186,7 @@ namespace Ozeki
         }
         private OzGSN createHelpMenu( OzGSN mainMenu )
         {
-            var helpMenu = mainMenu.AddChild( "Help", Ozeki.OzVisibility.Allowed, "" );
+            var helpMenu = mainMenu.AddChild( "Help", Ozeki.OzVisibility.Visible, "" );
             createHelpMenuItems( helpMenu );
             helpMenu.AddChildType( "About", typeof( Page_About ), Ozeki.OzVisibility.Visible, "Info.svg", OzSessionType.Asp );
             return helpMenu;

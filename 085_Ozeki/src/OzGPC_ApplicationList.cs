@@ -151,7 +151,7 @@ namespace Ozeki
             {
                 return false;
             }
-            if( c.GetVisiblity() == Ozeki.OzVisibility.Allowed )
+            if( c.GetVisiblity() == Ozeki.OzVisibility.Hidden )
             {
                 return false;
             }

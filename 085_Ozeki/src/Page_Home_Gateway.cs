@@ -59,7 +59,7 @@ namespace Ozeki
             editButton.CSS.Box.MarginRight = "3px";
             editButton.CSS.Box.MarginTop = "-8px";
             editButton.CSSUpdate();
-            var grid = new OzGPC_Routes_NiceGrid( expression, link, OzAdminType.Full );
+            var grid = new OzGPC_Routes_NiceGrid( expression, link, OzAdminType.GridWithForm );
             grid.PageGrid.Orientation = OzListItemType.Col;
             grid.PageGrid.Grid.ActionsButtons.Add( editButton );
             grid.PageGrid.Grid.Display.Title = CreateRoutesHeader( headerTitle, headerImg );

@@ -56,7 +56,7 @@ namespace Ozeki
         {
             // The app root is invisible and only administrators may open it; pages below inherit
             // the AppName prefix used by toolbar links.
-            AppSitemap = OzSiteMap.Instance.AddChild(AppName, OzVisibility.Invisible, string.Empty);
+            AppSitemap = OzSiteMap.Instance.AddChild(AppName, OzVisibility.Hidden, string.Empty);
             AppSitemap.Prefix = AppName;
             AppSitemap.AllowedUserGroups.Add(OzUserGroupManager.Instance.GroupAdministrators);
             var titleContainer = new OzGPC_SessionContainer<OzGPC_TitleBarWithX>();
@@ -66,16 +66,16 @@ namespace Ozeki
             AppSitemap.SetMenu(new OzGPC_AppMenu(CreateMenu()));
             AppSitemap.SetToolbar(new OzGPC_ToolbarForServices());
 
-            var sitemap_services = AppSitemap.AddChild("File", OzVisibility.VisibleWithParent, string.Empty);
+            var sitemap_services = AppSitemap.AddChild("File", OzVisibility.Visible, string.Empty);
             sitemap_services.AddChildType(PageName_Services_Home, typeof(Page_Services), OzVisibility.Visible, "Home.svg", OzSessionType.Services);
             sitemap_services.AddChildType(PageName_Services_Authentication, typeof(Page_Manager<OzAuthenticationProvider>), OzVisibility.Visible, "Authentication_top_menu.svg", OzSessionType.Services);
 
-            var sitemap_help = AppSitemap.AddChild("Help", OzVisibility.VisibleWithParent, string.Empty);
+            var sitemap_help = AppSitemap.AddChild("Help", OzVisibility.Visible, string.Empty);
             sitemap_help.AddChildTypeWithInitParam(PageName_Services_About, typeof(Page_App_About), new OzAppServices[] { this }, OzVisibility.Visible, "OzekiLogo_top_menu.svg", OzSessionType.Services);
 
             // The user list is added straight under the root and invisible, so it is reached only
             // through the toolbar link, not a menu entry.
-            AppSitemap.AddChildType(PageName_Services_Users, typeof(Page_Users), OzVisibility.Invisible, string.Empty, OzSessionType.Services);
+            AppSitemap.AddChildType(PageName_Services_Users, typeof(Page_Users), OzVisibility.Hidden, string.Empty, OzSessionType.Services);
 
             // Registers a details page for OzSrv items listed on the home page.
             AppSitemap.AddDetailsPage<OzSrv>(true);

@@ -54,28 +54,28 @@ namespace Ozeki
 			// Each entry encodes the panel to show as "Home&System_SelectedPanel=<enum value as
 			// int>", so the integer value of each SelectedPanelType member is part of the link and
 			// must not change.
-			systemMenu.AddChildType(SystemSubMenu + "=" + (int)Page_SystemInformation_Base.SelectedPanelType.CPU, "CPU", typeof(Page_SystemInformation), OzVisibility.Shown, "CPU_top_menu.svg");
+			systemMenu.AddChildType(SystemSubMenu + "=" + (int)Page_SystemInformation_Base.SelectedPanelType.CPU, "CPU", typeof(Page_SystemInformation), OzVisibility.Visible, "CPU_top_menu.svg");
 
-			systemMenu.AddChildType(SystemSubMenu + "=" + (int)Page_SystemInformation_Base.SelectedPanelType.Ram, "Memory", typeof(Page_SystemInformation), OzVisibility.Shown, "RAM_top_menu.svg");
+			systemMenu.AddChildType(SystemSubMenu + "=" + (int)Page_SystemInformation_Base.SelectedPanelType.Ram, "Memory", typeof(Page_SystemInformation), OzVisibility.Visible, "RAM_top_menu.svg");
 			
-			systemMenu.AddChildType(SystemSubMenu + "=" + (int)Page_SystemInformation_Base.SelectedPanelType.Network, "Network", typeof(Page_SystemInformation), OzVisibility.Shown, "www_icon.svg");
+			systemMenu.AddChildType(SystemSubMenu + "=" + (int)Page_SystemInformation_Base.SelectedPanelType.Network, "Network", typeof(Page_SystemInformation), OzVisibility.Visible, "www_icon.svg");
 
-			systemMenu.AddChildType(SystemSubMenu + "=" + (int)Page_SystemInformation_Base.SelectedPanelType.Hdd, "Disk", typeof(Page_SystemInformation), OzVisibility.Shown, "CD_top_menu.svg");
+			systemMenu.AddChildType(SystemSubMenu + "=" + (int)Page_SystemInformation_Base.SelectedPanelType.Hdd, "Disk", typeof(Page_SystemInformation), OzVisibility.Visible, "CD_top_menu.svg");
 
-			systemMenu.AddChildType(SystemSubMenu + "=" + (int)Page_SystemInformation_Base.SelectedPanelType.Environment, "Environment details", typeof(Page_SystemInformation), OzVisibility.Shown, "environment_top_menu.svg");
+			systemMenu.AddChildType(SystemSubMenu + "=" + (int)Page_SystemInformation_Base.SelectedPanelType.Environment, "Environment details", typeof(Page_SystemInformation), OzVisibility.Visible, "environment_top_menu.svg");
 
-			systemMenu.AddChildType(SystemSubMenu + "=" + (int)Page_SystemInformation_Base.SelectedPanelType.UsedPorts, "Used ports", typeof(Page_SystemInformation), OzVisibility.Shown, "UsedPorts_top_menu.svg");
+			systemMenu.AddChildType(SystemSubMenu + "=" + (int)Page_SystemInformation_Base.SelectedPanelType.UsedPorts, "Used ports", typeof(Page_SystemInformation), OzVisibility.Visible, "UsedPorts_top_menu.svg");
 			// Shares the used-ports icon with the entry above.
-			systemMenu.AddChildType(SystemSubMenu + "=" + (int)Page_SystemInformation_Base.SelectedPanelType.TCPConnections, "TCP connections", typeof(Page_SystemInformation), OzVisibility.Shown, "UsedPorts_top_menu.svg");
+			systemMenu.AddChildType(SystemSubMenu + "=" + (int)Page_SystemInformation_Base.SelectedPanelType.TCPConnections, "TCP connections", typeof(Page_SystemInformation), OzVisibility.Visible, "UsedPorts_top_menu.svg");
 			// Unlike the other entries, the message engine item opens Page_ControlPanel_Home
 			// rather than Page_SystemInformation, while still passing the MessageMonitor panel
 			// value.
-			systemMenu.AddChildType(SystemSubMenu + "=" + (int)Page_SystemInformation_Base.SelectedPanelType.MessageMonitor, "Message engine", typeof(Page_ControlPanel_Home), OzVisibility.Shown, "Page_Engine_top_menu.svg");
-			systemMenu.AddChildType(SystemSubMenu + "=" + (int)Page_SystemInformation_Base.SelectedPanelType.Threads, "Threads", typeof(Page_SystemInformation), OzVisibility.Shown, "Threads_TypeIcon.svg");
-			systemMenu.AddChildType(SystemSubMenu + "=" + (int)Page_SystemInformation_Base.SelectedPanelType.ItemManagers, "Item managers", typeof(Page_SystemInformation), OzVisibility.Shown, "grid.svg");
-			systemMenu.AddChildType(SystemSubMenu + "=" + (int)Page_SystemInformation_Base.SelectedPanelType.ScheduledEvents, "Scheduled events", typeof(Page_SystemInformation), OzVisibility.Shown, "Clock_TypeIcon.svg");
-			systemMenu.AddChildType(SystemSubMenu + "=" + (int)Page_SystemInformation_Base.SelectedPanelType.HttpSessions, "Http sessions", typeof(Page_SystemInformation), OzVisibility.Shown, "Cloud_TypeIcon.svg");
-            systemMenu.AddChildType(SystemSubMenu + "=" + (int)Page_SystemInformation_Base.SelectedPanelType.LoadedAssemblies, "Loaded assemblies", typeof(Page_SystemInformation), OzVisibility.Shown, "Extension_TypeIcon.svg");
+			systemMenu.AddChildType(SystemSubMenu + "=" + (int)Page_SystemInformation_Base.SelectedPanelType.MessageMonitor, "Message engine", typeof(Page_ControlPanel_Home), OzVisibility.Visible, "Page_Engine_top_menu.svg");
+			systemMenu.AddChildType(SystemSubMenu + "=" + (int)Page_SystemInformation_Base.SelectedPanelType.Threads, "Threads", typeof(Page_SystemInformation), OzVisibility.Visible, "Threads_TypeIcon.svg");
+			systemMenu.AddChildType(SystemSubMenu + "=" + (int)Page_SystemInformation_Base.SelectedPanelType.ItemManagers, "Item managers", typeof(Page_SystemInformation), OzVisibility.Visible, "grid.svg");
+			systemMenu.AddChildType(SystemSubMenu + "=" + (int)Page_SystemInformation_Base.SelectedPanelType.ScheduledEvents, "Scheduled events", typeof(Page_SystemInformation), OzVisibility.Visible, "Clock_TypeIcon.svg");
+			systemMenu.AddChildType(SystemSubMenu + "=" + (int)Page_SystemInformation_Base.SelectedPanelType.HttpSessions, "Http sessions", typeof(Page_SystemInformation), OzVisibility.Visible, "Cloud_TypeIcon.svg");
+            systemMenu.AddChildType(SystemSubMenu + "=" + (int)Page_SystemInformation_Base.SelectedPanelType.LoadedAssemblies, "Loaded assemblies", typeof(Page_SystemInformation), OzVisibility.Visible, "Extension_TypeIcon.svg");
         }
 		#endregion FenreRa base class elements
 
@@ -178,9 +178,9 @@ namespace Ozeki
 			OzGSN file = AppSitemap.AddChild("File", OzVisibility.Hidden);
 			// The File node itself is hidden; its children are the pages reached from the toolbar,
 			// and their names must match the toolbar icon names used in CreateToolbarButtons.
-			file.AddChildType("Home", typeof(Page_SystemInformation), OzVisibility.Shown, "Home.svg");
-			file.AddChildType(PageName_Hardware, typeof(Page_Hardware), OzVisibility.Shown, "OzIcon_tech_support/038-cd.svg");
-			file.AddChildType(PageName_Engine, typeof(Page_RouterSubmitRefs), OzVisibility.Shown, "Page_Engine_top_menu.svg");
+			file.AddChildType("Home", typeof(Page_SystemInformation), OzVisibility.Visible, "Home.svg");
+			file.AddChildType(PageName_Hardware, typeof(Page_Hardware), OzVisibility.Visible, "OzIcon_tech_support/038-cd.svg");
+			file.AddChildType(PageName_Engine, typeof(Page_RouterSubmitRefs), OzVisibility.Visible, "Page_Engine_top_menu.svg");
 
             //----------------------------
             // HELP 
@@ -188,7 +188,7 @@ namespace Ozeki
             OzGSN help = AppSitemap.AddChild("Help", OzVisibility.Hidden);
 			// The app instance is passed as the init parameter so the About page can show this
 			// app's details.
-			help.AddChildTypeWithInitParam("About", typeof(Page_App_About), new object[] { this }, OzVisibility.Shown, "Info.svg");
+			help.AddChildTypeWithInitParam("About", typeof(Page_App_About), new object[] { this }, OzVisibility.Visible, "Info.svg");
 			createDetailsPages();
 		}
 

@@ -106,19 +106,19 @@ namespace Ozeki{
 			
 			// Keys differ only by the number after "=", from 0 to 12. Item 7 opens
 			// Page_ControlPanel_Home and the rest open Page_SystemInformation.
-			systemMenu.AddChildType(SystemSubMenu+"=0",		"CPU",						typeof(Page_SystemInformation), OzVisibility.IsLocal, "CPU_top_menu.svg");
-			systemMenu.AddChildType(SystemSubMenu+"=1",		"Memory",					typeof(Page_SystemInformation), OzVisibility.IsLocal, "RAM_top_menu.svg");
-			systemMenu.AddChildType(SystemSubMenu+"=2",		"Network",					typeof(Page_SystemInformation), OzVisibility.IsLocal, "www_icon.svg");
-			systemMenu.AddChildType(SystemSubMenu+"=3",		"Disk",						typeof(Page_SystemInformation), OzVisibility.IsLocal, "CD_top_menu.svg");
-			systemMenu.AddChildType(SystemSubMenu+"=4",		"Environment details",		typeof(Page_SystemInformation), OzVisibility.IsLocal, "environment_top_menu.svg");
-			systemMenu.AddChildType(SystemSubMenu+"=5",		"Used ports",				typeof(Page_SystemInformation), OzVisibility.IsLocal, "UsedPorts_top_menu.svg");
-			systemMenu.AddChildType(SystemSubMenu+"=6",		"TCP connections",			typeof(Page_SystemInformation), OzVisibility.IsLocal, "UsedPorts_top_menu.svg");
-			systemMenu.AddChildType(SystemSubMenu+"=7",		"Message engine",			typeof(Page_ControlPanel_Home), OzVisibility.IsLocal, "Page_Engine_top_menu.svg");
-			systemMenu.AddChildType(SystemSubMenu+"=8",		"Threads",					typeof(Page_SystemInformation), OzVisibility.IsLocal, "Threads_TypeIcon.svg");
-			systemMenu.AddChildType(SystemSubMenu+"=9",		"Item managers",			typeof(Page_SystemInformation), OzVisibility.IsLocal, "grid.svg");
-			systemMenu.AddChildType(SystemSubMenu+"=10",	"Scheduled events",			typeof(Page_SystemInformation), OzVisibility.IsLocal, "Clock_TypeIcon.svg");
-			systemMenu.AddChildType(SystemSubMenu+"=11",	"Http sessions",			typeof(Page_SystemInformation), OzVisibility.IsLocal, "Cloud_TypeIcon.svg");
-			systemMenu.AddChildType(SystemSubMenu+"=12",	"Loaded assemblies",		typeof(Page_SystemInformation), OzVisibility.IsLocal, "Extension_TypeIcon.svg");
+			systemMenu.AddChildType(SystemSubMenu+"=0",		"CPU",						typeof(Page_SystemInformation), OzVisibility.Visible, "CPU_top_menu.svg");
+			systemMenu.AddChildType(SystemSubMenu+"=1",		"Memory",					typeof(Page_SystemInformation), OzVisibility.Visible, "RAM_top_menu.svg");
+			systemMenu.AddChildType(SystemSubMenu+"=2",		"Network",					typeof(Page_SystemInformation), OzVisibility.Visible, "www_icon.svg");
+			systemMenu.AddChildType(SystemSubMenu+"=3",		"Disk",						typeof(Page_SystemInformation), OzVisibility.Visible, "CD_top_menu.svg");
+			systemMenu.AddChildType(SystemSubMenu+"=4",		"Environment details",		typeof(Page_SystemInformation), OzVisibility.Visible, "environment_top_menu.svg");
+			systemMenu.AddChildType(SystemSubMenu+"=5",		"Used ports",				typeof(Page_SystemInformation), OzVisibility.Visible, "UsedPorts_top_menu.svg");
+			systemMenu.AddChildType(SystemSubMenu+"=6",		"TCP connections",			typeof(Page_SystemInformation), OzVisibility.Visible, "UsedPorts_top_menu.svg");
+			systemMenu.AddChildType(SystemSubMenu+"=7",		"Message engine",			typeof(Page_ControlPanel_Home), OzVisibility.Visible, "Page_Engine_top_menu.svg");
+			systemMenu.AddChildType(SystemSubMenu+"=8",		"Threads",					typeof(Page_SystemInformation), OzVisibility.Visible, "Threads_TypeIcon.svg");
+			systemMenu.AddChildType(SystemSubMenu+"=9",		"Item managers",			typeof(Page_SystemInformation), OzVisibility.Visible, "grid.svg");
+			systemMenu.AddChildType(SystemSubMenu+"=10",	"Scheduled events",			typeof(Page_SystemInformation), OzVisibility.Visible, "Clock_TypeIcon.svg");
+			systemMenu.AddChildType(SystemSubMenu+"=11",	"Http sessions",			typeof(Page_SystemInformation), OzVisibility.Visible, "Cloud_TypeIcon.svg");
+			systemMenu.AddChildType(SystemSubMenu+"=12",	"Loaded assemblies",		typeof(Page_SystemInformation), OzVisibility.Visible, "Extension_TypeIcon.svg");
 
 		}
 		/// <summary>
@@ -128,13 +128,13 @@ namespace Ozeki{
 		protected override void CreateGuiPages()
 		{
 			OzGSN home = AppSitemap.AddChild("File");
-			home.AddChildType("Home", typeof(Page_SystemInformation), OzVisibility.IsLocal, "Home.svg");
-			home.AddChildType(PageName_Hardware, typeof(Page_Hardware), OzVisibility.IsLocal, "OzIcon_tech_support/038-cd.svg");
-			home.AddChildType(PageName_Engine,typeof(Page_RouterSubmitRefs), OzVisibility.IsLocal, "Page_Engine_top_menu.svg");
+			home.AddChildType("Home", typeof(Page_SystemInformation), OzVisibility.Visible, "Home.svg");
+			home.AddChildType(PageName_Hardware, typeof(Page_Hardware), OzVisibility.Visible, "OzIcon_tech_support/038-cd.svg");
+			home.AddChildType(PageName_Engine,typeof(Page_RouterSubmitRefs), OzVisibility.Visible, "Page_Engine_top_menu.svg");
 			//Help
 			OzGSN help = AppSitemap.AddChild("Help");
 			// The About page gets this app object as its init parameter.
-			help.AddChildTypeWithInitParam("About", typeof(Page_App_About), new FenreRaDiagnostics[]{ this}, OzVisibility.IsLocal,"Info.svg");
+			help.AddChildTypeWithInitParam("About", typeof(Page_App_About), new FenreRaDiagnostics[]{ this}, OzVisibility.Visible,"Info.svg");
 			//Present Details pages
 			createDetailsPages();
 		}

@@ -69,7 +69,7 @@ namespace Ozeki
 
             // The cast gives null if Admin returns another control type, and the next line would
             // then throw.
-            OzGPC_Grid<OzHttpSession> grid = OzHttpSessionManager.Instance.Admin(OzAdminType.ReadOnly) as OzGPC_Grid<OzHttpSession>;
+            OzGPC_Grid<OzHttpSession> grid = OzHttpSessionManager.Instance.Admin(OzAdminType.Grid) as OzGPC_Grid<OzHttpSession>;
             // Page size of 500 so most sessions fit on one page of the read-only view.
             grid.Display.ItemsPerPage = 500;
             this.Content = grid;
@@ -94,7 +94,7 @@ namespace Ozeki
 
             OzEntityDescription itemManagersDescription = OzEntityDescription<IOzItemManagerDisplay>.Get;
             // Same cast rule as the session tile: a non-grid result makes the next line throw.
-            OzGPC_Grid<OzItemManager> grid = OzItemManagerManager.Instance.Admin(itemManagersDescription, OzAdminType.ReadOnly) as OzGPC_Grid<OzItemManager>;
+            OzGPC_Grid<OzItemManager> grid = OzItemManagerManager.Instance.Admin(itemManagersDescription, OzAdminType.Grid) as OzGPC_Grid<OzItemManager>;
             grid.Display.ItemsPerPage = 500;
             this.Content = grid;
         }

@@ -28,7 +28,7 @@ namespace Ozeki
 
             // Uses the list view of the singleton manager, so it shows the assembly set captured
             // when that manager was first created.
-            var assemblyGrid = OzLoadedAssemblyManager.Instance.Admin(OzAdminType.List) as OzGPC_Grid<OzLoadedAssembly>;
+            var assemblyGrid = OzLoadedAssemblyManager.Instance.Admin(OzAdminType.Grid) as OzGPC_Grid<OzLoadedAssembly>;
             assemblyGrid.FilterManager.CheckBoxesVisible = OzVisibility.Hidden;
             assemblyGrid.Display.ItemsPerPage = 500;
 

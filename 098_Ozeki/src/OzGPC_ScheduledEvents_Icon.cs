@@ -28,7 +28,7 @@ public class OzGPC_ScheduledEvents_Icon: OzGPC_PerformanceEntry_LineChart
 		HorizontalList.Add(data);
 
 		// The cast yields null if Admin returns another type, and the next line would then throw.
-		var grid = OzHeartBeatEntryManager.Instance.Admin(OzAdminType.AllItems) as OzGPC_Grid<OzHeartBeatEntry>;
+		var grid = OzHeartBeatEntryManager.Instance.Admin(OzAdminType.Grid) as OzGPC_Grid<OzHeartBeatEntry>;
 		grid.FilterManager.CheckBoxesVisible = OzVisibility.Hidden;
 
 		Content = grid;

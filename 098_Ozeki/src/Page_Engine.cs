@@ -40,7 +40,7 @@ namespace Ozeki
 		{
 			_destinationGrid = new OzGPC_Grid<OzC>(OzConnectionManager.Instance);
 			_destinationGrid.Display.SetTitleLabel("Destinations");
-			_destinationGrid.FilterManager.CheckBoxesVisible = OzVisibility.NotVisible;
+			_destinationGrid.FilterManager.CheckBoxesVisible = OzVisibility.Hidden;
 			_destinationGrid.OnRefreshButtonClicked += _destinationGrid_OnRefreshButtonClicked;
 
 			SetDestinationFilter();
@@ -75,7 +75,7 @@ namespace Ozeki
         {
             _sourcesGrid = new OzGPC_Grid<OzC>(OzConnectionManager.Instance);
             _sourcesGrid.Display.SetTitleLabel("Sources");
-            _sourcesGrid.FilterManager.CheckBoxesVisible = OzVisibility.NotVisible;
+            _sourcesGrid.FilterManager.CheckBoxesVisible = OzVisibility.Hidden;
             _sourcesGrid.OnRefreshButtonClicked += _sourcesGrid_OnRefreshButtonClicked;
 
             SetSorucesFilter();

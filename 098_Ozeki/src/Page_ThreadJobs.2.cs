@@ -16,7 +16,7 @@ namespace Ozeki
 
 			// The list content comes from the thread performance manager's admin list view; sizing
 			// is set first so the list fills its parent.
-			OzGPC gpc = OzThreadPerformanceManager.Instance.Admin(OzAdminType.List);
+			OzGPC gpc = OzThreadPerformanceManager.Instance.Admin(OzAdminType.Grid);
 
 			Add(gpc);
 		}

@@ -135,7 +135,7 @@ namespace Ozeki
 		/// </summary>
 		public override void CreatePages()
 		{
-			this.AppSitemap = OzSiteMap.Instance.AddChild(this.AppName, OzVisibility.HIDDEN);
+			this.AppSitemap = OzSiteMap.Instance.AddChild(this.AppName, OzVisibility.Hidden);
 			this.AppSitemap.Prefix = this.AppName;
 			this.AppSitemap.AllowedUserGroups.Add(OzUserGroupManager.Instance.GroupAdministrators);
 			this.AppSitemap.SetTitle(new OzGPC_SessionContainer<OzGPC_TitleBarWithX>() { InitParam = new object[] { this } });
@@ -143,24 +143,24 @@ namespace Ozeki
 			this.AppSitemap.SetToolbar(new OzGPC_ToolbarForBulkMessenger(this, null));
 
 			OzGSN file = this.AppSitemap.AddChild("File");
-			file.AddChildType("Home", typeof(Page_Home_BulkMessenger), visibility: OzVisibility.VISIBLE, icon: "Home.svg");
+			file.AddChildType("Home", typeof(Page_Home_BulkMessenger), visibility: OzVisibility.Visible, icon: "Home.svg");
 
 			OzGSN edit = this.AppSitemap.AddChild("Edit");
-			edit.AddChildType("System settings", "System settings", typeof(Page_Settings_BulkMessenger), visibility: OzVisibility.VISIBLE, icon: "OzGPC_SmartWelcome_Cog.svg");
-			edit.AddChildType("Addressbook", typeof(Page_Addressbooks_BulkMessenger), visibility: OzVisibility.VISIBLE, icon: "AddressBook_top_menu.svg");
-			edit.AddChildType("Message templates", typeof(Page_Messages_BulkMessenger), visibility: OzVisibility.VISIBLE, icon: "Envelope_top_menu.svg");
-			edit.AddChildType("Connections", typeof(Page_HumanConnections_BulkMessenger), visibility: OzVisibility.VISIBLE, icon: "PowerCord_top_menu.svg");
+			edit.AddChildType("System settings", "System settings", typeof(Page_Settings_BulkMessenger), visibility: OzVisibility.Visible, icon: "OzGPC_SmartWelcome_Cog.svg");
+			edit.AddChildType("Addressbook", typeof(Page_Addressbooks_BulkMessenger), visibility: OzVisibility.Visible, icon: "AddressBook_top_menu.svg");
+			edit.AddChildType("Message templates", typeof(Page_Messages_BulkMessenger), visibility: OzVisibility.Visible, icon: "Envelope_top_menu.svg");
+			edit.AddChildType("Connections", typeof(Page_HumanConnections_BulkMessenger), visibility: OzVisibility.Visible, icon: "PowerCord_top_menu.svg");
 			// Reuses PageName_Jobs so other code can refer to the send page by this constant.
-			edit.AddChildType(FenreRaBulkMessenger.PageName_Jobs, typeof(Page_Send_BulkMessenger), visibility: OzVisibility.VISIBLE, icon: "RunJobs_top_menu.svg");
+			edit.AddChildType(FenreRaBulkMessenger.PageName_Jobs, typeof(Page_Send_BulkMessenger), visibility: OzVisibility.Visible, icon: "RunJobs_top_menu.svg");
 			
 			OzGSN help = this.AppSitemap.AddChild("Help");
-			help.AddChildType("Help", typeof(Page_HelpApp_About), visibility: OzVisibility.VISIBLE, icon: "Info.svg");
-			help.AddChildTypeWithInitParam("About", typeof(Page_App_About), new FenreRaLabeling_BulkMessenger[] { FenreRaLabeling_BulkMessenger.Instance }, visibility: OzVisibility.VISIBLE, icon: "OzekiLogo_top_menu.svg");
+			help.AddChildType("Help", typeof(Page_HelpApp_About), visibility: OzVisibility.Visible, icon: "Info.svg");
+			help.AddChildTypeWithInitParam("About", typeof(Page_App_About), new FenreRaLabeling_BulkMessenger[] { FenreRaLabeling_BulkMessenger.Instance }, visibility: OzVisibility.Visible, icon: "OzekiLogo_top_menu.svg");
 
 			// Hidden entries map the generic Home and manager-list page types to this app's own
 			// pages.
-			this.AppSitemap.AddChildType(OzA_NiceTypeName.Get(OzPageType.Home), typeof(Page_Home_BulkMessenger), OzVisibility.HIDDEN);
-			this.AppSitemap.AddChildType(OzA_NiceTypeName.Get(OzPageType.NBT_ManagerList), typeof(Page_BulkMessenger_Home), OzVisibility.HIDDEN);
+			this.AppSitemap.AddChildType(OzA_NiceTypeName.Get(OzPageType.Home), typeof(Page_Home_BulkMessenger), OzVisibility.Hidden);
+			this.AppSitemap.AddChildType(OzA_NiceTypeName.Get(OzPageType.NBT_ManagerList), typeof(Page_BulkMessenger_Home), OzVisibility.Hidden);
 
 			this.createDetaisPages();
 		}

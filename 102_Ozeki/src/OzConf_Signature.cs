@@ -21,7 +21,7 @@ namespace Ozeki
 		/// license.
 		/// </summary>
 		[DataMember]
-		[OzA_Form("SMS", Type = typeof(OzGPC_LicenseTextArea), Label = "Signature", LabelPosition = OzA.LabelPosition.ABOVE, Description = "This text will be append to all messages. Create your signature template.", CSSStyle = "width: 100%")]
+		[OzA_Form("SMS", Type = typeof(OzGPC_LicenseTextArea), Label = "Signature", LabelPosition = OzA.LabelPosition.Above, Description = "This text will be append to all messages. Create your signature template.", CSSStyle = "width: 100%")]
 		public string Signature { get; set; }
 
 		/// <summary>

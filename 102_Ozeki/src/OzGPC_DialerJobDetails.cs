@@ -166,7 +166,7 @@ namespace Ozeki
         {
             // The cast gives null if the admin view is not a grid of delivery tasks, and the next
             // line would then throw.
-            var gpc_taskGrid = _job.TaskManager.Admin(OzAdminType.Admin_SuperAdmin) as OzGPC_Grid<OzMessageDeliveryTask>;
+            var gpc_taskGrid = _job.TaskManager.Admin(OzAdminType.Grid) as OzGPC_Grid<OzMessageDeliveryTask>;
             gpc_taskGrid.FilterManager.CheckBoxesVisible = OzVisibility.Hidden;
             var tab_taskGrid = new OzProvidedTabPage(name: "Tasks", gpc: gpc_taskGrid, imagePath: "events.svg", visi: OzVisibility.Visible, additionalClass: "OzBlueControlButton OzControlButton");
             AddTab(tab_taskGrid);

@@ -41,7 +41,7 @@ namespace Ozeki
         [DataMember]
         [OzA_Form("PreDefinedMsg",
             Label = "",
-            LabelPosition = OzA.LabelPosition.LeftHidden,
+            LabelPosition = OzA.LabelPosition.Before,
             Type = typeof(OzGPC_MessageArea),
             CSSLabel = "width: 0px",
             TabPage = "General",

@@ -22,7 +22,7 @@ namespace Ozeki
         /// Listed first on the General tab, with the address list editor as its input.
         /// </summary>
         [DataMember]
-        [OzA_Form("To", Type = typeof(OzGPC_AddressListEditor), Label = "To", LabelPosition = OzA.LabelPosition.TextBox, InitParameters = new object[] { string.Empty },
+        [OzA_Form("To", Type = typeof(OzGPC_AddressListEditor), Label = "To", LabelPosition = OzA.LabelPosition.Before, InitParameters = new object[] { string.Empty },
             TabPage = "General", GroupBox = "Audio", Order = 0)]
         public override List<string> Recipients { get; set; }
 

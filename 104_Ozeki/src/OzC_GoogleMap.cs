@@ -83,7 +83,7 @@ namespace Ozeki
 
         #region Log Cache
 
-        [OzA_Details_ControlTable("DetectionLog", Section = "Log", Order = 1000, Type = typeof(OzGPC_DetectionLog), LabelVisibility = OzVisibility.Auto)]
+        [OzA_Details_ControlTable("DetectionLog", Section = "Log", Order = 1000, Type = typeof(OzGPC_DetectionLog), LabelVisibility = OzVisibility.VisibleOnCondition)]
         public IOzDetectionLogProvider_C DetectionLog
         {
             get
@@ -355,8 +355,8 @@ namespace Ozeki
         public override System.Collections.Generic.List<OzProvidedTabPage> GetTabs(OzHttpRequestParams r)
         {
             var list = base.GetTabs(r);
-            OzProvidedTabPage markerTab = new OzProvidedTabPage("Locations", Markers.Admin(OzEntityDescription.Get<OzLocationMarker>()), "events.svg", OzVisibility.Auto, "OzBlueControlButton OzControlButton", false);
-            OzProvidedTabPage iconTab = new OzProvidedTabPage("Icons", OzLocationMarkerIcon_Manager.Instance.Admin(), "events.svg", OzVisibility.Auto, "OzBlueControlButton OzControlButton", false);
+            OzProvidedTabPage markerTab = new OzProvidedTabPage("Locations", Markers.Admin(OzEntityDescription.Get<OzLocationMarker>()), "events.svg", OzVisibility.VisibleOnCondition, "OzBlueControlButton OzControlButton", false);
+            OzProvidedTabPage iconTab = new OzProvidedTabPage("Icons", OzLocationMarkerIcon_Manager.Instance.Admin(), "events.svg", OzVisibility.VisibleOnCondition, "OzBlueControlButton OzControlButton", false);
 
             list.Add(markerTab);
             list.Add(iconTab);

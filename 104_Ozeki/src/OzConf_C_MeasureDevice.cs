@@ -24,7 +24,7 @@ namespace Ozeki
         #endregion
 
         [DataMember]
-        [OzA_Form("ForwardEveryMessage", Type = typeof(OzGPC_CheckBox), Description = "You may forward the measured data to your applications as messages.", Popup = "If you enable this option it will generate a lot of traffic.", Label = "", After = "Forward GPS data as messages", LabelPosition = OzA.LabelPosition.Next, GroupBox = "Message forwarding", TabPage = "General")]
+        [OzA_Form("ForwardEveryMessage", Type = typeof(OzGPC_CheckBox), Description = "You may forward the measured data to your applications as messages.", Popup = "If you enable this option it will generate a lot of traffic.", Label = "", After = "Forward GPS data as messages", LabelPosition = OzA.LabelPosition.Before, GroupBox = "Message forwarding", TabPage = "General")]
         public bool EnableUnconditionalForward
         { get; set; }
 
@@ -34,7 +34,7 @@ namespace Ozeki
         { get; set; }
 
         [DataMember]
-        [OzA_Form("ConnectOnStartup", Type = typeof(OzGPC_CheckBox), Description = "You can configure a default connection state for this device.", Popup = "If you enable this option this connection will go into connected state automatically, when the system is started.", Label = "", After = "Connect on startup", LabelPosition = OzA.LabelPosition.Next, GroupBox = "Startup", TabPage = "Advanced", GroupBoxHidden = true)]
+        [OzA_Form("ConnectOnStartup", Type = typeof(OzGPC_CheckBox), Description = "You can configure a default connection state for this device.", Popup = "If you enable this option this connection will go into connected state automatically, when the system is started.", Label = "", After = "Connect on startup", LabelPosition = OzA.LabelPosition.Before, GroupBox = "Startup", TabPage = "Advanced", GroupBoxHidden = true)]
         public override bool ConnectOnStartup
         {
             get;

@@ -48,7 +48,7 @@ namespace Ozeki
       Type = typeof(OzGPC_TextBox),
       TabPage = "General",
       GroupBox = "Marker",
-      LabelPosition = OzA.LabelPosition.Top,
+      LabelPosition = OzA.LabelPosition.Above,
       CSSStyle = "width: 220px;",
       Description = "Please provide a valid location string.",
       Popup = @"The location string can be an address or a pair of coordinates on the map.
@@ -71,7 +71,7 @@ namespace Ozeki
       TabPage = "General",
       GroupBox = "Icon",
       After = "<b>Show location marker name</b>",
-      LabelPosition = OzA.LabelPosition.Top,
+      LabelPosition = OzA.LabelPosition.Above,
       Description = "Check if you wish to display the marker's name<br> on the map. \r\n                This function works with custom markers only.",
       Order = 2)]
     public bool ShowName
@@ -119,7 +119,7 @@ namespace Ozeki
     [DataMember]
     [OzA_Form("MarkerEnabled",
       Label = "",
-      LabelPosition = OzA.LabelPosition.Top,
+      LabelPosition = OzA.LabelPosition.Above,
       After = "<b>Enable marker</b>",
       Description = "Enable or disable your marker on the map.",
       TabPage = "General",

@@ -30,7 +30,7 @@ namespace Ozeki
     [OzA_Validator(typeof(OzValidator_NotEmpty))]
     [OzA_Form("Icon",
       Type = typeof(OzGPC_PictureFileUpload),
-      LabelPosition = OzA.LabelPosition.Top,
+      LabelPosition = OzA.LabelPosition.Above,
       TabPage = "General",
       GroupBox = "Image",
       Description = "Please upload an image file to use as a custom marker.")]

@@ -1367,25 +1367,25 @@ namespace Ozeki
         private OzGSN createEditMenu(OzGSN mainMenu)
         {
             OzGSN editMenu = mainMenu.AddChild("Edit");
-            editMenu.AddChildType(PageName_SMSGateway_Routing, typeof(Page_NG_RoutingAll), OzVisibility._HomePageItem, "RouteLeftToRight_top_menu.svg");
+            editMenu.AddChildType(PageName_SMSGateway_Routing, typeof(Page_NG_RoutingAll), OzVisibility.Visible, "RouteLeftToRight_top_menu.svg");
             // The reporting page is found by name and added only when that type is present, here
             // and in CreatePages.
             Type reportingPage = OzReflection.FindTypeByName("Page_MessageReporting");
             if (reportingPage != null)
             {
-                editMenu.AddChildType(PageName_SMSGateway_Reporting, reportingPage, OzVisibility._HomePageItem, "databases_top_menu.svg");
+                editMenu.AddChildType(PageName_SMSGateway_Reporting, reportingPage, OzVisibility.Visible, "databases_top_menu.svg");
             }
-            editMenu.AddChildType(PageName_SMSGateway_Alarms, typeof(Page_Alarms), OzVisibility._HomePageItem, "Alerts_top_menu.png");
+            editMenu.AddChildType(PageName_SMSGateway_Alarms, typeof(Page_Alarms), OzVisibility.Visible, "Alerts_top_menu.png");
             editMenu.AddSeparator();
-            editMenu.AddChildType(PageName_SMSGatewaySettings, typeof(Page_SystemSettings), OzVisibility._HomePageItem, "OzGPC_SmartWelcome_Cog.svg");
+            editMenu.AddChildType(PageName_SMSGatewaySettings, typeof(Page_SystemSettings), OzVisibility.Visible, "OzGPC_SmartWelcome_Cog.svg");
             return editMenu;
         }
 
         //=====================================================================================
         private OzGSN createServiceProvidersMenu(OzGSN mainMenu)
         {
-            _serviceProvidersMenu = mainMenu.AddChild(PageName_SMSGateway_ServiceProviders, OzVisibility._HomePageItem);
-            _serviceProvidersMenu.AddChildType(PageName_SMSGateway_DriverInstall, Label_SMSGateway_DriverInstall, typeof(Page_Install_Connections), OzVisibility._HomePageItem, "PowerCord_top_menu.svg");
+            _serviceProvidersMenu = mainMenu.AddChild(PageName_SMSGateway_ServiceProviders, OzVisibility.Visible);
+            _serviceProvidersMenu.AddChildType(PageName_SMSGateway_DriverInstall, Label_SMSGateway_DriverInstall, typeof(Page_Install_Connections), OzVisibility.Visible, "PowerCord_top_menu.svg");
             _serviceProvidersMenu.AddSeparator();
 
             return _serviceProvidersMenu;
@@ -1394,8 +1394,8 @@ namespace Ozeki
         //=========================================================================================
         private OzGSN createUsersAndApplicationsMenu(OzGSN mainMenu)
         {
-            _usersAndApplicationsMenu = mainMenu.AddChild(PageName_SMSGateway_UsersAndApplications, OzVisibility._HomePageItem);
-            _usersAndApplicationsMenu.AddChildType(PageName_SMSGateway_UserInstall, Label_SMSGateway_AddUserOrApplication, typeof(Page_Install_Applications), OzVisibility._HomePageItem, "AddFriend_top_menu.svg");
+            _usersAndApplicationsMenu = mainMenu.AddChild(PageName_SMSGateway_UsersAndApplications, OzVisibility.Visible);
+            _usersAndApplicationsMenu.AddChildType(PageName_SMSGateway_UserInstall, Label_SMSGateway_AddUserOrApplication, typeof(Page_Install_Applications), OzVisibility.Visible, "AddFriend_top_menu.svg");
             _usersAndApplicationsMenu.AddSeparator();
 
             return _usersAndApplicationsMenu;
@@ -1407,9 +1407,9 @@ namespace Ozeki
             _viewMenu = mainMenu.AddChild("View");
             _viewMenu.AddLink("Messages", "?a=" + CyneTraStrings.UrlEncode(PageName_SMSGateway_ConnectionDetails), "MessageBubble_top_menu.svg");
             _viewMenu.AddLink(PageName_SMSGateway_ManagementConsole, HomeURL, "Wrench_top_menu.svg");
-            _viewMenu.AddChildType(PageName_SMSGateway_SubmitReferences, typeof(Page_SubmitReferences), OzVisibility._HomePageItem, "RouteLeftToRight_top_menu.svg");
-            _viewMenu.AddChildType(PageName_SMSGateway_ScheduledJobs, typeof(Page_ScheduledJobs), OzVisibility._HomePageItem, "OzTimerTypeIcon.png");
-            _viewMenu.AddChildType(PageName_SMSGateway_ServerEvents, typeof(Page_SystemEvents), OzVisibility._HomePageItem, "PC_top_menu.svg");
+            _viewMenu.AddChildType(PageName_SMSGateway_SubmitReferences, typeof(Page_SubmitReferences), OzVisibility.Visible, "RouteLeftToRight_top_menu.svg");
+            _viewMenu.AddChildType(PageName_SMSGateway_ScheduledJobs, typeof(Page_ScheduledJobs), OzVisibility.Visible, "OzTimerTypeIcon.png");
+            _viewMenu.AddChildType(PageName_SMSGateway_ServerEvents, typeof(Page_SystemEvents), OzVisibility.Visible, "PC_top_menu.svg");
             return _viewMenu;
         }
 
@@ -1418,9 +1418,9 @@ namespace Ozeki
         {
             OzGSN helpMenu = mainMenu.AddChild("Help");
             helpMenu.AddLink("Online documentation", "http://www.sms-docs.example", "onlineDocumentation_top_menu.png", OzTargetPage.Blank);
-            helpMenu.AddChildType(PageName_SMSGateway_Activation, typeof(Page_ProductActivation), OzVisibility._HomePageItem, "ProductActivation_top_menu.svg");
+            helpMenu.AddChildType(PageName_SMSGateway_Activation, typeof(Page_ProductActivation), OzVisibility.Visible, "ProductActivation_top_menu.svg");
             helpMenu.AddSeparator();
-            helpMenu.AddChildType(PageName_SMSGatewayAbout, typeof(Page_About), OzVisibility._HomePageItem, "Info.svg").AllowedUserGroups.Add(OzUserGroupManager.Instance.GroupAdministrators);
+            helpMenu.AddChildType(PageName_SMSGatewayAbout, typeof(Page_About), OzVisibility.Visible, "Info.svg").AllowedUserGroups.Add(OzUserGroupManager.Instance.GroupAdministrators);
             return helpMenu;
         }
         #endregion
@@ -1439,31 +1439,31 @@ namespace Ozeki
             // from then on.
             OzHttpRequestFilterURLRewriter.Instance.AddRewriter(urlRewriter);
 
-            AppSitemap.AddChildType(PageName_SMSGatewayHome, typeof(Page_SMSGateway_Home), OzVisibility._HiddenPageItem);
-            AppSitemap.AddChildType(PageName_SMSGatewaySend, typeof(Page_Composer), OzVisibility._HiddenPageItem);
-            AppSitemap.AddChildType(PageName_SMSGatewaySettings, typeof(Page_SystemSettings), OzVisibility._HiddenPageItem);
-            AppSitemap.AddChildType(PageName_SMSGateway_Alarms, typeof(Page_Alarms), OzVisibility._HiddenPageItem);
+            AppSitemap.AddChildType(PageName_SMSGatewayHome, typeof(Page_SMSGateway_Home), OzVisibility.Hidden);
+            AppSitemap.AddChildType(PageName_SMSGatewaySend, typeof(Page_Composer), OzVisibility.Hidden);
+            AppSitemap.AddChildType(PageName_SMSGatewaySettings, typeof(Page_SystemSettings), OzVisibility.Hidden);
+            AppSitemap.AddChildType(PageName_SMSGateway_Alarms, typeof(Page_Alarms), OzVisibility.Hidden);
 
-            AppSitemap.AddChildType(PageName_SMSGateway_Routing, typeof(Page_NG_RoutingAll), OzVisibility._HiddenPageItem).AllowedUserGroups.Add(OzUserGroupManager.Instance.GroupAdministrators);
-            AppSitemap.AddChildType(PageName_SMSGateway_DriverInstall, typeof(Page_Install_Connections), OzVisibility._HiddenPageItem).AllowedUserGroups.Add(OzUserGroupManager.Instance.GroupAdministrators); ;
-            AppSitemap.AddChildTypeWithInitParam("Connections", typeof(Page_Manager<OzC>), new object[] { OzConnectionManager.Instance }, OzVisibility._HiddenPageItem);
+            AppSitemap.AddChildType(PageName_SMSGateway_Routing, typeof(Page_NG_RoutingAll), OzVisibility.Hidden).AllowedUserGroups.Add(OzUserGroupManager.Instance.GroupAdministrators);
+            AppSitemap.AddChildType(PageName_SMSGateway_DriverInstall, typeof(Page_Install_Connections), OzVisibility.Hidden).AllowedUserGroups.Add(OzUserGroupManager.Instance.GroupAdministrators); ;
+            AppSitemap.AddChildTypeWithInitParam("Connections", typeof(Page_Manager<OzC>), new object[] { OzConnectionManager.Instance }, OzVisibility.Hidden);
 
-            AppSitemap.AddChildType(PageName_InstallSoloConnection, typeof(Page_Install_Solo_Connection), OzVisibility._HiddenPageItem);
-            AppSitemap.AddChildType(PageName_ConnectionList, typeof(Page_NG_Connections), OzVisibility._HiddenPageItem);
+            AppSitemap.AddChildType(PageName_InstallSoloConnection, typeof(Page_Install_Solo_Connection), OzVisibility.Hidden);
+            AppSitemap.AddChildType(PageName_ConnectionList, typeof(Page_NG_Connections), OzVisibility.Hidden);
             
-            AppSitemap.AddChildType(PageName_SMSGateway_UserInstall, typeof(Page_Install_Applications), OzVisibility._HiddenPageItem).AllowedUserGroups.Add(OzUserGroupManager.Instance.GroupAdministrators);
-            AppSitemap.AddChildType(PageName_InstallSoloApplication, typeof(Page_Install_Solo_Application), OzVisibility._HiddenPageItem);
-            AppSitemap.AddChildType(PageName_SMSGateway_SubmitReferences, typeof(Page_SubmitReferences), OzVisibility._HiddenPageItem).AllowedUserGroups.Add(OzUserGroupManager.Instance.GroupAdministrators);
-            AppSitemap.AddChildType(PageName_SMSGateway_ScheduledJobs, typeof(Page_ScheduledJobs), OzVisibility._HiddenPageItem).AllowedUserGroups.Add(OzUserGroupManager.Instance.GroupAdministrators);
-            AppSitemap.AddChildType(PageName_Services, typeof(Page_NG_Advanced), OzVisibility._HiddenPageItem);
+            AppSitemap.AddChildType(PageName_SMSGateway_UserInstall, typeof(Page_Install_Applications), OzVisibility.Hidden).AllowedUserGroups.Add(OzUserGroupManager.Instance.GroupAdministrators);
+            AppSitemap.AddChildType(PageName_InstallSoloApplication, typeof(Page_Install_Solo_Application), OzVisibility.Hidden);
+            AppSitemap.AddChildType(PageName_SMSGateway_SubmitReferences, typeof(Page_SubmitReferences), OzVisibility.Hidden).AllowedUserGroups.Add(OzUserGroupManager.Instance.GroupAdministrators);
+            AppSitemap.AddChildType(PageName_SMSGateway_ScheduledJobs, typeof(Page_ScheduledJobs), OzVisibility.Hidden).AllowedUserGroups.Add(OzUserGroupManager.Instance.GroupAdministrators);
+            AppSitemap.AddChildType(PageName_Services, typeof(Page_NG_Advanced), OzVisibility.Hidden);
             Type reportingPage = OzReflection.FindTypeByName("Page_MessageReporting");
             if (reportingPage != null)
             {
-                AppSitemap.AddChildType(PageName_SMSGateway_Reporting, reportingPage, OzVisibility._HiddenPageItem).AllowedUserGroups.Add(OzUserGroupManager.Instance.GroupAdministrators);
+                AppSitemap.AddChildType(PageName_SMSGateway_Reporting, reportingPage, OzVisibility.Hidden).AllowedUserGroups.Add(OzUserGroupManager.Instance.GroupAdministrators);
             }
-            AppSitemap.AddChildType(PageName_SMSGateway_ServerEvents, typeof(Page_SystemEvents), OzVisibility._HiddenPageItem).AllowedUserGroups.Add(OzUserGroupManager.Instance.GroupAdministrators);
-            AppSitemap.AddChildType(PageName_SMSGateway_Activation, typeof(Page_ProductActivation), OzVisibility._HiddenPageItem);
-            AppSitemap.AddChildTypeWithInitParam(PageName_SMSGatewayAbout, typeof(Page_App_About), new OzAppSMSGw[] { this }, OzVisibility._HomePageItem, "Info.svg");
+            AppSitemap.AddChildType(PageName_SMSGateway_ServerEvents, typeof(Page_SystemEvents), OzVisibility.Hidden).AllowedUserGroups.Add(OzUserGroupManager.Instance.GroupAdministrators);
+            AppSitemap.AddChildType(PageName_SMSGateway_Activation, typeof(Page_ProductActivation), OzVisibility.Hidden);
+            AppSitemap.AddChildTypeWithInitParam(PageName_SMSGatewayAbout, typeof(Page_App_About), new OzAppSMSGw[] { this }, OzVisibility.Visible, "Info.svg");
 
             createDetailsPages();
         }
@@ -1491,7 +1491,7 @@ namespace Ozeki
         {
             // AppSitemap must be set before the menu is created, since RefreshMenu reads the menu
             // from it.
-            AppSitemap = OzSiteMap.Instance.AddChild(AppName, OzVisibility._HiddenPageItem);
+            AppSitemap = OzSiteMap.Instance.AddChild(AppName, OzVisibility.Hidden);
             AppSitemap.Prefix = AppName;
             AppSitemap.AllowedUserGroups.Add(OzUserGroupManager.Instance.GroupAdministrators);
 

@@ -65,7 +65,7 @@ namespace Ozeki
 		public override OzVisibility GetVisiblity()
 		{
 			// Never listed in the UI and offers no tabs, so users cannot edit it directly.
-			return OzVisibility.Never;
+			return OzVisibility.Hidden;
 		}
 		//............................................................................
 		public override List<OzProvidedTabPage> GetTabs(OzHttpRequestParams r)

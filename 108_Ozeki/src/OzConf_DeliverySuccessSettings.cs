@@ -23,7 +23,7 @@ namespace Ozeki
 		//------------------------------------------------------------------------------------
 		#region Member variables, properties
 		//------------------------------------------------------------------------------------
-		[OzA_Form("EnableSendRetries", TabPage = "General", GroupBox = "Message resubmission", Label = "", After = "Enable resubmissions", LabelPosition = OzA.LabelPosition.Right, Description = "Try to resubmit messages, that could not be sent successfully on the first attempt.", Order = -1)]
+		[OzA_Form("EnableSendRetries", TabPage = "General", GroupBox = "Message resubmission", Label = "", After = "Enable resubmissions", LabelPosition = OzA.LabelPosition.After, Description = "Try to resubmit messages, that could not be sent successfully on the first attempt.", Order = -1)]
 		[DataMember]
 		public bool EnableSendRetries { get; set; }
 		//------------------------------------------------------------------------

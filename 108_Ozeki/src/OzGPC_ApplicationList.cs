@@ -107,7 +107,7 @@ namespace Ozeki
                 return false;
             }
 
-            if (c.GetVisiblity() == OzVisibility.NoVisibility)
+            if (c.GetVisiblity() == OzVisibility.Hidden)
             {
                 return false;
             }

@@ -33,7 +33,7 @@ namespace Ozeki
         {
             Type formType = GetFormType();
             OzEntityDescription d = new OzEntityDescription(formType);
-            d.Attribute<OzA_ListHeader>().CheckBoxVisible = OzVisibility.NotVisible;
+            d.Attribute<OzA_ListHeader>().CheckBoxVisible = OzVisibility.Hidden;
             OzGPC_Grid<OzC> grid = OzConnectionManager.Instance.AdminGridWithoutFilterCombo(d);
             grid.FilterManager.HideColumns(0);
             grid.FilterManager.HideColumns(5);

@@ -619,7 +619,7 @@ namespace Ozeki
 
 		OzGPC createCreditLog()
 		{
-			return CreditEventManager.Admin(OzAdminType.Admin);
+			return CreditEventManager.Admin(OzAdminType.GridWithForm);
 		}
 
         #endregion

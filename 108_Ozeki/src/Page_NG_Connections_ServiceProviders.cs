@@ -9,7 +9,7 @@ namespace Ozeki
         {
             // Lists network SMS connections, leaving out the catch-all service provider. The cast
             // assumes Admin returns a grid of connections.
-            var grid = OzConnectionManager.Instance.Admin(OzAdminType.Modify, x => x is IOzSMSNetConnection && !(x is OzC_AnySMSServiceProvider)) as OzGPC_Grid<OzC>;
+            var grid = OzConnectionManager.Instance.Admin(OzAdminType.Grid, x => x is IOzSMSNetConnection && !(x is OzC_AnySMSServiceProvider)) as OzGPC_Grid<OzC>;
             grid.AddClass("BlueGrid");
             (grid.Display.Title as OzGPC_Label).Text = "SMS service providers";
             Add(grid);

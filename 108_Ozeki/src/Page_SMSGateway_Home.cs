@@ -21,7 +21,7 @@ namespace Ozeki
             refreshLink.CSS.Box.MarginRight = "3px";
             refreshLink.CSS.Box.MarginTop = "-8px";
             refreshLink.CSSUpdate();
-            OzGPC_Routes_NiceGrid grid = new OzGPC_Routes_NiceGrid(expression, link, OzAdminType.FilterAndEdit);
+            OzGPC_Routes_NiceGrid grid = new OzGPC_Routes_NiceGrid(expression, link, OzAdminType.GridWithForm);
             grid.PageGrid.Orientation = OzListItemType.Vertical;
             grid.PageGrid.Grid.ActionsButtons.Add(refreshLink);
             grid.PageGrid.Grid.Display.Title = CreateRoutesHeader(headerTitle, headerImg);
@@ -81,7 +81,7 @@ namespace Ozeki
 
     internal class OzGPC_Routes_NiceGrid : OzGPC_Routes
     {
-        public OzGPC_Routes_NiceGrid(Expression<Func<OzRoutingRule, bool>> filter, string href, OzAdminType type = OzAdminType.FilterAndEdit)
+        public OzGPC_Routes_NiceGrid(Expression<Func<OzRoutingRule, bool>> filter, string href, OzAdminType type = OzAdminType.GridWithForm)
             : base(filter, href, type, smsNetBox: true, applicationName: FenreRaSMSGw.Instance.AppName)
         {
         }

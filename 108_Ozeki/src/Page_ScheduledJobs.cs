@@ -15,7 +15,7 @@ namespace Ozeki
 
         private OzGPC jobView()
         {
-            return OzScheduledJobManager.Instance.Admin(OzAdminType.FilterAndEdit);
+            return OzScheduledJobManager.Instance.Admin(OzAdminType.GridWithForm);
         }
 
         private OzGPC eventView()

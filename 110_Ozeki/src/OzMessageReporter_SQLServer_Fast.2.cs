@@ -349,7 +349,7 @@ namespace Ozeki
             OzGPC_NavigationPanel_DatabaseQueries x = new OzGPC_NavigationPanel_DatabaseQueries(DatabaseConnection, _failedQueryManager);
             x.CSS.Box.Height = "100%";
             x.CSSUpdate();
-            return new OzProvidedTabPage("Failed", x, "databases_top_menu.svg", OzVisibility.Everybody, iconClass:"");
+            return new OzProvidedTabPage("Failed", x, "databases_top_menu.svg", OzVisibility.Guest, iconClass:"");
         }
 
         protected OzProvidedTabPage createTab_SQLConsole()
@@ -415,7 +415,7 @@ namespace Ozeki
                 return (null);
             }
             OzGPC_HtmlRaw x = new OzGPC_HtmlRaw("<pre>" + s + "</pre>");
-            return new OzProvidedTabPage("Table layout", x, "databases_top_menu.svg", OzVisibility.Everybody, iconClass: "");
+            return new OzProvidedTabPage("Table layout", x, "databases_top_menu.svg", OzVisibility.Guest, iconClass: "");
         }
         #endregion
 

@@ -38,27 +38,27 @@ namespace Ozeki
         }
 
         [DataMember]
-        [OzA_Form("ModelPath", GroupBox = "Model", TabPage = "General",Order=40, Label = "FLUX model", LabelPosition = OzA.LabelPosition.Top, Type = typeof(OzGPC_ComboAIModels_Flux), Description = "Specify Flux model file path. AI model files can be download in GGUF format from <a href='https://huggingface.co/models?library=gguf&pipeline_tag=text-to-image&sort=trending'>huggingface.co</a>. Save model files into C:\\AIModels", Popup= "e.g.: flux1-dev-Q3_K.gguf<BR><B>Flux Model:</B> The Flux model integrates and orchestrates the work of the following image generation models, \r\nensuring they work together seamlessly.")]
+        [OzA_Form("ModelPath", GroupBox = "Model", TabPage = "General",Order=40, Label = "FLUX model", LabelPosition = OzA.LabelPosition.Above, Type = typeof(OzGPC_ComboAIModels_Flux), Description = "Specify Flux model file path. AI model files can be download in GGUF format from <a href='https://huggingface.co/models?library=gguf&pipeline_tag=text-to-image&sort=trending'>huggingface.co</a>. Save model files into C:\\AIModels", Popup= "e.g.: flux1-dev-Q3_K.gguf<BR><B>Flux Model:</B> The Flux model integrates and orchestrates the work of the following image generation models, \r\nensuring they work together seamlessly.")]
         public string ModelPath { get; set; }
 
         [DataMember]
-        [OzA_Form("ClipModelPath", GroupBox = "Model", TabPage = "General", Order = 42,Label = "Clip model", LabelPosition = OzA.LabelPosition.Top, Type = typeof(OzGPC_ComboAIModels_Clip), Popup="e.g.: clip_l.safetensors<br><b>CLIP Model:</B> This model is used to encode the text input, capturing key features and semantic information.\r\nIt helps the system understand the context and details of the text prompt")]
+        [OzA_Form("ClipModelPath", GroupBox = "Model", TabPage = "General", Order = 42,Label = "Clip model", LabelPosition = OzA.LabelPosition.Above, Type = typeof(OzGPC_ComboAIModels_Clip), Popup="e.g.: clip_l.safetensors<br><b>CLIP Model:</B> This model is used to encode the text input, capturing key features and semantic information.\r\nIt helps the system understand the context and details of the text prompt")]
         public string ClipModelPath { get; set; }
 
         [DataMember]
-        [OzA_Form("T5xxlModelPath", GroupBox = "Model", TabPage = "General", Order = 44, Label = "T5XXL model", LabelPosition = OzA.LabelPosition.Top, Type = typeof(OzGPC_ComboAIModels_T5xxl), Popup= "e.g.: t5xxl_fp16.safetensors<br><B>T5XXL Model:</B> This large language model processes the text input to expand or refine the descriptions, \r\nproviding richer semantic information. It enhances the text understanding, making the generated \r\nimages more accurate and detailed")]
+        [OzA_Form("T5xxlModelPath", GroupBox = "Model", TabPage = "General", Order = 44, Label = "T5XXL model", LabelPosition = OzA.LabelPosition.Above, Type = typeof(OzGPC_ComboAIModels_T5xxl), Popup= "e.g.: t5xxl_fp16.safetensors<br><B>T5XXL Model:</B> This large language model processes the text input to expand or refine the descriptions, \r\nproviding richer semantic information. It enhances the text understanding, making the generated \r\nimages more accurate and detailed")]
         public string T5xxlModelPath { get; set; }
 
         [DataMember]
-        [OzA_Form("AEModelPath", GroupBox = "Model", TabPage = "General", Order = 46, Label = "AE model path", LabelPosition = OzA.LabelPosition.Top, Type = typeof(OzGPC_ComboAIModels_AE), Popup= "e.g.: ae.safetensors<BR><b>AE Model (Autoencoder):</b> The AE model, often referred to as a VAE (Variational Autoencoder), \r\nis used for generating the actual images It takes the processed text information and converts it into a visual representation")]
+        [OzA_Form("AEModelPath", GroupBox = "Model", TabPage = "General", Order = 46, Label = "AE model path", LabelPosition = OzA.LabelPosition.Above, Type = typeof(OzGPC_ComboAIModels_AE), Popup= "e.g.: ae.safetensors<BR><b>AE Model (Autoencoder):</b> The AE model, often referred to as a VAE (Variational Autoencoder), \r\nis used for generating the actual images It takes the processed text information and converts it into a visual representation")]
         public string AEModelPath { get; set; }
 
         [DataMember]
-        [OzA_Form("ImageWidth", GroupBox = "Image", TabPage = "General", Order = 48, Label ="Width", LabelPosition=OzA.LabelPosition.Left,After="pixels",Type = typeof(OzGPC_NumberPickerInt), Description = "Please specify the image dimensions used to create the image. Some models are only capable of generating a certain image size. Most models are best at 1024x1024.")]
+        [OzA_Form("ImageWidth", GroupBox = "Image", TabPage = "General", Order = 48, Label ="Width", LabelPosition=OzA.LabelPosition.Before,After="pixels",Type = typeof(OzGPC_NumberPickerInt), Description = "Please specify the image dimensions used to create the image. Some models are only capable of generating a certain image size. Most models are best at 1024x1024.")]
         public int ImageWidth { get; set; }
 
         [DataMember]
-        [OzA_Form("ImageHeight", GroupBox = "Image", TabPage = "General", Order = 50, Label = "Height", LabelPosition = OzA.LabelPosition.Left, After = "pixels", Type = typeof(OzGPC_NumberPickerInt))]
+        [OzA_Form("ImageHeight", GroupBox = "Image", TabPage = "General", Order = 50, Label = "Height", LabelPosition = OzA.LabelPosition.Before, After = "pixels", Type = typeof(OzGPC_NumberPickerInt))]
         public int ImageHeight { get; set; }
 
         /// <summary>
@@ -394,11 +394,11 @@ namespace Ozeki
         {
             var gpcStatistics = new OzGPC_Null();
 
-            var ret = new OzProvidedTabPage("Unload", gpcStatistics, "OzIcon_Essentials/dislike.svg", OzVisibility.Always, "OzOrangeControlButton OzControlButton")
+            var ret = new OzProvidedTabPage("Unload", gpcStatistics, "OzIcon_Essentials/dislike.svg", OzVisibility.Visible, "OzOrangeControlButton OzControlButton")
             {
                 RaiseButtonEvent = true,
                 Order = 1000,
-                TabVisible = OzVisibility.Never,
+                TabVisible = OzVisibility.Hidden,
             };
             ret.OnButtonClick += Unload_OnButtonClick;
             return ret;

@@ -947,12 +947,12 @@ namespace Ozeki
         public override List<OzProvidedTabPage> GetTabs(OzHttpRequestParams r)
         {
             List<OzProvidedTabPage> tabpages = new List<OzProvidedTabPage>();
-            var sqlTabpage = new OzProvidedTabPage("SQL", this.GetTestGPC(), "test.svg", OzVisibility.Show, "OzRedControlButton OzControlButton", false);
+            var sqlTabpage = new OzProvidedTabPage("SQL", this.GetTestGPC(), "test.svg", OzVisibility.Visible, "OzRedControlButton OzControlButton", false);
             tabpages.Add(sqlTabpage);
             tabpages.AddRange(base.GetTabs(r));
             tabpages.Add(Tabpage_FailSafeExecution());
 
-            var dbConnectionHelp = new OzProvidedTabPage("Help", new OzGPC_DatabaseConnectinHelp(), "", OzVisibility.Hide, "OzBlueControlButton OzControlButton", false);
+            var dbConnectionHelp = new OzProvidedTabPage("Help", new OzGPC_DatabaseConnectinHelp(), "", OzVisibility.Hidden, "OzBlueControlButton OzControlButton", false);
             tabpages.Add(dbConnectionHelp);
 
             return tabpages;
@@ -962,7 +962,7 @@ namespace Ozeki
         {
             var failSafeExecutionGPC = new OzGPC_NavigationPanel_DatabaseQueries(this, this.FailedQueryManager);
 
-            return new OzProvidedTabPage("Fail safe execution", failSafeExecutionGPC, "", OzVisibility.Hide, "OzBlueControlButton OzControlButton", false);
+            return new OzProvidedTabPage("Fail safe execution", failSafeExecutionGPC, "", OzVisibility.Hidden, "OzBlueControlButton OzControlButton", false);
         }
         #endregion
 
@@ -1096,7 +1096,7 @@ namespace Ozeki
         }
 
         [OzA_Form("Domain",
-            Visibility = OzVisibility.Hide)]
+            Visibility = OzVisibility.Hidden)]
         public override string Domain
         {
             get { return base.Domain; }

@@ -304,7 +304,7 @@ namespace Ozeki
             loadSQLConsole();
             
             var td = new OzProvidedTabPage("SQL", _sqlConsoleContainer, "databases_top_menu.svg",
-                OzVisibility.Highlighted, "OzGreenControlButton OzControlButton", true);
+                OzVisibility.Visible, "OzGreenControlButton OzControlButton", true);
             return td;
         }
 
@@ -457,7 +457,7 @@ ALTER TABLE ozekimessageout ADD INDEX (id); ");
                 return null;
             var helpContainer = new OzGPC_HtmlRaw("<pre style='width:100%'>" + tableSample + "</pre>");
             var td = new OzProvidedTabPage("Table layout", helpContainer, "databases_top_menu.svg",
-                OzVisibility.Normal, "", true);
+                OzVisibility.Visible, "", true);
             return td;
         }
 
@@ -482,7 +482,7 @@ ALTER TABLE ozekimessageout ADD INDEX (id); ");
         {
             var gpc = new OzGPC_NavigationPanel_DatabaseQueries(DbConn, _failedQueryManager);
             var td = new OzProvidedTabPage("Failed", gpc, "databases_top_menu.svg",
-                OzVisibility.Normal, "", true);
+                OzVisibility.Visible, "", true);
             return td;
         }
         #endregion

@@ -29,11 +29,11 @@ namespace Ozeki
         public OzConf_Database DB { get; set; }
 
         [DataMember]
-        [OzA_Form("SQLSelectSendString", Order = 70, Label = "", Description = "SQL SELECT statement used for polling messages", TabPage = TabPageSend, GroupBox = GROUPBOX_POLLING, Type = typeof(OzGPC_CodeEditor), InitParameters = new object[] { SolvaVexSyntax.SQL }, CSSStyle = "height:70px; width:450px;", LabelPosition = OzA.LabelPosition.TOP)]
+        [OzA_Form("SQLSelectSendString", Order = 70, Label = "", Description = "SQL SELECT statement used for polling messages", TabPage = TabPageSend, GroupBox = GROUPBOX_POLLING, Type = typeof(OzGPC_CodeEditor), InitParameters = new object[] { SolvaVexSyntax.SQL }, CSSStyle = "height:70px; width:450px;", LabelPosition = OzA.LabelPosition.Above)]
         public string SQLSelectSendString { get; set; }
 
         [DataMember]
-        [OzA_Form("UsePolling", Order = 80, Label="", After="Enable periodic SQL requests", Description="Please check the following chekbox to use this connection for outgoing messages", TabPage = TabPageSend, GroupBox= GROUPBOX_POLLING, Type = typeof(OzGPC_CheckBox), LabelPosition = OzA.LabelPosition.TOP)]
+        [OzA_Form("UsePolling", Order = 80, Label="", After="Enable periodic SQL requests", Description="Please check the following chekbox to use this connection for outgoing messages", TabPage = TabPageSend, GroupBox= GROUPBOX_POLLING, Type = typeof(OzGPC_CheckBox), LabelPosition = OzA.LabelPosition.Above)]
         public bool UsePolling { get; set; }
 
         [DataMember]
@@ -41,27 +41,27 @@ namespace Ozeki
         public int MaximumNumberOfMessages_ToSendWithOnePoll { get; set; }
 
         [DataMember]
-        [OzA_Form("SqlUpdateOnSuccessfulPoll", Order = 100, Label="", Description="SQL UPDATE used if the polling was successful", TabPage = TabPageSend, GroupBox = "Sending", Type = typeof(OzGPC_CodeEditor), InitParameters = new object[] { SolvaVexSyntax.SQL }, CSSStyle = "height:70px; width:450px", LabelPosition = OzA.LabelPosition.TOP)]
+        [OzA_Form("SqlUpdateOnSuccessfulPoll", Order = 100, Label="", Description="SQL UPDATE used if the polling was successful", TabPage = TabPageSend, GroupBox = "Sending", Type = typeof(OzGPC_CodeEditor), InitParameters = new object[] { SolvaVexSyntax.SQL }, CSSStyle = "height:70px; width:450px", LabelPosition = OzA.LabelPosition.Above)]
         public virtual string SQLUpdateOnPollingWasSuccessful { get; set; }
 
         [DataMember]
-        [OzA_Form("SqlUpdateOnSuccessfulSubmit", Order = 110, Label = "", Description = "SQL UPDATE used if the message is sucessfully sent", TabPage = TabPageSend, GroupBox = "Sending", Type = typeof(OzGPC_CodeEditor), InitParameters = new object[] { SolvaVexSyntax.SQL }, CSSStyle = "height:70px; width:450px", LabelPosition = OzA.LabelPosition.TOP)]
+        [OzA_Form("SqlUpdateOnSuccessfulSubmit", Order = 110, Label = "", Description = "SQL UPDATE used if the message is sucessfully sent", TabPage = TabPageSend, GroupBox = "Sending", Type = typeof(OzGPC_CodeEditor), InitParameters = new object[] { SolvaVexSyntax.SQL }, CSSStyle = "height:70px; width:450px", LabelPosition = OzA.LabelPosition.Above)]
         public virtual string SQLUpdateOnSubmitAccepted { get; set; }
         
         [DataMember]
-        [OzA_Form("SqlUpdateOnSubmitFailure", Order = 120, Label = "", Description = "SQL UPDATE used if the message has not been sent", TabPage = TabPageSend, GroupBox = "Sending", Type = typeof(OzGPC_CodeEditor), InitParameters = new object[] { SolvaVexSyntax.SQL }, CSSStyle = "height:70px; width:450px", LabelPosition = OzA.LabelPosition.TOP)]
+        [OzA_Form("SqlUpdateOnSubmitFailure", Order = 120, Label = "", Description = "SQL UPDATE used if the message has not been sent", TabPage = TabPageSend, GroupBox = "Sending", Type = typeof(OzGPC_CodeEditor), InitParameters = new object[] { SolvaVexSyntax.SQL }, CSSStyle = "height:70px; width:450px", LabelPosition = OzA.LabelPosition.Above)]
         public virtual string SQLUpdateOnSubmitRejected { get; set; }
 
         [DataMember]
-        [OzA_Form("SqlUpdateOnDelivery", Order = 130, Label = "", Description = "SQL UPDATE used if the message has been delivered", TabPage = TabPageSend, GroupBox = "Delivery report", Type = typeof(OzGPC_CodeEditor), InitParameters = new object[] { SolvaVexSyntax.SQL }, CSSStyle = "height:70px; width:450px", LabelPosition = OzA.LabelPosition.TOP)]
+        [OzA_Form("SqlUpdateOnDelivery", Order = 130, Label = "", Description = "SQL UPDATE used if the message has been delivered", TabPage = TabPageSend, GroupBox = "Delivery report", Type = typeof(OzGPC_CodeEditor), InitParameters = new object[] { SolvaVexSyntax.SQL }, CSSStyle = "height:70px; width:450px", LabelPosition = OzA.LabelPosition.Above)]
         public virtual string SQLUpdateOnSuccessfulDelivery { get; set; }
 
         [DataMember]
-        [OzA_Form("SqlUpdateOnDeliveryFailure", Order = 140, Label = "", Description = "SQL UPDATE used if the message has not been delivered", TabPage = TabPageSend, GroupBox = "Delivery report", Type = typeof(OzGPC_CodeEditor), InitParameters = new object[] { SolvaVexSyntax.SQL }, CSSStyle = "height:70px; width:450px", LabelPosition = OzA.LabelPosition.TOP)]
+        [OzA_Form("SqlUpdateOnDeliveryFailure", Order = 140, Label = "", Description = "SQL UPDATE used if the message has not been delivered", TabPage = TabPageSend, GroupBox = "Delivery report", Type = typeof(OzGPC_CodeEditor), InitParameters = new object[] { SolvaVexSyntax.SQL }, CSSStyle = "height:70px; width:450px", LabelPosition = OzA.LabelPosition.Above)]
         public virtual string SQLUpdateOnDeliveryFailure { get; set; }
 
         [DataMember]
-        [OzA_Form("SQLInsertstatement" , Order = 150, Label = "", Description = "SQL INSERT statement used for inserting incoming messages", Below = "Prior to insert, prepare the message text for special characters", BelowType = OzA.BelowType.NOTE, TabPage = TabPageReceive, GroupBox = GROUPBOX_SQL_RECEIVING_SETTINGS, Type = typeof(OzGPC_CodeEditor), InitParameters = new object[] { SolvaVexSyntax.SQL }, CSSStyle = "height:160px; width:450px", LabelPosition = OzA.LabelPosition.TOP)]
+        [OzA_Form("SQLInsertstatement" , Order = 150, Label = "", Description = "SQL INSERT statement used for inserting incoming messages", Below = "Prior to insert, prepare the message text for special characters", BelowType = OzA.BelowType.NOTE, TabPage = TabPageReceive, GroupBox = GROUPBOX_SQL_RECEIVING_SETTINGS, Type = typeof(OzGPC_CodeEditor), InitParameters = new object[] { SolvaVexSyntax.SQL }, CSSStyle = "height:160px; width:450px", LabelPosition = OzA.LabelPosition.Above)]
         public virtual string SQLInsertStatement { get; set; }
 
         [DataMember]
@@ -80,11 +80,11 @@ namespace Ozeki
         public string DateFormatString { get; set; }
 
         [DataMember]
-        [OzA_Form("UnicodeSQLTemplates", TabPage = "Advanced", Order = 370, GroupBox = "SQL execution", Label = "", Description = "Select this option if you wish to use unicode templates", After = "Allow unicode SQL commands", Popup = "Standard sql commands don't require you to use unicode, but if you wish to include special charactes in table names, you may wish to enable this option", LabelPosition = OzA.LabelPosition.TOP, Type = typeof(OzGPC_CheckBox))]
+        [OzA_Form("UnicodeSQLTemplates", TabPage = "Advanced", Order = 370, GroupBox = "SQL execution", Label = "", Description = "Select this option if you wish to use unicode templates", After = "Allow unicode SQL commands", Popup = "Standard sql commands don't require you to use unicode, but if you wish to include special charactes in table names, you may wish to enable this option", LabelPosition = OzA.LabelPosition.Above, Type = typeof(OzGPC_CheckBox))]
         public bool AllowUnicodeTemplates { get; set; }
         
         [DataMember]
-        [OzA_Form("DailyLog", TabPage = "Advanced", Order = 380,  Label = "", GroupBox = "Log level", After="Backup SQL commands", Popup = "You can save all SQL commands in a txt file for backup purposes. A new backup txt file is created for every day. These files are not deleted during log rotation.", LabelPosition = OzA.LabelPosition.TOP, Type = typeof(OzGPC_CheckBox))]
+        [OzA_Form("DailyLog", TabPage = "Advanced", Order = 380,  Label = "", GroupBox = "Log level", After="Backup SQL commands", Popup = "You can save all SQL commands in a txt file for backup purposes. A new backup txt file is created for every day. These files are not deleted during log rotation.", LabelPosition = OzA.LabelPosition.Above, Type = typeof(OzGPC_CheckBox))]
         public bool UseDailyTxtLog { get; set; }
 
 
@@ -93,7 +93,7 @@ namespace Ozeki
 
 
         [DataMember]
-        [OzA_Form("UsePeriodicReconnect", TabPage = "Advanced", Order = 800, GroupBox = "Connection maintenance", GroupBoxHidden = true, Label = "", After = "Enable periodic reconnects", Description = "Some database servers and database client libs do not free up resources properly. Because of this, long lasting open connections can eat up system resources, such as memory over time. You can overcome this by closing and reopening the connection periodicly.", LabelPosition = OzA.LabelPosition.TOP, Type = typeof(OzGPC_CheckBox))]
+        [OzA_Form("UsePeriodicReconnect", TabPage = "Advanced", Order = 800, GroupBox = "Connection maintenance", GroupBoxHidden = true, Label = "", After = "Enable periodic reconnects", Description = "Some database servers and database client libs do not free up resources properly. Because of this, long lasting open connections can eat up system resources, such as memory over time. You can overcome this by closing and reopening the connection periodicly.", LabelPosition = OzA.LabelPosition.Above, Type = typeof(OzGPC_CheckBox))]
         public bool UsePeriodicReconnects { get; set; }
 
         [DataMember]

@@ -30,13 +30,13 @@ namespace Ozeki
         /// <summary>
         /// Controls whether to store failed SQL queries for later execution.
         /// </summary>
-        [DataMember, OzA_Form("FailSafe", Label = "", LabelPosition = OzA.LabelPosition.Top, After = "Enable fail safe query execution", Description = "Ozeki offers fail safe SQL command execution.If you enable this feature, changes to your database won't be lost even if the database server is temporarily offline.", Popup = "If you enable fail safe execution, and your database server is offline, SQL commands, that would make changes will be saved for later execution. When the database server becomes available, they will be executed automatically", TabPage = "Advanced", GroupBoxHidden=true, GroupBox = "SQL execution", Order=352)]
+        [DataMember, OzA_Form("FailSafe", Label = "", LabelPosition = OzA.LabelPosition.Above, After = "Enable fail safe query execution", Description = "Ozeki offers fail safe SQL command execution.If you enable this feature, changes to your database won't be lost even if the database server is temporarily offline.", Popup = "If you enable fail safe execution, and your database server is offline, SQL commands, that would make changes will be saved for later execution. When the database server becomes available, they will be executed automatically", TabPage = "Advanced", GroupBoxHidden=true, GroupBox = "SQL execution", Order=352)]
         public bool EnableFailSafeExecution { get; set; }
 
         /// <summary>
         /// Controls whether to drop and recreate the database connection after a failed SQL command.
         /// </summary>
-        [DataMember, OzA_Form("ReconnectOnError", Label = "", LabelPosition = OzA.LabelPosition.Top, After="Reset database connection after error", Popup="If you enable this option Ozeki will try to disconnect/reconnect the database link in case it experiences an error", TabPage="Advanced", GroupBoxHidden=true, GroupBox="SQL execution", Order=353)]
+        [DataMember, OzA_Form("ReconnectOnError", Label = "", LabelPosition = OzA.LabelPosition.Above, After="Reset database connection after error", Popup="If you enable this option Ozeki will try to disconnect/reconnect the database link in case it experiences an error", TabPage="Advanced", GroupBoxHidden=true, GroupBox="SQL execution", Order=353)]
         public bool ReconnectOnError { get; set; }
 
         /// <summary>
@@ -48,13 +48,13 @@ namespace Ozeki
         /// <summary>
         /// Controls whether to preserve the provided static connection string, or generate one instead from the individual params.
         /// </summary>
-        [DataMember, OzA_Form("UseConnectionStringAdvanced", Label = "", LabelPosition=OzA.LabelPosition.Top, After = "Use custom connection string", Type = typeof(OzGPC_CheckBox), GroupBox = "Custom connection string", TabPage = "Advanced", Order=351, GroupBoxHidden=true, Description = "If you enable this option the connection string provided here will be used to connect to your database.")]
+        [DataMember, OzA_Form("UseConnectionStringAdvanced", Label = "", LabelPosition=OzA.LabelPosition.Above, After = "Use custom connection string", Type = typeof(OzGPC_CheckBox), GroupBox = "Custom connection string", TabPage = "Advanced", Order=351, GroupBoxHidden=true, Description = "If you enable this option the connection string provided here will be used to connect to your database.")]
         public bool UseConnectionStringAdvanced { get; set; }
 
         /// <summary>
         /// Contains a connection string to be used instead of generating one from the individual user provided params.
         /// </summary>
-        [OzA_Form("ConnectionStringAdvanced", Label = "Connection string", CSSStyle = "width: 100%", LabelPosition = OzA.LabelPosition.Top, Type = typeof(OzGPC_TextArea), InitParameters = new object[] { "", "", "", 10, 50, 340, false }, GroupBox = "Custom connection string", TabPage = "Advanced", Order=351, GroupBoxHidden=true)]
+        [OzA_Form("ConnectionStringAdvanced", Label = "Connection string", CSSStyle = "width: 100%", LabelPosition = OzA.LabelPosition.Above, Type = typeof(OzGPC_TextArea), InitParameters = new object[] { "", "", "", 10, 50, 340, false }, GroupBox = "Custom connection string", TabPage = "Advanced", Order=351, GroupBoxHidden=true)]
         public string ConnectionStringAdvanced { get; set; }
 
         /// <summary>
@@ -89,19 +89,19 @@ namespace Ozeki
         /// <summary>
         /// Controls whether to use the internal stopwatch
         /// </summary>
-        [DataMember, OzA_Form("TimeLog", TabPage = "Advanced", Order=360, Type=typeof(OzGPC_CheckBox), LabelPosition = OzA.LabelPosition.Top, GroupBox = "Log level", GroupBoxHidden=true, After="Log SQL command execution times", Popup="You can operate a stopwatch to measure how long each database query takes")]
+        [DataMember, OzA_Form("TimeLog", TabPage = "Advanced", Order=360, Type=typeof(OzGPC_CheckBox), LabelPosition = OzA.LabelPosition.Above, GroupBox = "Log level", GroupBoxHidden=true, After="Log SQL command execution times", Popup="You can operate a stopwatch to measure how long each database query takes")]
         public bool UseTimeLog { get; set; }
 
         /// <summary>
         /// True if the user wants to use manipulation statements in the log. False if not.
         /// </summary>
-        [DataMember, OzA_Form("ManipulationCommandLog", TabPage = "Advanced", Order=361, Type = typeof(OzGPC_CheckBox), Label = "", LabelPosition = OzA.LabelPosition.Top, GroupBox = "Log level", After = "Log SQL commands", Popup="Log INSERT, UPDATE and DELETE statements.")]
+        [DataMember, OzA_Form("ManipulationCommandLog", TabPage = "Advanced", Order=361, Type = typeof(OzGPC_CheckBox), Label = "", LabelPosition = OzA.LabelPosition.Above, GroupBox = "Log level", After = "Log SQL commands", Popup="Log INSERT, UPDATE and DELETE statements.")]
         public bool UseManipulationCommandLog { get; set; }
 
         /// <summary>
         /// True, if the user wants to use query statements in the log. False if not.
         /// </summary>
-        [DataMember, OzA_Form("QueryCommandLog", TabPage = "Advanced", Order=362, Type = typeof(OzGPC_CheckBox), Label = "", LabelPosition = OzA.LabelPosition.Top, GroupBox = "Log level", After = "Log SQL queries", Popup="Log SELECT statements.")]
+        [DataMember, OzA_Form("QueryCommandLog", TabPage = "Advanced", Order=362, Type = typeof(OzGPC_CheckBox), Label = "", LabelPosition = OzA.LabelPosition.Above, GroupBox = "Log level", After = "Log SQL queries", Popup="Log SELECT statements.")]
         public bool UseQueryCommandLog { get; set; }
 
         /// <summary>

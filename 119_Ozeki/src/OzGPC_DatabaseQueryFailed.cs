@@ -29,7 +29,7 @@ namespace Ozeki
 
       // The cast yields null if Admin returns anything else, and the next ActionsButtons access
       // would then throw.
-      OzGPC_Grid<OzSQLCommand> grid = failedQueryManager.FailedQueries.Admin(OzAdminType.ItemListing) as OzGPC_Grid<OzSQLCommand>;
+      OzGPC_Grid<OzSQLCommand> grid = failedQueryManager.FailedQueries.Admin(OzAdminType.Grid) as OzGPC_Grid<OzSQLCommand>;
 
       OzGPC_Button ozGpcButton = new OzGPC_Button("Execute now");
       ozGpcButton.JS.OnClick += new EventHandler<OzAjaxUpdateArgs>(this.ButtonExecuteNow_OnClick);

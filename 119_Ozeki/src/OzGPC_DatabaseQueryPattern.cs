@@ -20,7 +20,7 @@ namespace Ozeki
 
       this.Add<OzGPC_SectionSubTitle>(ozGpcSectionSubTitle);
       // The item editor writes directly to the manager's pattern store.
-      this.Add((OzGPC) connection.FailedQueryStorePattern.Admin(OzAdminType.ItemEditor));
+      this.Add((OzGPC) connection.FailedQueryStorePattern.Admin(OzAdminType.GridWithForm));
     }
   }
 }

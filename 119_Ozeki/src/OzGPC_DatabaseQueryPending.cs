@@ -27,7 +27,7 @@ namespace Ozeki
       this.Add<OzGPC_SectionSubTitle>(ozGpcSectionSubTitle);
 
       // The cast yields null if Admin returns anything else, and the next line would then throw.
-      OzGPC_Grid<OzSQLCommand> grid = failedQueryManager.PendingQueries.Admin(OzAdminType.ItemListing) as OzGPC_Grid<OzSQLCommand>;
+      OzGPC_Grid<OzSQLCommand> grid = failedQueryManager.PendingQueries.Admin(OzAdminType.Grid) as OzGPC_Grid<OzSQLCommand>;
 
       OzGPC_Button ozGpcButton = new OzGPC_Button("Execute now");
       ozGpcButton.JS.OnClick += new EventHandler<OzAjaxUpdateArgs>(this.ButtonExecuteNow_OnClick);

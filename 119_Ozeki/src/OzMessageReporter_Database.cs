@@ -40,7 +40,7 @@ namespace Ozeki {
             OzDatabaseReportingVisualization summery = new OzDatabaseReportingVisualization();
             summery.DataSource = this;
 
-            return new OzProvidedTabPage("Charts", summery, "BarChart_top_menu.svg", OzVisibility.Always, "OzGreenControlButton OzControlButton");
+            return new OzProvidedTabPage("Charts", summery, "BarChart_top_menu.svg", OzVisibility.Visible, "OzGreenControlButton OzControlButton");
         }
 
         private void createFailedQueryManager() {
@@ -61,7 +61,7 @@ namespace Ozeki {
             databasePanel.CSS.Box.Height = "100%";
             databasePanel.CSSUpdate();
 
-            return new OzProvidedTabPage("Failed", databasePanel, "databases_top_menu.svg", OzVisibility.OnlyUsersWithRight, "");
+            return new OzProvidedTabPage("Failed", databasePanel, "databases_top_menu.svg", OzVisibility.SystemUsersOnly, "");
         }
 
         protected OzProvidedTabPage createHelp() {
@@ -72,7 +72,7 @@ namespace Ozeki {
 
             OzGPC_HtmlRaw RawHtml = new OzGPC_HtmlRaw("<pre>" + tableLayout + "</pre>");
 
-            return new OzProvidedTabPage("Table layout", RawHtml, "databases_top_menu.svg", OzVisibility.OnlyUsersWithRight, "");
+            return new OzProvidedTabPage("Table layout", RawHtml, "databases_top_menu.svg", OzVisibility.SystemUsersOnly, "");
         }
 
         protected virtual String GetSampleTable() {
@@ -83,7 +83,7 @@ namespace Ozeki {
         protected OzProvidedTabPage createTabpage_HelpKeywords() {
             OzGPC_HtmlRaw KeyWordTable = new OzGPC_HtmlRaw(getSQLKeys());
 
-            return new OzProvidedTabPage("Keywords", KeyWordTable, "databases_top_menu.svg", OzVisibility.OnlyUsersWithRight, "");
+            return new OzProvidedTabPage("Keywords", KeyWordTable, "databases_top_menu.svg", OzVisibility.SystemUsersOnly, "");
         }
 
         private String getSQLKeys() {
@@ -130,7 +130,7 @@ namespace Ozeki {
 
             sqlConsoleContainer.Content = sqlGPC;
 
-            return new OzProvidedTabPage("SQL", sqlConsoleContainer, "databases_top_menu.svg", OzVisibility.Always, "OzRedControlButton OzControlButton");
+            return new OzProvidedTabPage("SQL", sqlConsoleContainer, "databases_top_menu.svg", OzVisibility.Visible, "OzRedControlButton OzControlButton");
         }
 
         private OzGPC createSQLGPC() {

@@ -22,7 +22,7 @@ namespace Ozeki
 
         [DataMember]
         [OzA_List("Query")]
-        [OzA_Form("Query", Label = "", Description = "SQL query", TabPage = "General", GroupBox = "SQL", Type = typeof(OzGPC_CodeEditor), InitParameters = new object[] { SolvaVexSyntax.SQL }, CSSStyle = "height:70px; width:450px;", LabelPosition = OzA.LabelPosition.TOP)]
+        [OzA_Form("Query", Label = "", Description = "SQL query", TabPage = "General", GroupBox = "SQL", Type = typeof(OzGPC_CodeEditor), InitParameters = new object[] { SolvaVexSyntax.SQL }, CSSStyle = "height:70px; width:450px;", LabelPosition = OzA.LabelPosition.Above)]
         public string Query { get; set; }
 
         [DataMember]

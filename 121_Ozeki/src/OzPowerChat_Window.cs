@@ -28,12 +28,12 @@ namespace Ozeki
 
         protected OzProvidedTabPage createTab_Chat(){
             ChatForC = new OzGPC_SessionContainer<OzGPC_ChatForC>(OzSessionType.PageParameter, C);
-            return new OzProvidedTabPage("Chat", ChatForC, "MessageSettings_top_menu.svg", OzVisibility.Administrator, "OzGreenControlButton OzControlButton");
+            return new OzProvidedTabPage("Chat", ChatForC, "MessageSettings_top_menu.svg", OzVisibility.AdminOnly, "OzGreenControlButton OzControlButton");
         }
 
         protected OzProvidedTabPage createTab_ChatHome(){
             var chatForC = new OzGPC_ChatForDesktop();
-            return new OzProvidedTabPage("Chat", chatForC, "MessageSettings_top_menu.svg", OzVisibility.Administrator, "OzGreenControlButton OzControlButton");
+            return new OzProvidedTabPage("Chat", chatForC, "MessageSettings_top_menu.svg", OzVisibility.AdminOnly, "OzGreenControlButton OzControlButton");
         }
 
         public override Type[] GetDependencies()

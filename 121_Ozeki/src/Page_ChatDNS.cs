@@ -10,7 +10,7 @@ namespace Ozeki
             var img_dnsServer = OzGPC_Image.CreateIconWithName(((OzItemManager)OzChatDNSServerManager.Instance).GetType());
             var renderer = OzGPC_Image.CreateIconWithName("User_top_menu.svg", "Known domains");
 
-            var gridDomain = ((OzItemManager<OzChatDomain>)OzChatDomainManager.Instance).Admin(OzAdminType.UserPage) as OzGPC_Grid<OzChatDomain>;
+            var gridDomain = ((OzItemManager<OzChatDomain>)OzChatDomainManager.Instance).Admin(OzAdminType.Grid) as OzGPC_Grid<OzChatDomain>;
 
             // Tabs appear in the order they are added: records, servers, DNS events, then known
             // domains.

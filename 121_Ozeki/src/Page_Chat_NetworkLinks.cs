@@ -103,7 +103,7 @@ namespace Ozeki
 
         private void addTabReconnect()
         {
-            var contentReconnect = ((OzItemManager<OzReconnectItem>)OzScheduledReconnectManager.Instance).Admin(OzAdminType.UserPage);
+            var contentReconnect = ((OzItemManager<OzReconnectItem>)OzScheduledReconnectManager.Instance).Admin(OzAdminType.Grid);
             contentReconnect.CSS.Box.Width = "100%";
             contentReconnect.CSS.Box.Flex = "1";
             contentReconnect.CSSUpdate();
@@ -127,7 +127,7 @@ namespace Ozeki
 
         private void addTabnetworkLinks_Combined()
         {
-            var grid = ((OzItemManager<OzP2PLink>)OzLinkManager_Combined.Instance).Admin(OzAdminType.UserPage) as OzGPC_Grid<OzP2PLink>;
+            var grid = ((OzItemManager<OzP2PLink>)OzLinkManager_Combined.Instance).Admin(OzAdminType.Grid) as OzGPC_Grid<OzP2PLink>;
 
             var content = grid as OzGPC;
             ((OzGPC_Label)grid.Title).Text = "Links";

@@ -51,7 +51,7 @@ namespace Ozeki
 		public TimeSpan ResourceUsageLoggingPeriod { get; set; }
 
 		[DataMember]
-		[OzA_Form(nameof(ResourceUsageLoggingEnabled), Label = "", LabelPosition = OzA.LabelPosition.Right, After = "Enable resource usage logging", TabPage = "General", GroupBox = "Resource usage logging")]
+		[OzA_Form(nameof(ResourceUsageLoggingEnabled), Label = "", LabelPosition = OzA.LabelPosition.After, After = "Enable resource usage logging", TabPage = "General", GroupBox = "Resource usage logging")]
 		public bool ResourceUsageLoggingEnabled { get; set; }
 
 		#endregion

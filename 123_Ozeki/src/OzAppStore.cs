@@ -38,7 +38,7 @@ namespace Ozeki
             //----------------------------------------
             // App menu pages
             //----------------------------------------
-            OzGSN menuFile = AppSitemap.AddChild("File", OzVisibility.NoVisible);
+            OzGSN menuFile = AppSitemap.AddChild("File", OzVisibility.Hidden);
 
             menuFile.AddChildType(PageName_Preview, typeof(Page_ProductCards), OzVisibility.LoginRequired, "Home.svg");
 
@@ -46,9 +46,9 @@ namespace Ozeki
 
             createPagesLoginRequired(menuFile);
 
-            OzGSN menuHelp = AppSitemap.AddChild("Help", OzVisibility.NoVisible);            
+            OzGSN menuHelp = AppSitemap.AddChild("Help", OzVisibility.Hidden);            
 
-            menuHelp.AddChildTypeWithInitParam("About", typeof(Page_App_About), new object[] { OzAppLabeling_Store.Instance }, OzVisibility.YesVisible, "Info.svg");
+            menuHelp.AddChildTypeWithInitParam("About", typeof(Page_App_About), new object[] { OzAppLabeling_Store.Instance }, OzVisibility.Visible, "Info.svg");
 
 
             AppSitemap.AddChildType("ProductInstall", typeof(Page_ProductInstallV1), OzVisibility.LoginRequired);
@@ -62,9 +62,9 @@ namespace Ozeki
 
         private void createPagesLoginRequired(OzGSN menu)
         {
-            menu.AddChildType("Home", typeof(Page_ProductPreviewBackground), OzVisibility.YesVisible, "Home.svg");
+            menu.AddChildType("Home", typeof(Page_ProductPreviewBackground), OzVisibility.Visible, "Home.svg");
 
-            menu.AddChildType("Advanced", typeof(Page_AppStore_Advanced), OzVisibility.YesVisible, "Home.svg");
+            menu.AddChildType("Advanced", typeof(Page_AppStore_Advanced), OzVisibility.Visible, "Home.svg");
         }
 
         private void createDetailsPages()

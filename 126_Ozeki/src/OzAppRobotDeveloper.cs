@@ -240,28 +240,28 @@ namespace Ozeki
             };
 
             #region File Menu
-            var file = appMenu.AddChild("File", OzVisibility.Sitemap);
+            var file = appMenu.AddChild("File", OzVisibility.Visible);
             // An empty placeholder child; the real File items are added when the menu is rendered.
-            file.AddChild(new OzGSN(), OzVisibility.None);
+            file.AddChild(new OzGSN(), OzVisibility.Hidden);
             #endregion
 
             #region Sketch Menu
-            var sketch = appMenu.AddChild("Sketch", OzVisibility.Sitemap);
+            var sketch = appMenu.AddChild("Sketch", OzVisibility.Visible);
 
-            sketch.AddChildType(PageName_Libs, typeof(Page_Libraries), OzVisibility.Menu, "drink-cocktail.svg");
+            sketch.AddChildType(PageName_Libs, typeof(Page_Libraries), OzVisibility.Visible, "drink-cocktail.svg");
             #endregion
 
             #region Tools Menu
-            OzGSN tools = appMenu.AddChild("Tools", OzVisibility.Sitemap);
-            tools.AddChildType(PageName_Ports, typeof(Page_SerialPortConfig), OzVisibility.Menu, "serial_ports_top_menu.svg");
-            tools.AddChildType(PageName_Connections, typeof(Page_Connections), OzVisibility.Menu, "services_icon.svg");
+            OzGSN tools = appMenu.AddChild("Tools", OzVisibility.Visible);
+            tools.AddChildType(PageName_Ports, typeof(Page_SerialPortConfig), OzVisibility.Visible, "serial_ports_top_menu.svg");
+            tools.AddChildType(PageName_Connections, typeof(Page_Connections), OzVisibility.Visible, "services_icon.svg");
             tools.AddSeparator();
-            tools.AddChildType(PageName_Settings, typeof(Page_RobotController_Settings), OzVisibility.Menu, "OzGPC_SmartWelcome_Cog.svg");
+            tools.AddChildType(PageName_Settings, typeof(Page_RobotController_Settings), OzVisibility.Visible, "OzGPC_SmartWelcome_Cog.svg");
             #endregion
 
-            var help = appMenu.AddChild("Help", OzVisibility.Sitemap);
-            help.AddChildType("About", typeof(Page_About_RobotController), OzVisibility.Menu, "OzekiLogo_top_menu.svg");
-            help.AddChildType(PageName_ConnectionHelp, typeof(Page_CHelp), OzVisibility.Menu, "OzConnectionManager_icon.svg");
+            var help = appMenu.AddChild("Help", OzVisibility.Visible);
+            help.AddChildType("About", typeof(Page_About_RobotController), OzVisibility.Visible, "OzekiLogo_top_menu.svg");
+            help.AddChildType(PageName_ConnectionHelp, typeof(Page_CHelp), OzVisibility.Visible, "OzConnectionManager_icon.svg");
 
             return appMenu;
         }
@@ -280,7 +280,7 @@ namespace Ozeki
         private void createRootNode()
         {
             // Only administrators may reach the app's pages.
-            AppSitemap = OzSiteMap.Instance.AddChild(AppName, OzVisibility.None);
+            AppSitemap = OzSiteMap.Instance.AddChild(AppName, OzVisibility.Hidden);
             AppSitemap.Prefix = AppName;
             AppSitemap.AllowedUserGroups.Add(OzUserGroupManager.Instance.GroupAdministrators);
             OzGPC_SessionContainer session = new OzGPC_SessionContainer<OzGPC_TitleBarWithX>(OzSessionType.PerApp, this);
@@ -297,14 +297,14 @@ namespace Ozeki
         private void createAppPages()
         {
             OzGPC_SessionContainerRobotControllerHome session = new OzGPC_SessionContainerRobotControllerHome(OzSessionType.PerApp);
-            HomeGSN = AppSitemap.AddChild("Home", session, OzVisibility.None);
+            HomeGSN = AppSitemap.AddChild("Home", session, OzVisibility.Hidden);
 
-            AppSitemap.AddChildType(PageName_Libs, typeof(Page_Libraries), OzVisibility.None, "", OzSessionType.PerApp);
-            AppSitemap.AddChildType(PageName_Ports, typeof(Page_SerialPortConfig), OzVisibility.None, "", OzSessionType.PerApp);
-            AppSitemap.AddChildType(PageName_Connections, typeof(Page_Connections), OzVisibility.None, "", OzSessionType.PerApp);
-            AppSitemap.AddChildType("About", typeof(Page_About_RobotController), OzVisibility.None, "", OzSessionType.PerApp);
-            AppSitemap.AddChildType(PageName_ConnectionHelp, typeof(Page_CHelp), OzVisibility.None, "", OzSessionType.PerApp);
-            AppSitemap.AddChildType(PageName_Settings, typeof(Page_RobotController_Settings), OzVisibility.None, "", OzSessionType.PerApp);
+            AppSitemap.AddChildType(PageName_Libs, typeof(Page_Libraries), OzVisibility.Hidden, "", OzSessionType.PerApp);
+            AppSitemap.AddChildType(PageName_Ports, typeof(Page_SerialPortConfig), OzVisibility.Hidden, "", OzSessionType.PerApp);
+            AppSitemap.AddChildType(PageName_Connections, typeof(Page_Connections), OzVisibility.Hidden, "", OzSessionType.PerApp);
+            AppSitemap.AddChildType("About", typeof(Page_About_RobotController), OzVisibility.Hidden, "", OzSessionType.PerApp);
+            AppSitemap.AddChildType(PageName_ConnectionHelp, typeof(Page_CHelp), OzVisibility.Hidden, "", OzSessionType.PerApp);
+            AppSitemap.AddChildType(PageName_Settings, typeof(Page_RobotController_Settings), OzVisibility.Hidden, "", OzSessionType.PerApp);
         }
     }
 }

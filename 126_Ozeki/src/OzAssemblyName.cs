@@ -12,7 +12,7 @@ namespace Ozeki
         [OzA_Validator(typeof(OzValidator_NotEmpty))]
         [OzA_Form("Referenced assembly", GroupBox = "Library name",
             Popup = "Provide the name of the .dll file you wish to use. <BR> e.g. system.xml.dll", 
-            LabelPosition = OzA.LabelPosition.Left, Description = "Please provide the name of the .Net assembly you wish to include in your project")]
+            LabelPosition = OzA.LabelPosition.Before, Description = "Please provide the name of the .Net assembly you wish to include in your project")]
         [OzA_List("Referenced assembly")]
         public string ReferencedAssembly { get; set; }
 

@@ -23,7 +23,7 @@ namespace Ozeki
         /// Autostart.
         /// </summary>
         [DataMember]
-        [OzA_Form("Autostart", Label = "", TabPage = "General", GroupBox = "Start", LabelPosition = OzA.LabelPosition.Left, Description = "You may wish to run your robot control script on System startup. Enable this option if your control script is ready, and should be executed automatically when Ozeki 10 is started with the system.", After = "Start the robot script automatically")]
+        [OzA_Form("Autostart", Label = "", TabPage = "General", GroupBox = "Start", LabelPosition = OzA.LabelPosition.Before, Description = "You may wish to run your robot control script on System startup. Enable this option if your control script is ready, and should be executed automatically when Ozeki 10 is started with the system.", After = "Start the robot script automatically")]
         public bool AutoRunScript { get; set; }
 
         /// <summary>
@@ -37,7 +37,7 @@ namespace Ozeki
         /// First run.
         /// </summary>
         [DataMember]
-        [OzA_Form("FirstRun", Label = "FirstRun", TabPage = "Advanced", GroupBoxHidden = true, GroupBox = "Initialization", LabelPosition = OzA.LabelPosition.Left, Description = "The first time this app is launched some settings, are made to the system. For example automatic serial port discovery is enalbed.", After = "Simulate first run on next startup", Popup = "This is useful if you have connections, that start slowly, and you wish to wait for them before the operation starts.")]
+        [OzA_Form("FirstRun", Label = "FirstRun", TabPage = "Advanced", GroupBoxHidden = true, GroupBox = "Initialization", LabelPosition = OzA.LabelPosition.Before, Description = "The first time this app is launched some settings, are made to the system. For example automatic serial port discovery is enalbed.", After = "Simulate first run on next startup", Popup = "This is useful if you have connections, that start slowly, and you wish to wait for them before the operation starts.")]
         public bool FirstRun { get; set; }
         #endregion
 

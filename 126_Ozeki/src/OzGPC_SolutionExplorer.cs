@@ -14,7 +14,7 @@ namespace Ozeki
             desc.NiceTypeNamePlural = "<a href='?a=Connections' style='color:#303060; font-size:14px;'>Connections</a>";
             var header = desc.Attribute<OzA_ListHeader>();
             header.RowClickBehaviour = OzEnum_RowClickBehaviour.SelectRow;
-            header.CheckBoxVisible = OzVisibility.Show;
+            header.CheckBoxVisible = OzVisibility.Visible;
 
             var grid = OzConnectionManager.Instance.AdminGridWithoutFilterCombo(desc);
             grid.FilterManager.HideColumns(0);
@@ -22,8 +22,8 @@ namespace Ozeki
             grid.FilterManager.HideColumns(6);
             grid.FilterManager.HideColumns(7);
             grid.Display.HideColumnHeaders = true;
-            grid.Display.CheckboxColumnVisible = OzVisibility.Show;
-            grid.FilterManager.CheckBoxesVisible = OzVisibility.Show;
+            grid.Display.CheckboxColumnVisible = OzVisibility.Visible;
+            grid.FilterManager.CheckBoxesVisible = OzVisibility.Visible;
             grid.AddClass("BlueGrid");
 
             return grid;

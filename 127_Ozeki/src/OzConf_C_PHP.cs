@@ -18,7 +18,7 @@ public class OzConf_C_PHP : OzConf_C_Chat {
 
     [DataMember]
     [OzA_Validator(typeof(OzValidator_NotEmpty))]
-    [OzA_Form("PathExe", Label="PHP CLI", LabelPosition=OzA.LabelPosition.Left, TabPage="General", GroupBox="Script", CSSStyle="width: 460px;", Description="Please provide the full path of the php executable.")]
+    [OzA_Form("PathExe", Label="PHP CLI", LabelPosition=OzA.LabelPosition.Before, TabPage="General", GroupBox="Script", CSSStyle="width: 460px;", Description="Please provide the full path of the php executable.")]
     public string PathExe {
         get; set;
     }
@@ -29,7 +29,7 @@ public class OzConf_C_PHP : OzConf_C_Chat {
     /// </summary>
     [DataMember]
     [OzA_Validator(typeof(OzValidator_NotEmpty))]
-    [OzA_Form("Script", Label="Source", LabelPosition=OzA.LabelPosition.Left, Type=typeof(OzGPC_CodeEditor), InitParameters=new object[] { SolvaVexSyntax.PHP, false }, TabPage="General", GroupBox="Script", CSSStyle="width: 460px; height: 260px;", Description="Please provide the source of your script you wish to execute.")]
+    [OzA_Form("Script", Label="Source", LabelPosition=OzA.LabelPosition.Before, Type=typeof(OzGPC_CodeEditor), InitParameters=new object[] { SolvaVexSyntax.PHP, false }, TabPage="General", GroupBox="Script", CSSStyle="width: 460px; height: 260px;", Description="Please provide the source of your script you wish to execute.")]
     public string Script {
         get; set;
     }

@@ -106,15 +106,15 @@ namespace Ozeki
             AppSitemap.SetToolbar(new OzGPC_ToolbarForCluster(this, null));
 
             AppSitemap.AddChild("File", OzVisibility.Visible, "").
-                        AddChildType("Home", typeof(Page_Cluster_Home), OzVisibility.IOS, "Home.svg", OzSessionType.Normal);
+                        AddChildType("Home", typeof(Page_Cluster_Home), OzVisibility.Visible, "Home.svg", OzSessionType.Normal);
             OzGSN sconfig = AppSitemap.AddChild("Configuration", OzVisibility.Visible, "");
-            sconfig.AddChildType(PageName_ClusterIPAddress, typeof(Page_ClusterIPAddress), OzVisibility.IOS, "ClusterIP_top_menu.png", OzSessionType.Normal);
-            sconfig.AddChildType(PageName_BootDelay, typeof(OzGPC_BootDelay), OzVisibility.IOS, "BootDelay_top_menu.png", OzSessionType.Normal);
-            sconfig.AddChildType(PageName_Computers, typeof(Page_ClusterComputers), OzVisibility.IOS, "LCDMonitor_top_menu.svg", OzSessionType.Normal);
-            sconfig.AddChildType(PageName_SynchronizedServices, typeof(Page_ServiceSelector), OzVisibility.IOS, "Wrench_top_menu.svg", OzSessionType.Normal);
-            sconfig.AddChildType(PageName_SynchronizedFolders, typeof(OzGPC_SynchronizedFolders), OzVisibility.IOS, "Floppy_top_menu.svg", OzSessionType.Normal);
+            sconfig.AddChildType(PageName_ClusterIPAddress, typeof(Page_ClusterIPAddress), OzVisibility.Visible, "ClusterIP_top_menu.png", OzSessionType.Normal);
+            sconfig.AddChildType(PageName_BootDelay, typeof(OzGPC_BootDelay), OzVisibility.Visible, "BootDelay_top_menu.png", OzSessionType.Normal);
+            sconfig.AddChildType(PageName_Computers, typeof(Page_ClusterComputers), OzVisibility.Visible, "LCDMonitor_top_menu.svg", OzSessionType.Normal);
+            sconfig.AddChildType(PageName_SynchronizedServices, typeof(Page_ServiceSelector), OzVisibility.Visible, "Wrench_top_menu.svg", OzSessionType.Normal);
+            sconfig.AddChildType(PageName_SynchronizedFolders, typeof(OzGPC_SynchronizedFolders), OzVisibility.Visible, "Floppy_top_menu.svg", OzSessionType.Normal);
             
-            sconfig.AddChildType(PageName_Alerts, typeof(Page_Alert), OzVisibility.IOS, "Alerts_top_menu.png", OzSessionType.Normal);
+            sconfig.AddChildType(PageName_Alerts, typeof(Page_Alert), OzVisibility.Visible, "Alerts_top_menu.png", OzSessionType.Normal);
             AppSitemap.AddDetailsPage<OzClusterAlert>(true);
             #endregion Site map
 

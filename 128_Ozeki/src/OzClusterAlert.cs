@@ -8,7 +8,7 @@ namespace Ozeki
     /// occurs. The data contract name and namespace fix the serialized form, so renaming them
     /// breaks stored data.
     /// </summary>
-    [DataContract(Name = "OzClusterAlert", Namespace = "Ozeki"), OzA_NiceTypeName("Alert"), OzA_ListHeader(EmptyRowVisible = OzVisibility.Enabled, TableNewButtonCaption = "Create new alert")]
+    [DataContract(Name = "OzClusterAlert", Namespace = "Ozeki"), OzA_NiceTypeName("Alert"), OzA_ListHeader(EmptyRowVisible = OzVisibility.Visible, TableNewButtonCaption = "Create new alert")]
     public class OzClusterAlert : OzEmailAlert
     {
         #region Event

@@ -14,7 +14,7 @@ namespace Ozeki
             this.Add(st, "100%", "auto");
             // This assumes the Control admin view is a grid of cluster computers; any other type
             // makes the cast null and the next line throw.
-            OzGPC_Grid<OzClusterComputer> grid = OzClusterComputerManager.Instance.Admin(OzAdminType.Control) as OzGPC_Grid<OzClusterComputer>;
+            OzGPC_Grid<OzClusterComputer> grid = OzClusterComputerManager.Instance.Admin(OzAdminType.Grid) as OzGPC_Grid<OzClusterComputer>;
             grid.Display.HeadVisibility = OzVisibility.Hidden;
             grid.FilterManager.CheckBoxesVisible = OzVisibility.Hidden;
             grid.Model.IsFooterHidden = true;

@@ -35,7 +35,7 @@ namespace Ozeki
             this.Add(st, "100%", "auto");
             // The "Stop/Start" column is hidden, so this overview lists services without start and
             // stop controls; the cast assumes the admin view is this grid type.
-            OzGPC_Grid<DormeTorWithStartStop> grid = OzSynchronizedServiceManagerSelected.Instance.Admin(OzAdminType.Control) as OzGPC_Grid<DormeTorWithStartStop>;
+            OzGPC_Grid<DormeTorWithStartStop> grid = OzSynchronizedServiceManagerSelected.Instance.Admin(OzAdminType.Grid) as OzGPC_Grid<DormeTorWithStartStop>;
             grid.Display.IgnoreProperties = new System.Collections.Generic.List<string>() { "Stop/Start" };
             grid.Display.HeadVisibility = OzVisibility.Hidden;
             grid.FilterManager.CheckBoxesVisible = OzVisibility.Hidden;

@@ -8,7 +8,7 @@ namespace Ozeki
     /// up.
     /// </summary>
     [OzA_ListHeader("ComputerGrid",
-        EmptyRowVisible = OzVisibility.YES)]
+        EmptyRowVisible = OzVisibility.Visible)]
     public class OzGPC_ComputersGrid
         : OzGPC_Grid<OzClusterComputer>
     {

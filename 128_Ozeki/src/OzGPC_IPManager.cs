@@ -14,7 +14,7 @@ namespace Ozeki
         {
             setCSS();
             OzGPC admin = OzNetworkInterfaceManager.Instance.GetDefaultInterface()
-                .IPAddresses.Admin(OzAdminType.Window);
+                .IPAddresses.Admin(OzAdminType.GridWithForm);
             this.Add(admin);
         }
 

@@ -118,20 +118,20 @@ namespace Ozeki
             // Page names given here ("Home", "Chat bots", "Models", "Settings", "About") are the
             // keys used by the toolbar buttons and by the "?a=" links on the home page. Renaming
             // one breaks those links.
-            OzGSN file = AppSitemap.AddChild("File", OzVisibility.MainMenu, "");
-            file.AddChildType("Home", typeof(Page_AI_Home), OzVisibility.AppMenu, "Home.svg", OzSessionType.Public);
+            OzGSN file = AppSitemap.AddChild("File", OzVisibility.Visible, "");
+            file.AddChildType("Home", typeof(Page_AI_Home), OzVisibility.Visible, "Home.svg", OzSessionType.Public);
 
-            OzGSN edit = AppSitemap.AddChild("Edit", OzVisibility.MainMenu, "");
-            edit.AddChildType("Chat bots", typeof(Page_Chatbots), OzVisibility.AppMenu, "OzIcon_social_media/038-chat.svg", OzSessionType.Public);
-            edit.AddChildType("Models", typeof(Page_AI_Models), OzVisibility.AppMenu, "OzIcon_manufacturing/040-manufacturing.svg", OzSessionType.Public);
+            OzGSN edit = AppSitemap.AddChild("Edit", OzVisibility.Visible, "");
+            edit.AddChildType("Chat bots", typeof(Page_Chatbots), OzVisibility.Visible, "OzIcon_social_media/038-chat.svg", OzSessionType.Public);
+            edit.AddChildType("Models", typeof(Page_AI_Models), OzVisibility.Visible, "OzIcon_manufacturing/040-manufacturing.svg", OzSessionType.Public);
             edit.AddSeparator();
             // Settings gets the same config manager that GetConfigManager returns, so the page
             // edits the app's own settings.
-            edit.AddChildTypeWithInitParam("Settings", typeof(OzGPC_ItemManager<OzConf>), new object[] { OzConfigManagerAI.Instance }, OzVisibility.AppMenu, "OzGPC_SmartWelcome_Cog.svg", OzSessionType.Public);
+            edit.AddChildTypeWithInitParam("Settings", typeof(OzGPC_ItemManager<OzConf>), new object[] { OzConfigManagerAI.Instance }, OzVisibility.Visible, "OzGPC_SmartWelcome_Cog.svg", OzSessionType.Public);
 
-            OzGSN help = AppSitemap.AddChild("Help", OzVisibility.MainMenu, "");
+            OzGSN help = AppSitemap.AddChild("Help", OzVisibility.Visible, "");
             // About receives this app instance as its constructor argument.
-            help.AddChildTypeWithInitParam("About", typeof(Page_App_About), new object[] { this }, OzVisibility.AppMenu, "Info.svg", OzSessionType.Public);
+            help.AddChildTypeWithInitParam("About", typeof(Page_App_About), new object[] { this }, OzVisibility.Visible, "Info.svg", OzSessionType.Public);
 
             createDetailsPages();
 		}

@@ -93,7 +93,7 @@ namespace Ozeki
 
         #endregion
 
-        public override OzVisibility GetVisiblity() { return OzVisibility.ROOT; }
+        public override OzVisibility GetVisiblity() { return OzVisibility.Hidden; }
 
         public void ConfigureCleanup(OzConf_CameraRecorder config)
         {
@@ -168,7 +168,7 @@ namespace Ozeki
             Instance.PageName_NavPanel_Cleanup = PageName_CameraRecorder_Home + "&" + Page_CameraRecorder_Navigation.GetNodeUrl(typeof(Page_CameraRecorder_Cleanup));
             Instance.PageName_NavPanel_Events = PageName_CameraRecorder_Home + "&" + Page_CameraRecorder_Navigation.GetNodeUrl(typeof(Page_CameraRecorder_Log));
 
-            this.AppSitemap = OzSiteMap.Instance.AddChild(this.AppName, OzVisibility.ROOT, "");
+            this.AppSitemap = OzSiteMap.Instance.AddChild(this.AppName, OzVisibility.Hidden, "");
             AppSitemap.Prefix = AppName;
             AppSitemap.AllowedUserGroups.Add(OzUserGroupManager.Instance.GroupAdministrators);
             AppSitemap.AllowedUserGroups.Add(OzUserGroupManager.Instance.GroupSystemUsers);
@@ -180,21 +180,21 @@ namespace Ozeki
             var toolSet = new OzGPC_ToolbarForCameraRecorder(this, null);
             AppSitemap.SetToolbar(toolSet);
 
-            var siteMapFile = AppSitemap.AddChild("File", OzVisibility.MENU, "");
-            siteMapFile.AddChildType(PageName_CameraRecorder_Home, typeof(Page_CameraRecorder_Navigation), OzVisibility.VISIBLE, "Home.svg");
-            siteMapFile.AddChildType(PageName_CameraRecorder_Split, typeof(Page_CameraSplitViewManager), OzVisibility.VISIBLE, "SplitviewCamera_top_menu.svg");
-            siteMapFile.AddChildType(PageName_CameraRecorder_List, typeof(Page_CameraRecorder_CameraList), OzVisibility.VISIBLE, "CameraList_top_menu.svg");
-            siteMapFile.AddChildType(Instance.PageName_NavPanel_Events, "Events", typeof(Page_CameraRecorder_Navigation), OzVisibility.VISIBLE, "Log_top_menu.svg");
+            var siteMapFile = AppSitemap.AddChild("File", OzVisibility.Visible, "");
+            siteMapFile.AddChildType(PageName_CameraRecorder_Home, typeof(Page_CameraRecorder_Navigation), OzVisibility.Visible, "Home.svg");
+            siteMapFile.AddChildType(PageName_CameraRecorder_Split, typeof(Page_CameraSplitViewManager), OzVisibility.Visible, "SplitviewCamera_top_menu.svg");
+            siteMapFile.AddChildType(PageName_CameraRecorder_List, typeof(Page_CameraRecorder_CameraList), OzVisibility.Visible, "CameraList_top_menu.svg");
+            siteMapFile.AddChildType(Instance.PageName_NavPanel_Events, "Events", typeof(Page_CameraRecorder_Navigation), OzVisibility.Visible, "Log_top_menu.svg");
 
 
-            var siteMapEdit = AppSitemap.AddChild("Edit", OzVisibility.MENU, "");
-            siteMapEdit.AddChildType(Instance.PageName_NavPanel_Cameras, "Cameras", typeof(Page_CameraRecorder_Navigation), OzVisibility.VISIBLE, "Camera_top_menu.svg");
-            siteMapEdit.AddChildType(Instance.PageName_NavPanel_RecordingJobs, "Recording jobs", typeof(Page_CameraRecorder_Navigation), OzVisibility.VISIBLE, "RecordingJobs_top_menu.svg");
-            siteMapEdit.AddChildType(Instance.PageName_NavPanel_Recordings, "Recordings", typeof(Page_CameraRecorder_Navigation), OzVisibility.VISIBLE, "Cassette_top_menu.svg");
-            siteMapEdit.AddChildType(Instance.PageName_NavPanel_Cleanup, "Cleanup", typeof(Page_CameraRecorder_Navigation), OzVisibility.VISIBLE, "Cleanup_top_menu.svg");
+            var siteMapEdit = AppSitemap.AddChild("Edit", OzVisibility.Visible, "");
+            siteMapEdit.AddChildType(Instance.PageName_NavPanel_Cameras, "Cameras", typeof(Page_CameraRecorder_Navigation), OzVisibility.Visible, "Camera_top_menu.svg");
+            siteMapEdit.AddChildType(Instance.PageName_NavPanel_RecordingJobs, "Recording jobs", typeof(Page_CameraRecorder_Navigation), OzVisibility.Visible, "RecordingJobs_top_menu.svg");
+            siteMapEdit.AddChildType(Instance.PageName_NavPanel_Recordings, "Recordings", typeof(Page_CameraRecorder_Navigation), OzVisibility.Visible, "Cassette_top_menu.svg");
+            siteMapEdit.AddChildType(Instance.PageName_NavPanel_Cleanup, "Cleanup", typeof(Page_CameraRecorder_Navigation), OzVisibility.Visible, "Cleanup_top_menu.svg");
 
-            var siteMapHelp = AppSitemap.AddChild("Help", OzVisibility.MENU, "");
-            siteMapHelp.AddChildTypeWithInitParam(PageName_CameraRecorder_About, typeof(Page_App_About), new OzAppLabeling_CameraRecorder[] { OzAppLabeling_CameraRecorder.Instance }, OzVisibility.VISIBLE, "OzekiLogo_top_menu.svg");
+            var siteMapHelp = AppSitemap.AddChild("Help", OzVisibility.Visible, "");
+            siteMapHelp.AddChildTypeWithInitParam(PageName_CameraRecorder_About, typeof(Page_App_About), new OzAppLabeling_CameraRecorder[] { OzAppLabeling_CameraRecorder.Instance }, OzVisibility.Visible, "OzekiLogo_top_menu.svg");
         }
         #endregion
         #region Navigation

@@ -47,7 +47,7 @@ namespace Ozeki
         /// </summary>
         [DataMember]
         [OzA_Form("EnableAutoClean", After = "Enable Cleanup", Label = "", 
-            LabelPosition = OzA.LabelPosition.after, GroupBox = "Cleanup", Description = "Enables automatic cleanup of video recordings and camera snapshots.")]
+            LabelPosition = OzA.LabelPosition.After, GroupBox = "Cleanup", Description = "Enables automatic cleanup of video recordings and camera snapshots.")]
         public override bool EnableAutoClean
         {
             get

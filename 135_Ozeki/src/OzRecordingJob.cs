@@ -115,7 +115,7 @@ namespace Ozeki
         }
 
         [DataMember]
-        [OzA_Form("Enabled", Label = "", LabelPosition = OzA.LabelPosition.after, After = "<b>Enable recording</b>", 
+        [OzA_Form("Enabled", Label = "", LabelPosition = OzA.LabelPosition.After, After = "<b>Enable recording</b>", 
             Description = "You can enable or disable your recording job.", TabPage = "General", GroupBox = "Recording",
             Order = 1)]
         public bool Enabled { get; set; }
@@ -138,7 +138,7 @@ namespace Ozeki
         public string SaveDirectory { get; set; }
 
         [DataMember]
-        [OzA_Form("SendMessageAfterComplete", Label = "", LabelPosition = OzA.LabelPosition.after,
+        [OzA_Form("SendMessageAfterComplete", Label = "", LabelPosition = OzA.LabelPosition.After,
             Description = "When checked, a message will be sent after the recording of a slice is complete.", After = "<b>Send message when recording completes</b>",
             TabPage = "General", GroupBox = "Recording", Order = 1000)]
         public bool SendMessageAfterComplete { get; set; }

@@ -35,12 +35,12 @@ namespace Ozeki
         /// Not a DataMember: derived from AbsolutePath and shown only as the video preview on the
         /// form.
         /// </summary>
-        [OzA_Form("Preview", LabelPosition = OzA.LabelPosition.Top, Type = typeof(OzGPC_VideoRecordingPreview), TabPage = "General", GroupBox = "Recording", CSSStyle = "max-height: 300px;")]
+        [OzA_Form("Preview", LabelPosition = OzA.LabelPosition.Above, Type = typeof(OzGPC_VideoRecordingPreview), TabPage = "General", GroupBox = "Recording", CSSStyle = "max-height: 300px;")]
         public string Preview => AbsolutePath;
 
         [DataMember]
         [OzA_List("Comment", Type = typeof(OzGPC_LabelShortened_ToolTip), Order = 1000)]
-        [OzA_Form("Comment", Label = "Comment", LabelPosition = OzA.LabelPosition.Top, Type = typeof(OzGPC_TextArea), TabPage = "General", GroupBox = "Recording", CSSStyle = "min-width: 300px; width: 100%;")]
+        [OzA_Form("Comment", Label = "Comment", LabelPosition = OzA.LabelPosition.Above, Type = typeof(OzGPC_TextArea), TabPage = "General", GroupBox = "Recording", CSSStyle = "min-width: 300px; width: 100%;")]
         public string Comment { get; set; }
 
         /// <summary>

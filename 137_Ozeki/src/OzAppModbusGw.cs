@@ -170,33 +170,33 @@ namespace Ozeki {
 			return main;
 		}
 		OzGSN createFileMenu(OzGSN mainMenu) {
-			OzGSN fileGroup = mainMenu.AddChild("File", OzVisibility.Admin, "");
+			OzGSN fileGroup = mainMenu.AddChild("File", OzVisibility.AdminOnly, "");
 			fileGroup.AddLink(PageName_Gateway_Compose, "?a=" + CyneTraStrings.UrlEncode(PageName_Gateway_ConnectionDetails), "MessageBubble_top_menu.svg", OzTargetPage.SelectedPage);
 			return fileGroup;
 		}
 		OzGSN createEditMenu(OzGSN mainMenu) {
-			OzGSN editGroup = mainMenu.AddChild("Edit", OzVisibility.Admin, "");
-			editGroup.AddChildType(PageName_Gateway_Routing, typeof(Page_NG_RoutingAll), OzVisibility.AllUsers, "RouteLeftToRight_top_menu.svg");
-			editGroup.AddChildType(PageName_GatewaySettings, typeof(Page_SystemSettings), OzVisibility.AllUsers, "OzGPC_SmartWelcome_Cog.svg");
+			OzGSN editGroup = mainMenu.AddChild("Edit", OzVisibility.AdminOnly, "");
+			editGroup.AddChildType(PageName_Gateway_Routing, typeof(Page_NG_RoutingAll), OzVisibility.LoginRequired, "RouteLeftToRight_top_menu.svg");
+			editGroup.AddChildType(PageName_GatewaySettings, typeof(Page_SystemSettings), OzVisibility.LoginRequired, "OzGPC_SmartWelcome_Cog.svg");
 			return editGroup;
 		}
 		OzGSN createModbusConnectionsMenu(OzGSN mainMenu) {
-			_modbusConnectionsMenu = mainMenu.AddChild(PageName_Gateway_ModbusConnections, OzVisibility.AllUsers, "");
-			_modbusConnectionsMenu.AddChildType(PageName_Gateway_DriverInstall, Label_Gateway_DriverInstall, typeof(Page_Install_Connections), OzVisibility.AllUsers, "PowerCord_top_menu.svg");
+			_modbusConnectionsMenu = mainMenu.AddChild(PageName_Gateway_ModbusConnections, OzVisibility.LoginRequired, "");
+			_modbusConnectionsMenu.AddChildType(PageName_Gateway_DriverInstall, Label_Gateway_DriverInstall, typeof(Page_Install_Connections), OzVisibility.LoginRequired, "PowerCord_top_menu.svg");
 			_modbusConnectionsMenu.AddSeparator();
 			return _modbusConnectionsMenu;
 		}
 		OzGSN createUsersAndApplicationsMenu(OzGSN mainMenu) {
-			_usersAndApplicationsMenu = mainMenu.AddChild(PageName_Gateway_UsersAndApplications, OzVisibility.AllUsers, "");
-			_usersAndApplicationsMenu.AddChildType(PageName_Gateway_UserInstall, Label_Gateway_AddUserOrApplication, typeof(Page_Install_Applications), OzVisibility.AllUsers, "AddFriend_top_menu.svg");
+			_usersAndApplicationsMenu = mainMenu.AddChild(PageName_Gateway_UsersAndApplications, OzVisibility.LoginRequired, "");
+			_usersAndApplicationsMenu.AddChildType(PageName_Gateway_UserInstall, Label_Gateway_AddUserOrApplication, typeof(Page_Install_Applications), OzVisibility.LoginRequired, "AddFriend_top_menu.svg");
 			_usersAndApplicationsMenu.AddSeparator();
 			return _usersAndApplicationsMenu;
 		}
 		OzGSN createViewMenu(OzGSN mainMenu) {
-			_viewMenu = mainMenu.AddChild("View", OzVisibility.Admin, "");
+			_viewMenu = mainMenu.AddChild("View", OzVisibility.AdminOnly, "");
 			_viewMenu.AddLink(PageName_ModbusGateway_Messages, "?a=" + CyneTraStrings.UrlEncode(PageName_Gateway_ConnectionDetails), "MessageBubble_top_menu.svg", OzTargetPage.SelectedPage);
 			_viewMenu.AddLink(PageName_ModbusGateway_ManagementConsole, HomeURL, "Wrench_top_menu.svg", OzTargetPage.SelectedPage);
-			_viewMenu.AddChildType(PageName_ModbusGateway_ServerEvents, typeof(Page_SystemEvents), OzVisibility.AllUsers, "PC_top_menu.svg");
+			_viewMenu.AddChildType(PageName_ModbusGateway_ServerEvents, typeof(Page_SystemEvents), OzVisibility.LoginRequired, "PC_top_menu.svg");
 			return _viewMenu;
 		}
 		/// <summary>
@@ -231,11 +231,11 @@ namespace Ozeki {
 			RefreshMenu();
 		}
 		OzGSN createHelpMenu(OzGSN mainMenu) {
-			OzGSN helpGroup = mainMenu.AddChild("Help", OzVisibility.Admin, "");
+			OzGSN helpGroup = mainMenu.AddChild("Help", OzVisibility.AdminOnly, "");
 			helpGroup.AddLink("Online documentation", "http://www.docs-portal.example", "onlineDocumentation_top_menu.png", OzTargetPage.NewWindow);
-			helpGroup.AddChildType(PageName_Gateway_Activation, typeof(Page_ProductActivation), OzVisibility.AllUsers, "ProductActivation_top_menu.svg");
+			helpGroup.AddChildType(PageName_Gateway_Activation, typeof(Page_ProductActivation), OzVisibility.LoginRequired, "ProductActivation_top_menu.svg");
 			helpGroup.AddSeparator();
-			OzGSN about = helpGroup.AddChildType(PageName_GatewayAbout, typeof(Page_About), OzVisibility.AllUsers, "Info.svg");
+			OzGSN about = helpGroup.AddChildType(PageName_GatewayAbout, typeof(Page_About), OzVisibility.LoginRequired, "Info.svg");
 			about.AllowedUserGroups.Add(OzUserGroupManager.Instance.GroupAdministrators);
 			return helpGroup;
 		}
@@ -289,7 +289,7 @@ namespace Ozeki {
 		}
 		public void RegisterUserMenuitem(IOzSMSApplication user) {
 			var c = (OzC) user;
-			if(c.GetVisiblity() == OzVisibility.None) {
+			if(c.GetVisiblity() == OzVisibility.Hidden) {
 				return;
 			}
 			// The visibility check comes first, so hidden connections are neither counted nor
@@ -460,22 +460,22 @@ namespace Ozeki {
 			createRootNode();
 			OzHttpRequestFilterURLRewriter.Instance.AddRewriter(urlRewriter);
 
-			AppSitemap.AddChildType(PageName_GatewayHome, typeof(Page_Home4Panel), OzVisibility.System);
-			AppSitemap.AddChildType(PageName_Gateway_Routing, typeof(Page_NG_RoutingAll), OzVisibility.System).AllowedUserGroups.Add(OzUserGroupManager.Instance.GroupAdministrators);
+			AppSitemap.AddChildType(PageName_GatewayHome, typeof(Page_Home4Panel), OzVisibility.Hidden);
+			AppSitemap.AddChildType(PageName_Gateway_Routing, typeof(Page_NG_RoutingAll), OzVisibility.Hidden).AllowedUserGroups.Add(OzUserGroupManager.Instance.GroupAdministrators);
 			
-			AppSitemap.AddChildType(PageName_GatewaySettings, typeof(Page_SystemSettings), OzVisibility.System);
-			AppSitemap.AddChildType(PageName_GatewaySend, typeof(Page_Composer), OzVisibility.System);
-			AppSitemap.AddChildTypeWithInitParam(PageName_GatewayAbout, typeof(Page_App_About), new object[] { OzAppLabeling_ModbusGw.Instance }, OzVisibility.AllUsers, "Info.svg");
-			AppSitemap.AddChildType(PageName_Gateway_UserInstall, typeof(Page_Install_Applications), OzVisibility.System).AllowedUserGroups.Add(OzUserGroupManager.Instance.GroupAdministrators);
-			AppSitemap.AddChildType(PageName_Gateway_DriverInstall, typeof(Page_Install_Connections), OzVisibility.System).AllowedUserGroups.Add(OzUserGroupManager.Instance.GroupAdministrators);
+			AppSitemap.AddChildType(PageName_GatewaySettings, typeof(Page_SystemSettings), OzVisibility.Hidden);
+			AppSitemap.AddChildType(PageName_GatewaySend, typeof(Page_Composer), OzVisibility.Hidden);
+			AppSitemap.AddChildTypeWithInitParam(PageName_GatewayAbout, typeof(Page_App_About), new object[] { OzAppLabeling_ModbusGw.Instance }, OzVisibility.LoginRequired, "Info.svg");
+			AppSitemap.AddChildType(PageName_Gateway_UserInstall, typeof(Page_Install_Applications), OzVisibility.Hidden).AllowedUserGroups.Add(OzUserGroupManager.Instance.GroupAdministrators);
+			AppSitemap.AddChildType(PageName_Gateway_DriverInstall, typeof(Page_Install_Connections), OzVisibility.Hidden).AllowedUserGroups.Add(OzUserGroupManager.Instance.GroupAdministrators);
 			
-			AppSitemap.AddChildTypeWithInitParam("Connections", typeof(Page_Manager<OzC>), new object[] { OzConnectionManager.Instance }, OzVisibility.System);
-			AppSitemap.AddChildType(PageName_InstallSoloApplication, typeof(Page_Install_Solo_Application), OzVisibility.System);
-			AppSitemap.AddChildType(PageName_InstallSoloConnection, typeof(Page_Install_Solo_Connection), OzVisibility.System);
-			AppSitemap.AddChildType(PageName_ConnectionList, typeof(Page_NG_Connections), OzVisibility.System);
-			AppSitemap.AddChildType(PageName_Services, typeof(Page_NG_Advanced), OzVisibility.System);
-			AppSitemap.AddChildType(PageName_Gateway_Activation, typeof(Page_ProductActivation), OzVisibility.System);
-			AppSitemap.AddChildType(PageName_ModbusGateway_ServerEvents, typeof(Page_SystemEvents), OzVisibility.System).AllowedUserGroups.Add(OzUserGroupManager.Instance.GroupAdministrators);
+			AppSitemap.AddChildTypeWithInitParam("Connections", typeof(Page_Manager<OzC>), new object[] { OzConnectionManager.Instance }, OzVisibility.Hidden);
+			AppSitemap.AddChildType(PageName_InstallSoloApplication, typeof(Page_Install_Solo_Application), OzVisibility.Hidden);
+			AppSitemap.AddChildType(PageName_InstallSoloConnection, typeof(Page_Install_Solo_Connection), OzVisibility.Hidden);
+			AppSitemap.AddChildType(PageName_ConnectionList, typeof(Page_NG_Connections), OzVisibility.Hidden);
+			AppSitemap.AddChildType(PageName_Services, typeof(Page_NG_Advanced), OzVisibility.Hidden);
+			AppSitemap.AddChildType(PageName_Gateway_Activation, typeof(Page_ProductActivation), OzVisibility.Hidden);
+			AppSitemap.AddChildType(PageName_ModbusGateway_ServerEvents, typeof(Page_SystemEvents), OzVisibility.Hidden).AllowedUserGroups.Add(OzUserGroupManager.Instance.GroupAdministrators);
 
 			createDetailsPages();
 		}
@@ -484,7 +484,7 @@ namespace Ozeki {
 			AppSitemap.AddDetailsPage<OzC>(typeof(Page_ConnectionDetails), true);
 		}
 		void createRootNode() {
-			AppSitemap = OzSiteMap.Instance.AddChild(AppName, OzVisibility.System, "");
+			AppSitemap = OzSiteMap.Instance.AddChild(AppName, OzVisibility.Hidden, "");
 			AppSitemap.Prefix = AppName;
 			AppSitemap.AllowedUserGroups.Add(OzUserGroupManager.Instance.GroupAdministrators);
 			AppSitemap.SetTitle(new OzGPC_SessionContainer<OzGPC_TitleBarWithX> { InitParam = new object[] { this } });
@@ -718,7 +718,7 @@ namespace Ozeki {
 			rule.ConditionManager.Insert(0, cond);
 		}
 		void createDefaultInboundRoute(OzC c) {
-			if(c.GetVisiblity() == OzVisibility.None) {
+			if(c.GetVisiblity() == OzVisibility.Hidden) {
 				return;
 			}
 			if(c.GetDefaultRouteOption() == OzDefaultRouteOption.No) {

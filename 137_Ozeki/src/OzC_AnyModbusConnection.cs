@@ -37,7 +37,7 @@ namespace Ozeki
 
         public override OzVisibility GetVisiblity()
         {
-            return OzVisibility.Basic;
+            return OzVisibility.Visible;
         }
 
         public static OzC_AnyModbusConnection CreateAnyModbusConnection()

@@ -36,7 +36,7 @@ namespace Ozeki
         }
         public override OzVisibility GetVisiblity()
         {
-            return OzVisibility.Basic;
+            return OzVisibility.Visible;
         }
         public override List<OzProvidedTabPage> GetTabs(OzHttpRequestParams r)
         {

@@ -120,7 +120,7 @@ namespace Ozeki
             OzGPC_Hyperlink editHref = new OzGPC_Hyperlink(prefix+"?a="+link, new OzGPC_Image("/image/edit.svg"),OzParam.OzTargetPage.Page);
             editHref.CSS.Box.MarginRight = "3px";
             editHref.CSSUpdate();
-            var c = new OzGPC_Routes_NiceGrid(expression,link,OzParam.OzAdminType.Admin, FenreRaModbusGw.Instance.AppName);
+            var c = new OzGPC_Routes_NiceGrid(expression,link,OzParam.OzAdminType.GridWithForm, FenreRaModbusGw.Instance.AppName);
             c.PageGrid.Orientation = OzListItemType.Vertically;
             c.PageGrid.Grid.ActionsButtons.Add(editHref);
             c.PageGrid.Grid.Display.Title = CreateRoutesHeader(headerTitle,headerImg);

@@ -148,18 +148,18 @@ namespace Ozeki
             setupConfig();
 
 
-            AppSitemap = OzSiteMap.Instance.AddChild(AppName, OzVisibility.Nobody, "");
+            AppSitemap = OzSiteMap.Instance.AddChild(AppName, OzVisibility.Hidden, "");
             AppSitemap.Prefix = AppName;
             AppSitemap.SetTitle((OzGPC)new OzGPC_SessionContainer<OzGPC_TitleBarWithX>
                                     {InitParam = new object[] {this}});
             AppSitemap.SetMenu((OzGPC)new OzGPC_AppMenu(CreateMenu()));
             AppSitemap.SetToolbar((OzGPC)new OzGPC_ToolbarForSMSWall(this));
 
-            AppSitemap.AddChild("File", OzVisibility.Everybody, "")
+            AppSitemap.AddChild("File", OzVisibility.Guest, "")
                 .AddChildType(PageName_SMSWallHome, typeof (Page_SMSWall_Home), OzVisibility.Visible,
                               "Home.svg");
 
-            var editMenu = AppSitemap.AddChild("Edit", OzVisibility.Everybody, "");
+            var editMenu = AppSitemap.AddChild("Edit", OzVisibility.Guest, "");
             editMenu.AddChildType(PageName_Connections, typeof(Page_SMSWall_Connections), OzVisibility.Visible, "PowerCord_top_menu.svg");
             editMenu.AddChildType(PageName_BackgroundSettings, typeof (Page_SMSWall_BackgroundSettings),
                                   OzVisibility.Visible, "Landscape_top_menu.svg");
@@ -168,7 +168,7 @@ namespace Ozeki
             editMenu.AddChildType(PageName_SendSMS, typeof(Page_SMSWall_AddressBook), OzVisibility.Visible,
                                   "AddressBook_top_menu.svg");
 
-            var helpMenu = AppSitemap.AddChild("Help", OzVisibility.Everybody, "");
+            var helpMenu = AppSitemap.AddChild("Help", OzVisibility.Guest, "");
             // Uses the LogSourceMessages set in InitLogSource. If that has not run yet, the page
             // receives null.
             helpMenu.AddChildTypeWithInitParam(PageName_SMSWallLogs, typeof (Page_Events), new object[] {Instance.LogSourceMessages}, OzVisibility.Visible,
@@ -205,7 +205,7 @@ namespace Ozeki
 
         public override OzVisibility GetVisiblity()
         {
-            return OzVisibility.Nobody;
+            return OzVisibility.Hidden;
         }
 
         private void setupConfig()

@@ -213,10 +213,10 @@ namespace Ozeki
             CSSUpdate();
             if (isHeaderVisible)
             {
-                Header.Visibility = OzVisibility.hidden;
+                Header.Visibility = OzVisibility.Hidden;
                 return;
             }
-            Header.Visibility = OzVisibility.visible;
+            Header.Visibility = OzVisibility.Visible;
         }
 
         public void SetSizeOfMessages(int numberOfSMS)

@@ -25,7 +25,7 @@ namespace Ozeki
 
         private OzGPC createModeration()
         {
-            moderation = OzWallSmsMessageManager.Instance.Admin(OzAdminType.Moderation) as OzGPC_Grid<OzWallSmsMessage>;
+            moderation = OzWallSmsMessageManager.Instance.Admin(OzAdminType.Grid) as OzGPC_Grid<OzWallSmsMessage>;
             // Paging is hidden, so only the first five messages are ever shown here.
             moderation.Display.ItemsPerPage = 5;
             moderation.Model.Paging.CSS.Box.Visibility = BoxVisibility.hidden;

@@ -22,7 +22,7 @@ namespace Ozeki
              
         protected override void CreateGuiPages()
         {
-            OzGSN l_filemenu = AppSitemap.AddChild("File", OzVisibility.Menu, "");
+            OzGSN l_filemenu = AppSitemap.AddChild("File", OzVisibility.Visible, "");
             l_filemenu.AddChildType("Home", typeof(Page_Terminal_Home), OzVisibility.Visible, "Home.svg", OzSessionType.Single);
             
             // The About page receives the terminal labeling singleton as its init parameter.

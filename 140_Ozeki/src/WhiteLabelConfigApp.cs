@@ -15,11 +15,11 @@ namespace Ozeki
     public class OzConf_WhiteLabelApp : OzConf
     {
         [DataMember]
-        [OzA_Form( "BrandName" , Label = "Brand name", Type = typeof( OzGPC_TextBox ), TabPage = "General", GroupBox = "Main", Description = "Please provide the main product identifiers.", LabelPosition = OzA.LabelPosition.Left )]
+        [OzA_Form( "BrandName" , Label = "Brand name", Type = typeof( OzGPC_TextBox ), TabPage = "General", GroupBox = "Main", Description = "Please provide the main product identifiers.", LabelPosition = OzA.LabelPosition.Before )]
         public string BrandName { get; set; }
 
         [DataMember]
-        [OzA_Form( "AppName", Label = "App name", Type = typeof( OzGPC_TextBox ), TabPage = "General", GroupBox = "Main", LabelPosition = OzA.LabelPosition.Left )]
+        [OzA_Form( "AppName", Label = "App name", Type = typeof( OzGPC_TextBox ), TabPage = "General", GroupBox = "Main", LabelPosition = OzA.LabelPosition.Before )]
         public string AppName { get; set; }
 
         public OzConf_WhiteLabelApp()

@@ -11,17 +11,17 @@ namespace Ozeki
     public class OzConf_WhiteLabelMain : OzConf
     {
         [DataMember]
-        [OzA_Form( "BrandName" , Label = "Brand name", Type = typeof( OzGPC_TextBox ), TabPage = "General", GroupBox = "Main", Description = "Please provide the main product identifiers.", LabelPosition = OzA.LabelPosition.Left )]
+        [OzA_Form( "BrandName" , Label = "Brand name", Type = typeof( OzGPC_TextBox ), TabPage = "General", GroupBox = "Main", Description = "Please provide the main product identifiers.", LabelPosition = OzA.LabelPosition.Before )]
         public string BrandName { get; set; }
 
         [DataMember]
-        [OzA_Form( "ProductName", Label = "Product name", Type = typeof( OzGPC_TextBox ), TabPage = "General", GroupBox = "Main", LabelPosition = OzA.LabelPosition.Left )]
+        [OzA_Form( "ProductName", Label = "Product name", Type = typeof( OzGPC_TextBox ), TabPage = "General", GroupBox = "Main", LabelPosition = OzA.LabelPosition.Before )]
         public string ProductName { get; set; }
 
         private string _productLogo;
 
         [DataMember]
-        [OzA_Form( "ProductLogo", Type = typeof( OzGPC_PictureFileUpload ), GroupBox = "Logo", TabPage = "Image", Label = "Product logo", Order = 200, LabelPosition = OzA.LabelPosition.Left, Description = "Please upload the product logo in .png format. Image size should be 150x150px." )]
+        [OzA_Form( "ProductLogo", Type = typeof( OzGPC_PictureFileUpload ), GroupBox = "Logo", TabPage = "Image", Label = "Product logo", Order = 200, LabelPosition = OzA.LabelPosition.Before, Description = "Please upload the product logo in .png format. Image size should be 150x150px." )]
         public virtual string ProductLogo
         {
             // A null logo reads as "cube.png", so setupMainLabels always sees a non-empty logo

@@ -15,7 +15,7 @@ namespace Ozeki
 
         [OzA_Form("EnablePolling", TabPage = "General", GroupBox = "Sensor polling", Type = typeof(OzGPC_CheckBox),
             Label = "", After = "Read data continuously",
-            LabelPosition = OzA.LabelPosition.Top,
+            LabelPosition = OzA.LabelPosition.Above,
             Popup = "If you enable this option, your sensors will be queried continuously. Readings will be forwarded to the system as a message when a sensor value changes.",
             Description = "Enable periodic data acquisition to read your sensor data in a loop.")]
         [DataMember]

@@ -59,7 +59,7 @@ namespace Ozeki
                 return new OzGPC_Label("Please connect first to see the available devices!");
 
             OzEntityDescription entityDescription = OzEntityDescription.Create(this._baseDeviceType);
-            return this._protocol.DeviceManager.Admin(entityDescription, OzAdminTypeForSelection.Multiple);
+            return this._protocol.DeviceManager.Admin(entityDescription, OzAdminTypeForSelection.GridWithFormSelect);
         }
 
         public override void Dispose()

@@ -105,7 +105,7 @@ namespace Ozeki
 		public override List<OzProvidedTabPage> GetTabs(OzHttpRequestParams r)
 		{
 			List<OzProvidedTabPage> tabs = base.GetTabs(r);
-			OzProvidedTabPage o = new OzProvidedTabPage("Devices", new Page_ModbusDeviceList(this), "events.svg", OzVisibility.AlwaysVisible, "OzBlueControlButton OzControlButton", false);
+			OzProvidedTabPage o = new OzProvidedTabPage("Devices", new Page_ModbusDeviceList(this), "events.svg", OzVisibility.Visible, "OzBlueControlButton OzControlButton", false);
 			o.ButtonStyle = "OzPurpleControlButton OzControlButton";
 			o.Order = 0;
 			tabs.Add(o);

@@ -70,7 +70,7 @@ namespace Ozeki
 
             OzEntityDescription ed = OzEntityDescription.Create(typeof(OzC_ModbusDev));
             // Shows the admin page for devices of type OzC_ModbusDev.
-            return m.DeviceManager.Admin(ed, OzAdminTypeForSelection.AddSelect);
+            return m.DeviceManager.Admin(ed, OzAdminTypeForSelection.GridWithFormSelect);
         }
     }
 }

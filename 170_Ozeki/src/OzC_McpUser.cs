@@ -84,7 +84,7 @@ namespace Ozeki
         }
 
         [OzA_Form("ApiKeyOptions", Type = typeof(OzGPC_ApiKeyGenerator), Label = "API key",
-            LabelPosition = LabelPosition.Upper, Description =
+            LabelPosition = OzA.LabelPosition.Above, Description =
                 "To turn on API key authentication, please generate an API key and save it somewhere safe and accessible. For security reasons, <b>you will not be able to view it again after leaving this configuration page</b>. " +
                 "If you lose this key, you will need to generate a new one.",
             TabPage = @"Advanced", GroupBox = @"API key", GroupBoxHidden = true, CSSStyle = "width: 350px;")]
@@ -111,7 +111,7 @@ namespace Ozeki
             set => PowerHost.PowerData.AddOrUpdate("PasswordHash", value, (_, _) => value);
         }
 
-        [OzA_Form("Password", Label = @"Password", LabelPosition = LabelPosition.Confined,
+        [OzA_Form("Password", Label = @"Password", LabelPosition = OzA.LabelPosition.Before,
             Type = typeof(OzGPC_PasswordBoxSimple), TabPage = "General", GroupBox = @"Login information", Order = 1)]
         public string Password
         {

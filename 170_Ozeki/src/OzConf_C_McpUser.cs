@@ -14,36 +14,36 @@ namespace Ozeki
         //IMPL/ O_Advanced ////////////////////////////////////////
 
         [DataMember]
-        [OzA_Form("Instructions", Label = "Instructions", LabelPosition = LabelPosition.Upper, Description = "Optional instructions for the client.",
+        [OzA_Form("Instructions", Label = "Instructions", LabelPosition = OzA.LabelPosition.Above, Description = "Optional instructions for the client.",
             Type = typeof(OzGPC_TextArea), Popup = "This can be used by clients to improve the LLM's understanding of available tools, resources, etc. It can be thought of like a \"hint\" to the model. For example, this information MAY be added to the system prompt.",
             TabPage = "Advanced", GroupBox = "Instructions", GroupBoxHidden = true)]
         public string Instructions { get; set; }
 
         [DataMember]
-        [OzA_Form("IsToolSendSmsEnabled", Label = "", LabelPosition = LabelPosition.Upper, After = "<b>Enable Send SMS tool</b>", Description = "Whether the Send SMS tool is enabled or not.", Popup = "If enabled, the tool will be included in the list of available tools that the LLM can choose to use.",
+        [OzA_Form("IsToolSendSmsEnabled", Label = "", LabelPosition = OzA.LabelPosition.Above, After = "<b>Enable Send SMS tool</b>", Description = "Whether the Send SMS tool is enabled or not.", Popup = "If enabled, the tool will be included in the list of available tools that the LLM can choose to use.",
             TabPage = "Advanced", GroupBox = "Tool description / Send SMS")]
         public bool IsToolSendSmsEnabled { get; set; }
 
         [DataMember]
         [OzA_Validator(typeof(OzValidator_NotEmpty))]
-        [OzA_Form("ToolDescSendSms", Label = "Tool description", LabelPosition = LabelPosition.Upper, Description = "Description for the parameters of the Send SMS tool.", Popup = "These descriptions are included in the tool's input schema and help clients understand what values should be provided when using this tool.",
+        [OzA_Form("ToolDescSendSms", Label = "Tool description", LabelPosition = OzA.LabelPosition.Above, Description = "Description for the parameters of the Send SMS tool.", Popup = "These descriptions are included in the tool's input schema and help clients understand what values should be provided when using this tool.",
             Type = typeof(OzGPC_TextArea), TabPage = "Advanced", GroupBox = "Tool description / Send SMS", GroupBoxHidden = true)]
         public string ToolDescSendSms { get; set; }
 
         [DataMember]
         [OzA_Validator(typeof(OzValidator_NotEmpty))]
-        [OzA_Form("ToolParamDescSendSmsToPhoneNumber", Label = "to_phone_number param description", LabelPosition = LabelPosition.Upper,
+        [OzA_Form("ToolParamDescSendSmsToPhoneNumber", Label = "to_phone_number param description", LabelPosition = OzA.LabelPosition.Above,
             Type = typeof(OzGPC_TextArea), TabPage = "Advanced", GroupBox = "Tool description / Send SMS", GroupBoxHidden = true)]
         public string ToolParamDescSendSmsToPhoneNumber { get; set; }
 
         [DataMember]
         [OzA_Validator(typeof(OzValidator_NotEmpty))]
-        [OzA_Form("ToolParamDescSendSmsSmsText", Label = "sms_text param description", LabelPosition = LabelPosition.Upper,
+        [OzA_Form("ToolParamDescSendSmsSmsText", Label = "sms_text param description", LabelPosition = OzA.LabelPosition.Above,
             Type = typeof(OzGPC_TextArea), TabPage = "Advanced", GroupBox = "Tool description / Send SMS")]
         public string ToolParamDescSendSmsSmsText { get; set; }
 
         [DataMember]
-        [OzA_Form("IsToolListIncomingsEnabled", Label = "", LabelPosition = LabelPosition.Upper, After = "<b>Enable List incomings tool</b>", Description = "Whether the List incomings tool is enabled or not.", Popup = "If enabled, the tool will be included in the list of available tools that the LLM can choose to use.",
+        [OzA_Form("IsToolListIncomingsEnabled", Label = "", LabelPosition = OzA.LabelPosition.Above, After = "<b>Enable List incomings tool</b>", Description = "Whether the List incomings tool is enabled or not.", Popup = "If enabled, the tool will be included in the list of available tools that the LLM can choose to use.",
             TabPage = "Advanced", GroupBox = "Tool description / List incomings")]
         public bool IsToolListIncomingsEnabled { get; set; }
 
@@ -53,7 +53,7 @@ namespace Ozeki
         /// </summary>
         [DataMember]
         [OzA_Validator(typeof(OzValidator_NotEmpty))]
-        [OzA_Form("ToolDescListIncomings", Label = "Tool description", LabelPosition = LabelPosition.Upper, Description = "Description for the parameters of the List incomings tool.", Popup = "These descriptions are included in the tool's input schema and help clients understand what values should be provided when using this tool.",
+        [OzA_Form("ToolDescListIncomings", Label = "Tool description", LabelPosition = OzA.LabelPosition.Above, Description = "Description for the parameters of the List incomings tool.", Popup = "These descriptions are included in the tool's input schema and help clients understand what values should be provided when using this tool.",
             Type = typeof(OzGPC_TextArea), TabPage = "Advanced", GroupBox = "Tool description / List incomings", GroupBoxHidden = true)]
         public string ToolDescListIncomings { get; set; }
 

@@ -273,7 +273,7 @@ namespace Ozeki
 
             OzGPC o = _privateMembers.Admin();
             OzProvidedTabPage t = new OzProvidedTabPage("Members", o, "events.svg",
-                OzVisibility.VisibleInMenu, "OzBlueControlButton OzControlButton", false);
+                OzVisibility.Visible, "OzBlueControlButton OzControlButton", false);
 
             tabPages.Add(t);
         }
@@ -956,7 +956,7 @@ namespace Ozeki
         #region Parameters
 
         [DataMember]
-        [OzA_Form(Label = "Friend", Type = typeof(OzGPC_TextBox), Popup = "Please specify the ID of the friend you wish to use to talk with this guest. For example user@domain.", Order = 1001, Description = "Chat users will auotmatically be added to the friend list of the following user.", GroupBox = "Friend", LabelPosition = OzA.LabelPosition.Left)]
+        [OzA_Form(Label = "Friend", Type = typeof(OzGPC_TextBox), Popup = "Please specify the ID of the friend you wish to use to talk with this guest. For example user@domain.", Order = 1001, Description = "Chat users will auotmatically be added to the friend list of the following user.", GroupBox = "Friend", LabelPosition = OzA.LabelPosition.Before)]
         public string Friend { get; set; }
         #endregion Parameters
     }

@@ -163,7 +163,7 @@ namespace Ozeki
         }
         OzGSN addAreYouOnlinePage()
         {
-            OzGSN sn = OzSiteMap.Instance.AddChildTypeWithInitParam(getFriendOnlineStatusLink(), typeof(Page_AreYouOnline), new object[]{this}, OzVisibility.Everyone);
+            OzGSN sn = OzSiteMap.Instance.AddChildTypeWithInitParam(getFriendOnlineStatusLink(), typeof(Page_AreYouOnline), new object[]{this}, OzVisibility.Guest);
 
             OzGPL_Main pageLayout = new OzGPL_Main();
             pageLayout.AjaxDisabled = true;
@@ -284,7 +284,7 @@ namespace Ozeki
         {
             OzGPC gpc  = createWebLink();
             
-            OzProvidedTabPage tabWebLink = new OzProvidedTabPage("HTML", gpc, "events.svg", OzVisibility.Everyone, "OzBlueControlButton OzControlButton");
+            OzProvidedTabPage tabWebLink = new OzProvidedTabPage("HTML", gpc, "events.svg", OzVisibility.Guest, "OzBlueControlButton OzControlButton");
             tabPages.Add(tabWebLink);
         }
 

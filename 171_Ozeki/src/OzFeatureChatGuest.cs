@@ -32,7 +32,7 @@ namespace Ozeki
 
 		  private void addAvailabilityPage()
 		  {
-				OzGSN sn = OzSiteMap.Instance.AddChild(Pagename_Available, new Page_Availabilty(), OzVisibility.Everyone);
+				OzGSN sn = OzSiteMap.Instance.AddChild(Pagename_Available, new Page_Availabilty(), OzVisibility.Guest);
 				sn.PageLayout = new OzGPL_Empty();
 				AllowGuestAccess(sn);
 		  }

@@ -47,7 +47,7 @@ namespace Ozeki
 		}
 
 		[DataMember]
-		[OzA_Form("ResultBy", TabPage="Advanced", GroupBox="Result by", Label="Result by", LabelPosition=OzA.LabelPosition.Left, Type=typeof(OzGPC_TextBox), Popup="This result was acquired from the following dns redirection.", Order=1000)]
+		[OzA_Form("ResultBy", TabPage="Advanced", GroupBox="Result by", Label="Result by", LabelPosition=OzA.LabelPosition.Before, Type=typeof(OzGPC_TextBox), Popup="This result was acquired from the following dns redirection.", Order=1000)]
 		public string ResultBy
 		{
 			get;set;
@@ -86,14 +86,14 @@ namespace Ozeki
 		}
 		//--- Domain controller registration ---
 		[DataMember]
-		[OzA_Form("DomainControllerID", TabPage="General",GroupBox="Domain controller",Label="Domain controller Station ID",LabelPosition=OzA.LabelPosition.Left, Type=typeof(OzGPC_TextBox),Enable=false, GroupBoxHidden = true, Description="This directory server performs user authentication.")]
+		[OzA_Form("DomainControllerID", TabPage="General",GroupBox="Domain controller",Label="Domain controller Station ID",LabelPosition=OzA.LabelPosition.Before, Type=typeof(OzGPC_TextBox),Enable=false, GroupBoxHidden = true, Description="This directory server performs user authentication.")]
 		public string DomainControllerStationID
 		{
 			get;set;
 		}
 
 		[DataMember]
-		[OzA_Form("DomainControllerPublicKey",TabPage="General",GroupBox="Domain controller",Label="Domain controller public key",LabelPosition=OzA.LabelPosition.Left,  Type=typeof(OzGPC_TextArea), Enable=false,CSSStyle="width:350px; heigh:60px;")]
+		[OzA_Form("DomainControllerPublicKey",TabPage="General",GroupBox="Domain controller",Label="Domain controller public key",LabelPosition=OzA.LabelPosition.Before,  Type=typeof(OzGPC_TextArea), Enable=false,CSSStyle="width:350px; heigh:60px;")]
 		public string DomainControllerPublicKey
 		{
 			get;set;
@@ -214,7 +214,7 @@ namespace Ozeki
 		//--- Station registration ---
 
     	[DataMember]
-		[OzA_Form("Station", TabPage="Station", GroupBox="Station",Label="Station ID",LabelPosition=OzA.LabelPosition.Left, Type=typeof(OzGPC_TextBox), Description="This DNS record should be used for the following station.") ]
+		[OzA_Form("Station", TabPage="Station", GroupBox="Station",Label="Station ID",LabelPosition=OzA.LabelPosition.Before, Type=typeof(OzGPC_TextBox), Description="This DNS record should be used for the following station.") ]
 		public string StationID
 		{
 			get;set;
@@ -222,7 +222,7 @@ namespace Ozeki
 
 
     	[DataMember]
-	    [OzA_Form("StatoinPublicKey",TabPage="Station",GroupBox="Station",Label="Station public key",LabelPosition=OzA.LabelPosition.Left,  Type=typeof(OzGPC_TextArea),Enable=false,CSSStyle="width:350px; heigh:60px;",Description="This is the public key of the station. This key is used to send encrypted messages to this station.") ]
+	    [OzA_Form("StatoinPublicKey",TabPage="Station",GroupBox="Station",Label="Station public key",LabelPosition=OzA.LabelPosition.Before,  Type=typeof(OzGPC_TextArea),Enable=false,CSSStyle="width:350px; heigh:60px;",Description="This is the public key of the station. This key is used to send encrypted messages to this station.") ]
 		public string StationPublicKey
 		{
 			get;set;
@@ -368,7 +368,7 @@ namespace Ozeki
 
 
 		//--- Servers registration ---
-		[OzA_Form("RelayStationID", TabPage="General",GroupBox="Relay",Label="Relay Station ID",LabelPosition=OzA.LabelPosition.Left, Type=typeof(OzGPC_TextBox), GroupBoxHidden = true, Description="This relays provides connection setup services for the P2P nodes in your network.")]
+		[OzA_Form("RelayStationID", TabPage="General",GroupBox="Relay",Label="Relay Station ID",LabelPosition=OzA.LabelPosition.Before, Type=typeof(OzGPC_TextBox), GroupBoxHidden = true, Description="This relays provides connection setup services for the P2P nodes in your network.")]
 		public string RelayStationID
 		{
 			get
@@ -380,7 +380,7 @@ namespace Ozeki
         return string.Empty;
 			}
 		}
-		[OzA_Form("RelayPublicKey",TabPage="General",GroupBox="Relay",Label="Relay public key",LabelPosition=OzA.LabelPosition.Left,  Type=typeof(OzGPC_TextArea), CSSStyle="width:350px; heigh:60px;")]
+		[OzA_Form("RelayPublicKey",TabPage="General",GroupBox="Relay",Label="Relay public key",LabelPosition=OzA.LabelPosition.Before,  Type=typeof(OzGPC_TextArea), CSSStyle="width:350px; heigh:60px;")]
 		public string RelayPublicKey
 		{
 			get
@@ -392,7 +392,7 @@ namespace Ozeki
         return string.Empty;
 			}
 		}
-		[OzA_Form("RelayEndpoint",TabPage="General",GroupBox="Relay",Label="Realy Network Endpoint",LabelPosition=OzA.LabelPosition.Left, Type=typeof(OzGPC_TextBox), Popup="This is the network endpoint for the the relay.")]
+		[OzA_Form("RelayEndpoint",TabPage="General",GroupBox="Relay",Label="Realy Network Endpoint",LabelPosition=OzA.LabelPosition.Before, Type=typeof(OzGPC_TextBox), Popup="This is the network endpoint for the the relay.")]
 		public string RelayEndpoint
 		{
 			get
@@ -736,28 +736,28 @@ namespace Ozeki
 	public class OzChatDNSRecordRelay
 	{
 		[DataMember]
-		[OzA_Form("RelayStationID", TabPage="General",GroupBox="Relay",Label="Relay Station ID",LabelPosition=OzA.LabelPosition.Left, Type=typeof(OzGPC_TextBox), GroupBoxHidden = true, Description="This relays provides connection setup services for the P2P nodes in your network.")]
+		[OzA_Form("RelayStationID", TabPage="General",GroupBox="Relay",Label="Relay Station ID",LabelPosition=OzA.LabelPosition.Before, Type=typeof(OzGPC_TextBox), GroupBoxHidden = true, Description="This relays provides connection setup services for the P2P nodes in your network.")]
 		public string RelayStationID
 		{
 			get;set;
 		}
 		
 		[DataMember]
-		[OzA_Form("RelayPublicKey",TabPage="General",GroupBox="Relay",Label="Relay public key",LabelPosition=OzA.LabelPosition.Left,  Type=typeof(OzGPC_TextArea),CSSStyle="width:350px; heigh:60px;")]
+		[OzA_Form("RelayPublicKey",TabPage="General",GroupBox="Relay",Label="Relay public key",LabelPosition=OzA.LabelPosition.Before,  Type=typeof(OzGPC_TextArea),CSSStyle="width:350px; heigh:60px;")]
 		public string RelayPublicKey
 		{
 			get;set;
 		}
 
 		[DataMember]
-		[OzA_Form("RelayEndpoint",TabPage="General",GroupBox="Relay",Label="Realy Network Endpoint",LabelPosition=OzA.LabelPosition.Left, Type=typeof(OzGPC_TextBox), Popup="This is the network endpoint for the the relay.")]
+		[OzA_Form("RelayEndpoint",TabPage="General",GroupBox="Relay",Label="Realy Network Endpoint",LabelPosition=OzA.LabelPosition.Before, Type=typeof(OzGPC_TextBox), Popup="This is the network endpoint for the the relay.")]
 		public string RelayEndpoint
 		{
 			get;set;
 		}
 
 		[DataMember]
-		[OzA_Form("Priority", TabPage="General",GroupBox="Relay",Label="Relay Priority",LabelPosition=OzA.LabelPosition.Left, Type=typeof(OzGPC_NumberPickerInt), GroupBoxHidden = true, Description="This relays Has the following priority.")]
+		[OzA_Form("Priority", TabPage="General",GroupBox="Relay",Label="Relay Priority",LabelPosition=OzA.LabelPosition.Before, Type=typeof(OzGPC_NumberPickerInt), GroupBoxHidden = true, Description="This relays Has the following priority.")]
 		public int RelayPriority
 		{
 			get;set;

@@ -19,7 +19,7 @@ namespace Ozeki
 
 		[DataMember]
 		[OzA_List("URL")]
-		[OzA_Form("URL", TabPage="General", GroupBox="DNS", Label="URL", Type=typeof(OzGPC_TextArea_2Lines), LabelPosition=OzA.LabelPosition.Left, Description="Please provide the URL of the DNS server to use. This URL is used by this P2P client to find P2P domains on the P2P network.")]
+		[OzA_Form("URL", TabPage="General", GroupBox="DNS", Label="URL", Type=typeof(OzGPC_TextArea_2Lines), LabelPosition=OzA.LabelPosition.Before, Description="Please provide the URL of the DNS server to use. This URL is used by this P2P client to find P2P domains on the P2P network.")]
 		public override string Name
 		{
             get { return base.Name; }
@@ -34,7 +34,7 @@ namespace Ozeki
 		}
 
 		[DataMember]
-		[OzA_Form("UpdateURL", TabPage="General", GroupBox="DNS update", Label="Update URL", Type=typeof(OzGPC_TextArea_2Lines), LabelPosition=OzA.LabelPosition.Left, Description="If your system provides P2P services it will need to update the DNS when configuration changes. Please provide the URL, to be used to update the DNS registration.")]
+		[OzA_Form("UpdateURL", TabPage="General", GroupBox="DNS update", Label="Update URL", Type=typeof(OzGPC_TextArea_2Lines), LabelPosition=OzA.LabelPosition.Before, Description="If your system provides P2P services it will need to update the DNS when configuration changes. Please provide the URL, to be used to update the DNS registration.")]
 		public string UpdateURL
 		{
 			get;set;

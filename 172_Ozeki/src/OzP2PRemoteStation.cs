@@ -508,7 +508,7 @@ namespace Ozeki
             Label = "RSA Public Key" ,
             Order = 50 ,
             Type = typeof(OzGPC_TextArea) ,
-            LabelPosition = OzA.LabelPosition.Top ,
+            LabelPosition = OzA.LabelPosition.Above ,
             Description = "This is the RSA public key of the supernode host" ,
             GroupBox = "RSA Public Key" ,
             TabPage = "General")]
@@ -817,7 +817,7 @@ namespace Ozeki
         [OzA_Form("UploadServerEnabled" ,
             Order = 70 ,
             Label = "" ,
-            LabelPosition = OzA.LabelPosition.Top ,
+            LabelPosition = OzA.LabelPosition.Above ,
             After = "Enable file messages" ,
             Type = typeof(OzGPC_CheckBox) ,
             Description =
@@ -830,7 +830,7 @@ namespace Ozeki
         [OzA_Form("UploadServerURL" ,
             Order = 75 ,
             Label = "Upload server URL" ,
-            LabelPosition = OzA.LabelPosition.Top ,
+            LabelPosition = OzA.LabelPosition.Above ,
             Type = typeof(OzGPC_TextBox) ,
             GroupBox = "File exchange" ,
             TabPage = "General")]
@@ -1009,7 +1009,7 @@ namespace Ozeki
         private OzProvidedTabPage createTab_Queue()
         {
             var x = Q.Admin();
-            return new OzProvidedTabPage("Queue" , x , "events.svg" , OzVisibility.Advanced ,
+            return new OzProvidedTabPage("Queue" , x , "events.svg" , OzVisibility.Visible ,
                 "OzBlueControlButton OzControlButton" , false);
         }
 
@@ -1019,43 +1019,43 @@ namespace Ozeki
             // LogSourceTraffic is null when logging is disabled or the station ID has not been set
             // yet.
             var grid = new OzGPC_Logviewer(LogSourceTraffic);
-            return new OzProvidedTabPage("Traffic" , grid , "events.svg" , OzVisibility.Essential ,
+            return new OzProvidedTabPage("Traffic" , grid , "events.svg" , OzVisibility.Visible ,
                 "OzBlueControlButton OzControlButton" , false);
         }
 
         public OzProvidedTabPage createTab_Users()
         {
-            var tlUsers = Users.Admin(OzAdminType.Read) as OzGPC_Grid<OzManagedItemWithVisibleName>;
+            var tlUsers = Users.Admin(OzAdminType.Grid) as OzGPC_Grid<OzManagedItemWithVisibleName>;
             tlUsers.Display.SetTitleLabel(ListPropName_Users);
 
-            return new OzProvidedTabPage(ListPropName_Users , tlUsers , "events.svg" , OzVisibility.Advanced ,
+            return new OzProvidedTabPage(ListPropName_Users , tlUsers , "events.svg" , OzVisibility.Visible ,
                 "OzBlueControlButton OzControlButton" , false);
         }
 
         public OzProvidedTabPage createTab_Endpoints()
         {
-            var tlUsers = EndpointLog.Admin(OzAdminType.Read) as OzGPC_Grid<OzManagedItemWithVisibleName>;
+            var tlUsers = EndpointLog.Admin(OzAdminType.Grid) as OzGPC_Grid<OzManagedItemWithVisibleName>;
             tlUsers.Display.SetTitleLabel("Endpoints");
 
-            return new OzProvidedTabPage("Endpoints" , tlUsers , "events.svg" , OzVisibility.Essential ,
+            return new OzProvidedTabPage("Endpoints" , tlUsers , "events.svg" , OzVisibility.Visible ,
                 "OzBlueControlButton OzControlButton" , false);
         }
 
         public OzProvidedTabPage createTab_In()
         {
-            var tlUsers = InStat.Admin(OzAdminType.Read) as OzGPC_Grid<OzStatPduType>;
+            var tlUsers = InStat.Admin(OzAdminType.Grid) as OzGPC_Grid<OzStatPduType>;
             tlUsers.Display.SetTitleLabel("In data");
 
-            return new OzProvidedTabPage("In data" , tlUsers , "events.svg" , OzVisibility.Essential ,
+            return new OzProvidedTabPage("In data" , tlUsers , "events.svg" , OzVisibility.Visible ,
                 "OzBlueControlButton OzControlButton" , false);
         }
 
         public OzProvidedTabPage createTab_Out()
         {
-            var tlUsers = OutStat.Admin(OzAdminType.Read) as OzGPC_Grid<OzStatPduType>;
+            var tlUsers = OutStat.Admin(OzAdminType.Grid) as OzGPC_Grid<OzStatPduType>;
             tlUsers.Display.SetTitleLabel("Out data");
 
-            return new OzProvidedTabPage("Out data" , tlUsers , "events.svg" , OzVisibility.Essential ,
+            return new OzProvidedTabPage("Out data" , tlUsers , "events.svg" , OzVisibility.Visible ,
                 "OzBlueControlButton OzControlButton" , false);
         }
 

@@ -14,7 +14,7 @@ namespace Ozeki
     {
         public const string TypeIcon_Big = "OzFeatureP2PFileExchangeConfig_icon.svg";
         [DataMember]
-        [OzA_Form("UploadDir", Label = "Upload directory", LabelPosition = OzA.LabelPosition.Left, Type = typeof(OzGPC_TextArea), GroupBox = "Directory", TabPage = "General", Description = "When files are exchanged between peers, after the files are encrypted with the recipient's public key, they are uploaded to the server. Specify the location to store the files.", Popup = "Make sure, there is sufficient storage capacity if you operate a large chat network from this server")]
+        [OzA_Form("UploadDir", Label = "Upload directory", LabelPosition = OzA.LabelPosition.Before, Type = typeof(OzGPC_TextArea), GroupBox = "Directory", TabPage = "General", Description = "When files are exchanged between peers, after the files are encrypted with the recipient's public key, they are uploaded to the server. Specify the location to store the files.", Popup = "Make sure, there is sufficient storage capacity if you operate a large chat network from this server")]
         public string UploadDirectory { get; set; }
         [DataMember]
         public double Interval { get; set; }

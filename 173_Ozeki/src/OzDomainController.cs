@@ -25,7 +25,7 @@ namespace Ozeki
         {
             List<OzC> localFriends = OzConnectionManager.Instance
                 .Select()
-                .Where(x => x.Domain == this.Domain && x.GetVisiblity() == OzVisibility.VISIBLE_FOR_POWER_USERS && x.IsReadyForFriendship())
+                .Where(x => x.Domain == this.Domain && x.GetVisiblity() == OzVisibility.Visible && x.IsReadyForFriendship())
                 .Query();
 
             if (localFriends.Count == 0) return;
@@ -279,7 +279,7 @@ namespace Ozeki
                 s => isStationRelevantForDomain(s));
             gpc.Display.SetTitleLabel("Stations in domain " + this.Domain);
 
-            return new OzProvidedTabPage("Stations", gpc, "", OzVisibility.VISIBLE_FOR_EVERYONE, "OzBlueControlButton OzControlButton", false);
+            return new OzProvidedTabPage("Stations", gpc, "", OzVisibility.Guest, "OzBlueControlButton OzControlButton", false);
         }
 
         private bool isStationRelevantForDomain(OzRegisteredStationInDirectory s)
@@ -296,7 +296,7 @@ namespace Ozeki
                 x => (x is OzUser) && x.Domain == this.Domain && x != this);
             gpc.Display.SetTitleLabel("Users in domain " + this.Domain);
 
-            return new OzProvidedTabPage("Users", gpc, "", OzVisibility.VISIBLE_FOR_EVERYONE, "OzBlueControlButton OzControlButton", false);
+            return new OzProvidedTabPage("Users", gpc, "", OzVisibility.Guest, "OzBlueControlButton OzControlButton", false);
         }
 
         public OzProvidedTabPage CreateTab_Availabilities()
@@ -305,7 +305,7 @@ namespace Ozeki
                 OzAvailabilityManagerOfDomainController.Instance
                 .Admin() as OzGPC_GWF<OzAvailability>;
             gpc.Grid.Filter.Default = x => x.Domain == this.Domain || x.Domain == this.Domain;
-            return new OzProvidedTabPage("Availabilities", gpc, "events.svg", OzVisibility.VISIBLE_FOR_POWER_USERS, "OzBlueControlButton OzControlButton", false);
+            return new OzProvidedTabPage("Availabilities", gpc, "events.svg", OzVisibility.Visible, "OzBlueControlButton OzControlButton", false);
         }
         public OzProvidedTabPage CreateTab_AvailabilityLog()
         {
@@ -314,14 +314,14 @@ namespace Ozeki
                 OzAvailabilityLogManager.Instance,
                  x => CyneTraStrings.GetDomain(x.ConnectionID) == this.Domain
                );
-            return new OzProvidedTabPage("Availability", gpc, "", OzVisibility.VISIBLE_FOR_EVERYONE, "OzBlueControlButton OzControlButton", false);
+            return new OzProvidedTabPage("Availability", gpc, "", OzVisibility.Guest, "OzBlueControlButton OzControlButton", false);
         }
 
         public OzProvidedTabPage CreateTab_Network()
         {
             OzGPC_Logviewer gpc
                 = new OzGPC_Logviewer(LogSourceChat);
-            return new OzProvidedTabPage("Network", gpc, "events.svg", OzVisibility.VISIBLE_FOR_EVERYONE, "OzBlueControlButton OzControlButton", false);
+            return new OzProvidedTabPage("Network", gpc, "events.svg", OzVisibility.Guest, "OzBlueControlButton OzControlButton", false);
         }
 
         public OzProvidedTabPage CreateTab_Friendships()
@@ -330,7 +330,7 @@ namespace Ozeki
                 OzFriendshipManagerOfRelay.Instance
                 .Admin() as OzGPC_GWF<OzFriendship>;
             gpc.Grid.Filter.Default = x => x.Friend1.Domain == this.Domain || x.Friend2.Domain == this.Domain;
-            return new OzProvidedTabPage("Friendships", gpc, "events.svg", OzVisibility.VISIBLE_FOR_POWER_USERS, "OzBlueControlButton OzControlButton", false);
+            return new OzProvidedTabPage("Friendships", gpc, "events.svg", OzVisibility.Visible, "OzBlueControlButton OzControlButton", false);
         }
         public OzProvidedTabPage CreateTab_Friends()
         {
@@ -338,7 +338,7 @@ namespace Ozeki
                 OzFriendManagerOfRelay.Instance
                 .Admin() as OzGPC_GWF<OzFriend>;
             gpc.Grid.Filter.Default = x => x.Domain == this.Domain;
-            return new OzProvidedTabPage("Friends", gpc, "events.svg", OzVisibility.VISIBLE_FOR_POWER_USERS, "OzBlueControlButton OzControlButton", false);
+            return new OzProvidedTabPage("Friends", gpc, "events.svg", OzVisibility.Visible, "OzBlueControlButton OzControlButton", false);
         }
 
         public bool OnP2PMessageReceived(OzPDU_U2U pdu)
@@ -420,7 +420,7 @@ namespace Ozeki
 
         public override OzVisibility GetVisiblity()
         {
-            return OzVisibility.VISIBLE_FOR_SYSTEM_USERS_ONLY;
+            return OzVisibility.SystemUsersOnly;
         }
 
         public override bool IsReadyForFriendship()

@@ -1117,7 +1117,7 @@ namespace Ozeki
 		public override OzVisibility GetVisiblity()
 		{
 			// onlyvisible for themself
-			return OzVisibility.OnlyVisibleForThemselves;
+			return OzVisibility.Hidden;
 		}
 
         public override bool IsReadyForFriendship()

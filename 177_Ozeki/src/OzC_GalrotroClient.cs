@@ -20,14 +20,14 @@ namespace Ozeki
 		[global::System.Runtime.Serialization.DataMember(IsRequired = false, EmitDefaultValue = true)]
 		[OzA_Form("CreateListener",
 			Label = "",
-			LabelPosition = OzA.LabelPosition.Right,
+			LabelPosition = OzA.LabelPosition.After,
 			Description = "To receive incoming messages and delivery reports, a listener should be created to which a published callback URL is exposed.",
 			After = "<B>Enable receive feature</b>",
 			TabPage = "General", GroupBox = "Receive")]
 		public bool CreateListener { get; set; }
 
 		[OzA_Form("PublishedUrl", Label = "Published callback URL",
-			LabelPosition = OzA.LabelPosition.Right, Type = typeof(OzGPC_Label),
+			LabelPosition = OzA.LabelPosition.After, Type = typeof(OzGPC_Label),
 			TabPage = "General", GroupBox = "Receive")]
 		public string PublishedUrl
 		{

@@ -38,7 +38,7 @@ namespace Ozeki
         /// </summary>
         public OzConf_C_MessageBird ClientConfig => Config as OzConf_C_MessageBird;
 
-        [OzA_Details_ControlTable(Name = "Callback URL", Section = "Callback URL", LabelVisibility = OzVisibility.Never)]
+        [OzA_Details_ControlTable(Name = "Callback URL", Section = "Callback URL", LabelVisibility = OzVisibility.Hidden)]
         public string PublishedURL => ClientConfig.ProtocolConfig.PublishedURL;
 
         protected override void CreateDefaultConfig()

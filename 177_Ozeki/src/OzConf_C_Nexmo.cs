@@ -11,13 +11,13 @@ namespace Ozeki
     public class OzConf_C_Nexmo : OzConf_C_SMSClient
     {
         [DataMember]
-        [OzA_Form("CreateListener", Label = "", LabelPosition = OzA.LabelPosition.CheckBox, After = "Create listener for incoming messages and delivery reports",
+        [OzA_Form("CreateListener", Label = "", LabelPosition = OzA.LabelPosition.After, After = "Create listener for incoming messages and delivery reports",
           TabPage = "Advanced", GroupBox = "Receive")]
         public bool CreateListener { get; set; }
 
         private string _publishedURL;
         [DataMember]
-        [OzA_Form("PublishedURL", Label = "Published callback URL", Type = typeof(OzGPC_Label), TabPage = "Advanced", GroupBox = "Receive", LabelPosition = OzA.LabelPosition.CheckBox)]
+        [OzA_Form("PublishedURL", Label = "Published callback URL", Type = typeof(OzGPC_Label), TabPage = "Advanced", GroupBox = "Receive", LabelPosition = OzA.LabelPosition.After)]
         public string PublishedURL
         {
             get { return _publishedURL; }

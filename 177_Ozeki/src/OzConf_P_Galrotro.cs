@@ -6,7 +6,7 @@ namespace Ozeki
 	class OzConf_P_Galrotro : OzConf_P
 	{
 		[global::System.Runtime.Serialization.DataMember(IsRequired = false, EmitDefaultValue = true)]
-		[OzA_Form("CanLogCommunication", Label = "", LabelPosition = OzA.LabelPosition.Right,
+		[OzA_Form("CanLogCommunication", Label = "", LabelPosition = OzA.LabelPosition.After,
 			Order = 1001,
 			After = "Log communication at HTTP protocol layer",
 			TabPage = "Advanced", GroupBox = "Log level", GroupBoxHidden = true)]
@@ -32,7 +32,7 @@ namespace Ozeki
 
 		[global::System.Runtime.Serialization.DataMember(IsRequired = false, EmitDefaultValue = true)]
 		[OzA_Validator(typeof(OzValidator_NotEmpty))]
-		[OzA_Form("ApiUrl", Label = "API URL", LabelPosition = OzA.LabelPosition.Right,
+		[OzA_Form("ApiUrl", Label = "API URL", LabelPosition = OzA.LabelPosition.After,
 			Description = "Please enter the API URL provided by Galrotro.",
 			Type = typeof(OzGPC_TextArea), InitParameters = new object[] {"", "", "", 2, 35}, CSSStyle = "width:100%;", TabPage = "General",
 			GroupBox = "API URL")]

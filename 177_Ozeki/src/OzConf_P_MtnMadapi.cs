@@ -56,7 +56,7 @@ namespace Ozeki
         [OzA_Form(
             "AccessTokenUrl",
             Label = "Access token generation",
-            LabelPosition = OzA.LabelPosition.TopLeft,
+            LabelPosition = OzA.LabelPosition.Before_top_left,
             Description = "Please provide the access token generation URL.",
             Type = typeof(OzGPC_TextArea_2Lines),
             TabPage = TAB_URL,
@@ -71,7 +71,7 @@ namespace Ozeki
         [OzA_Form(
             "SmsServiceUrl",
             Label = "SMS Service",
-            LabelPosition = OzA.LabelPosition.TopLeft,
+            LabelPosition = OzA.LabelPosition.Before_top_left,
             Description = "Please provide the SMS Service URL.",
             Type = typeof(OzGPC_TextArea_2Lines),
             TabPage = TAB_URL,
@@ -91,7 +91,7 @@ namespace Ozeki
         [OzA_Form(
             "AccessToken",
             Label = "Downloaded access token",
-            LabelPosition = OzA.LabelPosition.TopLeft,
+            LabelPosition = OzA.LabelPosition.Before_top_left,
             Description = "This is the downloaded access token.",
             TabPage = TAB_URL,
             GroupBox = GROUP_ACCESS_TOKEN,
@@ -108,7 +108,7 @@ namespace Ozeki
             }
         }
 
-        [OzA_Form("DataFormat", Visibility = OzVisibility.Never)]
+        [OzA_Form("DataFormat", Visibility = OzVisibility.Hidden)]
         public override OzHttpContentType DataFormat
         {
             // Always JSON, since CustomPostData is a JSON body; the setter ignores any value so
@@ -117,10 +117,10 @@ namespace Ozeki
             set { }
         }
 
-        [OzA_Form("DataFields", Visibility = OzVisibility.Never)]
+        [OzA_Form("DataFields", Visibility = OzVisibility.Hidden)]
         public override Dictionary<string, string> DataFields { get; set; }
 
-        [OzA_Form("CustomPostData", Visibility = OzVisibility.Never)]
+        [OzA_Form("CustomPostData", Visibility = OzVisibility.Hidden)]
         public override string CustomPostData
         {
             get
@@ -137,15 +137,15 @@ namespace Ozeki
             set { }
         }
 
-        [OzA_Form("HttpBasicAuthUsername", Visibility = OzVisibility.Never)]
+        [OzA_Form("HttpBasicAuthUsername", Visibility = OzVisibility.Hidden)]
         public override string HttpBasicAuthUsername { get; set; }
 
-        [OzA_Form("HttpBasicAuthPassword", Visibility = OzVisibility.Never)]
+        [OzA_Form("HttpBasicAuthPassword", Visibility = OzVisibility.Hidden)]
         public override string HttpBasicAuthPassword { get; set; }
 
         private Dictionary<string, string> _httpHeaderFields;
 
-        [OzA_Form("HttpHeaders", Visibility = OzVisibility.Never)]
+        [OzA_Form("HttpHeaders", Visibility = OzVisibility.Hidden)]
         public override Dictionary<string, string> HttpHeaders
         {
             get
@@ -166,22 +166,22 @@ namespace Ozeki
             set { }
         }
 
-        [OzA_Form("SubmitReferenceFieldName", Visibility = OzVisibility.Never)]
+        [OzA_Form("SubmitReferenceFieldName", Visibility = OzVisibility.Hidden)]
         public override string SubmitReferenceFieldName { get { return "data.requestId"; } set { } }
 
-        [OzA_Form("StatusCodeValidationEnabled", Visibility = OzVisibility.Never)]
+        [OzA_Form("StatusCodeValidationEnabled", Visibility = OzVisibility.Hidden)]
         public override bool StatusCodeValidationEnabled { get { return false; } set { } }
 
-        [OzA_Form("ResponseFieldValidationEnabled", Visibility = OzVisibility.Never)]
+        [OzA_Form("ResponseFieldValidationEnabled", Visibility = OzVisibility.Hidden)]
         public override bool ResponseFieldValidationEnabled { get { return true; } set { } }
 
-        [OzA_Form("ResponseFields", Visibility = OzVisibility.Never)]
+        [OzA_Form("ResponseFields", Visibility = OzVisibility.Hidden)]
         public override Dictionary<string, string> ResponseFields { get; set; }
 
-        [OzA_Form("PhoneNumberManagementOriginator", Visibility = OzVisibility.Never)]
+        [OzA_Form("PhoneNumberManagementOriginator", Visibility = OzVisibility.Hidden)]
         public override OzPhoneNumberManagement PhoneNumberManagementOriginator { get { return OzPhoneNumberManagement.LeaveNumberSignunchanged; } set { } }
 
-        [OzA_Form("PhoneNumberManagementRecipient", Visibility = OzVisibility.Never)]
+        [OzA_Form("PhoneNumberManagementRecipient", Visibility = OzVisibility.Hidden)]
         public override OzPhoneNumberManagement PhoneNumberManagementRecipient { get { return OzPhoneNumberManagement.LeaveNumberSignunchanged; } set { } }
 
         #endregion

@@ -62,14 +62,14 @@ namespace Ozeki
             }
         }
 
-        [OzA_Form("SmsServiceUrl", Visibility = OzVisibility.Hide)]
+        [OzA_Form("SmsServiceUrl", Visibility = OzVisibility.Hidden)]
         public override string SmsServiceUrl
         {
             get { return "https://sms.api.sinch.com/xms/v1/" + (ServicePlanId ?? "{ServicePlanId}") + "/batches"; }
             set { }
         }
 
-        [OzA_Form("DataFormat", Visibility = OzVisibility.Hide)]
+        [OzA_Form("DataFormat", Visibility = OzVisibility.Hidden)]
         public override OzHttpContentType DataFormat
         {
             get { return OzHttpContentType.Json; }
@@ -77,7 +77,7 @@ namespace Ozeki
         }
 
 
-        [OzA_Form("DataFields", Visibility = OzVisibility.Hide)]
+        [OzA_Form("DataFields", Visibility = OzVisibility.Hidden)]
         public override Dictionary<string, string> DataFields
         {
             get; set;
@@ -89,7 +89,7 @@ namespace Ozeki
         /// one-element "to" array. The setter discards edits, so the form cannot change the
         /// template.
         /// </summary>
-        [OzA_Form("CustomPostData", Visibility = OzVisibility.Hide)]
+        [OzA_Form("CustomPostData", Visibility = OzVisibility.Hidden)]
         public override string CustomPostData
         {
             get
@@ -104,10 +104,10 @@ namespace Ozeki
             set { }
         }
 
-        [OzA_Form("HttpBasicAuthUsername", Visibility = OzVisibility.Hide)]
+        [OzA_Form("HttpBasicAuthUsername", Visibility = OzVisibility.Hidden)]
         public override string HttpBasicAuthUsername { get; set; }
 
-        [OzA_Form("HttpBasicAuthPassword", Visibility = OzVisibility.Hide)]
+        [OzA_Form("HttpBasicAuthPassword", Visibility = OzVisibility.Hidden)]
         public override string HttpBasicAuthPassword { get; set; }
 
         /// <summary>
@@ -115,7 +115,7 @@ namespace Ozeki
         /// changed since the last build.
         /// </summary>
         Dictionary<string, string> _httpHeaderFields;
-        [OzA_Form("HttpHeaders", Visibility = OzVisibility.Hide)]
+        [OzA_Form("HttpHeaders", Visibility = OzVisibility.Hidden)]
         public override Dictionary<string, string> HttpHeaders
         {
             get
@@ -139,7 +139,7 @@ namespace Ozeki
         /// <summary>
         /// The "id" field of the reply is read as the submit reference of the sent message.
         /// </summary>
-        [OzA_Form("SubmitReferenceFieldName", Visibility = OzVisibility.Hide)]
+        [OzA_Form("SubmitReferenceFieldName", Visibility = OzVisibility.Hidden)]
         public override string SubmitReferenceFieldName
         {
             get { return "id"; }
@@ -147,7 +147,7 @@ namespace Ozeki
         }
 
 
-        [OzA_Form("StatusCodeValidationEnabled", Visibility = OzVisibility.Hide)]
+        [OzA_Form("StatusCodeValidationEnabled", Visibility = OzVisibility.Hidden)]
         public override bool StatusCodeValidationEnabled
         {
             get { return false; }
@@ -155,7 +155,7 @@ namespace Ozeki
         }
 
 
-        [OzA_Form("ResponseFieldValidationEnabled", Visibility = OzVisibility.Hide)]
+        [OzA_Form("ResponseFieldValidationEnabled", Visibility = OzVisibility.Hidden)]
         public override bool ResponseFieldValidationEnabled
         {
             get { return true; }
@@ -163,7 +163,7 @@ namespace Ozeki
         }
 
 
-        [OzA_Form("ResponseFields", Visibility = OzVisibility.Hide)]
+        [OzA_Form("ResponseFields", Visibility = OzVisibility.Hidden)]
         public override Dictionary<string, string> ResponseFields
         {
             get; set;
@@ -172,7 +172,7 @@ namespace Ozeki
         /// <summary>
         /// Numbers are passed on without reformatting for either direction.
         /// </summary>
-        [OzA_Form("PhoneNumberManagementOriginator", Visibility = OzVisibility.Hide)]
+        [OzA_Form("PhoneNumberManagementOriginator", Visibility = OzVisibility.Hidden)]
         public override OzPhoneNumberManagement PhoneNumberManagementOriginator
         {
             get { return OzPhoneNumberManagement.UseAsIs; }
@@ -180,7 +180,7 @@ namespace Ozeki
         }
 
 
-        [OzA_Form("PhoneNumberManagementRecipient", Visibility = OzVisibility.Hide)]
+        [OzA_Form("PhoneNumberManagementRecipient", Visibility = OzVisibility.Hidden)]
         public override OzPhoneNumberManagement PhoneNumberManagementRecipient
         {
             get { return OzPhoneNumberManagement.UseAsIs; }

@@ -50,14 +50,14 @@ namespace Ozeki
             }
         }
 
-        [OzA_Form("SmsServiceUrl", Visibility = OzVisibility.Hide)]
+        [OzA_Form("SmsServiceUrl", Visibility = OzVisibility.Hidden)]
         public override string SmsServiceUrl
         {
             get { return "https://api.telnyx.com/v2/messages"; }
             set { }
         }
 
-        [OzA_Form("DataFormat", Visibility = OzVisibility.Hide)]
+        [OzA_Form("DataFormat", Visibility = OzVisibility.Hidden)]
         public override OzHttpContentType DataFormat
         {
             get { return OzHttpContentType.Json; }
@@ -69,7 +69,7 @@ namespace Ozeki
         /// message, and the setter discards edits.
         /// </summary>
         Dictionary<string, string> _dataFields;
-        [OzA_Form("DataFields", Visibility = OzVisibility.Hide)]
+        [OzA_Form("DataFields", Visibility = OzVisibility.Hidden)]
         public override Dictionary<string, string> DataFields
         {
             get
@@ -87,17 +87,17 @@ namespace Ozeki
         }
 
 
-        [OzA_Form("CustomPostData", Visibility = OzVisibility.Hide)]
+        [OzA_Form("CustomPostData", Visibility = OzVisibility.Hidden)]
         public override string CustomPostData { get; set; }
 
-        [OzA_Form("HttpBasicAuthUsername", Visibility = OzVisibility.Hide)]
+        [OzA_Form("HttpBasicAuthUsername", Visibility = OzVisibility.Hidden)]
         public override string HttpBasicAuthUsername { get; set; }
 
-        [OzA_Form("HttpBasicAuthPassword", Visibility = OzVisibility.Hide)]
+        [OzA_Form("HttpBasicAuthPassword", Visibility = OzVisibility.Hidden)]
         public override string HttpBasicAuthPassword { get; set; }
 
         Dictionary<string, string> _httpHeaderFields;
-        [OzA_Form("HttpHeaders", Visibility = OzVisibility.Hide)]
+        [OzA_Form("HttpHeaders", Visibility = OzVisibility.Hidden)]
         public override Dictionary<string, string> HttpHeaders
         {
             get
@@ -116,7 +116,7 @@ namespace Ozeki
             set { }
         }
 
-        [OzA_Form("SubmitReferenceFieldName", Visibility = OzVisibility.Hide)]
+        [OzA_Form("SubmitReferenceFieldName", Visibility = OzVisibility.Hidden)]
         public override string SubmitReferenceFieldName
         {
             // A dotted path: the reference is taken from "id" nested inside the "data" object of
@@ -126,7 +126,7 @@ namespace Ozeki
         }
 
 
-        [OzA_Form("StatusCodeValidationEnabled", Visibility = OzVisibility.Hide)]
+        [OzA_Form("StatusCodeValidationEnabled", Visibility = OzVisibility.Hidden)]
         public override bool StatusCodeValidationEnabled
         {
             get { return false; }
@@ -134,7 +134,7 @@ namespace Ozeki
         }
 
 
-        [OzA_Form("ResponseFieldValidationEnabled", Visibility = OzVisibility.Hide)]
+        [OzA_Form("ResponseFieldValidationEnabled", Visibility = OzVisibility.Hidden)]
         public override bool ResponseFieldValidationEnabled
         {
             get { return true; }
@@ -143,7 +143,7 @@ namespace Ozeki
 
 
         Dictionary<string, string> _responseFields;
-        [OzA_Form("ResponseFields", Visibility = OzVisibility.Hide)]
+        [OzA_Form("ResponseFields", Visibility = OzVisibility.Hidden)]
         public override Dictionary<string, string> ResponseFields
         {
             get
@@ -162,7 +162,7 @@ namespace Ozeki
         }
 
 
-        [OzA_Form("PhoneNumberManagementOriginator", Visibility = OzVisibility.Hide)]
+        [OzA_Form("PhoneNumberManagementOriginator", Visibility = OzVisibility.Hidden)]
         public override OzPhoneNumberManagement PhoneNumberManagementOriginator
         {
             // Both numbers are converted to E.164 form before sending, unlike the Sinch and Twilio
@@ -172,7 +172,7 @@ namespace Ozeki
         }
 
 
-        [OzA_Form("PhoneNumberManagementRecipient", Visibility = OzVisibility.Hide)]
+        [OzA_Form("PhoneNumberManagementRecipient", Visibility = OzVisibility.Hidden)]
         public override OzPhoneNumberManagement PhoneNumberManagementRecipient
         {
             get { return OzPhoneNumberManagement.E164; }

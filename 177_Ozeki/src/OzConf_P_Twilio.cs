@@ -52,7 +52,7 @@ namespace Ozeki
         public string AuthToken {get; set;}
 
         [DataMember]
-        [OzA_Form("MaxPriceEnabeld", Label = "", LabelPosition = OzA.LabelPosition.Right, After = "Limit max price", Description = "The maximum total price in US dollars that you will pay for the message to be delivered. All messages are queued for delivery and the message cost is checked before the message is sent. Can be a decimal value that has up to 4 decimal places.", Popup = "If the cost exceeds \"Max price\", the message will fail and a status of Failed is sent to the status callback. If \"Limit max price\" is unchecked, the message cost is not checked.", TabPage = "General", GroupBox = GROUP_OPTIONAL, GroupBoxHidden = true)]
+        [OzA_Form("MaxPriceEnabeld", Label = "", LabelPosition = OzA.LabelPosition.After, After = "Limit max price", Description = "The maximum total price in US dollars that you will pay for the message to be delivered. All messages are queued for delivery and the message cost is checked before the message is sent. Can be a decimal value that has up to 4 decimal places.", Popup = "If the cost exceeds \"Max price\", the message will fail and a status of Failed is sent to the status callback. If \"Limit max price\" is unchecked, the message cost is not checked.", TabPage = "General", GroupBox = GROUP_OPTIONAL, GroupBoxHidden = true)]
         public bool MaxPriceEnabeld { get; set; }
 
         /// <summary>
@@ -63,7 +63,7 @@ namespace Ozeki
         public double MaxPrice { get; set; }        
 
         [DataMember]
-        [OzA_Form("AttemptEnabled", Label = "", LabelPosition = OzA.LabelPosition.Right, After = "Limit attempts", Description = "Total number of attempts made to send out the message regardless of the provider used.", TabPage = "General", GroupBox = GROUP_OPTIONAL)]
+        [OzA_Form("AttemptEnabled", Label = "", LabelPosition = OzA.LabelPosition.After, After = "Limit attempts", Description = "Total number of attempts made to send out the message regardless of the provider used.", TabPage = "General", GroupBox = GROUP_OPTIONAL)]
         public bool AttemptEnabled { get; set; }
 
         /// <summary>
@@ -75,14 +75,14 @@ namespace Ozeki
         public int Attempt { get; set; }
 
 
-        [OzA_Form("SmsServiceUrl", Visibility = OzVisibility.Hide)]
+        [OzA_Form("SmsServiceUrl", Visibility = OzVisibility.Hidden)]
         public override string SmsServiceUrl
         {
             get { return "https://api.twilio.com/2010-04-01/Accounts/" + (AccountSid ?? "{AccountSid}") + "/Messages.json"; }
             set { }
         }
 
-        [OzA_Form("DataFormat", Visibility = OzVisibility.Hide)]
+        [OzA_Form("DataFormat", Visibility = OzVisibility.Hidden)]
         public override OzHttpContentType DataFormat
         {
             // The request is sent as form data, not JSON.
@@ -91,7 +91,7 @@ namespace Ozeki
         }
 
         Dictionary<string, string> _dataFields;
-        [OzA_Form("DataFields", Visibility = OzVisibility.Hide)]
+        [OzA_Form("DataFields", Visibility = OzVisibility.Hidden)]
         public override Dictionary<string, string> DataFields
         {
             get 
@@ -112,30 +112,30 @@ namespace Ozeki
         }
 
 
-        [OzA_Form("CustomPostData", Visibility = OzVisibility.Hide)]
+        [OzA_Form("CustomPostData", Visibility = OzVisibility.Hidden)]
         public override string CustomPostData { get; set; }
 
         /// <summary>
         /// Basic auth uses the account sid as the username and the auth token as the password.
         /// While either is null, a placeholder is sent instead.
         /// </summary>
-        [OzA_Form("HttpBasicAuthUsername", Visibility = OzVisibility.Hide)]
+        [OzA_Form("HttpBasicAuthUsername", Visibility = OzVisibility.Hidden)]
         public override string HttpBasicAuthUsername { get { return AccountSid??"{AccountSid}"; } set { } }//AccountSid
 
 
-        [OzA_Form("HttpBasicAuthPassword", Visibility = OzVisibility.Hide)]
+        [OzA_Form("HttpBasicAuthPassword", Visibility = OzVisibility.Hidden)]
         public override string HttpBasicAuthPassword { get { return AuthToken??"{AuthToken}"; } set { } }//AuthToken
 
 
 
-        [OzA_Form("HttpHeaders", Visibility = OzVisibility.Hide)]
+        [OzA_Form("HttpHeaders", Visibility = OzVisibility.Hidden)]
         public override Dictionary<string, string> HttpHeaders { get; set; }
 
 
         /// <summary>
         /// The "sid" field of the reply is read as the submit reference.
         /// </summary>
-        [OzA_Form("SubmitReferenceFieldName", Visibility = OzVisibility.Hide)]
+        [OzA_Form("SubmitReferenceFieldName", Visibility = OzVisibility.Hidden)]
         public override string SubmitReferenceFieldName
         {
             get { return "sid"; }
@@ -143,7 +143,7 @@ namespace Ozeki
         }
 
 
-        [OzA_Form("StatusCodeValidationEnabled", Visibility = OzVisibility.Hide)]
+        [OzA_Form("StatusCodeValidationEnabled", Visibility = OzVisibility.Hidden)]
         public override bool StatusCodeValidationEnabled
         {
             get { return false; }
@@ -151,7 +151,7 @@ namespace Ozeki
         }
 
 
-        [OzA_Form("ResponseFieldValidationEnabled", Visibility = OzVisibility.Hide)]
+        [OzA_Form("ResponseFieldValidationEnabled", Visibility = OzVisibility.Hidden)]
         public override bool ResponseFieldValidationEnabled
         {
             get { return true; }
@@ -160,7 +160,7 @@ namespace Ozeki
 
 
         Dictionary<string, string> _responseFields;
-        [OzA_Form("ResponseFields", Visibility = OzVisibility.Hide)]
+        [OzA_Form("ResponseFields", Visibility = OzVisibility.Hidden)]
         public override Dictionary<string, string> ResponseFields
         {
             get 
@@ -179,7 +179,7 @@ namespace Ozeki
             set { }
         }
         
-        [OzA_Form("PhoneNumberManagementOriginator", Visibility = OzVisibility.Hide)]
+        [OzA_Form("PhoneNumberManagementOriginator", Visibility = OzVisibility.Hidden)]
         public override OzPhoneNumberManagement PhoneNumberManagementOriginator
         {
             get { return OzPhoneNumberManagement.UseAsIs; }
@@ -187,7 +187,7 @@ namespace Ozeki
         }
 
 
-        [OzA_Form("PhoneNumberManagementRecipient", Visibility = OzVisibility.Hide)]
+        [OzA_Form("PhoneNumberManagementRecipient", Visibility = OzVisibility.Hidden)]
         public override OzPhoneNumberManagement PhoneNumberManagementRecipient
         {
             get { return OzPhoneNumberManagement.UseAsIs; }

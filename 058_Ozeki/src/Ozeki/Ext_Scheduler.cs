@@ -437,7 +437,7 @@ namespace Ozeki
 
         private void CreateRootNode()
         {
-            this.AppSitemap = OzSiteMap.Instance.AddChild(this.AppName, OzVisibility.Hide, "");
+            this.AppSitemap = OzSiteMap.Instance.AddChild(this.AppName, OzVisibility.Hidden, "");
             this.AppSitemap.Prefix = this.AppName;
             this.AppSitemap.AllowedUserGroups.Add(OzUserGroupManager.Instance.GroupAdministrators);
 
@@ -458,13 +458,13 @@ namespace Ozeki
 
         private void CreateAppPages()
         {
-            OzGSN gsnFile = this.AppSitemap.AddChild("File", OzVisibility.UserGroup, "");
+            OzGSN gsnFile = this.AppSitemap.AddChild("File", OzVisibility.Visible, "");
             gsnFile.AddChildType("Home", typeof(Page_Scheduler_Home), OzVisibility.Guest, "Home.svg", OzSessionType.Normal);
             gsnFile.AddChildType(PageName_Calendar, typeof(Page_Scheduler_Calendar), OzVisibility.Guest, "SchedulerCalendar.svg",OzSessionType.Normal);
             gsnFile.AddChildType(PageName_Day, typeof(Page_Scheduler_Days), OzVisibility.Guest, "Sun_with_Glasses_top_menu.svg", OzSessionType.Normal);
             gsnFile.AddSeparator();
             gsnFile.AddChildType("Preferences", typeof(Page_Scheduler_Details), OzVisibility.Guest, "Cog_TypeIcon.svg", OzSessionType.Normal);
-            OzGSN gsnHelp = this.AppSitemap.AddChild("Help", OzVisibility.UserGroup, "");
+            OzGSN gsnHelp = this.AppSitemap.AddChild("Help", OzVisibility.Visible, "");
             gsnHelp.AddChildType(PageName_Log, typeof(Page_Scheduler_Log), OzVisibility.Guest, "Log_top_menu.svg", OzSessionType.Normal);
         }
     }

@@ -35,7 +35,7 @@ namespace Ozeki
         public string ToAddress { get; set; }
 
         [DataMember]
-        [OzA_Form("Message text", TabPage = "General", GroupBox = "Message", Type = typeof(Ozeki.GPC.OzGPC_TextArea), InitParameters = new object[] { "", "", "", 4, 32 }, LabelPosition = Ozeki.GPC.OzA.LabelPosition.Top, CSSStyle = "width: 250px")]
+        [OzA_Form("Message text", TabPage = "General", GroupBox = "Message", Type = typeof(Ozeki.GPC.OzGPC_TextArea), InitParameters = new object[] { "", "", "", 4, 32 }, LabelPosition = Ozeki.GPC.OzA.LabelPosition.Above, CSSStyle = "width: 250px")]
         [OzA_Export("MessageText", 4), OzA_List("Message text")]
         public string MessageText { get; set; }
 

@@ -82,7 +82,7 @@ namespace Ozeki
         /// <summary>
         /// Shown on its own "Help" tab; the high Order keeps it after the other form fields.
         /// </summary>
-        [OzA_Form("Help", Type = typeof(OzGPC_Container), Label = "", LabelPosition = OzA.LabelPosition.Right, 
+        [OzA_Form("Help", Type = typeof(OzGPC_Container), Label = "", LabelPosition = OzA.LabelPosition.After, 
             Order = 1001, CSSStyle = "width: 100%; max-width: 407px;", TabPage = "Help")]
         public OzGPC Help
         {

@@ -178,7 +178,7 @@ namespace Ozeki {
         /// Gets the help GPC.
         /// </summary>
         /// <value>GPC of the help</value>
-        [OzA_Form("Help", Type=typeof(OzGPC_Container), Label="", LabelPosition= OzA.LabelPosition.Left, 
+        [OzA_Form("Help", Type=typeof(OzGPC_Container), Label="", LabelPosition= OzA.LabelPosition.Before, 
             Order=1001, CSSStyle="width: 100%; max-width: 407px;",  TabPage="Help")]
         public OzGPC Help { 
             // Builds a new control tree on every read, because GetHelpGPC creates a fresh list

@@ -219,7 +219,7 @@ namespace Ozeki
             return OzDeliveryReportMethod.SMTP;
         }
 
-        [OzA_Form("MailboxReset", Type = typeof(OzGPC_Button_MailboxReset), Description = "To reset your mailbox, use the following button. Note that all your e-mail messages will be processed again, after reset. This could lead to duplicate sending.", Label = "", LabelPosition = OzA.LabelPosition.Right, TabPage = "Advanced", GroupBox = "Mailbox reset", GroupBoxHidden = true, Order = 1000)]
+        [OzA_Form("MailboxReset", Type = typeof(OzGPC_Button_MailboxReset), Description = "To reset your mailbox, use the following button. Note that all your e-mail messages will be processed again, after reset. This could lead to duplicate sending.", Label = "", LabelPosition = OzA.LabelPosition.After, TabPage = "Advanced", GroupBox = "Mailbox reset", GroupBoxHidden = true, Order = 1000)]
         public OzC_EmailClient ButtonMailboxReset
         {
             get { return this; }

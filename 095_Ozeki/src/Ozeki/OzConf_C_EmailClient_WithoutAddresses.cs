@@ -13,7 +13,7 @@ namespace Ozeki
 		/// Sender and recipient fields are hidden on the form and return fixed empty values, so
 		/// addresses must come from elsewhere.
 		/// </summary>
-		[OzA_Form(Visibility = OzVisibility.NONE)]
+		[OzA_Form(Visibility = OzVisibility.Hidden)]
 		public override string FromName
 		{
 			get
@@ -22,7 +22,7 @@ namespace Ozeki
 			}
 		}
 
-		[OzA_Form(Visibility = OzVisibility.NONE)]
+		[OzA_Form(Visibility = OzVisibility.Hidden)]
 		public override OzEmailAddress FromEmail
 		{
 			get { return ""; }
@@ -32,25 +32,25 @@ namespace Ozeki
 		/// Both override flags return true, so the empty values here are meant to be replaced
 		/// rather than used.
 		/// </summary>
-		[OzA_Form(Visibility = OzVisibility.NONE)]
+		[OzA_Form(Visibility = OzVisibility.Hidden)]
 		public override bool FromEmailOverride
 		{
 			get { return true; }
 		}
 
-		[OzA_Form(Visibility = OzVisibility.NONE)]
+		[OzA_Form(Visibility = OzVisibility.Hidden)]
 		public override string ToName
 		{
 			get { return "";  }
 		}
 
-		[OzA_Form(Visibility = OzVisibility.NONE)]
+		[OzA_Form(Visibility = OzVisibility.Hidden)]
 		public override string ToEmail
 		{
 			get { return ""; }
 		}
 
-		[OzA_Form(Visibility = OzVisibility.NONE)]
+		[OzA_Form(Visibility = OzVisibility.Hidden)]
 		public override bool ToEmailOverride
 		{
 			get

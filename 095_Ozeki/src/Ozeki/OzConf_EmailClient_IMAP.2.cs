@@ -62,12 +62,12 @@ namespace Ozeki
         public int MaximumMessageLength { get; set; }
 
         [DataMember]
-        [OzA_Form("IMAPIncludeSenderInMessageText", Label = "", LabelPosition = OzA.LabelPosition.Right, After = "Include sender address in message text",
+        [OzA_Form("IMAPIncludeSenderInMessageText", Label = "", LabelPosition = OzA.LabelPosition.After, After = "Include sender address in message text",
             TabPage = "IMAP", GroupBox = "Message handling")]
         public bool IncludeSenderInMessageText { get; set; }
 
         [DataMember]
-        [OzA_Form("MessageTextEnum", Label = "Message text", LabelPosition = OzA.LabelPosition.Right, TabPage = "IMAP", GroupBox = "Message handling")]
+        [OzA_Form("MessageTextEnum", Label = "Message text", LabelPosition = OzA.LabelPosition.After, TabPage = "IMAP", GroupBox = "Message handling")]
         public OzPOP3ClientTextEnum MessageTextEnum { get; set; }
 
         /// <summary>

@@ -324,7 +324,7 @@ namespace Ozeki
         /// </summary>
         /// <value>Include "sender address in incoming message" option.</value>
         [DataMember]
-        [OzA_Form("IMAPIncludeSenderInMessageText", Label = "", LabelPosition = OzA.LabelPosition.Left,
+        [OzA_Form("IMAPIncludeSenderInMessageText", Label = "", LabelPosition = OzA.LabelPosition.Before,
             After = "Include sender address in message text", TabPage = "IMAP", GroupBox = "Message handling")]
         public bool IncludeSenderInMessageText { get; set; }
         #endregion
@@ -335,7 +335,7 @@ namespace Ozeki
         /// </summary>
         /// <value>The Message Text Enum.</value>
         [DataMember]
-        [OzA_Form("MessageTextEnum", Label = "Message text", LabelPosition = OzA.LabelPosition.Left, TabPage = "IMAP", GroupBox = "Message handling")]
+        [OzA_Form("MessageTextEnum", Label = "Message text", LabelPosition = OzA.LabelPosition.Before, TabPage = "IMAP", GroupBox = "Message handling")]
         public OzConf_EmailClient_IMAP.OzPOP3ClientTextEnum MessageTextEnum { get; set; }
         #endregion
 

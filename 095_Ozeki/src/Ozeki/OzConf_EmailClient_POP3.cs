@@ -60,7 +60,7 @@ namespace Ozeki
         // ------------------------------ Include sender address in message text ------------------------------
 
         [DataMember]
-        [OzA_Form("POP3IncludeSenderInMessageText", Label = "", LabelPosition = OzA.LabelPosition.Right, After = "Include sender address in message text", TabPage = "POP3", GroupBox = "Message handling")]
+        [OzA_Form("POP3IncludeSenderInMessageText", Label = "", LabelPosition = OzA.LabelPosition.After, After = "Include sender address in message text", TabPage = "POP3", GroupBox = "Message handling")]
         public bool IncludeSenderInMessageText
         {
             get;
@@ -82,7 +82,7 @@ namespace Ozeki
         /// prefixed to it before truncation.
         /// </summary>
         [DataMember]
-        [OzA_Form("MessageTextEnum", Label = "Message text", LabelPosition = OzA.LabelPosition.Right, TabPage = "POP3", GroupBox = "Message handling")]
+        [OzA_Form("MessageTextEnum", Label = "Message text", LabelPosition = OzA.LabelPosition.After, TabPage = "POP3", GroupBox = "Message handling")]
         public OzPOP3ClientTextEnum MessageTextEnum
         {
             get;

@@ -11,7 +11,7 @@ namespace Ozeki
 
     public class OzEmailMessageWithToAndFrom : OzEmailMessageWithTo
     {
-        [OzA_Form("From", Type = typeof(OzGPC_TextBox),GroupBox = "Address", TabPage = "General", LabelPosition = OzA.LabelPosition.Left, InitParameters = new Object[] { "", "", "from@testmail.com" }, CSSStyle = "width:300px", Label = "From", Order = 1)]
+        [OzA_Form("From", Type = typeof(OzGPC_TextBox),GroupBox = "Address", TabPage = "General", LabelPosition = OzA.LabelPosition.Before, InitParameters = new Object[] { "", "", "from@testmail.com" }, CSSStyle = "width:300px", Label = "From", Order = 1)]
         [DataMember]
         public string From { get; set; }
         //sender e-mail address
@@ -41,7 +41,7 @@ namespace Ozeki
     [OzA_FormHeader(DescriptionLabel = "Please create an e-mail message by providing the recipient, the subject and the message body.", ButtonType = OzButtonSet.None)]
     public class OzEmailMessageWithTo : OzEmailMessage
     {
-        [OzA_Form("To", Type = typeof(OzGPC_TextBox), GroupBox = "Address", TabPage = "General", LabelPosition = OzA.LabelPosition.Left, Popup = "To send to multiple recipients, separate addresses with a semicolon (;)", InitParameters = new Object[] { "", "", "to@testmail.com" }, CSSStyle = "width:300px", Label = "To", Order = 2)]
+        [OzA_Form("To", Type = typeof(OzGPC_TextBox), GroupBox = "Address", TabPage = "General", LabelPosition = OzA.LabelPosition.Before, Popup = "To send to multiple recipients, separate addresses with a semicolon (;)", InitParameters = new Object[] { "", "", "to@testmail.com" }, CSSStyle = "width:300px", Label = "To", Order = 2)]
         [DataMember]
         public string To { get; set; }
         //recipient e-mail address - or a bunch of e-mails separated with a semi-colon (;)

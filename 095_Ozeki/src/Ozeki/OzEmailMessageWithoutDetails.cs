@@ -48,19 +48,19 @@ namespace Ozeki
 
 
 
-        [OzA_Form("Subject", Type = typeof(OzGPC_TextBox), GroupBox = "Email", TabPage = "General", LabelPosition = OzA.LabelPosition.Hidden, InitParameters = new Object[] { "", "", "Please enter the e-mail subject" }, CSSLabel = "width: 17px", CSSStyle = "width: 100%; max-width: none;", Label = "", Order = 3)]
+        [OzA_Form("Subject", Type = typeof(OzGPC_TextBox), GroupBox = "Email", TabPage = "General", LabelPosition = OzA.LabelPosition.None, InitParameters = new Object[] { "", "", "Please enter the e-mail subject" }, CSSLabel = "width: 17px", CSSStyle = "width: 100%; max-width: none;", Label = "", Order = 3)]
         [OzA_List("Subject")]
         [DataMember]
         public virtual string Subject { get; set; }             //subject of the email
 
 
         [OzA_Validator(typeof(OzValidator_EmptyEmail))]
-        [OzA_Form("Body", Type = typeof(OzGPC_CodeContentEditor), GroupBox = "Email", TabPage = "General", LabelPosition = OzA.LabelPosition.Hidden, InitParameters = new Object[] {"", "Please enter the e-mail message text", "", 10, 20 }, CSSStyle = "width: 600px; height: 250%;", Label = "", Order = 4)]
+        [OzA_Form("Body", Type = typeof(OzGPC_CodeContentEditor), GroupBox = "Email", TabPage = "General", LabelPosition = OzA.LabelPosition.None, InitParameters = new Object[] {"", "Please enter the e-mail message text", "", 10, 20 }, CSSStyle = "width: 600px; height: 250%;", Label = "", Order = 4)]
         [OzA_List("Body", Type = typeof(OzGPC_LabelShortened_ToolTip))]
         [DataMember]
         public override string MessageText { get; set; }//text body of the email
 
-        [OzA_Form("Attachments", Type = typeof(OzGPC_AttachmentUpload), GroupBox = "Email", TabPage = "General", Label = "", Order = 5, LabelPosition = OzA.LabelPosition.Hidden)]
+        [OzA_Form("Attachments", Type = typeof(OzGPC_AttachmentUpload), GroupBox = "Email", TabPage = "General", Label = "", Order = 5, LabelPosition = OzA.LabelPosition.None)]
         [OzA_List("Attachments", Type = typeof(OzGPC_AttachmentLabel))]
         [DataMember]
         public virtual OzAttachmentList Attachments { get; set; }  //contains a local copy of all files attached to the email

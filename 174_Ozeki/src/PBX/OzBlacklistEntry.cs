@@ -23,16 +23,16 @@ namespace Ozeki.PBX
         [System.Runtime.Serialization.DataMember]
         [OzA_List("Rule name")]
         [OzA_Validator(typeof(OzValidator_NotEmpty))]
-        [OzA_Form("Name", TabPage = TabPageGeneral, GroupBox = GroupboxBlacklistSettings, LabelPosition = OzA.LabelPosition.Left, Label = "Rule name", Order = 10)]
+        [OzA_Form("Name", TabPage = TabPageGeneral, GroupBox = GroupboxBlacklistSettings, LabelPosition = OzA.LabelPosition.Before, Label = "Rule name", Order = 10)]
         public override string Name { get; set; }
 
         [System.Runtime.Serialization.DataMember]
         [OzA_List("Expiration date")]
-        [OzA_Form("ExpirationDate", TabPage = TabPageGeneral, GroupBox = GroupboxBlacklistSettings, LabelPosition = OzA.LabelPosition.Left, Label = "Expiration date", Order = 20)]
+        [OzA_Form("ExpirationDate", TabPage = TabPageGeneral, GroupBox = GroupboxBlacklistSettings, LabelPosition = OzA.LabelPosition.Before, Label = "Expiration date", Order = 20)]
         public DateTime ExpirationDate { get; set; }
 
         [OzA_Validator(typeof(OzValidator_IpListOrIpRanges))]
-        [OzA_Form("IPListText", Type = typeof(OzGPC_TextArea), TabPage = TabPageGeneral, GroupBox = GroupboxBlacklistSettings, LabelPosition = OzA.LabelPosition.Top, Label = "Blocked IP addresses", Popup = "Here you can list one or more IP address (one per line), or you can provide IP address ranges. For example: 192.168.0.1-192.168.0.100", Order = 30)]
+        [OzA_Form("IPListText", Type = typeof(OzGPC_TextArea), TabPage = TabPageGeneral, GroupBox = GroupboxBlacklistSettings, LabelPosition = OzA.LabelPosition.Above, Label = "Blocked IP addresses", Popup = "Here you can list one or more IP address (one per line), or you can provide IP address ranges. For example: 192.168.0.1-192.168.0.100", Order = 30)]
         public string IPListText
         {
             get
@@ -86,8 +86,8 @@ namespace Ozeki.PBX
         }
 
         [System.Runtime.Serialization.DataMember]
-        [OzA_List("Description", Visible=OzVisibility.Hide)]
-        [OzA_Form("Description", Type=typeof(OzGPC_TextArea), TabPage=TabPageGeneral, GroupBox=GroupboxBlacklistSettings, LabelPosition=OzA.LabelPosition.Top, Label="Description", Order=40)]
+        [OzA_List("Description", Visible=OzVisibility.Hidden)]
+        [OzA_Form("Description", Type=typeof(OzGPC_TextArea), TabPage=TabPageGeneral, GroupBox=GroupboxBlacklistSettings, LabelPosition=OzA.LabelPosition.Above, Label="Description", Order=40)]
         public string Description { get; set; }
 
         #endregion

@@ -20,7 +20,7 @@ namespace Ozeki.PBX
 
         public override OzVisibility GetVisiblity()
         {
-            return OzVisibility.Any;
+            return OzVisibility.Visible;
         }
 
         public override string CreateName(Type t)

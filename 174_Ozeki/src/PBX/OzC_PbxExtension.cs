@@ -92,7 +92,7 @@ namespace Ozeki.PBX
             set { this.Name = value; }
         }
 
-        [OzA_Form(Visibility = OzVisibility.Never)]
+        [OzA_Form(Visibility = OzVisibility.Hidden)]
         public override string NameAtDomain
         {
             get

@@ -75,7 +75,7 @@ namespace Ozeki.PBX {
             GroupBox = "Login (HTTP API)",
             GroupBoxHidden = true,
             Description = "If you wish to use the IVR user through the HTTP API, please setup a password",
-            LabelPosition = OzA.LabelPosition.Inline,
+            LabelPosition = OzA.LabelPosition.Before,
             Type = typeof(OzGPC_PasswordBoxSimple),
             Label = "Password", Order = 1)]
         public virtual string Password
@@ -260,13 +260,13 @@ namespace Ozeki.PBX {
         {
             var l = new List<OzProvidedTabPage>
             {
-                new OzProvidedTabPage("Script", GetMLEditor(), "SuperNode_top_menu.png", OzVisibility.Advanced, "OzRedControlButton OzControlButton", false)
+                new OzProvidedTabPage("Script", GetMLEditor(), "SuperNode_top_menu.png", OzVisibility.Visible, "OzRedControlButton OzControlButton", false)
             };
 
             l.AddRange(base.GetTabs(r));
 
-            l.Add(new OzProvidedTabPage("Help", GetHelp(), "SuperNode_top_menu.png", OzVisibility.Normal, "OzBlueControlButton OzControlButton", false));
-            l.Add(new OzProvidedTabPage("Test", GetTest(), "SuperNode_top_menu.png", OzVisibility.Normal, "OzBlueControlButton OzControlButton", false));
+            l.Add(new OzProvidedTabPage("Help", GetHelp(), "SuperNode_top_menu.png", OzVisibility.Visible, "OzBlueControlButton OzControlButton", false));
+            l.Add(new OzProvidedTabPage("Test", GetTest(), "SuperNode_top_menu.png", OzVisibility.Visible, "OzBlueControlButton OzControlButton", false));
 
             return l;
         }

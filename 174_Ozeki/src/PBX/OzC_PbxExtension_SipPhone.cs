@@ -345,7 +345,7 @@ namespace Ozeki.PBX
         public const string PbxRealm = "OzekiPBX";
 
         [DataMember]
-        [OzA_Form("Password", Type = typeof(OzGPC_PasswordBoxSimple), TabPage = "General", GroupBox = "Connection", Order = 3, LabelPosition = OzA.LabelPosition.WrapOutside, Label = "Password")]
+        [OzA_Form("Password", Type = typeof(OzGPC_PasswordBoxSimple), TabPage = "General", GroupBox = "Connection", Order = 3, LabelPosition = OzA.LabelPosition.Before, Label = "Password")]
         public string Password
         {
             get
@@ -464,7 +464,7 @@ namespace Ozeki.PBX
             // empty source.
             OzLogSource logSource = OzLogSource.Create(InnerClient.InstanceInfo.Transport.RemoteEndPoint.Address?.ToString() + ":" + InnerClient.InstanceInfo.Transport.RemoteEndPoint.Port);
 
-            OzProvidedTabPage t = new OzProvidedTabPage("SIP", new OzGPC_Logviewer(logSource, 500), "events.svg", OzVisibility.FullAccess, "OzBlueControlButton OzControlButton");
+            OzProvidedTabPage t = new OzProvidedTabPage("SIP", new OzGPC_Logviewer(logSource, 500), "events.svg", OzVisibility.AdminOnly, "OzBlueControlButton OzControlButton");
             ret.Add(t);
         }
     }

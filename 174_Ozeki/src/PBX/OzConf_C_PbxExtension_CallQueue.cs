@@ -19,11 +19,11 @@ namespace Ozeki.PBX
         const string GroupboxCallQueueSettings = "Call queue settings";
         const string GroupboxMembers = "Members";
 
-        [OzA_Form("RingingStrategy", TabPage = TabPageGeneral, GroupBox = GroupboxCallQueueSettings, LabelPosition = LabelPosition.Left, Label = "Ringing strategy", Order = 10)]
+        [OzA_Form("RingingStrategy", TabPage = TabPageGeneral, GroupBox = GroupboxCallQueueSettings, LabelPosition = OzA.LabelPosition.Before, Label = "Ringing strategy", Order = 10)]
         [DataMember]
         public OzRingingStrategyType RingingStrategy { get; set; }
 
-        [OzA_Form("CallBusyMembers", TabPage = TabPageGeneral, GroupBox = GroupboxCallQueueSettings, LabelPosition = LabelPosition.StartOfLine,
+        [OzA_Form("CallBusyMembers", TabPage = TabPageGeneral, GroupBox = GroupboxCallQueueSettings, LabelPosition = OzA.LabelPosition.Before,
             Label = "", After = "<b>Call member if busy</b>", Popup = "If this checkbox is unchecked, the call queue will not call the busy members.", Order = 20)]
         [DataMember]
         public bool CallBusyMembers { get; set; }
@@ -40,7 +40,7 @@ namespace Ozeki.PBX
         }
 
         #region Alerting configurations
-        [OzA_Form("AnnouncePositionAlerting", TabPage = "Advanced", GroupBox = "Position anouncement", GroupBoxHidden = true, LabelPosition = LabelPosition.StartOfLine,
+        [OzA_Form("AnnouncePositionAlerting", TabPage = "Advanced", GroupBox = "Position anouncement", GroupBoxHidden = true, LabelPosition = OzA.LabelPosition.Before,
             Label = "", After = "<b>Enable position anouncement</b>",
           Popup = "If this checkbox is checked the possition of the caller in the queue will be anounced.", Order = 150)]
         [DataMember]
@@ -68,7 +68,7 @@ namespace Ozeki.PBX
         [DataMember]
         public OzList<string> MemberIDs { get; set; }
 
-        [OzA_Form("Members", TabPage = TabPageGeneral, GroupBox = GroupboxMembers, Type = typeof(OzGPC_ItemSelectorCombo_PbxExtension), LabelPosition = LabelPosition.StartOfLine, Label = "Current ringing group members",
+        [OzA_Form("Members", TabPage = TabPageGeneral, GroupBox = GroupboxMembers, Type = typeof(OzGPC_ItemSelectorCombo_PbxExtension), LabelPosition = OzA.LabelPosition.Before, Label = "Current ringing group members",
             Description = "You can configure the call queue members below. Choose an extension from the 'available extensions list' and click 'Add' to add the extension to the members list.", Order = 30)]
         public OzRingGroupMemberList Members
         {
@@ -135,7 +135,7 @@ namespace Ozeki.PBX
 
         #region Upload Tone file, get Tone file
 
-        [OzA_Form("MusicOnHoldFile", TabPage = "Advanced", GroupBox = "Music on hold", GroupBoxHidden = true, Label = "Upload music on hold audio (mp3, wav)", LabelPosition = LabelPosition.StartOfLine, Type = typeof(OzGPC_UploaderWithExtension),
+        [OzA_Form("MusicOnHoldFile", TabPage = "Advanced", GroupBox = "Music on hold", GroupBoxHidden = true, Label = "Upload music on hold audio (mp3, wav)", LabelPosition = OzA.LabelPosition.Before, Type = typeof(OzGPC_UploaderWithExtension),
            InitParameters = new object[] { ".mp3, .wav" }, Order = 110)]
         [DataMember]
         public string MusicOnHoldFile { get; set; }
@@ -158,7 +158,7 @@ namespace Ozeki.PBX
         public OzCallQueueTimeoutBehaviour TimeoutBehaviour { get; set; }
 
         [OzA_Form("TimeoutTextToSpeech", TabPage = "Advanced", GroupBox = "Call timeout", GroupBoxHidden = true, Type = typeof(OzGPC_TextArea),
-            CSSStyle = "width:400px; height:60px; resize:none;", Label = "", LabelPosition = LabelPosition.StartOfLine,
+            CSSStyle = "width:400px; height:60px; resize:none;", Label = "", LabelPosition = OzA.LabelPosition.Before,
             Description = "The text to read in case nobody answers the call", Order = 113)]
         [DataMember]
         public string TimeoutTextToSpeech { get; set; }
@@ -180,7 +180,7 @@ namespace Ozeki.PBX
         #endregion Timeout settings
 
         #region Intro settings
-        [OzA_Form("EnableIntroPrompt", TabPage = "Advanced", GroupBox = "Welcome", LabelPosition = LabelPosition.StartOfLine,
+        [OzA_Form("EnableIntroPrompt", TabPage = "Advanced", GroupBox = "Welcome", LabelPosition = OzA.LabelPosition.Before,
             Label = "", After = "<b>Enable welcome message</b>",
             Popup = "If this checkbox is checked a welcome message will be played to the caller.", Order = 100)]
         [DataMember]
@@ -192,12 +192,12 @@ namespace Ozeki.PBX
         public OzCallQueueIntroPromptType IntroPrompt { get; set; }
 
         [OzA_Form("IntroPromptText", TabPage = "Advanced", GroupBox = "Welcome", GroupBoxHidden = true, Type = typeof(OzGPC_TextArea),
-            CSSStyle = "width:400px; height:60px; resize:none;", Label = "", LabelPosition = LabelPosition.StartOfLine,
+            CSSStyle = "width:400px; height:60px; resize:none;", Label = "", LabelPosition = OzA.LabelPosition.Before,
             Description = "The text to read as the welcome message", Order = 103)]
         [DataMember]
         public string IntroPromptText { get; set; }
 
-        [OzA_Form("IntroPromptFile", TabPage = "Advanced", GroupBox = "Welcome", Label = "Upload welcome audio (mp3, wav)", LabelPosition = LabelPosition.StartOfLine, Type = typeof(OzGPC_UploaderWithExtension),
+        [OzA_Form("IntroPromptFile", TabPage = "Advanced", GroupBox = "Welcome", Label = "Upload welcome audio (mp3, wav)", LabelPosition = OzA.LabelPosition.Before, Type = typeof(OzGPC_UploaderWithExtension),
          InitParameters = new object[] { ".mp3, .wav" }, Order = 104)]
         [DataMember]
         public string IntroPromptFile { get; set; }

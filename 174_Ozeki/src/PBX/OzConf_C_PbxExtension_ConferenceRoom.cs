@@ -19,13 +19,13 @@ namespace Ozeki.PBX
         /// The form accepts 0 up to int.MaxValue.
         /// </summary>
         [OzA_Form("MaxMembers", InitParameters = new object[] { 0, int.MaxValue },
-        TabPage = TabPageGeneral, GroupBox = GroupboxConferenceRoomSettings, LabelPosition = OzA.LabelPosition.Left,
+        TabPage = TabPageGeneral, GroupBox = GroupboxConferenceRoomSettings, LabelPosition = OzA.LabelPosition.Before,
         Label = "Max. members", Popup = "Maximum number of members who can join the conference room.", Order = 10)]
         [DataMember]
         public int MaxMembers { get; set; }
 
         [OzA_Form("GreetingMessage", Type = typeof(OzGPC_TextArea),
-        TabPage = TabPageGeneral, GroupBox = GroupboxConferenceRoomSettings, LabelPosition = OzA.LabelPosition.Top,
+        TabPage = TabPageGeneral, GroupBox = GroupboxConferenceRoomSettings, LabelPosition = OzA.LabelPosition.Above,
         Label = "Greeting message", Popup = "The message that will be played when entering the conference room.", Order = 20)]
         [DataMember]
         public string GreetingMessage { get; set; }

@@ -24,7 +24,7 @@ namespace Ozeki.PBX
         /// </summary>
         /// <value>A value specifying how the echo test is working.</value>
         [DataMember]
-        [OzA_Form("EchoTestType", TabPage = TabPageGeneral, GroupBox = "Connection", LabelPosition = OzA.LabelPosition.Right, Label = "Operation type", Popup = "The Echo sound test extension can operate in direct echo mode or record and play mode, please select your prefered option.", Order = 10)]
+        [OzA_Form("EchoTestType", TabPage = TabPageGeneral, GroupBox = "Connection", LabelPosition = OzA.LabelPosition.After, Label = "Operation type", Popup = "The Echo sound test extension can operate in direct echo mode or record and play mode, please select your prefered option.", Order = 10)]
         public OzEchoTestType EchoTestType 
         { 
             get;
@@ -36,7 +36,7 @@ namespace Ozeki.PBX
         /// </summary>
         /// <value>The greeting message.</value>
         [DataMember]
-        [OzA_Form("GreetingMessage", Type = typeof(OzGPC_TextArea), Description = "These settings are relevant if you choose the 'record and play' operation type.", TabPage = TabPageGeneral, GroupBox = GroupboxMessages, GroupBoxHidden = true, LabelPosition = OzA.LabelPosition.Top, Label = "Greeting message", Order = 20)]
+        [OzA_Form("GreetingMessage", Type = typeof(OzGPC_TextArea), Description = "These settings are relevant if you choose the 'record and play' operation type.", TabPage = TabPageGeneral, GroupBox = GroupboxMessages, GroupBoxHidden = true, LabelPosition = OzA.LabelPosition.Above, Label = "Greeting message", Order = 20)]
         public string GreetingMessage
         {
             get;
@@ -48,7 +48,7 @@ namespace Ozeki.PBX
         /// </summary>
         /// <value>The bye message.</value>
         [DataMember]
-        [OzA_Form("ByeMessage", Type = typeof(OzGPC_TextArea), TabPage = TabPageGeneral, GroupBox = GroupboxMessages, LabelPosition = OzA.LabelPosition.Top, Label = "Bye message", Order = 30)]
+        [OzA_Form("ByeMessage", Type = typeof(OzGPC_TextArea), TabPage = TabPageGeneral, GroupBox = GroupboxMessages, LabelPosition = OzA.LabelPosition.Above, Label = "Bye message", Order = 30)]
         public string ByeMessage
         {
             get;
@@ -60,7 +60,7 @@ namespace Ozeki.PBX
         /// </summary>
         /// <value>The duration in seconds.</value>
         [DataMember]
-        [OzA_Form("DurationInSecs", InitParameters = new object[] { 3, 20 }, TabPage = TabPageGeneral, GroupBox = GroupboxMessages, LabelPosition = OzA.LabelPosition.Right, Label = "Duration", After = "seconds", Popup = "Duration must be in between 3 and 20 seconds", CSSLabel = "width: 36px; text-align: left;", Order = 40)]
+        [OzA_Form("DurationInSecs", InitParameters = new object[] { 3, 20 }, TabPage = TabPageGeneral, GroupBox = GroupboxMessages, LabelPosition = OzA.LabelPosition.After, Label = "Duration", After = "seconds", Popup = "Duration must be in between 3 and 20 seconds", CSSLabel = "width: 36px; text-align: left;", Order = 40)]
         public int DurationInSecs
         {
             get;

@@ -21,25 +21,25 @@ namespace Ozeki.PBX
 		private OzRingGroupMemberList _members;
 
 		[DataMember]
-		[OzA_Form("RingTimeInSeconds", TabPage = TabPageGeneral, GroupBox = GroupboxRingGroupSettings, LabelPosition = OzA.LabelPosition.Left, Label = "Ring time", After = "seconds", Order = 10)]
+		[OzA_Form("RingTimeInSeconds", TabPage = TabPageGeneral, GroupBox = GroupboxRingGroupSettings, LabelPosition = OzA.LabelPosition.Before, Label = "Ring time", After = "seconds", Order = 10)]
 		public int RingTimeInSeconds { get; set; }
 
 		[DataMember]
-		[OzA_Form("RingingStrategy", TabPage = TabPageGeneral, GroupBox = GroupboxRingGroupSettings, LabelPosition = OzA.LabelPosition.Left, Label = "Ringing strategy", Order = 20)]
+		[OzA_Form("RingingStrategy", TabPage = TabPageGeneral, GroupBox = GroupboxRingGroupSettings, LabelPosition = OzA.LabelPosition.Before, Label = "Ringing strategy", Order = 20)]
 		public OzRingingStrategyType RingingStrategy { get; set; }
 
 		[DataMember]
-		[OzA_Form("CallBusyMember", TabPage = TabPageGeneral, GroupBox = GroupboxRingGroupSettings, LabelPosition = OzA.LabelPosition.Right, Label = "", After = "<b>Call member if busy</b>", Order = 30)]
+		[OzA_Form("CallBusyMember", TabPage = TabPageGeneral, GroupBox = GroupboxRingGroupSettings, LabelPosition = OzA.LabelPosition.After, Label = "", After = "<b>Call member if busy</b>", Order = 30)]
 		public bool CallBusyMember { get; set; }
 
 		[DataMember]
-		[OzA_Form("RingGroupType", TabPage = TabPageGeneral, GroupBox = GroupboxRingGroupType, LabelPosition = OzA.LabelPosition.Left, Label = "Ring group type", Description= "Please select what type of ring group you wish to configure.", Order = 40, Popup = "Standard ring group - All parties ring, whoever picks up the phone first takes the call.<br>Conference group - All parties who pick up the call take part in a conference call.")]
+		[OzA_Form("RingGroupType", TabPage = TabPageGeneral, GroupBox = GroupboxRingGroupType, LabelPosition = OzA.LabelPosition.Before, Label = "Ring group type", Description= "Please select what type of ring group you wish to configure.", Order = 40, Popup = "Standard ring group - All parties ring, whoever picks up the phone first takes the call.<br>Conference group - All parties who pick up the call take part in a conference call.")]
 		public OzRingGroupType RingGroupType { get; set; }
 
 		[DataMember]
 		public OzList<string> MemberIDs { get; set; }
 
-		[OzA_Form("Members", TabPage = TabPageGeneral, GroupBox = GroupboxMembers, Type = typeof(OzGPC_ItemSelectorCombo_PbxExtension), LabelPosition = OzA.LabelPosition.Right, Label = "Member configuration", Description = "You can configure the ring group members below. Choose an extension from the 'available extensions list' and click 'Add' to add the extension to the members list.", Order=50)]
+		[OzA_Form("Members", TabPage = TabPageGeneral, GroupBox = GroupboxMembers, Type = typeof(OzGPC_ItemSelectorCombo_PbxExtension), LabelPosition = OzA.LabelPosition.After, Label = "Member configuration", Description = "You can configure the ring group members below. Choose an extension from the 'available extensions list' and click 'Add' to add the extension to the members list.", Order=50)]
 		public OzRingGroupMemberList Members
 		{
 			get

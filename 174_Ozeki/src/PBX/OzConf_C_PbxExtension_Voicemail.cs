@@ -128,7 +128,7 @@ namespace Ozeki.PBX
             GroupBox = GROUP_GREETING_MESSAGE, Order = 20, 
             Label = "Greeting message behaviour",
             Description = "These settings specify what greeting message will be played when someone wants to leave a message.",
-            LabelPosition = OzA.LabelPosition.OneLine)]
+            LabelPosition = OzA.LabelPosition.Before)]
         [DataMember]
         public OzGreetingMessageBehaviour GreetingMessageBehaviour
         {
@@ -141,7 +141,7 @@ namespace Ozeki.PBX
             Label = "Text to speech", 
             CSSStyle = "width: 100%;",
             Type = typeof(OzGPC_TextArea),
-            LabelPosition = OzA.LabelPosition.OneLine)]
+            LabelPosition = OzA.LabelPosition.Before)]
         [DataMember]
         public string GreetingMessageText
         {
@@ -152,7 +152,7 @@ namespace Ozeki.PBX
         [OzA_Form("GreetingMessageSoundFilePath", TabPage = "General",
             GroupBox = GROUP_GREETING_MESSAGE, Order = 24,
             Label = "Sound file",   
-            LabelPosition = OzA.LabelPosition.OneLine,
+            LabelPosition = OzA.LabelPosition.Before,
             Type = typeof(OzGPC_UploaderWithExtension),
             InitParameters = new object[] { ".mp3" } )]
         [DataMember]
@@ -168,7 +168,7 @@ namespace Ozeki.PBX
         [DataMember]
         [OzA_Form("EmailTemplateSubject", TabPage = "Advanced",
             GroupBox = GROUP_EMAIL_NOTIF, Order = 20, Label = "Subject",
-            LabelPosition = OzA.LabelPosition.OneLine, CSSStyle = "width: 100%; max-width: 346px;",
+            LabelPosition = OzA.LabelPosition.Before, CSSStyle = "width: 100%; max-width: 346px;",
             Description = "This is the e-mail template used to send voicemail notifications as e-mail.")]
         public string EmailTemplateSubject
         {
@@ -181,7 +181,7 @@ namespace Ozeki.PBX
         [OzA_Form("EmailTemplateText", TabPage = "Advanced",
             GroupBox = GROUP_EMAIL_NOTIF, Order = 22, Label = "Message text",
             Type = typeof(OzGPC_TextArea), CSSStyle = "width: 100%; max-width: 346px;",
-            LabelPosition = OzA.LabelPosition.OneLine)]
+            LabelPosition = OzA.LabelPosition.Before)]
         public string EmailTemplateText
         {
             get;
@@ -191,7 +191,7 @@ namespace Ozeki.PBX
         [OzA_Form("AttachRecordingsToEmail", TabPage = "Advanced",
             GroupBox = GROUP_EMAIL_NOTIF, Order = 24, Label = "",
             After = "<b>Attach recordings</b>",
-            LabelPosition = OzA.LabelPosition.OneLine,
+            LabelPosition = OzA.LabelPosition.Before,
             Popup = "If this checkbox is checked, the called user (if this user has a set email address) also recevies the voicemail message in an email.")]
         [DataMember]
         public bool AttachRecordingsToEmail
@@ -211,7 +211,7 @@ namespace Ozeki.PBX
         [OzA_Form("RecordOzML", TabPage = "Advanced",
             GroupBox = "Record OzML", Order = 10, Label = "",
             Type = typeof(OzGPC_CodeEditor_OzML), CSSStyle = "width: 100%; max-width: 346px; min-height: 93px;",
-            LabelPosition = OzA.LabelPosition.OneLine,
+            LabelPosition = OzA.LabelPosition.Before,
             Description = "This OzML script will be played when the voicemail extension wants to record a call.")]
         [DataMember]
         public string RecordOzML
@@ -223,7 +223,7 @@ namespace Ozeki.PBX
         [OzA_Form("PlayOzML", TabPage = "Advanced",
             GroupBox = "Play OzML", Order = 12, Label = "",
             Type = typeof(OzGPC_CodeEditor_OzML), CSSStyle = "width: 100%; max-width: 346px; min-height: 93px;",
-            LabelPosition = OzA.LabelPosition.OneLine,
+            LabelPosition = OzA.LabelPosition.Before,
             Description = "This OzML script will be played when the voicemail extension receives an incoming call.")]
         [DataMember]
         public string PlayOzML

@@ -28,7 +28,7 @@ namespace Ozeki.PBX
 			TabPage = TabPageAdvanced,
 			GroupBox = GroupboxMusicOnHold,
 			GroupBoxHidden = true,
-			LabelPosition = OzA.LabelPosition.Beside_rightalign,
+			LabelPosition = OzA.LabelPosition.Before,
 			Label = "",
 			Description = "You can upload an audio file to be played when calls are put on hold. Please click 'Browse' to select the file.",
 			After = "<b>Enable music on hold</b>",
@@ -45,7 +45,7 @@ namespace Ozeki.PBX
 			TabPage = TabPageAdvanced,
 			GroupBox = GroupboxMusicOnHold,
 			GroupBoxHidden = true,
-			LabelPosition = OzA.LabelPosition.Beside_rightalign,
+			LabelPosition = OzA.LabelPosition.Before,
 			Label = "Music file",
 			CSSStyle = "width: 100%;",
 			Order = 180)]
@@ -57,7 +57,7 @@ namespace Ozeki.PBX
 			TabPage = TabPageAdvanced, // Advanced
 			GroupBox = GroupboxTelephoneDetection,
 			GroupBoxHidden = true,
-			LabelPosition = OzA.LabelPosition.Beside_rightalign,
+			LabelPosition = OzA.LabelPosition.Before,
 			Label = "",
 			Description = "If you enable telephone detecting, the system will periodically check for VoIP phones on your local network. These phones can be found in the 'Phones' menu under 'Connections'.",
 			After = "<b>Enable telephone detection</b>",

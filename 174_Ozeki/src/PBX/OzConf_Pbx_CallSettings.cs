@@ -30,7 +30,7 @@ namespace Ozeki.PBX
 			TabPage = TabpageCallSettings,
 			GroupBox = GroupboxCallOptions,
 			GroupBoxHidden = true,
-			LabelPosition = OzA.LabelPosition.Beside_rightalign,
+			LabelPosition = OzA.LabelPosition.Before,
 			Label = "",
 			Description = "These features can be useful especially for creating third party call control or manipulating the calls in any other way (for instance, interrupting the phone conversation).",
 			After = "<b>Enable video calls</b>",
@@ -46,7 +46,7 @@ namespace Ozeki.PBX
 		[OzA_Form("EnableRelayedCalls",
 			TabPage = TabpageCallSettings,
 			GroupBox = GroupboxCallOptions,
-			LabelPosition = OzA.LabelPosition.Beside_rightalign,
+			LabelPosition = OzA.LabelPosition.Before,
 			Label = "",
 			After = "<b>Enable relayed calls</b>",
 			Popup = "Enabled relayed calls means Ozeki PBX can relay the media stream between VoIP devices.",
@@ -60,7 +60,7 @@ namespace Ozeki.PBX
 		[OzA_Form("SrtpMode",
 			TabPage = TabpageCallSettings,
 			GroupBox = GroupboxCallOptions,
-			LabelPosition = OzA.LabelPosition.Left,
+			LabelPosition = OzA.LabelPosition.Before,
 			Label = "SRTP mode",
 			Description = "Determines how SRTP encryption is applied to relayed media streams.",
 			Popup = "Select how the PBX should handle SRTP (Secure RTP) for relayed media streams.<br>" +
@@ -76,7 +76,7 @@ namespace Ozeki.PBX
 			TabPage = TabpageCallSettings,
 			GroupBox = GroupboxCodecs,
 			GroupBoxHidden = true,
-			LabelPosition = OzA.LabelPosition.Beside_rightalign,
+			LabelPosition = OzA.LabelPosition.Before,
 			Label = "Audio codecs",
 			Description = "Allow the following codecs to be used in voice and 2D and 3D video calls.",
 			Order = 140)]
@@ -88,7 +88,7 @@ namespace Ozeki.PBX
 			TabPage = TabpageCallSettings,
 			GroupBox = GroupboxCodecs,
 			GroupBoxHidden = true,
-			LabelPosition = OzA.LabelPosition.Beside_rightalign,
+			LabelPosition = OzA.LabelPosition.Before,
 			Label = "Video codecs",
 			Order = 150)]
 		public OzPbxCodecInfoList VideoCodecs { get; set; }
@@ -99,7 +99,7 @@ namespace Ozeki.PBX
 			TabPage = TabpageCallSettings,
 			GroupBox = GroupboxTextToSpeech,
 			GroupBoxHidden = true,
-			LabelPosition = OzA.LabelPosition.Left,
+			LabelPosition = OzA.LabelPosition.Before,
 			Label = "Language",
 			Description = "This option globally specifies the language of all text-to-speech based functionalities in Ozeki Phone System.",
 			CSSStyle = "width: 100%;",

@@ -42,7 +42,7 @@ namespace Ozeki.PBX
 			TabPage = TabPageAdvanced, // Advanced
 			GroupBox = GroupboxExtensionHandling,
 			GroupBoxHidden = true,
-			LabelPosition = OzA.LabelPosition.Beside_rightalign,
+			LabelPosition = OzA.LabelPosition.Before,
 			Label = "",
 			After = "<b>Enable learning mode</b>",
 			Description = "With enabled learning mode Ozeki PBX allows VoIP devices to automatically register their user account to the system. The first time they connect, a SIP account will be created automatically for them. This option results in automated SIP account creation.",
@@ -58,7 +58,7 @@ namespace Ozeki.PBX
 			TabPage = TabPageAdvanced, // Advanced
 			GroupBox = GroupboxExtensionNumberPlan,
 			GroupBoxHidden = true,
-			LabelPosition = OzA.LabelPosition.Left,
+			LabelPosition = OzA.LabelPosition.Before,
 			Label = "Extension name length",
 			Description = "Please specify the length of the telephone numbers of your extensions. In other words, determine how many digits should an extension number be in length. This setting determines the number of extensions you can use in your system.",
 			CSSStyle = "width: 100%;",
@@ -73,7 +73,7 @@ namespace Ozeki.PBX
 			TabPage = TabPageAdvanced, // Advanced
 			GroupBox = GroupboxExtensionNumberPlan,
 			GroupBoxHidden = true,
-			LabelPosition = OzA.LabelPosition.Beside_rightalign,
+			LabelPosition = OzA.LabelPosition.Before,
 			Label = "",
 			After = "<b>Allow custom length</b>",
 			Order = 220)]

@@ -39,22 +39,22 @@ namespace Ozeki.PBX
 
         [DataMember]
         [OzA_Validator(typeof(OzValidator_Port))]
-        [OzA_Form("SipServicePort", Type = typeof(OzGPC_PortEditor), TabPage = TabPageVoIP, GroupBox = GroupboxVoIP, LabelPosition = OzA.LabelPosition.Left, CSSLabel = "text-align: left;", Label = "SIP Service port", Popup = "Ozeki PBX will receive connections on this port.", Order = 40)]
+        [OzA_Form("SipServicePort", Type = typeof(OzGPC_PortEditor), TabPage = TabPageVoIP, GroupBox = GroupboxVoIP, LabelPosition = OzA.LabelPosition.Before, CSSLabel = "text-align: left;", Label = "SIP Service port", Popup = "Ozeki PBX will receive connections on this port.", Order = 40)]
         public int SipServicePort { get; set; }
 
         [DataMember]
         [OzA_Validator(typeof(OzValidator_Port))]
-        [OzA_Form("SecureSipServicePort", Type = typeof(OzGPC_PortEditor), TabPage = TabPageVoIP, GroupBox = GroupboxVoIP, LabelPosition = OzA.LabelPosition.Left, CSSLabel = "text-align: left;", Label = "Secure SIP Service port", Popup = "Ozeki PBX will receive secure connections on this port.", Order = 50)]
+        [OzA_Form("SecureSipServicePort", Type = typeof(OzGPC_PortEditor), TabPage = TabPageVoIP, GroupBox = GroupboxVoIP, LabelPosition = OzA.LabelPosition.Before, CSSLabel = "text-align: left;", Label = "Secure SIP Service port", Popup = "Ozeki PBX will receive secure connections on this port.", Order = 50)]
         public int SecureSipServicePort { get; set; }
 
         [DataMember]
         [OzA_Validator(typeof(OzValidator_Port))]
-        [OzA_Form("MinRtpPort", Type = typeof(OzGPC_PortEditor), TabPage = TabPageVoIP, GroupBox = GroupboxVoIP, LabelPosition = OzA.LabelPosition.Left, CSSLabel = "text-align: left;", Label = "RTP port range (min)", Order = 60)]
+        [OzA_Form("MinRtpPort", Type = typeof(OzGPC_PortEditor), TabPage = TabPageVoIP, GroupBox = GroupboxVoIP, LabelPosition = OzA.LabelPosition.Before, CSSLabel = "text-align: left;", Label = "RTP port range (min)", Order = 60)]
         public int MinRtpPort { get; set; }
 
         [DataMember]
         [OzA_Validator(typeof(OzValidator_Port))]
-        [OzA_Form("MaxRtpPort", Type = typeof(OzGPC_PortEditor), TabPage = TabPageVoIP, GroupBox = GroupboxVoIP, LabelPosition = OzA.LabelPosition.Left, CSSLabel = "text-align: left;", Label = "RTP port range (max)", Popup = "RTP Port range that the PBX will use in RTP media communication.", Order = 70)]
+        [OzA_Form("MaxRtpPort", Type = typeof(OzGPC_PortEditor), TabPage = TabPageVoIP, GroupBox = GroupboxVoIP, LabelPosition = OzA.LabelPosition.Before, CSSLabel = "text-align: left;", Label = "RTP port range (max)", Popup = "RTP Port range that the PBX will use in RTP media communication.", Order = 70)]
         public int MaxRtpPort { get; set; }
 
         [DataMember]
@@ -85,7 +85,7 @@ namespace Ozeki.PBX
         public bool UseUdpTransportType { get; set; }
 
         [DataMember]
-        [OzA_Form("NatTraversalMethod", TabPage = TabPageVoIP, GroupBox = GroupboxFirewall, GroupBoxHidden = true, LabelPosition = OzA.LabelPosition.Left, Label = "NAT traversal method", Description = "You can specify these network settings for controlling the availability of your PBX.", CSSStyle = "width: 100%;", Order = 90)]
+        [OzA_Form("NatTraversalMethod", TabPage = TabPageVoIP, GroupBox = GroupboxFirewall, GroupBoxHidden = true, LabelPosition = OzA.LabelPosition.Before, Label = "NAT traversal method", Description = "You can specify these network settings for controlling the availability of your PBX.", CSSStyle = "width: 100%;", Order = 90)]
         public OzPbx_NatTraversalMethod NatTraversalMethod { get; set; }
 
         [DataMember]

@@ -17,7 +17,7 @@ public class OzConf_Srv_Pbx:OzConf
     [DataMember]
     private OzManagedItem_RefGlobal<OzAuthenticationProvider> _authProvider;
 
-    [OzA_Form("Authentication", Type = typeof(OzGPC_ComboBox4ManagedItemRefGlobal), LabelPosition = OzA.LabelPosition.LeftAlongside, Order = 1200, GroupBox = "User authentication", TabPage = "General", Description = "Select how to verify usernames and passwords.",
+    [OzA_Form("Authentication", Type = typeof(OzGPC_ComboBox4ManagedItemRefGlobal), LabelPosition = OzA.LabelPosition.Before, Order = 1200, GroupBox = "User authentication", TabPage = "General", Description = "Select how to verify usernames and passwords.",
         Popup = "This network service authenticates users. An authentication provider is a module, that decides whether the user can login into the system or not. An authentication provider can be an SQL server, an LDAP directory or you can store users locally. You can setup authentication providers in the control panel.")]
     public OzManagedItem_RefGlobal<OzAuthenticationProvider> AuthProvider
     {

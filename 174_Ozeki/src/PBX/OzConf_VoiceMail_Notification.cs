@@ -10,7 +10,7 @@ namespace Ozeki.PBX
     public class OzConf_VoiceMail_Notification : OzConf
     {
         [DataMember]
-        [OzA_Form("EnableEmailNotification", Label = "", LabelPosition = OzA.LabelPosition.NoLabel, After = "Enable e-mail notifications", TabPage = "Advanced", GroupBox = "Voicemail",
+        [OzA_Form("EnableEmailNotification", Label = "", LabelPosition = OzA.LabelPosition.None, After = "Enable e-mail notifications", TabPage = "Advanced", GroupBox = "Voicemail",
             Order = 20)]
         public bool EnableEmailNotification { get; set; }
 
