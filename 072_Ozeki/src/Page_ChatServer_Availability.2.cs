@@ -11,7 +11,7 @@ namespace Ozeki
 			CSS.Box.Height = "100%";
 			CSSUpdate();
 
-			var adminType = OzAdminType.ReadOnly_iFrame;
+			var adminType = OzAdminType.Grid;
 
 			var tabPageRelay = OzAvailabilityManagerOfRelay.Instance.Admin(adminType);
 			AddTab(new OzGPC_TabItem("Relay", tabPageRelay));

@@ -23,7 +23,7 @@ namespace Ozeki
 
 		OzGPC_TabItem createTab_Domains()
 		{
-			var gpc    = OzServicedDomainControllerManager.Instance.Admin(OzAdminType.ReadOnly_iFrame);
+			var gpc    = OzServicedDomainControllerManager.Instance.Admin(OzAdminType.Grid);
 			var tabItem = new OzGPC_TabItem("Registered domains", gpc) { CSS = { Box = { Height = "100%" } } };
 			tabItem.CSSUpdate();
 			return tabItem;
