@@ -161,7 +161,7 @@ namespace Ozeki {
     [OzA_NiceTypeName("Address")]
     [OzA_Icon("OzAddFriend.svg")]
     [OzA_Description("This is an address record belonging to a customer.")]
-    [OzA_ListHeader(AddButtonVisible=Ozeki.OzVisibility.Invisible, RowClickBehaviour=Ozeki.OzEnum_RowClickBehaviour.DetailsButton)]
+    [OzA_ListHeader(AddButtonVisible=Ozeki.OzVisibility.Invisible, RowClickBehaviour=Ozeki.OzEnum_RowClickBehaviour.Details)]
     [System.Runtime.Serialization.DataContract(Name="OzAddress", Namespace="Ozeki")]
     public class OzAddress: OzManagedItemWithPowers {
         public const string Name_Mailing = "Mailing address";

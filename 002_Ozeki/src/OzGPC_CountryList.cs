@@ -40,7 +40,7 @@ namespace Ozeki {
             Model.Name = "cb";
             Model.Options = new List<OzGPC_Option>();
             Model.Required = string.Empty;
-            JS.Script.InitScript(OzScriptType.onChange);
+            JS.Script.InitScript(OzScriptType.OnChange);
             JS.Script.OnChange.Function = new OzJSFunction("ComboSelectChanged(this);");
 
             // This placeholder is always the first option, and its empty value marks "no country

@@ -6,7 +6,7 @@ namespace Ozeki
     {
         public OzValmeNia Account;
         public Page_AccountDetails(OzValmeNia account)
-            : base(OzContentStoreMode.UseExternal)
+            : base(OzContentStoreMode.ClientSide)
         {
             Account = account;
 

@@ -287,7 +287,7 @@ namespace Ozeki
             img.CSS.Box.Height = "24px";
             img.CSS.Box.Width = "24px";
             img.CSSUpdate();
-            img.JS.Script.InitScript(OzScriptType.GPC_AfterUpdate);
+            img.JS.Script.InitScript(OzScriptType.OnClick);
             img.JS.OnClick += addressBookShow_OnClick;
 
             return img;

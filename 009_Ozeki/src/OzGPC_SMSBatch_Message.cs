@@ -329,7 +329,7 @@ namespace Ozeki
             OzGPC_TabControl TabConnected =
                 new OzGPC_TabControl(TabPosition.Left,
                     OzGPC_TabControl.TabControlStyle.Modern,
-                    OzContentStoreMode.CreateOrUpdate)
+                    OzContentStoreMode.ClientSide)
                 {
                     ID = "TabControlComposer_" + IDfromC,
                     CSS = { Box = { Flex = "1", Height = "100%", Width = "auto" }, Background = { ColorStr = "#efefef" } }

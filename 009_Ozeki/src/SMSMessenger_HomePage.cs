@@ -440,7 +440,7 @@ namespace Ozeki
 
             // initially set
             OzGPC_TabControl DefaultTabControl = new OzGPC_TabControl(
-                    TabPosition.Top, OzGPC_TabControl.TabControlStyle.NavigationTabs, OzContentStoreMode.ContentStore)
+                    TabPosition.Top, OzGPC_TabControl.TabControlStyle.NavigationTabs, OzContentStoreMode.ClientSide)
             {
                 ID = TabControlPrefix + connectionId,
                 CSS = { Box = { Flex = "1", Height = "100%" } },

@@ -7,7 +7,7 @@ namespace Ozeki
 	{
 		public Page_Pbx_Calls()
 		{
-			OzGPC_TabControl tabControl = new OzGPC_TabControl(TabPosition.Top, OzGPC_TabControl.TabControlStyle.Style1, OzContentStoreMode.InDOM_WithContentContainer);
+			OzGPC_TabControl tabControl = new OzGPC_TabControl(TabPosition.Top, OzGPC_TabControl.TabControlStyle.Style1, OzContentStoreMode.ClientSide);
             // The content container fills the page height and scrolls, so long grids do not
             // stretch the tab control.
             tabControl.ContentContainer.CSS.Box.Height = "100%";

@@ -29,7 +29,7 @@ namespace Ozeki
 			}
 		}
 
-		public Page_PBX_EventsTab() : base(TabPosition.Top, OzGPC_TabControl.TabControlStyle.Style1, OzContentStoreMode.InDOM_WithContentContainer)
+		public Page_PBX_EventsTab() : base(TabPosition.Top, OzGPC_TabControl.TabControlStyle.Style1, OzContentStoreMode.ClientSide)
 		{
 			setInitialCSS();
 

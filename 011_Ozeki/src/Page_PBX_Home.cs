@@ -17,7 +17,7 @@ namespace Ozeki
 		/// <summary>
 		/// Every panel page is built eagerly here, so opening Home constructs all four pages.
 		/// </summary>
-		public Page_PBX_Home() : base(OzContentStoreMode.InDOM_WithContentContainer)
+		public Page_PBX_Home() : base(OzContentStoreMode.ClientSide)
 		{
 			ID = PAGE_ID;
 

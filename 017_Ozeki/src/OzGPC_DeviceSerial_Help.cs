@@ -15,7 +15,7 @@ namespace Ozeki
 
 		public OzC Device = null;
 
-		public OzGPC_DeviceSerial_Help() : base( TabPosition.Top, TabControlStyle.LineUnderHeader, OzContentStoreMode.UserLevelVariable )
+		public OzGPC_DeviceSerial_Help() : base( TabPosition.Top, TabControlStyle.LineUnderHeader, OzContentStoreMode.ClientSide )
 		{
 			CSS.Box.Flex = "1";
 			CSS.Box.Height = "100%";

@@ -168,13 +168,13 @@ namespace Ozeki
 
 		OzGPC_CodeEditor sourceToCodeEditor( string fileName, string source )
 		{
-			SolvaVexSyntax syntax = SolvaVexSyntax.Arduino;
+			SolvaVexSyntax syntax = SolvaVexSyntax.CPP;
 
 			// Files ending in .py get Python highlighting; every other file is shown as Arduino
 			// source.
 			if( fileName.EndsWith( ".py" ) )
 			{
-				syntax = SolvaVexSyntax.Python;
+				syntax = SolvaVexSyntax.PYTHON;
 			}
 
 			var gpc = new OzGPC_CodeEditor( syntax, source, false, true );

@@ -43,7 +43,7 @@ namespace Ozeki
                 CheckRow(false);
                 SelectFileRow(false);
             }
-            JS.Script.InitScript(OzScriptType.Default);
+            JS.Script.InitScript(OzScriptType.OnClick);
             JS.OnDoubleClick += JS_OnDoubleClick;
 
 

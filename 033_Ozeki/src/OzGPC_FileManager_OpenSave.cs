@@ -356,7 +356,7 @@ namespace Ozeki
             }
 
             _fileTb.AutoFocus = true;
-            _fileTb.JS.Script.InitScript(OzScriptType.KeyUp);
+            _fileTb.JS.Script.InitScript(OzScriptType.OnKeyUp);
             // The client script gets this dialog's ID so that, for example, the Enter key can
             // submit this dialog through the OnFileSubmit client action.
             _fileTb.JS.Script.OnKeyUp.Function.Custom = "CheckOnTextBoxSubmit(event, '" + this.ID + "');";

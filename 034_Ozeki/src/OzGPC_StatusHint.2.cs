@@ -167,7 +167,7 @@ namespace Ozeki
 
             _closeIcon = new OzGPC_Label(@"&#10006;");
             _closeIcon.AddClass("StatusHintClose");
-            _closeIcon.JS.Script.InitScript(OzScriptType.IsButton);
+            _closeIcon.JS.Script.InitScript(OzScriptType.OnClick);
             _closeIcon.JS.OnClick += Close_OnClick;
 
             Add(_closeIcon);

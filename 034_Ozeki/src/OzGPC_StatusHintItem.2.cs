@@ -44,7 +44,7 @@ namespace Ozeki
 
             Add(title, "100%", "auto");
             Add(subMessage, "100%", "auto");
-            JS.Script.InitScript(OzScriptType.IsButton);
+            JS.Script.InitScript(OzScriptType.OnClick);
         }
 
         /// <summary>

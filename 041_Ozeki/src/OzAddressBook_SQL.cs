@@ -75,7 +75,7 @@ namespace Ozeki
         /// </summary>
         [DataMember]
         [OzA_Form("Query",
-        Type = typeof(OzGPC_CodeEditor), CSSStyle = "width: 100%; height: 200px;", InitParameters = new object[] { SolvaVexSyntax.SQL_QUERY }, Label = "Query", LabelPosition = OzA.LabelPosition.Floating, TabPage = "General", Order = 220, GroupBox = "Database connection", CSSLabel = "margin-top: 5px;")]
+        Type = typeof(OzGPC_CodeEditor), CSSStyle = "width: 100%; height: 200px;", InitParameters = new object[] { SolvaVexSyntax.SQL }, Label = "Query", LabelPosition = OzA.LabelPosition.Floating, TabPage = "General", Order = 220, GroupBox = "Database connection", CSSLabel = "margin-top: 5px;")]
         public string SQLQuery { get; set; }
         #endregion
 

@@ -34,7 +34,7 @@ namespace Ozeki
         private OzGPC createGpcExtra(OzProductVariant extra)
         {
             OzGPC_ShoppingBasketExtra gpc = new OzGPC_ShoppingBasketExtra(extra);
-            gpc.JS.Script.InitScript(OzScriptType.Pointer);
+            gpc.JS.Script.InitScript(OzScriptType.OnClick);
             gpc.JS.OnClick += JS_OnClick;
             return gpc;
         }

@@ -12,7 +12,7 @@ namespace Ozeki
 [OzA_FormHeader(DescriptionLabel = "A product is an Item available for purchase in the Ozeki store.")]
 [OzA_Description("A product is an Item available for purchase in the app store.")]
 [DataContract(Name = "OzProduct", Namespace = "Ozeki")]
-[OzA_ListHeader(RowClickBehaviour = OzEnum_RowClickBehaviour.Open)]
+[OzA_ListHeader(RowClickBehaviour = OzEnum_RowClickBehaviour.Form)]
 [KnownType("GetKnownTypes")]
 public class OzProduct : OzManagedItemWithDetails
 {

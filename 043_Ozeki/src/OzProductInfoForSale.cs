@@ -7,7 +7,7 @@ namespace Ozeki
 {
     [OzA_NiceTypeName("Available product",ShortName ="Product")]
     [DataContract(Name = "OzProductInfoForSale", Namespace = "Ozeki")]
-    [OzA_ListHeader(RowClickBehaviour = OzEnum_RowClickBehaviour.ShowFormBig, AddButtonVisible = OzVisibility.Both)]
+    [OzA_ListHeader(RowClickBehaviour = OzEnum_RowClickBehaviour.Form, AddButtonVisible = OzVisibility.Both)]
     public class OzProductInfoForSale : OzProductInfoOnStoreServer
     {
         [DataMember]

@@ -11,6 +11,6 @@ namespace Ozeki
     [OzA_FormHeader(DescriptionLabel = "A service is the action of helping or doing work for someone.")]
     [OzA_Description("A service is the action of helping or doing work for someone.")]
     [DataContract(Name = "OzService", Namespace = "Ozeki")]
-    [OzA_ListHeader(RowClickBehaviour = OzEnum_RowClickBehaviour.Modal)]
+    [OzA_ListHeader(RowClickBehaviour = OzEnum_RowClickBehaviour.Form)]
     public class OzService : OzProduct { }
 }

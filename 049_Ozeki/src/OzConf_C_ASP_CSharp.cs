@@ -37,7 +37,7 @@ namespace Ozeki
 			LabelPosition = OzA.LabelPosition.Top,
 			Type = typeof(OzGPC_CodeEditor),
 			InitParameters = new object[]{
-				SolvaVexSyntax.CS,
+				SolvaVexSyntax.CSHARP,
 				false
 				},
 			TabPage = "General",

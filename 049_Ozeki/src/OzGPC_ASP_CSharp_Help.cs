@@ -224,7 +224,7 @@ End Namespace
 
 			if (!string.IsNullOrEmpty(code))
 			{
-				OzGPC_CodeEditor ed = new OzGPC_CodeEditor(_compiler == OzCompilerType.CSharp ? SolvaVexSyntax.CS : SolvaVexSyntax.VB, code, false, true);
+				OzGPC_CodeEditor ed = new OzGPC_CodeEditor(_compiler == OzCompilerType.CSharp ? SolvaVexSyntax.CSHARP : SolvaVexSyntax.VB, code, false, true);
 				// Disabled and with pointer events off, the sample cannot be edited or focused; it
 				// only displays the code.
 				ed.Enabled = false;

@@ -12,7 +12,7 @@ namespace Ozeki
 
         public OzGPC_Formula()
         {
-            _codeEditor = new OzGPC_CodeEditor(SolvaVexSyntax.CSharp);
+            _codeEditor = new OzGPC_CodeEditor(SolvaVexSyntax.CSHARP);
             _codeEditor.CSS.Box.Width = "400px";
             _codeEditor.CSS.Box.Height = "400px";
             _codeEditor.CSSUpdate();

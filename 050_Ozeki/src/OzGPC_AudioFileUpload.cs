@@ -17,7 +17,7 @@ public class OzGPC_AudioFileUpload : OzGPC_AudioFileInput
         FileManager.Uploader.UploadButton.Visibility = OzVisibility.Visible;
         // Choosing a file clicks the hidden upload button, so the upload starts without a separate
         // submit.
-        FileManager.JS.Script.InitScript(OzScriptType.Change);
+        FileManager.JS.Script.InitScript(OzScriptType.OnChange);
         FileManager.JS.Script.OnChange.Function = new OzJSFunction(
             FileManager.Uploader.UploadButton.ID + ".click(); ");
         // On submit the browser file input is cleared, so picking the same file again still raises

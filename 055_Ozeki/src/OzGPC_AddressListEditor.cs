@@ -119,7 +119,7 @@ public class OzGPC_AddressListEditor : OzGPC_List, IInput, IName
       Combo.InputBox.Value = value;
 
       // The input box's script is set to initialise on DOM load.
-      Combo.InputBox.JS.Script.InitScript(OzScriptType.DOM_OnLoad);
+      Combo.InputBox.JS.Script.InitScript(OzScriptType.OnKeyUp);
 
       Combo.InputBox.JS.Script.OnKeyUp.Function.Custom =
          "AddToListEnter('" + Combo.InputBox.ID + "', '" + ID + "', '" + _addressList.ID +

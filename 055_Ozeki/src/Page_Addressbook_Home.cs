@@ -178,7 +178,7 @@ namespace Ozeki
             };
             // The row is registered in the dictionary so that a click on it can be mapped back to
             // its type.
-            firstRow.JS.Script.InitScript(OzScriptType.OnScriptLoad);
+            firstRow.JS.Script.InitScript(OzScriptType.OnClick);
             firstRow.JS.OnClick += QuickAddressbook_OnClick;
             firstRow.CSS.Box.AlignItems = BoxAlignItems.Start;
             firstRow.CSS.Basic.Cursor = BasicUICursor.Pointer;

@@ -8,12 +8,12 @@ namespace Ozeki
     /// disconnected events.
     /// </summary>
     [Serializable]
-    [OzA.OzA_NiceTypeName("Tester")]
-    [OzA.OzA_Description("A tester can be used to test the capacity of the system.")]
-    [OzA.OzA_TypeDescription(BaseType = true)]
-    [OzA.OzA_Icon("User_TypeIcon.svg")]
+    [OzA_NiceTypeName("Tester")]
+    [OzA_Description("A tester can be used to test the capacity of the system.")]
+    [OzA_TypeDescription(BaseType = true)]
+    [OzA_Icon("User_TypeIcon.svg")]
     [DataContract(Name = "OzC_Tester", Namespace="Ozeki")]
-    [OzA.OzA_FormHeader(DescriptionLabel = "Please specify the test details.", DisplayStyle = OzFormStyle.Default, ButtonType=OzButtonSet.None)] 
+    [OzA_FormHeader(DescriptionLabel = "Please specify the test details.", DisplayStyle = OzFormStyle.Default, ButtonType=OzButtonSet.None)] 
     public class OzC_Tester : OzC
     {
         public override String CreateName(Type t)

@@ -13,12 +13,12 @@ namespace Ozeki
   /// times a one-off burst, and the Continuous tab sends one command per second.
   /// </summary>
   [Serializable]
-    [OzA.OzA_NiceTypeName("Tester user", ShortName = "TestUsr")]
-    [OzA.OzA_Description("A tester user can be used to test the capacity of the system. You can send a set of test messages with one click and examine test results.", DescriptionTitle = "Testing", Order= 100000)]
-    [OzA.OzA_TypeDescription(BaseType = true)]
-    [OzA.OzA_Icon("OzIcon_postal_service/020-express.svg")]
+    [OzA_NiceTypeName("Tester user", ShortName = "TestUsr")]
+    [OzA_Description("A tester user can be used to test the capacity of the system. You can send a set of test messages with one click and examine test results.", DescriptionTitle = "Testing", Order= 100000)]
+    [OzA_TypeDescription(BaseType = true)]
+    [OzA_Icon("OzIcon_postal_service/020-express.svg")]
     [DataContract(Name = "OzC_TesterUser", Namespace="Ozeki")]
-    [OzA.OzA_FormHeader(DescriptionLabel = "The tester user can be used to simulate traffic bursts or continuous traffic.", DisplayStyle = OzFormStyle.Default, ButtonType=OzButtonSet.None)] 
+    [OzA_FormHeader(DescriptionLabel = "The tester user can be used to simulate traffic bursts or continuous traffic.", DisplayStyle = OzFormStyle.Default, ButtonType=OzButtonSet.None)] 
     public class OzC_TesterUser : OzC_Tester, IOzSMSApplication, IOzMonitored
     {
         public override String CreateName(Type t)
@@ -27,7 +27,7 @@ namespace Ozeki
         }
 
         [DataMember()]
-        [OzA.OzA_Form("DeliveryReportRequest", TabPage= "Advanced", GroupBox = "Delivery reports", GroupBoxHidden = true, Description="Enable the following checkbox to request delivery reports", Label = "", LabelPosition= OzA.LabelPosition.Right, After = "Request delivery reports")]
+        [OzA_Form("DeliveryReportRequest", TabPage= "Advanced", GroupBox = "Delivery reports", GroupBoxHidden = true, Description="Enable the following checkbox to request delivery reports", Label = "", LabelPosition= OzA.LabelPosition.Right, After = "Request delivery reports")]
         public bool IsDeliveryReportRequest
         {
             get;

@@ -1,7 +1,7 @@
 using OzA = Ozeki.OzAnnotation; 
 namespace Ozeki
 {
-    [OzA.OzA_NiceTypeName("SMS Testing")]
+    [OzA_NiceTypeName("SMS Testing")]
     public class OzFeatureSMSTesting : OzFeature
     {
 

@@ -7,11 +7,11 @@ using System.Linq;
 namespace Ozeki
 {
     [DataContract(Name = "OzConversation", Namespace = "Ozeki")]
-    [OzA.OzA_NiceTypeName("Conversation")]
-    [OzA.OzA_Icon("OzConversation_TypeIcon.svg")]
-    [OzA.OzA_Description("A conversation takes place in an instant messaging session (IM) between two or more users.")]
-    [OzA.OzA_TypeDescription(BaseType = true)]
-    [OzA.OzA_ListHeader(RowClickBehaviour = OzA.OzEnum_RowClickBehaviour.OpenConversation)]
+    [OzA_NiceTypeName("Conversation")]
+    [OzA_Icon("OzConversation_TypeIcon.svg")]
+    [OzA_Description("A conversation takes place in an instant messaging session (IM) between two or more users.")]
+    [OzA_TypeDescription(BaseType = true)]
+    [OzA_ListHeader(RowClickBehaviour = OzEnum_RowClickBehaviour.Details)]
     public class OzConversation : OzManagedItemWithName, IOzTabpageProvider, IOzConfigProvider, IOzStaticContentProvider
     {
         private bool _attachedToC = false; 
@@ -27,25 +27,25 @@ namespace Ozeki
         public int LastPosition;
 
         [DataMember(IsRequired = false)]
-        [OzA.OzA_List("Connection ID")]
+        [OzA_List("Connection ID")]
         public string ConnectionID { get; set; }
 
         [DataMember]
-        [OzA.OzA_List("Created")]
-        [OzA.OzA_Details_ControlTable("Creation date", Section = "Dates", Type = typeof(OzGPC_Label), Order = 2)]
+        [OzA_List("Created")]
+        [OzA_Details_ControlTable("Creation date", Section = "Dates", Type = typeof(OzGPC_Label), Order = 2)]
         public DateTime DateTimeCreated { get; set; }
 
 
         [DataMember]
-        [OzA.OzA_List("Last action")]
-        [OzA.OzA_Details_ControlTable("Last action", Section = "Dates", Type = typeof(OzGPC_Label), Order = 3)]
+        [OzA_List("Last action")]
+        [OzA_Details_ControlTable("Last action", Section = "Dates", Type = typeof(OzGPC_Label), Order = 3)]
         public DateTime DateTimeLastAction { get; set; }
 
         [DataMember(IsRequired = false)]
         public string DisplayName;
 
         [DataMember(IsRequired = false)]
-        [OzA.OzA_List("Group")]
+        [OzA_List("Group")]
         public bool IsGroup { get; set; }
 
 
@@ -194,7 +194,7 @@ namespace Ozeki
         }
 
 
-        [OzA.OzA_List("ID", Type = typeof(OzGPC_LabelShortened_Expand))]
+        [OzA_List("ID", Type = typeof(OzGPC_LabelShortened_Expand))]
         public string ConvID
         {
             get { return this.ID; }
@@ -495,7 +495,7 @@ namespace Ozeki
 
         public bool KeySentToRelay = false;
         [DataMember]
-        [OzA.OzA_Form("AESPublicKey", Type = typeof(OzGPC_TextArea_10Lines), Label = "Public key", LabelPosition = OzA.LabelPosition.Middle, Order = 40, GroupBox = "AES", TabPage = "Advanced", Popup = "Clear this field to reset the key")]
+        [OzA_Form("AESPublicKey", Type = typeof(OzGPC_TextArea_10Lines), Label = "Public key", LabelPosition = OzA.LabelPosition.Middle, Order = 40, GroupBox = "AES", TabPage = "Advanced", Popup = "Clear this field to reset the key")]
 
 
         public string AESKey { get; set; }
@@ -504,7 +504,7 @@ namespace Ozeki
         private OzRSAKeys RSAKeys
         { get; set; }
 
-        [OzA.OzA_Form("RSAPublicKey", Type = typeof(OzGPC_TextArea_10Lines), Label = "Public key", LabelPosition = OzA.LabelPosition.Middle, Order = 40, GroupBox = "RSA", TabPage = "Advanced", Popup = "Clear this field to reset the key")]
+        [OzA_Form("RSAPublicKey", Type = typeof(OzGPC_TextArea_10Lines), Label = "Public key", LabelPosition = OzA.LabelPosition.Middle, Order = 40, GroupBox = "RSA", TabPage = "Advanced", Popup = "Clear this field to reset the key")]
         public string RSAPublicKey
         {
             get
@@ -518,7 +518,7 @@ namespace Ozeki
             }
         }
 
-        [OzA.OzA_Form("VerifiedByRelay", Type = typeof(OzGPC_CheckBox), Label = "", LabelPosition = OzA.LabelPosition.Middle, Order = 50, After = "Verified by relay", GroupBox = "RSA", TabPage = "Advanced")]
+        [OzA_Form("VerifiedByRelay", Type = typeof(OzGPC_CheckBox), Label = "", LabelPosition = OzA.LabelPosition.Middle, Order = 50, After = "Verified by relay", GroupBox = "RSA", TabPage = "Advanced")]
         public bool KeyVerifiedByRelay { get; set; }
 
         [DataMember]
@@ -1473,8 +1473,8 @@ namespace Ozeki
             set { this.Participants.SetItemIDs(value); }
         }
 
-        [OzA.OzA_List("Participants", Type = typeof(OzGPC_Label_ItemIDList))]
-        [OzA.OzA_Details_ControlTable("Participants", Section = "Participants", Type = typeof(OzGPC_Label_ItemIDList))]
+        [OzA_List("Participants", Type = typeof(OzGPC_Label_ItemIDList))]
+        [OzA_Details_ControlTable("Participants", Section = "Participants", Type = typeof(OzGPC_Label_ItemIDList))]
         public OzItemManagerSelection<OzFriend> Participants
         {
             get

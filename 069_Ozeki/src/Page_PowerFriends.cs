@@ -12,7 +12,7 @@ namespace Ozeki
     { 
         OzFriend _friend;
 
-        public Page_PowerFriends(OzFriend friend) : base(OzContentStoreMode.Container)
+        public Page_PowerFriends(OzFriend friend) : base(OzContentStoreMode.ClientSide)
         {
             CSS.Box.Width = "100%";
             CSSUpdate();

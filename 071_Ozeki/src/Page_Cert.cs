@@ -27,7 +27,7 @@ namespace Ozeki
         const string RelativeFilePath = "/OzekiCertInstaller.exe";
 
 
-        public Page_Cert() : base(OzContentStoreMode.Page)
+        public Page_Cert() : base(OzContentStoreMode.ClientSide)
         {
             createavailableCertsNode();
             createVerifyNode();

@@ -84,14 +84,14 @@ namespace Ozeki
         /// </summary>
         private void AddTreeNode_ExampleCodes()
         {
-            _phpCode = new OzGPC_CodeEditor(SolvaVexSyntax.Text_x_php);
+            _phpCode = new OzGPC_CodeEditor(SolvaVexSyntax.PHP);
             _phpCode.Value = ExampleCodeReader("example.php");
             _phpCode.TextArea.IsReadOnly = true;
             _phpCode.CSS.Box.Width = "100%";
             _phpCode.CSS.Box.Height = "100%";
             _phpCode.CSSUpdate();
 
-            _asp = new OzGPC_CodeEditor(SolvaVexSyntax.Text_x_csharp);
+            _asp = new OzGPC_CodeEditor(SolvaVexSyntax.CSHARP);
             _asp.Value = ExampleCodeReader("example.aspx");
             _asp.TextArea.IsReadOnly = true;
             _asp.CSS.Box.Width = "100%";

@@ -295,7 +295,7 @@ namespace Ozeki
             
             // The Ajax script must be set up before the click handler, so the click runs on the
             // server without a full page reload.
-            button.JS.InitScript(OzScriptType.OzAjax);
+            button.JS.InitScript(OzScriptType.OnClick);
             button.JS.OnClick += JS_OnClick;
 
             return list;

@@ -26,14 +26,14 @@ namespace Ozeki
 
             _startButton = new OzGPC_ToolbarButton("/start-enabled.png", "Start");
             // Ajax script init is needed so the click handlers run on the server.
-            _startButton.JS.Script.InitScript(OzScriptType.Ajax, null);
+            _startButton.JS.Script.InitScript(OzScriptType.OnClick, null);
             // Both handlers are attached here and then adjusted by updateIconStates; the state
             // that applies keeps its own handler attached as well.
             _startButton.JS.OnClick += Start_OnClick;
             AddIcon(_startButton, useLoading: false, loadingClone: false);
 
             _stopButton = new OzGPC_ToolbarButton("/stop-disabled.png", "Stop");
-            _stopButton.JS.Script.InitScript(OzScriptType.Ajax, null);
+            _stopButton.JS.Script.InitScript(OzScriptType.OnClick, null);
             _stopButton.JS.OnClick += Stop_OnClick;
             AddIcon(_stopButton, useLoading: false, loadingClone: false);
             AddSeparator();

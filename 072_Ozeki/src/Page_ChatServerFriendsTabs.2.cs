@@ -3,7 +3,7 @@ namespace Ozeki
 	internal class Page_ChatServerFriendsTabs : OzGPC_TabControl
 	{
 		public Page_ChatServerFriendsTabs()
-			: base(TabPosition.TopLeft, TabControlStyle.Container, OzContentStoreMode.None)
+			: base(TabPosition.TopLeft, TabControlStyle.Container, OzContentStoreMode.ClientSide)
 		{
 			CSS.Box.Width = "100%";
 			CSSUpdate();
@@ -14,7 +14,7 @@ namespace Ozeki
 
 		void addTabPage_FriendshipsAtRelay()
 		{
-			var friendshipsAndFriendsTab = new OzGPC_TabControl(TabPosition.Left, TabControlStyle.Plugin, OzContentStoreMode.None);
+			var friendshipsAndFriendsTab = new OzGPC_TabControl(TabPosition.Left, TabControlStyle.Plugin, OzContentStoreMode.ClientSide);
 			friendshipsAndFriendsTab.CSS.Box.Width = "100%";
 			CSSUpdate();
 
@@ -36,7 +36,7 @@ namespace Ozeki
 
 		void addTabPage_FriendshipsAtClient()
 		{
-			var friendshipsAndFriendsTab = new OzGPC_TabControl(TabPosition.Left, TabControlStyle.Plugin, OzContentStoreMode.None);
+			var friendshipsAndFriendsTab = new OzGPC_TabControl(TabPosition.Left, TabControlStyle.Plugin, OzContentStoreMode.ClientSide);
 			friendshipsAndFriendsTab.CSS.Box.Width = "100%";
 			CSSUpdate();
 

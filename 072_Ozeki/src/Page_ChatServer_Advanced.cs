@@ -21,7 +21,7 @@ namespace Ozeki
         /// Session store mode keeps navigation state per session.
         /// </summary>
         public Page_ChatServer_Advanced()
-            : base(OzContentStoreMode.Session)
+            : base(OzContentStoreMode.ServerSide)
         {
         }
 

@@ -32,7 +32,7 @@ namespace Ozeki
         OzGPC CreateTabs()
         {
             // Session store mode keeps the selected tab per user session.
-            OzGPC_TabControl tabContainer = new OzGPC_TabControl(TabPosition.top, default(OzGPC_TabControl.TabControlStyle), OzContentStoreMode.Session);
+            OzGPC_TabControl tabContainer = new OzGPC_TabControl(TabPosition.top, default(OzGPC_TabControl.TabControlStyle), OzContentStoreMode.ServerSide);
             tabContainer.CSS.Box.Flex = "1";
             tabContainer.CSSUpdate();
 

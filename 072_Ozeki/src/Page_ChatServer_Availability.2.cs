@@ -5,7 +5,7 @@ namespace Ozeki
 	public class Page_ChatServer_Availability : OzGPC_TabControl
 	{
 		public Page_ChatServer_Availability()
-			: base(TabPosition.TopLeft, OzGPC_TabControl.TabControlStyle.Container, OzContentStoreMode.None)
+			: base(TabPosition.TopLeft, OzGPC_TabControl.TabControlStyle.Container, OzContentStoreMode.ClientSide)
 		{
 			CSS.Box.Width = "100%";
 			CSS.Box.Height = "100%";

@@ -61,7 +61,7 @@ namespace Ozeki
 		{
 			if (_welcomeGpc != null && _welcomeGpc.Config != null)
 			{
-				if (SelectedIndex < 1 && _welcomeGpc.Config.DisplayPage == OzPageType.BlankPage)
+				if (SelectedIndex < 1 && _welcomeGpc.Config.DisplayPage == OzPageType.QuickStart)
 				{
 					SelectNode(1, false);
 				}
@@ -94,7 +94,7 @@ namespace Ozeki
 		}
 
 		public Page_ChatServer_Domains()
-			: base(OzContentStoreMode.None)
+			: base(OzContentStoreMode.ClientSide)
 		{
 			CSS.Box.Width = "100%";
 			CSSUpdate();

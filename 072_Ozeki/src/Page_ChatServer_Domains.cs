@@ -12,7 +12,7 @@ namespace Ozeki
 
         #region Constructor
 
-        public Page_ChatServer_Domains() : base(OzContentStoreMode.SESSION)
+        public Page_ChatServer_Domains() : base(OzContentStoreMode.ServerSide)
         {
             this.CSS.Box.Width = "100%";
             this.CSSUpdate();
@@ -88,7 +88,7 @@ namespace Ozeki
         {
             if (_welcomeGpc != null && _welcomeGpc.Config != null)
             {
-                if (SelectedIndex < 1 && _welcomeGpc.Config.DisplayPage == OzPageType.DOMAINS)
+                if (SelectedIndex < 1 && _welcomeGpc.Config.DisplayPage == OzPageType.QuickStart)
                 {
                     SelectNode(1, false);
                 }

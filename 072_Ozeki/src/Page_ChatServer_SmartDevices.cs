@@ -15,7 +15,7 @@ namespace Ozeki
         /// <summary>
         /// Content is stored per session, so each session gets its own panel pages.
         /// </summary>
-        public Page_ChatServer_SmartDevices() : base(OzContentStoreMode.Session) { }
+        public Page_ChatServer_SmartDevices() : base(OzContentStoreMode.ServerSide) { }
 
         /// <summary>
         /// Each node is built in its own try block, so a failing page is logged and the other nodes

@@ -5,7 +5,7 @@ namespace Ozeki
     /// </summary>
     public class Page_ChatServer_Users : OzGPC_NavigationPanelWithIcons
     {
-        public Page_ChatServer_Users() : base(OzContentStoreMode.Session) { }
+        public Page_ChatServer_Users() : base(OzContentStoreMode.ServerSide) { }
 
 
         protected override void AddPanelNodes()

@@ -48,7 +48,7 @@ namespace Ozeki
 
             // Checked means the dashboard (Features page) is shown after login. Passing false sets
             // the state without raising the handlers, so nothing gets saved.
-            if (Config.DisplayPage == OzPageType.Features)
+            if (Config.DisplayPage == OzPageType.QuickStart)
                 TakeMeCheckbox.Check(false);
             else
                 TakeMeCheckbox.UnCheck(false);
@@ -66,7 +66,7 @@ namespace Ozeki
                 return;
             }
 
-            if (Config.DisplayPage == OzPageType.Features)
+            if (Config.DisplayPage == OzPageType.QuickStart)
                 TakeMeCheckbox.Check(false);
             else
                 TakeMeCheckbox.UnCheck(false);
@@ -95,14 +95,14 @@ namespace Ozeki
         private void TakeMeCheckbox_OnChecked(object sender, OzEventArgs<OzHttpRequestParams> e)
         {
                 // Every toggle writes straight through to the app's config manager.
-                Config.DisplayPage = OzPageType.Features;
+                Config.DisplayPage = OzPageType.QuickStart;
 
                 SaveConfig();
         }
 
         private void TakeMeCheckbox_OnUnChecked(object sender, OzEventArgs<OzHttpRequestParams> e)
         {
-                Config.DisplayPage = OzPageType.Welcome;
+                Config.DisplayPage = OzPageType.Home;
 
                 SaveConfig();
         }

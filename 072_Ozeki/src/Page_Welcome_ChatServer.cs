@@ -59,7 +59,7 @@ namespace Ozeki
             _getStartedButton.Class = "OzBlueControlButton OzControlButton GetStarted";
             // The client script must be set up before OnClick is hooked, or the click does not
             // reach the server.
-            _getStartedButton.JS.InitScript(OzScriptType.All);
+            _getStartedButton.JS.InitScript(OzScriptType.OnClick);
             _getStartedButton.JS.OnClick += GetStartedBtn_OnClick;
 
             topWelcome.Add(imageTitle);

@@ -7,7 +7,7 @@ namespace Ozeki
     {   
         public OzGPC_CameraThumbnail_Desktop(OzC_Camera camera) : base(camera)
         {
-            base.JS.Script.InitScript(OzScriptType.Click);
+            base.JS.Script.InitScript(OzScriptType.OnClick);
             // Stops the click from bubbling to parent handlers, such as the thumbnail's own click.
             base.JS.Script.OnClick.Function.IsStopPropagation = true;
             JS.OnClick += Icon_OnClick;

@@ -41,7 +41,7 @@ namespace Ozeki
             _fullScreenBar = new OzGPC_Container();
             _fullScreenBar.AddClass("StreamerFullscreenBar");
             OzGPC_Image fsScreen = new OzGPC_Image("Fullscreen_Icon.svg");
-            fsScreen.JS.Script.InitScript(OzScriptType.ClickEvent, "ToggleStreamerFullScreen('" + ID + "');");
+            fsScreen.JS.Script.InitScript(OzScriptType.OnClick, "ToggleStreamerFullScreen('" + ID + "');");
             fsScreen.AddClass("StreamFullscreenButton");
             _fullScreenBar.Content = fsScreen;
             return _fullScreenBar;

@@ -268,7 +268,7 @@ namespace Ozeki
             ptzToggleButton.AddClass("PTZToggleButton");
             ptzToggleButton.InvertSVGColor(OzSVGInvertStyle.AddStyle);
 
-            ptzToggleButton.JS.Script.InitScript(OzScriptType.Click, $"$('#{ptzContainer.ID}').toggle();");
+            ptzToggleButton.JS.Script.InitScript(OzScriptType.OnClick, $"$('#{ptzContainer.ID}').toggle();");
            // Index 1 places the toggle right after the refresh button.
            _footer.Insert(1, ptzToggleButton);
 
@@ -405,8 +405,8 @@ namespace Ozeki
             label.AddClass("PTZZoomButton");
 
             // onclick events are dealt with JS code because C# and JS were working in different threads and could end up with unpredictable movement
-            label.JS.Script.InitScript(OzScriptType.MouseDown, $"PTZControlButtonDown('{ID}', '{arrowDir}');");
-            label.JS.Script.InitScript(OzScriptType.MouseUp, $"PTZControlButtonUp('{ID}');");
+            label.JS.Script.InitScript(OzScriptType.OnMouseDown, $"PTZControlButtonDown('{ID}', '{arrowDir}');");
+            label.JS.Script.InitScript(OzScriptType.OnMouseUp, $"PTZControlButtonUp('{ID}');");
 
             return label;
         }
@@ -420,8 +420,8 @@ namespace Ozeki
             arrow.AddClass("PTZArrow" + arrowDir);
             
             // onclick events are dealt with JS code because C# and JS were working in different threads and could end up with unpredictable movement
-            arrow.JS.Script.InitScript(OzScriptType.MouseDown, $"PTZControlButtonDown('{ID}', '{arrowDir}');");
-            arrow.JS.Script.InitScript(OzScriptType.MouseUp, $"PTZControlButtonUp('{ID}');");
+            arrow.JS.Script.InitScript(OzScriptType.OnMouseDown, $"PTZControlButtonDown('{ID}', '{arrowDir}');");
+            arrow.JS.Script.InitScript(OzScriptType.OnMouseUp, $"PTZControlButtonUp('{ID}');");
 
             return arrow;
         }

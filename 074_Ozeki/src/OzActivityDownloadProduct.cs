@@ -42,7 +42,7 @@ namespace Ozeki
     [OzA_NiceTypeName("Downloaded product")]
     [DataContract(Name = "OzActivityDownloadProduct", Namespace = "Ozeki")]
     [OzA_ListHeader(AddButtonVisible = OzVisibility.Hidden,
-        RowClickBehaviour = OzEnum_RowClickBehaviour.Read)]
+        RowClickBehaviour = OzEnum_RowClickBehaviour.Preview)]
     public class OzActivityDownloadProduct : OzActivity
     {
 

@@ -9,7 +9,7 @@ namespace Ozeki
     [OzA_NiceTypeName("Bank account")]
     [OzA_Icon(@"OzAddFriend.svg")]
     [OzA_Description("A bank account")]
-    [OzA_ListHeader(AddButtonVisible = OzVisibility.Hidden, RowClickBehaviour = OzEnum_RowClickBehaviour.ShowTabPage)]
+    [OzA_ListHeader(AddButtonVisible = OzVisibility.Hidden, RowClickBehaviour = OzEnum_RowClickBehaviour.Details)]
     [System.Runtime.Serialization.DataContract(Name = "OzBankAccount", Namespace = "Ozeki")]
     public class OzBankAccount : OzManagedItemWithName {
         #region ID

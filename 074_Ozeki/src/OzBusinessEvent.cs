@@ -10,7 +10,7 @@ namespace Ozeki
     [OzA_Icon("computer-pc.svg")]
     [OzA_Description("This is a business event, that can potentially start a procedure")]
     [DataContract(Name = "OzBusinessEvent", Namespace = "Ozeki")]
-	[OzA_ListHeader(RowClickBehaviour = OzEnum_RowClickBehaviour.AjaxUpdate_View)]
+	[OzA_ListHeader(RowClickBehaviour = OzEnum_RowClickBehaviour.Preview)]
 	
     public class OzBusinessEvent : OzManagedItemWithVisibleName
     {

@@ -6,7 +6,7 @@ namespace Ozeki
 {
     [OzA_NiceTypeName("Business event handler")]
     [OzA_Description("This is a business event handler object")]
-    [OzA_ListHeader(AddButtonVisible = OzVisibility.Hidden, RowClickBehaviour = OzEnum_RowClickBehaviour.AjaxView)]
+    [OzA_ListHeader(AddButtonVisible = OzVisibility.Hidden, RowClickBehaviour = OzEnum_RowClickBehaviour.Preview)]
     [DataContract(Name = "OzBusinessEventHandler", Namespace = "Ozeki")]
 	public class OzBusinessEventHandler : OzManagedItemWithName, IOzBusinessEventHandler
     {

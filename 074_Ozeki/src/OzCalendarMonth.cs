@@ -761,7 +761,7 @@ namespace Ozeki
 			createGPC();
 			update();
 
-			JS.Script.InitScript(OzScriptType.GPC_OnClick, null);
+			JS.Script.InitScript(OzScriptType.OnClick, null);
 			JS.OnClick+= Item_OnClick;
 		}
 

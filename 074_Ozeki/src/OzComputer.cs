@@ -15,7 +15,7 @@ namespace Ozeki
 	[OzA_Description("This is a physical computer or mobile device on the Internet")]
 	[OzA_ListHeader(
 		AddButtonVisible =	OzVisibility.Hidden,
-		RowClickBehaviour = OzEnum_RowClickBehaviour.NotClickable)]
+		RowClickBehaviour = OzEnum_RowClickBehaviour.None)]
 	[System.Runtime.Serialization.DataContract(
 		Name = "OzComputer",
 		Namespace = "Ozeki")]

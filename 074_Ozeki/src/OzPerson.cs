@@ -10,7 +10,7 @@ namespace Ozeki
 	[OzA_NiceTypeName("Person")]
 	[OzA_Icon("OzAddFriend.svg")]
 	[OzA_Description("A person is a human, who is in contact with us.")]
-	[OzA_ListHeader(RowClickBehaviour = OzEnum_RowClickBehaviour.OPEN_DETAILS, AddButtonVisible = OzVisibility.HIDDEN)]
+	[OzA_ListHeader(RowClickBehaviour = OzEnum_RowClickBehaviour.Details, AddButtonVisible = OzVisibility.HIDDEN)]
 	[DataContract(Name = "OzPerson", Namespace = "Ozeki")]
 	public class OzPerson : OzManagedItemWithPowersAndDetails
 	{

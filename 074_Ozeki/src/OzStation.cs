@@ -10,7 +10,7 @@ namespace Ozeki
 	[OzA_NiceTypeName("Station")]
 	[OzA_Icon("computer-pc.svg")]
 	[OzA_Description("This is an ozeki network station")]
-	[OzA_ListHeader(RowClickBehaviour = OzEnum_RowClickBehaviour.SHOW_PROPERTIES, AddButtonVisible = OzVisibility.HIDDEN)]
+	[OzA_ListHeader(RowClickBehaviour = OzEnum_RowClickBehaviour.Form, AddButtonVisible = OzVisibility.HIDDEN)]
 	[DataContract(Name = "OzStation", Namespace = "Ozeki")]
 	public class OzStation : OzManagedItemWithDetails
 	{

@@ -11,7 +11,7 @@ namespace Ozeki
     [OzA_Icon("OzIcon_social_media/037-document.svg")]
     [DataContract(Name = "OzUserForm", Namespace = "Ozeki")]
     [OzA_Description("This a business form with several inputs. It can be used in business processes")]
-    [OzA_ListHeader(RowClickBehaviour = OzEnum_RowClickBehaviour.OpenDetails)]
+    [OzA_ListHeader(RowClickBehaviour = OzEnum_RowClickBehaviour.Details)]
     [OzA_FormHeader(DescriptionLabel = "Forms are used to collect information in a structured way. They are used in business processes.")]
     public class OzUserForm : OzManagedItemWithName, IOzUpdateNotification, IOzTabpageProvider
     {

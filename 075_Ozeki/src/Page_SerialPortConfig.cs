@@ -14,7 +14,7 @@ namespace Ozeki
 		/// The default constructor of this class
 		/// </summary>
 		public Page_SerialPortConfig()
-			: base(TabPosition.Left, TabControlStyle.Material, OzContentStoreMode.OnlyActiveTabFirst)
+			: base(TabPosition.Left, TabControlStyle.Material, OzContentStoreMode.ServerSide)
 		{
 			// Full width and height let the tab control fill the admin area. CSSUpdate applies
 			// these style changes.

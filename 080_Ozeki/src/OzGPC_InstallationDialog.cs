@@ -138,8 +138,8 @@ namespace Ozeki
             closeBtn.AddClass("OzBlueControlButton OzControlButton");
             // Client-side script for the close button; the server-side click handler below also
             // raises the static hide request.
-            closeBtn.JS.InitScript(OzScriptType.Run, "hideDialog(" + this.ID + ", 'False');");
-            closeBtn.JS.InitScript(OzScriptType.Run, null);
+            closeBtn.JS.InitScript(OzScriptType.OnClick, "hideDialog(" + this.ID + ", 'False');");
+            closeBtn.JS.InitScript(OzScriptType.OnClick, null);
             closeBtn.JS.OnClick += CloseBtnOnClick;
 
             OzGPC_List bottom = new OzGPC_List() { Orientation = OzListItemType.Horizontal, ItemDistance = "2px" };

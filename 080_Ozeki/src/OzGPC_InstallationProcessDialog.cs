@@ -80,8 +80,8 @@ namespace Ozeki
 
             OzGPC_Button closeBtn = new OzGPC_Button("Close");
             closeBtn.AddClass("OzBlueControlButton OzControlButton");
-            closeBtn.JS.InitScript(OzScriptType.OnReady, "hideDialog(" + ID + ", 'False');");
-            closeBtn.JS.InitScript(OzScriptType.OnReady, null);
+            closeBtn.JS.InitScript(OzScriptType.OnClick, "hideDialog(" + ID + ", 'False');");
+            closeBtn.JS.InitScript(OzScriptType.OnClick, null);
             closeBtn.JS.OnClick += CloseBtnOnClick;
 
             OzGPC_List main = new OzGPC_List() { Orientation = OzListItemType.Horizontal, ItemDistance = "2px" };

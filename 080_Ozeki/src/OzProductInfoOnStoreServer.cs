@@ -8,7 +8,7 @@ namespace Ozeki
 {
     [OzA_NiceTypeName("Stored product information", ShortName = "Stored")]
     [DataContract(Name = "OzProductInfoOnStoreServer", Namespace = "Ozeki")]
-    [OzA_ListHeader(RowClickBehaviour = OzEnum_RowClickBehaviour.Modal,
+    [OzA_ListHeader(RowClickBehaviour = OzEnum_RowClickBehaviour.Form,
         AddButtonVisible = OzVisibility.No)]
     public class OzProductInfoOnStoreServer : OzManagedItemWithName, IOzUpdateNotification
     {

@@ -15,7 +15,7 @@ namespace Ozeki
     [OzA_FormHeader(DescriptionLabel = "This is a software package you may install to your system.")]
     [OzA_Description("Software packages can be installed on your system. Check out the product descriptoin for each item to know what functionality they provide.")]
     [DataContract(Namespace = "Ozeki", Name = "OzProductSoftware")]
-    [OzA_ListHeader(RowClickBehaviour = OzEnum_RowClickBehaviour.setItemIntoPathVariables)]
+    [OzA_ListHeader(RowClickBehaviour = OzEnum_RowClickBehaviour.Details)]
     public class OzProductSoftware : OzProduct, IOzLogSource, IOzTabpageProvider, IOzConfigProvider
     {
         public event EventHandler<OzEventArgs<bool, string>> OnInstallationFinished;

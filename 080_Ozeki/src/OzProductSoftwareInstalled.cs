@@ -8,7 +8,7 @@ namespace Ozeki
     [OzA_Icon("layers-image.svg")]
     [OzA_Description("Software packages installed on your system.")]
     [DataContract(Name = "OzProductSoftwareInstalled", Namespace = "Ozeki")]
-    [OzA_ListHeader(RowClickBehaviour = OzEnum_RowClickBehaviour.Modal, AddButtonVisible = OzVisibility.No)]
+    [OzA_ListHeader(RowClickBehaviour = OzEnum_RowClickBehaviour.Form, AddButtonVisible = OzVisibility.No)]
     public class OzProductSoftwareInstalled : OzProductSoftwareContainer, IOzTabpageProvider
     {
         private string _information;

@@ -11,7 +11,7 @@ namespace Ozeki
     [OzA_NiceTypeName("Update", ShortName = "Update")]
     [OzA_Icon("layers-image.svg")]
     [OzA_Description("Products updates install new features and fix bugs.")]
-    [OzA_ListHeader(AddButtonVisible = OzVisibility.Hidden, RowClickBehaviour = OzEnum_RowClickBehaviour.ShowPreview)]
+    [OzA_ListHeader(AddButtonVisible = OzVisibility.Hidden, RowClickBehaviour = OzEnum_RowClickBehaviour.Preview)]
     public class OzProductUpdate : OzManagedItemWithVisibleName
     {
         [DataMember, OzA_List("Part name and version"), OzA_Form("Part name and version")]

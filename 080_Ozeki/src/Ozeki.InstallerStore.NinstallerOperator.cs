@@ -87,7 +87,7 @@ namespace Ozeki
 	/// </summary>
 	[OzA_NiceTypeName("Install action")]
 	[KnownType("GetKnownTypes")]
-	[OzA_ListHeader(AddButtonVisible = OzVisibility.Disabled, DeleteButtonVisible = OzVisibility.Disabled, CheckBoxVisible = OzVisibility.Disabled, RowClickBehaviour = OzEnum_RowClickBehaviour.Select)]
+	[OzA_ListHeader(AddButtonVisible = OzVisibility.Disabled, DeleteButtonVisible = OzVisibility.Disabled, CheckBoxVisible = OzVisibility.Disabled, RowClickBehaviour = OzEnum_RowClickBehaviour.None)]
 	[DataContract(Name = "OzInstallAction", Namespace = "Ozeki")]
 	public class OzInstallAction : OzManagedItem
 	{

@@ -33,5 +33,7 @@ public enum SolvaVexSyntax : byte
     [OzA_NiceTypeName("XML")]
     XML,
     [OzA_NiceTypeName("VB")]
-    VB
+    VB,
+    [OzA_NiceTypeName("JSON")]
+    JSON
 }

@@ -12,7 +12,7 @@ namespace Ozeki
     [OzA_Description("A credit event happens when credits change due to human or porogrammatic intervention")]
     [OzA_Icon("OzIcon_business_and_people/022-payment-method.svg")]
 	[OzA_ListHeader(IndexVisible = OzVisibility.Hidden
-		, RowClickBehaviour = OzEnum_RowClickBehaviour.NoClickBehaviour)]
+		, RowClickBehaviour = OzEnum_RowClickBehaviour.None)]
 	[DataContract(Name = "OzCreditEvent", Namespace = "Ozeki")]
 	public class OzCreditEvent : OzManagedItemWithName
 	{

@@ -8,7 +8,7 @@ namespace Ozeki
 	/// </summary>
 	[OzA_NiceTypeName("Topup config")]
 	[OzA_ListHeader(IndexVisible = OzVisibility.Hidden
-		, RowClickBehaviour = OzEnum_RowClickBehaviour.NoClickBehaviour)]
+		, RowClickBehaviour = OzEnum_RowClickBehaviour.None)]
 	[DataContract(Name = "OzTopupConfig", Namespace = "Ozeki")]
 	public class OzTopupConfig : OzManagedItemWithName
 	{

@@ -25,7 +25,7 @@ namespace Ozeki
 
             Type type = typeof(T);
             manager.OnItemCountChanged += Manager_OnItemCountChanged;
-            OzGPC_Treeviewer expander = new OzGPC_Treeviewer(OzContentStoreMode.Toggle);
+            OzGPC_Treeviewer expander = new OzGPC_Treeviewer(OzContentStoreMode.ClientSide);
             Managers.Add(manager, new OzGPC_Resource_Dictionary(type, expander));
 
             string Title = OzA_NiceTypeName.GetName(type);

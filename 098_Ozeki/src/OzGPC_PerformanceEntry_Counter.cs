@@ -10,7 +10,7 @@ namespace Ozeki
         {
             CSS.Box.Height = "70px";
             CSSUpdate();
-            JS.Script.InitScript(OzScriptType.BuildInfo, null);
+            JS.Script.InitScript(OzScriptType.OnClick, null);
 
             // The sizes are set on the passed control itself, so they apply wherever else that
             // control is shown.

@@ -12,7 +12,7 @@ namespace Ozeki
         {
             CSS.Box.Height = "45px";
             CSSUpdate();
-            JS.Script.InitScript(OzScriptType.BuildInfo, null);
+            JS.Script.InitScript(OzScriptType.OnClick, null);
 
             LineChart = new OzGPC_LineChart();
 

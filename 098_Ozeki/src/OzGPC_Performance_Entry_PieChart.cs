@@ -13,7 +13,7 @@ namespace Ozeki
         {
             CSS.Box.Height = "45px";
             CSSUpdate();
-            JS.Script.InitScript(OzScriptType.BuildInfo, null);
+            JS.Script.InitScript(OzScriptType.OnClick, null);
 
             LittleChart = new OzGPC_PieChart();
             LittleChart.AddClass("LittleChart");

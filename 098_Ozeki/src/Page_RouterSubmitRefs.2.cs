@@ -10,7 +10,7 @@ namespace Ozeki
 	{
 
         //---------------------------------------------------------------
-        public Page_RouterSubmitRefs() : base(OzContentStoreMode.Timeout)
+        public Page_RouterSubmitRefs() : base(OzContentStoreMode.ServerSide)
         //---------------------------------------------------------------
         {
 

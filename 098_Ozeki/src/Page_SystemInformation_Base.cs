@@ -30,7 +30,7 @@ namespace Ozeki
         /// <summary>
         /// Constructor of the <see cref="Page_SystemInformation_Base"/> class.
         /// </summary>
-        public Page_SystemInformation_Base() : base(OzContentStoreMode.GPC)
+        public Page_SystemInformation_Base() : base(OzContentStoreMode.ClientSide)
         {
             _performanceIcons = new List<OzGPC_PerformanceEntry>();
             // The shared timer's event holds a reference to this page until disposeTimer runs.

@@ -160,7 +160,7 @@ namespace Ozeki
 			// Hidden entries map the generic Home and manager-list page types to this app's own
 			// pages.
 			this.AppSitemap.AddChildType(OzA_NiceTypeName.Get(OzPageType.Home), typeof(Page_Home_BulkMessenger), OzVisibility.HIDDEN);
-			this.AppSitemap.AddChildType(OzA_NiceTypeName.Get(OzPageType.NBT_ManagerList), typeof(Page_BulkMessenger_Home), OzVisibility.HIDDEN);
+			this.AppSitemap.AddChildType(OzA_NiceTypeName.Get(OzPageType.QuickStart), typeof(Page_BulkMessenger_Home), OzVisibility.HIDDEN);
 
 			this.createDetaisPages();
 		}

@@ -37,7 +37,7 @@ namespace Ozeki
         private void CreateLinks()
         {
             // A true third argument adds a bottom margin that splits the links into groups.
-            Add(CreateNavigationLink("Quick Start", OzA_NiceTypeName.Get(OzPageType.System_StartPage), true));
+            Add(CreateNavigationLink("Quick Start", OzA_NiceTypeName.Get(OzPageType.QuickStart), true));
             Add(CreateNavigationLink("Address book", "Addressbook"));
             Add(CreateNavigationLink("Messages", "Message templates"));
             Add(CreateNavigationLink("Connections", "Connections"));

@@ -14,7 +14,7 @@ namespace Ozeki
 	[OzA_NiceTypeName("Credit event")]
 	[OzA_Description("A credit event happens when credits change due to human or porogrammatic intervention")]
 	[OzA_Icon("OzIcon_business_and_people/022-payment-method.svg")]
-	[OzA_ListHeader(RowClickBehaviour = OzEnum_RowClickBehaviour.ClickToSelectButtons, IndexVisible = OzVisibility.Never)]
+	[OzA_ListHeader(RowClickBehaviour = OzEnum_RowClickBehaviour.None, IndexVisible = OzVisibility.Never)]
 	[DataContract(Name="OzCreditEvent", Namespace="Ozeki")]
 	public class OzCreditEvent : OzManagedItemWithName
 	{

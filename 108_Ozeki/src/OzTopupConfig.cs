@@ -11,7 +11,7 @@ namespace Ozeki
 	/// applied is handled elsewhere.
 	/// </summary>
 	[OzA_NiceTypeName("Topup config")]
-	[OzA_ListHeader(RowClickBehaviour=OzEnum_RowClickBehaviour.ClickToSelectButtons, IndexVisible=OzVisibility.Never)]
+	[OzA_ListHeader(RowClickBehaviour=OzEnum_RowClickBehaviour.None, IndexVisible=OzVisibility.Never)]
 	[DataContract(Name="OzTopupConfig", Namespace="Ozeki")]
 	public class OzTopupConfig : OzManagedItemWithName
 	{

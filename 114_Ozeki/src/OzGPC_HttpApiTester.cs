@@ -262,7 +262,7 @@ public class OzGPC_HttpApiTester : OzGPC_List, IOzProgressMonitor
 
 	private OzGPC_CodeEditor createResponseGpc()
 	{
-		var responseGpc = new OzGPC_CodeEditor(SolvaVexSyntax.Json);
+		var responseGpc = new OzGPC_CodeEditor(SolvaVexSyntax.JSON);
 		responseGpc.TextArea.IsReadOnly = true;
 		responseGpc.CSS.Box.Width = "100%";
 		responseGpc.CSS.Box.Height = "100%";

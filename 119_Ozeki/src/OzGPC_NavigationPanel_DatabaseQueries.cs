@@ -8,7 +8,7 @@ namespace Ozeki
         /// All three tabs share one failed-query manager, so each shows a view of the same state.
         /// </summary>
         public OzGPC_NavigationPanel_DatabaseQueries(OzC_Database database, OzDatabaseFailedQueryManager failedQueryManager)
-            : base(OzContentStoreMode.Current)
+            : base(OzContentStoreMode.ClientSide)
         {
             _database = database;
             this.AddNode("Waiting", new OzGPC_DatabaseQueryPending(database, failedQueryManager));

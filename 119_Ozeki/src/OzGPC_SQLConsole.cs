@@ -2,7 +2,7 @@ namespace Ozeki
 {
     public class OzGPC_SQLConsole : OzGPC_TabControl
     {
-        public OzGPC_SQLConsole(OzC_Database database, OzSQLTemplate_Manager templates) : base(TabPosition.TOP, TabControlStyle.Bootstrap, OzContentStoreMode.File)
+        public OzGPC_SQLConsole(OzC_Database database, OzSQLTemplate_Manager templates) : base(TabPosition.TOP, TabControlStyle.Bootstrap, OzContentStoreMode.ClientSide)
         {
             setup();
             AddTabForm(database, templates);

@@ -224,7 +224,7 @@ namespace Ozeki
 
         /// <summary>
         /// Row clicks open the form unless the ListHeader attribute sets a behaviour other than
-        /// SelectAndEdit or Edit.
+        /// Form or Both.
         /// </summary>
         private bool IsFormEnabled()
         {
@@ -233,7 +233,7 @@ namespace Ozeki
             if (itemDesc.HasAttribute<OzA_ListHeader>())
             {
                 OzEnum_RowClickBehaviour headerAttribute = itemDesc.Attribute<OzA_ListHeader>().RowClickBehaviour;
-                return headerAttribute == OzEnum_RowClickBehaviour.Form || headerAttribute == OzEnum_RowClickBehaviour.Form;
+                return headerAttribute == OzEnum_RowClickBehaviour.Form || headerAttribute == OzEnum_RowClickBehaviour.Both;
             }
 
             return true;

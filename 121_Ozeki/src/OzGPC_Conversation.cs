@@ -214,7 +214,7 @@ namespace Ozeki
             LockIcon = new OzGPC_Image("lock-locked.svg");
             LockIcon.ID = "ChatLockIcon";
             LockIcon.OnLoad = "InitLockIcon(" + LockIcon.ID + ",'" + PasswordBox.ID + "');";
-            LockIcon.JS.InitScript(OzScriptType.JS_Function, null);
+            LockIcon.JS.InitScript(OzScriptType.OnDoubleClick, null);
             LockIcon.JS.OnDoubleClick += JS_LockIcon_OnDoubleClick;
             LockIcon.CSS.Basic.Cursor = BasicUICursor.pointer;
             LockIcon.CSS.Box.Width = "20px";
@@ -407,8 +407,8 @@ namespace Ozeki
             PasswordBox.PassBox.CSS.Box.MinWidth = "30px";
             PasswordBox.PassBox.CSSUpdate();
 
-            PasswordBox.PassBox.JS.Script.RemoveScript(OzScriptType.JS_OnClick);
-            PasswordBox.PassBox.JS.Script.InitScript(OzScriptType.JS_OnFocus);
+            PasswordBox.PassBox.JS.Script.RemoveScript(OzScriptType.OnClick);
+            PasswordBox.PassBox.JS.Script.InitScript(OzScriptType.OnBlur);
             PasswordBox.PassBox.JS.Script.OnBlur.Function = new OzJSFunction(
                 "SendChatWindowRefresh('" + PasswordBox.InputID + "');");
 
@@ -498,8 +498,8 @@ namespace Ozeki
                 TextEditor.CSSUpdate();
             }
 
-            TextEditor.JS.Script.RemoveScript(OzScriptType.JS_OnFocus);
-            TextEditor.JS.Script.InitScript(OzScriptType.JS_OnKeyUp);
+            TextEditor.JS.Script.RemoveScript(OzScriptType.OnBlur);
+            TextEditor.JS.Script.InitScript(OzScriptType.OnKeyDown);
             TextEditor.JS.Script.OnKeyDown.Function = new OzJSFunction("ChatTextFieldEnter(event, this);");
 
             TextEditor.OnInputValueChanged += TextField_OnInputValueChanged;

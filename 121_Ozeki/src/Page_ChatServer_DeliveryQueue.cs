@@ -34,7 +34,7 @@ namespace Ozeki
         {
             // Stateless content store, tabs on top, flat style; the body height is set below so
             // nested tab controls can stretch.
-            var tab = new OzGPC_TabControl(TabPosition.Top, OzGPC_TabControl.TabControlStyle.Flat, OzContentStoreMode.Stateless)
+            var tab = new OzGPC_TabControl(TabPosition.Top, OzGPC_TabControl.TabControlStyle.Flat, OzContentStoreMode.ClientSide)
             {
                 CSS = { Box = { Width = "100%", Height = "100%", Flex = "1" } },
             };
@@ -51,7 +51,7 @@ namespace Ozeki
         /// </summary>
         private OzGPC_TabItem createTabPageCollections(string title, params OzGPC_TabItem[] tabs)
         {
-            var tabControl = new OzGPC_TabControl(TabPosition.Left, OzGPC_TabControl.TabControlStyle.Flat, OzContentStoreMode.Stateless);
+            var tabControl = new OzGPC_TabControl(TabPosition.Left, OzGPC_TabControl.TabControlStyle.Flat, OzContentStoreMode.ClientSide);
             // Full height for the left tab strip so it runs along the whole content area.
             tabControl.Model.Top.CSS.Box.Height = "100%";
             tabControl.Model.Top.CSSUpdate();

@@ -44,7 +44,7 @@ namespace Ozeki
         /// earlier instances.
         /// </summary>
         public Page_Chat_EventsTab()
-            : base(TabPosition.left, TabControlStyle.normal, OzContentStoreMode.nonvolatile)
+            : base(TabPosition.left, TabControlStyle.normal, OzContentStoreMode.ClientSide)
         {
             setInitialCSS();
 

@@ -186,7 +186,7 @@ namespace Ozeki
             _updateButton = new OzGPC_ToolbarButton_Notification("update.svg", PageName_Update);            
             // The click handler is attached through JS and Label.SocketLinkEnabled lets the server
             // push later label changes to the page.
-            _updateButton.JS.Script.InitScript(OzScriptType.ScriptOnLoad);
+            _updateButton.JS.Script.InitScript(OzScriptType.OnClick);
             _updateButton.JS.OnClick += UpdateButton_OnClick;
             _updateButton.Label.SocketLinkEnabled = true;
             return _updateButton;

@@ -68,7 +68,7 @@ namespace Ozeki
             }
         }
 
-        public OzGPC_StoreEventTabs() : base(TabPosition.Top, TabControlStyle.Default, OzContentStoreMode.ContentOnThisPage)
+        public OzGPC_StoreEventTabs() : base(TabPosition.Top, TabControlStyle.Default, OzContentStoreMode.ClientSide)
         {
             // Tabs are added in display order: events, download, install, install ready,
             // uninstall.

@@ -15,7 +15,7 @@ namespace Ozeki
             _refreshButton = new OzGPC_Button(OzAppStore.PageName_Refresh);
             _refreshButton.CSS.Box.Width = "140px";
             _refreshButton.CSSUpdate();
-            _refreshButton.JS.Script.InitScript(OzScriptType.ScriptOnLoad);
+            _refreshButton.JS.Script.InitScript(OzScriptType.OnClick);
             _refreshButton.JS.OnClick += RefreshButton_OnClick;
             _refreshButton.SocketLinkEnabled = true;
 

@@ -11,7 +11,7 @@ namespace Ozeki
         /// <summary>
         /// Pages are built on demand; Refresh fills the panel through AddPanelNodes.
         /// </summary>
-        public Page_AppStore_Advanced() : base(OzContentStoreMode.ContentOnDemand)
+        public Page_AppStore_Advanced() : base(OzContentStoreMode.ServerSide)
         {
             CSS.Box.Height = "100%";
             Refresh();

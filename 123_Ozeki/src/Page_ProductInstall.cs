@@ -468,7 +468,7 @@ namespace Ozeki
 
             initArrowRightScripts();
 
-            JS.Script.InitScript(OzScriptType.Load);
+            JS.Script.InitScript(OzScriptType.OnClick);
             // Clicks anywhere on the page go through checkDoubleClick, which works with
             // repeatTransitionIfDoubleClicked in the client action response.
             JS.Script.OnClick.Function = new OzJSFunction("checkDoubleClick()");
@@ -478,33 +478,33 @@ namespace Ozeki
 
         private void initPreviousScripts()
         {
-            _previousGpc.JS.Script.InitScript(OzScriptType.Load);
+            _previousGpc.JS.Script.InitScript(OzScriptType.OnClick);
             _previousGpc.JS.Script.OnClick.Function = new OzJSFunction("clickPreviousDistortAction();");
-            _previousGpc.JS.Script.InitScript(OzScriptType.MouseEnter);
+            _previousGpc.JS.Script.InitScript(OzScriptType.OnMouseEnter);
             _previousGpc.JS.Script.OnMouseEnter.Function = new OzJSFunction("hoverPrevious()");
-            _previousGpc.JS.Script.InitScript(OzScriptType.MouseLeave);
+            _previousGpc.JS.Script.InitScript(OzScriptType.OnMouseLeave);
             _previousGpc.JS.Script.OnMouseLeave.Function = new OzJSFunction("removeHoverPrevious()");
         }
 
         private void initNextScripts()
         {
-            _nextGpc.JS.Script.InitScript(OzScriptType.Load);
+            _nextGpc.JS.Script.InitScript(OzScriptType.OnClick);
             _nextGpc.JS.Script.OnClick.Function = new OzJSFunction("clickNextDistortAction();");
-            _nextGpc.JS.Script.InitScript(OzScriptType.MouseEnter);
+            _nextGpc.JS.Script.InitScript(OzScriptType.OnMouseEnter);
             _nextGpc.JS.Script.OnMouseEnter.Function = new OzJSFunction("hoverNext()");
-            _nextGpc.JS.Script.InitScript(OzScriptType.MouseLeave);
+            _nextGpc.JS.Script.InitScript(OzScriptType.OnMouseLeave);
             _nextGpc.JS.Script.OnMouseLeave.Function = new OzJSFunction("removeHoverNext()");
         }
 
         private void initArrowLeftScripts()
         {
-            _arrowLeft.JS.Script.InitScript(OzScriptType.Load);
+            _arrowLeft.JS.Script.InitScript(OzScriptType.OnClick);
             _arrowLeft.JS.Script.OnClick.Function = new OzJSFunction("clickPreviousDistortAction();");
         }
 
         private void initArrowRightScripts()
         {
-            _arrowRight.JS.Script.InitScript(OzScriptType.Load);
+            _arrowRight.JS.Script.InitScript(OzScriptType.OnClick);
             _arrowRight.JS.Script.OnClick.Function = new OzJSFunction("clickNextDistortAction();");
         }
     }

@@ -13,7 +13,7 @@ namespace Ozeki
             var desc = new OzEntityDescription(typeof(OzC));
             desc.NiceTypeNamePlural = "<a href='?a=Connections' style='color:#303060; font-size:14px;'>Connections</a>";
             var header = desc.Attribute<OzA_ListHeader>();
-            header.RowClickBehaviour = OzEnum_RowClickBehaviour.SelectRow;
+            header.RowClickBehaviour = OzEnum_RowClickBehaviour.None;
             header.CheckBoxVisible = OzVisibility.Show;
 
             var grid = OzConnectionManager.Instance.AdminGridWithoutFilterCombo(desc);

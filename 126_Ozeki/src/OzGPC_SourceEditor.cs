@@ -6,7 +6,7 @@ namespace Ozeki
 
         public OzGPC_SourceEditor(bool lineNumbers = false)
         {
-            CodeEditor = new OzGPC_CodeEditor(SolvaVexSyntax.CSharp, string.Empty, lineNumbers, true, true);
+            CodeEditor = new OzGPC_CodeEditor(SolvaVexSyntax.CSHARP, string.Empty, lineNumbers, true, true);
             Add(CodeEditor, "100%", "100%");
         }
 

@@ -18,14 +18,14 @@ namespace Ozeki
             moreLink.CSS.Color.Color = OzColor.Blue;
             moreLink.CSS.Basic.Cursor = BasicUICursor.Pointer;
             moreLink.CSSUpdate();
-            moreLink.JS.Script.InitScript(OzScriptType.Jquery);
+            moreLink.JS.Script.InitScript(OzScriptType.OnClick);
             moreLink.JS.OnClick += MoreLink_OnClick;
 
             closeLink = new OzGPC_Label("(close)");
             closeLink.CSS.Color.Color = OzColor.Blue;
             closeLink.CSS.Basic.Cursor = BasicUICursor.Pointer;
             closeLink.CSSUpdate();
-            closeLink.JS.Script.InitScript(OzScriptType.Jquery);
+            closeLink.JS.Script.InitScript(OzScriptType.OnClick);
             closeLink.JS.OnClick += CloseLink_OnClick;
 
             // The link HTML is taken here, while the links are still visible; the display:none set

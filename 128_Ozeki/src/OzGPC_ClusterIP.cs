@@ -111,7 +111,7 @@ namespace Ozeki
             _releaseListView.CSS.Box.Width = "24px";
             _releaseListView.CSS.Box.Height = "24px";
             _releaseListView.CSSUpdate();
-            _releaseListView.JS.InitScript(OzScriptType.Jquery);
+            _releaseListView.JS.InitScript(OzScriptType.OnClick);
             _releaseListView.JS.OnClick += releaseButtonListView_OnClick ;
             return _releaseListView;
             

@@ -34,7 +34,7 @@ namespace Ozeki
             _clearButton = new OzGPC_ToolbarButton("CleanupWithoutClock_top_menu.svg", "Clear", "Clear messages from the display");
             // The Clear click is handled by JS_Clear instead of following a link. Post does the
             // same further down.
-            _clearButton.JS.Script.InitScript(OzScriptType.HyperLinkOverride);
+            _clearButton.JS.Script.InitScript(OzScriptType.OnClick);
             _clearButton.JS.OnClick += JS_Clear;
             this.AddIcon(_clearButton);
 
@@ -48,7 +48,7 @@ namespace Ozeki
                 path: skin_prefix,
                 targetPage: OzTargetPage.Blank);
 
-            this._postButton.JS.Script.InitScript(OzScriptType.HyperLinkOverride);
+            this._postButton.JS.Script.InitScript(OzScriptType.OnClick);
             this._postButton.JS.OnClick += JS_OnClick;
 
             // Clearing needs confirmation. Only Yes clears, and any other answer does nothing.

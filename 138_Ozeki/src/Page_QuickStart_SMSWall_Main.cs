@@ -224,7 +224,7 @@ namespace Ozeki
             // Turning off text selection stops repeated clicks from highlighting the icon's text.
             _postMessage.CSS.Box.UserSelect = BoxUserSelect.none;
             _postMessage.CSSUpdate();
-            _postMessage.JS.Script.InitScript(OzScriptType.click);
+            _postMessage.JS.Script.InitScript(OzScriptType.OnClick);
             _postMessage.JS.OnClick += PostMessage_OnClick;
             return _postMessage;
         }

@@ -39,7 +39,7 @@ namespace Ozeki
 
             var configJson = GetConfigJson(getServerUrl(), getApiKey());
 
-            var textArea = new OzGPC_CodeEditor(SolvaVexSyntax.Json, configJson, isReadOnly: true, enableScrolling: true);
+            var textArea = new OzGPC_CodeEditor(SolvaVexSyntax.JSON, configJson, isReadOnly: true, enableScrolling: true);
             textArea.CSS.Box.Width = "100%";
             textArea.CSSUpdate();
 

@@ -11,7 +11,7 @@ namespace Ozeki
     [OzA_Description("ChatParticipant")]
     [OzA_Icon("OzIcon_business_and_people/salesman.svg")]
     [DataContract(Name = "OzChatParticipant", Namespace = "Ozeki")]
-    [OzA_ListHeader(RowClickBehaviour = OzEnum_RowClickBehaviour.Popup_Details)]
+    [OzA_ListHeader(RowClickBehaviour = OzEnum_RowClickBehaviour.Details)]
     public class OzChatParticipant : OzManagedItemWithPowersAndDetails, IOzLogSource
     {
         public const string IconParticipant = "OzIcon_business_and_people/salesman.svg";

@@ -5,7 +5,7 @@ using Ozeki.Ext.P2P;
 namespace Ozeki
 {
     [OzA_NiceTypeName("Reconnect request")]
-    [OzA_ListHeader(AddButtonVisible = OzVisibility.DoNotShow, RowClickBehaviour = OzEnum_RowClickBehaviour.OpenEditPage)]
+    [OzA_ListHeader(AddButtonVisible = OzVisibility.DoNotShow, RowClickBehaviour = OzEnum_RowClickBehaviour.Form)]
     public class OzReconnectItem : OzManagedItemWithVisibleName
     {
         [OzA_List("Reconnect date")]

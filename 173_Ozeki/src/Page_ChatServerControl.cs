@@ -146,7 +146,7 @@ namespace Ozeki
         }
 
         public Page_ChatServerControl(OzSrvChat srv)
-            : base(OzContentStoreMode.Auto)
+            : base(OzContentStoreMode.ClientSide)
         {
             _srv = srv;
             createNode_DNS();

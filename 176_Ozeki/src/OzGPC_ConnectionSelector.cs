@@ -173,7 +173,7 @@ namespace Ozeki
 			_checkContainer.CSSUpdate();
 			OzGPC_Image image = new OzGPC_Image("OzGPC_SmartWelcome_Cog.svg");
 			image.AddClass("ComboFilterIcon");
-			image.JS.Script.InitScript(OzScriptType.InitHtml, "ConnectionGroupMultiCheckBox('" + _checkContainer.ID + "');");
+			image.JS.Script.InitScript(OzScriptType.OnClick, "ConnectionGroupMultiCheckBox('" + _checkContainer.ID + "');");
 			_checkList.AddItems(image, _checkContainer);
 			base.Model.Filter = _checkList;
 			base.GPC_classes = base.GPC_classes + " ConnectionComboFiltered";

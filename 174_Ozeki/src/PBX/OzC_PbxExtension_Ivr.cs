@@ -282,7 +282,7 @@ namespace Ozeki.PBX {
             root.CSS.Box.PaddingTop = "5px";
             root.Refresh();
 
-            _editor = new OzGPC_CodeEditor(SolvaVexSyntax.OzML, true);
+            _editor = new OzGPC_CodeEditor(SolvaVexSyntax.XML, true);
             _editor.CSS.Box.Width = "100%";
             _editor.CSS.Box.Height = "100%";
 

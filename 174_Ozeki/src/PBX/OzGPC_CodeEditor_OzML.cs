@@ -11,7 +11,7 @@ namespace Ozeki.PBX
         /// editor.
         /// </summary>
         public OzGPC_CodeEditor_OzML()
-            : base(SolvaVexSyntax.OzML, string.Empty, false, false)
+            : base(SolvaVexSyntax.XML, string.Empty, false, false)
         {
         }
         #endregion
