@@ -135,9 +135,19 @@ namespace Ozeki
         /// <summary>
         /// A menu entry that leads to a fixed address instead of a page of its own.
         /// </summary>
-        public OzGSN AddLink(string label, string href, string icon, OzTargetPage target)
+        public OzGSN AddLink(string label, string href, string icon, OzTargetPage target = OzTargetPage._self)
         {
             return AddChild(new OzGSN(label, href) { Icon = icon, Target = target }, OzVisibility.Visible);
+        }
+
+        /// <summary>
+        /// A page with the given component, e.g. a session container the application built itself.
+        /// </summary>
+        public OzGSN AddChild(string name, OzGPC page, OzVisibility visibility = OzVisibility.Visible, string icon = "")
+        {
+            var child = new OzGSN(name) { Icon = icon };
+            child.SetComponent(Component_Main, page);
+            return AddChild(child, visibility);
         }
 
         public OzGSN AddChild(string name, string label, OzGPC page, OzVisibility visibility)
@@ -164,10 +174,34 @@ namespace Ozeki
         }
 
         /// <summary>
+        /// A page whose component of the given type is built with initParam as its constructor
+        /// arguments, e.g. an About page given the application it tells of.
+        /// </summary>
+        public OzGSN AddChildTypeWithInitParam(string name, Type pageType, object[] initParam, OzVisibility visibility = OzVisibility.Visible, string icon = "", OzSessionType sessionType = OzSessionType.SessionBased)
+        {
+            return AddChildTypeWithInitParam(name, null, pageType, initParam, visibility, icon, sessionType);
+        }
+
+        /// <summary>
+        /// The component is built with the given arguments, e.g. the application itself.
+        /// </summary>
+        public OzGSN AddChildTypeWithInitParam(string name, Type pageType, params object[] initParam)
+        {
+            return AddChildTypeWithInitParam(name, null, pageType, initParam, OzVisibility.Visible, "", OzSessionType.SessionBased);
+        }
+
+        public OzGSN AddChildTypeWithInitParam(string name, string label, Type pageType, object[] initParam, OzVisibility visibility, string icon, OzSessionType sessionType = OzSessionType.SessionBased)
+        {
+            var child = new OzGSN(name) { Label = label, Icon = icon };
+            child.SetComponent(Component_Main, CreateContainer(pageType, sessionType, initParam));
+            return AddChild(child, visibility);
+        }
+
+        /// <summary>
         /// A page shown alone, without the title, menu, toolbar and status bar around it (e.g. the
         /// login page).
         /// </summary>
-        public OzGSN AddChildLayoutType(string name, Type pageType, OzSessionType sessionType)
+        public OzGSN AddChildLayoutType(string name, Type pageType, OzSessionType sessionType = OzSessionType.SessionBased)
         {
             OzGSN child = AddChildType(name, pageType, OzVisibility.Hidden, "", sessionType);
             child.PageLayout = new OzGPL_Empty();
@@ -364,12 +398,20 @@ namespace Ozeki
         public OzGPC GetMenu() { return GetComponent(Component_Menu); }
 
         /// <summary>
-        /// The component container of a page type: one generic session container per page type.
+        /// The node's own page component, e.g. the session container of an application's home page.
         /// </summary>
-        private static OzGPC CreateContainer(Type pageType, OzSessionType sessionType)
+        public OzGPC GetHome() { return GetComponent(Component_Main); }
+
+        /// <summary>
+        /// The component container of a page type: one generic session container per page type.
+        /// With initParam each component is built with those constructor arguments.
+        /// </summary>
+        private static OzGPC CreateContainer(Type pageType, OzSessionType sessionType, object[] initParam = null)
         {
             Type containerType = typeof(OzGPC_SessionContainer<>).MakeGenericType(pageType);
-            return (OzGPC)Activator.CreateInstance(containerType, sessionType);
+            if (initParam == null)
+                return (OzGPC)Activator.CreateInstance(containerType, sessionType);
+            return (OzGPC)Activator.CreateInstance(containerType, sessionType, initParam);
         }
 
         #endregion

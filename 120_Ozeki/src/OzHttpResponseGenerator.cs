@@ -229,7 +229,7 @@ namespace Ozeki
             if (page != null)
                 scripts.AddRange(page.OnLoads);
             scripts.AddRange(r.Response.GetAjaxUpdateItems().Where(x => x.Type == AjaxMessageType.Execute).OrderBy(x => x.Index).Select(x => x.Data));
-            scripts.AddRange(r.Session.TakeExecutes());
+            scripts.AddRange(r.Session.TakeExecutes(r.BrowserTabID));
 
             var sb = new StringBuilder();
             sb.AppendLine("<!DOCTYPE html>");
@@ -267,7 +267,7 @@ namespace Ozeki
             if (!string.IsNullOrEmpty(r.GPCID))
                 layout.IndexAjax_UpdateRequestedByID(gsn, r);
             layout.IndexAjax_UpdateIfNecessary(gsn, r);
-            foreach (var script in r.Session.TakeExecutes())
+            foreach (var script in r.Session.TakeExecutes(r.BrowserTabID))
                 r.Response.ExecuteInCurrentResponse(script);
             if (context.Response.IsClosed)
                 return;

@@ -52,6 +52,13 @@ namespace Ozeki
         private readonly ConcurrentDictionary<string, object> _sessionData = new ConcurrentDictionary<string, object>();
         private ConcurrentDictionary<string, string> _persistentData;
         private readonly List<string> _executes = new List<string>();
+        private readonly ConcurrentDictionary<string, List<string>> _tabExecutes = new ConcurrentDictionary<string, List<string>>();
+
+        /// <summary>
+        /// Raised with the key and the new value when session data or persistent session data is
+        /// set.
+        /// </summary>
+        public event EventHandler<OzEventArgs<string, object>> OnSessionDataUpdated;
 
         public ConcurrentDictionary<string, int> LastVisitOfBrowserTabs = new ConcurrentDictionary<string, int>();
 
@@ -100,6 +107,22 @@ namespace Ozeki
         }
 
         /// <summary>
+        /// The IP address the browser last came from; null before its first request.
+        /// </summary>
+        public string VisitorIP
+        {
+            get { return IPEndPoint.TryParse(RemoteNetworkId ?? "", out IPEndPoint endPoint) ? endPoint.Address.ToString() : null; }
+        }
+
+        /// <summary>
+        /// The browser runs on this computer (it came from a loopback address).
+        /// </summary>
+        public bool IsLocalClient
+        {
+            get { return IPEndPoint.TryParse(RemoteNetworkId ?? "", out IPEndPoint endPoint) && IPAddress.IsLoopback(endPoint.Address); }
+        }
+
+        /// <summary>
         /// A new random ID; the persistent data moves with it.
         /// </summary>
         public void CreateNewID()
@@ -127,6 +150,7 @@ namespace Ozeki
             LastKnownUsername = null;
             _sessionData.Clear();
             ExecutesClear();
+            _tabExecutes.Clear();
         }
 
         public void LogoutAndGoToLogin()
@@ -159,6 +183,24 @@ namespace Ozeki
                 _executes.Add(script);
         }
 
+        /// <summary>
+        /// Runs the script in one browser tab of the session only, with the next answer to that
+        /// tab.
+        /// </summary>
+        public void ExecuteInBrowserTab(string browserTabID, string script)
+        {
+            if (string.IsNullOrEmpty(browserTabID))
+            {
+                Execute(script);
+                return;
+            }
+            if (string.IsNullOrEmpty(script))
+                return;
+            var list = _tabExecutes.GetOrAdd(browserTabID, _ => new List<string>());
+            lock (list)
+                list.Add(script);
+        }
+
         public void NavigateTo(string url)
         {
             Execute("window.location.href=" + JsonSerializer.Serialize(url ?? "") + ";");
@@ -183,6 +225,20 @@ namespace Ozeki
             }
         }
 
+        /// <summary>
+        /// Takes the scripts waiting for the browser and those waiting for the given tab of it.
+        /// </summary>
+        public List<string> TakeExecutes(string browserTabID)
+        {
+            var list = TakeExecutes();
+            if (!string.IsNullOrEmpty(browserTabID) && _tabExecutes.TryRemove(browserTabID, out var tabList))
+            {
+                lock (tabList)
+                    list.AddRange(tabList);
+            }
+            return list;
+        }
+
         #endregion
 
         #region Session data
@@ -190,6 +246,7 @@ namespace Ozeki
         public void AddOrUpdateSessionData(string key, object value)
         {
             _sessionData[key] = value;
+            OnSessionDataUpdated.Raise(this, new OzEventArgs<string, object>(key, value));
         }
 
         public object GetSessionData(string key, object defaultValue)
@@ -284,6 +341,28 @@ namespace Ozeki
         {
             persistentData[key] = value;
             savePersistentData();
+            OnSessionDataUpdated.Raise(this, new OzEventArgs<string, object>(key, value));
+        }
+
+        /// <summary>
+        /// Keeps an object across restarts, serialized among the persistent session data.
+        /// </summary>
+        public void AddOrUpdatePersistentSessionObject(string key, object value)
+        {
+            if (Serializer == null)
+                return;
+            string serialized = Serializer(value);
+            if (serialized == null)
+                return;
+            AddOrUpdatePersistentSessionData(key, serialized);
+        }
+
+        public bool TryGetPersistentSessionObject(string key, out object value)
+        {
+            value = null;
+            if (DeSerializer == null || !TryGetPersistentSessionData(key, out string serialized) || string.IsNullOrEmpty(serialized))
+                return false;
+            return DeSerializer(serialized, out value, out _);
         }
 
         public bool TryGetPersistentSessionData(string key, out string value)
@@ -328,6 +407,20 @@ namespace Ozeki
         public bool IsOurMobileEmbeddedBrowser()
         {
             return TryGetPersistentSessionData("User-Agent", out string ua) && isMobile(ua);
+        }
+
+        /// <summary>
+        /// Our desktop browser: its login names the CEF browser in the user agent it sends.
+        /// </summary>
+        public bool IsOurCefSharpBrowser()
+        {
+            return TryGetPersistentSessionData("User-Agent", out string ua) && !string.IsNullOrEmpty(ua)
+                && ua.Contains(OzA_NiceTypeName.Get(OzEmbeddedBrowserType.CefSharp));
+        }
+
+        public bool IsAndroidBrowser()
+        {
+            return !string.IsNullOrEmpty(LastUserAgent) && LastUserAgent.Contains("Android");
         }
 
         public bool IsMobileChatUser()
