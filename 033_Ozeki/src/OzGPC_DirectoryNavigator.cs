@@ -69,7 +69,7 @@ namespace Ozeki
         var prevFolder = _home.GetPreviousFolder();
         if (prevFolder != null)
         {
-          _arrowBack.TitleAttribute = "Back to " + prevFolder.Name;
+          _arrowBack.Title = "Back to " + prevFolder.Name;
         }
       }
       else
@@ -92,7 +92,7 @@ namespace Ozeki
         var nextDir = _home.GetNextFolder();
         if (nextDir != null)
         {
-          _arrowForward.TitleAttribute = "Forward to " + nextDir.Name;
+          _arrowForward.Title = "Forward to " + nextDir.Name;
         }
       }
       else
@@ -112,7 +112,7 @@ namespace Ozeki
         _arrowUp.JS.Script.InitScript();
         _arrowUp.JS.OnClick += Up_OnClick;
         var upDir = _directory.ParentDir;
-        _arrowUp.TitleAttribute = "Up to " + upDir.Name;
+        _arrowUp.Title = "Up to " + upDir.Name;
       }
       else
       {
@@ -202,7 +202,7 @@ namespace Ozeki
           recentItems.Add(item);
           _recentLocationList.Add(item);
         }
-        recentLocationsToggle.TitleAttribute = "Recent locations";
+        recentLocationsToggle.Title = "Recent locations";
         recentLocationsToggle.JS.Script.InitScript("$('#" + _recentLocationList.ID + "').toggle();");
         // Runs on page load to wire the script that closes the list when the pointer moves out.
         OnLoad += "InitRecentLocationsOut('" + recentLocationsToggle.ID + "', '" + _recentLocationList.ID + "');";

@@ -128,7 +128,7 @@ namespace Ozeki
 				return;
 
 			uri = uri.Replace($"/{FenreRaSnap.Instance.AppName}/?a={CyneTraStrings.UrlEncode(FenreRaSnap.PageName_Home)}", $"/{FenreRaSnap.Instance.AppName}/?a={CyneTraStrings.UrlEncode(FenreRaSnap.PageName_Snap)}");
-			_snapMain.Source = uri;
+			_snapMain.Src = uri;
 		}
 		#endregion //Index
 

@@ -675,6 +675,15 @@ namespace Ozeki
         }
 
         /// <summary>
+        /// Hands a request to the children of the component's model until func returns true for
+        /// one; for a holder that shows the component's HTML instead of the component itself.
+        /// </summary>
+        public bool IndexModelChildren(Func<OzGPC, bool> func)
+        {
+            return Model != null && Model.IndexChildren(func);
+        }
+
+        /// <summary>
         /// Called at each poll of a browser: sends what changed since it last saw the component.
         /// </summary>
         public void IndexAjax_UpdateIfNecessary(OzHttpRequestParams r)

@@ -15,7 +15,7 @@ namespace Ozeki
         public const string NULL_OPTION_ID = "nulloption";
 
         protected T _value;
-        private readonly string _nullOption;
+        private string _nullOption;
 
         public new OzGPC_ComboBox_Model Model => base.Model as OzGPC_ComboBox_Model;
 
@@ -73,10 +73,19 @@ namespace Ozeki
             get { return _value; }
             set
             {
-                _value = value;
+                _value = setValue(value);
                 foreach (OzGPC_Option option in Options.ToArray())
-                    option.IsSelected = option.Object != null ? Equals(option.Object, value) : (value == null && option.Value == NULL_OPTION_ID);
+                    option.IsSelected = option.Object != null ? Equals(option.Object, _value) : (_value == null && option.Value == NULL_OPTION_ID);
             }
+        }
+
+        /// <summary>
+        /// The value the combo box takes when it is set; a subclass maps a stored value onto the
+        /// value of one of its options here.
+        /// </summary>
+        protected virtual T setValue(T value)
+        {
+            return value;
         }
 
         /// <summary>
@@ -120,6 +129,14 @@ namespace Ozeki
                 return;
             foreach (T item in options)
                 AddOption(item);
+        }
+
+        /// <summary>
+        /// Adds an option for each value, after the options already there.
+        /// </summary>
+        public void AddOptions(IEnumerable<T> options)
+        {
+            AddOption(options);
         }
 
         /// <summary>
@@ -196,9 +213,13 @@ namespace Ozeki
         }
 
         /// <summary>
-        /// The text of the empty first choice, or null when there is none.
+        /// The text of the empty first choice, or null when there is none; AddNullOption adds it.
         /// </summary>
-        public string NullOptionName => _nullOption;
+        public string NullOptionName
+        {
+            get { return _nullOption; }
+            set { _nullOption = value; }
+        }
 
         /// <summary>
         /// Selects the option with this value text.
@@ -211,6 +232,24 @@ namespace Ozeki
                 index = options.FindIndex(x => x.Value == value);
             if (index >= 0)
                 SetSelectedOption(index);
+        }
+
+        /// <summary>
+        /// Selects the option with this value text and sends the combo box again.
+        /// </summary>
+        public void SetComboValue(string value)
+        {
+            SetSelected(value);
+            Refresh();
+        }
+
+        /// <summary>
+        /// Selects the option of this index in the browsers showing the combo box too, without
+        /// sending the combo box again.
+        /// </summary>
+        public void SetSelectedOptionOnClientSide(int index)
+        {
+            ExecuteInAllBrowsers("var c=document.getElementById(" + System.Text.Json.JsonSerializer.Serialize(ID) + ");if(c){c.selectedIndex=" + index + ";}");
         }
 
         public void SetSelectedOption(int index)

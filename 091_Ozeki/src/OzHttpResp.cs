@@ -17,6 +17,14 @@ namespace Ozeki
         private int _index;
 
         /// <summary>
+        /// The content type and body of an answer that is no GUI update (e.g. the JSON of an HTTP
+        /// API call), for the one who writes it to the browser.
+        /// </summary>
+        public string ContentType { get; set; }
+
+        public string Body { get; set; }
+
+        /// <summary>
         /// A new response that nobody reads, for calls that need one outside a request.
         /// </summary>
         public static OzHttpResp Empty

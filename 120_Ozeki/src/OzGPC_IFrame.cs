@@ -15,6 +15,11 @@ namespace Ozeki
         /// </summary>
         public string Name { get; set; }
 
+        /// <summary>
+        /// The page in the frame may go full screen.
+        /// </summary>
+        public bool AllowFullscreen { get; set; }
+
         public OzGPC_IFrame(string src)
         {
             Src = src;
@@ -33,11 +38,21 @@ namespace Ozeki
             sb.Append("<iframe id=\"").Append(ID).Append("\" name=\"").Append(WebUtility.HtmlEncode(Name ?? "")).Append("\"");
             if (!string.IsNullOrEmpty(Src))
                 sb.Append(" src=\"").Append(WebUtility.HtmlEncode(Src)).Append("\"");
+            if (AllowFullscreen)
+                sb.Append(" allowfullscreen");
             OzGPC_Model.Append(sb, Model?.Class);
             OzGPC_Model.Append(sb, Model?.CSS);
             OzGPC_Model.Append(sb, Model?.Visibility);
             sb.Append("></iframe>");
             return sb.ToString();
+        }
+
+        /// <summary>
+        /// Loads the page in the frame again: the browsers get the frame anew.
+        /// </summary>
+        public void Reload()
+        {
+            Refresh();
         }
     }
 }

@@ -25,6 +25,30 @@ namespace Ozeki
             return button;
         }
 
+        /// <summary>
+        /// The list the buttons stand in, made when first asked for.
+        /// </summary>
+        public OzGPC_List ActionList
+        {
+            get
+            {
+                if (_model == null) return null;
+                if (_model.Actions == null)
+                {
+                    _model.Actions = new OzGPC_List();
+                }
+                return _model.Actions;
+            }
+        }
+
+        /// <summary>
+        /// Removes and disposes every button, the grid's own ones too.
+        /// </summary>
+        public void RemoveAll()
+        {
+            _model?.Actions?.Clear(true);
+        }
+
         public void Dispose()
         {
             if (_model?.Actions != null)

@@ -96,6 +96,18 @@ namespace Ozeki
             OnSearchTextChanged.Raise(this, e);
         }
 
+        /// <summary>
+        /// The search box is shown in the grid header.
+        /// </summary>
+        public bool SearchInputEnabled
+        {
+            get { return _model?.Search != null; }
+            set
+            {
+                if (_model != null) _model.Search = value ? _search : null;
+            }
+        }
+
         public void SetTitleLabel(string text)
         {
             var label = new OzGPC_Label(text);
