@@ -18,13 +18,13 @@ namespace Ozeki
         {
             // settings for Ozeki Store AppPackage
 
-            FenreRaSMSMessenger.Instance.CanInstallOnDesktop = true;
-            FenreRaSMSMessenger.Instance.CanInstallInStartMenu = true;
-            FenreRaSMSMessenger.Instance.StartmenuSubfolder = "Messaging";
+            OzAppSMSMessenger.Instance.CanInstallOnDesktop = true;
+            OzAppSMSMessenger.Instance.CanInstallInStartMenu = true;
+            OzAppSMSMessenger.Instance.StartmenuSubfolder = "Messaging";
 
             // Installs the messenger only if it is not installed yet, so calling this on every
             // load does not install it twice.
-            FenreRaMan_Installed.Instance.InstallIfNotInstalled(FenreRaSMSMessenger.Instance);
+            OzAppMan_Installed.Instance.InstallIfNotInstalled(OzAppSMSMessenger.Instance);
         }
     }
 }

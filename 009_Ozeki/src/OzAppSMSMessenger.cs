@@ -97,7 +97,7 @@ namespace Ozeki
             menuEdit.AddChildType(PageName_SenderIDs, typeof(Page_SMSMessenger_SenderIDs), OzVisibility.PageContent, Icon_SenderID);
             
             var menuHelp = AppSitemap.AddChild("Help", OzVisibility.PageBanner);
-            menuHelp.AddChildTypeWithInitParam("About", typeof(Page_App_About), new[] { this }, OzVisibility.PageContent, "Info.svg");
+            menuHelp.AddChildTypeWithInitParam("About", typeof(Page_About), new[] { this }, OzVisibility.PageContent, "Info.svg");
         }
         
         /// <summary>

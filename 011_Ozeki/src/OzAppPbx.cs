@@ -160,7 +160,7 @@ namespace Ozeki
 			OzGSN helpTabPage = AppSitemap.AddChild("Help", OzVisibility.Right);
 			helpTabPage.AddLink(@"Online help", @"http://www.pbxvendor.example/", "OzContactDetail_Webpage.svg");
 			helpTabPage.AddChildType(PageName_Activation, PageName_Activation, typeof(Page_ProductActivation), OzVisibility.Left, "ProductActivation_top_menu.svg");
-			helpTabPage.AddChildTypeWithInitParam(@"About", typeof(Page_App_About), new[] { this }, OzVisibility.Left, "Info.svg");
+			helpTabPage.AddChildTypeWithInitParam(@"About", typeof(Page_About), new[] { this }, OzVisibility.Left, "Info.svg");
 		}
 
 		private void addDetailsPages()

@@ -226,7 +226,7 @@ namespace Ozeki
 
 
             this.AppSitemap.AddChild("Help", OzVisibility.None, "").
-                AddChildTypeWithInitParam("About", typeof(Page_App_About), new OzAppVeldaFen[] { this }, OzVisibility.Application, "Info.svg", OzSessionType.GroupAdministrators);
+                AddChildTypeWithInitParam("About", typeof(Page_About), new OzAppVeldaFen[] { this }, OzVisibility.Application, "Info.svg", OzSessionType.GroupAdministrators);
 
             this.createDetailsPages();
         }

@@ -537,7 +537,7 @@ namespace Ozeki
             // About
             AppSitemap.AddChild("Help", OzVisibility.OnlyExpand)
                 .AddChildTypeWithInitParam(PageName_About,
-                typeof(Page_App_About), new[] { OzAppLabeling_FileManager.Instance },
+                typeof(Page_About), new[] { OzAppLabeling_FileManager.Instance },
                 OzVisibility.Has, "OzekiLogo_top_menu.svg");
         }
 

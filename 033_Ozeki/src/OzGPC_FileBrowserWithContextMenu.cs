@@ -107,7 +107,7 @@ namespace Ozeki
             }
 
             string errorMessage;
-            if (!FenreRaFileManager.Instance.CreateNewDirectory(file.AbsolutePath, newFolder, out errorMessage))
+            if (!OzAppFileManager.Instance.CreateNewDirectory(file.AbsolutePath, newFolder, out errorMessage))
             {
                 if (!string.IsNullOrEmpty(errorMessage))
                 {
@@ -143,7 +143,7 @@ namespace Ozeki
             }
 
             string errorMessage;
-            if (!FenreRaFileManager.Instance.DeleteFile(file.AbsolutePath, out errorMessage))
+            if (!OzAppFileManager.Instance.DeleteFile(file.AbsolutePath, out errorMessage))
             {
                 if (!string.IsNullOrEmpty(errorMessage))
                 {
@@ -195,7 +195,7 @@ namespace Ozeki
                 && file.Type != OzFM_ItemType.RecentFile) return;
 
             string errorMessage;
-            if (!FenreRaFileManager.Instance.RenameFile(file.AbsolutePath, value, out errorMessage))
+            if (!OzAppFileManager.Instance.RenameFile(file.AbsolutePath, value, out errorMessage))
             {
                 if (!string.IsNullOrEmpty(errorMessage))
                 {

@@ -122,7 +122,7 @@ namespace Ozeki
             //File
             menu.AddChild("File", OzVisibility.Show_Ignored).AddChildType("Home", typeof(Page_Addressbook_Home), OzVisibility.Show_Visible, "Home.svg");
             //Help
-            menu.AddChild("Help", OzVisibility.Show_Ignored).AddChildTypeWithInitParam(PageName_AddressBookAbout, typeof(Page_App_About), new OzAppAddressBook[] { this }, OzVisibility.Show_Visible, "OzekiLogo_top_menu.svg");
+            menu.AddChild("Help", OzVisibility.Show_Ignored).AddChildTypeWithInitParam(PageName_AddressBookAbout, typeof(Page_About), new OzAppAddressBook[] { this }, OzVisibility.Show_Visible, "OzekiLogo_top_menu.svg");
 
             return menu;
         }
@@ -143,7 +143,7 @@ namespace Ozeki
 
 
             this.AppSitemap.AddChildType("Home", typeof(Page_Addressbook_Home), OzVisibility.Show_Visible);
-            this.AppSitemap.AddChildTypeWithInitParam(PageName_AddressBookAbout, typeof(Page_App_About), new OzAppAddressBook[] { this }, OzVisibility.Hide_WithChildren);
+            this.AppSitemap.AddChildTypeWithInitParam(PageName_AddressBookAbout, typeof(Page_About), new OzAppAddressBook[] { this }, OzVisibility.Hide_WithChildren);
             // The toolbar's "Export" key links here, so the page name must stay in step with it.
             this.AppSitemap.AddChildType(PageName_AddressBookExport, typeof(Page_AddressbookExport), OzVisibility.Show_Visible);
 

@@ -127,7 +127,7 @@ namespace Ozeki
             home.Prefix = AppName;
             home.AddChild("File", OzVisibility.HiddenForbidden, "").AddChild(new OzGSN(), OzVisibility.Visible);
             home.AddChild(MenuName_Format, OzVisibility.HiddenForbidden, "").AddChild(new OzGSN(), OzVisibility.Visible);
-            home.AddChild("Help", OzVisibility.HiddenForbidden, "").AddChildTypeWithInitParam("About", typeof(Page_App_About), new[] { OzAppLabeling_Notepad.Instance }, OzVisibility.Hidden, "OzekiLogo_top_menu.svg");
+            home.AddChild("Help", OzVisibility.HiddenForbidden, "").AddChildTypeWithInitParam("About", typeof(Page_About), new[] { OzAppLabeling_Notepad.Instance }, OzVisibility.Hidden, "OzekiLogo_top_menu.svg");
 
             return home;
         }
@@ -187,7 +187,7 @@ namespace Ozeki
 
             OzGPC_SessionContainer<OzGPC_AppMenuNotepad> appMenu = new OzGPC_SessionContainer<OzGPC_AppMenuNotepad>(OzSessionType.PartialSingleton, CreateMenu(), fileButton);
             AppSitemap.AddChild("Help", OzVisibility.HiddenForbidden, "")
-                   .AddChildTypeWithInitParam("About", typeof(Page_App_About), new[] { OzAppLabeling_Notepad.Instance }, OzVisibility.Hidden, "OzekiLogo_top_menu.svg");
+                   .AddChildTypeWithInitParam("About", typeof(Page_About), new[] { OzAppLabeling_Notepad.Instance }, OzVisibility.Hidden, "OzekiLogo_top_menu.svg");
             AppSitemap.SetTitle(titleBar);
             AppSitemap.SetToolbar(null);
             AppSitemap.SetMenu(appMenu);

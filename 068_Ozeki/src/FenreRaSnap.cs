@@ -6,7 +6,7 @@ namespace Ozeki
 {
 	[DataContract(Name = "FenreRaSnap", Namespace = "Ozeki")]
 	[OzA_Icon("FenreRaSnap_Mini.svg")]
-	public class FenreRaSnap : FenreRa, IBrowserConnection
+	public class FenreRaSnap : OzApp, IBrowserConnection
 	{
 		#region Singleton
 

@@ -15,7 +15,7 @@ namespace Ozeki
 		{
 			FenreRaSnap.Instance.CanInstallOnDesktop = true;
 			FenreRaSnap.Instance.StartmenuSubfolder = "Education";
-			FenreRaMan_Installed.Instance.InstallIfNotInstalled(FenreRaSnap.Instance);
+			OzAppMan_Installed.Instance.InstallIfNotInstalled(FenreRaSnap.Instance);
 		}
 	}
 }

@@ -134,7 +134,7 @@ namespace Ozeki
         private void addAboutPage()
         {
             var HelpGSN = AppSitemap.AddChild("Help", OzVisibility.InMenuNotLink);
-            HelpGSN.AddChildTypeWithInitParam("About", typeof(Page_App_About), new object[] { this }, OzVisibility.InToolbarAndMenu, "OzekiLogo_top_menu.svg");
+            HelpGSN.AddChildTypeWithInitParam("About", typeof(Page_About), new object[] { this }, OzVisibility.InToolbarAndMenu, "OzekiLogo_top_menu.svg");
         }
 
 

@@ -64,7 +64,7 @@ namespace Ozeki
 
             // Help-menu
             OzGSN HStmp = AppSitemap.AddChild("Help", OzVisibility.ShowInMenuAndButtons, "");
-            HStmp.AddChildTypeWithInitParam("About", typeof(Page_App_About), new object[] { this }, OzVisibility.ShowInMenu, "Info.svg", OzSessionType.ActivatedPageSession);            
+            HStmp.AddChildTypeWithInitParam("About", typeof(Page_About), new object[] { this }, OzVisibility.ShowInMenu, "Info.svg", OzSessionType.ActivatedPageSession);            
 
             createDetailsPages();
         }

@@ -6,7 +6,7 @@ namespace Ozeki
     /// Application implementation
     /// </summary>
     [System.Runtime.Serialization.DataContract(Name = "FenreRaChatServer", Namespace = "Ozeki")]
-    public partial class FenreRaChatServer : FenreRa
+    public partial class FenreRaChatServer : OzApp
     {
         /// <summary>
         /// Singleton pattern: singleton instance
@@ -78,7 +78,7 @@ namespace Ozeki
         /// </summary>
         public override OzMessagingModeType MessagingMode { get { return OzMessagingModeType.Disabled; } }
 
-        protected override FenreRaLabeling DefaultLabel()
+        protected override OzAppLabeling DefaultLabel()
         {
             // The application labels itself with the chat server labeling singleton.
             return FenreRaLabeling_ChatServer.Instance;

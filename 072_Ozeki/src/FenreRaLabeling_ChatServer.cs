@@ -6,7 +6,7 @@ namespace Ozeki
     /// Own application labeling
     /// </summary>
     [System.Runtime.Serialization.DataContract(Name = "FenreRaLabeling_ChatServer", Namespace = "Ozeki")]
-    public class FenreRaLabeling_ChatServer : FenreRaLabeling
+    public class FenreRaLabeling_ChatServer : OzAppLabeling
     {
         /// <summary>
         /// Singleton pattern: singleton instance

@@ -98,7 +98,7 @@ namespace Ozeki
             edit.AddChildType(PageName_SmartDevices, typeof(Page_ChatServer_SmartDevices), OzVisibility.Menu, "SmartDevices_toolbar.svg");
 
             var help = AppSitemap.AddChild("Help", OzVisibility.HomeAndMenu);
-            help.AddChildTypeWithInitParam("About", typeof(Page_App_About), new OzAppLabeling_ChatServer[] { OzAppLabeling_ChatServer.Instance }, OzVisibility.Menu, "OzekiLogo_top_menu.svg");
+            help.AddChildTypeWithInitParam("About", typeof(Page_About), new OzAppLabeling_ChatServer[] { OzAppLabeling_ChatServer.Instance }, OzVisibility.Menu, "OzekiLogo_top_menu.svg");
             help.AddChildType("Events", typeof(Page_Chat_EventsTab), OzVisibility.Menu, "Page_Events_icon.svg");
         }
 

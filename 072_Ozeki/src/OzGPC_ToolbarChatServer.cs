@@ -16,7 +16,7 @@ namespace Ozeki
 
         #region Constructor & Destructor
 
-        public OzGPC_ToolbarChatServer(FenreRa app, OzGPC rightContent = null)
+        public OzGPC_ToolbarChatServer(OzApp app, OzGPC rightContent = null)
             : base(rightContent, "FenreRaCluster_image.svg", true)
         {
             var url = "/" + app.AppName;

@@ -99,7 +99,7 @@ public class OzAppAI : OzAppGw
 		// Help Menu
 		var helpMenu = AppSitemap.AddChild("Help", OzVisibility.InMenu, "");
 		// The About page also receives this app instance as its constructor argument.
-		helpMenu.AddChildTypeWithInitParam("About", typeof(Page_App_About), new object[] { this },
+		helpMenu.AddChildTypeWithInitParam("About", typeof(Page_About), new object[] { this },
 			OzVisibility.InMenuAndOnUI, "Info.svg");
 	}
 

@@ -217,7 +217,7 @@ namespace Ozeki
             var appInstall = AppSitemap.AddChildTypeWithInitParam( PageName_Gateway_UserInstall, typeof( Page_Install_Applications ), new object[] { this }, Ozeki.OzVisibility.Hidden );
             appInstall.AllowedUserGroups.Add( OzUserGroupManager.Instance.GroupAdministrators );
             AppSitemap.AddChildTypeWithInitParam( PageName_Gateway_InstallSoloApplication, getApplicationInstallPageType(), new object[] { this }, Ozeki.OzVisibility.Hidden );
-            AppSitemap.AddChildTypeWithInitParam( "About", typeof( Page_App_About ), new OzAppGw[] { this }, OzVisibility.Visible, "Info.svg", OzSessionType.Asp );
+            AppSitemap.AddChildTypeWithInitParam( "About", typeof( Page_About ), new OzAppGw[] { this }, OzVisibility.Visible, "Info.svg", OzSessionType.Asp );
             // Derived hooks run last, so their pages are added after the base pages.
             CreateGatewayPages();
             createDetailsPages();

@@ -4,7 +4,7 @@ namespace Ozeki
 {
     public class OzGPC_ToolbarForSMSGw : OzGPC_Toolbar
     {
-        public OzGPC_ToolbarForSMSGw(FenreRaGw app, OzGPC rightContent = null) : base(rightContent, "Default_image.png", true)
+        public OzGPC_ToolbarForSMSGw(OzAppGw app, OzGPC rightContent = null) : base(rightContent, "Default_image.png", true)
         {
             // Every icon follows the app's root path. For example, an AppName of "Gw" gives "/Gw".
             string appurl = "/" + app.AppName;

@@ -71,7 +71,7 @@ namespace Ozeki
             sitemap_services.AddChildType(PageName_Services_Authentication, typeof(Page_Manager<OzAuthenticationProvider>), OzVisibility.Visible, "Authentication_top_menu.svg", OzSessionType.Services);
 
             var sitemap_help = AppSitemap.AddChild("Help", OzVisibility.VisibleWithParent, string.Empty);
-            sitemap_help.AddChildTypeWithInitParam(PageName_Services_About, typeof(Page_App_About), new OzAppServices[] { this }, OzVisibility.Visible, "OzekiLogo_top_menu.svg", OzSessionType.Services);
+            sitemap_help.AddChildTypeWithInitParam(PageName_Services_About, typeof(Page_About), new OzAppServices[] { this }, OzVisibility.Visible, "OzekiLogo_top_menu.svg", OzSessionType.Services);
 
             // The user list is added straight under the root and invisible, so it is reached only
             // through the toolbar link, not a menu entry.

@@ -15,7 +15,7 @@ using Ozeki.Terminal;
 namespace Ozeki
 {
 	[DataContract(Name = "FenreRaDiagnostics", Namespace = "Ozeki")]
-	public class FenreRaDiagnostics : FenreRa
+	public class FenreRaDiagnostics : OzApp
 	{
 		#region Constants
 
@@ -38,9 +38,9 @@ namespace Ozeki
         #endregion Constants
 
 		//--------------------------------------------------------------------
-		//		FenreRa base class elements
+		//		OzApp base class elements
 		//--------------------------------------------------------------------
-		#region FenreRa base class elements
+		#region OzApp base class elements
 
 		//--------------------------------------------------------------------
 		//		If necessary, add resouces to System / Hardware monitor
@@ -77,9 +77,9 @@ namespace Ozeki
 			systemMenu.AddChildType(SystemSubMenu + "=" + (int)Page_SystemInformation_Base.SelectedPanelType.HttpSessions, "Http sessions", typeof(Page_SystemInformation), OzVisibility.Shown, "Cloud_TypeIcon.svg");
             systemMenu.AddChildType(SystemSubMenu + "=" + (int)Page_SystemInformation_Base.SelectedPanelType.LoadedAssemblies, "Loaded assemblies", typeof(Page_SystemInformation), OzVisibility.Shown, "Extension_TypeIcon.svg");
         }
-		#endregion FenreRa base class elements
+		#endregion OzApp base class elements
 
-		#region FenreRa Common particulars
+		#region OzApp Common particulars
 		//--------------------------------------------------------------------
 		//		AppName
 		//--------------------------------------------------------------------
@@ -121,14 +121,14 @@ namespace Ozeki
 			}
 		}
 
-		#endregion FenreRa Common particulars
+		#endregion OzApp Common particulars
 
 
 		//--------------------------------------------------------------------
 		//		DefaultLabel
 		//--------------------------------------------------------------------
 		//---------------------------------------------------------------
-		protected override FenreRaLabeling DefaultLabel()
+		protected override OzAppLabeling DefaultLabel()
 		//---------------------------------------------------------------
 		{
 			// The label is a process-wide singleton shared by every use of this app.
@@ -188,7 +188,7 @@ namespace Ozeki
             OzGSN help = AppSitemap.AddChild("Help", OzVisibility.Hidden);
 			// The app instance is passed as the init parameter so the About page can show this
 			// app's details.
-			help.AddChildTypeWithInitParam("About", typeof(Page_App_About), new object[] { this }, OzVisibility.Shown, "Info.svg");
+			help.AddChildTypeWithInitParam("About", typeof(Page_About), new object[] { this }, OzVisibility.Shown, "Info.svg");
 			createDetailsPages();
 		}
 

@@ -8,7 +8,7 @@ namespace Ozeki{
 	/// Version is read from the host. Only one object exists, reached through Instance.
 	/// </summary>
 	[DataContract(Name="FenreRaLabeling_Diagnostics", Namespace="Ozeki")]
-	public class FenreRaLabeling_Diagnostics:FenreRaLabeling
+	public class FenreRaLabeling_Diagnostics:OzAppLabeling
 	{ 
 		//Properties
 		private string _version;
@@ -74,7 +74,7 @@ namespace Ozeki{
 	/// mode.
 	/// </summary>
 	[DataContract(Name="FenreRaDiagnostics", Namespace="Ozeki")]
-	public  class FenreRaDiagnostics : FenreRa
+	public  class FenreRaDiagnostics : OzApp
 	{ 
 		//Content
 		public const string SystemSubMenu = "Home&System_SelectedPanel";
@@ -93,7 +93,7 @@ namespace Ozeki{
 		/// <summary>
 		/// Every app of this type shares the one labeling object.
 		/// </summary>
-		protected override FenreRaLabeling DefaultLabel()
+		protected override OzAppLabeling DefaultLabel()
 		{
 			return FenreRaLabeling_Diagnostics.Instance;
 		}
@@ -134,7 +134,7 @@ namespace Ozeki{
 			//Help
 			OzGSN help = AppSitemap.AddChild("Help");
 			// The About page gets this app object as its init parameter.
-			help.AddChildTypeWithInitParam("About", typeof(Page_App_About), new FenreRaDiagnostics[]{ this}, OzVisibility.IsLocal,"Info.svg");
+			help.AddChildTypeWithInitParam("About", typeof(Page_About), new FenreRaDiagnostics[]{ this}, OzVisibility.IsLocal,"Info.svg");
 			//Present Details pages
 			createDetailsPages();
 		}

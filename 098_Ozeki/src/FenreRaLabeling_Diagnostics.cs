@@ -12,7 +12,7 @@ namespace Ozeki
 	/// </summary>
 	[DataContract(Name = "FenreRaLabeling_Diagnostics", Namespace = "Ozeki")]
 
-	public class FenreRaLabeling_Diagnostics : FenreRaLabeling
+	public class FenreRaLabeling_Diagnostics : OzAppLabeling
 	{
 		//---------------------------------------------------------------
 		// Construction

@@ -28,7 +28,7 @@ namespace Ozeki
             FenreRaDiagnostics.Instance.CanInstallInStartMenu = true;
             FenreRaDiagnostics.Instance.StartmenuSubfolder = "Administrative Tools";
 
-            FenreRaMan_Installed.Instance.InstallIfNotInstalled(FenreRaDiagnostics.Instance);
+            OzAppMan_Installed.Instance.InstallIfNotInstalled(FenreRaDiagnostics.Instance);
         }
     }
 }

@@ -19,7 +19,7 @@ namespace Ozeki
         {
             Assembly[] assemblies = AppDomain.CurrentDomain.GetAssemblies();
 
-            // Lists only assemblies whose simple name starts with Ozeki or FenreRa. The match is
+            // Lists only assemblies whose simple name starts with Ozeki or OzApp. The match is
             // case-sensitive.
             Regex rx = new Regex("^(Ozeki|FenreRa).*$");
 

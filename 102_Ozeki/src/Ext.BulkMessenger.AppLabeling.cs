@@ -9,7 +9,7 @@ namespace Ozeki
     /// Branding singleton for this app: fixed brand, product, site and icon strings, with the
     /// version read once from the running build.
     /// </summary>
-    public class FenreRaLabeling_BulkMessenger : FenreRaLabeling
+    public class FenreRaLabeling_BulkMessenger : OzAppLabeling
     {
         private static readonly object _sync = new object();
         private string _version;

@@ -8,7 +8,7 @@ namespace Ozeki
 	/// manager for this product.
 	/// </summary>
 	[DataContract(Name = "FenreRaBulkMessenger", Namespace = "Ozeki")]
-	public class FenreRaBulkMessenger : FenreRa
+	public class FenreRaBulkMessenger : OzApp
 	{
 		private static readonly Object sync = new Object();
 		private static FenreRaBulkMessenger _instance;
@@ -155,7 +155,7 @@ namespace Ozeki
 			
 			OzGSN help = this.AppSitemap.AddChild("Help");
 			help.AddChildType("Help", typeof(Page_HelpApp_About), visibility: OzVisibility.VISIBLE, icon: "Info.svg");
-			help.AddChildTypeWithInitParam("About", typeof(Page_App_About), new FenreRaLabeling_BulkMessenger[] { FenreRaLabeling_BulkMessenger.Instance }, visibility: OzVisibility.VISIBLE, icon: "OzekiLogo_top_menu.svg");
+			help.AddChildTypeWithInitParam("About", typeof(Page_About), new FenreRaLabeling_BulkMessenger[] { FenreRaLabeling_BulkMessenger.Instance }, visibility: OzVisibility.VISIBLE, icon: "OzekiLogo_top_menu.svg");
 
 			// Hidden entries map the generic Home and manager-list page types to this app's own
 			// pages.

@@ -25,13 +25,13 @@ namespace Ozeki
 		//................................................
 		public override void CreateApps(object context)
 		{
-			FenreRaSMSGw.Instance.CanInstallOnDesktop = true;
-			FenreRaSMSGw.Instance.CanInstallInStartMenu = true;
-			FenreRaSMSGw.Instance.StartmenuSubfolder = "Messaging";
+			OzAppSMSGw.Instance.CanInstallOnDesktop = true;
+			OzAppSMSGw.Instance.CanInstallInStartMenu = true;
+			OzAppSMSGw.Instance.StartmenuSubfolder = "Messaging";
 
 			// Installs the gateway app with its desktop and start menu options only when it is not
 			// installed yet.
-			FenreRaMan_Installed.Instance.InstallIfNotInstalled(FenreRaSMSGw.Instance);
+			OzAppMan_Installed.Instance.InstallIfNotInstalled(OzAppSMSGw.Instance);
 		}
 		//................................................
 	}

@@ -1463,7 +1463,7 @@ namespace Ozeki
             }
             AppSitemap.AddChildType(PageName_SMSGateway_ServerEvents, typeof(Page_SystemEvents), OzVisibility._HiddenPageItem).AllowedUserGroups.Add(OzUserGroupManager.Instance.GroupAdministrators);
             AppSitemap.AddChildType(PageName_SMSGateway_Activation, typeof(Page_ProductActivation), OzVisibility._HiddenPageItem);
-            AppSitemap.AddChildTypeWithInitParam(PageName_SMSGatewayAbout, typeof(Page_App_About), new OzAppSMSGw[] { this }, OzVisibility._HomePageItem, "Info.svg");
+            AppSitemap.AddChildTypeWithInitParam(PageName_SMSGatewayAbout, typeof(Page_About), new OzAppSMSGw[] { this }, OzVisibility._HomePageItem, "Info.svg");
 
             createDetailsPages();
         }

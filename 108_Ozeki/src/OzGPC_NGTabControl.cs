@@ -43,7 +43,7 @@ namespace Ozeki
 
         #region Constructor
 
-        public OzGPC_NGTabControl( FenreRa app )
+        public OzGPC_NGTabControl( OzApp app )
         {
             AddClass("ngTabRightContainer");
             HideIfScreenSmall = true;
@@ -94,7 +94,7 @@ namespace Ozeki
             
             // The no-cache suffix makes each rendered link unique, so the home page is fetched
             // again rather than served from cache.
-            OzGPC_Hyperlink wrapperLink = new OzGPC_Hyperlink(FenreRaSMSGw.Instance.HomeURL + CyneTraStrings.NoCacheRandomString(), managementButtonWrapper, OzTargetPage.BlankBackNoFrame);
+            OzGPC_Hyperlink wrapperLink = new OzGPC_Hyperlink(OzAppSMSGw.Instance.HomeURL + CyneTraStrings.NoCacheRandomString(), managementButtonWrapper, OzTargetPage.BlankBackNoFrame);
             wrapperLink.CSS.Color.Color = OzColor.Black;
             wrapperLink.CSS.Box.MarginLeft = "0";
             wrapperLink.CSSUpdate();

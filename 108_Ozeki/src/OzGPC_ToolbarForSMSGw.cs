@@ -9,7 +9,7 @@ namespace Ozeki
         /// Shared toolbar; every button targets the application root built from app.AppName, so the
         /// first argument to AddIcon is its only distinguishing value.
         /// </summary>
-        public OzGPC_ToolbarForSMSGw( FenreRa app, OzGPC rightContent = null ) : base( rightContent, "Default_image.png", true )
+        public OzGPC_ToolbarForSMSGw( OzApp app, OzGPC rightContent = null ) : base( rightContent, "Default_image.png", true )
         {
             string homeURL = "/" + app.AppName;
 

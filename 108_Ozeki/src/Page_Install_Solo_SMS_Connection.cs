@@ -113,7 +113,7 @@ namespace Ozeki
         /// <summary>
         /// The app argument is not used; this simply runs the default setup.
         /// </summary>
-        public Page_Install_Solo_SMS_Connection(FenreRa app) : this() { }
+        public Page_Install_Solo_SMS_Connection(OzApp app) : this() { }
         #endregion
 
     }

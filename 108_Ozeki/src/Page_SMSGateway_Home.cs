@@ -7,12 +7,12 @@ namespace Ozeki
     {
         private OzGPC createInboundRouteBox(string prefix)
         {
-            return CreateRoutes(prefix, x => Page_NG_RoutingAll.FilterInbound(x), FenreRaSMSGw.Instance.PageName_SMSGateway_NavPanelInboundRouting, "Incoming", "fronticonyiljobb.svg");
+            return CreateRoutes(prefix, x => Page_NG_RoutingAll.FilterInbound(x), OzAppSMSGw.Instance.PageName_SMSGateway_NavPanelInboundRouting, "Incoming", "fronticonyiljobb.svg");
         }
 
         private OzGPC createOutboundRouteBox(string prefix)
         {
-            return CreateRoutes(prefix, x => Page_NG_RoutingAll.FilterOutbound(x), FenreRaSMSGw.Instance.PageName_SMSGateway_NavPanelOutboundRouting, "Outgoing", "fronticonyilbal.svg");
+            return CreateRoutes(prefix, x => Page_NG_RoutingAll.FilterOutbound(x), OzAppSMSGw.Instance.PageName_SMSGateway_NavPanelOutboundRouting, "Outgoing", "fronticonyilbal.svg");
         }
 
         private OzGPC CreateRoutes(string prefix, Expression<Func<OzRoutingRule, bool>> expression, string link, string headerTitle, string headerImg)
@@ -68,13 +68,13 @@ namespace Ozeki
 
         protected override OzGPC getCenterTopPanel()
         {
-            string prefix = "/" + OzHttpUtility.UrlEncode(FenreRaSMSGw.Instance.AppName) + "/";
+            string prefix = "/" + OzHttpUtility.UrlEncode(OzAppSMSGw.Instance.AppName) + "/";
             return createInboundRouteBox(prefix);
         }
 
         protected override OzGPC getCenterBottomPanel()
         {
-            string prefix = "/" + OzHttpUtility.UrlEncode(FenreRaSMSGw.Instance.AppName) + "/";
+            string prefix = "/" + OzHttpUtility.UrlEncode(OzAppSMSGw.Instance.AppName) + "/";
             return createOutboundRouteBox(prefix);
         }
     }
@@ -82,7 +82,7 @@ namespace Ozeki
     internal class OzGPC_Routes_NiceGrid : OzGPC_Routes
     {
         public OzGPC_Routes_NiceGrid(Expression<Func<OzRoutingRule, bool>> filter, string href, OzAdminType type = OzAdminType.FilterAndEdit)
-            : base(filter, href, type, smsNetBox: true, applicationName: FenreRaSMSGw.Instance.AppName)
+            : base(filter, href, type, smsNetBox: true, applicationName: OzAppSMSGw.Instance.AppName)
         {
         }
 

@@ -1,7 +1,7 @@
 namespace Ozeki
 {
     [System.Runtime.Serialization.DataContractAttribute(Name = "FenreRaLabeling_ChatClient", Namespace = "Ozeki")]
-    public class FenreRaLabeling_ChatClient : FenreRaLabeling
+    public class FenreRaLabeling_ChatClient : OzAppLabeling
     {
         private static readonly object _sync = new object();
 
@@ -87,7 +87,7 @@ namespace Ozeki
     using OzTermItemLib.DataObject;
 
     [System.Runtime.Serialization.DataContractAttribute(Name = "FenreRaChatClient", Namespace = "Ozeki")]
-    public class FenreRaChatClient : FenreRa
+    public class FenreRaChatClient : OzApp
     {
         public const string ChatClient_icon = "MessageSettings_top_menu.svg";
 
@@ -139,7 +139,7 @@ namespace Ozeki
             }
         }
 
-        protected override FenreRaLabeling DefaultLabel()
+        protected override OzAppLabeling DefaultLabel()
         {
             return FenreRaLabeling_ChatClient.Instance;
         }
@@ -159,7 +159,7 @@ namespace Ozeki
                 .AddChildType("Home", typeof(Page_ChatClient_Home), OzVisibility.Visible, "Home.svg", default(OzSessionType));
             this.AppSitemap
                 .AddChild("Help", OzVisibility.Hidden, "")
-                .AddChildTypeWithInitParam("About", typeof(Page_App_About), new object[] { this }, OzVisibility.Visible, "Info.svg", default(OzSessionType));
+                .AddChildTypeWithInitParam("About", typeof(Page_About), new object[] { this }, OzVisibility.Visible, "Info.svg", default(OzSessionType));
         }
 
         protected override void CreateToolbar()
@@ -320,7 +320,7 @@ namespace Ozeki
             FenreRaChatClient.Instance.CanInstallInStartMenu = true;
             FenreRaChatClient.Instance.StartmenuSubfolder = "Chat";
             // Installs only once; later loads leave an existing installation as it is.
-            FenreRaMan_Installed.Instance.InstallIfNotInstalled(FenreRaChatClient.Instance);
+            OzAppMan_Installed.Instance.InstallIfNotInstalled(FenreRaChatClient.Instance);
         }
     }
 }

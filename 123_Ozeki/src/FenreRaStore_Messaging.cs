@@ -117,7 +117,7 @@ namespace Ozeki
 
             store.LogSourceMessaging.Log(LogLevel.Info, "Update installer requested.");
 
-            FenreRaStore.Instance.UpdateInstaller(null);
+            OzAppStore.Instance.UpdateInstaller(null);
         }
 
         void serveRequest_Update(OzStoreClient store, OzPDU_AppStore_DataListRequest pdu)
@@ -131,7 +131,7 @@ namespace Ozeki
             // handler.
             store.OnDownloadPartForPreviewCompleted +=new EventHandler<OzEventArgs<string,string>>(Store_OnDownloadPartForPreviewCompleted);
 
-            FenreRaStore.Instance.PerformRefreshSynchronized();
+            OzAppStore.Instance.PerformRefreshSynchronized();
         }
 
         void Store_OnDownloadPartForPreviewCompleted(object sender, OzEventArgs<string, string> e)
@@ -147,7 +147,7 @@ namespace Ozeki
             // other progress value, such as "99%", leaves things as they are.
             if (e.Item2 == "100%")
             {
-                FenreRaStore.Instance.PerformUpdateSynchronized();
+                OzAppStore.Instance.PerformUpdateSynchronized();
             }
         }
 
@@ -373,7 +373,7 @@ namespace Ozeki
 
         public void DownloadMessagesFromStore(OzStoreClient store)
         {
-            store.DownloadMessagesFromStore(FenreRaStore.Instance.ID);
+            store.DownloadMessagesFromStore(OzAppStore.Instance.ID);
         }
 
         public bool OnStoreMessageReceived(OzStoreClient store, OzMessage pdu)

@@ -48,7 +48,7 @@ namespace Ozeki
 
             OzGSN menuHelp = AppSitemap.AddChild("Help", OzVisibility.NoVisible);            
 
-            menuHelp.AddChildTypeWithInitParam("About", typeof(Page_App_About), new object[] { OzAppLabeling_Store.Instance }, OzVisibility.YesVisible, "Info.svg");
+            menuHelp.AddChildTypeWithInitParam("About", typeof(Page_About), new object[] { OzAppLabeling_Store.Instance }, OzVisibility.YesVisible, "Info.svg");
 
 
             AppSitemap.AddChildType("ProductInstall", typeof(Page_ProductInstallV1), OzVisibility.LoginRequired);

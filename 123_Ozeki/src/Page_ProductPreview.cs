@@ -80,7 +80,7 @@ namespace Ozeki
             // A refresh is skipped while any download is running, to avoid disturbing it.
             if (OzDownloadManager.Instance.Count != 0) return;
 
-            FenreRaStore.Instance.PerformRefreshSynchronized();
+            OzAppStore.Instance.PerformRefreshSynchronized();
         }
 
         void registerAccountInAppStoreIfTimeIsUp(OzHttpSession session)
@@ -95,7 +95,7 @@ namespace Ozeki
 
             OzFeatureBackground.Instance.BackgroundThreadNetwork.RunJobAsync("Page_ProductPreview/registerAccountInAppStoreIfTimeIsUp", () =>
             {
-                FenreRaStore.Instance.registerAccountInStores(acc);
+                OzAppStore.Instance.registerAccountInStores(acc);
             });
         }
 
@@ -158,7 +158,7 @@ namespace Ozeki
 
             OzFeatureBackground.Instance.BackgroundThreadNetwork.RunJobAsync("Page_ProductPreview/UpdateProductListIfEmpty", () =>
             {
-                FenreRaStore.Instance.PerformRefreshSynchronized();
+                OzAppStore.Instance.PerformRefreshSynchronized();
             }
             );
         }

@@ -9,7 +9,7 @@ namespace Ozeki
         {
             // "{File}" stays literal here and is filled per file when a ".cs" file is opened, so
             // the tool receives that file through the File query parameter.
-            string URL = ((FenreRa)FenreRaRobotDeveloper.Instance).HomeURL + "&File={File}";
+            string URL = ((OzApp)OzAppRobotDeveloper.Instance).HomeURL + "&File={File}";
             ((OzItemManager<OzFileExtensionEntry>)OzFileExtension_Manager.Instance).Add(new OzFileExtensionEntry(".cs", "C# source file", "file_icon.svg", URL));
         }
 
@@ -19,12 +19,12 @@ namespace Ozeki
 
         public override void CreateApps(object context)
         {
-            ((FenreRa)FenreRaRobotDeveloper.Instance).CanInstallInStartMenu = true;
-            ((FenreRa)FenreRaRobotDeveloper.Instance).CanInstallOnDesktop = true;
-            ((FenreRa)FenreRaRobotDeveloper.Instance).StartmenuSubfolder = "Development";
+            ((OzApp)OzAppRobotDeveloper.Instance).CanInstallInStartMenu = true;
+            ((OzApp)OzAppRobotDeveloper.Instance).CanInstallOnDesktop = true;
+            ((OzApp)OzAppRobotDeveloper.Instance).StartmenuSubfolder = "Development";
             // Runs after the three settings above, so the install sees start menu, desktop and the
             // "Development" subfolder already set; only acts when the tool is not yet installed.
-            FenreRaMan_Installed.Instance.InstallIfNotInstalled((FenreRa)FenreRaRobotDeveloper.Instance);
+            OzAppMan_Installed.Instance.InstallIfNotInstalled((OzApp)OzAppRobotDeveloper.Instance);
         }
     }
 }

@@ -10,7 +10,7 @@ namespace Ozeki
     {
         public static OzLogSource LogSource
         {
-            get { return FenreRaCluster.Instance.LogSource; }
+            get { return OzAppCluster.Instance.LogSource; }
         }
         public static void StartServices()
         {

@@ -102,7 +102,7 @@ namespace Ozeki
                     }
                 } catch (Exception ex)
                 {
-                    OzLogger.Log(FenreRaCluster.Instance.LogSource, LogLevel.Error, "Error during synchronization. " + ex.Message + ".");
+                    OzLogger.Log(OzAppCluster.Instance.LogSource, LogLevel.Error, "Error during synchronization. " + ex.Message + ".");
                 } finally
                 {
                     try
@@ -114,7 +114,7 @@ namespace Ozeki
                     }
                     catch (Exception ex)
                     {
-                        OzLogger.Log(FenreRaCluster.Instance.LogSource, LogLevel.Error, "Error during folder synchronization. " + ex.Message + ".");
+                        OzLogger.Log(OzAppCluster.Instance.LogSource, LogLevel.Error, "Error during folder synchronization. " + ex.Message + ".");
                     }
                 }
             }
@@ -136,7 +136,7 @@ namespace Ozeki
             }
             catch (Exception ex)
             {
-                OzLogger.Log(FenreRaCluster.Instance.LogSource, LogLevel.Error, "Error while synchronizing folder. " + ex.Message + ".");
+                OzLogger.Log(OzAppCluster.Instance.LogSource, LogLevel.Error, "Error while synchronizing folder. " + ex.Message + ".");
             }
 
             // The watcher is re-targeted once the path exists: a file watcher watches the parent
@@ -155,7 +155,7 @@ namespace Ozeki
                 folder.Watcher.Path = folder.ConfigPath;
             }
 
-            OzLogger.Log(FenreRaCluster.Instance.LogSource, LogLevel.Info, "A configuration file has been synchronized at " + path);
+            OzLogger.Log(OzAppCluster.Instance.LogSource, LogLevel.Info, "A configuration file has been synchronized at " + path);
         }
 
         private void deleteFolder(OzSynchronizedFolder folder, string path)
@@ -183,7 +183,7 @@ namespace Ozeki
                 folder.Watcher.EnableRaisingEvents = true;
             }
 
-            OzLogger.Log(FenreRaCluster.Instance.LogSource, LogLevel.Info, "The following file/folder has been deleted: " + path);
+            OzLogger.Log(OzAppCluster.Instance.LogSource, LogLevel.Info, "The following file/folder has been deleted: " + path);
         }
 
         private void renameFolder(OzSynchronizedFolder folder, string oldPath, string newPath)
@@ -195,7 +195,7 @@ namespace Ozeki
                 // Check if the paths are valid before performing the rename
                 if (string.IsNullOrWhiteSpace(oldPath) || string.IsNullOrWhiteSpace(newPath))
                 {
-                    OzLogger.Log(FenreRaCluster.Instance.LogSource, LogLevel.Error, "Rename failed because the old path or new path is null or empty. Old path: " + oldPath + ", New path: " + newPath);
+                    OzLogger.Log(OzAppCluster.Instance.LogSource, LogLevel.Error, "Rename failed because the old path or new path is null or empty. Old path: " + oldPath + ", New path: " + newPath);
                     return; // Exit the function if paths are null or empty
                 }
 
@@ -204,22 +204,22 @@ namespace Ozeki
                 {
                     File.Move(oldPath, newPath);
 
-                    OzLogger.Log(FenreRaCluster.Instance.LogSource, LogLevel.Info, "The following file has been renamed. Old path: " + oldPath + ", New path: " + newPath);
+                    OzLogger.Log(OzAppCluster.Instance.LogSource, LogLevel.Info, "The following file has been renamed. Old path: " + oldPath + ", New path: " + newPath);
                 }
                 else if (Directory.Exists(oldPath))
                 {
                     Directory.Move(oldPath, newPath);
 
-                    OzLogger.Log(FenreRaCluster.Instance.LogSource, LogLevel.Info, "The following folder has been renamed. Old path: " + oldPath + ", New path: " + newPath);
+                    OzLogger.Log(OzAppCluster.Instance.LogSource, LogLevel.Info, "The following folder has been renamed. Old path: " + oldPath + ", New path: " + newPath);
                 }
                 else
                 {
-                    OzLogger.Log(FenreRaCluster.Instance.LogSource, LogLevel.Warning, "Rename failed because the source path does not exist. Old path: " + oldPath + ", New path: " + newPath);
+                    OzLogger.Log(OzAppCluster.Instance.LogSource, LogLevel.Warning, "Rename failed because the source path does not exist. Old path: " + oldPath + ", New path: " + newPath);
                 }
             }
             catch (Exception ex)
             {
-                OzLogger.Log(FenreRaCluster.Instance.LogSource, LogLevel.Error, $"Failed to rename path. {ex.Message} Old path: {oldPath}, New path: {newPath}");
+                OzLogger.Log(OzAppCluster.Instance.LogSource, LogLevel.Error, $"Failed to rename path. {ex.Message} Old path: {oldPath}, New path: {newPath}");
             }
             finally
             {
@@ -344,7 +344,7 @@ namespace Ozeki
                     // nothing left to send, so the event is dropped.
                     if (fsArgs.ChangeType != WatcherChangeTypes.Deleted && !File.Exists(fsArgs.FullPath))
                     {
-                        OzLogger.Log(FenreRaCluster.Instance.LogSource, LogLevel.Info, $"File does not exist anymore. Removing from failed events. Computer: {computer.IPAddress}, File: {fsArgs.FullPath}, Change type: {fsArgs.ChangeType}");
+                        OzLogger.Log(OzAppCluster.Instance.LogSource, LogLevel.Info, $"File does not exist anymore. Removing from failed events. Computer: {computer.IPAddress}, File: {fsArgs.FullPath}, Change type: {fsArgs.ChangeType}");
                         continue;
                     }
 
@@ -352,17 +352,17 @@ namespace Ozeki
                     // wins and the retried one is dropped.
                     if (!computer.SendingFileEvents.TryAdd(GetKey(transferItem), transferItem))
                     {
-                        OzLogger.Log(FenreRaCluster.Instance.LogSource, LogLevel.Info, $"Could not enqueue file event back to sending queue because there is already a newer event for the same file. Computer: {computer.IPAddress}, File: {fsArgs.FullPath}, Change type: {fsArgs.ChangeType}");
+                        OzLogger.Log(OzAppCluster.Instance.LogSource, LogLevel.Info, $"Could not enqueue file event back to sending queue because there is already a newer event for the same file. Computer: {computer.IPAddress}, File: {fsArgs.FullPath}, Change type: {fsArgs.ChangeType}");
                         continue;
                     }
 
                     moved = true;
-                    OzLogger.Log(FenreRaCluster.Instance.LogSource, LogLevel.Info, $"Moving failed file event back to sending queue. Computer: {computer.IPAddress}, File: {fsArgs.FullPath}, Change type: {fsArgs.ChangeType}");
+                    OzLogger.Log(OzAppCluster.Instance.LogSource, LogLevel.Info, $"Moving failed file event back to sending queue. Computer: {computer.IPAddress}, File: {fsArgs.FullPath}, Change type: {fsArgs.ChangeType}");
                 }
             }
             catch (Exception ex)
             {
-                OzLogger.Log(FenreRaCluster.Instance.LogSource, LogLevel.Error, "Error while moving failed file events to sending queue. " + ex.Message + " Computer: " + computer.IPAddress);
+                OzLogger.Log(OzAppCluster.Instance.LogSource, LogLevel.Error, "Error while moving failed file events to sending queue. " + ex.Message + " Computer: " + computer.IPAddress);
             }
             return moved;
         }
@@ -384,7 +384,7 @@ namespace Ozeki
                 // logged only on the first call.
                 if (ignore == null)
                 {
-                    OzLogger.Log(FenreRaCluster.Instance.LogSource, LogLevel.Warning, "Could not find any slave computers on the network. Cannot send configuration to them.");
+                    OzLogger.Log(OzAppCluster.Instance.LogSource, LogLevel.Warning, "Could not find any slave computers on the network. Cannot send configuration to them.");
                 }
                 return success;
             }
@@ -398,7 +398,7 @@ namespace Ozeki
             }
 
             // The count includes ignored computers, although their IPs are left out of the list.
-            OzLogger.Log(FenreRaCluster.Instance.LogSource, LogLevel.Info, "Sending configuration to " + computers.Count.ToString() + " online slave computer(s): " + ips.ToString());
+            OzLogger.Log(OzAppCluster.Instance.LogSource, LogLevel.Info, "Sending configuration to " + computers.Count.ToString() + " online slave computer(s): " + ips.ToString());
 
             string msg = OzClusterConfigSynchronizer.Instance.GetPersistentDataToSend();
             // The message is serialized once and shared by all slaves. A null message means
@@ -434,7 +434,7 @@ namespace Ozeki
                     return;
                 }
 
-                OzLogger.Log(FenreRaCluster.Instance.LogSource, LogLevel.Info, "Sending configuration to " + slave.IPAddress + ".");
+                OzLogger.Log(OzAppCluster.Instance.LogSource, LogLevel.Info, "Sending configuration to " + slave.IPAddress + ".");
 
                 OzClusterManager.Instance.SendToComputer(slave, "config", msg);
 
@@ -505,7 +505,7 @@ namespace Ozeki
         {
             if (list.Count > 0)
             {
-                OzLogger.Log(FenreRaCluster.Instance.LogSource, LogLevel.Info, $"File synchronization. Pushing {list.Count} files/folders to slave nodes.");
+                OzLogger.Log(OzAppCluster.Instance.LogSource, LogLevel.Info, $"File synchronization. Pushing {list.Count} files/folders to slave nodes.");
             }
 
             var computers = OzClusterComputerManager.Instance.Select().Where(x => x.State == OzComputerState.Online && x.ID != OzClusterComputerManager.Instance.MyComputer.ID).Query();
@@ -537,7 +537,7 @@ namespace Ozeki
             {
                 if (!SendFileEventsUnsafe(computer, fsEvents))
                 {
-                    OzLogger.Log(FenreRaCluster.Instance.LogSource, LogLevel.Info, $"File events added to synchronization queue. Computer: {computer.IPAddress}, Added: {fsEvents.Count}, Total: {computer.SendingFileEvents.Count}");
+                    OzLogger.Log(OzAppCluster.Instance.LogSource, LogLevel.Info, $"File events added to synchronization queue. Computer: {computer.IPAddress}, Added: {fsEvents.Count}, Total: {computer.SendingFileEvents.Count}");
                 }
             });
         }
@@ -637,14 +637,14 @@ namespace Ozeki
             // later.
             if (!File.Exists(fsArgs.FullPath))
             {
-                OzLogger.Log(FenreRaCluster.Instance.LogSource, LogLevel.Info, $"The file no longer exists. Removing from queue. Computer: {computer.IPAddress}, Path: {fsArgs.FullPath}, Change type: {fsArgs.ChangeType}");
+                OzLogger.Log(OzAppCluster.Instance.LogSource, LogLevel.Info, $"The file no longer exists. Removing from queue. Computer: {computer.IPAddress}, Path: {fsArgs.FullPath}, Change type: {fsArgs.ChangeType}");
                 return;
             }
 
             if (computer == OzClusterComputerManager.Instance.MyComputer)
             {
                 // Do not send configs to myself
-                OzLogger.Log(FenreRaCluster.Instance.LogSource, LogLevel.Error, $"Attempted to send file to self. Removing from queue. Path: {fsArgs.FullPath}, Change type: {fsArgs.ChangeType}");
+                OzLogger.Log(OzAppCluster.Instance.LogSource, LogLevel.Error, $"Attempted to send file to self. Removing from queue. Path: {fsArgs.FullPath}, Change type: {fsArgs.ChangeType}");
                 return;
             }
 
@@ -659,7 +659,7 @@ namespace Ozeki
             var success = OzClusterHttpClient.PostFile(computer, sendingPost, queryString, out var error, out var isIOError);
             if (success)
             {
-                OzLogger.Log(FenreRaCluster.Instance.LogSource, LogLevel.Info, $"File sent successfully. Computer: {computer.IPAddress}, Path: {fsArgs.FullPath}, Change type: {fsArgs.ChangeType}");
+                OzLogger.Log(OzAppCluster.Instance.LogSource, LogLevel.Info, $"File sent successfully. Computer: {computer.IPAddress}, Path: {fsArgs.FullPath}, Change type: {fsArgs.ChangeType}");
                 return;
             }
 
@@ -668,7 +668,7 @@ namespace Ozeki
             var reason = isIOError ? "Failed to send file due to I/O error." : "Failed to send file.";
             if (!File.Exists(fsArgs.FullPath))
             {
-                OzLogger.Log(FenreRaCluster.Instance.LogSource, LogLevel.Warning, $"{reason} The file no longer exists. Computer: {computer.IPAddress}, Error: {error}, Path: {fsArgs.FullPath}, Change type: {fsArgs.ChangeType}");
+                OzLogger.Log(OzAppCluster.Instance.LogSource, LogLevel.Warning, $"{reason} The file no longer exists. Computer: {computer.IPAddress}, Error: {error}, Path: {fsArgs.FullPath}, Change type: {fsArgs.ChangeType}");
                 return;
             }
 
@@ -677,13 +677,13 @@ namespace Ozeki
             if (!transferItem.TryIncrementRetryCounter(error))
             {
                 var alert = $"{reason} Retry limit reached. Computer: {computer.IPAddress}, Error: {error}, Path: {fsArgs.FullPath}, Change type: {fsArgs.ChangeType}";
-                OzLogger.Log(FenreRaCluster.Instance.LogSource, LogLevel.Error, alert);
+                OzLogger.Log(OzAppCluster.Instance.LogSource, LogLevel.Error, alert);
                 OzClusterManager.Instance.SendAlertNotification(OzClusterEvent.FileSyncError, alert);
                 return;
             }
 
             computer.FailedToSendFileEvents[key] = transferItem;
-            OzLogger.Log(FenreRaCluster.Instance.LogSource, LogLevel.Warning, $"{reason} It will be retried. Computer: {computer.IPAddress}, Next attempt: {transferItem.RetryInfo}, Error: {error}, Path: {fsArgs.FullPath}, Change type: {fsArgs.ChangeType}");
+            OzLogger.Log(OzAppCluster.Instance.LogSource, LogLevel.Warning, $"{reason} It will be retried. Computer: {computer.IPAddress}, Next attempt: {transferItem.RetryInfo}, Error: {error}, Path: {fsArgs.FullPath}, Change type: {fsArgs.ChangeType}");
 
         }
 
@@ -694,7 +694,7 @@ namespace Ozeki
             if (computer == OzClusterComputerManager.Instance.MyComputer)
             {
                 // Do not send configs to myself
-                OzLogger.Log(FenreRaCluster.Instance.LogSource, LogLevel.Error, "Attempted to send path delete request to self. Removing from queue. Path: " + fsArgs.FullPath);
+                OzLogger.Log(OzAppCluster.Instance.LogSource, LogLevel.Error, "Attempted to send path delete request to self. Removing from queue. Path: " + fsArgs.FullPath);
                 return;
             }
 
@@ -707,20 +707,20 @@ namespace Ozeki
             var success = OzClusterHttpClient.Post(computer, sendingPost, queryString, out var error);
             if (success)
             {
-                OzLogger.Log(FenreRaCluster.Instance.LogSource, LogLevel.Info, "Path delete request sent successfully. Computer: " + computer.IPAddress + ", Path: " + fsArgs.FullPath);
+                OzLogger.Log(OzAppCluster.Instance.LogSource, LogLevel.Info, "Path delete request sent successfully. Computer: " + computer.IPAddress + ", Path: " + fsArgs.FullPath);
                 return;
             }
 
             if (!transferItem.TryIncrementRetryCounter(error))
             {
                 var alert = $"Failed to send path delete request. Retry limit reached. Computer: {computer.IPAddress}, Error: {error}, Path: {fsArgs.FullPath}";
-                OzLogger.Log(FenreRaCluster.Instance.LogSource, LogLevel.Error, alert);
+                OzLogger.Log(OzAppCluster.Instance.LogSource, LogLevel.Error, alert);
                 OzClusterManager.Instance.SendAlertNotification(OzClusterEvent.FileSyncError, alert);
                 return;
             }
 
             computer.FailedToSendFileEvents[key] = transferItem;
-            OzLogger.Log(FenreRaCluster.Instance.LogSource, LogLevel.Warning, $"Failed to send path delete request. It will be retried. Computer: {computer.IPAddress}, Error: {error}, Path: {fsArgs.FullPath}");
+            OzLogger.Log(OzAppCluster.Instance.LogSource, LogLevel.Warning, $"Failed to send path delete request. It will be retried. Computer: {computer.IPAddress}, Error: {error}, Path: {fsArgs.FullPath}");
         }
 
         private void HandleFileEventRenamed(OzClusterComputer computer, FileTransferItem transferItem)
@@ -728,14 +728,14 @@ namespace Ozeki
             var fsArgs = transferItem.EventArgs;
             if (fsArgs is not RenamedEventArgs renamedArgs)
             {
-                OzLogger.Log(FenreRaCluster.Instance.LogSource, LogLevel.Error, $"Received a rename event with invalid event args type. Removing from queue. Computer: {computer.IPAddress}, Path: {fsArgs.FullPath}, Change type: {fsArgs.ChangeType}");
+                OzLogger.Log(OzAppCluster.Instance.LogSource, LogLevel.Error, $"Received a rename event with invalid event args type. Removing from queue. Computer: {computer.IPAddress}, Path: {fsArgs.FullPath}, Change type: {fsArgs.ChangeType}");
                 return;
             }
 
             if (computer == OzClusterComputerManager.Instance.MyComputer)
             {
                 // Do not send configs to myself
-                OzLogger.Log(FenreRaCluster.Instance.LogSource, LogLevel.Error, "Attempted to send path rename request to self. Removing from queue. Path: " + renamedArgs.FullPath + ", Old path: " + renamedArgs.OldFullPath);
+                OzLogger.Log(OzAppCluster.Instance.LogSource, LogLevel.Error, "Attempted to send path rename request to self. Removing from queue. Path: " + renamedArgs.FullPath + ", Old path: " + renamedArgs.OldFullPath);
                 return;
             }
 
@@ -748,20 +748,20 @@ namespace Ozeki
             var success = OzClusterHttpClient.Post(computer, sendingPost, queryString, out var error);
             if (success)
             {
-                OzLogger.Log(FenreRaCluster.Instance.LogSource, LogLevel.Info, $"Path rename request sent successfully. Computer: {computer.IPAddress}, Path: {renamedArgs.FullPath}, Old path: {renamedArgs.OldFullPath}");
+                OzLogger.Log(OzAppCluster.Instance.LogSource, LogLevel.Info, $"Path rename request sent successfully. Computer: {computer.IPAddress}, Path: {renamedArgs.FullPath}, Old path: {renamedArgs.OldFullPath}");
                 return;
             }
 
             if (!transferItem.TryIncrementRetryCounter(error))
             {
                 var alert = $"Failed to send path rename request. Retry limit reached. Computer: {computer.IPAddress}, Error: {error}, Path: {renamedArgs.FullPath}, Old path: {renamedArgs.OldFullPath}";
-                OzLogger.Log(FenreRaCluster.Instance.LogSource, LogLevel.Error, alert);
+                OzLogger.Log(OzAppCluster.Instance.LogSource, LogLevel.Error, alert);
                 OzClusterManager.Instance.SendAlertNotification(OzClusterEvent.FileSyncError, alert);
                 return;
             }
 
             computer.FailedToSendFileEvents[key] = transferItem;
-            OzLogger.Log(FenreRaCluster.Instance.LogSource, LogLevel.Warning, $"Failed to send path rename request. It will be retried. Computer: {computer.IPAddress}, Next attempt: {transferItem.RetryInfo}, Error: {error}, Path: {renamedArgs.FullPath}, Old path: {renamedArgs.OldFullPath}");
+            OzLogger.Log(OzAppCluster.Instance.LogSource, LogLevel.Warning, $"Failed to send path rename request. It will be retried. Computer: {computer.IPAddress}, Next attempt: {transferItem.RetryInfo}, Error: {error}, Path: {renamedArgs.FullPath}, Old path: {renamedArgs.OldFullPath}");
         }
 
         /// <summary>
@@ -827,11 +827,11 @@ namespace Ozeki
                     OzSynchronizedFolderManager.Instance.SerializedItemList = clusterConfig.ServiceConfigs;
                 }
 
-                FenreRaCluster.Instance.AlertManager.SerializedItemList = clusterConfig.Alerts;
+                OzAppCluster.Instance.AlertManager.SerializedItemList = clusterConfig.Alerts;
             }
             catch (Exception ex)
             {
-                OzLogger.Log(FenreRaCluster.Instance.LogSource, LogLevel.Error, "Received configuration could not be set. Reason: " + ex.Message);
+                OzLogger.Log(OzAppCluster.Instance.LogSource, LogLevel.Error, "Received configuration could not be set. Reason: " + ex.Message);
             }
         }
 
@@ -849,12 +849,12 @@ namespace Ozeki
                         IPAddresses = OzClusterIPManager.Instance.SerializedItemList,
                         Services = OzSynchronizedServiceManagerSelected.Instance.SerializedItemList,
                         ServiceConfigs = OzSynchronizedFolderManager.Instance.SerializedItemList,
-                        Alerts = FenreRaCluster.Instance.AlertManager.SerializedItemList,
+                        Alerts = OzAppCluster.Instance.AlertManager.SerializedItemList,
                     });
             }
             catch (Exception ex)
             {
-                OzLogger.Log(FenreRaCluster.Instance.LogSource, LogLevel.Error, "Configuration to send could not be created. Reason: " + ex.Message);
+                OzLogger.Log(OzAppCluster.Instance.LogSource, LogLevel.Error, "Configuration to send could not be created. Reason: " + ex.Message);
                 return null;
             }
         }

@@ -79,7 +79,7 @@ namespace Ozeki
             if (OzClusterIPManager.Instance.Count == 0)
             {
                 if(log)
-                    OzLogger.Log(FenreRaCluster.Instance.LogSource, LogLevel.Error, "Please set up the cluster IP address before starting.");
+                    OzLogger.Log(OzAppCluster.Instance.LogSource, LogLevel.Error, "Please set up the cluster IP address before starting.");
                 return false;
             }
 
@@ -88,7 +88,7 @@ namespace Ozeki
             if (ip == null)
             {
                 if(log)
-                    OzLogger.Log(FenreRaCluster.Instance.LogSource, LogLevel.Error, "Please set up the cluster IP before starting.");
+                    OzLogger.Log(OzAppCluster.Instance.LogSource, LogLevel.Error, "Please set up the cluster IP before starting.");
                 return false;
             }
 
@@ -98,7 +98,7 @@ namespace Ozeki
             if (!IPAddress.TryParse(ipStr, out ipAddr))
             {
                 if(log)
-                    OzLogger.Log(FenreRaCluster.Instance.LogSource, LogLevel.Error, "Cluster IP address is not valid: " + ipStr);
+                    OzLogger.Log(OzAppCluster.Instance.LogSource, LogLevel.Error, "Cluster IP address is not valid: " + ipStr);
                 return false;
             }
 
@@ -115,7 +115,7 @@ namespace Ozeki
             List<OzClusterAlert> alertsToNotify = OzClusterAlertManager.Instance.Select().Where(x => x.Event == serverEvent).Query();
             if(alertsToNotify.Count==0)
             {
-                OzLogger.Log(FenreRaCluster.Instance.LogSource,LogLevel.Debug,
+                OzLogger.Log(OzAppCluster.Instance.LogSource,LogLevel.Debug,
                     "No alert jobs are configured for event '"+OzA_NiceTypeName.Get(serverEvent)+"'. Notifications not sent. Message: "+message);
             }
 
@@ -124,11 +124,11 @@ namespace Ozeki
                 string oldMessage = alert.Email.MessageText;
                 alert.Email.MessageText += "\r\n" + message;
 
-                OzLogger.Log(FenreRaCluster.Instance.LogSource, LogLevel.Debug,
+                OzLogger.Log(OzAppCluster.Instance.LogSource, LogLevel.Debug,
                     "Sending alert notifications for server event '"+ OzA_NiceTypeName.Get(serverEvent)+"'. To: " +alert.Email.To+" Message: "+message);
                 string exception;
                 if (!alert.SendEmail(out exception))
-                    OzLogger.Log(FenreRaCluster.Instance.LogSource, LogLevel.Error, "Could not send alert notifications for server event '"+ OzA_NiceTypeName.Get(serverEvent)+"'. Message: " + message + ". Reason: " + exception);
+                    OzLogger.Log(OzAppCluster.Instance.LogSource, LogLevel.Error, "Could not send alert notifications for server event '"+ OzA_NiceTypeName.Get(serverEvent)+"'. Message: " + message + ". Reason: " + exception);
 
                 alert.Email.MessageText = oldMessage;
             }
@@ -162,7 +162,7 @@ namespace Ozeki
 
         private void KeepAliveManager_ComputerBecameOffline(object sender, OzEventArgs<OzClusterComputer> e)
         {
-            OzLogger.Log(FenreRaCluster.Instance.LogSource, LogLevel.Debug, "This computer is offline: " + e.Item.IPAddress);
+            OzLogger.Log(OzAppCluster.Instance.LogSource, LogLevel.Debug, "This computer is offline: " + e.Item.IPAddress);
 
             if (!IsStarted)
                 return;
@@ -170,7 +170,7 @@ namespace Ozeki
             if (e.Item.hasBeenOnline)
                 SendAlertNotification(OzClusterEvent.ServerDown, "Computer offline: " + e.Item.IPAddress);
             else
-                OzLogger.Log(FenreRaCluster.Instance.LogSource, LogLevel.Debug, 
+                OzLogger.Log(OzAppCluster.Instance.LogSource, LogLevel.Debug, 
                     "Alert notifications are not sent, because this computer hasn't been online since boot: " + e.Item.IPAddress);
 
             PromoteToMasterIfConditionsOK(OzClusterComputerManager.Instance.MyComputer, true);
@@ -178,7 +178,7 @@ namespace Ozeki
 
         private void KeepAliveManager_OnComputerBecameOnline(object sender, OzEventArgs<OzClusterComputer> e)
         {
-            OzLogger.Log(FenreRaCluster.Instance.LogSource, LogLevel.Debug, "This computer is online: " + e.Item.IPAddress);
+            OzLogger.Log(OzAppCluster.Instance.LogSource, LogLevel.Debug, "This computer is online: " + e.Item.IPAddress);
 
             if (!IsStarted)
                 return;
@@ -200,7 +200,7 @@ namespace Ozeki
 
         private void NetworkManagement_NetworkOffline(object sender, EventArgs e)
         {
-            OzLogger.Log(FenreRaCluster.Instance.LogSource, LogLevel.Debug, "The network went offline.");
+            OzLogger.Log(OzAppCluster.Instance.LogSource, LogLevel.Debug, "The network went offline.");
             if (!IsStarted)
                 return;
 
@@ -209,7 +209,7 @@ namespace Ozeki
 
         private void NetworkManagement_NetworkOnline(object sender, EventArgs e)
         {
-            OzLogger.Log(FenreRaCluster.Instance.LogSource, LogLevel.Debug, "The network is online again.");
+            OzLogger.Log(OzAppCluster.Instance.LogSource, LogLevel.Debug, "The network is online again.");
             if (!IsStarted)
                 return;
 
@@ -223,7 +223,7 @@ namespace Ozeki
         /// </summary>
         private void NetworkManagement_IPConflict(object sender, OzDuplicateIpArgs e)
         {
-            OzLogger.Log(FenreRaCluster.Instance.LogSource, LogLevel.Debug, "Duplicate IP address conflict detected: " + e.IpAddress + ". Trying to solve the problem...");
+            OzLogger.Log(OzAppCluster.Instance.LogSource, LogLevel.Debug, "Duplicate IP address conflict detected: " + e.IpAddress + ". Trying to solve the problem...");
             if (OzClusterComputerManager.Instance.MyComputer == null || OzClusterComputerManager.Instance.MyComputer.CurrentRole != OzClusterNodeRole.Master || !IsStarted)
             {
                 OzClusterNetwork.Instance.ReleaseClusterIP();
@@ -243,23 +243,23 @@ namespace Ozeki
                 return;     // In the middle of the startup, the managed services are stopped. It puts an empty string into this parameter,
                             // And apparently this function returns without any side effect. It is in this case, because the startup is in progress.
 
-            OzLogger.Log(FenreRaCluster.Instance.LogSource, LogLevel.Warning, "Managed service '"+failedServiceName+"' stopped running, searching for new master...");
+            OzLogger.Log(OzAppCluster.Instance.LogSource, LogLevel.Warning, "Managed service '"+failedServiceName+"' stopped running, searching for new master...");
             DormeTorStarterCluster.StopServices();
             DormeTorStarterCluster.SetStartupTypeForManagedServices(DormeTor_StartupType.ManualStartup);
 
             OzClusterNetwork.Instance.ReleaseClusterIP();
-            OzLogger.Log(FenreRaCluster.Instance.LogSource, LogLevel.Debug, "Cluster IP removed, services stopped.");
+            OzLogger.Log(OzAppCluster.Instance.LogSource, LogLevel.Debug, "Cluster IP removed, services stopped.");
 
             List<OzClusterComputer> comps = OzClusterComputerManager.Instance.Select().Where(x => x.State == OzComputerState.Online && x.CurrentRole != OzClusterNodeRole.Master).OrderBy(x => x.Priority).Query();
 
             if (comps.Count > 0)
             {
-                OzLogger.Log(FenreRaCluster.Instance.LogSource, LogLevel.Debug, "Promoting new master at: " + comps[0].IPAddress);
+                OzLogger.Log(OzAppCluster.Instance.LogSource, LogLevel.Debug, "Promoting new master at: " + comps[0].IPAddress);
                 SendToComputer(comps[0], CLUSTER_MESSAGE_PLEASETAKEOVER);
             }
             else
             {
-                OzLogger.Log(FenreRaCluster.Instance.LogSource, LogLevel.Debug, "No available computers to ask to take master role.");
+                OzLogger.Log(OzAppCluster.Instance.LogSource, LogLevel.Debug, "No available computers to ask to take master role.");
             }
 
             SendAlertNotification(OzClusterEvent.ServerDown, "The managed service '" + failedServiceName + "' has stopped running.");
@@ -296,7 +296,7 @@ namespace Ozeki
                 return false;
 
             if (action != CLUSTER_MESSAGE_KEEPALIVE)
-                OzLogger.Log(FenreRaCluster.Instance.LogSource, LogLevel.Debug, "Sendig message '" + action + "' to: " + computer.IPAddress);
+                OzLogger.Log(OzAppCluster.Instance.LogSource, LogLevel.Debug, "Sendig message '" + action + "' to: " + computer.IPAddress);
 
             OzPostData data = new OzPostData(computer.IPAddress, computer.Port, serializedJSONContent);
 
@@ -308,7 +308,7 @@ namespace Ozeki
                 return true;
 
             if (action != CLUSTER_MESSAGE_KEEPALIVE)
-                OzLogger.Log(FenreRaCluster.Instance.LogSource, LogLevel.Debug, "Message '" + action + "' send failed for: " + computer.IPAddress + ". " + ex);
+                OzLogger.Log(OzAppCluster.Instance.LogSource, LogLevel.Debug, "Message '" + action + "' send failed for: " + computer.IPAddress + ". " + ex);
             return false;
         }
 
@@ -318,7 +318,7 @@ namespace Ozeki
         /// <param name="action">The message action.</param>
         public void SendToAllComputers(string action, string serialzedJSonContent = "")
         {
-            OzLogger.Log(FenreRaCluster.Instance.LogSource, LogLevel.Debug, "Sending message to all computers in the cluster.");
+            OzLogger.Log(OzAppCluster.Instance.LogSource, LogLevel.Debug, "Sending message to all computers in the cluster.");
 
             if (OzClusterConfigSynchronizer.Instance.GetPersistentDataToSend() == null)
                 return;
@@ -371,7 +371,7 @@ namespace Ozeki
 
         private string Shutdown(OzHttpRequestEventArgs e)
         {
-            OzLogger.Log(FenreRaCluster.Instance.LogSource, LogLevel.Debug, "Shutdown requested from " + e.Request.RemoteEndPoint.ToString());
+            OzLogger.Log(OzAppCluster.Instance.LogSource, LogLevel.Debug, "Shutdown requested from " + e.Request.RemoteEndPoint.ToString());
             OzFeatureBackground.Instance.Run("OzClusterManager/Shutdown", OzJobClass.LongIO, delegate
             {
                 StopClusterOnLocalComputer();
@@ -381,7 +381,7 @@ namespace Ozeki
 
         private string PleaseTakeOver(OzHttpRequestEventArgs e)
         {
-            OzLogger.Log(FenreRaCluster.Instance.LogSource, LogLevel.Debug, "'Please takeover' request from " + e.Request.RemoteEndPoint.ToString());
+            OzLogger.Log(OzAppCluster.Instance.LogSource, LogLevel.Debug, "'Please takeover' request from " + e.Request.RemoteEndPoint.ToString());
             OzFeatureBackground.Instance.Run("OzClusterManager/PleaseTakeOver", OzJobClass.LongIO, delegate
             {
                 PromoteToMaster(OzClusterComputerManager.Instance.MyComputer, true);
@@ -391,7 +391,7 @@ namespace Ozeki
 
         private string RemoveIP(OzHttpRequestEventArgs e)
         {
-            OzLogger.Log(FenreRaCluster.Instance.LogSource, LogLevel.Debug, "Request received to remove cluster ip (" + ClusterIPString + "). Request came from " + e.Request.RemoteEndPoint.ToString());
+            OzLogger.Log(OzAppCluster.Instance.LogSource, LogLevel.Debug, "Request received to remove cluster ip (" + ClusterIPString + "). Request came from " + e.Request.RemoteEndPoint.ToString());
             OzFeatureBackground.Instance.Run("OzClusterManager/RemoveIP", OzJobClass.LongIO, delegate
             {
                 OzClusterNetwork.Instance.ReleaseClusterIP();
@@ -439,7 +439,7 @@ namespace Ozeki
 
         private string Config(OzClusterData config, string callerIP)
         {
-            OzLogger.Log(FenreRaCluster.Instance.LogSource, LogLevel.Debug, "Cluster configuration received from " + callerIP);
+            OzLogger.Log(OzAppCluster.Instance.LogSource, LogLevel.Debug, "Cluster configuration received from " + callerIP);
             OzClusterNetwork.Instance.ReleaseClusterIP();
 
             OzClusterMessage clusterConfig = config as OzClusterMessage;
@@ -510,7 +510,7 @@ namespace Ozeki
         {
             if (myComputer == null)
             {
-                OzLogger.Log(FenreRaCluster.Instance.LogSource, LogLevel.Debug, "Cannot take over master role. My computer does not have any IP address!");
+                OzLogger.Log(OzAppCluster.Instance.LogSource, LogLevel.Debug, "Cannot take over master role. My computer does not have any IP address!");
                 return;
             }
 
@@ -528,7 +528,7 @@ namespace Ozeki
                 if (startNeeded)
                     StopClusterOnLocalComputer();
 
-                OzLogger.Log(FenreRaCluster.Instance.LogSource, LogLevel.Debug, msg);
+                OzLogger.Log(OzAppCluster.Instance.LogSource, LogLevel.Debug, msg);
                 SendToAllComputers(CLUSTER_MESSAGE_REMOVEIP);
 
                 myComputer.Priority = 0;
@@ -551,14 +551,14 @@ namespace Ozeki
                 if (!IsClusterIPValid())
                     return;
 
-                OzLogger.Log(FenreRaCluster.Instance.LogSource, LogLevel.Debug, "Cluster will start automatically in " + ClusterIP.BootDelay.BootTime + " seconds at " + OzDateTime.Now.AddSeconds(ClusterIP.BootDelay.BootTime) + ". You may configure the boot delay in the Configuration menu.");
+                OzLogger.Log(OzAppCluster.Instance.LogSource, LogLevel.Debug, "Cluster will start automatically in " + ClusterIP.BootDelay.BootTime + " seconds at " + OzDateTime.Now.AddSeconds(ClusterIP.BootDelay.BootTime) + ". You may configure the boot delay in the Configuration menu.");
                 _bootTimer.Elapsed += new ElapsedEventHandler(_timer_Elapsed);
                 _bootTimer.Interval = ClusterIP.BootDelay.BootTime * 1000;
                 _bootTimer.Start();
             }
             catch (Exception)
             {
-                OzLogger.Log(FenreRaCluster.Instance.LogSource, LogLevel.Debug, "Error during boot time initialize.");
+                OzLogger.Log(OzAppCluster.Instance.LogSource, LogLevel.Debug, "Error during boot time initialize.");
             }
         }
 
@@ -566,19 +566,19 @@ namespace Ozeki
         {
             if (ClusterIP.BootDelay.BootTime < 60)
             {
-                OzLogger.Log(FenreRaCluster.Instance.LogSource, LogLevel.Warning, "Boot delay was set for less then 60 seconds. This is too low. 60 seconds will be used as boot delay. This delay is needed to reliably discover other cluster nodes on the network.");
+                OzLogger.Log(OzAppCluster.Instance.LogSource, LogLevel.Warning, "Boot delay was set for less then 60 seconds. This is too low. 60 seconds will be used as boot delay. This delay is needed to reliably discover other cluster nodes on the network.");
                 ClusterIP.BootDelay.BootTime = 60;
             }
             if (ClusterIP.BootDelay.BootTime > 600)//10*60
             {
-                OzLogger.Log(FenreRaCluster.Instance.LogSource, LogLevel.Warning, "Boot delay was set for more then 10 minutes. This is too long. 10 minutes will be used as boot delay.");
+                OzLogger.Log(OzAppCluster.Instance.LogSource, LogLevel.Warning, "Boot delay was set for more then 10 minutes. This is too long. 10 minutes will be used as boot delay.");
                 ClusterIP.BootDelay.BootTime = 600;
             }
         }
 
         private void _timer_Elapsed(object sender, ElapsedEventArgs e)
         {
-            OzLogger.Log(FenreRaCluster.Instance.LogSource, LogLevel.Warning, "Boot timer triggered. Starting cluster.");
+            OzLogger.Log(OzAppCluster.Instance.LogSource, LogLevel.Warning, "Boot timer triggered. Starting cluster.");
             _bootTimer.Elapsed -= new ElapsedEventHandler(_timer_Elapsed);
             _bootTimer.Stop();
             Start(OzClusterStartMode.BootTimerTriggered);
@@ -592,7 +592,7 @@ namespace Ozeki
             if (_bootTimer == null)
                 return;
             if (_bootTimer.Enabled)
-                OzLogger.Log(FenreRaCluster.Instance.LogSource, LogLevel.Warning, "Boot timer killed by " + source);
+                OzLogger.Log(OzAppCluster.Instance.LogSource, LogLevel.Warning, "Boot timer killed by " + source);
 
             _bootTimer.Elapsed -= new ElapsedEventHandler(_timer_Elapsed);
             _bootTimer.Stop();
@@ -649,7 +649,7 @@ namespace Ozeki
 
         private void startRequestedAsMaster(OzClusterComputer myComputer, string requestSource)
         {
-            OzLogger.Log(FenreRaCluster.Instance.LogSource, LogLevel.Debug, "Starting cluster. My role is 'Master'. (" + requestSource + ")");
+            OzLogger.Log(OzAppCluster.Instance.LogSource, LogLevel.Debug, "Starting cluster. My role is 'Master'. (" + requestSource + ")");
 
             OzClusterNetwork.Instance.ReleaseClusterIP();
             makeMeMasterDemoteOthers(myComputer);
@@ -748,7 +748,7 @@ namespace Ozeki
             if (computerWithLowestPriority.Priority > 0 && myComputer.Priority == computerWithLowestPriority.Priority)
             {
                 //I am the computer with the lowest priority in the list, or there is no other computer in the list in bootmode
-                OzLogger.Log(FenreRaCluster.Instance.LogSource, LogLevel.Warning, "No master found. Taking master role!");
+                OzLogger.Log(OzAppCluster.Instance.LogSource, LogLevel.Warning, "No master found. Taking master role!");
                 myComputer.Priority = 0;
             }
 
@@ -758,7 +758,7 @@ namespace Ozeki
 
         private void startRequestedAsSlave(OzClusterComputer myComputer, string requestSource)
         {
-            OzLogger.Log(FenreRaCluster.Instance.LogSource, LogLevel.Debug, "Starting cluster. My role is '" + OzA_NiceTypeName.Get(myComputer.CurrentRole) + "'. (" + requestSource + ")");
+            OzLogger.Log(OzAppCluster.Instance.LogSource, LogLevel.Debug, "Starting cluster. My role is '" + OzA_NiceTypeName.Get(myComputer.CurrentRole) + "'. (" + requestSource + ")");
 
             OzClusterNetwork.Instance.ReleaseClusterIP();
             DormeTorStarterCluster.StopServices();
@@ -825,7 +825,7 @@ namespace Ozeki
         {
             if (IsStarted)
             {
-                OzLogger.Log(FenreRaCluster.Instance.LogSource, LogLevel.Debug, "Startup request ignored, because the cluster is already started. (" + OzA_NiceTypeName.Get(startMode) + ")");
+                OzLogger.Log(OzAppCluster.Instance.LogSource, LogLevel.Debug, "Startup request ignored, because the cluster is already started. (" + OzA_NiceTypeName.Get(startMode) + ")");
                 return true;
             }
             return false;
@@ -836,7 +836,7 @@ namespace Ozeki
             if (OzClusterNetwork.Instance.IsNetworkingPossible)
                 return true;
 
-            OzLogger.Log(FenreRaCluster.Instance.LogSource, LogLevel.Error, "Cluster networking is not possible. Please connect your computer to your LAN!");
+            OzLogger.Log(OzAppCluster.Instance.LogSource, LogLevel.Error, "Cluster networking is not possible. Please connect your computer to your LAN!");
             return false;
         }
 
@@ -848,7 +848,7 @@ namespace Ozeki
         {
             if (OzClusterComputerManager.Instance.Count <= 1)
             {
-                OzLogger.Log(FenreRaCluster.Instance.LogSource, LogLevel.Error, "Please set up at least 1 more computer before starting.");
+                OzLogger.Log(OzAppCluster.Instance.LogSource, LogLevel.Error, "Please set up at least 1 more computer before starting.");
                 return false;
             }
             return true;
@@ -859,7 +859,7 @@ namespace Ozeki
             if (OzNetworkInterfaceManager.IsNetworkAvailable())
                 return true;
 
-            OzLogger.Log(FenreRaCluster.Instance.LogSource, LogLevel.Error, "Network is not available.");
+            OzLogger.Log(OzAppCluster.Instance.LogSource, LogLevel.Error, "Network is not available.");
             return false;
         }
 
@@ -872,7 +872,7 @@ namespace Ozeki
             myComputer = OzClusterComputerManager.Instance.MyComputer;
             if (myComputer == null)
             {
-                OzLogger.Log(FenreRaCluster.Instance.LogSource, LogLevel.Error, "Cannot start cluster, this computer is not listed in the Computers section");
+                OzLogger.Log(OzAppCluster.Instance.LogSource, LogLevel.Error, "Cannot start cluster, this computer is not listed in the Computers section");
                 return false;
             }
             return true;
@@ -886,7 +886,7 @@ namespace Ozeki
 
         public void StopClusterOnAllComputers()
         {
-            OzLogger.Log(FenreRaCluster.Instance.LogSource, LogLevel.Debug, "Requesting cluster stop on all computers.");
+            OzLogger.Log(OzAppCluster.Instance.LogSource, LogLevel.Debug, "Requesting cluster stop on all computers.");
             StopClusterOnAllRemoteComputers();
             StopClusterOnLocalComputer();
         }
@@ -912,7 +912,7 @@ namespace Ozeki
                 if (!IsStarted)
                     return;
                 
-                OzLogger.Log(FenreRaCluster.Instance.LogSource, LogLevel.Debug, "Cluster service shutdown on local computer...");
+                OzLogger.Log(OzAppCluster.Instance.LogSource, LogLevel.Debug, "Cluster service shutdown on local computer...");
                 safeStop();
             }
         }
@@ -922,7 +922,7 @@ namespace Ozeki
         {
             IsStarted = false;
             unsubscribeFromNetworkErrors();
-            OzLogger.Log(FenreRaCluster.Instance.LogSource, LogLevel.Debug, "The cluster service on the local computer is stopped.");
+            OzLogger.Log(OzAppCluster.Instance.LogSource, LogLevel.Debug, "The cluster service on the local computer is stopped.");
         }
 
         public const string CLUSTER_ACTION = "action";

@@ -120,7 +120,7 @@ namespace Ozeki
             }
 
             // Write to log
-            OzLogger.Log(FenreRaCluster.Instance.LogSource, LogLevel.Trace, "Picking up cluster IP address: " + clusterIp.IPAddress);
+            OzLogger.Log(OzAppCluster.Instance.LogSource, LogLevel.Trace, "Picking up cluster IP address: " + clusterIp.IPAddress);
 
             // parse IP data
             var ip = clusterIp.IPAddress;
@@ -172,7 +172,7 @@ namespace Ozeki
             // When a conflict is found, the address is neither added nor handed to netsh.
             if (IsDuplicateIP(usedIPs, ipAddress))
             {
-                OzLogger.Log(FenreRaCluster.Instance.LogSource, LogLevel.Warning, "IP address conflict on the Network. Another host responded to my ping request to the cluster ip. (ping " + ipAddress + ").");
+                OzLogger.Log(OzAppCluster.Instance.LogSource, LogLevel.Warning, "IP address conflict on the Network. Another host responded to my ping request to the cluster ip. (ping " + ipAddress + ").");
                 return false;
             }
 
@@ -487,7 +487,7 @@ namespace Ozeki
             //Release cluster IP address
             if (item != null)
             {
-                OzLogger.Log(FenreRaCluster.Instance.LogSource, LogLevel.Trace, "Removing IP address '" + clusterIp.IPAddress + "'");
+                OzLogger.Log(OzAppCluster.Instance.LogSource, LogLevel.Trace, "Removing IP address '" + clusterIp.IPAddress + "'");
                 return item.Release();
             }
 
@@ -638,7 +638,7 @@ namespace Ozeki
 
             if (string.IsNullOrEmpty(gateway))
             {
-                OzLogger.Log(FenreRaCluster.Instance.LogSource, LogLevel.Warning, "Cluster network setup is not possible. Could not identify the default network connection. Is your computer connected to your LAN?");
+                OzLogger.Log(OzAppCluster.Instance.LogSource, LogLevel.Warning, "Cluster network setup is not possible. Could not identify the default network connection. Is your computer connected to your LAN?");
                 return false;
             }
 

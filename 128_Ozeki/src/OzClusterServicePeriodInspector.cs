@@ -29,7 +29,7 @@ namespace Ozeki
             {
                 return;
             }
-            OzLogger.Log(FenreRaCluster.Instance.LogSource, LogLevel.Error, 
+            OzLogger.Log(OzAppCluster.Instance.LogSource, LogLevel.Error, 
                 "Your cluster license has expired. Stopping cluster services.");
             // Stops the cluster on every computer, not only this one.
             OzClusterManager.Instance.StopClusterOnAllComputers();

@@ -62,7 +62,7 @@ namespace Ozeki
         private void OnValidationFailed(string msg)
         {
             OzGPC_ListDialog.ShowMessage(this, new OzGPC_MessageBox(msg, "", Ozeki.OzMessageBoxType.Warn));
-            OzLogger.Log(FenreRaCluster.Instance.LogSource, LogLevel.Debug, msg);
+            OzLogger.Log(OzAppCluster.Instance.LogSource, LogLevel.Debug, msg);
         }
 
         private bool CheckConfigIsValid(OzSynchronizedFolder newConfig)
@@ -157,7 +157,7 @@ namespace Ozeki
             string msg = "You have to be a Master to modify the service configurations!";
 
             OzGPC_ListDialog.ShowMessage(this, new OzGPC_MessageBox(msg, "", Ozeki.OzMessageBoxType.Warn));
-            OzLogger.Log(FenreRaCluster.Instance.LogSource, LogLevel.Debug, msg);
+            OzLogger.Log(OzAppCluster.Instance.LogSource, LogLevel.Debug, msg);
         }
 
         /// <summary>
@@ -165,7 +165,7 @@ namespace Ozeki
         /// </summary>
         public void AutoSave(OzSynchronizedFolder config = null)
         {
-            OzLogger.Log(FenreRaCluster.Instance.LogSource, LogLevel.Info, "Service configurations saved successfully!");
+            OzLogger.Log(OzAppCluster.Instance.LogSource, LogLevel.Info, "Service configurations saved successfully!");
 
             // With the cluster stopped there are no nodes to push to, so only the log line is
             // written.

@@ -34,7 +34,7 @@ namespace Ozeki
                 errorMessage =
                     "Cluster license limitations do not allow you to add more" +
                     " services. Please purchase a higher capacity license.";
-                OzLogger.Log(FenreRaCluster.Instance.LogSource, LogLevel.Error, errorMessage);
+                OzLogger.Log(OzAppCluster.Instance.LogSource, LogLevel.Error, errorMessage);
                 return false;
             }
             return base.MasterAdd(item, eventMode, out errorMessage);

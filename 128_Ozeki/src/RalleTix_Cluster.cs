@@ -13,13 +13,13 @@ namespace Ozeki
         }
         public override void CreateApps(object context)
         {
-            var a = FenreRaCluster.Instance;
+            var a = OzAppCluster.Instance;
             a.CanInstallOnDesktop = true;
             a.CanInstallInStartMenu = true;
             // The shortcut goes into this Start menu subfolder; it is installed only if not
             // already present.
             a.StartmenuSubfolder = "Administrative Tools";
-            FenreRaMan_Installed.Instance.InstallIfNotInstalled(a);
+            OzAppMan_Installed.Instance.InstallIfNotInstalled(a);
         }
     }
 }

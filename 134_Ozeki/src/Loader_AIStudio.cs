@@ -11,10 +11,10 @@ namespace Ozeki
         {
             // The shortcut flags are set before installing, so the install uses them. A repeat
             // call does not install twice.
-            FenreRaAIStudio.Instance.CanInstallOnDesktop = true;
-            FenreRaAIStudio.Instance.CanInstallInStartMenu = true;
-            FenreRaAIStudio.Instance.StartmenuSubfolder = "Ozeki";
-            FenreRaMan_Installed.Instance.InstallIfNotInstalled(FenreRaAIStudio.Instance);
+            OzAppAIStudio.Instance.CanInstallOnDesktop = true;
+            OzAppAIStudio.Instance.CanInstallInStartMenu = true;
+            OzAppAIStudio.Instance.StartmenuSubfolder = "Ozeki";
+            OzAppMan_Installed.Instance.InstallIfNotInstalled(OzAppAIStudio.Instance);
         }
 
         public override void CreateTypes(object context)

@@ -131,7 +131,7 @@ namespace Ozeki
 
             OzGSN help = AppSitemap.AddChild("Help", OzVisibility.MainMenu, "");
             // About receives this app instance as its constructor argument.
-            help.AddChildTypeWithInitParam("About", typeof(Page_App_About), new object[] { this }, OzVisibility.AppMenu, "Info.svg", OzSessionType.Public);
+            help.AddChildTypeWithInitParam("About", typeof(Page_About), new object[] { this }, OzVisibility.AppMenu, "Info.svg", OzSessionType.Public);
 
             createDetailsPages();
 		}

@@ -194,7 +194,7 @@ namespace Ozeki
             siteMapEdit.AddChildType(Instance.PageName_NavPanel_Cleanup, "Cleanup", typeof(Page_CameraRecorder_Navigation), OzVisibility.VISIBLE, "Cleanup_top_menu.svg");
 
             var siteMapHelp = AppSitemap.AddChild("Help", OzVisibility.MENU, "");
-            siteMapHelp.AddChildTypeWithInitParam(PageName_CameraRecorder_About, typeof(Page_App_About), new OzAppLabeling_CameraRecorder[] { OzAppLabeling_CameraRecorder.Instance }, OzVisibility.VISIBLE, "OzekiLogo_top_menu.svg");
+            siteMapHelp.AddChildTypeWithInitParam(PageName_CameraRecorder_About, typeof(Page_About), new OzAppLabeling_CameraRecorder[] { OzAppLabeling_CameraRecorder.Instance }, OzVisibility.VISIBLE, "OzekiLogo_top_menu.svg");
         }
         #endregion
         #region Navigation

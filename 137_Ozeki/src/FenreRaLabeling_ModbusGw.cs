@@ -5,13 +5,13 @@ namespace Ozeki
     /// <summary>
     /// Application labeling information for the OZEKI Modbus Gateway. 
     /// </summary>
-    public class FenreRaLabeling_ModbusGw : FenreRaLabeling
+    public class FenreRaLabeling_ModbusGw : OzAppLabeling
     {
         public override string BrandName => "OZEKI";
 
         public override string ProductName => "Modbus Gateway";
 
-        public override Type AppType => typeof(FenreRaModbusGw);
+        public override Type AppType => typeof(OzAppModbusGw);
 
         private string _version;
         public override string Version

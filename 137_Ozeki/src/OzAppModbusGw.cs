@@ -465,7 +465,7 @@ namespace Ozeki {
 			
 			AppSitemap.AddChildType(PageName_GatewaySettings, typeof(Page_SystemSettings), OzVisibility.System);
 			AppSitemap.AddChildType(PageName_GatewaySend, typeof(Page_Composer), OzVisibility.System);
-			AppSitemap.AddChildTypeWithInitParam(PageName_GatewayAbout, typeof(Page_App_About), new object[] { OzAppLabeling_ModbusGw.Instance }, OzVisibility.AllUsers, "Info.svg");
+			AppSitemap.AddChildTypeWithInitParam(PageName_GatewayAbout, typeof(Page_About), new object[] { OzAppLabeling_ModbusGw.Instance }, OzVisibility.AllUsers, "Info.svg");
 			AppSitemap.AddChildType(PageName_Gateway_UserInstall, typeof(Page_Install_Applications), OzVisibility.System).AllowedUserGroups.Add(OzUserGroupManager.Instance.GroupAdministrators);
 			AppSitemap.AddChildType(PageName_Gateway_DriverInstall, typeof(Page_Install_Connections), OzVisibility.System).AllowedUserGroups.Add(OzUserGroupManager.Instance.GroupAdministrators);
 			

@@ -59,7 +59,7 @@ namespace Ozeki
         {
             // AppName is URL-encoded so that a name with spaces or slashes still forms a single
             // path segment in the edit links.
-            string prefix = "/" + OzHttpUtility.UrlEncode(FenreRaModbusGw.Instance.AppName) + "/";
+            string prefix = "/" + OzHttpUtility.UrlEncode(OzAppModbusGw.Instance.AppName) + "/";
             var inBoundTop = createInboundRouteBox(prefix);
             var outBoundBottom = createOutboundRouteBox(prefix);
             return createCenterContainer(inBoundTop,outBoundBottom);
@@ -96,7 +96,7 @@ namespace Ozeki
             // caption and the arrow image.
             return CreateRoutes(prefix, 
                 x=> Page_NG_RoutingAll.FilterInbound(x), 
-                FenreRaModbusGw.Instance.PageName_Gateway_NavPanelInboundRouting,
+                OzAppModbusGw.Instance.PageName_Gateway_NavPanelInboundRouting,
                 "Incoming",
                 "fronticonyiljobb.svg");
         }
@@ -105,7 +105,7 @@ namespace Ozeki
         {
             return CreateRoutes(prefix, 
                 x=> Page_NG_RoutingAll.FilterOutbound(x) , 
-                FenreRaModbusGw.Instance.PageName_Gateway_NavPanelOutboundRouting,
+                OzAppModbusGw.Instance.PageName_Gateway_NavPanelOutboundRouting,
                 "Outgoing",
                 "fronticonyilbal.svg");
         }
@@ -120,7 +120,7 @@ namespace Ozeki
             OzGPC_Hyperlink editHref = new OzGPC_Hyperlink(prefix+"?a="+link, new OzGPC_Image("/image/edit.svg"),OzParam.OzTargetPage.Page);
             editHref.CSS.Box.MarginRight = "3px";
             editHref.CSSUpdate();
-            var c = new OzGPC_Routes_NiceGrid(expression,link,OzParam.OzAdminType.Admin, FenreRaModbusGw.Instance.AppName);
+            var c = new OzGPC_Routes_NiceGrid(expression,link,OzParam.OzAdminType.Admin, OzAppModbusGw.Instance.AppName);
             c.PageGrid.Orientation = OzListItemType.Vertically;
             c.PageGrid.Grid.ActionsButtons.Add(editHref);
             c.PageGrid.Grid.Display.Title = CreateRoutesHeader(headerTitle,headerImg);

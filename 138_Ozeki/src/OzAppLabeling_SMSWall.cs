@@ -4,7 +4,7 @@ using Ozeki.Ext.System;
 namespace Ozeki
 {
     /// <summary>
-    /// Branding and product details. Page_App_About receives this instance from CreatePages.
+    /// Branding and product details. Page_About receives this instance from CreatePages.
     /// </summary>
     public class OzAppLabeling_SMSWall : OzAppLabeling
     {

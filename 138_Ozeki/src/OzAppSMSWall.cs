@@ -173,7 +173,7 @@ namespace Ozeki
             // receives null.
             helpMenu.AddChildTypeWithInitParam(PageName_SMSWallLogs, typeof (Page_Events), new object[] {Instance.LogSourceMessages}, OzVisibility.Visible,
                                         "Log_top_menu.svg");
-            helpMenu.AddChildTypeWithInitParam(PageName_SMSWallAbout, typeof (Page_App_About),
+            helpMenu.AddChildTypeWithInitParam(PageName_SMSWallAbout, typeof (Page_About),
                                    new object[] {OzAppLabeling_SMSWall.Instance}, OzVisibility.Visible,
                                    "OzekiLogo_top_menu.svg");
 

@@ -61,7 +61,7 @@ namespace Ozeki
             }
 
             AddItems(Header, ChatBalloon);
-            OzGPC.LogSourceGPC = FenreRaSMSWall.Instance.LogSource;
+            OzGPC.LogSourceGPC = OzAppSMSWall.Instance.LogSource;
         }
 
         /// <summary>

@@ -18,9 +18,9 @@ namespace Ozeki
             Class = "Slide";
             Add<OzGPC_WelcomeDisplay>(new OzGPC_WelcomeDisplay(true));
             Add(createModeration());
-            OzGPC.LogSourceGPC = FenreRaSMSWall.Instance.LogSource;
+            OzGPC.LogSourceGPC = OzAppSMSWall.Instance.LogSource;
             // The handler stays attached until Dispose.
-            FenreRaSMSWall.Instance.OnClearSMSWall += Instance_OnClearSMSWall;
+            OzAppSMSWall.Instance.OnClearSMSWall += Instance_OnClearSMSWall;
         }
 
         private OzGPC createModeration()
@@ -42,7 +42,7 @@ namespace Ozeki
         public override void Dispose()
         {
             // Detaching from the wall's event stops it from calling into a disposed grid.
-            FenreRaSMSWall.Instance.OnClearSMSWall -= Instance_OnClearSMSWall;
+            OzAppSMSWall.Instance.OnClearSMSWall -= Instance_OnClearSMSWall;
             if (moderation != null)
             {
                 moderation.Dispose();

@@ -27,7 +27,7 @@ namespace Ozeki
             Add(title);
 
             CreateEmojiList();
-            OzGPC.LogSourceGPC = FenreRaSMSWall.Instance.LogSource;
+            OzGPC.LogSourceGPC = OzAppSMSWall.Instance.LogSource;
         }
 
 

@@ -12,9 +12,9 @@ namespace Ozeki
             CSSUpdate();
             IsResponsive = true;
 
-            Add(new OzGPC_SMSWallSettings(FenreRaSMSWall.SMSWallConfig.ModerationConfig));
+            Add(new OzGPC_SMSWallSettings(OzAppSMSWall.SMSWallConfig.ModerationConfig));
             Add<Tabs_MessageSettings>(new Tabs_MessageSettings());
-            OzGPC.LogSourceGPC = FenreRaSMSWall.Instance.LogSource;
+            OzGPC.LogSourceGPC = OzAppSMSWall.Instance.LogSource;
         }
     }
 }

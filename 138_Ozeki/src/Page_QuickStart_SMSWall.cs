@@ -10,7 +10,7 @@ namespace Ozeki
             this.CSS.Box.MinWidth = "350px";
             this.CSSUpdate();
             this.Content = new Page_QuickStart_SMSWall_Main(page);
-            OzGPC.LogSourceGPC = FenreRaSMSWall.Instance.LogSource;
+            OzGPC.LogSourceGPC = OzAppSMSWall.Instance.LogSource;
         }
     }
 }

@@ -33,7 +33,7 @@ namespace Ozeki
         public Page_QuickStart_SMSWall_Main() : base()
         {
             InitCSS();
-            OzGPC.LogSourceGPC = FenreRaSMSWall.Instance.LogSource;
+            OzGPC.LogSourceGPC = OzAppSMSWall.Instance.LogSource;
         }
 
         /// <summary>
@@ -46,7 +46,7 @@ namespace Ozeki
             this.Clear(false);
             this.init();
             InitCSS();
-            OzGPC.LogSourceGPC = FenreRaSMSWall.Instance.LogSource;
+            OzGPC.LogSourceGPC = OzAppSMSWall.Instance.LogSource;
         }
 
         protected override void CreateColumns()

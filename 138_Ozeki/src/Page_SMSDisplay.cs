@@ -146,7 +146,7 @@ namespace Ozeki
 
             OzSMSWallConfigManager.Instance.OnItemUpdated += Instance_OnItemUpdated;
 
-            _config = FenreRaSMSWall.SMSWallConfig;
+            _config = OzAppSMSWall.SMSWallConfig;
 
             _numberOfSMS = _config.DisplayConfig.NumberOfSMS;
             _leftballoonColor = _config.DisplayConfig.LeftBalloonColor;
@@ -198,7 +198,7 @@ namespace Ozeki
         {
             // Every balloon whose message equals the ignored one is removed.
             Remove(msg => msg.Sms.Equals(e.Item));
-            OzLogger.Log(FenreRaSMSWall.Instance.LogSourceMessages, Ozeki.LogLevel.Debug, $"The '{e.Item}' message remove from display");
+            OzLogger.Log(OzAppSMSWall.Instance.LogSourceMessages, Ozeki.LogLevel.Debug, $"The '{e.Item}' message remove from display");
         }
 
         private void SmsMessageManager_OnItemDeleted(object sender, OzEventArgs<OzWallSmsMessage> e)
@@ -288,7 +288,7 @@ namespace Ozeki
                     else
                     {
                         string highlighted = ((sms).IsHighlighted ? "highlighted" : "removed");
-                        OzLogger.Log(FenreRaSMSWall.Instance.LogSourceMessages, Ozeki.LogLevel.Debug,
+                        OzLogger.Log(OzAppSMSWall.Instance.LogSourceMessages, Ozeki.LogLevel.Debug,
                             $"The '{sms.MessageText}' message is {highlighted}");
                     }
 
@@ -415,7 +415,7 @@ namespace Ozeki
                 }
             }
 
-            OzLogger.Log(FenreRaSMSWall.Instance.LogSourceMessages, Ozeki.LogLevel.Debug, "Display update");
+            OzLogger.Log(OzAppSMSWall.Instance.LogSourceMessages, Ozeki.LogLevel.Debug, "Display update");
         }
 
         private string ForbiddenWordModeration(string message)
@@ -439,7 +439,7 @@ namespace Ozeki
                             }
                             if (_config.ModerationConfig.ForbiddenWordsPolicy == OzConf_SMSWallModeration.ForbiddenWordPolicy.DoNotDisplay)
                             {
-                                OzLogger.Log(FenreRaSMSWall.Instance.LogSourceMessages, Ozeki.LogLevel.Debug,
+                                OzLogger.Log(OzAppSMSWall.Instance.LogSourceMessages, Ozeki.LogLevel.Debug,
                                     "Message ignored because it's contains forbiddenword(s)");
                                 // An empty result tells InitDisplayMessage to drop the message;
                                 // the first matching word ends the scan.
@@ -752,7 +752,7 @@ namespace Ozeki
             _messagesList.Add(msg);
             SetSizeOfMessages();
             _messagesList.Refresh();
-            OzLogger.Log(FenreRaSMSWall.Instance.LogSourceMessages, Ozeki.LogLevel.Debug, $"Welcome message posted to display ('{sms.MessageText}')");
+            OzLogger.Log(OzAppSMSWall.Instance.LogSourceMessages, Ozeki.LogLevel.Debug, $"Welcome message posted to display ('{sms.MessageText}')");
         }
 
         /// <summary>
@@ -794,7 +794,7 @@ namespace Ozeki
             }
 
             SetSizeOfMessages();
-            OzLogger.Log(FenreRaSMSWall.Instance.LogSourceMessages, Ozeki.LogLevel.Debug, $"Message posted to display ('{msg.ChatBalloon.Content}')");
+            OzLogger.Log(OzAppSMSWall.Instance.LogSourceMessages, Ozeki.LogLevel.Debug, $"Message posted to display ('{msg.ChatBalloon.Content}')");
         }
 
         private void ReplaceMessage()

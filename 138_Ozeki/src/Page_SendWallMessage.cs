@@ -9,7 +9,7 @@ namespace Ozeki
         /// </summary>
         public Page_SendWallMessage() : this(new OzGPC_SendWallMessage())
         {
-            OzGPC.LogSourceGPC = FenreRaSMSWall.Instance.LogSource;
+            OzGPC.LogSourceGPC = OzAppSMSWall.Instance.LogSource;
         }
 
         public Page_SendWallMessage(OzGPC_SendWallMessage sendMessage) : base()
@@ -31,7 +31,7 @@ namespace Ozeki
 
             if (gsn != null)
             {
-                if (FenreRaSMSWall.SMSWallConfig.ModerationConfig.PostMessageEnabled)
+                if (OzAppSMSWall.SMSWallConfig.ModerationConfig.PostMessageEnabled)
                 {
                     gsn.AllowedUserGroups.Add(OzUserGroupManager.Instance.GroupGuests);
                 }
@@ -42,7 +42,7 @@ namespace Ozeki
             }
 
             Add<OzGPC_SendWallMessage>(res);
-            OzGPC.LogSourceGPC = FenreRaSMSWall.Instance.LogSource;
+            OzGPC.LogSourceGPC = OzAppSMSWall.Instance.LogSource;
         }
     }
 }

@@ -39,7 +39,7 @@ namespace Ozeki
             container.AddTab(new OzGPC_TabItem("Ignored phones", ignored));
 
             Add(container);
-            OzGPC.LogSourceGPC = FenreRaSMSWall.Instance.LogSource;
+            OzGPC.LogSourceGPC = OzAppSMSWall.Instance.LogSource;
         }
     }
 }

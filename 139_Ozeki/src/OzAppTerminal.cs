@@ -26,7 +26,7 @@ namespace Ozeki
             l_filemenu.AddChildType("Home", typeof(Page_Terminal_Home), OzVisibility.Visible, "Home.svg", OzSessionType.Single);
             
             // The About page receives the terminal labeling singleton as its init parameter.
-            l_filemenu.AddChildTypeWithInitParam("About", typeof(Page_App_About), new OzAppLabeling_Terminal[] { OzAppLabeling_Terminal.Instance }, OzVisibility.Visible, "Info.svg", OzSessionType.Single);
+            l_filemenu.AddChildTypeWithInitParam("About", typeof(Page_About), new OzAppLabeling_Terminal[] { OzAppLabeling_Terminal.Instance }, OzVisibility.Visible, "Info.svg", OzSessionType.Single);
         }
 
 

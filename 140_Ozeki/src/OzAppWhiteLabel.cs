@@ -81,7 +81,7 @@ namespace Ozeki
 
             var gHelp = this.AppSitemap.AddChild( "Help", OzVisibility.Hidden );
             {
-                gHelp.AddChildTypeWithInitParam( "About", typeof( Page_App_About ), this );
+                gHelp.AddChildTypeWithInitParam( "About", typeof( Page_About ), this );
             }
         }
 
