@@ -1,4 +1,3 @@
-using Ozeki.Common.Ozeki.Attributes;
 
 namespace Ozeki
 {

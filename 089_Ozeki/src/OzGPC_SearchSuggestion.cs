@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Text;
 using System.Text.Encodings.Web;
-using Ozeki.Common.Ozeki.Attributes;
 
 namespace Ozeki
 {

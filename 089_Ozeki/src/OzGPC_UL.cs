@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Ozeki.Common.Ozeki.Attributes;
 
 namespace Ozeki
 {

@@ -1,5 +1,4 @@
 using System;
-using Ozeki.Common.Ozeki.Attributes;
 
 namespace Ozeki
 {

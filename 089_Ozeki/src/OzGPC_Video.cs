@@ -1,5 +1,4 @@
 using System.Text.Encodings.Web;
-using Ozeki.Common.Ozeki.Attributes;
 
 namespace Ozeki
 {
