@@ -145,7 +145,7 @@ namespace Ozeki
 			// The data contract name takes precedence, so the form name matches the serialized
 			// type name when there is one.
 			if (ed.HasAttribute<DataContractAttribute>())
-				return ed.GetAttribute<DataContractAttribute>().Name;
+				return ed.Attribute<DataContractAttribute>().Name;
 
 			return ed.NiceTypeName;
 		}

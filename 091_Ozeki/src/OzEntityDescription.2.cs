@@ -44,6 +44,11 @@ namespace Ozeki
         }
 
         public Type T { get; private set; }
+
+        /// <summary>
+        /// The name of the described type, without its namespace.
+        /// </summary>
+        public string TypeName => T.Name;
         public OzA_Icon Icon { get; set; }
         public string DetailsPageName { get; set; }
         public string IDName { get; set; }

@@ -244,7 +244,7 @@ namespace Ozeki
             // Types marked with visibility None are left out of the tree.
             if (entity.HasAttribute<OzA_Api_Param>())
             {
-                var attr = entity.GetAttribute<OzA_Api_Param>();
+                var attr = entity.Attribute<OzA_Api_Param>();
                 if (attr.Visibility == OzVisibility.None)
                 {
                     return;

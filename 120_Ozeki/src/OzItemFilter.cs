@@ -33,6 +33,11 @@ namespace Ozeki
 
         public List<int> HiddenColumnsIndexes = new List<int>();
 
+        /// <summary>
+        /// Whether the items are ordered by the query itself or after it.
+        /// </summary>
+        public OzSortMode SortMode;
+
         public virtual void Dispose()
         {
         }
@@ -69,6 +74,18 @@ namespace Ozeki
             {
                 _conditions.Remove(condition);
             }
+        }
+
+        /// <summary>
+        /// Drops every condition, the default one too.
+        /// </summary>
+        public void Clear()
+        {
+            lock (_conditions)
+            {
+                _conditions.Clear();
+            }
+            Default = null;
         }
 
         /// <summary>
