@@ -17,6 +17,15 @@ namespace Ozeki
         }
 
         /// <summary>
+        /// Builds the items again from the sitemap, e.g. after the application added pages.
+        /// </summary>
+        public void RegenerateMenu(OzHttpRequestParams requestParams)
+        {
+            Model.ClearItems();
+            CreateMenu(requestParams);
+        }
+
+        /// <summary>
         /// The base constructor calls this before the root is known; it adds nothing then.
         /// </summary>
         protected override void CreateMenu(OzHttpRequestParams requestParams = null)

@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+using System.Linq;
 using System.Runtime.Serialization;
 
 namespace Ozeki
@@ -32,6 +34,32 @@ namespace Ozeki
         protected override bool OwnsItems
         {
             get { return false; }
+        }
+
+        /// <summary>
+        /// The IDs of the chosen items, e.g. to store the selection.
+        /// </summary>
+        public List<string> ItemIDs
+        {
+            get { return GetItems().Select(x => x.ID).ToList(); }
+        }
+
+        /// <summary>
+        /// Chooses the items of the selection source with these IDs in place of the chosen ones;
+        /// IDs the source does not know are left out.
+        /// </summary>
+        public void SetItemIDs(List<string> ids)
+        {
+            Clear(false);
+            if (ids == null)
+                return;
+            OzItemManager<T> source = SelectionSource;
+            foreach (string id in ids)
+            {
+                T item = source?.FindItem(id);
+                if (item != null)
+                    Add(item);
+            }
         }
 
         public override bool MasterRemove(T item, bool raiseEvent, bool DisposeAfterRemove)

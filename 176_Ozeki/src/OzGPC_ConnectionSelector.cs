@@ -165,7 +165,7 @@ namespace Ozeki
 			};
 			_checkList.AddClass("ComboFilterList");
 			_checkContainer = new OzGPC_ContainerObject();
-			GPC_classes = GPC_classes + " MultiCheckboxContainer";
+			Class = Class + " MultiCheckboxContainer";
 			_checkContainer.CSS.Box.Display = BoxDisplay.InlineBlock;
 			_checkContainer.CSS.Box.Width = "max-content";
 			_checkContainer.CSS.Box.Padding = "0 30px 0 0";
@@ -176,9 +176,9 @@ namespace Ozeki
 			image.JS.Script.InitScript(OzScriptType.OnClick, "ConnectionGroupMultiCheckBox('" + _checkContainer.ID + "');");
 			_checkList.AddItems(image, _checkContainer);
 			base.Model.Filter = _checkList;
-			base.GPC_classes = base.GPC_classes + " ConnectionComboFiltered";
-			OzGPC_Option option = new OzGPC_Option("- No connection found -", "nulloption", selected: false);
-			option.GPC_classes = option.GPC_classes + " ConnectionGroupNullOptionDspNone";
+			base.Class = base.Class + " ConnectionComboFiltered";
+			OzGPC_Option option = new OzGPC_Option("- No connection found -", "nulloption", isSelected: false);
+			option.Class = option.Class + " ConnectionGroupNullOptionDspNone";
 			Combo.AddOption(option);
 		}
 

@@ -119,7 +119,7 @@ namespace Ozeki
 				// Delivery is routed by connection ID, so the task must carry it before it is
 				// handed to the control panel.
 				task.Message.ToConnection = EmailClient.ID;
-				OzAppControlPanel.Instance.Out(task);
+				OzAppControlPanel.Instance.Msg.Out(task);
 				return OzProcResult.Ok;
 			}
 			return OzProcResult.Error_ObjectRemoved;
