@@ -1,0 +1,31 @@
+using Ozeki;
+using Xunit;
+
+namespace Server.Unit.Tests;
+
+public class SiteMapRulesTests
+{
+    class TestLabeling : OzAppLabeling
+    {
+        public override string ProductName => "Test product";
+        public override string Version => "1.2.3";
+    }
+
+    [Fact]
+    public void PageAddedWithInitParameterIsServedBuiltWithIt()
+    {
+        // An application puts its About page under Help, built with the application's labeling.
+        var root = new OzGSN(OzSiteMap.PageName_Home);
+        root.AddChild("Help").AddChildTypeWithInitParam("About", typeof(Page_About), new OzAppLabeling[] { new TestLabeling() }, OzVisibility.Visible, "Info.svg");
+
+        var request = new OzGSNRequest(null, "About");
+        OzGSN node = root.FindPage(ref request);
+        var container = Assert.IsAssignableFrom<OzGPC_SessionContainer>(node.GetHome());
+
+        OzGPC page = container.GetGPC(new OzHttpRequestParamsBasic { Session = new OzHttpSession("session1") });
+        Assert.IsType<Page_About>(page);
+        string html = page.GetHTML();
+        Assert.Contains("About Test product", html);
+        Assert.Contains("Version: 1.2.3", html);
+    }
+}
