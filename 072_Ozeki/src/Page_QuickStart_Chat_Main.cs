@@ -38,7 +38,7 @@ namespace Ozeki
         private OzGPC CreateCol1()
         {
             OzGPC_List container = new OzGPC_List();
-            container.Orientation = OzGPC_List.ListItemType.Vertical;
+            container.Orientation = OzListItemType.Vertical;
             container.ItemDistance = "0";
             // Server controls come first, then client controls, all in a single full-width column.
             container.Add(CreateDashBoardCol1_ServerControl());
@@ -50,7 +50,7 @@ namespace Ozeki
         private OzGPC CreateDashBoardCol1_ClientControl()
         {
             OzGPC_List content = new OzGPC_List();
-            content.Orientation = OzGPC_List.ListItemType.Vertical;
+            content.Orientation = OzListItemType.Vertical;
             content.ItemDistance = "0";
 
             var elem = content.Add(new OzGPC_SectionSubTitle("Chat client"));
@@ -69,7 +69,7 @@ namespace Ozeki
         private OzGPC CreateDashBoardCol1_ServerControl()
         {
             OzGPC_List content = new OzGPC_List();
-            content.Orientation = OzGPC_List.ListItemType.Vertical;
+            content.Orientation = OzListItemType.Vertical;
             content.ItemDistance = "0";
 
 

@@ -35,7 +35,7 @@ namespace Ozeki
         private OzGPC CreateCol1()
         {
             OzGPC_List content = new OzGPC_List();
-            content.Orientation = OzGPC_List.ListItemType.Vertical;
+            content.Orientation = OzListItemType.Vertical;
             content.ItemDistance = "0";
 
             var elem = content.Add(new OzGPC_SectionSubTitle("Chat network"));
@@ -45,7 +45,7 @@ namespace Ozeki
             content.Add(MyComputerDetailsIcon());
 
             var container = new OzGPC_List();
-            container.Orientation = OzGPC_List.ListItemType.Vertical;
+            container.Orientation = OzListItemType.Vertical;
             container.ItemDistance = "0";
             container.Add(content);
 
@@ -56,7 +56,7 @@ namespace Ozeki
         private OzGPC CreateCol2()
         {
             OzGPC_List content = new OzGPC_List();
-            content.Orientation = OzGPC_List.ListItemType.Vertical;
+            content.Orientation = OzListItemType.Vertical;
             content.ItemDistance = "0";
 
             content.Add(new OzGPC_SectionSubTitle("Network elements"));

@@ -104,7 +104,7 @@ namespace Ozeki
 			OzGPC_Label label = new OzGPC_Label(checkBox.Name);
 			OzGPC_List list = new OzGPC_List
 			{
-				Orientation = OzGPC_List.OzListItemType.Horizontal,
+				Orientation = OzListItemType.Horizontal,
 				ItemDistance = "3px"
 			};
 			list.AddItems(new OzGPC[2] { checkBox, label });
