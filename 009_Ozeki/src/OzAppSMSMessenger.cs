@@ -97,7 +97,7 @@ namespace Ozeki
             menuEdit.AddChildType(PageName_SenderIDs, typeof(Page_SMSMessenger_SenderIDs), OzVisibility.Visible, Icon_SenderID);
             
             var menuHelp = AppSitemap.AddChild("Help", OzVisibility.Visible);
-            menuHelp.AddChildTypeWithInitParam("About", typeof(Page_App_About), new[] { this }, OzVisibility.Visible, "Info.svg");
+            menuHelp.AddChildTypeWithInitParam("About", typeof(Page_About), new[] { this }, OzVisibility.Visible, "Info.svg");
         }
         
         /// <summary>

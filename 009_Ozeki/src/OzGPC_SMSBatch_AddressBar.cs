@@ -287,7 +287,7 @@ namespace Ozeki
             img.CSS.Box.Height = "24px";
             img.CSS.Box.Width = "24px";
             img.CSSUpdate();
-            img.JS.Script.InitScript(OzScriptType.GPC_AfterUpdate);
+            img.JS.Script.InitScript(OzScriptType.OnClick);
             img.JS.OnClick += addressBookShow_OnClick;
 
             return img;
@@ -513,7 +513,7 @@ namespace Ozeki
         public void DisplayAddressBar(string[] columnHeaders)
         {
             var list = new OzGPC_List();
-            list.Orientation = OzGPC_List.OzListItemType.TopRight;
+            list.Orientation = OzListItemType.TopRight;
             list.ItemDistance = "10px";
             list.CSS.Box.Padding = "10px";
             list.CSS.Box.Width = "100%";

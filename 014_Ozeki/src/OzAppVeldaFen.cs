@@ -226,7 +226,7 @@ namespace Ozeki
 
 
             this.AppSitemap.AddChild("Help", OzVisibility.Hidden, "").
-                AddChildTypeWithInitParam("About", typeof(Page_App_About), new OzAppVeldaFen[] { this }, OzVisibility.Visible, "Info.svg", OzSessionType.GroupAdministrators);
+                AddChildTypeWithInitParam("About", typeof(Page_About), new OzAppVeldaFen[] { this }, OzVisibility.Visible, "Info.svg", OzSessionType.GroupAdministrators);
 
             this.createDetailsPages();
         }

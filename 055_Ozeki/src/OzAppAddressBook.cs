@@ -122,7 +122,7 @@ namespace Ozeki
             //File
             menu.AddChild("File", OzVisibility.Visible).AddChildType("Home", typeof(Page_Addressbook_Home), OzVisibility.Visible, "Home.svg");
             //Help
-            menu.AddChild("Help", OzVisibility.Visible).AddChildTypeWithInitParam(PageName_AddressBookAbout, typeof(Page_App_About), new OzAppAddressBook[] { this }, OzVisibility.Visible, "OzekiLogo_top_menu.svg");
+            menu.AddChild("Help", OzVisibility.Visible).AddChildTypeWithInitParam(PageName_AddressBookAbout, typeof(Page_About), new OzAppAddressBook[] { this }, OzVisibility.Visible, "OzekiLogo_top_menu.svg");
 
             return menu;
         }
@@ -143,7 +143,7 @@ namespace Ozeki
 
 
             this.AppSitemap.AddChildType("Home", typeof(Page_Addressbook_Home), OzVisibility.Visible);
-            this.AppSitemap.AddChildTypeWithInitParam(PageName_AddressBookAbout, typeof(Page_App_About), new OzAppAddressBook[] { this }, OzVisibility.Hidden);
+            this.AppSitemap.AddChildTypeWithInitParam(PageName_AddressBookAbout, typeof(Page_About), new OzAppAddressBook[] { this }, OzVisibility.Hidden);
             // The toolbar's "Export" key links here, so the page name must stay in step with it.
             this.AppSitemap.AddChildType(PageName_AddressBookExport, typeof(Page_AddressbookExport), OzVisibility.Visible);
 

@@ -5,7 +5,7 @@ namespace Ozeki
 	public class Page_ChatServer_Availability : OzGPC_TabControl
 	{
 		public Page_ChatServer_Availability()
-			: base(TabPosition.Top, OzGPC_TabControl.TabControlStyle.Fullpage, OzContentStoreMode.None)
+			: base(TabPosition.Top, OzGPC_TabControl.TabControlStyle.Fullpage, OzContentStoreMode.ClientSide)
 		{
 			CSS.Box.Width = "100%";
 			CSS.Box.Height = "100%";

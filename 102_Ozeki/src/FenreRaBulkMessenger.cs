@@ -8,7 +8,7 @@ namespace Ozeki
 	/// manager for this product.
 	/// </summary>
 	[DataContract(Name = "FenreRaBulkMessenger", Namespace = "Ozeki")]
-	public class FenreRaBulkMessenger : FenreRa
+	public class FenreRaBulkMessenger : OzApp
 	{
 		private static readonly Object sync = new Object();
 		private static FenreRaBulkMessenger _instance;
@@ -155,12 +155,12 @@ namespace Ozeki
 			
 			OzGSN help = this.AppSitemap.AddChild("Help");
 			help.AddChildType("Help", typeof(Page_HelpApp_About), visibility: OzVisibility.Visible, icon: "Info.svg");
-			help.AddChildTypeWithInitParam("About", typeof(Page_App_About), new FenreRaLabeling_BulkMessenger[] { FenreRaLabeling_BulkMessenger.Instance }, visibility: OzVisibility.Visible, icon: "OzekiLogo_top_menu.svg");
+			help.AddChildTypeWithInitParam("About", typeof(Page_About), new FenreRaLabeling_BulkMessenger[] { FenreRaLabeling_BulkMessenger.Instance }, visibility: OzVisibility.Visible, icon: "OzekiLogo_top_menu.svg");
 
 			// Hidden entries map the generic Home and manager-list page types to this app's own
 			// pages.
 			this.AppSitemap.AddChildType(OzA_NiceTypeName.Get(OzPageType.Home), typeof(Page_Home_BulkMessenger), OzVisibility.Hidden);
-			this.AppSitemap.AddChildType(OzA_NiceTypeName.Get(OzPageType.NBT_ManagerList), typeof(Page_BulkMessenger_Home), OzVisibility.Hidden);
+			this.AppSitemap.AddChildType(OzA_NiceTypeName.Get(OzPageType.QuickStart), typeof(Page_BulkMessenger_Home), OzVisibility.Hidden);
 
 			this.createDetaisPages();
 		}

@@ -33,7 +33,7 @@ namespace Ozeki
         public Page_QuickStart_SMSWall_Main() : base()
         {
             InitCSS();
-            OzGPC.LogSourceGPC = FenreRaSMSWall.Instance.LogSource;
+            OzGPC.LogSourceGPC = OzAppSMSWall.Instance.LogSource;
         }
 
         /// <summary>
@@ -46,7 +46,7 @@ namespace Ozeki
             this.Clear(false);
             this.init();
             InitCSS();
-            OzGPC.LogSourceGPC = FenreRaSMSWall.Instance.LogSource;
+            OzGPC.LogSourceGPC = OzAppSMSWall.Instance.LogSource;
         }
 
         protected override void CreateColumns()
@@ -224,7 +224,7 @@ namespace Ozeki
             // Turning off text selection stops repeated clicks from highlighting the icon's text.
             _postMessage.CSS.Box.UserSelect = BoxUserSelect.None;
             _postMessage.CSSUpdate();
-            _postMessage.JS.Script.InitScript(OzScriptType.click);
+            _postMessage.JS.Script.InitScript(OzScriptType.OnClick);
             _postMessage.JS.OnClick += PostMessage_OnClick;
             return _postMessage;
         }

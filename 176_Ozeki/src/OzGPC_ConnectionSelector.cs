@@ -104,7 +104,7 @@ namespace Ozeki
 			OzGPC_Label label = new OzGPC_Label(checkBox.Name);
 			OzGPC_List list = new OzGPC_List
 			{
-				Orientation = OzGPC_List.OzListItemType.Horizontal,
+				Orientation = OzListItemType.Horizontal,
 				ItemDistance = "3px"
 			};
 			list.AddItems(new OzGPC[2] { checkBox, label });
@@ -165,7 +165,7 @@ namespace Ozeki
 			};
 			_checkList.AddClass("ComboFilterList");
 			_checkContainer = new OzGPC_ContainerObject();
-			GPC_classes = GPC_classes + " MultiCheckboxContainer";
+			Class = Class + " MultiCheckboxContainer";
 			_checkContainer.CSS.Box.Display = BoxDisplay.Inline_Block;
 			_checkContainer.CSS.Box.Width = "max-content";
 			_checkContainer.CSS.Box.Padding = "0 30px 0 0";
@@ -173,12 +173,12 @@ namespace Ozeki
 			_checkContainer.CSSUpdate();
 			OzGPC_Image image = new OzGPC_Image("OzGPC_SmartWelcome_Cog.svg");
 			image.AddClass("ComboFilterIcon");
-			image.JS.Script.InitScript(OzScriptType.InitHtml, "ConnectionGroupMultiCheckBox('" + _checkContainer.ID + "');");
+			image.JS.Script.InitScript(OzScriptType.OnClick, "ConnectionGroupMultiCheckBox('" + _checkContainer.ID + "');");
 			_checkList.AddItems(image, _checkContainer);
 			base.Model.Filter = _checkList;
-			base.GPC_classes = base.GPC_classes + " ConnectionComboFiltered";
-			OzGPC_Option option = new OzGPC_Option("- No connection found -", "nulloption", selected: false);
-			option.GPC_classes = option.GPC_classes + " ConnectionGroupNullOptionDspNone";
+			base.Class = base.Class + " ConnectionComboFiltered";
+			OzGPC_Option option = new OzGPC_Option("- No connection found -", "nulloption", isSelected: false);
+			option.Class = option.Class + " ConnectionGroupNullOptionDspNone";
 			Combo.AddOption(option);
 		}
 
