@@ -13,7 +13,7 @@ namespace Ozeki
     /// String, byte and address helpers shared by every part of the program. Null input gives an
     /// empty result rather than an exception unless a method says otherwise.
     /// </summary>
-    public static class CyneTraStrings
+    public static partial class CyneTraStrings
     {
         private const string RandomChars = "abcdefghijklmnopqrstuvwxyzABCDEFGHIJKLMNOPQRSTUVWXYZ0123456789";
 
@@ -28,7 +28,7 @@ namespace Ozeki
         /// <summary>
         /// 32 lowercase hex characters of the MD5 of the UTF-8 bytes.
         /// </summary>
-        public static string md5(string input)
+        public static string md5(this string input)
         {
             byte[] hash = MD5.HashData(Encoding.UTF8.GetBytes(input ?? string.Empty));
             return Convert.ToHexString(hash).ToLowerInvariant();
@@ -140,7 +140,7 @@ namespace Ozeki
         /// <summary>
         /// At most maxLength characters; a longer text is cut and ends in "...".
         /// </summary>
-        public static string GetFrontWithDots(this string s, int maxLength)
+        public static string GetFrontWithDots(this string s, int maxLength = 100)
         {
             if (string.IsNullOrEmpty(s) || s.Length <= maxLength) return s ?? string.Empty;
             return s.Substring(0, Math.Max(0, maxLength - 3)) + "...";
@@ -283,7 +283,7 @@ namespace Ozeki
         /// <summary>
         /// The digits of a phone number, with a leading '+' kept.
         /// </summary>
-        public static string ToPhoneNumber(string s)
+        public static string ToPhoneNumber(this string s)
         {
             if (string.IsNullOrEmpty(s)) return string.Empty;
             string trimmed = s.Trim();
@@ -295,7 +295,7 @@ namespace Ozeki
 
         #region HTML and URL
 
-        public static string UrlEncode(string s)
+        public static string UrlEncode(this string s)
         {
             return s == null ? string.Empty : HttpUtility.UrlEncode(s);
         }
@@ -379,7 +379,8 @@ namespace Ozeki
         }
 
         /// <summary>
-        /// Splits "user@domain/station:address"; isDomainUsed tells whether an '@' was given.
+        /// Splits "user@domain/station:address"; the station may also follow a second '@'
+        /// ("user@domain@station"). isDomainUsed tells whether an '@' was given.
         /// </summary>
         public static void GetUsernameAndDomainAndStationAndAddress(string text, out string username, out string domain, out string station, out string address, out bool isDomainUsed)
         {
@@ -406,6 +407,12 @@ namespace Ozeki
                 isDomainUsed = true;
                 domain = rest.Substring(at + 1);
                 rest = rest.Substring(0, at);
+                int stationAt = domain.IndexOf('@');
+                if (stationAt >= 0)
+                {
+                    station = domain.Substring(stationAt + 1);
+                    domain = domain.Substring(0, stationAt);
+                }
             }
             username = rest;
         }
@@ -446,7 +453,7 @@ namespace Ozeki
         /// <summary>
         /// Accepts both '.' and ',' as the decimal mark.
         /// </summary>
-        public static bool TryToDoubleInvariant(string s, out double value)
+        public static bool TryToDoubleInvariant(this string s, out double value)
         {
             value = 0;
             if (string.IsNullOrWhiteSpace(s)) return false;
@@ -577,7 +584,7 @@ namespace Ozeki
             return EncodeToBase64String(s);
         }
 
-        public static string DecodeFromBase64String(string s)
+        public static string DecodeFromBase64String(this string s)
         {
             return Encoding.UTF8.GetString(Convert.FromBase64String(s ?? string.Empty));
         }

@@ -20,6 +20,8 @@ namespace Ozeki
             [OzA_NiceTypeName("Before middle right")]                       Before_middle_right,
             [OzA_NiceTypeName("Before bottom left")]                        Before_bottom_left,
             [OzA_NiceTypeName("Before bottom right")]                       Before_bottom_right,
+            [OzA_NiceTypeName("After")]                                     After,
+            [OzA_NiceTypeName("Below")]                                     Below,
         }
 
         /// <summary>
@@ -38,6 +40,8 @@ namespace Ozeki
                 case LabelPosition.Before_middle_right: return "Before middle right";
                 case LabelPosition.Before_bottom_left: return "Before bottom left";
                 case LabelPosition.Before_bottom_right: return "Before bottom right";
+                case LabelPosition.After: return "After";
+                case LabelPosition.Below: return "Below";
                 default: return "None";
             }
         }
@@ -59,6 +63,8 @@ namespace Ozeki
                 case "Before middle right": return LabelPosition.Before_middle_right;
                 case "Before bottom left": return LabelPosition.Before_bottom_left;
                 case "Before bottom right": return LabelPosition.Before_bottom_right;
+                case "After": return LabelPosition.After;
+                case "Below": return LabelPosition.Below;
                 default: return LabelPosition.None;
             }
         }

@@ -25,6 +25,10 @@ namespace Ozeki
 
         /// <summary>Server PC</summary>
         [OzA_Icon("serverPC_icon_mini.png")]
-        ServerPC = 5
+        ServerPC = 5,
+
+        /// <summary>Laptop</summary>
+        [OzA_Icon("laptop_icon_mini.png")]
+        Laptop = 6
     }
 }

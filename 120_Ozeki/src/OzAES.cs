@@ -61,6 +61,88 @@ namespace Ozeki
             return Convert.FromBase64String(keyBase64);
         }
 
+        /// <summary>
+        /// A new random key of keySize bytes in base64, the form ParseSymmetricKeyString reads.
+        /// </summary>
+        public static string GenerateSymmetricKeyString(int keySize)
+        {
+            return Convert.ToBase64String(GenerateSymmetricKey(keySize));
+        }
+
+        public static string CreateKey(int keySize)
+        {
+            return GenerateSymmetricKeyString(keySize);
+        }
+
+        /// <summary>
+        /// Base64 of the random IV and the encrypted UTF-8 text.
+        /// </summary>
+        public static string EncryptString(string text, byte[] key)
+        {
+            return Convert.ToBase64String(EncryptBytesToBytes(Encoding.UTF8.GetBytes(text ?? string.Empty), key));
+        }
+
+        public static string EncryptString(string text, string keyBase64)
+        {
+            return EncryptString(text, ParseSymmetricKeyString(keyBase64));
+        }
+
+        /// <summary>
+        /// Text made by EncryptString with the same key; null when it cannot be decrypted.
+        /// </summary>
+        public static string DecryptString(string encrypted, string keyBase64)
+        {
+            try
+            {
+                byte[] data = DecryptBytesToBytes(Convert.FromBase64String(encrypted ?? string.Empty), ParseSymmetricKeyString(keyBase64));
+                return data == null ? null : Encoding.UTF8.GetString(data);
+            }
+            catch (FormatException)
+            {
+                return null;
+            }
+        }
+
+        /// <summary>
+        /// Encrypts the file into a new file that starts with the random IV.
+        /// </summary>
+        public static bool AESEncryptFile(string inputFilePath, string outputFilePath, byte[] key, ref RawProgress progress)
+        {
+            try
+            {
+                byte[] iv = RandomNumberGenerator.GetBytes(IvSize);
+                using (var output = File.Open(outputFilePath, FileMode.Create))
+                {
+                    output.Write(iv, 0, iv.Length);
+                    return AESEncryptFileStream(inputFilePath, output, key, iv, ref progress);
+                }
+            }
+            catch (Exception)
+            {
+                return false;
+            }
+        }
+
+        /// <summary>
+        /// Decrypts a file made by AESEncryptFile.
+        /// </summary>
+        public static bool AESDecryptFile(string inputFilePath, string outputFilePath, byte[] key, ref RawProgress progress)
+        {
+            try
+            {
+                using (var input = File.OpenRead(inputFilePath))
+                {
+                    byte[] iv = new byte[IvSize];
+                    if (input.Read(iv, 0, IvSize) != IvSize) return false;
+                    return AESDecryptFileStream(input, outputFilePath, key, iv, ref progress);
+                }
+            }
+            catch (Exception)
+            {
+                return false;
+            }
+        }
+
         public static byte[] EncryptBytesToBytes(byte[] toEncrypt, byte[] key)
         {
             using (var aes = Aes.Create())

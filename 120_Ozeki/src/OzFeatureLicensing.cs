@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 
 namespace Ozeki
 {
@@ -33,6 +34,34 @@ namespace Ozeki
         }
 
         public event EventHandler OnLicenseUpdated;
+
+        /// <summary>
+        /// The texts products show about their licenses, by "PRODUCT.Kind" (Kind: WillExpire,
+        /// Expired, Trial, PurchaseURL).
+        /// </summary>
+        public ConcurrentDictionary<string, string> LicenseMessages { get; } = new ConcurrentDictionary<string, string>();
+
+        /// <summary>
+        /// By product code: whether the product's license messages are to be shown now.
+        /// </summary>
+        public ConcurrentDictionary<string, Func<bool>> LicenseMessageRelevant { get; } = new ConcurrentDictionary<string, Func<bool>>();
+
+        /// <summary>
+        /// A license message to show the user (e.g. as a tray notice).
+        /// </summary>
+        public event EventHandler<OzEventArgs<string>> OnLicenseMessageNotification;
+
+        /// <summary>
+        /// The day the program was installed, as the kernel configuration records it.
+        /// </summary>
+        public DateTime InstallDate
+        {
+            get
+            {
+                OzConf_KernelBase config = OzConfigManager.Instance.Select<OzConf_KernelBase>(OzConf_KernelBase.ConfigID);
+                return config == null ? OzDateTime.Now : config.installDate;
+            }
+        }
 
         public void CallOnLicenseCodesUpdated()
         {

@@ -1,4 +1,7 @@
 using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Net.NetworkInformation;
 using System.Reflection;
 
 namespace Ozeki
@@ -27,11 +30,69 @@ namespace Ozeki
         }
 
         /// <summary>
-        /// The version of the program (its main assembly).
+        /// The version of the program (its main assembly, or the one the version part loads).
         /// </summary>
-        public static Version MasterVersion { get; } = typeof(OzFeatureMyComputer).Assembly.GetName().Version ?? new Version(1, 0, 0);
+        public static Version MasterVersion { get; set; } = typeof(OzFeatureMyComputer).Assembly.GetName().Version ?? new Version(1, 0, 0);
+
+        /// <summary>
+        /// The day the program was released; MinValue when it is not known.
+        /// </summary>
+        public static DateTime ReleaseDate { get; set; } = DateTime.MinValue;
 
         public static bool EnableDiagnostics;
+
+        /// <summary>
+        /// Turns diagnostic data collection on in the kernel configuration; it takes effect at the
+        /// next start.
+        /// </summary>
+        public static void TurnOnDiagnostics()
+        {
+            saveDiagnostics(true);
+        }
+
+        public static void TurnOffDiagnostics()
+        {
+            saveDiagnostics(false);
+        }
+
+        private static void saveDiagnostics(bool enabled)
+        {
+            OzConf_KernelBase config = OzConfigManager.Instance.Select<OzConf_KernelBase>(OzConf_KernelBase.ConfigID);
+            if (config == null) return;
+            config.EnableDiagnostics = enabled;
+            OzConfigManager.Instance.UpdateItem(config);
+        }
+
+        /// <summary>
+        /// This computer's hardware ID, the one licenses are bound to.
+        /// </summary>
+        public static string HardwareID
+        {
+            get { return OzHardware.Instance.ID; }
+        }
+
+        public OzHardware Hardware
+        {
+            get { return OzHardware.Instance; }
+        }
+
+        /// <summary>
+        /// The computer's network name.
+        /// </summary>
+        public string DeviceName
+        {
+            get { return Environment.MachineName; }
+        }
+
+        /// <summary>
+        /// The name people know this computer by; the network name until one is set. Kept in the
+        /// kernel configuration.
+        /// </summary>
+        public string DeviceNameFriendly
+        {
+            get { return OzConfigManager.Instance.LoadStringFromKernelConfig("DeviceNameFriendly", DeviceName); }
+            set { OzConfigManager.Instance.SaveStringInKernelConfig("DeviceNameFriendly", value ?? DeviceName); }
+        }
 
         public static OzStartupState StartupState { get; private set; } = OzStartupState.Stopped;
 
@@ -51,6 +112,113 @@ namespace Ozeki
 
         public event EventHandler<OzEventArgs<string>> OnIPUpdated;
 
+        /// <summary>
+        /// The IPv4 address of the default network interface, or null when there is none.
+        /// </summary>
+        public string IPAddress
+        {
+            get { return OzNetworkInfo.Instance.DefaultIP?.ToString(); }
+        }
+
+        /// <summary>
+        /// The public addresses other parties reported for this computer, with the time each was
+        /// last reported.
+        /// </summary>
+        public ConcurrentDictionary<string, DateTime> PublicIPAddresses { get; } = new ConcurrentDictionary<string, DateTime>();
+
+        /// <summary>
+        /// The public address reported last; null while none is known.
+        /// </summary>
+        public string PublicIPAddress { get; private set; }
+
+        /// <summary>
+        /// Records the public address another party saw this computer from.
+        /// </summary>
+        public void RegisterPublicIP(string ip)
+        {
+            if (string.IsNullOrWhiteSpace(ip)) return;
+            ip = ip.Trim();
+            PublicIPAddresses[ip] = OzDateTime.Now;
+            if (PublicIPAddress == ip) return;
+            PublicIPAddress = ip;
+            OzLogger.Log(LogSource, LogLevel.Info, "Public IP address: " + ip);
+            CallOnIPUpdated(ip);
+        }
+
+        public bool IsNetworkConnectionAvailable()
+        {
+            return NetworkInterface.GetIsNetworkAvailable();
+        }
+
+        public event EventHandler OnNetworkConnectionEstablished;
+
+        public event EventHandler OnNetworkConnectionLost;
+
+        /// <summary>
+        /// Raised when the computer resumes from sleep.
+        /// </summary>
+        public event EventHandler OnWakeUp;
+
+        public void CallOnComputerPowerModeResume()
+        {
+            OnWakeUp.Raise(this, EventArgs.Empty);
+        }
+
+        /// <summary>
+        /// Nothing in the program follows a suspend; the platform part reports it for the log.
+        /// </summary>
+        public void CallOnComputerPowerModeSuspend()
+        {
+        }
+
+        /// <summary>
+        /// Nothing in the program follows battery or power source changes.
+        /// </summary>
+        public void CallOnComputerPowerModeStatusChange()
+        {
+        }
+
+        private readonly List<Action> _startActions = new List<Action>();
+        private readonly List<Action> _stopActions = new List<Action>();
+
+        /// <summary>
+        /// A platform part's action to run when this feature starts (e.g. watching power events).
+        /// </summary>
+        public void RegisterStartActions(Action action)
+        {
+            if (action != null) lock (_startActions) _startActions.Add(action);
+        }
+
+        public void RegisterStopActions(Action action)
+        {
+            if (action != null) lock (_stopActions) _stopActions.Add(action);
+        }
+
+        private static void runActions(List<Action> actions)
+        {
+            Action[] copy;
+            lock (actions) copy = actions.ToArray();
+            foreach (Action action in copy) action();
+        }
+
+        private void networkInfo_OnInternetConnectionAvailabilityChange(object sender, OzEventArgs<bool> e)
+        {
+            if (e.Item)
+                OnNetworkConnectionEstablished.Raise(this, EventArgs.Empty);
+            else
+                OnNetworkConnectionLost.Raise(this, EventArgs.Empty);
+        }
+
+        private static readonly OzDiskDriveMonitor _diskDriveMonitor = new OzDiskDriveMonitor();
+
+        /// <summary>
+        /// Tells when drives come and go.
+        /// </summary>
+        public static OzDiskDriveMonitor DiskDriveMonitor
+        {
+            get { return _diskDriveMonitor; }
+        }
+
         public event EventHandler OnNetworkEnvironmentChanged;
 
         public void CallOnIPUpdated(string ip)
@@ -67,6 +235,8 @@ namespace Ozeki
         {
             StartupState = OzStartupState.Starting;
             OzLogger.Log(LogSource, LogLevel.Info, "Station ID: " + StationID + ", version " + MasterVersion);
+            OzNetworkInfo.Instance.OnInternetConnectionAvailabilityChange += networkInfo_OnInternetConnectionAvailabilityChange;
+            runActions(_startActions);
         }
 
         protected override void DoStartCompleted()
@@ -76,6 +246,8 @@ namespace Ozeki
 
         protected override void DoStop()
         {
+            OzNetworkInfo.Instance.OnInternetConnectionAvailabilityChange -= networkInfo_OnInternetConnectionAvailabilityChange;
+            runActions(_stopActions);
             StartupState = OzStartupState.Stopped;
         }
     }

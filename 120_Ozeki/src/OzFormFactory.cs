@@ -634,7 +634,33 @@ namespace Ozeki
                 case OzA.LabelPosition.Above:
                     SetLabelPositionAbove(inputTD, prop, trList, lname);
                     break;
+                case OzA.LabelPosition.After:
+                case OzA.LabelPosition.Below:
+                    // The label goes after or below the input (see CreateTRs); the empty cell keeps
+                    // the input in the second column.
+                    tr.AddTableData(new OzGPC_TableData());
+                    break;
             }
+        }
+
+        /// <summary>
+        /// The label of a field whose label stands after or below its input; null without label
+        /// text.
+        /// </summary>
+        private static OzGPC_Label CreateLabelBesideInput(OzPropertyTreeItem prop)
+        {
+            string lname = prop.FormAttr.Label;
+            if (String.IsNullOrEmpty(lname) || lname == "_EMPTY_") return null;
+            OzGPC_Label label = new OzGPC_Label(lname.Trim(), OzGPC_Label.ContentMode.Raw)
+            {
+                Class = prop.FormAttr.LabelPosition == OzA.LabelPosition.After ? "VerticalLabel" : Generatorclassleft,
+            };
+            if (!string.IsNullOrEmpty(prop.FormAttr.CSSLabel))
+            {
+                label.CSS.BuildCSSFromString(prop.FormAttr.CSSLabel);
+                label.CSSUpdate();
+            }
+            return label;
         }
 
         private void SetLabelPositionAbove(OzGPC_TableData td, OzPropertyTreeItem prop, List<OzGPC_TableRow> trList, string lname)
@@ -692,6 +718,10 @@ namespace Ozeki
             list.Add(ozgpc);
             // attribute
             OzA_Form attrComp = prop.FormAttr;
+            OzGPC_Label labelBeside = attrComp.LabelPosition == OzA.LabelPosition.After || attrComp.LabelPosition == OzA.LabelPosition.Below
+                ? CreateLabelBesideInput(prop) : null;
+            if (labelBeside != null && attrComp.LabelPosition == OzA.LabelPosition.After)
+                list.Add(labelBeside);
             if (!String.IsNullOrEmpty(attrComp.After))
             {
                 OzGPC_Label after = new OzGPC_Label(attrComp.After, OzGPC_Label.ContentMode.Raw)
@@ -721,6 +751,14 @@ namespace Ozeki
             }
             inputTD.Element = list;
             trList.Add(tr);
+            if (labelBeside != null && attrComp.LabelPosition == OzA.LabelPosition.Below)
+            {
+                OzGPC_TableRow labelTR = new OzGPC_TableRow();
+                if (!(ozgpc is IOzInputCollection))
+                    labelTR.AddTableData(new OzGPC_TableData());
+                labelTR.AddTableData(new OzGPC_TableData(labelBeside));
+                trList.Add(labelTR);
+            }
             // below
             if (!String.IsNullOrEmpty(attrComp.Below))
             {

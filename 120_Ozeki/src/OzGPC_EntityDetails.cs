@@ -875,6 +875,10 @@ namespace Ozeki
                 if (tp == null)
                     continue;
 
+                // A tab whose button visibility names an audience is left out for other users.
+                if (!tp.ButtonVisible.Admits(r?.Session?.UserID))
+                    continue;
+
                 AddTab(tp);
                 added = true;
             }
@@ -926,7 +930,7 @@ namespace Ozeki
             OzGPC_Button button = null;
 
             // create a button
-            if (tabPage.ButtonVisible != OzVisibility.Visible)
+            if (tabPage.ButtonVisible != OzVisibility.Visible && !tabPage.ButtonVisible.NamesAudience())
                 return null;
 
             button = CreateQuickButton(tabPage.Label, tabPage.ButtonIcon, tabPage.ButtonStyle);

@@ -377,11 +377,14 @@ namespace Ozeki
         #region Access
 
         /// <summary>
-        /// Guests' pages are open to all; administrators see everything; others need to be in one
-        /// of the allowed groups of the nearest node that names any.
+        /// A node whose visibility names its audience (guests, logged-in users, administrators,
+        /// system users) is open to that audience alone. Otherwise guests' pages are open to all;
+        /// administrators see everything; others need to be in one of the allowed groups of the
+        /// nearest node that names any.
         /// </summary>
         public bool CanView(string userID)
         {
+            if (Visibility.NamesAudience()) return Visibility.Admits(userID);
             for (OzGSN n = this; n != null; n = n.Parent)
             {
                 if (n._allowedUserGroups == null || n._allowedUserGroups.Count == 0) continue;

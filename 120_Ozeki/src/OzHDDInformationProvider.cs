@@ -42,6 +42,29 @@ namespace Ozeki
 
         public abstract string Name(int index);
 
+        /// <summary>
+        /// Bytes in gigabytes (1024³ bytes), rounded to the given decimals.
+        /// </summary>
+        public double GetGigabytes(long bytes, int decimals)
+        {
+            return Math.Round(bytes / 1024d / 1024d / 1024d, decimals);
+        }
+
+        /// <summary>
+        /// The size in bytes of the files in the program's folder (the one the executable is in).
+        /// </summary>
+        public long GetExeParentFolderSize(SearchOption searchOption)
+        {
+            try
+            {
+                return new DirectoryInfo(AppContext.BaseDirectory).EnumerateFiles("*", searchOption).Sum(f => f.Length);
+            }
+            catch (Exception)
+            {
+                return 0;
+            }
+        }
+
         public virtual void Stop()
         {
             _started = false;

@@ -85,20 +85,33 @@ namespace Ozeki
             }
             if (Directory.Exists(file))
                 file = Path.Combine(file, "index.html");
-            if (!File.Exists(file))
-                return false;
+            return ResponseFromFileResource(context, file);
+        }
 
+        /// <summary>
+        /// Sends the file (a full path, typed by its extension) and returns true, or returns false
+        /// when it does not exist.
+        /// </summary>
+        public static bool ResponseFromFileResource(IOzHttpListenerContext context, string filePath)
+        {
+            if (string.IsNullOrEmpty(filePath) || !File.Exists(filePath))
+                return false;
+            using (var stream = File.OpenRead(filePath))
+            {
+                send(context, Path.GetExtension(filePath), stream);
+            }
+            return true;
+        }
+
+        private static void send(IOzHttpListenerContext context, string extension, Stream content)
+        {
             var response = context.Response;
             response.StatusCode = 200;
-            response.ContentType = OzHTTPContentType.GetMimeType(Path.GetExtension(file));
-            using (var stream = File.OpenRead(file))
-            {
-                response.ContentLength64 = stream.Length;
-                if (!string.Equals(context.Request.HttpMethod, "HEAD", StringComparison.OrdinalIgnoreCase))
-                    stream.CopyTo(response.OutputStream);
-            }
+            response.ContentType = OzHTTPContentType.GetMimeType(extension);
+            response.ContentLength64 = content.Length;
+            if (!string.Equals(context.Request.HttpMethod, "HEAD", StringComparison.OrdinalIgnoreCase))
+                content.CopyTo(response.OutputStream);
             response.Close();
-            return true;
         }
 
         public static void Response_404(IOzHttpListenerContext context)

@@ -162,10 +162,13 @@ namespace Ozeki
         }
 
         /// <summary>
-        /// Pages open to guests are shown to everybody; the others only to a logged-in user.
+        /// Pages open to guests are shown to everybody; the others only to a logged-in user. A
+        /// page whose visibility names its audience is shown to that audience alone.
         /// </summary>
         private static bool isAllowed(OzGSN gsn, OzHttpSession session)
         {
+            if (gsn.Visibility.NamesAudience())
+                return gsn.Visibility.Admits(session.UserID);
             if (gsn.AllowedUserGroups.ContainsKey(OzUserGroupManager.Instance.GroupGuests.ID))
                 return true;
             return session.IsLoggedIn;

@@ -8,6 +8,18 @@ namespace Ozeki
     /// </summary>
     public static class OzHttpUtility
     {
+        /// <summary>
+        /// The parameters of a query ("a=1&amp;b=2"; a whole URL's query part is taken from its
+        /// '?'), decoded with the encoding (UTF-8 when none is given).
+        /// </summary>
+        public static System.Collections.Specialized.NameValueCollection ParseQueryString(string query, System.Text.Encoding encoding = null)
+        {
+            query ??= "";
+            int q = query.IndexOf('?');
+            if (q >= 0) query = query.Substring(q + 1);
+            return HttpUtility.ParseQueryString(query, encoding ?? System.Text.Encoding.UTF8);
+        }
+
         public static string UrlDecode(string s)
         {
             return s == null ? "" : HttpUtility.UrlDecode(s);

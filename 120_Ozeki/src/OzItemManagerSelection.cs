@@ -38,5 +38,24 @@ namespace Ozeki
         {
             return base.MasterRemove(item, raiseEvent, false);
         }
+
+        /// <summary>
+        /// GridWithFormSelect gives the grid whose new-item form chooses from the selection source;
+        /// the other types give the manager's own grid, form or both.
+        /// </summary>
+        public OzGPC Admin(OzEntityDescription entityDescription, OzAdminTypeForSelection type)
+        {
+            switch (type)
+            {
+                case OzAdminTypeForSelection.GridWithFormSelect:
+                    return new OzGPC_GWF_Selection<T>(this, entityDescription ?? OzEntityDescription.Create(typeof(T)));
+                case OzAdminTypeForSelection.Grid:
+                    return Admin(entityDescription, OzAdminType.Grid);
+                case OzAdminTypeForSelection.Form:
+                    return Admin(entityDescription, OzAdminType.Form);
+                default:
+                    return Admin(entityDescription, OzAdminType.GridWithForm);
+            }
+        }
     }
 }

@@ -13,5 +13,9 @@ namespace Ozeki
         [OzA_NiceTypeName("TRIAL")] Trial = 0,
         [OzA_NiceTypeName("ACTIVATED")] Activated = 1,
         [OzA_NiceTypeName("EXPIRED")] Expired = 2,
+        /// <summary>
+        /// No license of the product is stored.
+        /// </summary>
+        [OzA_NiceTypeName("NOT LICENSED")] NotLicensed = 3,
     }
 }

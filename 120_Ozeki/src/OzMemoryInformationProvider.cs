@@ -28,6 +28,11 @@ namespace Ozeki
         /// </summary>
         public double InstalledCapacity { get { return GetCapacity(); } }
 
+        /// <summary>
+        /// The installed memory for people, e.g. "15.6 GB".
+        /// </summary>
+        public string RamCapacity { get { return InstalledCapacity.ToString("0.#", System.Globalization.CultureInfo.InvariantCulture) + " GB"; } }
+
         public abstract ulong FreePhysicalMemory();
         public abstract ulong FreeVirtualMemory();
         protected abstract double GetCapacity();

@@ -39,6 +39,14 @@ namespace Ozeki
         public OzManagedNetworkInterface PrimaryIPv4Interface;
         public OzManagedNetworkInterface PrimaryIPv6Interface;
 
+        /// <summary>
+        /// The interface of the default IPv4 route.
+        /// </summary>
+        public NetworkInterface PrimaryNetworkInterface
+        {
+            get { return GetDefaultIPv4Interface(); }
+        }
+
         public OzNetworkSpeed Speed;
 
         public List<IPAddress> GetIPAddresses()

@@ -226,7 +226,8 @@ namespace Ozeki
         public enum OzPrivateKeyProtectionAlgorithm
         {
             AES_128_CFB,
-            AES_256_CFB
+            AES_256_CFB,
+            AES_256_CBC
         }
 
         // ### CONSTRUCTORS
@@ -308,7 +309,7 @@ namespace Ozeki
                     if (OzPrivateKeyProtectionAlgorithm.AES_128_CFB == privateKeyProtectionAlgorithm)
                         algorithm = "AES-128-CFB";
                     else
-                        algorithm = "AES-256-CFB";
+                        algorithm = privateKeyProtectionAlgorithm == OzPrivateKeyProtectionAlgorithm.AES_256_CBC ? "AES-256-CBC" : "AES-256-CFB";
                     pemObj = new MiscPemGenerator(keyPair, algorithm, pass, sr);
                 }
                 else

@@ -22,9 +22,9 @@ public class Page_Routing_Filtered : OzGPC_List {
         CSSUpdate();
 
         if (type == OzAdminType.Grid) {
-            // The Grid type asks the manager for a GridWithForm admin control and hides checkboxes
-            // and removal, so rows cannot be deleted from this list.
-            Grid = (OzRoutingRuleManager.Instance.Admin(OzAdminType.GridWithForm) as OzGPC_Grid<OzRoutingRule>)!;
+            // The Grid type shows the grid alone and hides checkboxes and removal, so rows cannot
+            // be deleted from this list.
+            Grid = (OzRoutingRuleManager.Instance.Admin(OzAdminType.Grid) as OzGPC_Grid<OzRoutingRule>)!;
             Grid.FilterManager.CheckBoxesVisible = OzVisibility.Hidden;
             Grid.Display.RemoveVisible = OzVisibility.Hidden;
 

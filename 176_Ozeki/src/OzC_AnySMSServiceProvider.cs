@@ -55,7 +55,7 @@ namespace Ozeki
         //-----------------------------------------------------------------------------------------//
         public override OzVisibility GetVisiblity()
         {
-            return OzVisibility.Logged_in_Admin;
+            return OzVisibility.AdminOnly;
         }
 
         public static OzC_AnySMSServiceProvider CreateAnySMSConnection()

@@ -35,7 +35,7 @@ namespace Ozeki
             TabPage = "Advanced",
             GroupBox = "SSL",
             Type = typeof(OzGPC_CheckBox),
-            LabelPosition = OzA.LabelPosition.Right,
+            LabelPosition = OzA.LabelPosition.After,
             GroupBoxHidden = true,
             Description = "Use SSL connection to encrypt the communication.",
             Popup = "This protocol does not offer encryption by default. People monitoring the network might be able to read the messages sent through the link. " +

@@ -122,7 +122,7 @@ namespace Ozeki
 
             providedTabs.Add(new OzProvidedTabPage
                 ("Help", new OzGPC_SMSClient_Http_Help(),
-                "OzQuestion_TypeIcon.svg", OzVisibility.EnabledAndVisible, "OzBlueControlButton OzControlButton", false));
+                "OzQuestion_TypeIcon.svg", OzVisibility.Visible, "OzBlueControlButton OzControlButton", false));
 
             return providedTabs;
         }

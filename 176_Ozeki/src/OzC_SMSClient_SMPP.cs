@@ -275,7 +275,7 @@ DescriptionTitle="IP SMS connections (SMS)", Order = -990)]
 			// The PDU decoder tab is appended after the tabs from the base class.
 			List<OzProvidedTabPage> tabs = base.GetTabs(r);
 			OzGPC gpc = new OzGPC_Smpp_Test_PduDecoder();
-			tabs.Add(new OzProvidedTabPage("PDU Decoder", gpc, "SuperNode_top_menu.png", OzVisibility.OnScreen, "OzBlueControlButton OzControlButton", false));
+			tabs.Add(new OzProvidedTabPage("PDU Decoder", gpc, "SuperNode_top_menu.png", OzVisibility.Visible, "OzBlueControlButton OzControlButton", false));
 			return tabs;
 		}
 		#endregion Public

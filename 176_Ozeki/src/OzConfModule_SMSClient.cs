@@ -115,7 +115,7 @@ namespace Ozeki
                  Popup = "If you enable this option this connection will go into connected state automatically, when the system is started.",
                  Label = "",
                  After = "Connect on startup",
-                 LabelPosition = OzA.LabelPosition.Right,
+                 LabelPosition = OzA.LabelPosition.After,
                  GroupBox = "Startup",
                   TabPage = "Advanced",
                   GroupBoxHidden = true)]

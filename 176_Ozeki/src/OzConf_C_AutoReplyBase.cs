@@ -14,7 +14,7 @@ namespace Ozeki
 		/// The empty Label with After text places the caption next to the checkbox. It defaults to
 		/// false, so replies go back along the route the original message came in on.
 		/// </summary>
-		[OzA_Form("UseRoutingTable", Label = "", LabelPosition = OzA.LabelPosition.Left, After = "Use routing table for replies", Type = typeof(OzGPC_CheckBox), Description = "By default response messages are sent through the same route where the original message came in. You may prevent this behaviour and switch to the routing table by checking the following checkbox.", TabPage = "Advanced", GroupBox = "Routing", GroupBoxHidden = true)]
+		[OzA_Form("UseRoutingTable", Label = "", LabelPosition = OzA.LabelPosition.Before, After = "Use routing table for replies", Type = typeof(OzGPC_CheckBox), Description = "By default response messages are sent through the same route where the original message came in. You may prevent this behaviour and switch to the routing table by checking the following checkbox.", TabPage = "Advanced", GroupBox = "Routing", GroupBoxHidden = true)]
 		[DataMember]
 		public bool UseRoutingTable
 		{

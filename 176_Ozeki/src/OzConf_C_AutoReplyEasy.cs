@@ -32,7 +32,7 @@ namespace Ozeki
         [System.Runtime.Serialization.DataMember]
         [OzA_Form("AutoReplyScript", Label = "Reply message",
             TabPage = "General", GroupBox = GROUPBOX_AUTOREPLY,
-            Type = typeof(OzGPC_TextArea), LabelPosition = OzA.LabelPosition.Left,
+            Type = typeof(OzGPC_TextArea), LabelPosition = OzA.LabelPosition.Before,
             CSSStyle = "min-width: 330px; max-width: 400px; min-height: 100px; height: 220px; width: 330px;")]
         public virtual string AutoReplyScript { get; set; }
 

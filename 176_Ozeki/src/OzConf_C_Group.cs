@@ -32,7 +32,7 @@ namespace Ozeki
 			set;
 		}
 
-		[OzA_Form("Members", Label = "Member configuration", Type = typeof(OzGPC_ConnectionSelector), GroupBox = "Members", Description = "You can configure the connection group members below. Choose an extension from the 'available connection list' and click 'Add' to add the connection to the members list.", Order = 50, LabelPosition = OzA.LabelPosition.Left, TabPage = "General")]
+		[OzA_Form("Members", Label = "Member configuration", Type = typeof(OzGPC_ConnectionSelector), GroupBox = "Members", Description = "You can configure the connection group members below. Choose an extension from the 'available connection list' and click 'Add' to add the connection to the members list.", Order = 50, LabelPosition = OzA.LabelPosition.Before, TabPage = "General")]
 		public OzGroupConnectionList Members
 		{
 			get

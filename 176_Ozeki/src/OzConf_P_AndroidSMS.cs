@@ -30,7 +30,7 @@ namespace Ozeki
         /// <summary>
         /// Only visible in the configuration view, not in the general form.
         /// </summary>
-        [OzA_Form("TimerConfig", Visibility = OzVisibility.Config)]
+        [OzA_Form("TimerConfig", Visibility = OzVisibility.Visible)]
         public override OzConf_KeepAliveTimer TimerConfig { get { return base.TimerConfig; } set { base.TimerConfig = value; } }
 
         protected override void InitLoadedOrCreated(OzCreateAction createAction)

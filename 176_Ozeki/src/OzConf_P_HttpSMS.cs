@@ -29,7 +29,7 @@ namespace Ozeki
         [OzA_Form("URL_Forward_Text_Gsm7",
                GroupBox = "Text messages",
                TabPage = "General",
-               LabelPosition = OzA.LabelPosition.Top,
+               LabelPosition = OzA.LabelPosition.Above,
                Type = typeof(OzGPC_TextArea_3Lines),
                Label = "HTTP URL to be called to submit a plain text SMS",
             CSSStyle = "width: 100%; resize: vertical;")]
@@ -87,7 +87,7 @@ namespace Ozeki
                     Label = "",
                     GroupBox = "Text messages",
                     TabPage = "General",
-                    LabelPosition = OzA.LabelPosition.Top,
+                    LabelPosition = OzA.LabelPosition.Above,
                     Type = typeof(OzGPC_TextArea_2Lines),
                     Description = "Body of the request",
                     Popup = "If filled in HTTP POST will be used",
@@ -99,7 +99,7 @@ namespace Ozeki
                 Label = "",
                 GroupBox = "Text messages",
                 TabPage = "General",
-                LabelPosition = OzA.LabelPosition.Top,
+                LabelPosition = OzA.LabelPosition.Above,
                 Type = typeof(OzGPC_CheckBox),
                 After = "URL-encode body")]
         [DataMember]
@@ -113,7 +113,7 @@ namespace Ozeki
                GroupBox = "Unicode messages",
                 TabPage = "SMS",
                 GroupBoxHidden = true,
-               LabelPosition = OzA.LabelPosition.Top,
+               LabelPosition = OzA.LabelPosition.Above,
                Type = typeof(OzGPC_TextArea_3Lines),
                Label = "HTTP URL to be called to submit a unicode text SMS",
             CSSStyle = "width: 100%; resize: vertical;")]
@@ -123,7 +123,7 @@ namespace Ozeki
                     Label = "",
                     GroupBox = "Unicode messages",
                     TabPage = "SMS",
-                    LabelPosition = OzA.LabelPosition.Top,
+                    LabelPosition = OzA.LabelPosition.Above,
                     Type = typeof(OzGPC_TextArea_2Lines),
                     Description = "Body of the request",
                     Popup = "If filled in HTTP POST will be used",
@@ -135,7 +135,7 @@ namespace Ozeki
                    Label = "",
                    GroupBox = "Unicode messages",
                    TabPage = "SMS",
-                   LabelPosition = OzA.LabelPosition.Top,
+                   LabelPosition = OzA.LabelPosition.Above,
                    Type = typeof(OzGPC_CheckBox),
                    After = "URL-encode body")]
         [DataMember]
@@ -149,7 +149,7 @@ namespace Ozeki
                     GroupBox = "Binary messages",
                     TabPage = "SMS",
                    GroupBoxHidden = true,
-                    LabelPosition = OzA.LabelPosition.Top,
+                    LabelPosition = OzA.LabelPosition.Above,
                     Type = typeof(OzGPC_TextArea_3Lines),
                     Label = "HTTP URL to be called to submit a binary SMS",
                     CSSStyle = "width: 100%; resize: vertical;")]
@@ -159,7 +159,7 @@ namespace Ozeki
                     Label = "",
                     GroupBox = "Binary messages",
                     TabPage = "SMS",
-                    LabelPosition = OzA.LabelPosition.Top,
+                    LabelPosition = OzA.LabelPosition.Above,
                     Type = typeof(OzGPC_TextArea_2Lines),
                     Description = "Body of the request",
                     Popup = "If filled in HTTP POST will be used",
@@ -171,7 +171,7 @@ namespace Ozeki
           Label = "",
           GroupBox = "Binary messages",
           TabPage = "SMS",
-          LabelPosition = OzA.LabelPosition.Top,
+          LabelPosition = OzA.LabelPosition.Above,
           Type = typeof(OzGPC_CheckBox),
           After = "URL-encode body")]
         [DataMember]
@@ -184,7 +184,7 @@ namespace Ozeki
         [OzA_Form("EnablePolling",
             Label = "",
             After = "Enable HTTP polling",
-            LabelPosition = OzA.LabelPosition.Top,
+            LabelPosition = OzA.LabelPosition.Above,
             GroupBox = "Polling",
             TabPage = "Polling",
             GroupBoxHidden = true,
@@ -216,7 +216,7 @@ namespace Ozeki
             GroupBox = "Polling",
             TabPage = "Polling",
             GroupBoxHidden = true,
-            LabelPosition = OzA.LabelPosition.Top,
+            LabelPosition = OzA.LabelPosition.Above,
             Type = typeof(OzGPC_TextArea_2Lines),
             CSSStyle = "width: 100%; resize: vertical;")]
         public string URL_Polling { get; set; }
@@ -233,7 +233,7 @@ namespace Ozeki
             GroupBoxHidden = true,
             Description = "Delivery reports provide information about what happened to a downloaded message.",
             After = "Enable status reporting",
-            LabelPosition = OzA.LabelPosition.Top)]
+            LabelPosition = OzA.LabelPosition.Above)]
         public bool EnabledStatusReporting { get; set; }
 
         /// <summary>
@@ -242,7 +242,7 @@ namespace Ozeki
         [DataMember]
         [OzA_Form("URL_Report_Submitted",
             Label = "Successful submit",
-            LabelPosition = OzA.LabelPosition.Top,
+            LabelPosition = OzA.LabelPosition.Above,
             TabPage = "Polling",
             GroupBox = "Status",
             Type = typeof(OzGPC_TextArea),
@@ -255,7 +255,7 @@ namespace Ozeki
             TabPage = "Polling",
             GroupBox = "Status",
             Label = "Successful delivery",
-            LabelPosition = OzA.LabelPosition.Top,
+            LabelPosition = OzA.LabelPosition.Above,
             Type = typeof(OzGPC_TextArea),
             CSSStyle = "width: 100%; resize: vertical;",
             Popup = "HTTP URL to be called when a message is successfully delivered to the handset:")]
@@ -266,7 +266,7 @@ namespace Ozeki
             TabPage = "Polling",
             GroupBox = "Status",
             Label = "Delivery error",
-            LabelPosition = OzA.LabelPosition.Top,
+            LabelPosition = OzA.LabelPosition.Above,
             Type = typeof(OzGPC_TextArea),
             CSSStyle = "width: 100%; resize: vertical;",
             Description = "HTTP URL to be called in case of message delivery errors")]
@@ -306,7 +306,7 @@ namespace Ozeki
                     TabPage = TABPAGE_ADVANCED,
                     GroupBox = "HTTP options",
                     Type = typeof(OzGPC_TextArea_2Lines),
-                    LabelPosition = OzA.LabelPosition.Top,
+                    LabelPosition = OzA.LabelPosition.Above,
                     CSSStyle = "width: 100%; resize: vertical;")]
         public string POSTContentType { get; set; }
 
@@ -327,7 +327,7 @@ namespace Ozeki
         [DataMember]
         [OzA_Form("CanLog",
         Label = "",
-        LabelPosition = OzA.LabelPosition.Top,
+        LabelPosition = OzA.LabelPosition.Above,
         Order = 1001,
         After = "Log communication at HTTP protocol layer",
           TabPage = "Advanced",

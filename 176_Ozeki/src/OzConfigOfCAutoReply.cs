@@ -44,7 +44,7 @@ namespace Ozeki
         [DataMember]
         [OzA_Form("AutoReplyScriptFile",
                Label = "Auto reply script file",
-               LabelPosition = OzA.LabelPosition.Top,
+               LabelPosition = OzA.LabelPosition.Above,
                CSSStyle = "width: 330px",
                TabPage = "General",
                GroupBox = "Autoreply",
@@ -61,7 +61,7 @@ namespace Ozeki
             TabPage = "General",
             GroupBox = "Autoreply",
             Type = typeof(OzGPC_TextArea),
-            LabelPosition = OzA.LabelPosition.Top,
+            LabelPosition = OzA.LabelPosition.Above,
             CSSStyle = "min-width: 330px; max-width: 400px; min-height: 100px; height: 220px; width: 330px;")]
         public override string AutoReplyScript { get; set; }
 
@@ -71,7 +71,7 @@ namespace Ozeki
         [DataMember]
         [OzA_Form("IsDeliveryReportRequested",
             Label = "",
-            LabelPosition = OzA.LabelPosition.Top,
+            LabelPosition = OzA.LabelPosition.Above,
             TabPage = "Advanced",
             GroupBox = "Delivery reports",
             GroupBoxHidden = true,

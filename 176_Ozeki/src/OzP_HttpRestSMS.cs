@@ -464,7 +464,7 @@ namespace Ozeki
         {
             var reqParams = new OzHttpDownloadParams()
             {
-                RequestMethod = HTTPRequestMethod.Post,
+                RequestMethod = HTTPRequestMethod.POST,
                 Url = ConfigOfImpl.SmsServiceUrl ?? throw new Exception("HTTP REST client is not configured properly. No SMS service URL was specified."),
                 TimeoutInSec = ConfigOfImpl.RequestTimeoutInSec,
                 HttpBasicUsername = CyneTraStrings.NullIfWhiteSpace(ConfigOfImpl.HttpBasicAuthUsername),

@@ -73,9 +73,9 @@ namespace Ozeki {
 						// byte are subtracted from PayLoadLength. For example, with length 40 and
 						// header length 5, the result is 34.
 						int userdataheaderlength = value[0];
-						Udh.Bytes = CyneTraStrings.ByteSubString(value, 1, userdataheaderlength);
+						Udh.Bytes = CyneTraStrings.GetByteArraySubstring(value, 1, userdataheaderlength);
 						PayLoadLength-=userdataheaderlength+1;
-						PayloadBytes = CyneTraStrings.ByteSubString(value, 1 + userdataheaderlength);
+						PayloadBytes = CyneTraStrings.GetByteArraySubstring(value, 1 + userdataheaderlength);
 						break;
 					case OzSMSA_TP_UDHI.UDHIType.UDH_NotPresent:
 						PayloadBytes = value;

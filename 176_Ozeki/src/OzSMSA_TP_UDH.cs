@@ -52,8 +52,8 @@ namespace Ozeki {
 				byte iedl = b[ptr++];
 				// A truncated final element is dropped. Elements before it are kept.
 				if(ptr + iedl > blength) break;
-				byte[] ied = CyneTraStrings.ByteSubString(b, ptr, iedl);
-				OzUDHE a = CreateUDHE(iei, CyneTraStrings.ByteSubString(b, ptr - 2, iedl + 2));
+				byte[] ied = CyneTraStrings.GetByteArraySubstring(b, ptr, iedl);
+				OzUDHE a = CreateUDHE(iei, CyneTraStrings.GetByteArraySubstring(b, ptr - 2, iedl + 2));
 				AddAttr(a);
 				ptr += iedl;
 			}

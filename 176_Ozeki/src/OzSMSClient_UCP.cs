@@ -223,24 +223,24 @@ namespace Ozeki
 		public string SMTIdentification { get; set; }
 
 		[DataMember]
-		[OzA_Form("SMTAdC", Label = "SMT Identification", TabPage = "Advanced", GroupBoxHidden = true, GroupBox = "Delivery reports", LabelPosition = Ozeki.OzA.LabelPosition.Block)]
+		[OzA_Form("SMTAdC", Label = "SMT Identification", TabPage = "Advanced", GroupBoxHidden = true, GroupBox = "Delivery reports", LabelPosition = Ozeki.OzA.LabelPosition.Above)]
 		public OzConf_Ucp_SMTIdentification smtid { get; set; }
 		[DataMember]
-		[OzA_Form("Custom (N)Adc", TabPage = "Advanced", GroupBox = "Delivery reports", Description="In case of selecting 'Use 0539 and custom (N)AdC type' provide custom (N)Adc.", GroupBoxHidden = true, LabelPosition = Ozeki.OzA.LabelPosition.Block, Type = typeof(OzGPC_TextArea))]
+		[OzA_Form("Custom (N)Adc", TabPage = "Advanced", GroupBox = "Delivery reports", Description="In case of selecting 'Use 0539 and custom (N)AdC type' provide custom (N)Adc.", GroupBoxHidden = true, LabelPosition = Ozeki.OzA.LabelPosition.Above, Type = typeof(OzGPC_TextArea))]
 		public string CustomAdc { get; set; }
 		[DataMember]
 		[OzA_Form("USEOADCINKEEPALIVE", Label = "Always use OAdC", GroupBoxHidden = true, TabPage = "Advanced", GroupBox = "Delivery reports", Below="Always use OAdC in keepalive message.", BelowType = OzA.BelowType.Total)]
 		public bool AlwaysUseOAdCInKeepaliveMessage { get; set; }
 
 		[DataMember]
-		[OzA_Form("FORCETEXTMODE", LabelPosition = Ozeki.OzA.LabelPosition.Block, Label = "", After = "Use 'Text' mode in all cases", GroupBoxHidden = true, TabPage = "SMS", GroupBox = "Character encoding")]
+		[OzA_Form("FORCETEXTMODE", LabelPosition = Ozeki.OzA.LabelPosition.Above, Label = "", After = "Use 'Text' mode in all cases", GroupBoxHidden = true, TabPage = "SMS", GroupBox = "Character encoding")]
 		public bool UseTextModeInAllCases { get; set; }
 		[DataMember]
-		[OzA_Form("PLUSSIGNTOLEADINGZEROS", Label = "", LabelPosition = Ozeki.OzA.LabelPosition.Block, After = "Plus sign (+) to leading zeros (00)", Popup="Convert plus sign (+) to leading zeros (00) in international phone numbers", GroupBoxHidden = true, TabPage = "SMS", GroupBox = "Character encoding")]
+		[OzA_Form("PLUSSIGNTOLEADINGZEROS", Label = "", LabelPosition = Ozeki.OzA.LabelPosition.Above, After = "Plus sign (+) to leading zeros (00)", Popup="Convert plus sign (+) to leading zeros (00) in international phone numbers", GroupBoxHidden = true, TabPage = "SMS", GroupBox = "Character encoding")]
 		public bool ConvertPlusSignToLeadingZeros { get; set; }
 
 		[DataMember]
-		[OzA_Form("CanLog", Visibility = OzVisibility.Advanced)]
+		[OzA_Form("CanLog", Visibility = OzVisibility.Visible)]
 		public override bool CanLogCommunication { get; set; }
 
 		/// <summary>

@@ -59,7 +59,7 @@ namespace Ozeki
 
         [DataMember]
         [OzA_Form("MessageText", Type = typeof(OzGPC_TextArea), GroupBox = "Sms settings", TabPage = "General", Label = "Message text", 
-            CSSStyle = "width: 100%", LabelPosition = OzA.LabelPosition.Top)]
+            CSSStyle = "width: 100%", LabelPosition = OzA.LabelPosition.Above)]
         public override String MessageText { get; set; }
 
         protected override OzGPC GetDescriptionGPC()

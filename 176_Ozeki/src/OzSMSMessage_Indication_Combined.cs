@@ -61,7 +61,7 @@ namespace Ozeki
 
         [DataMember]
         [OzA_Form("MessageText", Type = typeof(OzGPC_TextArea), TabPage = "General", Label = "Message Text",
-            GroupBox = "Sms settings", CSSStyle = "width: 100%", LabelPosition = OzA.LabelPosition.Top)]
+            GroupBox = "Sms settings", CSSStyle = "width: 100%", LabelPosition = OzA.LabelPosition.Above)]
         public override String MessageText { get; set; }
 
         public override OzSMSMessageType.Name SMSMessageType

@@ -47,7 +47,7 @@ namespace Ozeki
         /// </summary>
         [DataMember]
         private OzAttachmentList _attachments;
-        [OzA_Form("Attachments", Type = typeof(OzGPC_AttachmentUpload), GroupBox = "Sms settings", TabPage = "General", Label="Attachments", LabelPosition = OzA.LabelPosition.Top)]
+        [OzA_Form("Attachments", Type = typeof(OzGPC_AttachmentUpload), GroupBox = "Sms settings", TabPage = "General", Label="Attachments", LabelPosition = OzA.LabelPosition.Above)]
         public OzAttachmentList Attachments
         {
             // Created lazily, because a deserialized instance can arrive with a null field;

@@ -16,7 +16,7 @@ namespace Ozeki
         /// is still stored in the base class.
         /// </summary>
         [DataMember]
-        [OzA_Form("MessageText", Label = "Text to Voice", Type = typeof(OzGPC_TextArea), GroupBox = "Sms settings", TabPage = "General", CSSStyle = "width: 100%", LabelPosition = OzA.LabelPosition.LeftTop)]
+        [OzA_Form("MessageText", Label = "Text to Voice", Type = typeof(OzGPC_TextArea), GroupBox = "Sms settings", TabPage = "General", CSSStyle = "width: 100%", LabelPosition = OzA.LabelPosition.Before_top_left)]
         public override string MessageText
         {
             get { return base.MessageText; }

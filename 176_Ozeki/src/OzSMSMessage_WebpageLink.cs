@@ -87,7 +87,7 @@ namespace Ozeki
         public ServiceIndicationSignalAction SignalAction { get; set; }
 
         [DataMember]
-        [OzA_Form("MessageText", Type = typeof(OzGPC_TextArea), InitParameters = new object[] { "messageText", "", "", 5, 25, 415, true }, Label = "Message text", GroupBox = "Sms settings", CSSStyle = "width: 100%", TabPage = "General", LabelPosition = OzA.LabelPosition.Top)]
+        [OzA_Form("MessageText", Type = typeof(OzGPC_TextArea), InitParameters = new object[] { "messageText", "", "", 5, 25, 415, true }, Label = "Message text", GroupBox = "Sms settings", CSSStyle = "width: 100%", TabPage = "General", LabelPosition = OzA.LabelPosition.Above)]
         public string Text { get; set; }
 
         public override OzSMSMessageType.Name SMSMessageType

@@ -32,7 +32,7 @@ namespace Ozeki {
 			// the array size.
 			set {
 				IEI = value[0];
-				IEIValue=CyneTraStrings.ByteSubString(value, 2, value[1]);
+				IEIValue=CyneTraStrings.GetByteArraySubstring(value, 2, value[1]);
 			}
 		}
 	}

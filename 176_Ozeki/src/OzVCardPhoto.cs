@@ -12,7 +12,7 @@ namespace Ozeki
 
         [DataMember]
         [OzA_Form("Attachment", Label="Attachment", Type=typeof(OzGPC_VCardPhotoUploader), GroupBox="Additional",
-            TabPage="General",  LabelPosition=OzA.LabelPosition.Top )]
+            TabPage="General",  LabelPosition=OzA.LabelPosition.Above )]
         public OzAttachmentList Attachment
         {
             get { return _attachment; }
