@@ -241,6 +241,8 @@ namespace Ozeki
             {
                 CreatePower(typeof(OzPowerMessaging));
             }
+            foreach (Type powerType in OzPowerHost.GetRegisteredPowers(GetType()))
+                CreatePower(powerType);
         }
 
         public void InitPowers()
@@ -863,6 +865,39 @@ namespace Ozeki
         public virtual bool IsSubmitReportRequested()
         {
             return false;
+        }
+
+        /// <summary>
+        /// A short text of the connection's settings (e.g. the host and port it connects to);
+        /// empty by default.
+        /// </summary>
+        public virtual string ConfigDescription
+        {
+            get { return ""; }
+        }
+
+        /// <summary>
+        /// The text put before the submit references of this connection's messages; none by default.
+        /// </summary>
+        public virtual string SubmitReferencePrefix()
+        {
+            return "";
+        }
+
+        /// <summary>
+        /// The test form of the connection (IOzTestFormProvider); none by default.
+        /// </summary>
+        public virtual OzGPC GetTestGPC()
+        {
+            return null;
+        }
+
+        /// <summary>
+        /// The help of the connection (IOzHelpProvider); none by default.
+        /// </summary>
+        public virtual OzGPC GetHelpGPC()
+        {
+            return null;
         }
 
         public virtual OzDeliveryReportMethod IsDeliveryReportRequested()

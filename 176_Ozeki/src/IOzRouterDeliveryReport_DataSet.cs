@@ -1,5 +1,4 @@
 using Ozeki.Base;
-using Ozeki.Database;
 
 namespace Ozeki
 {

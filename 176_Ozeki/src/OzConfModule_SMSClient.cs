@@ -1,6 +1,5 @@
 using System;
 using System.ComponentModel;
-using Ozeki.Data.Entity;
 using System.Runtime.Serialization;
 
 namespace Ozeki

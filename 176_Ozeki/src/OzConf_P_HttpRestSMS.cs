@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Runtime.Serialization;
 using Qio;
 using QWeb;
-using Ozeki.Log;
 using QUpnp;
 
 namespace Ozeki

@@ -8,7 +8,7 @@ namespace Ozeki
     /// OzSMSMessage_BusinessCard, OzSMSMessage_BinaryXML, OzSMSMessage_CalendarEntry, OzSMSMessage_WapPushBinarySMSMessage
     /// </summary>
     [DataContract(Name = "OzSMSMessage_Binary", Namespace = "Ozeki")]
-    [OzA_NiceTypeNameAttribute("Binary SMS Message")]
+    [OzA_NiceTypeName("Binary SMS Message")]
     [KnownType(typeof(OzSMSMessage_BusinessCard))]
     [KnownType(typeof(OzSMSMessage_BinaryXML))]
     [KnownType(typeof(OzSMSMessage_CalendarEntry))]

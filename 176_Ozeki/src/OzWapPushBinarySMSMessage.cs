@@ -8,7 +8,7 @@ namespace Ozeki
     /// Base class for all WapPush messages.
     /// </summary>
     [DataContract(Name = "OzWapPushBinarySMSMessage", Namespace = "Ozeki")]
-    [OzA_NiceTypeNameAttribute("Wap push SMS")]
+    [OzA_NiceTypeName("Wap push SMS")]
     [KnownType(typeof(OzSMSMessage_OMA_OTA_Settings))]
     [KnownType(typeof(OzSMSMessage_Settings_GPRS))]
     [KnownType(typeof(OzSMSMessage_Settings_GSM_CSD))]

@@ -7,7 +7,7 @@ namespace Ozeki
     /// OzSMSMessage_BarcodeMessage, OzSMSMessage_MultimediaMessage
     /// </summary>
     [DataContract(Name = "QuareZoMessage", Namespace = "Ozeki")]
-    [OzA_NiceTypeNameAttribute("Multimedia Message")]
+    [OzA_NiceTypeName("Multimedia Message")]
     [KnownType(typeof(OzSMSMessage_BarcodeMessage))]
     [KnownType(typeof(OzSMSMessage_MultimediaMessage))]
     public class QuareZoMessage : OzSMSMessage

@@ -3,7 +3,6 @@ using Ozeki.Common;
 using System.Runtime.Serialization;
 using Ozeki.Libs.Rest.Forms;
 using Ozeki.Libs.Rest;
-using Ozeki.Libs.Rest.List;
 
 namespace Ozeki.Smpp
 {

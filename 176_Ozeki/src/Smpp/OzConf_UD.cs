@@ -2,7 +2,6 @@ using System;
 using System.Runtime.Serialization;
 using Ozeki.Common;
 using Ozeki.Libs.Rest;
-using Ozeki.Libs.Rest.List;
 
 namespace Ozeki.Smpp
 {

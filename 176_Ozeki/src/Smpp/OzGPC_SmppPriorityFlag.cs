@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using Ozeki.Libs.Rest.List;
 using Ozeki.Common;
 
 using Ozeki.Libs.Rest;
