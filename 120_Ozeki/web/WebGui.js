@@ -28,14 +28,24 @@ var OzGui = {
     },
 
     // The named inputs of the page as the server reads them (form fields are named form name +
-    // attribute name): a check box as true/false, a radio group as its checked value.
-    formFields: function (body) {
+    // attribute name): a check box as true/false, a radio group as its checked value. An input
+    // with a data-onsubmit script (the password editor's box) is sent only with a submit: its
+    // script runs first and may put the value to send into the box (which gets the typed value
+    // back); a script that returns false stops the submit (returns false).
+    formFields: function (body, submit) {
         var inputs = document.querySelectorAll('input[name], select[name], textarea[name]');
         for (var i = 0; i < inputs.length; i++) {
             var el = inputs[i];
             if (!el.name || el.disabled || el.type == 'file' || el.type == 'submit' || el.type == 'button' || el.type == 'image' || el.type == 'reset')
                 continue;
-            if (el.type == 'checkbox')
+            if (el.dataset.onsubmit) {
+                if (!submit) continue;
+                var typed = el.value;
+                if ((0, eval)(el.dataset.onsubmit) === false) return false;
+                body.set(el.name, el.value);
+                el.value = typed;
+            }
+            else if (el.type == 'checkbox')
                 body.set(el.name, el.checked ? 'true' : 'false');
             else if (el.type == 'radio') {
                 if (el.checked) body.set(el.name, el.value);
@@ -45,12 +55,13 @@ var OzGui = {
         }
     },
 
-    // Sends one request; requests go one after the other so replies apply in order.
+    // Sends one request; requests go one after the other so replies apply in order. withFields
+    // sends the page's inputs, 'submit' also those that have a data-onsubmit script.
     send: function (id, params, withFields) {
         var self = this;
         self.queue = self.queue.then(function () {
             var body = new URLSearchParams();
-            if (withFields) self.formFields(body);
+            if (withFields && self.formFields(body, withFields == 'submit') === false) return;
             new URLSearchParams(params || '').forEach(function (v, k) { body.set(k, v); });
             body.set('mode', 'AjaxUpdate');
             if (id) body.set('id', id);
@@ -143,9 +154,10 @@ function runScripts(node) {
 }
 
 // Reports an event of component id to the server, e.g. clientAction('gpc5', 'ca=OnClick'), with
-// the page's input fields; the reply is applied at once.
+// the page's input fields; the reply is applied at once. A click on a submit button submits.
 function clientAction(id, params) {
-    return OzGui.send(id, params, true);
+    var el = document.getElementById(id);
+    return OzGui.send(id, params, el && el.type == 'submit' ? 'submit' : true);
 }
 
 window.addEventListener('load', function () { OzGui.poll(); });
@@ -243,4 +255,149 @@ function $(selector) {
         goTo: function () { return each(function (e) { e.scrollIntoView(); }); }
     };
     return q;
+}
+
+// Enter in a generated form's input clicks the form's Ok button.
+function GeneratedKeyUp(event, okID) {
+    var ok = document.getElementById(okID);
+    if (event.key == 'Enter' && ok) ok.click();
+}
+
+// The grid's help box: its frame takes the height of the help page it shows, once the box is
+// shown (a hidden box has no height to measure).
+function GridHelpOnLoad(boxID, frameID) {
+    var box = document.getElementById(boxID), frame = document.getElementById(frameID);
+    if (!box || !frame) return;
+    var fit = function () {
+        var doc = frame.contentDocument;
+        if (box.offsetHeight && doc) frame.style.height = doc.documentElement.scrollHeight + 'px';
+    };
+    frame.addEventListener('load', fit);
+    new ResizeObserver(fit).observe(box);
+}
+
+// Small screens get the ScreenSmall class on the body: what is marked HideIfScreenSmall hides
+// and the mobile start button takes the start menu's place.
+function StartMenuScreenSizeChange() {
+    var set = function () { document.body.classList.toggle('ScreenSmall', window.innerWidth < 768); };
+    set();
+    window.addEventListener('resize', set);
+}
+
+// The start button opens and closes the start menu; a click elsewhere closes it. Submenus
+// (Help) open on their own click.
+function WindowsStartMenuUserLabel() {
+    var start = document.querySelector('.WindowsStartButton');
+    if (start) start.classList.toggle('open');
+}
+function WindowsMenuDropUp(link) {
+    if (window.event) window.event.preventDefault();
+    link.parentNode.classList.toggle('open');
+}
+document.addEventListener('click', function (e) {
+    var start = document.querySelector('.WindowsStartButton.open');
+    if (start && !start.contains(e.target)) start.classList.remove('open');
+});
+
+// The task bar's clock, started from the server's time ('MM/dd/yyyy HH:mm:ss'); showSeconds is
+// 'True' or 'False'.
+function SetClockTime(id, serverTime, showSeconds) {
+    var m = /(\d+)\/(\d+)\/(\d+) (\d+):(\d+):(\d+)/.exec(serverTime);
+    var offset = m ? new Date(m[3], m[1] - 1, m[2], m[4], m[5], m[6]) - Date.now() : 0;
+    var two = function (n) { return ('0' + n).slice(-2); };
+    var tick = function () {
+        var el = document.getElementById(id), t = new Date(Date.now() + offset);
+        if (el) el.textContent = two(t.getHours()) + ':' + two(t.getMinutes()) + (showSeconds == 'True' ? ':' + two(t.getSeconds()) : '');
+    };
+    tick();
+    setInterval(tick, 1000);
+}
+
+// The password editor. policy: {AtLeastCharacters, Digit, LowerLetter, UpperLetter, Symbol}.
+// A mark image shows the box's data-ok or data-error picture, the smiley a face.
+function passwordMeetsPolicy(password, policy) {
+    return password.length >= policy.AtLeastCharacters && (!policy.Digit || /[0-9]/.test(password))
+        && (!policy.LowerLetter || /[a-z]/.test(password)) && (!policy.UpperLetter || /[A-Z]/.test(password))
+        && (!policy.Symbol || /[^A-Za-z0-9]/.test(password));
+}
+function markPassword(box, imgID, ok) {
+    var img = document.getElementById(imgID);
+    if (!img) return;
+    img.src = ok ? box.dataset.ok : box.dataset.error;
+    img.alt = img.title = ok ? 'OK' : 'Not accepted';
+}
+function CheckPasswordValidation(passID, policy, smileyID, imgID) {
+    var box = document.getElementById(passID), ok = passwordMeetsPolicy(box.value, policy);
+    markPassword(box, imgID, ok);
+    var smiley = document.getElementById(smileyID);
+    if (smiley) smiley.textContent = ok ? '\u263A' : '\u2639';
+    return ok;
+}
+function CheckPasswordAgain(againID, passID, againImgID, policy, smileyID, imgID) {
+    var again = document.getElementById(againID);
+    var ok = again.value == document.getElementById(passID).value && passwordMeetsPolicy(again.value, policy);
+    markPassword(again, againImgID, ok);
+    return ok;
+}
+
+// Run before the form is submitted: an empty box is sent empty (the password stays as it is);
+// a typed password must meet the policy and match the second box, else the submit stops. The
+// password goes encrypted with the public key in the key box (the server decrypts it): the box
+// holds it while the form is sent.
+function SubmitPasswordInput(passID, againID, policy, smileyID, imgID, againImgID, challenge, isHashing, pubKeyBoxID) {
+    var box = document.getElementById(passID);
+    if (!box.value) return true;
+    var valid = CheckPasswordValidation(passID, policy, smileyID, imgID);
+    if (!CheckPasswordAgain(againID, passID, againImgID, policy, smileyID, imgID) || !valid) return false;
+    box.value = rsaEncrypt(document.getElementById(pubKeyBoxID).value, box.value);
+    return true;
+}
+
+// RSA encryption with PKCS#1 v1.5 padding (type 2) of a UTF-8 text; the key is a base64 DER
+// SubjectPublicKeyInfo, the result base64.
+function rsaEncrypt(publicKey, text) {
+    var der = Uint8Array.from(atob(publicKey), function (c) { return c.charCodeAt(0); });
+    // One DER item at pos: its tag and where its content starts and ends.
+    var item = function (pos) {
+        var len = der[pos + 1], start = pos + 2;
+        if (len & 0x80) {
+            var n = len & 0x7f;
+            len = 0;
+            for (var i = 0; i < n; i++) len = len * 256 + der[start + i];
+            start += n;
+        }
+        return { tag: der[pos], start: start, end: start + len };
+    };
+    var toBig = function (bytes) {
+        var hex = '0';
+        for (var i = 0; i < bytes.length; i++) hex += ('0' + bytes[i].toString(16)).slice(-2);
+        return BigInt('0x' + hex);
+    };
+    // SEQUENCE { SEQUENCE { algorithm }, BIT STRING { 0 unused bits, SEQUENCE { INTEGER n, INTEGER e } } }
+    var spki = item(0), algorithm = item(spki.start), bits = item(algorithm.end);
+    var rsaKey = item(bits.start + 1), nItem = item(rsaKey.start), eItem = item(nItem.end);
+    var n = toBig(der.subarray(nItem.start, nItem.end)), e = toBig(der.subarray(eItem.start, eItem.end));
+    var k = (n.toString(16).length + 1) >> 1;
+
+    // 00 02 <non-zero random bytes> 00 <message>
+    var message = new TextEncoder().encode(text);
+    if (message.length > k - 11) throw new Error('Text too long for the key');
+    var block = new Uint8Array(k);
+    block[1] = 2;
+    var padding = block.subarray(2, k - message.length - 1);
+    crypto.getRandomValues(padding);
+    for (var i = 0; i < padding.length; i++) {
+        while (padding[i] == 0) padding[i] = crypto.getRandomValues(new Uint8Array(1))[0];
+    }
+    block.set(message, k - message.length);
+
+    // block ^ e mod n, by squaring and multiplying
+    var result = 1n, base = toBig(block) % n;
+    for (var x = e; x > 0n; x >>= 1n) {
+        if (x & 1n) result = result * base % n;
+        base = base * base % n;
+    }
+    var hex = result.toString(16).padStart(k * 2, '0'), out = '';
+    for (var j = 0; j < k; j++) out += String.fromCharCode(parseInt(hex.substr(j * 2, 2), 16));
+    return btoa(out);
 }
