@@ -62,11 +62,23 @@ namespace LegacyHost
         {
             Hashtable data;
             LoadForm(form.Name, fileName, out data);
+            FillForm(form, data);
+        }
+
+        /// <summary>
+        /// Puts posted values into the form's controls, matched by name in any letter case, as a
+        /// form post does before the module reads or saves its form.
+        /// </summary>
+        public static void FillForm(Form form, Hashtable data)
+        {
+            Hashtable byName = new Hashtable(StringComparer.OrdinalIgnoreCase);
+            foreach (DictionaryEntry e in data)
+                byName[e.Key.ToString()] = e.Value;
             foreach (Control c in AllControls(form))
             {
-                if (!data.ContainsKey(c.Name))
+                if (!byName.ContainsKey(c.Name))
                     continue;
-                string value = (string)data[c.Name];
+                string value = (string)byName[c.Name];
                 if (c is CheckBox)
                     ((CheckBox)c).Checked = value == "on";
                 else
