@@ -29,12 +29,12 @@ namespace zennoZa
         private const string dSQL_CLoad = "SELECT id, name, mobile, telephone, fax, email, im, other, comment, createTime FROM Contact;";
         private const string dSQL_CCreate = "INSERT INTO Contact (name, mobile, telephone, fax, email, im, other, comment, createTime) VALUES ('$name', '$mobile', '$telephone', '$fax', '$email', '$im', '$other', '$comment', '$createTime');SELECT scope_identity();";
         private const string dSQL_CDelete = "DELETE FROM Contact WHERE id = $id;";
-        private const string dSQL_CUpdate = "UPDATE Contact SET (id = $id, name = '$name', mobile = '$mobile', telephone = '$telephone', fax = '$fax', email = '$email', im = '$im', other = '$other', comment = '$comment') WHERE id = $id;";
+        private const string dSQL_CUpdate = "UPDATE Contact SET name = '$name', mobile = '$mobile', telephone = '$telephone', fax = '$fax', email = '$email', im = '$im', other = '$other', comment = '$comment' WHERE id = $id;";
         //Group SQLs
         private const string dSQL_GLoad = "SELECT id, name, useraccount, subscribekeyword, greetingmessage, unsubscribekeyword, byemessage, allowsubscription FROM ContactGroup;";
         private const string dSQL_GCreate = "INSERT INTO ContactGroup (name, useraccount, subscribekeyword, greetingmessage, unsubscribekeyword, byemessage, allowsubscription) VALUES ('$name', '$useraccount', '$subscribekeyword', '$greetingmessage', '$unsubscribekeyword', '$byemessage', '$allowsubscription');;SELECT scope_identity();";
         private const string dSQL_GDelete = "DELETE FROM ContactGroup WHERE id = $id;";
-        private const string dSQL_GUpdate = "UPDATE ContactGroup SET (name = '$name', useraccount = '$useraccount', subscribekeyword = '$subscribekeyword', greetingmessage = '$greetingmessage , unsubscribekeyword ='$unsubscribekeyword', byemessage = '$byemessage', allowsubscription = '$allowsubscription') WHERE id = $id;";
+        private const string dSQL_GUpdate = "UPDATE ContactGroup SET name = '$name', useraccount = '$useraccount', subscribekeyword = '$subscribekeyword', greetingmessage = '$greetingmessage', unsubscribekeyword = '$unsubscribekeyword', byemessage = '$byemessage', allowsubscription = '$allowsubscription' WHERE id = $id;";
         
         //Membership SQLs
         private const string dSQL_MLoad = "SELECT groupId, contactId FROM Membership;";
@@ -48,12 +48,12 @@ namespace zennoZa
         private string pSQL_CLoad = "SELECT id, name, mobile, telephone, fax, email, im, other, comment, createTime FROM Contact;";
         private string pSQL_CCreate = "INSERT INTO Contact (name, mobile, telephone, fax, email, im, other, comment, createTime) VALUES ('$name', '$mobile', '$telephone', '$fax', '$email', '$im', '$other', '$comment', '$createTime');SELECT scope_identity();";
         private string pSQL_CDelete = "DELETE FROM Contact WHERE id = $id;";
-        private string pSQL_CUpdate = "UPDATE Contact SET (id = $id, name = '$name', mobile = '$mobile', telephone = '$telephone', fax = '$fax', email = '$email', im = '$im', other = '$other', comment = '$comment') WHERE id = $id;";
+        private string pSQL_CUpdate = "UPDATE Contact SET name = '$name', mobile = '$mobile', telephone = '$telephone', fax = '$fax', email = '$email', im = '$im', other = '$other', comment = '$comment' WHERE id = $id;";
         //Group SQLs
         private string pSQL_GLoad = "SELECT id, name, useraccount, subscribekeyword, greetingmessage, unsubscribekeyword, byemessage, allowsubscription FROM ContactGroup;";
         private string pSQL_GCreate = "INSERT INTO ContactGroup (name, useraccount, subscribekeyword, greetingmessage, unsubscribekeyword, byemessage, allowsubscription) VALUES ('$name', '$useraccount', '$subscribekeyword', '$greetingmessage', '$unsubscribekeyword', '$byemessage', '$allowsubscription');;SELECT scope_identity();";
         private string pSQL_GDelete = "DELETE FROM ContactGroup WHERE id = $id;";
-        private string pSQL_GUpdate = "UPDATE ContactGroup SET (name = '$name', useraccount = '$useraccount', subscribekeyword = '$subscribekeyword', greetingmessage = '$greetingmessage , unsubscribekeyword ='$unsubscribekeyword', byemessage = '$byemessage', allowsubscription = '$allowsubscription') WHERE id = $id;";
+        private string pSQL_GUpdate = "UPDATE ContactGroup SET name = '$name', useraccount = '$useraccount', subscribekeyword = '$subscribekeyword', greetingmessage = '$greetingmessage', unsubscribekeyword = '$unsubscribekeyword', byemessage = '$byemessage', allowsubscription = '$allowsubscription' WHERE id = $id;";
 
         //Membership SQLs
         private string pSQL_MLoad = "SELECT groupId, contactId FROM Membership;";
@@ -804,7 +804,7 @@ namespace zennoZa
                         .Replace("$telephone", EscapeSql(contact.TelephoneStr))
                         .Replace("$fax", EscapeSql(contact.FaxStr))
                         .Replace("$email", EscapeSql(contact.EmailStr))
-                        .Replace("$im", EscapeSql(contact.EmailStr))
+                        .Replace("$im", EscapeSql(contact.ImStr))
                         .Replace("$other", EscapeSql(contact.OtherStr))
                         .Replace("$comment", EscapeSql(contact.Comment))
                         .Replace("$createTime", contact.CreateTime.ToString(pDateFormatString));
