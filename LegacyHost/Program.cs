@@ -198,7 +198,7 @@ namespace LegacyHost
                 OzApplicationSMS response;
                 bool accepted = app.OnMessageReceviedSendResponse(sms, out response);
                 Print("APP " + (accepted ? "accepted" : "did not accept") + " the message");
-                if (response != null)
+                if (accepted && response != null)
                     host.SendMessage(response);
                 ok &= accepted;
             }

@@ -30,7 +30,9 @@ namespace zalreTix
             connectionString = GetString(configData["DBConnectionString".ToUpper()]);
             connectionType = GetString(configData["DBConnectionType".ToUpper()]);
             dateFormatString = GetString(configData["DateFormatString".ToUpper()]);
-            scriptFileName = GetString(configData["SQLScriptFile".ToUpper()]);
+            string script = GetString(configData["SQLScriptFile".ToUpper()]);
+            if (script.Length > 0)
+                scriptFileName = script;
             sqlValueReplaceFrom1 = GetString(configData["SQLVALUEREPLACEFROM1".ToUpper()]);
             sqlValueReplaceTo1 = GetString(configData["SQLVALUEREPLACETO1".ToUpper()]);
             sqlValueReplaceFrom2 = GetString(configData["SQLVALUEREPLACEFROM2".ToUpper()]);
@@ -60,6 +62,7 @@ namespace zalreTix
             configDir = SmsServer.GetConfigDir();
             configFileName = configDir + Path.DirectorySeparatorChar + "dbconnection.txt";
             string scriptFile = configDir + Path.DirectorySeparatorChar + "sqlscript.txt";
+            scriptFileName = scriptFile;
 
             if (new FileInfo(configFileName).Exists)
             {
@@ -204,9 +207,7 @@ namespace zalreTix
         {
             db.connectionString = connectionString;
             db.connectionStringType = ozDatabase.ozSQL.getConnectionType(connectionType);
-            db.connect();
-
-            return true;
+            return db.connect();
         }
 
         private void DisConnectFromDatabase()
@@ -634,7 +635,7 @@ namespace zalreTix
 #    system.  
 #
 
-n^+44.*
+n^\+44.*
 SELECT '$sender',messagetext FROM defaultresponse 
 
 ###########################################################################
