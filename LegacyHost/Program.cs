@@ -21,7 +21,8 @@ namespace LegacyHost
     ///   LegacyHost.exe report seltaNex.Main [--db type connectionstring] [--menu item key=value ...] [--event kind sender recipient text] ...
     ///   LegacyHost.exe addressbook zennoZa.Main key=value ... [--add name mobile] [--group name keyword greeting leavekeyword bye] [--receive sender recipient text] [--lookup address] [--resolve name] ... [--wait seconds]
     /// key=value pairs are the module's configuration: a driver's or address book's settings, or
-    /// the form an application or reporting plug-in gets posted through its menu item. An
+    /// the form an application or reporting plug-in gets posted through its menu item; an
+    /// application's menu item without them is shown after the messages. An
     /// application runs for --wait seconds after the messages; plug-ins and applications run in
     /// their configuration folder.
     /// </summary>
@@ -207,6 +208,8 @@ namespace LegacyHost
                 Print("RUNNING " + waitSeconds + " s");
                 Thread.Sleep(waitSeconds * 1000);
             }
+            if (menu.Length > 0 && settings.Count == 0)
+                Print("PAGE " + menu + Environment.NewLine + app.OnMenuItemClick(settings, menu));
             app.OnDisable();
             app.OnShutdown();
             return ok;

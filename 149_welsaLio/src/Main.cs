@@ -175,11 +175,10 @@ namespace welsaLio
 
             if (GetKeywordIndex(keyWord) > -1)
             {
-                // The file name uses the keyword as the sender typed it. DisplayResults builds the
-                // name from the upper-cased configured keyword, so both names resolve to the same
-                // file only on a case-insensitive file system such as the default on Windows.
-                string fileName = configDir + Path.DirectorySeparatorChar + "KEY_" + keyWord + ".txt";
+                // DisplayResults reads the file named after the upper-cased keyword.
+                string fileName = configDir + Path.DirectorySeparatorChar + "KEY_" + keyWord.ToUpper() + ".txt";
                 AddToFile(fileName, smsContents);
+                responseSms = null;
             }
             else
             {
@@ -193,8 +192,7 @@ namespace welsaLio
             // Every message goes into this file, whether its keyword is known or not.
             AddToFile(allIncomingFileName, smsContents);
 
-            // This returns true for every message, but only the unknown-keyword branch sets the
-            // reply text.
+            // This returns true for every message, but only the unknown-keyword branch answers.
             return true;
         }
 
