@@ -258,9 +258,10 @@ namespace ozAppSmsToSnmpTrap
 
         /// <summary>
         /// This builds a message with version integer 1 (SNMPv2c) and PDU tag 0xa7. The PDU carries
-        /// three integers and then the binding list. By position, the clock value and the two trap
-        /// codes fill the three integer slots that precede the bindings. Failures are handled as in
-        /// the v1 builder.
+        /// request-id (the clock value), error-status 0, error-index 0 and then the binding list,
+        /// which starts with sysUpTime.0 and snmpTrapOID.0 (RFC 3416). The trap OID comes from the
+        /// v1 fields as RFC 3584 maps them: enterprise.0.specific for code 6, otherwise
+        /// snmpTraps.(generic+1). Failures are handled as in the v1 builder.
         /// </summary>
         private OzSnmpLibrary.SnmpSequence SendTrapMessageV2(string sender, string message)
         {
@@ -275,8 +276,8 @@ namespace ozAppSmsToSnmpTrap
                 OzSnmpLibrary.SnmpSequence sequence5 = new OzSnmpLibrary.SnmpSequence(0xa7);
                 // This uses the same hour*100+minute value as v1. For example, 09:05 gives 905.
                 OzSnmpLibrary.SnmpInteger integer2 = new OzSnmpLibrary.SnmpInteger((DateTime.Now.Hour * 100) + DateTime.Now.Minute);
-                OzSnmpLibrary.SnmpInteger integer3 = new OzSnmpLibrary.SnmpInteger(this.gtc);
-                OzSnmpLibrary.SnmpInteger integer4 = new OzSnmpLibrary.SnmpInteger(this.stc);
+                OzSnmpLibrary.SnmpInteger integer3 = new OzSnmpLibrary.SnmpInteger(0);
+                OzSnmpLibrary.SnmpInteger integer4 = new OzSnmpLibrary.SnmpInteger(0);
                 sequence.AddSnmpObject(integer);
                 sequence.AddSnmpObject(string2);
                 sequence.AddSnmpObject(sequence5);
@@ -284,6 +285,12 @@ namespace ozAppSmsToSnmpTrap
                 sequence5.AddSnmpObject(integer3);
                 sequence5.AddSnmpObject(integer4);
                 sequence5.AddSnmpObject(sequence2);
+                sequence3.AddSnmpObject(new OzSnmpLibrary.SnmpOid("1.3.6.1.2.1.1.3.0"));
+                sequence3.AddSnmpObject(new OzSnmpLibrary.SnmpTimeTicks((DateTime.Now.Hour * 100) + DateTime.Now.Minute));
+                sequence2.AddSnmpObject(sequence3);
+                sequence4.AddSnmpObject(new OzSnmpLibrary.SnmpOid("1.3.6.1.6.3.1.1.4.1.0"));
+                sequence4.AddSnmpObject(new OzSnmpLibrary.SnmpOid(this.gtc == 6 ? this.trapOid + ".0." + this.stc : "1.3.6.1.6.3.1.1.5." + (this.gtc + 1)));
+                sequence2.AddSnmpObject(sequence4);
                 if (this.sendSms1)
                 {
                     OzSnmpLibrary.SnmpSequence sequence6 = new OzSnmpLibrary.SnmpSequence();
