@@ -338,7 +338,7 @@ namespace valsaRen
 				int    version    = (int   ) full.GetSnmpObjectAt(0).GetValue();
 				string requestOid =  (full.GetSnmpObjectAt(1)).ToString();
 				int    type       = (int   ) pdu .GetSnmpObjectAt(0).GetValue();
-				int    requestId  = (int   ) pdu .GetSnmpObjectAt(1).GetValue();
+				int    requestId  = (int   ) pdu .GetSnmpObjectAt(0).GetValue();
 				int    nonRepeate = (int   ) pdu .GetSnmpObjectAt(2).GetValue();
 				string oid        = ((SnmpSequence) vbl.GetSnmpObjectAt(0)).GetSnmpObjectAt(0).ToString();
 				
