@@ -44,7 +44,7 @@ namespace draneTec
         string failed = "/failed";
         string delivered = "/delivered";
 
-        string ftpAddress = "127.0.0.1/";
+        string ftpAddress = "127.0.0.1";
         string ftpPort = "21";
         string ftpUsername = "";
         string ftpPassword = "";
@@ -1114,8 +1114,8 @@ namespace draneTec
             }
             catch (Exception ex)
             {
-                Log($"Exception @ Delete({url}): {ex.Message}");
-                LogLow($"StackTrace @ Delete({url}): {ex.StackTrace}");
+                Log($"Exception @ GetFileList({url}): {ex.Message}");
+                LogLow($"StackTrace @ GetFileList({url}): {ex.StackTrace}");
                 return lines;
             }
         }
