@@ -23,8 +23,10 @@ namespace LegacyHost
     /// key=value pairs are the module's configuration: a driver's or address book's settings, or
     /// the form an application or reporting plug-in gets posted through its menu item; an
     /// application's menu item without them is shown after the messages. An
-    /// application runs for --wait seconds after the messages; plug-ins and applications run in
-    /// their configuration folder.
+    /// application runs for --wait seconds after the messages. Plug-ins and applications run in
+    /// the host's own folder, as in the server they were written for (141 takes OzUtilASP.dll
+    /// from there); what they write with a relative path lands there, not where the host was
+    /// started.
     /// </summary>
     public static class Program
     {
@@ -175,7 +177,7 @@ namespace LegacyHost
         public static bool RunApp(OzApplicationEventsImpl app, string instanceId, string menu, ozHashtable settings, List<string[]> receives, int waitSeconds)
         {
             HostApplication host = new HostApplication(instanceId);
-            Directory.SetCurrentDirectory(host.GetConfigDir());
+            Directory.SetCurrentDirectory(AppDomain.CurrentDomain.BaseDirectory);
             app.DoAssemblyLoaded(typeof(OzApplicationEventsImpl).Assembly.Location);
             app.DoInit(host);
             Print("APPLICATION " + app.OnGetDescription().ServiceName);
@@ -222,7 +224,7 @@ namespace LegacyHost
         public static bool RunReporting(OzReportingEventsImpl module, string instanceId, string[] db, string menu, ozHashtable settings, List<string[]> events)
         {
             HostReporting host = new HostReporting(instanceId);
-            Directory.SetCurrentDirectory(host.GetConfigDir());
+            Directory.SetCurrentDirectory(AppDomain.CurrentDomain.BaseDirectory);
             OzLogger logger = CreateLogger(instanceId);
             try
             {
@@ -283,7 +285,7 @@ namespace LegacyHost
         {
             string dir = Path.Combine(Path.GetTempPath(), "LegacyHost", instanceId);
             Directory.CreateDirectory(dir);
-            Directory.SetCurrentDirectory(dir);
+            Directory.SetCurrentDirectory(AppDomain.CurrentDomain.BaseDirectory);
             OzLogger logger = CreateLogger(instanceId);
             try
             {
