@@ -19,9 +19,12 @@ namespace LegacyHost
         private int nextId;
 
         public readonly List<OzApplicationSMS> Sent = new List<OzApplicationSMS>();
+        public readonly List<string> Pages = new List<string>();
+        public readonly string InstanceId;
 
         public HostApplication(string instanceId)
         {
+            InstanceId = instanceId;
             configDir = Path.Combine(Path.GetTempPath(), "LegacyHost", instanceId);
             Directory.CreateDirectory(configDir);
         }
@@ -110,9 +113,22 @@ namespace LegacyHost
             }
         }
 
+        /// <summary>
+        /// Prints and keeps what a menu item shows.
+        /// </summary>
+        public void ShowPage(string menu, object page)
+        {
+            Program.Print("PAGE " + menu + Environment.NewLine + page);
+            Pages.Add(page as string);
+        }
+
+        public readonly List<string> Logged = new List<string>();
+
         public void Log(string message)
         {
             Program.Print("APP LOG " + message);
+            lock (Logged)
+                Logged.Add(message);
         }
 
         public bool CanLogMsgs => true;

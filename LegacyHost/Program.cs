@@ -77,10 +77,10 @@ namespace LegacyHost
             if (args[0] == "driver")
                 return RunDriver((IConnectionEvents)module, args[1], settings, sends, wait) ? 0 : 1;
             if (args[0] == "report")
-                return RunReporting((OzReportingEventsImpl)module, args[1], db, menu, settings, steps) ? 0 : 1;
+                return RunReporting((OzReportingEventsImpl)module, new HostReporting(args[1]), db, menu, settings, steps) ? 0 : 1;
             if (args[0] == "addressbook")
                 return RunAddressbook((IAddressbookEvents)module, args[1], settings, steps, waitGiven ? wait : 2) ? 0 : 1;
-            return RunApp((OzApplicationEventsImpl)module, args[1], menu, settings, steps.FindAll(s => s[0] == "receive"), waitGiven ? wait : 0) ? 0 : 1;
+            return RunApp((OzApplicationEventsImpl)module, new HostApplication(args[1]), menu, settings, steps.FindAll(s => s[0] == "receive"), waitGiven ? wait : 0) ? 0 : 1;
         }
 
         public static void Print(string text)
@@ -174,9 +174,8 @@ namespace LegacyHost
         /// messages and keeps it running for the given time; prints what it answers and sends.
         /// True when the application accepted every message.
         /// </summary>
-        public static bool RunApp(OzApplicationEventsImpl app, string instanceId, string menu, ozHashtable settings, List<string[]> receives, int waitSeconds)
+        public static bool RunApp(OzApplicationEventsImpl app, HostApplication host, string menu, ozHashtable settings, List<string[]> receives, int waitSeconds)
         {
-            HostApplication host = new HostApplication(instanceId);
             Directory.SetCurrentDirectory(AppDomain.CurrentDomain.BaseDirectory);
             app.DoAssemblyLoaded(typeof(OzApplicationEventsImpl).Assembly.Location);
             app.DoInit(host);
@@ -211,7 +210,7 @@ namespace LegacyHost
                 Thread.Sleep(waitSeconds * 1000);
             }
             if (menu.Length > 0 && settings.Count == 0)
-                Print("PAGE " + menu + Environment.NewLine + app.OnMenuItemClick(settings, menu));
+                host.ShowPage(menu, app.OnMenuItemClick(settings, menu));
             app.OnDisable();
             app.OnShutdown();
             return ok;
@@ -221,11 +220,10 @@ namespace LegacyHost
         /// Initializes the reporting plug-in, opens or posts its menu item (a form gets the
         /// key=value pairs, a page is printed) and reports the message events to it.
         /// </summary>
-        public static bool RunReporting(OzReportingEventsImpl module, string instanceId, string[] db, string menu, ozHashtable settings, List<string[]> events)
+        public static bool RunReporting(OzReportingEventsImpl module, HostReporting host, string[] db, string menu, ozHashtable settings, List<string[]> events)
         {
-            HostReporting host = new HostReporting(instanceId);
             Directory.SetCurrentDirectory(AppDomain.CurrentDomain.BaseDirectory);
-            OzLogger logger = CreateLogger(instanceId);
+            OzLogger logger = CreateLogger(host.InstanceId);
             try
             {
                 if (db != null)
@@ -242,7 +240,7 @@ namespace LegacyHost
                         Print("FORM POSTED " + menu);
                     }
                     else
-                        Print("PAGE " + menu + Environment.NewLine + page);
+                        host.ShowPage(menu, page);
                 }
                 foreach (string[] e in events)
                 {

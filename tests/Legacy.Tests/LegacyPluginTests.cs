@@ -1,0 +1,99 @@
+using System;
+using System.Collections.Generic;
+using CyneTra;
+using LegacyHost;
+using ozAddressbookAPI;
+using ozDatabase;
+using ozReportingAPI;
+using Xunit;
+
+namespace Legacy.Tests
+{
+    /// <summary>
+    /// The MariaDB test database (.ci/run creates it) through ODBC, as the plug-ins reach it.
+    /// </summary>
+    public static class Sql
+    {
+        private static ozSQL Open()
+        {
+            ozSQL db = new ozSQL(ozSQL.CONNECTION_TYPE_ODBC, LegacyAppsTests.Db, null, new object());
+            Assert.True(db.connect(), "MariaDB through ODBC");
+            return db;
+        }
+
+        public static bool Exec(params string[] statements)
+        {
+            ozSQL db = Open();
+            string error = "";
+            foreach (string sql in statements)
+                if (!db.mExec(sql, out error))
+                    break;
+            db.disConnect();
+            return error == "";
+        }
+
+        public static string Get(string sql)
+        {
+            ozSQL db = Open();
+            string result, error;
+            db.mGet(sql, out result, out error);
+            db.disConnect();
+            return result;
+        }
+    }
+
+    /// <summary>
+    /// Runs the reporting and address-book plug-ins as LegacyHost's report and addressbook modes
+    /// do.
+    /// </summary>
+    public class LegacyPluginTests
+    {
+        private static HostReporting Host(string name)
+        {
+            return new HostReporting("test-" + name + "-" + Guid.NewGuid().ToString("N").Substring(0, 8));
+        }
+
+        [Fact]
+        public void SoundReportingActsOnTheEventsTheFormSwitchesOn()
+        {
+            HostReporting host = Host("sound");
+            Assert.True(Program.RunReporting((OzReportingEventsImpl)Program.CreateModule("ralvaBex.Main"), host, null, "Sound notifications",
+                LegacyAppsTests.Settings("cbAccepted=on", "SoundFileOnAccepted=/nonexistent/accepted.wav", "cbDeliveryError=off"),
+                new List<string[]> { new[] { "accepted", "+3610", "+36201111111", "Hello" }, new[] { "failed", "+3610", "+36202222222", "Hello" } }));
+            Assert.Equal(new[] { "Cannot find sound file." }, host.Logged.ToArray());
+        }
+
+        [Fact]
+        public void SqlReportingListsTheLoggedMessages()
+        {
+            Assert.True(Sql.Exec("CREATE TABLE IF NOT EXISTS outbox (username varchar(30), msgtype varchar(30), msgid varchar(60), callbackid varchar(60), sender varchar(30), receiver varchar(30), msgdata text, acceptedfordeliverytime varchar(30), deliveredtonetworktime varchar(30), deliveredtohandsettime varchar(30), operator varchar(30), status varchar(30), errormessage varchar(200), cost varchar(10))",
+                "CREATE TABLE IF NOT EXISTS inbox (username varchar(30), msgtype varchar(30), msgid varchar(60), sender varchar(30), receiver varchar(30), msgdata text, senttime varchar(30), receivedtime varchar(30), operator varchar(30))",
+                "DELETE FROM outbox",
+                "INSERT INTO outbox VALUES ('admin','SMS:TEXT','m1','','+3610','+36201111111','Hello one','2026-12-01 10:00:00','','','egg','delivered','','1')"));
+            HostReporting host = Host("sql");
+            Assert.True(Program.RunReporting((OzReportingEventsImpl)Program.CreateModule("seltaNex.Main"), host, new[] { "Odbc", LegacyAppsTests.Db }, "Reporting",
+                LegacyAppsTests.Settings("GUIUSERNAME=admin", "repDirection=out", "repUser=_All", "repOperator=_All", "repStartTime=2026-11-01", "repStopTime=2026-12-31"),
+                new List<string[]>()));
+            Assert.Contains("<tr><td>admin</td><td>egg</td><td>1</td></tr>", host.Pages[0]);
+            Assert.Contains("<td>+36201111111</td><td>Hello one</td>", host.Pages[0]);
+        }
+
+        [Fact]
+        public void SqlAddressbookStoresContactsAndSubscriptions()
+        {
+            Assert.True(Sql.Exec("CREATE TABLE IF NOT EXISTS Contact (id int AUTO_INCREMENT PRIMARY KEY, name varchar(100), mobile varchar(200), telephone varchar(200), fax varchar(200), email varchar(200), im varchar(200), other varchar(200), comment varchar(200), createTime datetime)",
+                "CREATE TABLE IF NOT EXISTS ContactGroup (id int AUTO_INCREMENT PRIMARY KEY, name varchar(100), useraccount varchar(100), subscribekeyword varchar(50), greetingmessage varchar(200), unsubscribekeyword varchar(50), byemessage varchar(200), allowsubscription varchar(10))",
+                "CREATE TABLE IF NOT EXISTS Membership (groupId int, contactId int)",
+                "DELETE FROM Contact", "DELETE FROM ContactGroup", "DELETE FROM Membership",
+                "INSERT INTO Contact (name, mobile, telephone, fax, email, im, other, comment, createTime) VALUES ('Alice','+36201111111','','','','','','',NOW())"));
+            IAddressbookEvents book = (IAddressbookEvents)Program.CreateModule("zennoZa.Main");
+            Assert.True(Program.RunAddressbook(book, "test-addressbook", LegacyAppsTests.Settings("ConnectionType=Odbc", "ConnectionString=" + LegacyAppsTests.Db,
+                    "SQLCCreate=INSERT INTO Contact (name, mobile, telephone, fax, email, im, other, comment, createTime) VALUES ('$name', '$mobile', '$telephone', '$fax', '$email', '$im', '$other', '$comment', '$createTime');SELECT LAST_INSERT_ID();",
+                    "SQLGCreate=INSERT INTO ContactGroup (name, useraccount, subscribekeyword, greetingmessage, unsubscribekeyword, byemessage, allowsubscription) VALUES ('$name', '$useraccount', '$subscribekeyword', '$greetingmessage', '$unsubscribekeyword', '$byemessage', '$allowsubscription');SELECT LAST_INSERT_ID();"),
+                new List<string[]> { new[] { "add", "Bob", "+36202222222" }, new[] { "group", "News", "JOIN", "Welcome", "LEAVE", "Bye" }, new[] { "receive", "+36203333333", "+3610", "join" }, new[] { "receive", "+36202222222", "+3610", "JOIN" } }, 2));
+            Assert.Equal("Alice", book.LookupName("+36201111111"));
+            Assert.Equal("+36202222222", Sql.Get("SELECT mobile FROM Contact WHERE name='Bob'"));
+            Assert.Equal("2", Sql.Get("SELECT COUNT(*) FROM Membership m JOIN ContactGroup g ON g.id = m.groupId WHERE g.name='News'"));
+        }
+    }
+}
