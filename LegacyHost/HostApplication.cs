@@ -19,9 +19,12 @@ namespace LegacyHost
         private int nextId;
 
         public readonly List<OzApplicationSMS> Sent = new List<OzApplicationSMS>();
+        public readonly List<string> Pages = new List<string>();
+        public readonly string InstanceId;
 
         public HostApplication(string instanceId)
         {
+            InstanceId = instanceId;
             configDir = Path.Combine(Path.GetTempPath(), "LegacyHost", instanceId);
             Directory.CreateDirectory(configDir);
         }
@@ -62,11 +65,23 @@ namespace LegacyHost
         {
             Hashtable data;
             LoadForm(form.Name, fileName, out data);
+            FillForm(form, data);
+        }
+
+        /// <summary>
+        /// Puts posted values into the form's controls, matched by name in any letter case, as a
+        /// form post does before the module reads or saves its form.
+        /// </summary>
+        public static void FillForm(Form form, Hashtable data)
+        {
+            Hashtable byName = new Hashtable(StringComparer.OrdinalIgnoreCase);
+            foreach (DictionaryEntry e in data)
+                byName[e.Key.ToString()] = e.Value;
             foreach (Control c in AllControls(form))
             {
-                if (!data.ContainsKey(c.Name))
+                if (!byName.ContainsKey(c.Name))
                     continue;
-                string value = (string)data[c.Name];
+                string value = (string)byName[c.Name];
                 if (c is CheckBox)
                     ((CheckBox)c).Checked = value == "on";
                 else
@@ -98,9 +113,22 @@ namespace LegacyHost
             }
         }
 
+        /// <summary>
+        /// Prints and keeps what a menu item shows.
+        /// </summary>
+        public void ShowPage(string menu, object page)
+        {
+            Program.Print("PAGE " + menu + Environment.NewLine + page);
+            Pages.Add(page as string);
+        }
+
+        public readonly List<string> Logged = new List<string>();
+
         public void Log(string message)
         {
             Program.Print("APP LOG " + message);
+            lock (Logged)
+                Logged.Add(message);
         }
 
         public bool CanLogMsgs => true;
