@@ -148,9 +148,16 @@ namespace Ozeki
 
     #region OzPowerRegistrationMode
 
+    /// <summary>
+    /// How a power registered for an owner type (OzPowerHost.PowerRegistrationForType) comes to
+    /// the items of that type: Default only to items created after it, which may go without it
+    /// later; Forced to every item, created or loaded; Dependency to every item, before the
+    /// item's own powers, which may rely on it.
+    /// </summary>
     public enum OzPowerRegistrationMode 
     {
-        ExactType, ExactTypeAndChildren 
+        ExactType, ExactTypeAndChildren,
+        Default, Forced, Dependency
     }
 
     #endregion

@@ -243,9 +243,15 @@ namespace Ozeki
             }
         }
 
+        /// <summary>
+        /// The powers registered for the connection's type in Dependency mode come first, then the
+        /// connection's own powers, then the Forced ones and, for a new connection, the Default ones.
+        /// </summary>
         public void InitPowers()
         {
+            PowerHost.CreateRegisteredPowers(CreateAction, true);
             CreatePowers();
+            PowerHost.CreateRegisteredPowers(CreateAction, false);
         }
 
         public void InitAndStartPowers()

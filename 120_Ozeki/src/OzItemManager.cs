@@ -78,6 +78,64 @@ namespace Ozeki
         }
 
         /// <summary>
+        /// Raised after every add and remove, and when stored items were loaded.
+        /// </summary>
+        public event EventHandler<EventArgs> OnItemCountChanged;
+
+        protected void CallOnItemCountChanged()
+        {
+            OnItemCountChanged?.Invoke(this, EventArgs.Empty);
+        }
+
+        /// <summary>
+        /// While true the constraints (protected items and types, unique names ...) are not asked,
+        /// so a backup can read and restore every item.
+        /// </summary>
+        public bool ConstranctVerificationDisabled { get; set; }
+
+        [NonSerialized]
+        private ManualResetEventSlim _loadCompleted;
+
+        private ManualResetEventSlim loadCompleted
+        {
+            get { return _loadCompleted ??= new ManualResetEventSlim(true); }
+        }
+
+        /// <summary>
+        /// Blocks while the persistence loads the stored items in the background; returns at once
+        /// when nothing is loading.
+        /// </summary>
+        public void WaitForLoadCompleted()
+        {
+            loadCompleted.Wait();
+        }
+
+        protected void SetLoading(bool loading)
+        {
+            if (loading)
+                loadCompleted.Reset();
+            else
+                loadCompleted.Set();
+        }
+
+        /// <summary>
+        /// Stores the items in files: the last part is the file name prefix, the parts before it
+        /// the folder under the data folder.
+        /// </summary>
+        public abstract void MakePersistent(params string[] pathAndPrefix);
+
+        /// <summary>
+        /// Removes every item (without disposing them).
+        /// </summary>
+        public abstract void Clear();
+
+        protected override void SafeDispose()
+        {
+            OnItemCountChanged = null;
+            base.SafeDispose();
+        }
+
+        /// <summary>
         /// This manager when it holds TT items, otherwise the default manager of TT.
         /// </summary>
         public OzItemManager<TT> GetDefaultItemManagerWithType<TT>() where TT : OzManagedItem, new()
@@ -114,11 +172,6 @@ namespace Ozeki
         public event EventHandler<OzItemListArgsWithMessage<T>> OnItemUpdateFailed;
         public event EventHandler<OzItemListArgsWithMessage<T>> OnItemDeleteFailed;
         public event EventHandler<OzEventArgs<IEnumerable<T>>> OnItemsLoaded;
-
-        /// <summary>
-        /// Raised after every add and remove.
-        /// </summary>
-        public event EventHandler OnItemCountChanged;
 
         /// <summary>
         /// Raised after every add, update and remove.
@@ -173,18 +226,26 @@ namespace Ozeki
         {
             if (_persistence != null)
             {
+                _persistence.OnLoadStarted -= persistence_OnLoadStarted;
                 _persistence.OnLoadCompleted -= persistence_OnLoadCompleted;
             }
             _persistence = persistence;
             if (_persistence != null)
             {
                 _persistence.LogSource = LogSource;
+                _persistence.OnLoadStarted += persistence_OnLoadStarted;
                 _persistence.OnLoadCompleted += persistence_OnLoadCompleted;
             }
         }
 
+        private void persistence_OnLoadStarted(object sender, EventArgs e)
+        {
+            SetLoading(true);
+        }
+
         private void persistence_OnLoadCompleted(object sender, EventArgs e)
         {
+            SetLoading(false);
             CallOnLoadCompleted();
         }
 
@@ -209,12 +270,24 @@ namespace Ozeki
         /// Stores the items in files: the last part is the file name prefix, the parts before it
         /// the folder under the data folder, e.g. ("Communication", "Servers", "Srv_").
         /// </summary>
-        public void MakePersistent(params string[] pathAndPrefix)
+        public override void MakePersistent(params string[] pathAndPrefix)
         {
             string dir;
             string prefix;
             splitPath(pathAndPrefix, out dir, out prefix);
             MakePersistent(new OzPersistenceFileConfig(dir, prefix));
+        }
+
+        /// <summary>
+        /// A file config for MakePersistent, for callers that set more than the folder and prefix
+        /// (e.g. LoadInBackground).
+        /// </summary>
+        public OzPersistenceFileConfig CreatePersistanceFileConfig(params string[] pathAndPrefix)
+        {
+            string dir;
+            string prefix;
+            splitPath(pathAndPrefix, out dir, out prefix);
+            return new OzPersistenceFileConfig(dir, prefix);
         }
 
         public OzPersistenceBtreeAddRemoveConfig CreatePersistanceBtreeAddRemoveConfig(string[] pathAndPrefix)
@@ -234,9 +307,10 @@ namespace Ozeki
                 return;
             }
             prefix = pathAndPrefix[pathAndPrefix.Length - 1];
+            // A part that is already a full path (e.g. a power host's DataDir) is kept as it is.
             string[] dirs = pathAndPrefix.Take(pathAndPrefix.Length - 1)
                 .Where(x => !string.IsNullOrEmpty(x))
-                .Select(x => CyneTraStrings.ToFileName(x))
+                .Select(x => Path.IsPathRooted(x) ? x : CyneTraStrings.ToFileName(x))
                 .ToArray();
             dir = dirs.Length == 0 ? "" : Path.Combine(dirs);
         }
@@ -292,7 +366,7 @@ namespace Ozeki
                 item.M.SetItemManager(this);
             }
             OnItemsLoaded?.Invoke(this, new OzEventArgs<IEnumerable<T>>(items));
-            OnItemCountChanged?.Invoke(this, EventArgs.Empty);
+            CallOnItemCountChanged();
         }
 
         #endregion
@@ -367,6 +441,10 @@ namespace Ozeki
 
         private List<OzConstraint<T>> constraintsCopy()
         {
+            if (ConstranctVerificationDisabled)
+            {
+                return new List<OzConstraint<T>>();
+            }
             lock (Constraints)
             {
                 return Constraints.ToList();
@@ -564,6 +642,19 @@ namespace Ozeki
             }
         }
 
+        /// <summary>
+        /// Updates the item when one with its ID is held, else adds it.
+        /// </summary>
+        public bool AddOrUpdate(T item)
+        {
+            if (item != null && ContainsKey(item.ID))
+            {
+                return MasterUpdate(item, true);
+            }
+            string error;
+            return MasterAdd(item, OzUpdateEventType.Added, out error);
+        }
+
         public bool TryAdd(T item, out string errorMessage)
         {
             return MasterAdd(item, OzUpdateEventType.Added, out errorMessage);
@@ -626,7 +717,7 @@ namespace Ozeki
         protected virtual void CallOnItemAdded(T item)
         {
             OnItemAdded?.Invoke(this, new OzEventArgs<T>(item));
-            OnItemCountChanged?.Invoke(this, EventArgs.Empty);
+            CallOnItemCountChanged();
             OnModified?.Invoke(this, EventArgs.Empty);
         }
 
@@ -815,11 +906,11 @@ namespace Ozeki
             {
                 OnItemDeleted?.Invoke(this, new OzEventArgs<T>(item));
             }
-            OnItemCountChanged?.Invoke(this, EventArgs.Empty);
+            CallOnItemCountChanged();
             OnModified?.Invoke(this, EventArgs.Empty);
         }
 
-        public void Clear()
+        public override void Clear()
         {
             Clear(true, false);
         }
@@ -884,6 +975,14 @@ namespace Ozeki
             {
                 return Grid(entityDescription, filter);
             }
+            return GWF(entityDescription, filter);
+        }
+
+        /// <summary>
+        /// The grid with the form of the selected item; managers override it to shape the grid.
+        /// </summary>
+        protected virtual OzGPC_GWF<T> GWF(OzEntityDescription entityDescription, Expression<Func<T, bool>> filter = null)
+        {
             return new OzGPC_GWF<T>(this, entityDescription, filter);
         }
 
@@ -894,7 +993,6 @@ namespace Ozeki
             OnItemAdded = null;
             OnItemDeleted = null;
             OnItemUpdated = null;
-            OnItemCountChanged = null;
             OnModified = null;
             base.SafeDispose();
         }

@@ -112,24 +112,79 @@ namespace Ozeki
         }
 
         /// <summary>
-        /// Creates the power, starts it, and saves the owner so the power stays installed.
+        /// Creates the power, starts it, and saves the owner so the power stays installed. The
+        /// caller may hand over power objects it has already set up (e.g. a webhook power with
+        /// its URL): these are installed instead of new ones, for the power and its dependencies.
         /// </summary>
-        public OzPower InstallPower(Type powerType, Action<OzPower> initialize = null)
+        public OzPower InstallPower(Type powerType, List<OzPower> powers = null)
         {
             OzPower power;
             lock (_sync)
             {
                 restorePowers();
-                power = createPower(powerType);
+                power = createPower(powerType, powers);
                 if (power == null)
                     return null;
 
-                initialize?.Invoke(power);
                 power.DoStart();
             }
 
             SavePowerData();
             return power;
+        }
+
+        /// <summary>
+        /// Removes the power from its owner: the power gets ready for it, stops and is told that it
+        /// was removed; then the owner is saved without it.
+        /// </summary>
+        public void UninstallPower(Type powerType)
+        {
+            OzPower power = GetPower(powerType);
+            if (power == null)
+                return;
+
+            power.GetReadyForUninstall();
+            power.DoStop();
+            power.OwnerUninstalled();
+            removePower(power);
+            SavePowerData();
+        }
+
+        public void DeletePower<T>() where T : OzPower
+        {
+            DeletePower(typeof(T));
+        }
+
+        /// <summary>
+        /// Drops the power from the host (an item whose base class created a power it does not
+        /// want). The power is stopped and detached; the owner keeps the change when next saved.
+        /// </summary>
+        public void DeletePower(Type powerType)
+        {
+            OzPower power = GetPower(powerType);
+            if (power == null)
+                return;
+
+            power.DoStop();
+            removePower(power);
+            power.Owner = null;
+        }
+
+        /// <summary>
+        /// The folder of the owner's power files: DataDir/AppData/Powers/&lt;owner type&gt;/&lt;owner ID&gt;.
+        /// </summary>
+        [IgnoreDataMember]
+        public string DataDir
+        {
+            get
+            {
+                return System.IO.Path.Combine(
+                    ZenbeNex.DataDir,
+                    "AppData",
+                    "Powers",
+                    CyneTraStrings.ToFileName(Owner.EntityDescription.NiceTypeNameFileName),
+                    CyneTraStrings.ToFileName(Owner.ID));
+            }
         }
 
         public List<OzProvidedTabPage> GetPowerTabs(OzHttpRequestParams r)
@@ -170,17 +225,18 @@ namespace Ozeki
             }
         }
 
-        private OzPower createPower(Type powerType)
+        private OzPower createPower(Type powerType, List<OzPower> prepared = null)
         {
             if (_powers.TryGetValue(powerType, out var existing))
                 return existing;
 
-            var power = (OzPower)Activator.CreateInstance(powerType);
+            var power = prepared?.FirstOrDefault(p => p != null && p.GetType() == powerType)
+                ?? (OzPower)Activator.CreateInstance(powerType);
             if (!power.OwnerAllowed(Owner))
                 return null;
 
             foreach (var dependency in power.GetDependencies())
-                createPower(dependency);
+                createPower(dependency, prepared);
 
             // Registered before the owner is set: OwnerSet may ask the host for its powers.
             _powers[powerType] = power;
@@ -192,6 +248,97 @@ namespace Ozeki
                 InstalledPowers.Add(typeName);
 
             return power;
+        }
+
+        #region Powers registered for owner types
+
+        private class PowerRegistration
+        {
+            public Type OwnerType;
+            public Type PowerType;
+            public OzPowerRegistrationMode Mode;
+        }
+
+        private static readonly object _registrationSync = new object();
+        private static readonly List<PowerRegistration> _registrations = new List<PowerRegistration>();
+        private static readonly List<PowerRegistration> _exclusions = new List<PowerRegistration>();
+
+        /// <summary>
+        /// Registers a power for the items of the owner type and of the types derived from it. The
+        /// mode says when the item gets it: Forced and Dependency on every item (created or
+        /// loaded; Dependency powers before the item's own powers), Default only on an item that
+        /// is created, so an item may go without it later. A registration made twice counts once.
+        /// </summary>
+        public static void PowerRegistrationForType(Type ownerType, Type powerType, OzPowerRegistrationMode mode)
+        {
+            lock (_registrationSync)
+                addRegistration(_registrations, ownerType, powerType, mode);
+        }
+
+        /// <summary>
+        /// Excludes the owner type and the types derived from it from the registrations of the
+        /// power made for their base types, whatever their mode (guests go without the account
+        /// power that users are forced to have).
+        /// </summary>
+        public static void PowerExclusionForType(Type ownerType, Type powerType, OzPowerRegistrationMode mode)
+        {
+            lock (_registrationSync)
+                addRegistration(_exclusions, ownerType, powerType, mode);
+        }
+
+        private static void addRegistration(List<PowerRegistration> list, Type ownerType, Type powerType, OzPowerRegistrationMode mode)
+        {
+            if (ownerType == null || powerType == null)
+                return;
+            if (list.Any(r => r.OwnerType == ownerType && r.PowerType == powerType && r.Mode == mode))
+                return;
+            list.Add(new PowerRegistration { OwnerType = ownerType, PowerType = powerType, Mode = mode });
+        }
+
+        /// <summary>
+        /// The power types registered for the owner type in the given mode, without the excluded
+        /// ones, in registration order.
+        /// </summary>
+        public static List<Type> GetRegisteredPowers(Type ownerType, OzPowerRegistrationMode mode)
+        {
+            lock (_registrationSync)
+            {
+                return _registrations
+                    .Where(r => r.Mode == mode && r.OwnerType.IsAssignableFrom(ownerType))
+                    .Select(r => r.PowerType)
+                    .Where(p => !_exclusions.Any(e => e.PowerType == p && e.OwnerType.IsAssignableFrom(ownerType)))
+                    .Distinct()
+                    .ToList();
+            }
+        }
+
+        /// <summary>
+        /// Creates the powers registered for the owner's type: with dependencies true the
+        /// Dependency ones, else the Forced ones and, for an item just created, the Default ones.
+        /// </summary>
+        public void CreateRegisteredPowers(OzCreateAction createAction, bool dependencies)
+        {
+            var modes = dependencies
+                ? new[] { OzPowerRegistrationMode.Dependency }
+                : createAction == OzCreateAction.Created
+                    ? new[] { OzPowerRegistrationMode.Forced, OzPowerRegistrationMode.Default }
+                    : new[] { OzPowerRegistrationMode.Forced };
+
+            foreach (var mode in modes)
+                foreach (var powerType in GetRegisteredPowers(Owner.GetType(), mode))
+                    CreatePower(powerType);
+        }
+
+        #endregion
+
+        private void removePower(OzPower power)
+        {
+            lock (_sync)
+            {
+                foreach (var key in _powers.Where(kv => kv.Value == power).Select(kv => kv.Key).ToList())
+                    _powers.Remove(key);
+                InstalledPowers.Remove(power.GetType().AssemblyQualifiedName);
+            }
         }
 
         /// <summary>
