@@ -36,12 +36,12 @@ public class OzApiServiceInstaller
 
     private void subscribreConnectionManagerEvents()
     {
-        OzConnectionManager.Instance.OnItemLoaded += ConnectionManager_OnItemLoaded;
+        OzConnectionManager.Instance.OnItemsLoaded += ConnectionManager_OnItemLoaded;
         OzConnectionManager.Instance.OnItemAdded += ConnectionManager_OnItemAdded;
     }
     private void unSubscribreConnectionManagerEvents()
     {
-        OzConnectionManager.Instance.OnItemLoaded -= ConnectionManager_OnItemLoaded;
+        OzConnectionManager.Instance.OnItemsLoaded -= ConnectionManager_OnItemLoaded;
         OzConnectionManager.Instance.OnItemAdded -= ConnectionManager_OnItemAdded;
     }
 
@@ -49,9 +49,9 @@ public class OzApiServiceInstaller
     /// A batch holding several OzIApi items runs the check once per item; after the first, the
     /// cached flag returns at once.
     /// </summary>
-    private void ConnectionManager_OnItemLoaded(object sender, OzItemListArgs<OzC> e)
+    private void ConnectionManager_OnItemLoaded(object sender, OzEventArgs<IEnumerable<OzC>> e)
     {
-        foreach (var item in e.Items)
+        foreach (var item in e.Item)
         {
             if (item is OzIApi)
             {

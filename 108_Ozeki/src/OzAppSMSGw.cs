@@ -807,7 +807,7 @@ namespace Ozeki
             // Register Connection Manager events
             OzConnectionManager.Instance.OnItemAdded += connMan_OnItemAdded;
             OzConnectionManager.Instance.OnItemDeleted += connMan_OnItemDeleted;
-            OzConnectionManager.Instance.OnItemLoaded += connMan_OnItemLoaded;
+            OzConnectionManager.Instance.OnItemsLoaded += connMan_OnItemLoaded;
             OzConnectionManager.Instance.OnItemUpdated += connMan_OnItemUpdated;
         }
 
@@ -830,7 +830,7 @@ namespace Ozeki
         {
             OzConnectionManager.Instance.OnItemAdded -= connMan_OnItemAdded;
             OzConnectionManager.Instance.OnItemDeleted -= connMan_OnItemDeleted;
-            OzConnectionManager.Instance.OnItemLoaded -= connMan_OnItemLoaded;
+            OzConnectionManager.Instance.OnItemsLoaded -= connMan_OnItemLoaded;
             OzConnectionManager.Instance.OnItemUpdated -= connMan_OnItemUpdated;
         }
 
@@ -844,9 +844,9 @@ namespace Ozeki
         }
 
         //===================================================
-        private void connMan_OnItemLoaded(object sender, OzItemListArgs<OzC> e)
+        private void connMan_OnItemLoaded(object sender, OzEventArgs<IEnumerable<OzC>> e)
         {
-            foreach (OzC c in e.Items)
+            foreach (OzC c in e.Item)
             {
                 regMenuItems(c);
             }

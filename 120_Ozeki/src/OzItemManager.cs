@@ -431,12 +431,31 @@ namespace Ozeki
         /// </summary>
         public void AddProtectedItem(T item)
         {
-            if (_protectedItems == null)
+            ConstraintProtectedItems.AddProtectedItem(item);
+        }
+
+        /// <summary>
+        /// The constraint that keeps the protected items (created with the first protected item).
+        /// </summary>
+        public OzConstraint_ProtectedItems<T> ConstraintProtectedItems
+        {
+            get
             {
-                _protectedItems = new OzConstraint_ProtectedItems<T>();
-                AddConstraint(_protectedItems);
+                if (_protectedItems == null)
+                {
+                    _protectedItems = new OzConstraint_ProtectedItems<T>();
+                    AddConstraint(_protectedItems);
+                }
+                return _protectedItems;
             }
-            _protectedItems.AddProtectedItem(item);
+        }
+
+        public void RemoveConstraint(OzConstraint<T> constraint)
+        {
+            lock (Constraints)
+            {
+                Constraints.Remove(constraint);
+            }
         }
 
         private List<OzConstraint<T>> constraintsCopy()

@@ -755,7 +755,7 @@ namespace Ozeki {
 			registerMenuItemsOfExistingConnections();
 			OzConnectionManager.Instance.OnItemAdded += connMan_OnItemAdded;
 			OzConnectionManager.Instance.OnItemDeleted += connMan_OnItemDeleted;
-			OzConnectionManager.Instance.OnItemLoaded += connMan_OnItemLoaded;
+			OzConnectionManager.Instance.OnItemsLoaded += connMan_OnItemLoaded;
 			OzConnectionManager.Instance.OnItemUpdated += connMan_OnItemUpdated;
 		}
 		void registerMenuItemsOfExistingConnections() {
@@ -770,7 +770,7 @@ namespace Ozeki {
 		void unSubscribeConnectionManagerEvents() {
 			OzConnectionManager.Instance.OnItemAdded -= connMan_OnItemAdded;
 			OzConnectionManager.Instance.OnItemDeleted -= connMan_OnItemDeleted;
-			OzConnectionManager.Instance.OnItemLoaded -= connMan_OnItemLoaded;
+			OzConnectionManager.Instance.OnItemsLoaded -= connMan_OnItemLoaded;
 			OzConnectionManager.Instance.OnItemUpdated -= connMan_OnItemUpdated;
 		}
 		/// <summary>
@@ -781,8 +781,8 @@ namespace Ozeki {
 			unRegMenuItems(e.Item);
 			regMenuItems(e.Item);
 		}
-		void connMan_OnItemLoaded(object sender, OzItemListArgs<OzC> e) {
-			foreach(OzC c in e.Items) {
+		void connMan_OnItemLoaded(object sender, OzEventArgs<IEnumerable<OzC>> e) {
+			foreach(OzC c in e.Item) {
 				regMenuItems(c);
 			}
 		}

@@ -146,7 +146,7 @@ namespace Ozeki.PBX
 
         private void subscribreConnectionManagerEvents()
         {
-            OzConnectionManager.Instance.OnItemLoaded += ConnectionManager_OnItemLoaded;
+            OzConnectionManager.Instance.OnItemsLoaded += ConnectionManager_OnItemLoaded;
             OzConnectionManager.Instance.OnItemAdded += ConnectionManager_OnItemAdded;
             OzConnectionManager.Instance.OnItemDeleted += ConnectionManager_OnItemDeleted;
             OzConnectionManager.Instance.OnItemUpdated += ConnectionManager_OnItemUpdated;
@@ -154,15 +154,15 @@ namespace Ozeki.PBX
 
         private void unSubscribreConnectionManagerEvents()
         {
-            OzConnectionManager.Instance.OnItemLoaded -= ConnectionManager_OnItemLoaded;
+            OzConnectionManager.Instance.OnItemsLoaded -= ConnectionManager_OnItemLoaded;
             OzConnectionManager.Instance.OnItemAdded -= ConnectionManager_OnItemAdded;
             OzConnectionManager.Instance.OnItemDeleted -= ConnectionManager_OnItemDeleted;
             OzConnectionManager.Instance.OnItemUpdated -= ConnectionManager_OnItemUpdated;
         }
 
-        private void ConnectionManager_OnItemLoaded(object sender, OzItemListArgs<OzC> e)
+        private void ConnectionManager_OnItemLoaded(object sender, OzEventArgs<IEnumerable<OzC>> e)
         {
-            foreach (var item in e.Items)
+            foreach (var item in e.Item)
             {
             }
         }

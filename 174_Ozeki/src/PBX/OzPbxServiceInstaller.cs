@@ -47,19 +47,19 @@ namespace Ozeki.PBX
 
         private void subscribreConnectionManagerEvents()
         {
-            OzConnectionManager.Instance.OnItemLoaded += ConnectionManager_OnItemLoaded;
+            OzConnectionManager.Instance.OnItemsLoaded += ConnectionManager_OnItemLoaded;
             OzConnectionManager.Instance.OnItemAdded += ConnectionManager_OnItemAdded;
         }
 
         private void unSubscribreConnectionManagerEvents()
         {
-            OzConnectionManager.Instance.OnItemLoaded -= ConnectionManager_OnItemLoaded;
+            OzConnectionManager.Instance.OnItemsLoaded -= ConnectionManager_OnItemLoaded;
             OzConnectionManager.Instance.OnItemAdded -= ConnectionManager_OnItemAdded;
         }
 
-        private void ConnectionManager_OnItemLoaded(object sender, OzItemListArgs<OzC> e)
+        private void ConnectionManager_OnItemLoaded(object sender, OzEventArgs<IEnumerable<OzC>> e)
         {
-            foreach (var item in e.Items)
+            foreach (var item in e.Item)
             {
                 // Installation is idempotent, so several matching items in one batch cause at most
                 // one install.
