@@ -181,28 +181,28 @@ namespace Ozeki {
         }
 
         [System.Runtime.Serialization.DataMember]
-        [OzA_SQLColumn("name", DataType=OzDataType.TinyText)]
+        [OzA_SQLColumn("name", DataType=OzDataType.Varchar255)]
         [OzA_Form("Name", Label="Name", Order=10, GroupBox="Address")]
         public string Name{ get; set;}
 
         [System.Runtime.Serialization.DataMember]
-        [OzA_SQLColumn("addressfullname", DataType=OzDataType.TinyText)]
+        [OzA_SQLColumn("addressfullname", DataType=OzDataType.Varchar255)]
         [OzA_Form("AddressFullName", Label="Address full name", Order=10, GroupBox="Address")]
         public string AddressFullName{ get; set;}
 
         [System.Runtime.Serialization.DataMember]
-        [OzA_SQLColumn("addresssuplementaryname", DataType=OzDataType.TinyText)]
+        [OzA_SQLColumn("addresssuplementaryname", DataType=OzDataType.Varchar255)]
         [OzA_Form("AddressSupplementaryName", Label="Address supplementary name", Order=20, GroupBox="Address")]
         public string  AddressSupplementaryName{ get; set;}
 
         [System.Runtime.Serialization.DataMember]
-        [OzA_SQLColumn("housenumberorname", DataType=OzDataType.TinyText)]
+        [OzA_SQLColumn("housenumberorname", DataType=OzDataType.Varchar255)]
         [OzA_Form("House number or name", Type=typeof(OzGPC_TextBox), Label="Street number", GroupBox="Address")]
         public string HouseNumberOrName{ get; set;}
 
         [System.Runtime.Serialization.DataMember]
         [OzA_Validator(typeof(OzValidator_NotEmpty))]
-        [OzA_SQLColumn("street", DataType=OzDataType.MediumText )]
+        [OzA_SQLColumn("street", DataType=OzDataType.Text )]
         [OzA_Form("Street", Type=typeof(OzGPC_TextBox), Label="Street name", GroupBox="Address", Popup="Required.")]
         public string Street{ get; set;}
 
@@ -218,7 +218,7 @@ namespace Ozeki {
         public string ZipCode{ get; set;}
 
         [System.Runtime.Serialization.DataMember]
-        [OzA_SQLColumn("region", DataType=OzDataType.TinyText)]
+        [OzA_SQLColumn("region", DataType=OzDataType.Varchar255)]
         [OzA_Form("Region", Type=typeof(OzGPC_TextBox), Label="Region", After="(optional)", GroupBox="Address")]
         public string Region{ get; set;}
 
@@ -294,7 +294,7 @@ namespace Ozeki {
         }
 
         [System.Runtime.Serialization.DataMember]
-        [OzA_SQLColumn("addressline1", DataType=OzDataType.TinyText)]
+        [OzA_SQLColumn("addressline1", DataType=OzDataType.Varchar255)]
         [OzA_Form("AddressLine1", Label="Address line 1", Order=100, GroupBox="Address", CSSStyle="margin-top: 20px;", CSSLabel="margin-top: 20px;"
         )]
         public string AddressLine1 {
@@ -309,27 +309,27 @@ namespace Ozeki {
         string _AddressLine1;
 
         [System.Runtime.Serialization.DataMember]
-        [OzA_SQLColumn("addressline2", DataType=OzDataType.TinyText)]
+        [OzA_SQLColumn("addressline2", DataType=OzDataType.Varchar255)]
         [OzA_Form("AddressLine2", Label="Address line 2", Order=100, GroupBox="Address")]
         public string AddressLine2{ get; set; }
 
         [System.Runtime.Serialization.DataMember]
-        [OzA_SQLColumn("addressline3", DataType=OzDataType.TinyText)]
+        [OzA_SQLColumn("addressline3", DataType=OzDataType.Varchar255)]
         [OzA_Form("AddressLine3", Label="Address line 3", Order=100, GroupBox="Address")]
         public string AddressLine3{ get; set;}
 
         [System.Runtime.Serialization.DataMember]
-        [OzA_SQLColumn("addressline4", DataType=OzDataType.TinyText)]
+        [OzA_SQLColumn("addressline4", DataType=OzDataType.Varchar255)]
         [OzA_Form("AddressLine4", Label="Address line 4", Order=100, GroupBox="Address")]
         public string AddressLine4{ get; set;}
 
         [System.Runtime.Serialization.DataMember]
-        [OzA_SQLColumn("addressline5", DataType=OzDataType.TinyText)]
+        [OzA_SQLColumn("addressline5", DataType=OzDataType.Varchar255)]
         [OzA_Form("AddressLine5", Label="Address line 5", Order=100, GroupBox="Address")]
         public string AddressLine5{ get; set;}
 
         [System.Runtime.Serialization.DataMember]
-        [OzA_SQLColumn("addressline6", DataType=OzDataType.TinyText)]
+        [OzA_SQLColumn("addressline6", DataType=OzDataType.Varchar255)]
         [OzA_Form("AddressLine6", Label="Address line 6", Order=100, GroupBox="Address")]
         public string AddressLine6{ get; set;}
 

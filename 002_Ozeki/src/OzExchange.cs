@@ -29,7 +29,7 @@ namespace Ozeki
 			}
 		}
 
-		[OzA_SQLColumn("rate", DataType = OzDataType.Float), DataMember, OzA_List("Rate"), OzA_Form("Rate", Label = "Rate", GroupBox = "Currency", CSSStyle = "width: 80px")]
+		[OzA_SQLColumn("rate", DataType = OzDataType.Double), DataMember, OzA_List("Rate"), OzA_Form("Rate", Label = "Rate", GroupBox = "Currency", CSSStyle = "width: 80px")]
 		public double Rate { get; set; }
 
 		/// <summary>

@@ -37,7 +37,7 @@ namespace Ozeki
         /// Full name.
         /// Data base table column name: name
         /// </summary>
-        [OzA_SQLColumn("name", OzDataType.String)]
+        [OzA_SQLColumn("name", OzDataType.Varchar255)]
         [DataMember]
         [OzA_Merge(Type = OzA_Merge.MergeType.NotNull)]
         [OzA_NiceTypeName("Name")]
@@ -71,9 +71,9 @@ namespace Ozeki
         /// Data base table column name: email
         /// </summary>
         [DataMember]
-        [OzA_SQLColumn("email", OzDataType.String)]
+        [OzA_SQLColumn("email", OzDataType.Varchar255)]
         [OzA_ComboOption()]
-        [OzA_Merge(Type = OzA_Merge.MergeType.NoChange)]
+        [OzA_Merge(Type = OzA_Merge.MergeType.Exclude)]
         [OzA_List("Email", Type = typeof(OzGPC_MailTo))]
         [OzA_Form("Email",
         Type = typeof(OzGPC_EmailBox),

@@ -298,7 +298,7 @@ namespace Ozeki
 		/// </summary>
 		protected override bool HandleOnUpdated(OzUpdateEventType type)
 		{
-			if (type == OzUpdateEventType.AddedToContainer ||
+			if (type == OzUpdateEventType.Added ||
 				type == OzUpdateEventType.BelowUpdated ||
 				type == OzUpdateEventType.TermUpdated)
 			{

@@ -135,9 +135,9 @@ namespace Ozeki
 
             switch (type)
             {
-                case OzUpdateEventType.CreatedFolder:
+                case OzUpdateEventType.Added:
                 case OzUpdateEventType.Updated:
-                case OzUpdateEventType.LoadedFolder:
+                case OzUpdateEventType.Loaded:
                     // Base addresses are reapplied on create, load and every settings change, so
                     // the hosts follow edited URLs.
                     _smsNotificationService.SetBaseAddress(notifySmsReceptionUrl);

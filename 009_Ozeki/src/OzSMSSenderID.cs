@@ -15,7 +15,7 @@ namespace Ozeki
 	[DataContract(Name = "OzSMSSenderID", Namespace = "Ozeki")]
 	public class OzSMSSenderID : OzManagedItem
 	{
-        [OzA_SQLColumn("SenderID", DataType = OzDataType.NVarChar)]
+        [OzA_SQLColumn("SenderID", DataType = OzDataType.Varchar255)]
         [DataMember]
         [OzA_List("SenderID")]
         [OzA_Form

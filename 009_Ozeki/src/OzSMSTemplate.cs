@@ -16,7 +16,7 @@ namespace Ozeki
 	[DataContract(Name = "OzSMSTemplate", Namespace = "Ozeki")]
 	public class OzSMSTemplate : OzManagedItem
 	{
-        [OzA_SQLColumn("TemplateText", DataType = OzDataType.NVarChar)]
+        [OzA_SQLColumn("TemplateText", DataType = OzDataType.Varchar255)]
         [DataMember]
         [OzA_List("TemplateText")]
         [OzA_Form

@@ -114,7 +114,7 @@ namespace Ozeki
 		/// </summary>
 		protected override bool HandleOnUpdated(OzUpdateEventType type)
         {
-			if(type == OzUpdateEventType.Change)
+			if(type == OzUpdateEventType.Updated)
 				Import();
 			return base.HandleOnUpdated(type);
         }

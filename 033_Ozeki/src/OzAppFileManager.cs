@@ -139,7 +139,7 @@ namespace Ozeki
             }
 
             OzFeatureBackground.Instance.Run(nameof(OzAppFileManager) + "/" + nameof(DeleteFile),
-                                                OzJobClass.LongTask, () =>
+                                                OzJobClass.CPU_Sync, () =>
             {
                 try
                 {
@@ -210,7 +210,7 @@ namespace Ozeki
             }
 
             OzFeatureBackground.Instance.Run(nameof(OzAppFileManager) + "/" + nameof(RenameFile),
-                                                OzJobClass.LongTask, () =>
+                                                OzJobClass.CPU_Sync, () =>
             {
                 try
                 {
@@ -254,7 +254,7 @@ namespace Ozeki
             string folderPath = GetNewFolderPath(path, folderName);
 
             OzFeatureBackground.Instance.Run(nameof(OzAppFileManager) + "/" + nameof(CreateNewDirectory),
-                                                OzJobClass.LongTask, () =>
+                                                OzJobClass.CPU_Sync, () =>
             {
                 try
                 {
@@ -327,7 +327,7 @@ namespace Ozeki
             }
 
             OzFeatureBackground.Instance.Run(nameof(OzAppFileManager) + "/" + nameof(CopyFile),
-                                                OzJobClass.LongTask, () =>
+                                                OzJobClass.CPU_Sync, () =>
             {
                 try
                 {
@@ -391,7 +391,7 @@ namespace Ozeki
             string dest = Path.Combine(toPath, fileName);
 
             OzFeatureBackground.Instance.Run(nameof(OzAppFileManager) + "/" + nameof(CopyByteToFile),
-                                                OzJobClass.LongTask, () =>
+                                                OzJobClass.CPU_Sync, () =>
             {
                 try
                 {
@@ -442,7 +442,7 @@ namespace Ozeki
             }
 
             OzFeatureBackground.Instance.Run(nameof(OzAppFileManager) + "/" + nameof(MoveFile),
-                                                OzJobClass.LongTask, () =>
+                                                OzJobClass.CPU_Sync, () =>
             {
                 try
                 {

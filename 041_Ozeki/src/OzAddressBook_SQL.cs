@@ -165,7 +165,7 @@ namespace Ozeki
         {
             // Configuration and database changes reload the contacts right away, and the update is
             // still passed to the base class.
-            if (type == OzUpdateEventType.Configuration || type == OzUpdateEventType.Database)
+            if (type == OzUpdateEventType.Configuration || type == OzUpdateEventType.PersistentStorageReloaded)
                 Import();
             return base.HandleOnUpdated(type);
         }

@@ -30,7 +30,7 @@ namespace Ozeki
             addToWindowsStartup();
             limitLoadedExtensions();
 
-            OzEmbeddedResourceManager.CacheSpace = isDebug() ? OzCacheSpace.Data : OzCacheSpace.Temp;
+            OzEmbeddedResourceManager.CacheSpace = isDebug() ? OzCacheSpace.Disk : OzCacheSpace.Temp;
             OzEmbeddedResourceManager.Instance.LoadResourceCache();
 
             OzProgram.ApplicationProfile = new OzAppProfileMyOzekiClient();

@@ -75,7 +75,7 @@ namespace Ozeki
         {
             // Redirects are set up as a quick background job, so adding sitemap nodes does not
             // wait for them.
-            OzFeatureBackground.Instance.Run("OzFeatureAddressbook/setupRedirections", OzJobClass.Quick,
+            OzFeatureBackground.Instance.Run("OzFeatureAddressbook/setupRedirections", OzJobClass.CPU_Async,
             () => {
                 // Redirect old details pages to new
                 OzFeature.RedirectDetailsPagesOfChildTypes(typeof(OzAddressBook));

@@ -194,7 +194,7 @@ namespace Ozeki
 			return "\\/Snap\\/\\?a=Home(&File=File__[^&]*)?";
 		}
 
-		protected override OzApplicationInstance CreateApplicationInstance(OzHttpRequestParamsBasic r, OzApplicationInstanceType type = OzApplicationInstanceType.AddForAllOwn)
+		protected override OzApplicationInstance CreateApplicationInstance(OzHttpRequestParamsBasic r, OzApplicationInstanceType type = OzApplicationInstanceType.Default)
 		{
 			OzApplicationInstance instance = base.CreateApplicationInstance(r, type);
 			if (instance == null || string.IsNullOrEmpty(instance.URL))

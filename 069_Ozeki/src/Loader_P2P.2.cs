@@ -85,28 +85,28 @@ namespace Ozeki
             OzPowerHost.PowerRegistrationForType(
                 typeof(OzUser),
                 typeof(OzPowerChat_ConversationHost),
-                OzPowerRegistrationMode.Suggested
+                OzPowerRegistrationMode.Default
             );
 
             OzPowerHost.PowerRegistrationForType(
                 typeof(OzUser),
                 typeof(OzPowerChat_ForwardIn),
-                OzPowerRegistrationMode.Suggested);
+                OzPowerRegistrationMode.Default);
 
             OzPowerHost.PowerRegistrationForType(
                 typeof(OzUser), typeof(OzPowerRemoteFriends),
-                OzPowerRegistrationMode.Suggested);
+                OzPowerRegistrationMode.Default);
 
             OzPowerHost.PowerRegistrationForType(
                 typeof(OzUserAdmin),
                 typeof(OzPowerChat_ForwardIn),
-                OzPowerRegistrationMode.Suggested
+                OzPowerRegistrationMode.Default
             );
 
             OzPowerHost.PowerRegistrationForType(
                 typeof(OzUserAdmin),
                 typeof(OzPowerChat_ConversationHost),
-                OzPowerRegistrationMode.Suggested
+                OzPowerRegistrationMode.Default
             );
         }
         /// <summary>
@@ -166,11 +166,11 @@ namespace Ozeki
 
         private void excludePowersForUserGuset()
         {
-            OzPowerHost.PowerExclusionForType(typeof(OzUserGuest), typeof(OzPowerAccount), OzPowerRegistrationMode.Suggested);
+            OzPowerHost.PowerExclusionForType(typeof(OzUserGuest), typeof(OzPowerAccount), OzPowerRegistrationMode.Default);
             OzPowerHost.PowerExclusionForType(
                 typeof(OzUserGuest),
                 typeof(OzPowerChat_ConversationHost),
-                OzPowerRegistrationMode.Suggested
+                OzPowerRegistrationMode.Default
             );
         }
     }

@@ -62,13 +62,13 @@ namespace Ozeki
             // OzUser gets the account power forced. Conversation host, forward-in and remote
             // friends are registered as defaults. OzUserAdmin gets forward-in and conversation
             // host.
-            OzPowerHost.PowerRegistrationForType(typeof(OzUser), typeof(OzPowerAccount), OzPowerRegistrationMode.FORCED);
-            OzPowerHost.PowerRegistrationForType(typeof(OzUser), typeof(OzPowerAccount), OzPowerRegistrationMode.FORCED);
-            OzPowerHost.PowerRegistrationForType(typeof(OzUser), typeof(OzPowerChat_ConversationHost), OzPowerRegistrationMode.DEFAULT);
-            OzPowerHost.PowerRegistrationForType(typeof(OzUser), typeof(OzPowerChat_ForwardIn), OzPowerRegistrationMode.DEFAULT);
-            OzPowerHost.PowerRegistrationForType(typeof(OzUser), typeof(OzPowerRemoteFriends), OzPowerRegistrationMode.DEFAULT);
-            OzPowerHost.PowerRegistrationForType(typeof(OzUserAdmin), typeof(OzPowerChat_ForwardIn), OzPowerRegistrationMode.DEFAULT);
-            OzPowerHost.PowerRegistrationForType(typeof(OzUserAdmin), typeof(OzPowerChat_ConversationHost), OzPowerRegistrationMode.DEFAULT);
+            OzPowerHost.PowerRegistrationForType(typeof(OzUser), typeof(OzPowerAccount), OzPowerRegistrationMode.Forced);
+            OzPowerHost.PowerRegistrationForType(typeof(OzUser), typeof(OzPowerAccount), OzPowerRegistrationMode.Forced);
+            OzPowerHost.PowerRegistrationForType(typeof(OzUser), typeof(OzPowerChat_ConversationHost), OzPowerRegistrationMode.Default);
+            OzPowerHost.PowerRegistrationForType(typeof(OzUser), typeof(OzPowerChat_ForwardIn), OzPowerRegistrationMode.Default);
+            OzPowerHost.PowerRegistrationForType(typeof(OzUser), typeof(OzPowerRemoteFriends), OzPowerRegistrationMode.Default);
+            OzPowerHost.PowerRegistrationForType(typeof(OzUserAdmin), typeof(OzPowerChat_ForwardIn), OzPowerRegistrationMode.Default);
+            OzPowerHost.PowerRegistrationForType(typeof(OzUserAdmin), typeof(OzPowerChat_ConversationHost), OzPowerRegistrationMode.Default);
         }
         public void createPowersForMessagingAPI(string typeName)
         {
@@ -84,9 +84,9 @@ namespace Ozeki
         {
             if (t == null) return;
 
-            OzPowerHost.PowerRegistrationForType(t, typeof(OzPowerAccount), OzPowerRegistrationMode.FORCED);
-            OzPowerHost.PowerRegistrationForType(t, typeof(OzPowerChat_ForwardOutToNetwork), OzPowerRegistrationMode.FORCED);
-            OzPowerHost.PowerRegistrationForType(t, typeof(OzPowerRemoteFriends), OzPowerRegistrationMode.FORCED);
+            OzPowerHost.PowerRegistrationForType(t, typeof(OzPowerAccount), OzPowerRegistrationMode.Forced);
+            OzPowerHost.PowerRegistrationForType(t, typeof(OzPowerChat_ForwardOutToNetwork), OzPowerRegistrationMode.Forced);
+            OzPowerHost.PowerRegistrationForType(t, typeof(OzPowerRemoteFriends), OzPowerRegistrationMode.Forced);
 
             createPowersForExistingConnections(t);
         }
@@ -117,8 +117,8 @@ namespace Ozeki
         /// </summary>
         private void excludePowersForUserGuset()
         {
-            Ozeki.OzPowerHost.PowerExclusionForType(typeof(OzUserGuest), typeof(OzPowerAccount), OzPowerRegistrationMode.DEFAULT);
-            Ozeki.OzPowerHost.PowerExclusionForType(typeof(OzUserGuest), typeof(OzPowerChat_ConversationHost), OzPowerRegistrationMode.DEFAULT);
+            Ozeki.OzPowerHost.PowerExclusionForType(typeof(OzUserGuest), typeof(OzPowerAccount), OzPowerRegistrationMode.Default);
+            Ozeki.OzPowerHost.PowerExclusionForType(typeof(OzUserGuest), typeof(OzPowerChat_ConversationHost), OzPowerRegistrationMode.Default);
         }
     }
 }

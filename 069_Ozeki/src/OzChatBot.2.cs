@@ -58,12 +58,12 @@ namespace Ozeki
         { get; set; }
 
         [DataMember]
-        [OzA_Merge(Type = OzA_Merge.MergeType.NeverMergeFullName)]
+        [OzA_Merge(Type = OzA_Merge.MergeType.Exclude)]
         [OzA_Form("FullName", Visibility = OzVisibility.Hidden)]
         public string FullName { get; set; }
 
         [DataMember]
-        [OzA_Merge(Type = OzA_Merge.MergeType.NeverMergeFullName)]
+        [OzA_Merge(Type = OzA_Merge.MergeType.Exclude)]
         [OzA_Form("Tel", Visibility = OzVisibility.Hidden)]
         public override string PhoneNumber { get; set; }
         

@@ -21,7 +21,7 @@ namespace Ozeki
                 // Replaces any default ignore list, so only ConfigurationName is hidden from the
                 // grid.
                 gwf.Grid.Display.IgnoreProperties = new List<string>();
-                gwf.Grid.Display.IgnoreProperties.Add(nameof(OzManagedItem.ConfigurationName));
+                gwf.Grid.Display.IgnoreProperties.Add("ConfigurationName");
             }
 
             Add(admin);

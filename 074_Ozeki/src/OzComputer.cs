@@ -33,31 +33,31 @@ namespace Ozeki
 		private OzItemManager<OzManagedItemWithVisibleName> _logSources;
 
 		[OzA_ComboOption]
-		[OzA_SQLColumn("stationid", DataType = OzDataType.String)]
+		[OzA_SQLColumn("stationid", DataType = OzDataType.Varchar255)]
 		[OzA_List("Station ID")]
 		[OzA_Form("stationid", GroupBox = "Station", TabPage = "General")]
 		[OzA_Details_ControlTable("Station ID", Section = "Computer", Type = typeof(OzGPC_LabelShort))]
 		[System.Runtime.Serialization.DataMember]
 		public string RemoteStationID { get; set; }
 
-		[OzA_SQLColumn("devicename", DataType = OzDataType.String)]
+		[OzA_SQLColumn("devicename", DataType = OzDataType.Varchar255)]
 		[OzA_List("Device name")]
 		[OzA_Details_ControlTable("Device name", Section = "Computer")]
 		public string DeviceName { get; set; }
 
-		[OzA_SQLColumn("devicenamefriendly", DataType = OzDataType.String)]
+		[OzA_SQLColumn("devicenamefriendly", DataType = OzDataType.Varchar255)]
 		[OzA_List("Friendly name")]
 		[OzA_Details_ControlTable("Friendly name", Section = "Computer")]
 		[System.Runtime.Serialization.DataMember]
 		public string DeviceNameFriendly { get; set; }
 
-		[OzA_SQLColumn("hardwareid", DataType = OzDataType.String)]
+		[OzA_SQLColumn("hardwareid", DataType = OzDataType.Varchar255)]
 		[OzA_List("Hardware")]
 		[OzA_Details_ControlTable("Hardware", Section = "Computer", Type = typeof(OzGPC_LabelShortened_Expand))]
 		[System.Runtime.Serialization.DataMember]
 		public string HardwareID { get; set; }
 
-		[OzA_SQLColumn("os", DataType = OzDataType.String)]
+		[OzA_SQLColumn("os", DataType = OzDataType.Varchar255)]
 		[OzA_List("OS")]
 		[OzA_Details_ControlTable("OS", Section = "Computer", Type = typeof(OzGPC_LabelShortened_Expand))]
 		[System.Runtime.Serialization.DataMember]
@@ -70,11 +70,11 @@ namespace Ozeki
 		[System.Runtime.Serialization.DataMember]
 		public string RSAPublicKey { get; set; }
 
-		[OzA_SQLColumn("hardwarecategory", DataType = OzDataType.String)]
+		[OzA_SQLColumn("hardwarecategory", DataType = OzDataType.Varchar255)]
 		[System.Runtime.Serialization.DataMember]
 		public string HardwareCategory { get; set; }
 
-		[OzA_SQLColumn("version", DataType = OzDataType.String)]
+		[OzA_SQLColumn("version", DataType = OzDataType.Varchar255)]
 		[OzA_List("Version")]
 		[OzA_Details_ControlTable("Version", Section = "Computer", Type = typeof(OzGPC_Label))]
 		[System.Runtime.Serialization.DataMember]
@@ -198,7 +198,7 @@ namespace Ozeki
 			return _IPAddresses;
 		}
 
-		[OzA_SQLColumn("lastip", DataType = OzDataType.String)]
+		[OzA_SQLColumn("lastip", DataType = OzDataType.Varchar255)]
 		[System.Runtime.Serialization.DataMember]
 		[OzA_List("Last IP")]
 		[OzA_Details_ControlTable("Last IP", Section = "Computer")]

@@ -19,11 +19,11 @@ namespace Ozeki
 
         #region A B ovveride
         [System.Runtime.Serialization.DataMember]
-        [OzA_SQLColumn("computer_id", DataType = OzDataType.String)]
+        [OzA_SQLColumn("computer_id", DataType = OzDataType.Varchar255)]
         public override string A { get; set; }
 
         [System.Runtime.Serialization.DataMember]
-        [OzA_SQLColumn("ipaddress_id", DataType = OzDataType.String)]
+        [OzA_SQLColumn("ipaddress_id", DataType = OzDataType.Varchar255)]
         public override string B { get; set; }
 
         [System.Runtime.Serialization.DataMember]

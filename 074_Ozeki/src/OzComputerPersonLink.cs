@@ -21,11 +21,11 @@ namespace Ozeki
 		}
 
 		[DataMember]
-		[OzA_SQLColumn("computer_id", DataType = OzDataType.STRING)]
+		[OzA_SQLColumn("computer_id", DataType = OzDataType.Varchar255)]
 		public override string A { get; set; }
 
 		[DataMember]
-		[OzA_SQLColumn("person_id", DataType = OzDataType.STRING)]
+		[OzA_SQLColumn("person_id", DataType = OzDataType.Varchar255)]
 		public override string B { get; set; }
 
 		[DataMember]

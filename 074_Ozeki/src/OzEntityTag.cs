@@ -57,7 +57,7 @@ namespace Ozeki
 		/// Gets/Sets the tag type ID
 		/// </summary>
 		[DataMember]
-		[OzA_SQLColumn( "tagtype_id", DataType = OzDataType.Reference )]
+		[OzA_SQLColumn( "tagtype_id", DataType = OzDataType.Varchar255 )]
 		public string TagTypeID { get;	set; }
 
 		/// <summary>

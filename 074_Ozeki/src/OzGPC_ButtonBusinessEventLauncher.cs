@@ -16,7 +16,7 @@ namespace Ozeki
         {
             // Relaunches on a background job so the click handler returns immediately.
             OzFeatureBackground.Instance.BackgroundThreadCPUAsync.RunJobAsync("OzGPC_ButtonBusinessEventLauncher/relaunchEvent", relaunchEvent);
-            return OzEventPropagation.None;
+            return OzEventPropagation.Kill;
         }
         
         void relaunchEvent ()

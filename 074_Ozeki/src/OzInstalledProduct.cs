@@ -51,13 +51,13 @@ namespace Ozeki {
     [DataContract( Name = "OzInstalledProduct", Namespace = "Ozeki" )]
     public class OzInstalledProduct : OzManagedItemWithName {
 
-        [OzA_SQLColumn( "nameplusversion", DataType = OzDataType.NVarChar )]
+        [OzA_SQLColumn( "nameplusversion", DataType = OzDataType.Varchar255 )]
         [OzA_List( "Software" )]
         [OzA_Details_ControlTable( "Software", Section = "Software" )]
         [DataMember]
         public string NamePlusVersion { get; set; }
 
-        [OzA_SQLColumn( "stationid", DataType = OzDataType.NVarChar )]
+        [OzA_SQLColumn( "stationid", DataType = OzDataType.Varchar255 )]
         [OzA_List( "Station ID" )]
         [OzA_Details_ControlTable( "Station ID", Section = "Computer" )]
         [DataMember]
@@ -67,7 +67,7 @@ namespace Ozeki {
         /// This property has no DataMember attribute, so DataContract serialization leaves it out
         /// while the SQL column still maps it.
         /// </summary>
-        [OzA_SQLColumn( "hardwareid", DataType = OzDataType.NVarChar )]
+        [OzA_SQLColumn( "hardwareid", DataType = OzDataType.Varchar255 )]
         [OzA_List( "Hardware" )]
         [OzA_Details_ControlTable( "Hardware", Section = "Computer", Type = typeof( OzGPC_LabelShortened_Expand ) )]
         public string HardwareID { get; set; }

@@ -24,7 +24,7 @@ namespace Ozeki
         {
             // The store lookup and download run on the network background thread, so the click
             // returns at once; if no store client matches the URL, nothing happens.
-            OzFeatureBackground.Instance.Run("OzGPC_ButtonUpdatePartInstall/CallOnClick", OzJobClass.OzThreadNetwork, () =>
+            OzFeatureBackground.Instance.Run("OzGPC_ButtonUpdatePartInstall/CallOnClick", OzJobClass.Net_Sync, () =>
             {
                 var store = OzStoreClientManager.Instance.FirstOrDefault(x => x.Url == _partAvailable.StoreClientUrl);
                 // The part is requested by its "Name vVersion" text, e.g. "SMS v1.2.3".

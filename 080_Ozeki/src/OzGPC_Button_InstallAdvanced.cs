@@ -61,7 +61,7 @@ namespace Ozeki
       ButtonEnabled(false);
       // This work runs in the background so the dialog and the store lookup do not block the click
       // handler. The button is disabled first to stop repeated clicks.
-      OzFeatureBackground.Instance.Run("OzGPC_Button_InstallAdvanced/Button_OnClick", OzJobClass.CPU, () =>
+      OzFeatureBackground.Instance.Run("OzGPC_Button_InstallAdvanced/Button_OnClick", OzJobClass.CPU_Sync, () =>
       {
         OzGPC_InstallationDialog.ShowDialog(this);
         OzLogger.Log(OzFeatureInstaller.Instance.LogSource, LogLevel.Information, "*********************************************************************");

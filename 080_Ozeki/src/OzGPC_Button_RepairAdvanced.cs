@@ -46,7 +46,7 @@ namespace Ozeki
             // clicks are blocked. It is enabled again when the installation finishes.
             ButtonEnabled(false);
 
-            OzFeatureBackground.Instance.Run("OzGPC_Button_RepairAdvanced/Button_OnClick", OzJobClass.possibleLongLasting, () =>
+            OzFeatureBackground.Instance.Run("OzGPC_Button_RepairAdvanced/Button_OnClick", OzJobClass.CPU_Sync, () =>
             {
                 OzLogger.Log(
                         OzFeatureInstaller.Instance.LogSource,

@@ -17,7 +17,7 @@ namespace Ozeki {
 				// NOTE: if uninstalling fails, the user must restart the service to try uninstall again
 				OzUninstallManager.Instance.AddToQueue(_productInstalled);
 			});
-			return OzEventPropagation.None;
+			return OzEventPropagation.Kill;
 		}
 	}
 

@@ -15,7 +15,7 @@ namespace Ozeki
     /// Gets or sets the ProductName of the License Code.
     /// </summary>
     [DataMember]
-    [OzA_SQLColumn("productname", DataType = OzDataType.String)]
+    [OzA_SQLColumn("productname", DataType = OzDataType.Varchar255)]
     [OzA_List("Product name")]
     public string ProductName { get; set; }
 
@@ -23,7 +23,7 @@ namespace Ozeki
     /// Gets or sets the ProductTitle of the License Code.
     /// </summary>
     [DataMember]
-    [OzA_SQLColumn("producttitle", DataType = OzDataType.String)]
+    [OzA_SQLColumn("producttitle", DataType = OzDataType.Varchar255)]
     [OzA_List("Product title")]
     public string ProductTitle { get; set; }
 
@@ -41,7 +41,7 @@ namespace Ozeki
     /// </summary>
     [DataMember]
     [OzA_List("License code")]
-    [OzA_SQLColumn("licensecode", DataType = OzDataType.Base64)]
+    [OzA_SQLColumn("licensecode", DataType = OzDataType.Text)]
     public string LicenseCode { get; set; }
 
     /// <summary>
@@ -56,7 +56,7 @@ namespace Ozeki
     /// The signature of license code signed by private key.
     /// </summary>
     [DataMember]
-    [OzA_SQLColumn("signatureofissuer", DataType = OzDataType.Base64)]
+    [OzA_SQLColumn("signatureofissuer", DataType = OzDataType.Text)]
     public string SignatureOfLicenseCode { get; set; }
 
     /// <summary>
@@ -72,14 +72,14 @@ namespace Ozeki
     /// </summary>
     [DataMember]
     [OzA_List("Activation code")]
-    [OzA_SQLColumn("activationcode", DataType = OzDataType.Base64)]
+    [OzA_SQLColumn("activationcode", DataType = OzDataType.Text)]
     public string ActivationCode { get; set; }
 
     /// <summary>
     /// The signature of activation code signed by private key.
     /// </summary>
     [DataMember]
-    [OzA_SQLColumn("signatureofactivationcode", DataType = OzDataType.Base64)]
+    [OzA_SQLColumn("signatureofactivationcode", DataType = OzDataType.Text)]
     public string SignatureOfActivationCode { get; set; }
 
     public OzProductLicenseCode() : base()

@@ -47,7 +47,7 @@ namespace Ozeki
 		/// </summary>
 		[DataMember]
 		[OzA_List("Name", Order = 30)]
-		[OzA_SQLColumn("name", DataType = OzDataType.Ntext)]
+		[OzA_SQLColumn("name", DataType = OzDataType.Text)]
 		[OzA_Form("Name", Order = 30, Label = "Event name", Type = typeof(OzGPC_TextBox))]
 		[OzA_Details_ControlTable("Name", Section = "Identification")]
 		[OzA_Order]

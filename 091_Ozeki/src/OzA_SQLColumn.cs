@@ -56,6 +56,9 @@ namespace Ozeki
                case OzDataType.Bool:
                   DataTypeString = "TINYINT(1)";
                   break;
+               case OzDataType.Binary:
+                  DataTypeString = "BLOB";
+                  break;
             }
          }
       }

@@ -31,6 +31,9 @@ namespace Ozeki
         DateTime = 0x08,
 
         /// <summary>Boolean.</summary>
-        Bool = 0x09
+        Bool = 0x09,
+
+        /// <summary>Binary (BLOB) column.</summary>
+        Binary = 0x0A
     }
 }

@@ -71,6 +71,23 @@ namespace Ozeki
             return null;
         }
 
+        /// <summary>
+        /// The app the item belongs to: its own when it is attached to an app, else the app of its
+        /// item manager (e.g. the app of a job kept by the app's job manager); null when none.
+        /// </summary>
+        public OzApp OwnerApp
+        {
+            get
+            {
+                var attachment = this as IOzAppAttachment;
+                if (attachment != null)
+                {
+                    return attachment.OwnerApp;
+                }
+                return M.GetItemManager()?.OwnerApp;
+            }
+        }
+
         public string IDRequestString()
         {
             var idstr = "";

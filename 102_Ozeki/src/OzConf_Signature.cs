@@ -50,7 +50,7 @@ namespace Ozeki
 		/// </summary>
 		protected override bool HandleOnUpdated(OzUpdateEventType type)
 		{
-			if (type == OzUpdateEventType.Power_initloadedorcreated2)
+			if (type == OzUpdateEventType.InitLoadedOrCreated)
 			{
 				this.UpdateSignaturesForTrialVersion();
 			}

@@ -56,7 +56,7 @@ namespace Ozeki
 
         protected override bool HandleOnUpdated(OzUpdateEventType type)
         {
-            if (type == OzUpdateEventType.ConnectionRelevantChange)
+            if (type == OzUpdateEventType.Configuration)
             {
                 Disconnect();
                 Connect();

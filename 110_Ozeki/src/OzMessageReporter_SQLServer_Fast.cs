@@ -124,7 +124,7 @@ public class OzMessageReporter_SQLServer_Fast : OzMessageReporter, IOzConnection
     #region OzMessageReporter_Database
     protected override bool HandleOnUpdated(OzUpdateEventType type)
     {
-        if (type == OzUpdateEventType.Custom)
+        if (type == OzUpdateEventType.Configuration)
         {
             Disconnect("");
             Connect();

@@ -22,7 +22,7 @@ namespace Ozeki
             if (_c != null)
                 OzLogger.Reset(_c.LogSource);
 
-            return OzEventPropagation.None;
+            return OzEventPropagation.Kill;
         }
 
         #endregion Methods

@@ -60,7 +60,7 @@ namespace Ozeki
         this.horizontal.Refresh();
 
         // Runs the export on a background job so the request returns while the spinner shows.
-        OzFeatureBackground.Instance.Run("OzGPC_SQLCommandGrid/JS_Onclick", OzJobClass.Medium, new Action(this.Export));
+        OzFeatureBackground.Instance.Run("OzGPC_SQLCommandGrid/JS_Onclick", OzJobClass.CPU_Sync, new Action(this.Export));
       }
     }
 

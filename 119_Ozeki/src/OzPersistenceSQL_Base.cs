@@ -112,16 +112,16 @@ namespace Ozeki
         {
             switch (type)
             {
-                case OzDataType.String:
+                case OzDataType.Varchar40:
+                case OzDataType.Varchar255:
+                case OzDataType.Varchar1024:
+                case OzDataType.Varchar4096:
                 case OzDataType.Text:
-                case OzDataType.Enum:
-                case OzDataType.MultilineString:
-                case OzDataType.Password:
+                case OzDataType.Binary:
                     if (value == null)
                         return "NULL";
                     return "'" + sqlEscape(value.ToString()) + "'";
                 case OzDataType.DateTime:
-                case OzDataType.DateTimeUnix:
                     try
                     {
                         object o = value;

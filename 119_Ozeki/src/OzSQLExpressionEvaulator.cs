@@ -17,12 +17,12 @@ namespace Ozeki
             {
                 var item = value as OzManagedItem;
                 string s = item.ID;
-                return OzPersistenceSQL_Base.GetValueToInsert(OzDataType.VARCHAR, s);
+                return OzPersistenceSQL_Base.GetValueToInsert(OzDataType.Varchar255, s);
             }
 
             if (type == typeof(string))
             {
-                return OzPersistenceSQL_Base.GetValueToInsert(OzDataType.VARCHAR, value);
+                return OzPersistenceSQL_Base.GetValueToInsert(OzDataType.Varchar255, value);
             }
             if (type == typeof(int))
             {

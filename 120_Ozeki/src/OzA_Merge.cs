@@ -16,11 +16,20 @@ namespace Ozeki
             this.Type = MergeType.Both;
         }
 
+        /// <summary>
+        /// Include: the other side's value is taken; Exclude: the value is kept; MergeEmpty: the
+        /// other side's value is taken only where this one is empty; NotNull: only a value that is
+        /// not null is taken; Concatenate(IfDifferent): both values are kept, joined (unless equal).
+        /// </summary>
         public enum MergeType
         {
             Include, 
             Exclude, 
-            Both
+            Both,
+            MergeEmpty,
+            NotNull,
+            Concatenate,
+            ConcatenateIfDifferent
         }
     }
 }

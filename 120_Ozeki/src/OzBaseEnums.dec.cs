@@ -84,7 +84,19 @@ namespace Ozeki
         Memory = 0,
 
 		[OzA_NiceTypeName("Files")]
-        Files = 1
+        Files = 1,
+
+		// The values below name how the connection itself keeps its data (the database it is
+		// defined on, until restart, the stored object only); the connection's queues are kept in
+		// files only for Files.
+		[OzA_NiceTypeName("Defined")]
+        Defined = 2,
+
+		[OzA_NiceTypeName("Until restart")]
+        Restart = 3,
+
+		[OzA_NiceTypeName("Object level")]
+        PersistObjectLevel = 4
     }
 
     #endregion

@@ -155,8 +155,11 @@ namespace Ozeki
                 switch (__cacheSpace)
                 {
                     case OzCacheSpace.Disk:
+                    case OzCacheSpace.Temp:
                         {
-                            _cacheDirectory = Path.Combine(ZenbeNex.DataDir, "ResourceCache");
+                            _cacheDirectory = __cacheSpace == OzCacheSpace.Temp
+                                ? Path.Combine(Path.GetTempPath(), "Ozeki", "ResourceCache")
+                                : Path.Combine(ZenbeNex.DataDir, "ResourceCache");
                             Directory.CreateDirectory(_cacheDirectory);
 
                             TryAddToCacheDelegate = TryAddToFileCache;

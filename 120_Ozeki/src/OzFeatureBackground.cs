@@ -92,6 +92,7 @@ namespace Ozeki
                     break;
 
                 case OzJobClass.CPU_Sync:
+                case OzJobClass.Computation:
                     if (BackgroundThreadCPUSync == null) return;
                     BackgroundThreadCPUSync.RunJobSync("OzFeatureBackground/Run/CPU_Sync/" + source, action);
                     break;

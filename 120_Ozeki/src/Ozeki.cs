@@ -121,7 +121,11 @@ public enum OzCacheSpace : byte
 	//
 	// Summary:
 	//     Caches IO entities in the server's memory
-	Memory
+	Memory,
+	//
+	// Summary:
+	//     Caches IO entities on the local hard drive, in the system's temporary folder
+	Temp
 }
 
 /// <summary>

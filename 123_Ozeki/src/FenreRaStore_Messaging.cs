@@ -173,7 +173,7 @@ namespace Ozeki
             store.LogSourceMessaging.Log(LogLevel.Info, "Uninstallation requested. " + productSoftwareID);
 
             // Queuing is moved to a background CPU job so the message dispatch returns at once.
-            OzFeatureBackground.Instance.Run("FenreRaStore_Messaging/serveRequest_Uninstall", OzJobClass.CPU, 
+            OzFeatureBackground.Instance.Run("FenreRaStore_Messaging/serveRequest_Uninstall", OzJobClass.CPU_Sync, 
                 () =>
                 {
                     OzUninstallManager.Instance.AddToQueue(psInstalled);
@@ -273,7 +273,7 @@ namespace Ozeki
 
         void serveRequest_Install(OzStoreClient store, OzPDU_AppStore_DataListRequest pdu)
         {
-            OzFeatureBackground.Instance.Run("FenreRaStore_Messaging/serveRequest_Install", OzJobClass.CPU,
+            OzFeatureBackground.Instance.Run("FenreRaStore_Messaging/serveRequest_Install", OzJobClass.CPU_Sync,
                 () =>
                 {
                     if (pdu == null || pdu.Data == null || pdu.Data.Length == 0)

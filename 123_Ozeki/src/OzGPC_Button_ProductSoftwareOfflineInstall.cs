@@ -19,7 +19,7 @@ namespace Ozeki
         {
 	        // The package file is read and queued on a background CPU job so the click returns at
 	        // once; propagation stops so the row does not handle the click too.
-	        OzFeatureBackground.Instance.Run("OzGPC_Button_ProductSoftwareOfflineInstall/CallOnClick", OzJobClass.CPU, 
+	        OzFeatureBackground.Instance.Run("OzGPC_Button_ProductSoftwareOfflineInstall/CallOnClick", OzJobClass.CPU_Sync, 
 		         () =>
 	         {
 		         var part = getPart();

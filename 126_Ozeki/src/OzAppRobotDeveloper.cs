@@ -61,7 +61,7 @@ namespace Ozeki
             return @"\/" + appName + @"\/\?a=Home(&File=File__[^&]*)?";
         }
 
-        protected override OzApplicationInstance CreateApplicationInstance(OzHttpRequestParamsBasic r, OzApplicationInstanceType type = OzApplicationInstanceType.AutoGenerate)
+        protected override OzApplicationInstance CreateApplicationInstance(OzHttpRequestParamsBasic r, OzApplicationInstanceType type = OzApplicationInstanceType.Default)
         {
             OzApplicationInstance ai = base.CreateApplicationInstance(r, type);
             if (ai == null || string.IsNullOrEmpty(ai.URL)) return null;

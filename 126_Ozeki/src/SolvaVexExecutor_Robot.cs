@@ -236,7 +236,7 @@ namespace Ozeki
             // Messages that arrive while no script is running are dropped; otherwise each one is
             // delivered on a pool thread, so deliveries may run in parallel.
             if (_appCallBack == null) return;
-            OzFeatureBackground.Instance.Run("SolvaVexExecutor_Robot/OnMessageReceived", OzJobClass.SystemJobThreadPool,
+            OzFeatureBackground.Instance.Run("SolvaVexExecutor_Robot/OnMessageReceived", OzJobClass.CPU_Async,
                 () =>
                 {
                     string error;

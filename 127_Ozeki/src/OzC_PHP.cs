@@ -143,7 +143,7 @@ public class OzC_PHP : OzC, IOzSMSApplication, IOzMonitored, IOzUpdateNotificati
             case OzUpdateEventType.Updated:
             // The file is rewritten on every create, update or reconfigure, so the script on disk
             // matches Config before the next run.
-            case OzUpdateEventType.Reconfigured: {
+            case OzUpdateEventType.Configuration: {
                 var script = ConnectionConfig.Script;
                 ZenbeNex.WriteFile(ScriptFile(), script);
                 break;

@@ -323,7 +323,7 @@ namespace Ozeki
             if (OzClusterConfigSynchronizer.Instance.GetPersistentDataToSend() == null)
                 return;
 
-            OzFeatureBackground.Instance.Run("OzClusterManager/SendToAllComputers", OzJobClass.CPUAuxiliary, delegate
+            OzFeatureBackground.Instance.Run("OzClusterManager/SendToAllComputers", OzJobClass.CPU_Async, delegate
             {
                 List<OzClusterComputer> comps = OzClusterComputerManager.Instance.Select().Where(x =>
                     x.State == OzComputerState.Online &&
@@ -372,7 +372,7 @@ namespace Ozeki
         private string Shutdown(OzHttpRequestEventArgs e)
         {
             OzLogger.Log(FenreRaCluster.Instance.LogSource, LogLevel.Debug, "Shutdown requested from " + e.Request.RemoteEndPoint.ToString());
-            OzFeatureBackground.Instance.Run("OzClusterManager/Shutdown", OzJobClass.LongIO, delegate
+            OzFeatureBackground.Instance.Run("OzClusterManager/Shutdown", OzJobClass.Net_Async, delegate
             {
                 StopClusterOnLocalComputer();
             });
@@ -382,7 +382,7 @@ namespace Ozeki
         private string PleaseTakeOver(OzHttpRequestEventArgs e)
         {
             OzLogger.Log(FenreRaCluster.Instance.LogSource, LogLevel.Debug, "'Please takeover' request from " + e.Request.RemoteEndPoint.ToString());
-            OzFeatureBackground.Instance.Run("OzClusterManager/PleaseTakeOver", OzJobClass.LongIO, delegate
+            OzFeatureBackground.Instance.Run("OzClusterManager/PleaseTakeOver", OzJobClass.Net_Async, delegate
             {
                 PromoteToMaster(OzClusterComputerManager.Instance.MyComputer, true);
             });
@@ -392,7 +392,7 @@ namespace Ozeki
         private string RemoveIP(OzHttpRequestEventArgs e)
         {
             OzLogger.Log(FenreRaCluster.Instance.LogSource, LogLevel.Debug, "Request received to remove cluster ip (" + ClusterIPString + "). Request came from " + e.Request.RemoteEndPoint.ToString());
-            OzFeatureBackground.Instance.Run("OzClusterManager/RemoveIP", OzJobClass.LongIO, delegate
+            OzFeatureBackground.Instance.Run("OzClusterManager/RemoveIP", OzJobClass.Net_Async, delegate
             {
                 OzClusterNetwork.Instance.ReleaseClusterIP();
             });
@@ -428,7 +428,7 @@ namespace Ozeki
                 //The configuration will be processed in the background, the response will be sent to the caller as soon as this function returns.
                 //Maybe the config message is huge and the calling computer gets timeout. To be sure, it won't happen the processing is done
                 //in a separate thread.
-                OzFeatureBackground.Instance.Run("OzClusterManager/ProcessClusterData", OzJobClass.LongIO, delegate
+                OzFeatureBackground.Instance.Run("OzClusterManager/ProcessClusterData", OzJobClass.Net_Async, delegate
                 {
                     Config(config, senderIP);
                 });

@@ -83,7 +83,7 @@ namespace Ozeki
                 // request does not wait on HTTP posts.
                 OzFeatureBackground.Instance.Run(
                     nameof(OzGPC_ComputersGridWithForm) + "/" + nameof(OzGPC_ComputersGridWithForm),
-                    OzJobClass.Other,
+                    OzJobClass.Net_Async,
                     AutoSave);
             }
             else

@@ -727,7 +727,7 @@ namespace Ozeki
                 .Clone() as string;
             byte[] copyBytes = new byte[bytes.Length];
             Buffer.BlockCopy(bytes, 0, copyBytes, 0, copyBytes.Length);
-            OzFeatureBackground.Instance.Run("OzProtocolWithQueue/CreateFile", OzJobClass.UserInterface, () =>
+            OzFeatureBackground.Instance.Run("OzProtocolWithQueue/CreateFile", OzJobClass.CPU_Async, () =>
             {
                 try
                 {

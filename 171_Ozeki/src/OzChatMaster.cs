@@ -21,7 +21,7 @@ namespace Ozeki
         OzChatGroup _selectedGroup;
 
         [OzA_ComboOption]
-        [OzA_Merge(Type = OzA_Merge.MergeType.StopNewIfOldIsNotEmpty)]
+        [OzA_Merge(Type = OzA_Merge.MergeType.MergeEmpty)]
         [OzA_Validator(typeof(OzValidator_ConnectionDuplication))]
         [OzA_Form("Username", GroupBox = "Identification", Order = 2, Label = "Name", CSSStyle = "width: 100%",
             Type = typeof(OzGPC_TextBox),

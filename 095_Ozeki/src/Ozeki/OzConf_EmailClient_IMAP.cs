@@ -42,7 +42,7 @@ namespace Ozeki
             }
 
             // Do not propagate
-            return OzEventPropagation.None;
+            return OzEventPropagation.Kill;
         }
 
         #endregion

@@ -17,7 +17,7 @@ namespace Ozeki
                 _emailClient.ClearCache();
             }
 
-            return Ozeki.OzEventPropagation.None;
+            return Ozeki.OzEventPropagation.Kill;
         }
 
         public string Name
