@@ -89,7 +89,7 @@ namespace Ozeki
                 
             }
 
-            var provider = OzAuthenticationProviderManager.Instance.Select().Where(x => x.Name == authprovider).FirstOrDefault();
+            var provider = OzAuthenticationProviderManager.Instance.Select().Where(x => x.Name == authprovider).First();
             if (provider == null)
                 return createResonse(OzApi_ResponseCodes.ErrorInvalidRequestParameterException, "The authentiation provider was not found");
 

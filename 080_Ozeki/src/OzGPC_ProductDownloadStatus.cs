@@ -55,7 +55,7 @@ namespace Ozeki
             // Only the first matching item is used; if none matches yet, the item is assigned
             // later when the manager reports it as added.
             var downloadItem = OzDownloadManager.Instance.Select().Where(
-                downItem => isRequestedPart(downItem)).FirstOrDefault();
+                downItem => isRequestedPart(downItem)).First();
 
             if (downloadItem == null)
             {

@@ -22,6 +22,14 @@ namespace Ozeki
 
         protected abstract List<string> FileNameMatch();
 
+        /// <summary>
+        /// The version of the extension (assembly) that holds the type, e.g. 1.2.3.0.
+        /// </summary>
+        public static Version GetVersion(Type type)
+        {
+            return type?.Assembly.GetName().Version ?? new Version(0, 0, 0, 0);
+        }
+
         protected override void DoInitialize()
         {
             string dir = AppContext.BaseDirectory;

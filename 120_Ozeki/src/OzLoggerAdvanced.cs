@@ -23,5 +23,36 @@ namespace Ozeki
         {
             OzLogger.Log(OzLogger.DefaultLogSource, LogLevel.Debug, message);
         }
+
+        /// <summary>
+        /// Logs an HTTP request of a connection that logs its communication: the client, the
+        /// method, the URL and the headers.
+        /// </summary>
+        public static void LogHttpRequest(OzLogSource logSource, IOzHttpListenerContext context)
+        {
+            var r = context?.Request;
+            if (r == null)
+                return;
+
+            var sb = new System.Text.StringBuilder();
+            sb.Append("HTTP request from ").Append(r.RemoteEndPoint).Append(": ")
+              .Append(r.HttpMethod).Append(' ').Append(r.RawUrl);
+            if (r.Headers != null)
+                foreach (string key in r.Headers.AllKeys)
+                    sb.Append(Environment.NewLine).Append(key).Append(": ").Append(r.Headers[key]);
+            OzLogger.Log(logSource, LogLevel.Info, sb.ToString());
+        }
+
+        /// <summary>
+        /// Logs the response given to an HTTP request: the client, the status code and the body.
+        /// </summary>
+        public static void LogHttpResponse(OzLogSource logSource, IOzHttpListenerContext context, string response)
+        {
+            if (context == null)
+                return;
+
+            OzLogger.Log(logSource, LogLevel.Info, "HTTP response to " + context.Request?.RemoteEndPoint + ": "
+                + context.Response?.StatusCode + Environment.NewLine + response);
+        }
     }
 }
