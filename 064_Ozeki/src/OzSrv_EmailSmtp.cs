@@ -138,13 +138,13 @@ namespace Ozeki
             ProtocolStack.Push(typeof(OzP_EtxPduExtractorBytes), confEtxExtractor);
             SMTPServer = ProtocolStack.Push(typeof(OzP_EmailSmtpServer), Conf_P_EmailSmtpServer);
 
-            ProtocolStack.LogSourceRef = M.LogSource;
+            ProtocolStack.LogSource = M.LogSource;
             ProtocolStack.ID = ID;
 
             // Events are wired before the top protocol connects so that early logins are not
             // missed.
             wireUpConnectionEvents();
-            ProtocolStack.ProtocolOnTop.Connect();
+            ProtocolStack.TopLayer.Connect();
             // Without authentication the default user is created up front, since no login will
             // create it.
             createUnauthenticatedUser();

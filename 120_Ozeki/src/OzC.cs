@@ -208,6 +208,15 @@ namespace Ozeki
 
         #endregion
 
+        /// <summary>
+        /// Names of the connection's properties as OnPropertyChanged reports them. On: the
+        /// connection went on-line or off-line (its connection state).
+        /// </summary>
+        public static class EPropertyNames
+        {
+            public const string On = nameof(ConnectionState);
+        }
+
         #region Powers
 
         [DataMember]

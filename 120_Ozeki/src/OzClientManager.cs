@@ -23,6 +23,11 @@ namespace Ozeki
         public event EventHandler<OzConnEventArgs> OnClientDisconnected;
         public event EventHandler<OzPDUTransferEventArgs> OnClientDataReceived;
 
+        /// <summary>
+        /// Raised when a client connection is taken in, connected yet or not.
+        /// </summary>
+        public event EventHandler<OzConnEventArgs> OnConnectionRegistered;
+
         public OzClientManager()
         {
             _connections = CreateConnectionListContainer != null ? CreateConnectionListContainer() : null;
@@ -84,6 +89,8 @@ namespace Ozeki
             p.OnConnected += p_OnConnected;
             p.OnDisconnected += p_OnDisconnected;
             p.OnDataReceived += p_OnDataReceived;
+
+            OnConnectionRegistered.Raise(this, new OzConnEventArgs(p));
 
             if (p.ConnectionState == OzConnectionState.Connected)
             {
