@@ -18,6 +18,41 @@ namespace Ozeki
         }
 
         /// <summary>
+        /// Loads the PKCS#12 (.pfx) file into a certificate description; false (and null) when the
+        /// file is missing or cannot be read with the password.
+        /// </summary>
+        public static bool TryLoadOzCertFromPkcs12File(string path, string password, out OzCertificate cert, OzCertificateKeyStorageMode keyStorageMode = OzCertificateKeyStorageMode.NonPersistent)
+        {
+            cert = null;
+            if (string.IsNullOrEmpty(path) || !File.Exists(path))
+                return false;
+
+            try
+            {
+                var x509 = LoadPkcs12FromFile(path, password, keyStorageMode);
+                cert = new OzCertificate(x509) { AbsoluteFilePath = path, PfxPassword = password };
+                return true;
+            }
+            catch (System.Exception ex)
+            {
+                OzLoggerAdvanced.LogException(ex, "Could not load certificate " + path + ". ");
+                return false;
+            }
+        }
+
+        /// <summary>
+        /// The certificate of the .pfx file; when the file does not exist, a new one is made from
+        /// the template (subject, validity, usage) and saved there with the password.
+        /// </summary>
+        public static OzCertificate LoadOrCreate(string path, string password, OzCertificate template)
+        {
+            template.AbsoluteFilePath = path;
+            template.PfxPassword = password;
+            template.GenerateX509();
+            return template;
+        }
+
+        /// <summary>
         /// Writes the bytes to the file, creating its folder; an existing file is overwritten.
         /// </summary>
         public static void SaveCertToFile(byte[] data, string path)

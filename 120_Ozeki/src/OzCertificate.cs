@@ -211,6 +211,57 @@ namespace Ozeki
 
         #endregion
 
+        #region Port binding
+
+        /// <summary>
+        /// Binds the certificate to the endpoint for the system's HTTP server (HTTP.sys, on
+        /// Windows) unless a certificate is bound there already; true when a binding exists after
+        /// the call. Elsewhere there is no such binding and false is returned.
+        /// </summary>
+        public bool BindToEndPointIfNotBound(System.Net.IPEndPoint endPoint, Guid appId)
+        {
+            if (!OperatingSystem.IsWindows())
+            {
+                OzLogger.Log(OzLogger.DefaultLogSource, LogLevel.Error, "Certificates can be bound to ports on Windows only.");
+                return false;
+            }
+
+            string ipport = "ipport=" + endPoint.Address + ":" + endPoint.Port;
+            if (runNetsh("http show sslcert " + ipport, out string shown) == 0 && shown.Contains(endPoint.Port.ToString()))
+                return true;
+
+            return runNetsh("http add sslcert " + ipport + " certhash=" + X509Cert.Thumbprint + " appid={" + appId + "}", out _) == 0;
+        }
+
+        /// <summary>
+        /// The application is named by the GUID of the type's assembly (its GuidAttribute), or by
+        /// the type's GUID when the assembly has none.
+        /// </summary>
+        public bool BindToEndPointIfNotBound(System.Net.IPEndPoint endPoint, Type application)
+        {
+            var guid = application.Assembly.GetCustomAttributes(typeof(System.Runtime.InteropServices.GuidAttribute), true)
+                .OfType<System.Runtime.InteropServices.GuidAttribute>().FirstOrDefault();
+            return BindToEndPointIfNotBound(endPoint, guid != null ? new Guid(guid.Value) : application.GUID);
+        }
+
+        private static int runNetsh(string arguments, out string output)
+        {
+            var psi = new ProcessStartInfo("netsh", arguments)
+            {
+                UseShellExecute = false,
+                RedirectStandardOutput = true,
+                CreateNoWindow = true
+            };
+            using (var p = Process.Start(psi))
+            {
+                output = p.StandardOutput.ReadToEnd();
+                p.WaitForExit();
+                return p.ExitCode;
+            }
+        }
+
+        #endregion
+
         #region Certificate stores
 
         public void SaveToMyStoreIfNotStored()

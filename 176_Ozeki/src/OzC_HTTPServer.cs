@@ -564,7 +564,7 @@ namespace Ozeki
             }
 
             string absCertPath = store_cert.AbsoluteFilePath;
-            if (File.Exists(absCertPath) && OzCertIO.TryToLoad(out cert, absCertPath, store_cert.PfxPassword))
+            if (File.Exists(absCertPath) && OzCertIO.TryLoadOzCertFromPkcs12File(absCertPath, store_cert.PfxPassword, out cert))
             {
                 cert.SaveToMyStoreIfNotStored();
             }

@@ -266,7 +266,7 @@ public class OzFeaturePbxConfigurator : OzFeature
         // The file name and password come from ZaltaVel's hardware-ID values. While those stay the
         // same, every call works with the same PFX file path.
         var pfxFilePath = Path.Combine(OzCertificate.Dir, ozCert.FileName);
-        var localCert = OzCertIO.LoadOrCreatePkcs12(
+        var localCert = OzCertIO.LoadOrCreate(
             pfxFilePath,
             ozCert.PfxPassword,
             ozCert);
