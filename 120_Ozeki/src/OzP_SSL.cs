@@ -19,6 +19,14 @@ namespace Ozeki
     {
         private OzNetworkStream _stream;
         private SslStream _ssl;
+        private bool _passthrough;
+        private bool _tlsOnNextInput;
+
+        /// <summary>
+        /// Asked about every remote certificate with the layer's own verdict in AcceptCertificate;
+        /// the handler's AcceptCertificate decides (e.g. a link that pins peers by other means).
+        /// </summary>
+        public event EventHandler<OzCertValidationArgs> OnValidateCert;
 
         /// <summary>
         /// The remote party sent a certificate other than the one seen last.
@@ -58,14 +66,33 @@ namespace Ozeki
             return true;
         }
 
+        /// <summary>
+        /// With EnableSimplePassthrough (STARTTLS) the data passes in plain text until the upper
+        /// layer calls DisableSimplePassthroughOnNextInput; the TLS handshake then starts with the
+        /// next data from the other side.
+        /// </summary>
+        public void DisableSimplePassthroughOnNextInput()
+        {
+            _tlsOnNextInput = true;
+        }
+
         protected override OzConnectionState PerformConnect()
         {
             closeSsl();
+            _tlsOnNextInput = false;
+            _passthrough = sslConfig != null && sslConfig.EnableSimplePassthrough;
+            if (_passthrough)
+                return OzConnectionState.Connected;
+            startSsl();
+            return OzConnectionState.Connecting;
+        }
+
+        private void startSsl()
+        {
             _stream = new OzNetworkStream(Name);
             _stream.OnWrite += stream_OnWrite;
             _ssl = new SslStream(_stream, false, validateRemoteCertificate);
             Task.Run(authenticate);
-            return OzConnectionState.Connecting;
         }
 
         private void authenticate()
@@ -123,6 +150,17 @@ namespace Ozeki
         }
 
         private bool validateRemoteCertificate(object sender, X509Certificate certificate, X509Chain chain, SslPolicyErrors errors)
+        {
+            bool accept = verifyRemoteCertificate(certificate, errors);
+            var handler = OnValidateCert;
+            if (handler == null || certificate == null)
+                return accept;
+            var args = new OzCertValidationArgs(certificate, chain, errors, accept);
+            handler(this, args);
+            return args.AcceptCertificate;
+        }
+
+        private bool verifyRemoteCertificate(X509Certificate certificate, SslPolicyErrors errors)
         {
             var conf = sslConfig;
             if (conf == null)
@@ -204,6 +242,14 @@ namespace Ozeki
 
         protected override PDUReceivedResultType ProcessDataReceivedFromLayerBelow(ref object data)
         {
+            if (_passthrough)
+            {
+                if (!_tlsOnNextInput)
+                    return PDUReceivedResultType.SendToLayerAbove;
+                _passthrough = false;
+                _tlsOnNextInput = false;
+                startSsl();
+            }
             if (data is OzPDU pdu && _stream != null)
                 _stream.Receive(pdu.Bytes);
             return PDUReceivedResultType.DoNothing;
@@ -212,6 +258,8 @@ namespace Ozeki
         protected override OzProcResult PerformSendData(object data, out string transferReferenceIDorErrorMessage)
         {
             transferReferenceIDorErrorMessage = "";
+            if (_passthrough)
+                return SendDataToLayerBelow(data, out transferReferenceIDorErrorMessage);
             if (_ssl == null || !_ssl.IsAuthenticated)
             {
                 transferReferenceIDorErrorMessage = "SSL connection is not established.";
