@@ -22,6 +22,16 @@ namespace Ozeki
         public List<MemoryType> MemoryTypes { get; protected set; }
         public List<FormFactor> FormFactor { get; protected set; }
         public ulong TotalVisibleMemorySize { get; protected set; }
+        public ulong TotalVirtualMemorySize { get; protected set; }
+
+        /// <summary>
+        /// The installed memory of this machine for people, e.g. "15.6 GB"; empty when no provider
+        /// is installed.
+        /// </summary>
+        public static string GetDescription()
+        {
+            return Instance == null ? string.Empty : Instance.RamCapacity;
+        }
 
         /// <summary>
         /// The installed capacity (see GetCapacity).
