@@ -20,7 +20,7 @@ namespace Ozeki
 
         private readonly ConcurrentDictionary<string, OzGPC_FileUploadBase> _components = new ConcurrentDictionary<string, OzGPC_FileUploadBase>();
 
-        private OzHttpRequestFilterFileUpload()
+        protected OzHttpRequestFilterFileUpload()
         {
             OzWebserverGui.Instance.InsertFilter(this);
         }
@@ -67,14 +67,16 @@ namespace Ozeki
                 return true;
             }
 
-            string dir = Path.Combine(ZenbeNex.DataDir, "Temp", "Upload", Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(dir);
-            string filePath = Path.Combine(dir, Path.GetFileName(fileName));
-            File.WriteAllBytes(filePath, content);
+            string filePath;
+            using (var fs = CreateFileStream(fileName, gpc))
+            {
+                fs.Write(content, 0, content.Length);
+                filePath = fs.Name;
+            }
 
             if (!gpc.IsAllowedFileContent(filePath, false, conf, out error))
             {
-                try { Directory.Delete(dir, true); } catch { }
+                try { File.Delete(filePath); } catch { }
                 OzHttpResponseGenerator.sendText(context, 400, "text/plain", error);
                 return true;
             }
@@ -86,6 +88,74 @@ namespace Ozeki
             foreach (var script in session.TakeExecutes())
                 resp.ExecuteInCurrentResponse(script);
             OzHttpResponseGenerator.sendText(context, 200, "application/json; charset=utf-8", resp.ToJson());
+            return true;
+        }
+
+        /// <summary>
+        /// The file an upload is written to: a new folder under DataDir/Temp/Upload here; filters
+        /// for other places override it.
+        /// </summary>
+        protected virtual FileStream CreateFileStream(string fileName, OzGPC_FileUploadBase fileUpload)
+        {
+            string dir = Path.Combine(ZenbeNex.DataDir, "Temp", "Upload", Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            return new FileStream(Path.Combine(dir, Path.GetFileName(fileName)), FileMode.Create);
+        }
+
+        /// <summary>
+        /// The path itself when no file is there, else the first free "name (n).ext" beside it.
+        /// </summary>
+        public static string UniqueFileNameFirstPossible(string path)
+        {
+            if (!File.Exists(path))
+                return path;
+            string dir = Path.GetDirectoryName(path) ?? "";
+            string name = Path.GetFileNameWithoutExtension(path);
+            string ext = Path.GetExtension(path);
+            for (int i = 1; ; i++)
+            {
+                string candidate = Path.Combine(dir, name + " (" + i + ")" + ext);
+                if (!File.Exists(candidate))
+                    return candidate;
+            }
+        }
+
+        /// <summary>
+        /// Writes the file of the upload request (the first file of a multipart form, or the body
+        /// named by X-File-Name) to the path; false with the reason when the request holds none.
+        /// </summary>
+        public static bool SaveFile(string path, IOzHttpListenerRequest request)
+        {
+            return SaveFile(path, request, null, out _);
+        }
+
+        /// <summary>
+        /// As SaveFile(path, request); when an upload component is given, its rules for file names
+        /// and contents are applied, and a refused file is not kept.
+        /// </summary>
+        public static bool SaveFile(string path, IOzHttpListenerRequest request, OzGPC_FileUploadBase fileUpload, out string error)
+        {
+            error = null;
+            if (!readFile(request, out string fileName, out byte[] content))
+            {
+                error = "No file in the request";
+                return false;
+            }
+
+            var conf = fileUpload == null ? null : OzConfigManager.Instance.Select<OzConf_FileUploadValidation>(OzConf_FileUploadValidation.ConfigId, out _);
+            if (fileUpload != null && !fileUpload.IsAllowedFileName(fileName, false, conf, out error))
+                return false;
+
+            string dir = Path.GetDirectoryName(path);
+            if (!string.IsNullOrEmpty(dir))
+                Directory.CreateDirectory(dir);
+            File.WriteAllBytes(path, content);
+
+            if (fileUpload != null && !fileUpload.IsAllowedFileContent(path, false, conf, out error))
+            {
+                try { File.Delete(path); } catch { }
+                return false;
+            }
             return true;
         }
 
