@@ -109,7 +109,9 @@ namespace Ozeki
         {
             lock (_byType)
             {
-                _byType[item.QType] = item;
+                // A named queue (CreateQ) of a type does not take the place of the type's queue.
+                if (!_byType.ContainsKey(item.QType))
+                    _byType[item.QType] = item;
             }
             base.CallOnItemAdded(item);
         }
@@ -167,6 +169,60 @@ namespace Ozeki
                     OzLogger.Log(LogSource, LogLevel.Warning, "Could not move task " + task.ID + " to " + to.ToString() + ". " + error);
                 }
             }
+        }
+
+        /// <summary>
+        /// A named queue (e.g. a mail folder), by its key; the existing one when the key is taken.
+        /// For a connection that keeps its data in files it is stored under
+        /// Communication/Queues/&lt;connection&gt;/&lt;key&gt;.
+        /// </summary>
+        public OzQueue CreateQ(string key, OzQType type)
+        {
+            OzQueue q = this[key];
+            if (q != null)
+            {
+                return q;
+            }
+            q = new OzQueue(this, type) { ID = key, Name = key };
+            Add(q);
+            if (C != null && C.IsPersistent() == OzPersistanceType.Files)
+            {
+                q.MakePersistent("Communication", "Queues", C.ID, key, "task_");
+            }
+            return q;
+        }
+
+        /// <summary>
+        /// Removes the named queue and deletes its stored tasks.
+        /// </summary>
+        public void DeleteQ(string key)
+        {
+            OzQueue q = this[key];
+            if (q == null)
+            {
+                return;
+            }
+            Remove(q, false);
+            q.PersistentStorage.Dispose();
+        }
+
+        /// <summary>
+        /// Gives the queue a new key: a queue of the new key takes its tasks (stored in its own
+        /// place), tags and name, and the old queue with its stored tasks is deleted.
+        /// </summary>
+        public OzQueue RenameQ(string oldKey, string newKey)
+        {
+            OzQueue old = this[oldKey];
+            if (old == null || ContainsKey(newKey))
+            {
+                return null;
+            }
+            OzQueue renamed = CreateQ(newKey, old.QType);
+            renamed.Tags.AddTag(old.Tags.GetTagsCopy());
+            MoveTasks(old, renamed, old.Select().Query());
+            UpdateItem(renamed);
+            DeleteQ(oldKey);
+            return renamed;
         }
 
         /// <summary>
