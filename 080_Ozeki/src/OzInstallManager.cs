@@ -959,7 +959,7 @@ namespace Ozeki
         }
         static string getStatQueryString(string productName, string productVersion, string installMode)
         {
-            var hardwareID = OzFeatureMyComputer.Instance.LocalHardwareDescription.HardwareID;
+            var hardwareID = OzFeatureMyComputer.Instance.HardwareDescription.HardwareID;
             var stationID = OzFeatureMyComputer.StationID;
             stationID = ReplaceEndOfStationIdToOzeki10(stationID);
             // The placeholders are replaced afterwards with the raw IDs.

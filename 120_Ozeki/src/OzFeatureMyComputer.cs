@@ -77,6 +77,14 @@ namespace Ozeki
         }
 
         /// <summary>
+        /// This computer as other stations are told about it.
+        /// </summary>
+        public OzHardwareDescription HardwareDescription
+        {
+            get { return OzHardwareDescription.Create(); }
+        }
+
+        /// <summary>
         /// The computer's network name.
         /// </summary>
         public string DeviceName
