@@ -6,7 +6,7 @@ namespace Ozeki
         {
             // Never connected means no handlers were attached, so there is nothing to detach.
             if (Port == null) return;
-            if (Port.ConnectionState != OzP.State.Disconnected) {
+            if (Port.ConnectionState != OzConnectionState.Disconnected) {
                 Port.Disconnect();
             }
             

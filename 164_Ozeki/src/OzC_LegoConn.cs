@@ -96,7 +96,7 @@ namespace Ozeki
             // Port was just reassigned from identifyPort, so this cleans whatever stack is still
             // attached to that port object from an earlier connect.
             if (Port == null) return;
-            if (Port.ConnectionState != OzP.State.Disconnected) {
+            if (Port.ConnectionState != OzConnectionState.Disconnected) {
                 Port.Disconnect();
             }
             // Without a layer above, the handlers were never attached, so there is nothing more to
