@@ -35,6 +35,7 @@ namespace Ozeki
         public OzLogSource LogSource
         {
             get { return M.LogSource; }
+            set { M.LogSource = value; }
         }
 
         /// <summary>
