@@ -208,6 +208,15 @@ namespace Ozeki
 
         #endregion
 
+        /// <summary>
+        /// Names of the connection's properties as OnPropertyChanged reports them. On: the
+        /// connection went on-line or off-line (its connection state).
+        /// </summary>
+        public static class EPropertyNames
+        {
+            public const string On = nameof(ConnectionState);
+        }
+
         #region Powers
 
         [DataMember]
@@ -245,9 +254,15 @@ namespace Ozeki
                 CreatePower(powerType);
         }
 
+        /// <summary>
+        /// The powers registered for the connection's type in Dependency mode come first, then the
+        /// connection's own powers, then the Forced ones and, for a new connection, the Default ones.
+        /// </summary>
         public void InitPowers()
         {
+            PowerHost.CreateRegisteredPowers(CreateAction, true);
             CreatePowers();
+            PowerHost.CreateRegisteredPowers(CreateAction, false);
         }
 
         public void InitAndStartPowers()
