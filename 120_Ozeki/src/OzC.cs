@@ -250,8 +250,6 @@ namespace Ozeki
             {
                 CreatePower(typeof(OzPowerMessaging));
             }
-            foreach (Type powerType in OzPowerHost.GetRegisteredPowers(GetType()))
-                CreatePower(powerType);
         }
 
         /// <summary>

@@ -98,27 +98,6 @@ namespace Ozeki
             return CreatePower(typeof(T)) as T;
         }
 
-        static readonly List<Tuple<Type, Type, OzPowerRegistrationMode>> _registrations = new List<Tuple<Type, Type, OzPowerRegistrationMode>>();
-
-        /// <summary>
-        /// Registers a power that owners of the given type get when their powers are created
-        /// (ExactType: that type only; ExactTypeAndChildren: derived types too).
-        /// </summary>
-        public static void PowerRegistrationForType(Type ownerType, Type powerType, OzPowerRegistrationMode mode)
-        {
-            lock (_registrations) _registrations.Add(Tuple.Create(ownerType, powerType, mode));
-        }
-
-        /// <summary>
-        /// The power types registered for an owner of this type.
-        /// </summary>
-        public static List<Type> GetRegisteredPowers(Type ownerType)
-        {
-            lock (_registrations)
-                return _registrations.Where(r => r.Item3 == OzPowerRegistrationMode.ExactType ? r.Item1 == ownerType : r.Item1.IsAssignableFrom(ownerType))
-                    .Select(r => r.Item2).Distinct().ToList();
-        }
-
         /// <summary>
         /// Creates the power (after the powers it depends on) unless it exists. Returns null when
         /// the power does not accept the owner.

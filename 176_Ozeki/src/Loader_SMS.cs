@@ -11,8 +11,8 @@ namespace Ozeki
 
             // Both ordinary users and admin users get the delivery report power with the default
             // registration mode.
-            OzPowerHost.PowerRegistrationForType(typeof(OzUser), typeof(OzPowerDeliveryReports), OzPowerRegistrationMode.ExactTypeAndChildren);
-            OzPowerHost.PowerRegistrationForType(typeof(OzUserAdmin), typeof(OzPowerDeliveryReports), OzPowerRegistrationMode.ExactTypeAndChildren);
+            OzPowerHost.PowerRegistrationForType(typeof(OzUser), typeof(OzPowerDeliveryReports), OzPowerRegistrationMode.Default);
+            OzPowerHost.PowerRegistrationForType(typeof(OzUserAdmin), typeof(OzPowerDeliveryReports), OzPowerRegistrationMode.Default);
         }
         public override void CreateFeatures(object context)
         {
