@@ -71,18 +71,18 @@ namespace Ozeki
 
             
             if (string.IsNullOrEmpty(username))
-                return createResonse(OzApi_ResponseCodes.ErrorInvalidRequestParameterException, "The 'username' parameter cannot be empty");
+                return createResonse(OzApi_ResponseCodes.InvalidParameter, "The 'username' parameter cannot be empty");
 
             if (password.Length>20)
             {
                 var s = OzFeatureEncryption.Decrypt(password);
                 if(string.IsNullOrEmpty(s))
-                    return createResonse(OzApi_ResponseCodes.ErrorInvalidRequestParameterException, "The 'password' parameter could not be decrypted");
+                    return createResonse(OzApi_ResponseCodes.InvalidParameter, "The 'password' parameter could not be decrypted");
                 this.password = s;
             }
 
             if (string.IsNullOrEmpty(password))
-                return createResonse(OzApi_ResponseCodes.ErrorInvalidRequestParameterException, "The 'password' parameter cannot be empty");
+                return createResonse(OzApi_ResponseCodes.InvalidParameter, "The 'password' parameter cannot be empty");
             if (string.IsNullOrEmpty(authprovider) || authprovider == "authenticate")
             {  
                 authprovider = "Local system users";
@@ -91,7 +91,7 @@ namespace Ozeki
 
             var provider = OzAuthenticationProviderManager.Instance.Select().Where(x => x.Name == authprovider).FirstOrDefault();
             if (provider == null)
-                return createResonse(OzApi_ResponseCodes.ErrorInvalidRequestParameterException, "The authentiation provider was not found");
+                return createResonse(OzApi_ResponseCodes.InvalidParameter, "The authentiation provider was not found");
 
             OzApi_CommandResultBasic result = null;
 
@@ -103,16 +103,16 @@ namespace Ozeki
             {
                 case OzAuthenticationStatus.UserLogonFailed:
                 case OzAuthenticationStatus.UserNotFound:
-                    result = createResonse(OzApi_ResponseCodes.ErrorAccessDenied, "Invalid username or password");
+                    result = createResonse(OzApi_ResponseCodes.AuthFailed, "Invalid username or password");
                     break;
                 case OzAuthenticationStatus.UserSuccessfullyLoggedIn:
                 default:
                     string secret; string errorMessage;
                     if (!loadOrCreateUserSecret(username, out secret, out errorMessage))
-                        result = createResonse(OzApi_ResponseCodes.ErrorAccessDenied, "Cannot load ozeki 10 session key.");
+                        result = createResonse(OzApi_ResponseCodes.AuthFailed, "Cannot load ozeki 10 session key.");
                     else
                     {
-                        result = createResonse(OzApi_ResponseCodes.ExecutedSuccess, "Successful authentication");
+                        result = createResonse(OzApi_ResponseCodes.Ok, "Successful authentication");
                         result.ResponseParams.Add("secret", secret);
                     }
                 break;
@@ -140,7 +140,7 @@ namespace Ozeki
             return true;
         }
         
-        private OzApi_CommandResultBasic createResonse(OzApi_ResponseCodes errorCode = OzApi_ResponseCodes.ExecutedSuccess, string errorMessage = "")
+        private OzApi_CommandResultBasic createResonse(OzApi_ResponseCodes errorCode = OzApi_ResponseCodes.Ok, string errorMessage = "")
         {
             var res = new OzApi_CommandResultBasic()
             {

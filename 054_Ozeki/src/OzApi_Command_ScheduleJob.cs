@@ -101,7 +101,7 @@ namespace Ozeki
 			// validate download link
 			if (!CyneTraStrings.IsUrl(joburl))
 			{
-				return createResonse(OzApi_ResponseCodes.InvalidParameterValue,
+				return createResonse(OzApi_ResponseCodes.InvalidParameter,
 					"The 'joburl' does not contain a valid link starting with http:// or https://");
 			}
 
@@ -111,7 +111,7 @@ namespace Ozeki
 			{
 				if (!DateTime.TryParse(sendondate, out dt))
 				{
-					return createResonse(OzApi_ResponseCodes.InvalidParameterValue,
+					return createResonse(OzApi_ResponseCodes.InvalidParameter,
 						"The 'sendondate' parameter contains an invalid date format. Use 'YYYY-MM-DD HH:mm:ss' as the date format or simply do not include this paramter to send the job immediately.");
 				}
 			}
@@ -120,7 +120,7 @@ namespace Ozeki
 			int msgCount;
 			if (!int.TryParse(messagecount, out msgCount))
 			{
-				return createResonse(OzApi_ResponseCodes.InvalidParameterValue,
+				return createResonse(OzApi_ResponseCodes.InvalidParameter,
 					"The 'messagecount' parameter does not contain a valid integer number");
 			}
 
@@ -177,7 +177,7 @@ namespace Ozeki
 		}
 
 		private OzApi_CommandResultStandard createResonse(
-			OzApi_ResponseCodes errorCode = OzApi_ResponseCodes.Success, string errorMessage = "")
+			OzApi_ResponseCodes errorCode = OzApi_ResponseCodes.Ok, string errorMessage = "")
 		{
 			return new OzApi_CommandResultStandard()
 			{

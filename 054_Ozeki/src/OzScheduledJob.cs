@@ -495,7 +495,7 @@ namespace Ozeki
 		public OzProvidedTabPage createTabHttpLog()
 		{
 			OzProvidedTabPage tab_events = OzGPC_EntityDetails.createTab_Events("Http", LogSourceHttp);
-			tab_events.ButtonVisible = OzVisibility.None;
+			tab_events.ButtonVisible = OzVisibility.Hidden;
 			return tab_events;
 		}
 
@@ -503,7 +503,7 @@ namespace Ozeki
 		{
 			OzGPC admin = _messageList.Admin();
 			return new OzProvidedTabPage("Messages", admin, "OzIcon_business_and_people/058-message-2.svg",
-				OzVisibility.None, "OzBlueControlButton OzControlButton", false);
+				OzVisibility.Hidden, "OzBlueControlButton OzControlButton", false);
 		}
 
 		public OzProvidedTabPage createButtonDownload()
@@ -511,11 +511,11 @@ namespace Ozeki
 			OzGPC_Null whoCares = new OzGPC_Null();
 
 			OzProvidedTabPage button = new OzProvidedTabPage("Download", whoCares, "OzIcon_Essentials/download.svg",
-				OzVisibility.ActionBar, "OzOrangeControlButton OzControlButton", false);
+				OzVisibility.Visible, "OzOrangeControlButton OzControlButton", false);
 
 			button.RaiseButtonEvent = true;
 			button.Order = 1000;
-			button.TabVisible = OzVisibility.None;
+			button.TabVisible = OzVisibility.Hidden;
 
 			button.OnButtonClick += buttonDownload_OnButtonClick;
 
@@ -533,11 +533,11 @@ namespace Ozeki
 			OzGPC_Null whoCares = new OzGPC_Null();
 
 			OzProvidedTabPage button = new OzProvidedTabPage("Execute", whoCares, "OzIcon_Essentials/radar.svg",
-				OzVisibility.ActionBar, "OzGreenControlButton OzControlButton", false);
+				OzVisibility.Visible, "OzGreenControlButton OzControlButton", false);
 
 			button.RaiseButtonEvent = true;
 			button.Order = 1000;
-			button.TabVisible = OzVisibility.None;
+			button.TabVisible = OzVisibility.Hidden;
 
 			button.OnButtonClick += buttonExecute_OnButtonClick;
 
@@ -555,11 +555,11 @@ namespace Ozeki
 			OzGPC_Null whoCares = new OzGPC_Null();
 
 			OzProvidedTabPage button = new OzProvidedTabPage("Report", whoCares, "OzIcon_Essentials/upload.svg",
-				OzVisibility.ActionBar, "OzPurpleControlButton OzControlButton", false);
+				OzVisibility.Visible, "OzPurpleControlButton OzControlButton", false);
 
 			button.RaiseButtonEvent = true;
 			button.Order = 1000;
-			button.TabVisible = OzVisibility.None;
+			button.TabVisible = OzVisibility.Hidden;
 
 			button.OnButtonClick += buttonReport_OnButtonClick;
 
@@ -616,7 +616,7 @@ namespace Ozeki
 			Label = "Download URL",
 			Type = typeof(OzGPC_TextArea_3Lines),
 			Order = 30,
-			LabelPosition = OzA.LabelPosition.Top,
+			LabelPosition = OzA.LabelPosition.Above,
 			Description = "When due, the list of phone numbers and messages will be downloaded from the following URl",
 			TabPage = "General",
 			GroupBox = "Download URL")]
@@ -627,7 +627,7 @@ namespace Ozeki
 			Label = "Report URL",
 			Type = typeof(OzGPC_TextArea_3Lines),
 			Order = 30,
-			LabelPosition = OzA.LabelPosition.Top,
+			LabelPosition = OzA.LabelPosition.Above,
 			Description = "When the job is complete a report is uploaded to the following URl",
 			TabPage = "General",
 			GroupBox = "Report URL")]

@@ -15,7 +15,7 @@ namespace Ozeki
 
         }
 
-        protected override bool SetParametersFromHttpRequest(OzApi_Command command, Ozeki.Ext.Api.Http.OzApi_Context_HttpRequest r, out string missingParamName)
+        protected override bool SetParametersFromHttpRequest(OzApi_Command command, OzApi_Context_HttpRequest r, out string missingParamName)
         {
             // Must run before any lookup so misspelled "recepient..." keys are also found under
             // their "recipient..." names.

@@ -583,5 +583,30 @@ namespace Ozeki
         }
 
         #endregion
+    
+        /// <summary>
+        /// The text with the XML special characters (&amp; &lt; &gt; " ') escaped, for element
+        /// content and attribute values; null gives an empty string.
+        /// </summary>
+        public static string XmlStringEncode(this string s)
+        {
+            return System.Security.SecurityElement.Escape(s ?? "");
+        }
+
+        /// <summary>
+        /// True for an absolute http or https URL.
+        /// </summary>
+        public static bool IsUrl(string s)
+        {
+            return Uri.TryCreate(s, UriKind.Absolute, out Uri uri) && (uri.Scheme == Uri.UriSchemeHttp || uri.Scheme == Uri.UriSchemeHttps);
+        }
+
+        /// <summary>
+        /// True when every character is a hexadecimal digit (and there is at least one).
+        /// </summary>
+        public static bool IsHexString(string s)
+        {
+            return !string.IsNullOrEmpty(s) && s.All(Uri.IsHexDigit);
+        }
     }
 }

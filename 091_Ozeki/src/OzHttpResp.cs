@@ -17,6 +17,13 @@ namespace Ozeki
         private int _index;
 
         /// <summary>
+        /// A reply that is a document of its own (an API's JSON) rather than GUI updates: its
+        /// content type and text, which the filter that made it writes to the client.
+        /// </summary>
+        public string ContentType { get; set; }
+        public string Body { get; set; }
+
+        /// <summary>
         /// A new response that nobody reads, for calls that need one outside a request.
         /// </summary>
         public static OzHttpResp Empty

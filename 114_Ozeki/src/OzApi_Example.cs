@@ -39,7 +39,7 @@ namespace Ozeki
 
         private OzGPC getCodeEditor(string code)
         {
-            OzGPC_CodeEditor editor = new OzGPC_CodeEditor(SolvaVexSyntax.Xml)
+            OzGPC_CodeEditor editor = new OzGPC_CodeEditor(SolvaVexSyntax.XML)
             {
                 Value = code,
                 TextArea =

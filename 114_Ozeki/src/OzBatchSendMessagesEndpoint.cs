@@ -64,7 +64,7 @@ public sealed class OzBatchSendMessagesEndpoint : IOzHttpApiV2Endpoint
 
         return new OzHttpApiV2EndpointResult(
             StatusCode: 202,
-            Body: OzHttpApiV2Json.Serialize(response)
+            JsonBody: OzHttpApiV2Json.Serialize(response)
         );
     }
 

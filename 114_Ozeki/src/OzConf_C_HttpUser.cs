@@ -27,7 +27,7 @@ namespace Ozeki
 
 		#region Http server mode
 		[DataMember]
-		[OzA_Form("HttpServerMode", Label = "HTTP server mode", LabelPosition = OzA.LabelPosition.Top,
+		[OzA_Form("HttpServerMode", Label = "HTTP server mode", LabelPosition = OzA.LabelPosition.Above,
 			Description = "Choose whether to run a standalone web server for HTTP API requests or register the endpoint as a filter on the main GUI web server.",
 			Popup = "<b>GUI web server (filter)</b>: Registers the HTTP API as a filter on the SMS Gateway GUI web server, reusing its existing host, port, and SSL settings." +
 			        "<br><br>" +
@@ -123,7 +123,7 @@ namespace Ozeki
 
 		#region AllowFullDataDirAccess
 		[DataMember]
-		[OzA_Form("AllowFullDataDirAccess", Label = "", LabelPosition = OzA.LabelPosition.Top, After = "<b>Allow full data directory access</b>",
+		[OzA_Form("AllowFullDataDirAccess", Label = "", LabelPosition = OzA.LabelPosition.Above, After = "<b>Allow full data directory access</b>",
 			Description = "When enabled, this user can download files from anywhere in the gateway's data directory, including incoming attachments. When disabled, downloads are restricted to this user's own uploaded media and any configured allowed relative paths.",
 			TabPage = "Advanced",
 			GroupBox = "Media storage"
@@ -133,7 +133,7 @@ namespace Ozeki
 
 		#region AllowedRelativePaths
 		[DataMember]
-		[OzA_Form("AllowedRelativePaths", Type = typeof(OzGPC_TextArea_3Lines), Label = "Allowed relative paths", LabelPosition = OzA.LabelPosition.Top,
+		[OzA_Form("AllowedRelativePaths", Type = typeof(OzGPC_TextArea_3Lines), Label = "Allowed relative paths", LabelPosition = OzA.LabelPosition.Above,
 			Description = "Optional list of directory paths relative to the gateway's data directory that this user may access when full data directory access is disabled.",
 			Popup = "Separate multiple paths with newlines, commas, or semicolons.",
 			TabPage = "Advanced",

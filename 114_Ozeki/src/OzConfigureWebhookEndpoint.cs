@@ -139,7 +139,7 @@ public sealed class OzConfigureWebhookEndpoint : IOzHttpApiV2Endpoint
 
         return new OzHttpApiV2EndpointResult(
             StatusCode: statusCode,
-            Body: OzHttpApiV2Json.Serialize(payload),
+            JsonBody: OzHttpApiV2Json.Serialize(payload),
             Headers: headers);
     }
 }

@@ -25,6 +25,6 @@ public sealed class OzDeleteWebhookEndpoint : IOzHttpApiV2Endpoint
 
         return new OzHttpApiV2EndpointResult(
             StatusCode: 204,
-            Body: null);
+            JsonBody: null);
     }
 }

@@ -245,7 +245,7 @@ namespace Ozeki
             if (entity.HasAttribute<OzA_Api_Param>())
             {
                 var attr = entity.GetAttribute<OzA_Api_Param>();
-                if (attr.Visibility == OzVisibility.None)
+                if (attr.Visibility == OzVisibility.Hidden)
                 {
                     return;
                 }

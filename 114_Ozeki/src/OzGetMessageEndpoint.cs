@@ -32,7 +32,7 @@ public sealed class OzGetMessageEndpoint : IOzHttpApiV2Endpoint
 
         return new OzHttpApiV2EndpointResult(
             StatusCode: 200,
-            Body: OzHttpApiV2Json.Serialize(response)
+            JsonBody: OzHttpApiV2Json.Serialize(response)
         );
     }
 

@@ -25,6 +25,6 @@ public sealed class OzGetWebhookEndpoint : IOzHttpApiV2Endpoint
 
         return new OzHttpApiV2EndpointResult(
             StatusCode: 200,
-            Body: OzHttpApiV2Json.Serialize(payload));
+            JsonBody: OzHttpApiV2Json.Serialize(payload));
     }
 }

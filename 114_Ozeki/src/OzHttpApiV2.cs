@@ -181,10 +181,10 @@ public class OzHttpApiV2 : OzManagedItem
     {
         return new OzApiErrorResponse(new OzApiErrorDetail(
             Code: 500,
-            Details: string.IsNullOrWhiteSpace(detail)
+            Description: string.IsNullOrWhiteSpace(detail)
                 ? "An unexpected server error occurred while processing the request."
                 : detail,
-            Hint: "Retry the request later or contact system administrator if the issue persists.",
+            Action: "Retry the request later or contact system administrator if the issue persists.",
             Timestamp: DateTimeOffset.Now));
     }
 

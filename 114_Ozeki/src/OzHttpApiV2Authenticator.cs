@@ -155,10 +155,10 @@ public sealed class OzHttpApiV2Authenticator
             throw OzHttpApiV2Exception.Unauthorized("Authentication provider is not configured.");
         }
 
-        OzAuthenticationResponse result = authProvider.Authenticate(authRequest);
+        OzAuthenticationResult result = authProvider.Authenticate(authRequest);
         // Every status other than Authorized gets the same message, so the client cannot tell
         // which part of the credentials failed.
-        if (result.Status != OzAuthenticationStatus.Authorized)
+        if (result.Status != OzAuthenticationStatus.UserSuccessfullyLoggedIn)
         {
             throw OzHttpApiV2Exception.Unauthorized("Invalid username, password, or API key.");
         }

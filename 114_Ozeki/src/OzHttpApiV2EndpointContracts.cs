@@ -16,6 +16,6 @@ public readonly record struct OzHttpApiV2FileResponse(string FilePath, string Co
 /// <param name="File">File payload when the response should return file data.</param>
 public readonly record struct OzHttpApiV2EndpointResult(
     int StatusCode,
-    string? JsonBody,
+    string? JsonBody = null,
     IReadOnlyDictionary<string, string>? Headers = null,
     OzHttpApiV2FileResponse? File = null);

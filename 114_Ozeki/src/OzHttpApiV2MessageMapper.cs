@@ -57,14 +57,14 @@ public static class OzHttpApiV2MessageMapper
             UserDataHeader: details.UserDataHeader,
             DataCoding: details.DataCoding,
             Media: details.Media,
-            ReceivedAt: receivedAt);
+            CreatedAt: receivedAt);
 
         return new Ozeki.HttpApiV2.Models.OzWebhookEventEnvelope<Ozeki.HttpApiV2.Models.OzMessageReceivedPayload>(
             EventId: Guid.NewGuid().ToString(),
-            OccurredAt: receivedAt,
-            EventType: MessageReceivedEventType,
-            Username: username ?? string.Empty,
-            Data: payload);
+            Time: receivedAt,
+            Type: MessageReceivedEventType,
+            User: username ?? string.Empty,
+            Payload: payload);
     }
 
     public static Ozeki.OzMessageDeliveryTask CreateDeliveryTask(
@@ -264,14 +264,14 @@ public static class OzHttpApiV2MessageMapper
             Folder: targetFolder.ToApiName(),
             Status: info.Status,
             StatusDescription: info.StatusDescription,
-            StatusUpdatedAt: info.UpdatedAt);
+            UpdatedAt: info.UpdatedAt);
 
         return new Ozeki.HttpApiV2.Models.OzWebhookEventEnvelope<Ozeki.HttpApiV2.Models.OzMessageStatusUpdatedPayload>(
             EventId: Guid.NewGuid().ToString(),
-            OccurredAt: eventOccurredAt,
-            EventType: StatusUpdatedEventType,
-            Username: username ?? string.Empty,
-            Data: payload);
+            Time: eventOccurredAt,
+            Type: StatusUpdatedEventType,
+            User: username ?? string.Empty,
+            Payload: payload);
     }
 
     public static Ozeki.HttpApiV2.Models.OzMessageResponse ToQueuedMessageResponse(
@@ -281,7 +281,7 @@ public static class OzHttpApiV2MessageMapper
         // The message is Scheduled only when the send time is strictly later than creation. Equal
         // times mean Outbox.
         var folder = spec.ScheduledAt > spec.CreatedAt
-            ? Ozeki.HttpApiV2.Models.OzMessageFolder.Scheduled
+            ? Ozeki.HttpApiV2.Models.OzMessageFolder.Postponed
             : Ozeki.HttpApiV2.Models.OzMessageFolder.Outbox;
 
         var responseMedia = TransformAttachmentsForResponse(spec.Media, dataDir ?? Ozeki.ZenbeNex.DataDir, user);
@@ -301,9 +301,9 @@ public static class OzHttpApiV2MessageMapper
             Media: responseMedia,
             Status: QueuedStatus,
             StatusDescription: QueuedStatusDescription,
-            StatusUpdatedAt: spec.CreatedAt,
+            UpdatedAt: spec.CreatedAt,
             CreatedAt: spec.CreatedAt,
-            SendAt: spec.ScheduledAt,
+            ScheduledAt: spec.ScheduledAt,
             ExpiresAt: spec.ExpiresAt);
     }
 
@@ -448,7 +448,7 @@ public static class OzHttpApiV2MessageMapper
                 From: null, To: null, Type: null, Subject: null, Content: null,
                 HexContent: null, UserDataHeader: null, DataCoding: null,
                 Media: null, Status: null, StatusDescription: null,
-                StatusUpdatedAt: null, CreatedAt: null, SendAt: null, ExpiresAt: null);
+                UpdatedAt: null, CreatedAt: null, ScheduledAt: null, ExpiresAt: null);
         }
 
         var createdAt = ToDateTimeOffset(task.Message.CreateDate, DateTimeOffset.Now);
@@ -461,8 +461,8 @@ public static class OzHttpApiV2MessageMapper
             Media: null,
             Status: status.Status,
             StatusDescription: status.StatusDescription,
-            StatusUpdatedAt: status.UpdatedAt,
-            CreatedAt: null, SendAt: null, ExpiresAt: null);
+            UpdatedAt: status.UpdatedAt,
+            CreatedAt: null, ScheduledAt: null, ExpiresAt: null);
     }
 
     private static Ozeki.HttpApiV2.Models.OzMessageResponse MapBasicResponse(
@@ -495,9 +495,9 @@ public static class OzHttpApiV2MessageMapper
             UserDataHeader: null, DataCoding: null, Media: null,
             Status: status?.Status,
             StatusDescription: status?.StatusDescription,
-            StatusUpdatedAt: status?.UpdatedAt,
+            UpdatedAt: status?.UpdatedAt,
             CreatedAt: createdAt,
-            SendAt:    sendAt,
+            ScheduledAt:    sendAt,
             ExpiresAt: expiresAt);
     }
 
@@ -535,9 +535,9 @@ public static class OzHttpApiV2MessageMapper
             Media: details.Media,
             Status: status?.Status,
             StatusDescription: status?.StatusDescription,
-            StatusUpdatedAt: status?.UpdatedAt,
+            UpdatedAt: status?.UpdatedAt,
             CreatedAt: createdAt,
-            SendAt:    sendAt,
+            ScheduledAt:    sendAt,
             ExpiresAt: expiresAt);
     }
 
@@ -565,14 +565,14 @@ public static class OzHttpApiV2MessageMapper
     {
         return msg.DeliveryStatus switch
         {
-            OzMessageDeliveryStatus.OM_DEL_NOT_YET_SUBMITTED => ResolveNotYetSubmitted(msg, folder, createdAt),
-            OzMessageDeliveryStatus.OM_DEL_SUBMITTED         => CreateSubmitStatus(msg, "submitted", "Submitted", createdAt),
-            OzMessageDeliveryStatus.OM_DEL_PARTIALLY_SUBMITTED => CreateSubmitStatus(msg, "partiallysubmitted", "Partially submitted", createdAt),
-            OzMessageDeliveryStatus.OM_DEL_SUBMITTING_FAILED => CreateSubmitStatus(msg, "submitfailed", "Submit failed", createdAt),
-            OzMessageDeliveryStatus.OM_DEL_DELIVERED         => CreateDeliveryStatus(msg, "delivered", "Delivered", createdAt),
-            OzMessageDeliveryStatus.OM_DEL_PARTIALLY_DELIVERED => CreateDeliveryStatus(msg, "partiallydelivered", "Partially delivered", createdAt),
-            OzMessageDeliveryStatus.OM_DEL_DELIVERING_FAILED => CreateDeliveryStatus(msg, "deliveryfailed", "Delivery failed", createdAt),
-            OzMessageDeliveryStatus.OM_DEL_VIEWED            => CreateViewStatus(msg, createdAt),
+            OzMessageDeliveryStatus.NotYetSubmitted => ResolveNotYetSubmitted(msg, folder, createdAt),
+            OzMessageDeliveryStatus.Submitted         => CreateSubmitStatus(msg, "submitted", "Submitted", createdAt),
+            OzMessageDeliveryStatus.PartiallySubmitted => CreateSubmitStatus(msg, "partiallysubmitted", "Partially submitted", createdAt),
+            OzMessageDeliveryStatus.SubmitFailed => CreateSubmitStatus(msg, "submitfailed", "Submit failed", createdAt),
+            OzMessageDeliveryStatus.Delivered         => CreateDeliveryStatus(msg, "delivered", "Delivered", createdAt),
+            OzMessageDeliveryStatus.PartiallyDelivered => CreateDeliveryStatus(msg, "partiallydelivered", "Partially delivered", createdAt),
+            OzMessageDeliveryStatus.DeliveryFailed => CreateDeliveryStatus(msg, "deliveryfailed", "Delivery failed", createdAt),
+            OzMessageDeliveryStatus.Viewed            => CreateViewStatus(msg, createdAt),
             _ => new OzDeliveryStatusMetadata(QueuedStatus, QueuedStatusDescription, createdAt)
         };
     }

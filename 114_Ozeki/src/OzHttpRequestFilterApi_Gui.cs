@@ -40,7 +40,7 @@ public class OzHttpRequestFilterApi_Gui : OzHttpRequestFilterApi
     public override string Name => "HTTP API (GUI)";
 
     /// <inheritdoc />
-    public override OzHttpServerMode ExpectedHttpServerMode => OzHttpServerMode.BypassSoftswitch;
+    public override OzHttpServerMode ExpectedHttpServerMode => OzHttpServerMode.GuiWebServer;
 
     /// <inheritdoc />
     public override OzConf_WebServer WebServerConfig => OzWebserverGui.Instance.Conf_WebServer;

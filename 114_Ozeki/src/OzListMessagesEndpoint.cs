@@ -32,12 +32,12 @@ public sealed class OzListMessagesEndpoint : IOzHttpApiV2Endpoint
 
         // This echoes the requested limit and offset, not the number of items returned. An offset
         // past the total gives an empty page with the total still set.
-        OzPaginationMetadata pagination = new(limit: listMessageQuery.Limit, offset: listMessageQuery.Offset, total: totalCount);
+        OzPaginationMetadata pagination = new(Limit: listMessageQuery.Limit, Offset: listMessageQuery.Offset, Total: totalCount);
         OzListMessagesResponse payload = new(items, pagination);
 
         return new OzHttpApiV2EndpointResult(
             StatusCode: 200,
-            Body: OzHttpApiV2Json.Serialize(payload)
+            JsonBody: OzHttpApiV2Json.Serialize(payload)
         );
     }
 

@@ -56,7 +56,7 @@ namespace Ozeki
 
 			// The return value of Out is discarded; the 201 response is built from the task and
 			// spec whatever Out returns.
-			_ = user.Msg.Out(new[] { task });
+			user.Msg.Out(new[] { task });
 
 			OzMessageResponse responseBody = OzHttpApiV2MessageMapper.ToQueuedMessageResponse(
 				task,

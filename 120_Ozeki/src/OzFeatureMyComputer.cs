@@ -55,7 +55,33 @@ namespace Ozeki
 
         public void CallOnIPUpdated(string ip)
         {
+            _ipAddress = ip;
             OnIPUpdated?.Invoke(this, new OzEventArgs<string>(ip));
+        }
+
+        private string _ipAddress;
+
+        /// <summary>
+        /// This computer's address for the URLs it gives out: the last one reported through
+        /// CallOnIPUpdated, else its first IPv4 address that is not a loopback, else 127.0.0.1.
+        /// </summary>
+        public string IPAddress
+        {
+            get
+            {
+                if (!string.IsNullOrEmpty(_ipAddress))
+                    return _ipAddress;
+                try
+                {
+                    foreach (var ip in System.Net.Dns.GetHostAddresses(System.Net.Dns.GetHostName()))
+                        if (ip.AddressFamily == System.Net.Sockets.AddressFamily.InterNetwork && !System.Net.IPAddress.IsLoopback(ip))
+                            return ip.ToString();
+                }
+                catch (Exception)
+                {
+                }
+                return "127.0.0.1";
+            }
         }
 
         public void CallOnNetworkEnvironmentChanged()

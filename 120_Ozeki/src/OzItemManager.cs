@@ -217,6 +217,18 @@ namespace Ozeki
             MakePersistent(new OzPersistenceFileConfig(dir, prefix));
         }
 
+        /// <summary>
+        /// The file storage config that MakePersistent(pathAndPrefix) would use, for callers that
+        /// set more of it before MakePersistent(config).
+        /// </summary>
+        public OzPersistenceFileConfig CreatePersistanceFileConfig(params string[] pathAndPrefix)
+        {
+            string dir;
+            string prefix;
+            splitPath(pathAndPrefix, out dir, out prefix);
+            return new OzPersistenceFileConfig(dir, prefix);
+        }
+
         public OzPersistenceBtreeAddRemoveConfig CreatePersistanceBtreeAddRemoveConfig(string[] pathAndPrefix)
         {
             string dir;

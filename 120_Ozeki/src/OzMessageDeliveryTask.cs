@@ -43,6 +43,12 @@ namespace Ozeki
 
         [NonSerialized] private int _progress;
 
+        /// <summary>
+        /// False keeps the task from raising its submitted, submit failed, delivered and completed
+        /// events.
+        /// </summary>
+        [NonSerialized] public bool RaiseEvents = true;
+
         public event EventHandler<OzEventArgs<int>> OnProgressUpdate;
         public event EventHandler OnTaskSubmitted;
         public event EventHandler OnTaskSubmitFailed;
@@ -97,22 +103,26 @@ namespace Ozeki
 
         public void CallOnTaskSubmitted()
         {
-            OnTaskSubmitted?.Invoke(this, EventArgs.Empty);
+            if (RaiseEvents)
+                OnTaskSubmitted?.Invoke(this, EventArgs.Empty);
         }
 
         public void CallOnTaskSubmitFailed()
         {
-            OnTaskSubmitFailed?.Invoke(this, EventArgs.Empty);
+            if (RaiseEvents)
+                OnTaskSubmitFailed?.Invoke(this, EventArgs.Empty);
         }
 
         public void CallOnTaskDelivered()
         {
-            OnTaskDelivered?.Invoke(this, EventArgs.Empty);
+            if (RaiseEvents)
+                OnTaskDelivered?.Invoke(this, EventArgs.Empty);
         }
 
         public void CallOnTaskCompleted()
         {
-            OnTaskCompleted?.Invoke(this, EventArgs.Empty);
+            if (RaiseEvents)
+                OnTaskCompleted?.Invoke(this, EventArgs.Empty);
         }
 
         /// <summary>

@@ -132,6 +132,54 @@ namespace Ozeki
             return power;
         }
 
+        /// <summary>
+        /// Installs powers already made and set up by the caller (of the given type), starts them
+        /// and saves the owner.
+        /// </summary>
+        public void InstallPower(Type powerType, List<OzPower> powers)
+        {
+            lock (_sync)
+            {
+                restorePowers();
+                foreach (var power in powers)
+                {
+                    if (!power.OwnerAllowed(Owner))
+                        continue;
+                    foreach (var dependency in power.GetDependencies())
+                        createPower(dependency);
+                    _powers[powerType] = power;
+                    power.Owner = Owner;
+                    PowersCreated = true;
+                    var typeName = powerType.AssemblyQualifiedName;
+                    if (!InstalledPowers.Contains(typeName))
+                        InstalledPowers.Add(typeName);
+                    power.DoStart();
+                }
+            }
+
+            SavePowerData();
+        }
+
+        /// <summary>
+        /// Stops and removes the power of the type, so it is no longer installed; saves the owner.
+        /// </summary>
+        public void UninstallPower(Type powerType)
+        {
+            OzPower power;
+            lock (_sync)
+            {
+                restorePowers();
+                if (!_powers.TryGetValue(powerType, out power))
+                    return;
+                _powers.Remove(powerType);
+                InstalledPowers.Remove(powerType.AssemblyQualifiedName);
+            }
+
+            power.GetReadyForUninstall();
+            power.DoStop();
+            SavePowerData();
+        }
+
         public List<OzProvidedTabPage> GetPowerTabs(OzHttpRequestParams r)
         {
             var tabs = new List<OzProvidedTabPage>();

@@ -161,6 +161,26 @@ namespace Ozeki
 			});
 		}
 		
+		/// <summary>
+		/// As Out(task); with storeForLater false a task that is due later is not put aside again
+		/// but sent now (a scheduled job that has come due).
+		/// </summary>
+		public void Out(OzMessageDeliveryTask messageDeliverTask, bool storeForLater)
+		{
+			if (storeForLater)
+			{
+				Out(messageDeliverTask);
+				return;
+			}
+			OzRefBool cancel = new OzRefBool();
+			CallOnSubmitRequest(messageDeliverTask, cancel);
+			if(cancel.Value) return;
+
+			C.RunOnMainThreadSync("OzC/Out", () => {
+			    OutImmediately(messageDeliverTask, true);
+			});
+		}
+
 		private void OutImmediately(OzMessageDeliveryTask task, bool synchronized = false)
 		{
 			task.Message.DeliveryHistoryEnabled = C.Config.CanLogMessageDetails;

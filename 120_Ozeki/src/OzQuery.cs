@@ -34,6 +34,14 @@ namespace Ozeki
 		/// Executes the query and returns the items ordered by the id list. Never returns null.
 		/// </summary>
 		/// <returns></returns>
+		/// <summary>
+		/// The first item of the query, or the default when there is none.
+		/// </summary>
+		public T FirstOrDefault()
+		{
+			return Query().FirstOrDefault();
+		}
+
 		public List<T> Query()
 		{
 			List<T> items = GetItems();

@@ -143,7 +143,7 @@ public abstract class OzTwoFactorTokenProviderMessage : IOzTwoFactorTokenProvide
 			return false;
 		}
 
-		user.PowerHost.InstallPower(typeof(OzPowerTwoFactorAuth), null);
+		user.PowerHost.InstallPower(typeof(OzPowerTwoFactorAuth));
 		var power = user.PowerHost.GetPower<OzPowerTwoFactorAuth>();
 		if (power is null)
 		{

@@ -11,6 +11,7 @@ namespace Ozeki.Core.Common { }
 namespace Ozeki.Core.Html.Static { }
 namespace Ozeki.Crypto { }
 namespace Ozeki.Drawing { }
+namespace Ozeki.Ext.Api.Http { }
 namespace Ozeki.Extensions { }
 namespace Ozeki.Framework.Logic { }
 namespace Ozeki.GUI.Common { }

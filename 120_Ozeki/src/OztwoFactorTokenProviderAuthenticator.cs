@@ -169,7 +169,7 @@ public class OzTwoFactorTokenProviderAuthenticator : IOzTwoFactorTokenProvider
 		}
 		// Security critical: 
 		// Creating the power and adding the provider record must be atomic.
-		user.PowerHost.InstallPower(typeof(OzPowerTwoFactorAuth), null);
+		user.PowerHost.InstallPower(typeof(OzPowerTwoFactorAuth));
 		// The power is fetched again after the install, so the record is written to whichever
 		// instance the host now holds.
 		var power = user.PowerHost.GetPower<OzPowerTwoFactorAuth>();

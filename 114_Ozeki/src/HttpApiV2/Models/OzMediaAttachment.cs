@@ -8,5 +8,6 @@ public sealed record OzMediaAttachment(
     string? Filename = null,
     string? Caption = null,
     string? ContentType = null,
-    string? MediaId = null
+    string? MediaId = null,
+    string? Hash = null
 );

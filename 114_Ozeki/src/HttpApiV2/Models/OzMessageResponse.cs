@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 
 namespace Ozeki.HttpApiV2.Models;
 
@@ -14,10 +15,12 @@ public sealed record OzMessageResponse
     string From ,
     string To ,
     string Type ,
+    string? Subject ,
     string? Content ,
     string? HexContent ,
     string? UserDataHeader ,
     int? DataCoding ,
+    IReadOnlyList<OzMediaAttachment>? Media ,
     string Status ,
     string? StatusDescription ,
     DateTimeOffset? UpdatedAt ,

@@ -18,10 +18,12 @@ public sealed record OzMessageReceivedPayload(
     string From,
     string To,
     string Type,
+    string Subject,
     string Content,
     string HexContent,
     string UserDataHeader,
     int? DataCoding,
+    IReadOnlyList<OzMediaAttachment> Media,
     DateTimeOffset CreatedAt);
 
 /// <summary>
