@@ -54,8 +54,7 @@ namespace Ozeki
 			OzValidatedDispatchSpec spec = ValidateAndBuildSpec(request, user, _mediaStorage);
 			OzMessageDeliveryTask task = OzHttpApiV2MessageMapper.CreateDeliveryTask(spec);
 
-			// The return value of Out is discarded; the 201 response is built from the task and
-			// spec whatever Out returns.
+			// The 201 response is built from the task and spec, whatever becomes of the task in Out.
 			user.Msg.Out(new[] { task });
 
 			OzMessageResponse responseBody = OzHttpApiV2MessageMapper.ToQueuedMessageResponse(
