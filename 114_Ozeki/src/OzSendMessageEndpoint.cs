@@ -54,9 +54,8 @@ namespace Ozeki
 			OzValidatedDispatchSpec spec = ValidateAndBuildSpec(request, user, _mediaStorage);
 			OzMessageDeliveryTask task = OzHttpApiV2MessageMapper.CreateDeliveryTask(spec);
 
-			// The return value of Out is discarded; the 201 response is built from the task and
-			// spec whatever Out returns.
-			_ = user.Msg.Out(new[] { task });
+			// The 201 response is built from the task and spec, whatever becomes of the task in Out.
+			user.Msg.Out(new[] { task });
 
 			OzMessageResponse responseBody = OzHttpApiV2MessageMapper.ToQueuedMessageResponse(
 				task,
