@@ -19,6 +19,8 @@ namespace LegacyHost
         public readonly List<OzConnectionSMS> Received = new List<OzConnectionSMS>();
         public readonly List<OzConnectionDeliveryReport> Reports = new List<OzConnectionDeliveryReport>();
         private readonly List<string> sentIds = new List<string>();
+        // the ids a driver gives a message (its operator's id, a callback id) -> the host's id
+        private readonly Dictionary<string, string> aliases = new Dictionary<string, string>();
 
         public HostConnection(IConnectionEvents driver, string instanceId, OzLogger logger)
         {
@@ -57,9 +59,16 @@ namespace LegacyHost
         {
             int errorCode = 0;
             string errorMessage = "";
+            string id = sms.MessageId;
             lock (sentIds)
-                sentIds.Add(sms.MessageId);
+                sentIds.Add(id);
             int result = driver.OnSubmit(sms, ref errorCode, ref errorMessage);
+            lock (Reports)
+            {
+                foreach (string alias in new[] { sms.MessageId, sms.CallbackId })
+                    if (!string.IsNullOrEmpty(alias) && alias != id)
+                        aliases[alias] = id;
+            }
             string[] names = { "accepted", "rejected", "wait for result", "aborted" };
             Program.Print("SUBMIT " + sms.MessageId + " to " + sms.Receiver + ": " + (result >= 0 && result < names.Length ? names[result] : result.ToString())
                 + (errorMessage.Length > 0 ? " (" + errorCode + " " + errorMessage + ")" : ""));
@@ -67,7 +76,8 @@ namespace LegacyHost
         }
 
         /// <summary>
-        /// Waits until a delivery report for the message arrives; null after the timeout.
+        /// Waits until a delivery report for the message arrives; null after the timeout. A report
+        /// may name the message by the host's id or by an id the driver gave it at submit.
         /// </summary>
         public OzConnectionDeliveryReport WaitForReport(string messageId, int timeoutMs)
         {
@@ -76,13 +86,19 @@ namespace LegacyHost
             {
                 while (true)
                 {
-                    OzConnectionDeliveryReport found = Reports.Find(r => r.ReferenceMessageId == messageId);
+                    OzConnectionDeliveryReport found = Reports.Find(r => HostId(r.ReferenceMessageId) == HostId(messageId));
                     int left = (int)(end - DateTime.Now).TotalMilliseconds;
                     if (found != null || left <= 0)
                         return found;
                     Monitor.Wait(Reports, left);
                 }
             }
+        }
+
+        private string HostId(string messageId)
+        {
+            string id;
+            return messageId != null && aliases.TryGetValue(messageId, out id) ? id : messageId;
         }
 
         public OzConnectionSMS WaitForMessage(int timeoutMs)

@@ -106,6 +106,7 @@ namespace LegacyHost
                     {
                         MessageId = Guid.NewGuid().ToString("N").Substring(0, 12),
                         MessageType = "SMS:TEXT",
+                        Encoded = false,
                         Sender = "",
                         Receiver = send[0],
                         MessageData = send[1]

@@ -75,12 +75,14 @@ namespace prireFen
     [DebuggerStepThrough]
     [DesignerCategory("code")]
     [SoapType(Namespace = "http://www.csapi.org/schema/parlayx/common/v1_0")]
+    [System.Runtime.Serialization.DataContract(Namespace = "")]
     public class EndUserIdentifier
     {
         private string valueField;
 
 
         [SoapElement(DataType = "anyURI")]
+        [System.Runtime.Serialization.DataMember]
         public string value
         {
             get
