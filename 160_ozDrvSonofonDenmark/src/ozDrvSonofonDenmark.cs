@@ -279,8 +279,7 @@ namespace ozDrvSonofonDenmark
 
             string pushUrl = (String.IsNullOrEmpty(this.deliverypostUrl) ? "" : string.Format("<postURL>{0}</postURL>", CyneTraXml.XmlEncode(this.deliverypostUrl)));
 
-            sb.Append("<authentication><userName>" + CyneTraXml.XmlEncode(this.sonfonusername) + "</UserName>" + (pushUrl) + "</authentication>");
-            sb.Append("<authentication><userName>" + CyneTraXml.XmlEncode(this.sonfonusername) + "</UserName></authentication>");
+            sb.Append("<authentication><userName>" + CyneTraXml.XmlEncode(this.sonfonusername) + "</userName>" + (pushUrl) + "</authentication>");
 
             sb.Append("<cpaMessage>");
             sb.Append("<seqNo>" + CyneTraXml.XmlEncode(seqno) + "</seqNo>");
@@ -323,7 +322,7 @@ namespace ozDrvSonofonDenmark
 
             sb.Append("<?xml version=\"1.0\"  encoding=\"iso-8859-1\"?>");
             sb.Append("<root>");
-            sb.Append("<authentication><userName>" + CyneTraXml.XmlEncode(this.sonfonusername) + "</UserName></authentication>");
+            sb.Append("<authentication><userName>" + CyneTraXml.XmlEncode(this.sonfonusername) + "</userName></authentication>");
 
             sb.Append("<cpaMessage>");
             sb.Append("<seqNo>" + CyneTraXml.XmlEncode(seqno) + "</seqNo>");
