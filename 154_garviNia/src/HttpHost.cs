@@ -43,10 +43,8 @@ namespace garviNia
     {
       _httpListener.Start();
       _clientListener = new Thread(ClientListener);
-      _clientListener.Start();
-      // Set after the thread starts, so the loop may run once with _running false and then exit
-      // after its first request.
       _running = true;
+      _clientListener.Start();
     }
 
     public void Stop()
@@ -135,9 +133,10 @@ namespace garviNia
       // Sending http response if it's necessary...
       if (!string.IsNullOrEmpty(response = GetResponseBody()))
       {
-        // When no body is returned the response is never written or closed here.
         WriteResponse(context, response);
       }
+      // Without a body the reply is an empty 200.
+      context.Response.Close();
     }
 
     private void WriteResponse(HttpListenerContext context, string response)
