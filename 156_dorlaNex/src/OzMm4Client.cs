@@ -275,30 +275,30 @@ namespace dorlaNex
 			string request = message.Trim();
 			if(request.StartsWithIgnoreCase("EHLO") || request.StartsWithIgnoreCase("HELO"))
 			{
-				Send(client.Socket, "250 OK");
+				Send(client.Socket, "250 OK\r\n");
 				return;
 			}
 			if(request.StartsWithIgnoreCase("MAIL"))
 			{
 				client.WaitingData = false;
 				client.Buffer.Clear();
-				Send(client.Socket, "250 OK");
+				Send(client.Socket, "250 OK\r\n");
 				return;
 			}
 			if(request.StartsWithIgnoreCase("RCPT"))
 			{
-				Send(client.Socket, "250 OK");
+				Send(client.Socket, "250 OK\r\n");
 				return;
 			}
 			if(request.StartsWithIgnoreCase("DATA"))
 			{
 				client.WaitingData = true;
-				Send(client.Socket, "354 Start Mail, end with \".\" on a new line...");
+				Send(client.Socket, "354 Start Mail, end with \".\" on a new line...\r\n");
 				return;
 			}
 			if(request.StartsWithIgnoreCase("QUIT"))
 			{
-				Send(client.Socket, "221 Ozeki NG closing connection");
+				Send(client.Socket, "221 Ozeki NG closing connection\r\n");
 				CloseSocket(client.Socket);
 				return;
 			}
@@ -310,7 +310,7 @@ namespace dorlaNex
 			{
 				if(message.EndsWith("\r\n.\r\n"))
 				{
-					Send(client.Socket, "250 Successfully received");
+					Send(client.Socket, "250 Successfully received\r\n");
 					client.WaitingData = false;
 					client.Buffer.Append(message);
 					CallOnMessageReceived(client.Buffer.ToString());
@@ -326,7 +326,7 @@ namespace dorlaNex
 
 		private void SendGreeting(Socket socket)
 		{
-			Send(socket, "220 Ozeki NG MM4 Service Ready");
+			Send(socket, "220 Ozeki NG MM4 Service Ready\r\n");
 		}
 		#endregion
 

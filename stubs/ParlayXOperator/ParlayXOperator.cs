@@ -1,7 +1,7 @@
 // Stand-in of a Parlay X SMS operator (the SOAP 1.1 web services the ozDrvMtnCameroon driver,
 // folder 042, and the prireFen driver, folder 161, talk to). It does the operator's part on
 // 127.0.0.1, taking the operation from the SOAP body's first element:
-//  - Parlay X 2.x (042, document/literal): startSmsNotification keeps the endpoint the customer
+//  - Parlay X 2.x (042; also 117, whose host is fixed in its code, in the tests; document/literal): startSmsNotification keeps the endpoint the customer
 //    registers for incoming messages, stopSmsNotification drops it; sendSms answers a new request
 //    identifier in sendSmsResponse/result, then calls the receiptRequest endpoint with
 //    notifySmsDeliveryReceipt (the correlator, DeliveredToTerminal). The RequestSOAPHeader must
@@ -9,7 +9,8 @@
 //  - Parlay X 1.0 (161, RPC/encoded, HTTP Basic): sendSms (text) and SendMessage (binary) answer
 //    the identifier in result; the delivery report goes to the customer's notification URL as
 //    notifySmsReception with the text "ID:<identifier> STAT:Delivered".
-//  - a wrong password or an unknown operation gets a SOAP fault (HTTP 500) with a ServiceException;
+//  - a request without credentials where HTTP Basic is asked gets 401 with the challenge; a wrong
+//    password or an unknown operation gets a SOAP fault (HTTP 500) with a ServiceException;
 //  - with Echo set, the handset answers: "Re: <text>" is sent to the customer as
 //    notifySmsReception.
 using System;
@@ -77,6 +78,13 @@ namespace ParlayXOperator
                     using (StreamReader reader = new StreamReader(context.Request.InputStream, Encoding.UTF8))
                         body = reader.ReadToEnd();
                     reply = Handle(context.Request, body);
+                }
+                catch (UnauthorizedAccessException)
+                {
+                    context.Response.StatusCode = 401;
+                    context.Response.AddHeader("WWW-Authenticate", "Basic realm=\"ParlayX\"");
+                    context.Response.Close();
+                    continue;
                 }
                 catch (Exception e)
                 {
@@ -189,6 +197,8 @@ namespace ParlayXOperator
             if (user == null)
                 return;
             string expected = "Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes(user + ":" + password));
+            if (request.Headers["Authorization"] == null)
+                throw new UnauthorizedAccessException();
             if (request.Headers["Authorization"] != expected)
                 throw new Exception("POL0001: Authentication failed");
         }

@@ -1,0 +1,312 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using CyneTra;
+using LegacyHost;
+using ozConnectionAPI;
+using Xunit;
+
+namespace Legacy.Tests
+{
+    /// <summary>
+    /// Each driver does its job through the host against its operator's stand-in: the message goes
+    /// out, the operator's report and the handset's answer come back.
+    /// </summary>
+    public class DriverTests
+    {
+        public static int FreePort()
+        {
+            TcpListener l = new TcpListener(IPAddress.Loopback, 0);
+            l.Start();
+            int port = ((IPEndPoint)l.LocalEndpoint).Port;
+            l.Stop();
+            return port;
+        }
+
+        public static string Url(int port, string path = "")
+        {
+            return "http://127.0.0.1:" + port + "/" + path;
+        }
+
+        /// <summary>
+        /// A driver configured and connected through the host, as LegacyHost.exe runs it.
+        /// </summary>
+        public sealed class Driver : IDisposable
+        {
+            public readonly HostConnection Host;
+            private readonly IConnectionEvents driver;
+            private readonly OzLogger logger;
+
+            public Driver(string className, params string[] settings) : this(className, true, settings)
+            {
+            }
+
+            public Driver(string className, bool connected, params string[] settings)
+            {
+                string id = className + "-test-" + Guid.NewGuid().ToString("N").Substring(0, 6);
+                driver = (IConnectionEvents)Program.CreateModule(className);
+                logger = Program.CreateLogger(id);
+                Host = new HostConnection(driver, id, logger);
+                driver.DoInit(Host);
+                ozHashtable values = new ozHashtable();
+                foreach (string s in settings)
+                    values[s.Substring(0, s.IndexOf('='))] = s.Substring(s.IndexOf('=') + 1);
+                driver.OnConfigure(values, new StringBuilder());
+                Assert.Equal(connected, Host.Connect());
+            }
+
+            /// <summary>
+            /// Submits a text message; its host id stays in MessageId's place in the result.
+            /// </summary>
+            public string Send(string receiver, string text, int expected = OzConnectionEventsImpl.SUBMIT_ACCEPTED)
+            {
+                OzConnectionSMS sms = new OzConnectionSMS { MessageId = "t" + Guid.NewGuid().ToString("N").Substring(0, 10), MessageType = "SMS:TEXT", Encoded = false, Sender = "", Receiver = receiver, MessageData = text };
+                string id = sms.MessageId;
+                Assert.Equal(expected, Host.Submit(sms));
+                return id;
+            }
+
+            public void AssertReport(string id, DeliveryStatus status)
+            {
+                OzConnectionDeliveryReport report = Host.WaitForReport(id, 10000);
+                Assert.NotNull(report);
+                Assert.Equal(status, report.StatusCode);
+            }
+
+            public void AssertReply(string text)
+            {
+                OzConnectionSMS reply = Host.WaitForMessage(10000);
+                Assert.NotNull(reply);
+                Assert.Equal(text, reply.MessageData);
+            }
+
+            public void Dispose()
+            {
+                if (Host.ConnectionStateConnnected())
+                    Host.Disconnect();
+                logger.StopAndWait();
+            }
+        }
+
+        [Fact]
+        public void ParlayX2SubmitGetsReceiptAndReply()
+        {
+            int op = FreePort(), inbound = FreePort(), receipt = FreePort();
+            using (ParlayXOperator.ParlayXOperatorServer server = new ParlayXOperator.ParlayXOperatorServer(Url(op), "sp1", "pw1", null, null, null) { Echo = true })
+            {
+                server.Start();
+                using (Driver d = new Driver("ozDrvMtnCameroon.Main", "tbSendSmsUrl=" + Url(op, "SendSms"), "tbSmsNotificationUrl=" + Url(op, "SmsNotificationManager"),
+                    "tbIncomingMessageUrl=" + Url(inbound, "notify/"), "tbDeliveryReceiptUrl=" + Url(receipt, "receipt/"), "tbDeliveryStatusUrl=" + Url(receipt, "receipt/"),
+                    "tbSpId=sp1", "tbSpPassword=pw1"))
+                {
+                    d.AssertReport(d.Send("237670000001", "Hello"), DeliveryStatus.Delivered);
+                    d.AssertReply("Re: Hello");
+                }
+            }
+        }
+
+        [Fact]
+        public void ParlayX2FaultRejectsTheMessage()
+        {
+            int op = FreePort();
+            using (ParlayXOperator.ParlayXOperatorServer server = new ParlayXOperator.ParlayXOperatorServer(Url(op), "sp1", "pw1", null, null, null))
+            {
+                server.Start();
+                using (Driver d = new Driver("ozDrvMtnCameroon.Main", "tbSendSmsUrl=" + Url(op, "SendSms"), "tbSpId=sp1", "tbSpPassword=wrong"))
+                    d.Send("237670000001", "Hello", OzConnectionEventsImpl.SUBMIT_REJECTED);
+                Assert.Equal(0, server.Submitted);
+            }
+        }
+
+        [Fact]
+        public void ParlayX1TextGoesAsTextAndItsReportComesAsNotification()
+        {
+            int op = FreePort(), inbound = FreePort();
+            using (ParlayXOperator.ParlayXOperatorServer server = new ParlayXOperator.ParlayXOperatorServer(Url(op), "", "", "tmuser", "tmpw", Url(inbound, "SmsNotificationPort")) { Echo = true })
+            {
+                server.Start();
+                // the binary port is not there: a text message that went the binary way fails
+                using (Driver d = new Driver("prireFen.Main", "UsernameHTTP=tmuser", "PasswordHTTP=tmpw", "SubmitURL=" + Url(op, "SendSmsPort"),
+                    "SubmitWAPURL=" + Url(FreePort(), "SendMessagePort"), "ReceiveURL=" + Url(inbound, "SmsNotificationPort")))
+                {
+                    d.AssertReport(d.Send("385981234567", "Hello"), DeliveryStatus.MessageWasSent);
+                    d.AssertReply("Re: Hello");
+                }
+            }
+        }
+
+        [Fact]
+        public void RestTemplateSubmitGetsStatusAndReply()
+        {
+            int op = FreePort(), listen = FreePort();
+            using (RestSmsOperator.RestSmsOperatorServer server = new RestSmsOperator.RestSmsOperatorServer(Url(op), Url(listen, "Receive/"), "acme", "secret") { Echo = true })
+            {
+                server.Start();
+                using (Driver d = new Driver("garviNia.Main", "tSelectedTemplate=Rest", "tSendUrl=" + Url(op, "send"), "tListenUrl=" + Url(listen, "Receive/"),
+                    "tParameterMapping=accountletter=A", "tHttpUsername=acme", "PasswordHTTP=secret"))
+                {
+                    d.AssertReport(d.Send("36201234567", "Hello"), DeliveryStatus.Delivered);
+                    d.AssertReply("Re: Hello");
+                }
+            }
+        }
+
+        [Fact]
+        public void GenericHttpClientFillsTheUrlAndReadsTheSuccessWord()
+        {
+            int op = FreePort();
+            using (EggOperator.EggOperatorServer server = new EggOperator.EggOperatorServer(Url(op, "api/"), Url(FreePort(), "cb/"), "acme", "secret"))
+            {
+                server.Start();
+                using (Driver d = new Driver("garviNiaClient.Main", "TargetURL=" + Url(op, "api/client.php") + "?transid=$messageid&account=acme&key=secret&c_mobid=$recipient&c_subject=$messagedata",
+                    "RespSuccess=0"))
+                    d.Send("639171234567", "Hello");
+                Assert.Equal(1, server.Submitted);
+            }
+        }
+
+        [Fact]
+        public void SmtpDriverMailsTheMessageToTheGateway()
+        {
+            int op = FreePort();
+            using (SmtpOperator.SmtpOperatorServer server = new SmtpOperator.SmtpOperatorServer(IPAddress.Loopback, op))
+            {
+                server.Start();
+                using (Driver d = new Driver("ozDrvSMTP.Main", "SMTPServer=127.0.0.1", "SMTPPort=" + op, "MailFrom=gw@example.com", "MailTo=$recipient@sms.example.com"))
+                    d.Send("36201234567", "Hello");
+                Assert.Single(server.Messages);
+                Assert.Contains("To: 36201234567@sms.example.com", server.Messages[0]);
+                Assert.Contains("Hello", server.Messages[0]);
+            }
+        }
+
+        [Fact]
+        public void Mm4ForwardRequestGoesOverSmtp()
+        {
+            int op = FreePort();
+            using (SmtpOperator.SmtpOperatorServer server = new SmtpOperator.SmtpOperatorServer(IPAddress.Loopback, op))
+            {
+                server.Start();
+                // the driver's own receiver wants the same port; here it cannot have it
+                using (Driver d = new Driver("dorlaNex.Main", "Host=127.0.0.1", "Port=" + op))
+                {
+                    string id = d.Send("36201234567", "Hello", OzConnectionEventsImpl.SUBMIT_WAITFORRESULT);
+                    for (int i = 0; i < 50 && server.Messages.Count == 0; i++)
+                        Thread.Sleep(100);
+                    Assert.Single(server.Messages);
+                    Assert.Contains("X-Mms-Message-Type: MM4_forward.REQ", server.Messages[0]);
+                    Assert.Contains("X-Mms-Message-ID: \"" + id + "\"", server.Messages[0]);
+                    Assert.Contains("To: 36201234567/TYPE=PLMN", server.Messages[0]);
+                }
+            }
+        }
+
+        [Fact]
+        public void Mm4DeliveryReportOverSmtpComesAsReport()
+        {
+            int port = FreePort();
+            using (Driver d = new Driver("dorlaNex.Main", "Host=127.0.0.1", "Port=" + port))
+            {
+                // the MMSC's side of the dialogue, one reply line per command
+                using (TcpClient mmsc = new TcpClient("127.0.0.1", port))
+                {
+                    NetworkStream stream = mmsc.GetStream();
+                    StreamReader reader = new StreamReader(stream);
+                    Assert.StartsWith("220", reader.ReadLine());
+                    foreach (string[] step in new[] {
+                        new[] { "EHLO mmsc", "250" }, new[] { "MAIL FROM:<mmsc/TYPE=PLMN>", "250" }, new[] { "RCPT TO:<vasp/TYPE=PLMN>", "250" }, new[] { "DATA", "354" },
+                        new[] { "X-Mms-3GPP-MMS-Version: 6.10.0\r\nX-Mms-Message-Type: MM4_delivery_report.REQ\r\nX-Mms-Transaction-ID: \"tr1\"\r\nX-Mms-Message-ID: \"m1\"\r\n"
+                            + "From: 36201234567/TYPE=PLMN\r\nTo: 2910/TYPE=PLMN\r\nX-Mms-MM-Status-Code: Retrieved\r\n\r\n.", "250" } })
+                    {
+                        byte[] line = Encoding.ASCII.GetBytes(step[0] + "\r\n");
+                        stream.Write(line, 0, line.Length);
+                        Assert.StartsWith(step[1], reader.ReadLine());
+                    }
+                }
+                d.AssertReport("m1", DeliveryStatus.Delivered);
+            }
+        }
+
+        [Fact]
+        public void O2M2MSubmitOverHttpsWithClientCertificateGetsReportAndReply()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "o2m2m-test-" + Guid.NewGuid().ToString("N").Substring(0, 6));
+            Directory.CreateDirectory(dir);
+            foreach (string name in new[] { "server", "client" })
+            {
+                Openssl(dir, "req -x509 -newkey rsa:2048 -nodes -keyout " + name + ".key -out " + name + ".crt -days 2 -subj /CN=127.0.0.1");
+                Openssl(dir, "pkcs12 -export -in " + name + ".crt -inkey " + name + ".key -out " + name + ".p12 -passout pass:pw -certpbe PBE-SHA1-3DES -keypbe PBE-SHA1-3DES -macalg sha1");
+            }
+            int op = FreePort();
+            string url = "https://127.0.0.1:" + op + "/premiumsms/32/";
+            using (O2M2MOperator.O2M2MOperatorServer server = new O2M2MOperator.O2M2MOperatorServer(op, new System.Security.Cryptography.X509Certificates.X509Certificate2(Path.Combine(dir, "server.p12"), "pw"),
+                new System.Security.Cryptography.X509Certificates.X509Certificate2(Path.Combine(dir, "client.p12"), "pw"), "acme", "secret") { Echo = true })
+            {
+                server.Start();
+                using (Driver d = new Driver("ozDrvO2M2M.Main", "URLSender=" + url + "sender?client=acme", "URLReceiver=" + url + "receiver?client=acme", "URLConfirm=" + url + "confirm?client=acme",
+                    "CertPath=" + Path.Combine(dir, "client.p12"), "PasswordCert=pw", "Username=acme", "PasswordUser=secret", "AcceptInvalidCertCA=on", "AcceptInvalidCertCN=on"))
+                {
+                    d.AssertReport(d.Send("+420601234567", "Hello"), DeliveryStatus.Delivered);
+                    d.AssertReply("Re: Hello");
+                }
+            }
+            Directory.Delete(dir, true);
+        }
+
+        private static void Openssl(string dir, string arguments)
+        {
+            using (Process p = Process.Start(new ProcessStartInfo("openssl", arguments) { WorkingDirectory = dir, UseShellExecute = false, RedirectStandardError = true }))
+            {
+                p.StandardError.ReadToEnd();
+                p.WaitForExit();
+                Assert.Equal(0, p.ExitCode);
+            }
+        }
+
+        [Fact]
+        public void SonofonSubmitOverTcpIsTakenAndTheAnswerComesBack()
+        {
+            int op = FreePort(), receive = FreePort();
+            using (SonofonOperator.SonofonOperatorServer server = new SonofonOperator.SonofonOperatorServer(op, "demo", Url(receive)) { Echo = true })
+            {
+                server.Start();
+                using (Driver d = new Driver("ozDrvSonofonDenmark.Main", "PushIP=127.0.0.1", "PushPort=" + op, "PushUsername=demo", "ReceiveURL=" + Url(receive)))
+                {
+                    d.Send("4520123456", "Hello");
+                    d.AssertReply("Re: Hello");
+                }
+                Assert.Equal(1, server.Submitted);
+            }
+        }
+
+        [Fact]
+        public void UssdBindsSendsAndGetsTheHandsetsAnswer()
+        {
+            int op = FreePort();
+            using (UssdGateway.UssdGatewayServer server = new UssdGateway.UssdGatewayServer(op, "ussduser", "ussdpw") { Echo = true })
+            {
+                server.Start();
+                using (Driver d = new Driver("vallaDex.Main", "tHost=127.0.0.1", "tPort=" + op, "tUserName=ussduser", "PasswordCredential=ussdpw", "tServiceCode=*100#"))
+                {
+                    d.Send("36201234567", "Balance: 100");
+                    d.AssertReply("Re: Balance: 100");
+                }
+            }
+        }
+
+        [Fact]
+        public void EaifMmsSentToItsOwnListenerComesBack()
+        {
+            int port = FreePort();
+            using (Driver d = new Driver("briviLix.Main", "tbListeningAddress=" + Url(port), "TbTerminatingAA=" + Url(port)))
+            {
+                d.Send("36201234567", "Hello");
+                Assert.Equal("MMS:XML", d.Host.WaitForMessage(10000).MessageType);
+            }
+        }
+    }
+}
