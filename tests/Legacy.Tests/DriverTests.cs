@@ -51,11 +51,13 @@ namespace Legacy.Tests
                 driver = (IConnectionEvents)Program.CreateModule(className);
                 logger = Program.CreateLogger(id);
                 Host = new HostConnection(driver, id, logger);
+                driver.DoAssemblyLoaded(typeof(OzConnectionEventsImpl).Assembly.Location);
                 driver.DoInit(Host);
                 ozHashtable values = new ozHashtable();
                 foreach (string s in settings)
                     values[s.Substring(0, s.IndexOf('='))] = s.Substring(s.IndexOf('=') + 1);
                 driver.OnConfigure(values, new StringBuilder());
+                driver.OnStart();
                 Assert.Equal(connected, Host.Connect());
             }
 
@@ -306,6 +308,51 @@ namespace Legacy.Tests
             {
                 d.Send("36201234567", "Hello");
                 Assert.Equal("MMS:XML", d.Host.WaitForMessage(10000).MessageType);
+            }
+        }
+
+        // Drivers whose operator host is fixed in their code: no setting points them here.
+
+        [Fact]
+        public void TdcParlayXWithItsFixedBaseUrlPointedAtTheStandIn()
+        {
+            int op = FreePort(), local = FreePort();
+            string fixedUrl = elroDex.TDCCPSConnectionSettings.ServiceBaseUrl;
+            elroDex.TDCCPSConnectionSettings.ServiceBaseUrl = Url(op);
+            try
+            {
+                using (ParlayXOperator.ParlayXOperatorServer server = new ParlayXOperator.ParlayXOperatorServer(Url(op), "", "", "tdcuser", "tdcpw", null))
+                {
+                    server.Start();
+                    using (Driver d = new Driver("elroDex.Main", "Username=tdcuser", "Password=tdcpw", "LocalEndPoint=" + Url(local), "ServiceName=SmsNotificationClient",
+                        "SendSmsUserID=send1", "SmsNotificationUserID=notify1", "ReceiveSmsUserID=receive1", "PollingPeriod=60"))
+                        d.AssertReport(d.Send("4520123456", "Hello"), DeliveryStatus.Delivered);
+                }
+            }
+            finally
+            {
+                elroDex.TDCCPSConnectionSettings.ServiceBaseUrl = fixedUrl;
+            }
+        }
+
+        [Fact]
+        public void TropoSessionPostedToItsListenerComesAsMessage()
+        {
+            int port = FreePort();
+            using (Driver d = new Driver("ozDrvTropo.Main", "tWebServerUrl=" + Url(port, "receiveSms/"), "tMessagingToken=token", "tPhoneNumber=+3612345678"))
+            {
+                using (WebClient client = new WebClient())
+                    client.UploadString(Url(port, "receiveSms/"), "{\"session\":{\"id\":\"s1\",\"initialText\":\"Hello\",\"from\":{\"id\":\"\\\"+36201234567\\\"\",\"channel\":\"TEXT\"},\"to\":{\"id\":\"+3612345678\"}}}");
+                d.AssertReply("Hello");
+                Assert.Equal("+36201234567", d.Host.Received[0].Sender);
+            }
+        }
+
+        [Fact]
+        public void TwilioWithoutAnAnswerFromItsHostIsNotConnected()
+        {
+            using (new Driver("ozDrvTwilio.Main", false, "AccountSID=AC0123456789abcdef0123456789abcdef", "AuthToken=token", "WSURL=" + Url(FreePort())))
+            {
             }
         }
     }
