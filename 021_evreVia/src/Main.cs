@@ -478,7 +478,6 @@ namespace evreVia
 
                     // Check result code and return result
                     // The response from the MMSC is an XML document, I'll check on the verbosity of the document...
-                    response = response.ToLowerInvariant();
 
                     // Reports of a silent (most likely said that the MMS request was successful and type 0x40?) response?
                     if (response == "")

@@ -1,9 +1,9 @@
 // Stand-in of a Parlay X SMS operator (the SOAP 1.1 web services the ozDrvMtnCameroon driver,
 // folder 042, and the prireFen driver, folder 161, talk to). It does the operator's part on
 // 127.0.0.1, taking the operation from the SOAP body's first element:
-//  - Parlay X 2.x (042; also 117, whose host is fixed in its code, in the tests; document/literal): startSmsNotification keeps the endpoint the customer
-//    registers for incoming messages, stopSmsNotification drops it; sendSms answers a new request
-//    identifier in sendSmsResponse/result, then calls the receiptRequest endpoint with
+//  - Parlay X 2.x (042, and 117 in the tests; document/literal): startSmsNotification keeps the
+//    endpoint the customer registers for incoming messages, stopSmsNotification drops it; sendSms
+//    answers a new request identifier in sendSmsResponse/result, then calls the receiptRequest endpoint with
 //    notifySmsDeliveryReceipt (the correlator, DeliveredToTerminal). The RequestSOAPHeader must
 //    carry spId and spPassword = MD5(spId + password + timeStamp) in upper-case hex.
 //  - Parlay X 1.0 (161, RPC/encoded, HTTP Basic): sendSms (text) and SendMessage (binary) answer

@@ -112,6 +112,18 @@ namespace Legacy.Tests
         }
 
         [Fact]
+        public void Mm7SubmitGetsTheMmscsIdAndItsDeliveryReport()
+        {
+            int op = FreePort(), vasp = FreePort();
+            using (Mm7Mmsc.Mm7MmscServer server = new Mm7Mmsc.Mm7MmscServer(Url(op, "mm7/"), Url(vasp, "mm7/")))
+            {
+                server.Start();
+                using (Driver d = new Driver("evreVia.Main", "MM7SubmitURL=" + Url(op, "mm7/"), "MM7ListenerUrl=" + Url(vasp, "mm7/")))
+                    d.AssertReport(d.Send("36201234567", "Hello"), DeliveryStatus.Accepted);
+            }
+        }
+
+        [Fact]
         public void ParlayX2FaultRejectsTheMessage()
         {
             int op = FreePort();
