@@ -465,6 +465,15 @@ namespace Ozeki
             return color.ToArgb();
         }
 
+        /// <summary>
+        /// The whole number the text holds (spaces around it allowed); 0 when it holds none.
+        /// </summary>
+        public static int ToInt(string s)
+        {
+            int value;
+            return s != null && int.TryParse(s.Trim(), NumberStyles.Integer, CultureInfo.InvariantCulture, out value) ? value : 0;
+        }
+
         #endregion
 
         #region Bytes
@@ -550,9 +559,17 @@ namespace Ozeki
             return s == null ? string.Empty : Convert.ToHexString(StringToByteArray(s));
         }
 
-        public static string ToHexString(byte[] bytes)
+        public static string ToHexString(this byte[] bytes)
         {
             return bytes == null ? string.Empty : Convert.ToHexString(bytes);
+        }
+
+        /// <summary>
+        /// Two hex digits, e.g. 0x34 gives "34".
+        /// </summary>
+        public static string ToHexString(byte b)
+        {
+            return b.ToString("X2", CultureInfo.InvariantCulture);
         }
 
         public static int FromHexByte(string hex)

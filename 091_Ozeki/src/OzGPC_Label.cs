@@ -144,6 +144,15 @@ namespace Ozeki
             Color = color;
         }
 
+        public OzGPC_Label(string text, bool bold) : this(text)
+        {
+            if (bold)
+            {
+                CSS.Text.FontWeight = OzFontWeight.Bold;
+                CSSUpdate();
+            }
+        }
+
         public OzGPC_Label(string text, string fontSize) : this(text)
         {
             CSS.Text.FontSize = fontSize;

@@ -33,6 +33,26 @@ namespace Ozeki
 			MaxLength = maxLength;
 		}
 
+		/// <summary>
+		/// A box for the given kind of text; an Integer box accepts only a whole number (or nothing).
+		/// </summary>
+		public OzGPC_TextBox(TextBoxType type) : this(String.Empty, String.Empty, String.Empty)
+		{
+			TextType = type;
+		}
+
+		public TextBoxType TextType { get; set; }
+
+		public override bool TryParse(OzHttpRequestParams request, object sender, string from, out object to)
+		{
+			if (TextType == TextBoxType.Integer && !String.IsNullOrEmpty(from) && !long.TryParse(from.Trim(), out _))
+			{
+				to = null;
+				return false;
+			}
+			return base.TryParse(request, sender, from, out to);
+		}
+
         #region Events
         public override void OnClientActionReceived(OzHttpRequestParams request)
 		{

@@ -196,6 +196,20 @@ namespace Ozeki
         [DataMember]
         public virtual bool CanLogCommunication { get; set; }
 
+        /// <summary>
+        /// The folder of the connection's own files (under the program's data folder, named by the
+        /// connection ID); created when first asked for.
+        /// </summary>
+        public string DataDir
+        {
+            get
+            {
+                string dir = System.IO.Path.Combine(ZenbeNex.DataDir, "Connections", ID);
+                ZenbeNex.CreateDirIfNe(dir);
+                return dir;
+            }
+        }
+
         protected virtual bool IsLogToFile()
         {
             return false;

@@ -18,6 +18,27 @@ namespace Ozeki
         }
 
         /// <summary>
+        /// Loads a PKCS#12 certificate file; false (and a null certificate) when it cannot be read
+        /// with the password.
+        /// </summary>
+        public static bool TryToLoad(out OzCertificate cert, string path, string password)
+        {
+            try
+            {
+                cert = new OzCertificate(LoadPkcs12FromFile(path, password));
+                cert.AbsoluteFilePath = path;
+                cert.PfxPassword = password;
+                return true;
+            }
+            catch (System.Exception ex)
+            {
+                OzLoggerAdvanced.LogException(ex, "Certificate " + path + " could not be loaded: ");
+                cert = null;
+                return false;
+            }
+        }
+
+        /// <summary>
         /// Writes the bytes to the file, creating its folder; an existing file is overwritten.
         /// </summary>
         public static void SaveCertToFile(byte[] data, string path)

@@ -218,6 +218,25 @@ namespace Ozeki
             saveToStoreIfNotStored(StoreName.My);
         }
 
+        /// <summary>
+        /// Binds the certificate to the endpoint for HTTPS unless a certificate is bound there
+        /// already; false when the binding fails. appId names the program the binding is made for.
+        /// </summary>
+        public bool BindToEndPointIfNotBound(System.Net.IPEndPoint endPoint, Guid appId)
+        {
+            try
+            {
+                if (OzHttpSSLBindingManager.Instance.ListBindingByEndpoint(endPoint) == null)
+                    OzHttpSSLBindingManager.Instance.BindSslCertToIPPort(X509Cert, endPoint);
+                return true;
+            }
+            catch (Exception ex)
+            {
+                OzLoggerAdvanced.LogException(ex, "SSL binding of " + endPoint + " failed: ");
+                return false;
+            }
+        }
+
         public void SaveToRootStoreIfNotStored()
         {
             saveToStoreIfNotStored(StoreName.Root);

@@ -54,7 +54,7 @@ namespace Ozeki
         /// </summary>
         private OzGPC_DictionaryItem<TKey, TValue> InitKeyvaluePairEditor(KeyValuePair<TKey, TValue> pair, OzPropertyTreeItem ex, bool flag)
         {
-            OzGPC_DictionaryItem<TKey, TValue> dictionaryItem = new OzGPC_DictionaryItem<TKey, TValue>();
+            OzGPC_DictionaryItem<TKey, TValue> dictionaryItem = CreateItem();
             dictionaryItem.SetValue(pair, ex);
             // Every row shares this one handler, which tells remove from add by the button label,
             // so Dispose must unhook it.
@@ -73,6 +73,14 @@ namespace Ozeki
             return dictionaryItem;
         }
         
+
+        /// <summary>
+        /// The row control of one pair.
+        /// </summary>
+        protected virtual OzGPC_DictionaryItem<TKey, TValue> CreateItem()
+        {
+            return new OzGPC_DictionaryItem<TKey, TValue>();
+        }
 
         void JS_OnClick(object? sender, OzAjaxUpdateArgs e)
         {

@@ -20,11 +20,19 @@ namespace Ozeki
         {
             // Each call adds another key/value control and button, and the fields keep only the
             // latest pair.
-            KeyValuePair = new OzGPC_KeyValue_CustomLabel<TKey, TValue>("100px", "100px", ":");
+            KeyValuePair = CreateKeyValuePair();
             KeyValuePair.SetValue(pair, ex);
             Add(KeyValuePair);
             PushButton = new OzGPC_Button();
             Add(PushButton);
+        }
+
+        /// <summary>
+        /// The key and value boxes of the row.
+        /// </summary>
+        protected virtual OzGPC_KeyValue_CustomLabel<TKey, TValue> CreateKeyValuePair()
+        {
+            return new OzGPC_KeyValue_CustomLabel<TKey, TValue>("100px", "100px", ":");
         }
 
         public override void Dispose()

@@ -1,6 +1,8 @@
 using System;
 using System.Collections;
 using System.Globalization;
+using System.IO;
+using System.Text;
 
 namespace Ozeki
 {
@@ -38,6 +40,26 @@ namespace Ozeki
         {
             object v = this[key];
             return v == null ? "" : Convert.ToString(v, CultureInfo.InvariantCulture);
+        }
+
+        /// <summary>
+        /// Adds the parameters of an HTTP request: those of the query string, then those of a
+        /// url-encoded (or untyped) body. The raw body text is kept under "POSTQUERYSTRING".
+        /// </summary>
+        public void FromHttpRequest(IOzHttpListenerContext context)
+        {
+            IOzHttpListenerRequest request = context.Request;
+            FromUnparsedParams(request.Url == null ? "" : request.Url.Query);
+            string body = "";
+            if (request.HasEntityBody)
+            {
+                using (StreamReader reader = new StreamReader(request.InputStreamCopy, request.ContentEncoding ?? Encoding.UTF8))
+                    body = reader.ReadToEnd();
+            }
+            this["POSTQUERYSTRING"] = body;
+            string contentType = request.ContentType ?? "";
+            if (body.Length > 0 && (contentType.Length == 0 || contentType.IndexOf("application/x-www-form-urlencoded", StringComparison.OrdinalIgnoreCase) >= 0))
+                FromUnparsedParams(body);
         }
 
         /// <summary>

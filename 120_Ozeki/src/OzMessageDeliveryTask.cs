@@ -119,7 +119,7 @@ namespace Ozeki
         /// A copy of the task with its own copy of the message and of the routing result, so the
         /// copy can be routed and sent on its own.
         /// </summary>
-        public object Fork()
+        public OzMessageDeliveryTask Fork()
         {
             OzMessageDeliveryTask copy = M.Fork() as OzMessageDeliveryTask;
             if (copy == null)

@@ -158,7 +158,12 @@ namespace Ozeki
         /// Sends data with POST method to HTTP SMSC using URL encoded or JSON formatted data in request body
         /// </summary>
         [OzA_NiceTypeName("POST")]
-        Post
+        Post,
+        /// <summary>
+        /// No method chosen: a request with a body goes with POST
+        /// </summary>
+        [OzA_NiceTypeName("None")]
+        None
     }
 
     /// <summary>

@@ -431,6 +431,20 @@ namespace Ozeki
             return false;
         }
 
+        /// <summary>
+        /// While rejection is switched on (/failOn), every submitted message is rejected: it gets
+        /// a rejected submit report and the submission ends with the given result.
+        /// </summary>
+        private bool rejectIfNeeded(OzMessage env, ref OzProcResult rejected)
+        {
+            if (!simulateFailure)
+            {
+                return false;
+            }
+            env.AddSubmitReport(new OzSubmitReport(ID, OzSubmitReport.SubmitStatusType.Rejected, env.ID));
+            return true;
+        }
+
         private bool handleMessageSubmissionFromHTTPPost(IOzHttpListenerContext context, OzHashtable postQueryHT, out string response)
         {
             response = "";

@@ -63,6 +63,25 @@ namespace Ozeki {
             ProtocolStack.Connect();
         }
 
+        /// <summary>
+        /// A new stack on every connect. Layers bottom-up: TCP, optional SSL, STX/ETX framing, the
+        /// checksum layer, CIMD2, then segmentation on top, whose events subscribeEvents wires.
+        /// </summary>
+        private void createProtocolStack() {
+            ProtocolStack = new OzProtocolStack();
+            ProtocolStack.Push( typeof( OzP_TCPClient ), ConfigOfCimd2Client.TcpClientConfig );
+            if ( UseSSL )
+                InitSSLProtocolLayer();
+            ProtocolStack.Push( typeof( OzP_Etx0203 ) );
+            ProtocolStack.Push( typeof( OzP_CIMD2_ChecksumCalculator ), ConfigOfCimd2Client.ChecksumConfig );
+            OzP_KeepAlive cimd2 = (OzP_KeepAlive)ProtocolStack.Push( typeof( OzP_CIMD2 ), ConfigOfCimd2Client.Cimd2 );
+            cimd2.ConfigKeepAlive.TimerConfig.KeepConnectionEnabled = true;
+            ProtocolStack.Push( typeof( OzP_SAR ), ConfigOfCimd2Client.SegmentationConfig );
+            ProtocolStack.LogSource = LogSource;
+            ProtocolStack.ID = ID;
+            subscribeEvents();
+        }
+
         protected override void PerformDisconnect() {
             // Disconnect may be called when no stack exists, e.g. before the first connect or
             // after a dispose.

@@ -39,7 +39,7 @@ namespace Ozeki
 			_defaultHide = new List<Type>();
 			Type[] defaultHide = OzReflection.FindDerivedTypesInAllAssemblies(typeof(OzApp), false);
 			_defaultHide.AddRange(defaultHide);
-			IEnumerable<Type> queryControls = from x in OzConnectionManager.Instance.Select().Where((OzC x) => x.GetVisiblity() == OzManagedItem.OzVisibility.HideBackstage).Query()
+			IEnumerable<Type> queryControls = from x in OzConnectionManager.Instance.Select().Where((OzC x) => x.GetVisiblity() == OzVisibility.Hidden).Query()
 				select x.GetType();
 			foreach (Type actControl in queryControls)
 			{

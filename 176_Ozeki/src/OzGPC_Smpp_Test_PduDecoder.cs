@@ -40,7 +40,7 @@ namespace Ozeki
       Add(field);
       Add(new OzGPC_HR("100%", "1px"));
       OzGPC_Submit submit = new OzGPC_Submit("Decode");
-      submit.OnSubmit += Submit_OnSubmit;
+      submit.JS.OnClick += Submit_OnSubmit;
       Add(submit);
       Add(new OzGPC_FormClose());
     }

@@ -28,7 +28,7 @@ namespace Ozeki
         /// </summary>
         public string ToPDUString()
         {
-            return this.TRN + SEPARATOR + this.LEN + SEPARATOR + this.OR + SEPARATOR + this.OT;
+            return this.TRN + OzPDU_UCP.SEPARATOR + this.LEN + OzPDU_UCP.SEPARATOR + this.OR + OzPDU_UCP.SEPARATOR + this.OT;
         }
 
         protected override void SetValuesFromStrArray(OzLogSource logSource, string[] Values)

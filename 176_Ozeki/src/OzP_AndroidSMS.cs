@@ -241,7 +241,7 @@ namespace Ozeki
 
                     // The failure callback is queued as a background job so it does not run while
                     // the store lock is held.
-                    OzFeatureBackground.Instance.Run("OzP_TcpAndroidSMS/cleanupTimedOutMessages", OzJobClass.Default,
+                    OzFeatureBackground.Instance.Run("OzP_TcpAndroidSMS/cleanupTimedOutMessages", OzJobClass.CPU_Async,
                         () =>
                         {
                             callOnSubmitFailed(taskWithDate.Item1, "Timeout. No submit response received for message.");

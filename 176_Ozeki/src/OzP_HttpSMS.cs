@@ -61,7 +61,7 @@ namespace Ozeki
             return OzProcResult.OK;
         }
 
-        IDictionary<string, string> getRequestHeaders()
+        Dictionary<string, string> getRequestHeaders()
         {
             // Any configured Content-Type is removed before adding one. Add would throw on a
             // duplicate key, and only the POSTContentType setting is meant to apply.

@@ -885,7 +885,7 @@ namespace Ozeki{
                 foreach (var env in OutstandingEnvelopeStore.Values) {
                     if (env.SubmitStartedTimeStamp < deadlineTime) {
                         timedOutMessages.Add(env.Msg);
-                        OzFeatureBackground.Instance.Run("OzP_SAR/CleanupTimedOutEnvelopes", OzJobClass.Regular, delegate() {
+                        OzFeatureBackground.Instance.Run("OzP_SAR/CleanupTimedOutEnvelopes", OzJobClass.CPU_Async, delegate() {
                             const string errorMessage = "Timeout. No submit response received for SMS.";
                             OzSubmitReport submitReport = new OzSubmitReport(ID,
                                                                              OzSubmitReport.SubmitStatusType.Rejected,

@@ -26,15 +26,15 @@ namespace Ozeki
         public string Desc { get; set; }
 
         [DataMember]
-        [OzA_Validator(typeof(OzValidator_SMSDateTime))]
+        [OzA_Validator(typeof(OzValidator_DateTime))]
         [OzA_Form("StartDateTime", Label = "Start date and time", GroupBox = "Sms settings",
-            Type = typeof(OzGPC_SMSDateTimePicker), TabPage = "General")]
+            Type = typeof(OzGPC_DateTimePicker), TabPage = "General")]
         public DateTime StartDateTime { get; set; }
 
         [DataMember]
-        [OzA_Validator(typeof(OzValidator_SMSDateTime))]
+        [OzA_Validator(typeof(OzValidator_DateTime))]
         [OzA_Form("EndDateTime", Label = "End date and time", GroupBox = "Sms settings",
-            Type = typeof(OzGPC_SMSDateTimePicker), TabPage = "General")]
+            Type = typeof(OzGPC_DateTimePicker), TabPage = "General")]
         public DateTime EndDateTime { get; set; }
 
         public override OzSMSMessageType.Name SMSMessageType

@@ -129,7 +129,7 @@ namespace Ozeki.Smpp
         }
         void PThrottling_OnThrottlingRelevant(object sender, OzPDUArgsThrottlingRelevant e)
         {
-            e.IsRelevant = isThrottlingRelevantPDU(e.PDU);
+            e.IsRelevant = isThrottlingRelevantPDU((OzPDU)e.PDU);
         }
         /// <summary>
         /// Checks the raw bytes for a submit_sm without fully decoding them. Bytes 4 to 7 hold the
@@ -155,9 +155,9 @@ namespace Ozeki.Smpp
         /// </summary>
         void PThrottling_OnThrottlingError(object sender, OzPDUArgsThrottlingError e)
         {
-            OzPDU pdu = e.PDU;
+            OzPDU pdu = (OzPDU)e.PDU;
 
-            if (!isThrottlingRelevantPDU(e.PDU))
+            if (!isThrottlingRelevantPDU(pdu))
                 return;
 
             OzPDU_Smpp pdu_smpp = null;

@@ -276,7 +276,7 @@ namespace Ozeki.Smpp
             if (sms.IsBinaryOrUCS2()) return string.Empty;
 
             OzSMSA_TP_UDH udh = sms.TP_UD.Udh;
-            if (udh.Presence.Value != OzSMSA_TP_UDH.UdhPresenceType.Present) return string.Empty;
+            if (udh.Presence.Value != OzSMSA_TP_UDHI.UDHIType.UDH_Present) return string.Empty;
 
             const string prefix = "01";
             byte[] rawUdh = udh.Bytes;

@@ -8,6 +8,9 @@ namespace Ozeki.Smpp
     /// </summary>
     public class OzSmpp_PDUHeader : OzSmpp_PDUSegment
     {
+        /// <summary>Length of the header in bytes.</summary>
+        public const int HEADERLENGTH = 16;
+
         public OzSmpp_CommandId CommandId;
         public OzSmpp_CommandStatus CommandStatus;
         public OzSmpp_SequenceNumber SequenceNumber;

@@ -167,7 +167,7 @@ namespace Ozeki.Smpp
             if (sms.TP_DCS.CharSet.Value == OzSMSA_Charset.CharsetType.GSM_UCS2_16bit)
                 bytes = CyneTraStrings.StringToByteArray(text);
             else
-                bytes = sms.TP_UD.EncodePayLoad(text, OzSMSA_Charset.CharsetType.GSM7_7bit);
+                bytes = sms.TP_UD.EncodePayLoad(text, OzSMSA_Charset.CharsetType.GSM_7bit);
             return bytes;
         }
 
@@ -465,8 +465,8 @@ namespace Ozeki.Smpp
         public override void CreateFields()
         {
             ServiceType = new OzSmpp_ServiceType();
-            SourceAddress = new OzSmpp_Address(OzSmpp_Address.SmppAddressType.Src);
-            DestAddress = new OzSmpp_Address(OzSmpp_Address.SmppAddressType.Dst);
+            SourceAddress = new OzSmpp_Address(OzSmpp_Address.SmppAddressType.Source);
+            DestAddress = new OzSmpp_Address(OzSmpp_Address.SmppAddressType.Destination);
             EsmClass = new OzSmpp_EsmClass();
             PID = new OzSmpp_ProtocolID();
             PriorityFlag = new OzSmpp_PriorityFlag();

@@ -277,7 +277,7 @@ namespace Ozeki.Smpp
                 SenderAddress = smsPdu.TP_OA;
             switch (ConfigClient.SenderAddressPolicy)
             {
-                case OzConf_P_SmppClient.SenderAddressPolicyOption.OverrideSenderAddress:
+                case OzConf_P_SmppClient.SenderAddressPolicyOption.DetermineTONNPIAutomatically:
                     SourceAddress.FromMsgA(SenderAddress);
                     break;
                 case OzConf_P_SmppClient.SenderAddressPolicyOption.UseConfiguredTONNPI:

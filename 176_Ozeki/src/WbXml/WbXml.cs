@@ -223,6 +223,10 @@ namespace Ozeki.WbXml
     {
         #region fields
 
+        /// <summary>The attribute names of a PARM element, in upper case.</summary>
+        public const string WAP_OTA_parm_node_attribute_name_string = "NAME";
+        public const string WAP_OTA_parm_node_attribute_value_string = "VALUE";
+
         protected int maxLengthInBytes;
 
         public int bytevalOfName;

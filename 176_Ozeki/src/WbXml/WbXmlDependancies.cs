@@ -146,6 +146,16 @@ namespace Ozeki.WbXml
     /// </summary>
     class ozXMLError
     {
+        /// <summary>
+        /// Codes of the errors found while reading a WBXML stream (4 is the WBXML parse error of
+        /// the table below).
+        /// </summary>
+        public enum errorCodes
+        {
+            WBXMLParsingError = 4,
+            UnexpectedEndOfFile = 5
+        }
+
         public int errorCode;
         public string errorMessage;
 

@@ -738,12 +738,12 @@ namespace Ozeki.WbXml
             sb.Append((char)byteValue);
             if (this.attributes.ContainsKey("VALUE"))
             {
-                sb.Append((char)ozBaseThingsForWBXML.WBXML_VALUE);
+                sb.Append((char)ozBaseThingsForWBXML.WAP_OTA_value);
                 ozBaseThingsForWBXML.inlineString2WBXML(sb, this.attributes["VALUE"].ToString());
             }        
             // This END closes the attribute list, not the element. The element's own end comes
             // from tagEnd2WBXML.
-            sb.Append((char)ozBaseThingsForWBXML.WBXML_END);
+            sb.Append((char)ozBaseThingsForWBXML.WAP_OTA_end);
             if (canHaveChildType)
             {
                 for (int i = 0; i < this.children.Count; i++)
@@ -791,7 +791,7 @@ namespace Ozeki.WbXml
                             case ozXMLNodeCharacteristic.WAP_OTA_characteristic_type_is_mmsurl:
                                 this.fromWBXMLAddAndSetAttributesURLMMSURL(sr, "TYPE", WAP_OTA_characteristic_type_is_mmsurl_string, errorList);
                                 break;
-                            case ozBaseThingsForWBXML.WBXML_END:
+                            case ozBaseThingsForWBXML.WAP_OTA_end:
                                 wasEnd = true;
                                 break;
                             // This code is read and ignored on purpose, the same as the default
@@ -837,7 +837,7 @@ namespace Ozeki.WbXml
                             case 0xC7:
                                 fromWBXMLCreateAndAddChildNode(true, true, sr, errorList);
                                 break;
-                            case ozBaseThingsForWBXML.WBXML_END:
+                            case ozBaseThingsForWBXML.WAP_OTA_end:
                                 wasEnd = true;
                                 break;
                             default:
@@ -902,13 +902,13 @@ namespace Ozeki.WbXml
                     int tmpInt = sr.Read();
                     switch (tmpInt)
                     {
-                        case ozBaseThingsForWBXML.WBXML_END:
+                        case ozBaseThingsForWBXML.WAP_OTA_end:
                             wasEnd = true;
                             break;
-                        case ozBaseThingsForWBXML.WBXML_VALUE:
+                        case ozBaseThingsForWBXML.WAP_OTA_value:
                             if (sr.Peek() >= 0)
                             {
-                                if (sr.Read() == ozBaseThingsForWBXML.WBXML_STRING_I)
+                                if (sr.Read() == ozBaseThingsForWBXML.WAP_OTA_inline_string_start)
                                     valueInString = ozBaseThingsForWBXML.fromWBXMLInlineStringReader(sr, errorList);
                                 else
                                 {
@@ -951,76 +951,76 @@ namespace Ozeki.WbXml
                 ozXMLNodeParm nodeParm = null;
                 switch (nameCode)
                 {
-                    case ozXMLNodeParm.WAP_OTA_parm_name_is_bearer:
+                    case ozBaseThingsForWBXML.WAP_OTA_ParmNameBearerByte:
                         // Coded-value PARMs are built empty and then set from the coded byte.
                         // String PARMs are built from the inline string instead.
                         nodeParm = new ozXMLNodeParmBearer("", hasAttr);
                         nodeParm.setAttrValue(valueCode);
                         break;
-                    case ozXMLNodeParm.WAP_OTA_parm_name_is_ppp_authtype:
+                    case ozBaseThingsForWBXML.WAP_OTA_ParmNamePPPAuthtypeByte:
                         nodeParm = new ozXMLNodeParmPPPAuthtype("", hasAttr);
                         nodeParm.setAttrValue(valueCode);
                         break;
-                    case ozXMLNodeParm.WAP_OTA_parm_name_is_ppp_authname:
+                    case ozBaseThingsForWBXML.WAP_OTA_ParmNamePPPAuthnameByte:
                         nodeParm = new ozXMLNodeParmPPPAuthname(valueInString, hasAttr);
                         break;
-                    case ozXMLNodeParm.WAP_OTA_parm_name_is_ppp_authsecret:
+                    case ozBaseThingsForWBXML.WAP_OTA_ParmNamePPPAuthsecretByte:
                         nodeParm = new ozXMLNodeParmPPPAuthsecret(valueInString, hasAttr);
                         break;
-                    case ozXMLNodeParm.WAP_OTA_parm_name_is_ppp_logintype:
+                    case ozBaseThingsForWBXML.WAP_OTA_ParmNamePPPLogintypeByte:
                         nodeParm = new ozXMLNodeParmPPPLogintype("", hasAttr);
                         nodeParm.setAttrValue(valueCode);
                         break;
-                    case ozXMLNodeParm.WAP_OTA_parm_name_is_proxy:
+                    case ozBaseThingsForWBXML.WAP_OTA_ParmNameProxyByte:
                         nodeParm = new ozXMLNodeParmProxy(valueInString, hasAttr);
                         break;
-                    case ozXMLNodeParm.WAP_OTA_parm_name_is_proxy_type:
+                    case ozBaseThingsForWBXML.WAP_OTA_ParmNameProxyTypeByte:
                         nodeParm = new ozXMLNodeParmProxyType("", hasAttr);
                         nodeParm.setAttrValue(valueCode);
                         break;
-                    case ozXMLNodeParm.WAP_OTA_parm_name_is_proxy_authname:
+                    case ozBaseThingsForWBXML.WAP_OTA_ParmNameProxyAuthnameByte:
                         nodeParm = new ozXMLNodeParmProxyAuthname(valueInString, hasAttr);
                         break;
-                    case ozXMLNodeParm.WAP_OTA_parm_name_is_proxy_authsecret:
+                    case ozBaseThingsForWBXML.WAP_OTA_ParmNameProxyAuthsecretByte:
                         nodeParm = new ozXMLNodeParmProxyAuthsecret(valueInString, hasAttr);
                         break;
-                    case ozXMLNodeParm.WAP_OTA_parm_name_is_proxy_logintype:
+                    case ozBaseThingsForWBXML.WAP_OTA_ParmNameProxyLogintypeByte:
                         nodeParm = new ozXMLNodeParmProxyLogintype("", hasAttr);
                         nodeParm.setAttrValue(valueCode);
                         break;
-                    case ozXMLNodeParm.WAP_OTA_parm_name_is_port:
+                    case ozBaseThingsForWBXML.WAP_OTA_ParmNamePortByte:
                         nodeParm = new ozXMLNodeParmPort("", hasAttr);
                         nodeParm.setAttrValue(valueCode);
                         break;
-                    case ozXMLNodeParm.WAP_OTA_parm_name_is_csd_dialstring:
+                    case ozBaseThingsForWBXML.WAP_OTA_ParmNameCSDDialstringByte:
                         nodeParm = new ozXMLNodeParmCSDDialstring(valueInString, hasAttr);
                         break;
-                    case ozXMLNodeParm.WAP_OTA_parm_name_is_csd_calltype:
+                    case ozBaseThingsForWBXML.WAP_OTA_ParmNameCSDCallTypeByte:
                         nodeParm = new ozXMLNodeParmCSDCallType("", hasAttr);
                         nodeParm.setAttrValue(valueCode);
                         break;
-                    case ozXMLNodeParm.WAP_OTA_parm_name_is_csd_callspeed:
+                    case ozBaseThingsForWBXML.WAP_OTA_ParmNameCSDCallspeedByte:
                         nodeParm = new ozXMLNodeParmCSDCallspeed("", hasAttr);
                         nodeParm.setAttrValue(valueCode);
                         break;
-                    case ozXMLNodeParm.WAP_OTA_parm_name_is_isp_name:
+                    case ozBaseThingsForWBXML.WAP_OTA_ParmNameISPNameByte:
                         nodeParm = new ozXMLNodeParmISPName(valueInString, hasAttr);
                         break;
-                    case ozXMLNodeParm.WAP_OTA_parm_name_is_sms_smsc_address:
+                    case ozBaseThingsForWBXML.WAP_OTA_ParmNameSMSSMSCAddressByte:
                         nodeParm = new ozXMLNodeParmSMSSMSCAddress(valueInString, hasAttr);
                         break;
-                    case ozXMLNodeParm.WAP_OTA_parm_name_is_ussd_service_code:
+                    case ozBaseThingsForWBXML.WAP_OTA_ParmNameUSSDServiceCodeByte:
                         nodeParm = new ozXMLNodeParmUSSDServiceCode(valueInString, hasAttr);
                         break;
-                    case ozXMLNodeParm.WAP_OTA_parm_name_is_gprs_accesspointname:
+                    case ozBaseThingsForWBXML.WAP_OTA_ParmNameGPRSAccessPointNameByte:
                         nodeParm = new ozXMLNodeParmGPRSAccessPointName(valueInString, hasAttr);
                         break;
-                    case ozXMLNodeParm.WAP_OTA_parm_name_is_name:
+                    case ozBaseThingsForWBXML.WAP_OTA_ParmNameNameByte:
                         // This reads TYPE, which the attribute phase of fromWBXML has already set
                         // before any child is read.
                         nodeParm = new ozXMLNodeParmName(this.attributes["TYPE"].ToString(), valueInString, hasAttr);
                         break;
-                    case ozXMLNodeParm.WAP_OTA_parm_name_is_url:
+                    case ozBaseThingsForWBXML.WAP_OTA_ParmNameURLByte:
                         nodeParm = new ozXMLNodeParmURL(valueInString, hasAttr);
                         break;
                     default:
@@ -1046,11 +1046,11 @@ namespace Ozeki.WbXml
             {
                 // The byte read here is consumed even when it is not VALUE. The attribute loop in
                 // fromWBXML resumes after it.
-                if (sr.Read() == ozBaseThingsForWBXML.WBXML_VALUE)
+                if (sr.Read() == ozBaseThingsForWBXML.WAP_OTA_value)
                 {
                     if (sr.Peek() >= 0)
                     {
-                        if (sr.Read() == ozBaseThingsForWBXML.WBXML_STRING_I)
+                        if (sr.Read() == ozBaseThingsForWBXML.WAP_OTA_inline_string_start)
                         {
                             this.addAndSetAttributes("VALUE", ozBaseThingsForWBXML.fromWBXMLInlineStringReader(sr, errorList));
                             return;
