@@ -94,6 +94,8 @@ namespace EggOperator
                 status = "0";
             Log(context.Request.HttpMethod + " submit " + transid + " to " + number + " \"" + text + "\" -> " + status);
 
+            if (status == "0")
+                Submitted++;
             byte[] answer = Encoding.ASCII.GetBytes(status);
             context.Response.ContentType = "text/plain";
             context.Response.ContentLength64 = answer.Length;
@@ -102,7 +104,6 @@ namespace EggOperator
 
             if (status != "0")
                 return;
-            Submitted++;
             ThreadPool.QueueUserWorkItem(s =>
             {
                 Thread.Sleep(300);
