@@ -613,7 +613,7 @@ namespace Ozeki
         /// <summary>
         /// Runs the script in every browser that shows the component, at its next poll.
         /// </summary>
-        public void ExecuteInAllBrowsers(string script)
+        public virtual void ExecuteInAllBrowsers(string script)
         {
             if (string.IsNullOrEmpty(script))
                 return;

@@ -1,5 +1,4 @@
 using System;
-using Ozeki.Graphics;
 
 namespace Ozeki
 {

@@ -12,11 +12,13 @@ namespace Ozeki.Admin.GUIContainers.admin_gui_containers { }
 namespace Ozeki.Admin.GUIContainers.admin_gui_containers.decoration { }
 namespace Ozeki.Admin.ManagerAPI { }
 namespace Ozeki.Admin.Setup { }
+namespace Ozeki.Admin.Status { }
 namespace Ozeki.ApplicationFramework { }
 namespace Ozeki.Auth { }
 namespace Ozeki.Base { }
 namespace Ozeki.BasicControls { }
 namespace Ozeki.CameraGUI { }
+namespace Ozeki.Charts { }
 namespace Ozeki.Common.Canvas { }
 namespace Ozeki.Common.Common { }
 namespace Ozeki.Common.Platform.Windows { }
@@ -139,6 +141,7 @@ namespace Ozeki.OzieReActor.Ozie.HttpActor { }
 namespace Ozeki.Resources { }
 namespace Ozeki.SDRS { }
 namespace Ozeki.Serialization { }
+namespace Ozeki.Terminal { }
 namespace Ozeki.ThirdParty { }
 namespace Ozeki.UI.Gui { }
 namespace Ozeki.UI.SiteMap { }
