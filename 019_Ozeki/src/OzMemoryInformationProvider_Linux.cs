@@ -24,6 +24,7 @@ namespace Ozeki
             MemoryTypes = new List<MemoryType> { MemoryType.Unknown };
             FormFactor = new List<FormFactor>();
             TotalVisibleMemorySize = GetMemoryInformationLinux("TotalVisibleMemorySize");
+            TotalVirtualMemorySize = GetMemoryInformationLinux("TotalVirtualMemorySize");
         }
 
         public override ulong FreePhysicalMemory()

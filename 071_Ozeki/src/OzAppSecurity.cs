@@ -128,7 +128,7 @@ namespace Ozeki
         private void addDetailsPages()
         {
             // Indexable details page for a single certificate.
-            AppSitemap.AddDetailsPage<OzCertificate>(indexable: true);
+            AppSitemap.AddDetailsPage<OzCertificate>(true);
         }
 
         private void addAboutPage()

@@ -249,7 +249,7 @@ namespace Ozeki
                 X509Certificate cert = new X509CertificateParser().ReadCertificate(certBytes);
                 MemoryStream store = new MemoryStream();
 
-                Pkcs12Store pkcs12 = new Pkcs12Store();
+                Pkcs12Store pkcs12 = new Pkcs12StoreBuilder().Build();
                 // Key stored under alias "key" with a single-certificate chain; no intermediates
                 // are added.
                 pkcs12.SetKeyEntry("key", new AsymmetricKeyEntry(rsaKeyParams), new[] { new X509CertificateEntry(cert) });

@@ -48,7 +48,7 @@ namespace Ozeki
             OzGPC_TabControl tabsVerify = new OzGPC_TabControl();
             tabsVerify.CSS.Box.Width = "100%";
             tabsVerify.TabStyle = OzGPC_TabControl.TabControlStyle.Fullpage;
-            tabsVerify.AddTab("Check signature", new OzGPC_VerifyCert());
+            tabsVerify.AddTab("Check signature", new OzGPC_RSAVerifyCert());
             tabsVerify.AddTab("Test HTTPS", new OzGPC_HTTPSServerTest());
             tabsVerify.CSSUpdate();
 

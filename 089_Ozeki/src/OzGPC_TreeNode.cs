@@ -8,26 +8,40 @@ namespace Ozeki
     public class OzGPC_TreeNode : OzGPC_List
     {
         public OzGPC_Label Title { get; private set; }
-        public OzGPC_Label Number { get; private set; }
+        /// <summary>
+        /// The number shown beside the title: the count of the child nodes unless SetNumber gives
+        /// another.
+        /// </summary>
+        public int Number { get; private set; }
+        public OzGPC_Label NumberLabel { get; private set; }
         public OzGPC_List TitleAndNumber { get; private set; }
         public OzGPC_List Children { get; private set; }
         public OzNodeType NodeType { get; private set; }
         public OzGPC_TreeNode ParentNode { get; internal set; }
 
-        public OzGPC_TreeNode(string title, OzNodeType nodeType = OzNodeType.Simple)
+        public OzGPC_TreeNode(string title, OzNodeType nodeType = OzNodeType.Simple) : this(new OzGPC_Label(title), nodeType, false)
+        {
+        }
+
+        /// <summary>
+        /// A node with the given title label; an opened node shows its children.
+        /// </summary>
+        public OzGPC_TreeNode(OzGPC_Label title, OzNodeType nodeType, bool isOpened)
         {
             NodeType = nodeType;
             Orientation = OzListItemType.Vertical;
             AddClass("TreeNode");
+            if (isOpened)
+                AddClass("TreeNodeOpen");
 
-            Title = new OzGPC_Label(title);
+            Title = title;
             Title.AddClass("TreeNodeTitle");
-            Number = new OzGPC_Label("");
-            Number.AddClass("TreeNodeNumber");
+            NumberLabel = new OzGPC_Label("");
+            NumberLabel.AddClass("TreeNodeNumber");
             TitleAndNumber = new OzGPC_List { Orientation = OzListItemType.Horizontal };
             TitleAndNumber.AddClass("TreeNodeHeader");
             TitleAndNumber.Add(Title);
-            TitleAndNumber.Add(Number);
+            TitleAndNumber.Add(NumberLabel);
             TitleAndNumber.JS.Script.InitScript(OzScriptType.OnClick, "clientAction('" + ID + "', 'ca=OnNodeClicked'); event.stopPropagation();");
 
             Children = new OzGPC_List { Orientation = OzListItemType.Vertical };
@@ -41,7 +55,18 @@ namespace Ozeki
         {
             node.ParentNode = this;
             Children.Add(node);
-            Number.Text = Children.Count.ToString();
+            SetNumber(Children.Count, false);
+        }
+
+        /// <summary>
+        /// Shows the number beside the title; with refresh the browsers get it at once.
+        /// </summary>
+        public void SetNumber(int number, bool refresh)
+        {
+            Number = number;
+            NumberLabel.Text = number.ToString();
+            if (refresh)
+                NumberLabel.Refresh();
         }
     }
 }

@@ -73,6 +73,33 @@ namespace Ozeki
         }
 
         /// <summary>
+        /// Puts newNode in the place of oldNode (a main node or a sub node); the nodes under
+        /// oldNode leave the tree with it.
+        /// </summary>
+        public void ChangeNode(OzGPC_TreeNode newNode, OzGPC_TreeNode oldNode)
+        {
+            if (newNode == null || oldNode == null)
+                return;
+            lock (_allNodes)
+                _allNodes.RemoveAll(x => x == oldNode || isUnder(x, oldNode));
+            register(newNode);
+            OzGPC_TreeNode parent = oldNode.ParentNode;
+            newNode.ParentNode = parent;
+            if (parent == null)
+                Replace(oldNode, newNode);
+            else
+                parent.Children.Replace(oldNode, newNode);
+        }
+
+        private static bool isUnder(OzGPC_TreeNode node, OzGPC_TreeNode ancestor)
+        {
+            for (OzGPC_TreeNode p = node.ParentNode; p != null; p = p.ParentNode)
+                if (p == ancestor)
+                    return true;
+            return false;
+        }
+
+        /// <summary>
         /// Opens the first main node, showing its children.
         /// </summary>
         public void OpenFirstNode()
@@ -88,7 +115,7 @@ namespace Ozeki
 
         private void register(OzGPC_TreeNode node)
         {
-            node.Number.Visible = IsNumberEnabled;
+            node.NumberLabel.Visible = IsNumberEnabled;
             lock (_allNodes)
                 _allNodes.Add(node);
         }

@@ -33,6 +33,12 @@ namespace Ozeki
 
         public bool Constructed;
 
+        /// <summary>
+        /// The name of the list column in which a configuration shows its caption (OzConf.Caption);
+        /// grids name it to leave that column out.
+        /// </summary>
+        public const string ConfigurationName = "ConfigurationName";
+
         public OzCreateAction CreateAction;
 
         /// <summary>

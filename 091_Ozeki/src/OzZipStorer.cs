@@ -19,7 +19,7 @@ namespace Ozeki
             _archive = archive;
         }
 
-        public static OzZipStorer Create(string fileName, string comment)
+        public static OzZipStorer Create(string fileName, string comment = null)
         {
             var archive = ZipFile.Open(fileName, ZipArchiveMode.Create);
             if (!string.IsNullOrEmpty(comment)) archive.Comment = comment;
@@ -31,7 +31,7 @@ namespace Ozeki
             return new OzZipStorer(ZipFile.Open(fileName, access == FileAccess.Read ? ZipArchiveMode.Read : ZipArchiveMode.Update));
         }
 
-        public void AddFile(OzCompression method, string pathName, string fileNameInZip, string comment)
+        public void AddFile(OzCompression method, string pathName, string fileNameInZip, string comment = null)
         {
             var level = method == OzCompression.Store ? CompressionLevel.NoCompression : CompressionLevel.Optimal;
             ZipArchiveEntry entry = _archive.CreateEntryFromFile(pathName, fileNameInZip, level);

@@ -89,7 +89,7 @@ namespace Ozeki{
 		public override string AppName
 		{ get { return "Diagnostics"; } }
 		public override string Icon { get { return Desktop_icon; } }
-		public override OzMessagingModeType MessagingMode => OzMessagingModeType.IsLocal;
+		public override OzMessagingModeType MessagingMode => OzMessagingModeType.NonMessaging;
 		/// <summary>
 		/// Every app of this type shares the one labeling object.
 		/// </summary>
@@ -186,7 +186,7 @@ namespace Ozeki{
 			_buttonOn = new OzGPC_ToolbarButton("Play_Icon.svg","Enable");
 			if(OzFeatureMyComputer.EnableDiagnostics)
 				_buttonOn.Enabled = false;
-			_buttonOn.JS.InitScript(OzScriptType.Direct_PageReady);
+			_buttonOn.JS.InitScript(OzScriptType.OnClick);
 			_buttonOn.JS.OnClick += buttonEnable_Click;
 			return _buttonOn;
 		}
@@ -212,7 +212,7 @@ namespace Ozeki{
 			_buttonOff = new OzGPC_ToolbarButton("Pause_Icon.svg","Disable");
 			if(!OzFeatureMyComputer.EnableDiagnostics)
 				_buttonOff.Enabled = false;
-			_buttonOff.JS.InitScript(OzScriptType.Direct_PageReady);
+			_buttonOff.JS.InitScript(OzScriptType.OnClick);
 			_buttonOff.JS.OnClick += buttonDisable_Click;
 			return _buttonOff;
 		}

@@ -15,7 +15,7 @@ namespace Ozeki
 			appPerformance = new OzGPC_CPU_App_Performance();
 
 			OzGPC_TabControl ozGPC_TabControl = new OzGPC_TabControl();
-			ozGPC_TabControl.TabStyle = OzGPC_TabControl.TabControlStyle.Solid;
+			ozGPC_TabControl.TabStyle = OzGPC_TabControl.TabControlStyle.Fullpage;
 			ozGPC_TabControl.CSS.Box.Width = "100%";
 			ozGPC_TabControl.CSSUpdate();
 

@@ -89,7 +89,7 @@ namespace Ozeki
                 foreach (Type ztype in sel.RegisteredTypeList)
                 {
                     OzGPC_TreeNode childNode = MakeTree(ztype, OzA_NiceTypeName.GetName(ztype), manager);
-                    returnValue.AddContent(childNode);
+                    returnValue.AddChild(childNode);
                 }
             }
 

@@ -58,7 +58,7 @@ namespace Ozeki
         {
             // Interfaces are reloaded and the system information reinitialised first, so the tile
             // and the content are rebuilt from the new adapter list.
-            OzNetworkInterfaceManager.Instance.LoadInterfaces();
+            OzNetworkInterfaceManager.Instance.ReloadInterfaces();
             OzSystemInformationManager_Ethernet.Init();
 
             SetLittleChartSet(true);

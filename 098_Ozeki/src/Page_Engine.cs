@@ -45,7 +45,7 @@ namespace Ozeki
 
 			SetDestinationFilter();
 
-			var y = new OzGPC_List { Orientation = OzListItemType.VerticalFill };
+			var y = new OzGPC_List { Orientation = OzListItemType.Vertical_Stretched };
 			y.AddItems(_destinationGrid);
 
 			return new OzGPC_TabItem("Destinations", y);
@@ -80,7 +80,7 @@ namespace Ozeki
 
             SetSorucesFilter();
 
-            var y = new OzGPC_List { Orientation = OzListItemType.VerticalFill };
+            var y = new OzGPC_List { Orientation = OzListItemType.Vertical_Stretched };
             y.AddItems(_sourcesGrid);
 
             return new OzGPC_TabItem("Sources", y);

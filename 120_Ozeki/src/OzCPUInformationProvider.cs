@@ -16,7 +16,7 @@ namespace Ozeki
         }
 
         private bool _identified;
-        private string _processorID, _manufacturer, _name;
+        private string _processorID, _manufacturer, _name, _serialNumber;
         private uint _numberOfCores, _numberOfLogicalProcessors;
         private ushort _addressWidth;
 
@@ -42,6 +42,7 @@ namespace Ozeki
         public uint NumberOfCores { get { identify(); return _numberOfCores; } protected set { _numberOfCores = value; } }
         public uint NumberOfLogicalProcessors { get { identify(); return _numberOfLogicalProcessors; } protected set { _numberOfLogicalProcessors = value; } }
         public ushort AddressWidth { get { identify(); return _addressWidth; } protected set { _addressWidth = value; } }
+        public string SerialNumber { get { identify(); return _serialNumber; } protected set { _serialNumber = value; } }
 
         /// <summary>
         /// Walks every process on each call, so frequent polling is costly.
@@ -53,6 +54,20 @@ namespace Ozeki
                 int count = 0;
                 foreach (Process prc in Process.GetProcesses())
                     count += prc.Threads.Count;
+                return count;
+            }
+        }
+
+        /// <summary>
+        /// Walks every process on each call, like TotalThreadCount.
+        /// </summary>
+        public int TotalHandleCount
+        {
+            get
+            {
+                int count = 0;
+                foreach (Process prc in Process.GetProcesses())
+                    count += prc.HandleCount;
                 return count;
             }
         }

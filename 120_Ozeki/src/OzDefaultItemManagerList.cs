@@ -49,6 +49,7 @@ namespace Ozeki
             OzItemManager itemManager,
             bool overwrite = true)
         {
+            OzItemManagerManager.Instance.Register(itemManager);
             List<Type> derivedTypes =
                 OzReflection.FindDerivedTypesInAllAssemblies(T)
                     .ToList(); //search whole DOMAIN

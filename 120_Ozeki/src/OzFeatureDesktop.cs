@@ -106,6 +106,7 @@ namespace Ozeki
             installControlPanel();
             installConnectionHost();
             installHelp();
+            installSecurity();
         }
 
         private void installControlPanel()
@@ -129,6 +130,14 @@ namespace Ozeki
             OzAppHelp.Instance.CanInstallOnDesktop = false;
             OzAppHelp.Instance.CanInstallInStartMenu = false;
             OzAppMan_Installed.Instance.InstallIfNotInstalled(OzAppHelp.Instance);
+        }
+
+        private void installSecurity()
+        {
+            OzAppSecurity.Instance.CanInstallOnDesktop = false;
+            OzAppSecurity.Instance.CanInstallInStartMenu = true;
+            OzAppSecurity.Instance.StartmenuSubfolder = "Administrative Tools";
+            OzAppMan_Installed.Instance.InstallIfNotInstalled(OzAppSecurity.Instance);
         }
 
         private void startAutoExecTask()

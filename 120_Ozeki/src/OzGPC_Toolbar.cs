@@ -59,6 +59,18 @@ namespace Ozeki
         }
 
         /// <summary>
+        /// Adds an icon that is no link, e.g. a button that handles its own click. The web GUI
+        /// draws no loading state, so useLoading and loadingClone (false at every caller) change
+        /// nothing.
+        /// </summary>
+        public OzGPC AddIcon(OzGPC icon, bool useLoading = false, bool loadingClone = false)
+        {
+            icon.AddClass("ToolbarLink");
+            insertBeforeRight(icon);
+            return icon;
+        }
+
+        /// <summary>
         /// Adds a vertical line between icons; hideIfScreenSmall leaves it out on small screens.
         /// </summary>
         public void AddSeparator(bool hideIfScreenSmall = true)

@@ -13,7 +13,7 @@ namespace Ozeki
 
         public string FilePath { get; private set; }
 
-        public OzGPC_UploaderWithExtension(string extensions, string dir, bool keepOnlyLast = false) : base("file", dir)
+        public OzGPC_UploaderWithExtension(string extensions, string dir = "Uploads", bool keepOnlyLast = false) : base("file", dir)
         {
             _keepOnlyLast = keepOnlyLast;
             if (!string.IsNullOrEmpty(extensions))

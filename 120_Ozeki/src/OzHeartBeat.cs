@@ -73,6 +73,8 @@ namespace Ozeki
             {
                 if (!_entries.Contains(entry)) _entries.Add(entry);
             }
+            if (!OzHeartBeatEntryManager.Instance.Contains(entry))
+                OzHeartBeatEntryManager.Instance.Add(entry);
         }
 
         public void Del(OzHeartBeatEntry entry)
@@ -82,6 +84,7 @@ namespace Ozeki
             {
                 _entries.Remove(entry);
             }
+            OzHeartBeatEntryManager.Instance.Remove(entry, false);
         }
 
         /// <summary>
@@ -98,6 +101,7 @@ namespace Ozeki
             while (!_stop.WaitOne(TickMs))
             {
                 var due = new List<OzHeartBeatEntry>();
+                var finished = new List<OzHeartBeatEntry>();
                 DateTime now = OzDateTime.Now;
                 lock (_entries)
                 {
@@ -105,9 +109,15 @@ namespace Ozeki
                     {
                         if (entry.NextRun > now) continue;
                         due.Add(entry);
-                        if (!entry.Advance(now)) _entries.Remove(entry);
+                        if (!entry.Advance(now))
+                        {
+                            _entries.Remove(entry);
+                            finished.Add(entry);
+                        }
                     }
                 }
+                foreach (var entry in finished)
+                    OzHeartBeatEntryManager.Instance.Remove(entry, false);
 
                 foreach (var entry in due)
                 {

@@ -11,10 +11,11 @@ namespace Ozeki
 {
     /// <summary>
     /// The type-independent face of an item manager, for code that holds managers of different
-    /// item types (cleanup, reference combos, the owner of an item found through M.GetItemManager).
+    /// item types (cleanup, reference combos, the owner of an item found through M.GetItemManager,
+    /// the list of managers). By itself it holds no items: OzItemManager&lt;T&gt; holds them.
     /// </summary>
     [DataContract(Name = "OzItemManager", Namespace = "Ozeki")]
-    public abstract class OzItemManager : OzManagedItemWithName
+    public class OzItemManager : OzManagedItemWithName, IOzItemManagerDisplay
     {
         private string _qualifiedName;
 
@@ -45,30 +46,59 @@ namespace Ozeki
             get { return "AppData"; }
         }
 
-        public abstract Type ItemType { get; }
+        public virtual Type ItemType
+        {
+            get { return typeof(OzManagedItem); }
+        }
 
-        public abstract int Count { get; }
+        public virtual int Count
+        {
+            get { return GetManagedItems().Count; }
+        }
 
         public List<OzManagedItem> GetItems()
         {
             return GetManagedItems();
         }
 
-        protected abstract List<OzManagedItem> GetManagedItems();
+        protected virtual List<OzManagedItem> GetManagedItems()
+        {
+            return new List<OzManagedItem>();
+        }
 
-        public abstract OzGPC Admin();
+        /// <summary>
+        /// The admin page of the items; a manager without items of its own has none.
+        /// </summary>
+        public virtual OzGPC Admin()
+        {
+            return null;
+        }
 
-        public abstract bool MasterAdd(OzManagedItem item, OzUpdateEventType eventMode, out string errorMessage);
+        public virtual bool MasterAdd(OzManagedItem item, OzUpdateEventType eventMode, out string errorMessage)
+        {
+            errorMessage = "The manager '" + DisplayName + "' holds no items.";
+            return false;
+        }
 
-        public abstract bool MasterUpdate(OzManagedItem item, bool raiseEvent = true);
+        public virtual bool MasterUpdate(OzManagedItem item, bool raiseEvent = true)
+        {
+            return false;
+        }
 
-        public abstract bool MasterRemove(OzManagedItem item, bool raiseEvent, bool DisposeAfterRemove);
+        public virtual bool MasterRemove(OzManagedItem item, bool raiseEvent, bool DisposeAfterRemove)
+        {
+            return false;
+        }
 
         /// <summary>
         /// Asks every constraint whether the property of the item may take the value; constraint
         /// gets the one that refused.
         /// </summary>
-        public abstract bool ConstraintValidationPassed(OzManagedItem item, PropertyInfo info, object value, out object constraint);
+        public virtual bool ConstraintValidationPassed(OzManagedItem item, PropertyInfo info, object value, out object constraint)
+        {
+            constraint = null;
+            return true;
+        }
 
         /// <summary>
         /// Swaps the places of two items; only ordered managers keep an order.
@@ -271,6 +301,7 @@ namespace Ozeki
             }
 
             persistence.MakePersistent();
+            OzItemManagerManager.Instance.Register(this);
         }
 
         /// <summary>
@@ -891,6 +922,7 @@ namespace Ozeki
 
         protected override void SafeDispose()
         {
+            OzItemManagerManager.Instance.Unregister(this);
             OnItemAdded = null;
             OnItemDeleted = null;
             OnItemUpdated = null;

@@ -18,10 +18,11 @@ namespace Ozeki
         public string Name { get; protected set; }
         public List<ulong> Capacity { get; protected set; }
         public List<uint> Speed { get; protected set; }
-        public int MemoryDevices { get; protected set; }
+        public ushort MemoryDevices { get; protected set; }
         public List<MemoryType> MemoryTypes { get; protected set; }
         public List<FormFactor> FormFactor { get; protected set; }
         public ulong TotalVisibleMemorySize { get; protected set; }
+        public ulong TotalVirtualMemorySize { get; protected set; }
 
         /// <summary>
         /// The installed capacity (see GetCapacity).

@@ -168,11 +168,8 @@ namespace Ozeki
 
 		private void addSystemInfo()
 		{
-			// The live charts are not started on Xamarin or on Linux.
+			// The live charts are not started on Xamarin.
 			if (CyneTraWindows.IsRunningOnXamarin())
-				return;
-
-			if (CyneTraWindows.IsRunningOnLinux())
 				return;
 
 			OzSystemInformationManager.Init();
