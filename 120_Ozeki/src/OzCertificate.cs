@@ -50,6 +50,13 @@ namespace Ozeki
 
         [DataMember] public virtual OzCertificateUsage UsageFlags { get; set; }
 
+        [OzA_List("Name", Order = -1000)]
+        public override string Name
+        {
+            get => base.Name;
+            set => base.Name = value;
+        }
+
         [DataMember]
         [OzA_List("CA", Label = "CA")]
         public bool IsCertificateAuthority { get; set; }

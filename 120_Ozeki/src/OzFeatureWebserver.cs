@@ -196,6 +196,7 @@ namespace Ozeki
             // The root directory must exist before the GUI server starts serving from it.
             ZenbeNex.CreateDirIfNe(Config.WWWRoot);
             OzWebserverGui.Instance.Connect();
+            OzSrvManager.Instance.AddWithoutStart(OzWebserverGui.Instance);
 
             enableGPCEvaluationDebugging();
             OzWebsocketServerDotnet.Instance.Connect();

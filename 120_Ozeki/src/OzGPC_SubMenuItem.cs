@@ -188,8 +188,9 @@ namespace Ozeki
             }
 
             string leaf = null;
-            // A given label overrides the path segment as the display name.
-            if (string.IsNullOrEmpty(label))
+            // A given label overrides the path segment as the display name of the leaf. A segment
+            // above the leaf keeps its name, which the walk down the path looks for next.
+            if (string.IsNullOrEmpty(label) || menutree.Length > 1)
             {
                 leaf = menutree[0];
             }

@@ -24,6 +24,7 @@ namespace Ozeki
             { ".xls", "application/vnd.ms-excel" }, { ".xlsx", "application/vnd.openxmlformats-officedocument.spreadsheetml.sheet" },
             { ".pfx", "application/x-pkcs12" }, { ".p12", "application/x-pkcs12" }, { ".cer", "application/pkix-cert" },
             { ".crt", "application/x-x509-ca-cert" }, { ".pem", "application/x-pem-file" },
+            { ".key", "application/x-pem-file" },
         };
 
         private static string normalize(string extension)

@@ -19,6 +19,7 @@ namespace Ozeki
 
         private readonly List<OzHttpRequestFilter> _filters = new List<OzHttpRequestFilter>();
         private readonly List<IOzHttpListener> _listeners = new List<IOzHttpListener>();
+        private readonly List<OzPortHandler> _ports = new List<OzPortHandler>();
         private bool _listenerEnabled = true;
 
         protected override void PerformLoadedOrCreated(OzCreateAction createAction)
@@ -128,12 +129,49 @@ namespace Ozeki
             if (conf.HttpPortEnabled)
                 startListener(conf.GetHttpServerPrefix());
             if (conf.HttpsPortEnabled)
+            {
+                bindHttpsCertificate(conf);
                 startListener(conf.GetHttpsServerPrefix());
+            }
+        }
+
+        /// <summary>
+        /// Binds the configuration's certificate to the HTTPS port. A server without one gets the
+        /// self-signed certificate Web_Localhost, kept among the certificates and in its
+        /// configuration.
+        /// </summary>
+        private void bindHttpsCertificate(OzConf_WebServer conf)
+        {
+            try
+            {
+                if (conf.Certificate == null)
+                {
+                    const string name = "Web_Localhost";
+                    OzCertificate certificate = OzCertificateManager.Instance.Select().Where(c => c.Name == name).Query().FirstOrDefault();
+                    if (certificate == null)
+                    {
+                        certificate = new OzCertificate { Name = name, CN = "localhost", SAN = "localhost" };
+                        // Made and saved first, so the stored items name its file.
+                        certificate.GenerateX509();
+                        OzCertificateManager.Instance.Add(certificate);
+                    }
+                    conf.Certificate = certificate;
+                    (conf.M.GetItemManager() as OzItemManager)?.MasterUpdate(conf);
+                }
+                OzHttpSSLBindingManager.Instance?.BindSslCertToIPPort(conf.Certificate.X509Cert, new System.Net.IPEndPoint(System.Net.IPAddress.Any, conf.Port));
+            }
+            catch (Exception e)
+            {
+                OzLogger.Log(M.LogSource, LogLevel.Error, "Cannot bind the HTTPS certificate. " + e.Message);
+            }
         }
 
         private void startListener(OzHttpPrefix prefix)
         {
             IOzHttpListener listener = null;
+            // The port is reserved among the program's used ports while the listener holds it.
+            IOzPortResourceManager portManager = OzPortResourceManagerFactory.CreatePortManager();
+            OzPortHandler port = portManager.RequestServerPort(this, System.Net.Sockets.ProtocolType.Tcp, prefix.Port, true, false);
             try
             {
                 listener = OzHttpListenerFactory.CreateHttpListener();
@@ -143,12 +181,16 @@ namespace Ozeki
                 listener.BeginGettingContext();
                 lock (_listeners)
                     _listeners.Add(listener);
+                if (port != null)
+                    lock (_ports)
+                        _ports.Add(port);
                 OzLogger.Log(M.LogSource, LogLevel.Info, "Listening on " + prefix);
             }
             catch (Exception e)
             {
                 OzLogger.Log(M.LogSource, LogLevel.Error, "Cannot listen on " + prefix + ". " + e.Message);
                 try { listener?.Close(); } catch { }
+                portManager.ReleasePort(port);
             }
         }
 
@@ -160,6 +202,15 @@ namespace Ozeki
                 listeners = _listeners.ToList();
                 _listeners.Clear();
             }
+            List<OzPortHandler> ports;
+            lock (_ports)
+            {
+                ports = _ports.ToList();
+                _ports.Clear();
+            }
+            IOzPortResourceManager portManager = OzPortResourceManagerFactory.CreatePortManager();
+            foreach (var port in ports)
+                portManager.ReleasePort(port);
             foreach (var listener in listeners)
             {
                 listener.OnContextAvailable -= listener_OnContextAvailable;

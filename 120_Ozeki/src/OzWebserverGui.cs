@@ -8,8 +8,11 @@ namespace Ozeki
     /// answer the health check, the browsers' web sockets, the pages of the GUI (Gui) and then the
     /// files of the web root.
     /// </summary>
+    /// <remarks>
+    /// The web server feature builds it at every start and lists it among the services; it has no
+    /// data contract of its own, so the services' store never saves it.
+    /// </remarks>
     [OzA_NiceTypeName("Web GUI server")]
-    [DataContract(Name = "OzWebserverGui", Namespace = "Ozeki")]
     public class OzWebserverGui : OzWebserver
     {
         public const string ConfigID = "Webserver config";

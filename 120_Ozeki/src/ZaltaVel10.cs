@@ -44,6 +44,8 @@ namespace Ozeki
             }
 
             OzProgram.Config = OzConfigManager.Instance.Select<ZaltaVelConfig10>(OzConf_KernelBase.ConfigID);
+            // Diagnostics follow the stored setting; a change of it takes effect at the next start.
+            OzFeatureMyComputer.EnableDiagnostics = OzProgram.Config.EnableDiagnostics;
         }
     }
 }
