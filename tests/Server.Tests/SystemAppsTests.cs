@@ -100,7 +100,10 @@ public class SystemAppsTests
 
     private static async Task Upload(HttpClient browser, string uploader, string fileName, string content)
     {
-        using var form = new MultipartFormDataContent { { new StringContent(content), "file", fileName } };
+        // Named with quotes, as browsers write them.
+        var file = new StringContent(content);
+        file.Headers.ContentDisposition = new System.Net.Http.Headers.ContentDispositionHeaderValue("form-data") { Name = "\"file\"", FileName = "\"" + fileName + "\"" };
+        using var form = new MultipartFormDataContent { file };
         var response = await browser.PostAsync(ServerFixture.Url + "upload/" + uploader, form);
         Assert.True(response.IsSuccessStatusCode, await response.Content.ReadAsStringAsync());
     }
