@@ -3,7 +3,6 @@ namespace Ozeki
     using System;
     using System.Collections.Concurrent;
     using Ozeki;
-    using Ozeki.SerialPort;
 
     /// <summary>Data line PDU transfer event arguments.</summary>
     public class DatalinePDUTransferEventArgs : EventArgs

@@ -4,7 +4,6 @@ namespace Ozeki
     using System.Collections.Generic;
     using System.Runtime.Serialization;
     using Ozeki;
-    using Ozeki.SerialPort;
 
     /// <summary>Device emulator.</summary>
     [DataContract(Name = "DeviceEmulator", Namespace = "Ozeki")]

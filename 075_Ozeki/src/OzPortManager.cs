@@ -52,7 +52,7 @@ namespace Ozeki
         /// <returns>names of the registered ports</returns>
         public string[] GetPortNameList()
         {
-            return Select(x => x.Name).ToArray();
+            return Select().Select(x => x.Name).ToArray();
         }
 
         /// <summary>
@@ -122,7 +122,7 @@ namespace Ozeki
 
             // An already connected port is only logged at debug level, so calling this more than
             // once has no further effect.
-            if (port.ConnectionState == (byte)OzDeviceState.Connected)
+            if (port.ConnectionState == (byte)ConnectionState.Connected)
             {
                 OzLogger.Log(M.LogSource, LogLevel.Debug, String.Format("Port {0} is already open", port.Name));
                 return;

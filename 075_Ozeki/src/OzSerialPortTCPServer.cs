@@ -101,7 +101,7 @@ namespace Ozeki
 		private void TCPClient_OnDisconnected(object sender, OzConnEventArgs e)
 		{
 			e.ConnHandler.OnDisconnected -= TCPClient_OnDisconnected;
-			OzSerialPortFactory.UnRegisterPort(e.ConnHandler);
+			OzSerialPortFactory.UnRegisterPort((OzP)e.ConnHandler);
 		}
 
 		protected override OzConf_P CreateDefaultConfig()
@@ -219,7 +219,7 @@ namespace Ozeki
 		private void UDPClient_OnDisconnected(object sender, OzConnEventArgs e)
 		{
 			e.ConnHandler.OnDisconnected -= UDPClient_OnDisconnected;
-			OzSerialPortFactory.UnRegisterPort(e.ConnHandler);
+			OzSerialPortFactory.UnRegisterPort((OzP)e.ConnHandler);
 		}
 
 		protected override OzConf_P CreateDefaultConfig()

@@ -206,7 +206,7 @@ namespace Ozeki
 			this.Add(new OzGPC_FormOpen());
 			_input = new OzGPC_TextArea("InputFromVirtDev",
 				"c=welcome&id=A47vvH&type=OzekiButtonController&pos=2&version=1.0.0", "", 10, 80);
-			Add_LabeledGPC("Data from virtual device:", _input);
+			this.Add_LabeledGPC("Data from virtual device:", _input);
 			var newLineCheckBox = new OzGPC_CheckBox("Newline");
 			newLineCheckBox.Check(true);
 			this.Add_LabeledGPC("Append new line character:", newLineCheckBox);

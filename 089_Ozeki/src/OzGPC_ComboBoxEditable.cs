@@ -15,6 +15,10 @@ namespace Ozeki
         {
         }
 
+        public OzGPC_ComboBoxEditable(string name, string nullOption) : base(name, nullOption)
+        {
+        }
+
         public OzGPC_ComboBoxEditable(string name, string nullOption, List<string> options) : base(name, nullOption, options)
         {
         }

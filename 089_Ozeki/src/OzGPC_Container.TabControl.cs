@@ -379,6 +379,13 @@ namespace Ozeki
                         Model.Bottom.Class = "tab-links-reverse tab-links-topline";
                     }
                     break;
+                case TabPosition.Left:
+                    // Headers in the first box, content beside them in the second.
+                    Model.Top.Class = "tab-links tab-links-left";
+                    Model.Bottom.Class = "tab-content tab-content-left";
+                    Model.Top.Content = _headers;
+                    ContentContainer = Model.Bottom;
+                    break;
                 case TabPosition.BottomEmptyContent:
                     Model.Top.Class = "";
                     Model.Bottom.Class = "tab-links-reverse tab-links-reverse-empty";
@@ -649,6 +656,7 @@ namespace Ozeki
             switch (_position)
             {
                 case TabPosition.Top:
+                case TabPosition.Left:
                     OnLoad = "InitTabControl('" + Model.Top.ID + "', 'true'); ";
                     break;
                 case TabPosition.Bottom:

@@ -477,6 +477,14 @@ namespace Ozeki
 
         }
 
+        /// <summary>
+        /// Panes one above the other.
+        /// </summary>
+        public OzGPC_SplitContainer(int sepCount)
+            : this(sepCount, OzOrientation.Horizontal)
+        {
+        }
+
         public OzGPC_SplitContainer(int sepCount, OzOrientation orientation)
         {
             // Builds one pane, then a separator and a pane per sepCount, for 2*sepCount+1 items in

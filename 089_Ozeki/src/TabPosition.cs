@@ -12,5 +12,7 @@ public enum TabPosition : byte
     [OzA_NiceTypeName("Bottom")]
     Bottom,
     [OzA_NiceTypeName("BottomEmptyContent")]
-    BottomEmptyContent
+    BottomEmptyContent,
+    [OzA_NiceTypeName("Left")]
+    Left
 }

@@ -455,6 +455,14 @@ namespace Ozeki
             return url + (url.Contains('?') ? "&" : "?");
         }
 
+        /// <summary>
+        /// The text with the tail added to its end ("AT" and "\r\n" give "AT\r\n"); null counts as empty.
+        /// </summary>
+        public static string Append(string s, string tail)
+        {
+            return (s ?? string.Empty) + tail;
+        }
+
         public static string RemoveTailSlash(string s)
         {
             return s == null ? string.Empty : s.TrimEnd('/', '\\');

@@ -7,6 +7,14 @@ namespace Ozeki
         /// </summary>
         public bool ContinueConnecting { get; set; }
 
+        /// <summary>
+        /// The connecting client's protocol.
+        /// </summary>
+        public new OzP ConnHandler
+        {
+            get { return (OzP)base.ConnHandler; }
+        }
+
         public OzClientConnectingArgs(OzP client)
             : base(client)
         {

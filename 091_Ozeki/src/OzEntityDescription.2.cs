@@ -57,7 +57,7 @@ namespace Ozeki
         private List<OzPropertyDesc> _properties;
         private List<OzFieldDescription> _fields;
 
-        private OzEntityDescription(Type type)
+        protected OzEntityDescription(Type type)
         {
             T = type;
             Icon = GetCustomAttribute(typeof(OzA_Icon)) as OzA_Icon;
@@ -76,13 +76,18 @@ namespace Ozeki
             set { _niceTypeName = value; }
         }
 
+        private string _niceTypeNameShort;
+
         public string NiceTypeNameShort
         {
             get
             {
+                if (_niceTypeNameShort != null)
+                    return _niceTypeNameShort;
                 string shortName = Attribute<OzA_NiceTypeName>()?.ShortName;
                 return string.IsNullOrEmpty(shortName) ? NiceTypeName : shortName;
             }
+            set { _niceTypeNameShort = value; }
         }
 
         public string NiceTypeNamePlural
@@ -117,7 +122,13 @@ namespace Ozeki
             }
         }
 
-        public string Description => Attribute<OzA_Description>()?.Description;
+        private string _description;
+
+        public string Description
+        {
+            get { return _description ?? Attribute<OzA_Description>()?.Description; }
+            set { _description = value; }
+        }
         public string Description100 => Attribute<OzA_Description>()?.Description100;
 
         public TAttribute Attribute<TAttribute>() where TAttribute : System.Attribute

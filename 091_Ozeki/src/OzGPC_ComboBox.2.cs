@@ -34,6 +34,10 @@ namespace Ozeki
         {
         }
 
+        public OzGPC_ComboBox(string name, string nullOption, IEnumerable<T> options) : this(name, nullOption, options?.ToList())
+        {
+        }
+
         public OzGPC_ComboBox(string name, string nullOption, List<T> options)
         {
             _nullOption = nullOption;

@@ -814,11 +814,22 @@ namespace Ozeki
 
         protected sealed override bool HandleOnUpdated(OzUpdateEventType type)
         {
+            if (type == OzUpdateEventType.Updated)
+            {
+                ConfigUpdated(Config);
+            }
             HandleUpdated2(type);
             return true;
         }
 
         protected virtual void HandleUpdated2(OzUpdateEventType type)
+        {
+        }
+
+        /// <summary>
+        /// Called when the connection's settings were edited, so that it can apply them.
+        /// </summary>
+        protected virtual void ConfigUpdated(OzConf_C conf)
         {
         }
 

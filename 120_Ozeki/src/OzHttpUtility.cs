@@ -30,6 +30,11 @@ namespace Ozeki
             return s == null ? "" : HttpUtility.UrlEncode(s);
         }
 
+        public static string UrlEncode(string s, System.Text.Encoding encoding)
+        {
+            return s == null ? "" : HttpUtility.UrlEncode(s, encoding ?? System.Text.Encoding.UTF8);
+        }
+
         public static string HtmlEncode(string s)
         {
             return s == null ? "" : HttpUtility.HtmlEncode(s);

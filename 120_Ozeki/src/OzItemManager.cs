@@ -365,6 +365,30 @@ namespace Ozeki
             _protectedItems.AddProtectedItem(item);
         }
 
+        /// <summary>
+        /// This item cannot be removed, but it can be changed.
+        /// </summary>
+        public void ProtectedModifiableSet(T item)
+        {
+            if (_protectedItems == null)
+            {
+                _protectedItems = new OzConstraint_ProtectedItems<T>();
+                AddConstraint(_protectedItems);
+            }
+            _protectedItems.AddProtectedModifiableItem(item);
+        }
+
+        /// <summary>
+        /// Lifts the protection of the item, so it can be removed and changed again.
+        /// </summary>
+        public void ProtectedUnset(T item)
+        {
+            if (_protectedItems != null)
+            {
+                _protectedItems.DeleteProtectionFlag(item);
+            }
+        }
+
         private List<OzConstraint<T>> constraintsCopy()
         {
             lock (Constraints)
