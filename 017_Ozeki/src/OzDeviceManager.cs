@@ -222,7 +222,7 @@ namespace Ozeki
         {
             lock (deviceAccessLock)
             {
-                Devices.Remove(predicate);
+                Devices.Remove(predicate.Compile());
             }
         }
 

@@ -152,7 +152,7 @@ namespace Ozeki
 				// every request still reaches the base handler.
 				if( r.RequestParamList.ContainsKey( "Boards_TabControl_SelectedTab" ) )
 				{
-					if( r.DownloadMode == OzHttpDownloadMode.WebViewer )
+					if( r.DownloadMode == OzHttpDownloadMode.PageDownload )
 					{
 						ChangeContent( r );
 					}

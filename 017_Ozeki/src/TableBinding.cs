@@ -17,7 +17,7 @@ namespace Ozeki
 
     public OzGPC_List CreateTables( object obj )
     {
-      return CreateTables<OzA_TableRow>( obj, TableCreationMode.PropertyRow );
+      return CreateTables<OzA_TableRow>( obj, TableCreationMode.Properties );
     }
 
     public OzGPC_List CreateTables<T>( object obj, TableCreationMode mode, string propertyName = "Name" ) where T : Attribute
@@ -42,7 +42,7 @@ namespace Ozeki
 
     public OzGPC_TableAlternatingColor CreateTable( MemberInfo memberInfo )
     {
-      return CreateTable<OzA_TableRow>( memberInfo, null, TableCreationMode.PropertyRow );
+      return CreateTable<OzA_TableRow>( memberInfo, null, TableCreationMode.Properties );
     }
 
     private OzGPC_TableAlternatingColor CreateTable<T>( MemberInfo memberInfo, object obj = null, TableCreationMode mode = TableCreationMode.AllMembers, string propertyName = "Name" ) where T : Attribute

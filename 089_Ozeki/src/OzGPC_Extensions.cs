@@ -98,20 +98,36 @@ namespace Ozeki
             return label;
         }
 
-        public static OzGPC_SectionTitle Add_Title(this OzGPC_List list, string text, string width = "auto", string height = "auto")
+        /// <summary>
+        /// minWidth and maxWidth, when given, bound the title's width.
+        /// </summary>
+        public static OzGPC_SectionTitle Add_Title(this OzGPC_List list, string text, string width = "auto", string height = "auto", string minWidth = null, string maxWidth = null)
         {
             OzGPC_SectionTitle sectionTitle = new OzGPC_SectionTitle(text);
+            setWidthBounds(sectionTitle, minWidth, maxWidth);
             list.Add(sectionTitle, width, height);
 
             return sectionTitle;
         }
 
-        public static OzGPC_SectionSubTitle Add_SubTitle(this OzGPC_List list, string text, string width = "auto", string height = "auto")
+        public static OzGPC_SectionSubTitle Add_SubTitle(this OzGPC_List list, string text, string width = "auto", string height = "auto", string minWidth = null, string maxWidth = null)
         {
             OzGPC_SectionSubTitle sectionSubTitle = new OzGPC_SectionSubTitle(text);
+            setWidthBounds(sectionSubTitle, minWidth, maxWidth);
             list.Add(sectionSubTitle, width, height);
 
             return sectionSubTitle;
+        }
+
+        private static void setWidthBounds(OzGPC gpc, string minWidth, string maxWidth)
+        {
+            if (minWidth == null && maxWidth == null)
+                return;
+            if (minWidth != null)
+                gpc.CSS.Box.MinWidth = minWidth;
+            if (maxWidth != null)
+                gpc.CSS.Box.MaxWidth = maxWidth;
+            gpc.CSSUpdate();
         }
 
         public static OzGPC Add_TitledGPC(this OzGPC_List list, string text, OzGPC gpc, string width = "auto", string height = "auto")

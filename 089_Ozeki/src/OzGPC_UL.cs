@@ -12,7 +12,8 @@ namespace Ozeki
         public enum Mode : byte
         {
             [OzA_NiceTypeName("Unordered")] UL,
-            [OzA_NiceTypeName("Ordered")] OL
+            [OzA_NiceTypeName("Ordered")] OL,
+            [OzA_NiceTypeName("Circle")] Circle
         }
         private OzGPC_UL_Model Model => base.Model as OzGPC_UL_Model;
         private OzGPC_UL.Mode _type;
@@ -97,6 +98,12 @@ namespace Ozeki
                         break;
                     case Mode.OL:
                         Model.Tag = "ol";
+                        break;
+                    case Mode.Circle:
+                        // An unordered list with hollow circle bullets.
+                        Model.Tag = "ul";
+                        CSS.List.ListStyleType = ListStyleType.Circle;
+                        RefreshStyle();
                         break;
                 }
             }

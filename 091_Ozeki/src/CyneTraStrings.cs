@@ -550,7 +550,7 @@ namespace Ozeki
             return s == null ? string.Empty : Convert.ToHexString(StringToByteArray(s));
         }
 
-        public static string ToHexString(byte[] bytes)
+        public static string ToHexString(this byte[] bytes)
         {
             return bytes == null ? string.Empty : Convert.ToHexString(bytes);
         }

@@ -100,6 +100,28 @@ namespace Ozeki
             }
         }
 
+        /// <summary>
+        /// Creates the connection's log source from its ID; with reinit an existing one is
+        /// replaced, for a connection whose ID has changed.
+        /// </summary>
+        public void InitLogging(bool reinit)
+        {
+            if (_logSource != null && !reinit)
+            {
+                return;
+            }
+            _logSource = OzLogSource.Create(ID);
+            M.LogSource = _logSource;
+        }
+
+        /// <summary>
+        /// The connection's type and name for log lines, e.g. "Arduino mydevice".
+        /// </summary>
+        public string TypeWithName()
+        {
+            return OzA_NiceTypeName.GetName(GetType()) + " " + Name;
+        }
+
         public string IconPath { get; set; }
 
         [NonSerialized] private OzGPC_TabControl _tabControl;

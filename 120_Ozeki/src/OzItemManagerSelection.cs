@@ -62,9 +62,36 @@ namespace Ozeki
             }
         }
 
+        /// <summary>
+        /// When set, an item updated here (e.g. renamed) is updated in the selection source too,
+        /// if the source holds it.
+        /// </summary>
+        public bool RenameItemIfSelectionSourceMember { get; set; }
+
+        /// <summary>
+        /// When set, an item removed from the selection is removed from the selection source too
+        /// (which owns it, so it is disposed there as asked).
+        /// </summary>
+        public bool RemoveFromSelectionSourceAsWell { get; set; }
+
+        public override bool MasterUpdate(T item, bool raiseEvent = true)
+        {
+            if (!base.MasterUpdate(item, raiseEvent))
+                return false;
+            OzItemManager<T> source = SelectionSource;
+            if (RenameItemIfSelectionSourceMember && source != null && source != this && item != null && source.ContainsKey(item.ID))
+                source.MasterUpdate(item, raiseEvent);
+            return true;
+        }
+
         public override bool MasterRemove(T item, bool raiseEvent, bool DisposeAfterRemove)
         {
-            return base.MasterRemove(item, raiseEvent, false);
+            if (!base.MasterRemove(item, raiseEvent, false))
+                return false;
+            OzItemManager<T> source = SelectionSource;
+            if (RemoveFromSelectionSourceAsWell && source != null && source != this)
+                source.MasterRemove(item, raiseEvent, DisposeAfterRemove);
+            return true;
         }
 
         /// <summary>
