@@ -272,8 +272,25 @@ namespace Ozeki
       this._com.PortName = prtName;
       this.setConfiguredPortDetails(_com);
       _com.Open();
+      raiseDtr();
       connectDataReceiver();
       return true;
+    }
+
+    /// <summary>
+    /// DTR is raised once the port is open. A pseudo-terminal (a socat link standing in for a
+    /// device on Linux) has no modem lines and refuses it; such a port is used without DTR.
+    /// </summary>
+    private void raiseDtr()
+    {
+      try
+      {
+        _com.DtrEnable = true;
+      }
+      catch (System.IO.IOException ex)
+      {
+        OzLogger.Log(M.LogSource, LogLevel.Debug, "DTR not raised: " + ex.Message);
+      }
     }
 
     private void setConfiguredPortDetails(System.IO.Ports.SerialPort port)
@@ -283,11 +300,10 @@ namespace Ozeki
       port.StopBits = Configuration.StopBits;
       port.Handshake = Configuration.HandShake;
       port.DataBits = Configuration.DataBits;
-      // Read and write calls time out after 2 s. DTR is raised on open, and WriteLine ends lines
-      // with CRLF.
+      // Read and write calls time out after 2 s (DTR is raised after opening), and WriteLine ends
+      // lines with CRLF.
       port.ReadTimeout = 2000;
       port.WriteTimeout = 2000;
-      port.DtrEnable = true;
       port.NewLine = '\r'.ToString() + '\n';
       port.ReadBufferSize = 4096;
       port.WriteBufferSize = 4096;

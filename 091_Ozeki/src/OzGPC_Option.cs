@@ -43,6 +43,10 @@ namespace Ozeki
             if (IsSelected)
                 sb.Append(" selected");
             OzGPC_Model.Append(sb, Model?.Class);
+            // The option's event scripts (an editable combo's click and hover) are written as
+            // OzGPC.GetHTML writes them for other components.
+            if (Model != null && JS != null)
+                Model.JS = JS.Script.ToString();
             OzGPC_Model.Append(sb, Model?.JS);
             sb.Append('>');
             OzGPC_Model.AppendEncoded(sb, Text);

@@ -1,0 +1,107 @@
+using System.Diagnostics;
+using System.Text.Json;
+using System.Text.RegularExpressions;
+using Xunit;
+
+namespace Server.Tests;
+
+/// <summary>
+/// Serial ports on Linux with socat's pseudo-terminal pairs standing in for devices: one end is
+/// linked as /dev/ttyUSBnn (what the program sees), the test plays the device on the other.
+/// </summary>
+[Collection("Server")]
+public class SerialPortTests
+{
+    private readonly ServerFixture _server;
+
+    public SerialPortTests(ServerFixture server)
+    {
+        _server = server;
+    }
+
+    sealed class SocatPair : IDisposable
+    {
+        public readonly string Port, Peer;
+        private readonly Process _socat;
+
+        public SocatPair(string port, string peer)
+        {
+            Port = port;
+            Peer = peer;
+            _socat = Process.Start("socat", $"pty,raw,echo=0,link={port} pty,raw,echo=0,link={peer}");
+            for (int i = 0; i < 50 && !(File.Exists(port) && File.Exists(peer)); i++) Thread.Sleep(100);
+        }
+
+        public void Dispose()
+        {
+            _socat.Kill();
+            _socat.WaitForExit();
+            File.Delete(Port);
+            File.Delete(Peer);
+        }
+    }
+
+    private async Task<HttpClient> Admin()
+    {
+        HttpClient browser = ServerFixture.NewBrowser();
+        await _server.GetAsync("", browser);
+        await ServerFixture.PostFormAsync(browser, "", new() { ["Username"] = "admin", ["Password"] = "admin" });
+        return browser;
+    }
+
+    [Fact]
+    public async Task APortThatAppearsIsNoticedAndListedOnTheSerialPortsPage()
+    {
+        using HttpClient admin = await Admin();
+        const string page = "Control%20Panel/?a=Home&Settings_NavigationPanel_SelectedPanel=Serial%20ports";
+        Assert.DoesNotContain("/dev/ttyUSB92", await (await _server.GetAsync(page, admin)).Content.ReadAsStringAsync());
+
+        using var device = new SocatPair("/dev/ttyUSB92", "/tmp/peer92");
+
+        // The Linux monitor looks at /dev every 10 seconds.
+        bool listed = false;
+        for (int i = 0; i < 25 && !listed; i++)
+        {
+            await Task.Delay(1000);
+            listed = (await (await _server.GetAsync(page, admin)).Content.ReadAsStringAsync()).Contains(">/dev/ttyUSB92<");
+        }
+        Assert.True(listed);
+    }
+
+    [Fact]
+    public async Task TerminalSendsTypedTextToTheDeviceAndShowsWhatTheDeviceWrites()
+    {
+        using var device = new SocatPair("/dev/ttyUSB93", "/tmp/peer93");
+        var reader = Process.Start(new ProcessStartInfo("cat", device.Peer) { RedirectStandardOutput = true });
+        var read = reader.StandardOutput.ReadLineAsync();
+        using HttpClient admin = await Admin();
+        string html = await (await _server.GetAsync("Terminal/?a=Home", admin)).Content.ReadAsStringAsync();
+        string id(string pattern) => Regex.Match(html, pattern).Groups[1].Value;
+        string port = id("id=\"(gpc\\d+)\"[^>]*class=\"ComboBox SerialPortComboEditable\"");
+        string speed = id("id=\"(gpc\\d+)\" name=\"PortSpeed\"");
+        string connect = id("id=\"(gpc\\d+)\"[^>]*>Connect<"), send = id("id=\"(gpc\\d+)\"[^>]*>Send<");
+        string output = id("<textarea id=\"(gpc\\d+)\"[^>]*name=\"PortInput\""), input = id("<textarea id=\"(gpc\\d+)\"[^>]*name=\"TextAreaDataIn\"");
+        async Task<List<Dictionary<string, string>>> act(string query) => JsonSerializer.Deserialize<List<Dictionary<string, string>>>(
+            await (await _server.GetAsync("Terminal/?a=Home&mode=AjaxUpdate&browsertabid=T1&" + query, admin)).Content.ReadAsStringAsync());
+
+        await act($"id={speed}&ca=OnBlur&selectedValue=9600&selectedIndex=9");
+        await act($"id={port}&ca=OnBlur&selectedValue=%2Fdev%2FttyUSB93&selectedIndex=0");
+        await act($"id={connect}&ca=OnClick");
+        await act($"id={output}&ca=OnBlur&Text=HELLO");
+        await act($"id={send}&ca=OnClick");
+
+        Assert.Same(read, await Task.WhenAny(read, Task.Delay(5000)));
+        Assert.Equal("HELLO\r", await read);
+        reader.Kill();
+
+        using (var peer = new FileStream(device.Peer, FileMode.Open, FileAccess.Write))
+            peer.Write("WORLD\r\n"u8);
+        bool shown = false;
+        for (int i = 0; i < 20 && !shown; i++)
+        {
+            await Task.Delay(250);
+            shown = (await act("tick=1")).Any(x => x["type"] == "Update" && x["id"] == input && x["data"].Contains("WORLD&lt;CR&gt;&lt;LF&gt;"));
+        }
+        Assert.True(shown);
+    }
+}

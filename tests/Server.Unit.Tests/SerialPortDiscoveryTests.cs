@@ -1,0 +1,56 @@
+using Ozeki;
+using Xunit;
+
+namespace Server.Unit.Tests;
+
+/// <summary>
+/// Protocol discovery on a serial port: the discovery layer above a port collects what the device
+/// sends until a registered protocol recognises it, then puts that protocol above itself.
+/// </summary>
+public class SerialPortDiscoveryTests
+{
+    // A port whose device side the test plays.
+    class DevicePort : OzSerialPortVirtual
+    {
+        public DevicePort() : base(new OzConfigOfSerialPort("/dev/ttyTEST")) { }
+        public void DeviceSends(string text) => PerformDataReceivedOnThread(new OzPDUString(text));
+    }
+
+    static (DevicePort port, List<OzP> discovered) PortWithDiscovery()
+    {
+        var port = new DevicePort();
+        var discovery = new OzP_PortDiscovery();
+        port.AddLayerAbove(discovery);
+        var discovered = new List<OzP>();
+        discovery.OnProtocolDiscovered += (s, e) => discovered.Add(e.Item);
+        return (port, discovered);
+    }
+
+    [Fact]
+    public void ArduinoLinkSetupSplitOverTwoReadsIsRecognisedAndItsStackPutAboveTheDiscovery()
+    {
+        OzP_PortDiscovery.RegisterProtocols(OzPortProtocolArduino.IsArduinoProtocol, OzPortProtocolArduino.Create);
+        var (port, discovered) = PortWithDiscovery();
+
+        port.DeviceSends("c=link");
+        Assert.Empty(discovered);
+        port.DeviceSends("setup&t=1\n");
+
+        OzP stack = Assert.Single(discovered);
+        Assert.IsType<OzPortProtocolArduino>(stack);
+        // The stack's own lowest layer now sits on the discovery layer.
+        Assert.NotNull(port.LayerAbove.LayerAbove);
+    }
+
+    [Fact]
+    public void TextNoRegisteredProtocolKnowsInstallsNothing()
+    {
+        OzP_PortDiscovery.RegisterProtocols(OzPortProtocolArduino.IsArduinoProtocol, OzPortProtocolArduino.Create);
+        var (port, discovered) = PortWithDiscovery();
+
+        port.DeviceSends("$GPGGA,123519,4807.038,N,01131.000,E,1,08,0.9,545.4,M,46.9,M,,*47\r\n");
+
+        Assert.Empty(discovered);
+        Assert.Null(port.LayerAbove.LayerAbove);
+    }
+}
