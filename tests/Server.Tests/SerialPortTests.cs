@@ -91,7 +91,7 @@ public class SerialPortTests
         await act($"id={send}&ca=OnClick");
 
         Assert.Same(read, await Task.WhenAny(read, Task.Delay(5000)));
-        Assert.Equal("HELLO\r", await read);
+        Assert.Equal("HELLO", await read);
         reader.Kill();
 
         using (var peer = new FileStream(device.Peer, FileMode.Open, FileAccess.Write))
