@@ -52,18 +52,21 @@ public class SerialPortTests
     [Fact]
     public async Task APortThatAppearsIsNoticedAndListedOnTheSerialPortsPage()
     {
+        // The serial ports page keeps a port that is gone (disabled) in the stored port list, so
+        // every run takes a name not seen before.
+        string name = "/dev/ttyUSB" + Random.Shared.Next(100, 1000);
         using HttpClient admin = await Admin();
         const string page = "Control%20Panel/?a=Home&Settings_NavigationPanel_SelectedPanel=Serial%20ports";
-        Assert.DoesNotContain("/dev/ttyUSB92", await (await _server.GetAsync(page, admin)).Content.ReadAsStringAsync());
+        Assert.DoesNotContain(">" + name + "<", await (await _server.GetAsync(page, admin)).Content.ReadAsStringAsync());
 
-        using var device = new SocatPair("/dev/ttyUSB92", "/tmp/peer92");
+        using var device = new SocatPair(name, "/tmp/peer" + name[11..]);
 
         // The Linux monitor looks at /dev every 10 seconds.
         bool listed = false;
         for (int i = 0; i < 25 && !listed; i++)
         {
             await Task.Delay(1000);
-            listed = (await (await _server.GetAsync(page, admin)).Content.ReadAsStringAsync()).Contains(">/dev/ttyUSB92<");
+            listed = (await (await _server.GetAsync(page, admin)).Content.ReadAsStringAsync()).Contains(">" + name + "<");
         }
         Assert.True(listed);
     }
