@@ -54,6 +54,56 @@ namespace Ozeki
         }
 
         /// <summary>
+        /// The line number column (column 1); Hidden leaves it out of the header and the rows.
+        /// </summary>
+        public OzVisibility IndexVisible
+        {
+            get { return Filter.HiddenColumnsIndexes.Contains(1) ? OzVisibility.Hidden : OzVisibility.Visible; }
+            set
+            {
+                if (value == OzVisibility.Hidden) HideColumns(1);
+                else Filter.HiddenColumnsIndexes.Remove(1);
+            }
+        }
+
+        /// <summary>
+        /// Leaves the column at index out of the header and the rows: 0 is the checkbox column,
+        /// 1 the line number, 2 and on the listed properties.
+        /// </summary>
+        public void HideColumns(int index)
+        {
+            if (!Filter.HiddenColumnsIndexes.Contains(index)) Filter.HiddenColumnsIndexes.Add(index);
+        }
+
+        /// <summary>
+        /// Adds a combo of the values of enum TEnum to the header; choosing one lists only the rows
+        /// whose selected value is that value, and the empty option (labelled nullOptionText) lists all.
+        /// </summary>
+        public OzGPC_ComboBox_Enum<TEnum?> AddComboEnumFilter<TEnum>(Expression<Func<T, TEnum>> selector, string nullOptionText)
+            where TEnum : struct, Enum
+        {
+            var combo = new OzGPC_ComboBox_Enum<TEnum?>("", null, nullOptionText);
+            Func<T, TEnum> get = selector.Compile();
+            Expression<Func<T, bool>> condition = null;
+            combo.OnInputValueChanged += (sender, e) =>
+            {
+                if (condition != null) Filter.Remove(condition);
+                condition = null;
+                TEnum? chosen = e.Item;
+                if (chosen.HasValue)
+                {
+                    TEnum value = chosen.Value;
+                    condition = x => get(x).Equals(value);
+                    Filter.Add(condition);
+                }
+                Filter.Start = 0;
+                _grid?.GenerateTable(true);
+            };
+            _grid.Model.FilterForm?.Add(combo);
+            return combo;
+        }
+
+        /// <summary>
         /// Adds a checkbox filter of type TFilter over the key predicate reads; its changes list the
         /// grid again.
         /// </summary>
