@@ -216,7 +216,7 @@ namespace Ozeki
             {
                 // A result of any other type than List<OzProductUpdate> becomes null through "as"
                 // and is reported as unprocessable rather than thrown.
-                ProductUpdates = OzSerialize.DeserializeJsonENV(data) as List<OzProductUpdate>;
+                ProductUpdates = OzSerialize.DeserializeJsonEnv(data) as List<OzProductUpdate>;
 
                 if (ProductUpdates != null) return true;
 

@@ -43,6 +43,16 @@ namespace Ozeki
         public abstract string Name(int index);
 
         /// <summary>
+        /// The ready drives for people, e.g. "C:\ 476.9 GB, D:\ 931.5 GB"; empty without a provider.
+        /// </summary>
+        public static string GetDescription()
+        {
+            if (Instance == null) return string.Empty;
+            return string.Join(", ", Instance.GetDriveInfos().Select(d =>
+                d.Name + " " + Instance.GetGigabytes(d.TotalSize, 1).ToString(System.Globalization.CultureInfo.InvariantCulture) + " GB"));
+        }
+
+        /// <summary>
         /// Bytes in gigabytes (1024³ bytes), rounded to the given decimals.
         /// </summary>
         public double GetGigabytes(long bytes, int decimals)

@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.Runtime.Serialization;
 
 namespace Ozeki
@@ -15,6 +16,34 @@ namespace Ozeki
         public string AdapterName
         {
             get { return Adapter == null ? string.Empty : Adapter.Name; }
+        }
+
+        /// <summary>
+        /// Removes the address from its adapter with netsh (the counterpart of adding it) and
+        /// drops it from the adapter's list; true when netsh ended without error.
+        /// </summary>
+        public bool Release()
+        {
+            if (Adapter == null || string.IsNullOrEmpty(IPAddress)) return false;
+            try
+            {
+                var startInfo = new ProcessStartInfo("netsh") { CreateNoWindow = true, UseShellExecute = false };
+                foreach (string argument in new[] { "interface", "ip", "delete", "address", Adapter.Name, IPAddress })
+                {
+                    startInfo.ArgumentList.Add(argument);
+                }
+                using (Process process = Process.Start(startInfo))
+                {
+                    process.WaitForExit();
+                    if (process.ExitCode != 0) return false;
+                }
+            }
+            catch (Exception)
+            {
+                return false;
+            }
+            Adapter.IPAddresses.Remove(this, false);
+            return true;
         }
     }
 }
