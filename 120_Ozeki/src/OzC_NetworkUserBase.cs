@@ -93,7 +93,7 @@ namespace Ozeki
         /// <summary>
         /// Disconnects clients that are currently connected (should be called before a configuration change that requires reconnection.
         /// </summary>
-        private void disconnectNetworkClients()
+        internal void disconnectNetworkClients()
         {
             // Take a snapshot of the client list and disconnect all clients.
             List<OzP> disposables;

@@ -22,6 +22,13 @@ namespace Ozeki
 		public int Port { get; set; }
 
 		/// <summary>
+		/// When set, a user's new client connection drops the user's earlier ones, so each user
+		/// has one link to the service at a time.
+		/// </summary>
+		[DataMember]
+		public bool LimitConnectionToOneLinkPerUser { get; set; }
+
+		/// <summary>
 		/// The static constructor scans all assemblies once, before GetKnownTypes is first called
 		/// by the serializer.
 		/// </summary>

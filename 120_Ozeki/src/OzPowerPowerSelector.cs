@@ -12,5 +12,13 @@ namespace Ozeki
   [DataContract(Name = "OzPowerPowerSelector", Namespace = "Ozeki")]
   public class OzPowerPowerSelector : OzPowerOfC
   {
+    /// <summary>
+    /// Adds the chosen power to the owner: installs it (with its dependencies), starts it and
+    /// saves it with the owner. Returns null when the power does not accept the owner.
+    /// </summary>
+    public OzPower CreatePower(System.Type powerType)
+    {
+      return PowerHost.InstallPower(powerType);
+    }
   }
 }

@@ -372,6 +372,11 @@ namespace Ozeki
                 return false;
             }
 
+            if (Conf_Srv_NetworkService != null && Conf_Srv_NetworkService.LimitConnectionToOneLinkPerUser)
+            {
+                user.disconnectNetworkClients();
+            }
+
             user.RegisterClientConnection(p);
 
             errorMessage = "";
@@ -550,6 +555,14 @@ namespace Ozeki
             }
 
             PerformInitLoadedOrCreated2(createAction);
+        }
+
+        /// <summary>
+        /// Fills the service's settings with their defaults; services override it to set their own
+        /// (port, link limit, protocol settings) and then call the base.
+        /// </summary>
+        public virtual void CreateDefaultValues<T>()
+        {
         }
 
         protected virtual void PerformInitLoadedOrCreated2(OzCreateAction createAction)
