@@ -38,6 +38,12 @@ namespace Ozeki
         /// </summary>
         public const string RequestParameterName = "_SelectedTab";
 
+        /// <summary>
+        /// Whether the tabs are meant for small screens only; false (the default) shows them on
+        /// every screen.
+        /// </summary>
+        public bool ShowOnSmallScreenOnly { get; set; }
+
         public OzGPC_TabControl_Model Model { get { return base.Model as OzGPC_TabControl_Model; } }
 
         private List<OzGPC_TabHeader> _headers;

@@ -43,6 +43,16 @@ namespace Ozeki
             return Create(type)?.Icon?.Name ?? string.Empty;
         }
 
+        /// <summary>
+        /// The 16x16 icon of the type, or its icon when it has no mini one, or an empty string.
+        /// </summary>
+        public static string GetMiniIcon(Type type)
+        {
+            OzA_Icon icon = Create(type)?.Icon;
+            if (icon == null) return string.Empty;
+            return string.IsNullOrEmpty(icon.Mini16x16) ? icon.Name ?? string.Empty : icon.Mini16x16;
+        }
+
         public Type T { get; private set; }
 
         /// <summary>

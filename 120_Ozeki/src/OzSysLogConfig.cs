@@ -19,6 +19,12 @@ namespace Ozeki
         [DataMember]
         public bool IncludeExecTimes { get; set; }
 
+        /// <summary>
+        /// Whether the requests served from static content (files, scripts) are logged too.
+        /// </summary>
+        [DataMember]
+        public bool IncludeStaticHttpRequests { get; set; }
+
         public OzSysLogConfig() : base("System.txt")
         {
             Name = "System log";
