@@ -1,7 +1,7 @@
 namespace Ozeki;
 
 /// <summary>
-/// Six horizontal rule styles whose nice names are style1 to style6.
+/// Horizontal rule styles: style1 to style6, and blank.
 /// </summary>
 public enum HRStyle : byte
 {
@@ -16,5 +16,7 @@ public enum HRStyle : byte
     [OzA_NiceTypeName("style5")]
     Style5,
     [OzA_NiceTypeName("style6")]
-    Style6
+    Style6,
+    [OzA_NiceTypeName("blank")]
+    Blank
 }

@@ -17,6 +17,22 @@ namespace Ozeki
             CSSUpdate();
         }
 
+        private HRStyle _style;
+
+        /// <summary>
+        /// The look of the line, given by the class of the style.
+        /// </summary>
+        public HRStyle Style
+        {
+            get { return _style; }
+            set
+            {
+                RemoveClass("HR" + _style);
+                _style = value;
+                AddClass("HR" + value);
+            }
+        }
+
         public override string GetHTML(OzHttpRequestParams r = null)
         {
             var sb = new System.Text.StringBuilder();

@@ -82,7 +82,7 @@ namespace Ozeki
         {
             OzGPC_HR hr = new OzGPC_HR("100%", "1px");
             // A blank style with zero margin leaves a 1px full-width line without extra spacing.
-            hr.Style = OzGPC_HR.HRStyle.Blank;
+            hr.Style = HRStyle.Blank;
             
             hr.CSS.Box.Margin = "0";
             
