@@ -100,6 +100,17 @@ namespace Ozeki
             }
         }
 
+        /// <summary>
+        /// Creates the log source from the current ID; with recreate, also when one exists, so a
+        /// connection whose ID changed logs under its new ID.
+        /// </summary>
+        public void InitLogging(bool recreate)
+        {
+            if (_logSource != null && !recreate) return;
+            _logSource = OzLogSource.Create(ID);
+            M.LogSource = _logSource;
+        }
+
         public string IconPath { get; set; }
 
         [NonSerialized] private OzGPC_TabControl _tabControl;

@@ -122,6 +122,15 @@ namespace Ozeki
             }
         }
 
+        /// <summary>
+        /// Whether the loaded certificate holds its private key (without creating one).
+        /// </summary>
+        [IgnoreDataMember]
+        public bool PrivateKey
+        {
+            get { return _x509Cert != null && _x509Cert.HasPrivateKey; }
+        }
+
         #region CREATE X509 FROM CONFIG
 
         /// <summary>
