@@ -85,6 +85,22 @@ namespace CSharpTest.Net.Collections
             return true;
         }
 
+        public TValue this[TKey key]
+        {
+            get => Items[key];
+            set
+            {
+                Items[key] = value;
+                Changed();
+            }
+        }
+
+        public void Clear()
+        {
+            Items.Clear();
+            Changed();
+        }
+
         protected virtual void Changed()
         {
         }
