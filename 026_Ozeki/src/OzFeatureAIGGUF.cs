@@ -450,20 +450,20 @@ namespace Ozeki
                 return;
             }
             // Any native level not listed below is logged as Info.
-            LogLevel loglevel = Ozeki.Common.LogLevel.Info;
+            LogLevel loglevel = LogLevel.Info;
             switch (level)
             {
                 case LLama.Native.LLamaLogLevel.Error:
-                    loglevel = Ozeki.Common.LogLevel.Error;
+                    loglevel = LogLevel.Error;
                     break;
                 case LLama.Native.LLamaLogLevel.Warning:
-                    loglevel = Ozeki.Common.LogLevel.Warning;
+                    loglevel = LogLevel.Warning;
                     break;
                 case LLama.Native.LLamaLogLevel.Info:
-                    loglevel = Ozeki.Common.LogLevel.Info;
+                    loglevel = LogLevel.Info;
                     break;
                 case LLama.Native.LLamaLogLevel.Debug:
-                    loglevel = Ozeki.Common.LogLevel.Debug;
+                    loglevel = LogLevel.Debug;
                     break;
             }
             // The running counter keeps the order of messages visible; it is not synchronized if

@@ -1,5 +1,4 @@
 using System.Runtime.Serialization;
-using OzApp;
 
 namespace Ozeki;
 
@@ -71,17 +70,21 @@ public class OzAppAI : OzAppGw
 		helpMenu.AddSeparator();
 	}
 
+#if CHAT_CORE
 	protected override void AddHome()
 	{
 		// The Home entry uses the same page type as the AIChat entry under the File menu.
 		AppSitemap.AddChildType("Home", typeof(Page_AI_Home));
 	}
+#endif
 
 	public override void CreateGatewayPages()
 	{
 		// File Menu //
 		var fileMenu = AppSitemap.AddChild("File", OzVisibility.Visible, "");
+#if CHAT_CORE
 		fileMenu.AddChildType(PageName_AIChat, typeof(Page_AI_Home), OzVisibility.Visible, "MessageSettings_top_menu.svg");
+#endif
 		// The gateway page receives this app instance as its constructor argument and is only kept
 		// in the page cache, not shown in a menu.
 		fileMenu.AddChildTypeWithInitParam(PageName_AIGateway, typeof(Page_AI_Gateway), new object[] { this }, OzVisibility.Hidden, "");
@@ -156,7 +159,9 @@ public class OzAppAI : OzAppGw
 	protected override void StartApp2()
 	{
 		// Logging is set up before the account monitor starts listening for new connections.
+#if CHAT_CORE
 		OzChatClientSimple.SetupLogging();
+#endif
 		startAccountMonitor();
 	}
 

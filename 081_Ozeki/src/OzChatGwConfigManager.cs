@@ -1,4 +1,3 @@
-using OzApp;
 
 namespace Ozeki;
 
@@ -55,7 +54,7 @@ public class OzChatGwConfigManager : OzItemManager<OzConf>
 		};
 	}
 
-	public T SelectByType<T>() where T : OzConf
+	public T SelectByType<T>() where T : OzConf, new()
 	{
 		var descr = OzEntityDescription<T>.Get;
 		string niceName = descr.NiceTypeName;

@@ -1,4 +1,3 @@
-using OzApp;
 
 namespace Ozeki;
 

@@ -1,4 +1,3 @@
-using OzApp;
 using OzGPCTools;
 
 namespace Ozeki;

@@ -1,5 +1,4 @@
 using System.Linq.Expressions;
-using OzApp;
 
 namespace Ozeki;
 

@@ -746,6 +746,11 @@ namespace Ozeki
         /// <summary>
         /// A size in bytes for people: "512 bytes", "1.5 KB", "2.25 GB" (see SizeUnit).
         /// </summary>
+        public static string ReadableFileSize(ulong bytes, SizeUnit unit = SizeUnit.Byte)
+        {
+            return ReadableFileSize(bytes > long.MaxValue ? long.MaxValue : (long)bytes, unit);
+        }
+
         public static string ReadableFileSize(long bytes, SizeUnit unit = SizeUnit.Byte)
         {
             string[] names = { "bytes", "KB", "MB", "GB", "TB", "PB" };

@@ -276,6 +276,27 @@ namespace Ozeki
 			return ((IEnumerable)copy).GetEnumerator();
 		}
 
+		/// <summary>
+		/// The list takes all the room of its container: full width and height, growing in a
+		/// flex parent.
+		/// </summary>
+		public void FillArea()
+		{
+			CSS.Box.Width = "100%";
+			CSS.Box.Height = "100%";
+			CSS.Box.Flex = "1";
+			CSSUpdate();
+		}
+
+		/// <summary>
+		/// Space between the border of the list and its items, e.g. "10px".
+		/// </summary>
+		public void AddPadding(string padding)
+		{
+			CSS.Box.Padding = padding;
+			CSSUpdate();
+		}
+
 		public string ItemDistance
 		{
 			get

@@ -153,6 +153,14 @@ namespace Ozeki
 
         protected virtual string AddDescriptionHtml()
         {
+            return AddDescription();
+        }
+
+        /// <summary>
+        /// The text shown in place of the list while it is empty.
+        /// </summary>
+        protected virtual string AddDescription()
+        {
             return "No connections are installed. To communicate, you need to install at least one connection. Click on the link bellow!";
         }
 

@@ -38,6 +38,14 @@ namespace Ozeki
         /// Adds an icon linking to a page: a link starting with "/" or a scheme is used as it is,
         /// one starting with "?" is added to targetPage, any other is the page name ("?a=").
         /// </summary>
+        /// <summary>
+        /// As above, with followURL as the path the link is added to (e.g. the app's "/Gateway").
+        /// </summary>
+        public OzGPC AddIcon(string link, OzGPC icon, string followURL, OzTargetPage target, bool enableWhenSelected = false, bool isToggle = false)
+        {
+            return AddIcon(link, icon, enableWhenSelected, isToggle, followURL, target);
+        }
+
         public OzGPC AddIcon(string link, OzGPC icon, bool enableWhenSelected = false, bool isToggle = false, string targetPage = "", OzTargetPage clickAction = OzTargetPage._self)
         {
             string href;

@@ -54,6 +54,53 @@ namespace Ozeki
         }
 
         /// <summary>
+        /// As the combo above, over the items of manager (the default manager of TValue when it is
+        /// null) that itemFilter lets through (all of them when it is null).
+        /// </summary>
+        public OzGPC_ComboBox4ItemManager<TValue> AddComboGenericFilter<TValue>(OzItemManager<TValue> manager, Expression<Func<T, TValue>> selector, string nullOptionText, Expression<Func<TValue, bool>> itemFilter)
+            where TValue : OzManagedItem, new()
+        {
+            manager ??= OzDefaultItemManagerList.GetDefaultItemManager<TValue>();
+            if (itemFilter == null)
+                return AddComboGenericFilter(manager, selector, nullOptionText);
+
+            var combo = new OzGPC_ComboBox4ItemManager<TValue>(manager, itemFilter, "", nullOptionText);
+            Func<T, TValue> get = selector.Compile();
+            Expression<Func<T, bool>> condition = null;
+            combo.OnInputValueChanged += (sender, e) =>
+            {
+                if (condition != null) Filter.Remove(condition);
+                condition = null;
+                TValue chosen = e.Item;
+                if (chosen != null)
+                {
+                    condition = x => Equals(get(x), chosen);
+                    Filter.Add(condition);
+                }
+                Filter.Start = 0;
+                _grid?.GenerateTable(true);
+            };
+            _grid.Model.FilterForm?.Add(combo);
+            return combo;
+        }
+
+        /// <summary>
+        /// Adds a checkbox to the header: while it is checked only the rows matching condition are
+        /// listed.
+        /// </summary>
+        public OzGridFilterCheckbox<T> AddCheckbox(string label, Expression<Func<T, bool>> condition, bool isChecked)
+        {
+            var checkbox = new OzGridFilterCheckbox<T>(Filter, label, condition, isChecked);
+            checkbox.OnFilterChanged += (sender, e) =>
+            {
+                Filter.Start = 0;
+                _grid?.GenerateTable(true);
+            };
+            _grid.Model.FilterForm?.Add(checkbox);
+            return checkbox;
+        }
+
+        /// <summary>
         /// Adds a checkbox filter of type TFilter over the key predicate reads; its changes list the
         /// grid again.
         /// </summary>
