@@ -29,6 +29,7 @@ namespace Ozeki
             if (_selector == null)
                 return base.GetFormForInsert(request, type, isrefresh);
 
+            _selector.InitGPC();
             _selector.OnTypeSelected += selector_OnTypeSelected;
             _container = new OzGPC_Container(_selector);
             return _container;
