@@ -56,7 +56,9 @@ namespace Ozeki
         {
             get
             {
-                if (M.LogSource == null)
+                // A model created from the form gets its name after it is made; the log follows
+                // the name it has now.
+                if (M.LogSource == null || _logSourceName != Name)
                     createLogSource();
                 return M.LogSource;
             }
@@ -65,8 +67,11 @@ namespace Ozeki
         /// <summary>
         /// Each model logs to its own file, AIModels/&lt;name&gt;.txt, kept out of the system log.
         /// </summary>
+        private string _logSourceName;
+
         private void createLogSource()
         {
+            _logSourceName = Name;
             M.LogSource = OzLogSource.Create("AIModel_" + Name);
             string fileName = Path.Combine("AIModels", Name.ToFileName() + ".txt");
             if (_logFileName == fileName)
