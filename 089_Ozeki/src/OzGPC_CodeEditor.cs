@@ -168,10 +168,18 @@ public class OzGPC_CodeEditor : OzGPC_Input<string>
 
 	/// <summary>
 	/// Same as the full constructor, with real-time input notifications off.
+	/// A read-only editor shows its text without letting it be changed; with scrolling, text
+	/// taller than the editor scrolls inside it.
 	/// </summary>
-	public OzGPC_CodeEditor(SolvaVexSyntax codeSyntax, string value, bool lineNumbers = false, bool lineWrapping = true)
+	public OzGPC_CodeEditor(SolvaVexSyntax codeSyntax, string value, bool lineNumbers = false, bool lineWrapping = true, bool isReadOnly = false, bool enableScrolling = false)
 		: this(codeSyntax, value, lineNumbers, lineWrapping, onInputEvent: false)
 	{
+		TextArea.IsReadOnly = isReadOnly;
+		if (enableScrolling)
+		{
+			CSS.Box.Overflow = BoxOverflow.Auto;
+			CSSUpdate();
+		}
 	}
 
 

@@ -119,6 +119,7 @@ namespace Ozeki.Libs.XMath { }
 namespace Ozeki.Libs.Xrm { }
 namespace Ozeki.LockedSQL.Shared { }
 namespace Ozeki.Maintainance { }
+namespace Ozeki.Media { }
 namespace Ozeki.Middleware.Utils.JavaScript { }
 namespace Ozeki.OZappModules { }
 namespace Ozeki.Orih.Structures { }

@@ -4,7 +4,7 @@ namespace Ozeki;
 /// Claims requests on /mcp, handles CORS preflight, authenticates the caller and hands the request
 /// to a per-user MCP server.
 /// </summary>
-internal class OzHttpRequestFilter_Mcp : OzHttpRequestFilter
+internal class OzHttpRequestFilter_Mcp : OzHttpRequestFilter, IDisposable
 {
     public const string PATH = "/mcp";
 
@@ -26,6 +26,14 @@ internal class OzHttpRequestFilter_Mcp : OzHttpRequestFilter
     {
         Conf_WebServer = conf_WebServer;
         Conf_AuthProvider = conf_AuthProvider;
+    }
+
+    /// <summary>
+    /// The filter holds nothing to release: a disposed filter is a stopped one.
+    /// </summary>
+    public void Dispose()
+    {
+        Stop();
     }
 
     #region ProcessHttpRequest

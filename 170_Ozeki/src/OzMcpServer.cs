@@ -298,7 +298,7 @@ internal class OzMcpServer
     {
         if (ex is OzMcpProtocolException pce)
         {
-            return new OzJsonRpcErrorDetail { Code = (int)pce.ErrorCode, Message = pce.Message };
+            return new OzJsonRpcErrorDetail { Code = (int)pce.Code, Message = pce.Message };
         }
         return new OzJsonRpcErrorDetail { Code = -32603, Message = ex.Message };
     }
