@@ -32,7 +32,14 @@ namespace Ozeki
         public OzHttpListenerRequestDotNet(HttpListenerRequest request)
         {
             _request = request;
+            _remoteEndPoint = request.RemoteEndPoint;
         }
+
+        /// <summary>
+        /// Taken when the request arrives: System.Net's listener loses it once the response is
+        /// closed, and request logs are written after the response.
+        /// </summary>
+        private readonly IPEndPoint _remoteEndPoint;
 
         /// <summary> Begins an asynchronous request for the client's X.509 v.3 certificate. </summary>
         public IAsyncResult BeginGetClientCertificate(AsyncCallback requestCallback, Object state)
@@ -178,7 +185,7 @@ namespace Ozeki
         }
 
         /// <summary> Gets the client IP address and port number from which the request originated. </summary>
-        public IPEndPoint RemoteEndPoint => _request.RemoteEndPoint;
+        public IPEndPoint RemoteEndPoint => _remoteEndPoint;
 
         /// <summary> Gets the request identifier of the incoming HTTP request. </summary>
         public Guid RequestTraceIdentifier => _request.RequestTraceIdentifier;

@@ -21,7 +21,8 @@ namespace Ozeki
         public override OzGPC GetFormForInsert(OzHttpRequestParams request, Type t, bool isrefresh = true)
         {
             Type type = t ?? _baseType;
-            if (TypeSelectorType == null)
+            // A kind already chosen (a type other than the base one) gets its form at once.
+            if (TypeSelectorType == null || type != _baseType)
                 return base.GetFormForInsert(request, type, isrefresh);
 
             disposeSelector();

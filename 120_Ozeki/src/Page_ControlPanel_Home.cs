@@ -34,6 +34,7 @@ namespace Ozeki
             CustomPageList.Add(typeof(Page_Connections));
             CustomPageList.Add(typeof(Page_Routing));
             AddPageSeparator(typeof(Page_Routing));
+            CustomPageList.Add(typeof(Page_Servers));
         }
 
         public Page_ControlPanel_Home()

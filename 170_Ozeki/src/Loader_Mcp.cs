@@ -10,6 +10,7 @@ namespace Ozeki
         {
             OzTypeSelector_Reg<OzSrv>.RegisterType(typeof(OzSrv_Mcp));
             OzTypeSelector_Reg<IOzSMSApplication>.RegisterType(typeof(OzC_McpUser));
+            OzAuthenticationProviderNetworkUser.InstallIfNotInstalled();
         }
     }
 }

@@ -1,0 +1,4 @@
+using System.Runtime.CompilerServices;
+
+// Most classes of the parts are internal (no access modifier); the Server's unit tests reach them.
+[assembly: InternalsVisibleTo("Server.Unit.Tests")]
