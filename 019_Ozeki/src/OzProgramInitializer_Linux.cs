@@ -51,7 +51,8 @@ namespace Ozeki
 
         /// <summary>
         /// Resources are released first, then the signal is logged, then the boot loader is stopped
-        /// with the reason text.
+        /// with the reason text and the process exits (in the foreground the starter would wait
+        /// for Enter).
         /// </summary>
         static void SigtermReceived(object sender, EventArgs empty)
         {
@@ -62,6 +63,7 @@ namespace Ozeki
             OzLogger.Log(BootLoader.LogSource, LogLevel.Debug, messageU);
 
             BootLoader.Stop("SIGTERM(15) caught.");
+            Environment.Exit(0);
         }
 
         /// <summary>

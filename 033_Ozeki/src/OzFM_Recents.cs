@@ -22,7 +22,7 @@ namespace Ozeki
 		{
 			get
 			{
-				return OzFM_ItemType.RecentFilesRoot;
+				return OzFM_ItemType.RecentsDirectory;
 			}
 		}
 		public override string GetIconPath()

@@ -47,7 +47,7 @@ namespace Ozeki
       {
         if (_defaults.FirstOrDefault(x => x.Name == item.Name) != null)
         {
-          ProtectedSet(item);
+          AddProtectedItem(item);
         }
       }
     }

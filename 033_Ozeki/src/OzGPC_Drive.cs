@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using FenreRa;
 
 namespace Ozeki
 {
@@ -87,7 +86,7 @@ namespace Ozeki
 
             // The double-click script must be set up before OpenJS is attached; otherwise the
             // handler has no client event to fire it.
-            JS.Script.InitScript(OzScriptType.DoubleClick);
+            JS.Script.InitScript(OzScriptType.OnDoubleClick);
             JS.OnDoubleClick += OpenJS;
             Drive = drive;
             _driveLabel = new OzGPC_Label();

@@ -94,10 +94,10 @@ namespace Ozeki
             // here.
             switch (fm.Type)
             {
-                case OzFM_ItemType.Root:
+                case OzFM_ItemType.Device:
                 case OzFM_ItemType.Drive:
-                case OzFM_ItemType.Folder:
-                case OzFM_ItemType.Recents:
+                case OzFM_ItemType.Directory:
+                case OzFM_ItemType.RecentsDirectory:
                     Home.NavigateToDirectory(fm, r);
                     break;
             }

@@ -60,7 +60,7 @@ namespace Ozeki
             // are excluded even when their type is Folder.
             if (!(fm is IOzFMDir))
             {
-                if (fm.Type == OzFM_ItemType.Folder || fm is OzFM_File)
+                if (fm.Type == OzFM_ItemType.Directory || fm is OzFM_File)
                 {
                     TitleAndNumber.AddClass(OzGPC_FileBrowser.DraggableNodeClass);
                 }
@@ -71,7 +71,7 @@ namespace Ozeki
                 TitleAndNumber.AddClass(OzGPC_FileBrowser.DraggableRecentFileClass);
             }
 
-            if (fm.Type == OzFM_ItemType.Drive || fm.Type == OzFM_ItemType.Folder)
+            if (fm.Type == OzFM_ItemType.Drive || fm.Type == OzFM_ItemType.Directory)
             {
                 TitleAndNumber.AddClass(OzGPC_FileBrowser.DroppableNodeClass);
             }
@@ -86,7 +86,7 @@ namespace Ozeki
         {
             switch (fm.Type)
             {
-                case OzFM_ItemType.Folder:
+                case OzFM_ItemType.Directory:
                     TitleAndNumber.AddClass("OzFileNodeContextMenu");
                     TitleAndNumber.AddClass(OzGPC_FileManagerContextMenu.ContextFolder);
                     break;
@@ -177,7 +177,7 @@ namespace Ozeki
 
             var query = FM.Select().Where(
                 x => x.Type == OzFM_ItemType.Drive
-                || x.Type == OzFM_ItemType.Folder
+                || x.Type == OzFM_ItemType.Directory
                 || x.Type == OzFM_ItemType.RecentFile);
 
             if (FM is OzFM_Recents)
@@ -292,7 +292,7 @@ namespace Ozeki
         private bool relevantItem(OzFM x)
         {
             return x.Type == OzFM_ItemType.Drive
-                            || x.Type == OzFM_ItemType.Folder
+                            || x.Type == OzFM_ItemType.Directory
                             || x.Type == OzFM_ItemType.RecentFile;
         }
 
@@ -370,7 +370,7 @@ namespace Ozeki
         public override void IndexB(OzHttpRequestParams requestParams)
         {
             // The root is opened on the client even when it has no OnLoad of its own.
-            if (FM != null && FM.Type == OzFM_ItemType.Root && string.IsNullOrEmpty(OnLoad))
+            if (FM != null && FM.Type == OzFM_ItemType.Device && string.IsNullOrEmpty(OnLoad))
             {
                 requestParams.OnLoads.Add("FileNodeOpen('" + this.ImgContainer.ID + "');");
             }
@@ -389,7 +389,7 @@ namespace Ozeki
             if (FM == null) return false;
 
             object openedNodes;
-            if (!r.Session.TryGetPersistentSessionObject(SessionDataName_OpenedNodes, out openedNodes)) return false;
+            if (!r.Session.GetSessionData(SessionDataName_OpenedNodes, out openedNodes)) return false;
 
             var openedNodeList = openedNodes as List<string>;
             if (openedNodeList == null) return false;
@@ -404,7 +404,7 @@ namespace Ozeki
             var path = FM.AbsolutePath;
 
             object openedNodes;
-            if (!r.Session.TryGetPersistentSessionObject(SessionDataName_OpenedNodes, out openedNodes))
+            if (!r.Session.GetSessionData(SessionDataName_OpenedNodes, out openedNodes))
             {
                 // With no list stored yet, a close needs nothing saved, so the list is created
                 // only when a node opens.
@@ -420,7 +420,7 @@ namespace Ozeki
             if (_isOpen) openedNodeList.Add(path);
             else openedNodeList.Remove(path);
 
-            r.Session.AddOrUpdatePersistentSessionObject(SessionDataName_OpenedNodes, openedNodeList);
+            r.Session.AddOrUpdateSessionData(SessionDataName_OpenedNodes, openedNodeList);
         }
 
         /// <summary>

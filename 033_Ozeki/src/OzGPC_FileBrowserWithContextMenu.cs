@@ -69,7 +69,7 @@ namespace Ozeki
             if (file == null) return;
             // Drives, root and recents are not copied or cut; only folders, files and recent files
             // are.
-            if (file.Type != OzFM_ItemType.Folder
+            if (file.Type != OzFM_ItemType.Directory
                 && file.Type != OzFM_ItemType.File
                 && file.Type != OzFM_ItemType.RecentFile) return;
 
@@ -92,7 +92,7 @@ namespace Ozeki
         public void CreateNewDirectory(string newFolder = null)
         {
             var file = GetSelectedFile();
-            if (file == null || file.Type != OzFM_ItemType.Folder) return;
+            if (file == null || file.Type != OzFM_ItemType.Directory) return;
 
             // A blank or whitespace name falls back to "New folder".
             newFolder = string.IsNullOrWhiteSpace(newFolder) ? "New folder" : newFolder;
@@ -107,7 +107,7 @@ namespace Ozeki
             }
 
             string errorMessage;
-            if (!FenreRaFileManager.Instance.CreateNewDirectory(file.AbsolutePath, newFolder, out errorMessage))
+            if (!OzAppFileManager.Instance.CreateNewDirectory(file.AbsolutePath, newFolder, out errorMessage))
             {
                 if (!string.IsNullOrEmpty(errorMessage))
                 {
@@ -120,7 +120,7 @@ namespace Ozeki
         {
             var file = GetSelectedFile();
             if (file == null) return;
-            if (file.Type != OzFM_ItemType.Folder
+            if (file.Type != OzFM_ItemType.Directory
                 && file.Type != OzFM_ItemType.File
                 && file.Type != OzFM_ItemType.RecentFile) return;
 
@@ -143,7 +143,7 @@ namespace Ozeki
             }
 
             string errorMessage;
-            if (!FenreRaFileManager.Instance.DeleteFile(file.AbsolutePath, out errorMessage))
+            if (!OzAppFileManager.Instance.DeleteFile(file.AbsolutePath, out errorMessage))
             {
                 if (!string.IsNullOrEmpty(errorMessage))
                 {
@@ -180,7 +180,7 @@ namespace Ozeki
             switch (type)
             {
                 case OzFM_ItemType.Drive:
-                case OzFM_ItemType.Folder:
+                case OzFM_ItemType.Directory:
                     Home.NavigateToDirectory(fm, request);
                     break;
             }
@@ -190,12 +190,12 @@ namespace Ozeki
         {
             var file = GetSelectedFile();
             if (file == null) return;
-            if (file.Type != OzFM_ItemType.Folder
+            if (file.Type != OzFM_ItemType.Directory
                 && file.Type != OzFM_ItemType.File
                 && file.Type != OzFM_ItemType.RecentFile) return;
 
             string errorMessage;
-            if (!FenreRaFileManager.Instance.RenameFile(file.AbsolutePath, value, out errorMessage))
+            if (!OzAppFileManager.Instance.RenameFile(file.AbsolutePath, value, out errorMessage))
             {
                 if (!string.IsNullOrEmpty(errorMessage))
                 {

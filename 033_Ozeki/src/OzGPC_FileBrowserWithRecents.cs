@@ -47,7 +47,7 @@ namespace Ozeki
             // available from the session. Only the 8 most recently accessed files are shown.
             if (_recents == null && _type == OzOpenSaveDialogType.Open)
             {
-                _recents = FenreRaFileManager.Instance.FindOrCreateRecents(r.Session.UserID);
+                _recents = OzAppFileManager.Instance.FindOrCreateRecents(r.Session.UserID);
                 if (_recents != null)
                 {
                     var node = new OzGPC_FileBrowserNode(this, _recents, true);

@@ -58,7 +58,7 @@ namespace Ozeki
         {
             // Recent-folder views get no grid-level context menu; the row menu below is always
             // added.
-            if(_fm != null && _fm.Type != OzFM_ItemType.RecentFolder)
+            if(_fm != null && _fm.Type != OzFM_ItemType.RecentsDirectory)
             {
                 //Main menu
                 AddClass("OzFileGridContextMenu");
@@ -204,7 +204,7 @@ namespace Ozeki
             if (fm == null) return;
 
             //Special fm collection, just remove the file
-            if (fm.Type == OzFM_ItemType.Recent)
+            if (fm.Type == OzFM_ItemType.RecentFile)
             {
                 if (fm.ParentDir != null) fm.ParentDir.Remove(fm);
                 return;
@@ -340,8 +340,8 @@ namespace Ozeki
             if (fm == null) return;
             switch (fm.Type)
             {
-                case OzFM_ItemType.Root:
-                case OzFM_ItemType.Folder:
+                case OzFM_ItemType.Device:
+                case OzFM_ItemType.Directory:
                     {
                         if (Home == null) break;
                         Home.NavigateToDirectory(fm, request);

@@ -43,7 +43,7 @@ namespace Ozeki
                 CheckRow(false);
                 SelectFileRow(false);
             }
-            JS.Script.InitScript(OzScriptType.Default);
+            JS.Script.InitScript(OzScriptType.OnDoubleClick);
             JS.OnDoubleClick += JS_OnDoubleClick;
 
 
@@ -55,7 +55,7 @@ namespace Ozeki
             InitContextMenu();
             OzFM fm = record.Object as OzFM;
             if (fm == null) return;
-            if (fm.Type == OzFM_ItemType.Recent)
+            if (fm.Type == OzFM_ItemType.RecentFile)
             {
                 // Recent items may come from any directory, so the full path is shown as the
                 // tooltip.
@@ -77,7 +77,7 @@ namespace Ozeki
                 case OzFM_ItemType.Drive:
                     AddClass("OzContextDrive");
                     break;
-                case OzFM_ItemType.Folder:
+                case OzFM_ItemType.Directory:
                     AddClass("OzContextFolder");
                     break;
 
@@ -88,7 +88,7 @@ namespace Ozeki
                     // has none.
                     CustomData += $" data-extension='{extension}'";
                     break;
-                case OzFM_ItemType.Recent:
+                case OzFM_ItemType.RecentFile:
                     AddClass("OzContextFile");
                     AddClass("OzContextRecentFile");
                     break;
@@ -116,7 +116,7 @@ namespace Ozeki
             CustomData += $" data-path='{path}'";
 
             //Drop
-            if (fm.Type == OzFM_ItemType.Folder)
+            if (fm.Type == OzFM_ItemType.Directory)
             {
                 AddClass(OzGPC_FileGrid.DroppableRowClass);
             }

@@ -68,7 +68,7 @@ namespace Ozeki
 
         protected virtual List<string> GetSupportedExtensions()
         {
-            return OzFileExtension_Manager.Instance.Select(x => x.Name);
+            return OzFileExtension_Manager.Instance.Select(x => x.Name).ToList();
         }
 
         protected OzGPC_ContextMenuItem AddMenuItem(string label, string image)

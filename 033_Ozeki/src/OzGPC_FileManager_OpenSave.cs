@@ -15,22 +15,6 @@ using Ozeki.Ext.FileManager;
 namespace Ozeki
 {
     /// <summary>
-    /// OzOpenSaveDialogType
-    /// </summary>
-    public enum OzOpenSaveDialogType
-    {
-        /// <summary>
-        /// Open
-        /// </summary>
-        Open,
-
-        /// <summary>
-        /// Save
-        /// </summary>
-        Save
-    }
-
-    /// <summary>
     /// OzGPC_FileManager_OpenSave
     /// </summary>
     public class OzGPC_FileManager_OpenSave : Page_FileManager_Home
@@ -201,7 +185,7 @@ namespace Ozeki
                 // text box.
                 if (_selectedItem != null)
                 {
-                    if (_selectedItem.Type == OzFM_ItemType.Folder)
+                    if (_selectedItem.Type == OzFM_ItemType.Directory)
                     {
                         ShowFolder(_selectedItem, r);
                         _selectedItem = null;
@@ -261,7 +245,7 @@ namespace Ozeki
             {
                 // As in Open, a selected folder is opened instead of saved into. A selected file
                 // is ignored here and the text box value is used.
-                if (_selectedItem != null &&_selectedItem.Type == OzFM_ItemType.Folder)
+                if (_selectedItem != null &&_selectedItem.Type == OzFM_ItemType.Directory)
                 {
                     ShowFolder(_selectedItem, r);
                     _selectedItem = null;
@@ -356,7 +340,7 @@ namespace Ozeki
             }
 
             _fileTb.AutoFocus = true;
-            _fileTb.JS.Script.InitScript(OzScriptType.KeyUp);
+            _fileTb.JS.Script.InitScript(OzScriptType.OnKeyUp);
             // The client script gets this dialog's ID so that, for example, the Enter key can
             // submit this dialog through the OnFileSubmit client action.
             _fileTb.JS.Script.OnKeyUp.Function.Custom = "CheckOnTextBoxSubmit(event, '" + this.ID + "');";

@@ -117,9 +117,9 @@ namespace Ozeki
                 case OzFM_ItemType.Directory:
                     return AddFolderProperties();
                 case OzFM_ItemType.File:
-                case OzFM_ItemType.FileLink:
+                case OzFM_ItemType.RecentFile:
                     return AddFileProperties();
-                case OzFM_ItemType.DriveRoot:
+                case OzFM_ItemType.Drive:
                     return AddDriveProperties();
             }
             return null;

@@ -1,4 +1,3 @@
-using FenreRa.FileManager;
 
 namespace Ozeki{
 	public class OzGPC_FileRow_ContextMenu : OzGPC_FileManagerContextMenu{

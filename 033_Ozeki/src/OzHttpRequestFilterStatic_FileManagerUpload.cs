@@ -60,7 +60,7 @@ namespace Ozeki
         p = ZenbeNex.TempDir;
       }
 
-      if (!CyneTraWindows.IsRunningOnMono())
+      if (!CyneTraWindows.IsRunningOnUnixLikeSystem())
       {
         p = p.Replace("/", "\\");
       }

@@ -17,9 +17,9 @@ namespace Ozeki
 
     public override void CreateApps(object context)
     {
-      FenreRaFileManager.Instance.CanInstallOnDesktop = false;
-      FenreRaFileManager.Instance.StartmenuSubfolder = "Administrative Tools";
-      FenreRaMan_Installed.Instance.InstallIfNotInstalled(FenreRaFileManager.Instance); // in Windows, File manager app is automatically installed
+      OzAppFileManager.Instance.CanInstallOnDesktop = false;
+      OzAppFileManager.Instance.StartmenuSubfolder = "Administrative Tools";
+      OzAppMan_Installed.Instance.InstallIfNotInstalled(OzAppFileManager.Instance); // in Windows, File manager app is automatically installed
     }
   }
 }

@@ -3,7 +3,7 @@ using System.Runtime.Serialization;
 
 namespace Ozeki
 {
-	[OzA_NiceTypeNameAttribute("Recent file")]
+	[OzA_NiceTypeName("Recent file")]
 	[DataContract(Name = "OzRecentFileEntry", Namespace = "Ozeki")]
 	public class OzRecentFileEntry : OzManagedItem, IOzExpiringItem
 	{

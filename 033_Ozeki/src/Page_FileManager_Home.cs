@@ -270,7 +270,7 @@ namespace Ozeki
 
 		public void PasteFromClipboard(OzFM destination)
 		{
-			if (destination == null || (destination.Type != OzFM_ItemType.Directory && destination.Type != OzFM_ItemType.DriveRoot))
+			if (destination == null || (destination.Type != OzFM_ItemType.Directory && destination.Type != OzFM_ItemType.Drive))
 			{
 				return;
 			}
@@ -427,7 +427,7 @@ namespace Ozeki
 					return;
 				string fileName = Path.GetFileName(decodedFrom);
 				string destPath = (destinations[1] + "/" + fileName).Replace("//", "/");
-				client.FileDownload(decodedFrom, destPath); //move = false
+				client.FileDownload(decodedFrom, destPath, false); //move = false
 
 				return;
 			}
@@ -437,7 +437,7 @@ namespace Ozeki
 				if(client == null)
 					return;
 				string fileName = Path.GetFileName(fromLocations[1]);
-				client.FileUpload(fromLocations[1], Path.Combine(decodedDest, fileName)); //move = false
+				client.FileUpload(fromLocations[1], Path.Combine(decodedDest, fileName), false); //move = false
 				return;
 			}
 			if (destinations.Length == 2 && fromLocations.Length == 2)

@@ -146,7 +146,7 @@ namespace Ozeki
             return "\\/" + AppName + "\\/\\?a=Home(&File=File__[^&]*)?";
         }
 
-        protected override OzApplicationInstance CreateApplicationInstance(OzHttpRequestParamsBasic r, OzApplicationInstanceType type = OzApplicationInstanceType.Desktop)
+        protected override OzApplicationInstance CreateApplicationInstance(OzHttpRequestParamsBasic r, OzApplicationInstanceType type = OzApplicationInstanceType.Default)
         {
             OzApplicationInstance app = base.CreateApplicationInstance(r, type);
 

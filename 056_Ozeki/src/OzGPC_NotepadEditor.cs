@@ -33,7 +33,7 @@ namespace Ozeki
         /// </summary>
         /// <param name="id">The identifier.</param>
         public OzGPC_NotepadEditor(string id)
-            : base(SolvaVexSyntax.PlainText)
+            : base(SolvaVexSyntax.NONE)
         {
             _homeID = id;
             ID = id + "Editor";

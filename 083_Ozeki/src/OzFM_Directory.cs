@@ -205,7 +205,7 @@ namespace Ozeki
             OzFeatureBackground.Instance.BackgroundThreadCPUAsync.RunJobAsync("OzFM_Directory/GetFolderContent", () =>
             {
                 // Progress is raised every 1.5 s with the partial count until the walk ends.
-                Timer timer = new Timer() { Interval = 1500, AutoReset = true, Enabled = true };
+                System.Timers.Timer timer = new System.Timers.Timer() { Interval = 1500, AutoReset = true, Enabled = true };
                 timer.Elapsed += TimerFolderContent_Elapsed;
                 Content(AbsolutePath, ref FolderContent);
                 timer.Elapsed -= TimerFolderContent_Elapsed;

@@ -48,6 +48,57 @@ namespace Ozeki
             }
         }
 
+        /// <summary>
+        /// The main nodes (those without a parent).
+        /// </summary>
+        public List<OzGPC_TreeNode> Nodes
+        {
+            get
+            {
+                lock (_allNodes)
+                    return _allNodes.Where(x => x.ParentNode == null).ToList();
+            }
+        }
+
+        public void InsertMainNode(OzGPC_TreeNode node, int index)
+        {
+            if (node == null)
+                return;
+            register(node);
+            Insert(index, node);
+        }
+
+        /// <summary>
+        /// Takes the node with its subtree out of the tree and disposes it.
+        /// </summary>
+        public void ReleaseNode(OzGPC_TreeNode node)
+        {
+            if (node == null)
+                return;
+            lock (_allNodes)
+                _allNodes.RemoveAll(x => x == node || isBelow(x, node));
+            if (node.ParentNode != null)
+                node.ParentNode.Children.Remove(node);
+            else
+                Remove(node);
+        }
+
+        private static bool isBelow(OzGPC_TreeNode x, OzGPC_TreeNode node)
+        {
+            for (OzGPC_TreeNode p = x.ParentNode; p != null; p = p.ParentNode)
+                if (p == node)
+                    return true;
+            return false;
+        }
+
+        /// <summary>
+        /// A click on a node's title; raises OnNodeClicked.
+        /// </summary>
+        protected virtual void Node_OnNodeClicked(object sender, NodeClickedArgs e)
+        {
+            OnNodeClicked?.Invoke(sender, e);
+        }
+
         public void AddMainNode(OzGPC_TreeNode node)
         {
             if (node == null)
@@ -103,7 +154,7 @@ namespace Ozeki
                 node = _allNodes.FirstOrDefault(x => x.ID == r?.GPCID);
             if (node != null && r.TryGetParam("ca", out string ca) && ca == "OnNodeClicked")
             {
-                OnNodeClicked?.Invoke(this, new NodeClickedArgs(node, r));
+                Node_OnNodeClicked(this, new NodeClickedArgs(node, r));
                 return true;
             }
             return base.IndexAjax_UpdateRequestedByID(r);

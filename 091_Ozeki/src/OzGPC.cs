@@ -267,6 +267,15 @@ namespace Ozeki
         }
 
         /// <summary>
+        /// The tooltip, also where a subclass's Title means something else (a tree node's label).
+        /// </summary>
+        public string TitleAttribute
+        {
+            get { return Model?.TitleAttribute; }
+            set { if (Model != null) Model.TitleAttribute = value; }
+        }
+
+        /// <summary>
         /// Script run in the browser after the component was rendered.
         /// </summary>
         public string OnLoad { get; set; }
@@ -613,7 +622,7 @@ namespace Ozeki
         /// <summary>
         /// Runs the script in every browser that shows the component, at its next poll.
         /// </summary>
-        public void ExecuteInAllBrowsers(string script)
+        public virtual void ExecuteInAllBrowsers(string script)
         {
             if (string.IsNullOrEmpty(script))
                 return;
@@ -685,15 +694,38 @@ namespace Ozeki
         }
 
         /// <summary>
+        /// True when the browser of the request saw an older version of the component than the
+        /// current one; dirty is then what it is sent (GetDirty).
+        /// </summary>
+        public virtual bool IsDirty(OzHttpRequestParams request, out object dirty)
+        {
+            string key = browserKey(request);
+            if (key != null && tryGetSentVersion(request, key, out int sent) && sent != _version)
+            {
+                dirty = GetDirty(request);
+                return true;
+            }
+            dirty = null;
+            return false;
+        }
+
+        /// <summary>
+        /// The whole component as the browser is sent it.
+        /// </summary>
+        protected object GetDirty(OzHttpRequestParams request)
+        {
+            return EvaluteToString(request);
+        }
+
+        /// <summary>
         /// Sends the whole component when it changed since the browser saw it; otherwise its
         /// pending scripts, then asks the children.
         /// </summary>
         protected virtual void IndexAjax_UpdateIfNeeded(OzHttpRequestParams r)
         {
-            string key = browserKey(r);
-            if (key != null && tryGetSentVersion(r, key, out int sent) && sent != _version)
+            if (IsDirty(r, out object dirty))
             {
-                r.Response?.AddAjaxUpdate(ID, EvaluteToString(r));
+                r.Response?.AddAjaxUpdate(ID, dirty as string);
                 sendExecutes(r);
                 return;
             }

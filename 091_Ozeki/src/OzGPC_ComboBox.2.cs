@@ -125,9 +125,17 @@ namespace Ozeki
         /// <summary>
         /// Adds an option for one value.
         /// </summary>
+        /// <summary>
+        /// The value an option of the item sends back.
+        /// </summary>
+        protected virtual string ConvertValueToString(T item)
+        {
+            return ToHtmlString(item);
+        }
+
         public OzGPC_Option AddOption(T item)
         {
-            string value = ToHtmlString(item);
+            string value = ConvertValueToString(item);
             string text = _valueToLabel != null ? _valueToLabel(value) : (item == null ? "" : item.ToString());
             return AddOption(new OzGPC_Option(text, value, item, Equals(item, _value)));
         }

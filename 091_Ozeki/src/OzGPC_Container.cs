@@ -18,6 +18,13 @@ namespace Ozeki
         }
 
         /// <summary>
+        /// A container that shows a text.
+        /// </summary>
+        public OzGPC_Container(string text) : this(new OzGPC_Label(text))
+        {
+        }
+
+        /// <summary>
         /// The component shown; the old one is not disposed when replaced.
         /// </summary>
         public virtual OzGPC Content

@@ -19,6 +19,10 @@ namespace Ozeki
 
         public new OzGPC_GroupBox_Model Model => base.Model as OzGPC_GroupBox_Model;
 
+        public OzGPC_GroupBox() : this((OzGPC_Label)null, null)
+        {
+        }
+
         public OzGPC_GroupBox(string title, OzGPC content) : this(new OzGPC_Label(title), content)
         {
         }

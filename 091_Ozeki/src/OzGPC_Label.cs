@@ -150,6 +150,14 @@ namespace Ozeki
             CSSUpdate();
         }
 
+        public OzGPC_Label(string text, bool bold) : this(text, null, bold)
+        {
+        }
+
+        public OzGPC_Label(string text, string fontSize, string color) : this(text, fontSize, new OzColor(color))
+        {
+        }
+
         public OzGPC_Label(string text, string fontSize, OzColor color) : this(text, fontSize, false, color)
         {
         }

@@ -18,6 +18,14 @@ namespace Ozeki
         }
 
         /// <summary>
+        /// The items themselves (not a copy), e.g. to sort them in place.
+        /// </summary>
+        public List<OzGPC> Items
+        {
+            get { return _items; }
+        }
+
+        /// <summary>
         /// Builds the list's own tag with its children inside. A snapshot of the children is taken
         /// first so that rendering never holds the lock while child code runs.
         /// </summary>

@@ -29,6 +29,14 @@ namespace Ozeki
             return Scripts.GetOrAdd(type, t => new OzScript(t, _owner, jsFunction));
         }
 
+        /// <summary>
+        /// An onclick script that runs jsFunction.
+        /// </summary>
+        public OzScript InitScript(string jsFunction)
+        {
+            return InitScript(OzScriptType.OnClick, jsFunction);
+        }
+
         public void RemoveScript(OzScriptType type)
         {
             Scripts.TryRemove(type, out _);

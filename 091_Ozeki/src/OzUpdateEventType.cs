@@ -9,4 +9,5 @@ public enum OzUpdateEventType : sbyte {
     Deleted = 2,
     Updated = 3,
     Loaded = 4,
+    Forced = 5,
 }

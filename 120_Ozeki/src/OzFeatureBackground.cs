@@ -96,6 +96,7 @@ namespace Ozeki
                     BackgroundThreadCPUSync.RunJobSync("OzFeatureBackground/Run/CPU_Sync/" + source, action);
                     break;
 
+                case OzJobClass.LongTask:
                 case OzJobClass.Disk:
                     if (BackgroundThreadDisk == null) return;
                     BackgroundThreadDisk.RunJobSync("OzFeatureBackground/Run/Disk/" + source, action);

@@ -1,3 +1,5 @@
+using System.Linq;
+
 namespace Ozeki
 {
     /// <summary>
@@ -14,6 +16,23 @@ namespace Ozeki
             AddClass("bluemainmenu");
             Model.ClearItems();
             CreateMenu();
+        }
+
+        /// <summary>
+        /// The sitemap node whose children the menu shows.
+        /// </summary>
+        protected OzGSN AppMenu => _root;
+
+        /// <summary>
+        /// Adds "Exit" to the File submenu: it closes the application and goes back to the
+        /// desktop, as the title bar's X does.
+        /// </summary>
+        protected void AppendExitButtonToFileMenu()
+        {
+            var filemenu = Model.ItemsCopy.OfType<OzGPC_SubMenuItem>().FirstOrDefault(x => x.MenuName == "File");
+            if (filemenu == null)
+                return;
+            filemenu.Model.AddItem(new OzGPC_MenuItemResponsive("/?a=Desktop", "Exit", "OzTaskButtonClose.svg"));
         }
 
         /// <summary>

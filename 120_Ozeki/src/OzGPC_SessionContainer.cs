@@ -15,7 +15,7 @@ namespace Ozeki
         {
         }
 
-        public OzGPC_SessionContainer(OzSessionType operationMode,object[] initParam) : base(operationMode)
+        public OzGPC_SessionContainer(OzSessionType operationMode,params object[] initParam) : base(operationMode)
         {
             InitParam = initParam;
         }
@@ -29,7 +29,7 @@ namespace Ozeki
                 // An exception from Activator, or from the cast to T, is turned into an error
                 // message. The base class then shows that message as a label page instead of
                 // failing the request.
-                gpc = (OzGPC)(T) Activator.CreateInstance(typeof(T), InitParam);
+                gpc = CreateGPC(request);
                 errorMessage = null;
                 return true;
             }
@@ -39,6 +39,14 @@ namespace Ozeki
                 errorMessage = "Error while creating instance of " + typeof(T).Name + ". " +e.Message;
                 return false;
             }
+        }
+
+        /// <summary>
+        /// The page of a request: a T built with InitParam as the constructor's arguments.
+        /// </summary>
+        protected virtual OzGPC CreateGPC(OzHttpRequestParamsBasic request)
+        {
+            return (OzGPC)(T) Activator.CreateInstance(typeof(T), InitParam);
         }
     }
 }

@@ -53,7 +53,7 @@ namespace Ozeki
             Add(CreateUsernameLabel());
         }
 
-        private OzGPC createLeftContent()
+        protected OzGPC createLeftContent()
         {
             LeftContent = new OzGPC_List() { Orientation = OzListItemType.Horizontal , ItemDistance = "5px" };
             LeftContent.AddClass(bluetitlebar_left_css);

@@ -164,6 +164,28 @@ namespace Ozeki
         }
 
         /// <summary>
+        /// A page whose component of the given type is built with initParam as its constructor's
+        /// arguments.
+        /// </summary>
+        public OzGSN AddChildTypeWithInitParam(string name, Type pageType, object[] initParam, OzVisibility visibility = OzVisibility.Visible, string icon = "", OzSessionType sessionType = OzSessionType.SessionBased)
+        {
+            var child = new OzGSN(name) { Icon = icon };
+            Type containerType = typeof(OzGPC_SessionContainer<>).MakeGenericType(pageType);
+            child.SetComponent(Component_Main, (OzGPC)Activator.CreateInstance(containerType, sessionType, initParam));
+            return AddChild(child, visibility);
+        }
+
+        /// <summary>
+        /// A page shown by the given component (e.g. a session container).
+        /// </summary>
+        public OzGSN AddChild(string name, OzGPC page, OzVisibility visibility, string icon)
+        {
+            var child = new OzGSN(name) { Icon = icon };
+            child.SetComponent(Component_Main, page);
+            return AddChild(child, visibility);
+        }
+
+        /// <summary>
         /// A page shown alone, without the title, menu, toolbar and status bar around it (e.g. the
         /// login page).
         /// </summary>
@@ -362,6 +384,11 @@ namespace Ozeki
         public void SetStatusbar(OzGPC statusbar) { SetComponent(Component_Statusbar, statusbar); }
 
         public OzGPC GetMenu() { return GetComponent(Component_Menu); }
+
+        /// <summary>
+        /// The node's page component ("Main").
+        /// </summary>
+        public OzGPC GetHome() { return GetComponent(Component_Main); }
 
         /// <summary>
         /// The component container of a page type: one generic session container per page type.

@@ -14,6 +14,23 @@ namespace Ozeki
             _model = model;
         }
 
+        /// <summary>
+        /// The list that holds the buttons (created on first use).
+        /// </summary>
+        public OzGPC_List ActionList
+        {
+            get
+            {
+                if (_model == null) return null;
+                return _model.Actions ??= new OzGPC_List();
+            }
+        }
+
+        public void RemoveAll()
+        {
+            _model?.Actions?.Clear(true);
+        }
+
         public OzGPC Add(OzGPC button)
         {
             if (_model == null || button == null) return button;

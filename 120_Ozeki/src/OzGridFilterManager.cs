@@ -18,12 +18,18 @@ namespace Ozeki
         /// </summary>
         public OzVisibility? CheckBoxesVisible { get; set; }
 
+        /// <summary>
+        /// Whether the list shows its index (the list header's IndexVisible).
+        /// </summary>
+        public OzVisibility IndexVisible { get; set; }
+
         public OzGridFilterManager(OzGPC_Grid<T> grid, OzEntityDescription entityDescription)
         {
             _grid = grid;
             Filter = new OzItemFilter<T>();
             var header = entityDescription?.Attribute<OzA_ListHeader>() ?? new OzA_ListHeader();
             CheckBoxesVisible = header.CheckBoxVisible;
+            IndexVisible = header.IndexVisible;
         }
 
         /// <summary>

@@ -20,7 +20,7 @@ namespace Ozeki
 
         private readonly ConcurrentDictionary<string, OzGPC_FileUploadBase> _components = new ConcurrentDictionary<string, OzGPC_FileUploadBase>();
 
-        private OzHttpRequestFilterFileUpload()
+        protected OzHttpRequestFilterFileUpload()
         {
             OzWebserverGui.Instance.InsertFilter(this);
         }
@@ -39,11 +39,49 @@ namespace Ozeki
                 _components.TryRemove(gpc.ID, out _);
         }
 
+        /// <summary>
+        /// The path the upload components of this filter post to (their own GetUploadPrefix).
+        /// </summary>
+        protected virtual string GetUploadPrefix()
+        {
+            return "/upload/";
+        }
+
+        /// <summary>
+        /// The file the upload is stored in: a new folder under the data folder's Temp/Upload.
+        /// </summary>
+        protected virtual FileStream CreateFileStream(string fileName, OzGPC_FileUploadBase fileUpload)
+        {
+            string dir = Path.Combine(ZenbeNex.DataDir, "Temp", "Upload", Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            return new FileStream(Path.Combine(dir, Path.GetFileName(fileName)), FileMode.Create);
+        }
+
+        /// <summary>
+        /// The path itself when no such file exists, else the first free "name (n).ext" beside it.
+        /// </summary>
+        public static string UniqueFileNameFirstPossible(string path)
+        {
+            if (!File.Exists(path))
+                return path;
+            string dir = Path.GetDirectoryName(path);
+            string name = Path.GetFileNameWithoutExtension(path);
+            string ext = Path.GetExtension(path);
+            for (int i = 2; ; i++)
+            {
+                string candidate = Path.Combine(dir, name + " (" + i + ")" + ext);
+                if (!File.Exists(candidate))
+                    return candidate;
+            }
+        }
+
         public override bool ProcessHttpRequest(IOzHttpListenerContext context)
         {
             if (!string.Equals(context.Request.HttpMethod, "POST", StringComparison.OrdinalIgnoreCase))
                 return false;
             string path = context.Request.Url?.AbsolutePath ?? "";
+            if (!path.StartsWith(GetUploadPrefix(), StringComparison.OrdinalIgnoreCase))
+                return false;
             string id = Uri.UnescapeDataString(path.TrimEnd('/').Substring(path.TrimEnd('/').LastIndexOf('/') + 1));
             if (!_components.TryGetValue(id, out var gpc) || gpc.IsDisposed)
                 return false;
@@ -67,14 +105,16 @@ namespace Ozeki
                 return true;
             }
 
-            string dir = Path.Combine(ZenbeNex.DataDir, "Temp", "Upload", Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(dir);
-            string filePath = Path.Combine(dir, Path.GetFileName(fileName));
-            File.WriteAllBytes(filePath, content);
+            string filePath;
+            using (FileStream stream = CreateFileStream(fileName, gpc))
+            {
+                stream.Write(content, 0, content.Length);
+                filePath = stream.Name;
+            }
 
             if (!gpc.IsAllowedFileContent(filePath, false, conf, out error))
             {
-                try { Directory.Delete(dir, true); } catch { }
+                ZenbeNex.DeleteFile(filePath);
                 OzHttpResponseGenerator.sendText(context, 400, "text/plain", error);
                 return true;
             }

@@ -35,6 +35,7 @@ namespace Ozeki
         public OzLogSource LogSource
         {
             get { return M.LogSource; }
+            set { M.LogSource = value; }
         }
 
         /// <summary>
@@ -215,6 +216,14 @@ namespace Ozeki
             string prefix;
             splitPath(pathAndPrefix, out dir, out prefix);
             MakePersistent(new OzPersistenceFileConfig(dir, prefix));
+        }
+
+        /// <summary>
+        /// Stores the items among the application's data: AppData/&lt;app&gt;/&lt;manager type&gt;.
+        /// </summary>
+        public virtual void MakePersistent(OzApp app)
+        {
+            MakePersistent(AppDataDir, app?.AppName, GetType().Name, "");
         }
 
         public OzPersistenceBtreeAddRemoveConfig CreatePersistanceBtreeAddRemoveConfig(string[] pathAndPrefix)
@@ -493,7 +502,7 @@ namespace Ozeki
             return PersistentStorage.Select();
         }
 
-        public List<T> SelectItems(OzItemFilter<T> filter)
+        public virtual List<T> SelectItems(OzItemFilter<T> filter)
         {
             return Select().SelectItems(filter);
         }

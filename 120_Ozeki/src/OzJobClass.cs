@@ -13,6 +13,7 @@ namespace Ozeki
         Log,
         LogDisk,
         Net_Sync,
-        Net_Async
+        Net_Async,
+        LongTask
     }
 }
