@@ -12,6 +12,19 @@ namespace Ozeki
         public OzGPC_List ButtonList { get; set; }
         public OzGPC_List ContentList { get; set; }
 
+        protected override void AppendHeader(System.Text.StringBuilder sb, OzHttpRequestParams req)
+        {
+            Append(sb, TitleIcon, req);
+            base.AppendHeader(sb, req);
+        }
+
+        protected override void AppendParts(System.Text.StringBuilder sb, OzHttpRequestParams req)
+        {
+            Append(sb, ContentList, req);
+            Append(sb, DialogIcon, req);
+            Append(sb, ButtonList, req);
+        }
+
         public override bool IndexChildren(Func<OzGPC, bool> function)
         {
             // Parts are visited in order title icon, dialog icon, buttons, content, and the walk

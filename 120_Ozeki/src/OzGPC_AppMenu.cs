@@ -12,10 +12,9 @@ namespace Ozeki
 
         public OzGPC_AppMenu(OzGSN root)
         {
+            // The items are built at each render (IndexB), when a subclass is fully constructed.
             _root = root;
             AddClass("bluemainmenu");
-            Model.ClearItems();
-            CreateMenu();
         }
 
         /// <summary>
@@ -42,8 +41,9 @@ namespace Ozeki
         {
             if (_root == null)
                 return;
+            // Paths are taken below the root, which may be an application's node in the site map.
             foreach (OzGSN item in _root.Children.ToArray())
-                Add(item, requestParams);
+                Add(item, requestParams, _root.GetBreadCrumb() + "/");
         }
     }
 }

@@ -29,7 +29,7 @@ namespace Ozeki
 
         public string SearchText;
 
-        public OzItemOrder Order;
+        public OzItemOrder Order = new OzItemOrder();
 
         public List<int> HiddenColumnsIndexes = new List<int>();
 

@@ -39,7 +39,7 @@ namespace Ozeki
         /// <summary>
         /// Adds the filter after the others.
         /// </summary>
-        public void AddFilter(OzHttpRequestFilter filter)
+        public virtual void AddFilter(OzHttpRequestFilter filter)
         {
             if (filter == null)
                 return;
@@ -48,6 +48,25 @@ namespace Ozeki
                 if (_filters.Contains(filter))
                     return;
                 _filters.Add(filter);
+            }
+        }
+
+        /// <summary>
+        /// Adds the filter just before another one (at the end when that one is not in the list).
+        /// </summary>
+        protected void InsertFilterBefore(OzHttpRequestFilter before, OzHttpRequestFilter filter)
+        {
+            if (filter == null)
+                return;
+            lock (_filters)
+            {
+                if (_filters.Contains(filter))
+                    return;
+                int i = _filters.IndexOf(before);
+                if (i < 0)
+                    _filters.Add(filter);
+                else
+                    _filters.Insert(i, filter);
             }
         }
 

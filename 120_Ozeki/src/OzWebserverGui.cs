@@ -85,6 +85,20 @@ namespace Ozeki
             AddFilter(OzHttpRequestFilterStaticContent.Instance);
         }
 
+        /// <summary>
+        /// A filter added after the GUI's own (e.g. by an application when it starts) goes before
+        /// the page generator and the static files, which answer every request left.
+        /// </summary>
+        public override void AddFilter(OzHttpRequestFilter filter)
+        {
+            if (Gui == null || filter == Gui || filter == OzHttpRequestFilterStaticContent.Instance)
+            {
+                base.AddFilter(filter);
+                return;
+            }
+            InsertFilterBefore(Gui, filter);
+        }
+
         protected override bool isConnectOnThread()
         {
             return false;
