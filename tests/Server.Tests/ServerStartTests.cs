@@ -12,10 +12,23 @@ namespace Server.Tests;
 public sealed class ServerFixture : IDisposable
 {
     public const string Url = "http://127.0.0.1:9513/";
-    private readonly Process _process;
+    private Process _process;
     private readonly HttpClient _client = new HttpClient { Timeout = TimeSpan.FromSeconds(10) };
 
     public ServerFixture()
+    {
+        Start();
+    }
+
+    /// <summary>
+    /// The program's process (dotnet running the starter).
+    /// </summary>
+    public Process Process => _process;
+
+    /// <summary>
+    /// Starts the program again, e.g. after a test stopped it.
+    /// </summary>
+    public void Start()
     {
         string root = AppContext.BaseDirectory;
         while (!File.Exists(Path.Combine(root, "Ozeki.sln"))) root = Path.GetDirectoryName(root);
