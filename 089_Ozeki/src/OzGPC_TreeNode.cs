@@ -24,6 +24,13 @@ namespace Ozeki
         }
 
         /// <summary>
+        /// A node whose header the subclass fills (CreateTitleAndNumber); open shows its children.
+        /// </summary>
+        public OzGPC_TreeNode(OzNodeType nodeType, bool isOpen) : this(new OzGPC_Label(""), nodeType, isOpen)
+        {
+        }
+
+        /// <summary>
         /// A node with the given title label; an opened node shows its children.
         /// </summary>
         public OzGPC_TreeNode(OzGPC_Label title, OzNodeType nodeType, bool isOpened)
@@ -38,8 +45,11 @@ namespace Ozeki
             Title.AddClass("TreeNodeTitle");
             NumberLabel = new OzGPC_Label("");
             NumberLabel.AddClass("TreeNodeNumber");
-            TitleAndNumber = new OzGPC_List { Orientation = OzListItemType.Horizontal };
+            ImgContainer = new OzGPC_Container();
+            ImgContainer.AddClass("TreeNodeArrow");
+            TitleAndNumber = CreateTitleAndNumber();
             TitleAndNumber.AddClass("TreeNodeHeader");
+            TitleAndNumber.Add(ImgContainer);
             TitleAndNumber.Add(Title);
             TitleAndNumber.Add(NumberLabel);
             TitleAndNumber.JS.Script.InitScript(OzScriptType.OnClick, "clientAction('" + ID + "', 'ca=OnNodeClicked'); event.stopPropagation();");
@@ -49,6 +59,24 @@ namespace Ozeki
 
             Add(TitleAndNumber);
             Add(Children);
+        }
+
+        public OzGPC_Container ImgContainer { get; private set; }
+
+        /// <summary>
+        /// The child nodes, in their order on the page.
+        /// </summary>
+        public List<OzGPC> Content
+        {
+            get { return Children.Model.Items; }
+        }
+
+        /// <summary>
+        /// The header row that holds the arrow, the title and the number.
+        /// </summary>
+        protected virtual OzGPC_List CreateTitleAndNumber()
+        {
+            return new OzGPC_List { Orientation = OzListItemType.Horizontal };
         }
 
         public void AddChild(OzGPC_TreeNode node)

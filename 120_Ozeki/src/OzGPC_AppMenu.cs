@@ -1,3 +1,5 @@
+using System.Linq;
+
 namespace Ozeki
 {
     /// <summary>
@@ -10,10 +12,26 @@ namespace Ozeki
 
         public OzGPC_AppMenu(OzGSN root)
         {
+            // The items are built at each render (IndexB), when a subclass is fully constructed.
             _root = root;
             AddClass("bluemainmenu");
-            Model.ClearItems();
-            CreateMenu();
+        }
+
+        /// <summary>
+        /// The sitemap node whose children the menu shows.
+        /// </summary>
+        protected OzGSN AppMenu => _root;
+
+        /// <summary>
+        /// Adds "Exit" to the File submenu: it closes the application and goes back to the
+        /// desktop, as the title bar's X does.
+        /// </summary>
+        protected void AppendExitButtonToFileMenu()
+        {
+            var filemenu = Model.ItemsCopy.OfType<OzGPC_SubMenuItem>().FirstOrDefault(x => x.MenuName == "File");
+            if (filemenu == null)
+                return;
+            filemenu.Model.AddItem(new OzGPC_MenuItemResponsive("/?a=Desktop", "Exit", "OzTaskButtonClose.svg"));
         }
 
         /// <summary>
@@ -32,8 +50,9 @@ namespace Ozeki
         {
             if (_root == null)
                 return;
+            // Paths are taken below the root, which may be an application's node in the site map.
             foreach (OzGSN item in _root.Children.ToArray())
-                Add(item, requestParams);
+                Add(item, requestParams, _root.GetBreadCrumb() + "/");
         }
     }
 }

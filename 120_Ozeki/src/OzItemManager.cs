@@ -321,6 +321,14 @@ namespace Ozeki
             return new OzPersistenceFileConfig(dir, prefix);
         }
 
+        /// <summary>
+        /// Stores the items among the application's data: AppData/&lt;app&gt;/&lt;manager type&gt;.
+        /// </summary>
+        public virtual void MakePersistent(OzApp app)
+        {
+            MakePersistent(AppDataDir, app?.AppName, GetType().Name, "");
+        }
+
         public OzPersistenceBtreeAddRemoveConfig CreatePersistanceBtreeAddRemoveConfig(string[] pathAndPrefix)
         {
             string dir;
@@ -646,7 +654,7 @@ namespace Ozeki
             return PersistentStorage.Select();
         }
 
-        public List<T> SelectItems(OzItemFilter<T> filter)
+        public virtual List<T> SelectItems(OzItemFilter<T> filter)
         {
             return Select().SelectItems(filter);
         }
