@@ -14,7 +14,7 @@ public class SystemAppsRulesTests
         app.Prefix = "MenuTestApp";
         app.AddChild("File").AddChildType("Hardware", typeof(OzGPC_List), OzVisibility.Visible, "x.svg");
 
-        var build = Task.Run(() => new OzGPC_AppMenu(app).GetHTML());
+        var build = Task.Run(() => { var menu = new OzGPC_AppMenu(app); menu.RegenerateMenu(null); return menu.GetHTML(); });
         Assert.Same(build, await Task.WhenAny(build, Task.Delay(10000)));
 
         string html = await build;
