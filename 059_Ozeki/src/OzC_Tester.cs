@@ -1,6 +1,5 @@
 using System;
 using System.Runtime.Serialization;
-using OzA = Ozeki.OzAnnotation; 
 namespace Ozeki
 {
     /// <summary>

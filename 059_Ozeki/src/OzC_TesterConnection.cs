@@ -268,7 +268,7 @@ namespace Ozeki
 				? TimeSpan.FromSeconds(1)
 				: TimeSpan.FromSeconds(10);
 			hbeDeliveryReportReturn =
-				Ozeki.Core.OzFeatureBackground.Instance.BackgroundThreadCPUAsync.Schedule(
+				OzFeatureBackground.Instance.BackgroundThreadCPUAsync.Schedule(
 					"OzC_TesterConnection/createDeliveryRepotTimer",
 					returnDeliveryReports,
 					Interval,
@@ -279,7 +279,7 @@ namespace Ozeki
 		{
 			if (hbeDeliveryReportReturn == null)
 				return;
-			Ozeki.Core.OzFeatureBackground.Instance.BackgroundThreadCPUAsync.Unschedule(hbeDeliveryReportReturn);
+			OzFeatureBackground.Instance.BackgroundThreadCPUAsync.Unschedule(hbeDeliveryReportReturn);
 			hbeDeliveryReportReturn = null;
 		}
 
@@ -315,7 +315,7 @@ namespace Ozeki
 		{
 			dr.DeliveryDate = OzDateTime.Now;
 			if (Config.CanLogMessagingEvents)
-				OzLogger.Log(LogSource, Ozeki.Core.LogLevel.Debug, "Returning delivery report. " + dr.ToString());
+				OzLogger.Log(LogSource, LogLevel.Debug, "Returning delivery report. " + dr.ToString());
 			OzRouterDeliveryReport.Instance.ProcessDeliveryReport(this, dr);
 		}
 

@@ -74,6 +74,16 @@ namespace Ozeki
             return Random.Shared.Next(1, int.MaxValue).ToString(CultureInfo.InvariantCulture);
         }
 
+        /// <summary>
+        /// The given number of random decimal digits (a phone-number-like text).
+        /// </summary>
+        public static string RandomIntString(int length)
+        {
+            var sb = new StringBuilder(length);
+            for (int i = 0; i < length; i++) sb.Append((char)('0' + Random.Shared.Next(10)));
+            return sb.ToString();
+        }
+
         #endregion
 
         #region No-cache link parameter
