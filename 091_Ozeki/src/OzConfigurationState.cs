@@ -9,6 +9,10 @@ namespace Ozeki
 
         /// <summary>Not configured.</summary>
         [OzA_NiceTypeName("NotConfigured")]
-        NotConfigured
+        NotConfigured,
+
+        /// <summary>The configuration is in error.</summary>
+        [OzA_NiceTypeName("Error")]
+        Error
     }
 }

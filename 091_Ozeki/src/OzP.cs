@@ -1810,6 +1810,13 @@ namespace Ozeki
 							//executes in a new thread
 							if (Config.IsIndependentReceiverThread)
 							{
+								// The threads start when the layer is constructed, before its configuration
+								// asks for a receiver thread; that thread is started with the first receive.
+								if (myThreadReceiver == null)
+								{
+									myThreadReceiver = OzThreadFactory.CreateThread(_threadName);
+									myThreadReceiver.Launch();
+								}
 								myThreadReceiver.ExcuteOnThread(source, action);
 							}
 							else

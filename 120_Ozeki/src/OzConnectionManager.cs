@@ -317,11 +317,11 @@ namespace Ozeki
         /// <param name="c">The connection to start </param>
         public void ConnectC(OzC c)
         {
-            // A connection is connected only when it is not dormant, is configured, has
-            // ConnectOnStartup set and is currently DISCONNECTED.
+            // A connection is connected only when it is not dormant, is not in a configuration
+            // error state, has ConnectOnStartup set and is currently DISCONNECTED.
             if (c.ConnectionMode == OzConnectionMode.Dormant) return;
 
-            if (c.Config.ConfigurationState == OzConfigurationState.NotConfigured) return;
+            if (c.Config.ConfigurationState == OzConfigurationState.Error) return;
 
             if (!c.Config.ConnectOnStartup) return;
 
@@ -349,7 +349,7 @@ namespace Ozeki
             {
                 if (conn.ConnectionMode == OzConnectionMode.Dormant) return;
 
-                if (conn.Config.ConfigurationState == OzConfigurationState.NotConfigured) return;
+                if (conn.Config.ConfigurationState == OzConfigurationState.Error) return;
 
                 if (conn.ConnectionState == OzConnectionState.Connected) conn.DisconnectManaged();
             }
