@@ -856,7 +856,14 @@ namespace Ozeki
         /// <summary>
         /// Messages the messaging power takes from the outbox at once.
         /// </summary>
-        public virtual int BatchSize { get; set; } = 50;
+        public virtual int BatchSize
+        {
+            // A connection read back from its store skips the initializers: 0 stands for 50.
+            get { return _batchSize > 0 ? _batchSize : 50; }
+            set { _batchSize = value; }
+        }
+
+        private int _batchSize;
 
         public virtual int SubmitTimeoutInSec()
         {

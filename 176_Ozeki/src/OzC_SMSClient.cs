@@ -73,7 +73,8 @@ namespace Ozeki
 			if (_trialFlagConfigured)
 				return _trialFlag;
 			OzLicenseCode lc = OzFeatureSMS.Instance.GetBestSMSLicense();
-			_trialFlag = lc.IsTrial;
+			// Without any license the program is not activated: it sends as a trial.
+			_trialFlag = lc == null || lc.IsTrial;
 			rnd = new Random();
 			_trialFlagConfigured = true;
 			return _trialFlag;

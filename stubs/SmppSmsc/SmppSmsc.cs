@@ -185,10 +185,12 @@ namespace SmppSmsc
             {
                 int i = 0;
                 CString(body, ref i);                       // service_type
+                byte sourceTon = body[i];
                 i += 2;                                     // source_addr_ton, source_addr_npi
-                string source = CString(body, ref i);
+                string source = Address(sourceTon, CString(body, ref i));
+                byte destinationTon = body[i];
                 i += 2;                                     // dest_addr_ton, dest_addr_npi
-                string destination = CString(body, ref i);
+                string destination = Address(destinationTon, CString(body, ref i));
                 byte esmClass = body[i++];
                 i += 2;                                     // protocol_id, priority_flag
                 CString(body, ref i);                       // schedule_delivery_time
@@ -255,10 +257,8 @@ namespace SmppSmsc
                 byte[] text = Encoding.Latin1.GetBytes(receipt);
                 var body = new List<byte>();
                 body.AddRange(CStrings(""));                // service_type
-                body.Add(1); body.Add(1);                   // source_addr_ton/npi: the handset
-                body.AddRange(CStrings(message.Destination));
-                body.Add(1); body.Add(1);
-                body.AddRange(CStrings(message.Source));
+                AddAddress(body, message.Destination);      // source: the handset
+                AddAddress(body, message.Source);
                 body.Add(0x04);                             // esm_class: SMSC delivery receipt
                 body.Add(0); body.Add(0);                   // protocol_id, priority_flag
                 body.AddRange(CStrings("", ""));            // schedule_delivery_time, validity_period
@@ -281,6 +281,22 @@ namespace SmppSmsc
                     stream.Flush();
                 }
             }
+        }
+
+        /// <summary>
+        /// An international number (TON 1) is shown with its "+".
+        /// </summary>
+        private static string Address(byte ton, string digits)
+        {
+            return ton == 1 && digits.Length > 0 ? "+" + digits : digits;
+        }
+
+        private static void AddAddress(List<byte> body, string address)
+        {
+            bool international = address.StartsWith("+");
+            body.Add(international ? (byte)1 : (byte)0);    // ton
+            body.Add(1);                                    // npi: ISDN
+            body.AddRange(CStrings(international ? address.Substring(1) : address));
         }
 
         private static string BindName(uint command)

@@ -15,8 +15,13 @@ public sealed class ServerFixture : IDisposable
     private readonly Process _process;
     private readonly HttpClient _client = new HttpClient { Timeout = TimeSpan.FromSeconds(10) };
 
+    /// <summary>The SMSC stand-in the SMS setup's SMPP client connection binds to.</summary>
+    public SmppSmsc.SmppSmscServer Smsc { get; } = new SmppSmsc.SmppSmscServer(0, SmsSetup.SmscSystemId, SmsSetup.SmscPassword);
+
     public ServerFixture()
     {
+        Smsc.Start();
+        SmsSetup.Seed(Smsc.Port);
         string root = AppContext.BaseDirectory;
         while (!File.Exists(Path.Combine(root, "Ozeki.sln"))) root = Path.GetDirectoryName(root);
         string configuration = new DirectoryInfo(AppContext.BaseDirectory).Parent.Name;
@@ -62,6 +67,8 @@ public sealed class ServerFixture : IDisposable
     {
         _process.Kill(entireProcessTree: true);
         _process.WaitForExit();
+        SmsSetup.Remove();
+        Smsc.Dispose();
     }
 }
 

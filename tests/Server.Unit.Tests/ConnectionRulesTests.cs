@@ -76,6 +76,22 @@ public class ConnectionRulesTests
     }
 
     [Fact]
+    public void ConnectOnStartupConnectsEveryConnectionButOneWhoseConfigurationIsInError()
+    {
+        var loaded = new AtOnceConnection { Name = "loaded" };
+        var broken = new AtOnceConnection { Name = "broken" };
+        broken.Config.ConfigurationState = OzConfigurationState.Error;
+
+        OzConnectionManager.Instance.ConnectC(loaded);
+        OzConnectionManager.Instance.ConnectC(broken);
+
+        Assert.Equal(OzConnectionState.Connected, loaded.ConnectionState);
+        Assert.Equal(OzConnectionState.Disconnected, broken.ConnectionState);
+        loaded.Dispose();
+        broken.Dispose();
+    }
+
+    [Fact]
     public void ForkedMessageKeepsTheIdButChangesOnItsOwn()
     {
         var m = new OzMessage("alice@localhost", "+1", "bob@localhost", "+2", "hello");

@@ -1,0 +1,101 @@
+using System.Text;
+using Ozeki;
+
+namespace Server.Tests;
+
+/// <summary>
+/// The SMS connections and routes the messaging tests use. The program creates such connections
+/// on the install pages of the SMS gateway application and the default routes there too; that
+/// application is not in the build yet, and the Control Panel offers no SMS connection type. So
+/// they are put into the program's own configuration store (its connection and routing folders,
+/// serialized by the program's serializer) before it starts, and taken out after it stops.
+/// </summary>
+public static class SmsSetup
+{
+    public const string TesterUser = "smstest_http1", LoopbackUser = "smstest_http2", SmppUser = "smstest_http3", Password = "pw1";
+    public const string SmscSystemId = "smstest", SmscPassword = "smscpw";
+
+    static readonly List<string> Files = new List<string>(), Queues = new List<string>();
+
+    public static void Seed(int smscPort)
+    {
+        OzC_HttpUser testerUser = HttpUser(TesterUser), loopbackUser = HttpUser(LoopbackUser), smppUser = HttpUser(SmppUser);
+
+        // Return delivery reports, 3 s after the submit; 1 % undelivered (a stored 0 becomes 25 %).
+        var tester = new OzC_TesterConnection { Name = "smstest_tester", IsDeliveryReportTesting = true, IsReturnImmediately = true, DeliveryReportUndeliveredRate = 1 };
+        var loopback = new OzC_LoopbackConnection { Name = "smstest_loopback", IsAddressSwap = true };
+        var smpp = new OzC_SMSClient_SMPP { Name = "smstest_smpp" };
+        smpp.Conf_C_SMSClient_SMPP.TcpClientConfig.RemoteHost = "127.0.0.1";
+        smpp.Conf_C_SMSClient_SMPP.TcpClientConfig.RemotePort = smscPort;
+        smpp.Conf_C_SMSClient_SMPP.SmppClientConfig.Username = SmscSystemId;
+        smpp.Conf_C_SMSClient_SMPP.SmppClientConfig.Password = SmscPassword;
+        FillAsTheFormDoes(smpp.Config);
+
+        foreach (OzC c in new OzC[] { testerUser, loopbackUser, smppUser, tester, loopback, smpp })
+        {
+            Save(Path.Combine("Communication", "Connections", "C__" + CyneTraStrings.ToFileName(c.ID)), c);
+            Queues.Add(Path.Combine(ZenbeNex.DataDir, "Communication", "Queues", c.ID));
+        }
+
+        // What an administrator sets up on the routing page: each user's messages go out through
+        // its connection, and what the loopback returns goes to its user.
+        foreach (OzRoutingRule r in new[]
+        {
+            new OzRoutingRule("out_" + TesterUser, testerUser, tester, OzRoutingAction.Move, false, false),
+            new OzRoutingRule("out_" + LoopbackUser, loopbackUser, loopback, OzRoutingAction.Move, false, false),
+            new OzRoutingRule("in_" + LoopbackUser, loopback, loopbackUser, OzRoutingAction.Move, false, false),
+            new OzRoutingRule("out_" + SmppUser, smppUser, smpp, OzRoutingAction.Move, false, false),
+        })
+            Save(Path.Combine("Communication", "Routing", "Route__" + CyneTraStrings.ToFileName(r.ID)), r);
+    }
+
+    /// <summary>
+    /// Takes the connections, their message queues and the routes out of the store again.
+    /// </summary>
+    public static void Remove()
+    {
+        foreach (string file in Files)
+            File.Delete(file);
+        foreach (string queue in Queues.Where(Directory.Exists))
+            Directory.Delete(queue, true);
+        Files.Clear();
+        Queues.Clear();
+    }
+
+    /// <summary>
+    /// The configuration form gives each of its sub-settings (SMPP ESM class, data coding, user
+    /// data, priority ...) that is still empty a default instance when it is saved.
+    /// </summary>
+    static void FillAsTheFormDoes(object config)
+    {
+        foreach (var p in config.GetType().GetProperties())
+        {
+            if (p.GetCustomAttributes(typeof(OzA_Form), true).Length == 0 || !p.CanWrite || p.GetIndexParameters().Length > 0)
+                continue;
+            if (p.PropertyType == typeof(string) || !p.PropertyType.IsClass || p.PropertyType.IsAbstract || p.PropertyType.GetConstructor(Type.EmptyTypes) == null)
+                continue;
+            object value = p.GetValue(config);
+            if (value == null)
+                p.SetValue(config, value = Activator.CreateInstance(p.PropertyType));
+            if (value is OzConf)
+                FillAsTheFormDoes(value);
+        }
+    }
+
+    static OzC_HttpUser HttpUser(string name)
+    {
+        var user = new OzC_HttpUser { Username = name };
+        user.ID = user.NameAtDomain;
+        user.InitPowers();
+        user.Password = Password;
+        return user;
+    }
+
+    static void Save(string relativePath, object item)
+    {
+        string path = Path.Combine(ZenbeNex.DataDir, relativePath);
+        Directory.CreateDirectory(Path.GetDirectoryName(path));
+        File.WriteAllBytes(path, OzSerialize.Serialize_Env_ToBytes(item));
+        Files.Add(path);
+    }
+}
