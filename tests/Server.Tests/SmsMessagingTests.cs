@@ -69,13 +69,12 @@ public class SmsMessagingTests
     [Fact]
     public async Task V1SendMessageReturnsTheMessageId()
     {
-        await Api(SmsSetup.TesterUser);
-        string reply = await (await _server.GetAsync("api?command=SendMessage&username=" + SmsSetup.TesterUser + "&password=" + SmsSetup.Password +
-            "&recipient=%2B36203333333&messagetype=SMS:TEXT&messagedata=Hello+v1")).Content.ReadAsStringAsync();
+        using HttpClient api = await Api(SmsSetup.TesterUser);
+        string reply = await api.GetStringAsync(ServerFixture.Url + "api?command=SendMessage&username=" + SmsSetup.TesterUser + "&password=" + SmsSetup.Password +
+            "&recipient=%2B36203333333&messagetype=SMS:TEXT&messagedata=Hello+v1");
 
         string id = System.Text.RegularExpressions.Regex.Match(reply, "<messageid>([^<]+)</messageid>", System.Text.RegularExpressions.RegexOptions.IgnoreCase).Groups[1].Value;
         Assert.NotEmpty(id);
-        using HttpClient api = await Api(SmsSetup.TesterUser);
         Assert.Equal(HttpStatusCode.OK, (await api.GetAsync(ServerFixture.Url + "api/v2/messages/" + id)).StatusCode);
     }
 
@@ -101,8 +100,8 @@ public class SmsMessagingTests
     /// </summary>
     private async Task<HttpClient> Api(string user)
     {
-        await _server.GetAsync("");
-        var client = new HttpClient { Timeout = TimeSpan.FromSeconds(10) };
+        var client = new HttpClient(new HttpClientHandler { UseCookies = false }) { Timeout = TimeSpan.FromSeconds(10) };
+        await _server.GetAsync("", client);
         client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Basic", Convert.ToBase64String(Encoding.UTF8.GetBytes(user + ":" + SmsSetup.Password)));
         return client;
     }
@@ -113,12 +112,19 @@ public class SmsMessagingTests
         return (response.StatusCode, JsonDocument.Parse(await response.Content.ReadAsStringAsync()).RootElement);
     }
 
+    /// <summary>
+    /// While a connection is submitting a message, the message is in none of the user's folders
+    /// (404); the status is read again until it is reached or 15 s have passed.
+    /// </summary>
     private static async Task<string> WaitForStatus(HttpClient api, string id, Func<string, bool> reached)
     {
         string status = null;
         for (int i = 0; i < 60; i++, await Task.Delay(250))
         {
-            status = JsonDocument.Parse(await api.GetStringAsync(ServerFixture.Url + "api/v2/messages/" + id)).RootElement.GetProperty("status").GetString();
+            var response = await api.GetAsync(ServerFixture.Url + "api/v2/messages/" + id);
+            if (response.StatusCode == HttpStatusCode.NotFound)
+                continue;
+            status = JsonDocument.Parse(await response.Content.ReadAsStringAsync()).RootElement.GetProperty("status").GetString();
             if (reached(status))
                 return status;
         }
