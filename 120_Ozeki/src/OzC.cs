@@ -891,8 +891,12 @@ namespace Ozeki
         /// </summary>
         public virtual int BatchSize
         {
-            get { return 50; }
+            // A connection read back from its store skips the initializers: 0 stands for 50.
+            get { return _batchSize > 0 ? _batchSize : 50; }
+            set { _batchSize = value; }
         }
+
+        private int _batchSize;
 
         public virtual int SubmitTimeoutInSec()
         {

@@ -15,8 +15,13 @@ public sealed class ServerFixture : IDisposable
     private Process _process;
     private readonly HttpClient _client = new HttpClient { Timeout = TimeSpan.FromSeconds(10) };
 
+    /// <summary>The SMSC stand-in the SMS setup's SMPP client connection binds to.</summary>
+    public SmppSmsc.SmppSmscServer Smsc { get; } = new SmppSmsc.SmppSmscServer(0, SmsSetup.SmscSystemId, SmsSetup.SmscPassword);
+
     public ServerFixture()
     {
+        Smsc.Start();
+        SmsSetup.Seed(Smsc.Port);
         Start();
     }
 
@@ -75,6 +80,8 @@ public sealed class ServerFixture : IDisposable
     {
         _process.Kill(entireProcessTree: true);
         _process.WaitForExit();
+        SmsSetup.Remove();
+        Smsc.Dispose();
     }
 }
 
