@@ -61,7 +61,7 @@ namespace Ozeki
         /// </summary>
         public static OzMessage BytesToMessage(byte[] bytes, ref int offset)
         {
-            OzMessage ret = new OzMessage();
+            OzMessage ret = (OzMessage)OZX.OzxMessageFactory.Instance.Create();
 
             ret.ID = BytesToString(bytes, ref offset);
             ret.FromConnection = BytesToString(bytes, ref offset);

@@ -22,7 +22,7 @@ namespace Ozeki
         string IOzxMessage.ToAddress { get => ToAddress; set => ToAddress = value; }
         string IOzxMessage.ToStation { get => ToStation; set => ToStation = value; }
         string IOzxMessage.Text { get => Text; set => Text = value; }
-        DateTime IOzxMessage.CreateDate { set => CreateDate = value; }
+        DateTime IOzxMessage.CreateDate { get => CreateDate; set => CreateDate = value; }
         DateTime IOzxMessage.ValidUntil { get => ValidUntil; set => ValidUntil = value; }
         DateTime IOzxMessage.TimeToSend { get => TimeToSend; set => TimeToSend = value; }
         bool IOzxMessage.IsSubmitReportRequested { get => IsSubmitReportRequested; set => IsSubmitReportRequested = value; }

@@ -445,13 +445,17 @@ namespace Ozeki
         }
 
         /// <summary>
-        /// Sends only the ID string. This type does not override DecodeData, so a decoded instance
-        /// leaves MessageID null.
+        /// Sends only the ID string.
         /// </summary>
         protected override byte[] EncodeData()
         {
             byte[] id_bytes = CyneTraBytes.StringToBytes(MessageID);
             return id_bytes;
+        }
+
+        protected override void DecodeData(byte[] src, ref int offset)
+        {
+            MessageID = CyneTraBytes.BytesToString(src, ref offset);
         }
     }
 
@@ -513,13 +517,17 @@ namespace Ozeki
         }
 
         /// <summary>
-        /// Sends only the ID string. With no DecodeData override, MessageID stays null after
-        /// decoding.
+        /// Sends only the ID string.
         /// </summary>
         protected override byte[] EncodeData()
         {
             byte[] id_bytes = CyneTraBytes.StringToBytes(MessageID);
             return id_bytes;
+        }
+
+        protected override void DecodeData(byte[] src, ref int offset)
+        {
+            MessageID = CyneTraBytes.BytesToString(src, ref offset);
         }
     }
 
@@ -573,13 +581,17 @@ namespace Ozeki
         }
 
         /// <summary>
-        /// Sends only the ID string. With no DecodeData override, MessageID stays null after
-        /// decoding.
+        /// Sends only the ID string.
         /// </summary>
         protected override byte[] EncodeData()
         {
             byte[] id_bytes = CyneTraBytes.StringToBytes(MessageID);
             return id_bytes;
+        }
+
+        protected override void DecodeData(byte[] src, ref int offset)
+        {
+            MessageID = CyneTraBytes.BytesToString(src, ref offset);
         }
     }
 
@@ -633,13 +645,17 @@ namespace Ozeki
         }
 
         /// <summary>
-        /// Sends only the ID string. With no DecodeData override, MessageID stays null after
-        /// decoding.
+        /// Sends only the ID string.
         /// </summary>
         protected override byte[] EncodeData()
         {
             byte[] id_bytes = CyneTraBytes.StringToBytes(MessageID);
             return id_bytes;
+        }
+
+        protected override void DecodeData(byte[] src, ref int offset)
+        {
+            MessageID = CyneTraBytes.BytesToString(src, ref offset);
         }
     }
 

@@ -99,15 +99,15 @@ namespace Ozeki
             acceptSubmittedMessage(pdu.MessageID + "_DeliveryReport");
         }
 
-        private void caseCommand_Send_Failed(OzPDU_OZX_Send_SubmitFailed pdu)
+        private void caseCommand_Send_Failed(OzPDU_OZX_Send_Failed pdu)
         {
-            OzPDU_OZX_Send_SubmitFailed_Resp resp = new OzPDU_OZX_Send_SubmitFailed_Resp();
+            OzPDU_OZX_Send_Failed_Resp resp = new OzPDU_OZX_Send_Failed_Resp();
             resp.MessageID = pdu.MessageID;
             byte[] pduBytes = resp.Encode();
             send(pduBytes);
         }
 
-        private void caseCommand_Send_Failed_Resp(OzPDU_OZX_Send_SubmitFailed_Resp pdu)
+        private void caseCommand_Send_Failed_Resp(OzPDU_OZX_Send_Failed_Resp pdu)
         {
             acceptSubmittedMessage(pdu.MessageID + "_SubmitReport");
         }
@@ -124,14 +124,14 @@ namespace Ozeki
         {
         }
 
-        private void caseCommand_Send_Success_Resp(OzPDU_OZX_Send_SubmitSuccess_Resp pdu)
+        private void caseCommand_Send_Success_Resp(OzPDU_OZX_Send_Success_Resp pdu)
         {
             acceptSubmittedMessage(pdu.MessageID + "_SubmitReport");
         }
 
-        private void caseCommand_Send_Success(OzPDU_OZX_Send_SubmitSuccess pdu)
+        private void caseCommand_Send_Success(OzPDU_OZX_Send_Success pdu)
         {
-            OzPDU_OZX_Send_SubmitSuccess_Resp resp = new OzPDU_OZX_Send_SubmitSuccess_Resp();
+            OzPDU_OZX_Send_Success_Resp resp = new OzPDU_OZX_Send_Success_Resp();
             resp.MessageID = pdu.MessageID;
             byte[] pduBytes = resp.Encode();
             send(pduBytes);
@@ -233,7 +233,7 @@ namespace Ozeki
                 return;
             }
 
-            IOzxMessage msg = pdu.Message;
+            IOzxMessage msg = (IOzxMessage)pdu.Message;
 
             OzMessageDeliveryTask task = new OzMessageDeliveryTask((OzMessage)msg);
 
@@ -426,6 +426,13 @@ namespace Ozeki
 
             int curpos = 0;
 
+            if (!pdu.HasData())
+            {
+                OnPduReceived(pdu);
+                inputBuffer = inputBuffer.Skip(1).ToArray();
+                return inputBuffer.Length > 0;
+            }
+
             if (inputBuffer.Length < 1+4)
             {
                 return false;
@@ -486,16 +493,16 @@ namespace Ozeki
                     caseCommand_Send_Resp(pdu as OzPDU_OZX_Send_Resp);
                     break;
                 case 7:
-                    caseCommand_Send_Success(pdu as OzPDU_OZX_Send_SubmitSuccess);
+                    caseCommand_Send_Success(pdu as OzPDU_OZX_Send_Success);
                     break;
                 case 8:
-                    caseCommand_Send_Success_Resp(pdu as OzPDU_OZX_Send_SubmitSuccess_Resp);
+                    caseCommand_Send_Success_Resp(pdu as OzPDU_OZX_Send_Success_Resp);
                     break;
                 case 9:
-                    caseCommand_Send_Failed(pdu as OzPDU_OZX_Send_SubmitFailed);
+                    caseCommand_Send_Failed(pdu as OzPDU_OZX_Send_Failed);
                     break;
                 case 10:
-                    caseCommand_Send_Failed_Resp(pdu as OzPDU_OZX_Send_SubmitFailed_Resp);
+                    caseCommand_Send_Failed_Resp(pdu as OzPDU_OZX_Send_Failed_Resp);
                     break;
                 case 11:
                     caseCommand_Send_DeliverySuccess(pdu as OzPDU_OZX_Send_DeliverySuccess);

@@ -856,10 +856,7 @@ namespace Ozeki
         /// <summary>
         /// Messages the messaging power takes from the outbox at once.
         /// </summary>
-        public virtual int BatchSize
-        {
-            get { return 50; }
-        }
+        public virtual int BatchSize { get; set; } = 50;
 
         public virtual int SubmitTimeoutInSec()
         {

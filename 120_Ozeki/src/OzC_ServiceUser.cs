@@ -16,6 +16,14 @@ namespace Ozeki
             return In2(task);
         }
 
+        /// <summary>
+        /// The service (OzSrv type) whose clients log in with this user.
+        /// </summary>
+        protected virtual Type correspondingServiceType()
+        {
+            return null;
+        }
+
         protected virtual OzProcResult In2(OzMessageDeliveryTask task)
         {
             return base.In(task);
