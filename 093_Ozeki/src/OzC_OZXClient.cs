@@ -232,6 +232,7 @@ namespace Ozeki
             OzMessageDeliveryTask pdu = e.PDU as OzMessageDeliveryTask;
             OzSubmitReport submitReport = new OzSubmitReport(this.ID, OzProcResult.OK, pdu.Message.ID, (string)null);
             pdu.Message.AddSubmitReport(submitReport);
+            OzRouterDeliveryReport.Instance.CreateEntry(this, pdu, pdu.Message.ID, null);
             this.Msg.ReportSubmitAccepted(pdu, submitReport);
         }
 
@@ -286,9 +287,9 @@ namespace Ozeki
 
         private void handleIncomingDeliveryReport(OzDeliveryReport dr)
         {
-            if (!this.Config.CanLogMessagingEvents)
-                return;
-            OzLogger.Log(this.LogSource, LogLevel.Debug, "Delivery report received. " + (object)dr);
+            if (this.Config.CanLogMessagingEvents)
+                OzLogger.Log(this.LogSource, LogLevel.Debug, "Delivery report received. " + (object)dr);
+            OzRouterDeliveryReport.Instance.ProcessDeliveryReport((OzC)this, dr);
         }
 
         private void handleIncoming_Message(object pdu)

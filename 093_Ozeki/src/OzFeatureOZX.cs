@@ -15,6 +15,7 @@ namespace Ozeki
             // Registers the OZX user type so that user type selectors can offer and create
             // OzC_NetworkUserOZX accounts.
             OzTypeSelector_Reg<OzUser>.RegisterType(typeof(OzC_NetworkUserOZX));
+            OzTypeSelector_Reg<IOzSMSApplication>.RegisterType(typeof(OzC_NetworkUserOZX));
             OzTypeSelector_Reg<OzSrv>.RegisterType(typeof(OzSrv_OZX));
             OzTypeSelector_Reg<IOzSMSNetConnection>.RegisterType(typeof(OzC_OZXClient));
             OzAuthenticationProviderNetworkUser.InstallIfNotInstalled();
