@@ -1751,6 +1751,14 @@ namespace Ozeki
 				return;
 			}
 
+			// A layer built from a config starts its thread while still constructing, before the
+			// config that asks for a receiver thread of its own is set; Connect adds that thread.
+			if (_isThreadRunning && Config.IsIndependentReceiverThread && myThreadReceiver == null)
+			{
+				myThreadReceiver = OzThreadFactory.CreateThread(_threadName);
+				myThreadReceiver.Launch();
+			}
+
 			if (_isThreadRunning)
 			{
 				return;

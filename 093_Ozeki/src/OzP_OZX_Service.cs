@@ -294,6 +294,10 @@ namespace Ozeki
 
             OzMessageX msgCopy = new OzMessageX();
             msgCopy.M.CopyFrom(msg);
+            // The connection the local router sent the message through (this stack's) names nothing
+            // the other side should route to.
+            if (Stack != null && msgCopy.ToConnection == Stack.ID)
+                msgCopy.ToConnection = null;
             pdu.Message = msgCopy;
 
             return pdu.Encode();

@@ -4,6 +4,7 @@ using Xunit;
 
 namespace Server.Unit.Tests;
 
+[Collection("Connection manager")]
 public class ConnectionRulesTests
 {
     // A connection that binds later (as SMPP, e-mail or OZX do): PerformConnect only starts the

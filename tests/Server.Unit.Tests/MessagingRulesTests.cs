@@ -3,6 +3,7 @@ using Xunit;
 
 namespace Server.Unit.Tests;
 
+[Collection("Connection manager")]
 public class MessagingRulesTests
 {
     // The program's managers are singletons kept on disk; the tests build private, in-memory ones.

@@ -1,9 +1,11 @@
+using System.Reflection;
 using Ozeki;
 using OZX;
 using Xunit;
 
 namespace Server.Unit.Tests;
 
+[Collection("Connection manager")]
 public class OzxRulesTests
 {
     static T Decode<T>(OzPDU_OZX pdu) where T : OzPDU_OZX
@@ -40,5 +42,87 @@ public class OzxRulesTests
 
         // A packet without data is its command byte alone.
         Assert.Equal(new byte[] { OzPDU_OZX.Keepalive }, new OzPDU_OZX_Keepalive().Encode());
+    }
+
+    class Sender : OzC
+    {
+        public OzDeliveryReport Delivered;
+        public override void ProcessDeliveryReport_Success(OzDeliveryReport report) => Delivered = report;
+    }
+
+    // Where the OZX user's messages go on: it takes them under a reference of its own, whose
+    // delivery report the test then gives.
+    class Phone : OzC
+    {
+        public OzMessageDeliveryTask Got;
+        public override OzProcResult In(OzMessageDeliveryTask task)
+        {
+            OzRouterDeliveryReport.Instance.CreateEntry(this, task, "P-" + task.ID, null);
+            Msg.ReportSubmitAccepted(task, new OzSubmitReport(ID, OzSubmitReport.SubmitStatusType.Submitted, "P-" + task.ID));
+            Got = task;
+            return OzProcResult.Rejected;
+        }
+    }
+
+    static void WaitFor(Func<bool> done)
+    {
+        for (int i = 0; i < 100 && !done(); i++) Thread.Sleep(100);
+        Assert.True(done());
+    }
+
+    [Fact]
+    public void MessageThroughTheOzxClientReachesTheOzxUserAndItsDeliveryReportComesBack()
+    {
+        typeof(OzConnectionManager).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static)
+            .SetValue(null, Activator.CreateInstance(typeof(OzConnectionManager), nonPublic: true));
+        OzFeatureBackground.Instance.Start();
+        OzMessageFactory.TakeOver();
+        OzAuthenticationProviderNetworkUser.InstallIfNotInstalled();
+        int port = 19580;
+
+        // As the install forms do: the user gets its name and password, then its ID.
+        var user = new OzC_NetworkUserOZX { Username = "ozx1" };
+        user.CreateNewID();
+        OzConnectionManager.Instance.Add(user);
+        user.Password = "pw";
+        var sender = new Sender { Name = "sender" };
+        var phone = new Phone { Name = "phone" };
+        var client = new OzC_OZXClient { Name = "ozxclient" };
+        client.Conf_C_OZXClient.TcpClientConfig.RemoteHost = "127.0.0.1";
+        client.Conf_C_OZXClient.TcpClientConfig.RemotePort = port;
+        client.Conf_C_OZXClient.Username = "ozx1";
+        client.Conf_C_OZXClient.Password = "pw";
+        var rules = (OzRoutingRuleManager)Activator.CreateInstance(typeof(OzRoutingRuleManager), nonPublic: true);
+        rules.Add(new[] { new OzRoutingRule("out", sender, client, OzRoutingAction.Move, false, false), new OzRoutingRule("on", user, phone, OzRoutingAction.Move, false, false) });
+        OzRouter.UpdateCache(rules);
+        foreach (var c in new OzC[] { sender, phone, client }) OzConnectionManager.Instance.Add(c);
+        foreach (var c in new OzC[] { user, sender, phone, client }) c.Start();
+        sender.Connect();
+        phone.Connect();
+
+        var service = new OzSrv_OZX();
+        service.Conf_Srv_NetworkService.Port = port;
+        service.Connect();
+        WaitFor(() => service.ConnectionState == OzConnectionState.Connected);
+        try
+        {
+            client.Connect();
+            WaitFor(() => client.ConnectionState == OzConnectionState.Connected);
+
+            var task = new OzMessageDeliveryTask(new OzMessage(sender.ID, "+36209999999", null, "+36201111111", "Hello"));
+            sender.Msg.Out(task);
+            // The client's own name stays on this side, so the user routes the message on by its rules.
+            WaitFor(() => phone.Got != null);
+            Assert.Equal(("Hello", "+36201111111"), (phone.Got.Message.Text, phone.Got.Message.ToAddress));
+
+            OzRouterDeliveryReport.Instance.ProcessDeliveryReport(phone, new OzDeliveryReport(phone.ID, OzDeliveryReport.DeliveryStatusType.Delivered, "P-" + phone.Got.ID, "ok"));
+            WaitFor(() => sender.Delivered != null);
+            Assert.Equal(task.Message.ID, sender.Delivered.SubmitReference);
+        }
+        finally
+        {
+            client.Disconnect();
+            service.Disconnect();
+        }
     }
 }
