@@ -853,10 +853,17 @@ namespace Ozeki
 
         #region Messaging
 
+        [NonSerialized] private int _batchSize;
+
         /// <summary>
-        /// Messages the messaging power takes from the outbox at once.
+        /// Messages the messaging power takes from the outbox at once: 50 unless the connection
+        /// sets its own. A loaded connection runs no field initializer, so 0 stands for unset.
         /// </summary>
-        public virtual int BatchSize { get; set; } = 50;
+        public virtual int BatchSize
+        {
+            get { return _batchSize > 0 ? _batchSize : 50; }
+            set { _batchSize = value; }
+        }
 
         public virtual int SubmitTimeoutInSec()
         {

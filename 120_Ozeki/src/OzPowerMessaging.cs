@@ -924,6 +924,7 @@ namespace Ozeki
 			switch (SafeIn(task))
 			{
 				case OzProcResult.Accepted:
+				case OzProcResult.Success:
 					ReportSubmitAccepted(task);
 					break;
 				case OzProcResult.Ignored:
