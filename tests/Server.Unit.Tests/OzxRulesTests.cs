@@ -51,16 +51,15 @@ public class OzxRulesTests
     }
 
     // Where the OZX user's messages go on: it takes them under a reference of its own, whose
-    // delivery report the test then gives.
+    // delivery report the test then gives, and answers Success as the HTTP Server connection does.
     class Phone : OzC
     {
         public OzMessageDeliveryTask Got;
         public override OzProcResult In(OzMessageDeliveryTask task)
         {
             OzRouterDeliveryReport.Instance.CreateEntry(this, task, "P-" + task.ID, null);
-            Msg.ReportSubmitAccepted(task, new OzSubmitReport(ID, OzSubmitReport.SubmitStatusType.Submitted, "P-" + task.ID));
             Got = task;
-            return OzProcResult.Rejected;
+            return OzProcResult.Success;
         }
     }
 
