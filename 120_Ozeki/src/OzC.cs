@@ -887,11 +887,11 @@ namespace Ozeki
         #region Messaging
 
         /// <summary>
-        /// Messages the messaging power takes from the outbox at once.
+        /// Messages the messaging power takes from the outbox at once: 50 unless the connection
+        /// sets its own. A loaded connection runs no field initializer, so 0 stands for unset.
         /// </summary>
         public virtual int BatchSize
         {
-            // A connection read back from its store skips the initializers: 0 stands for 50.
             get { return _batchSize > 0 ? _batchSize : 50; }
             set { _batchSize = value; }
         }
