@@ -1,5 +1,4 @@
 using Ozeki.Ext.Business;
-using Ozeki.Ext.System;
 using System;
 using System.Runtime.Serialization;
 

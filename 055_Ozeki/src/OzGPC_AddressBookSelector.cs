@@ -5,6 +5,6 @@ namespace Ozeki
     /// </summary>
     public class OzGPC_AddressBookSelector : OzGPC_ComboBox4ItemManager<OzAddressBook>
     {
-        public OzGPC_AddressBookSelector() : base(OzAddressbookManager.Instance, "", null, null) { }
+        public OzGPC_AddressBookSelector() : base(OzAddressbookManager.Instance, "", (string)null, null) { }
     }
 }

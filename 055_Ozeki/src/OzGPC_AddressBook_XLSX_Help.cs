@@ -1,4 +1,3 @@
-using Ozeki.Ext.System;
 namespace Ozeki
 {
     /// <summary>

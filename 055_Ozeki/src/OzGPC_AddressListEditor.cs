@@ -220,7 +220,7 @@ public class OzGPC_AddressListEditor : OzGPC_List, IInput, IName
 
    private List<string> GetAddressBooks()
    {
-      return OzAddressbookManager.Instance.Select(x => x.Name).Query();
+      return OzAddressbookManager.Instance.Select(x => x.Name);
    }
 
    /// <summary>

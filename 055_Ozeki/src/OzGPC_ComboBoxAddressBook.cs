@@ -10,7 +10,7 @@ namespace Ozeki
         /// Lists the books from the address book manager singleton under the "AddressBook" key.
         /// </summary>
         public OzGPC_ComboBoxAddressBook()
-            : base(OzAddressbookManager.Instance, "AddressBook", null, null)
+            : base(OzAddressbookManager.Instance, "AddressBook", (string)null, null)
         {
         }
     }//OzGPC_ComboBoxAddressBook

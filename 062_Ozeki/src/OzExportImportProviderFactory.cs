@@ -25,7 +25,7 @@ namespace Ozeki
         /// <param name="format">Export/Import format</param>
         /// <param name="header">Export/Import header</param>
         /// <returns></returns>
-        public OzExportImport<T> CreateProvider<T>(string format, string[] header) where T : OzManagedItem
+        public OzExportImport<T> CreateProvider<T>(string format, string[] header = null) where T : OzManagedItem
         {
             // An unknown format returns null, and callers must check for it.
             if (FormatProviders == null || !FormatProviders.TryGetValue(format, out Type type))

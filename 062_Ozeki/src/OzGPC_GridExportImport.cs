@@ -47,7 +47,7 @@ namespace Ozeki
             _ext = fileExtension;
             List<OzExportImportTypes> exports = types.ToList();
             List<OzExportImportTypes> imports = types.ToList();
-            if (mode == OzExportImportMode.All)
+            if (mode == OzExportImportMode.Both)
             {
                 init(exports, imports, grid);
             }

@@ -74,6 +74,20 @@ namespace Ozeki
             return Random.Shared.Next(1, int.MaxValue).ToString(CultureInfo.InvariantCulture);
         }
 
+        /// <summary>
+        /// A random number of the given count of digits with no leading zero, e.g. 7 gives
+        /// "4821093".
+        /// </summary>
+        public static string RandomIntString(int digits)
+        {
+            var sb = new StringBuilder(digits);
+            for (int i = 0; i < digits; i++)
+            {
+                sb.Append((char)('0' + (i == 0 ? Random.Shared.Next(1, 10) : Random.Shared.Next(0, 10))));
+            }
+            return sb.ToString();
+        }
+
         #endregion
 
         #region No-cache link parameter

@@ -684,6 +684,28 @@ namespace Ozeki
         }
 
         /// <summary>
+        /// Whether the browser of the request has not seen the component as it is now; dirty is
+        /// then what it is sent again (GetDirty).
+        /// </summary>
+        public virtual bool IsDirty(OzHttpRequestParams request, out object dirty)
+        {
+            dirty = null;
+            string key = browserKey(request);
+            if (key == null || !tryGetSentVersion(request, key, out int sent) || sent == _version)
+                return false;
+            dirty = GetDirty(request);
+            return dirty != null;
+        }
+
+        /// <summary>
+        /// The component as the browser of the request is sent it again (its HTML).
+        /// </summary>
+        protected object GetDirty(OzHttpRequestParams request)
+        {
+            return EvaluteToString(request);
+        }
+
+        /// <summary>
         /// Called at each poll of a browser: sends what changed since it last saw the component.
         /// </summary>
         public void IndexAjax_UpdateIfNecessary(OzHttpRequestParams r)
@@ -699,10 +721,9 @@ namespace Ozeki
         /// </summary>
         protected virtual void IndexAjax_UpdateIfNeeded(OzHttpRequestParams r)
         {
-            string key = browserKey(r);
-            if (key != null && tryGetSentVersion(r, key, out int sent) && sent != _version)
+            if (IsDirty(r, out object dirty))
             {
-                r.Response?.AddAjaxUpdate(ID, EvaluteToString(r));
+                r.Response?.AddAjaxUpdate(ID, dirty.ToString());
                 sendExecutes(r);
                 return;
             }

@@ -37,6 +37,17 @@ namespace Ozeki
             Target = target;
         }
 
+        /// <summary>
+        /// Sets the link of a hyperlink built without one: its address, what it shows and where it
+        /// opens.
+        /// </summary>
+        protected void Init(string href, OzGPC content, OzTargetPage target)
+        {
+            Href = href;
+            Content = content;
+            Target = target;
+        }
+
         public string Href
         {
             get { return Model?.Href; }

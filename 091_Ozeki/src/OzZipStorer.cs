@@ -26,9 +26,19 @@ namespace Ozeki
             return new OzZipStorer(archive);
         }
 
+        public static OzZipStorer Create(string fileName)
+        {
+            return Create(fileName, null);
+        }
+
         public static OzZipStorer Open(string fileName, FileAccess access)
         {
             return new OzZipStorer(ZipFile.Open(fileName, access == FileAccess.Read ? ZipArchiveMode.Read : ZipArchiveMode.Update));
+        }
+
+        public void AddFile(OzCompression method, string pathName, string fileNameInZip)
+        {
+            AddFile(method, pathName, fileNameInZip, null);
         }
 
         public void AddFile(OzCompression method, string pathName, string fileNameInZip, string comment)

@@ -20,6 +20,12 @@ namespace Ozeki
 
         public OzDesktopShortcut ShortCut;
 
+        /// <summary>
+        /// The consumer an application sets up to write its log (e.g. to a file of its own).
+        /// </summary>
+        [NonSerialized]
+        protected OzLogConsumer LogConsumer;
+
         public virtual string ProductCode
         {
             get

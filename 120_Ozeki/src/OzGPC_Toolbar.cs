@@ -12,6 +12,10 @@ namespace Ozeki
         {
         }
 
+        public OzGPC_Toolbar(OzGPC rightContent) : this(rightContent, null)
+        {
+        }
+
         /// <summary>
         /// image is the application image shown first; with isAppImage it gets the app image
         /// class.

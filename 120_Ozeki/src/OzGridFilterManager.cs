@@ -54,6 +54,76 @@ namespace Ozeki
         }
 
         /// <summary>
+        /// Adds a combo (labelled label) of the distinct values selector reads from the items; choosing
+        /// one lists only the rows with that value, the empty option lists all.
+        /// </summary>
+        public OzGPC_ComboBox AddComboGenericFilter<TValue>(string label, Expression<Func<T, TValue>> selector)
+        {
+            var combo = new OzGPC_ComboBox(label, label);
+            Func<T, TValue> get = selector.Compile();
+            IEnumerable<T> items = (IEnumerable<T>)_grid?.ItemManager ?? Enumerable.Empty<T>();
+            foreach (string value in items.Select(get).Where(x => x != null).Select(x => x.ToString()).Distinct().OrderBy(x => x).ToList())
+            {
+                combo.AddOption(value);
+            }
+            Expression<Func<T, bool>> condition = null;
+            combo.OnInputValueChanged += (sender, e) =>
+            {
+                if (condition != null) Filter.Remove(condition);
+                condition = null;
+                string chosen = e.Item;
+                if (!string.IsNullOrEmpty(chosen))
+                {
+                    condition = x => get(x) != null && get(x).ToString() == chosen;
+                    Filter.Add(condition);
+                }
+                Filter.Start = 0;
+                _grid?.GenerateTable(true);
+            };
+            _grid.Model.FilterForm?.Add(combo);
+            return combo;
+        }
+
+        /// <summary>
+        /// Adds a combo of the values of the enum selector reads; choosing one lists only the rows
+        /// with that value, the empty option (labelled nullOptionText) lists all.
+        /// </summary>
+        public OzGPC_ComboBox_Enum<TEnum?> AddComboEnumFilter<TEnum>(Expression<Func<T, TEnum>> selector, string nullOptionText)
+            where TEnum : struct, Enum
+        {
+            var combo = new OzGPC_ComboBox_Enum<TEnum?>("", null, nullOptionText);
+            Func<T, TEnum> get = selector.Compile();
+            Expression<Func<T, bool>> condition = null;
+            combo.OnInputValueChanged += (sender, e) =>
+            {
+                if (condition != null) Filter.Remove(condition);
+                condition = null;
+                TEnum? chosen = e.Item;
+                if (chosen.HasValue)
+                {
+                    TEnum value = chosen.Value;
+                    condition = x => get(x).Equals(value);
+                    Filter.Add(condition);
+                }
+                Filter.Start = 0;
+                _grid?.GenerateTable(true);
+            };
+            _grid.Model.FilterForm?.Add(combo);
+            return combo;
+        }
+
+        /// <summary>
+        /// Adds a date filter with its label; a change of its date lists the grid again.
+        /// </summary>
+        public OzGridFilterDatetime<T> AddDatetimeFilter(string label, OzGridFilterDatetime<T> filter)
+        {
+            filter.OnFilterChanged += (sender, e) => _grid?.GenerateTable(true);
+            _grid.Model.FilterForm?.Add(new OzGPC_Label(label));
+            _grid.Model.FilterForm?.Add(filter);
+            return filter;
+        }
+
+        /// <summary>
         /// Adds a checkbox filter of type TFilter over the key predicate reads; its changes list the
         /// grid again.
         /// </summary>

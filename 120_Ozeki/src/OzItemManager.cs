@@ -250,7 +250,7 @@ namespace Ozeki
             CallOnLoadCompleted();
         }
 
-        protected void CallOnLoadCompleted()
+        protected virtual void CallOnLoadCompleted()
         {
             OnLoadCompleted?.Invoke(this, EventArgs.Empty);
         }
@@ -277,6 +277,15 @@ namespace Ozeki
             string prefix;
             splitPath(pathAndPrefix, out dir, out prefix);
             MakePersistent(new OzPersistenceFileConfig(dir, prefix));
+        }
+
+        /// <summary>
+        /// Stores the items in files under the application's data folder:
+        /// AppData/&lt;app&gt;/&lt;item type&gt;/&lt;item type&gt;_*.
+        /// </summary>
+        public virtual void MakePersistent(OzApp app)
+        {
+            MakePersistent(AppDataDir, app.NameAsValidFileName, typeof(T).Name, typeof(T).Name + "_");
         }
 
         /// <summary>
@@ -492,6 +501,51 @@ namespace Ozeki
 
         #endregion
 
+        #region Serialized items
+
+        /// <summary>
+        /// The items, each serialized on its own as its file holds it; setting it replaces the
+        /// items with the ones deserialized from the list.
+        /// </summary>
+        public List<byte[]> SerializedItemList
+        {
+            get { return GetSerializedItemList(); }
+            set { SetSerializedItemList(value); }
+        }
+
+        public virtual List<byte[]> GetSerializedItemList(Expression<Func<T, bool>> whereExpression = null)
+        {
+            List<T> items = whereExpression == null ? Select().Query() : Select().Where(whereExpression).Query();
+            return items.Select(x => OzSerialize.Serialize_Env_ToBytes(x)).ToList();
+        }
+
+        /// <summary>
+        /// Adds the items deserialized from the list (an entry that is no T is skipped); with
+        /// clearCurrentList the items held before are removed first.
+        /// </summary>
+        public virtual void SetSerializedItemList(List<byte[]> serializedItems, bool clearCurrentList = true)
+        {
+            if (serializedItems == null)
+            {
+                return;
+            }
+            if (clearCurrentList)
+            {
+                Clear();
+            }
+            foreach (byte[] bytes in serializedItems)
+            {
+                string error;
+                T item = OzSerialize.Deserialize_Env_FromBytes(bytes, false, null, out error) as T;
+                if (item != null)
+                {
+                    Add(item);
+                }
+            }
+        }
+
+        #endregion
+
         #region Find, query
 
         /// <summary>
@@ -589,6 +643,14 @@ namespace Ozeki
         public virtual OzQuery<T> Select()
         {
             return PersistentStorage.Select();
+        }
+
+        /// <summary>
+        /// The selected value of every item (e.g. the names), in the items' order.
+        /// </summary>
+        public List<TResult> Select<TResult>(Expression<Func<T, TResult>> expression)
+        {
+            return Select().Select(expression);
         }
 
         public List<T> SelectItems(OzItemFilter<T> filter)

@@ -112,6 +112,18 @@ namespace Ozeki
         }
 
         /// <summary>
+        /// Creates the power named by its type name (e.g. "OzPowerChat"); null when no such power
+        /// type is loaded.
+        /// </summary>
+        public OzPower CreatePower(string powerTypeName)
+        {
+            Type powerType = OzReflection.FindTypeByNameCached(powerTypeName);
+            if (powerType == null || !typeof(OzPower).IsAssignableFrom(powerType))
+                return null;
+            return CreatePower(powerType);
+        }
+
+        /// <summary>
         /// Creates the power, starts it, and saves the owner so the power stays installed. The
         /// caller may hand over power objects it has already set up (e.g. a webhook power with
         /// its URL): these are installed instead of new ones, for the power and its dependencies.

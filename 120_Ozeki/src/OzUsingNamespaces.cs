@@ -51,8 +51,10 @@ namespace Ozeki.Ext.Services.Installer { }
 namespace Ozeki.Ext.Tasks { }
 namespace Ozeki.Ext.Trayicon { }
 namespace Ozeki.Ext.Xlsx { }
+namespace Ozeki.Extension.Business { }
 namespace Ozeki.Extensions { }
 namespace Ozeki.Framework.Logic { }
+namespace Ozeki.GPC { }
 namespace Ozeki.GPCCore { }
 namespace Ozeki.GPCServerComponents { }
 namespace Ozeki.GUI.Common { }

@@ -8,7 +8,7 @@ namespace Ozeki
 {
     public class Page_Scheduler_Calendar : Page_Calendar
     {
-        public Page_Scheduler_Calendar() : base(OzCalendarDayTypeManager_TaskScheduler.Instance, OzCalendarDayManager_TaskScheduler.Instance, CalendarPageMode.FullVacations) { }
+        public Page_Scheduler_Calendar() : base(OzCalendarDayTypeManager_TaskScheduler.Instance, OzCalendarDayManager_TaskScheduler.Instance) { }
     }
 
 

@@ -20,7 +20,7 @@ namespace Ozeki
         OzGPC_TabItem createTabPage_RepatedTasks()
         {
             var gwf = (OzGPC_GWF<OzRepeatedTask>)(OzRepeatedTaskManager.Instance.Admin() as object);
-            OzGPC_GridExportImport<OzRepeatedTask> imp = new OzGPC_GridExportImport<OzRepeatedTask>(gwf.Grid, OzExportImportMode.EditAll, ".ozscrts", new OzExportImportTypes[1]);
+            OzGPC_GridExportImport<OzRepeatedTask> imp = new OzGPC_GridExportImport<OzRepeatedTask>(gwf.Grid, OzExportImportMode.Both, ".ozscrts", new OzExportImportTypes[1]);
             gwf.Grid.Model.ExportImport = imp;
             return new OzGPC_TabItem("Repeated task", gwf);
         }
@@ -28,7 +28,7 @@ namespace Ozeki
         OzGPC_TabItem createTabPage_OneTimeTasks()
         {
             var gwf = (OzGPC_GWF<OzOneTimeTask>)(OzOneTimeTaskManager.Instance.Admin() as object);
-            OzGPC_GridExportImport<OzOneTimeTask> imp = new OzGPC_GridExportImport<OzOneTimeTask>(gwf.Grid, OzExportImportMode.EditAll, ".ozscots", new OzExportImportTypes[1]);
+            OzGPC_GridExportImport<OzOneTimeTask> imp = new OzGPC_GridExportImport<OzOneTimeTask>(gwf.Grid, OzExportImportMode.Both, ".ozscots", new OzExportImportTypes[1]);
             gwf.Grid.Model.ExportImport = imp;
             return new OzGPC_TabItem("One time task", gwf);
         }

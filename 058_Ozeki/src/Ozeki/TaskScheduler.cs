@@ -24,7 +24,7 @@ namespace Ozeki
         public override string Name { get { return base.Name; } set { base.Name = value; } }
 
         [DataMember]
-        [OzA_Form("To connection", Type = typeof(Ozeki.GPC.OzGPC_TextBox), CSSStyle = "width: 250px", GroupBox = "Message", TabPage = "General", Nullable = true, Description = "When the time is appropriate the following message will be sent to the selected connection.")]
+        [OzA_Form("To connection", Type = typeof(OzGPC_TextBox), CSSStyle = "width: 250px", GroupBox = "Message", TabPage = "General", Nullable = true, Description = "When the time is appropriate the following message will be sent to the selected connection.")]
         [OzA_Export("ToConnection", 2), OzA_List("To connection")]
         public string ToConnection { get; set; }
 
@@ -35,14 +35,14 @@ namespace Ozeki
         public string ToAddress { get; set; }
 
         [DataMember]
-        [OzA_Form("Message text", TabPage = "General", GroupBox = "Message", Type = typeof(Ozeki.GPC.OzGPC_TextArea), InitParameters = new object[] { "", "", "", 4, 32 }, LabelPosition = Ozeki.GPC.OzA.LabelPosition.Above, CSSStyle = "width: 250px")]
+        [OzA_Form("Message text", TabPage = "General", GroupBox = "Message", Type = typeof(OzGPC_TextArea), InitParameters = new object[] { "", "", "", 4, 32 }, LabelPosition = OzA.LabelPosition.Above, CSSStyle = "width: 250px")]
         [OzA_Export("MessageText", 4), OzA_List("Message text")]
         public string MessageText { get; set; }
 
         [DataMember]
         [OzA_List("Time stamp")]
         [OzA_Export("Timestamp", 5)]
-        [OzA_Form("Time stamp", Type = typeof(Ozeki.GPC.OzGPC_DateTimePicker), GroupBox = "Date", TabPage = "General", Description = "Execute this task at")]
+        [OzA_Form("Time stamp", Type = typeof(OzGPC_DateTimePicker), GroupBox = "Date", TabPage = "General", Description = "Execute this task at")]
         public DateTime TimeStamp { get; set; }
 
         public OzOneTimeTask()
