@@ -57,6 +57,24 @@ public class OzAddressbookManager : OzItemManager<OzAddressBook>
    }
 
    /// <summary>
+   /// Each book keeps its contacts in a folder of its own (OzAddressBook.MakePersistent), where
+   /// they are stored from the time the book is added and loaded again with the book.
+   /// </summary>
+   public override void CallOnItemsLoaded(IEnumerable<OzAddressBook> items)
+   {
+      foreach (OzAddressBook adbook in items)
+         adbook.MakePersistent(OzAppAddressBook.Instance);
+
+      base.CallOnItemsLoaded(items);
+   }
+
+   protected override void CallOnItemAdded(OzAddressBook item)
+   {
+      item.MakePersistent(OzAppAddressBook.Instance);
+      base.CallOnItemAdded(item);
+   }
+
+   /// <summary>
    /// Lazy singleton with double-checked locking, so concurrent first access creates only one
    /// instance.
    /// </summary>

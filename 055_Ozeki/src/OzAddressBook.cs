@@ -380,6 +380,7 @@ namespace Ozeki
         private void Init()
         {
             this.LogSource = OzFeatureAddressBook.Instance.LogSource;
+            this.AddConstraint(new OzConstraint_AddressBookLimit());
         }
 
         #endregion

@@ -142,7 +142,7 @@ namespace Ozeki
 
 
 
-            this.AppSitemap.AddChildType("Home", typeof(Page_Addressbook_Home), OzVisibility.Visible);
+            this.AppSitemap.AddChildTypeWithInitParam("Home", typeof(Page_Addressbook_Home), new object[] { true }, OzVisibility.Visible);
             this.AppSitemap.AddChildTypeWithInitParam(PageName_AddressBookAbout, typeof(Page_About), new OzAppAddressBook[] { this }, OzVisibility.Hidden);
             // The toolbar's "Export" key links here, so the page name must stay in step with it.
             this.AppSitemap.AddChildType(PageName_AddressBookExport, typeof(Page_AddressbookExport), OzVisibility.Visible);

@@ -13,8 +13,7 @@ namespace Ozeki
         {
         }
         /// <summary>
-        /// The add is allowed only while the item count is below MaxValue; since MaxValue is
-        /// int.MaxValue, this is false only once Count reaches int.MaxValue.
+        /// The add is allowed only while the item count is below MaxValue.
         /// </summary>
         public override bool Add(OzContact item)
         {
@@ -22,11 +21,21 @@ namespace Ozeki
         }
 
         /// <summary>
-        /// Always returns int.MaxValue; ReturnValue is not called here.
+        /// The limit the program's license gives (see ReturnValue): the state of its best license
+        /// and the address limitation (ADR) that license holds, if any.
         /// </summary>
         public int MaxValue()
         {
-            return int.MaxValue;
+            OzLicenseCodeManager licenses = OzLicenseCodeManager.Instance;
+            OzLicenseCode code = licenses.GetBestLicenseCode(ProgramSettings.ProductCode);
+            OzLimitation limitation = null;
+            string value;
+            if (code != null && code.Limitations.TryGetValue(OzLimitationAddressLimit.GetShortCode, out value))
+            {
+                limitation = new OzLimitationAddressLimit();
+                limitation.SetValue(value);
+            }
+            return ReturnValue(licenses.GetLicenseState(ProgramSettings.ProductCode), limitation);
         }
 
         /// <summary>

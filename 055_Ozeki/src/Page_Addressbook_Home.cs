@@ -27,6 +27,15 @@ namespace Ozeki
         }
 
         /// <summary>
+        /// With useGlobalAddressBook the page lists the books every part reaches (routing, export)
+        /// instead of the user's own.
+        /// </summary>
+        public Page_Addressbook_Home(bool useGlobalAddressBook)
+        {
+            UseGlobalAddressBook = useGlobalAddressBook;
+        }
+
+        /// <summary>
         /// Rebuilds the whole page for the current user, so it runs again on every user switch.
         /// </summary>
         private void displayAddressBook()
@@ -293,14 +302,14 @@ namespace Ozeki
         /// The page is rebuilt whenever the session's user differs from the one last shown, so one
         /// page instance can serve several users in turn.
         /// </summary>
-        public override OzHttpRespPage Index(OzHttpRequestParams r)
+        public override void IndexB(OzHttpRequestParams r)
         {
             if (r.Session.UserID != _currentUserID)
             {
                 switchUser(r.Session.UserID);
             }
 
-            return base.Index(r);
+            base.IndexB(r);
         }
 
 

@@ -26,14 +26,17 @@ namespace Ozeki
         }
 
         /// <summary>
-        /// The base constructor calls this before the root is known; it adds nothing then.
+        /// The base constructor calls this before the root is known; it adds nothing then. The
+        /// items are placed by their path below the root (an application's own sitemap node as
+        /// root gives "File/Home", not "Scheduler/File/Home").
         /// </summary>
         protected override void CreateMenu(OzHttpRequestParams requestParams = null)
         {
             if (_root == null)
                 return;
+            string rootPrefix = _root.GetBreadCrumb() + "/";
             foreach (OzGSN item in _root.Children.ToArray())
-                Add(item, requestParams);
+                Add(item, requestParams, rootPrefix);
         }
     }
 }
