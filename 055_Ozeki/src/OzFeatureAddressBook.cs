@@ -10,6 +10,8 @@ namespace Ozeki
     public class OzFeatureAddressBook : OzFeature
     {
         public const string PageName_Addressbooks = "Addressbook";
+        public const string PageName_ContactDetails = "ContactDetails";
+        public const string IDName_Contact = "ContactID";
         public string PageName_AddressBookDetails
         {
             get
@@ -88,6 +90,14 @@ namespace Ozeki
             // the create page.
             OzEntityDescription.Create(typeof(OzAddressBook)).TypeSelector = typeof(OzGPC_EntityTypeSelector_AddressBook);
             OzEntityDescription.Create(typeof(OzAddressBookWithAttachment)).TypeSelector = typeof(OzGPC_EntityTypeSelector_AddressBook_Import);
+            // Details pages of books and contacts: a book is named by "id" in their links, a
+            // contact by "ContactID"; the book manager is not named (it is the only one).
+            OzEntityDescription.Create(typeof(OzAddressBook)).DetailsPageName = "AddressBookDetails";
+            OzEntityDescription.Create(typeof(OzContact)).DetailsPageName = PageName_ContactDetails;
+            OzEntityDescription.Create(typeof(OzContact)).IDName = IDName_Contact;
+            OzEntityDescription.Create(typeof(OzContactDialer)).DetailsPageName = PageName_ContactDetails;
+            OzEntityDescription.Create(typeof(OzContactDialer)).IDName = IDName_Contact;
+            OzEntityDescription.Create(typeof(OzAddressbookManager)).IDName = null;
         }
         #endregion
     }

@@ -252,6 +252,10 @@ namespace Ozeki
             ExecuteInAllBrowsers("var c=document.getElementById(" + System.Text.Json.JsonSerializer.Serialize(ID) + ");if(c){c.selectedIndex=" + index + ";}");
         }
 
+        /// <summary>
+        /// Selects the option and takes its value. A subclass whose value setter selects the
+        /// option of the value again (as the item manager combo does) only marks it then.
+        /// </summary>
         public void SetSelectedOption(int index)
         {
             List<OzGPC_Option> options = Options;
@@ -265,9 +269,20 @@ namespace Ozeki
                         selected = options[i];
                 }
             }
-            if (selected != null)
+            if (selected == null || _selectingValue)
+                return;
+            _selectingValue = true;
+            try
+            {
                 SelectValue(selected);
+            }
+            finally
+            {
+                _selectingValue = false;
+            }
         }
+
+        private bool _selectingValue;
 
         /// <summary>
         /// Takes the value of the chosen option.

@@ -21,7 +21,9 @@ namespace Ozeki
         public override OzGPC GetFormForInsert(OzHttpRequestParams request, Type t, bool isrefresh = true)
         {
             Type type = t ?? _baseType;
-            if (TypeSelectorType == null)
+            // The selector offers the kinds of the base type; a kind asked for by name gets its
+            // form at once.
+            if (TypeSelectorType == null || type != _baseType)
                 return base.GetFormForInsert(request, type, isrefresh);
 
             disposeSelector();
@@ -29,6 +31,7 @@ namespace Ozeki
             if (_selector == null)
                 return base.GetFormForInsert(request, type, isrefresh);
 
+            _selector.InitGPC();
             _selector.OnTypeSelected += selector_OnTypeSelected;
             _container = new OzGPC_Container(_selector);
             return _container;
