@@ -15,8 +15,10 @@ namespace Ozeki
     public class OzContactDetail : OzManagedItem
     {
         /// <summary>
-        /// The value of the detail (e.g. the phone number).
+        /// The value of the detail (e.g. the phone number). It is stored as this class's member,
+        /// as the serializer leaves out the overrides the detail kinds declare.
         /// </summary>
+        [DataMember]
         public virtual string DataValue { get; set; }
 
         /// <summary>

@@ -1,0 +1,124 @@
+using System.Reflection;
+using Ozeki;
+using Xunit;
+
+namespace Server.Unit.Tests;
+
+public class AddressBookAndSchedulerRulesTests
+{
+    [Fact]
+    public void ContactsComeBackFromTheBooksFolderWithTheirNumbers()
+    {
+        string dir = Path.Combine(Path.GetTempPath(), "oz-abook-" + Guid.NewGuid().ToString("N"));
+        try
+        {
+            var book = new OzAddressBook_Standard { Name = "VIP" };
+            book.MakePersistent(new OzPersistenceFileConfig(dir, "abook_"));
+            book.Add(new OzContact { Name = "Alice", PhoneNumber = "+36201111111" });
+            var bob = new OzContact { Name = "Bob" };
+            book.Add(bob);
+            bob.Email = "bob@example.com"; // a detail added later is stored with the contact too
+
+            // What a restart does: a book read back and made persistent on its folder.
+            var again = new OzAddressBook_Standard { Name = "VIP" };
+            again.MakePersistent(new OzPersistenceFileConfig(dir, "abook_"));
+            var contacts = again.Select().Query().OrderBy(c => c.Name).ToList();
+
+            Assert.Equal(new[] { "Alice", "Bob" }, contacts.Select(c => c.Name));
+            Assert.Equal("+36201111111", contacts[0].PhoneNumber);
+            Assert.Equal("bob@example.com", contacts[1].Email);
+        }
+        finally
+        {
+            try { Directory.Delete(dir, true); } catch { }
+        }
+    }
+
+    [Fact]
+    public void ContactNeedsANameAndAPhoneNumberOrAddressOfTheRightForm()
+    {
+        Assert.True(Valid(nameof(OzContact.Name), "Alice"));
+        Assert.False(Valid(nameof(OzContact.Name), ""));
+        Assert.True(Valid(nameof(OzContact.PhoneNumber), "+36 (20) 111-1111"));
+        Assert.True(Valid(nameof(OzContact.PhoneNumber), ""));
+        Assert.False(Valid(nameof(OzContact.PhoneNumber), "12a"));
+        Assert.True(Valid(nameof(OzContact.Email), ""));
+        Assert.False(Valid(nameof(OzContact.Email), "alice"));
+    }
+
+    private static bool Valid(string property, string value)
+    {
+        var attribute = typeof(OzContact).GetProperty(property).GetCustomAttribute<OzA_Validator>();
+        var validator = (OzValidator)Activator.CreateInstance(attribute.Type);
+        return validator.IsValid(null, null, value, out _);
+    }
+
+    [Fact]
+    public void WithoutALicenseABookTakesTenContacts()
+    {
+        string dir = Path.Combine(Path.GetTempPath(), "oz-licenses-" + Guid.NewGuid().ToString("N"));
+        FieldInfo instance = typeof(OzLicenseCodeManager).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static);
+        object saved = instance.GetValue(null);
+        try
+        {
+            instance.SetValue(null, OzLicenseCodeManager.CreateInstance(dir));
+            var book = new OzAddressBook_Standard { Name = "Limited" };
+            for (int i = 1; i <= 10; i++)
+                Assert.True(book.TryAdd(new OzContact { Name = "c" + i }, out _));
+
+            Assert.False(book.TryAdd(new OzContact { Name = "c11" }, out string error));
+            Assert.Contains(nameof(OzConstraint_AddressBookLimit), error);
+            Assert.Equal(10, book.Count);
+        }
+        finally
+        {
+            instance.SetValue(null, saved);
+            try { Directory.Delete(dir, true); } catch { }
+        }
+    }
+
+    [Fact]
+    public void RepeatedTaskSendsOnceInTheFirstOfItsMinutesThatCameDue()
+    {
+        var sent = new List<OzMessage>();
+        OzPowerMessaging messaging = OzAppScheduler.Instance.Msg ?? OzAppScheduler.Instance.PowerHost.CreatePower<OzPowerMessaging>();
+        EventHandler<OzEventArgs<OzMessageDeliveryTask, OzRefBool>> capture = (s, e) => { sent.Add(e.Item1.Message); e.Item2.Value = true; };
+        messaging.OnSubmitRequest += capture;
+        try
+        {
+            var task = new OzRepeatedTask
+            {
+                Name = "ping", ToConnection = "sms1", MessageText = "ping",
+                Minutes = new OzStringList { "1", "3" }, Hours = new OzStringList(), DayOfMonth = new OzStringList(),
+                Months = new OzStringList(), DayOfWeek = new OzStringList()
+            };
+            var ten = new DateTime(2030, 1, 7, 10, 0, 0);
+
+            task.Execute(ten, ten.AddMinutes(5)); // minutes 1 and 3 came due: sent once, at 10:01
+            Assert.Single(sent);
+            Assert.Equal("2030.01.07 10:01", task.LastExecutionTime);
+            Assert.Equal(("sms1", "ping"), (sent[0].ToConnection, sent[0].Text));
+            Assert.Equal(OzAppScheduler.Instance.ID, sent[0].FromConnection);
+
+            task.Execute(ten.AddMinutes(1), ten.AddMinutes(2)); // the same minute again
+            task.Execute(ten.AddMinutes(5), ten.AddMinutes(10)); // none of its minutes
+            Assert.Single(sent);
+
+            task.Hours.Add("11"); // other hours do not fire
+            task.Execute(ten.AddMinutes(3), ten.AddMinutes(4));
+            Assert.Single(sent);
+
+            task.Minutes.Clear(); // no minutes named: every minute of 11 o'clock
+            task.Execute(ten.AddHours(1), ten.AddHours(1).AddMinutes(1));
+            Assert.Equal(2, sent.Count);
+
+            task.Enabled = false;
+            task.Execute(ten.AddHours(1).AddMinutes(2), ten.AddHours(1).AddMinutes(3));
+            Assert.Equal(2, sent.Count);
+        }
+        finally
+        {
+            messaging.OnSubmitRequest -= capture;
+        }
+    }
+}
