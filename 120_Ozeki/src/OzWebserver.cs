@@ -17,10 +17,22 @@ namespace Ozeki
         [DataMember]
         public OzConf_WebServer Conf_WebServer { get; set; }
 
-        private readonly List<OzHttpRequestFilter> _filters = new List<OzHttpRequestFilter>();
-        private readonly List<IOzHttpListener> _listeners = new List<IOzHttpListener>();
-        private readonly List<OzPortHandler> _ports = new List<OzPortHandler>();
+        private List<OzHttpRequestFilter> _filters = new List<OzHttpRequestFilter>();
+        private List<IOzHttpListener> _listeners = new List<IOzHttpListener>();
+        private List<OzPortHandler> _ports = new List<OzPortHandler>();
         private bool _listenerEnabled = true;
+
+        /// <summary>
+        /// A service read back from its store runs no field initializer: its runtime lists are made here.
+        /// </summary>
+        protected override void OnDeserialized()
+        {
+            base.OnDeserialized();
+            _filters = new List<OzHttpRequestFilter>();
+            _listeners = new List<IOzHttpListener>();
+            _ports = new List<OzPortHandler>();
+            _listenerEnabled = true;
+        }
 
         protected override void PerformLoadedOrCreated(OzCreateAction createAction)
         {

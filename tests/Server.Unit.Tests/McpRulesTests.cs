@@ -128,4 +128,30 @@ public class McpRulesTests
         Assert.Equal(id, arrived.Message.ID);
         Assert.Equal("Hello", arrived.Message.Text);
     }
+
+    [Fact]
+    public async Task AnMcpServerReadBackFromItsStoreListensAgain()
+    {
+        OzFeatureBackground.Instance.Start();
+        var tcp = new TcpListener(IPAddress.Loopback, 0);
+        tcp.Start();
+        int port = ((IPEndPoint)tcp.LocalEndpoint).Port;
+        tcp.Stop();
+        var stored = new OzSrv_Mcp();
+        stored.Conf_WebServer.HttpPort = port;
+        stored.Conf_WebServer.HttpsPortEnabled = false;
+        var service = (OzSrv_Mcp)OzSerialize.Deserialize_Env_FromBytes(OzSerialize.Serialize_Env_ToBytes(stored), false, null, out _);
+
+        service.Connect();
+        for (int i = 0; i < 50 && service.ConnectionState != OzConnectionState.Connected; i++)
+            await Task.Delay(100);
+        try
+        {
+            Assert.Equal(OzConnectionState.Connected, service.ConnectionState);
+        }
+        finally
+        {
+            service.Disconnect();
+        }
+    }
 }
