@@ -82,7 +82,7 @@ public class SerialPortTests
         string id(string pattern) => Regex.Match(html, pattern).Groups[1].Value;
         string port = id("id=\"(gpc\\d+)\"[^>]*class=\"ComboBox SerialPortComboEditable\"");
         string speed = id("id=\"(gpc\\d+)\" name=\"PortSpeed\"");
-        string connect = id("id=\"(gpc\\d+)\"[^>]*>Connect<"), send = id("id=\"(gpc\\d+)\"[^>]*>Send<");
+        string connect = id("id=\"(gpc\\d+)\"[^>]*>Connect<"), send = id("id=\"(gpc\\d+)\"[^>]*>Send<"), disconnect = id("id=\"(gpc\\d+)\"[^>]*>Disconnect<");
         string output = id("<textarea id=\"(gpc\\d+)\"[^>]*name=\"PortInput\""), input = id("<textarea id=\"(gpc\\d+)\"[^>]*name=\"TextAreaDataIn\"");
         async Task<List<Dictionary<string, string>>> act(string query) => JsonSerializer.Deserialize<List<Dictionary<string, string>>>(
             await (await _server.GetAsync("Terminal/?a=Home&mode=AjaxUpdate&browsertabid=T1&" + query, admin)).Content.ReadAsStringAsync());
@@ -90,6 +90,9 @@ public class SerialPortTests
         await act($"id={speed}&ca=OnBlur&selectedValue=9600&selectedIndex=9");
         await act($"id={port}&ca=OnBlur&selectedValue=%2Fdev%2FttyUSB93&selectedIndex=0");
         await act($"id={connect}&ca=OnClick");
+        // The port opens in the background; the user types once the Disconnect button comes on.
+        for (int i = 0; i < 20 && !(await act("tick=1")).Any(x => x.GetValueOrDefault("id") == disconnect); i++)
+            await Task.Delay(250);
         await act($"id={output}&ca=OnBlur&Text=HELLO");
         await act($"id={send}&ca=OnClick");
 
