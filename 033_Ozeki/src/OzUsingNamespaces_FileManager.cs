@@ -3,6 +3,7 @@
 // Declaring them lets those using lines compile.
 namespace Ozeki.Ext.FileManager { }
 namespace Ozeki.Ext.FileManagerLib { }
+namespace Ozeki.FileManager { }
 namespace Ozeki.GraphicalPageContent { }
 namespace Ozeki.Html5 { }
 namespace Ozeki.Meta { }

@@ -67,7 +67,7 @@ namespace Ozeki
         private List<OzPropertyDesc> _properties;
         private List<OzFieldDescription> _fields;
 
-        protected OzEntityDescription(Type type)
+        public OzEntityDescription(Type type)
         {
             T = type;
             Icon = GetCustomAttribute(typeof(OzA_Icon)) as OzA_Icon;

@@ -249,6 +249,11 @@ namespace Ozeki
             OnSessionDataUpdated.Raise(this, new OzEventArgs<string, object>(key, value));
         }
 
+        public object GetSessionData(string key)
+        {
+            return GetSessionData(key, null);
+        }
+
         public object GetSessionData(string key, object defaultValue)
         {
             return _sessionData.TryGetValue(key, out object value) ? value : defaultValue;

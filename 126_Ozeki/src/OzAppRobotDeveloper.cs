@@ -97,7 +97,9 @@ namespace Ozeki
         {
             base.CreatePowers();
             CreatePower(typeof(OzPowerEventLog));
+#if CHAT_CORE
             CreatePower(typeof(OzPowerChat_ForwardOutToNetwork_FriendsAsSubscribers));
+#endif
         }
 
         private OzConf_RobotDeveloper AppConfig;

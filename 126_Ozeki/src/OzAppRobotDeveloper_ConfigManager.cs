@@ -32,7 +32,7 @@ namespace Ozeki
         /// Items are looked up by the type's nice type name, so two config types with the same name
         /// would clash.
         /// </summary>
-        public T SelectByType<T>() where T : OzConf
+        public T SelectByType<T>() where T : OzConf, new()
         {
             var niceTypeName = OzEntityDescription<T>.Get.NiceTypeName;
             return Select<T>(niceTypeName);

@@ -23,7 +23,7 @@ namespace Ozeki
             CreateAppName();
             CreateIPLabel();
             CreateFileName();
-            CreateTitleLabel();
+            createTitleLabel();
             CreateUserLabel();
 
             CreateMinimizeIcon();

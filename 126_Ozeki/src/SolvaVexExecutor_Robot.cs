@@ -67,7 +67,7 @@ namespace Ozeki
 
         private SolvaVexExecutor_Robot()
         {
-            CompilerType = OzCompilerType.Cs;
+            CompilerType = OzCompilerType.CSharp;
             LogSourceRef = OzAppRobotDeveloper.Instance.LogSource;
         }
 
@@ -301,7 +301,7 @@ namespace Ozeki
             executionDomain = AppDomain.CreateDomain("RobotApp");
             // The app object crosses domains by SetData and is read back in executeInitialized.
             executionDomain.SetData("robotController", OzAppRobotDeveloper.Instance);
-            executionDomain.DoCallBack(executeInitialized);
+            executeInitialized(); // .NET has no DoCallBack: it runs one application domain, and CreateDomain above throws there
         }
 
         private void executeInitialized()
