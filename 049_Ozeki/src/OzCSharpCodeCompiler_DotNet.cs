@@ -140,7 +140,7 @@ namespace Ozeki
 
                 // The provider language name comes from the compiler type's nice-name attribute,
                 // for example "CSharp" or "VisualBasic".
-                var codeProv = CodeDomProvider.CreateProvider(OzA_NiceTypeName.Get(type));
+                var codeProv = OzRoslynCodeProvider.CreateProvider(OzA_NiceTypeName.Get(type));
                 if (additionalSources == null)
                     additionalSources = new List<string>();
                 var primarySource = codeProvider.BuildCode(primarySourceCode);

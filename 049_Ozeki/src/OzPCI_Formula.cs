@@ -46,6 +46,17 @@ namespace Ozeki
         }
 
         /// <summary>
+        /// The formula runs on the message and its result becomes the message text; a compile or
+        /// run error's message comes back in its place (see OzCSharpCodeCompiler.CompileAndRun).
+        /// </summary>
+        public override bool Process(OzMessage message, out OzRoutingModifier_ResultType result)
+        {
+            message.Text = new OzCSharpCodeProvider_Formula().CompileAndRun(message, CodeEditor);
+            result = OzRoutingModifier_ResultType.Accept;
+            return true;
+        }
+
+        /// <summary>
         /// Deserialization through DataContract skips constructors, so a loaded instance gets only
         /// the stored value.
         /// </summary>

@@ -189,10 +189,10 @@ namespace Ozeki
             switch (CompilerType)
             {
                 case OzCompilerType.CSharp:
-                    return "using Message = Ozeki.OzMessage;";
+                    return "using Message = Ozeki.OzMessage;" + Environment.NewLine + "#line 1" + Environment.NewLine; // errors tell the lines of the user's code
                 case OzCompilerType.VisualBasic:
                 default:
-                    return "Imports Message = Ozeki.OzMessage";
+                    return "Imports Message = Ozeki.OzMessage : "; // on the first line of the user's code, so errors tell its lines
             }
         }
 
@@ -270,7 +270,7 @@ namespace Ozeki
         string injectMessageAlias(string source)
         {
             StringBuilder sb = new StringBuilder();
-            sb.AppendLine(GetMessageAlias());
+            sb.Append(GetMessageAlias());
             sb.AppendLine(source);
             return sb.ToString();
         }

@@ -1,0 +1,119 @@
+using System.Collections.Concurrent;
+using Ozeki;
+using Xunit;
+
+namespace Server.Unit.Tests;
+
+// C# and Visual Basic scripts (049) and the Robot Developer (126), compiled by Roslyn.
+[Collection("Connection manager")]
+public class ScriptRulesTests
+{
+    public ScriptRulesTests()
+    {
+        new Loader_Compiler().CreateTypes(null);
+    }
+
+    // The admin's C# script connection with its default script: a message routed to it is
+    // logged by the script and answered to its sender.
+    [Theory]
+    [InlineData(typeof(OzC_ASP_CSharp))]
+    [InlineData(typeof(OzC_ASP_VisualBasic))]
+    public void ScriptConnectionRepliesToTheSender(Type type)
+    {
+        var script = (OzC_ASP_CSharp)Activator.CreateInstance(type);
+        script.Name = "autoreply_" + type.Name;
+        script.Start();
+        var sent = new BlockingCollection<OzMessage>();
+        script.Msg.RegisterOutInterceptor(new OzMessageInterceptor("test", t => { sent.Add(t.Message); return true; }));
+
+        script.Connect();
+        Assert.Equal(OzConnectionState.Connected, script.ConnectionState);
+        script.In(new OzMessageDeliveryTask(new OzMessage("tester@localhost", "+3611", script.ID, "+3622", "ping")));
+
+        Assert.True(sent.TryTake(out var reply, 20000));
+        Assert.Equal("Thank you for the message!", reply.Text);
+        Assert.Equal("tester@localhost", reply.ToConnection);
+        Assert.Equal("+3611", reply.ToAddress);
+        script.Disconnect();
+    }
+
+    // A script that does not compile leaves the connection disconnected and logs the error.
+    [Fact]
+    public void ScriptWithErrorsDoesNotConnect()
+    {
+        var script = new OzC_ASP_CSharp { Name = "broken" };
+        script.ConnectionConfig.Script = "namespace Ozeki { public class Program { public void Receive(Message msg) { Reply(msg, 1 +); } } }";
+        script.Connect();
+        Assert.NotEqual(OzConnectionState.Connected, script.ConnectionState);
+    }
+
+    // A Visual Basic error is told at its line in the user's code (the program's own Imports
+    // line stands before it).
+    [Fact]
+    public void VisualBasicErrorsTellTheUsersLine()
+    {
+        var executor = new SolvaVexExecutorOzeki { CompilerType = OzCompilerType.VisualBasic };
+        executor.Compile("Namespace Ozeki\n    Public Class Program\n        Public Sub Receive(ByVal msg As Message)\n            Log(msg.Txt)\n        End Sub\n    End Class\nEnd Namespace", null, out var errors);
+        Assert.Contains(errors, e => e.Contains("(4,") && e.Contains("BC30456"));
+    }
+
+    // The Formula modifier of a route sets the message text to what its C# code returns.
+    [Fact]
+    public void FormulaModifierChangesTheMessage()
+    {
+        var formula = new OzPCI_Formula { CodeEditor = "return msg.Text.ToUpper() + \" from \" + msg.FromAddress;" };
+        Assert.True(formula.ShouldApply());
+        var msg = new OzMessage("a@localhost", "+1", "b@localhost", "+2", "hello");
+
+        formula.Process(msg, out var result);
+
+        Assert.Equal(OzRoutingModifier_ResultType.Accept, result);
+        Assert.Equal("HELLO from +1", msg.Text);
+    }
+
+    // "Check syntax" of the formula: nothing on success, the compiler's errors on failure.
+    [Fact]
+    public void FormulaSyntaxCheckReportsErrors()
+    {
+        var provider = new OzCSharpCodeProvider_Formula();
+        provider.Compile("return msg.Text;", out var ok);
+        Assert.Null(ok);
+
+        provider.Compile("return msg.Txt;", out var errors);
+        Assert.Contains(errors, e => e.Contains("CS1061") && e.Contains("Txt"));
+    }
+
+    // Robot Developer: the user's program compiles, runs, and its Log shows among the events;
+    // a syntax error is shown with the line it is on in the user's code.
+    [Fact]
+    public void RobotProgramCompilesRunsAndReportsErrorLines()
+    {
+        OzAppRobotDeveloper.Instance.Start();
+        var robot = SolvaVexExecutor_Robot.Instance;
+        var events = new ConcurrentQueue<string>();
+        var errors = new ConcurrentQueue<string>();
+        EventHandler<OzEventArgs<List<string>>> onEvents = (s, e) => e.Item.ForEach(events.Enqueue);
+        EventHandler<OzEventArgs<List<string>>> onErrors = (s, e) => e.Item.ForEach(errors.Enqueue);
+        robot.OnDisplayEvents += onEvents;
+        robot.OnDisplayErrors += onErrors;
+        string file = Path.Combine(Path.GetTempPath(), "robot_" + Guid.NewGuid().ToString("N") + ".cs");
+        try
+        {
+            robot.Run("using System;\nnamespace Ozeki\n{\n    public class Program\n    {\n        public void Start()\n        {\n            Log(\"hi\");\n        }\n    }\n}\n", file);
+            Assert.Contains("*** Log: hi", events);
+            Assert.Empty(errors);
+            Assert.True(File.Exists(file));
+
+            robot.Compile("using System;\nnamespace Ozeki\n{\n    public class Program\n    {\n        public void Start()\n        {\n            Log(\"hi\")\n        }\n    }\n}\n", file, out var compileErrors);
+            Assert.Contains(compileErrors, e => e.Contains("(8,") && e.Contains("CS1002"));
+            Assert.Equal(compileErrors, errors);
+        }
+        finally
+        {
+            robot.Stop();
+            robot.OnDisplayEvents -= onEvents;
+            robot.OnDisplayErrors -= onErrors;
+            File.Delete(file);
+        }
+    }
+}
