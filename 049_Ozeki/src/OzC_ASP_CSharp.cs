@@ -224,6 +224,7 @@ namespace Ozeki
 		/// <summary>
 		/// Contains the script to execute when a message arrives.
 		/// </summary>
+		[OzA_Form("ConnectionConfig")]
 		public OzConf_C_ASP_CSharp ConnectionConfig
 		{
 			get

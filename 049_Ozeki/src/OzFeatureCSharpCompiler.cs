@@ -17,6 +17,9 @@ namespace Ozeki
             OzTypeSelector_Reg<OzRoutingModifier>.RegisterType(typeof(OzPCI_Formula));
             OzTypeSelector_Reg<IOzSMSApplication>.RegisterType(typeof(OzC_ASP_CSharp));
 			OzTypeSelector_Reg<IOzSMSApplication>.RegisterType(typeof(OzC_ASP_VisualBasic));
+            // Also offered in the Control Panel's connection type list.
+            OzTypeSelector_Reg<OzC>.RegisterType(typeof(OzC_ASP_CSharp));
+            OzTypeSelector_Reg<OzC>.RegisterType(typeof(OzC_ASP_VisualBasic));
         }
 
         protected override void DoInitialize()

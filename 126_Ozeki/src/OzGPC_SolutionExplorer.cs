@@ -12,7 +12,7 @@ namespace Ozeki
         {
             var desc = new OzEntityDescription(typeof(OzC));
             desc.NiceTypeNamePlural = "<a href='?a=Connections' style='color:#303060; font-size:14px;'>Connections</a>";
-            var header = desc.Attribute<OzA_ListHeader>();
+            var header = desc.Attribute<OzA_ListHeader>() ?? new OzA_ListHeader(); // OzC has no list header of its own: the grid's defaults
             header.RowClickBehaviour = OzEnum_RowClickBehaviour.None;
             header.CheckBoxVisible = OzVisibility.Visible;
 

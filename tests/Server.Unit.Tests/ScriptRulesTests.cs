@@ -83,36 +83,40 @@ public class ScriptRulesTests
         Assert.Contains(errors, e => e.Contains("CS1061") && e.Contains("Txt"));
     }
 
-    // Robot Developer: the user's program compiles, runs, and its Log shows among the events;
-    // a syntax error is shown with the line it is on in the user's code.
+    // Robot Developer: the user opens a C# file in the editor page and runs it; its Log shows
+    // among the run's events. A syntax error is told with its line in the user's code.
     [Fact]
-    public void RobotProgramCompilesRunsAndReportsErrorLines()
+    public void RobotDeveloperRunsTheProgramAndShowsErrorLines()
     {
         OzAppRobotDeveloper.Instance.Start();
-        var robot = SolvaVexExecutor_Robot.Instance;
         var events = new ConcurrentQueue<string>();
         var errors = new ConcurrentQueue<string>();
         EventHandler<OzEventArgs<List<string>>> onEvents = (s, e) => e.Item.ForEach(events.Enqueue);
         EventHandler<OzEventArgs<List<string>>> onErrors = (s, e) => e.Item.ForEach(errors.Enqueue);
-        robot.OnDisplayEvents += onEvents;
-        robot.OnDisplayErrors += onErrors;
+        SolvaVexExecutor_Robot.Instance.OnDisplayEvents += onEvents;
+        SolvaVexExecutor_Robot.Instance.OnDisplayErrors += onErrors;
         string file = Path.Combine(Path.GetTempPath(), "robot_" + Guid.NewGuid().ToString("N") + ".cs");
+        string program = "using System;\nnamespace Ozeki\n{\n    public class Program\n    {\n        public void Start()\n        {\n            Log(\"hi\");\n        }\n    }\n}\n";
         try
         {
-            robot.Run("using System;\nnamespace Ozeki\n{\n    public class Program\n    {\n        public void Start()\n        {\n            Log(\"hi\");\n        }\n    }\n}\n", file);
+            File.WriteAllText(file, program);
+            var page = new Page_Home_RobotController(file);
+            page.Run();
             Assert.Contains("*** Log: hi", events);
             Assert.Empty(errors);
-            Assert.True(File.Exists(file));
+            page.Stop();
+            page.Dispose();
 
-            robot.Compile("using System;\nnamespace Ozeki\n{\n    public class Program\n    {\n        public void Start()\n        {\n            Log(\"hi\")\n        }\n    }\n}\n", file, out var compileErrors);
-            Assert.Contains(compileErrors, e => e.Contains("(8,") && e.Contains("CS1002"));
-            Assert.Equal(compileErrors, errors);
+            File.WriteAllText(file, program.Replace("Log(\"hi\");", "Log(\"hi\")"));
+            page = new Page_Home_RobotController(file);
+            page.Compile();
+            Assert.Contains(errors, e => e.StartsWith("Source1.cs(8,") && e.Contains("error CS1002"));
+            page.Dispose();
         }
         finally
         {
-            robot.Stop();
-            robot.OnDisplayEvents -= onEvents;
-            robot.OnDisplayErrors -= onErrors;
+            SolvaVexExecutor_Robot.Instance.OnDisplayEvents -= onEvents;
+            SolvaVexExecutor_Robot.Instance.OnDisplayErrors -= onErrors;
             File.Delete(file);
         }
     }
