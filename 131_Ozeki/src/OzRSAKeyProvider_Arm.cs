@@ -244,7 +244,7 @@ namespace Ozeki
             // it; the appended public PEM is not read.
             using (var reader = new StringReader(privKeyString + "\n" + pubKeyString))
             {
-                var pemReader = new PemReader(reader);
+                var pemReader = new Org.BouncyCastle.OpenSsl.PemReader(reader);
                 // The cast requires a traditional RSA private key PEM that yields a key pair;
                 // other PEM types make it throw.
                 var asymmkey = (Org.BouncyCastle.Crypto.AsymmetricCipherKeyPair)pemReader.ReadObject();
