@@ -7,7 +7,7 @@ namespace Ozeki
     /// Holds one service's name, display name, start mode, binary path and last known status, as
     /// plain data used by DormeTorController.
     /// </summary>
-    public class DormeTor
+    internal class DormeTor
     {
         public string ServiceName;
         public string DisplayName;

@@ -9,7 +9,7 @@ namespace Ozeki
     /// Static wrapper over the service control manager. Public Try* methods never throw: they log
     /// the exception message and return false, or Stopped for status queries.
     /// </summary>
-    public static class DormeTorController
+    internal static class DormeTorController
     {
         private const string LogSource = "ServiceManager";
 

@@ -117,7 +117,7 @@ namespace Ozeki
             // becomes the app's labels, otherwise a new entry is seeded from the app's current
             // labels.
             var labelings = OzConfigManager_WhiteLabelApps.Instance.Select().Where( x => x is OzAppLabeling ).Query();
-            var connections = OzConnectionManager.Instance.Select().Where( x => x is OzApp ).Query();
+            var connections = OzAppMan_Installed.Instance.Select().Where( x => x is OzApp ).Query();
             foreach ( var connection in connections )
             {
                 createLabelingConfigForApp( connection as OzApp, labelings );

@@ -1,0 +1,118 @@
+using System.Diagnostics;
+using System.Reflection;
+using Ozeki;
+using Xunit;
+
+namespace Server.Unit.Tests;
+
+/// <summary>
+/// White Label (140), the web desktop's notification tray icon (034), the Linux service provider
+/// (079, 175) and the Raspberry Pi key provider (131).
+/// </summary>
+public class SystemPartsTests
+{
+    // The admin's labels for an app (stored under its AppName) become the app's labels when the
+    // White Label app starts; the app's About page shows the new name.
+    [Fact]
+    public void WhiteLabelsStoredLabelsRenameTheAppOnItsAboutPage()
+    {
+        OzAppMan_Installed.Instance.InstallIfNotInstalled(OzAppSecurity.Instance);
+        // The entry an earlier start seeded for the app, edited as the admin does, else a new one.
+        var store = OzConfigManager_WhiteLabelApps.Instance;
+        OzAppLabeling labels = store.Select().Where(x => x.Name == OzAppSecurity.Instance.AppName).Query().FirstOrDefault();
+        bool added = labels == null;
+        if (added)
+            store.Add(labels = new OzAppLabeling { Name = OzAppSecurity.Instance.AppName });
+        string before = labels.ProductName;
+        labels.ProductName = "Acme";
+        try
+        {
+            OzAppWhiteLabel.Instance.SafeStart();
+
+            Assert.Contains("About Acme", new Page_About(OzAppSecurity.Instance).GetHTML());
+        }
+        finally
+        {
+            labels.ProductName = before;
+            if (added)
+                store.Remove(labels.ID, true);
+        }
+    }
+
+    // A notification the kernel adds shows as a hint in the tray icon the desktop's taskbar
+    // builds from the registered type, and the same text is not shown twice in a row.
+    [Fact]
+    public void APendingNotificationShowsAsAHintInTheDesktopTrayIcon()
+    {
+        var icon = (OzGPC_TrayIconSystemNotification)Activator.CreateInstance(typeof(OzGPC_TrayIconSystemNotification));
+        string text = "Disk almost full " + Guid.NewGuid().ToString("N");
+
+        OzFeatureTrayIcon.Instance.AddPendingNotification(new OzPendingNotification { Title = text, Message = "80% used", TargetUser = "nobody-" + text });
+
+        string html = icon.GetHTML();
+        Assert.Contains(text, html);
+        Assert.Contains("80% used", html);
+
+        OzFeatureTrayIcon.Instance.ShowBalloonHint(new OzTrayStatusHint(text, "again"));
+        Assert.DoesNotContain("again", icon.GetHTML());
+    }
+
+    // Services on Linux: a service's state is what `service --status-all` tells of it.
+    [Fact]
+    public void LinuxServiceStatusIsWhatServiceStatusAllTells()
+    {
+        var lines = Run("/bin/bash", "-c \"service --status-all\"").Split('\n').Where(l => l.Length > 8).ToList();
+        string running = lines.Where(l => l.Contains("[ + ]")).Select(l => l.Substring(8).Trim()).FirstOrDefault();
+        string stopped = lines.Where(l => l.Contains("[ - ]")).Select(l => l.Substring(8).Trim()).FirstOrDefault();
+
+        if (running != null)
+            Assert.Equal(OzServiceControllerStatus.Running, OzLinuxServiceManager.Instance.GetServiceStatus(new DormeTor { ServiceName = running }));
+        if (stopped != null)
+            Assert.Equal(OzServiceControllerStatus.Stopped, OzLinuxServiceManager.Instance.GetServiceStatus(new DormeTor { ServiceName = stopped }));
+        Assert.True(running != null || stopped != null);
+    }
+
+    // The init.d script the provider writes names the service and its binary the way the
+    // provider reads them back, and is a valid shell script.
+    [Fact]
+    public void TheServiceScriptIsReadBackAsTheServiceItWasWrittenFor()
+    {
+        OzEmbeddedResourceManager.Instance.CacheResourcesFromAssembly(typeof(OzLinuxServiceManager).Assembly);
+        string script = OzLinuxServiceManager.CreateServiceScript(new DormeTor { ServiceName = "OzTest", BinaryPath = "/opt/oztest/Starter" });
+        string path = Path.Combine(Path.GetTempPath(), "oztest-" + Guid.NewGuid().ToString("N"));
+        OzLinuxServiceManager.WriteTextOnLinux(path, script);
+        try
+        {
+            object[] args = { path, null, null, null };
+            bool read = (bool)typeof(OzLinuxServiceManager).GetMethod("tryGetServiceInfo", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(OzLinuxServiceManager.Instance, args);
+
+            Assert.True(read);
+            Assert.Equal(new object[] { "oztest", "OzTest", "/opt/oztest/Starter" }, args.Skip(1));
+            Assert.Equal("", Run("/bin/sh", "-n " + path));
+        }
+        finally
+        {
+            File.Delete(path);
+        }
+    }
+
+    // Off a Raspberry Pi the loader leaves the RSA key provider as it was.
+    [Fact]
+    public void OffARaspberryPiTheKeyProviderStays()
+    {
+        OzRSAKeyProvider before = OzRSAKeyProvider.Instance;
+
+        new Loader_Linux_Arm().CreateTypes(null);
+
+        Assert.False(CyneTraWindows.IsRunningOnPi());
+        Assert.Same(before, OzRSAKeyProvider.Instance);
+    }
+
+    private static string Run(string file, string args)
+    {
+        var p = Process.Start(new ProcessStartInfo(file, args) { RedirectStandardOutput = true, RedirectStandardError = true });
+        string output = p.StandardOutput.ReadToEnd() + p.StandardError.ReadToEnd();
+        p.WaitForExit();
+        return output;
+    }
+}
