@@ -220,6 +220,7 @@ namespace Ozeki
 			// session saved.
 			OzHttpSessionManager.Instance.findUserC(session, out created);
 			OzHttpSessionManager.Instance.UpdateItem(session);
+			CallOnLogin(session);
 			if (c.Domain == "localhost")
 			{
 				c.ConnectionStateInfo = "Connected";

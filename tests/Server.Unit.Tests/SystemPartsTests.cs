@@ -47,7 +47,8 @@ public class SystemPartsTests
         var icon = (OzGPC_TrayIconSystemNotification)Activator.CreateInstance(typeof(OzGPC_TrayIconSystemNotification));
         string text = "Disk almost full " + Guid.NewGuid().ToString("N");
 
-        OzFeatureTrayIcon.Instance.AddPendingNotification(new OzPendingNotification { Title = text, Message = "80% used", TargetUser = "nobody-" + text });
+        // Already expired, so the store drops it at the next login instead of keeping it.
+        OzFeatureTrayIcon.Instance.AddPendingNotification(new OzPendingNotification { Title = text, Message = "80% used", TargetUser = "nobody", ValidUntil = OzDateTime.Now.AddDays(-1) });
 
         string html = icon.GetHTML();
         Assert.Contains(text, html);
