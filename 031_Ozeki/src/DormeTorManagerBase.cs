@@ -24,7 +24,7 @@ namespace Ozeki
             {
                 var config = QueryConfig(serviceName);
 
-                service.StartMode = config.dwStartType;
+                service.StartMode = (OzServiceStartMode)config.dwStartType;
                 service.BinaryPath = config.lpBinaryPathName;
 
                 return true;

@@ -41,7 +41,7 @@ namespace Ozeki
             imgStatus.CSSUpdate();
 
             // The label is added before the image, so the text sits to the left of the icon.
-            Add_Label(status.ToString(),"auto","auto");
+            this.Add_Label(status.ToString(),"auto","auto");
             Add(imgStatus,"16px","16px");
 
             CSS.Box.JustifyContent = BoxJustifyContent.Flex_End;

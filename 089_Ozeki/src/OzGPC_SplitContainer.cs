@@ -352,7 +352,7 @@ namespace Ozeki
             return true;
         }
 
-        public bool SetRangesInPixels(int[] ranges)
+        public bool SetRangesInPixels(params int[] ranges)
         {
             int minPixelsSum = 0;
             int minPixelsCount = 0;

@@ -21,6 +21,14 @@ namespace Ozeki
             _tempExpression = expression;
         }
 
+        /// <summary>
+        /// The same for a selector written as a lambda on a text property, such as x =&gt; x.Name.
+        /// </summary>
+        public OzConstraint_RejectDuplicates(Expression<Func<T, string>> expression)
+            : this((LambdaExpression)expression)
+        {
+        }
+
         private bool ContainsValue(object value, T item)
         {
             try

@@ -130,6 +130,17 @@ namespace Ozeki
         }
 
         /// <summary>
+        /// Writes the file a request uploads (as readFile finds it) to the path; throws when the
+        /// request holds no file.
+        /// </summary>
+        public static void SaveFile(string path, IOzHttpListenerRequest request)
+        {
+            if (!readFile(request, out _, out byte[] content))
+                throw new InvalidDataException("No file in the request");
+            File.WriteAllBytes(path, content);
+        }
+
+        /// <summary>
         /// The first file of a multipart form body, or the whole body named by the X-File-Name
         /// header.
         /// </summary>

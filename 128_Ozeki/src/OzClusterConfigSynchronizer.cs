@@ -454,7 +454,7 @@ namespace Ozeki
 
             // Only the master pushes files, so a node that lost the master role between scheduling
             // and running sends nothing.
-            if (myComputer.CurrentRole != ClusterRole.Master)
+            if (myComputer.CurrentRole != OzClusterNodeRole.Master)
             {
                 return;
             }
@@ -513,6 +513,14 @@ namespace Ozeki
             {
                 SendFileEventsUnsafeAsync(computer, list);
             }
+        }
+
+        /// <summary>
+        /// Pushes every file of a synchronized folder to all other online computers.
+        /// </summary>
+        public void SendFolderToAllComputers(OzSynchronizedFolder folder)
+        {
+            SendAndDeleteFilesOnRemoteComputers(GetFileEventsForSynchronizedFolder(folder));
         }
 
         public void SendFileEventsUnsafeAsync(OzClusterComputer computer, List<FileSystemEventArgs> fsEvents)

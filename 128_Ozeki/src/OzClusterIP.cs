@@ -54,7 +54,7 @@ namespace Ozeki
         /// <param name="altdns">The altdns.</param>
         /// <param name="boottime">The boottime.</param>
         public OzClusterIP(string ip, string netmask, string gw, string dns, string altdns, int boottime = 120)
-            : base(ip, netmask, gw, dns, altdns)
+            : base(ip, string.IsNullOrEmpty(netmask) ? 0 : SubnetMaskToPrefixLength(System.Net.IPAddress.Parse(netmask)), gw, dns, altdns)
         {
             // Create new delay
             _bootDelay = new OzClusterBootDelay(boottime);

@@ -6,6 +6,7 @@ using System.Linq;
 using System.Net;
 using System.Text;
 using System.Timers;
+using Timer = System.Timers.Timer;
 
 namespace Ozeki
 {
@@ -245,7 +246,7 @@ namespace Ozeki
 
             OzLogger.Log(OzAppCluster.Instance.LogSource, LogLevel.Warning, "Managed service '"+failedServiceName+"' stopped running, searching for new master...");
             DormeTorStarterCluster.StopServices();
-            DormeTorStarterCluster.SetStartupTypeForManagedServices(DormeTor_StartupType.ManualStartup);
+            DormeTorStarterCluster.SetStartupTypeForManagedServices(DormeTor_StartupType.Manual);
 
             OzClusterNetwork.Instance.ReleaseClusterIP();
             OzLogger.Log(OzAppCluster.Instance.LogSource, LogLevel.Debug, "Cluster IP removed, services stopped.");
@@ -680,7 +681,7 @@ namespace Ozeki
                 myComputer.State = OzComputerState.Online;
                 OzClusterNetwork.Instance.AddClusterIP();
                 DormeTorStarterCluster.StartServices();
-                DormeTorStarterCluster.SetStartupTypeForManagedServices(DormeTor_StartupType.AutomaticStartup);
+                DormeTorStarterCluster.SetStartupTypeForManagedServices(DormeTor_StartupType.Automatic);
                 executePostStartProcedures();
                 IsStarted = true;
 
@@ -762,7 +763,7 @@ namespace Ozeki
 
             OzClusterNetwork.Instance.ReleaseClusterIP();
             DormeTorStarterCluster.StopServices();
-            DormeTorStarterCluster.SetStartupTypeForManagedServices(DormeTor_StartupType.ManualStartup);
+            DormeTorStarterCluster.SetStartupTypeForManagedServices(DormeTor_StartupType.Manual);
             executePostStartProcedures();
             IsStarted = true;
         }

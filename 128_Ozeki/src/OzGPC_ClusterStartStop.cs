@@ -5,7 +5,6 @@ using Ozeki.Admin.GUIContainers;
 using Ozeki.Admin.GUIContainers.admin_gui_containers;
 using Ozeki.Admin.ManagerAPI;
 using Ozeki.Gui.Shared;
-using Ozeki.Object.HTML;
 
 namespace Ozeki
 {

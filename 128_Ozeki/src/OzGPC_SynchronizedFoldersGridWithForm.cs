@@ -41,7 +41,7 @@ namespace Ozeki
         {
             // While the cluster is not started, edits are allowed locally. Once it is started,
             // only the master node may insert.
-            if (!OzClusterManager.Instance.IsStarted || OzClusterManager.Instance.IsStarted && OzClusterComputerManager.Instance.MyComputer.CurrentRole == OzClusterRoles.Master)
+            if (!OzClusterManager.Instance.IsStarted || OzClusterManager.Instance.IsStarted && OzClusterComputerManager.Instance.MyComputer.CurrentRole == OzClusterNodeRole.Master)
             {
                 OzSynchronizedFolder newConfig = (OzSynchronizedFolder)e.Item;
 
@@ -69,7 +69,7 @@ namespace Ozeki
         {
             List<OzSynchronizedFolder> allConfigs = OzSynchronizedFolderManager.Instance.Select().Query();
 
-            if (newConfig.Type == OzSynchronizedFolderType.File)
+            if (newConfig.Type == FileOrDir.File)
             {
                 // A file entry is rejected when another entry already has the same ConfigPath.
                 if (OzSynchronizedFolderManager.Instance.Select().Where(x => x.ConfigPath == newConfig.ConfigPath).First() != null)
@@ -122,7 +122,7 @@ namespace Ozeki
 
         protected override void Form_OnUpdatedDataAvailable(object sender, OzAjaxUpdateArgs_WithItem e)
         {
-            if (OzClusterManager.Instance.IsStarted && OzClusterComputerManager.Instance.MyComputer.CurrentRole == OzClusterRoles.Master)
+            if (OzClusterManager.Instance.IsStarted && OzClusterComputerManager.Instance.MyComputer.CurrentRole == OzClusterNodeRole.Master)
             {
                 OzSynchronizedFolder newConfig = (OzSynchronizedFolder)e.Item;
                 // Updates go through the same overlap and duplicate checks as inserts before
@@ -141,7 +141,7 @@ namespace Ozeki
 
         protected override void DeleteButton_OnClick(object sender, OzAjaxUpdateArgs e)
         {
-            if (!OzClusterManager.Instance.IsStarted || OzClusterManager.Instance.IsStarted && OzClusterComputerManager.Instance.MyComputer.CurrentRole == OzClusterRoles.Master)
+            if (!OzClusterManager.Instance.IsStarted || OzClusterManager.Instance.IsStarted && OzClusterComputerManager.Instance.MyComputer.CurrentRole == OzClusterNodeRole.Master)
             {
                 base.DeleteButton_OnClick(sender, e);
                 // AutoSave is called without an entry, so the nodes get the updated list but no
@@ -184,7 +184,7 @@ namespace Ozeki
             if (config == null || !OzClusterManager.Instance.IsStarted)
                 return;
 
-            if (config.Type == OzSynchronizedFolderType.File)
+            if (config.Type == FileOrDir.File)
             {
                 List<System.IO.FileSystemEventArgs> deleted = new List<System.IO.FileSystemEventArgs>();
                 // The path is split into directory and file name for the event. For example,

@@ -206,7 +206,7 @@ namespace Ozeki
         private void Watcher_Changed(object sender, FileSystemEventArgs e)
         {
             // Events are collected only on the master; on other computers they are ignored.
-            if (!OzClusterManager.Instance.IsStarted || OzClusterComputerManager.Instance.MyComputer.CurrentRole != ClusterRole.Master)
+            if (!OzClusterManager.Instance.IsStarted || OzClusterComputerManager.Instance.MyComputer.CurrentRole != OzClusterNodeRole.Master)
             {
                 return;
             }

@@ -42,7 +42,7 @@ namespace Ozeki
                     return;
                 }
 
-                if(OzClusterComputerManager.Instance.MyComputer.CurrentRole != ClusterRole.Master)
+                if(OzClusterComputerManager.Instance.MyComputer.CurrentRole != OzClusterNodeRole.Master)
                 {
                     return;
                 }

@@ -1,7 +1,6 @@
 using Ozeki.Admin.GUIComponents;
 using Ozeki.Admin.ManagerAPI;
 using Ozeki.Common;
-using Ozeki.Object.HTML;
 
 namespace Ozeki
 {

@@ -1,6 +1,5 @@
 using Ozeki.Admin.GUIComponents;
 using Ozeki.Admin.ManagerAPI;
-using Ozeki.Object.HTML;
 
 namespace Ozeki
 {
