@@ -293,7 +293,7 @@ namespace Ozeki
             if (myComputer == computer)
                 return false;
 
-            if (computer.IPAddress == myComputer.IPAddress)
+            if (computer.IPAddress == myComputer.IPAddress && computer.Port == myComputer.Port)
                 return false;
 
             if (action != CLUSTER_MESSAGE_KEEPALIVE)

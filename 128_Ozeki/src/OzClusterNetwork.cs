@@ -155,6 +155,7 @@ namespace Ozeki
         /// <returns></returns>
         public bool AddIP(string ipAddress, string subnetMask, string gateWay, int metric)
         {
+            if (!OperatingSystem.IsWindows()) return false; // netsh is Windows-only: elsewhere no address is added.
             // The default interface is looked up only once and then reused by the gateway, DNS and
             // duplicate-IP helpers.
             if (_defaultNetworkInterface == null)
@@ -338,7 +339,7 @@ namespace Ozeki
         /// <returns>The DNS entries</returns>
         public string[] GetDefaultDns()
         {
-            return GetDns(_defaultNetworkInterface.Description);
+            return GetDns(_defaultNetworkInterface?.Description);
         }
 
         /// <summary>
@@ -348,6 +349,7 @@ namespace Ozeki
         /// <returns>The DNS entries</returns>
         public string[] GetDns(string nic)
         {
+            if (!OperatingSystem.IsWindows()) return null; // WMI is Windows-only.
             // Initialize information about the network adapter
             var searcher = new ManagementClass("Win32_NetworkAdapterConfiguration");
 
@@ -440,6 +442,7 @@ namespace Ozeki
         /// <returns>IP address</returns>
         public string GetGateway()
         {
+            if (!OperatingSystem.IsWindows()) return null; // WMI is Windows-only.
             var searcher = new ManagementClass("Win32_NetworkAdapterConfiguration");
             var hostconfig = searcher.GetInstances();
             string[] gateways = new string[0];
@@ -633,6 +636,10 @@ namespace Ozeki
 
         private bool setupNetwork()
         {
+            // netsh and WMI, which set up the adapter and move the cluster IP address, are
+            // Windows-only: elsewhere the cluster runs (keep-alive, config, file sync) without
+            // moving the address.
+            if (!OperatingSystem.IsWindows()) return true;
             string myIP = LocalIpAddress();
             string gateway = getDefaultGateway();
 
