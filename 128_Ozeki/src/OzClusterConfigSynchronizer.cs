@@ -260,11 +260,11 @@ namespace Ozeki
         private bool isSubFolderOf(Uri pathUri, OzSynchronizedFolder folder)
         {
             Uri baseUri = null;
-            // The trailing backslash makes IsBaseOf treat the entry as a folder. For example,
+            // The trailing directory separator (a backslash on Windows) makes IsBaseOf treat the entry as a folder. For example,
             // C:\cfg\ is the base of C:\cfg\a.txt but not of C:\cfg2\a.txt.
-            if (!folder.ConfigPath.EndsWith("\\"))
+            if (!folder.ConfigPath.EndsWith(Path.DirectorySeparatorChar))
             {
-                baseUri = new Uri(folder.ConfigPath + "\\");
+                baseUri = new Uri(folder.ConfigPath + Path.DirectorySeparatorChar);
             }
             else
             {

@@ -70,6 +70,10 @@ namespace Ozeki
             OzClusterHTTPServer.Instance.Start();
         }
 
+        /// <summary>
+        /// Stops sending keep-alives; a round under way is waited for (as long as its requests
+        /// may take), so no state changes after this returns.
+        /// </summary>
         public void Stop()
         {
             lock (_timerLock)
@@ -78,7 +82,13 @@ namespace Ozeki
                 {
                     return;
                 }
-                _timer.Dispose();
+                using (ManualResetEvent stopped = new ManualResetEvent(false))
+                {
+                    if (_timer.Dispose(stopped))
+                    {
+                        stopped.WaitOne(Interval + Interval);
+                    }
+                }
                 _timer = null;
             }
         }
