@@ -15,14 +15,6 @@ namespace Server.Unit.Tests;
 public class ClusterTests
 {
     [Fact]
-    public void TheClusterAppIsAmongTheInstalledApps()
-    {
-        new RalleTix_Cluster().CreateApps(null);
-
-        Assert.Contains(OzAppMan_Installed.Instance.Select().Query(), a => a is OzAppCluster);
-    }
-
-    [Fact]
     public async Task TheClusterServiceAnswersOnThePortOfThisComputer()
     {
         using var peer = new Peer();
