@@ -11,7 +11,7 @@ namespace Ozeki
     [DataContract(Name = "OzClusterComputer", Namespace = "Ozeki")]
     [OzA_NiceTypeName("Computer", Plural = "Computers")]
     [OzA_Icon("LCDMonitor_top_menu.svg")]
-    [OzA_ListHeader("Computers", EmptyRowVisible = OzVisibility.Visible, TableNewButtonCaption = "Add computer")]
+    [OzA_ListHeader("Computers", EmptyRowVisible = OzVisibility.Visible)]
     [OzA_FormHeader(DescriptionLabel = "Please enter the IP address and the cluster port of a computer of the cluster, and its role.")]
     public class OzClusterComputer : OzManagedItem
     {

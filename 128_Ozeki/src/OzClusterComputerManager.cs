@@ -104,7 +104,9 @@ namespace Ozeki
 
         protected override OzGPC_GWF<OzClusterComputer> GWF(OzEntityDescription entityDescription, Expression<System.Func<OzClusterComputer, bool>> filter = null)
         {
-            return new OzGPC_ComputersGridWithForm(new OzGPC_ComputersGrid(this));
+            OzGPC_ComputersGridWithForm gwf = new OzGPC_ComputersGridWithForm(new OzGPC_ComputersGrid(this));
+            gwf.InitAdd("Add computer");
+            return gwf;
         }
     }
 }
