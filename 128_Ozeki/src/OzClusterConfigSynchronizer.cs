@@ -260,11 +260,11 @@ namespace Ozeki
         private bool isSubFolderOf(Uri pathUri, OzSynchronizedFolder folder)
         {
             Uri baseUri = null;
-            // The trailing backslash makes IsBaseOf treat the entry as a folder. For example,
+            // The trailing directory separator (a backslash on Windows) makes IsBaseOf treat the entry as a folder. For example,
             // C:\cfg\ is the base of C:\cfg\a.txt but not of C:\cfg2\a.txt.
-            if (!folder.ConfigPath.EndsWith("\\"))
+            if (!folder.ConfigPath.EndsWith(Path.DirectorySeparatorChar))
             {
-                baseUri = new Uri(folder.ConfigPath + "\\");
+                baseUri = new Uri(folder.ConfigPath + Path.DirectorySeparatorChar);
             }
             else
             {
@@ -454,7 +454,7 @@ namespace Ozeki
 
             // Only the master pushes files, so a node that lost the master role between scheduling
             // and running sends nothing.
-            if (myComputer.CurrentRole != ClusterRole.Master)
+            if (myComputer.CurrentRole != OzClusterNodeRole.Master)
             {
                 return;
             }
@@ -513,6 +513,14 @@ namespace Ozeki
             {
                 SendFileEventsUnsafeAsync(computer, list);
             }
+        }
+
+        /// <summary>
+        /// Pushes every file of a synchronized folder to all other online computers.
+        /// </summary>
+        public void SendFolderToAllComputers(OzSynchronizedFolder folder)
+        {
+            SendAndDeleteFilesOnRemoteComputers(GetFileEventsForSynchronizedFolder(folder));
         }
 
         public void SendFileEventsUnsafeAsync(OzClusterComputer computer, List<FileSystemEventArgs> fsEvents)
