@@ -39,7 +39,7 @@ namespace Ozeki
             return Guid.NewGuid().ToString();
         }
 
-        public static int CombineHashCodes(int[] hashCodes)
+        public static int CombineHashCodes(params int[] hashCodes)
         {
             var hash = new HashCode();
             foreach (int h in hashCodes) hash.Add(h);

@@ -61,7 +61,7 @@ namespace Ozeki
         /// <summary>
         /// Disposes the content and leaves the container empty.
         /// </summary>
-        public void DisposeContent()
+        protected virtual void DisposeContent()
         {
             OzGPC content = Content;
             if (Model != null)

@@ -411,7 +411,7 @@ ALTER TABLE ozekimessageout ADD INDEX (id); ");
             }
             DbConn.OnConnected += new EventHandler<OzConnEventArgs>(DbConn_OnConnected);
             DbConn.OnDisconnected += DbConn_OnDisconnected;
-            if (DbConn.ConnectionState != (byte)ConnectionStates.Established)
+            if (DbConn.ConnectionState != (byte)OzConnectionState.Connected)
                 DbConn.Connect();
             else DBConnEstablished();
             enableReconnect();
@@ -423,11 +423,11 @@ ALTER TABLE ozekimessageout ADD INDEX (id); ");
         private void DbConn_OnConnected(object sender, OzConnEventArgs e)
         {
             firstPollingAfterConnect = true;
-            if (DesiredConnectionState != (byte)ConnectionStates.Established)
+            if (DesiredConnectionState != (byte)OzConnectionState.Connected)
                 return;
             DBConnEstablished();
             loadSQLConsole();
-            if (ConnectionState != (byte)ConnectionStates.Established)
+            if (ConnectionState != (byte)OzConnectionState.Connected)
                 CallOnConnected();
         }
 
@@ -980,7 +980,7 @@ ALTER TABLE ozekimessageout ADD INDEX (id); ");
             var tasksForInboxRemovel = new List<OzMessageDeliveryTask>(); ;
             var tasksFailed = new List<OzMessageDeliveryTask>();
 
-            if (DbConn.ConnectionState != (byte)ConnectionStates.Established)
+            if (DbConn.ConnectionState != (byte)OzConnectionState.Connected)
             {
                 Msg.Qm.In_Processing_Postponed.Add(tasks);
                 Msg.Qm.In.RemoveWithoutEvent(tasks, false, false);
@@ -1002,7 +1002,7 @@ ALTER TABLE ozekimessageout ADD INDEX (id); ");
             try
             {
                 // in case of database reconnecting is taking place, postpone this tasks
-                if (DbConn.ConnectionState != (byte)ConnectionStates.Established)
+                if (DbConn.ConnectionState != (byte)OzConnectionState.Connected)
                 {
                     postponedTasks.Add(task);
                     tasksToRemoveFromIn.Add(task);
@@ -1033,7 +1033,7 @@ ALTER TABLE ozekimessageout ADD INDEX (id); ");
 
         private bool IsDatabaseReady()
         {
-            if (DbConn == null || DbConn.ConnectionState != (byte)ConnectionStates.Established)
+            if (DbConn == null || DbConn.ConnectionState != (byte)OzConnectionState.Connected)
                 return false;
             return true;
         }

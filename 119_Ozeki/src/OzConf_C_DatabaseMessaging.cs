@@ -1,4 +1,3 @@
-using Ozeki.System.Collections.Generic;
 using System;
 using System.Collections.Generic;
 using System.Runtime.Serialization;

@@ -42,7 +42,7 @@ namespace Ozeki
 
             // If the connection is not up yet, table setup waits for the OnConnected event. The
             // handler unsubscribes itself, so InitTable runs once.
-            if (DB.ConnectionState != OzC_DBState.CONNECTED)
+            if (DB.ConnectionState != OzConnectionState.Connected)
                 DB.OnConnected += _connection_OnConnected;
             else
                 InitTable();

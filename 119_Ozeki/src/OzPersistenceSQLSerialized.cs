@@ -548,7 +548,7 @@ namespace Ozeki
       if (DB == null)
         return;
 
-      if (DB.ConnectionState != ((byte) CONNSTATE.Connected))
+      if (DB.ConnectionState != ((byte) OzConnectionState.Connected))
         DB.OnConnected += _connection_OnConnected;
       else
       {

@@ -3,7 +3,7 @@ namespace Ozeki
     [OzA_NiceTypeName("Database connections")]
     [OzA_Icon("OzDatabaseConnection.svg")]
     [OzA_Description("You may add or remove database connections and execute SQL queries.")]
-    public class Page_DatabaseConnections : OzGPC_List_FullWidthBlue
+    public class Page_DatabaseConnections : OzGPC_List_FullWidth
     {
         public Page_DatabaseConnections()
         {

@@ -114,7 +114,8 @@ namespace Ozeki
 
     public enum OzReportLevel
     {
-        Detailed, Basic
+        Detailed, Basic,
+        Success, Server
     }
 
     #endregion

@@ -93,12 +93,18 @@ namespace Ozeki
             {
                 if (_logSource == null)
                 {
-                    _logSource = OzLogSource.Create(ID);
+                    _logSource = IsLoggingInitDisabled && M.LogSource != null ? M.LogSource : OzLogSource.Create(ID);
                     M.LogSource = _logSource;
                 }
                 return _logSource;
             }
         }
+
+        /// <summary>
+        /// Set on a connection that logs into the log source its owner gave it (M.LogSource)
+        /// instead of one of its own.
+        /// </summary>
+        public bool IsLoggingInitDisabled { get; set; }
 
         /// <summary>
         /// Creates the connection's log source from its ID; with reinit an existing one is

@@ -257,7 +257,7 @@ namespace Ozeki
         /// Rebuilds the page display for the current Mode under SYNC. Nothing is rebuilt when there
         /// are no items or when the items fit on fewer than one full page.
         /// </summary>
-        public void UpdatePaging(bool refresh)
+        public void UpdatePaging(bool refresh = true)
         {
             if (TotalNumberOfItems == 0) return;
             if (TotalNumberOfItems < ItemsPerPage) return;

@@ -40,6 +40,11 @@ namespace Ozeki
         }
 
         /// <summary>
+        /// How much the manager's store reports about its work (set by the SQL persistences).
+        /// </summary>
+        public OzReportLevel ReportLevel { get; set; }
+
+        /// <summary>
         /// Folder under the data folder for application data kept by managers.
         /// </summary>
         public virtual string AppDataDir
@@ -958,6 +963,17 @@ namespace Ozeki
         public bool RemoveWithoutEvent(T item)
         {
             return MasterRemove(item, false, false);
+        }
+
+        /// <summary>
+        /// Takes the items out, raising the deleted event and disposing them as asked.
+        /// </summary>
+        public void RemoveWithoutEvent(IEnumerable<T> items, bool raiseEvent, bool dispose)
+        {
+            foreach (T item in items.ToList())
+            {
+                MasterRemove(item, raiseEvent, dispose);
+            }
         }
 
         public void RemoveWithoutEvent(IEnumerable<T> items)
