@@ -1,0 +1,85 @@
+using System.Reflection;
+using MySql.Data.MySqlClient;
+using Ozeki;
+using Xunit;
+
+namespace Server.Unit.Tests;
+
+/// <summary>
+/// The database part against MariaDB (.ci/run starts it and creates the database ozekidb with
+/// the user ozekidb).
+/// </summary>
+[Collection("Connection manager")]
+public class DatabaseTests
+{
+    const string ConnectionString = "Server=127.0.0.1;Port=3306;Database=ozekidb;Uid=ozekidb;Pwd=ozekidb;";
+
+    static OzDatabaseConnStringGen_MySQL Details() =>
+        new OzDatabaseConnStringGen_MySQL { Server = "127.0.0.1", Port = 3306, Database = "ozekidb", UserID = "ozekidb", Password = "ozekidb" };
+
+    static List<string[]> Query(string sql, params (string, object)[] values)
+    {
+        using var con = new MySqlConnection(ConnectionString);
+        con.Open();
+        using var cmd = new MySqlCommand(sql, con);
+        foreach (var (name, value) in values) cmd.Parameters.AddWithValue(name, value);
+        using var r = cmd.ExecuteReader();
+        var rows = new List<string[]>();
+        while (r.Read())
+            rows.Add(Enumerable.Range(0, r.FieldCount).Select(i => r.IsDBNull(i) ? null : r.GetValue(i).ToString()).ToArray());
+        return rows;
+    }
+
+    static void WaitFor(Func<bool> done)
+    {
+        for (int i = 0; i < 150 && !done(); i++) Thread.Sleep(100);
+        Assert.True(done());
+    }
+
+    static void NewConnectionManager()
+    {
+        typeof(OzConnectionManager).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static)
+            .SetValue(null, Activator.CreateInstance(typeof(OzConnectionManager), nonPublic: true));
+        OzFeatureBackground.Instance.Start();
+    }
+
+    class Sender : OzC
+    {
+    }
+
+    [Fact]
+    public void RowsOfTheOutgoingTableAreSentAndIncomingMessagesAreInserted()
+    {
+        NewConnectionManager();
+        var sql = new OzC_DBMessaging_MySQL { Name = "sqlmsg" };
+        sql.ConfigOfDBConnection.DB.ConnectionDetails = Details();
+        // The tables as the connection's "Table layout" tab gives them.
+        string layout = (string)typeof(OzC_DBMessaging_MySQL).GetMethod("GetSampleTable", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(sql, null);
+        Query("DROP TABLE IF EXISTS ozekimessagein, ozekimessageout");
+        Query(layout);
+
+        var tester = new OzC_TesterConnection { Name = "sqltester", IsReturnImmediately = true };
+        var sender = new Sender { Name = "sqlsender" };
+        var rules = (OzRoutingRuleManager)Activator.CreateInstance(typeof(OzRoutingRuleManager), nonPublic: true);
+        rules.Add(new[] { new OzRoutingRule("sqlout", sql, tester, OzRoutingAction.Move, false, false), new OzRoutingRule("sqlin", sender, sql, OzRoutingAction.Move, false, false) });
+        OzRouter.UpdateCache(rules);
+        foreach (OzC c in new OzC[] { sql, tester, sender }) { OzConnectionManager.Instance.Add(c); c.Start(); }
+        tester.Connect();
+        sender.Connect();
+        sql.Connect();
+        try
+        {
+            WaitFor(() => sql.ConnectionState == OzConnectionState.Connected);
+            Query("INSERT INTO ozekimessageout (receiver, msg, status) VALUES (@r, @m, 'send'), (@r, @m2, 'send')", ("@r", "+36201234567"), ("@m", "first"), ("@m2", "second"));
+            WaitFor(() => Query("SELECT status FROM ozekimessageout").All(r => r[0] == "sent"));
+
+            sender.Msg.Out(new OzMessageDeliveryTask(new OzMessage(sender.ID, "+36209999999", null, "+36201111111", "Hello in")));
+            WaitFor(() => Query("SELECT sender, receiver, msg FROM ozekimessagein").Count == 1);
+            Assert.Equal(new[] { "+36209999999", "+36201111111", "Hello in" }, Query("SELECT sender, receiver, msg FROM ozekimessagein")[0]);
+        }
+        finally
+        {
+            sql.Disconnect();
+        }
+    }
+}
