@@ -973,6 +973,7 @@ namespace Ozeki
             this.Config = new OzConf_C_Database();
         }
 
+        [OzA_Form("Config", TabPage = "General")]
         public OzConf_C_Database ConfigOfDBConnection
         {
             get { return (OzConf_C_Database)this.Config; }

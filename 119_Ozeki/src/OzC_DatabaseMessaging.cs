@@ -64,6 +64,7 @@ namespace Ozeki
             }
         }
 
+        [OzA_Form("Config", TabPage = "General")]
         public OzConf_C_DatabaseMessaging ConfigOfDBConnection
         {
             get

@@ -414,7 +414,7 @@ namespace Ozeki
             return headElements;
         }
 
-        public OzGPC_GridPaging() { }
+        public OzGPC_GridPaging() : this(0, 0) { }
 
         /// <summary>
         /// Starts in Normal mode with a horizontal element list and 10 page labels. ItemsPerPage

@@ -44,6 +44,20 @@ namespace Ozeki
             // replaces the selector.
             if (CallOnAtomicTypeSelected(e))
                 return;
+            // A chosen kind with a selector of its own (Database connection: SQL messaging or
+            // database, then the server type) shows that selector next.
+            Type nested = OzEntityDescription.Create(e.T).TypeSelector;
+            if (nested != null && nested != _selector.GetType() && Activator.CreateInstance(nested) is OzTypeSelector next)
+            {
+                OzTypeSelector previous = _selector;
+                previous.OnTypeSelected -= selector_OnTypeSelected;
+                _selector = next;
+                _selector.InitGPC();
+                _selector.OnTypeSelected += selector_OnTypeSelected;
+                _container.Change(_selector);
+                previous.Dispose();
+                return;
+            }
             OzGPC form = base.GetFormForInsert(e.Request, e.T, true);
             _container.Change(form);
         }

@@ -82,4 +82,40 @@ public class DatabaseTests
             sql.Disconnect();
         }
     }
+
+    static T Field<T>(object o, string name) =>
+        (T)o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
+
+    [Fact]
+    public void SqlConsoleOfADatabaseConnectionRunsAQueryAndShowsTheRows()
+    {
+        NewConnectionManager();
+        Query("DROP TABLE IF EXISTS consoletest");
+        Query("CREATE TABLE consoletest (name varchar(20), phone varchar(20))");
+        Query("INSERT INTO consoletest VALUES (@n, @p)", ("@n", "Alice"), ("@p", "+36201111111"));
+        var db = new OzC_Database_MySQL { Name = "sqlconsole" };
+        db.ConfigOfDBConnection.DB.ConnectionDetails = Details();
+        OzConnectionManager.Instance.Add(db);
+        db.Start();
+        db.Connect();
+        try
+        {
+            WaitFor(() => db.ConnectionState == OzConnectionState.Connected);
+            // The SQL tab's Execute page: the query typed into its editor, then its Execute button.
+            Assert.IsType<OzGPC_SQLConsole>(db.GetTestGPC());
+            var page = new OzGPC_Database_Test(db, db.SavedQueryManager);
+            page.IndexB();
+            Field<OzGPC_CodeEditor>(page, "_sqlEditor").Value = "SELECT name, phone FROM consoletest";
+            Field<OzGPC_Button>(page, "btnExecute").JS.CallOnClick(new OzAjaxUpdateArgs());
+
+            string html = page.GetHTML();
+            Assert.Contains(">Alice<", html);
+            Assert.Contains(">+36201111111<", html);
+            Assert.Contains("Number of records affected: 1", html);
+        }
+        finally
+        {
+            db.Disconnect();
+        }
+    }
 }
