@@ -43,7 +43,7 @@ public class DatabaseTests
         OzFeatureBackground.Instance.Start();
     }
 
-    class Sender : OzC
+    class Sender : OzC, IOzSMSApplication
     {
     }
 
@@ -116,6 +116,42 @@ public class DatabaseTests
         finally
         {
             db.Disconnect();
+        }
+    }
+
+    [Fact]
+    public void MySqlReporterRecordsARoutedMessageAndItsSubmitResult()
+    {
+        NewConnectionManager();
+        var reporter = new OzMessageReporter_MySQL { Name = "sqlreporter" };
+        reporter.Config.DB.ConnectionDetails = Details();
+        string layout = (string)typeof(OzMessageReporter_MySQL).GetMethod("GetSampleTable", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(reporter, null);
+        Query("DROP TABLE IF EXISTS messagereport");
+        Query(layout);
+
+        var tester = new OzC_TesterConnection { Name = "reporttester", IsReturnImmediately = true };
+        var sender = new Sender { Name = "reportsender" };
+        var rules = (OzRoutingRuleManager)Activator.CreateInstance(typeof(OzRoutingRuleManager), nonPublic: true);
+        rules.Add(new[] { new OzRoutingRule("reportout", sender, tester, OzRoutingAction.Move, false, false) });
+        OzRouter.UpdateCache(rules);
+        foreach (OzC c in new OzC[] { tester, sender }) { OzConnectionManager.Instance.Add(c); c.Start(); c.Connect(); }
+        reporter.Connect();
+        // In the program the communication feature starts the monitor and the reporting feature
+        // registers every reporter with it.
+        OzMessageDeliveryEngineMonitor.Instance.Start(ThreadPriority.Normal);
+        OzMessageDeliveryEngineMonitor.Instance.RegisterWatcher(reporter);
+        try
+        {
+            WaitFor(() => reporter.ConnectionState == OzConnectionState.Connected);
+            var task = new OzMessageDeliveryTask(new OzMessage(sender.ID, "+36209999999", null, "+36201111111", "Reported"));
+            sender.Msg.Out(task);
+            WaitFor(() => Query("SELECT status FROM messagereport WHERE messagetext = @t", ("@t", "Reported")).FirstOrDefault()?[0] == "deliverytoconnectionsuccess");
+            Assert.Equal(new[] { "+36209999999", "+36201111111", "reportout" }, Query("SELECT fromaddress, toaddress, route FROM messagereport")[0]);
+        }
+        finally
+        {
+            OzMessageDeliveryEngineMonitor.Instance.UnregisterWatcher(reporter);
+            reporter.Disconnect();
         }
     }
 }
