@@ -193,9 +193,9 @@ namespace Ozeki
             UsePolling = true;
             DB.UseQueryCommandLog = false;
 
-            ReplaceCharacter1 = new KeyValuePair<string, string>("'", "\\'");
+            ReplaceCharacter1 = new KeyValuePair<string, string>("\\", "\\\\");
             ReplaceCharacter2 = new KeyValuePair<string, string>("\"", "\\\"");
-            ReplaceCharacter3 = new KeyValuePair<string, string>("\\", "\\\\");
+            ReplaceCharacter3 = new KeyValuePair<string, string>("'", "\\'");
         }
 
         protected virtual void createDefaultScripts()

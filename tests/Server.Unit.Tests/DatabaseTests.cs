@@ -73,9 +73,9 @@ public class DatabaseTests
             Query("INSERT INTO ozekimessageout (receiver, msg, status) VALUES (@r, @m, 'send'), (@r, @m2, 'send')", ("@r", "+36201234567"), ("@m", "first"), ("@m2", "second"));
             WaitFor(() => Query("SELECT status FROM ozekimessageout").All(r => r[0] == "sent"));
 
-            sender.Msg.Out(new OzMessageDeliveryTask(new OzMessage(sender.ID, "+36209999999", null, "+36201111111", "Hello in")));
+            sender.Msg.Out(new OzMessageDeliveryTask(new OzMessage(sender.ID, "+36209999999", null, "+36201111111", "Don't wait")));
             WaitFor(() => Query("SELECT sender, receiver, msg FROM ozekimessagein").Count == 1);
-            Assert.Equal(new[] { "+36209999999", "+36201111111", "Hello in" }, Query("SELECT sender, receiver, msg FROM ozekimessagein")[0]);
+            Assert.Equal(new[] { "+36209999999", "+36201111111", "Don't wait" }, Query("SELECT sender, receiver, msg FROM ozekimessagein")[0]);
         }
         finally
         {
