@@ -257,7 +257,7 @@ namespace Ozeki
         /// Rebuilds the page display for the current Mode under SYNC. Nothing is rebuilt when there
         /// are no items or when the items fit on fewer than one full page.
         /// </summary>
-        public void UpdatePaging(bool refresh)
+        public void UpdatePaging(bool refresh = true)
         {
             if (TotalNumberOfItems == 0) return;
             if (TotalNumberOfItems < ItemsPerPage) return;
@@ -414,7 +414,7 @@ namespace Ozeki
             return headElements;
         }
 
-        public OzGPC_GridPaging() { }
+        public OzGPC_GridPaging() : this(0, 0) { }
 
         /// <summary>
         /// Starts in Normal mode with a horizontal element list and 10 page labels. ItemsPerPage
