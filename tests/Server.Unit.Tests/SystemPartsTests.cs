@@ -97,16 +97,19 @@ public class SystemPartsTests
         }
     }
 
-    // Off a Raspberry Pi the loader leaves the RSA key provider as it was.
+    // On a Raspberry Pi the loader hands key making to the native provider; elsewhere it leaves
+    // the RSA key provider as it was.
     [Fact]
-    public void OffARaspberryPiTheKeyProviderStays()
+    public void OnlyARaspberryPiGetsTheNativeKeyProvider()
     {
         OzRSAKeyProvider before = OzRSAKeyProvider.Instance;
 
         new Loader_Linux_Arm().CreateTypes(null);
 
-        Assert.False(CyneTraWindows.IsRunningOnPi());
-        Assert.Same(before, OzRSAKeyProvider.Instance);
+        if (CyneTraWindows.IsRunningOnPi())
+            Assert.IsType<OzRSAKeyProvider_Arm>(OzRSAKeyProvider.Instance);
+        else
+            Assert.Same(before, OzRSAKeyProvider.Instance);
     }
 
     private static string Run(string file, string args)
