@@ -60,7 +60,17 @@ namespace Ozeki
         /// </summary>
         public string TypeName => T.Name;
         public OzA_Icon Icon { get; set; }
-        public string DetailsPageName { get; set; }
+        private string _detailsPageName;
+
+        /// <summary>
+        /// The name of the items' details page among the "Details" pages: the type's name followed
+        /// by "Details" unless a feature names it.
+        /// </summary>
+        public string DetailsPageName
+        {
+            get { return _detailsPageName ?? T.Name + "Details"; }
+            set { _detailsPageName = value; }
+        }
         public string IDName { get; set; }
         public Type TypeSelector { get; set; }
 

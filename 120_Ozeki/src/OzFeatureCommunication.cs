@@ -109,6 +109,7 @@ namespace Ozeki
 
             // Runs straight away, without waiting for the background help type loading.
             OzSiteMap.Instance.AddDetailsPage<OzC>(true);
+            OzFeature.RedirectDetailsPagesOfChildTypes(typeof(OzC));
         }
 
 
