@@ -10,6 +10,14 @@ namespace Ozeki
 	public abstract class OzApi_CommandResult_Provider : OzApi_CommandResult
 	{
 		/// <summary>
+		/// HTTP status codes the providers' answers use.
+		/// </summary>
+		protected const int HTTP_CODE_OK = 200;
+		protected const int HTTP_CODE_BAD_REQUEST = 400;
+		protected const int HTTP_CODE_UNAUTHORIZED = 401;
+		protected const int HTTP_CODE_INTERNAL_SERVER_ERROR = 500;
+
+		/// <summary>
 		/// In case of success:<br/>
 		/// contains the messages that were send successfully.
 		/// </summary>

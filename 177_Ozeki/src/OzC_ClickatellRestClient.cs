@@ -2,7 +2,6 @@ using System.ComponentModel;
 using System.Runtime.Serialization;
 using Ozeki.Common;
 using Ozeki.Ext.Api.Http;
-using OzRestExt = Ozeki.Ext.Api.Http.OzExtensions;
 
 namespace Ozeki
 {

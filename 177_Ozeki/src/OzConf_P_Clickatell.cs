@@ -219,7 +219,7 @@ namespace Ozeki
         [OzA_Form("PhoneNumberManagementOriginator", Visibility = OzVisibility.Hidden)]
         public override OzPhoneNumberManagement PhoneNumberManagementOriginator
         {
-            get => OzPhoneNumberManagement.Keep;
+            get => OzPhoneNumberManagement.KeepOriginalAddress;
             set { }
         }
 
@@ -227,7 +227,7 @@ namespace Ozeki
         [OzA_Form("PhoneNumberManagementRecipient", Visibility = OzVisibility.Hidden)]
         public override OzPhoneNumberManagement PhoneNumberManagementRecipient
         {
-            get => OzPhoneNumberManagement.Keep;
+            get => OzPhoneNumberManagement.KeepOriginalAddress;
             set { }
         }
 

@@ -155,7 +155,7 @@ namespace Ozeki
 		[OzA_Form("PhoneNumberManagementOriginator", Visibility = OzVisibility.Hidden)]
 		public override OzPhoneNumberManagement PhoneNumberManagementOriginator
 		{
-			get => OzPhoneNumberManagement.Keep;
+			get => OzPhoneNumberManagement.KeepOriginalAddress;
 			set { }
 		}
 
@@ -163,7 +163,7 @@ namespace Ozeki
 		[OzA_Form("PhoneNumberManagementRecipient", Visibility = OzVisibility.Hidden)]
 		public override OzPhoneNumberManagement PhoneNumberManagementRecipient
 		{
-			get => OzPhoneNumberManagement.Keep;
+			get => OzPhoneNumberManagement.KeepOriginalAddress;
 			set { }
 		}
 

@@ -27,7 +27,7 @@ namespace Ozeki
         [OzA_Form(
             "ConsumerKey",
             Label = "Consumer key",
-            Type = typeof(OzGPC_PasswordSecure),
+            Type = typeof(OzGPC_PasswordBox),
             TabPage = "General",
             GroupBox = GROUP_APP_CREDENTIALS,
             Description = "Provide the credentials of your approved app."
@@ -39,7 +39,7 @@ namespace Ozeki
         [OzA_Form(
             "ConsumerSecret",
             Label = "Consumer secret",
-            Type = typeof(OzGPC_PasswordSecure),
+            Type = typeof(OzGPC_PasswordBox),
             TabPage = "General",
             GroupBox = GROUP_APP_CREDENTIALS
         )]
@@ -179,10 +179,10 @@ namespace Ozeki
         public override Dictionary<string, string> ResponseFields { get; set; }
 
         [OzA_Form("PhoneNumberManagementOriginator", Visibility = OzVisibility.Hidden)]
-        public override OzPhoneNumberManagement PhoneNumberManagementOriginator { get { return OzPhoneNumberManagement.LeaveNumberSignunchanged; } set { } }
+        public override OzPhoneNumberManagement PhoneNumberManagementOriginator { get { return OzPhoneNumberManagement.KeepOriginalAddress; } set { } }
 
         [OzA_Form("PhoneNumberManagementRecipient", Visibility = OzVisibility.Hidden)]
-        public override OzPhoneNumberManagement PhoneNumberManagementRecipient { get { return OzPhoneNumberManagement.LeaveNumberSignunchanged; } set { } }
+        public override OzPhoneNumberManagement PhoneNumberManagementRecipient { get { return OzPhoneNumberManagement.KeepOriginalAddress; } set { } }
 
         #endregion
 

@@ -175,7 +175,7 @@ namespace Ozeki
         [OzA_Form("PhoneNumberManagementOriginator", Visibility = OzVisibility.Hidden)]
         public override OzPhoneNumberManagement PhoneNumberManagementOriginator
         {
-            get { return OzPhoneNumberManagement.UseAsIs; }
+            get { return OzPhoneNumberManagement.KeepOriginalAddress; }
             set { }
         }
 
@@ -183,7 +183,7 @@ namespace Ozeki
         [OzA_Form("PhoneNumberManagementRecipient", Visibility = OzVisibility.Hidden)]
         public override OzPhoneNumberManagement PhoneNumberManagementRecipient
         {
-            get { return OzPhoneNumberManagement.UseAsIs; }
+            get { return OzPhoneNumberManagement.KeepOriginalAddress; }
             set { }
         }
 

@@ -167,7 +167,7 @@ namespace Ozeki
         {
             // Both numbers are converted to E.164 form before sending, unlike the Sinch and Twilio
             // routes, which use them as is.
-            get { return OzPhoneNumberManagement.E164; }
+            get { return OzPhoneNumberManagement.ChangeZeroZeroToPlusSign; }
             set { }
         }
 
@@ -175,7 +175,7 @@ namespace Ozeki
         [OzA_Form("PhoneNumberManagementRecipient", Visibility = OzVisibility.Hidden)]
         public override OzPhoneNumberManagement PhoneNumberManagementRecipient
         {
-            get { return OzPhoneNumberManagement.E164; }
+            get { return OzPhoneNumberManagement.ChangeZeroZeroToPlusSign; }
             set { }
         }
 

@@ -86,7 +86,7 @@ namespace Ozeki
         public override OzHttpContentType DataFormat
         {
             // The request is sent as form data, not JSON.
-            get { return OzHttpContentType.FormData; }
+            get { return OzHttpContentType.UrlEncoded; }
             set { }
         }
 
@@ -103,7 +103,7 @@ namespace Ozeki
                 // text, originator or recipient, filled in per message.
                 _dataFields = new Dictionary<string, string>(3);
 
-                _dataFields.Add("Body", OzDataField.EnumToKeyword(OzDataFieldEnum.Text));
+                _dataFields.Add("Body", OzDataField.EnumToKeyword(OzDataFieldEnum.MessageData));
                 _dataFields.Add("From", OzDataField.EnumToKeyword(OzDataFieldEnum.Originator));
                 _dataFields.Add("To", OzDataField.EnumToKeyword(OzDataFieldEnum.Recipient));
                 return _dataFields;
@@ -182,7 +182,7 @@ namespace Ozeki
         [OzA_Form("PhoneNumberManagementOriginator", Visibility = OzVisibility.Hidden)]
         public override OzPhoneNumberManagement PhoneNumberManagementOriginator
         {
-            get { return OzPhoneNumberManagement.UseAsIs; }
+            get { return OzPhoneNumberManagement.KeepOriginalAddress; }
             set { }
         }
 
@@ -190,7 +190,7 @@ namespace Ozeki
         [OzA_Form("PhoneNumberManagementRecipient", Visibility = OzVisibility.Hidden)]
         public override OzPhoneNumberManagement PhoneNumberManagementRecipient
         {
-            get { return OzPhoneNumberManagement.UseAsIs; }
+            get { return OzPhoneNumberManagement.KeepOriginalAddress; }
             set { }
         }        
 

@@ -3,7 +3,6 @@ using System.Runtime.Serialization;
 using Newtonsoft.Json.Linq;
 using Ozeki.Common;
 using Ozeki.Ext.Api.Http;
-using OzRestExt = Ozeki.Ext.Api.Http.OzExtensions;
 
 namespace Ozeki
 {

@@ -140,7 +140,7 @@ namespace Ozeki
             pdu.NiceSentTime = timestamp;
             pdu.NiceReceivedTime = OzDateTime.Now;
 
-            pdu.FirstOctet.TP_UDHI.Value = OzSMSA_TP_UDHI.UDHIType.NoUserDataHeaderPresent;
+            pdu.FirstOctet.TP_UDHI.Value = OzSMSA_TP_UDHI.UDHIType.UDH_NotPresent;
 
             pdu.TP_MR.StringValue = idStr;
             
@@ -163,7 +163,7 @@ namespace Ozeki
         {
             if (containsParam(data, "text"))
             {
-                pdu.TP_DCS.CharSet.Value = OzSMSA_Charset.CharsetType.Unicode;
+                pdu.TP_DCS.CharSet.Value = OzSMSA_Charset.CharsetType.GSM_UCS2_16bit;
                 return;
             }
 
@@ -179,7 +179,7 @@ namespace Ozeki
 
             byte[] udhData = getParamBytes(data, "udh");
 
-            pdu.FirstOctet.TP_UDHI.Value = OzSMSA_TP_UDHI.UDHIType.UDHIPresent;
+            pdu.FirstOctet.TP_UDHI.Value = OzSMSA_TP_UDHI.UDHIType.UDH_Present;
             pdu.TP_UD.Udh.DecodeUDHBytesWithUDHL(udhData);
         }
 
@@ -223,7 +223,7 @@ namespace Ozeki
             udhe.TotalNumberOfParts = (byte)mts;
             udhe.SequenceNumber = (byte)mss;
 
-            pdu.FirstOctet.TP_UDHI.Value = OzSMSA_TP_UDHI.UDHIType.UDHIPresent;
+            pdu.FirstOctet.TP_UDHI.Value = OzSMSA_TP_UDHI.UDHIType.UDH_Present;
             pdu.TP_UD.Udh.AddAttr<OzUDHE_Concatenated>(udhe);
         }
 
@@ -243,7 +243,7 @@ namespace Ozeki
 
             var udhe = new OzUDHE_ApplicationPort(srcPort, dstPort);
             
-            pdu.FirstOctet.TP_UDHI.Value = OzSMSA_TP_UDHI.UDHIType.UDHIPresent;
+            pdu.FirstOctet.TP_UDHI.Value = OzSMSA_TP_UDHI.UDHIType.UDH_Present;
             pdu.TP_UD.Udh.AddAttr<OzUDHE_ApplicationPort>(udhe);
         }
 
@@ -337,7 +337,7 @@ namespace Ozeki
                 stateStr += ". " + errorMsg + " Status error code: " + errorCode.ToString();
             }
 
-            pdu.TP_UD.Charset.Value = OzSMSA_Charset.CharsetType.Unicode;
+            pdu.TP_UD.Charset.Value = OzSMSA_Charset.CharsetType.GSM_UCS2_16bit;
             pdu.TP_UD.Payload = stateStr;
         }
 
@@ -505,10 +505,10 @@ namespace Ozeki
 
         private bool isGsmOrUcs2(OzSMSA_Charset charset)
         {
-            if (charset.Value == OzSMSA_Charset.CharsetType.GSM)
+            if (charset.Value == OzSMSA_Charset.CharsetType.GSM_7bit)
                 return true;
 
-            if (charset.Value == OzSMSA_Charset.CharsetType.UCS2)
+            if (charset.Value == OzSMSA_Charset.CharsetType.GSM_UCS2_16bit)
                 return true;
 
             return false;

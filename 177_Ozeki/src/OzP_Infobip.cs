@@ -3,7 +3,6 @@ using System;
 using System.Runtime.Serialization;
 using Ozeki.Common;
 using Ozeki.Ext.Api.Http;
-using OzRestExt = Ozeki.Ext.Api.Http.OzExtensions;
 
 namespace Ozeki
 {

@@ -253,12 +253,12 @@ namespace Ozeki
             pdu.NiceOriginator = sender;
             pdu.NiceRecipient = recipient;            
             OzSMSA_Charset charset = new OzSMSA_Charset();
-            charset.Value = OzSMSA_Charset.CharsetType.UCS2;
+            charset.Value = OzSMSA_Charset.CharsetType.GSM_UCS2_16bit;
             pdu.TP_UD.Charset = charset;
             pdu.TP_UD.Payload = messageBody;
             pdu.TP_DCS.CharSet = charset;
 
-            pdu.FirstOctet.TP_UDHI.Value = OzSMSA_TP_UDHI.UDHIType.NoHeaderIndicator;
+            pdu.FirstOctet.TP_UDHI.Value = OzSMSA_TP_UDHI.UDHIType.UDH_NotPresent;
 
             //Send time
             string createdDatetime;
@@ -307,7 +307,7 @@ namespace Ozeki
                 messageArgs.Encoding = DataEncoding.Plain;
                 messageArgs.Type = MessageType.Binary;
                
-                if (message.FirstOctet.TP_UDHI.Value == OzSMSA_TP_UDHI.UDHIType.HeaderIncluded)
+                if (message.FirstOctet.TP_UDHI.Value == OzSMSA_TP_UDHI.UDHIType.UDH_Present)
                 {
                     string udh = message.TP_UD.Udh.Bytes.ToHexString();
                     messageArgs.TypeDetails = new System.Collections.Hashtable();
@@ -321,7 +321,7 @@ namespace Ozeki
                 messageArgs.Encoding = DataEncoding.Unicode;
                 messageArgs.Type = MessageType.Sms;
 
-                if (message.FirstOctet.TP_UDHI.Value == OzSMSA_TP_UDHI.UDHIType.HeaderIncluded)
+                if (message.FirstOctet.TP_UDHI.Value == OzSMSA_TP_UDHI.UDHIType.UDH_Present)
                 {
                     string udh = message.TP_UD.Udh.Bytes.ToHexString();
                     messageArgs.TypeDetails = new System.Collections.Hashtable();

@@ -217,13 +217,13 @@ namespace Ozeki
 			pdu.NiceRecipient = recipient;
 
 			var unicodeCharset = new OzSMSA_Charset();
-			unicodeCharset.Value = OzSMSA_Charset.CharsetType.Unicode;
+			unicodeCharset.Value = OzSMSA_Charset.CharsetType.GSM_UCS2_16bit;
 
 			pdu.TP_UD.Charset = unicodeCharset;
 			pdu.TP_UD.Payload = text;
 			pdu.TP_DCS.CharSet = unicodeCharset;
 
-			pdu.FirstOctet.TP_UDHI.Value = OzSMSA_TP_UDHI.UDHIType.NoUserDataHeaderInUserData;
+			pdu.FirstOctet.TP_UDHI.Value = OzSMSA_TP_UDHI.UDHIType.UDH_NotPresent;
 
 			string sentTime;
 			DateTime dateTime;
@@ -241,7 +241,7 @@ namespace Ozeki
 				parameters.TryGetValue("concat-total", out concatTotalStr) && int.TryParse(concatTotalStr, out concatTotal) &&
 				parameters.TryGetValue("concat-part", out concatPartStr) && int.TryParse(concatPartStr, out concatPart))
 			{
-				pdu.FirstOctet.TP_UDHI.Value = OzSMSA_TP_UDHI.UDHIType.UserDataHeaderAvailableInUserData;
+				pdu.FirstOctet.TP_UDHI.Value = OzSMSA_TP_UDHI.UDHIType.UDH_Present;
 				var udheConcatenated = new OzUDHE_Concatenated_8_bit(new[] { (byte)concatRef, (byte)concatTotal, (byte)concatPart });
 				pdu.TP_UD.Udh.AddAttr<OzUDHE_Concatenated_8_bit>(udheConcatenated);
 			}
@@ -262,7 +262,7 @@ namespace Ozeki
 			var from = smsPdu.TP_OA.Address;
 			var to = smsPdu.TP_RA.Address;
 			var messageText = smsPdu.TP_UD.PayloadOriginalUnencoded;
-			if (smsPdu.TP_UD.Charset.Value == OzSMSA_Charset.CharsetType.Unicode)
+			if (smsPdu.TP_UD.Charset.Value == OzSMSA_Charset.CharsetType.GSM_UCS2_16bit)
 			{
 				// Use ToString conversion because we need the text here (payload is the hexa decimal value of the text)
 				messageText = CyneTraStrings.Ucs2ToString(smsPdu.TP_UD.PayloadOriginalUnencoded);

@@ -1,0 +1,18 @@
+namespace Ozeki
+{
+    /// <summary>
+    /// Answers of the web server's request handling that the request filters share.
+    /// </summary>
+    public static class OzHttpRequestQueue
+    {
+        /// <summary>
+        /// Ends the request with the status code and an empty body.
+        /// </summary>
+        public static void WriteEmptyResponse(int statusCode, IOzHttpListenerContext context)
+        {
+            context.Response.StatusCode = statusCode;
+            context.Response.ContentLength64 = 0;
+            context.Response.Close();
+        }
+    }
+}
