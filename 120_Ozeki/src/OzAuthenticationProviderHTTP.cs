@@ -36,7 +36,7 @@ namespace Ozeki
                 p.PostData = "";
 
             OzAuthenticationResult res;
-            if (OzHttpClient.HttpDownload(p))
+            if (OzHttpClient.HttpDownload(p) && p.IsSuccessResponseStatusCode)
                 res = new OzAuthenticationResult(this, request, OzAuthenticationStatus.UserSuccessfullyLoggedIn, "");
             else if (p.ResponseStatusCode == System.Net.HttpStatusCode.NotFound)
                 res = new OzAuthenticationResult(this, request, OzAuthenticationStatus.UserNotFound, p.Error);

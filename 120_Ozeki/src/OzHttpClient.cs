@@ -11,7 +11,8 @@ namespace Ozeki
 {
     /// <summary>
     /// Plain HTTP requests to other servers; the results go into the request's parameters and
-    /// the call returns whether an answer with a success status came.
+    /// the call returns whether an answer came (its status is in ResponseStatusCode; a status
+    /// that is no success is also put into Error), false on a transport failure.
     /// </summary>
     public static class OzHttpClient
     {
@@ -75,10 +76,7 @@ namespace Ozeki
                 p.ResponseHeaders = response.Headers.Concat(response.Content.Headers).ToDictionary(h => h.Key, h => string.Join(", ", h.Value), StringComparer.OrdinalIgnoreCase);
                 p.LogResponse = (int)response.StatusCode + " " + response.ReasonPhrase + "\r\n" + p.ResponseString;
                 if (!response.IsSuccessStatusCode)
-                {
                     p.Error = "HTTP " + (int)response.StatusCode + " " + response.ReasonPhrase;
-                    return false;
-                }
                 return true;
             }
             catch (Exception e)

@@ -373,7 +373,8 @@ namespace Ozeki
             var task = data as OzMessageDeliveryTask;
             if (task != null)
             {
-                return submitSms(task, out transferReferenceIDorErrorMessage);
+                // The submit is reported (OnSubmitSuccessful/OnSubmitFailed) on Successful and Rejected.
+                return submitSms(task, out transferReferenceIDorErrorMessage) == OzProcResult.OK ? OzProcResult.Successful : OzProcResult.Rejected;
             }
 
             transferReferenceIDorErrorMessage = "Unsupported PDU format.";

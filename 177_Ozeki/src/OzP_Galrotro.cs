@@ -383,7 +383,8 @@ namespace Ozeki
                 return OzProcResult.Error;
             }
 
-            return send(pdu, out transferReferenceIdOrErrorMessage);
+            // The submit is reported (OnSubmitSuccessful/OnSubmitFailed) on Successful and Rejected.
+            return send(pdu, out transferReferenceIdOrErrorMessage) == OzProcResult.Success ? OzProcResult.Successful : OzProcResult.Rejected;
         }
 
         private OzProcResult send(OzPDU_SMS pdu, out string transferReferenceIdOrErrorMessage)

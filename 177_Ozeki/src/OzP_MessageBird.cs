@@ -293,7 +293,7 @@ namespace Ozeki
             catch
             {
                 transferReferenceIDorErrorMessage = "Invalid recipient address: " + message.TP_RA.Address;
-                return OzProcResult.Failed;
+                return OzProcResult.Rejected;
             }
 
             //Body
@@ -346,10 +346,11 @@ namespace Ozeki
             catch (Exception ex)
             {
                 transferReferenceIDorErrorMessage = rollUpEx(ex);
-                return OzProcResult.Failed;
+                return OzProcResult.Rejected;
             }
 
-            return processResult(result, out transferReferenceIDorErrorMessage);
+            // The submit is reported (OnSubmitSuccessful/OnSubmitFailed) on Successful and Rejected.
+            return processResult(result, out transferReferenceIDorErrorMessage) == OzProcResult.Success ? OzProcResult.Successful : OzProcResult.Rejected;
         }
 
         private string rollUpEx(Exception e)

@@ -171,7 +171,8 @@ namespace Ozeki
         {
             if (data is OzMessageDeliveryTask)
             {
-                return submitSms(data as OzMessageDeliveryTask, out transferReferenceIDorErrorMessage);
+                // The submit is reported (OnSubmitSuccessful/OnSubmitFailed) on Successful and Rejected.
+                return submitSms(data as OzMessageDeliveryTask, out transferReferenceIDorErrorMessage) == OzProcResult.Success ? OzProcResult.Successful : OzProcResult.Rejected;
             }
             transferReferenceIDorErrorMessage = "Unsupported PDU format.";
             return OzProcResult.Error;

@@ -267,7 +267,8 @@ namespace Ozeki
 				// Use ToString conversion because we need the text here (payload is the hexa decimal value of the text)
 				messageText = CyneTraStrings.Ucs2ToString(smsPdu.TP_UD.PayloadOriginalUnencoded);
 			}
-			return SendData(from, to, messageText, out transferReferenceIDorErrorMessage);
+			// The submit is reported (OnSubmitSuccessful/OnSubmitFailed) on Successful and Rejected.
+			return SendData(from, to, messageText, out transferReferenceIDorErrorMessage) == OzProcResult.Success ? OzProcResult.Successful : OzProcResult.Rejected;
 		}
 
 		/// <summary>
