@@ -44,8 +44,32 @@ namespace Ozeki
             // replaces the selector.
             if (CallOnAtomicTypeSelected(e))
                 return;
+            // A kind with kinds of its own (Messaging connection, SMS service provider
+            // connection ...) shows its own selector next.
+            OzTypeSelector nested = createNestedSelector(e.T);
+            if (nested != null)
+            {
+                _selector.OnTypeSelected -= selector_OnTypeSelected;
+                _selector = nested;
+                _selector.InitGPC();
+                _selector.OnTypeSelected += selector_OnTypeSelected;
+                _container.Change(_selector);
+                return;
+            }
             OzGPC form = base.GetFormForInsert(e.Request, e.T, true);
             _container.Change(form);
+        }
+
+        private static OzTypeSelector createNestedSelector(Type t)
+        {
+            Type selectorType = OzEntityDescription.Create(t).TypeSelector;
+            if (selectorType == null)
+                return null;
+            var selector = Activator.CreateInstance(selectorType) as OzTypeSelector;
+            if (selector != null && selector.GetRegisteredTypeCount() > 1)
+                return selector;
+            selector?.Dispose();
+            return null;
         }
 
         private void disposeSelector()

@@ -18,10 +18,13 @@ public sealed class ServerFixture : IDisposable
     /// <summary>The SMSC stand-in the SMS setup's SMPP client connection binds to.</summary>
     public SmppSmsc.SmppSmscServer Smsc { get; } = new SmppSmsc.SmppSmscServer(0, SmsSetup.SmscSystemId, SmsSetup.SmscPassword);
 
+    /// <summary>The provider API stand-in the SMS setup's Galrotro connection sends to.</summary>
+    public ProviderStandIn Provider { get; } = new ProviderStandIn();
+
     public ServerFixture()
     {
         Smsc.Start();
-        SmsSetup.Seed(Smsc.Port);
+        SmsSetup.Seed(Smsc.Port, Provider.Url);
         Start();
     }
 
@@ -82,6 +85,7 @@ public sealed class ServerFixture : IDisposable
         _process.WaitForExit();
         SmsSetup.Remove();
         Smsc.Dispose();
+        Provider.Dispose();
     }
 }
 

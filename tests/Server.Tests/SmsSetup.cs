@@ -13,13 +13,14 @@ namespace Server.Tests;
 public static class SmsSetup
 {
     public const string TesterUser = "smstest_http1", LoopbackUser = "smstest_http2", SmppUser = "smstest_http3", Password = "pw1";
+    public const string ProviderUser = "smstest_http4", Galrotro = "smstest_galrotro";
     public const string SmscSystemId = "smstest", SmscPassword = "smscpw";
 
     static readonly List<string> Files = new List<string>(), Queues = new List<string>();
 
-    public static void Seed(int smscPort)
+    public static void Seed(int smscPort, string providerUrl)
     {
-        OzC_HttpUser testerUser = HttpUser(TesterUser), loopbackUser = HttpUser(LoopbackUser), smppUser = HttpUser(SmppUser);
+        OzC_HttpUser testerUser = HttpUser(TesterUser), loopbackUser = HttpUser(LoopbackUser), smppUser = HttpUser(SmppUser), providerUser = HttpUser(ProviderUser);
 
         // Return delivery reports, 3 s after the submit; 1 % undelivered (a stored 0 becomes 25 %).
         var tester = new OzC_TesterConnection { Name = "smstest_tester", IsDeliveryReportTesting = true, IsReturnImmediately = true, DeliveryReportUndeliveredRate = 1 };
@@ -30,8 +31,14 @@ public static class SmsSetup
         smpp.Conf_C_SMSClient_SMPP.SmppClientConfig.Username = SmscSystemId;
         smpp.Conf_C_SMSClient_SMPP.SmppClientConfig.Password = SmscPassword;
         FillAsTheFormDoes(smpp.Config);
+        // A service provider connection whose API URL is a setting: the provider stand-in.
+        var galrotro = new OzC_GalrotroClient { Name = Galrotro };
+        FillAsTheFormDoes(galrotro.Config);
+        galrotro.Conf_C_GalrotroClient.GalrotroConfig.ApiUrl = providerUrl;
+        galrotro.Conf_C_GalrotroClient.GalrotroConfig.Username = "gruser";
+        galrotro.Conf_C_GalrotroClient.GalrotroConfig.Password = "grpass";
 
-        foreach (OzC c in new OzC[] { testerUser, loopbackUser, smppUser, tester, loopback, smpp })
+        foreach (OzC c in new OzC[] { testerUser, loopbackUser, smppUser, providerUser, tester, loopback, smpp, galrotro })
         {
             Save(Path.Combine("Communication", "Connections", "C__" + CyneTraStrings.ToFileName(c.ID)), c);
             Queues.Add(Path.Combine(ZenbeNex.DataDir, "Communication", "Queues", c.ID));
@@ -45,6 +52,8 @@ public static class SmsSetup
             new OzRoutingRule("out_" + LoopbackUser, loopbackUser, loopback, OzRoutingAction.Move, false, false),
             new OzRoutingRule("in_" + LoopbackUser, loopback, loopbackUser, OzRoutingAction.Move, false, false),
             new OzRoutingRule("out_" + SmppUser, smppUser, smpp, OzRoutingAction.Move, false, false),
+            new OzRoutingRule("out_" + ProviderUser, providerUser, galrotro, OzRoutingAction.Move, false, false),
+            new OzRoutingRule("in_" + ProviderUser, galrotro, providerUser, OzRoutingAction.Move, false, false),
         })
             Save(Path.Combine("Communication", "Routing", "Route__" + CyneTraStrings.ToFileName(r.ID)), r);
     }
