@@ -44,22 +44,32 @@ namespace Ozeki
             // replaces the selector.
             if (CallOnAtomicTypeSelected(e))
                 return;
-            // A chosen kind with a selector of its own (Database connection: SQL messaging or
-            // database, then the server type) shows that selector next.
-            Type nested = OzEntityDescription.Create(e.T).TypeSelector;
-            if (nested != null && nested != _selector.GetType() && Activator.CreateInstance(nested) is OzTypeSelector next)
+            // A kind with kinds of its own (Messaging connection, SMS service provider
+            // connection ...) shows its own selector next.
+            OzTypeSelector nested = createNestedSelector(e.T);
+            if (nested != null)
             {
-                OzTypeSelector previous = _selector;
-                previous.OnTypeSelected -= selector_OnTypeSelected;
-                _selector = next;
+                _selector.OnTypeSelected -= selector_OnTypeSelected;
+                _selector = nested;
                 _selector.InitGPC();
                 _selector.OnTypeSelected += selector_OnTypeSelected;
                 _container.Change(_selector);
-                previous.Dispose();
                 return;
             }
             OzGPC form = base.GetFormForInsert(e.Request, e.T, true);
             _container.Change(form);
+        }
+
+        private static OzTypeSelector createNestedSelector(Type t)
+        {
+            Type selectorType = OzEntityDescription.Create(t).TypeSelector;
+            if (selectorType == null)
+                return null;
+            var selector = Activator.CreateInstance(selectorType) as OzTypeSelector;
+            if (selector != null && selector.GetRegisteredTypeCount() > 1)
+                return selector;
+            selector?.Dispose();
+            return null;
         }
 
         private void disposeSelector()
