@@ -17,6 +17,11 @@ namespace Ozeki
             _app = app;
             base.Init();
         }
+        public Page_Install_Applications() :
+            base()
+        {
+            base.Init();
+        }
         protected override void Init()
         {
             // do nothing
@@ -27,12 +32,12 @@ namespace Ozeki
         }
         protected override OzGPC_BlueInstallList createRight_AvailableForInstall_List()
         {
-            Right.CaptionLeft.Content = new OzGPC_BlueCaptionWithIcon( _app.Text_AddPanelAdd() );
+            Right.CaptionLeft.Content = new OzGPC_BlueCaptionWithIcon( _app == null ? "Add user or application" : _app.Text_AddPanelAdd() );
             Right.Footer.Content = new OzGPC_Label( "Click install" );
             var plist = new OzGPC_ApplicationInstallList();
             // The selector comes from the app, so a derived gateway decides which application
             // types are offered.
-            var selection = _app.AvailableAppsForInstall();
+            var selection = _app == null ? new OzTypeSelector_SMSApplications() : _app.AvailableAppsForInstall();
             plist.RegisterTypeSelector( selection, false );
             return plist;
         }

@@ -18,6 +18,11 @@ namespace Ozeki
             _app = app;
             base.Init();
         }
+        public Page_Install_Connections() :
+            base()
+        {
+            base.Init();
+        }
         protected override void Init()
         {
             // do nothing
@@ -28,12 +33,12 @@ namespace Ozeki
         }
         protected override OzGPC_BlueInstallList createRight_AvailableForInstall_List()
         {
-            Right.CaptionLeft.Content = new OzGPC_BlueCaptionWithIcon( _app.Text_ConnectionPanelAdd() );
+            Right.CaptionLeft.Content = new OzGPC_BlueCaptionWithIcon( _app == null ? "Add a connection" : _app.Text_ConnectionPanelAdd() );
             Right.Footer.Content = new OzGPC_Label( "Click install" );
             var plist = new OzGPC_ConnectionInstallList();
             // The selector comes from the app, so a derived gateway decides which connection types
             // are offered.
-            var selection = _app.AvailableConnectionsForInstall();
+            var selection = _app == null ? new OzTypeSelector_SMSNetConnection() : _app.AvailableConnectionsForInstall();
             plist.RegisterTypeSelector( selection, false );
             return plist;
         }

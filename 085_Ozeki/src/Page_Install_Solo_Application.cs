@@ -16,6 +16,10 @@ namespace Ozeki
             InstallPage = OzAppGw.PageName_Gateway_UserInstall;
             Left = new OzGPC_ApplicationList();
         }
+        public Page_Install_Solo_Application() :
+            this( null )
+        {
+        }
         protected override void Init( string caption )
         {
             base.Init( caption );

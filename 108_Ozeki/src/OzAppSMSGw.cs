@@ -1,12 +1,10 @@
 using Ozeki.Ext.Alarm;
 using Ozeki.Ext.HLR;
 using Ozeki.Ext.Admin;
-using Ozeki.Ext.System;
 using Ozeki.Ext.Trayicon;
 using Ozeki.GPC;
 using Ozeki.Gui;
 using Ozeki.SMS;
-using Ozeki.System;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -74,8 +72,10 @@ namespace Ozeki
         //============================================================
         private void Instance_OnLicenseMessageNotification(object sender, OzEventArgs<string> e)
         {
+#if TRAY_ICON
             OzTrayStatusHint hint = new OzTrayStatusHint("OzAppLicense_desktop.svg", "License", e.Item);
             OzFeatureTrayIcon.Instance.ShowBalloonHint(hint);
+#endif
         }
 
         #endregion
@@ -134,16 +134,20 @@ namespace Ozeki
             //==========================================
             // Register alarm class into the selector
             //==========================================
+#if ALARMS
             OzTypeSelector_Reg<OzAlarm>.RegisterType(typeof(OzAlarm_SMSConnectionDown));
             OzTypeSelector_Reg<OzAlarm>.RegisterType(typeof(OzAlaram_SelectedConnectionDown));
             OzTypeSelector_Reg<OzAlarm>.RegisterType(typeof(OzAlaram_MessageNotSent));
+#endif
         }
         #endregion
 
         #region registerMessageQueueExportGPC
         private void registerMessageQueueExportGPC()
         {
+#if MESSAGE_QUEUE_EXPORT
             OzGPC_MessageQueue.GridCreator = createMessageQueueGrid;
+#endif
         }
         #endregion
 
@@ -918,6 +922,7 @@ namespace Ozeki
             OzUserAdmin.Instance.CreatePower(typeof(OzPowerFolderListNice));
         }
 
+#if URL_REWRITER
         //==============================================================
         // Page Url Rewriter.
         // This handles urls that should be redirected from the default 
@@ -1234,6 +1239,7 @@ namespace Ozeki
             redirectUrl = "/" + NameEncoded + "/?a=" + CyneTraStrings.UrlEncode(toPage) + "&ngp=" + agsParamStr;
             return true;
         }
+#endif
 
         #region public strings
         #region Name
@@ -1375,7 +1381,9 @@ namespace Ozeki
             {
                 editMenu.AddChildType(PageName_SMSGateway_Reporting, reportingPage, OzVisibility.Visible, "databases_top_menu.svg");
             }
+#if ALARMS
             editMenu.AddChildType(PageName_SMSGateway_Alarms, typeof(Page_Alarms), OzVisibility.Visible, "Alerts_top_menu.png");
+#endif
             editMenu.AddSeparator();
             editMenu.AddChildType(PageName_SMSGatewaySettings, typeof(Page_SystemSettings), OzVisibility.Visible, "OzGPC_SmartWelcome_Cog.svg");
             return editMenu;
@@ -1418,7 +1426,9 @@ namespace Ozeki
         {
             OzGSN helpMenu = mainMenu.AddChild("Help");
             helpMenu.AddLink("Online documentation", "http://www.sms-docs.example", "onlineDocumentation_top_menu.png", OzTargetPage._blank);
+#if PRODUCT_ACTIVATION
             helpMenu.AddChildType(PageName_SMSGateway_Activation, typeof(Page_ProductActivation), OzVisibility.Visible, "ProductActivation_top_menu.svg");
+#endif
             helpMenu.AddSeparator();
             helpMenu.AddChildType(PageName_SMSGatewayAbout, typeof(Page_About), OzVisibility.Visible, "Info.svg").AllowedUserGroups.Add(OzUserGroupManager.Instance.GroupAdministrators);
             return helpMenu;
@@ -1437,18 +1447,22 @@ namespace Ozeki
             createRootNode();
             // The rewriter is registered when pages are created, so old addresses are redirected
             // from then on.
+#if URL_REWRITER
             OzHttpRequestFilterURLRewriter.Instance.AddRewriter(urlRewriter);
+#endif
 
             AppSitemap.AddChildType(PageName_SMSGatewayHome, typeof(Page_SMSGateway_Home), OzVisibility.Hidden);
             AppSitemap.AddChildType(PageName_SMSGatewaySend, typeof(Page_Composer), OzVisibility.Hidden);
             AppSitemap.AddChildType(PageName_SMSGatewaySettings, typeof(Page_SystemSettings), OzVisibility.Hidden);
+#if ALARMS
             AppSitemap.AddChildType(PageName_SMSGateway_Alarms, typeof(Page_Alarms), OzVisibility.Hidden);
+#endif
 
             AppSitemap.AddChildType(PageName_SMSGateway_Routing, typeof(Page_NG_RoutingAll), OzVisibility.Hidden).AllowedUserGroups.Add(OzUserGroupManager.Instance.GroupAdministrators);
             AppSitemap.AddChildType(PageName_SMSGateway_DriverInstall, typeof(Page_Install_Connections), OzVisibility.Hidden).AllowedUserGroups.Add(OzUserGroupManager.Instance.GroupAdministrators); ;
             AppSitemap.AddChildTypeWithInitParam("Connections", typeof(Page_Manager<OzC>), new object[] { OzConnectionManager.Instance }, OzVisibility.Hidden);
 
-            AppSitemap.AddChildType(PageName_InstallSoloConnection, typeof(Page_Install_Solo_Connection), OzVisibility.Hidden);
+            AppSitemap.AddChildType(PageName_InstallSoloConnection, typeof(Page_Install_Solo_SMS_Connection), OzVisibility.Hidden);
             AppSitemap.AddChildType(PageName_ConnectionList, typeof(Page_NG_Connections), OzVisibility.Hidden);
             
             AppSitemap.AddChildType(PageName_SMSGateway_UserInstall, typeof(Page_Install_Applications), OzVisibility.Hidden).AllowedUserGroups.Add(OzUserGroupManager.Instance.GroupAdministrators);
@@ -1462,7 +1476,9 @@ namespace Ozeki
                 AppSitemap.AddChildType(PageName_SMSGateway_Reporting, reportingPage, OzVisibility.Hidden).AllowedUserGroups.Add(OzUserGroupManager.Instance.GroupAdministrators);
             }
             AppSitemap.AddChildType(PageName_SMSGateway_ServerEvents, typeof(Page_SystemEvents), OzVisibility.Hidden).AllowedUserGroups.Add(OzUserGroupManager.Instance.GroupAdministrators);
+#if PRODUCT_ACTIVATION
             AppSitemap.AddChildType(PageName_SMSGateway_Activation, typeof(Page_ProductActivation), OzVisibility.Hidden);
+#endif
             AppSitemap.AddChildTypeWithInitParam(PageName_SMSGatewayAbout, typeof(Page_About), new OzAppSMSGw[] { this }, OzVisibility.Visible, "Info.svg");
 
             createDetailsPages();
@@ -1479,9 +1495,13 @@ namespace Ozeki
                 AppSitemap.AddDetailsPage(reporterType, true);
             }
             AppSitemap.AddDetailsPage<OzSrv>(typeof(Page_SrvDetails), true);
+#if HLR
             AppSitemap.AddDetailsPage<OzHLRRecord>(true);
+#endif
             AppSitemap.AddDetailsPage<OzScheduledJob>(true);
+#if ALARMS
             AppSitemap.AddDetailsPage<OzAlarm>(true);
+#endif
         }
 
         //==========================================================
@@ -1501,7 +1521,7 @@ namespace Ozeki
             // CreateMenu fills _serviceProvidersMenu, _usersAndApplicationsMenu and _viewMenu;
             // until this runs, connection menu items are only queued.
             AppSitemap.SetMenu(new OzGPC_AppMenuNG(CreateMenu()));
-            AppSitemap.SetToolbar(new OzGPC_ToolbarForSMSGw(this, new OzGPC_NGTabControl(this)));
+            AppSitemap.SetToolbar(new OzGPC_ToolbarForSMSGw(this, new OzGPC_NGTabControl()));
 
         }
         #endregion

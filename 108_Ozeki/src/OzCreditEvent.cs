@@ -38,7 +38,7 @@ namespace Ozeki
 		[DataMember]
 		public DateTime DateCreated { get; set; }
 		//.................................................
-		[OzA_SQLColumn("creator", DataType = OzDataType.Char)]
+		[OzA_SQLColumn("creator", DataType = OzDataType.Text)]
 		[OzA_List("Creator",  Order=20)]
 		[OzA_Form("Creator", Label = "Creator", Order = 20, Type = typeof(OzGPC_TextBox))]
 		[OzA_Details_ControlTable("Creator", Section="Identification")]

@@ -40,8 +40,10 @@ namespace Ozeki
             ComposeMessageList.Add(new OzGPC_ComposeMessageAdd(typeof(OzSMSMessage_WAP_OTA_SyncML_Settings)));
             ComposeMessageList.Add(new OzGPC_ComposeMessageAdd(typeof(OzSMSMessage_OMA_OTA_Settings)));
             ComposeMessageList.Add(new OzGPC_ComposeMessageAdd(typeof(OzSMSMessage_BinaryXML)));
+#if DATA_AND_SILENT_SMS
             ComposeMessageList.Add(new OzGPC_ComposeMessageAdd(typeof(OzSMSMessage_DataMessage)));
             ComposeMessageList.Add(new OzGPC_ComposeMessageAdd(typeof(OzSMSMessage_Silent)));
+#endif
             
             // Setup Gui from that list
             OzGPC[] array = ComposeMessageList.ToArray();

@@ -32,7 +32,7 @@ namespace Ozeki
         private OzGPC_Grid<OzC> createConnectionsGrid()
         {
             Type formType = GetFormType();
-            OzEntityDescription d = new OzEntityDescription(formType);
+            OzEntityDescription d = OzEntityDescription.Create(formType);
             d.Attribute<OzA_ListHeader>().CheckBoxVisible = OzVisibility.Hidden;
             OzGPC_Grid<OzC> grid = OzConnectionManager.Instance.AdminGridWithoutFilterCombo(d);
             grid.FilterManager.HideColumns(0);

@@ -83,14 +83,14 @@ namespace Ozeki
 		{
 			OzGForm_Style s = new OzGForm_Style();
 			// The form shows modify and reset buttons once editing starts.
-			s.ButtonType = OzButtonSet.ModifyOrResetOnEdit;
+			s.ButtonType = OzButtonSet.OkCancel;
 			s.IsDescriptionEnabled = true;
 			s.IsTabcontrolEnabled = true;
             OzGPC_GForm gformTopupConfig = OzGFormAdmin.Admin(_powerCredits.TopupConfig, "Topup config updated.");
 			gformTopupConfig.CSS.Box.Margin = "10px";
 			gformTopupConfig.CSSUpdate();
 			gformTopupConfig.FormStyle = s;
-			gformTopupConfig.ActionType = OzGPC_GForm.OzGFormActionType.Standard;
+			gformTopupConfig.ActionType = OzGPC_GForm.OzGFormActionType.Modify;
 			subscribeFormEvents(gformTopupConfig);
 			return gformTopupConfig;
 		}

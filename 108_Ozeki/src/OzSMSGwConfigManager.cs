@@ -72,7 +72,7 @@ namespace Ozeki
 
 		#region Methods
 		#region Get Configuration By Type
-		public T SelectByType<T>() where T : OzConf
+		public T SelectByType<T>() where T : OzConf, new()
 		{
 			// Looks the entry up by the type's display name, so that name has to match the entry's
 			// stored name.

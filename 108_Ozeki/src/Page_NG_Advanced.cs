@@ -12,7 +12,9 @@ namespace Ozeki
             typeof(Page_Servers),
             typeof(Page_AuthenticationProviders),
             typeof(Page_SubmitReferences),
+#if HLR
             typeof(Page_SMSHLR)
+#endif
         };
 
         protected override IEnumerable<Type> GetPagesList

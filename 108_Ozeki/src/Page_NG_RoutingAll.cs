@@ -18,7 +18,7 @@ namespace Ozeki
 
             // The base grid takes every rule; the checkboxes and combos added after it do the
             // narrowing.
-            grid = OzGPC_Routes.CreateFilterGrid(x => true, "Routing", false, OzAppSMSGw.Instance.AppName);
+            grid = OzGPC_Routes.CreateFilterGrid(x => true, "Routing", false);
 
             inboxFilter = grid.PageGrid.Grid.FilterManager.AddCheckbox("Inbound", x => FilterInbound(x), false);
             outboxFilter = grid.PageGrid.Grid.FilterManager.AddCheckbox("Outbound", x => FilterOutbound(x), false);
@@ -33,7 +33,7 @@ namespace Ozeki
         /// A ViewRoutes value of "Inbound" or "Outbound" presets the checkboxes before rendering.
         /// Other values leave them as they are.
         /// </summary>
-        public override void IndexB(Http.OzHttpRequestParams requestParams)
+        public override void IndexB(OzHttpRequestParams requestParams)
         {
             if (requestParams.RequestParamList.ContainsKey("ViewRoutes"))
             {

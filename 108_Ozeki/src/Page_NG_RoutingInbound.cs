@@ -10,7 +10,7 @@ namespace Ozeki
         public Page_NG_RoutingInbound()
         {
             ItemDistance = "0";
-            OzGPC_Routes routes = OzGPC_Routes.CreateFilterGrid(x => Page_NG_RoutingAll.FilterInbound(x), "Inbound routing", false, OzAppSMSGw.Instance.AppName);
+            OzGPC_Routes routes = OzGPC_Routes.CreateFilterGrid(x => Page_NG_RoutingAll.FilterInbound(x), "Inbound routing", false);
             Add(routes);
         }
     }

@@ -8,7 +8,7 @@ namespace Ozeki
         public Page_NG_RoutingOutbound()
         {
             ItemDistance = "0";
-            OzGPC_Routes routes = OzGPC_Routes.CreateFilterGrid(x => Page_NG_RoutingAll.FilterOutbound(x), "Outbound routing", false, OzAppSMSGw.Instance.AppName);
+            OzGPC_Routes routes = OzGPC_Routes.CreateFilterGrid(x => Page_NG_RoutingAll.FilterOutbound(x), "Outbound routing", false);
             Add(routes);
         }
     }

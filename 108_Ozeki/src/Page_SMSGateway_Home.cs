@@ -17,7 +17,7 @@ namespace Ozeki
 
         private OzGPC CreateRoutes(string prefix, Expression<Func<OzRoutingRule, bool>> expression, string link, string headerTitle, string headerImg)
         {
-            OzGPC_Hyperlink refreshLink = new OzGPC_Hyperlink(prefix + "?a=" + link, new OzGPC_Image(FenreRaSMSGw_Resources.EditGif), OzTargetPage.SameFrame);
+            OzGPC_Hyperlink refreshLink = new OzGPC_Hyperlink(prefix + "?a=" + link, new OzGPC_Image(FenreRaSMSGw_Resources.EditGif), OzTargetPage._self);
             refreshLink.CSS.Box.MarginRight = "3px";
             refreshLink.CSS.Box.MarginTop = "-8px";
             refreshLink.CSSUpdate();
@@ -76,19 +76,6 @@ namespace Ozeki
         {
             string prefix = "/" + OzHttpUtility.UrlEncode(OzAppSMSGw.Instance.AppName) + "/";
             return createOutboundRouteBox(prefix);
-        }
-    }
-
-    internal class OzGPC_Routes_NiceGrid : OzGPC_Routes
-    {
-        public OzGPC_Routes_NiceGrid(Expression<Func<OzRoutingRule, bool>> filter, string href, OzAdminType type = OzAdminType.GridWithForm)
-            : base(filter, href, type, smsNetBox: true, applicationName: OzAppSMSGw.Instance.AppName)
-        {
-        }
-
-        protected override void SetGridStyle(OzAdminType type)
-        {
-            // Intentionally left empty
         }
     }
 }

@@ -217,6 +217,15 @@ namespace Ozeki
             return AddDetailsPage<T>(null, addToNavigation, deletePage);
         }
 
+        /// <summary>
+        /// AddDetailsPage&lt;T&gt; for an item type known only at run time (found by name).
+        /// </summary>
+        public OzGSN AddDetailsPage(Type itemType, bool addToNavigation = false, bool deletePage = false)
+        {
+            var m = GetType().GetMethods().First(x => x.Name == nameof(AddDetailsPage) && x.IsGenericMethod && x.GetParameters().Length == 3);
+            return (OzGSN)m.MakeGenericMethod(itemType).Invoke(this, new object[] { null, addToNavigation, deletePage });
+        }
+
         public OzGSN AddDetailsPage<T>(Type pageType, bool addToNavigation = false, bool deletePage = false) where T : OzManagedItem
         {
             string pageName = OzEntityDescription<T>.Get.DetailsPageName;

@@ -26,5 +26,10 @@ namespace Ozeki
         OzSubmitRegistration Find(string submitReference);
 
         void Remove(string submitReference);
+
+        /// <summary>
+        /// The registrations held, for the submit references page.
+        /// </summary>
+        OzGPC GUI();
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Concurrent;
+using System.Linq;
 
 namespace Ozeki
 {
@@ -87,6 +88,18 @@ namespace Ozeki
             {
                 OzSubmitRegistration reg;
                 _regs.TryRemove(submitReference, out reg);
+            }
+
+            /// <summary>
+            /// One line per registration: submit reference, message ID, connection and time.
+            /// </summary>
+            public OzGPC GUI()
+            {
+                var list = new OzGPC_List();
+                list.Add(new OzGPC_Label(_regs.Count + " submit references"));
+                foreach (var reg in _regs.Values.OrderBy(r => r.CreateDate))
+                    list.Add(new OzGPC_Label(reg.SubmitReference + "  " + (reg.Task == null ? "" : reg.Task.ID) + "  " + (reg.Connection == null ? "" : reg.Connection.Name) + "  " + reg.CreateDate.ToString("yyyy-MM-dd HH:mm:ss")));
+                return list;
             }
         }
     }
