@@ -28,7 +28,7 @@ namespace Ozeki
         }
         protected override OzGPC_BlueBox createLeft_AlreadyInstalled_List()
         {
-            return new OzGPC_ApplicationList( _app );
+            return _app == null ? new OzGPC_ApplicationList() : new OzGPC_ApplicationList( _app );
         }
         protected override OzGPC_BlueInstallList createRight_AvailableForInstall_List()
         {

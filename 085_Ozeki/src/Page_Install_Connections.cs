@@ -29,7 +29,7 @@ namespace Ozeki
         }
         protected override OzGPC_BlueBox createLeft_AlreadyInstalled_List()
         {
-            return new OzGPC_ServiceProviderList( _app );
+            return _app == null ? new OzGPC_ServiceProviderList() : new OzGPC_ServiceProviderList( _app );
         }
         protected override OzGPC_BlueInstallList createRight_AvailableForInstall_List()
         {

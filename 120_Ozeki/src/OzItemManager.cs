@@ -468,10 +468,11 @@ namespace Ozeki
         }
 
         /// <summary>
-        /// This item cannot be removed or changed.
+        /// Adds the item; it cannot be removed or changed.
         /// </summary>
         public void AddProtectedItem(T item)
         {
+            Add(item);
             ConstraintProtectedItems.AddProtectedItem(item);
         }
 
