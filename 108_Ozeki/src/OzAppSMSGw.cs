@@ -1494,6 +1494,7 @@ namespace Ozeki
             {
                 AppSitemap.AddDetailsPage(reporterType, true);
             }
+            AppSitemap.AddDetailsPage<OzC>(typeof(Page_ConnectionDetails), true);
             AppSitemap.AddDetailsPage<OzSrv>(typeof(Page_SrvDetails), true);
 #if HLR
             AppSitemap.AddDetailsPage<OzHLRRecord>(true);

@@ -120,6 +120,7 @@ namespace Ozeki
         {
             OzEntityDescription cd = OzEntityDescription<OzC>.Get;
             cd.IDName = IDName_C;
+            cd.DetailsPageName = "connection_details";
             cd.TypeSelector = typeof(OzTypeSelector_C);
 
             // The base connection description above is set before the subtype registrations that
