@@ -661,6 +661,7 @@ namespace Ozeki
             // other than "Any_SMS_User".
             if (!OzConnectionManager.Instance.ContainsKey(C_AnySMSUser.ID))
             {
+                OzConnectionManager.Instance.Add(C_AnySMSUser);
                 OzConnectionManager.Instance.AddProtectedItem(C_AnySMSUser);    
             }
             

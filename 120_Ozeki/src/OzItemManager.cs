@@ -468,11 +468,10 @@ namespace Ozeki
         }
 
         /// <summary>
-        /// Adds the item; it cannot be removed or changed.
+        /// This item cannot be removed or changed.
         /// </summary>
         public void AddProtectedItem(T item)
         {
-            Add(item);
             ConstraintProtectedItems.AddProtectedItem(item);
         }
 

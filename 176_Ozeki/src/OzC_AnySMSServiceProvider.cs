@@ -76,6 +76,7 @@ namespace Ozeki
             // checked above.
             if(!OzConnectionManager.Instance.ContainsKey(anySmsConn.ID + "@localhost"))
             {
+                OzConnectionManager.Instance.Add(anySmsConn);
                 OzConnectionManager.Instance.AddProtectedItem(anySmsConn);
             }
             return anySmsConn;
