@@ -9,6 +9,30 @@ namespace Server.Unit.Tests;
 public class SmsGatewayRulesTests
 {
     [Fact]
+    public void AUserWithOneCreditSendsOneMessageAndTheSecondIsStopped()
+    {
+        var user = new OzC_HttpUser { Username = "credits" + Guid.NewGuid().ToString("N")[..6] };
+        user.ID = user.NameAtDomain;
+        user.InitPowers();
+        var credits = (OzPowerCredits)user.CreatePower(typeof(OzPowerCredits));
+        try
+        {
+            credits.AddCredits("admin", 1);
+
+            user.Msg.Out(new OzMessageDeliveryTask(new OzMessage(user.ID, "+36209999999", null, "+36201111111", "first")), false);
+            user.Msg.Out(new OzMessageDeliveryTask(new OzMessage(user.ID, "+36209999999", null, "+36201111111", "second")), false);
+
+            // Only the first reached routing; the balance is spent.
+            Assert.Equal(1, user.Msg.QueuedCount);
+            Assert.Equal(0, credits.GetCreditCount());
+        }
+        finally
+        {
+            try { Directory.Delete(user.PowerHost.DataDir, true); } catch { }
+        }
+    }
+
+    [Fact]
     public void AutomaticTopUpsFallOnTheStartOfTheNextDayWeekOrMonth()
     {
         var credits = new OzPowerCredits { TopupConfig = new OzTopupConfig(), LastTopupDate = new DateTime(2026, 3, 18, 15, 30, 0) }; // a Wednesday
