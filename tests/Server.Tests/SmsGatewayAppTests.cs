@@ -10,7 +10,7 @@ namespace Server.Tests;
 /// <summary>
 /// The SMS Gateway app used as a browser does (see ControlPanelUsersTests): its install pages and
 /// routing page with their forms (mode=AjaxUpdate requests naming the clicked button), then a
-/// message of the new user through the HTTP API.
+/// message of the new user through the HTTP API goes out over them and shows in the tester's folder.
 /// </summary>
 [Collection("Server")]
 public class SmsGatewayAppTests
@@ -24,7 +24,7 @@ public class SmsGatewayAppTests
     }
 
     [Fact]
-    public async Task AdminSetsUpATesterConnectionAUserAndARouteInTheAppAndAnApiMessageOfTheUserGoesOut()
+    public async Task AdminSetsUpATesterConnectionAUserAndARouteInTheAppAndAnApiMessageOfTheUserGoesOutOverThem()
     {
         string suffix = Guid.NewGuid().ToString("N")[..6];
         string tester = "gwtester" + suffix, user = "gwuser" + suffix, route = "gwroute" + suffix;
@@ -33,7 +33,7 @@ public class SmsGatewayAppTests
         string desktop = await Page(admin, "?a=Home");
         Assert.Contains("SMS Gateway", desktop);
         string home = await Page(admin, App + "?a=Home");
-        Assert.Contains(">out_sms<", home);
+        Assert.Contains(">in_admin<", home);
         Assert.Contains(">Tester connection<", await Page(admin, App + "?a=Driver+install"));
 
         try
@@ -66,17 +66,17 @@ public class SmsGatewayAppTests
             Assert.Equal(HttpStatusCode.Created, sent.StatusCode);
             string id = JsonDocument.Parse(await sent.Content.ReadAsStringAsync()).RootElement.GetProperty("messageId").GetString();
 
-            // The app's default route out_sms (any SMS user to any SMS connection) stands before the
-            // new one, so the message goes out over one of the connected SMS connections.
-            string status = "queued";
-            for (int i = 0; i < 60 && status == "queued"; i++, await Task.Delay(250))
+            // The tester accepts it and returns its delivery report 3 s later.
+            string status = null;
+            for (int i = 0; i < 60 && status != "delivered"; i++, await Task.Delay(250))
             {
                 var response = await api.GetAsync(ServerFixture.Url + "api/v2/messages/" + id);
                 if (response.StatusCode == HttpStatusCode.OK)
                     status = JsonDocument.Parse(await response.Content.ReadAsStringAsync()).RootElement.GetProperty("status").GetString();
             }
-            Assert.Contains(status, new[] { "submitted", "delivered" });
-            Assert.Contains(">" + tester + "<", await Page(admin, App + "?a=Home"));
+            Assert.Equal("delivered", status);
+            string accepted = await Page(admin, App + "?a=connection_details&ConnectionID=" + tester + "%40localhost&TableItem=Accepted");
+            Assert.Contains("+36205555555", accepted);
         }
         finally
         {

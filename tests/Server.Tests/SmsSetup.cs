@@ -4,11 +4,13 @@ using Ozeki;
 namespace Server.Tests;
 
 /// <summary>
-/// The SMS connections and routes the messaging tests use. The program creates such connections
-/// on the install pages of the SMS gateway application and the default routes there too; that
-/// application is not in the build yet, and the Control Panel offers no SMS connection type. So
-/// they are put into the program's own configuration store (its connection and routing folders,
-/// serialized by the program's serializer) before it starts, and taken out after it stops.
+/// The SMS connections and routes the messaging tests use, put into the program's own
+/// configuration store (its connection and routing folders, serialized by the program's
+/// serializer) before it starts, and taken out after it stops. The SMS Gateway app's default route
+/// out_sms (from any SMS user to any SMS connection) would take these users' messages to any of the
+/// connections, as the routing table's order is not kept over a restart; so the app is set up as
+/// launched before (it creates that route on its first launch only) and a stored out_sms is put
+/// aside while the tests run.
 /// </summary>
 public static class SmsSetup
 {
@@ -16,6 +18,7 @@ public static class SmsSetup
     public const string SmscSystemId = "smstest", SmscPassword = "smscpw";
 
     static readonly List<string> Files = new List<string>(), Queues = new List<string>();
+    static readonly Dictionary<string, byte[]> PutAside = new Dictionary<string, byte[]>();
 
     public static void Seed(int smscPort)
     {
@@ -47,6 +50,16 @@ public static class SmsSetup
             new OzRoutingRule("out_" + SmppUser, smppUser, smpp, OzRoutingAction.Move, false, false),
         })
             Save(Path.Combine("Communication", "Routing", "Route__" + CyneTraStrings.ToFileName(r.ID)), r);
+
+        string routing = Path.Combine(ZenbeNex.DataDir, "Communication", "Routing");
+        foreach (string file in Directory.GetFiles(routing).Where(f => File.ReadAllText(f).Contains("&lt;Name&gt;out_sms&lt;/Name&gt;")))
+        {
+            PutAside[file] = File.ReadAllBytes(file);
+            File.Delete(file);
+        }
+        string settings = Path.Combine(ZenbeNex.DataDir, "Config", "SMSGateway", "setting__General setting");
+        if (!File.Exists(settings))
+            Save(Path.Combine("Config", "SMSGateway", "setting__General setting"), new OzConf_SMSGwSettings { ID = "General setting", FirstLaunch = false });
     }
 
     /// <summary>
@@ -58,8 +71,11 @@ public static class SmsSetup
             File.Delete(file);
         foreach (string queue in Queues.Where(Directory.Exists))
             Directory.Delete(queue, true);
+        foreach (var aside in PutAside)
+            File.WriteAllBytes(aside.Key, aside.Value);
         Files.Clear();
         Queues.Clear();
+        PutAside.Clear();
     }
 
     /// <summary>
