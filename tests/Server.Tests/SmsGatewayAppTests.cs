@@ -80,10 +80,11 @@ public class SmsGatewayAppTests
         }
         finally
         {
-            // The app's uninstall link removes each connection; the route goes from the store.
+            // The app's uninstall link removes each connection; the routes (the new one and the
+            // inbound route the app made for the user) go from the store.
             await Page(admin, App + "?a=Home&Uninstall=" + user + "%40localhost");
             await Page(admin, App + "?a=Home&Uninstall=" + tester + "%40localhost");
-            foreach (string file in Directory.GetFiles("/var/lib/ozeki/Data/Communication/Routing").Where(f => File.ReadAllText(f).Contains("<Name>" + route + "<") || File.ReadAllText(f).Contains("&lt;Name&gt;" + route + "&lt;")))
+            foreach (string file in Directory.GetFiles("/var/lib/ozeki/Data/Communication/Routing").Where(f => File.ReadAllText(f).Contains("&lt;Name&gt;" + route + "&lt;") || File.ReadAllText(f).Contains("&lt;Name&gt;in_" + user + "&lt;")))
                 File.Delete(file);
         }
     }
