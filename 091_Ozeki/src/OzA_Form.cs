@@ -9,7 +9,7 @@ namespace Ozeki
     [AttributeUsage(AttributeTargets.All)]
     public class OzA_Form : OzA_AttributeDisplay
     {
-        public enum DisplayMode : byte { Force, AllowOverride, ParentLevel, ThisLevel, New, ReadonlyContent }
+        public enum DisplayMode : byte { Force, AllowOverride, ParentLevel, ThisLevel, New, ReadonlyContent, Partial }
         /// <summary>
         /// Marker label value stored as a plain string.
         /// </summary>

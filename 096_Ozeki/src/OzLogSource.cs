@@ -36,6 +36,11 @@ namespace Ozeki
             _sources.TryRemove(new System.Collections.Generic.KeyValuePair<string, OzLogSource>(logSource.Name, logSource));
         }
 
+        public void Log(LogLevel logLevel, string message)
+        {
+            OzLogger.Log(this, logLevel, message);
+        }
+
         public override string ToString()
         {
             return Name;

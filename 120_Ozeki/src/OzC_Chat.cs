@@ -168,6 +168,11 @@ namespace Ozeki
     [DataContract(Name = "OzC_Messaging_Email", Namespace = "Ozeki")]
     public class OzC_Messaging_Email : OzC_Messaging
     {
+        /// <summary>
+        /// The connection's description in the connection list; the e-mail clients show their server.
+        /// </summary>
+        public virtual OzGPC Description => null;
+
         protected override bool IsLogToFile()
         {
             return true;

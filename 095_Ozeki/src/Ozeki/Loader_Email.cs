@@ -1,4 +1,3 @@
-using Ozeki.Endpoint;
 
 namespace Ozeki
 {

@@ -1,6 +1,6 @@
 using AE.Net.Mail;
 using AE.Net.Mail.Imap;
-using Ozeki.bradeRex;
+using bradeRex;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

@@ -12,7 +12,6 @@ namespace Ozeki
     using System.Text.RegularExpressions;
     using DateParserUtils;
     using bradeRex;
-    using OzId;
 
     // Gui
     [OzA_NiceTypeName("POP3 client")]
