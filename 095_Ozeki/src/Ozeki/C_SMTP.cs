@@ -25,6 +25,7 @@ namespace Ozeki
         /// Hides the base ConfigOfConnection with the SMTP type; the cast throws
         /// InvalidCastException if Config is set to any other config type.
         /// </summary>
+        [OzA_Form("Config", TabPage = "General")]
         public new OzConf_C_EmailClient_SMTP  ConfigOfConnection => (OzConf_C_EmailClient_SMTP)Config;
 
 

@@ -226,6 +226,7 @@ namespace Ozeki {
         /// Gets the ConfigOfConnection field.
         /// </summary>		
         /// <value>Config that this ConnectionBase uses.</value>
+        [OzA_Form("Config", TabPage = "General")]
         public new OzConf_C_SmtpClient_Gmail ConfigOfConnection {
             // Throws InvalidCastException if Config holds any other config type. Both constructors
             // and CreateDefaultConfig assign a OzConf_C_SmtpClient_Gmail so that this cast stays

@@ -193,6 +193,7 @@ namespace Ozeki
         /// <summary>
         /// Safe cast for Conf.
         /// </summary>
+        [OzA_Form("Config", TabPage = "General")]
         public OzConf_EmailClient_IMAP ConfigOfImpl
         {
             get

@@ -31,6 +31,7 @@ namespace Ozeki
         /// Typed view of Config; null when Config is not an OzConf_EmailClient_POP3, so every
         /// reader below assumes CreateDefaultConfig or loading set the POP3 type.
         /// </summary>
+        [OzA_Form("Config", TabPage = "General")]
         public OzConf_EmailClient_POP3 ConfigOfImpl => Config as OzConf_EmailClient_POP3;
 
         protected override void CreateDefaultConfig()
