@@ -1,0 +1,228 @@
+using System.Diagnostics;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Text;
+using MimeKit;
+using Ozeki;
+using Xunit;
+
+namespace Server.Unit.Tests;
+
+/// <summary>
+/// The e-mail client connections (095) against servers on 127.0.0.1: the SMTP client hands a
+/// routed message to an SMTP server (Debian's python3-aiosmtpd), the POP3 and IMAP clients turn
+/// the mail of a mailbox into messages (small POP3/IMAP responders in this file).
+/// </summary>
+[Collection("Connection manager")]
+public class EmailClientTests
+{
+    const string Mail = "From: Alice <alice@example.org>\r\nTo: bob@example.org\r\nSubject: +36201234567\r\n" +
+        "Date: Mon, 2 May 2016 21:17:54 +0200\r\nContent-Type: text/plain; charset=utf-8\r\n\r\nHello from the mailbox\r\n";
+
+    public EmailClientTests()
+    {
+        typeof(OzConnectionManager).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static)
+            .SetValue(null, Activator.CreateInstance(typeof(OzConnectionManager), nonPublic: true));
+    }
+
+    [Fact]
+    public async Task SmtpClientSendsARoutedMessageAsAnEmail()
+    {
+        int port = FreePort();
+        using var smtpd = Process.Start(new ProcessStartInfo("/usr/bin/python3", $"-u -m aiosmtpd -n -l 127.0.0.1:{port}") { RedirectStandardOutput = true });
+        var output = new StringBuilder();
+        smtpd.OutputDataReceived += (s, e) => { lock (output) output.AppendLine(e.Data); };
+        smtpd.BeginOutputReadLine();
+        WaitForPort(port);
+        try
+        {
+            var c = new OzC_EmailClient_SMTP { Name = "smtp_test" };
+            c.ConfigOfConnection.SMTPServer.Host = "127.0.0.1";
+            c.ConfigOfConnection.SMTPServer.Port = port;
+            c.ConfigOfConnection.AddressFrom.FromEmail = "gateway@example.org";
+            OzConnectionManager.Instance.Add(c);
+            c.Start();
+            var message = new OzMessage { ToAddress = "bob@example.org", FromAddress = "+36201111111", Text = "Hello by e-mail" };
+            message.Tags.AddTag("Subject", "Greeting");
+
+            Assert.Equal(OzProcResult.Ignored, c.In(new OzMessageDeliveryTask(message)));
+
+            MimeMessage mail = null;
+            for (int i = 0; i < 40 && mail == null; i++, await Task.Delay(100))
+                lock (output)
+                    if (output.ToString().Contains("END MESSAGE"))
+                    {
+                        string text = output.ToString();
+                        int start = text.IndexOf('\n', text.IndexOf("MESSAGE FOLLOWS")) + 1;
+                        mail = MimeMessage.Load(new MemoryStream(Encoding.UTF8.GetBytes(text[start..text.IndexOf("------------ END")])));
+                    }
+            Assert.NotNull(mail);
+            Assert.Equal("Greeting", mail.Subject);
+            Assert.Equal("bob@example.org", mail.To.Mailboxes.Single().Address);
+            Assert.Equal("gateway@example.org", mail.From.Mailboxes.Single().Address);
+            Assert.Contains("Hello by e-mail", mail.TextBody ?? mail.HtmlBody);
+        }
+        finally
+        {
+            smtpd.Kill();
+        }
+    }
+
+    [Fact]
+    public void Pop3ClientTurnsTheMailOfTheMailboxIntoAMessage()
+    {
+        using var server = new LineServer((line, w) =>
+        {
+            string[] p = line.Split(' ');
+            switch (p[0].ToUpperInvariant())
+            {
+                case "UIDL": return p.Length > 1 ? "+OK 1 uid-1" : "+OK\r\n1 uid-1\r\n.";
+                case "STAT": return "+OK 1 " + Mail.Length;
+                case "LIST": return p.Length > 1 ? "+OK 1 " + Mail.Length : "+OK\r\n1 " + Mail.Length + "\r\n.";
+                case "RETR": return "+OK\r\n" + Mail + ".";
+                case "CAPA": return "-ERR";
+                case "QUIT": w.Close = true; return "+OK bye";
+                default: return "+OK";
+            }
+        }, "+OK POP3 ready");
+        var c = new OzC_EmailClient_POP3 { Name = "pop3_test" };
+        c.ConfigOfImpl.POP3Server.Host = "127.0.0.1";
+        c.ConfigOfImpl.POP3Server.Port = server.Port;
+        c.ConfigOfImpl.POP3Server.Username = "bob";
+        c.ConfigOfImpl.POP3Server.Password = "secret";
+        c.ConfigOfImpl.Recipient.UseRecipientInEmailSubject = true;
+        List<OzMessage> received = Capture(c);
+
+        c.Connect();
+        WaitFor(received);
+
+        OzMessage m = Assert.Single(received);
+        Assert.Equal("+36201234567", m.ToAddress);
+        Assert.Equal("alice@example.org", m.FromAddress);
+        Assert.Equal("Hello from the mailbox", m.Text.Trim());
+        Assert.Contains("PASS secret", server.Received);
+        c.Disconnect();
+        c.Dispose();
+    }
+
+    [Fact]
+    public void ImapClientTurnsTheMailOfTheInboxIntoAMessage()
+    {
+        string fetch = "* 1 FETCH (UID 7 FLAGS ())";
+        using var server = new LineServer((line, w) =>
+        {
+            string[] p = line.Split(' ');
+            string tag = p[0], cmd = (p[1] == "UID" ? "UID " + p[2] : p[1]).ToUpperInvariant();
+            switch (cmd)
+            {
+                case "CAPABILITY": return "* CAPABILITY IMAP4rev1\r\n" + tag + " OK done";
+                case "LOGIN": return tag + " OK logged in";
+                case "LIST": return "* LIST (\\HasNoChildren) \"/\" INBOX\r\n" + tag + " OK done";
+                case "SELECT": case "EXAMINE":
+                    return "* 1 EXISTS\r\n* 0 RECENT\r\n* FLAGS (\\Seen \\Deleted)\r\n* OK [UIDVALIDITY 3] ok\r\n* OK [UIDNEXT 8] ok\r\n" + tag + " OK [READ-WRITE] done";
+                case "FETCH": return fetch + "\r\n" + tag + " OK done";
+                case "UID SEARCH": return "* SEARCH 7\r\n" + tag + " OK done";
+                case "UID FETCH":
+                    string part = line.Contains("HEADER") ? "HEADER" : "", data = part == "" ? Mail : Mail[..(Mail.IndexOf("\r\n\r\n") + 4)];
+                    return line.Contains("BODY") ? "* 1 FETCH (UID 7 BODY[" + part + "] {" + Encoding.UTF8.GetByteCount(data) + "}\r\n" + data + ")\r\n" + tag + " OK done" : fetch + "\r\n" + tag + " OK done";
+                case "LOGOUT": w.Close = true; return "* BYE\r\n" + tag + " OK bye";
+                default: return tag + " OK done";
+            }
+        }, "* OK IMAP4rev1 ready");
+        var c = new OzC_EmailClient_IMAP { Name = "imap_test" };
+        c.ConfigOfImpl.IMAPServerDetails.Host = "127.0.0.1";
+        c.ConfigOfImpl.IMAPServerDetails.Port = server.Port;
+        c.ConfigOfImpl.IMAPServerDetails.Security = OzConf_EmailClient_IMAPServerDetails.SecurityType.None;
+        c.ConfigOfImpl.IMAPServerDetails.Username = "carol";
+        c.ConfigOfImpl.IMAPServerDetails.Password = (OzPassword)"secret";
+        c.ConfigOfImpl.Recipient.DefaultRecipient = "+36209999999";
+        c.ConfigOfImpl.Recipient.UseRecipientInEmailTo = false;
+        List<OzMessage> received = Capture(c);
+
+        c.Connect();
+        WaitFor(received);
+
+        OzMessage m = Assert.Single(received);
+        Assert.Equal("+36209999999", m.ToAddress);
+        Assert.Equal("alice@example.org", m.FromAddress);
+        Assert.Equal("+36201234567", m.Tags.GetTag("Subject"));
+        Assert.Equal("Hello from the mailbox", m.Text.Trim());
+        Assert.Contains(server.Received, l => l.Contains("LOGIN carol secret"));
+        c.Disconnect();
+        c.Dispose();
+    }
+
+    /// <summary>The messages the connection hands to messaging (kept here, not routed).</summary>
+    static List<OzMessage> Capture(OzC c)
+    {
+        OzConnectionManager.Instance.Add(c);
+        c.Start();
+        var list = new List<OzMessage>();
+        c.Msg.OnSubmitRequest += (s, e) => { lock (list) list.Add(e.Item1.Message); e.Item2.Value = true; };
+        return list;
+    }
+
+    /// <summary>The connection's polling engine polls the mailbox on its own.</summary>
+    static void WaitFor(List<OzMessage> received)
+    {
+        for (int i = 0; i < 100 && received.Count == 0; i++)
+            Thread.Sleep(100);
+    }
+
+    static int FreePort()
+    {
+        var l = new TcpListener(IPAddress.Loopback, 0);
+        l.Start();
+        int port = ((IPEndPoint)l.LocalEndpoint).Port;
+        l.Stop();
+        return port;
+    }
+
+    static void WaitForPort(int port)
+    {
+        for (int i = 0; i < 100; i++)
+        {
+            try { using var t = new TcpClient("127.0.0.1", port); return; }
+            catch (SocketException) { Thread.Sleep(100); }
+        }
+    }
+
+    /// <summary>A line-based mail server on 127.0.0.1 answering each command line with the reply given.</summary>
+    sealed class LineServer : IDisposable
+    {
+        public class Writer { public bool Close; }
+        readonly TcpListener _listener = new TcpListener(IPAddress.Loopback, 0);
+        public List<string> Received { get; } = new List<string>();
+        public int Port => ((IPEndPoint)_listener.LocalEndpoint).Port;
+
+        public LineServer(Func<string, Writer, string> reply, string greeting)
+        {
+            _listener.Start();
+            new Thread(() =>
+            {
+                try
+                {
+                    while (true)
+                    {
+                        using TcpClient client = _listener.AcceptTcpClient();
+                        using var stream = client.GetStream();
+                        var reader = new StreamReader(stream, Encoding.UTF8);
+                        var w = new Writer();
+                        void send(string s) { byte[] b = Encoding.UTF8.GetBytes(s + "\r\n"); stream.Write(b, 0, b.Length); }
+                        send(greeting);
+                        string line;
+                        while (!w.Close && (line = reader.ReadLine()) != null)
+                        {
+                            lock (Received) Received.Add(line);
+                            send(reply(line, w));
+                        }
+                    }
+                }
+                catch (Exception) { }
+            }) { IsBackground = true }.Start();
+        }
+
+        public void Dispose() => _listener.Stop();
+    }
+}
