@@ -89,7 +89,9 @@ public class EmailClientTests
         var c = new OzC_EmailClient_POP3 { Name = "pop3_test" };
         c.ConfigOfImpl.POP3Server.Host = "127.0.0.1";
         c.ConfigOfImpl.POP3Server.Port = server.Port;
-        c.ConfigOfImpl.POP3Server.Username = "bob";
+        // A mailbox of its own each run: the client keeps the UIDs it has processed on disk.
+        string user = "bob" + Guid.NewGuid().ToString("N")[..6];
+        c.ConfigOfImpl.POP3Server.Username = user;
         c.ConfigOfImpl.POP3Server.Password = "secret";
         c.ConfigOfImpl.Recipient.UseRecipientInEmailSubject = true;
         List<OzMessage> received = Capture(c);
@@ -101,6 +103,7 @@ public class EmailClientTests
         Assert.Equal("+36201234567", m.ToAddress);
         Assert.Equal("alice@example.org", m.FromAddress);
         Assert.Equal("Hello from the mailbox", m.Text.Trim());
+        Assert.Contains("USER " + user, server.Received);
         Assert.Contains("PASS secret", server.Received);
         c.Disconnect();
         c.Dispose();
@@ -134,7 +137,9 @@ public class EmailClientTests
         c.ConfigOfImpl.IMAPServerDetails.Host = "127.0.0.1";
         c.ConfigOfImpl.IMAPServerDetails.Port = server.Port;
         c.ConfigOfImpl.IMAPServerDetails.Security = OzConf_EmailClient_IMAPServerDetails.SecurityType.None;
-        c.ConfigOfImpl.IMAPServerDetails.Username = "carol";
+        // A mailbox of its own each run: the client keeps the last UID it has processed on disk.
+        string user = "carol" + Guid.NewGuid().ToString("N")[..6];
+        c.ConfigOfImpl.IMAPServerDetails.Username = user;
         c.ConfigOfImpl.IMAPServerDetails.Password = (OzPassword)"secret";
         c.ConfigOfImpl.Recipient.DefaultRecipient = "+36209999999";
         c.ConfigOfImpl.Recipient.UseRecipientInEmailTo = false;
@@ -148,7 +153,7 @@ public class EmailClientTests
         Assert.Equal("alice@example.org", m.FromAddress);
         Assert.Equal("+36201234567", m.Tags.GetTag("Subject"));
         Assert.Equal("Hello from the mailbox", m.Text.Trim());
-        Assert.Contains(server.Received, l => l.Contains("LOGIN carol secret"));
+        Assert.Contains(server.Received, l => l.Contains("LOGIN " + user + " secret"));
         c.Disconnect();
         c.Dispose();
     }
