@@ -44,6 +44,18 @@ namespace Ozeki
             // replaces the selector.
             if (CallOnAtomicTypeSelected(e))
                 return;
+            // A kind with kinds of its own (Messaging connection > E-mail > SMTP client) shows its
+            // own selector next.
+            Type nested = OzEntityDescription.Create(e.T).TypeSelector;
+            if (nested != null && Activator.CreateInstance(nested) is OzTypeSelector next && next.RegisteredTypeList.Count > 0)
+            {
+                disposeSelector();
+                _selector = next;
+                _selector.InitGPC();
+                _selector.OnTypeSelected += selector_OnTypeSelected;
+                _container.Change(_selector);
+                return;
+            }
             OzGPC form = base.GetFormForInsert(e.Request, e.T, true);
             _container.Change(form);
         }
