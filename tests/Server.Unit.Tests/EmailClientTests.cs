@@ -72,20 +72,7 @@ public class EmailClientTests
     [Fact]
     public void Pop3ClientTurnsTheMailOfTheMailboxIntoAMessage()
     {
-        using var server = new LineServer((line, w) =>
-        {
-            string[] p = line.Split(' ');
-            switch (p[0].ToUpperInvariant())
-            {
-                case "UIDL": return p.Length > 1 ? "+OK 1 uid-1" : "+OK\r\n1 uid-1\r\n.";
-                case "STAT": return "+OK 1 " + Mail.Length;
-                case "LIST": return p.Length > 1 ? "+OK 1 " + Mail.Length : "+OK\r\n1 " + Mail.Length + "\r\n.";
-                case "RETR": return "+OK\r\n" + Mail + ".";
-                case "CAPA": return "-ERR";
-                case "QUIT": w.Close = true; return "+OK bye";
-                default: return "+OK";
-            }
-        }, "+OK POP3 ready");
+        using var server = Pop3Server(Mail);
         var c = new OzC_EmailClient_POP3 { Name = "pop3_test" };
         c.ConfigOfImpl.POP3Server.Host = "127.0.0.1";
         c.ConfigOfImpl.POP3Server.Port = server.Port;
@@ -158,6 +145,60 @@ public class EmailClientTests
         c.Dispose();
     }
 
+    [Fact]
+    public void SmtpClientMailsANonEmailRecipientToItsConfiguredAddressAndRejectsItWithoutOne()
+    {
+        // Nothing listens on the port: the send fails, the recipient rule has run before it.
+        var c = new OzC_EmailClient_SMTP { Name = "smtp_rules" };
+        c.ConfigOfConnection.SMTPServer.Host = "127.0.0.1";
+        c.ConfigOfConnection.SMTPServer.Port = FreePort();
+        c.ConfigOfConnection.AddressTo.ToEmail = "office@example.org";
+        OzConnectionManager.Instance.Add(c);
+        c.Start();
+
+        var toNumber = new OzMessage { ToAddress = "+36201234567", Text = "Hi" };
+        c.In(new OzMessageDeliveryTask(toNumber));
+        Assert.Equal("office@example.org", toNumber.ToAddress);
+
+        c.ConfigOfConnection.AddressTo.ToEmail = "";
+        var rejected = new OzMessageDeliveryTask(new OzMessage { ToAddress = "+36201234567", Text = "Hi" });
+        Assert.Equal(OzProcResult.Failed, c.In(rejected));
+        Assert.Equal("+36201234567", rejected.Message.ToAddress);
+        c.Dispose();
+    }
+
+    [Fact]
+    public void Pop3ClientSendsToEachAddressOfTheSubjectAndSkipsMailFromSendersNotInItsFilter()
+    {
+        string mail = Mail.Replace("Subject: +36201234567", "Subject: +36201111111;+36202222222");
+        using var server = Pop3Server(mail);
+        var c = new OzC_EmailClient_POP3 { Name = "pop3_rules" };
+        c.ConfigOfImpl.POP3Server.Host = "127.0.0.1";
+        c.ConfigOfImpl.POP3Server.Port = server.Port;
+        c.ConfigOfImpl.POP3Server.Username = "dave" + Guid.NewGuid().ToString("N")[..6];
+        c.ConfigOfImpl.Recipient.UseRecipientInEmailSubject = true;
+        List<OzMessage> received = Capture(c);
+
+        c.Connect();
+        WaitFor(received);
+        Thread.Sleep(300);
+        Assert.Equal(new[] { "+36201111111", "+36202222222" }, received.Select(m => m.ToAddress).OrderBy(a => a));
+
+        // Only mail from a listed sender passes; the next poll (the polling engine polls every 10 s)
+        // reads the mail again as a new mailbox user.
+        received.Clear();
+        c.ConfigOfImpl.Filters.FilterFromEmailAddresses = "carol@example.org;dave@example.org";
+        c.ConfigOfImpl.POP3Server.Username = "dave" + Guid.NewGuid().ToString("N")[..6];
+        c.Disconnect();
+        c.Connect();
+        for (int i = 0; i < 100 && server.Received.Count(l => l.StartsWith("QUIT")) < 2; i++)
+            Thread.Sleep(100);
+        Assert.Equal(2, server.Received.Count(l => l.StartsWith("QUIT")));
+        Assert.Empty(received);
+        c.Disconnect();
+        c.Dispose();
+    }
+
     /// <summary>The messages the connection hands to messaging (kept here, not routed).</summary>
     static List<OzMessage> Capture(OzC c)
     {
@@ -167,6 +208,22 @@ public class EmailClientTests
         c.Msg.OnSubmitRequest += (s, e) => { lock (list) list.Add(e.Item1.Message); e.Item2.Value = true; };
         return list;
     }
+
+    /// <summary>A POP3 mailbox holding one mail.</summary>
+    static LineServer Pop3Server(string mail) => new LineServer((line, w) =>
+    {
+        string[] p = line.Split(' ');
+        switch (p[0].ToUpperInvariant())
+        {
+            case "UIDL": return p.Length > 1 ? "+OK 1 uid-1" : "+OK\r\n1 uid-1\r\n.";
+            case "STAT": return "+OK 1 " + mail.Length;
+            case "LIST": return p.Length > 1 ? "+OK 1 " + mail.Length : "+OK\r\n1 " + mail.Length + "\r\n.";
+            case "RETR": return "+OK\r\n" + mail + ".";
+            case "CAPA": return "-ERR";
+            case "QUIT": w.Close = true; return "+OK bye";
+            default: return "+OK";
+        }
+    }, "+OK POP3 ready");
 
     /// <summary>The connection's polling engine polls the mailbox on its own.</summary>
     static void WaitFor(List<OzMessage> received)
