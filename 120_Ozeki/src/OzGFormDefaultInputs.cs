@@ -20,6 +20,7 @@ namespace Ozeki
             AddManually(typeof(double), typeof(OzGPC_NumberPickerDouble));
             AddManually(typeof(DateTime), typeof(OzGPC_DateTimePicker));
             AddManually(typeof(TimeSpan), typeof(OzGPC_TimeSpanPicker));
+            AddManually(typeof(OzPassword), typeof(OzGPC_OzPasswordEditor));
 
         }
 

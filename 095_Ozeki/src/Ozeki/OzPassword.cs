@@ -10,7 +10,6 @@ namespace Ozeki;
 /// </summary>
 [DataContract(Name = "OzPassword", Namespace = "Ozeki")]
 [TypeConverter(typeof(OzPasswordConverter))]
-[OzA_Form("", Type = typeof(OzGPC_PasswordBox))]
 public class OzPassword
 {
     [DataMember] private string _passwordEncrypted;
@@ -50,5 +49,23 @@ public class OzPasswordConverter : TypeConverter
     public override object ConvertFrom(ITypeDescriptorContext context, CultureInfo culture, object value)
     {
         return value is string s ? (OzPassword)s : base.ConvertFrom(context, culture, value);
+    }
+}
+
+/// <summary>
+/// Form input of an OzPassword setting: the kernel's password editor (the stored password never goes
+/// into the page; an empty field keeps it), handing the typed text to the setting as an OzPassword.
+/// </summary>
+public class OzGPC_OzPasswordEditor : OzGPC_PasswordEditorSimple, IOzPropertyTreeObject
+{
+    public OzGPC_OzPasswordEditor() : base("") { }
+
+    public bool SetObjectValue(OzPropertyTreeItem pti, object currentValue, object setValue, Dictionary<string, string> propandvalues, out bool modified, out string errorMessage)
+    {
+        errorMessage = "";
+        modified = setValue is string text && text.Length > 0;
+        if (modified)
+            pti.SetPropertyValue(pti.ParentObject, (OzPassword)(string)setValue);
+        return true;
     }
 }
