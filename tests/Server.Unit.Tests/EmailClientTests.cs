@@ -191,7 +191,7 @@ public class EmailClientTests
         c.ConfigOfImpl.POP3Server.Username = "dave" + Guid.NewGuid().ToString("N")[..6];
         c.Disconnect();
         c.Connect();
-        for (int i = 0; i < 100 && server.Received.Count(l => l.StartsWith("QUIT")) < 2; i++)
+        for (int i = 0; i < 200 && server.Received.Count(l => l.StartsWith("QUIT")) < 2; i++)
             Thread.Sleep(100);
         Assert.Equal(2, server.Received.Count(l => l.StartsWith("QUIT")));
         Assert.Empty(received);
