@@ -99,7 +99,7 @@ public class OzConf_EmailClient_POP3ServerDetails : OzManagedItem
 		}
 	}
 
-	[OzA_Form("POP3Password", Type = typeof(OzGPC_PasswordBox), GroupBox = "POP3 Server", TabPage = "General", Label = "Password", InitParameters = new object[] { "Password" }, CSSStyle = "width: 100%")]
+	[OzA_Form("POP3Password", Type = typeof(OzGPC_PasswordEditorSimple), GroupBox = "POP3 Server", TabPage = "General", Label = "Password", InitParameters = new object[] { "Password" }, CSSStyle = "width: 100%")]
 	public string Password
 	{
 		// Decrypts lazily once and caches the result; an empty stored value yields an empty string

@@ -127,7 +127,7 @@ public class OzConf_EmailClient_SMTPServerDetails : OzManagedItem
     [OzA_Form("SMTPPassword",
         GroupBox = "SMTP Server",
         TabPage = "General",
-        Type = typeof(OzGPC_PasswordBox),
+        Type = typeof(OzGPC_PasswordEditorSimple),
         Label = "Password",
         InitParameters = new object[]
         {
