@@ -1,6 +1,6 @@
 using AE.Net.Mail;
 using AE.Net.Mail.Imap;
-using Ozeki.bradeRex;
+using bradeRex;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -193,6 +193,7 @@ namespace Ozeki
         /// <summary>
         /// Safe cast for Conf.
         /// </summary>
+        [OzA_Form("Config", TabPage = "General")]
         public OzConf_EmailClient_IMAP ConfigOfImpl
         {
             get
