@@ -616,6 +616,7 @@ namespace Ozeki
 
         protected sealed override void StartImplementation()
         {
+            InitLogSource();
             CreateApp();
             CreatePages();
             
@@ -625,6 +626,14 @@ namespace Ozeki
             {
                 SafeStart();
             }
+        }
+
+        /// <summary>
+        /// Runs first on start, before the app and its pages are created: an app that logs to
+        /// log sources of its own creates them here.
+        /// </summary>
+        protected virtual void InitLogSource()
+        {
         }
 
         protected virtual void CreateApp()

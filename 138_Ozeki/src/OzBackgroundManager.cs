@@ -78,7 +78,7 @@ namespace Ozeki
                 // ProtectedSet only once.
                 if (_defaults.Contains(item.Name) && !ConstraintProtectedItems.ProtectedItems.ContainsKey(item.ID))
                 {
-                    ProtectedSet(item);
+                    AddProtectedItem(item);
                 }
             }
         }

@@ -20,9 +20,9 @@ namespace Ozeki
             _postDialog = new OzGPC_SMSWallPostDialog();
 
             AddIcon(OzAppSMSWall.PageName_SMSWallHome, new OzGPC_ToolbarButton("Home.svg", OzAppSMSWall.PageName_SMSWallHome),
-                    atStart: false, atEnd: false, 
-                    path: skin_prefix, 
-                    targetPage: OzTargetPage._blank);
+                    enableWhenSelected: false, isToggle: false, 
+                    targetPage: skin_prefix, 
+                    clickAction: OzTargetPage._blank);
 
             AddSeparator(false);
 
@@ -44,9 +44,9 @@ namespace Ozeki
                 skin_prefix,
                 OzTargetPage._blank);
 
-            AddIcon(OzAppSMSWall.PageName_SMSWallLogs, new OzGPC_ToolbarButton("Page_Events_icon.svg", "Events"), atEnd: false, atStart: false,
-                path: skin_prefix,
-                targetPage: OzTargetPage._blank);
+            AddIcon(OzAppSMSWall.PageName_SMSWallLogs, new OzGPC_ToolbarButton("Page_Events_icon.svg", "Events"), isToggle: false, enableWhenSelected: false,
+                targetPage: skin_prefix,
+                clickAction: OzTargetPage._blank);
 
             this._postButton.JS.Script.InitScript(OzScriptType.OnClick);
             this._postButton.JS.OnClick += JS_OnClick;

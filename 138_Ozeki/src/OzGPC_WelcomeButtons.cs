@@ -39,8 +39,8 @@ namespace Ozeki
         private OzGPC createWelcomeButton()
         {
             ShowWelcomeButton = new OzGPC_ButtonWithImage(
-                src: "SMSWall_show.svg",
-                text: "Show welcome",
+                image: "SMSWall_show.svg",
+                label: "Show welcome",
                 width: "20px",
                 height: "20px"
                 );
@@ -55,8 +55,8 @@ namespace Ozeki
         private OzGPC createStartButton()
         {
             StartButton = new OzGPC_ButtonWithImage(
-                src: "SMSWall_start.svg",
-                text: "Start",
+                image: "SMSWall_start.svg",
+                label: "Start",
                 width: "20px",
                 height: "20px"
                 );
@@ -71,8 +71,8 @@ namespace Ozeki
         private OzGPC createStopButton()
         {
             StopButton = new OzGPC_ButtonWithImage(
-                src: "SMSWall_stop.svg",
-                text: "Stop",
+                image: "SMSWall_stop.svg",
+                label: "Stop",
                 width: "20px",
                 height: "20px");
             StopButton.Class = "OzRedControlButton OzControlButton";

@@ -53,7 +53,7 @@ namespace Ozeki
         public void AddConstraint_UniqueOrder()
         {
             // Keyed on Order, so a second line with an Order value already in use is rejected.
-            OzConstraint_RejectDuplicates<OzWelcomeMessage> constraint = new OzConstraint_RejectDuplicates<OzWelcomeMessage>(x => x.Order);
+            OzConstraint_RejectDuplicates<OzWelcomeMessage> constraint = new OzConstraint_RejectDuplicates<OzWelcomeMessage>((System.Linq.Expressions.Expression<Func<OzWelcomeMessage, int>>)(x => x.Order));
             this.AddConstraint(constraint);
         }
     }

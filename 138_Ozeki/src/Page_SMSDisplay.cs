@@ -420,7 +420,7 @@ namespace Ozeki
 
         private string ForbiddenWordModeration(string message)
         {
-            if (_config.ModerationConfig.ForbiddenWordsPolicy != OzConf_SMSWallModeration.ForbiddenWordPolicy.AllowToDisplay)
+            if (_config.ModerationConfig.ForbiddenWordsPolicy != OzConf_SMSWallModeration.ForbiddenWordPolicy.Display)
             {
                 lock (SYNC)
                 {
@@ -698,7 +698,7 @@ namespace Ozeki
             {
                 msg.CSS.Box.Display = Ozeki.BoxDisplay.Grid;
                 msg.CSS.Box.Width = "95%";
-                msg.CSS.Box.Position = Ozeki.BoxPosition.Center;
+                msg.CSS.Box.Position = Ozeki.BoxPosition.Static;
                 msg.CSSUpdate();
 
                 msg.Header.Color = _config.DisplayConfig.SenderAddressFontColor;
@@ -777,7 +777,7 @@ namespace Ozeki
             // Without animation the list is simply refreshed. Otherwise the server-side list is
             // updated and the new balloon's HTML is sent to every browser through AppendToDisplay,
             // so the client can animate it.
-            if (_config.DisplayConfig.Animation == OzConf_SMSWallDisplay.AnimationOfDisplayMessages.NoAnimation)
+            if (_config.DisplayConfig.Animation == OzConf_SMSWallDisplay.DisplayMessageAnimation.None)
             {
                 _messagesList.Add(msg);
                 _messagesList.Refresh();

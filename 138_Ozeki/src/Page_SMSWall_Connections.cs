@@ -19,8 +19,8 @@ namespace Ozeki
             // Lists only connections that implement IOzSMSNetConnection. New ones are chosen
             // through the SMS client selector.
             Add(new OzGPC_ItemManagerView<OzC>(OzSMSWallConnectionManager.Instance, 
-                expression: x => x is IOzSMSNetConnection, 
-                selectorType: typeof (OzTypeSelector_SMSClients)));
+                where: x => x is IOzSMSNetConnection, 
+                typeSelectorType: typeof (OzTypeSelector_SMSClients)));
             
             LogSourceGPC = OzAppSMSWall.Instance.LogSource;
         }
