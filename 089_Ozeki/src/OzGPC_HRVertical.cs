@@ -5,6 +5,10 @@ namespace Ozeki
     /// </summary>
     public class OzGPC_HRVertical : OzGPC
     {
+        public OzGPC_HRVertical() : this("100%", "1px")
+        {
+        }
+
         public OzGPC_HRVertical(string height, string width)
         {
             Class = "HRVertical";

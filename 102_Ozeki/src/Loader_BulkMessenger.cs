@@ -14,17 +14,19 @@ namespace Ozeki
         public override void CreateFeatures(object context)
         {
             // The camera feature is registered here together with the messaging app.
+#if CAMERA
             OzFeatureManager.Instance.Add(OzFeatureCamera.Instance);
+#endif
         }
 
         public override void CreateApps(object context)
         {
             // The install options are set before InstallIfNotInstalled so that a first install
             // uses them; an app that is already installed is left as it is.
-            OzAppBulkMessenger.Instance.CanInstallOnDesktop = true;
-            OzAppBulkMessenger.Instance.CanInstallInStartMenu = true;
-            OzAppBulkMessenger.Instance.StartmenuSubfolder = "Messaging";
-            OzAppMan_Installed.Instance.InstallIfNotInstalled(OzAppBulkMessenger.Instance);
+            FenreRaBulkMessenger.Instance.CanInstallOnDesktop = true;
+            FenreRaBulkMessenger.Instance.CanInstallInStartMenu = true;
+            FenreRaBulkMessenger.Instance.StartmenuSubfolder = "Messaging";
+            OzAppMan_Installed.Instance.InstallIfNotInstalled(FenreRaBulkMessenger.Instance);
         }
     }
 }

@@ -99,7 +99,7 @@ namespace Ozeki
         /// Finds a setting by the display name from its type's OzA_NiceTypeName attribute, so that
         /// name must be unique among entries.
         /// </summary>
-        public T SelectByType<T>() where T : OzConf
+        public T SelectByType<T>() where T : OzConf, new()
         {
             var label = OzEntityDescription<T>.Get.NiceTypeName;
             return base.Select<T>(label);

@@ -21,8 +21,12 @@ namespace Ozeki
         /// </summary>
         public const string ConfigName = "Communication settings";
         private OzC_SMSClient _defaultSMSConnection = null;
+#if EMAIL_CLIENT
         private OzC_EmailClient _defaultEmailConnection = null;
+#endif
+#if VOIP_PHONE
         private OzC_TelephoneVoIP _defaultPhoneConnection = null;
+#endif
 
         protected override string GetCaption()
         {
@@ -94,6 +98,7 @@ namespace Ozeki
             }
         }
 
+#if EMAIL_CLIENT
         [OzA_Form("Email connection", Type = typeof(OzGPC_DefaultEmailConnectionCombo), Description =
 "Please select the default connection for sending E-mail messages. In the following box you can select from the existing email connections.", TabPage = "Email", GroupBox = "Email settings")]
         public OzC_EmailClient DefaultEmailConnection
@@ -114,6 +119,8 @@ namespace Ozeki
             }
         }
 
+#endif
+#if VOIP_PHONE
         [OzA_Form("Phone connection", Type = typeof(OzGPC_DefaultPhoneConnectionCombo), Description =
             "Please select the default connection for making phone calls. In the following box you can select from the existing telephone connections.", TabPage = "Phone calls", GroupBox = "Phone settings")]
         public OzC_TelephoneVoIP DefaultPhoneConnection
@@ -133,6 +140,7 @@ namespace Ozeki
             }
         }
 
+#endif
         #endregion Form
 
         /// <summary>
@@ -143,15 +151,19 @@ namespace Ozeki
         {
             base.OnDeserialized();
 
+#if EMAIL_CLIENT
             if (!String.IsNullOrEmpty(DefaultEmailConnection_ID))
             {
                 DefaultEmailConnection = OzConnectionManager.Instance[DefaultEmailConnection_ID] as OzC_EmailClient;
             }
+#endif
 
+#if VOIP_PHONE
             if (!String.IsNullOrEmpty(DefaultPhoneConnection_ID))
             {
                 DefaultPhoneConnection = OzConnectionManager.Instance[DefaultPhoneConnection_ID] as OzC_TelephoneVoIP;
             }
+#endif
 
             if (!String.IsNullOrEmpty(DefaultSMSConnection_ID))
             {

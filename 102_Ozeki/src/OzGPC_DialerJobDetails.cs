@@ -41,7 +41,7 @@ namespace Ozeki
         void initStartButton()
         {
             // The tab has no page of its own; it acts only as a clickable button.
-            var tab_start = new OzProvidedTabPage(name: "Start", gpc: null, imagePath: "", visi: OzVisibility.Visible, additionalClass: "OzGreenControlButton OzControlButton");
+            var tab_start = new OzProvidedTabPage(label: "Start", gpc: null, buttonIcon: "", buttonVisibility: OzVisibility.Visible, buttonStyle: "OzGreenControlButton OzControlButton");
             _startButton = AddTab(tab_start);
             // Stops the click from bubbling up to the tab strip, so pressing Start does not also
             // select a tab page.
@@ -51,7 +51,7 @@ namespace Ozeki
 
         void initStopButton()
         {
-            var tab_stop = new OzProvidedTabPage(name: "Stop", gpc: null, imagePath: "", visi: OzVisibility.Visible, additionalClass: "OzRedControlButton OzControlButton");
+            var tab_stop = new OzProvidedTabPage(label: "Stop", gpc: null, buttonIcon: "", buttonVisibility: OzVisibility.Visible, buttonStyle: "OzRedControlButton OzControlButton");
             _stopButton = AddTab(tab_stop);
             _stopButton.JS.Script.OnClick.Function.IsStopPropagation = true;
             _stopButton.JS.OnClick += stopButton_OnClick;
@@ -141,7 +141,7 @@ namespace Ozeki
         // Actual body:
 
         public OzGPC_DialerJobDetails(OzHttpRequestParams r, OzDialerJob job)
-            : base(r: r, x: job)
+            : base(r: r, item: job)
         {
             // The job must be set before the tabs are built, because every init step and
             // updateButtonStates read _job.
@@ -168,7 +168,7 @@ namespace Ozeki
             // line would then throw.
             var gpc_taskGrid = _job.TaskManager.Admin(OzAdminType.Grid) as OzGPC_Grid<OzMessageDeliveryTask>;
             gpc_taskGrid.FilterManager.CheckBoxesVisible = OzVisibility.Hidden;
-            var tab_taskGrid = new OzProvidedTabPage(name: "Tasks", gpc: gpc_taskGrid, imagePath: "events.svg", visi: OzVisibility.Visible, additionalClass: "OzBlueControlButton OzControlButton");
+            var tab_taskGrid = new OzProvidedTabPage(label: "Tasks", gpc: gpc_taskGrid, buttonIcon: "events.svg", buttonVisibility: OzVisibility.Visible, buttonStyle: "OzBlueControlButton OzControlButton");
             AddTab(tab_taskGrid);
         }
 

@@ -72,7 +72,7 @@ namespace Ozeki
             // The connection combo is also given a type selector,
             // OzGPC_HumanConnectionsTypeSelector, which the other combos do not get.
             _connection = new OzGPC_ComboBox4ItemManager<OzC>(OzConnectionManager.Instance, "DialerJobConnection",
-                null, typeof(OzGPC_HumanConnectionsTypeSelector));
+                (string)null, typeof(OzGPC_HumanConnectionsTypeSelector));
             _name = new OzGPC_TextBox("DialerJobName");
             NameLabel = new OzGPC_Label("Job name:");
             ContentLabel = new OzGPC_Label("Content:");

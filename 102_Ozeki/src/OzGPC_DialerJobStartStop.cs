@@ -118,7 +118,7 @@ namespace Ozeki
 
         void initStartButton()
         {
-            _startButton = new OzGPC_Button(text: "Start");
+            _startButton = new OzGPC_Button(label: "Start");
             _startButton.Class = "OzGreenControlButton OzControlButton";
             _startButton.JS.Script.OnClick.Function.IsStopPropagation = true;
             _startButton.JS.OnClick += startButton_OnClick;
@@ -126,7 +126,7 @@ namespace Ozeki
 
         void initStopButton()
         {
-            _stopButton = new OzGPC_Button(text: "Stop");
+            _stopButton = new OzGPC_Button(label: "Stop");
             _stopButton.Class = "OzRedControlButton OzControlButton";
             _stopButton.JS.Script.OnClick.Function.IsStopPropagation = true;
             _stopButton.JS.OnClick += stopButton_OnClick;

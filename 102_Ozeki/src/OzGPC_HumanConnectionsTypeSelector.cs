@@ -9,12 +9,16 @@ namespace Ozeki
 
         protected override void RegisterChildTypes()
         {
+#if VOIP_PHONE
             OzEntityDescription.Create(typeof(OzC_OutsideLine)).TypeSelector = typeof(OzGPC_EntityTypeSelector_OutsideLines);
             RegisterType(typeof(OzC_OutsideLine));
+#endif
 
             RegisterType(typeof(OzC_SMSClient));
 
+#if EMAIL_CLIENT
             RegisterType(typeof(OzC_EmailClient));
+#endif
 
             RegisterType(typeof(OzC_HTTPServer));
 

@@ -5,7 +5,7 @@
 namespace Ozeki
 {
     /// <summary>
-    ///     Toolbar used by the <see cref="OzAppBulkMessenger" />'s UI content.
+    ///     Toolbar used by the <see cref="FenreRaBulkMessenger" />'s UI content.
     /// </summary>
     public class OzGPC_ToolbarForBulkMessenger : OzGPC_Toolbar
     {

@@ -62,7 +62,7 @@ namespace Ozeki
 
                 OzConnectionManager.Instance.OnItemCountChanged -= ConnectionManager_OnItemModified;
 
-                OzAppBulkMessenger.Instance.DialerJobManager.OnItemCountChanged -= DialerJobManager_OnItemModified;
+                FenreRaBulkMessenger.Instance.DialerJobManager.OnItemCountChanged -= DialerJobManager_OnItemModified;
 
                 base.Dispose();
             }
@@ -110,7 +110,7 @@ namespace Ozeki
         {
             // Turns an app-relative "?a=..." href into an absolute one under the encoded app name.
             // For example, app "Bulk Messenger" gives "/Bulk+Messenger/?a=Addressbook".
-            href = "/" + OzHttpUtility.UrlEncode(OzAppBulkMessenger.Instance.AppName) + "/" + href;
+            href = "/" + OzHttpUtility.UrlEncode(FenreRaBulkMessenger.Instance.AppName) + "/" + href;
 
             OzGPC_DashboardIcon icon_obj = new OzGPC_DashboardIcon(href, icon, title, text, false);
             // A fixed 500px width keeps all icon rows aligned.
@@ -279,14 +279,14 @@ namespace Ozeki
         /// </summary>
         OzGPC CreateIconDialerJobs()
         {
-            OzAppBulkMessenger.Instance.DialerJobManager.OnItemCountChanged += DialerJobManager_OnItemModified;
+            FenreRaBulkMessenger.Instance.DialerJobManager.OnItemCountChanged += DialerJobManager_OnItemModified;
 
             dialerJobsLinkTitle = new OzGPC_Label();
             dialerJobsLinkTitle.Text = "Send the messages";
 
             string text = "Send the messages to the contact list in the addressbook";
 
-            int count = OzAppBulkMessenger.Instance.DialerJobManager.Count;
+            int count = FenreRaBulkMessenger.Instance.DialerJobManager.Count;
             if (count > 0)
             {
                 dialerJobsLinkTitle.Text = "Send (" + count.ToString() + ")";
@@ -303,7 +303,7 @@ namespace Ozeki
         /// </summary>
         private void DialerJobManager_OnItemModified(object sender, EventArgs e)
         {
-            int count = OzAppBulkMessenger.Instance.DialerJobManager.Count;
+            int count = FenreRaBulkMessenger.Instance.DialerJobManager.Count;
             string newcounttitle = null;
 
             if (count == 0)
@@ -326,7 +326,7 @@ namespace Ozeki
             OzGPC_List l_dash = new OzGPC_List();
             l_dash.ItemDistance = "0";
 
-            l_dash.CSS.Box.AlignContent = OzCSS_Box.BoxAlignContent.Center;
+            l_dash.CSS.Box.AlignContent = BoxAlignContent.Center;
             l_dash.CSSUpdate();
 
             OzGPC subtitle = l_dash.Add_SubTitle("Address book", "100%", "auto");
@@ -397,7 +397,7 @@ namespace Ozeki
             image1.CSS.Box.Padding = imagePadding;
             image1.CSSUpdate();
             OzGPC_TableData td1 = new OzGPC_TableData(image1);
-            td1.CSS.Text.TextAlign = OzCSS_Text.TextAlign.Start;
+            td1.CSS.Text.TextAlign = TextAlign.Left;
             td1.CSSUpdate();
             row.AddTableData(td1);
 
@@ -406,7 +406,7 @@ namespace Ozeki
             image2.CSS.Box.Padding = imagePadding;
             image2.CSSUpdate();
             OzGPC_TableData td2 = new OzGPC_TableData(image2);
-            td2.CSS.Text.TextAlign = OzCSS_Text.TextAlign.Center;
+            td2.CSS.Text.TextAlign = TextAlign.Center;
             td2.CSSUpdate();
             row.AddTableData(td2);
 
@@ -416,7 +416,7 @@ namespace Ozeki
             image3.CSS.Box.Padding = imagePadding;
             image3.CSSUpdate();
             OzGPC_TableData td3 = new OzGPC_TableData(image3);
-            td3.CSS.Text.TextAlign = OzCSS_Text.TextAlign.End;
+            td3.CSS.Text.TextAlign = TextAlign.Right;
             td3.CSSUpdate();
             row.AddTableData(td3);
 
@@ -457,32 +457,32 @@ namespace Ozeki
 
             // Every label links to the same address book page. The app name is encoded once and
             // shared by all three.
-            string safeApp = OzHttpUtility.UrlEncode(OzAppBulkMessenger.Instance.AppName);
+            string safeApp = OzHttpUtility.UrlEncode(FenreRaBulkMessenger.Instance.AppName);
             string target = "/" + safeApp + "/?a=Addressbook";
 
             // "<BR>" is passed into the label text so each name wraps onto two lines.
             OzGPC_Label label1 = new OzGPC_Label("Microsoft<BR>Excel");
-            label1.CSS.Text.TextAlign = OzCSS_Text.TextAlign.Center;
+            label1.CSS.Text.TextAlign = TextAlign.Center;
             label1.CSSUpdate();
 
             OzGPC_Hyperlink hyper1 = new OzGPC_Hyperlink(target, label1, OzTargetPage._self);
             row.AddTableData(new OzGPC_TableData(hyper1));
 
             OzGPC_Label label2 = new OzGPC_Label("Database<BR>(SQL)");
-            label2.CSS.Text.TextAlign = OzCSS_Text.TextAlign.Center;
+            label2.CSS.Text.TextAlign = TextAlign.Center;
             label2.CSSUpdate();
 
             OzGPC_Hyperlink hyper2 = new OzGPC_Hyperlink(target, label2, OzTargetPage._self);
             row.AddTableData(new OzGPC_TableData(hyper2));
  
             OzGPC_Label label3 = new OzGPC_Label("Active<BR>Directory");
-            label3.CSS.Text.TextAlign = OzCSS_Text.TextAlign.Center;
+            label3.CSS.Text.TextAlign = TextAlign.Center;
             label3.CSSUpdate();
 
             OzGPC_Hyperlink hyper3 = new OzGPC_Hyperlink(target, label3, OzTargetPage._self);
             row.AddTableData(new OzGPC_TableData(hyper3));
 
-            row.CSS.Text.TextAlign = OzCSS_Text.TextAlign.Center;
+            row.CSS.Text.TextAlign = TextAlign.Center;
             row.CSSUpdate();
 
             return row;

@@ -13,12 +13,12 @@ namespace Ozeki
         public Page_BulkMessenger_DialerJob_SendDetails()
         {
             this.CSS.Box.Width = "100%";
-            this.CSS.Box.Display = OzCSS_Box.BoxDisplay.Flex;
+            this.CSS.Box.Display = BoxDisplay.Flex;
             // Flex "1" lets this page grow to fill the height its parent leaves free.
             this.CSS.Box.Flex = "1";
             this.CSSUpdate();
 
-            this.Add(new Page_DialerJobDetails<OzDialerJob>(OzAppBulkMessenger.Instance.DialerJobManager),"100%","auto");
+            this.Add(new Page_DialerJobDetails<OzDialerJob>(FenreRaBulkMessenger.Instance.DialerJobManager),"100%","auto");
 
         }
     }

@@ -11,7 +11,7 @@ namespace Ozeki
     /// Welcome page of the app: intro header, three recommendation columns and a dashboard link,
     /// with separators between them.
     /// </summary>
-    public class Page_Home_BulkMessenger : Page_Welcome
+    public class Page_Home_BulkMessenger : Page_Welcome_Chat
     {
         /// <summary>
         /// Each image, title and text triple fills one recommendation column, in declaration order.
@@ -35,9 +35,9 @@ namespace Ozeki
         /// Passes "0" as the item distance to the base, so the blocks stack with no gap and the
         /// separators alone divide them.
         /// </summary>
-        public Page_Home_BulkMessenger() : base(OzAppBulkMessenger.Instance, OzListItemType.Vertical, "0")
+        public Page_Home_BulkMessenger() : base(FenreRaBulkMessenger.Instance, OzListItemType.Vertical, "0")
         {
-            this.CSS.Box.Display = OzCSS_Box.BoxDisplay.Block;
+            this.CSS.Box.Display = BoxDisplay.Block;
             this.CSSUpdate();
 
             this.AddClass("Home");
@@ -68,7 +68,7 @@ namespace Ozeki
 
             // Links to the same QuickStart action that Index redirects to. The app name is
             // URL-encoded because it may hold spaces or other characters unsafe in a path.
-            OzGPC_Hyperlink hyperlink = new OzGPC_Hyperlink("/" + OzHttpUtility.UrlEncode(OzAppBulkMessenger.Instance.AppName) + "/?a=QuickStart", button, OzTargetPage._self);
+            OzGPC_Hyperlink hyperlink = new OzGPC_Hyperlink("/" + OzHttpUtility.UrlEncode(FenreRaBulkMessenger.Instance.AppName) + "/?a=QuickStart", button, OzTargetPage._self);
 
             l.Add<OzGPC_Image>(image);
             l.Add<OzGPC_Label>(title);
@@ -160,7 +160,7 @@ namespace Ozeki
             {
                 OzLogger.Log(OzFeatureWebserver.LogSourceGpc, LogLevel.Debug,
                     $"Redirecting Bulk messenger app to quick start page.");
-                r.Context.Response.Redirect("/" + OzHttpUtility.UrlEncode(OzAppBulkMessenger.Instance.AppName) + "/?a=QuickStart");
+                r.Context.Response.Redirect("/" + OzHttpUtility.UrlEncode(FenreRaBulkMessenger.Instance.AppName) + "/?a=QuickStart");
                 // Returns null because the redirect has already written the response, so no page
                 // body is rendered.
                 return null;

@@ -20,7 +20,7 @@ namespace Ozeki
 
             this.Add(new Page_BulkMessenger_LeftNavigation("Send"));
             // Uses the app's job manager so the list shows only this app's jobs.
-            this.Add(new Page_DialerJobs<OzDialerJob>(OzAppBulkMessenger.Instance.DialerJobManager));
+            this.Add(new Page_DialerJobs<OzDialerJob>(FenreRaBulkMessenger.Instance.DialerJobManager));
         }
     }
 }
