@@ -486,7 +486,32 @@ namespace Ozeki
       {
         addTasks(tasks, connection, contact, content, signature);
       }
+      checkJobTaskLimit(tasks.Count);
       return tasks;
+    }
+
+    /// <summary>
+    /// A job may hold as many tasks as the job task limit (JTL) allows: the value an activated
+    /// license of the product sets (none set: no limit), otherwise the limitation's default.
+    /// A larger job is refused: no task of it is created.
+    /// </summary>
+    private static void checkJobTaskLimit(int taskCount)
+    {
+      var productCode = FenreRaBulkMessenger.Instance.ProductCode;
+      var limitation = new OzLimitationJobTaskLimit();
+      if (OzLicenseCodeManager.Instance.GetLicenseState(productCode) == OzLicenseState.Activated)
+      {
+        string value;
+        var license = OzLicenseCodeManager.Instance.GetBestLicenseCode(productCode);
+        if (!license.Limitations.TryGetValue(OzLimitationJobTaskLimit.GetShortCode, out value)) { return; }
+        limitation.SetValue(value);
+      }
+      var limit = int.Parse(limitation.GetValue());
+      if (taskCount > limit)
+      {
+        throw new Exception("The job has " + taskCount + " tasks, but the license allows " + limit +
+                            " tasks in a job (" + limitation.FullName + ").");
+      }
     }
 
     private string loadSignature()

@@ -5,12 +5,16 @@ namespace Ozeki
 {
     /// <summary>
     /// What a dialer job delivers: its name, the address book whose contacts get the content, the
-    /// content and the connection that sends it. Only the IDs are stored; the address book, the
-    /// content and the connection are looked up in their managers when read.
+    /// content and the connection that sends it. Only the IDs are stored; after loading, the
+    /// address book, the content and the connection are looked up in their managers when read.
     /// </summary>
     [DataContract(Name = "OzDialerJobRequest", Namespace = "Ozeki")]
     public class OzDialerJobRequest : OzManagedItemWithName
     {
+        private OzAddressBook _addressBook;
+        private OzContent _content;
+        private OzC _connection;
+
         [DataMember]
         public DateTime Created { get; set; }
 
@@ -30,20 +34,32 @@ namespace Ozeki
 
         public OzAddressBook AddressBook
         {
-            get { return OzAddressbookManager.Instance[AddressBook_ID]; }
-            set { AddressBook_ID = value == null ? null : value.ID; }
+            get { return _addressBook ?? (_addressBook = OzAddressbookManager.Instance[AddressBook_ID]); }
+            set
+            {
+                _addressBook = value;
+                AddressBook_ID = value == null ? null : value.ID;
+            }
         }
 
         public OzContent ContentToDeliver
         {
-            get { return OzContentManager.Instance[Content_ID]; }
-            set { Content_ID = value == null ? null : value.ID; }
+            get { return _content ?? (_content = OzContentManager.Instance[Content_ID]); }
+            set
+            {
+                _content = value;
+                Content_ID = value == null ? null : value.ID;
+            }
         }
 
         public OzC ConnectionDevice
         {
-            get { return OzConnectionManager.Instance[Connection_ID]; }
-            set { Connection_ID = value == null ? null : value.ID; }
+            get { return _connection ?? (_connection = OzConnectionManager.Instance[Connection_ID]); }
+            set
+            {
+                _connection = value;
+                Connection_ID = value == null ? null : value.ID;
+            }
         }
     }
 }

@@ -1,0 +1,154 @@
+using System.Reflection;
+using Ozeki;
+using Xunit;
+
+namespace Server.Unit.Tests;
+
+[Collection("Connection manager")]
+public class MessagingAppsRulesTests
+{
+    static T NewManager<T>() => (T)Activator.CreateInstance(typeof(T), nonPublic: true);
+
+    // The licenses of a test: an empty folder of its own in place of the program's licenses.
+    static void WithOwnLicenses(Action test)
+    {
+        string dir = Path.Combine(Path.GetTempPath(), "oz-licenses-" + Guid.NewGuid().ToString("N"));
+        FieldInfo instance = typeof(OzLicenseCodeManager).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static);
+        object saved = instance.GetValue(null);
+        try
+        {
+            instance.SetValue(null, OzLicenseCodeManager.CreateInstance(dir));
+            test();
+        }
+        finally
+        {
+            instance.SetValue(null, saved);
+            try { Directory.Delete(dir, true); } catch { }
+        }
+    }
+
+    static void WaitFor(Func<bool> done)
+    {
+        for (int i = 0; i < 100 && !done(); i++) Thread.Sleep(100);
+    }
+
+    // The job's manager: the dialer jobs of the Bulk Messenger app, kept in memory.
+    class JobManager : OzItemManager<OzDialerJob>, IOzAppAttachment
+    {
+        public OzApp OwnerApp => FenreRaBulkMessenger.Instance;
+    }
+
+    [Fact]
+    public void SmsRoutedFromALoopbackConnectionShowsOnTheWallAsTheTrialNotice() => WithOwnLicenses(() =>
+    {
+        OzAppSMSWall wall = OzAppSMSWall.Instance;
+        OzAppSMSWall.SMSWallConfig ??= new OzConf_SMSWallGeneral();
+        OzAppSMSWall.SMSWallConfig.ModerationConfig.ModerationDelay = 0;
+        var loopback = new OzC_LoopbackConnection { Name = "loop" };
+        var rules = NewManager<OzRoutingRuleManager>();
+        rules.Add(new OzRoutingRule("wall", loopback, wall, OzRoutingAction.Move, false, false));
+        OzRouter.UpdateCache(rules);
+
+        var routed = OzRouter.RouteMessage(loopback, new OzMessageDeliveryTask(new OzMessage(loopback.ID, "+36201111111", null, "+36209999999", "Hello wall")));
+        Assert.Equal(wall.ID, routed.Single().Message.ToConnection);
+
+        OzWallSmsMessage shown = null;
+        EventHandler<OzEventArgs<OzWallSmsMessage>> display = (s, e) => shown = e.Item;
+        OzWallSmsMessageManager.Instance.OnDisplayMessage += display;
+        try
+        {
+            wall.SafeStart(); // what the program does on start: the app installs its 7-day trial
+            Assert.Equal(OzProcResult.Success, wall.In(routed.Single()));
+            WaitFor(() => shown != null);
+
+            // Not activated: the wall shows the trial notice in place of the message, marked trial.
+            Assert.True(shown.IsTrial);
+            Assert.Equal("TRIAL", shown.From);
+            Assert.Contains("trial version", shown.MessageText);
+        }
+        finally
+        {
+            OzWallSmsMessageManager.Instance.OnDisplayMessage -= display;
+        }
+    });
+
+    [Fact]
+    public void TheWallsTrialLastsSevenDaysAndIsNoActivation() => WithOwnLicenses(() =>
+    {
+        string product = OzAppSMSWall.Instance.ProductCode;
+        Assert.Equal(OzLicenseState.NotLicensed, OzLicenseCodeManager.Instance.GetLicenseState(product));
+
+        // The app's start installs the trial it finds missing, as the program's start does.
+        typeof(OzAppSMSWall).GetMethod("StartApp", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(OzAppSMSWall.Instance, null);
+
+        OzLicenseCode trial = OzLicenseCodeManager.Instance.GetBestLicenseCode(product);
+        Assert.True(trial.IsTrial);
+        Assert.Equal(DateTime.Now.Date.AddDays(7), trial.ValidUntil);
+        Assert.Equal(OzLicenseState.Trial, OzLicenseCodeManager.Instance.GetLicenseState(product));
+    });
+
+    static OzDialerJob Job(string name, OzAddressBook book, OzC connection)
+    {
+        var job = new OzDialerJob { Name = name };
+        job.Job.AddressBook = book;
+        job.Job.ContentToDeliver = new OzSMSMessage_TextMessage { MessageText = "Hi" };
+        job.Job.ConnectionDevice = connection;
+        job.M.SetItemManager(new JobManager());
+        return job;
+    }
+
+    [Fact]
+    public void BulkJobSendsTheTextToEachNumberOfTheBookWithTheTrialSignature() => WithOwnLicenses(() =>
+    {
+        var book = new OzAddressBook_Standard { Name = "Two" };
+        book.Add(new OzContact { Name = "Alice", PhoneNumber = "+36201111111" });
+        book.Add(new OzContact { Name = "Bob", PhoneNumber = "+36202222222" });
+        var sms = new OzC_LoopbackConnection { Name = "bulk" };
+        var job = Job("Hi", book, sms);
+
+        var sent = new List<OzMessage>();
+        OzPowerMessaging messaging = FenreRaBulkMessenger.Instance.Msg ?? FenreRaBulkMessenger.Instance.PowerHost.CreatePower<OzPowerMessaging>();
+        EventHandler<OzEventArgs<OzMessageDeliveryTask, OzRefBool>> capture = (s, e) => { lock (sent) sent.Add(e.Item1.Message); e.Item2.Value = true; };
+        messaging.OnSubmitRequest += capture;
+        try
+        {
+            job.generateTasksNow();
+            Assert.Equal(2, job.TaskCount);
+            OzFeatureBackground.Instance.Start(); // the job sends from a background thread
+            job.Start();
+            WaitFor(() => { lock (sent) return sent.Count == 2; });
+        }
+        finally
+        {
+            job.Stop();
+            messaging.OnSubmitRequest -= capture;
+        }
+
+        Assert.Equal(new[] { "+36201111111", "+36202222222" }, sent.Select(m => m.ToAddress).OrderBy(a => a));
+        Assert.All(sent, m => Assert.Equal((sms.ID, "Hi"), (m.ToConnection, m.Text)));
+        Assert.All(sent, m => Assert.Equal("Sent by my Ozeki (www.messenger-portal.example)", m.Tags.GetTag("Signature")));
+    });
+
+    [Fact]
+    public void WithoutALicenseAJobOfMoreThanTenTasksIsRefused() => WithOwnLicenses(() =>
+    {
+        var book = new OzAddressBook_Standard { Name = "Twelve" };
+        for (int i = 1; i <= 6; i++)
+        {
+            var contact = new OzContact { Name = "c" + i, PhoneNumber = "+3620111000" + i };
+            book.Add(contact);
+            contact.Add(new OzContactDetail_PhoneNumber { DataValue = "+3620222000" + i });
+        }
+        var sms = new OzC_LoopbackConnection { Name = "bulk" };
+
+        var tooBig = Job("Twelve", book, sms);
+        tooBig.generateTasksNow();
+        Assert.Equal(0, tooBig.TaskCount);
+        Assert.False(tooBig.IsInitialized); // Start does nothing
+
+        book.Remove(book.Select().Query().First()); // 10 numbers: within the limit
+        var within = Job("Ten", book, sms);
+        within.generateTasksNow();
+        Assert.Equal(10, within.TaskCount);
+    });
+}
