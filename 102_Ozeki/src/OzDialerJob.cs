@@ -29,15 +29,23 @@ namespace Ozeki
   [OzA_ListHeader("OzDialerJob", TableNewButtonCaption = "Create new message delivery job")]
   [DataContract(Name="OzDialerJob", Namespace="Ozeki")]
   [KnownType(typeof(Ozeki.OzMessageDeliveryTask))]
+#if EMAIL_CLIENT
   [KnownType(typeof(Ozeki.OzEmailMessage))]
+#endif
   [KnownType(typeof(Ozeki.OzSMSMessage))]
   [KnownType(typeof(Ozeki.OzContactDialer))]
   [KnownType(typeof(Ozeki.OzContent))]
+#if EMAIL_CLIENT
   [KnownType(typeof(Ozeki.OzEmailQuickStart))]
+#endif
   [KnownType(typeof(Ozeki.OzSMSQuickStart))]
+#if EMAIL_CLIENT
   [KnownType(typeof(Ozeki.OzQuickEmailMessage))]
+#endif
   [KnownType(typeof(Ozeki.OzQuickSMSMessage))]
+#if VOIP_PHONE
   [KnownType(typeof(Ozeki.OzAudioFile))]
+#endif
   #endregion
   public class OzDialerJob : OzManagedItemWithName,
                              IOzUpdateNotification, IOzLogSource
@@ -478,7 +486,32 @@ namespace Ozeki
       {
         addTasks(tasks, connection, contact, content, signature);
       }
+      checkJobTaskLimit(tasks.Count);
       return tasks;
+    }
+
+    /// <summary>
+    /// A job may hold as many tasks as the job task limit (JTL) allows: the value an activated
+    /// license of the product sets (none set: no limit), otherwise the limitation's default.
+    /// A larger job is refused: no task of it is created.
+    /// </summary>
+    private static void checkJobTaskLimit(int taskCount)
+    {
+      var productCode = FenreRaBulkMessenger.Instance.ProductCode;
+      var limitation = new OzLimitationJobTaskLimit();
+      if (OzLicenseCodeManager.Instance.GetLicenseState(productCode) == OzLicenseState.Activated)
+      {
+        string value;
+        var license = OzLicenseCodeManager.Instance.GetBestLicenseCode(productCode);
+        if (!license.Limitations.TryGetValue(OzLimitationJobTaskLimit.GetShortCode, out value)) { return; }
+        limitation.SetValue(value);
+      }
+      var limit = int.Parse(limitation.GetValue());
+      if (taskCount > limit)
+      {
+        throw new Exception("The job has " + taskCount + " tasks, but the license allows " + limit +
+                            " tasks in a job (" + limitation.FullName + ").");
+      }
     }
 
     private string loadSignature()
