@@ -7,6 +7,7 @@ namespace Ozeki
         public override void CreateTypes(Object context)
         {
             OzTypeSelector_Reg<IOzSMSApplication>.RegisterType(typeof(OzC_AppStarter));
+            OzTypeSelector_Reg<OzC_Application>.RegisterType(typeof(OzC_AppStarter));
         }
     }
 }

@@ -201,7 +201,7 @@ namespace Ozeki
         {
             return Regex.Replace(Regex.Replace(Regex.Replace(Regex.Replace(Regex.Replace(Regex.Replace(Regex.Replace(
                 data,
-                @"\${messagetext}", m => CreateArgument(message.Text), RegexOptions.IgnoreCase),
+                @"\$\{?messagetext\}?", m => CreateArgument(message.Text), RegexOptions.IgnoreCase),
                 @"\$recipient", m => CreateArgument(message.ToAddress), RegexOptions.IgnoreCase),
                 @"\$originator", m => CreateArgument(message.FromAddress), RegexOptions.IgnoreCase),
                 @"\$messageid", m => CreateArgument(message.ID), RegexOptions.IgnoreCase),

@@ -1,0 +1,67 @@
+using System.Reflection;
+using Ozeki;
+using Xunit;
+
+namespace Server.Unit.Tests;
+
+/// <summary>
+/// Connections that do a job for each message routed to them (start a program, run a PHP script,
+/// write a file, upload to FTP): a sender's message is routed to the connection, and what the
+/// connection sends back is routed to the sender's side again.
+/// </summary>
+[Collection("Connection manager")]
+public class AppConnectionTests
+{
+    internal class Phone : OzC
+    {
+        public readonly List<OzMessage> Got = new List<OzMessage>();
+        public override OzProcResult In(OzMessageDeliveryTask task)
+        {
+            lock (Got) Got.Add(task.Message);
+            return OzProcResult.Success;
+        }
+    }
+
+    internal static void WaitFor(Func<bool> done, int seconds = 10)
+    {
+        for (int i = 0; i < seconds * 10 && !done(); i++) Thread.Sleep(100);
+        Assert.True(done());
+    }
+
+    /// <summary>
+    /// The phone's messages go to the connection, and what the connection sends goes to the phone.
+    /// </summary>
+    internal static Phone RouteThrough(OzC connection)
+    {
+        typeof(OzConnectionManager).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static)
+            .SetValue(null, Activator.CreateInstance(typeof(OzConnectionManager), nonPublic: true));
+        OzFeatureBackground.Instance.Start();
+        var phone = new Phone { Name = "phone" };
+        var rules = (OzRoutingRuleManager)Activator.CreateInstance(typeof(OzRoutingRuleManager), nonPublic: true);
+        rules.Add(new[] { new OzRoutingRule("to", phone, connection, OzRoutingAction.Move, false, false), new OzRoutingRule("back", connection, phone, OzRoutingAction.Move, false, false) });
+        OzRouter.UpdateCache(rules);
+        foreach (var c in new OzC[] { phone, connection })
+        {
+            OzConnectionManager.Instance.Add(c);
+            c.Start();
+            c.Connect();
+        }
+        return phone;
+    }
+
+    internal static void Send(Phone phone, string text) =>
+        phone.Msg.Out(new OzMessageDeliveryTask(new OzMessage(phone.ID, "+36209999999", null, "+36201111111", text)));
+
+    [Fact]
+    public void AppStarterStartsTheProgramWithTheMessageAndRepliesWithItsOutput()
+    {
+        var starter = new OzC_AppStarter { Name = "appstarter" };
+        starter.Config.AppPathWithArg = "/bin/echo got $messagetext";
+        var phone = RouteThrough(starter);
+
+        Send(phone, "hi it's me");
+        WaitFor(() => phone.Got.Count > 0);
+        Assert.Equal("got hi it's me", phone.Got[0].Text);
+        starter.Disconnect();
+    }
+}
