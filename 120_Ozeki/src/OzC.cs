@@ -861,7 +861,7 @@ namespace Ozeki
 
         #region Update notification
 
-        protected sealed override bool HandleOnUpdated(OzUpdateEventType type)
+        protected override bool HandleOnUpdated(OzUpdateEventType type)
         {
             if (type == OzUpdateEventType.Updated)
             {

@@ -678,10 +678,12 @@ namespace Ozeki
         protected override void CallOnItemUpdated(OzC item, bool raiseEvent = true)
         {
             base.CallOnItemUpdated(item, raiseEvent);
+            if (raiseEvent) item.CallOnUpdated(OzUpdateEventType.Updated);
         }
 
         protected override void CallOnItemAdded(OzC item)
         {
+            item.CallOnUpdated(OzUpdateEventType.Added);
             // Before Start, items are only stored, because Start later starts and connects all of
             // them.
             if (_started) {
@@ -698,6 +700,7 @@ namespace Ozeki
             // The powers are prepared for uninstall before the delete event, and the item is
             // disposed only after the event handlers have run.
             item.PrepareForUninstall();
+            if (raiseEvent) item.CallOnUpdated(OzUpdateEventType.Deleted);
             base.CallOnItemDeleted(item, raiseEvent);
             item.Dispose();
         }

@@ -172,6 +172,7 @@ public class OzFeaturePHP : OzFeature {
     */
     protected override void DoRegisterTypes() {
         OzTypeSelector_Reg<IOzSMSApplication>.RegisterType(typeof(OzC_PHP));
+        OzTypeSelector_Reg<OzC_Application>.RegisterType(typeof(OzC_PHP));
     }
 
     protected override OzFeature[] DoGetDependencies() {

@@ -64,4 +64,27 @@ public class AppConnectionTests
         Assert.Equal("got hi it's me", phone.Got[0].Text);
         starter.Disconnect();
     }
+
+    [Fact]
+    public void PhpConnectionRunsItsScriptWithTheMessageAndSendsTheReplyItPrints()
+    {
+        var php = new OzC_PHP { Name = "phptest_" + Guid.NewGuid().ToString("N") };
+        php.ConnectionConfig.PathExe = "/usr/bin/php";
+        // The script is written to the connection's file when the connection is added.
+        php.ConnectionConfig.Script = "<?php $m = json_decode($argv[1], true); echo json_encode(['ToAddress' => $m['FromAddress'], 'Text' => 'got ' . $m['Text']]); ?>";
+        var phone = RouteThrough(php);
+        string script = Path.Combine(ZenbeNex.DataDir, "Communication", "PHP", php.Name + ".PHP");
+        try
+        {
+            Send(phone, "hi \\\" \\");
+            WaitFor(() => phone.Got.Count > 0);
+            Assert.Equal(("got hi \\\" \\", "+36209999999"), (phone.Got[0].Text, phone.Got[0].ToAddress));
+        }
+        finally
+        {
+            // Taking the connection out deletes its script.
+            OzConnectionManager.Instance.Remove(php);
+            Assert.False(File.Exists(script));
+        }
+    }
 }

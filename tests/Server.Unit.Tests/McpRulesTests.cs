@@ -13,6 +13,7 @@ namespace Server.Unit.Tests;
 /// JSON-RPC codes, only an authenticated MCP user gets in, and send_sms hands the message to the
 /// user's messaging.
 /// </summary>
+[Collection("Connection manager")]
 public class McpRulesTests
 {
     public McpRulesTests()
