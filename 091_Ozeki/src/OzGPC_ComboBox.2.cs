@@ -256,6 +256,16 @@ namespace Ozeki
         }
 
         /// <summary>
+        /// Whether an option sends back this value text.
+        /// </summary>
+        public bool ContainsOptionValue(string value)
+        {
+            List<OzGPC_Option> options = Options;
+            lock (options)
+                return options.Exists(x => x.Value == value);
+        }
+
+        /// <summary>
         /// Selects the option of this index in the browsers showing the combo box too, without
         /// sending the combo box again.
         /// </summary>

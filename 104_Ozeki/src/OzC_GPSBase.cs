@@ -204,14 +204,14 @@ namespace Ozeki
 
         /// <summary>
         /// Forwards only when enabled, and only the form matching MsgType: parsed data in Ozeki
-        /// mode, raw text in NMEA mode; other combinations send nothing.
+        /// and GPS mode, raw text in NMEA mode; other combinations send nothing.
         /// </summary>
         protected void SendPosition(OzGPSData gpsdata, string originalPDU)
         {
             if (!Config.EnableUnconditionalForward)
                 return;
 
-            if (gpsdata != null && Config.MsgType == OzConf_C_MeasureDevice.MessageType.Ozeki)
+            if (gpsdata != null && (Config.MsgType == OzConf_C_MeasureDevice.MessageType.Ozeki || Config.MsgType == OzConf_C_MeasureDevice.MessageType.GPS))
             {
                 SendGPSData(gpsdata.ToString());
                 return;

@@ -11,14 +11,17 @@ namespace Ozeki
         #region Data Fields
 
         /// <summary>
-        /// Ozeki sends "lat;lng;alt;sats", NMEA sends the raw sentence text.
+        /// Ozeki sends "lat;lng;alt;sats", NMEA sends the raw sentence text; GPS (the modem GPS's fixed mode)
+        /// sends as Ozeki does.
         /// </summary>
         public enum MessageType
         {
             [OzA_NiceTypeName("Ozeki format")]
             Ozeki,
             [OzA_NiceTypeName("NMEA format")]
-            NMEA
+            NMEA,
+            [OzA_NiceTypeName("GPS format")]
+            GPS
         };
 
         #endregion

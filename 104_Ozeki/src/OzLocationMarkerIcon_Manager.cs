@@ -67,7 +67,7 @@ namespace Ozeki
       {
         if (!_defaults.ContainsKey(marker.Name) ||
             ConstraintProtectedItems.ProtectedItems.ContainsKey(marker.ID)) continue;
-        ProtectedSet(marker);
+        AddProtectedItem(marker);
       }
     }
 

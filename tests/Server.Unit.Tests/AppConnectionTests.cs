@@ -87,4 +87,43 @@ public class AppConnectionTests
             Assert.False(File.Exists(script));
         }
     }
+
+    [Fact]
+    public void ModemGpsSwitchesTheGpsOnAndSendsThePositionOfTheNmeaLinesOnItsSerialPort()
+    {
+        // socat's pseudo-terminal pair stands in for the modem: the connection opens one end, the
+        // test plays the modem on the other.
+        string port = "/tmp/gps" + Guid.NewGuid().ToString("N")[..8], modem = port + "peer";
+        using var socat = System.Diagnostics.Process.Start("socat", $"pty,raw,echo=0,link={port} pty,raw,echo=0,link={modem}");
+        WaitFor(() => File.Exists(port) && File.Exists(modem));
+        using var device = new FileStream(modem, FileMode.Open, FileAccess.ReadWrite);
+        var gps = new OzC_ModemGPS { Name = "modemgps" };
+        gps.Conf_C_ModemGPS.SerialPortName = port;
+        gps.Conf_C_ModemGPS.EnableUnconditionalForward = true;
+        gps.Conf_C_ModemGPS.MaxRate = 1;
+        try
+        {
+            var phone = RouteThrough(gps);
+            WaitFor(() => gps.ConnectionState == OzConnectionState.Connected);
+            var start = new byte[10];
+            Assert.Equal(10, device.ReadAtLeast(start, 10));
+            Assert.Equal("$GPS_START", System.Text.Encoding.ASCII.GetString(start));
+
+            // Text before the first sentence is dropped; a sentence counts once its line ends. A
+            // fix within the minimum delay (1 s) after the previous one, or after the load, is not
+            // forwarded; the next one is.
+            void Modem(string text) { device.Write(System.Text.Encoding.ASCII.GetBytes(text)); device.Flush(); }
+            Modem("garbage\r\n$GPGGA,123519,4807.038,N,01131.000,W,1,08,0.9,545.4,M,46.9,M,,*47\r\n");
+            WaitFor(() => gps.CurrentPosition != null);
+            Thread.Sleep(2500);
+            Modem("$GPGGA,123521,4807.038,S,01131.000,E,1,07,0.9,546.5,M,46.9,M,,*47\r\n");
+            WaitFor(() => phone.Got.Count > 0);
+            Assert.Equal("-48.1173;11.516666666666667;546.5;7", Assert.Single(phone.Got).Text);
+        }
+        finally
+        {
+            gps.Disconnect();
+            socat.Kill();
+        }
+    }
 }
