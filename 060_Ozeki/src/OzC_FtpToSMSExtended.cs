@@ -6,6 +6,7 @@ using System.Net;
 using System.Net.Security;
 using System.Security.Cryptography.X509Certificates;
 using System.Timers;
+using Timer = System.Timers.Timer;
 using Renci.SshNet;
 using Renci.SshNet.Common;
 using Renci.SshNet.Sftp;
@@ -294,7 +295,8 @@ namespace Ozeki
                     requestDir.Credentials = new NetworkCredential(username, password);
                     requestDir.KeepAlive = false;
                     requestDir.Proxy = null;
-                    requestDir.GetResponseAsync();
+                    // A folder is made before the folders in it.
+                    requestDir.GetResponse().Close();
                 }
                 catch (Exception ex)
                 {
@@ -364,10 +366,9 @@ namespace Ozeki
             try
             {
                 var path = Path.Combine(ftpDirectory, fileName);
-                // With a null callback, SSH.NET downloads the whole file into memory. The bytes
-                // are then decoded with the configured file encoding, the same one used for
-                // uploads.
-                var result = _sftpClient.DownloadFile(path, null);
+                // SSH.NET reads the whole file into memory. The bytes are then decoded with the
+                // configured file encoding, the same one used for uploads.
+                var result = _sftpClient.ReadAllBytes(path);
                 return GetFileEncoding().GetString(result);
             }
             catch (Exception ex)
@@ -777,36 +778,37 @@ namespace Ozeki
             {
                 switch (this.ConfigOfImpl.FileFormat)
                 {
-                    case OzTextFile_ExportFormat.TEXT:
+                    case OzTextFile_ExportFormat.NewLineSeparated:
+                    case OzTextFile_ExportFormat.Text:
                         ProcessSendResult_File(task, dir, incoming, fileEnc, FileMode.Create, determineFileNameSimple, CyneTraStrings.ToFileName(task.Message.ID), writeFile_Simple);
                         break;
                     case OzTextFile_ExportFormat.SML:
                         ProcessSendResult_File(task, dir, incoming, fileEnc, FileMode.Create, determineFileNameSimple, CyneTraStrings.ToFileName(task.Message.ID), writeFile_Simple);
                         break;
-                    case OzTextFile_ExportFormat.LIST:
+                    case OzTextFile_ExportFormat.List:
                         // LIST and CSV append every message to one shared file per tag-derived
                         // name, while the other formats create one file per message ID.
                         ProcessSendResult_File(task, dir, incoming, fileEnc, FileMode.Append, determineFileNameBasedOnTag, "inbox.sml", writeFile_List);
                         break;
-                    case OzTextFile_ExportFormat.CSV:
+                    case OzTextFile_ExportFormat.Csv:
                         ProcessSendResult_File(task, dir, incoming, fileEnc, FileMode.Append, determineFileNameBasedOnTag, "inbox.csv", writeFile_CSV);
                         break;
-                    case OzTextFile_ExportFormat.XML:
+                    case OzTextFile_ExportFormat.Xml:
                         writeFile_XML(dir, task.Message, incoming);
                         break;
-                    case OzTextFile_ExportFormat.SAP:
+                    case OzTextFile_ExportFormat.Sap:
                         ProcessSendResult_File(task, dir, incoming, fileEnc, FileMode.Create, determineFileNameBasedOnTag, CyneTraStrings.ToFileName(task.Message.ID) + ".sap", writeFile_Sap);
                         break;
-                    case OzTextFile_ExportFormat.ATF:
+                    case OzTextFile_ExportFormat.Atf:
                         ProcessSendResult_File(task, dir, incoming, fileEnc, FileMode.Create, determineFileNameBasedOnTag, CyneTraStrings.ToFileName(task.Message.ID) + ".atf", writeFile_Atf);
                         break;
-                    case OzTextFile_ExportFormat.KAL:
+                    case OzTextFile_ExportFormat.Kal:
                         writeFile_Kal(dir, task.Message, incoming);
                         break;
                     case OzTextFile_ExportFormat.JSON_SIMPLE:
                         ProcessSendResult_File(task, dir, incoming, fileEnc, FileMode.Create, determineFileNameSimple, CyneTraStrings.ToFileName(task.Message.ID), writeFile_Simple);
                         break;
-                    case OzTextFile_ExportFormat.XLSX:
+                    case OzTextFile_ExportFormat.Xlsx:
                         WriteFile_XLSX(dir, task.Message, incoming);
                         break;
                 }

@@ -55,6 +55,30 @@ public enum OzTextFile_ExportFormat : int
 
     [OzA_NiceTypeName("XLSX")]
     Xlsx = 9,
+
+    /// <summary>
+    /// One file per message: the address on the first line, the text on the lines after it.
+    /// </summary>
+    [OzA_NiceTypeName("New line separated")]
+    NewLineSeparated = 10,
+
+    /// <summary>
+    /// One row per message: the address, a delimiter (';', ',' or a tab) and the text.
+    /// </summary>
+    [OzA_NiceTypeName("Single row with delimiters")]
+    SingleRowWithDelimiters = 11,
+
+    /// <summary>
+    /// One .sml file per message, written as the simple format is.
+    /// </summary>
+    [OzA_NiceTypeName("SML")]
+    SML = 12,
+
+    /// <summary>
+    /// One file per message, written as the simple format is.
+    /// </summary>
+    [OzA_NiceTypeName("JSON simple")]
+    JSON_SIMPLE = 13,
 }
 namespace Ozeki
 {

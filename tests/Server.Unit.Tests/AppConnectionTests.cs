@@ -126,4 +126,88 @@ public class AppConnectionTests
             socat.Kill();
         }
     }
+
+    [Fact]
+    public void TextFilesSendTheFilesOfTheOutboxAndWriteIncomingMessagesIntoTheInbox()
+    {
+        string root = Directory.CreateTempSubdirectory("txtfiles").FullName;
+        var txt = new OzC_TxtFiles { Name = "txtfiles" };
+        var config = (OzConfigOfC_TxtFiles)txt.Config;
+        config.SetRootDir(root);
+        config.PollingEngine.PollingInterval = 1;
+        try
+        {
+            var phone = RouteThrough(txt);
+            // One message per row: recipient, delimiter, text. A file still being written (its
+            // .lock file beside it) waits.
+            File.WriteAllText(Path.Combine(config.DirOutbox, "later.txt"), "+36205555555;Not yet\n");
+            File.WriteAllText(Path.Combine(config.DirOutbox, "later.txt.lock"), ".");
+            File.WriteAllText(Path.Combine(config.DirOutbox, "batch.txt"), "+36201111111;Hello one\n+36202222222,Hello two\n\n");
+            WaitFor(() => phone.Got.Count == 2);
+            Assert.Equal(new[] { ("+36201111111", "Hello one"), ("+36202222222", "Hello two") }, phone.Got.Select(m => (m.ToAddress, m.Text)).OrderBy(x => x.Item1));
+            Assert.False(File.Exists(Path.Combine(config.DirOutbox, "batch.txt")));
+            Assert.True(File.Exists(Path.Combine(config.DirOutbox, "later.txt")));
+
+            // A message routed to the connection is appended to the inbox file as a row.
+            Send(phone, "Reply\non two lines");
+            string inbox = Path.Combine(config.DirInbox, "inbox.sml");
+            WaitFor(() => File.Exists(inbox) && File.ReadAllText(inbox).Length > 0);
+            Assert.Equal("+36209999999;Reply on two lines\n", File.ReadAllText(inbox));
+        }
+        finally
+        {
+            txt.Disconnect();
+            Directory.Delete(root, true);
+        }
+    }
+
+    [Fact]
+    public void FtpConnectionSendsTheFilesOfTheServersOutboxAndUploadsIncomingMessagesToItsInbox()
+    {
+        // pyftpdlib (Debian's python3-pyftpdlib) stands in for the FTP server.
+        string served = Directory.CreateTempSubdirectory("ftpserved").FullName, local = Directory.CreateTempSubdirectory("ftplocal").FullName;
+        var probe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+        probe.Start();
+        int port = ((System.Net.IPEndPoint)probe.LocalEndpoint).Port;
+        probe.Stop();
+        using var server = System.Diagnostics.Process.Start("/usr/bin/python3", $"-m pyftpdlib -i 127.0.0.1 -p {port} -w -d {served} -u ftpuser -P ftppw");
+        var ftp = new OzC_FtpToSMSExtended { Name = "ftptest" };
+        var config = (OzConf_FtpToSMSExtended)ftp.Config;
+        config.ServerAddress = "127.0.0.1";
+        config.Port = port;
+        config.Username = "ftpuser";
+        config.Password = "ftppw";
+        config.CheckOutgoingDirectoryEvery = 1;
+        config.PollingEngine.PollingInterval = 1;
+        config.setBaseDir(local, "sms");
+        try
+        {
+            WaitFor(() => { try { using var c = new System.Net.Sockets.TcpClient("127.0.0.1", port); return true; } catch { return false; } });
+            var phone = RouteThrough(ftp);
+            WaitFor(() => Directory.Exists(Path.Combine(served, "sms", "out")));
+
+            // The recipient on the first line, the text after it (the default format).
+            File.WriteAllText(Path.Combine(served, "sms", "out", "msg1.sms"), "+36201111111\nHello over FTP");
+            WaitFor(() => phone.Got.Count > 0, 20);
+            Assert.Equal(("+36201111111", "Hello over FTP"), (phone.Got[0].ToAddress, phone.Got[0].Text));
+            // The server's copy moved from the outbox to the sent folder.
+            Assert.False(File.Exists(Path.Combine(served, "sms", "out", "msg1.sms")));
+            Assert.True(File.Exists(Path.Combine(served, "sms", "sent", "msg1.sms")));
+
+            // An incoming message becomes a file in the server's inbox: the sender, then the text.
+            Send(phone, "Hi FTP");
+            string[] uploaded = Array.Empty<string>();
+            WaitFor(() => (uploaded = Directory.GetFiles(Path.Combine(served, "sms", "in"))).Length > 0, 20);
+            WaitFor(() => File.ReadAllText(Assert.Single(uploaded)).Length > 0);
+            Assert.Equal("+36209999999\nHi FTP", File.ReadAllText(uploaded[0]));
+        }
+        finally
+        {
+            ftp.Disconnect();
+            ftp.Dispose();
+            server.Kill();
+            Directory.Delete(served, true);
+            Directory.Delete(local, true);
+        }
+    }
 }
