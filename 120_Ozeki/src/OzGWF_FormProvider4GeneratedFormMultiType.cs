@@ -44,6 +44,17 @@ namespace Ozeki
             // replaces the selector.
             if (CallOnAtomicTypeSelected(e))
                 return;
+            // A kind with kinds of its own (the Control Panel's "Application") shows their selector.
+            Type nested = OzEntityDescription.Create(e.T).TypeSelector;
+            if (nested != null && nested != _selector?.GetType() && Activator.CreateInstance(nested) is OzTypeSelector inner)
+            {
+                _selector.OnTypeSelected -= selector_OnTypeSelected;
+                _selector = inner;
+                _selector.InitGPC();
+                _selector.OnTypeSelected += selector_OnTypeSelected;
+                _container.Change(_selector);
+                return;
+            }
             OzGPC form = base.GetFormForInsert(e.Request, e.T, true);
             _container.Change(form);
         }
