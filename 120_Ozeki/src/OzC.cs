@@ -867,7 +867,7 @@ namespace Ozeki
 
         #region Update notification
 
-        protected sealed override bool HandleOnUpdated(OzUpdateEventType type)
+        protected override bool HandleOnUpdated(OzUpdateEventType type)
         {
             if (type == OzUpdateEventType.Updated)
             {
