@@ -2,6 +2,9 @@ using System.Reflection;
 using Ozeki;
 using Xunit;
 
+// The program's managers, router and message monitor are one per process: the tests take turns.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Server.Unit.Tests;
 
 [Collection("Connection manager")]
