@@ -118,7 +118,9 @@ public class ClusterTests
             peer.Dispose();
             OzClusterKeepAliveManager.Instance.SendKeepAlives();
 
-            Wait(() => nodes.Me.CurrentRole == OzClusterNodeRole.Master, 10);
+            // The two roles are swapped one after the other.
+            Wait(() => nodes.Me.CurrentRole == OzClusterNodeRole.Master && nodes.Other.CurrentRole == OzClusterNodeRole.Slave_1, 10);
+            Assert.Equal(OzClusterNodeRole.Master, nodes.Me.CurrentRole);
             Assert.Equal(OzClusterNodeRole.Slave_1, nodes.Other.CurrentRole);
         }
         finally
