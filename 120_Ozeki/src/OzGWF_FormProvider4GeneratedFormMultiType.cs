@@ -49,11 +49,13 @@ namespace Ozeki
             OzTypeSelector nested = createNestedSelector(e.T);
             if (nested != null)
             {
-                _selector.OnTypeSelected -= selector_OnTypeSelected;
+                OzTypeSelector previous = _selector;
+                previous.OnTypeSelected -= selector_OnTypeSelected;
                 _selector = nested;
                 _selector.InitGPC();
                 _selector.OnTypeSelected += selector_OnTypeSelected;
                 _container.Change(_selector);
+                previous.Dispose();
                 return;
             }
             OzGPC form = base.GetFormForInsert(e.Request, e.T, true);
