@@ -1,4 +1,6 @@
+using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Runtime.Serialization;
 
@@ -17,6 +19,38 @@ namespace Ozeki
         private List<string> Order
         {
             get { return _order ?? (_order = new List<string>()); }
+        }
+
+        /// <summary>
+        /// Items kept in files hold no place of their own: their order is kept in a file beside
+        /// them (Order_&lt;prefix&gt;, outside the items' file pattern), so it stays over a restart.
+        /// </summary>
+        private string OrderFile
+        {
+            get
+            {
+                var file = PersistentStorage as OzPersistenceFile<T>;
+                var config = file?.Config as OzPersistenceFileConfig;
+                return config == null || string.IsNullOrEmpty(config.Prefix) || !file.IsPersistent() ? null
+                    : Path.Combine(config.DirectoryName, "Order_" + config.Prefix);
+            }
+        }
+
+        private void saveOrder()
+        {
+            string file = OrderFile;
+            if (file == null)
+            {
+                return;
+            }
+            try
+            {
+                File.WriteAllLines(file, Order);
+            }
+            catch (Exception ex)
+            {
+                OzLogger.Log(LogSource, LogLevel.Error, "Cannot save the order of items. " + ex.Message);
+            }
         }
 
         public List<string> GetOrder()
@@ -63,6 +97,7 @@ namespace Ozeki
                 }
                 Order[i1] = id2;
                 Order[i2] = id1;
+                saveOrder();
             }
         }
 
@@ -79,6 +114,7 @@ namespace Ozeki
                 {
                     Order.Add(item.ID);
                 }
+                saveOrder();
             }
             base.CallOnItemAdded(item);
         }
@@ -96,6 +132,12 @@ namespace Ozeki
                             Order.Add(item.ID);
                         }
                     }
+                    // Items the kept order names take their places; the others follow as loaded.
+                    string file = OrderFile;
+                    List<string> kept = file != null && File.Exists(file) ? File.ReadAllLines(file).ToList() : new List<string>();
+                    List<string> sorted = Order.OrderBy(id => kept.Contains(id) ? kept.IndexOf(id) : int.MaxValue).ToList();
+                    Order.Clear();
+                    Order.AddRange(sorted);
                 }
             }
             base.CallOnItemsLoaded(items);
@@ -106,6 +148,7 @@ namespace Ozeki
             lock (Order)
             {
                 Order.Remove(item.ID);
+                saveOrder();
             }
             base.CallOnItemDeleted(item, raiseEvent);
         }

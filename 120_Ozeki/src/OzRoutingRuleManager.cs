@@ -36,6 +36,9 @@ namespace Ozeki
         private OzRoutingRuleManager()
         {
             OzDefaultItemManagerList.SetDefaultItemManager(typeof(OzRoutingRule), this, true);
+            // The router walks a copy of the rules: a rule added, changed, moved or deleted
+            // renews it.
+            OnModified += (sender, e) => OzRouter.UpdateCache(this);
         }
 
         public override string ToString()

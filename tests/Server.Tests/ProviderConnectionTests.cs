@@ -103,6 +103,7 @@ public class ProviderConnectionTests
         Assert.Equal("delivered", await WaitForStatus(api, id, s => s != "submitted"));
 
         // A message the provider received for the program lands in the user's inbox.
+        await SmsSetup.MoveRouteToTop(_server, "in_" + SmsSetup.ProviderUser);
         string incoming = "Reply " + Guid.NewGuid().ToString("N")[..8];
         Assert.Equal("errorcode=0", await Post(callback, "type=SMSMessage&id=gr-in&timestamp=20300102030405&src=%2B36201111111&dst=%2B36209999999&text=" + Uri.EscapeDataString(incoming)));
         JsonElement got = default;

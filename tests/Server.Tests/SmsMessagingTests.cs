@@ -50,6 +50,7 @@ public class SmsMessagingTests
     public async Task LoopbackReturnsTheMessageToTheInboxWithTheAddressesSwapped()
     {
         using HttpClient api = await Api(SmsSetup.LoopbackUser);
+        await SmsSetup.MoveRouteToTop(_server, "in_" + SmsSetup.LoopbackUser);
         string text = "Loop " + Guid.NewGuid().ToString("N")[..8];
 
         (HttpStatusCode status, _) = await Send(api, "{\"from\":\"+36209999999\",\"to\":\"+36204444444\",\"content\":\"" + text + "\"}");

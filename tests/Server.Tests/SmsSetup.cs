@@ -1,4 +1,6 @@
 using System.Text;
+using System.Text.RegularExpressions;
+using Xunit;
 using Ozeki;
 
 namespace Server.Tests;
@@ -8,7 +10,7 @@ namespace Server.Tests;
 /// configuration store (its connection and routing folders, serialized by the program's
 /// serializer) before it starts, and taken out after it stops. The SMS Gateway app's default route
 /// out_sms (from any SMS user to any SMS connection) would take these users' messages to any of the
-/// connections, as the routing table's order is not kept over a restart; so the app is set up as
+/// connections when it stands above the seeded routes; so the app is set up as
 /// launched before (it creates that route on its first launch only) and a stored out_sms is put
 /// aside while the tests run.
 /// </summary>
@@ -69,6 +71,29 @@ public static class SmsSetup
         string settings = Path.Combine(ZenbeNex.DataDir, "Config", "SMSGateway", "setting__General setting");
         if (!File.Exists(settings))
             Save(Path.Combine("Config", "SMSGateway", "setting__General setting"), new OzConf_SMSGwSettings { ID = "General setting", FirstLaunch = false });
+    }
+
+    /// <summary>
+    /// Moves the named route to the top of the routing table with its up arrow on the Control
+    /// Panel's routes page, as an administrator does: the SMS Gateway app puts the inbound route
+    /// of each user added while the program runs (any SMS connection to that user) at the top.
+    /// </summary>
+    public static async Task MoveRouteToTop(ServerFixture server, string route)
+    {
+        const string page = "Control%20Panel/?a=Home&Settings_NavigationPanel_SelectedPanel=Routes";
+        for (int i = 0; i < 50; i++)
+        {
+            using HttpClient admin = ServerFixture.NewBrowser();
+            await server.GetAsync("", admin);
+            await ServerFixture.PostFormAsync(admin, "", new() { ["Username"] = "admin", ["Password"] = "admin" });
+            string html = await (await server.GetAsync(page, admin)).Content.ReadAsStringAsync();
+            Match row = Regex.Match(html, "data-title='Index'>(\\d+)\\.</td><td[^>]*data-title='Route name'>(?:(?!</tr>).)*?>" + Regex.Escape(route) +
+                "</label>(?:(?!</tr>).)*?data-title='Order'>(?:(?!</tr>).)*?clientAction\\('(gpc\\d+)'", RegexOptions.Singleline);
+            Assert.True(row.Success, route + " is not on the routes page");
+            if (row.Groups[1].Value == "1")
+                return;
+            await ServerFixture.PostFormAsync(admin, page, new() { ["mode"] = "AjaxUpdate", ["id"] = row.Groups[2].Value, ["ca"] = "OnClick", ["browsertabid"] = "T1" });
+        }
     }
 
     /// <summary>
