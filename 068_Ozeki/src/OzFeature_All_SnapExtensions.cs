@@ -16,7 +16,9 @@ namespace Ozeki
 
 		protected override void DoRegisterTypes()
 		{
+#if BROWSER_SENSORS
 			OzFeatureDesktop.Instance.TrayIcons_Add(typeof(OzTrayIcon_Snap));
+#endif
 		}
 
 		#endregion Init

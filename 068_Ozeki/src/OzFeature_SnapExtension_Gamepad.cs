@@ -28,7 +28,11 @@ namespace Ozeki
 
     protected override OzFeature[] DoGetDependencies()
     {
+#if BROWSER_SENSORS
       return new OzFeature[] { OzFeatureBrowserGamepad.Instance };
+#else
+      return new OzFeature[0];
+#endif
     }
 
     #endregion Init

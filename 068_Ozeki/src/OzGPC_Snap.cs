@@ -64,7 +64,9 @@ namespace Ozeki
             _connectionIDList = new List<string>();
             _gamepadConnectionIDList = new List<string>();
             _databaseConnectionIDList = new List<string>();
+#if BROWSER_SENSORS
             OzC_Gamepad.OnChangeState += Gamepad_OnChangeState;
+#endif
 
             SocketLinkEnabled = true;
 
@@ -323,7 +325,9 @@ namespace Ozeki
                 FenreRaSnap.Instance.OnMessageReceived -= Instance_OnMessageReceived;
                 OzConnectionManager.Instance.OnItemAdded -= Connection_OnItemAddedOrDeleted;
                 OzConnectionManager.Instance.OnItemDeleted -= Connection_OnItemAddedOrDeleted;
+#if BROWSER_SENSORS
                 OzC_Gamepad.OnChangeState -= Gamepad_OnChangeState;
+#endif
                 base.Dispose();
             }
         }
@@ -420,6 +424,7 @@ namespace Ozeki
             if (!IsGamepadExtensionIncluded()) return;
             if (_gamepadConnectionIDList == null) return;
             _gamepadConnectionIDList.Clear();
+#if BROWSER_SENSORS
             var connections = OzConnectionManager.Instance
                 .Select().Where(x => x.GetVisiblity() == OzVisibility.Visible && x is OzC_Gamepad)
                 .Query();
@@ -431,6 +436,7 @@ namespace Ozeki
                 states.Add(gamepad.State);
             }
             _gamepadConnectionStateList = OzSerialize.SerializeJsonToString(states);
+#endif
             if (refreshJS) ExecuteJS("InitGamepadConnectionList('" + GetGamepadConnectionList() + "', '" + _gamepadConnectionStateList + "');");
         }
 
@@ -440,6 +446,7 @@ namespace Ozeki
             return string.Join(";;", _gamepadConnectionIDList);
         }
 
+#if BROWSER_SENSORS
         void Gamepad_OnChangeState(object sender, StateEventArgs e)
         {
             OzMessage msg = e.Message;
@@ -450,6 +457,7 @@ namespace Ozeki
                 ExecuteJS("GamepadChangeState(" + "'" + msg.FromConnection + "', '" + stateJson + "'); ", session);
             }
         }
+#endif
 
         #endregion
 
@@ -522,7 +530,9 @@ namespace Ozeki
             string ledMode;
             if (!parameters.TryGetValue("LEDMode", out ledMode)) return;
 
+#if LEGO
             sendMessageToLegoDevices<IOzLegoLED>(ledMode);
+#endif
         }
 
         void handleLegoLCDMessage(Dictionary<string, string> parameters)
@@ -532,7 +542,9 @@ namespace Ozeki
             string sensorId;
             parameters.TryGetValue("LegoLCDID", out sensorId);
 
+#if LEGO
             sendMessageToLegoDevices<IOzLegoLCD>(message, sensorId);
+#endif
         }
 
         void handleLegoSpeakerMessage(Dictionary<string, string> parameters)
@@ -540,7 +552,9 @@ namespace Ozeki
             string message;
             if (!parameters.TryGetValue("SpeakerMessage", out message)) return;
 
+#if LEGO
             sendMessageToLegoDevices<IOzLegoSpeaker>(message);
+#endif
         }
 
         void handleLegoMotorCommand(Dictionary<string, string> parameters)
@@ -550,7 +564,9 @@ namespace Ozeki
             string sensorId;
             parameters.TryGetValue("MotorID", out sensorId);
 
+#if LEGO
             sendMessageToLegoDevices<IOzLegoMotorController>(message, sensorId);
+#endif
         }
 
         void handleLegoGyroSensor(Dictionary<string, string> parameters)
@@ -561,7 +577,9 @@ namespace Ozeki
             if (!parameters.TryGetValue("GyroID", out sensorId))
                 if (string.IsNullOrEmpty(sensorId)) return;
 
+#if LEGO
             sendMessageToLegoDevices<IOzLegoSensor>(message, sensorId);
+#endif
         }
 
         void sendMessageToLegoDevices<T>(string message, string sensorId = null)
@@ -589,6 +607,7 @@ namespace Ozeki
 
         void RefreshLegoEV3SensorIDList(bool refreshJS = false)
         {
+#if LEGO
             var connections = OzConnectionManager.Instance.Select()
                 .Where(x => x is IOzLegoSensor || x is IOzLegoLCD);
 
@@ -599,6 +618,7 @@ namespace Ozeki
 
             _legoSensorTypeList = string.Join(";;", connectionTypeList);
 
+#endif
             if (refreshJS) ExecuteJS("InitLegoEV3SensorList('" + _legoSensorIDList + "', '" + _legoSensorTypeList + "');");
         }
 

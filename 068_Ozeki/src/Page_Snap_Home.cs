@@ -43,7 +43,9 @@ namespace Ozeki
 
 				FenreRaSnap.Instance.OnMessageReceived -= Snap_OnMessageReceived;
 				FenreRaSnap.Instance.OnMessageSent -= Snap_OnMessageSent;
+#if BROWSER_SENSORS
 				OzC_Gamepad.OnChangeState -= Gamepad_OnChangeState;
+#endif
 				DisposeOpenSave();
 				DisposeMessageBox();
 
@@ -113,7 +115,7 @@ namespace Ozeki
 				FileContent = fileContent,
 				Request = request,
 			};
-			if (type == OzMessageBoxType.YesNoCancel || type == OzMessageBoxType.YesNo)
+			if (type == OzMessageBoxType.YesNo)
 			{
 				_messageBox.OnMessageArrived += MessageBox_OnMessageArrived;
 			}

@@ -14,7 +14,7 @@ namespace Ozeki
 			SocketLinkEnabled = true;
 
 			CSS.Box.Width = "100%";
-			CSS.Box.Overflow = OzCSS_All.CSSValue.BoxOverflow.Hidden;
+			CSS.Box.Overflow = BoxOverflow.Hidden;
 			CSSUpdate();
 
 			Init();
@@ -29,12 +29,14 @@ namespace Ozeki
 
 			_logview = new OzGPC_CompileResult("Snap log");
 			_logview.ID = "OzSnapLogView";
-			_logview.CSS.Box.Display = OzCSS_All.CSSValue.BoxDisplay.None;
+			_logview.CSS.Box.Display = BoxDisplay.None;
 			this.Add(_logview, "100%", "150px");
 
 			FenreRaSnap.Instance.OnMessageReceived += Snap_OnMessageReceived;
 			FenreRaSnap.Instance.OnMessageSent += Snap_OnMessageSent;
+#if BROWSER_SENSORS
 			OzC_Gamepad.OnChangeState += Gamepad_OnChangeState;
+#endif
 
 			_snapLicence = new OzGPC_SnapLicence();
 			this.Add(_snapLicence);
@@ -49,6 +51,7 @@ namespace Ozeki
 			_openSaveContainer.Content = _openSaveDialog;
 		}
 
+#if BROWSER_SENSORS
 		private void Gamepad_OnChangeState(object sender, StateEventArgs e)
 		{
 			if (CheckSession(e.Message))
@@ -56,6 +59,7 @@ namespace Ozeki
 				_logview.AppendAppMessages(e.Message.ToString());
 			}
 		}
+#endif
 
 		#endregion Init
 
