@@ -19,6 +19,8 @@ namespace Ozeki
         private string _processorID, _manufacturer, _name, _serialNumber;
         private uint _numberOfCores, _numberOfLogicalProcessors;
         private ushort _addressWidth;
+        private string _version;
+        private uint _maxClockSpeed;
 
         private void identify()
         {
@@ -34,6 +36,15 @@ namespace Ozeki
         public abstract uint GetNumberOfProcesses();
         protected abstract void IdentifierInit();
 
+        /// <summary>
+        /// Readings that only some platforms give (Windows reads them through WMI): 0 or an empty
+        /// list where the provider does not override them.
+        /// </summary>
+        public virtual uint GetCurrentClockSpeed() { return 0; }
+        public virtual uint GetExtClock() { return 0; }
+        public virtual ushort GetCurrentVoltage() { return 0; }
+        public virtual System.Collections.Generic.List<OzCPUCoreInfo> CpuCoreInfos() { return new System.Collections.Generic.List<OzCPUCoreInfo>(); }
+
         public string ProcessorID { get { identify(); return _processorID; } protected set { _processorID = value; } }
         public string Manufacturer { get { identify(); return _manufacturer; } protected set { _manufacturer = value; } }
         public string Name { get { identify(); return _name; } protected set { _name = value; } }
@@ -43,6 +54,8 @@ namespace Ozeki
         public uint NumberOfLogicalProcessors { get { identify(); return _numberOfLogicalProcessors; } protected set { _numberOfLogicalProcessors = value; } }
         public ushort AddressWidth { get { identify(); return _addressWidth; } protected set { _addressWidth = value; } }
         public string SerialNumber { get { identify(); return _serialNumber; } protected set { _serialNumber = value; } }
+        public string Version { get { identify(); return _version; } protected set { _version = value; } }
+        public uint MaxClockSpeed { get { identify(); return _maxClockSpeed; } protected set { _maxClockSpeed = value; } }
 
         /// <summary>
         /// The CPU of this machine for people, e.g. "Intel(R) Core(TM) i5 (4 cores)"; empty when no

@@ -12,7 +12,7 @@ namespace Ozeki
             OzCertProvider_Windows.TakeOver();
             OzRandomProvider_DotNet.TakeOver();
             OzRegistryHandler_Windows.TakeOver();
-            OzFeatureMyComputer_Windows.TakeOver();
+            OzMyComputer_Windows.TakeOver();
             OzIpRouteHandler_Windows.TakeOver();
             OzFeatureUpdater_Handler_Windows.TakeOver();
             OzWindowsScreenHelper.TakeOver();

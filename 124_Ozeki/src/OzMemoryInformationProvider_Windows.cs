@@ -53,7 +53,6 @@ namespace Ozeki
             {
                 FormFactor.Add((FormFactor)item);
             }
-            this.RamCapacity = GetRamCapacityTitle();
         }
 
         public override ulong FreePhysicalMemory()

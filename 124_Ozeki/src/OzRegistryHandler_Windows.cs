@@ -88,9 +88,9 @@ namespace Ozeki
         /// <returns>True if the value was saved successfully, false if an exception occurred.</returns>
         public override bool SaveRegistryKey(string fullkey, string name, object val, OzRegistryValueKind valueKind)
         {
-            // Relies on an implicit conversion from OzRegistryValueKind; the named argument then
-            // picks the private RegistryValueKind overload rather than this method.
-            RegistryValueKind v = valueKind;
+            // The named argument picks the private RegistryValueKind overload rather than this
+            // method.
+            RegistryValueKind v = (RegistryValueKind)valueKind;
             return SaveRegistryKey(fullkey, name, val, valueKind: v);
         }
         

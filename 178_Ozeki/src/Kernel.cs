@@ -19,7 +19,7 @@ namespace Ozeki
             // Persistence is attached before Select so the selected configuration comes from the
             // file-backed store.
             configManager.MakePersistent(new OzPersistenceFileConfig("Config", "Config"));
-            OzProgram.Config = configManager.Select(OzConf_KernelBase.ConfigID);
+            OzProgram.Config = configManager.Select<OzConf_KernelBase>(OzConf_KernelBase.ConfigID);
 
             OzFeatureManager.Instance.InitializeFeatures();
 

@@ -1,5 +1,7 @@
 using Ozeki;
+#if VOIP_PHONE
 using Ozeki.Media;
+#endif
 
 namespace Ozeki.Common
 {
@@ -10,7 +12,9 @@ namespace Ozeki.Common
             // Registers the Windows device watcher and the Windows TTS call handler for this
             // platform.
             OzPnPDeviceWatcher_Wrapper.SetInstance(new PnPDeviceWatcher_Windows());
+#if VOIP_PHONE
             Ozeki.VoIP.TTSCallHandlerFactory_Windows.TakeOver();
+#endif
         }
 
         public override void CreateFeatures(object context)
