@@ -13,6 +13,7 @@ namespace Ozeki
 
 			// Platform hooks and the log source are set up before the kernel starts.
 			OzProgramInitializer_Windows.TakeOver();
+			OzDesktopHost.TakeOver();
 			OzPortPresenceMonitor_Factory_Windows.TakeOver();
 			LogSource = OzLogSource.Create("Terminal");
 
