@@ -9,30 +9,21 @@ namespace Ozeki
 {
     /// <summary>
     /// On Windows the HTTP listener (http.sys) takes an HTTPS port's certificate from the system's
-    /// SSL bindings: binding puts the certificate into the machine's personal store and binds its
-    /// thumbprint to the IP:port with netsh; deleting removes that binding. As on Linux, the
-    /// bindings made by this process are kept by port.
+    /// SSL bindings: binding puts the certificate into the personal store and binds it to the
+    /// IP:port (OzCertificate, through netsh), in place of what was bound there; deleting removes
+    /// that binding. As on Linux, the bindings made by this process are kept by port.
     /// </summary>
     class OzHttpSSLBindingManager_Windows : IOzHttpSSLBindingManager
     {
-        /// <summary>
-        /// The application id netsh records with each binding of this program.
-        /// </summary>
-        const string AppId = "{5e1d7f3a-4c2b-4f6e-9a8d-0b3c2e1f4a7d}";
-
         private static readonly ConcurrentDictionary<int, OzCertificate> _bindings = new ConcurrentDictionary<int, OzCertificate>();
 
         public void BindSslCertToIPPort(X509Certificate2 cert, IPEndPoint endPoint)
         {
-            using (X509Store store = new X509Store(StoreName.My, StoreLocation.LocalMachine))
-            {
-                store.Open(OpenFlags.ReadWrite);
-                store.Add(cert);
-            }
-
+            OzCertificate certificate = new OzCertificate(cert);
+            certificate.SaveToMyStoreIfNotStored();
             netsh("http delete sslcert ipport=" + endPoint);
-            netsh("http add sslcert ipport=" + endPoint + " certhash=" + cert.Thumbprint + " appid=" + AppId);
-            _bindings[endPoint.Port] = new OzCertificate(cert);
+            if (certificate.BindToEndPointIfNotBound(endPoint, typeof(OzHttpSSLBindingManager_Windows)))
+                _bindings[endPoint.Port] = certificate;
         }
 
         public void DeleteBindings(params IPEndPoint[] ipEndpoints)
