@@ -37,7 +37,7 @@ namespace Ozeki
             lock(terminals)
             {
                 if(terminals != null)
-                    foreach(TerminalForm form in terminals)
+                    foreach(TerminalForm form in terminals.ToArray())
                         form.Close();
             }
         }
