@@ -26,7 +26,13 @@ public class SystemAppsTests
     {
         using HttpClient admin = await LoggedIn();
         const string page = "Security/?a=Hash";
+        // The apps start after the web server answers; the page is there once the app runs.
         string html = await Page(admin, page);
+        for (int i = 0; i < 40 && !html.Contains("<textarea id=\""); i++)
+        {
+            await Task.Delay(500);
+            html = await Page(admin, page);
+        }
         string text = Regex.Match(html, "<textarea id=\"(gpc\\d+)\"").Groups[1].Value;
         string generate = Regex.Match(html, "<button id=\"(gpc\\d+)\"").Groups[1].Value;
 
