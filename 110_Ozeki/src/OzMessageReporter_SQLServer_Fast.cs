@@ -746,7 +746,7 @@ CREATE INDEX mid on m(id);
     {
         dt2000 = (new DateTime(2000, 1, 1)).Ticks; 
         base.InitLoadedOrCreated(createAction);
-        Config.DB.ConnectionType = OzDatabaseConnectionType.MicrosoftSqlServer2012;
+        Config.DB.ConnectionType = OzDatabaseConnectionType.SQLServer;
         Config.DB.ConnectionDetails = new OzDatabaseConnStringGen_SQLServer();
         createFailedQueryManager();
         createConnectionIDs();
@@ -779,7 +779,7 @@ public class OzMessageReporter_SQLServer : OzMessageReporter_Database
 
     public OzMessageReporter_SQLServer()
     {
-        Config.DB.ConnectionType = OzDatabaseConnectionType.MicrosoftSqlServer2012;
+        Config.DB.ConnectionType = OzDatabaseConnectionType.SQLServer;
         Config.DB.ConnectionDetails = new OzDatabaseConnStringGen_SQLServer();
     }
 

@@ -15,7 +15,7 @@ public class OzPassword
     [DataMember] private string _passwordEncrypted;
     private string _passwordDecrypted;
 
-    public static explicit operator OzPassword(string password)
+    public static implicit operator OzPassword(string password)
     {
         var p = new OzPassword();
         p._passwordDecrypted = password ?? "";
