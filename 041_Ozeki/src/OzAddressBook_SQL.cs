@@ -88,7 +88,7 @@ namespace Ozeki
 
             // The query runs only on an opened connection; otherwise the refresh is reported as
             // failed and existing contacts are kept.
-            if(DatabaseConnection == null || DatabaseConnection.ConnectionState != OzCs_System.Status.OPENED)
+            if(DatabaseConnection == null || DatabaseConnection.ConnectionState != OzConnectionState.Connected)
             {
                 errorMsg = "The database is not connected. Please connect before run any query!";
                 OzLogger.Log(LogSource, LogLevel.Error, errorMsg);

@@ -128,7 +128,7 @@ namespace Ozeki
         /// <param name="zip">Apply compression</param>
         /// <param name="encryptor">Supply an encryptor to encrypt the serialized data</param>
         /// <returns>byte[] representing the object</returns>
-        public static byte[] Serialize_Env_ToBytes(object o, bool zip = false, IOzSymmetricEncryptor encryptor = null)
+        public static byte[] Serialize_Env_ToBytes(this object o, bool zip = false, IOzSymmetricEncryptor encryptor = null)
         {
             byte[] serializable = null;
 
@@ -340,7 +340,7 @@ namespace Ozeki
             return Deserialize_Env_FromBytes(byt, zip, encryptor, out errorMessage);
         }
 
-        public static object Deserialize_Env_FromBytes(byte[] bytes, bool zip, IOzSymmetricEncryptor encryptor, out string errorMessage)
+        public static object Deserialize_Env_FromBytes(this byte[] bytes, bool zip, IOzSymmetricEncryptor encryptor, out string errorMessage)
         {
             try
             {
