@@ -154,4 +154,116 @@ public class DatabaseTests
             reporter.Disconnect();
         }
     }
+
+    [Fact]
+    public void SqlAnywhereConnectionQueriesThroughTheOdbcDriverOfTheMachine()
+    {
+        NewConnectionManager();
+        // What the program's loader stage does: the Windows kinds name their ADO.NET providers.
+        new Loader_DatabaseWindows().CreateTypes(null);
+        // The kind's own ODBC settings, pointed at the MariaDB driver installed here.
+        var db = new OzC_Database_SQLAnywhere { Name = "sqlanywhere" };
+        db.Preferenes.Driver = "{MariaDB Unicode}";
+        db.Preferenes.Server = "127.0.0.1";
+        db.Preferenes.Port = 3306;
+        db.Preferenes.Database = "ozekidb";
+        db.Preferenes.UserID = "ozekidb";
+        db.Preferenes.Password = "ozekidb";
+        OzConnectionManager.Instance.Add(db);
+        db.Start();
+        db.Connect();
+        try
+        {
+            WaitFor(() => db.ConnectionState == OzConnectionState.Connected);
+            Assert.Equal("ozekidb", db.GetString("SELECT DATABASE()"));
+        }
+        finally
+        {
+            db.Disconnect();
+        }
+    }
+
+    [Fact]
+    public void SqlAddressBookListsTheContactsOfItsQuery()
+    {
+        NewConnectionManager();
+        Query("DROP TABLE IF EXISTS abcontacts");
+        Query("CREATE TABLE abcontacts (name varchar(20), phone varchar(20))");
+        Query("INSERT INTO abcontacts VALUES (@n, @p), (@n2, @p2)", ("@n", "Alice"), ("@p", "+36201111111"), ("@n2", "Bob"), ("@p2", "+36202222222"));
+        var db = new OzC_Database_MySQL { Name = "abdatabase" };
+        db.ConfigOfDBConnection.DB.ConnectionDetails = Details();
+        OzConnectionManager.Instance.Add(db);
+        db.Start();
+        db.Connect();
+        try
+        {
+            WaitFor(() => db.ConnectionState == OzConnectionState.Connected);
+            var book = new OzAddressBook_SQL { Name = "sqlbook", DatabaseConnection = db, SQLQuery = "SELECT name AS Name, phone AS Phone FROM abcontacts" };
+            book.Refresh();
+            var contacts = book.Select().Query().OrderBy(c => c.Name).ToList();
+            Assert.Equal(new[] { "Alice", "Bob" }, contacts.Select(c => c.Name));
+            Assert.Equal("+36202222222", contacts[1].PhoneNumber);
+
+            // A query that fails keeps the contacts it had.
+            book.SQLQuery = "SELECT name FROM nosuchtable";
+            book.Refresh();
+            Assert.Equal(2, book.Count);
+        }
+        finally
+        {
+            db.Disconnect();
+        }
+    }
+
+    [Fact]
+    public void SqlExportWritesATableAndItsRowsThatTheDatabaseTakes()
+    {
+        OzFeatureSQLExport.Instance.Initialize();
+        var export = OzExportImportProviderFactory.Instance.CreateProvider<OzCountry>("SQL");
+        string path = Path.Combine(Path.GetTempPath(), "oz-sqlexport-" + Guid.NewGuid().ToString("N") + ".sql");
+        string written = null;
+        export.OnExportProgress += (_, e) => { if (e.Progress == 100) written = e.Path ?? ""; };
+        export.Export(new[] { new OzCountry { Name = "Hungary" }, new OzCountry { Name = "Aus'tria" } }, path);
+        WaitFor(() => written != null);
+        try
+        {
+            Assert.Equal(path, written);
+            Query("DROP TABLE IF EXISTS ozcountry");
+            foreach (string statement in File.ReadAllLines(path).Where(x => x.Trim().Length > 0))
+                Query(statement);
+            Assert.Equal(new[] { "Aus'tria", "Hungary" }, Query("SELECT name FROM ozcountry ORDER BY name").Select(r => r[0]));
+        }
+        finally
+        {
+            File.Delete(path);
+        }
+    }
+
+    [Fact]
+    public void BtreeDatabaseStoreKeepsItemsOnDiskAcrossARestart()
+    {
+        OzFeatureBackground.Instance.Start();
+        string dir = Path.Combine(Path.GetTempPath(), "oz-btree-" + Guid.NewGuid().ToString("N"));
+        try
+        {
+            var book = new OzAddressBook_Standard { Name = "btree" };
+            book.MakePersistent(new OzPersistenceBtreeDatabaseConfig(dir, "c_"));
+            var store = (OzPersistenceBtreeDatabase<OzContact>)book.PersistentStorage;
+            // Until the stored records are read back, items stay in memory only.
+            WaitFor(() => (bool)typeof(OzPersistenceBtreeDatabase<OzContact>).GetField("_isPersistent", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(store));
+            book.Add(new OzContact { Name = "Alice", PhoneNumber = "+36201111111" });
+            book.Add(new OzContact { Name = "Bob", PhoneNumber = "+36202222222" });
+            WaitFor(() => store.AddedToDisk == 2 && store.AddJobCount == 0);
+            store.Database.Close(out _);
+
+            var again = new OzAddressBook_Standard { Name = "btree" };
+            again.MakePersistent(new OzPersistenceBtreeDatabaseConfig(dir, "c_"));
+            WaitFor(() => again.Count == 2);
+            Assert.Equal(new[] { "+36201111111", "+36202222222" }, again.Select().Query().OrderBy(c => c.Name).Select(c => c.PhoneNumber));
+        }
+        finally
+        {
+            try { Directory.Delete(dir, true); } catch { }
+        }
+    }
 }
