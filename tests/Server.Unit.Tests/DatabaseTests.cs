@@ -250,20 +250,71 @@ public class DatabaseTests
             book.MakePersistent(new OzPersistenceBtreeDatabaseConfig(dir, "c_"));
             var store = (OzPersistenceBtreeDatabase<OzContact>)book.PersistentStorage;
             // Until the stored records are read back, items stay in memory only.
-            WaitFor(() => (bool)typeof(OzPersistenceBtreeDatabase<OzContact>).GetField("_isPersistent", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(store));
+            Func<OzAddressBook, Func<bool>> loaded = b => () => Field<bool>(b.PersistentStorage, "_isPersistent");
+            WaitFor(loaded(book));
             book.Add(new OzContact { Name = "Alice", PhoneNumber = "+36201111111" });
             book.Add(new OzContact { Name = "Bob", PhoneNumber = "+36202222222" });
+            var bob = book.Select().Query().Single(c => c.Name == "Bob");
             WaitFor(() => store.AddedToDisk == 2 && store.AddJobCount == 0);
+            // A removed item is deleted from the disk too.
+            book.Remove(bob);
+            WaitFor(() => store.DeletedFromDisk == 1);
             store.Database.Close(out _);
 
             var again = new OzAddressBook_Standard { Name = "btree" };
             again.MakePersistent(new OzPersistenceBtreeDatabaseConfig(dir, "c_"));
-            WaitFor(() => again.Count == 2);
-            Assert.Equal(new[] { "+36201111111", "+36202222222" }, again.Select().Query().OrderBy(c => c.Name).Select(c => c.PhoneNumber));
+            WaitFor(loaded(again));
+            Assert.Equal("+36201111111", again.Select().Query().Single().PhoneNumber);
         }
         finally
         {
             try { Directory.Delete(dir, true); } catch { }
         }
+    }
+
+    [Fact]
+    public void SqlExpressSettingsGiveTheClientItsServerPortAndLogin()
+    {
+        var express = (OzDatabaseConnStringGen_SQLExpress)new OzC_Database_SQLExpress().ConfigOfDBConnection.DB.ConnectionDetails;
+        // The defaults: named pipes on the local instance, Windows login.
+        var client = new System.Data.SqlClient.SqlConnectionStringBuilder(express.MakeConnectionString());
+        Assert.Equal(@"localhost\SQLEXPRESS", client.DataSource);
+        Assert.True(client.IntegratedSecurity);
+
+        express.Server = "db1";
+        express.Port = "1433";
+        express.UserID = "sa";
+        express.Password = "pw";
+        express.TrustedConnection = false;
+        client = new System.Data.SqlClient.SqlConnectionStringBuilder(express.MakeConnectionString());
+        Assert.Equal(("db1,1433", "sa", "pw", false), (client.DataSource, client.UserID, client.Password, client.IntegratedSecurity));
+    }
+
+    [Fact]
+    public void SqlAddressBookThatIsNotConnectedKeepsItsContacts()
+    {
+        NewConnectionManager();
+        var book = new OzAddressBook_SQL { Name = "offlinebook", DatabaseConnection = new OzC_Database_MySQL { Name = "offlinedb" } };
+        book.Add(new OzContact { Name = "Alice", PhoneNumber = "+36201111111" });
+        OzAddressBookRefreshArgs.State? refreshed = null;
+        book.OnRefreshed += (_, e) => refreshed = e.RefreshState;
+        book.Refresh();
+        Assert.Equal(OzAddressBookRefreshArgs.State.Failed, refreshed);
+        Assert.Equal(1, book.Count);
+    }
+
+    [Fact]
+    public void SqlExportOfNoItemsWritesNoFile()
+    {
+        OzFeatureSQLExport.Instance.Initialize();
+        var export = OzExportImportProviderFactory.Instance.CreateProvider<OzCountry>("SQL");
+        string path = Path.Combine(Path.GetTempPath(), "oz-sqlexport-" + Guid.NewGuid().ToString("N") + ".sql");
+        bool done = false;
+        string written = "";
+        export.OnExportProgress += (_, e) => { if (e.Progress == 100) { written = e.Path; done = true; } };
+        export.Export(new OzCountry[0], path);
+        WaitFor(() => done);
+        Assert.Null(written);
+        Assert.False(File.Exists(path));
     }
 }
