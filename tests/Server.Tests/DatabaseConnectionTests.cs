@@ -33,8 +33,11 @@ public class DatabaseConnectionTests
         // Connection types, the application kinds (several, so not folded into the first list), then
         // database kinds (SQL messaging or database), then the server type.
         string shown = string.Concat(Updates(await Ajax(admin, new() { ["id"] = create, ["ca"] = "OnClick" })));
-        foreach (string kind in new[] { "Application", "Database connection", "Database connection", "MySQL Database" })
+        foreach (string kind in new[] { "Application", "Database connection", "Database connection" })
             shown = string.Concat(Updates(await Ajax(admin, new() { ["id"] = Choice(shown, kind), ["ca"] = "OnClick" })));
+        // The server types of folder 110 stand beside 119's.
+        Assert.Contains("SQL Anywhere Database", Regex.Replace(shown, "<[^>]+>", " "));
+        shown = string.Concat(Updates(await Ajax(admin, new() { ["id"] = Choice(shown, "MySQL Database"), ["ca"] = "OnClick" })));
 
         string ok = Regex.Match(shown, "<input id=\"(gpc\\d+)\" type=\"submit\"[^>]*value=\"Ok\"").Groups[1].Value;
         await Ajax(admin, new()
