@@ -212,7 +212,11 @@ namespace Ozeki
                 return;
             }
 
-            ExecuteCommands(message, executeLines);
+            messages = new List<KeyValuePair<string, string>>();
+            foreach (OzMessage reply in ExecuteCommands(message, executeLines) ?? new ArrayList())
+            {
+                messages.Add(new KeyValuePair<string, string>(reply.ToAddress, reply.Text));
+            }
         }
 
         private ArrayList ExecuteCommands(OzMessage message, ArrayList executeLines)

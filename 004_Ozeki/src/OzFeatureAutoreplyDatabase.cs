@@ -12,6 +12,7 @@ namespace Ozeki
         protected override void DoRegisterTypes()
         {
             OzTypeSelector_Reg<IOzSMSApplication>.RegisterType(typeof(OzC_UserAutoreplyDatabase));
+            OzTypeSelector_Reg<OzC_Application>.RegisterType(typeof(OzC_UserAutoreplyDatabase));
         }
 
         public static OzFeatureAutoreplyDatabase Instance

@@ -167,7 +167,7 @@ namespace Ozeki
 
             OzMessage message = new OzMessage();
             // A blank SenderAddress falls back to this connection's ID as the sender address.
-            if (!string.IsNullOrWhiteSpace(ConfigOfAutoReplyEasy.SenderAddress))
+            if (!string.IsNullOrWhiteSpace(ConfigOfAutoReplyEasy?.SenderAddress))
             {
                 message.FromAddress = ConfigOfAutoReplyEasy.SenderAddress;
             }
@@ -179,7 +179,7 @@ namespace Ozeki
             message.FromConnection = ID;
             // When the routing table is used, ToConnection stays unset so routing picks the
             // outgoing connection.
-            if (!ConfigOfAutoReplyEasy.UseRoutingTable)
+            if (ConfigOfAutoReplyEasy?.UseRoutingTable != true)
             {
                 message.ToConnection = originalSender;
             }

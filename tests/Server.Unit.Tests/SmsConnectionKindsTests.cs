@@ -1,0 +1,60 @@
+using System.Reflection;
+using MySql.Data.MySqlClient;
+using Ozeki;
+using Xunit;
+using static Server.Unit.Tests.AppConnectionTests;
+
+namespace Server.Unit.Tests;
+
+/// <summary>
+/// The autoreply database application (004), the Orion Telekom protocol (051) and the ParlayX
+/// connections (007, 001).
+/// </summary>
+[Collection("Connection manager")]
+public class SmsConnectionKindsTests
+{
+    const string ConnectionString = "Server=127.0.0.1;Port=3306;Database=ozekidb;Uid=ozekidb;Pwd=ozekidb;";
+
+    static void Sql(string sql, params (string, object)[] values)
+    {
+        using var con = new MySqlConnection(ConnectionString);
+        con.Open();
+        using var cmd = new MySqlCommand(sql, con);
+        foreach (var (name, value) in values) cmd.Parameters.AddWithValue(name, value);
+        cmd.ExecuteNonQuery();
+    }
+
+    [Fact]
+    public void AutoreplyDatabaseAnswersAKeywordWithTheRowsItsQueryGives()
+    {
+        Sql("DROP TABLE IF EXISTS autoreplyprices");
+        Sql("CREATE TABLE autoreplyprices (item varchar(20), price varchar(20))");
+        Sql("INSERT INTO autoreplyprices VALUES (@i, @p)", ("@i", "apple"), ("@p", "120 HUF"));
+        var db = new OzC_Database_MySQL { Name = "autoreplydb" };
+        db.ConfigOfDBConnection.DB.ConnectionDetails = new OzDatabaseConnStringGen_MySQL
+            { Server = "127.0.0.1", Port = 3306, Database = "ozekidb", UserID = "ozekidb", Password = "ozekidb" };
+        var autoreply = new OzC_UserAutoreplyDatabase { Name = "autoreplysql" };
+        autoreply.ConfigOfImpl.SQLReplyScript =
+            "k^PRICE$\nSELECT '$sender', CONCAT('Price of ', item, ': ', price) FROM autoreplyprices WHERE item='$2'\n\n" +
+            "n.*\nSELECT '$sender', 'Send PRICE and an item'\n";
+        var phone = RouteThrough(autoreply);
+        OzConnectionManager.Instance.Add(db);
+        db.Start();
+        autoreply.ConfigOfImpl.DatabaseConnection = db;
+        autoreply.Disconnect();
+        autoreply.Connect();
+        try
+        {
+            WaitFor(() => autoreply.ConnectionState == OzConnectionState.Connected);
+            Send(phone, "price apple");
+            WaitFor(() => phone.Got.Count > 0, 30);
+            Assert.Equal("Price of apple: 120 HUF", phone.Got[0].Text);
+            Assert.Equal("+36209999999", phone.Got[0].ToAddress);
+        }
+        finally
+        {
+            autoreply.Disconnect();
+            db.Disconnect();
+        }
+    }
+}
