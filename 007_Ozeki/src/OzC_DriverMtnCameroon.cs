@@ -64,6 +64,7 @@ namespace Ozeki
 
         private Timer _getSmsDeliveryStatusTimer;
 
+#if PARLAYX_HOSTING
         private OzSmsNotification_NotifySmsReceptionImpl _notifySmsReceptionObj;
         private OzSmsNotification_NofitySmsDeliveryReceiptImpl _deliveryReceiptObj;
 
@@ -77,6 +78,7 @@ namespace Ozeki
         /// NotifySMSDeliveryReceiptURL.
         /// </summary>
         private OzMtnCameroon_WebServiceHost _sendSmsService;
+#endif
 
         #endregion
 
@@ -140,8 +142,10 @@ namespace Ozeki
                 case OzUpdateEventType.Loaded:
                     // Base addresses are reapplied on create, load and every settings change, so
                     // the hosts follow edited URLs.
+#if PARLAYX_HOSTING
                     _smsNotificationService.SetBaseAddress(notifySmsReceptionUrl);
                     _sendSmsService.SetBaseAddress(notifySmsDeliveryReceiptUrl);
+#endif
                     break;
             }
 
@@ -152,8 +156,10 @@ namespace Ozeki
         {
             // The listeners start before registration, so messages pushed right after it already
             // have an endpoint.
+#if PARLAYX_HOSTING
             _smsNotificationService.Start();
             _sendSmsService.Start();
+#endif
 
             // Registration happens once per connection. A failed attempt leaves the flag false, so
             // the next connect retries.
@@ -162,14 +168,17 @@ namespace Ozeki
                 _smsNotificationSendSuccess = StartSmsNotification();
             }
 
+            SetTimers();
             // Connected is reported even when registration failed.
             CallOnConnected();
         }
 
         protected override void PerformDisconnect()
         {
+#if PARLAYX_HOSTING
             _smsNotificationService.Stop();
             _sendSmsService.Stop();
+#endif
 
             // Unregisters only when registration succeeded. Resetting the flag makes the next
             // connect register again.
@@ -195,12 +204,14 @@ namespace Ozeki
         {
             base.PerformInitLoadedOrCreated(createAction);
 
+#if PARLAYX_HOSTING
             // The hosts are built around these instances, so they are created first.
             _notifySmsReceptionObj = new OzSmsNotification_NotifySmsReceptionImpl(this);
             _deliveryReceiptObj = new OzSmsNotification_NofitySmsDeliveryReceiptImpl(this);
 
             _smsNotificationService = new OzMtnCameroon_WebServiceHost(typeof(IOzSmsNotification_NofitySmsReception), _notifySmsReceptionObj, this);
             _sendSmsService = new OzMtnCameroon_WebServiceHost(typeof(IOzSmsNotification_NofitySmsDeliveryReceipt), _deliveryReceiptObj, this);
+#endif
             // AutoReset keeps the timer firing. Enabled stays false until SetTimer starts it with
             // a nonzero interval.
             _getReceivedSmsTimer = new Timer { AutoReset = true, Enabled = false };
@@ -808,6 +819,7 @@ namespace Ozeki
         }
     }
 
+#if PARLAYX_HOSTING
     /// <summary>
     /// Attaches a new RequestMessageInspector to every endpoint of the host it is added to.
     /// </summary>
@@ -850,6 +862,7 @@ namespace Ozeki
             }
         }
     }
+#endif
 
     /// <summary>
     /// The elements are unqualified, so Address and DeliveryStatus serialize without the ParlayX

@@ -57,4 +57,32 @@ public class SmsConnectionKindsTests
             db.Disconnect();
         }
     }
+
+    [Fact]
+    public void MtnCameroonConnectionSendsTheMessageWithSendSmsToTheParlayXOperator()
+    {
+        // The stand-in logs each request it takes on the console.
+        var log = new StringWriter();
+        var console = Console.Out;
+        Console.SetOut(TextWriter.Synchronized(log));
+        using var op = new ParlayXOperator.ParlayXOperatorServer("http://127.0.0.1:9531/", "sp1", "pw1", null, null, null);
+        op.Start();
+        var mtn = new OzC_DriverMtnCameroon { Name = "mtn" };
+        mtn.ConfigOfImpl.SendSMSURL = "http://127.0.0.1:9531/SendSmsService/services/SendSms/";
+        mtn.ConfigOfImpl.SMSNotificationServiceURL = "http://127.0.0.1:9531/SmsNotificationManagerService/services/SmsNotificationManager/";
+        mtn.ConfigOfImpl.SPID = "sp1";
+        mtn.ConfigOfImpl.SPPassword = "pw1";
+        var phone = RouteThrough(mtn);
+        try
+        {
+            Send(phone, "Hello Yaounde");
+            WaitFor(() => op.Submitted == 1, 30);
+            Assert.Contains("sendSms 1001 to tel:+36201111111 \"Hello Yaounde\"", log.ToString());
+        }
+        finally
+        {
+            Console.SetOut(console);
+            mtn.Disconnect();
+        }
+    }
 }
