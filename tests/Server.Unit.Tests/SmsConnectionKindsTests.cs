@@ -1,3 +1,4 @@
+using System.Net;
 using System.Reflection;
 using MySql.Data.MySqlClient;
 using Ozeki;
@@ -84,5 +85,48 @@ public class SmsConnectionKindsTests
             Console.SetOut(console);
             mtn.Disconnect();
         }
+    }
+
+    static OzP_OrionTelekom Orion() =>
+        new OzP_OrionTelekom(new OzConf_P_OrionTelekomClient { Username = "user", Password = "secret", HttpsClient = new OzConf_HttpsClient(), Proxy = new OzConf_Proxy() });
+
+    /// <summary>
+    /// Orion Telekom's host is fixed in its code: its answer parser is fed answers of the
+    /// provider's shape.
+    /// </summary>
+    [Fact]
+    public void OrionTelekomReadsTheMessageIdOfItsProvidersAnswerAndTellsItsErrors()
+    {
+        var parse = typeof(OzP_OrionTelekom).GetMethod("processResponseSend", BindingFlags.NonPublic | BindingFlags.Instance);
+        (OzProcResult, string) Answer(HttpStatusCode status, string body)
+        {
+            var args = new object[] { new OzMessageDeliveryTask(new OzMessage()), new OzHttpDownloadParams { ResponseStatusCode = status, ResponseString = body }, null };
+            var result = (OzProcResult)parse.Invoke(Orion(), args);
+            return (result, (string)args[2]);
+        }
+
+        Assert.Equal((OzProcResult.Success, "4711"), Answer(HttpStatusCode.OK, "{\"ok\":[{\"id\":\"4711\"}]}"));
+        Assert.Equal((OzProcResult.Error, "Client does not have enough credits for sending messages."), Answer(HttpStatusCode.PaymentRequired, ""));
+        Assert.StartsWith("Unexpected error occurred. Phone number is blacklisted. HTTP status code: 400", Answer(HttpStatusCode.BadRequest, "Blacklisted number").Item2);
+    }
+
+    [Fact]
+    public void OrionTelekomTurnsItsDeliveryCallbackIntoADeliveryReport()
+    {
+        var orion = Orion();
+        OzMessage got = null;
+        orion.OnDataReceived += (s, e) => got = e.PDU as OzMessage;
+        string answer = orion.ProcessRequestReceiveDeliveryReport(new Dictionary<string, string>
+            { ["msg_id"] = "4711", ["status"] = "1", ["desc"] = "delivrd", ["provider"] = "a1/srb" }, out int status);
+        Assert.Equal((200, "success"), (status, answer));
+        WaitFor(() => got != null);
+        var report = new OzDeliveryReport();
+        report.FromTags(got.Tags.GetTagsCopy());
+        Assert.Equal("4711", report.SubmitReference);
+        Assert.Equal(OzDeliveryReport.DeliveryStatusType.Delivered, report.DeliveryStatus);
+        Assert.Equal("Message is successfully delivered. (delivrd), Provider: A1 Srbija (a1/srb)", report.StatusMessage);
+
+        orion.ProcessRequestReceiveDeliveryReport(new Dictionary<string, string> { ["msg_id"] = "4711" }, out status);
+        Assert.Equal(400, status);
     }
 }
