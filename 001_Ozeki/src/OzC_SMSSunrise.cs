@@ -37,8 +37,10 @@ namespace Ozeki {
 
 
         #region private variables
+#if PARLAYX_HOSTING
         OzWebServiceHost_notifySmsReception receiveMessageHost;
         OzWebServiceHost_notifySmsDeliveryReceipt receiveNotificationHost;
+#endif
         ManualResetEvent waitEvent;
         object objectLock;
         int subbmittedMessages;
@@ -208,20 +210,26 @@ namespace Ozeki {
                 CallOnDisconnected();
             }
             init();
+#if PARLAYX_HOSTING
             receiveMessageHost.SetBaseaddress(ConfigOfSunrise.ReceiveMessageUrl);
             receiveNotificationHost.SetBaseaddress(ConfigOfSunrise.ReceiveNotificationUrl);
+#endif
             List<string> keys = new List<string>() { ConfigOfSunrise.username, ConfigOfSunrise.TelephoneNumber, Regex.Replace(ConfigOfSunrise.TelephoneNumber, "[^0-9]", "") };
             foreach (string key in keys.Where(key => !Instances.ContainsKey(key))) {
                 Instances.Add(key, this);
             }
+#if PARLAYX_HOSTING
             receiveMessageHost.Start();
             receiveNotificationHost.Start();
+#endif
             CallOnConnected();
         }
 
         private void init() {
+#if PARLAYX_HOSTING
             receiveMessageHost = new OzWebServiceHost_notifySmsReception() { C = this };
             receiveNotificationHost = new OzWebServiceHost_notifySmsDeliveryReceipt() { C = this };
+#endif
             Instance = this;
             if (Instances == null) {
                 Instances = new Dictionary<string, OzC_SMSSunrise>();
@@ -234,8 +242,10 @@ namespace Ozeki {
 
         #region PerformDisconnect
         protected override void PerformDisconnect() {
+#if PARLAYX_HOSTING
             receiveMessageHost.Stop();
             receiveNotificationHost.Stop();
+#endif
             List<string> keys = new List<string>() { ConfigOfSunrise.username, ConfigOfSunrise.TelephoneNumber, Regex.Replace(ConfigOfSunrise.TelephoneNumber, "[^0-9]", "") };
             foreach (string key in keys.Where(key => Instances.ContainsKey(key))) {
                 Instances.Remove(key);

@@ -19,6 +19,8 @@ namespace Ozeki
             OzTypeSelector_Reg<OzC_SMSClient>.RegisterType(typeof(OzC_DriverMtnCameroon));
 
             OzTypeSelector_Reg<IOzSMSNetConnection>.RegisterType(typeof(OzC_DriverMtnCameroon));
+            // The SMS Sunrise connection (001) talks ParlayX too.
+            OzTypeSelector_Reg<IOzSMSNetConnection>.RegisterType(typeof(OzC_SMSSunrise));
         }
 
 

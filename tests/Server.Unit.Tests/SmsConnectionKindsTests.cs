@@ -129,4 +129,43 @@ public class SmsConnectionKindsTests
         orion.ProcessRequestReceiveDeliveryReport(new Dictionary<string, string> { ["msg_id"] = "4711" }, out status);
         Assert.Equal(400, status);
     }
+
+    [Fact]
+    public void SmsSunriseSendsTheMessageWithSendSmsAndBasicAuthentication()
+    {
+        var probe = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
+        probe.Start();
+        string url = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port + "/SendSms/";
+        probe.Stop();
+        using var listener = new HttpListener();
+        listener.Prefixes.Add(url);
+        listener.Start();
+        string request = null, authorization = null;
+        Task.Run(() =>
+        {
+            var c = listener.GetContext();
+            authorization = c.Request.Headers["Authorization"];
+            request = new StreamReader(c.Request.InputStream).ReadToEnd();
+            byte[] answer = System.Text.Encoding.UTF8.GetBytes(ParlayXOperator.ParlayXOperatorServer.Envelope(
+                "<ns1:sendSmsResponse xmlns:ns1=\"http://www.csapi.org/schema/parlayx/sms/send/v2_2/local\"><ns1:result><ns1:messageInfo>" +
+                "<ns1:messageID>sr-1</ns1:messageID><ns1:submitResult>OK</ns1:submitResult><ns1:submitResultDesc>accepted</ns1:submitResultDesc>" +
+                "</ns1:messageInfo></ns1:result></ns1:sendSmsResponse>"));
+            c.Response.ContentType = "text/xml; charset=utf-8";
+            c.Response.OutputStream.Write(answer, 0, answer.Length);
+            c.Response.Close();
+        });
+        var sunrise = new OzC_SMSSunrise { Name = "sunrise" };
+        sunrise.ConfigOfSunrise.username = "sruser";
+        sunrise.ConfigOfSunrise.password = "srpw";
+        sunrise.ConfigOfSunrise.submitURL = url;
+        var phone = RouteThrough(sunrise);
+        OzMessage message = new OzMessage(phone.ID, "+41791234567", null, "+41797654321", "Grüezi");
+        phone.Msg.Out(new OzMessageDeliveryTask(message));
+        WaitFor(() => message.SubmitReport != null, 30);
+        Assert.Equal("Basic " + Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes("sruser:srpw")), authorization);
+        Assert.Contains(">41797654321</addresses>", request);
+        Assert.Contains(">Grüezi</message>", request);
+        Assert.Equal("sr-1", message.SubmitReport.SubmitReference);
+        sunrise.Disconnect();
+    }
 }
