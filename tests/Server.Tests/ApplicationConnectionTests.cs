@@ -31,7 +31,7 @@ public class ApplicationConnectionTests
 
         var kinds = Kinds(await Ajax(admin, new() { ["id"] = create, ["ca"] = "OnClick" }));
         var applications = Kinds(await Ajax(admin, new() { ["id"] = kinds["Application"], ["ca"] = "OnClick" }));
-        Assert.Subset(applications.Keys.ToHashSet(), new HashSet<string> { "Text files", "FTP", "Modem GPS", "Application Starter", "PHP" });
+        Assert.Subset(applications.Keys.ToHashSet(), new HashSet<string> { "Text files", "FTP", "Modem GPS", "Application Starter", "PHP", "Autoreply database" });
 
         string form = await Ajax(admin, new() { ["id"] = applications["Application Starter"], ["ca"] = "OnClick" });
         string name = "appstarter" + Guid.NewGuid().ToString("N")[..6];

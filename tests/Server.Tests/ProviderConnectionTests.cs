@@ -38,7 +38,8 @@ public class ProviderConnectionTests
         kinds = Kinds(await Click(admin, kinds["Messaging connection"]));
         kinds = Kinds(await Click(admin, kinds["SMS connection"]));
         Assert.Superset(new HashSet<string> { "Clickatell client", "Twilio client", "Telnyx client", "Sinch client", "ClickSend client", "Infobip client",
-            "MessageBird", "Nexmo client", "Vonage client", "MTN MADAPI client", "Galrotro Hungary client" }, kinds.Keys.ToHashSet());
+            "MessageBird", "Nexmo client", "Vonage client", "MTN MADAPI client", "Galrotro Hungary client",
+            "Cameroon, MTN ParlayX Connection", "SMS Sunrise" }, kinds.Keys.ToHashSet());
 
         string form = await Click(admin, kinds["Twilio client"]);
         Assert.Contains("Please enter your API credentials of your Twilio account", form);
