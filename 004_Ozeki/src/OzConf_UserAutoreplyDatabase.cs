@@ -30,7 +30,7 @@ namespace Ozeki
             {
                 if (_databaseConnection == null)
                 {
-                    _databaseConnection = OzConnectionManager.Instance.Select().Where(item => item.ID == this.ConnectionID).First() as OzC_Database;
+                    _databaseConnection = OzConnectionManager.Instance.Select().Where(item => item.ID == this.ConnectionID).FirstOrDefault() as OzC_Database;
                 }
                 return _databaseConnection;
             }
