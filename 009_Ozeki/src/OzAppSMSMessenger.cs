@@ -115,7 +115,7 @@ namespace Ozeki
             "Home.svg",
             "Home"
             ),
-            mappedPagePath: mappedPagePath
+            targetPage: mappedPagePath
             );
             
             Toolbar.AddSeparator();
@@ -129,7 +129,7 @@ namespace Ozeki
             "write.svg",
             "New"
             ),
-            mappedPagePath: mappedPagePath
+            targetPage: mappedPagePath
             );
             
             Toolbar.AddIcon
@@ -140,7 +140,7 @@ namespace Ozeki
             "img_addressbook.svg",
             PageName_Addressbooks
             ),
-            mappedPagePath: mappedPagePath
+            targetPage: mappedPagePath
             );
 
             Toolbar.AddSeparator();
@@ -153,7 +153,7 @@ namespace Ozeki
             Icon_Templates,
             PageName_Templates
             ),
-            mappedPagePath: mappedPagePath
+            targetPage: mappedPagePath
             );
             
             Toolbar.AddIcon
@@ -164,7 +164,7 @@ namespace Ozeki
             Icon_SenderID,
             PageName_SenderIDs
             ),
-            mappedPagePath: mappedPagePath
+            targetPage: mappedPagePath
             );
 
             Toolbar.AddSeparator();
@@ -177,7 +177,7 @@ namespace Ozeki
             "Info.svg",
             "About"
             ),
-            mappedPagePath: mappedPagePath
+            targetPage: mappedPagePath
             );
         }
     }

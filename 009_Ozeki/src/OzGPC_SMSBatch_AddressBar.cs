@@ -513,7 +513,7 @@ namespace Ozeki
         public void DisplayAddressBar(string[] columnHeaders)
         {
             var list = new OzGPC_List();
-            list.Orientation = OzListItemType.TopRight;
+            list.Orientation = OzListItemType.Horizontal;
             list.ItemDistance = "10px";
             list.CSS.Box.Padding = "10px";
             list.CSS.Box.Width = "100%";

@@ -269,7 +269,7 @@ namespace Ozeki
                         // Excel stores dates as OLE Automation serial numbers; for example,
                         // 45000.5 is noon of the day numbered 45000.
                         var time = DateTime.FromOADate(double.Parse(cell.InnerText));
-                        var format = getDateFormatString((int)cf.NumberFormatId);
+                        var format = getDateFormatString((int)cf.NumberFormatId.Value);
                         if (format == null)
                             formatedValue = time.ToString();
                         else

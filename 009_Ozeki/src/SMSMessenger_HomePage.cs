@@ -477,7 +477,7 @@ namespace Ozeki
             tabIndex = DefaultTabControl.TabItems.Count - 1;
             if (tabPage.DefaultTabPage == true)
             {
-                DefaultTabControl.SetIndex(tabIndex, raiseevents: false);
+                DefaultTabControl.SetIndex(tabIndex);
             }
         }
 

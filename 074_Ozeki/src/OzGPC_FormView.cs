@@ -136,7 +136,7 @@ namespace Ozeki
             try
             {
                 OzGFormProviderNonGeneric formProvider = new OzGWF_FormProvider4GeneratedFormMultiType(t);
-                OzGPCForm gpc = formProvider.GetFormForInsertWithObject(obj);
+                OzGPC gpc = formProvider.GetFormForInsertWithObject(obj);
                 return gpc;
             }
             catch

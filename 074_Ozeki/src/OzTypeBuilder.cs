@@ -35,7 +35,7 @@ namespace Ozeki
                 return;
 
             AssemblyName assemblyName = new AssemblyName("OzekiDynamic");
-            assemblyBuilder = Thread.GetDomain().DefineDynamicAssembly(assemblyName, AssemblyBuilderAccess.Run);
+            assemblyBuilder = AssemblyBuilder.DefineDynamicAssembly(assemblyName, AssemblyBuilderAccess.Run);
             moduleBuilder = assemblyBuilder.DefineDynamicModule("OzekiModule");
         }
     }

@@ -428,7 +428,7 @@ namespace Ozeki
             string testName = typeName;
 
             var assemblyName = new AssemblyName(testName);
-            var assemblyBuilder = AppDomain.CurrentDomain.
+            var assemblyBuilder = AssemblyBuilder.
                             DefineDynamicAssembly(assemblyName, AssemblyBuilderAccess.Run);
             var moduleBuilder = assemblyBuilder.DefineDynamicModule("MainModule");
 

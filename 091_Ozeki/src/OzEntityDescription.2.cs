@@ -35,6 +35,11 @@ namespace Ozeki
             return Create(typeof(TItem));
         }
 
+        public static OzEntityDescription Get(Type type)
+        {
+            return Create(type);
+        }
+
         /// <summary>
         /// The icon of the type, or an empty string.
         /// </summary>

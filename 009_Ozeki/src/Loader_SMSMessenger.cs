@@ -2,7 +2,7 @@ using ShowerMat;
 
 namespace Ozeki
 {
-    public class Loader_Store : OzLoader
+    public class Loader_SMSMessenger : OzLoader
     {
         public override void CreateTypes(object context)
         {
