@@ -20,7 +20,7 @@ namespace Ozeki
             this.CSSUpdate();
         }
 
-        public override OzHttpRespPage Index(OzHttpRequestParams r)
+        public override void IndexB(OzHttpRequestParams r)
         {
             // Compared on every request, so one page instance serves whichever user is currently
             // signed in.
@@ -29,7 +29,7 @@ namespace Ozeki
                 switchUser(r.Session.UserID);
             }
 
-            return base.Index(r);
+            base.IndexB(r);
         }
 
         private void switchUser(string userID)
