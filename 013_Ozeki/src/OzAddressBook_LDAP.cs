@@ -19,7 +19,7 @@ namespace Ozeki
 		/// class.
 		/// </summary>
 		[OzA_NiceTypeName("Name")]
-		[OzA_Order(Direction = OzOrderDirection.Decreasing)]
+		[OzA_Order(Direction = OzOrderDirection.Descending)]
 		[OzA_Form("Name", Type = typeof(OzGPC_TextBox), Label = "Address book name", GroupBox = "Identification", TabPage = "General", Order = 548, Description = "Please provide a unique name for this address book")]
 		[OzA_List("Address book name")]
 		[OzA_ComboOption]

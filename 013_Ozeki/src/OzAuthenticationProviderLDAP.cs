@@ -35,14 +35,14 @@ namespace Ozeki
 		/// Container where to check Users within
 		/// </summary>
 		[DataMember]
-		[OzA_Form("Container", Label = "Container", LabelPosition = OzA.LabelPosition.NotVisible, Type = typeof(OzGPC_TextArea), GroupBox = "Container options", TabPage = "General", Order = 3, InitParameters = new object[] { "Container", "", "OU=MyOrg,DC=domain,DC=com", 2, 1, 340, false }, Description = "The container on the store to use as the root of the context.")]
+		[OzA_Form("Container", Label = "Container", LabelPosition = OzA.LabelPosition.None, Type = typeof(OzGPC_TextArea), GroupBox = "Container options", TabPage = "General", Order = 3, InitParameters = new object[] { "Container", "", "OU=MyOrg,DC=domain,DC=com", 2, 1, 340, false }, Description = "The container on the store to use as the root of the context.")]
 		public string Container { get; set; }
 
 		/// <summary>
 		/// Require the user to be member of the container `Group` group
 		/// </summary>
 		[DataMember]
-		[OzA_Form("RequireGM", Label = "", LabelPosition = OzA.LabelPosition.NotVisible, After = "Require group membership", Type = typeof(OzGPC_CheckBox), GroupBox = "Container options", TabPage = "General", Order = 4)]
+		[OzA_Form("RequireGM", Label = "", LabelPosition = OzA.LabelPosition.None, After = "Require group membership", Type = typeof(OzGPC_CheckBox), GroupBox = "Container options", TabPage = "General", Order = 4)]
 		public bool RequireGroupMembership { get; set; }
 
 		/// <summary>
@@ -56,7 +56,7 @@ namespace Ozeki
 		/// Use the telephone number in the LDAP directory entry of the current user as the senderId
 		/// </summary>
 		[DataMember]
-		[OzA_Form("UseTelephoneNumberAsSenderID", Label = "", LabelPosition = OzA.LabelPosition.NotVisible, Description = "You can use the telephone number in the LDAP directory entry as the Sender ID", After = "Use LDAP telephone number as Sender ID", Type = typeof(OzGPC_CheckBox), GroupBox = "Telephone number", TabPage = "General", Order = 6)]
+		[OzA_Form("UseTelephoneNumberAsSenderID", Label = "", LabelPosition = OzA.LabelPosition.None, Description = "You can use the telephone number in the LDAP directory entry as the Sender ID", After = "Use LDAP telephone number as Sender ID", Type = typeof(OzGPC_CheckBox), GroupBox = "Telephone number", TabPage = "General", Order = 6)]
 		public bool UseTelephoneNumberAsSenderID { get; set; }
 
 		/// <summary>
@@ -118,9 +118,9 @@ namespace Ozeki
 
 					if (!searchDomain.ValidateCredentials(userId, userPassword))
 					{
-						var authenticationUnsecessfulResult = new OzAuthenticationResult(this, request, OzAuthenticationStatus.UserLogonFailed, "");
-						CallOnAuthenticationResult(authenticationUnsecessfulResult);
-						return authenticationUnsecessfulResult;
+						var credentialsRejectedResult = new OzAuthenticationResult(this, request, OzAuthenticationStatus.UserLogonFailed, "");
+						CallOnAuthenticationResult(credentialsRejectedResult);
+						return credentialsRejectedResult;
 					}
 
 					// If we dont need to check use has container permissions then return positive value
