@@ -7,6 +7,7 @@ namespace Ozeki
 			// Installs the provider Import uses. Without it, LDAP address books never fetch
 			// contacts.
 			OzAddressBook_LDAP_Provider_DotNet.TakeOver();
+			if (!OperatingSystem.IsWindows()) OzAddressBook_LDAP_Provider_Protocols.TakeOver();
 			OzTypeSelector_Reg<OzAddressBook>.RegisterType(typeof(OzAddressBook_LDAP));
 		}
 

@@ -13,7 +13,7 @@ namespace Ozeki
 	[OzA_NiceTypeName("LDAP Authentication", ShortName = "LDAP")]
 	[OzA_Icon("OzAddressBook_LDAP.svg", Mini16x16 = "OzAddressBook_LDAPMini.svg")]
 	[DataContract(Name = "OzAuthenticationProviderLDAP", Namespace = "Ozeki")]
-	public class OzAuthenticationProviderLDAP : OzAuthenticationProvider
+	public partial class OzAuthenticationProviderLDAP : OzAuthenticationProvider
 	{
 		/// <summary>
 		/// LDAP server to use for authentication
@@ -102,6 +102,7 @@ namespace Ozeki
 		/// <returns></returns>
 		protected override OzAuthenticationResult DoAuthenticate(OzAuthenticationRequest request)
 		{
+			if (!OperatingSystem.IsWindows()) return doAuthenticateProtocols(request);
 			try
 			{
 
