@@ -13,6 +13,14 @@ namespace Ozeki
         }
 
         /// <summary>
+        /// With a header: the header's line above the text (callers pass none).
+        /// </summary>
+        public static void AddToolTip(OzGPC gpc, string text, string header)
+        {
+            AddToolTip(gpc, string.IsNullOrEmpty(header) ? text : header + "\n" + text);
+        }
+
+        /// <summary>
         /// A tooltip made from a component shows the component's text.
         /// </summary>
         public static void AddToolTip(OzGPC gpc, OzGPC content)
