@@ -49,7 +49,7 @@ namespace Ozeki
         protected override void CreateRootPage()
         {
             base.CreateRootPage();
-            this.Toolbar.SetRightContent("OZEKI_App_image.svg");
+            this.Toolbar.SetRightContent(new OzGPC_Image("OZEKI_App_image.svg"));
         }
 
         public const string Desktop_icon = "OzIcon_household/desk-3.svg";

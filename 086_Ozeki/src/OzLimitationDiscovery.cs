@@ -1,5 +1,4 @@
 using Ozeki;
-using OzApp.Settings;
 using System;
 using System.Collections.Generic;
 using System.Linq;

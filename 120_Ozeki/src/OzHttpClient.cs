@@ -32,6 +32,19 @@ namespace Ozeki
             return httpDownload(p);
         }
 
+        /// <summary>
+        /// Sends a request to the URL (with postData as its body, if any): true when a success
+        /// answer came, whose body is response; otherwise errorMessage tells why.
+        /// </summary>
+        public static bool HttpDownload(string url, HTTPRequestMethod method, out string response, out string errorMessage, string postData = null)
+        {
+            var p = new OzHttpDownloadParams { Url = url, RequestMethod = method, PostData = postData };
+            bool answered = HttpDownload(p);
+            response = p.ResponseString;
+            errorMessage = p.Error;
+            return answered && p.Error == null;
+        }
+
         private static bool httpDownload(OzHttpDownloadParams p)
         {
             HttpClient ownClient = null;
