@@ -228,7 +228,7 @@ namespace Ozeki
             if (SmtpServiceID != value.ID)
             {
                 SmtpServiceID = value.ID;
-                OzConnectionManager.Instance[this.ID] = this;
+                OzConnectionManager.Instance.UpdateItem(this);
             }
         }
 

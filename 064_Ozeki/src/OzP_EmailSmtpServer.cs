@@ -101,7 +101,7 @@ namespace Ozeki
 
 		private void updateRecipientListBasedOnConfig(List<string> to, OzEmailMessageParser parsedMessage)
 		{
-			if (ConfigOfEmailSmtpServer.EmailRecipeintType == OzEnumEmailRecipientType.UseRecipientEmailAddress)
+			if (ConfigOfEmailSmtpServer.EmailRecipeintType == OzEnumEmailRecipientType.DoNothing)
 				return;
 
 			if (ConfigOfEmailSmtpServer.EmailRecipeintType == OzEnumEmailRecipientType.ConvertToAddressToPhoneNumber)
@@ -600,7 +600,7 @@ namespace Ozeki
 
 		private void addEmailRecipient(string emailAddress)
 		{
-			if (ConfigOfEmailSmtpServer.EmailRecipeintType == OzEnumEmailRecipientType.UseRecipientEmailAddress)
+			if (ConfigOfEmailSmtpServer.EmailRecipeintType == OzEnumEmailRecipientType.DoNothing)
 			{
 				this.emailRecipients.Add(emailAddress);
 				return;
@@ -710,7 +710,7 @@ namespace Ozeki
 
 		void setupIfNoAuthRequired()
 		{
-			if(ConfigOfEmailSmtpServer.SMTPAuthenticationMethod != OzConf_P_EmailSmtpServer.AuthMode.NoAuth)
+			if(ConfigOfEmailSmtpServer.SMTPAuthenticationMethod != OzConf_P_EmailSmtpServer.AuthMode.None)
 				return;
 
 			handleIn_AuthenticationRequest("SmtpServer", "");

@@ -25,11 +25,11 @@ namespace Ozeki
         public OzConf_P_EmailSmtpServer Conf_P_EmailSmtpServer { get; set; }
 
         [DataMember]
-        [OzA_Form("Delivery events", TabPage = "Delivery reports", TabpageMode = OzA_Form.DisplayMode.Selected)]
+        [OzA_Form("Delivery events", TabPage = "Delivery reports", TabpageMode = OzA_Form.DisplayMode.New)]
         public OzConf_C_EmailSmtpDelivery Conf_C_EmailDelivery { get; set; }
 
         [DataMember]
-        [OzA_Form("Delivery reports", TabPage = "Delivery reports", TabpageMode = OzA_Form.DisplayMode.Selected)]
+        [OzA_Form("Delivery reports", TabPage = "Delivery reports", TabpageMode = OzA_Form.DisplayMode.New)]
         public OzConf_C_EmailClient_ForSMTPServer Conf_C_EmailClient { get; set; }
 
 
