@@ -228,7 +228,7 @@ namespace Ozeki
             if (SmtpServiceID != value.ID)
             {
                 SmtpServiceID = value.ID;
-                OzConnectionManager.Instance.UpdateItem(this);
+                OzConnectionManager.Instance.MasterUpdate(this, false);
             }
         }
 

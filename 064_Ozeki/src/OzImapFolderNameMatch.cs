@@ -11,7 +11,38 @@ namespace Ozeki
         /// </summary>
         public static string ConvertToSystemQKey(string folderName, OzP_EmailImapServer session)
         {
-            return ConvertToSystemQName(folderName) + "__" + session.C.ID;
+            string systemQName = ConvertToSystemQName(folderName);
+            // The connection's own queues (INBOX is its In queue) are found by their type.
+            OzQueue systemQ = getSystemQueue(systemQName, session);
+            if (systemQ != null)
+            {
+                return systemQ.ID;
+            }
+            return systemQName + "__" + session.C.ID;
+        }
+
+        static readonly (string Name, OzQType QType)[] systemQueueTypes =
+        {
+            ("In", OzQType.In),
+            ("Deleted", OzQType.Deleted),
+            ("Out_Submitted_Accepted", OzQType.Out_Submit_Accepted),
+            ("Out_Submitted_Rejected", OzQType.Out_Submit_Rejected),
+            ("Out_Submitted_Accepted_Delivered", OzQType.Out_Submit_Accepted_Delivered),
+            ("Out_Submitted_Accepted_DeliveryFailed", OzQType.Out_Submit_Accepted_DeliveryFailed),
+            ("Out", OzQType.Out),
+            ("Out_Postponed", OzQType.Out_Submit_Postponed),
+        };
+
+        static OzQueue getSystemQueue(string systemQName, OzP_EmailImapServer session)
+        {
+            foreach (var systemQueueType in systemQueueTypes)
+            {
+                if (systemQueueType.Name == systemQName)
+                {
+                    return session.C.Msg.Qm.GetQueueByType(systemQueueType.QType);
+                }
+            }
+            return null;
         }
 
         public static string ConvertToSystemQName(string folderName)
@@ -53,6 +84,13 @@ namespace Ozeki
 			if (q.Tags.ContainsTag(TAG_FOLDER_NAME))
 			{
 				return q.Tags.GetTag(TAG_FOLDER_NAME);
+			}
+			foreach (var systemQueueType in systemQueueTypes)
+			{
+				if (q.QType == systemQueueType.QType)
+				{
+					return ConvertToImapFolderName(systemQueueType.Name);
+				}
 			}
 			return ConvertToImapFolderName(q.ID, session);
 		}

@@ -168,10 +168,11 @@ namespace Ozeki
 
         protected override OzConnectionState PerformConnect()
         {
-            // When the layer directly below is the TCP server itself, the connection is refused.
+            // The listening TCP server's stack is connected without a greeting; a client's stack
+            // gets the greeting.
             if (LayerBelowToTheBottom is OzP_TCPServer)
             {
-                return OzConnectionState.Disconnected;
+                return OzConnectionState.Connected;
             }
 
             closeAfterWrite = false;

@@ -74,11 +74,11 @@ namespace Ozeki
 
         protected override OzConnectionState PerformConnect()
         {
-            // A TCP server layer is only listening at this point, so no greeting is sent until a
-            // real client connection exists.
+            // The listening TCP server's stack is connected without a greeting; a client's stack
+            // gets the greeting.
             if (base.LayerBelowToTheBottom is OzP_TCPServer)
             {
-                return OzConnectionState.Connecting;
+                return OzConnectionState.Connected;
             }
             closeAfterWrite = false;
             string text = clientConnectedGreetingMessage();
