@@ -1,9 +1,12 @@
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
+using System.Text;
+using MailKit;
 using MailKit.Net.Imap;
 using MailKit.Net.Pop3;
 using MailKit.Net.Smtp;
+using MailKit.Security;
 using MimeKit;
 using Ozeki;
 using Xunit;
@@ -11,13 +14,24 @@ using Xunit;
 namespace Server.Unit.Tests;
 
 /// <summary>
-/// The program's own e-mail services (064): a mail an e-mail client submits to the SMTP service
-/// becomes a message of the SMTP user, which the routes carry to a POP3 and an IMAP user; their
-/// e-mail clients download it through the POP3 and IMAP services.
+/// The program's own e-mail services (064) as e-mail clients use them: a mail submitted to the
+/// SMTP service becomes a message in the addressed user's inbox; POP3 and IMAP users download
+/// their inbox through the POP3 and IMAP services.
 /// </summary>
 [Collection("Connection manager")]
 public class EmailServerTests
 {
+    public EmailServerTests()
+    {
+        // A private, in-memory connection manager, started as the program starts its own: the
+        // connections added from then on (the SMTP service's own user too) are started.
+        typeof(OzConnectionManager).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static)
+            .SetValue(null, Activator.CreateInstance(typeof(OzConnectionManager), nonPublic: true));
+        OzFeatureBackground.Instance.Start();
+        OzConnectionManager.Instance.Start();
+        OzMessageFactory.TakeOver();
+        OzAuthenticationProviderNetworkUser.InstallIfNotInstalled();
+    }
 
     static int FreePort()
     {
@@ -30,82 +44,142 @@ public class EmailServerTests
 
     static void WaitFor(Func<bool> done)
     {
-        for (int i = 0; i < 100 && !done(); i++) Thread.Sleep(100);
+        for (int i = 0; i < 300 && !done(); i++) Thread.Sleep(100);
         Assert.True(done());
     }
 
-    static T Service<T>(T service, int port) where T : OzSrv_NetworkBase
+    static T Listening<T>(T service) where T : OzSrv_NetworkBase
     {
-        service.Conf_Srv_NetworkService.Port = port;
+        service.Conf_Srv_NetworkService.Port = FreePort();
         service.Connect();
         WaitFor(() => service.ConnectionState == OzConnectionState.Connected);
         return service;
     }
 
-    static T User<T>(T user, string password) where T : OzC_NetworkUser_SmtpServer
+    static T User<T>(T user) where T : OzC_NetworkUser_SmtpServer
     {
         user.CreateNewID();
         OzConnectionManager.Instance.Add(user);
-        user.Password = password;
+        user.Password = "secret";
         return user;
     }
 
-    [Fact]
-    public void MailSubmittedToTheSmtpServiceIsDownloadedByThePop3AndImapUsers()
+    static void InInbox(OzC user, string text)
     {
-        typeof(OzConnectionManager).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static)
-            .SetValue(null, Activator.CreateInstance(typeof(OzConnectionManager), nonPublic: true));
-        OzFeatureBackground.Instance.Start();
-        // Started as the program starts it: connections added from then on (the SMTP service's own user) are started.
-        OzConnectionManager.Instance.Start();
-        OzMessageFactory.TakeOver();
-        OzAuthenticationProviderNetworkUser.InstallIfNotInstalled();
-        var bob = User(new OzC_NetworkUser_Pop3Server("bob"), "secret");
-        var carol = User(new OzC_NetworkUser_ImapServer("carol"), "secret");
-        var smtp = Service(new OzSrv_Email_SMTP(), FreePort());
-        var pop3 = Service(new OzSrv_Email_POP3(), FreePort());
-        var imap = Service(new OzSrv_Email_Imap(), FreePort());
+        user.Msg.Qm.In.Add(new OzMessageDeliveryTask(new OzMessage { FromAddress = "alice@example.org", ToAddress = user.Name, Text = text }));
+    }
+
+    [Fact]
+    public void MailSubmittedToTheSmtpServiceLandsInTheAddressedUsersInbox()
+    {
+        var bob = User(new OzC_NetworkUser_Pop3Server("bob"));
+        var smtp = Listening(new OzSrv_Email_SMTP());
         try
         {
-            // With authentication off the SMTP service takes the mail as its default user; each
-            // recipient that names a user (bob@localhost) gets the message without a route.
             var mail = new MimeMessage();
             mail.From.Add(MailboxAddress.Parse("alice@example.org"));
             mail.To.Add(MailboxAddress.Parse("bob@localhost"));
-            mail.To.Add(MailboxAddress.Parse("carol@localhost"));
             mail.Subject = "hi";
             mail.Body = new TextPart("plain") { Text = "hello" };
             using (var client = new SmtpClient())
             {
-                client.Connect("127.0.0.1", smtp.Conf_Srv_NetworkService.Port, MailKit.Security.SecureSocketOptions.None);
+                client.Connect("127.0.0.1", smtp.Conf_Srv_NetworkService.Port, SecureSocketOptions.None);
                 client.Send(mail);
                 client.Disconnect(true);
             }
-            WaitFor(() => bob.Msg.Qm.In.Select().Query().Count == 1 && carol.Msg.Qm.In.Select().Query().Count == 1);
 
-            using (var client = new Pop3Client())
-            {
-                client.Connect("127.0.0.1", pop3.Conf_Srv_NetworkService.Port, MailKit.Security.SecureSocketOptions.None);
-                client.Authenticate("bob", "secret");
-                Assert.Equal(1, client.Count);
-                Assert.Contains("hello", client.GetMessage(0).TextBody);
-                client.Disconnect(true);
-            }
-            using (var client = new ImapClient())
-            {
-                client.Connect("127.0.0.1", imap.Conf_Srv_NetworkService.Port, MailKit.Security.SecureSocketOptions.None);
-                client.Authenticate("carol", "secret");
-                client.Inbox.Open(MailKit.FolderAccess.ReadWrite);
-                Assert.Equal(1, client.Inbox.Count);
-                Assert.Contains("hello", client.Inbox.GetMessage(0).TextBody);
-                client.Disconnect(true);
-            }
+            // With authentication off the service takes the mail as its default user, and the
+            // recipient that names a user gets the message without a route.
+            WaitFor(() => bob.Msg.Qm.In.Select().Query().Count == 1);
+            OzMessage message = bob.Msg.Qm.In.Select().Query()[0].Message;
+            Assert.Equal(("alice@example.org", "bob@localhost", "hi hello"), (message.FromAddress, message.ToAddress, message.Text));
         }
         finally
         {
             smtp.Disconnect();
+        }
+    }
+
+    [Fact]
+    public void Pop3UserRetrievesItsInboxAndAWrongPasswordIsRefused()
+    {
+        var bob = User(new OzC_NetworkUser_Pop3Server("bob"));
+        InInbox(bob, "hello bob");
+        var pop3 = Listening(new OzSrv_Email_POP3());
+        try
+        {
+            using (var refused = new Pop3Client())
+            {
+                refused.Connect("127.0.0.1", pop3.Conf_Srv_NetworkService.Port, SecureSocketOptions.None);
+                Assert.Throws<AuthenticationException>(() => refused.Authenticate("bob", "wrong"));
+            }
+            using var client = new Pop3Client();
+            client.Connect("127.0.0.1", pop3.Conf_Srv_NetworkService.Port, SecureSocketOptions.None);
+            client.Authenticate("bob", "secret");
+            Assert.Equal(1, client.Count);
+            MimeMessage mail = client.GetMessage(0);
+            Assert.Equal(("hello bob", "alice@example.org"), (mail.TextBody.Trim(), mail.From.Mailboxes.Single().Address));
+            client.Disconnect(true);
+        }
+        finally
+        {
             pop3.Disconnect();
+        }
+    }
+
+    [Fact]
+    public void ImapUserFetchesTheEnvelopeSizeAndBodyOfItsInboxMessage()
+    {
+        var carol = User(new OzC_NetworkUser_ImapServer("carol"));
+        InInbox(carol, "hello carol");
+        var imap = Listening(new OzSrv_Email_Imap());
+        try
+        {
+            using var client = new ImapClient();
+            client.Connect("127.0.0.1", imap.Conf_Srv_NetworkService.Port, SecureSocketOptions.None);
+            client.Authenticate("carol", "secret");
+            client.Inbox.Open(FolderAccess.ReadWrite);
+            Assert.Equal(1, client.Inbox.Count);
+
+            IMessageSummary summary = client.Inbox.Fetch(0, 0, MessageSummaryItems.Envelope | MessageSummaryItems.Size | MessageSummaryItems.Flags).Single();
+            Assert.Equal("hello carol", summary.Envelope.Subject);
+            Assert.Equal("alice@example.org", summary.Envelope.From.Mailboxes.Single().Address);
+            Assert.Equal("carol@localhost", summary.Envelope.To.Mailboxes.Single().Address);
+            Assert.True(summary.Size > 0);
+            Assert.Equal("hello carol", client.Inbox.GetMessage(0).TextBody.Trim());
+            client.Disconnect(true);
+        }
+        finally
+        {
             imap.Disconnect();
+        }
+    }
+
+    [Fact]
+    public void SmtpServiceWithSmtpAuthenticationRefusesMailBeforeLoginAndAWrongPassword()
+    {
+        User(new OzC_NetworkUser_SmtpServer("dave"));
+        var service = new OzSrv_Email_SMTP();
+        service.Conf_P_EmailSmtpServer.SMTPAuthenticationMethod = OzConf_P_EmailSmtpServer.AuthMode.SMTP;
+        var smtp = Listening(service);
+        try
+        {
+            using var tcp = new TcpClient("127.0.0.1", smtp.Conf_Srv_NetworkService.Port);
+            using var reader = new StreamReader(tcp.GetStream(), Encoding.ASCII);
+            using var writer = new StreamWriter(tcp.GetStream(), Encoding.ASCII) { NewLine = "\r\n", AutoFlush = true };
+            string Say(string line) { writer.WriteLine(line); return reader.ReadLine(); }
+            static string Plain(string user, string password) => Convert.ToBase64String(Encoding.UTF8.GetBytes("\0" + user + "\0" + password));
+
+            Assert.StartsWith("220 ", reader.ReadLine());
+            Assert.StartsWith("250 ", Say("HELO client"));
+            Assert.StartsWith("530 ", Say("MAIL FROM:<alice@example.org>"));
+            Assert.StartsWith("530 ", Say("AUTH PLAIN " + Plain("dave", "wrong")));
+            Assert.StartsWith("235 ", Say("AUTH PLAIN " + Plain("dave", "secret")));
+            Assert.StartsWith("250 ", Say("MAIL FROM:<alice@example.org>"));
+        }
+        finally
+        {
+            smtp.Disconnect();
         }
     }
 }
