@@ -155,6 +155,55 @@ public class EmailServerTests
         }
     }
 
+    // Where the routes take the SMTP user's messages.
+    class Phone : OzC
+    {
+        public OzMessageDeliveryTask Got;
+        public override OzProcResult In(OzMessageDeliveryTask task)
+        {
+            Got = task;
+            return OzProcResult.Success;
+        }
+    }
+
+    [Fact]
+    public void ToAddressTurnedIntoAPhoneNumberIsRoutedOnWithTheSubjectAndBodyAsText()
+    {
+        var service = new OzSrv_Email_SMTP();
+        service.Conf_P_EmailSmtpServer.EmailRecipeintType = OzEnumEmailRecipientType.ConvertToAddressToPhoneNumber;
+        service.Conf_P_EmailSmtpServer.UseInternationalPhoneNumberPrefix = true;
+        var smtp = Listening(service);
+        var phone = new Phone { Name = "phone" };
+        OzConnectionManager.Instance.Add(phone);
+        phone.Connect();
+        // With authentication off the service takes every mail as its own user.
+        var smtpUser = OzConnectionManager.Instance.Select().Query().OfType<OzC_NetworkUser_SmtpServer>().Single();
+        var rules = (OzRoutingRuleManager)Activator.CreateInstance(typeof(OzRoutingRuleManager), nonPublic: true);
+        rules.Add(new[] { new OzRoutingRule("out", smtpUser, phone, OzRoutingAction.Move, false, false) });
+        OzRouter.UpdateCache(rules);
+        try
+        {
+            var mail = new MimeMessage();
+            mail.From.Add(MailboxAddress.Parse("alice@example.org"));
+            mail.To.Add(MailboxAddress.Parse("36201234567@sms.example.org"));
+            mail.Subject = "Meeting";
+            mail.Body = new TextPart("plain") { Text = "at noon" };
+            using (var client = new SmtpClient())
+            {
+                client.Connect("127.0.0.1", smtp.Conf_Srv_NetworkService.Port, SecureSocketOptions.None);
+                client.Send(mail);
+                client.Disconnect(true);
+            }
+
+            WaitFor(() => phone.Got != null);
+            Assert.Equal(("+36201234567", "Meeting at noon"), (phone.Got.Message.ToAddress, phone.Got.Message.Text));
+        }
+        finally
+        {
+            smtp.Disconnect();
+        }
+    }
+
     [Fact]
     public void SmtpServiceWithSmtpAuthenticationRefusesMailBeforeLoginAndAWrongPassword()
     {
