@@ -32,10 +32,11 @@ public class AddressBookAndSchedulerTests
         string page = await Page(admin, details);
         Assert.Contains(">Alice<", page);
         Assert.Contains(">+36202222222<", page);
-        // The book's contacts are in its own folder, where a restart reads them from.
+        // The book's contacts are in its own folder, where a restart reads them from (beside
+        // the file that keeps their order).
         string id = Regex.Match(details, "id=([0-9a-f-]+)").Groups[1].Value;
         string[] stored = Directory.GetFiles(Directory.GetDirectories(Path.Combine(DataDir, "AppData"), id, SearchOption.AllDirectories).Single())
-            .Select(File.ReadAllText).ToArray();
+            .Where(f => !Path.GetFileName(f).StartsWith("Order_")).Select(File.ReadAllText).ToArray();
         Assert.Equal(2, stored.Length);
         Assert.Contains(stored, s => s.Contains("Alice") && Details(s).Contains("+36201111111"));
         Assert.Contains(stored, s => s.Contains("Bob") && Details(s).Contains("+36202222222"));
