@@ -32,6 +32,7 @@ namespace Ozeki
 
         
         public override string Title => InstallConnectionLink;
+        public override string Icon => "OzIcon_social_media/038-chat.svg";
         protected override string AddDescription() {
             return "No chat bots are installed. To chat with a model, you need to install at least one chat bot. Click on the link bellow!";
         }

@@ -209,7 +209,7 @@ namespace Ozeki
         protected List<OzAIModel> CreateItemList()
         {
             // Keeps only OzAIModel items from the manager's selection.
-            List<OzAIModel> filtered = OzAIModelManager.Instance.Select().Where(x => x is OzAIModel)
+            List<OzAIModel> filtered = OzAIModelManager.Instance.Select().Where(x => x is OzAIModel).Query()
                 .OrderBy(c => c.EntityDescription.NiceTypeName)
                 .ThenBy(c => c.Name).ToList();
             return filtered;
