@@ -10,7 +10,7 @@ namespace Ozeki
     /// model folder (C:\AIModels, and the folder of the file already set). Options that
     /// isPreferredOption accepts are listed first.
     /// </summary>
-    public class OzGPC_ComboAIModels : OzGPC_ComboBoxEditable
+    public class OzGPC_ComboAIModels : OzGPC_ComboBoxEditable, IOzInputCollection
     {
         public const string DefaultModelFolder = @"C:\AIModels";
 
@@ -33,6 +33,36 @@ namespace Ozeki
         {
             fillOptions(value as string);
             base.SetValue(value);
+        }
+
+        /// <summary>
+        /// A path typed into the box (not picked from the list) is kept as the box's text, which
+        /// the form reads as the value.
+        /// </summary>
+        public override void OnClientActionReceived(OzHttpRequestParams request)
+        {
+            if (request.RequestParamList.TryGetValue("ca", out string ca) && ca == "OnBlur" &&
+                request.RequestParamList.TryGetValue("selectedValue", out string text))
+                InputBox.Value = text;
+            base.OnClientActionReceived(request);
+        }
+
+        public void SetValue(object item, OzPropertyTreeItem ex)
+        {
+            SetValue(item);
+        }
+
+        /// <summary>
+        /// The model path is the text in the box, whether typed or picked.
+        /// </summary>
+        public bool TryParse(OzHttpRequestParams request, object sender, Dictionary<string, string> from, object obj, OzPropertyTreeItem reflection, out object to, List<OzInvalidValue> invalidValues)
+        {
+            to = TextInEditor;
+            return true;
+        }
+
+        public void SetValueOfObject(Dictionary<string, string> from, object obj, OzPropertyTreeItem reflection)
+        {
         }
 
         private void fillOptions(string current)
