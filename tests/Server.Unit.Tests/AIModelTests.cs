@@ -74,6 +74,18 @@ public class AIModelTests
         }
     }
 
+    // The model form's file box: a path typed in (not picked from the folder's files) is the
+    // value the form writes into the model.
+    [Fact]
+    public void TypedModelPathIsTheFormsValue()
+    {
+        var box = new OzGPC_ComboAIModels();
+        box.OnClientActionReceived(new OzHttpRequestParams(null, box, null, new Dictionary<string, string> { ["ca"] = "OnBlur", ["selectedValue"] = TinyModel, ["selectedIndex"] = "-1" }, null, box.ID));
+
+        Assert.True(((IOzInputCollection)box).TryParse(null, null, new Dictionary<string, string>(), null, null, out object path, new List<OzInvalidValue>()));
+        Assert.Equal(TinyModel, path);
+    }
+
     [Fact]
     public void MissingModelFileIsReported()
     {
@@ -86,6 +98,45 @@ public class AIModelTests
         // A request to a model that cannot start is answered with the reason.
         Assert.True(model.In(Question("Hello"), new OzChatHistory(), out var reply, out _));
         Assert.Equal("The AI model executor could not start. Model loaded failed. Model file not found: " + path, reply.Text);
+    }
+}
+
+// The "What is" bot (044) on a GGUF model of the model manager: it answers a term with its
+// patience message and then the model's explanation; a term shorter than 2 characters is refused.
+[Collection("Connection manager")]
+public class WhatIsBotTests
+{
+    [Fact]
+    public void WhatIsBotExplainsATermAfterItsPatienceMessage()
+    {
+        string path = TinyGguf.Write(Path.Combine(Path.GetTempPath(), "ozeki-ai-tests-whatis.gguf"));
+        // The bot's default prompt is long: the context window holds it.
+        var model = new OzAIModel_GGUF { Name = "whatis-" + Guid.NewGuid().ToString("N")[..6], modelPath = path, ContextWindowSize = 2048, ReplyTokenLimit = 16, GPULayers = 0 };
+        OzAIModelManager.Instance.Add(model);
+        var bot = new OzC_ChatBotAI_WhatIs { Name = "whatis", AIModel = model };
+        bot.Start();
+        OzFeatureBackground.Instance.Start(); // the bot answers on the computation thread
+        var sent = new System.Collections.Concurrent.BlockingCollection<OzMessage>();
+        bot.Msg.RegisterOutInterceptor(new OzMessageInterceptor("test", t => { sent.Add(t.Message); return true; }));
+        try
+        {
+            bot.In(new OzMessageDeliveryTask(new OzMessage("tester@localhost", "+3611", bot.ID, bot.ID, "photosynthesis")));
+            Assert.True(sent.TryTake(out var patience, 30000));
+            Assert.StartsWith("Please wait patiently. Your request to the question: **What is photosynthesis?**", patience.Text);
+            Assert.True(sent.TryTake(out var answer, 30000));
+            Assert.Equal("tester@localhost", answer.ToConnection);
+            Assert.False(string.IsNullOrWhiteSpace(answer.Text));
+            Assert.DoesNotContain("error", answer.Text, StringComparison.OrdinalIgnoreCase);
+
+            bot.In(new OzMessageDeliveryTask(new OzMessage("tester@localhost", "+3611", bot.ID, bot.ID, "x")));
+            Assert.True(sent.TryTake(out var refused, 30000));
+            Assert.Equal("Please write a longer question.", refused.Text);
+        }
+        finally
+        {
+            model.Stop();
+            OzAIModelManager.Instance.Remove(model);
+        }
     }
 }
 
