@@ -90,6 +90,7 @@ namespace Ozeki
         protected sealed override void InitLoadedOrCreated(OzCreateAction createAction)
         {
             base.InitLoadedOrCreated(createAction);
+            _startLock ??= new object();
             createLogSource();
             InitLoadedOrCreated2(createAction);
         }
@@ -174,7 +175,8 @@ namespace Ozeki
 
         #region Start / Stop
 
-        private readonly object _startLock = new object();
+        // A model read back from its file is not constructed: InitLoadedOrCreated makes the lock.
+        private object _startLock = new object();
 
         public bool IsStarted { get; private set; }
 

@@ -53,6 +53,7 @@ namespace Ozeki
         protected override void PerformInitLoadedOrCreated(OzCreateAction createAction)
         {
             base.PerformInitLoadedOrCreated(createAction);
+            _chatHistories ??= new ConcurrentDictionary<string, OzChatHistory>();
             if (createAction == OzCreateAction.Created && SystemPrompt == null)
                 SystemPrompt = "You are a helpful assistant.";
             if (string.IsNullOrEmpty(PatienceMessage))
@@ -244,7 +245,8 @@ namespace Ozeki
             return new OzMessage(ID, ID, receivedMessage.FromConnection, receivedMessage.FromAddress, text);
         }
 
-        private readonly ConcurrentDictionary<string, OzChatHistory> _chatHistories = new ConcurrentDictionary<string, OzChatHistory>();
+        // A bot read back from its file is not constructed: PerformInitLoadedOrCreated makes the table.
+        private ConcurrentDictionary<string, OzChatHistory> _chatHistories = new ConcurrentDictionary<string, OzChatHistory>();
 
         private OzChatHistory getChatHistory(string connection, string address)
         {

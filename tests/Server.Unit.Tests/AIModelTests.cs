@@ -101,11 +101,41 @@ public class AIModelTests
     }
 }
 
-// The "What is" bot (044) on a GGUF model of the model manager: it answers a term with its
-// patience message and then the model's explanation; a term shorter than 2 characters is refused.
+// Chat bots on a GGUF model of the model manager.
 [Collection("Connection manager")]
-public class WhatIsBotTests
+public class AIChatBotTests
 {
+    static T ReadBack<T>(T stored) => (T)OzSerialize.Deserialize_Env_FromBytes(OzSerialize.Serialize_Env_ToBytes(stored), false, null, out _);
+
+    // After a restart the program reads the model and the bot back from their files (no
+    // constructor runs): the bot still answers with the model.
+    [Fact]
+    public void ChatBotAndModelReadBackFromTheirStoreAnswer()
+    {
+        string path = TinyGguf.Write(Path.Combine(Path.GetTempPath(), "ozeki-ai-tests-readback.gguf"));
+        var model = ReadBack(new OzAIModel_GGUF { Name = "readback-" + Guid.NewGuid().ToString("N")[..6], modelPath = path, ContextWindowSize = 256, ReplyTokenLimit = 16, GPULayers = 0 });
+        OzAIModelManager.Instance.Add(model);
+        var bot = ReadBack(new OzC_ChatBotAI_Chat { Name = "readback", AIModel = model });
+        bot.Start();
+        OzFeatureBackground.Instance.Start(); // the bot answers on the computation thread
+        var sent = new System.Collections.Concurrent.BlockingCollection<OzMessage>();
+        bot.Msg.RegisterOutInterceptor(new OzMessageInterceptor("test", t => { sent.Add(t.Message); return true; }));
+        try
+        {
+            bot.In(new OzMessageDeliveryTask(new OzMessage("tester@localhost", "+3611", bot.ID, bot.ID, "Hello")));
+            Assert.True(sent.TryTake(out var answer, 30000));
+            Assert.False(string.IsNullOrWhiteSpace(answer.Text));
+            Assert.True(model.IsStarted);
+        }
+        finally
+        {
+            model.Stop();
+            OzAIModelManager.Instance.Remove(model);
+        }
+    }
+
+    // The "What is" bot (044) answers a term with its patience message and then the model's
+    // explanation; a term shorter than 2 characters is refused.
     [Fact]
     public void WhatIsBotExplainsATermAfterItsPatienceMessage()
     {
