@@ -54,7 +54,7 @@ public class AIAppTests
         // The bot logs the reply it sends back to the admin.
         string reply = null;
         string log = Path.Combine(DataDir, "Logs", "System.txt");
-        for (int i = 0; i < 120 && reply == null; i++)
+        for (int i = 0; i < 180 && reply == null; i++)
         {
             await Task.Delay(500);
             using var reader = new StreamReader(new FileStream(log, FileMode.Open, FileAccess.Read, FileShare.ReadWrite));

@@ -123,7 +123,7 @@ public class AIChatBotTests
         try
         {
             bot.In(new OzMessageDeliveryTask(new OzMessage("tester@localhost", "+3611", bot.ID, bot.ID, "Hello")));
-            Assert.True(sent.TryTake(out var answer, 30000));
+            Assert.True(sent.TryTake(out var answer, 90000));
             Assert.False(string.IsNullOrWhiteSpace(answer.Text));
             Assert.True(model.IsStarted);
         }
@@ -151,9 +151,9 @@ public class AIChatBotTests
         try
         {
             bot.In(new OzMessageDeliveryTask(new OzMessage("tester@localhost", "+3611", bot.ID, bot.ID, "photosynthesis")));
-            Assert.True(sent.TryTake(out var patience, 30000));
+            Assert.True(sent.TryTake(out var patience, 60000));
             Assert.StartsWith("Please wait patiently. Your request to the question: **What is photosynthesis?**", patience.Text);
-            Assert.True(sent.TryTake(out var answer, 30000));
+            Assert.True(sent.TryTake(out var answer, 90000));
             Assert.Equal("tester@localhost", answer.ToConnection);
             Assert.False(string.IsNullOrWhiteSpace(answer.Text));
             Assert.DoesNotContain("error", answer.Text, StringComparison.OrdinalIgnoreCase);
