@@ -68,7 +68,7 @@ namespace Ozeki
     public OzChatNetworkMode OperationMode { get; set; }
 
     [DataMember]
-    [OzA_Form("OnlineNotifs", Type = typeof(OzGPC_CheckBox), Label = "", LabelPosition = OzA.LabelPosition.RightSide, After = "Show Online status notifications", TabPage = "Advanced", GroupBox = "Notifications", Description = "If online status notifications are enabled, a popup window will show if a user goes online.")]
+    [OzA_Form("OnlineNotifs", Type = typeof(OzGPC_CheckBox), Label = "", LabelPosition = OzA.LabelPosition.After, After = "Show Online status notifications", TabPage = "Advanced", GroupBox = "Notifications", Description = "If online status notifications are enabled, a popup window will show if a user goes online.")]
     public bool OnlineNotifs { get; set; }
 
     [DataMember]
@@ -91,7 +91,7 @@ namespace Ozeki
     public OzConf_P_Server ServerConfig { get; set; }
 
     [DataMember]
-    [OzA_Form("EdirectTargetDomain", Label = "Target domaint", TabPage = "Advanced", GroupBox = "Redirection", GroupBoxHidden = true, Description = "You may redirect incoming connection requests to the relay controller of a specified domain.", Popup = "Please provide the name of the target domain, where the incoming requests should be redirected to! Leave blank if unsure!", LabelPosition = OzA.LabelPosition.RightSide, Type = typeof(OzGPC_TextBox))]
+    [OzA_Form("EdirectTargetDomain", Label = "Target domaint", TabPage = "Advanced", GroupBox = "Redirection", GroupBoxHidden = true, Description = "You may redirect incoming connection requests to the relay controller of a specified domain.", Popup = "Please provide the name of the target domain, where the incoming requests should be redirected to! Leave blank if unsure!", LabelPosition = OzA.LabelPosition.Before, Type = typeof(OzGPC_TextBox))]
     public string RedirectTargetDomain { get; set; }
 
 #endregion

@@ -1552,7 +1552,7 @@ namespace Ozeki
             }
 
 
-            if (pdu.Command != OzPDU_S2S_Welcome.Command && link.welcomeReceived == 0)
+            if (pdu.Command != OzPDU_S2S_Welcome.CommandID && link.welcomeReceived == 0)
             {
                 OzLogger.Log(logsource, LogLevel.Warning, "[LinkManager] Data dropped. Waiting for a welcome on this link... " + conn.RemoteEndPoint + ". My endpoint is " + conn.LocalEndPoint + " " + pdu);
                 return;
@@ -1560,23 +1560,23 @@ namespace Ozeki
 
             switch (pdu.Command)
             {
-                case OzPDU_S2S_Welcome.Command:
+                case OzPDU_S2S_Welcome.CommandID:
                     received_WelcomeMessage(conn, (OzPDU_S2S_Welcome)pdu);
                     return;
-                case OzPDU_S2S_WelcomeAck.Command:
+                case OzPDU_S2S_WelcomeAck.CommandID:
                     received_WelcomeMessageAck(conn, (OzPDU_S2S_WelcomeAck)pdu);
                     return;
-                case OzPDU_S2S_WelcomeNAck.Command:
+                case OzPDU_S2S_WelcomeNAck.CommandID:
                     received_WelcomeMessageNAck(conn, (OzPDU_S2S_WelcomeNAck)pdu);
                     return;
-                case OzPDU_S2S_WelcomeDup.Command:
+                case OzPDU_S2S_WelcomeDup.CommandID:
                     received_WelcomeMessageDup(conn, (OzPDU_S2S_WelcomeDup)pdu);
                     return;
 
-                case OzPDU_S2S_Keepalive.Command:
+                case OzPDU_S2S_Keepalive.CommandID:
                     ProcessKeepAliveReceived(conn, (OzPDU_S2S_Keepalive)pdu);
                     return;
-                case OzPDU_S2S_KeepaliveAck.Command:
+                case OzPDU_S2S_KeepaliveAck.CommandID:
                     ProcessKeepAliveAckReceived(conn, (OzPDU_S2S_KeepaliveAck)pdu);
                     return;
             }

@@ -154,7 +154,7 @@ namespace Ozeki
 		#region known types
 		private static readonly Type[] _knownTypes;
 
-		[OzA_DoNotObfuscateAttribute()]
+		[OzA_DoNotObfuscate()]
 		private static Type[] GetKnownTypes()
 		{
 			return _knownTypes;

@@ -310,5 +310,16 @@ namespace Ozeki
             errorMessage = p.Error;
             return ok;
         }
+
+        public static bool HttpDownload(string url, HTTPRequestMethod method, string postData, out string response, out Dictionary<string, string> responseHeaders, out string httpCode, out string httpMessage)
+        {
+            var p = new OzHttpDownloadParams { Url = url, RequestMethod = method, PostData = postData };
+            bool ok = HttpDownload(p);
+            response = p.ResponseString;
+            responseHeaders = p.ResponseHeaders;
+            httpCode = ((int)p.ResponseStatusCode).ToString();
+            httpMessage = p.Error;
+            return ok && p.Error == null;
+        }
     }
 }
