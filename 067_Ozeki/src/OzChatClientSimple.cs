@@ -2138,7 +2138,7 @@ namespace Ozeki
 			// A name that already exists gets a unique variant, so earlier downloads are not
 			// overwritten. The result is checked against the directory again because niceName also
 			// comes from the message.
-			decryptedFile = ZenbeNex.UniqueFileNameFirstPossible(dir, niceName);
+			decryptedFile = OzHttpRequestFilterFileUpload.UniqueFileNameFirstPossible(Path.Combine(dir, niceName));
 			if (!isPathInsideDir(dir, decryptedFile))
 			{
 				errorMessage = "Invalid nice file name in file message (" + niceName + ").";

@@ -256,7 +256,7 @@ namespace Ozeki
                 stopPing();
             }
 
-            _pingtimer = new Timer(keepaliveIntervalInSec*1000);
+            _pingtimer = new System.Timers.Timer(keepaliveIntervalInSec*1000);
             _pingtimer.Elapsed += new ElapsedEventHandler(_pingtimer_Elapsed);
             _pingtimer.Start();
         }
