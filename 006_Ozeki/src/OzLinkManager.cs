@@ -1975,7 +1975,7 @@ namespace Ozeki
         #endregion
 
         #region Stop
-        bool _stopped;
+        bool _stopped = true;
 
 
         private OzThreadModule _connectionEventReportThread;
