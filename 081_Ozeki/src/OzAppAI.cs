@@ -159,9 +159,7 @@ public class OzAppAI : OzAppGw
 	protected override void StartApp2()
 	{
 		// Logging is set up before the account monitor starts listening for new connections.
-#if CHAT_CORE
 		OzChatClientSimple.SetupLogging();
-#endif
 		startAccountMonitor();
 	}
 
