@@ -27,6 +27,11 @@ namespace Ozeki {
 		[DataMember]
 		public bool IsFileRequest;
 
+		/// <summary>
+		/// Whether the answer is a file (raw bytes); items made for files say so.
+		/// </summary>
+		public virtual bool IsFileResponse { get { return IsFileRequest; } }
+
 		public OzHttpDownloadParams DownloadParams;
 
 		[OzA_List("Progress", Type = typeof(OzGPC_Container))]

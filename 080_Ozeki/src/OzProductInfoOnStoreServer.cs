@@ -108,5 +108,26 @@ namespace Ozeki
         {
             return NamePlusVersion;
         }
+
+        [DataMember]
+        public string Title { get; set; }
+
+        [DataMember]
+        public string ShortDesc { get; set; }
+
+        [DataMember]
+        public string ThemeImage { get; set; }
+
+        [DataMember]
+        public string InstallPageURL { get; set; }
+
+        [DataMember]
+        public int Rank { get; set; }
+
+        [DataMember]
+        public string StoreName { get; set; }
+
+        [DataMember]
+        public string StoreURL { get; set; }
     }
 }

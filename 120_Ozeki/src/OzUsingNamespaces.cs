@@ -27,8 +27,10 @@ namespace Ozeki.Core.General { }
 namespace Ozeki.Core.Html.Static { }
 namespace Ozeki.Crypto { }
 namespace Ozeki.DI { }
+namespace Ozeki.Db { }
 namespace Ozeki.Drawing { }
 namespace Ozeki.Ext.AV { }
+namespace Ozeki.Ext.Account { }
 namespace Ozeki.Ext.AV.Base { }
 namespace Ozeki.Ext.AddressBook { }
 namespace Ozeki.Ext.Admin { }

@@ -290,7 +290,7 @@ namespace Ozeki
                     // First() throws when the product isn't listed yet. In that case the null
                     // check does not run, so the download-and-install fallback is reached only
                     // when First() itself returns null.
-                    OzProduct product = OzProductForSaleManager.Instance.Select().Where(part => part.ProductHeader.NamePlusVersionAsFileName() == productID
+                    OzProduct product = OzProductForInstallManager.Instance.Select().Where(part => part.ProductHeader.NamePlusVersionAsFileName() == productID
                     && part.ProductHeader.StoreURL == storeUrl).First();
 
                     if (product == null)
@@ -324,7 +324,7 @@ namespace Ozeki
 
                 store.OnProductLoadFailed -= store_OnProductLoadFailed;
 
-                OzProductForSaleManager.Instance.OnItemAdded -= ProductForSaleManager_OnItemAdded;
+                OzProductForInstallManager.Instance.OnItemAdded -= ProductForSaleManager_OnItemAdded;
             };
 
             ProductForSaleManager_OnItemAdded = (object sender, OzEventArgs<OzProduct> e) =>
@@ -336,14 +336,14 @@ namespace Ozeki
 
                 store.OnProductLoadFailed -= store_OnProductLoadFailed;
 
-                OzProductForSaleManager.Instance.OnItemAdded -= ProductForSaleManager_OnItemAdded;
+                OzProductForInstallManager.Instance.OnItemAdded -= ProductForSaleManager_OnItemAdded;
 
                 OzInstallManager.Instance.AddToQueue(e.Item as OzProductSoftware);
             };
 
             // Subscribes before starting the download so an item added right away is not missed.
             store.OnProductLoadFailed += store_OnProductLoadFailed;
-            OzProductForSaleManager.Instance.OnItemAdded += ProductForSaleManager_OnItemAdded;
+            OzProductForInstallManager.Instance.OnItemAdded += ProductForSaleManager_OnItemAdded;
 
             store.Download_Available_PartList();
         }

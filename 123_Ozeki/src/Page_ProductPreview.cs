@@ -104,8 +104,8 @@ namespace Ozeki
             this.InitProductSelector();
             this.AddClass("ProductPreviewGrid");
 
-            OzProductForSaleManager.Instance.OnItemAdded += Instance_OnItemAddedAndDeleted;
-            OzProductForSaleManager.Instance.OnItemDeleted += Instance_OnItemAddedAndDeleted;
+            OzProductForInstallManager.Instance.OnItemAdded += Instance_OnItemAddedAndDeleted;
+            OzProductForInstallManager.Instance.OnItemDeleted += Instance_OnItemAddedAndDeleted;
         }
 
         protected override List<OzHtmlHead> HeadElements()
@@ -154,7 +154,7 @@ namespace Ozeki
 
         void UpdateProductListIfEmpty()
         {
-            if (OzProductForSaleManager.Instance.Count > 0) return;
+            if (OzProductForInstallManager.Instance.Count > 0) return;
 
             OzFeatureBackground.Instance.BackgroundThreadNetwork.RunJobAsync("Page_ProductPreview/UpdateProductListIfEmpty", () =>
             {
@@ -175,8 +175,8 @@ namespace Ozeki
 
                 // Detached because the manager is a singleton that would otherwise keep this page
                 // alive.
-                OzProductForSaleManager.Instance.OnItemAdded -= Instance_OnItemAddedAndDeleted;
-                OzProductForSaleManager.Instance.OnItemDeleted -= Instance_OnItemAddedAndDeleted;
+                OzProductForInstallManager.Instance.OnItemAdded -= Instance_OnItemAddedAndDeleted;
+                OzProductForInstallManager.Instance.OnItemDeleted -= Instance_OnItemAddedAndDeleted;
 
                 base.Dispose();
             }
