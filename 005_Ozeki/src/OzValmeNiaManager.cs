@@ -26,7 +26,7 @@ namespace Ozeki
         {
             AccountExistResult serverResult = OzValmeNia_WebClient.Instance.AccountExists(accountEmail, out errorMessage);
 
-            if (serverResult == AccountExistResult.OK)
+            if (serverResult == AccountExistResult.AccountExists)
             {
                 errorMessage = "";
                 return true;

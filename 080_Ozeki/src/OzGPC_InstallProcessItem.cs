@@ -49,13 +49,13 @@ namespace Ozeki
         {
             OzDownloadManager.Instance.OnItemAdded += OnItemPreparedForDownload;
             OzDownloadManager.Instance.OnDownloadStarted += OnItemDownloadStarted;
-            OzDownloadManager.Instance.OnDownloaded += OnItemDownloaded;
+            OzDownloadManager.Instance.OnDownloadComplete += OnItemDownloaded;
             OzDownloadManager.Instance.OnDownloadFailed += OnItemDownloadFailed;
             OzInstallManager.Instance.OnItemAdded += OnItemPreparedForInstallation;
             OzInstallManager.Instance.OnProductInstalled += OnProductInstalled;
             OzInstallManager.Instance.OnProductInstallationFailed += OnProductInstallationFailed;
-            OzInstallManager.Instance.OnSoftwareInstalled += OnItemInstalled;
-            OzInstallManager.Instance.OnSoftwareInstallationFailed += OnItemInstallationFailed;
+            OzInstallManager.Instance.OnPartInstalled += OnItemInstalled;
+            OzInstallManager.Instance.OnPartInstallationFailed += OnItemInstallationFailed;
         }
 
         /// <summary>
@@ -66,13 +66,13 @@ namespace Ozeki
         {
             OzDownloadManager.Instance.OnItemAdded -= OnItemPreparedForDownload;
             OzDownloadManager.Instance.OnDownloadStarted -= OnItemDownloadStarted;
-            OzDownloadManager.Instance.OnDownloaded -= OnItemDownloaded;
+            OzDownloadManager.Instance.OnDownloadComplete -= OnItemDownloaded;
             OzDownloadManager.Instance.OnDownloadFailed -= OnItemDownloadFailed;
             OzInstallManager.Instance.OnItemAdded -= OnItemPreparedForInstallation;
             OzInstallManager.Instance.OnProductInstalled -= OnProductInstalled;
             OzInstallManager.Instance.OnProductInstallationFailed -= OnProductInstallationFailed;
-            OzInstallManager.Instance.OnSoftwareInstalled -= OnItemInstalled;
-            OzInstallManager.Instance.OnSoftwareInstallationFailed -= OnItemInstallationFailed;
+            OzInstallManager.Instance.OnPartInstalled -= OnItemInstalled;
+            OzInstallManager.Instance.OnPartInstallationFailed -= OnItemInstallationFailed;
         }
 
         private OzGPC createHeader()
@@ -247,15 +247,15 @@ namespace Ozeki
             addTextToInstallDetails("Downloaded: " + item.ProductHeader.NamePlusVersion);
         }
 
-        private void OnItemDownloadFailed(object sender, OzEventArgs<KeyValuePair<OzDownloadItem, string>> e)
+        private void OnItemDownloadFailed(object sender, OzEventArgs<OzDownloadItem, string> e)
         {
-            OzDownloadProductSoftware item = e.Item.Key as OzDownloadProductSoftware;
+            OzDownloadProductSoftware item = e.Item1 as OzDownloadProductSoftware;
             if (item == null) return;
             if (!_dependencies.Contains(item.ProductHeader.NamePlusVersion)) return;
 
             // A failure does not advance the bar, so it stays short of its maximum.
             modifyProgressLabel("Dependency download failed.");
-            addTextToInstallDetails("Download failed: " + item.ProductHeader.NamePlusVersion + ". " + e.Item.Value, LogLevel.Error);
+            addTextToInstallDetails("Download failed: " + item.ProductHeader.NamePlusVersion + ". " + e.Item2, LogLevel.Error);
         }
 
         private void OnItemPreparedForInstallation(object sender, OzEventArgs<OzInstallQueueItem> e)

@@ -119,7 +119,7 @@ namespace Ozeki
 			string tmpDestPath = destPath + "." + CyneTraStrings.RandomIntString();
 			File.WriteAllBytes(tmpDestPath,Bytes);
 
-			string registerFilePath = Path.Combine(ZenbeNex.OzekiDir,"Install","install.txt");
+			string registerFilePath = Path.Combine(ZenbeNex.OzekiDir(),"Install","install.txt");
 			string registerLine = "\"" + tmpDestPath + "\" \"" + destPath + "\"";
 
 			if(File.Exists(registerFilePath))
@@ -135,7 +135,7 @@ namespace Ozeki
 		//if a destPath is already present in uninstall.txt it should be removed because we install this file
 		private void unregisterFileIfPreparedForUninstallation(string destPath)
 		{
-			string uninstallTxtPath = Path.Combine(ZenbeNex.OzekiDir,"Uninstall","uninstall.txt");
+			string uninstallTxtPath = Path.Combine(ZenbeNex.OzekiDir(),"Uninstall","uninstall.txt");
 
 			if(!File.Exists(uninstallTxtPath))
 				return;
@@ -245,7 +245,7 @@ namespace Ozeki
 		{
 			OzLogger.Log(M.LogSource,LogLevel.Warn,"Could not delete file " + destPath + " because it is in use. It will be deleted on next start.");
 			
-			string uninstallTxtPath = Path.Combine(ZenbeNex.OzekiDir,"Uninstall","uninstall.txt");
+			string uninstallTxtPath = Path.Combine(ZenbeNex.OzekiDir(),"Uninstall","uninstall.txt");
 			
 			if(File.Exists(uninstallTxtPath))
 			{

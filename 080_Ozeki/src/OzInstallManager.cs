@@ -417,7 +417,7 @@ namespace Ozeki
         /// </summary>
         public void replaceOldFilesWithNewOnes()
         {
-            var installDir = Path.Combine(ZenbeNex.OzekiDir, "Install");
+            var installDir = Path.Combine(ZenbeNex.OzekiDir(), "Install");
             var installTxtPath = Path.Combine(installDir, "install.txt");
 
             if (!File.Exists(installTxtPath))
@@ -764,7 +764,7 @@ namespace Ozeki
         {
             OzLogger.Log(_logSourceInstaller, LogLevel.DEBUG, "Clearing resource cache...");
 
-            var resourceCacheDir = Path.Combine(ZenbeNex.OzekiDir, "v1.0.0", "Data", "ResourceCache");
+            var resourceCacheDir = Path.Combine(ZenbeNex.OzekiDir(), "v1.0.0", "Data", "ResourceCache");
             if (!Directory.Exists(resourceCacheDir))
             {
                 OzLogger.Log(_logSourceInstaller, LogLevel.DEBUG, "Resource cache folder does not exists: " + resourceCacheDir);

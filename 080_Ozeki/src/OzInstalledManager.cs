@@ -102,7 +102,7 @@ namespace Ozeki
         }
         private string getBaseSystemStarterExeDir()
         {
-            return Path.Combine(ZenbeNex.OzekiDir, "BaseSystem", "v1.0.0");
+            return Path.Combine(ZenbeNex.OzekiDir(), "BaseSystem", "v1.0.0");
         }
         private string getInstallerStarterExeDir()
         {
@@ -110,12 +110,12 @@ namespace Ozeki
         }
         private string getWatchdogDir()
         {
-            return Path.Combine(ZenbeNex.OzekiDir, "WatchDog");
+            return Path.Combine(ZenbeNex.OzekiDir(), "WatchDog");
         }
 
         private string getLatestStarterExeDir(string starterExeDirParentDirName)
         {
-            var starterExeDirParentDir = Path.Combine(ZenbeNex.OzekiDir, starterExeDirParentDirName);
+            var starterExeDirParentDir = Path.Combine(ZenbeNex.OzekiDir(), starterExeDirParentDirName);
             return getLatestVersionDir(starterExeDirParentDir);
         }
         /// <summary>

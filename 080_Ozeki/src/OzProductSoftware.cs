@@ -353,7 +353,7 @@ namespace Ozeki
 
         public List<string> Screenshots
         {
-            get { return ProductHeader.Pictures; }
+            get { return ProductHeader.Pictures?.ToList(); }
         }
 
         public string[] Platforms

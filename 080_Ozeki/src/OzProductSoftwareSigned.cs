@@ -169,7 +169,7 @@ namespace Ozeki
             additionalCerts = new X509Certificate2Collection();
             try
             {
-                X509Certificate[] certificates = new X509CertificateParser().ReadCertificates(certData).Cast<X509Certificate>().ToArray();
+                Org.BouncyCastle.X509.X509Certificate[] certificates = new X509CertificateParser().ReadCertificates(certData).Cast<Org.BouncyCastle.X509.X509Certificate>().ToArray();
 
                 for (int i = 0; i < certificates.Length; i++)
                 {

@@ -50,7 +50,7 @@ namespace Ozeki
         {
             get
             {
-                if (OzFeatureInstaller.Instance == null)
+                if (OzFeatureInstaller.Instance == null || OzFeatureInstaller.Instance.LogSource == M.LogSource)
                     return new[] { M.LogSource };
                 return new[] { M.LogSource, OzFeatureInstaller.Instance.LogSource };
             }
@@ -63,6 +63,44 @@ namespace Ozeki
 
         protected virtual void InitLoadedOrCreated2(OzCreateAction createAction)
         {
+        }
+
+        OzLogSource _logSourceMessaging;
+
+        /// <summary>
+        /// Where the messages to and from the store are logged (the installer's store messaging
+        /// log unless the app sets one).
+        /// </summary>
+        public OzLogSource LogSourceMessaging
+        {
+            get { return _logSourceMessaging ?? OzFeatureInstaller.Instance.LogSourceStoreClientMessaging; }
+            set { _logSourceMessaging = value; }
+        }
+
+        /// <summary>
+        /// How often (seconds) the store asked to be polled for messages; kept with the store.
+        /// </summary>
+        [DataMember]
+        public int MessageDownloadInterval { get; set; }
+
+        public void SetupMessageDownload(int seconds)
+        {
+            MessageDownloadInterval = seconds;
+        }
+
+        /// <summary>
+        /// No channel to a store controller is in the program: nothing is fetched.
+        /// </summary>
+        public void DownloadMessagesFromStore(string appID)
+        {
+            OzLogger.Log(CombinedLogSource, LogLevel.Debug, "No messaging channel to store " + Name + ". No messages fetched for " + appID + ".");
+        }
+
+        public event EventHandler<OzEventArgs<OzProduct, string>> OnProductLoadFailed;
+
+        protected void CallOnProductLoadFailed(OzProduct product, string errorMessage)
+        {
+            OnProductLoadFailed.Raise(this, new OzEventArgs<OzProduct, string>(product, errorMessage));
         }
 
         protected abstract bool isPrivateKeyAvailableForDecryption();

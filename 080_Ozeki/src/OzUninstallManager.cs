@@ -142,7 +142,7 @@ namespace Ozeki
 					deleteFileIfExists(refFile);
 
 					// Delete reference directory if it does not contain any reference files anymore.
-					deleteDirRecursivelyIfNoPatternMatch(ZenbeNex.OzekiDir, refDir, anyRefFilesPattern);
+					deleteDirRecursivelyIfNoPatternMatch(ZenbeNex.OzekiDir(), refDir, anyRefFilesPattern);
 				}
 			}
 		}
@@ -215,7 +215,7 @@ namespace Ozeki
 		/// </summary>
 		private string[] getOzekiSubDirs()
 		{
-			var ozekiDir = ZenbeNex.OzekiDir;
+			var ozekiDir = ZenbeNex.OzekiDir();
 
 			if (Directory.Exists(ozekiDir) == false)
 				return new string[0];
@@ -328,7 +328,7 @@ namespace Ozeki
 					continue;
 
 				// If other products' references remain, the folder stays and so does the shortcut.
-				var isDirDeleted = deleteDirRecursivelyIfEmpty(ZenbeNex.OzekiDir, shortcutDir);
+				var isDirDeleted = deleteDirRecursivelyIfEmpty(ZenbeNex.OzekiDir(), shortcutDir);
 				if (isDirDeleted == false)
 					continue;
 
@@ -530,6 +530,14 @@ namespace Ozeki
 		{
 			var queuedItem = Select().Query().FirstOrDefault(x => x.NamePlusVersion == namePlusVersion);
 			return queuedItem != null;
+		}
+
+		/// <summary>
+		/// Queues the product an installed entry holds.
+		/// </summary>
+		public void AddToQueue(OzProductSoftwareInstalled installed)
+		{
+			AddToQueue(installed.Product);
 		}
 
 		/// <summary>

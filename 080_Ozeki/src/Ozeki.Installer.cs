@@ -365,7 +365,7 @@ namespace Ozeki
             OzProduct forSale = (from x in OzProductForInstallManager.Instance.Select()
                                  where x.ProductHeader.NamePlusVersion == namePlusVersion
                                        && x.ProductHeader.StoreURL == storeUrl
-                                 select x).First<OzProduct>();
+                                 select x).First();
             bool flag = forSale == null;
             bool result;
             if (flag)

@@ -537,5 +537,38 @@ namespace Ozeki
         {
             return "Message " + ID + " from " + FromConnection + "/" + FromAddress + " to " + ToConnection + "/" + ToAddress + ": " + Text;
         }
+
+        /// <summary>
+        /// Signs the text with the private key (OzFeatureEncryption.Sign: RSA, SHA-384, the text
+        /// as ASCII) into Signature; false when it cannot.
+        /// </summary>
+        public bool Sign(string privateKey)
+        {
+            string signature;
+            if (!OzFeatureEncryption.Sign(Text ?? "", privateKey, out signature))
+                return false;
+            Signature = signature;
+            return true;
+        }
+
+        /// <summary>
+        /// Whether Signature was made over the text (as Sign makes it) with the key of the
+        /// certificate. No certificate or no signature is not valid.
+        /// </summary>
+        public bool IsSignatureValid(System.Security.Cryptography.X509Certificates.X509Certificate2 certificate)
+        {
+            if (certificate == null || string.IsNullOrEmpty(Signature))
+                return false;
+            byte[] signature;
+            try
+            {
+                signature = Convert.FromBase64String(Signature);
+            }
+            catch (FormatException)
+            {
+                return false;
+            }
+            return OzFeatureEncryption.IsSignatureValid(new ASCIIEncoding().GetBytes(Text ?? ""), signature, certificate);
+        }
     }
 }

@@ -117,7 +117,7 @@ namespace Ozeki
 
             store.LogSourceMessaging.Log(LogLevel.Info, "Update installer requested.");
 
-            OzAppStore.Instance.UpdateInstaller(null);
+            OzFeatureInstaller.Instance.UpdateInstaller(null);
         }
 
         void serveRequest_Update(OzStoreClient store, OzPDU_AppStore_DataListRequest pdu)
@@ -131,7 +131,7 @@ namespace Ozeki
             // handler.
             store.OnDownloadPartForPreviewCompleted +=new EventHandler<OzEventArgs<string,string>>(Store_OnDownloadPartForPreviewCompleted);
 
-            OzAppStore.Instance.PerformRefreshSynchronized();
+            OzFeatureInstaller.Instance.PerformRefreshSynchronized();
         }
 
         void Store_OnDownloadPartForPreviewCompleted(object sender, OzEventArgs<string, string> e)
@@ -231,7 +231,7 @@ namespace Ozeki
             pdu.Name = "RegisterAccount";
             // Null name and phone are sent as empty strings so the array positions stay fixed:
             // email, name, phone, station ID, public key.
-            pdu.Data = new string[] { account.LoginAndSecurity.Email, account.LoginAndSecurity.FullName ?? "", account.LoginAndSecurity.PhoneNumber ?? "", OzFeatureMyComputer.StationID, account.LoginAndSecurity.RSAKeys.PublicKey };
+            pdu.Data = new string[] { account.Email, account.Name ?? "", account.PhoneNumber ?? "", OzFeatureMyComputer.StationID, account.RSAKeys.PublicKey };
             sendMessage_ToStoreController(store, pdu);
         }
 
@@ -300,7 +300,7 @@ namespace Ozeki
                     }
 
                     // The "as" cast yields null for a product that isn't OzProductSoftware.
-                    OzInstallManager.Instance.AddToQueue(product as OzProductSoftware);
+                    OzInstallManager.Instance.Add(product as OzProductSoftware);
                 }
             );
         }
@@ -338,7 +338,7 @@ namespace Ozeki
 
                 OzProductForInstallManager.Instance.OnItemAdded -= ProductForSaleManager_OnItemAdded;
 
-                OzInstallManager.Instance.AddToQueue(e.Item as OzProductSoftware);
+                OzInstallManager.Instance.Add(e.Item as OzProductSoftware);
             };
 
             // Subscribes before starting the download so an item added right away is not missed.
@@ -410,7 +410,7 @@ namespace Ozeki
             }
 
             string error;
-            OzPDU_AppStore pdu = OzSerialize.Deserialize_Env(msg.Text, false, null, out error) as OzPDU_AppStore;
+            OzPDU_AppStore pdu = OzSerialize.Deserialize_Env_And_Zip_And_Encrypt(msg.Text, false, null, out error) as OzPDU_AppStore;
             if (pdu == null)
             {
                 store.LogSourceMessaging.Log(LogLevel.Info, "Message received with invalid pdu format " + msg.ToString() + " ." + error);

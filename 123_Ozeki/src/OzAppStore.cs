@@ -216,7 +216,7 @@ namespace Ozeki
             // progress events are not lost.
             subscribeForStoreInstallUpdates();
             subscribeForUpdateAllEvents();
-            OzFeatureInstaller.Instance.PerformUpdateSynchronized(backup: true);
+            OzFeatureInstaller.Instance.PerformUpdateSynchronized();
         }      
 
         private void subscribeForUpdateAllEvents()
@@ -345,7 +345,7 @@ namespace Ozeki
             //Create and sets root page
             base.CreateRootPage();
 
-            Toolbar.SetRightContent("OZEKI_App_image.svg");
+            Toolbar.SetRightContent(new OzGPC_Image("OZEKI_App_image.svg"));
         }
 
         public override string Icon
