@@ -8,6 +8,7 @@ using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using Org.BouncyCastle.Security;
 using Org.BouncyCastle.X509;
+using X509Certificate = System.Security.Cryptography.X509Certificates.X509Certificate;
 
 namespace Ozeki
 {
@@ -168,7 +169,7 @@ namespace Ozeki
             additionalCerts = new X509Certificate2Collection();
             try
             {
-                X509Certificate[] certificates = new X509CertificateParser().ReadCertificates(certData).Cast<X509Certificate>().ToArray();
+                Org.BouncyCastle.X509.X509Certificate[] certificates = new X509CertificateParser().ReadCertificates(certData).Cast<Org.BouncyCastle.X509.X509Certificate>().ToArray();
 
                 for (int i = 0; i < certificates.Length; i++)
                 {

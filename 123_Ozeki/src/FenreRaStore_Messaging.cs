@@ -117,7 +117,7 @@ namespace Ozeki
 
             store.LogSourceMessaging.Log(LogLevel.Info, "Update installer requested.");
 
-            OzAppStore.Instance.UpdateInstaller(null);
+            OzFeatureInstaller.Instance.UpdateInstaller(null);
         }
 
         void serveRequest_Update(OzStoreClient store, OzPDU_AppStore_DataListRequest pdu)
@@ -131,7 +131,7 @@ namespace Ozeki
             // handler.
             store.OnDownloadPartForPreviewCompleted +=new EventHandler<OzEventArgs<string,string>>(Store_OnDownloadPartForPreviewCompleted);
 
-            OzAppStore.Instance.PerformRefreshSynchronized();
+            OzFeatureInstaller.Instance.PerformRefreshSynchronized();
         }
 
         void Store_OnDownloadPartForPreviewCompleted(object sender, OzEventArgs<string, string> e)
@@ -231,7 +231,7 @@ namespace Ozeki
             pdu.Name = "RegisterAccount";
             // Null name and phone are sent as empty strings so the array positions stay fixed:
             // email, name, phone, station ID, public key.
-            pdu.Data = new string[] { account.LoginAndSecurity.Email, account.LoginAndSecurity.FullName ?? "", account.LoginAndSecurity.PhoneNumber ?? "", OzFeatureMyComputer.StationID, account.LoginAndSecurity.RSAKeys.PublicKey };
+            pdu.Data = new string[] { account.Email, account.Name ?? "", account.PhoneNumber ?? "", OzFeatureMyComputer.StationID, account.RSAKeys.PublicKey };
             sendMessage_ToStoreController(store, pdu);
         }
 
@@ -290,7 +290,7 @@ namespace Ozeki
                     // First() throws when the product isn't listed yet. In that case the null
                     // check does not run, so the download-and-install fallback is reached only
                     // when First() itself returns null.
-                    OzProduct product = OzProductForSaleManager.Instance.Select().Where(part => part.ProductHeader.NamePlusVersionAsFileName() == productID
+                    OzProduct product = OzProductForInstallManager.Instance.Select().Where(part => part.ProductHeader.NamePlusVersionAsFileName() == productID
                     && part.ProductHeader.StoreURL == storeUrl).First();
 
                     if (product == null)
@@ -300,7 +300,7 @@ namespace Ozeki
                     }
 
                     // The "as" cast yields null for a product that isn't OzProductSoftware.
-                    OzInstallManager.Instance.AddToQueue(product as OzProductSoftware);
+                    OzInstallManager.Instance.Add(product as OzProductSoftware);
                 }
             );
         }
@@ -324,7 +324,7 @@ namespace Ozeki
 
                 store.OnProductLoadFailed -= store_OnProductLoadFailed;
 
-                OzProductForSaleManager.Instance.OnItemAdded -= ProductForSaleManager_OnItemAdded;
+                OzProductForInstallManager.Instance.OnItemAdded -= ProductForSaleManager_OnItemAdded;
             };
 
             ProductForSaleManager_OnItemAdded = (object sender, OzEventArgs<OzProduct> e) =>
@@ -336,14 +336,14 @@ namespace Ozeki
 
                 store.OnProductLoadFailed -= store_OnProductLoadFailed;
 
-                OzProductForSaleManager.Instance.OnItemAdded -= ProductForSaleManager_OnItemAdded;
+                OzProductForInstallManager.Instance.OnItemAdded -= ProductForSaleManager_OnItemAdded;
 
-                OzInstallManager.Instance.AddToQueue(e.Item as OzProductSoftware);
+                OzInstallManager.Instance.Add(e.Item as OzProductSoftware);
             };
 
             // Subscribes before starting the download so an item added right away is not missed.
             store.OnProductLoadFailed += store_OnProductLoadFailed;
-            OzProductForSaleManager.Instance.OnItemAdded += ProductForSaleManager_OnItemAdded;
+            OzProductForInstallManager.Instance.OnItemAdded += ProductForSaleManager_OnItemAdded;
 
             store.Download_Available_PartList();
         }
@@ -410,7 +410,7 @@ namespace Ozeki
             }
 
             string error;
-            OzPDU_AppStore pdu = OzSerialize.Deserialize_Env(msg.Text, false, null, out error) as OzPDU_AppStore;
+            OzPDU_AppStore pdu = OzSerialize.Deserialize_Env_And_Zip_And_Encrypt(msg.Text, false, null, out error) as OzPDU_AppStore;
             if (pdu == null)
             {
                 store.LogSourceMessaging.Log(LogLevel.Info, "Message received with invalid pdu format " + msg.ToString() + " ." + error);
