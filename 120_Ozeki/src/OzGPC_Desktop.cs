@@ -18,6 +18,14 @@ namespace Ozeki
             Orientation = OzListItemType.Horizontal_Flex;
             AddClass("OzDesktop");
             ItemDistance = "10px";
+        }
+
+        /// <summary>
+        /// The icons are built when the desktop is first shown: a new desktop gets its apps'
+        /// shortcuts after this component is made, without an event.
+        /// </summary>
+        protected override void IndexOnce(OzHttpRequestParams r)
+        {
             Reset();
         }
 

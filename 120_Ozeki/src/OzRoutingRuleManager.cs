@@ -36,6 +36,9 @@ namespace Ozeki
         private OzRoutingRuleManager()
         {
             OzDefaultItemManagerList.SetDefaultItemManager(typeof(OzRoutingRule), this, true);
+            // The router works from a copy of the rules: each change of the table renews it.
+            OnItemsLoaded += (sender, e) => OzRouter.UpdateCache(this);
+            OnModified += (sender, e) => OzRouter.UpdateCache(this);
         }
 
         public override string ToString()
