@@ -36,8 +36,8 @@ namespace Ozeki
         private OzRoutingRuleManager()
         {
             OzDefaultItemManagerList.SetDefaultItemManager(typeof(OzRoutingRule), this, true);
-            // The router walks a copy of the rules: a rule added, changed, moved or deleted
-            // renews it.
+            // The router works from a copy of the rules: each change of the table renews it.
+            OnItemsLoaded += (sender, e) => OzRouter.UpdateCache(this);
             OnModified += (sender, e) => OzRouter.UpdateCache(this);
         }
 
