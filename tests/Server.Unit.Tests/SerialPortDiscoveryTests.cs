@@ -48,7 +48,7 @@ public class SerialPortDiscoveryTests
         OzP_PortDiscovery.RegisterProtocols(OzPortProtocolArduino.IsArduinoProtocol, OzPortProtocolArduino.Create);
         var (port, discovered) = PortWithDiscovery();
 
-        port.DeviceSends("$GPGGA,123519,4807.038,N,01131.000,E,1,08,0.9,545.4,M,46.9,M,,*47\r\n");
+        port.DeviceSends("AT+CGMI\r\nOK\r\n");
 
         Assert.Empty(discovered);
         Assert.Null(port.LayerAbove.LayerAbove);
