@@ -1,0 +1,2 @@
+// The browser sensor controls name the connection state by its short name.
+global using OzCS = Ozeki.OzConnectionState;

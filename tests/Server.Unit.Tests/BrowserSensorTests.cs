@@ -1,0 +1,29 @@
+using Ozeki;
+using Xunit;
+
+namespace Server.Unit.Tests;
+
+/// <summary>
+/// The browser orientation sensor: the browser's script reports the device's orientation to the
+/// sensor's control on the desktop, and the connection sends it on as a message.
+/// </summary>
+[Collection("Connection manager")]
+public class BrowserSensorTests
+{
+    [Fact]
+    public void OrientationReportedByTheBrowserIsSentOnAsAzimuthPitchAndRoll()
+    {
+        var sensor = new OzC_OrientationSensor_Web { Name = "orientation" };
+        var phone = AppConnectionTests.RouteThrough(sensor);
+        AppConnectionTests.WaitFor(() => sensor.ConnectionState == OzConnectionState.Connected);
+        // The desktop's tray place of the orientation sensors holds the sensor's control.
+        var control = (OzGPC)Assert.Single(new OzTrayIcon_OrientationSensor().OfType<OzGPC_OrientationSensor_Web>());
+
+        control.OnClientActionReceived(new OzHttpRequestParams(null, control, new OzHttpSession("session1"),
+            new Dictionary<string, string> { ["ca"] = "DeviceOrientation", ["x"] = "10", ["y"] = "20", ["z"] = "30" }, new OzHttpResp(), control.ID));
+
+        AppConnectionTests.WaitFor(() => phone.Got.Count > 0);
+        Assert.Equal("azimuth:30;pitch:10;roll:20", phone.Got[0].Text);
+        Assert.Equal("30.000000°", sensor.Azimuth);
+    }
+}
