@@ -119,7 +119,7 @@ namespace Ozeki
             }
 
             Port.Config = (OzConf_P)ConfigOfCModbusConnSerial.ProtocolStackConfig.SerialConfig;
-            _ = OzLogger.Log(LogSource, LogLevel.DEBUG, "Connecting to RS485 line using: " + ConfigOfCModbusConnSerial.ProtocolStackConfig.SerialConfig.ToString());
+            OzLogger.Log(LogSource, LogLevel.DEBUG, "Connecting to RS485 line using: " + ConfigOfCModbusConnSerial.ProtocolStackConfig.SerialConfig.ToString());
 
             // Handlers are attached after the layer is added and before Port.Connect, so the
             // connected event is caught.
@@ -162,7 +162,7 @@ namespace Ozeki
         private void updateGUI_ConnectionState()
         {
             CallOnPropertyChanged(nameof(ConnectionState));
-            CallOnPropertyChanged(nameof(Connected));
+            CallOnPropertyChanged("Connected");
         }
 
         protected sealed override void PerformInitLoadedOrCreated(OzCreateAction createAction)

@@ -31,7 +31,7 @@ namespace Ozeki
         [OzA_Form("Count", TabPage = "General", Label = "Number of relays", GroupBox = "Channel count",
             Description = "A channel identifies a relay which is an electrically operated switch. Please specify the number of channels on the relay board.",
             Popup = "Please provide the number of relays on your relay board",
-            Type = typeof(Ozeki.Presentation.Model.OzGPC_NumberPickerInt), InitParameters = new object[] { 1, 1, 32 },
+            Type = typeof(OzGPC_NumberPickerInt), InitParameters = new object[] { 1, 1, 32 },
             Order = 4)]
         [OzA_List("ChannelCount")]
         public int IntChannelCount { get; set; }

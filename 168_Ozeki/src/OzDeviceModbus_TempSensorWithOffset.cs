@@ -20,7 +20,7 @@ namespace Ozeki
         {
             if (CanLogCommunication)
             {
-                _ = OzLogger.Log(LogSource, LogLevel.DEBUG, "--> " + CyneTraStrings.ToHexString(bytes));
+                OzLogger.Log(LogSource, LogLevel.DEBUG, "--> " + CyneTraStrings.ToHexString(bytes));
             }
             Out_ToEngine(CyneTraStrings.ToHexString(bytes));
             return true;
@@ -194,7 +194,7 @@ namespace Ozeki
         {
             if (CanLogCommunication)
             {
-                _ = OzLogger.Log(LogSource, LogLevel.DEBUG, "<-- " + CyneTraStrings.ToHexString(command));
+                OzLogger.Log(LogSource, LogLevel.DEBUG, "<-- " + CyneTraStrings.ToHexString(command));
             }
 
             OzPDU pdu = new OzPDU(command);

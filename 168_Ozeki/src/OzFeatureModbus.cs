@@ -192,7 +192,9 @@ namespace Ozeki
 			OzTypeSelector_Reg<OzC_ModbusDev>.RegisterType(typeof(OzDeviceModbus_TempAndHumidySensor));
 			OzTypeSelector_Reg<OzC_ModbusDev>.RegisterType(typeof(OzDeviceModbus_TempSensorWithOffset));
 			OzTypeSelector_Reg<OzC_ModbusDev>.RegisterType(typeof(OzDeviceModbus_IOModule));
+#if DIGITAL_COUNTER
 			OzTypeSelector_Reg<OzC_ModbusDev>.RegisterType(typeof(OzDeviceModbus_DigitalCounter));
+#endif
 
 			setDefaultItemManager();
 		}

@@ -29,7 +29,7 @@ namespace Ozeki
             // Layers are pushed bottom-up, so the framing layer goes in first and the device
             // manager on top receives decoded PDUs. RTU takes its own config for request pacing;
             // ASCII takes none.
-            if(Config.TransitionMode == OzTransitionMode.RTU)
+            if(Config.TransitionMode == OzModbusTransitionMode.RTU)
             {
                 Push(new OzP_ModbusRTU(Config.ModbusRTUConfig));
             }
