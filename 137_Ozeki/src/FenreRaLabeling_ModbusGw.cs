@@ -34,7 +34,7 @@ namespace Ozeki
 
         public override string Email => "info@modbusgw.example";
 
-        public override string ProductDescription { get; } = "Various types of device control can be implementd using modbus accross multiple platforms,\r\n"
+        public override string ProductDescription => "Various types of device control can be implementd using modbus accross multiple platforms,\r\n"
             + "                    applications, and devices to make it easier to connect internal and external systems. Deliver robust, \r\n"
             + "                    integrated business intelligence solutions\r\n"
             + "                    that help drive informed business decisions and increase productivity across your entire organization. \r\n"

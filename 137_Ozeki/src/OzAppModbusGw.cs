@@ -233,7 +233,9 @@ namespace Ozeki {
 		OzGSN createHelpMenu(OzGSN mainMenu) {
 			OzGSN helpGroup = mainMenu.AddChild("Help", OzVisibility.AdminOnly, "");
 			helpGroup.AddLink("Online documentation", "http://www.docs-portal.example", "onlineDocumentation_top_menu.png", OzTargetPage._blank);
+#if PRODUCT_ACTIVATION
 			helpGroup.AddChildType(PageName_Gateway_Activation, typeof(Page_ProductActivation), OzVisibility.LoginRequired, "ProductActivation_top_menu.svg");
+#endif
 			helpGroup.AddSeparator();
 			OzGSN about = helpGroup.AddChildType(PageName_GatewayAbout, typeof(Page_About), OzVisibility.LoginRequired, "Info.svg");
 			about.AllowedUserGroups.Add(OzUserGroupManager.Instance.GroupAdministrators);
@@ -458,14 +460,16 @@ namespace Ozeki {
 			PageName_Gateway_NavPanelInboundRouting = "Routing&ViewRoutes=Inbound";
 			PageName_Gateway_NavPanelOutboundRouting = "Routing&ViewRoutes=Outbound";
 			createRootNode();
+#if URL_REWRITER
 			OzHttpRequestFilterURLRewriter.Instance.AddRewriter(urlRewriter);
+#endif
 
 			AppSitemap.AddChildType(PageName_GatewayHome, typeof(Page_Home4Panel), OzVisibility.Hidden);
 			AppSitemap.AddChildType(PageName_Gateway_Routing, typeof(Page_NG_RoutingAll), OzVisibility.Hidden).AllowedUserGroups.Add(OzUserGroupManager.Instance.GroupAdministrators);
 			
 			AppSitemap.AddChildType(PageName_GatewaySettings, typeof(Page_SystemSettings), OzVisibility.Hidden);
 			AppSitemap.AddChildType(PageName_GatewaySend, typeof(Page_Composer), OzVisibility.Hidden);
-			AppSitemap.AddChildTypeWithInitParam(PageName_GatewayAbout, typeof(Page_About), new object[] { OzAppLabeling_ModbusGw.Instance }, OzVisibility.LoginRequired, "Info.svg");
+			AppSitemap.AddChildTypeWithInitParam(PageName_GatewayAbout, typeof(Page_About), new object[] { FenreRaLabeling_ModbusGw.Instance }, OzVisibility.LoginRequired, "Info.svg");
 			AppSitemap.AddChildType(PageName_Gateway_UserInstall, typeof(Page_Install_Applications), OzVisibility.Hidden).AllowedUserGroups.Add(OzUserGroupManager.Instance.GroupAdministrators);
 			AppSitemap.AddChildType(PageName_Gateway_DriverInstall, typeof(Page_Install_Connections), OzVisibility.Hidden).AllowedUserGroups.Add(OzUserGroupManager.Instance.GroupAdministrators);
 			
@@ -474,7 +478,9 @@ namespace Ozeki {
 			AppSitemap.AddChildType(PageName_InstallSoloConnection, typeof(Page_Install_Solo_Connection), OzVisibility.Hidden);
 			AppSitemap.AddChildType(PageName_ConnectionList, typeof(Page_NG_Connections), OzVisibility.Hidden);
 			AppSitemap.AddChildType(PageName_Services, typeof(Page_NG_Advanced), OzVisibility.Hidden);
+#if PRODUCT_ACTIVATION
 			AppSitemap.AddChildType(PageName_Gateway_Activation, typeof(Page_ProductActivation), OzVisibility.Hidden);
+#endif
 			AppSitemap.AddChildType(PageName_ModbusGateway_ServerEvents, typeof(Page_SystemEvents), OzVisibility.Hidden).AllowedUserGroups.Add(OzUserGroupManager.Instance.GroupAdministrators);
 
 			createDetailsPages();
@@ -494,6 +500,7 @@ namespace Ozeki {
 
 		//------------------------------------
 
+#if URL_REWRITER
 		string urlRewriter(IOzHttpListenerContext context) {
 			string inputURL = context.Request.RawUrl;
 			string redirectURL;
@@ -631,6 +638,7 @@ namespace Ozeki {
 			redirectUrl = "";
 			return false;
 		}
+#endif
 		
 		//------
 

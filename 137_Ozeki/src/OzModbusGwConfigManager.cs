@@ -63,7 +63,7 @@ namespace Ozeki
         /// Looks the entry up by the type's nice type name, so T must carry the name its entry was
         /// stored under.
         /// </summary>
-        public T SelectByType<T>() where T : OzConf
+        public T SelectByType<T>() where T : OzConf, new()
         {
             string name = OzEntityDescription<T>.Get.NiceTypeName;
             return Select<T>(name);

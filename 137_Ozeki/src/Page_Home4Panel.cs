@@ -117,10 +117,10 @@ namespace Ozeki
         /// </summary>
         private OzGPC CreateRoutes(string prefix, System.Linq.Expressions.Expression<System.Func<OzRoutingRule, bool>> expression, string link, string headerTitle,string headerImg)
         {
-            OzGPC_Hyperlink editHref = new OzGPC_Hyperlink(prefix+"?a="+link, new OzGPC_Image("/image/edit.svg"),OzParam.OzTargetPage.Page);
+            OzGPC_Hyperlink editHref = new OzGPC_Hyperlink(prefix+"?a="+link, new OzGPC_Image("/image/edit.svg"),OzTargetPage._self);
             editHref.CSS.Box.MarginRight = "3px";
             editHref.CSSUpdate();
-            var c = new OzGPC_Routes_NiceGrid(expression,link,OzParam.OzAdminType.GridWithForm, OzAppModbusGw.Instance.AppName);
+            var c = new OzGPC_Routes_NiceGrid(expression,link,OzAdminType.GridWithForm);
             c.PageGrid.Orientation = OzListItemType.Vertical;
             c.PageGrid.Grid.ActionsButtons.Add(editHref);
             c.PageGrid.Grid.Display.Title = CreateRoutesHeader(headerTitle,headerImg);
