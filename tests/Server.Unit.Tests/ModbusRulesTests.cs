@@ -1,0 +1,55 @@
+using System.Text;
+using Ozeki;
+using Xunit;
+
+namespace Server.Unit.Tests;
+
+/// <summary>
+/// Modbus serial frames from the line: an RTU frame goes up without its CRC-16 when the CRC is
+/// right, an ASCII frame (":" hex, LRC, CRLF) goes up as its bytes when the LRC is right; a frame
+/// with a wrong check is dropped.
+/// </summary>
+public class ModbusRulesTests
+{
+    class Rtu : OzP_ModbusRTU
+    {
+        public (PDUReceivedResultType, byte[]) Receive(byte[] bytes)
+        {
+            object data = new OzPDU(bytes);
+            var result = ProcessDataReceivedFromLayerBelow(ref data);
+            return (result, ((OzPDU)data).Bytes);
+        }
+    }
+
+    class Ascii : OzP_ModbusASCII
+    {
+        public (PDUReceivedResultType, byte[]) Receive(string text)
+        {
+            object data = new OzPDU(Encoding.ASCII.GetBytes(text));
+            var result = ProcessDataReceivedFromLayerBelow(ref data);
+            return (result, ((OzPDU)data).Bytes);
+        }
+    }
+
+    static readonly byte[] WriteCoilOn = { 0x01, 0x05, 0x00, 0x00, 0xFF, 0x00 };
+
+    [Fact]
+    public void RtuFrameWithItsCrcGoesUpWithoutItAndAWrongCrcIsDropped()
+    {
+        var (result, up) = new Rtu().Receive(WriteCoilOn.Concat(new byte[] { 0x8C, 0x3A }).ToArray());
+        Assert.Equal(PDUReceivedResultType.SendToLayerAbove, result);
+        Assert.Equal(WriteCoilOn, up);
+
+        Assert.Equal(PDUReceivedResultType.DoNothing, new Rtu().Receive(WriteCoilOn.Concat(new byte[] { 0x8C, 0x3B }).ToArray()).Item1);
+    }
+
+    [Fact]
+    public void AsciiFrameWithItsLrcGoesUpAsBytesAndAWrongLrcIsDropped()
+    {
+        var (result, up) = new Ascii().Receive(":01050000FF00FB\r\n");
+        Assert.Equal(PDUReceivedResultType.SendToLayerAbove, result);
+        Assert.Equal(WriteCoilOn, up);
+
+        Assert.Equal(PDUReceivedResultType.DoNothing, new Ascii().Receive(":01050000FF00FA\r\n").Item1);
+    }
+}
