@@ -1,51 +1,61 @@
+using System.Diagnostics;
 using Ozeki;
 using Xunit;
 
 namespace Server.Unit.Tests;
 
 /// <summary>
-/// A serial GPS receiver: port discovery recognises its NMEA sentences, puts the GPS protocol
-/// above the port and lists a GPS connection that shows the position of the $GPGGA fixes.
+/// A serial GPS receiver, played by the far end of a socat pseudo-terminal pair: port discovery
+/// recognises its NMEA sentences, puts the GPS protocol above the port and lists a GPS connection
+/// that shows the position of the $GPGGA fixes.
 /// </summary>
 [Collection("Connection manager")]
 public class GpsTests
 {
-    class DevicePort : OzSerialPortVirtual
-    {
-        public DevicePort(string name) : base(new OzConfigOfSerialPort(name)) { }
-        public void DeviceSends(string text) => PerformDataReceivedOnThread(new OzPDUString(text));
-    }
-
     [Fact]
     public void NmeaFromAPortIsDiscoveredAndTheGpsConnectionShowsTheFixPosition()
     {
-        OzFeatureBackground.Instance.Start();
-        OzFeatureGPS.registerSerialPortocol();
-        var port = new DevicePort("/dev/ttyGPS" + Random.Shared.Next(1000));
-        var discovery = new OzP_PortDiscovery();
-        port.AddLayerAbove(discovery);
-        var discovered = new List<OzP>();
-        discovery.OnProtocolDiscovered += (s, e) => discovered.Add(e.Item);
-        // The port opens and its discovery layer waits for what the device sends.
-        port.Connect();
-        for (int i = 0; i < 100 && discovery.IsDisconnected; i++) Thread.Sleep(100);
-
-        port.DeviceSends("\u0003garbage$GPRMC,123519,A,4807.038,N,01131.000,E,022.4,084.4,230394,003.1,W*6A\r\n");
-        port.DeviceSends("$GPGGA,123519,4807.038,S,01131.000,W,1,08,0.9,545.4,M,46.9,M,,*47\r\n$GPGSA,A,3");
-
-        // The port hands data up and the GPS protocol connects on their threads; then the protocol
-        // gets what the discovery collected.
-        OzC_GPS gps = null;
-        for (int i = 0; i < 100 && gps?.CurrentPosition == null; i++)
+        string name = "/tmp/ttyGPS" + Random.Shared.Next(1000, 10000), peer = name + "peer";
+        using var socat = Process.Start("socat", $"pty,raw,echo=0,link={name} pty,raw,echo=0,link={peer}");
+        try
         {
-            Thread.Sleep(100);
-            gps = OzConnectionManager.Instance.FirstOrDefault(c => c.Name == "GPS_" + port.Name) as OzC_GPS;
+            for (int i = 0; i < 50 && !(File.Exists(name) && File.Exists(peer)); i++) Thread.Sleep(100);
+            OzFeatureBackground.Instance.Start();
+            OzFeatureGPS.registerSerialPortocol();
+            var port = OzSerialPortFactory.CreateSerialInstance(new OzConfigOfSerialPort(name) { BaudRate = 9600 });
+            var discovery = new OzP_PortDiscovery();
+            port.AddLayerAbove(discovery);
+            var discovered = new List<OzP>();
+            discovery.OnProtocolDiscovered += (s, e) => discovered.Add(e.Item);
+            // The port opens and its discovery layer waits for what the device sends.
+            port.Connect();
+            for (int i = 0; i < 100 && discovery.IsDisconnected; i++) Thread.Sleep(100);
+
+            using (var device = new FileStream(peer, FileMode.Open, FileAccess.Write))
+            {
+                device.Write("\u0003garbage$GPRMC,123519,A,4807.038,N,01131.000,E,022.4,084.4,230394,003.1,W*6A\r\n"u8);
+                device.Write("$GPGGA,123519,4807.038,S,01131.000,W,1,08,0.9,545.4,M,46.9,M,,*47\r\n$GPGSA,A,3"u8);
+            }
+
+            // The GPS protocol connects in the background; then it gets what the discovery collected.
+            OzC_GPS gps = null;
+            for (int i = 0; i < 100 && gps?.CurrentPosition == null; i++)
+            {
+                Thread.Sleep(100);
+                gps = OzConnectionManager.Instance.FirstOrDefault(c => c.Name == "GPS_" + port.Name) as OzC_GPS;
+            }
+            Assert.IsType<OzP_GPS>(Assert.Single(discovered));
+            Assert.NotNull(gps?.CurrentPosition);
+            Assert.Equal(-48.1173, gps.CurrentPosition.Latitude, 4);
+            Assert.Equal(-11.516667, gps.CurrentPosition.Longitude, 4);
+            Assert.Equal(8, gps.CurrentPosition.NumberOfSats);
+            Assert.Equal(545.4, gps.CurrentPosition.Altitude, 3);
+            port.Disconnect();
         }
-        Assert.IsType<OzP_GPS>(Assert.Single(discovered));
-        Assert.NotNull(gps?.CurrentPosition);
-        Assert.Equal(-48.1173, gps.CurrentPosition.Latitude, 4);
-        Assert.Equal(-11.516667, gps.CurrentPosition.Longitude, 4);
-        Assert.Equal(8, gps.CurrentPosition.NumberOfSats);
-        Assert.Equal(545.4, gps.CurrentPosition.Altitude, 3);
+        finally
+        {
+            socat.Kill();
+            socat.WaitForExit();
+        }
     }
 }
