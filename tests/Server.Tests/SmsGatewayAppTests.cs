@@ -62,6 +62,9 @@ public class SmsGatewayAppTests
             fields["ca"] = "OnClick";
             await Ajax(admin, App + "?a=Routing", fields);
             Assert.Contains(">" + route + "<", await Page(admin, App + "?a=Routing"));
+            // A new route goes to the end of the table, after the default outbound routes that the
+            // gateway apps make on their first launch (the Modbus Gateway's takes every user's messages).
+            await SmsSetup.MoveRouteToTop(_server, route);
 
             using var api = new HttpClient { Timeout = TimeSpan.FromSeconds(10) };
             api.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Basic", Convert.ToBase64String(Encoding.UTF8.GetBytes(user + ":pw" + suffix)));
