@@ -96,6 +96,20 @@ public class SmsMessagingTests
         Assert.Contains(_server.Smsc.LogLines, l => l.StartsWith("deliver_sm receipt") && l.Contains("id:" + received.MessageId + " "));
     }
 
+    [Fact]
+    public async Task MessageThroughTheOzxClientReachesTheOzxUserAndItsDeliveryReportComesBack()
+    {
+        // The client logs in to the OZX service some seconds after the start (its first try comes before the service listens).
+        string log = Path.Combine(Ozeki.ZenbeNex.DataDir, "Logs", "System.txt");
+        await _server.GetAsync("");
+        for (int i = 0; i < 120 && !File.ReadAllText(log).Contains("smstest_ozxclient@localhost: Connection online."); i++) await Task.Delay(500);
+        using HttpClient api = await Api(SmsSetup.OzxSender);
+        (HttpStatusCode status, JsonElement sent) = await Send(api, "{\"to\":\"+36201111111\",\"content\":\"Hello OZX\"}");
+        Assert.Equal(HttpStatusCode.Created, status);
+        string id = sent.GetProperty("messageId").GetString();
+        Assert.Contains(await WaitForStatus(api, id, s => s == "delivered" || s == "undelivered"), new[] { "delivered", "undelivered" });
+    }
+
     /// <summary>
     /// An API client logged in as the HTTP user (Basic); it waits for the program to answer.
     /// </summary>

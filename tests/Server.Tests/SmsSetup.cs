@@ -17,7 +17,7 @@ namespace Server.Tests;
 public static class SmsSetup
 {
     public const string TesterUser = "smstest_http1", LoopbackUser = "smstest_http2", SmppUser = "smstest_http3", Password = "pw1";
-    public const string ProviderUser = "smstest_http4", Galrotro = "smstest_galrotro";
+    public const string ProviderUser = "smstest_http4", Galrotro = "smstest_galrotro", OzxSender = "smstest_http5";
     public const string SmscSystemId = "smstest", SmscPassword = "smscpw";
 
     static readonly List<string> Files = new List<string>(), Queues = new List<string>();
@@ -43,7 +43,19 @@ public static class SmsSetup
         galrotro.Conf_C_GalrotroClient.GalrotroConfig.Username = "gruser";
         galrotro.Conf_C_GalrotroClient.GalrotroConfig.Password = "grpass";
 
-        foreach (OzC c in new OzC[] { testerUser, loopbackUser, smppUser, providerUser, tester, loopback, smpp, galrotro })
+        // The program talking to itself over OZX: an OZX client connection logs in to the OZX service as the OZX user.
+        OzC_HttpUser ozxSender = HttpUser(OzxSender);
+        var ozxUser = new OzC_NetworkUserOZX { Username = "smstest_ozx" };
+        ozxUser.CreateNewID();
+        ozxUser.Password = Password;
+        var ozxClient = new OzC_OZXClient { Name = "smstest_ozxclient" };
+        ozxClient.Conf_C_OZXClient.TcpClientConfig.RemoteHost = "127.0.0.1";
+        ozxClient.Conf_C_OZXClient.Username = "smstest_ozx";
+        ozxClient.Conf_C_OZXClient.Password = Password;
+        var ozxService = new OzSrv_OZX { Name = "smstest_ozxservice" };
+        Save(Path.Combine("Communication", "Servers", "Srv__" + CyneTraStrings.ToFileName(ozxService.ID)), ozxService);
+
+        foreach (OzC c in new OzC[] { testerUser, loopbackUser, smppUser, providerUser, tester, loopback, smpp, galrotro, ozxSender, ozxUser, ozxClient })
         {
             Save(Path.Combine("Communication", "Connections", "C__" + CyneTraStrings.ToFileName(c.ID)), c);
             Queues.Add(Path.Combine(ZenbeNex.DataDir, "Communication", "Queues", c.ID));
@@ -59,6 +71,8 @@ public static class SmsSetup
             new OzRoutingRule("out_" + SmppUser, smppUser, smpp, OzRoutingAction.Move, false, false),
             new OzRoutingRule("out_" + ProviderUser, providerUser, galrotro, OzRoutingAction.Move, false, false),
             new OzRoutingRule("in_" + ProviderUser, galrotro, providerUser, OzRoutingAction.Move, false, false),
+            new OzRoutingRule("out_" + OzxSender, ozxSender, ozxClient, OzRoutingAction.Move, false, false),
+            new OzRoutingRule("out_smstest_ozx", ozxUser, tester, OzRoutingAction.Move, false, false),
         })
             Save(Path.Combine("Communication", "Routing", "Route__" + CyneTraStrings.ToFileName(r.ID)), r);
 
