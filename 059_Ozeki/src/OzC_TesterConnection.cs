@@ -269,7 +269,7 @@ namespace Ozeki
 				: TimeSpan.FromSeconds(10);
 			hbeDeliveryReportReturn =
 				OzFeatureBackground.Instance.BackgroundThreadCPUAsync.Schedule(
-					"OzC_TesterConnection/createDeliveryRepotTimer",
+					"OzC_TesterConnection/createDeliveryRepotTimer/" + ID,
 					returnDeliveryReports,
 					Interval,
 					true);

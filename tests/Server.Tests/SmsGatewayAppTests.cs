@@ -69,16 +69,16 @@ public class SmsGatewayAppTests
             Assert.Equal(HttpStatusCode.Created, sent.StatusCode);
             string id = JsonDocument.Parse(await sent.Content.ReadAsStringAsync()).RootElement.GetProperty("messageId").GetString();
 
-            // The tester the app installed accepts it over the new route (its delivery report does
-            // not come back in this run: left open).
+            // The tester the app installed accepts it over the new route and returns its delivery
+            // report, next to the tester the messaging tests load from disk.
             string status = null;
-            for (int i = 0; i < 120 && status != "submitted" && status != "delivered"; i++, await Task.Delay(250))
+            for (int i = 0; i < 120 && status != "delivered"; i++, await Task.Delay(250))
             {
                 var response = await api.GetAsync(ServerFixture.Url + "api/v2/messages/" + id);
                 if (response.StatusCode == HttpStatusCode.OK)
                     status = JsonDocument.Parse(await response.Content.ReadAsStringAsync()).RootElement.GetProperty("status").GetString();
             }
-            Assert.Contains(status, new[] { "submitted", "delivered" });
+            Assert.Equal("delivered", status);
         }
         finally
         {
