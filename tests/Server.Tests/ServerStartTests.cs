@@ -110,7 +110,8 @@ public class ServerStartTests
     [Fact]
     public async Task StartedProgramServesTheLoginPage()
     {
-        var response = await _server.GetAsync("");
+        // A browser of its own: the fixture's client may already hold a session cookie.
+        var response = await _server.GetAsync("", ServerFixture.NewBrowser());
         string html = await response.Content.ReadAsStringAsync();
 
         Assert.Equal(HttpStatusCode.OK, response.StatusCode);

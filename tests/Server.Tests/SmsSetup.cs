@@ -82,9 +82,10 @@ public static class SmsSetup
             PutAside[file] = File.ReadAllBytes(file);
             File.Delete(file);
         }
-        string settings = Path.Combine(ZenbeNex.DataDir, "Config", "SMSGateway", "setting__General setting");
-        if (!File.Exists(settings))
-            Save(Path.Combine("Config", "SMSGateway", "setting__General setting"), new OzConf_SMSGwSettings { ID = "General setting", FirstLaunch = false });
+        // The Modbus Gateway app makes the same kind of default routes (defout_mod from any user).
+        foreach (string app in new[] { "SMSGateway", "ModbusGateway" })
+            if (!File.Exists(Path.Combine(ZenbeNex.DataDir, "Config", app, "setting__General setting")))
+                Save(Path.Combine("Config", app, "setting__General setting"), new OzConf_SMSGwSettings { ID = "General setting", FirstLaunch = false });
     }
 
     /// <summary>
