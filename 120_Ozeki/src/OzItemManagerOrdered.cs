@@ -135,7 +135,7 @@ namespace Ozeki
                     // Items the kept order names take their places; the others follow as loaded.
                     string file = OrderFile;
                     List<string> kept = file != null && File.Exists(file) ? File.ReadAllLines(file).ToList() : new List<string>();
-                    List<string> sorted = Order.OrderBy(id => kept.Contains(id) ? kept.IndexOf(id) : int.MaxValue).ToList();
+                    List<string> sorted = Order.OrderBy(id => kept.IndexOf(id) is int i && i >= 0 ? i : int.MaxValue).ToList();
                     Order.Clear();
                     Order.AddRange(sorted);
                 }
