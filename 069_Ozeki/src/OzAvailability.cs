@@ -456,7 +456,7 @@ namespace Ozeki
 
 		Version _version;
 		[DataMember]
-		[OzA_List("Version", Type = typeof(OzGPC_Label), Collapse = OzA_List.OzCollapse.Default)]
+		[OzA_List("Version", Type = typeof(OzGPC_Label), Collapse = OzA_List.OzCollapse.None)]
 		public Version Version
 		{
 			get

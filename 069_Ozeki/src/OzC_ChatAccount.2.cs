@@ -13,7 +13,7 @@ namespace Ozeki
         DescriptionTitle = "Chat connections",
         Order = -895)]
     [OzA_Icon("OzIcon_social_media/030-website-1.svg")]
-    public class OzC_ChatAccount : OzC, IOzSMSNetConnection, IOzMonitored, IOzDisplayName, IOzChatAccount
+    public partial class OzC_ChatAccount : OzC, IOzSMSNetConnection, IOzMonitored, IOzDisplayName, IOzChatAccount
     {
         public override string CreateName(Type t)
         {

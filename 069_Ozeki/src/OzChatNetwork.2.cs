@@ -5,8 +5,6 @@ using System.Runtime.Serialization;
 
 namespace Ozeki
 {
-    [OzA_NiceTypeName("Chat network", ShortName = "Network")]
-    [DataContract(Name = "OzChatNetwork", Namespace = "Ozeki")]
     public partial class OzChatNetwork
     {
         /// <summary>
@@ -63,81 +61,6 @@ namespace Ozeki
             return true;
         }
 
-        /// <summary>
-        /// Order matters: the singletons are created before anything uses them, and the client
-        /// dictionary is built last. Until Initialize runs, ChatClients is null and every other
-        /// member would throw.
-        /// </summary>
-        public void Initialize()
-        {
-            OzAuthenticationProviderP2PSimple.CreateInstance();
-            OzFriendshipManagerOfClient.CreateInstance();
-            OzChatClientSimple.LoggingEnabled = true;
-
-            OzLogger.Log(OzChatClientSimple.LogSource, LogLevel.Information, "---------- BOOT ----------");
-            OzLogger.Log(OzChatClientSimple.LogSourceCom, LogLevel.Information, "---------- BOOT ----------");
-
-            initChatClients();
-        }
-
-        public bool IsNetworkConnected(OzChatAccount account)
-        {
-            // An empty domain can never be a dictionary key here, so it is reported as not
-            // connected without a lookup.
-            if (string.IsNullOrEmpty(account.Domain)) {
-                return false;
-            }
-
-            // "Connected" only means a client object is registered for the domain. It says nothing
-            // about the state of the server link.
-            if (!ChatClients.TryGetValue(account.Domain, out OzChatClientSimple client)) {
-                return false;
-            }
-
-            return true;
-        }
-
-        /// <summary>
-        /// Idempotent per domain. A second call for the same domain returns true and keeps the
-        /// existing client along with its event subscriptions.
-        /// </summary>
-        public bool ConnectNetwork(OzChatAccount account)
-        {
-            // search existing client based on account.Domain
-            if (ChatClients.TryGetValue(account.Domain, out OzChatClientSimple clientA)) {
-                return true;
-            }
-
-            // Create new client
-            OzChatClientSimple client = new OzChatClientSimple();
-            client.Name = account.Domain;
-            client.HttpServerAddress = account.Domain;
-            client.Persistent = true;
-            // Handlers are attached before the client is published in the dictionary, so no event
-            // from a registered client is missed.
-            subscribeClientEvents(client);
-
-            // Register
-            if (!ChatClients.TryAdd(account.Domain, client)) {
-                // TryAdd fails only if another thread registered the same domain in the meantime.
-                // The new client is then not used and false is returned.
-                return false;
-            }
-
-            return true;
-        }
-
-        /// <summary>
-        /// Drops every stored server address for the account's domain. The client registered in
-        /// ChatClients is left in place.
-        /// </summary>
-        public void ResetNetwork(OzChatAccount account)
-        {
-            string domain = account.Domain;
-            var l = OzChatServerAddressManager.Instance.Select().Where(x => x.Domain == domain).Query();
-            OzChatServerAddressManager.Instance.Remove(l, true);
-        }
-
         private void subscribeClientEvents(OzChatClientSimple client)
         {
             client.OnServerLinkEstablished += client_OnServerLinkEstablished;
@@ -185,8 +108,6 @@ namespace Ozeki
             } //foreach
         }
 
-        public event EventHandler<OzEventArgs<string /* domain or server*/>> OnNetworkConnection_Established;
-
         /// <summary>
         /// Raise is called on a possibly null event field; it is an extension method, so a null
         /// receiver does not throw at the call site.
@@ -195,8 +116,6 @@ namespace Ozeki
         {
             OnNetworkConnection_Established.Raise(this, new(domainOrServer));
         }
-
-        public event EventHandler<OzEventArgs<string, string>> OnNetworkConnection_Lost; //< first : domain or server,  second : reason
 
         private void callOnNetworkConnection_Lost(string domainOrServer, string errorMessage)
         {

@@ -12,7 +12,7 @@ namespace Ozeki
     /// </summary>
     [OzA_NiceTypeName("Chat network", ShortName = "Network")]
     [DataContract(Name = "OzChatNetwork", Namespace = "Ozeki")]
-    public class OzChatNetwork
+    public partial class OzChatNetwork
     {
         //-------------------------------------------------------------
         #region Submit

@@ -4,15 +4,6 @@ namespace Ozeki
 {
     public partial class OzChatNetwork
     {
-        public void Login(OzChatAccount account)
-        {
-            if (this.login(account, out string privateKey, out string nickname, out string errorMessage)) {
-                this.CallOnLoginSuccesful(account, privateKey, nickname);
-            }
-            else {
-                this.CallOnLoginFailed(account, errorMessage);
-            }
-        }
 
         /// <summary>
         /// Flow: login; if the server answers "User not found" and registration is allowed,
@@ -75,58 +66,6 @@ namespace Ozeki
             if (!client.Register(user, out errorMessage)) {
                 return false;
             }
-
-            return true;
-        }
-
-        public event EventHandler<OzEventArgs<OzChatAccount, string /*my key encoded*/, string /*my nickname*/>> OnLoginSuccesful;
-
-        public void CallOnLoginSuccesful(OzChatAccount account, string rsaPrivateKeyEncoded, string nickname)
-        {
-            OnLoginSuccesful.Raise(this, new(account, rsaPrivateKeyEncoded, nickname));
-        }
-
-        public event EventHandler<OzEventArgs<OzChatAccount, string /*errorMessage*/>> OnLoginFailed;
-
-        public void CallOnLoginFailed(OzChatAccount account, string errorMessage)
-        {
-            OnLoginFailed.Raise(this, new(account, errorMessage));
-        }
-
-        public bool GoAvailable(OzChatAccount account, out string errorMessage)
-        {
-            if (!getChatClientAndUser(account, out OzChatClientSimple client, out OzChatUser user, out errorMessage)) {
-                return false;
-            }
-
-            // The local availability record is updated only after the network call succeeds, so a
-            // failed call leaves the stored state unchanged.
-            if (!client.GoAvailable(user, out errorMessage, true)) {
-                return false;
-            }
-
-            var avail = new OzAvailability(account);
-            // Creates the availability record if it is missing, so the first GoAvailable for an
-            // account also stores its state.
-            OzAvailabilityManagerOfClient.Instance.FindOrCreateAvailability(avail, out bool created).SetConnected();
-            errorMessage = null;
-
-            return true;
-        }
-
-        public bool GoUnAvailable(OzChatAccount account, out string errorMessage)
-        {
-            if (!getChatClientAndUser(account, out OzChatClientSimple client, out OzChatUser user, out errorMessage)) {
-                return false;
-            }
-
-            if (!client.GoUnavailable(user, out errorMessage)) {
-                return false;
-            }
-
-            var avail = new OzAvailability(account);
-            OzAvailabilityManagerOfClient.Instance.FindOrCreateAvailability(avail, out bool created).SetDisconnected();
-            errorMessage = null;
 
             return true;
         }

@@ -5,42 +5,6 @@ namespace Ozeki
 {
     public partial class OzChatNetwork
     {
-        public bool FriendList(OzChatAccount account, out List<OzFriend> friends, out List<OzAvailability> friendAvailabilities, out string errorMessage)
-        {
-            friends = null;
-            friendAvailabilities = null;
-
-            if (!getChatClientAndUser(account, out OzChatClientSimple client, out OzChatUser user, out errorMessage)) {
-                return false;
-            }
-
-            // This call is used for its side effect of refreshing the user's friend set. The
-            // returned array is discarded, and the IDs are read from GetFriendsCopy below.
-            if (!client.FriendList(user, out OzChatUser[] _, out errorMessage, false)) {
-                return false;
-            }
-
-            List<OzChatUser> friendList = new List<OzChatUser>();
-            foreach (string friendID in user.GetFriendsCopy()) {
-                // A friend whose user lookup fails is skipped silently. errorMessage then holds
-                // the last lookup failure even though the method returns true.
-                if (client.GetUser(friendID, out OzChatUser friendUser, out errorMessage)) {
-                    friendList.Add(friendUser);
-                }
-            } // foreach
-
-            // friends and friendAvailabilities are built in parallel, so index i of one list
-            // belongs to index i of the other.
-            friends = new List<OzFriend>(friendList.Count);
-            friendAvailabilities = new List<OzAvailability>(friendList.Count);
-            foreach (OzChatUser cu in friendList) {
-                convertServerFriendToLocalFriend(account, cu, out OzFriend f, out OzAvailability avail);
-                friends.Add(f);
-                friendAvailabilities.Add(avail);
-            }
-
-            return true;
-        }
 
         private void convertServerFriendToLocalFriend(OzChatAccount account, OzChatUser user, out OzFriend friend, out OzAvailability availability)
         {
@@ -62,30 +26,6 @@ namespace Ozeki
             }
         }
 
-        public bool FriendSearch(OzChatAccount account, string search, out List<OzFriend> friends, out string errorMessage)
-        {
-            friends = new List<OzFriend>();
-
-            if (!getChatClientAndUser(account, out var client, out var user, out errorMessage)) {
-                return false;
-            }
-
-            if (!client.FriendSearch(user, search, out var chatUsers, out errorMessage)) {
-                return false;
-            }
-
-            foreach (var chatUser in chatUsers) {
-                // convertChatUserToFriend always succeeds, so this early return never happens with
-                // the shown helper. Unlike FriendList, search results carry no public key.
-                if (!convertChatUserToFriend(account, chatUser, out var foundFriend, out errorMessage)) {
-                    return false;
-                }
-                friends.Add(foundFriend);
-            }
-
-            return true;
-        }
-
         private bool convertChatUserToFriend(OzChatAccount account, OzChatUser user, out OzFriend friend, out string errorMessage)
         {
             string connectionID = user.UserID + "@" + account.Domain;
@@ -93,22 +33,6 @@ namespace Ozeki
             errorMessage = null;
             friend = new OzFriend(connectionID);
             friend.Name = user.NickOrFullName;
-
-            return true;
-        }
-
-        public bool FriendAdd(OzChatAccount account, OzFriend friend, out string errorMessage)
-        {
-            if (!getChatClientAndUser(account, out OzChatClientSimple client, out OzChatUser user, out errorMessage)) {
-                return false;
-            }
-
-            // Only the username part of the friend's connection ID is sent. The domain and station
-            // are ignored, so the friend is looked up on this account's own client.
-            CyneTraStrings.GetUsernameAndDomainAndStation(friend.ConnectionID, out string friendUsername, out string friendDomain, out string _);
-            if (!client.FriendAdd(user, friendUsername, out errorMessage)) {
-                return false;
-            }
 
             return true;
         }
@@ -145,16 +69,6 @@ namespace Ozeki
         {
             OzFriendship friendship = new OzFriendship(acc.ToFriend(), friend);
             acc.HandleFriendShipRequested(friendship, out _, out _);
-        }
-
-        public bool FriendDel(OzChatAccount account, OzFriend friend, out string errorMessage)
-        {
-            if (!getChatClientAndUser(account, out OzChatClientSimple client, out OzChatUser user, out errorMessage)) {
-                return false;
-            }
-
-            CyneTraStrings.GetUsernameAndDomainAndStation(friend.ConnectionID, out string friendUsername, out string _, out string _);
-            return client.FriendDel(user, friendUsername, out errorMessage);
         }
 
         private void Client_OnFriendDeleted(object sender, OzEventArgs<OzChatUser, OzChatUser> e)

@@ -569,19 +569,5 @@ namespace Ozeki
             msg = forked;
             msg.Text = sysMsg.Encode();
         }
-
-        public bool NotifySenderAboutViewedConversation(OzChatAccount account, OzConversation conversation, out string errorMessage)
-        {
-            if (!getChatClientAndUser(account, out OzChatClientSimple client, out OzChatUser user, out errorMessage)) {
-                return false;
-            }
-
-            string convID = CyneTraStrings.GetUsername(conversation.ConnectionID);
-            if (!client.ConversationView(user, convID, out errorMessage)) {
-                return false;
-            }
-
-            return true;
-        }
     }
 }

@@ -7,7 +7,7 @@ namespace Ozeki {
     /// </summary>
     [OzA_NiceTypeName("File exchange server")]    
     [OzA_Description("The configuration of the P2P upload server. You can specify the upload url and authentication for the file exchange.")]
-    [OzA_FormHeader(DescriptionLabel = "The configuration of the P2P upload server.", DisplayStyle = OzFormStyle.Simple)]
+    [OzA_FormHeader(DescriptionLabel = "The configuration of the P2P upload server.", DisplayStyle = OzFormStyle.FullForm)]
     [DataContract(Name = "OzConfigOfUploadServer", Namespace = "Ozeki")]
     public class OzConfigOfUploadServer : OzConf_P {
         /// <summary>
@@ -51,7 +51,7 @@ namespace Ozeki {
         /// Serialized as a plain data member like the other fields; only the form control differs.
         /// </summary>
         [DataMember]
-        [OzA_Form("UploadServerPassword", Type=typeof(OzGPC_PasswordSecure), Label = "Password", TabPage = "Advanced", GroupBox = FileExchangeServerGroupBox,
+        [OzA_Form("UploadServerPassword", Type=typeof(OzGPC_PasswordBox), Label = "Password", TabPage = "Advanced", GroupBox = FileExchangeServerGroupBox,
             Popup = "The webserver can use HTTP basic authentication. Please provide the password.")]
         public string UploadServerPassword { get; set; }
         /// <summary>

@@ -12,7 +12,7 @@ namespace Ozeki
     [OzA_Description("A conversation takes place in an instant messaging session (IM) between two or more users.")]
     [OzA_TypeDescription(BaseType = true)]
     [OzA_ListHeader(RowClickBehaviour = OzEnum_RowClickBehaviour.Details)]
-    public class OzConversation : OzManagedItemWithName, IOzTabpageProvider, IOzConfigProvider, IOzStaticContentProvider
+    public partial class OzConversation : OzManagedItemWithName, IOzTabpageProvider, IOzConfigProvider, IOzStaticContentProvider
     {
         private bool _attachedToC = false; 
         private OzC C = null;

@@ -8,7 +8,7 @@ namespace Ozeki
     /// Message store for one conversation. Removing a file message also deletes its upload from
     /// that conversation's uploads folder.
     /// </summary>
-    public class OzConversationMessageManager : OzItemManagerOrderedByProperty<OzMessage>
+    public class OzConversationMessageManager : OzItemManagerOrdered<OzMessage>
     {
 
         String _conversationID;

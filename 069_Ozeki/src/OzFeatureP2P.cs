@@ -58,7 +58,7 @@ namespace Ozeki {
             if (_ChatNetwork != null) {
                 return _ChatNetwork;
             }
-            if (Config.OperationMode == OzChatNetworkMode.Simple) {
+            if (Config.OperationMode == OzChatNetworkMode.HttpBased) {
                 IsSimpleClient = true;
                 _ChatNetwork = new OzChatNetworkSimple();
             } else {

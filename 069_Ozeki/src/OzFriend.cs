@@ -24,7 +24,7 @@ namespace Ozeki
         [DataMember()]
         public string TypeNameNice;
         [DataMember]
-        [OzA_Form("RSAPublicKey ", Order = 40, Label = "Public key", LabelPosition = OzA.LabelPosition.LeftOfInput, Type = typeof(OzGPC_TextArea_10Lines), GroupBox = "RSA", TabPage = "Advanced", Popup = "Clear this field to reset the key")]
+        [OzA_Form("RSAPublicKey ", Order = 40, Label = "Public key", LabelPosition = OzA.LabelPosition.Before, Type = typeof(OzGPC_TextArea_10Lines), GroupBox = "RSA", TabPage = "Advanced", Popup = "Clear this field to reset the key")]
         public string RSAPublicKey
         {
             get { return _RSAPublicKey; }
@@ -70,7 +70,7 @@ namespace Ozeki
             }
         }
         [DataMember]
-        [OzA_Form("RSAPrivateKeyPasswordHashSHA256", Order = 50, Label = "Key hash", LabelPosition = OzA.LabelPosition.LeftOfInput, Type = typeof(OzGPC_TextBox), GroupBox = "RSA", TabPage = "Advanced", Popup = "Clear this field to reset the key")]
+        [OzA_Form("RSAPrivateKeyPasswordHashSHA256", Order = 50, Label = "Key hash", LabelPosition = OzA.LabelPosition.Before, Type = typeof(OzGPC_TextBox), GroupBox = "RSA", TabPage = "Advanced", Popup = "Clear this field to reset the key")]
         public string RSAPrivateKeyPasswordHashSHA256 { get; set; }
 
         /// <summary>

@@ -13,9 +13,9 @@ namespace Ozeki
         private static readonly object _sync = new object();
         private static OzFriendManagerOfClient _instance;
 
-        protected override bool MasterAdd(OzFriend item, out string errorMessage)
+        public override bool MasterAdd(OzFriend item, OzUpdateEventType eventMode, out string errorMessage)
         {
-            return base.MasterAdd(item, out errorMessage);
+            return base.MasterAdd(item, eventMode, out errorMessage);
         }
 
         public OzFriend Get(OzFriend friend)

@@ -81,12 +81,12 @@ namespace Ozeki
         public OzFriend Friend2 { get; set; }
 
         [DataMember]
-        [OzA_List("Allowed by 1", Type = typeof(OzGPC_EnumIcon))]
+        [OzA_List("Allowed by 1", Type = typeof(OzGPC_LabelEnum))]
         [OzA_Form("AccessAllowedByFriend1", Type = typeof(OzGPC_ComboBox_Enum<OzAccessType>), Label = "Access allowed by friend 1", GroupBox = groupBoxAccess, TabPage = "General", Description = "A friendship can be blocked by a user.")]
         public OzAccessType AccessAllowedByFriend1 { get; set; }
 
         [DataMember]
-        [OzA_List("Allowed by 2", Type = typeof(OzGPC_EnumIcon))]
+        [OzA_List("Allowed by 2", Type = typeof(OzGPC_LabelEnum))]
         [OzA_Form("AccessAllowedByFriend2", Type = typeof(OzGPC_ComboBox_Enum<OzAccessType>), Label = "Access allowed by friend 2", GroupBox = groupBoxAccess, TabPage = "General")]
         public OzAccessType AccessAllowedByFriend2 { get; set; }
 

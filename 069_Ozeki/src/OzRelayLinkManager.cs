@@ -71,7 +71,7 @@ namespace Ozeki
 		{
             // Relay links are set up only in PrivateClient mode. In any other mode, nothing is
             // connected at startup.
-            if (OzFeatureP2PTransport.Config.OperationMode != OzChatNetworkMode.PrivateClient)
+            if (OzFeatureP2PTransport.Config.OperationMode != OzChatNetworkMode.TcpBased)
             {
                 return;
             }

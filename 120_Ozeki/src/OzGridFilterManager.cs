@@ -212,5 +212,19 @@ namespace Ozeki
             _grid.Model.FilterForm?.Add(checkbox);
             return checkbox;
         }
+
+        /// <summary>
+        /// Adds a combo of row conditions to the header; choosing one lists the grid again.
+        /// </summary>
+        public OzGridFilterCombo_Expression<T> AddComboExpression(string label, OzGridFilterCombo_Expression<T> combo)
+        {
+            combo.OnFilterChanged += (sender, e) =>
+            {
+                Filter.Start = 0;
+                _grid?.GenerateTable(true);
+            };
+            _grid.Model.FilterForm?.Add(combo);
+            return combo;
+        }
     }
 }

@@ -676,7 +676,7 @@ namespace Ozeki
 
         [OzA_Form("DevicePassword" ,
             Label = "Password" ,
-            Type = typeof(OzGPC_PasswordSecure) ,
+            Type = typeof(OzGPC_PasswordBox) ,
             Popup = "This is a 6 digit long password, that is needed to access the device" ,
             GroupBox = "Device number" ,
             TabPage = "General")]

@@ -22,7 +22,7 @@ namespace Ozeki
             {
                 // The home relay is allowed only in ServerAllowed mode. Every other mode disables
                 // it.
-                if (OzFeatureP2PTransport.Config.OperationMode == OzChatNetworkMode.ServerAllowed)
+                if (OzFeatureP2PTransport.Config.OperationMode == OzChatNetworkMode.TcpBased)
                     return false;
                 return true;
             }
@@ -768,7 +768,7 @@ namespace Ozeki
         {
             relays = new List<OzP2PRemoteStation>();
             // Station-specific relays are looked up only when the node may use servers.
-            if (OzFeatureP2PTransport.Config.OperationMode != OzChatNetworkMode.ServerAllowed)
+            if (OzFeatureP2PTransport.Config.OperationMode != OzChatNetworkMode.TcpBased)
                 return;
             foreach (string station in stations)
             {
