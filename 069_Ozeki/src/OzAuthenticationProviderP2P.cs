@@ -42,7 +42,7 @@ namespace Ozeki
             }
             else
             {
-                result = new OzAuthenticationResult(this, session, OzAuthenticationStatus.Fail, errorMessage);
+                result = new OzAuthenticationResult(this, session, OzAuthenticationStatus.UserLogonFailed, errorMessage);
                 CallOnLoginProgress(session, "Login failed: " + errorMessage);
             }
             CallOnAuthenticationResult(result);
@@ -88,7 +88,7 @@ namespace Ozeki
         {
             if (OzFeatureP2PTransport.Config.ChatLoginMode == OzConf_Chat.OzChatLoginMode.Disabled)
             {
-                ret = new OzAuthenticationResult(this, request, OzAuthenticationStatus.Fail, "Chat user logins are disabled.");
+                ret = new OzAuthenticationResult(this, request, OzAuthenticationStatus.UserLogonFailed, "Chat user logins are disabled.");
                 CallOnAuthenticationResult(ret);
                 return false;
             }
@@ -96,14 +96,14 @@ namespace Ozeki
             OzHttpSession session = (request.StateObject as OzHttpSession);
             if (session == null)
             {
-                ret = new OzAuthenticationResult(this, request, OzAuthenticationStatus.Fail, "Chat user logins are only allowed from a webbrowser or the ozeki chat client.");
+                ret = new OzAuthenticationResult(this, request, OzAuthenticationStatus.UserLogonFailed, "Chat user logins are only allowed from a webbrowser or the ozeki chat client.");
                 CallOnAuthenticationResult(ret);
                 return false;
             }
 
-            if ((OzFeatureP2PTransport.Config.ChatLoginMode == OzConf_Chat.OzChatLoginMode.LocalhostOnly) && (!session.IsLocalClient))
+            if ((OzFeatureP2PTransport.Config.ChatLoginMode == OzConf_Chat.OzChatLoginMode.Local) && (!session.IsLocalClient))
             {
-                ret = new OzAuthenticationResult(this, request, OzAuthenticationStatus.Fail, "Chat user logins are not allowed from remote browsers.");
+                ret = new OzAuthenticationResult(this, request, OzAuthenticationStatus.UserLogonFailed, "Chat user logins are not allowed from remote browsers.");
                 CallOnAuthenticationResult(ret);
                 return false;
             }

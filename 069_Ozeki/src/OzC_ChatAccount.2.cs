@@ -396,9 +396,6 @@ namespace Ozeki
             if (e.Item.IsSystemMessage())
                 return;
 
-            if (e.Item.IsWebRTCMessage())
-                return;
-
             OzMessage localMsg = e.Item.Fork();
             localMsg.CreateNewID();
             // Re-addressed for local routing: this connection becomes the sender and the remote

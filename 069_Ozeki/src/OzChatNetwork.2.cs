@@ -114,12 +114,12 @@ namespace Ozeki
         /// </summary>
         private void callOnNetworkConnection_Established(string domainOrServer)
         {
-            OnNetworkConnection_Established.Raise(this, new(domainOrServer));
+            OnNetworkConnection_Established.Raise(this, new OzEventArgs<string>(domainOrServer));
         }
 
         private void callOnNetworkConnection_Lost(string domainOrServer, string errorMessage)
         {
-            OnNetworkConnection_Lost.Raise(this, new(domainOrServer, errorMessage));
+            OnNetworkConnection_Lost.Raise(this, new OzEventArgs<string, string>(domainOrServer, errorMessage));
         }
 
         private void initChatClients()

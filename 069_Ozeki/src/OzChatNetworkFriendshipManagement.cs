@@ -18,7 +18,7 @@ namespace Ozeki
 
             availability = new OzAvailability(friend);
             // Any state other than Online counts as disconnected.
-            if (user.Availability == OzChatUserAvailabilty.Online) {
+            if (user.Availability == OzChatUserAvailabilty.Available) {
                 availability.SetConnected();
             }
             else {
@@ -103,7 +103,7 @@ namespace Ozeki
             }
 
             // To Friend
-            if (e.Item2.Availability == OzChatUserAvailabilty.Online) {
+            if (e.Item2.Availability == OzChatUserAvailabilty.Available) {
                 // The friend object and the availability store are updated separately. Both must
                 // change, or the two views of the friend diverge.
                 f.ConnectionState = OzConnectionState.Connected;
@@ -114,7 +114,7 @@ namespace Ozeki
 
             // To Availability
             var updatedAvailability = new OzAvailability(f);
-            if (e.Item2.Availability == OzChatUserAvailabilty.Online) {
+            if (e.Item2.Availability == OzChatUserAvailabilty.Available) {
                 updatedAvailability.SetConnected();
             }
             else {

@@ -325,7 +325,7 @@ namespace Ozeki
             string convID = OzConversation.CreateID(message);
 
             string uploadDir = Path.Combine(OzConversation.ConversationUploadsDir, convID);
-            string newFilePath = ZenbeNex.UniqueFileNameFirstPossible(uploadDir, niceName);
+            string newFilePath = OzHttpRequestFilterFileUpload.UniqueFileNameFirstPossible(Path.Combine(uploadDir, niceName));
             try {
                 // NiceName comes from the remote message. Both the folder and the final path must
                 // resolve inside the uploads root, or the file is refused.

@@ -306,7 +306,7 @@ namespace Ozeki
 
 
             OzChatConversation convSimple;
-            if (!client.ConversationOpen(chatClientUser, chatFriend, out convSimple, out errorMessage))
+            if (!client.ConversationOpenWithFriend(chatClientUser, chatFriend, out convSimple, out errorMessage))
             {
                 OzLogger.Log(account.LogSource, LogLevel.Error, "Cannot open conversation. " + errorMessage);
                 return false;
@@ -314,7 +314,7 @@ namespace Ozeki
 
             // This failure is not logged, unlike the steps before it. The caller only receives
             // errorMessage.
-            if (!client.ConversationViewed(chatClientUser, convSimple, out errorMessage))
+            if (!client.ConversationView(chatClientUser, convSimple.ConversationID, out errorMessage))
             {
                 return false;
             }
@@ -489,7 +489,7 @@ namespace Ozeki
 
                 // A unique name is chosen in the conversation directory, so an earlier file with
                 // the same name is kept.
-                destFilePath = ZenbeNex.UniqueFileNameFirstPossible(convDirPath, fileName);
+                destFilePath = OzHttpRequestFilterFileUpload.UniqueFileNameFirstPossible(Path.Combine(convDirPath, fileName));
 
                 // The final path is checked again after the unique name is chosen, so it cannot
                 // resolve outside the conversation directory.
@@ -701,7 +701,7 @@ namespace Ozeki
 
             // The conversation is cleared on the server first, and only then is the clear marker
             // message sent. If the clear fails, the friend is not notified.
-            if (!client.ConversationClear(chatClientUser, conversationSimple, setDatabaseDateCleared: true, errorMessage: out errorMessage))
+            if (!client.ConversationClear(chatClientUser, conversationSimple.ConversationID, out errorMessage))
             {
                 return false;
             }
@@ -714,7 +714,7 @@ namespace Ozeki
             // for people to read.
             clearRequestMessage.AddTag("Clear", "");
 
-            return client.ConversationAddMessage(chatClientUser, conversationSimple, clearRequestMessage, out errorMessage);
+            return client.ConversationAddMessage(chatClientUser, conversationSimple.ConversationID, clearRequestMessage, out errorMessage);
         }
 
         public override bool SynchronizeConversations(OzChatAccount account, out string errorMessage)
@@ -728,7 +728,7 @@ namespace Ozeki
                 return false;
             }
 
-            return client.SynchronizeConversations(chatClientUser, out errorMessage);
+            return client.SynchronizeConversations(chatClientUser, out _, out errorMessage);
         }
 
         /// <summary>
@@ -755,7 +755,7 @@ namespace Ozeki
                 return false;
             }
 
-            if (!client.ConversationOpen(chatClientUser, chatFriend, out conversation, out errorMessage))
+            if (!client.ConversationOpenWithFriend(chatClientUser, chatFriend, out conversation, out errorMessage))
             {
                 errorMessage = "Cannot open conversation. " + errorMessage;
                 return false;
@@ -816,7 +816,7 @@ namespace Ozeki
             }
 
             OzChatConversation conversationSimple;
-            if (!client.ConversationOpen(chatClientUser, chatFriend, out conversationSimple, out errorMessage))
+            if (!client.ConversationOpenWithFriend(chatClientUser, chatFriend, out conversationSimple, out errorMessage))
             {
                 errorMessage = "Cannot open conversation. " + errorMessage;
                 return false;
@@ -824,13 +824,13 @@ namespace Ozeki
 
             // The reset must happen before the sync so the conversation is rebuilt from the server
             // rather than merged with local state.
-            if (!client.ResetConversation(conversationSimple, chatClientUser, out errorMessage))
+            if (!client.ResetConversation(chatClientUser, conversationSimple.ConversationID, out errorMessage))
             {
                 errorMessage = "Cannot reset conversation. " + errorMessage;
                 return false;
             }
 
-            return client.SynchronizeConversations(chatClientUser, out errorMessage);
+            return client.SynchronizeConversations(chatClientUser, out _, out errorMessage);
         }
 
         public override void SendMessage(OzChatAccount account, OzFriend friend, OzMessage msg)
@@ -897,7 +897,7 @@ namespace Ozeki
                 prepareFileMessage(ref fwdMsg);
             }
 
-            if (!client.ConversationAddMessage(chatClientUser, conversationSimple, fwdMsg, out errorMessage))
+            if (!client.ConversationAddMessage(chatClientUser, conversationSimple.ConversationID, fwdMsg, out errorMessage))
             {
                 OzLogger.Log(account.LogSource, LogLevel.Error, "Cannot add message to conversation. " + errorMessage);
                 return false;
@@ -966,10 +966,10 @@ namespace Ozeki
                 return false;
             }
 
-            List<OzChatUser> allUsers;
+            OzChatUser[] allUsers;
             // The cache is bypassed so the server refreshes the friend data in the client. The
             // list returned here is not used afterwards.
-            if (!client.FriendList(chatClientUser, out allUsers, out errorMessage, useLastCachedSetIfPossible: false))
+            if (!client.FriendList(chatClientUser, out allUsers, out errorMessage))
             {
                 return false;
             }
@@ -1078,7 +1078,7 @@ namespace Ozeki
             }
 
             // The server call must succeed before local availability is marked connected.
-            if (!client.GoAvailable(chatClientUser, out errorMessage, clTPMine: false))
+            if (!client.GoAvailable(chatClientUser, out errorMessage))
             {
                 return false;
             }
@@ -1183,7 +1183,7 @@ namespace Ozeki
 
             //Try to login
             account.StateObjects.AddOrUpdate(ChatClientUser, user, (string key, object oldvalue) => user);
-            if (!client.Login(user, out errorMessage, isTPMine: false))
+            if (!client.Login(user, out errorMessage))
             {
                 // Registration is only attempted for a "User not found" error. Any other login
                 // error is returned as it is.
@@ -1206,7 +1206,7 @@ namespace Ozeki
                 }
 
                 //Try to login again
-                if (!client.Login(user, out errorMessage, isTPMine: false))
+                if (!client.Login(user, out errorMessage))
                 {
                     return false;
                 }

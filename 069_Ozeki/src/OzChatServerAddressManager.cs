@@ -22,7 +22,7 @@ namespace Ozeki
         private OzChatServerAddressManager()
         {
             this.Name = "ChatServerAddresss";
-            OzDefaultItemManagerList.SetDefaultItemManager(typeof(OzChatServerAddress), this, throwExceptionIfAlreadyExists:true);
+            OzDefaultItemManagerList.SetDefaultItemManager(typeof(OzChatServerAddress), this);
         }
 
         /// <summary>

@@ -9,7 +9,7 @@ namespace Ozeki
     /// </summary>
     public enum OzChatOperationModeType
     {
-        None,
+        Off,
         Client,
         Server
     }
@@ -47,7 +47,11 @@ namespace Ozeki
         IsReplaced = Modified,
         IsTextModified = Modified,
         IsDeleted = Deleted,
-        IsHighlighted = Highlighted
+        IsHighlighted = Highlighted,
+        IsSubmitted = Submitted,
+        IsDeliveredToParticipant = Delivered,
+        IsViewed = Viewed,
+        IsFailed = SubmitFailed
     }
 
     /// <summary>

@@ -950,7 +950,7 @@ namespace Ozeki
                 return;
             }
 
-            OzConversationManagerLocal.Instance.CallOnSendMessage(this, msg, toRecipientsOnly);
+            OzConversationManagerLocal.Instance.SendMessageToP2PNetwork(this, msg, toRecipientsOnly);
         }
 
         /* Modifications */
@@ -1623,7 +1623,6 @@ namespace Ozeki
                 _participants = null;
             }
 
-            OzHttpRequestFilterStaticContent.UnregisterAllContent(this);
         }
     }
 }

@@ -13,6 +13,11 @@ namespace Ozeki
 
         String _conversationID;
 
+        public OzConversationMessageManager(string conversationID)
+        {
+            _conversationID = conversationID;
+        }
+
         /// <summary>
         /// StoredName takes priority over HASHFILENAME, and only one of them is deleted. Non-file
         /// messages, and file messages with neither key, are removed without touching disk. The

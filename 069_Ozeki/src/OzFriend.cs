@@ -115,8 +115,8 @@ namespace Ozeki
         private void setupConnectionManagement()
         {
             _connectionState = OzConnectionState.Disconnected;
-            DesiredConnectionState = OzDesiredConnectionState.Disconnect;
-            ConnectionMode = OzConnectionMode.KeepAlive;
+            DesiredConnectionState = OzDesiredConnectionState.Disconnected;
+            ConnectionMode = OzConnectionMode.ConnectionOriented;
             Enabled = OzEnabledType.Enabled;
         }
         public OzEnabledType Enabled { get; set; }
@@ -151,16 +151,16 @@ namespace Ozeki
             ConnectionStateInfo = _connectionState.GetString;
             switch (_connectionState.Get)
             {
-                case OzConnectionStateBase.Connecting:
+                case OzConnectionState.Connecting:
                     CallOnConnecting();
                     break;
-                case OzConnectionStateBase.Connected:
+                case OzConnectionState.Connected:
                     CallOnConnected();
                     break;
-                case OzConnectionStateBase.Disconnecting:
+                case OzConnectionState.Disconnecting:
                     CallOnDisconnecting();
                     break;
-                case OzConnectionStateBase.Disconnected:
+                case OzConnectionState.Disconnected:
                     CallOnDisconnected();
                     break;
             }

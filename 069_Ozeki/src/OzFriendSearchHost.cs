@@ -13,6 +13,7 @@ namespace Ozeki
 
         public OzSearchProvider_Simple SimpleSearch;
         public OzSearchProvider_Local LocalSearch;
+        public OzSearchProvider_Domain DomainSearch;
 
         Dictionary<string, List<OzSearchResult>> searchRequests;
         Dictionary<string, DateTime> searchRequestIssued;
@@ -40,6 +41,11 @@ namespace Ozeki
             LocalSearch.SetChatAccount(_chatAccount);
             LocalSearch.OnSearchResultReceived += DomainSearch_OnSearchResultReceived;
             _searchProviders.Add(LocalSearch);
+
+            DomainSearch = new OzSearchProvider_Domain();
+            DomainSearch.SetChatAccount(_chatAccount);
+            DomainSearch.OnSearchResultReceived += DomainSearch_OnSearchResultReceived;
+            _searchProviders.Add(DomainSearch);
         }
 
         void createSearchResponseRegistry()

@@ -123,16 +123,16 @@ namespace Ozeki
             // Any state not listed leaves the current color unchanged.
             switch (state.Get)
             {
-                case OzConnectionStateCASE.Connected:
+                case OzConnectionState.Connected:
                     ChangeColor(OzColor.Green, true);
                     break;
 
-                case OzConnectionStateCASE.Disconnected:
+                case OzConnectionState.Disconnected:
                     ChangeColor(OzColor.Red, true);
                     break;
 
-                case OzConnectionStateCASE.Connecting:
-                case OzConnectionStateCASE.Disconnecting:
+                case OzConnectionState.Connecting:
+                case OzConnectionState.Disconnecting:
                     ChangeColor(OzColor.Yellow, true);
                     break;
 

@@ -6,7 +6,7 @@ namespace Ozeki {
 
             // Unknown categories get no icon, so the row then holds only the device name label.
             if (description.HardwareCategory != OzHardwareCategory.Unknown)
-                Add(new OzGPC_EnumIcon(description.HardwareCategory));
+                Add(new OzGPC_LabelEnum(description.HardwareCategory));
 
             Add(new OzGPC_Label(description.DeviceName));
         }

@@ -66,7 +66,7 @@ namespace Ozeki {
 		/// </summary>
 		public override void Dispose() {
 			if (base.IsDisposed) return;
-			lock(OzGPC_Binder.SYNC) {
+			lock(SYNC) {
 				if (base.IsDisposed) return;
 				
 				if (_grid != null) {

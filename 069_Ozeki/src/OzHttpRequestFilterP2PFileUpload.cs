@@ -258,7 +258,9 @@ namespace Ozeki
 				}
 				var dir = Path.GetDirectoryName(path);
 				ZenbeNex.CreateDirIfNe(dir);
-				if(!OzHttpRequestFilterFileUpload.SaveFile(path, context.Request, null, out var error))
+				string error = null;
+				try { OzHttpRequestFilterFileUpload.SaveFile(path, context.Request); } catch (Exception e) { error = e.Message; }
+				if(error != null)
 				{
 					OzLogger.Log(OzFeatureP2PFileExchangeServer.Instance.LogSource, LogLevel.Error, "Upload failed. Reason: " + error + ". Request (" + context.Request.RemoteEndPoint.ToString() + "): " + context.Request.RawUrl.ToString());
 					OzHttpRequestFilterStaticContent.Response_404(context);

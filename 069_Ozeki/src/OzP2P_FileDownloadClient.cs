@@ -99,9 +99,9 @@ namespace Ozeki
                 return null;
             }
 
-            encryptedFilePath = ZenbeNex.UniqueFileNameFirstPossible(encryptedFilePath);
+            encryptedFilePath = OzHttpRequestFilterFileUpload.UniqueFileNameFirstPossible(encryptedFilePath);
 
-            decryptedFilePath = ZenbeNex.UniqueFileNameFirstPossible(decryptedFilePath);
+            decryptedFilePath = OzHttpRequestFilterFileUpload.UniqueFileNameFirstPossible(decryptedFilePath);
             
             List<string> filePaths = new List<string>();
             filePaths.Add(encryptedFilePath);
@@ -283,7 +283,7 @@ namespace Ozeki
             }
             encryptedFilePath = filePaths[0];
             decryptedFilePath = filePaths[1];
-            decryptedFilePath = ZenbeNex.UniqueFileNameFirstPossible(decryptedFilePath);
+            decryptedFilePath = OzHttpRequestFilterFileUpload.UniqueFileNameFirstPossible(decryptedFilePath);
             string downloadDir = Path.GetDirectoryName(decryptedFilePath);
             string errorDetails;
             if (!ZenbeNex.CreateDirIfNe(downloadDir, out errorDetails))

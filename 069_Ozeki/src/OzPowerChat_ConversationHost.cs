@@ -129,7 +129,7 @@ namespace Ozeki
         {
             OzDeliveryReport report = new OzDeliveryReport();
             report.DeliveryDate = task.Message.ReceivedDate;
-            report.DeliveryStatus = OzDeliveryReport.DeliveryStatusType.Submitted;
+            report.DeliveryStatus = OzDeliveryReport.DeliveryStatusType.Pending;
             report.DeliveredToConnection = task.Message.ToConnection;
             report.DeliveredToAddress = task.Message.ToAddress;
             report.DeliveredToStation = OzFeatureMyComputer.StationID;

@@ -55,7 +55,7 @@ namespace Ozeki
 			// To launch into U to U routing...
 			//
 			var account = C.PowerHost.GetPower<OzPowerAccount>().Account;
-			account.processFromUser_ChatMessage(PDU, process_locally_additionally: false);
+			account.processFromUser_ChatMessage(PDU, forwardToLocal: false);
 
 			// Remove task
 			return true;

@@ -387,7 +387,7 @@ namespace Ozeki
         /// </summary>
         private void Instance_OnAvailabilityUpdated(object sender, OzEventArgs<OzAvailability> e)
         {
-            if (e.Item.ConnectionState != OzAvailability.OzAvailabilityUserState.OnLine)
+            if (e.Item.ConnectionState != OzConnectionState.Connected)
                 return;
 
             if (C.Msg.Qm == null)

@@ -28,7 +28,7 @@ namespace Ozeki
             // Captures ID when the tab is built, so the list shows devices for the owning
             // connection only.
             Expression<Func<OzAvailability, bool>> filter = x => x.ConnectionID == ID;
-            var v = new OzGPC_ItemManagerView<OzAvailability>(OzAvailabilityManagerOfClient.Instance, filter);
+            var v = new OzGPC_ItemManagerView<OzAvailability>(OzAvailabilityManagerOfClient.Instance, filter, null);
             return new OzProvidedTabPage("Devices", v, "", OzVisibility.AdminOnly, "OzBlueControlButton OzControlButton", false);
         }
     }

@@ -45,7 +45,7 @@ namespace Ozeki {
         public static void FindFriends_LocalFriends(string SearchQuery, List<OzFriend> result)
         {
             
-            var cs = OzConnectionManager.Instance.Select().Where(x => x.Domain == "localhost" && x.ID != "admin@localhost" && x.GetVisiblity() == OzFriendship.EV_ShowToAll && x.IsReadyForFriendship()).Query();
+            var cs = OzConnectionManager.Instance.Select().Where(x => x.Domain == "localhost" && x.ID != "admin@localhost" && x.GetVisiblity() == OzVisibility.Visible && x.IsReadyForFriendship()).Query();
             if (cs.Count == 0)
                 return;
 

@@ -31,7 +31,7 @@ namespace Ozeki
                 string desc = "View friendships";
                 var friend = _friend;
                 Expression<Func<OzFriendship, bool>> filter = x => x.MatchesAddressedFriend(friend);
-                var p = OzFriendshipManagerOfClient.Instance.Admin(filter);
+                var p = OzFriendshipManagerOfClient.Instance.Admin(OzAdminType.GridWithForm, filter);
                 AddNode(CreatePanelNode(name, desc, "OzP2PUserFriendship.svg", p));
             }
             catch (Exception ex) {

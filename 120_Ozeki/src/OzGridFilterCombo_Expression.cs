@@ -37,7 +37,7 @@ namespace Ozeki
         /// <summary>
         /// Puts the condition of the chosen option into the item filter in place of the previous one.
         /// </summary>
-        protected void OnFilterMethod()
+        protected virtual void OnFilterMethod()
         {
             if (_applied != null)
                 _filter.Remove(_applied);

@@ -13,6 +13,8 @@ namespace Ozeki
         public string ModelName { get; set; }
         public string HardwareID { get; set; }
         public OzHardwareCategory HardwareCategory { get; set; }
+        public string IP { get; set; }
+        public string PublicIP { get; set; }
 
         /// <summary>
         /// This computer.
@@ -27,7 +29,9 @@ namespace Ozeki
                 DeviceNameFriendly = OzFeatureMyComputer.Instance.DeviceNameFriendly,
                 ModelName = helper?.GetModelName() ?? string.Empty,
                 HardwareID = OzFeatureMyComputer.HardwareID,
-                HardwareCategory = helper?.GetDeviceType() ?? OzHardwareCategory.Unknown
+                HardwareCategory = helper?.GetDeviceType() ?? OzHardwareCategory.Unknown,
+                IP = OzFeatureMyComputer.Instance.IPAddress,
+                PublicIP = OzFeatureMyComputer.Instance.PublicIPAddress
             };
         }
     }

@@ -552,6 +552,24 @@ namespace Ozeki
         }
 
         /// <summary>
+        /// Signs the text (as ASCII, RSA SHA-384 PKCS#1, the form IsSignatureValid checks) with the
+        /// private key of the certificate into Signature; false when it has none.
+        /// </summary>
+        public bool Sign(System.Security.Cryptography.X509Certificates.X509Certificate2 certificate)
+        {
+            if (certificate == null)
+                return false;
+            using (var rsa = System.Security.Cryptography.X509Certificates.RSACertificateExtensions.GetRSAPrivateKey(certificate))
+            {
+                if (rsa == null)
+                    return false;
+                byte[] signature = rsa.SignData(new ASCIIEncoding().GetBytes(Text ?? ""), System.Security.Cryptography.HashAlgorithmName.SHA384, System.Security.Cryptography.RSASignaturePadding.Pkcs1);
+                Signature = Convert.ToBase64String(signature);
+                return true;
+            }
+        }
+
+        /// <summary>
         /// Whether Signature was made over the text (as Sign makes it) with the key of the
         /// certificate. No certificate or no signature is not valid.
         /// </summary>

@@ -639,7 +639,7 @@ namespace Ozeki
             string postDataCallBack = postData.ToString();
             string serverResponse = string.Empty;
 
-            if (!OzHttpClient.HttpDownload(address, HTTPRequestMethod.POST, postDataCallBack, out serverResponse, out string exceptionMessage))
+            if (!OzHttpClient.HttpDownload(address, HTTPRequestMethod.POST, out serverResponse, out string exceptionMessage, postDataCallBack))
             {
                 logMessage = "Failed to communicate with DNS server at: " + address + ". Error details: " + exceptionMessage;
                 logBuilder.Append(logMessage);

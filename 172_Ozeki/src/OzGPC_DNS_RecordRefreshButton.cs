@@ -16,7 +16,7 @@ namespace Ozeki
             // The download cache is cleared first, otherwise the lookup could be answered from the
             // cache instead of fetching fresh.
             OzChatDNSClient.Instance.ClearDNSDownloadCache();
-            OzChatDNSClient.Instance.LookupDNSRecord(_domain);
+            OzChatDNSClient.Instance.LookupDNSRecord(_domain, false);
             return OzEventPropagation.Kill;
         }
 	}

@@ -14,5 +14,13 @@ namespace Ozeki
             context.Response.ContentLength64 = 0;
             context.Response.Close();
         }
+
+        /// <summary>
+        /// Ends the request with 200 and an empty body.
+        /// </summary>
+        public static void WriteEmptyResponse(IOzHttpListenerContext context)
+        {
+            WriteEmptyResponse(200, context);
+        }
     }
 }
