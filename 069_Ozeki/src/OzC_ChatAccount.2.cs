@@ -13,7 +13,7 @@ namespace Ozeki
         DescriptionTitle = "Chat connections",
         Order = -895)]
     [OzA_Icon("OzIcon_social_media/030-website-1.svg")]
-    public class OzC_ChatAccount : OzC, IOzSMSNetConnection, IOzMonitored, IOzDisplayName, IOzChatAccount
+    public partial class OzC_ChatAccount : OzC, IOzSMSNetConnection, IOzMonitored, IOzDisplayName, IOzChatAccount
     {
         public override string CreateName(Type t)
         {
@@ -394,9 +394,6 @@ namespace Ozeki
                 return;
 
             if (e.Item.IsSystemMessage())
-                return;
-
-            if (e.Item.IsWebRTCMessage())
                 return;
 
             OzMessage localMsg = e.Item.Fork();

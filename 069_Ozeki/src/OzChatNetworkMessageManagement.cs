@@ -325,7 +325,7 @@ namespace Ozeki
             string convID = OzConversation.CreateID(message);
 
             string uploadDir = Path.Combine(OzConversation.ConversationUploadsDir, convID);
-            string newFilePath = ZenbeNex.UniqueFileNameFirstPossible(uploadDir, niceName);
+            string newFilePath = OzHttpRequestFilterFileUpload.UniqueFileNameFirstPossible(Path.Combine(uploadDir, niceName));
             try {
                 // NiceName comes from the remote message. Both the folder and the final path must
                 // resolve inside the uploads root, or the file is refused.
@@ -568,20 +568,6 @@ namespace Ozeki
 
             msg = forked;
             msg.Text = sysMsg.Encode();
-        }
-
-        public bool NotifySenderAboutViewedConversation(OzChatAccount account, OzConversation conversation, out string errorMessage)
-        {
-            if (!getChatClientAndUser(account, out OzChatClientSimple client, out OzChatUser user, out errorMessage)) {
-                return false;
-            }
-
-            string convID = CyneTraStrings.GetUsername(conversation.ConnectionID);
-            if (!client.ConversationView(user, convID, out errorMessage)) {
-                return false;
-            }
-
-            return true;
         }
     }
 }

@@ -8,10 +8,15 @@ namespace Ozeki
     /// Message store for one conversation. Removing a file message also deletes its upload from
     /// that conversation's uploads folder.
     /// </summary>
-    public class OzConversationMessageManager : OzItemManagerOrderedByProperty<OzMessage>
+    public class OzConversationMessageManager : OzItemManagerOrdered<OzMessage>
     {
 
         String _conversationID;
+
+        public OzConversationMessageManager(string conversationID)
+        {
+            _conversationID = conversationID;
+        }
 
         /// <summary>
         /// StoredName takes priority over HASHFILENAME, and only one of them is deleted. Non-file
