@@ -3,10 +3,10 @@ using System;
 namespace Ozeki;
 
 /// <summary>
-/// Picture or video size in pixels; the default value (0 x 0) means "not set".
+/// Picture or video size in pixels; a null resolution means "not set".
 /// </summary>
 [Serializable]
-public struct OzResolution : IEquatable<OzResolution>
+public class OzResolution : IEquatable<OzResolution>
 {
 	public OzResolution(int width, int height)
 	{
@@ -37,15 +37,15 @@ public struct OzResolution : IEquatable<OzResolution>
 		return Math.Abs(first.GetPixels() - pixels) <= Math.Abs(second.GetPixels() - pixels) ? first : second;
 	}
 
-	public bool Equals(OzResolution other) => Width == other.Width && Height == other.Height;
+	public bool Equals(OzResolution other) => other is not null && Width == other.Width && Height == other.Height;
 
 	public override bool Equals(object obj) => obj is OzResolution r && Equals(r);
 
 	public override int GetHashCode() => HashCode.Combine(Width, Height);
 
-	public static bool operator ==(OzResolution a, OzResolution b) => a.Equals(b);
+	public static bool operator ==(OzResolution a, OzResolution b) => a is null ? b is null : a.Equals(b);
 
-	public static bool operator !=(OzResolution a, OzResolution b) => !a.Equals(b);
+	public static bool operator !=(OzResolution a, OzResolution b) => !(a == b);
 
 	public override string ToString() => Width + "x" + Height;
 }

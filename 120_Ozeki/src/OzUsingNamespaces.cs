@@ -1,7 +1,8 @@
 // Namespaces that files of the program name in their using lines but that hold no type: the
 // types they once held are in the namespace Ozeki itself. Declaring them lets those using lines
 // compile. (Ozeki.Math is not declared: inside Ozeki it would hide System.Math; nor is any
-// Ozeki.Common.Ozeki.*: inside Ozeki.Common it would hide every Ozeki.* name.)
+// Ozeki.Common.Ozeki.*: inside Ozeki.Common it would hide every Ozeki.* name; nor Ozeki.Common.Common:
+// the media code names Common.Logger, Common.H264Sps from inside Ozeki.Common.)
 namespace Ozeki.A.SystemFrameworks.Pace.Plain.Html { }
 namespace Ozeki.Admin { }
 namespace Ozeki.Admin.Components { }
@@ -20,7 +21,6 @@ namespace Ozeki.BasicControls { }
 namespace Ozeki.CameraGUI { }
 namespace Ozeki.Charts { }
 namespace Ozeki.Common.Canvas { }
-namespace Ozeki.Common.Common { }
 namespace Ozeki.Common.Platform.Windows { }
 namespace Ozeki.Core.Common { }
 namespace Ozeki.Core.General { }

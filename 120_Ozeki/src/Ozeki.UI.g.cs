@@ -1,5 +1,4 @@
 using Ozeki.Common;
-using Ozeki.Common.Common;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -205,7 +205,7 @@ namespace Ozeki.Common
         public static void HardwareInfo()
         {
             // Both writes use code 2, which falls in the always-logged SDK range.
-            WriteMessage(LogType.HardwareInfo, LogLevel.Debug, 2, CommonOS.GetOsVersion(showOnlyHandledOs: false));
+            WriteMessage(LogType.HardwareInfo, LogLevel.Debug, 2, CommonOS.GetOsVersion(false));
             WriteMessage(LogType.HardwareInfo, LogLevel.Info, 2, System.DateTime.Now.ToString());
         }
     }

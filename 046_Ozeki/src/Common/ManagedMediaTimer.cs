@@ -12,7 +12,7 @@ namespace Ozeki.Common
         /// System.Timers.Timer raises Elapsed on thread-pool threads, so ticks can overlap when a
         /// handler runs longer than Period.
         /// </summary>
-        private Timer timer;
+        private System.Timers.Timer timer;
 
         /// <summary>
         /// Tick delay in ms
