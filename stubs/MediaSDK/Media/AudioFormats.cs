@@ -14,7 +14,7 @@ namespace Ozeki.Media
 
     public enum AudioConverterType { DMO, ACM, Speex }
 
-    public enum MediaType { Audio, Video }
+    public enum MediaType { Audio = 0, Video = 1, AUDIO = 0, VIDEO = 1 }
 
     public enum AudioCodec { PCM = 1, PCMALaw = 6, PCMULaw = 7 }
 
@@ -35,13 +35,24 @@ namespace Ozeki.Media
             AudioCodecType = codecType;
         }
 
+        public AudioFormat(int sampleRate, int channels, int bitRate, int packetizationTime, AudioType codecType, int audioCodecBitrate, string mpeg4_aac_conf)
+            : this(sampleRate, channels, bitRate, packetizationTime)
+        {
+            AudioCodecType = codecType;
+            AudioCodecBitrate = audioCodecBitrate;
+            this.mpeg4_aac_conf = mpeg4_aac_conf;
+        }
+
         public AudioType AudioCodecType { get; set; }
         public int SampleRate { get; set; }
         public int Channels { get; set; }
         public int BitRate { get; set; }
         public int PacketizationTime { get; set; }
         public int AudioCodecBitrate { get; set; }
-        public byte[] mpeg4_aac_conf { get; set; }
+        public string mpeg4_aac_conf { get; set; }
+
+        /// <summary>Bytes of one packet of PCM in this format.</summary>
+        public int GetByteSize() => SampleRate * Channels * (BitRate / 8) * PacketizationTime / 1000;
 
         public bool Equals(AudioFormat other)
         {
