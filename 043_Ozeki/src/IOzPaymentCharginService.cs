@@ -6,6 +6,6 @@ namespace Ozeki
 	/// </summary>
 	public interface IOzPaymentCharginService
 	{
-		void Charge(OzPayment payment, OzPaymentMethod paymentMethod, out OzPaymentChargeResult paymentResult);
+		void Charge(OzPayment payment, OzPaymentOption paymentMethod, out OzPaymentChargeResult paymentResult);
 	}
 }

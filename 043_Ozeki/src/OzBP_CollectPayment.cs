@@ -48,7 +48,7 @@ namespace Ozeki
             // These are the product's allowed payment types. Null or empty means that every
             // payment method is allowed.
             string[] pom = product.ProductHeader.PaymentOptionTypes;
-            OzPaymentMethod pmethod = GetSelectedPaymentOptionFromCustomer(pom);
+            OzPaymentOption pmethod = GetSelectedPaymentOptionFromCustomer(pom);
             if (pmethod == null)
             {
                 ErrorMessage = "Could not agree on a payment method in order to complete payment";
@@ -64,7 +64,7 @@ namespace Ozeki
             po.Sum = sum;
         }
 
-        private OzPaymentMethod GetSelectedPaymentOptionFromCustomer(string[] availablePaymentOptionsForProduct)
+        private OzPaymentOption GetSelectedPaymentOptionFromCustomer(string[] availablePaymentOptionsForProduct)
         {
             //If no payment methods are defined: all payment methods are available
             if (availablePaymentOptionsForProduct == null || availablePaymentOptionsForProduct.Length == 0)
@@ -76,12 +76,12 @@ namespace Ozeki
         }
 
         /// <summary>
-        /// Returns the type names of every OzPaymentMethod subclass found across the loaded
+        /// Returns the type names of every OzPaymentOption subclass found across the loaded
         /// assemblies.
         /// </summary>
         private string[] listAllPaymentOptions()
         {
-            Type[] pomtypes = OzReflection.FindDerivedTypesInAllAssemblies(typeof(OzPaymentMethod), true);
+            Type[] pomtypes = OzReflection.FindDerivedTypesInAllAssemblies(typeof(OzPaymentOption), true);
             List<string> ltypes = new List<string>();
             foreach (Type t in pomtypes)
             {

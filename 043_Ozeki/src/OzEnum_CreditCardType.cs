@@ -13,6 +13,7 @@ namespace Ozeki
 		/// </summary>
 		[OzA_NiceTypeName("Undefined")]
 		Undefined,
+		Unknown = Undefined,
 		[OzA_NiceTypeName("Visa/Delta/Electron")]
 		Visa,
 		[OzA_NiceTypeName("MasterCard")]

@@ -29,7 +29,7 @@ namespace Ozeki
 		protected override void DoRegisterTypes()
 		{
 			// Payment method entities get their type selector during type registration.
-			OzEntityDescription<OzPaymentMethod>.Get.TypeSelector = typeof(OzGPC_TypeSelector_PaymentMethod);
+			OzEntityDescription<OzPaymentOption>.Get.TypeSelector = typeof(OzGPC_TypeSelector_PaymentOption);
 		}
 
 

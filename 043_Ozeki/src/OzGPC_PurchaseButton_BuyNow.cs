@@ -51,7 +51,7 @@ namespace Ozeki
             p.PriceSent = new OzPrice(_basket.SelectedVariant.PriceCurrency, _basket.PriceValue());
             var cs = OzFeatureBusinessSales.Instance.ChargingService;
             // The first payment method returned is used; First throws when none exist.
-            var pm = OzPaymentMethodManager.Instance.Select().First();
+            var pm = OzPaymentOptionManager.Instance.Select().First();
             OzPaymentChargeResult r;
             cs.Charge(p, pm,out r);
             messageForCustomer = r.StatusMessageForCustomer;

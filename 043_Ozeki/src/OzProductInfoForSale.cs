@@ -32,6 +32,11 @@ namespace Ozeki
         public string PriceUnit;
         [DataMember]
         /// <summary>
+        /// The page where the product can be bought.
+        /// </summary>
+        public string PurchasePageURL;
+        [DataMember]
+        /// <summary>
         /// A URL of a web site where more detailed information exists.
         /// </summary>
         public string DetailsPageURL;

@@ -19,7 +19,7 @@ namespace Ozeki
 	public class OzSalesMessage_PaymentMethod_Add : OzSalesMessage
 	{
 		[DataMember]
-		OzPaymentMethod PaymentMethod;
+		OzPaymentOption PaymentMethod;
 	}
 	[DataContract(Name = "OzSalesMessage_PaymentMethod_Delete", Namespace = "Ozeki")]
 	public class OzSalesMessage_PaymentMethod_Delete : OzSalesMessage

@@ -17,6 +17,7 @@ namespace Ozeki
     {
         None,
         Immediate,
-        Later
+        Later,
+        AtLeastOneResponseIsRequired
     }
 }

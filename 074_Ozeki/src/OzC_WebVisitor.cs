@@ -117,7 +117,7 @@ namespace Ozeki
 		private OzProcResult processManagedItemMessage(OzMessage message, OzMessageSystem decodedMessage)
 		{
 			string outCompact;
-			OzGPC_BusinessForm form = new OzGPC_BusinessForm(OzSerialize.Deserialize_Env(decodedMessage.Params["CONTENT"], false, null, out outCompact) as OzManagedItem);
+			OzGPC_BusinessForm form = new OzGPC_BusinessForm(OzSerialize.Deserialize_Env_And_Zip_And_Encrypt(decodedMessage.Params["CONTENT"], false, null, out outCompact) as OzManagedItem);
 			form.OnDataAvailable += new EventHandler<OzAjaxUpdateArgs_WithItem>(Form_OnDataAvailable);
 			form.Message = message;
 
@@ -145,7 +145,7 @@ namespace Ozeki
 
 			// send updated item back to client
 			OzMessage request = form.Message;
-			string content = OzSerialize.Serialize_Env(e.Item, false, null);
+			string content = OzSerialize.Serialize_Env_AndZip_AndEncrypt(e.Item, false, null);
 			OzMessageSystem responseSystem = new OzMessageSystem();
 			responseSystem.Command = OzMessageSystem.CommandType.ManagedItem;
 			responseSystem.Params.TryAdd("CONTENT", content);

@@ -86,7 +86,7 @@ namespace Ozeki
             if (c == null)
                 return null;
 
-            c.PowerHost.CreatePower(typeof(OzPowerBusiness_WebProcedureHost), null);
+            c.PowerHost.CreatePower(typeof(OzPowerBusiness_WebProcedureHost));
             return c;
         }
 

@@ -64,3 +64,30 @@ namespace Ozeki
         }
     }
 }
+
+namespace Ozeki
+{
+    /// <summary>
+    /// An item with powers that also has a Details button in lists and its own details page, as
+    /// OzManagedItemWithDetails has.
+    /// </summary>
+    [DataContract(Name = "OzManagedItemWithPowersAndDetails", Namespace = "Ozeki")]
+    public class OzManagedItemWithPowersAndDetails : OzManagedItemWithPowers
+    {
+        [OzA_List("Details", Type = typeof(OzGPC_Button_Details), Order = 1000, SearchIgnore = true)]
+        public virtual OzManagedItemWithPowersAndDetails ButtonDetails
+        {
+            get { return this; }
+        }
+
+        public override OzGPC GPC_Details_Main(OzHttpRequestParams r)
+        {
+            return new OzGPC_EntityDetails(r, this);
+        }
+
+        public override string GetURL()
+        {
+            return EntityDescription.DetailsPageName + "&" + IDRequestString();
+        }
+    }
+}

@@ -4,7 +4,16 @@ namespace Ozeki
     {
         Sync,
         Async,
-        Unexecutable
+        Unexecutable,
+        /// <summary>
+        /// The task goes on by itself and reports its end through CallOnTaskCompleted/CallOnTaskFailed.
+        /// </summary>
+        DelayedExecution,
+        /// <summary>
+        /// The task finished within its DoExecute.
+        /// </summary>
+        Completed,
+        Done = Completed
     }
     /// <summary>
     /// Values are fixed explicitly, so a zeroed field reads as ExecutionResultNotAvailable.
@@ -27,7 +36,8 @@ namespace Ozeki
         /// <summary>
         /// Execution finished with failure.
         /// </summary>
-        ExecutionFailed = 3
+        ExecutionFailed = 3,
+        Failed = ExecutionFailed
     }
 
     /// <summary>

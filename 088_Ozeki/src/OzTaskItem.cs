@@ -1,3 +1,5 @@
+using System;
+using System.Collections.Generic;
 using System.Runtime.Serialization;
 
 namespace Ozeki
@@ -24,6 +26,52 @@ namespace Ozeki
         {
             return EntityDescription.Description;
         }
+
+        /// <summary>
+        /// What the task works on; its list hands it over before the task runs.
+        /// </summary>
+        public OzContext Context;
+        public string ErrorMessage;
+        public OzTaskExecutionResult ExecutionResult;
+
+        public event EventHandler OnTaskCompleted;
+        public event EventHandler OnTaskFailed;
+
+        /// <summary>
+        /// The task's own work; a task with nothing to do is completed at once.
+        /// </summary>
+        protected virtual OzTaskExecutionMode DoExecute()
+        {
+            return OzTaskExecutionMode.Completed;
+        }
+
+        /// <summary>
+        /// Runs the task. A task that finished within DoExecute is reported completed (or failed,
+        /// if it set a failed result); a delayed one reports itself later.
+        /// </summary>
+        public OzTaskExecutionMode Execute()
+        {
+            ExecutionResult = OzTaskExecutionResult.ExecutionPending;
+            OzTaskExecutionMode mode = DoExecute();
+            if (mode == OzTaskExecutionMode.Completed)
+            {
+                if (ExecutionResult == OzTaskExecutionResult.Failed) CallOnTaskFailed();
+                else CallOnTaskCompleted();
+            }
+            return mode;
+        }
+
+        protected void CallOnTaskCompleted()
+        {
+            if (ExecutionResult == OzTaskExecutionResult.ExecutionPending) ExecutionResult = OzTaskExecutionResult.ExecutionSuccess;
+            OnTaskCompleted?.Invoke(this, EventArgs.Empty);
+        }
+
+        protected void CallOnTaskFailed()
+        {
+            ExecutionResult = OzTaskExecutionResult.Failed;
+            OnTaskFailed?.Invoke(this, EventArgs.Empty);
+        }
     }
 
     /// <summary>
@@ -32,5 +80,31 @@ namespace Ozeki
     [DataContract(Name = "OzTaskListOf{0}", Namespace = "Ozeki")]
     public class OzTaskList<T> : OzManagedItem where T : OzTask
     {
+        public List<T> Tasks = new List<T>();
+
+        /// <summary>
+        /// Handed to each task as it runs, so later tasks read what earlier ones stored.
+        /// </summary>
+        public OzContext Context = new OzContext();
+
+        /// <summary>
+        /// Runs the tasks in their order: the next starts when the one before has completed
+        /// (at once, or when a delayed one reports); a failed task ends the run.
+        /// </summary>
+        public void Execute()
+        {
+            executeFrom(0);
+        }
+
+        private void executeFrom(int index)
+        {
+            if (index >= Tasks.Count) return;
+            T task = Tasks[index];
+            task.Context = Context;
+            EventHandler completed = null;
+            completed = (s, e) => { task.OnTaskCompleted -= completed; executeFrom(index + 1); };
+            task.OnTaskCompleted += completed;
+            task.Execute();
+        }
     }
 }

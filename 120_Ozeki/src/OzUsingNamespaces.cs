@@ -127,6 +127,7 @@ namespace Ozeki.LockedSQL.Shared { }
 namespace Ozeki.Maintainance { }
 namespace Ozeki.Media { }
 namespace Ozeki.Middleware.Utils.JavaScript { }
+namespace Ozeki.Network.WebRtc { }
 namespace Ozeki.OZappModules { }
 namespace Ozeki.Orih.Structures { }
 namespace Ozeki.OzA_AForm_adds { }
@@ -148,6 +149,7 @@ namespace Ozeki.SDRS { }
 namespace Ozeki.Serialization { }
 namespace Ozeki.Terminal { }
 namespace Ozeki.ThirdParty { }
+namespace Ozeki.Token { }
 namespace Ozeki.UI.Gui { }
 namespace Ozeki.UI.SiteMap { }
 namespace Ozeki.Ui.TaskProcess { }
@@ -161,5 +163,6 @@ namespace Ozeki.WebGUI { }
 namespace Ozeki.WebInterface.GPC.Accessory { }
 namespace Ozeki.WebInterface.GPC.Tools { }
 namespace ObmeLia.Security { }
+namespace OzBase { }
 namespace OzTools { }
 namespace OzekiProjectDefinition { }
