@@ -1,6 +1,6 @@
 namespace Ozeki
 {
-    public class Loader_Business : OzLoader
+    public class Loader_BusinessEngine : OzLoader
     {
         public override void CreateTypes(object context) 
         {
