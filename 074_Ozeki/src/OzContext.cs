@@ -10,6 +10,23 @@ namespace Ozeki
     [DataContract(Name = "OzContext", Namespace = "Ozeki")]
     public class OzContext
     {
-        public Dictionary<string, object> Data = new Dictionary<string, object>();
+        public OzContextData Data = new OzContextData();
+    }
+
+    /// <summary>
+    /// A context's data by name; a name nothing was stored under reads as null.
+    /// </summary>
+    public class OzContextData : Dictionary<string, object>
+    {
+        public new object this[string key]
+        {
+            get
+            {
+                object value;
+                TryGetValue(key, out value);
+                return value;
+            }
+            set { base[key] = value; }
+        }
     }
 }
