@@ -146,6 +146,7 @@ namespace Ozeki
         #region Configuration
 
         [DataMember]
+        [OzA_Form("Config", TabPage = "General")]
         public OzConf_C Config
         {
             get
@@ -934,7 +935,7 @@ namespace Ozeki
 
         public virtual bool IsSubmitReportRequested()
         {
-            return false;
+            return true;
         }
 
         /// <summary>

@@ -106,6 +106,7 @@ namespace Ozeki
             TimeToSend = CreateDate;
             ValidUntil = DateTime.MinValue;
             DeliveryStatus = OzMessageDeliveryStatus.NotYetSubmitted;
+            IsSubmitReportRequested = true;
         }
 
         public OzMessage(string fromConnection, string fromAddress, string toConnection, string toAddress, string text)

@@ -208,6 +208,18 @@ public class ProviderRulesTests
         Assert.Contains("api_key / api_secret", (string)args[1]);
     }
 
+    [Fact]
+    public void ProviderConnectionFormsHoldTheSettingsOfTheirConfig()
+    {
+        // The create and Configure forms are built from the connection: the settings of its
+        // config (the provider's URL and credentials) are on them.
+        static HashSet<string> Fields(OzC c) => OzPropertyTree.GetPropertyTree4Form(c, new OzGForm_Style()).Select(x => x.FormAttr.Name).ToHashSet();
+
+        Assert.Superset(new HashSet<string> { "Name", "ApiUrl", "Username", "Password" }, Fields(new OzC_GalrotroClient()));
+        Assert.Superset(new HashSet<string> { "Name", "SmsServiceUrl", "AccessTokenUrl", "ConsumerKey", "ConsumerSecret" }, Fields(new OzC_MtnMadapiRestClient()));
+        Assert.Superset(new HashSet<string> { "Name", "SmsServiceUrl", "DataFormat" }, Fields(new OzC_HttpClientRest_ISMSConnection()));
+    }
+
     static List<object> Received(OzP layer)
     {
         var received = new List<object>();
