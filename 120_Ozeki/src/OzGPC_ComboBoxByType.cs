@@ -41,6 +41,21 @@ namespace Ozeki
             Value = value;
         }
 
+        /// <summary>
+        /// The form's property takes the chosen item itself (the properties the combo boxes stand
+        /// for are of the item's type: a database, e-mail or SMS connection ...).
+        /// </summary>
+        public override bool TryParse(OzHttpRequestParams request, object sender, string from, out object to)
+        {
+            to = _manager?.GetItems().FirstOrDefault(x => x != null && x.ID == from);
+            return to != null || base.TryParse(request, sender, from, out to);
+        }
+
+        public override void SetValue(object value)
+        {
+            base.SetValue(value is OzManagedItem item ? item.ID : value);
+        }
+
         public override void IndexB(OzHttpRequestParams r)
         {
             string selected = Value;

@@ -62,6 +62,8 @@ namespace Ozeki
 			var conf = new OzConf_C_GalrotroClient();
 			conf.TelephoneNumber = "+0000000";
 			conf.CreateListener = true;
+			conf.GalrotroConfig = new OzConf_P_Galrotro();
+			conf.SegmentationConfig = new OzConf_P_SAR();
 			Config = conf;
 		}
 

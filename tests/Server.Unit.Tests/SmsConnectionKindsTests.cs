@@ -41,7 +41,9 @@ public class SmsConnectionKindsTests
         var phone = RouteThrough(autoreply);
         OzConnectionManager.Instance.Add(db);
         db.Start();
-        autoreply.ConfigOfImpl.DatabaseConnection = db;
+        // The form's database box gives the chosen connection itself to the config.
+        Assert.True(new OzGPC_ComboBoxDatabase().TryParse(null, null, db.ID, out object chosen));
+        autoreply.ConfigOfImpl.DatabaseConnection = (OzC_Database)chosen;
         autoreply.Disconnect();
         autoreply.Connect();
         try
