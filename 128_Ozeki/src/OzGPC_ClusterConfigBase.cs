@@ -45,9 +45,8 @@ namespace Ozeki
         {
             OzGForm_Style e = new OzGForm_Style();
             e.DisplayStyle = OzFormStyle.FullForm;
-            // With no form buttons, changes are handled through OnModify rather than a submit
-            // button.
-            e.ButtonType = OzButtonSet.None;
+            // The form's Ok raises OnModify, which saves the changes.
+            e.ButtonType = OzButtonSet.Ok;
             OzFormFactory i = new OzFormFactory("");
             _configForm = i.Create(item, e);
             _configForm.OnModify += _formBootup_OnModify;
