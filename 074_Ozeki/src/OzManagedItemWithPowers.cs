@@ -80,6 +80,17 @@ namespace Ozeki
             get { return this; }
         }
 
+        protected override void InitLoadedOrCreated(OzCreateAction createAction)
+        {
+            base.InitLoadedOrCreated(createAction);
+            InitLoadedOrCreated2(createAction);
+        }
+
+        /// <summary>The subclass's own start work, after the powers are set up.</summary>
+        protected virtual void InitLoadedOrCreated2(OzCreateAction createAction)
+        {
+        }
+
         public override OzGPC GPC_Details_Main(OzHttpRequestParams r)
         {
             return new OzGPC_EntityDetails(r, this);
