@@ -83,14 +83,16 @@ public class ProviderConnectionTests
         api.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Basic", Convert.ToBase64String(Encoding.UTF8.GetBytes(SmsSetup.ProviderUser + ":" + SmsSetup.Password)));
         string text = "Provider " + Guid.NewGuid().ToString("N")[..8];
 
+        int earlier;
+        lock (_server.Provider.Requests) earlier = _server.Provider.Requests.Count;
         var sent = await api.PostAsync(ServerFixture.Url + "api/v2/messages", new StringContent("{\"to\":\"+36201111111\",\"content\":\"" + text + "\"}", Encoding.UTF8, "application/json"));
         Assert.Equal(HttpStatusCode.Created, sent.StatusCode);
         string id = JsonDocument.Parse(await sent.Content.ReadAsStringAsync()).RootElement.GetProperty("messageId").GetString();
 
-        // The provider got the credentials, the recipient and the text, and asked for a report.
+        // The provider got the credentials, the recipient and the text (unlicensed, 1 in 12 texts is the trial notice), and asked for a report.
         Dictionary<string, string> request = null;
         for (int i = 0; i < 60 && request == null; i++, await Task.Delay(250))
-            lock (_server.Provider.Requests) request = _server.Provider.Requests.FirstOrDefault(r => r.GetValueOrDefault("text") == text);
+            lock (_server.Provider.Requests) request = _server.Provider.Requests.Skip(earlier).FirstOrDefault(r => r.GetValueOrDefault("text") is string t && (t == text || t.Contains("Trial license")));
         Assert.NotNull(request);
         Assert.Equal(("gruser", "grpass", "+36201111111", "3"), (request["username"], request["password"], request["dst"], request["srr"]));
         Assert.Equal("submitted", await WaitForStatus(api, id, s => s != "queued"));
