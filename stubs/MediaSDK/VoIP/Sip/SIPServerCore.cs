@@ -1,0 +1,388 @@
+// Stand-in for the absent VoIP SDK: the SIP server core over UDP. A registrar with digest
+// authentication (RFC 3261 10, 22) and a stateless proxy (RFC 3261 16.11) that routes
+// INVITE/ACK/BYE/CANCEL between registered contacts; responses go back along the Via headers.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using Ozeki.Network;
+using TransportType = Ozeki.Network.TransportType;
+
+namespace Ozeki.VoIP
+{
+    /// <summary>One binding of an address-of-record to a contact.</summary>
+    public class SIPRegistration
+    {
+        public string User { get; set; }
+        public string AuthName { get; set; }
+        public AddrSpec Contact { get; set; }
+        public TransportInfo Transport { get; set; }
+        public DateTime ExpiresAt { get; set; }
+        public int Expires { get; set; }
+    }
+
+    public class SIPServerCore : IDisposable
+    {
+        readonly List<UdpClient> _sockets = new List<UdpClient>();
+        readonly Dictionary<string, List<SIPRegistration>> _bindings = new Dictionary<string, List<SIPRegistration>>(StringComparer.OrdinalIgnoreCase);
+        readonly Dictionary<string, DateTime> _nonces = new Dictionary<string, DateTime>();
+        readonly SIP3261Parser _parser = new SIP3261Parser();
+        readonly object _sync = new object();
+        Timer _expiryTimer;
+        volatile bool _running;
+
+        public string Realm { get; set; }
+        public AuthenticationScheme Scheme { get; set; }
+
+        /// <summary>Whether a request from this user (REGISTER, INVITE) must carry credentials.</summary>
+        public Func<string, Request, bool> AuthenticationRequired { get; set; }
+        /// <summary>Checks the digest credentials of a request.</summary>
+        public Func<RequestAuthenticationInfo, Request, AuthenticationResult> Authenticate { get; set; }
+        /// <summary>A binding was added or refreshed; false answers 500.</summary>
+        public Func<SIPRegistration, bool> Registered { get; set; }
+        public Action<SIPRegistration> Unregistered { get; set; }
+        public Action<SIPRegistration> RegistrationTimedOut { get; set; }
+        /// <summary>A new INVITE is about to be routed; false answers 403.</summary>
+        public Func<Request, bool> CallRequested { get; set; }
+        /// <summary>A response passed back to the caller (status code, Call-ID).</summary>
+        public Action<Response> ResponseForwarded { get; set; }
+        /// <summary>Sees each message received (true) or sent (false).</summary>
+        public Action<SIPMessage, bool> MessageTrace { get; set; }
+
+        public SIPServerCore()
+        {
+            Realm = "ozeki";
+            Scheme = AuthenticationScheme.MD5;
+        }
+
+        public IList<IPEndPoint> LocalEndPoints
+        {
+            get { lock (_sync) return _sockets.Select(s => (IPEndPoint)s.Client.LocalEndPoint).ToList(); }
+        }
+
+        public void Listen(IPEndPoint endPoint)
+        {
+            var socket = new UdpClient(endPoint);
+            lock (_sync) _sockets.Add(socket);
+            _running = true;
+            if (_expiryTimer == null) _expiryTimer = new Timer(_ => ExpireBindings(), null, 1000, 1000);
+            var t = new Thread(() => ReceiveLoop(socket)) { IsBackground = true, Name = "SIP UDP " + endPoint };
+            t.Start();
+        }
+
+        public void Stop()
+        {
+            _running = false;
+            lock (_sync)
+            {
+                foreach (var s in _sockets) s.Dispose();
+                _sockets.Clear();
+            }
+            if (_expiryTimer != null) { _expiryTimer.Dispose(); _expiryTimer = null; }
+        }
+
+        public void Dispose() { Stop(); }
+
+        void ReceiveLoop(UdpClient socket)
+        {
+            while (_running)
+            {
+                IPEndPoint remote = new IPEndPoint(IPAddress.Any, 0);
+                byte[] data;
+                try { data = socket.Receive(ref remote); }
+                catch (ObjectDisposedException) { return; }
+                catch (SocketException) { if (!_running) return; continue; }
+                try { Handle(Encoding.UTF8.GetString(data), remote, socket); }
+                catch (Exception) { /* a bad datagram is dropped */ }
+            }
+        }
+
+        public List<SIPRegistration> GetBindings(string user)
+        {
+            lock (_sync)
+            {
+                List<SIPRegistration> list;
+                return _bindings.TryGetValue(user, out list) ? list.ToList() : new List<SIPRegistration>();
+            }
+        }
+
+        public List<SIPRegistration> AllBindings
+        {
+            get { lock (_sync) return _bindings.Values.SelectMany(x => x).ToList(); }
+        }
+
+        void Handle(string text, IPEndPoint remote, UdpClient socket)
+        {
+            if (text.Trim().Length == 0) return; // keep-alive
+            var msg = _parser.Parse(text);
+            var local = (IPEndPoint)socket.Client.LocalEndPoint;
+            msg.TransportInfo = new TransportInfo(remote, TransportType.Udp, local);
+            if (MessageTrace != null) MessageTrace(msg, true);
+            var response = msg as Response;
+            if (response != null) { ForwardResponse(response, socket); return; }
+            var request = (Request)msg;
+            MarkReceived(request, remote);
+            switch (request.RequestLine.Method.Type)
+            {
+                case MethodType.Register: HandleRegister(request, socket); break;
+                case MethodType.Invite:
+                case MethodType.Ack:
+                case MethodType.Bye:
+                case MethodType.Cancel:
+                case MethodType.Message:
+                case MethodType.Info:
+                case MethodType.Options:
+                case MethodType.Update:
+                    HandleRouted(request, socket); break;
+                default:
+                    Send(Response.CreateFor(request, 501, "Not Implemented", NewTag()), remote, socket); break;
+            }
+        }
+
+        /// <summary>RFC 3581: the top Via gets received= (and rport=) of where the request really came from.</summary>
+        static void MarkReceived(Request request, IPEndPoint remote)
+        {
+            var vias = request.GetVias();
+            if (vias.Count == 0) return;
+            var top = vias[0];
+            top.SetParam(ViaParamsType.Received, "received", remote.Address.ToString());
+            if (top.FirstViaParam.GetParam(ViaParamsType.RPort) != null) top.SetParam(ViaParamsType.RPort, "rport", remote.Port.ToString());
+            ReplaceVias(request, vias);
+        }
+
+        static void ReplaceVias(SIPMessage msg, List<Via> vias)
+        {
+            int index = msg.Headers.FindIndex(h => h.Key == "Via");
+            msg.RemoveHeader("Via");
+            if (index < 0 || index > msg.Headers.Count) index = 0;
+            msg.Headers.InsertRange(index, vias.Select(v => new KeyValuePair<string, string>("Via", v.ToString())));
+        }
+
+        string NewTag() { return Guid.NewGuid().ToString("N").Substring(0, 10); }
+
+        string NewNonce()
+        {
+            string nonce = DigestAuthentication.CreateNonce();
+            lock (_sync) _nonces[nonce] = DateTime.UtcNow.AddMinutes(5);
+            return nonce;
+        }
+
+        bool NonceValid(string nonce)
+        {
+            lock (_sync)
+            {
+                DateTime until;
+                return nonce != null && _nonces.TryGetValue(nonce, out until) && until > DateTime.UtcNow;
+            }
+        }
+
+        /// <summary>
+        /// Null when the request may go on; else the response to answer: 401/407 with a new challenge
+        /// when credentials are missing or the nonce is unknown, 403 when the check fails.
+        /// </summary>
+        Response CheckCredentials(Request request, string user, bool proxy)
+        {
+            if (AuthenticationRequired != null && !AuthenticationRequired(user, request)) return null;
+            var info = RequestAuthenticationInfo.FromRequest(request);
+            if (info == null || !NonceValid(info.Nonce))
+            {
+                var challenge = Response.CreateFor(request, proxy ? 407 : 401, proxy ? "Proxy Authentication Required" : "Unauthorized", NewTag());
+                challenge.AddHeader(proxy ? "Proxy-Authenticate" : "WWW-Authenticate", DigestAuthentication.CreateChallenge(Realm, NewNonce(), Scheme));
+                return challenge;
+            }
+            var result = Authenticate == null ? new AuthenticationResult(false, "No authentication") : Authenticate(info, request);
+            if (result == null || !result.Success)
+                return Response.CreateFor(request, 403, "Forbidden", NewTag());
+            return null;
+        }
+
+        void HandleRegister(Request request, UdpClient socket)
+        {
+            var remote = request.TransportInfo.RemoteEndPoint;
+            string user = request.To.Address.User;
+            var deny = CheckCredentials(request, user, false);
+            if (deny != null) { Send(deny, remote, socket); return; }
+
+            var info = RequestAuthenticationInfo.FromRequest(request);
+            var contact = request.GetHeader<Contact>();
+            int defaultExpires = request.Expires >= 0 ? request.Expires : 3600;
+            var ok = Response.CreateFor(request, 200, "OK", NewTag());
+            if (contact != null)
+            {
+                foreach (var cp in contact.ContactParam)
+                {
+                    int expires = cp.Expires ?? defaultExpires;
+                    var reg = new SIPRegistration
+                    {
+                        User = user, AuthName = info == null ? user : info.AuthName, Contact = cp.Address,
+                        Transport = request.TransportInfo, Expires = expires, ExpiresAt = DateTime.UtcNow.AddSeconds(expires)
+                    };
+                    if (expires == 0) { RemoveBinding(reg, false); continue; }
+                    AddBinding(reg);
+                    if (Registered != null && !Registered(reg))
+                    {
+                        RemoveBinding(reg, false);
+                        Send(Response.CreateFor(request, 500, "Server Internal Error", NewTag()), remote, socket);
+                        return;
+                    }
+                }
+                if (contact.IsStar)
+                    foreach (var reg in GetBindings(user)) RemoveBinding(reg, false);
+            }
+            foreach (var reg in GetBindings(user))
+                ok.AddHeader("Contact", "<" + reg.Contact + ">;expires=" + Math.Max(0, (int)(reg.ExpiresAt - DateTime.UtcNow).TotalSeconds));
+            Send(ok, remote, socket);
+        }
+
+        void AddBinding(SIPRegistration reg)
+        {
+            lock (_sync)
+            {
+                List<SIPRegistration> list;
+                if (!_bindings.TryGetValue(reg.User, out list)) _bindings[reg.User] = list = new List<SIPRegistration>();
+                list.RemoveAll(r => r.Contact.ToString() == reg.Contact.ToString());
+                list.Add(reg);
+            }
+        }
+
+        void RemoveBinding(SIPRegistration reg, bool timedOut)
+        {
+            SIPRegistration removed = null;
+            lock (_sync)
+            {
+                List<SIPRegistration> list;
+                if (!_bindings.TryGetValue(reg.User, out list)) return;
+                removed = list.FirstOrDefault(r => r.Contact.ToString() == reg.Contact.ToString());
+                if (removed == null) return;
+                list.Remove(removed);
+                if (list.Count == 0) _bindings.Remove(reg.User);
+            }
+            if (timedOut) { if (RegistrationTimedOut != null) RegistrationTimedOut(removed); }
+            else if (Unregistered != null) Unregistered(removed);
+        }
+
+        void ExpireBindings()
+        {
+            foreach (var reg in AllBindings.Where(r => r.ExpiresAt < DateTime.UtcNow)) RemoveBinding(reg, true);
+            lock (_sync)
+                foreach (var n in _nonces.Where(n => n.Value < DateTime.UtcNow).Select(n => n.Key).ToList()) _nonces.Remove(n);
+        }
+
+        bool IsLocal(AddrSpec uri)
+        {
+            var port = uri.Port == 0 ? 5060 : uri.Port;
+            return LocalEndPoints.Any(ep => ep.Port == port);
+        }
+
+        /// <summary>
+        /// Requests for a registered user go to its contact; requests whose URI is not the proxy go to
+        /// that URI (in-dialog ACK/BYE sent through it); OPTIONS to the proxy itself is answered here.
+        /// </summary>
+        void HandleRouted(Request request, UdpClient socket)
+        {
+            var remote = request.TransportInfo.RemoteEndPoint;
+            var type = request.RequestLine.Method.Type;
+            var uri = request.RequestLine.Uri;
+            string target = uri.User;
+            List<SIPRegistration> bindings = string.IsNullOrEmpty(target) ? new List<SIPRegistration>() : GetBindings(target);
+            bool forUs = IsLocal(uri);
+
+            if (type == MethodType.Options && (bindings.Count == 0 && forUs))
+            {
+                var ok = Response.CreateFor(request, 200, "OK", NewTag());
+                ok.AddHeader("Allow", "INVITE, ACK, BYE, CANCEL, OPTIONS, REGISTER, MESSAGE, INFO");
+                Send(ok, remote, socket);
+                return;
+            }
+            if (type == MethodType.Invite && request.To.Tag == null)
+            {
+                var deny = CheckCredentials(request, request.From.Address.User, true);
+                if (deny != null) { Send(deny, remote, socket); return; }
+                if (CallRequested != null && !CallRequested(request)) { Send(Response.CreateFor(request, 403, "Forbidden", NewTag()), remote, socket); return; }
+            }
+
+            AddrSpec next;
+            if (bindings.Count > 0) next = bindings[bindings.Count - 1].Contact;
+            else if (!forUs) next = uri;
+            else
+            {
+                if (type != MethodType.Ack) Send(Response.CreateFor(request, 404, "Not Found", NewTag()), remote, socket);
+                return;
+            }
+
+            int maxForwards;
+            if (!int.TryParse(request.GetHeaderValue("Max-Forwards"), out maxForwards)) maxForwards = 70;
+            if (maxForwards <= 0) { if (type != MethodType.Ack) Send(Response.CreateFor(request, 483, "Too Many Hops", NewTag()), remote, socket); return; }
+            request.SetHeader("Max-Forwards", (maxForwards - 1).ToString());
+            request.RequestLine.Uri = next;
+
+            var vias = request.GetVias();
+            var local = (IPEndPoint)socket.Client.LocalEndPoint;
+            var dest = Resolve(next);
+            var sentBy = LocalAddressFor(dest, local);
+            // The branch is derived from the incoming one, so a CANCEL or ACK gets the branch of its INVITE.
+            string incomingBranch = vias.Count > 0 ? vias[0].Branch ?? "" : "";
+            string key = incomingBranch + (type == MethodType.Ack || type == MethodType.Cancel ? MethodType.Invite.ToString() : type.ToString());
+            var via = new Via { Transport = "UDP", SentBy = Tuple.Create(sentBy.Address.ToString(), sentBy.Port) };
+            via.FirstViaParam.Params.Add(new ViaParam { Type = ViaParamsType.Branch, Name = "branch", Value = "z9hG4bK" + DigestAuthentication.Hash(key).Substring(0, 16) });
+            vias.Insert(0, via);
+            ReplaceVias(request, vias);
+            Send(request, dest, socket);
+        }
+
+        static IPEndPoint LocalAddressFor(IPEndPoint dest, IPEndPoint local)
+        {
+            if (!local.Address.Equals(IPAddress.Any) && !local.Address.Equals(IPAddress.IPv6Any)) return local;
+            try
+            {
+                using (var probe = new Socket(dest.AddressFamily, SocketType.Dgram, ProtocolType.Udp))
+                {
+                    probe.Connect(dest);
+                    return new IPEndPoint(((IPEndPoint)probe.LocalEndPoint).Address, local.Port);
+                }
+            }
+            catch (SocketException) { return new IPEndPoint(IPAddress.Loopback, local.Port); }
+        }
+
+        static IPEndPoint Resolve(AddrSpec uri)
+        {
+            var hp = uri.GetAddressPort(AddrSpecEx.GetTransportType(uri));
+            IPAddress ip;
+            if (!IPAddress.TryParse(hp.Item1, out ip)) ip = Dns.GetHostAddresses(hp.Item1).First();
+            return new IPEndPoint(ip, hp.Item2);
+        }
+
+        /// <summary>The top Via (ours) is removed and the response goes to the next one's received/rport or sent-by.</summary>
+        void ForwardResponse(Response response, UdpClient socket)
+        {
+            var vias = response.GetVias();
+            if (vias.Count < 2) return;
+            vias.RemoveAt(0);
+            ReplaceVias(response, vias);
+            var next = vias[0];
+            var received = next.FirstViaParam.GetParam(ViaParamsType.Received);
+            var rport = next.FirstViaParam.GetParam(ViaParamsType.RPort);
+            string host = received != null && received.Value != null ? received.Value : next.SentBy.Item1;
+            int port;
+            if (rport == null || !int.TryParse(rport.Value, out port)) port = next.SentBy.Item2 == 0 ? 5060 : next.SentBy.Item2;
+            IPAddress ip;
+            if (!IPAddress.TryParse(host, out ip)) ip = Dns.GetHostAddresses(host).First();
+            if (ResponseForwarded != null) ResponseForwarded(response);
+            Send(response, new IPEndPoint(ip, port), socket);
+        }
+
+        public void Send(SIPMessage message, IPEndPoint remote, UdpClient socket = null)
+        {
+            if (socket == null) lock (_sync) socket = _sockets.FirstOrDefault();
+            if (socket == null) return;
+            if (MessageTrace != null) MessageTrace(message, false);
+            byte[] data = Encoding.UTF8.GetBytes(message.ToString());
+            try { socket.Send(data, data.Length, remote); }
+            catch (ObjectDisposedException) { }
+            catch (SocketException) { }
+        }
+    }
+}

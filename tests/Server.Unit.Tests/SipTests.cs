@@ -1,0 +1,94 @@
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using Ozeki.VoIP;
+using Xunit;
+
+namespace Server.Unit.Tests;
+
+/// <summary>
+/// The SIP server core of the phone system: messages read from text, the RFC 2617 digest
+/// check, and REGISTER over UDP answered 401, then 200 with the right password, 403 with a wrong one.
+/// </summary>
+public class SipTests
+{
+    [Fact]
+    public void AnInviteIsReadWithItsViaContactAndSdp()
+    {
+        string text = "INVITE sip:1002@[2001:db8::10]:5070 SIP/2.0\r\n" +
+            "v: SIP/2.0/UDP [2001:db8::9:1];received=[2001:db8::9:255];branch=z9hG4bKas3\r\n" +
+            "f: \"Alice\" <sip:1001@example.com>;tag=81x2\r\nt: <sip:1002@example.com>\r\ni: abc@host\r\n" +
+            "m: \"Alice\" <sip:1001@[2001:db8::1]>\r\nCSeq: 8612 INVITE\r\nc: application/sdp\r\nl: 54\r\n\r\n" +
+            "v=0\r\no=- 1 1 IN IP6 2001:db8::20\r\nc=IN IP6 2001:db8::20\r\nignored beyond Content-Length";
+
+        var request = (Request)new SIP3261Parser().Parse(text);
+
+        Assert.Equal(MethodType.Invite, request.RequestLine.Method.Type);
+        Assert.Equal(Tuple.Create("2001:db8::10", 5070), request.RequestLine.Uri.GetAddressPort(AddrSpecEx.GetTransportType(request.RequestLine.Uri)));
+        Assert.Equal("2001:db8::9:255", request.GetFirstVia().FirstViaParam.GetParam(ViaParamsType.Received)!.Value);
+        Assert.Equal("81x2", request.From.Tag);
+        Assert.Equal("2001:db8::1", request.GetHeader<Contact>()!.ContactParam[0].Address.Host);
+        Assert.Equal(8612, request.CSeq.Number);
+        Assert.Equal("abc@host", request.CallID);
+        var sdp = SDPMessage.Parse(request.Body);
+        Assert.Equal(AddressType.IP6, sdp.Connection.AddressType);
+        Assert.Equal("2001:db8::20", sdp.Origin.UnicastAddress);
+        Assert.DoesNotContain("ignored", request.Body);
+    }
+
+    [Fact]
+    public void TheDigestCheckMatchesRfc2617AndRefusesAnotherPassword()
+    {
+        // The example of RFC 2617 3.5.
+        var info = new RequestAuthenticationInfo
+        {
+            AuthName = "Mufasa", Realm = "testrealm@host.com", Nonce = "dcd98b7102dd2f0e8b11d0f600bfb0c093",
+            Uri = "/dir/index.html", Qop = "auth", NonceCount = "00000001", CNonce = "0a4f113b", Method = "GET",
+            Response = "6629fae49393a05397450978507c4ef1"
+        };
+        Assert.True(DigestAuthentication.Check(info, "Circle Of Life"));
+        Assert.False(DigestAuthentication.Check(info, "Circle of Life"));
+    }
+
+    [Fact]
+    public void RegisterIsChallengedThenAcceptedWithTheRightPasswordOnly()
+    {
+        using var server = new SIPServerCore();
+        server.Authenticate = (info, req) => new AuthenticationResult(DigestAuthentication.Check(info, info.AuthName == "1001" ? "p1001" : null!));
+        server.Listen(new IPEndPoint(IPAddress.Loopback, 0));
+        var serverEp = server.LocalEndPoints[0];
+        using var phone = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
+        phone.Client.ReceiveTimeout = 5000;
+        int port = ((IPEndPoint)phone.Client.LocalEndPoint!).Port;
+
+        Response Register(int cseq, string? authorization)
+        {
+            string msg = $"REGISTER sip:127.0.0.1:{serverEp.Port} SIP/2.0\r\nVia: SIP/2.0/UDP 127.0.0.1:{port};branch=z9hG4bK{cseq}\r\n" +
+                $"From: <sip:1001@127.0.0.1>;tag=a1\r\nTo: <sip:1001@127.0.0.1>\r\nCall-ID: reg1\r\nCSeq: {cseq} REGISTER\r\n" +
+                $"Contact: <sip:1001@127.0.0.1:{port}>\r\nExpires: 60\r\n" + (authorization == null ? "" : "Authorization: " + authorization + "\r\n") +
+                "Content-Length: 0\r\n\r\n";
+            var data = Encoding.UTF8.GetBytes(msg);
+            phone.Send(data, data.Length, serverEp);
+            var from = new IPEndPoint(IPAddress.Any, 0);
+            return (Response)new SIP3261Parser().Parse(Encoding.UTF8.GetString(phone.Receive(ref from)));
+        }
+
+        string Credentials(string nonce, string password)
+        {
+            var info = new RequestAuthenticationInfo { AuthName = "1001", Realm = server.Realm, Nonce = nonce, Uri = $"sip:127.0.0.1:{serverEp.Port}", Method = "REGISTER" };
+            string response = DigestAuthentication.ComputeResponse(DigestAuthentication.HA1("1001", server.Realm, password), info);
+            return $"Digest username=\"1001\", realm=\"{server.Realm}\", nonce=\"{nonce}\", uri=\"{info.Uri}\", response=\"{response}\", algorithm=MD5";
+        }
+
+        var challenge = Register(1, null);
+        Assert.Equal(401, challenge.StatusCode);
+        string nonce = RequestAuthenticationInfo.ParseParams(challenge.GetHeaderValue("WWW-Authenticate")!.Substring(6))["nonce"];
+
+        Assert.Equal(403, Register(2, Credentials(nonce, "wrong")).StatusCode);
+        Assert.Empty(server.GetBindings("1001"));
+
+        var ok = Register(3, Credentials(nonce, "p1001"));
+        Assert.Equal(200, ok.StatusCode);
+        Assert.Equal(port, server.GetBindings("1001").Single().Contact.Port);
+    }
+}
