@@ -12,7 +12,7 @@ namespace Ozeki.PBX
     [OzA_Description("You can setup extensions to initiate and receive calls in your phone system.", DescriptionTitle = "Extensions")]
     [OzA_FormHeader(DescriptionLabel = "Please configure your PBX extension.")]
     [System.Runtime.Serialization.DataContract(Name = "OzC_PbxExtension", Namespace = "Ozeki.PBX")]
-    public class OzC_PbxExtension : OzC, IOzPbxExtension
+    public class OzC_PbxExtension : OzC, IOzPbxExtension, IOzPbxExtensionRegistered
     {
         /// <summary>
         /// Must match the property name checked by OzConstraint_LockExtensionNumber.

@@ -47,6 +47,8 @@ namespace Ozeki.VoIP
         public Action<SIPRegistration> RegistrationTimedOut { get; set; }
         /// <summary>A new INVITE is about to be routed; false answers 403.</summary>
         public Func<Request, bool> CallRequested { get; set; }
+        /// <summary>A request passed on (BYE, CANCEL ... of a call).</summary>
+        public Action<Request> RequestForwarded { get; set; }
         /// <summary>A response passed back to the caller (status code, Call-ID).</summary>
         public Action<Response> ResponseForwarded { get; set; }
         /// <summary>Sees each message received (true) or sent (false).</summary>
@@ -285,6 +287,7 @@ namespace Ozeki.VoIP
         {
             var remote = request.TransportInfo.RemoteEndPoint;
             var type = request.RequestLine.Method.Type;
+            RemoveOwnRoute(request);
             var uri = request.RequestLine.Uri;
             string target = uri.User;
             List<SIPRegistration> bindings = string.IsNullOrEmpty(target) ? new List<SIPRegistration>() : GetBindings(target);
@@ -330,7 +333,26 @@ namespace Ozeki.VoIP
             via.FirstViaParam.Params.Add(new ViaParam { Type = ViaParamsType.Branch, Name = "branch", Value = "z9hG4bK" + DigestAuthentication.Hash(key).Substring(0, 16) });
             vias.Insert(0, via);
             ReplaceVias(request, vias);
+            // Record-Route keeps the PBX in the path of the call's later requests (BYE).
+            if (type == MethodType.Invite && request.To.Tag == null)
+            {
+                string host = sentBy.Address.AddressFamily == System.Net.Sockets.AddressFamily.InterNetworkV6 ? "[" + sentBy.Address + "]" : sentBy.Address.ToString();
+                request.Headers.Insert(0, new KeyValuePair<string, string>("Record-Route", "<sip:" + host + ":" + sentBy.Port + ";lr>"));
+            }
+            if (RequestForwarded != null) RequestForwarded(request);
             Send(request, dest, socket);
+        }
+
+        /// <summary>Loose routing (RFC 3261 16.4): a top Route naming this proxy is removed.</summary>
+        void RemoveOwnRoute(Request request)
+        {
+            int index = request.Headers.FindIndex(h => h.Key.Equals("Route", StringComparison.OrdinalIgnoreCase));
+            if (index < 0) return;
+            var routes = SIPMessage.SplitList(request.Headers[index].Value).ToList();
+            if (routes.Count == 0 || !IsLocal(NameAddr.Parse(routes[0]).Address)) return;
+            routes.RemoveAt(0);
+            if (routes.Count == 0) request.Headers.RemoveAt(index);
+            else request.Headers[index] = new KeyValuePair<string, string>("Route", string.Join(", ", routes));
         }
 
         static IPEndPoint LocalAddressFor(IPEndPoint dest, IPEndPoint local)

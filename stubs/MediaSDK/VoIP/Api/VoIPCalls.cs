@@ -1,0 +1,354 @@
+// Stand-in for the absent VoIP SDK: extensions, calls, sessions and the call manager the phone
+// system (025, 174) names. Calls between SIP phones are carried by SIPServerCore (Sip/).
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Ozeki.Media;
+using Ozeki.Network;
+using TransportType = Ozeki.Network.TransportType;
+
+namespace Ozeki.Media
+{
+    /// <summary>Event arguments carrying one item.</summary>
+    public class VoIPEventArgs<T> : EventArgs
+    {
+        public T Item { get; private set; }
+        public VoIPEventArgs(T item) { Item = item; }
+    }
+}
+
+namespace Ozeki.VoIP
+{
+    /// <summary>An extension of the PBX: a phone, an app (IVR, voicemail ...) or an outside line.</summary>
+    public interface IExtensionBase
+    {
+        string ExtensionID { get; }
+        string Type { get; }
+        void OnMessageReceived(Message message);
+    }
+
+    /// <summary>An extension that can be called.</summary>
+    public interface IExtension : IExtensionBase
+    {
+        void OnCalled(IPBXCall call, IncomingCallParams callParams);
+    }
+
+    /// <summary>An instant message between extensions.</summary>
+    public class Message
+    {
+        public IExtensionBase Source { get; private set; }
+        public string Sender { get; private set; }
+        public string Content { get; private set; }
+
+        public Message(IExtensionBase source, string sender, string content)
+        {
+            Source = source;
+            Sender = sender;
+            Content = content;
+        }
+
+        public override string ToString() { return Sender + ": " + Content; }
+    }
+
+    /// <summary>Who is called (Dialed) by whom (CallerID), with the SIP addresses when they are known.</summary>
+    public class DialInfo
+    {
+        public string CallerID { get; set; }
+        public string CallerDisplay { get; set; }
+        public string Dialed { get; set; }
+        public SIPAddress SIPCallerID { get; set; }
+        public SIPAddress SIPDialed { get; set; }
+
+        public DialInfo() { }
+
+        public DialInfo(string dialed, string callerID = null, string callerDisplay = null)
+        {
+            Dialed = dialed;
+            CallerID = callerID;
+            CallerDisplay = callerDisplay;
+        }
+
+        public string DialedString { get { return Dialed; } }
+
+        public DialInfo Clone() { return (DialInfo)MemberwiseClone(); }
+
+        public override bool Equals(object obj)
+        {
+            var o = obj as DialInfo;
+            return o != null && o.Dialed == Dialed && o.CallerID == CallerID;
+        }
+
+        public override int GetHashCode() { return (Dialed ?? "").GetHashCode() ^ (CallerID ?? "").GetHashCode(); }
+
+        public override string ToString() { return (CallerID ?? "") + "->" + (Dialed ?? ""); }
+    }
+
+    public class InternalDialInfo : DialInfo
+    {
+    }
+
+    public class CallStateChangedArgs : EventArgs
+    {
+        public CallState PrevState { get; private set; }
+        public CallState State { get; private set; }
+        public int StatusCode { get; private set; }
+        public string Reason { get; private set; }
+
+        public CallStateChangedArgs(CallState prevState, CallState state, int statusCode = 0, string reason = null)
+        {
+            PrevState = prevState;
+            State = state;
+            StatusCode = statusCode;
+            Reason = reason;
+        }
+    }
+
+    public class SessionIds
+    {
+        public string MasterSessionId { get; set; }
+        public string ParentSessionId { get; set; }
+        public string SessionId { get; set; }
+    }
+
+    public class IncomingCallParams
+    {
+        public SessionIds SessionIds { get; set; }
+        public DialInfo SourceInitialDialInfo { get; set; }
+        public Destination PrevDestination { get; set; }
+        public Dictionary<string, string> AdditionalParameters { get; private set; }
+
+        public IncomingCallParams() { AdditionalParameters = new Dictionary<string, string>(); SessionIds = new SessionIds(); }
+    }
+
+    public interface IBaseCall
+    {
+        string CallID { get; }
+        IExtensionBase Owner { get; }
+        DialInfo DialInfo { get; }
+    }
+
+    public interface ICall : IBaseCall
+    {
+        CallState CallState { get; }
+        event EventHandler<CallStateChangedArgs> CallStateChanged;
+        void HangUp();
+    }
+
+    /// <summary>A call leg of the PBX between one extension and the PBX.</summary>
+    public interface IPBXCall : ICall
+    {
+        bool IsIncoming { get; }
+        bool IsAnswered { get; }
+        string CallerIDAsCaller { get; }
+        void Answer();
+        void Reject();
+        void Hold();
+        void Unhold();
+        void Forward(string target);
+        void BlindTransfer(string target);
+        void AttendedTransfer(IPBXCall target);
+    }
+
+    public interface ISessionCall : IPBXCall
+    {
+        string ExtensionID { get; }
+    }
+
+    public interface ISIPCallOwnerSetter
+    {
+        void SetOwner(ISIPExtension owner);
+    }
+
+    /// <summary>One side of a session.</summary>
+    public class CallInfo
+    {
+        public IExtensionBase Owner { get; set; }
+        public IPBXCall Call { get; set; }
+        public DialInfo DialInfo { get; set; }
+    }
+
+    public class SessionStateChangeEventArgs : VoIPEventArgs<ISession>
+    {
+        public SessionState SessionState { get; private set; }
+        public bool IsCallAnsweredEvent { get; private set; }
+
+        public SessionStateChangeEventArgs(ISession session, SessionState state, bool answered)
+            : base(session)
+        {
+            SessionState = state;
+            IsCallAnsweredEvent = answered;
+        }
+    }
+
+    /// <summary>A call between two parties through the PBX.</summary>
+    public interface ISession
+    {
+        string SessionID { get; }
+        string MasterSessionID { get; }
+        string ParentSessionID { get; }
+        string TransferredSessionID { get; }
+        string TransferredSessionID2 { get; }
+        SessionState SessionState { get; }
+        DateTime StartTime { get; }
+        TimeSpan RingDuration { get; }
+        TimeSpan TalkDuration { get; }
+        CallInfo CallerInfo { get; }
+        CallInfo CalleeInfo { get; }
+        event EventHandler<SessionStateChangeEventArgs> SessionStateChanged;
+        void CloseWithHangUp();
+        void Close();
+        void Log(string message);
+    }
+
+    /// <summary>The sessions of the call manager, found by ID, call or extension.</summary>
+    public class SessionContainer
+    {
+        readonly List<ISession> _sessions = new List<ISession>();
+
+        public void Add(ISession session) { lock (_sessions) _sessions.Add(session); }
+
+        public void Remove(ISession session) { lock (_sessions) _sessions.Remove(session); }
+
+        public List<ISession> Sessions { get { lock (_sessions) return _sessions.ToList(); } }
+
+        public ISession GetSession(string sessionID)
+        {
+            return Sessions.FirstOrDefault(s => s.SessionID == sessionID);
+        }
+
+        public ISession GetSession(IBaseCall call)
+        {
+            return Sessions.FirstOrDefault(s => (s.CallerInfo != null && s.CallerInfo.Call == call) || (s.CalleeInfo != null && s.CalleeInfo.Call == call));
+        }
+
+        /// <summary>The call of the other party of the call's session.</summary>
+        public IPBXCall GetOtherCall(IBaseCall call)
+        {
+            var s = GetSession(call);
+            if (s == null) return null;
+            if (s.CallerInfo != null && s.CallerInfo.Call == call) return s.CalleeInfo == null ? null : s.CalleeInfo.Call;
+            return s.CallerInfo == null ? null : s.CallerInfo.Call;
+        }
+
+        public IEnumerable<ISession> GetSessionsByExtension(string extensionID)
+        {
+            return Sessions.Where(s => (s.CallerInfo != null && s.CallerInfo.Owner != null && s.CallerInfo.Owner.ExtensionID == extensionID)
+                || (s.CalleeInfo != null && s.CalleeInfo.Owner != null && s.CalleeInfo.Owner.ExtensionID == extensionID));
+        }
+    }
+
+    public interface IDialplanProvider
+    {
+        IDialplanResult GetDestination(RouteInfo routeInfo);
+    }
+
+    public interface ICallManager
+    {
+        SessionContainer SessionContainer { get; }
+        IEnumerable<ISession> ActiveSessions { get; }
+        event EventHandler<VoIPEventArgs<ISession>> SessionClosed;
+        void RouteCall(ISessionCall call);
+    }
+
+    /// <summary>
+    /// Keeps the PBX's sessions. A session starts when the PBX routes a call request and closes
+    /// when its call ends.
+    /// </summary>
+    public class CallManager : ICallManager
+    {
+        protected DependencyContainer Container { get; private set; }
+        public SessionContainer SessionContainer { get; private set; }
+        public event EventHandler<VoIPEventArgs<ISession>> SessionClosed;
+        public event EventHandler<VoIPEventArgs<ISession>> SessionCreated;
+
+        public CallManager(DependencyContainer container)
+        {
+            Container = container;
+            SessionContainer = new SessionContainer();
+        }
+
+        public virtual IDialplanProvider DialplanProvider { get; set; }
+        public virtual int DefaultRingTime { get; set; }
+        public virtual SessionMode SessionMode { get; set; }
+
+        public IEnumerable<ISession> ActiveSessions { get { return SessionContainer.Sessions; } }
+
+        public virtual void RouteCall(ISessionCall caller)
+        {
+            RouteCall(caller, null);
+        }
+
+        /// <summary>Opens a session for the call; it closes when the call ends.</summary>
+        public virtual void RouteCall(ISessionCall caller, Destination destination)
+        {
+            var session = new CallSession(caller, destination);
+            SessionContainer.Add(session);
+            if (SessionCreated != null) SessionCreated(this, new VoIPEventArgs<ISession>(session));
+            caller.CallStateChanged += (s, e) =>
+            {
+                if (!e.State.IsCallEnded()) return;
+                SessionContainer.Remove(session);
+                if (SessionClosed != null) SessionClosed(this, new VoIPEventArgs<ISession>(session));
+            };
+        }
+    }
+
+    /// <summary>A session of a caller and the extension it dialed.</summary>
+    public class CallSession : ISession
+    {
+        static int _counter;
+        DateTime? _answered;
+        DateTime? _ended;
+
+        public string SessionID { get; private set; }
+        public string MasterSessionID { get { return SessionID; } }
+        public string ParentSessionID { get { return SessionID; } }
+        public string TransferredSessionID { get; set; }
+        public string TransferredSessionID2 { get; set; }
+        public SessionState SessionState { get; private set; }
+        public DateTime StartTime { get; private set; }
+        public CallInfo CallerInfo { get; private set; }
+        public CallInfo CalleeInfo { get; private set; }
+        public event EventHandler<SessionStateChangeEventArgs> SessionStateChanged;
+        readonly List<string> _log = new List<string>();
+
+        public CallSession(ISessionCall caller, Destination destination)
+        {
+            SessionID = System.Threading.Interlocked.Increment(ref _counter).ToString("x6");
+            StartTime = DateTime.Now;
+            SessionState = SessionState.DialingCall;
+            CallerInfo = new CallInfo { Owner = caller.Owner, Call = caller, DialInfo = caller.DialInfo };
+            CalleeInfo = new CallInfo { DialInfo = caller.DialInfo };
+            caller.CallStateChanged += (s, e) => OnCallState(e.State);
+        }
+
+        void OnCallState(CallState state)
+        {
+            SessionState next = SessionState;
+            bool answered = false;
+            if (state == CallState.Ringing) next = SessionState.ReceivingCall;
+            else if (state.IsInCall()) { answered = _answered == null; if (answered) _answered = DateTime.Now; next = state == CallState.LocalHeld || state == CallState.RemoteHeld ? SessionState.Hold : SessionState.InCall; }
+            else if (state == CallState.Busy) next = SessionState.Busy;
+            else if (state == CallState.Cancelled) next = SessionState.Cancelled;
+            else if (state.IsCallEnded()) { _ended = DateTime.Now; next = state == CallState.Completed ? SessionState.ClosingCall : SessionState.CallFailed; }
+            if (next == SessionState && !answered) return;
+            SessionState = next;
+            if (SessionStateChanged != null) SessionStateChanged(this, new SessionStateChangeEventArgs(this, next, answered));
+        }
+
+        public TimeSpan RingDuration { get { return (_answered ?? _ended ?? DateTime.Now) - StartTime; } }
+        public TimeSpan TalkDuration { get { return _answered == null ? TimeSpan.Zero : (_ended ?? DateTime.Now) - _answered.Value; } }
+
+        public void CloseWithHangUp()
+        {
+            if (CallerInfo.Call != null && !CallerInfo.Call.CallState.IsCallEnded()) CallerInfo.Call.HangUp();
+            if (CalleeInfo.Call != null && !CalleeInfo.Call.CallState.IsCallEnded()) CalleeInfo.Call.HangUp();
+        }
+
+        public void Close() { CloseWithHangUp(); }
+
+        public void Log(string message) { lock (_log) _log.Add(message); }
+
+        public override string ToString() { return SessionID + " " + CallerInfo.DialInfo; }
+    }
+}

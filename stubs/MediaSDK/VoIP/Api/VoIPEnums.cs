@@ -1,0 +1,64 @@
+// Stand-in for the absent VoIP SDK: the states, results and options the phone system names.
+namespace Ozeki.VoIP
+{
+    public enum CallState
+    {
+        Setup, InProgress, Ringing, Queued, Answered, InCall, LocalHeld, RemoteHeld, DuplexNoMedia,
+        InCoverageAreaAnswer, Busy, NotFound, Rejected, Cancelled, Failed, Error, CallError, Completed
+    }
+
+    public static class CallStateEx
+    {
+        public static bool IsCallEnded(this CallState state)
+        {
+            return state >= CallState.Busy;
+        }
+
+        public static bool IsRinging(this CallState state)
+        {
+            return state == CallState.Ringing || state == CallState.Queued;
+        }
+
+        public static bool IsInCall(this CallState state)
+        {
+            return state == CallState.Answered || state == CallState.InCall || state == CallState.LocalHeld
+                || state == CallState.RemoteHeld || state == CallState.DuplexNoMedia;
+        }
+    }
+
+    public enum SessionState
+    {
+        Initial, DialingCall, ReceivingCall, InCall, Hold, Transferred, Busy, Cancelled, CallFailed, HangingUp, ClosingCall
+    }
+
+    public static class SessionStateEx
+    {
+        public static bool IsInCall(SessionState state)
+        {
+            return state == SessionState.InCall || state == SessionState.Hold;
+        }
+    }
+
+    public enum CallParty { Caller, Callee, Local, Remote, CALLER = Caller, CALLEE = Callee }
+
+    public enum RoutingResultStatus
+    {
+        Connect, Redirection, Reject, DialEmpty, DialplanAbort, DialplanDestinationError, ExtensionNotFound,
+        ExtensionNotAvailable, MaxDepthReached, LoopDetected, Error
+    }
+
+    public enum RoutingResultType { Extension, ClientRedirection, Disconnect }
+    public enum RoutingState { Calling, Busy, NotFound, Error }
+    public enum ExtensionStatus { Available, Busy, NotFound, Unreachable }
+    public enum RegState { NotRegistered, RegistrationRequested, RegistrationSucceeded, RegistrationFailed, UnregRequested, Error }
+    public enum RegisterStatus { OK, Unauthorized, Forbidden, IntervalTooBrief, InternalServerError }
+    public enum RegError { NoError, ConnectionError, AuthenticationError, Timeout }
+    public enum CallType { Audio, Video }
+    public enum SRTPMode { None, Prefer, Force, Security_None = None }
+    public enum SessionMode { Direct, Relayed }
+    public enum TransferState { Requested, Accepted, Connected, Failed }
+    public enum NatTraversalMethod { None, STUN, TURN, Manual, Disabled = None }
+    public enum KeepAliveMode { NONE, REGISTER, OPTIONS }
+    public enum CodecMediaType { Audio, Video }
+    public enum RedirectionType { MovedTemporarily, MovedPermanently }
+}

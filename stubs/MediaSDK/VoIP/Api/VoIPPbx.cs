@@ -1,0 +1,431 @@
+// Stand-in for the absent VoIP SDK: the PBX base the phone system's PBX derives from, its SIP
+// extensions and configurator. Registration and call routing run on SIPServerCore (Sip/):
+// REGISTER with a digest challenge checked by the PBX's authentication hooks, INVITE/ACK/BYE/
+// CANCEL proxied between the registered phones, each call request kept as a session.
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Linq;
+using System.Net;
+using Ozeki.Media;
+using Ozeki.Network;
+using TransportType = Ozeki.Network.TransportType;
+
+namespace Ozeki.VoIP
+{
+    /// <summary>Where and how a registered phone is reached.</summary>
+    public class SIPUAInstanceInfo
+    {
+        public SIPAddress Identity { get; set; }
+        public SIPAddress Contact { get; set; }
+        public TransportInfo Transport { get; set; }
+        public string UserAgent { get; set; }
+    }
+
+    public interface ISIPClientCommon
+    {
+        SIPUAInstanceInfo InstanceInfo { get; }
+    }
+
+    public interface ISIPExtension : IExtensionBase, ISIPClientCommon
+    {
+        string AuthName { get; }
+        SIPClientID ClientID { get; }
+    }
+
+    public interface ISIPClientExtension : ISIPExtension
+    {
+        OzLogSource GetLogsource();
+    }
+
+    /// <summary>A phone registered at the PBX (or asking to).</summary>
+    public class SIPExtension : ISIPExtension
+    {
+        public string ExtensionID { get; private set; }
+        public string AuthName { get; private set; }
+        public string Type { get { return "SIP"; } }
+        public SIPUAInstanceInfo InstanceInfo { get; private set; }
+        public SIPClientID ClientID { get; private set; }
+        public int Expires { get; set; }
+        public DateTime LastRegisterDate { get; set; }
+
+        public SIPExtension(string extensionID, string authName, SIPUAInstanceInfo instanceInfo)
+        {
+            ExtensionID = extensionID;
+            AuthName = authName ?? extensionID;
+            InstanceInfo = instanceInfo;
+            ClientID = new SIPClientID(instanceInfo.Transport, instanceInfo.Identity, AuthName);
+        }
+
+        /// <summary>The extension of a request: To of a REGISTER, From of other requests.</summary>
+        public static SIPExtension FromRequest(Request request)
+        {
+            var party = request.RequestLine.Method.Type == MethodType.Register ? request.To : request.From;
+            var contact = request.GetHeader<Contact>();
+            var info = RequestAuthenticationInfo.FromRequest(request);
+            var instance = new SIPUAInstanceInfo
+            {
+                Identity = party.ToSIPAddress(),
+                Contact = contact != null && contact.ContactParam.Count > 0 ? contact.ContactParam[0].Address.ToSIPAddress() : null,
+                Transport = request.TransportInfo,
+                UserAgent = request.GetHeaderValue("User-Agent")
+            };
+            return new SIPExtension(party.Address.User, info != null ? info.AuthName : null, instance);
+        }
+
+        public virtual void OnMessageReceived(Message message) { }
+
+        public override string ToString() { return ExtensionID + "@" + InstanceInfo.Transport; }
+    }
+
+    public class AuthInfo
+    {
+        public string AuthName { get; set; }
+        public string Password { get; set; }
+    }
+
+    /// <summary>A message passed to a manipulator: the text and where it goes or came from.</summary>
+    public class MessageModifierInfo
+    {
+        public string Message { get; set; }
+        public TransportInfo Transport { get; set; }
+        public bool Incoming { get; set; }
+    }
+
+    public class PreparedExtensionHeader
+    {
+        public string Name { get; set; }
+        public string Value { get; set; }
+    }
+
+    /// <summary>Sees (and may replace, by returning non-null text) each SIP message.</summary>
+    public interface ISIPMessageManipulator
+    {
+        string ModifyIncomingMessage(MessageModifierInfo incomingMessageInfo);
+        string ModifyOutgoingMessage(MessageModifierInfo outgoingMessageInfo);
+        IEnumerable<PreparedExtensionHeader> PrepareAdditionalHeaders(MessageModifierInfo outgoingMessageInfo);
+    }
+
+    public class Endpoint
+    {
+        public string Address { get; set; }
+        public int Port { get; set; }
+        public TransportType TransportType { get; set; }
+    }
+
+    public interface IExtensionContainer
+    {
+        bool TryAddExtension(IExtensionBase extension);
+        bool TryRemoveExtension(IExtensionBase extension);
+        IExtensionBase GetExtension(string extensionID);
+        IEnumerable<IExtensionBase> GetExtensions();
+    }
+
+    public interface ISIPExtensionRegisterContainer
+    {
+        bool TryAddExtension(SIPClientID key, ISIPExtension client);
+        bool TryRemoveExtension(SIPClientID key);
+        bool Contains(SIPClientID key);
+        ISIPExtension GetExtension(SIPClientID key, bool tryRemoteFirst = true);
+        ICollection<ISIPExtension> GetAllExtensions();
+        IEnumerable<ISIPExtension> GetExtensions(SIPAddress user);
+        void ClearExtensionRegistrations();
+    }
+
+    public interface IBindingsContainer
+    {
+        int GetBindingsCount(SIPAddress identity);
+        IEnumerable<ISIPExtension> GetBindings(SIPAddress identity);
+    }
+
+    /// <summary>The PBX's settings the program reads and changes.</summary>
+    public interface IConfigurator : INotifyPropertyChanged
+    {
+        string Authentication_Realm { get; set; }
+        int Authentication_NonceExpirationTime { get; set; }
+        string Authentication_UnauthWarningMessage { get; set; }
+        int Registration_DefaultExpireTime { get; set; }
+        string Server_UserAgentName { get; set; }
+        string SDP_SessionName { get; set; }
+        int SessionTimerInterval { get; set; }
+        int NatQueryInterval { get; set; }
+        SRTPMode SRTPMode { get; set; }
+        IEnumerable<Endpoint> ListenedEndpoints { get; }
+    }
+
+    public class Configurator : IConfigurator
+    {
+        public event PropertyChangedEventHandler PropertyChanged;
+        readonly Dictionary<string, object> _values = new Dictionary<string, object>();
+        readonly Func<IEnumerable<Endpoint>> _endpoints;
+
+        public Configurator(Func<IEnumerable<Endpoint>> endpoints)
+        {
+            _endpoints = endpoints;
+            Authentication_Realm = "pbx";
+            Authentication_NonceExpirationTime = 300;
+            Registration_DefaultExpireTime = 3600;
+            Server_UserAgentName = "PBX";
+            SDP_SessionName = "-";
+            SessionTimerInterval = 1800;
+            NatQueryInterval = 60;
+        }
+
+        T Get<T>(string name) { object v; return _values.TryGetValue(name, out v) ? (T)v : default(T); }
+
+        void Set<T>(string name, T value)
+        {
+            _values[name] = value;
+            if (PropertyChanged != null) PropertyChanged(this, new PropertyChangedEventArgs(name));
+        }
+
+        public string Authentication_Realm { get { return Get<string>("Authentication_Realm"); } set { Set("Authentication_Realm", value); } }
+        public int Authentication_NonceExpirationTime { get { return Get<int>("Authentication_NonceExpirationTime"); } set { Set("Authentication_NonceExpirationTime", value); } }
+        public string Authentication_UnauthWarningMessage { get { return Get<string>("Authentication_UnauthWarningMessage"); } set { Set("Authentication_UnauthWarningMessage", value); } }
+        public int Registration_DefaultExpireTime { get { return Get<int>("Registration_DefaultExpireTime"); } set { Set("Registration_DefaultExpireTime", value); } }
+        public string Server_UserAgentName { get { return Get<string>("Server_UserAgentName"); } set { Set("Server_UserAgentName", value); } }
+        public string SDP_SessionName { get { return Get<string>("SDP_SessionName"); } set { Set("SDP_SessionName", value); } }
+        public int SessionTimerInterval { get { return Get<int>("SessionTimerInterval"); } set { Set("SessionTimerInterval", value); } }
+        public int NatQueryInterval { get { return Get<int>("NatQueryInterval"); } set { Set("NatQueryInterval", value); } }
+        public SRTPMode SRTPMode { get { return Get<SRTPMode>("SRTPMode"); } set { Set("SRTPMode", value); } }
+        public IEnumerable<Endpoint> ListenedEndpoints { get { return _endpoints(); } }
+    }
+
+    /// <summary>Constructors of the PBX's parts that the program provides.</summary>
+    public static class PBXDependencyGraph
+    {
+        public static Func<DependencyContainer, ICallManager> CallManagerConstructor;
+        public static Func<IExtensionContainer> ExtensionContainerConstructor;
+        public static Func<ISIPExtensionRegisterContainer> SIPExtensionRegisterContainerConstructor;
+    }
+
+    /// <summary>
+    /// The SIP PBX: listens on the ports it is given, registers phones (digest authentication
+    /// through the hooks), proxies their calls and keeps each call request as a session of its
+    /// call manager. Derived classes decide through the On* hooks.
+    /// </summary>
+    public abstract class PBXBase
+    {
+        readonly SIPServerCore _core = new SIPServerCore();
+        readonly DependencyContainer _container = new DependencyContainer();
+        readonly Dictionary<string, SIPSessionCall> _calls = new Dictionary<string, SIPSessionCall>();
+        ISIPMessageManipulator _manipulator;
+        int _minRtpPort, _maxRtpPort;
+
+        protected PBXBase(int minPortRange, int maxPortRange, AuthenticationScheme authenticationScheme = AuthenticationScheme.MD5)
+        {
+            _minRtpPort = minPortRange;
+            _maxRtpPort = maxPortRange;
+            _core.Scheme = authenticationScheme;
+            var configurator = new Configurator(() => _core.LocalEndPoints.Select(e => new Endpoint { Address = e.Address.ToString(), Port = e.Port, TransportType = TransportType.Udp }));
+            _container.AddDependency<IConfigurator>(() => configurator, true);
+            var callManager = PBXDependencyGraph.CallManagerConstructor != null ? PBXDependencyGraph.CallManagerConstructor(_container) : new CallManager(_container);
+            _container.AddDependency<ICallManager>(() => callManager, true);
+            if (PBXDependencyGraph.ExtensionContainerConstructor != null)
+            {
+                var extensions = PBXDependencyGraph.ExtensionContainerConstructor();
+                _container.AddDependency<IExtensionContainer>(() => extensions, true);
+            }
+            if (PBXDependencyGraph.SIPExtensionRegisterContainerConstructor != null)
+            {
+                var registrations = PBXDependencyGraph.SIPExtensionRegisterContainerConstructor();
+                _container.AddDependency<ISIPExtensionRegisterContainer>(() => registrations, true);
+            }
+
+            _core.AuthenticationRequired = (user, request) => OnAuthenticationRequired(SIPExtension.FromRequest(request), RequestAuthenticationInfo.FromRequest(request));
+            _core.Authenticate = (info, request) => OnAuthenticationRequest(SIPExtension.FromRequest(request), info);
+            _core.Registered = HandleRegistered;
+            _core.Unregistered = reg => OnUnregisterReceived(ToExtension(reg));
+            _core.RegistrationTimedOut = reg => OnRegisterTimedOut(ToExtension(reg));
+            _core.CallRequested = HandleCallRequest;
+            _core.ResponseForwarded = HandleResponse;
+            _core.RequestForwarded = HandleRequest;
+            _core.MessageTrace = Trace;
+        }
+
+        public int MinRtpPort { get { return _minRtpPort; } }
+        public int MaxRtpPort { get { return _maxRtpPort; } }
+
+        public void Start()
+        {
+            _core.Realm = GetService<IConfigurator>().Authentication_Realm;
+            OnStart();
+        }
+
+        public void Stop()
+        {
+            OnStop();
+            _core.Stop();
+        }
+
+        protected void Reinitialize(int minPortRange, int maxPortRange)
+        {
+            _minRtpPort = minPortRange;
+            _maxRtpPort = maxPortRange;
+        }
+
+        protected T GetService<T>() where T : class
+        {
+            try { return _container.Resolve<T>(); }
+            catch (InvalidOperationException) { return null; }
+        }
+
+        /// <summary>Opens a listener; only UDP is carried.</summary>
+        protected bool SetListenPort(string address, int port, TransportType transportType)
+        {
+            if (transportType != TransportType.Udp) return false;
+            _core.Realm = GetService<IConfigurator>().Authentication_Realm;
+            _core.Listen(new IPEndPoint(IPAddress.Parse(address), port));
+            return true;
+        }
+
+        protected void SetSIPMessageManipulator(ISIPMessageManipulator manipulator)
+        {
+            _manipulator = manipulator;
+        }
+
+        void Trace(SIPMessage message, bool incoming)
+        {
+            var m = _manipulator;
+            if (m == null) return;
+            var info = new MessageModifierInfo { Message = message.ToString(), Transport = message.TransportInfo, Incoming = incoming };
+            if (incoming) m.ModifyIncomingMessage(info); else m.ModifyOutgoingMessage(info);
+        }
+
+        protected virtual bool OnAuthenticationRequired(ISIPExtension extension, RequestAuthenticationInfo requestAuthInfo)
+        {
+            return true;
+        }
+
+        protected virtual AuthenticationResult OnAuthenticationRequest(ISIPExtension extension, RequestAuthenticationInfo requestAuthInfo)
+        {
+            return new AuthenticationResult(false, "No authentication.");
+        }
+
+        protected virtual RegisterResult OnRegisterReceived(ISIPExtension extension, SIPAddress from, int expires)
+        {
+            return new RegisterResult(RegisterStatus.OK);
+        }
+
+        protected virtual void OnRegisterTimedOut(ISIPExtension extension) { }
+
+        protected virtual void OnUnregisterReceived(ISIPExtension extension) { }
+
+        /// <summary>Keeps the call request as a session of the call manager.</summary>
+        protected virtual void OnCallRequestReceived(ISessionCall call)
+        {
+            var callManager = GetService<ICallManager>();
+            if (callManager != null) callManager.RouteCall(call);
+        }
+
+        protected virtual void OnStart() { }
+
+        protected virtual void OnStop() { }
+
+        static SIPExtension ToExtension(SIPRegistration reg)
+        {
+            var instance = new SIPUAInstanceInfo { Identity = new SIPAddress(reg.User, reg.Contact.HostPort), Contact = reg.Contact.ToSIPAddress(), Transport = reg.Transport };
+            return new SIPExtension(reg.User, reg.AuthName, instance) { Expires = reg.Expires, LastRegisterDate = DateTime.Now };
+        }
+
+        bool HandleRegistered(SIPRegistration reg)
+        {
+            var extension = ToExtension(reg);
+            var result = OnRegisterReceived(extension, extension.InstanceInfo.Identity, reg.Expires);
+            if (result == null || result.Status != RegisterStatus.OK) return false;
+            var registrations = GetService<ISIPExtensionRegisterContainer>();
+            if (registrations != null)
+            {
+                registrations.TryRemoveExtension(extension.ClientID);
+                registrations.TryAddExtension(extension.ClientID, extension);
+            }
+            return true;
+        }
+
+        bool HandleCallRequest(Request request)
+        {
+            var caller = SIPExtension.FromRequest(request);
+            var call = new SIPSessionCall(request.CallID, caller, new DialInfo(request.RequestLine.Uri.User, caller.ExtensionID, request.From.DisplayName));
+            lock (_calls) _calls[request.CallID] = call;
+            call.CallStateChanged += (s, e) => { if (e.State.IsCallEnded()) lock (_calls) _calls.Remove(call.CallID); };
+            OnCallRequestReceived(call);
+            return true;
+        }
+
+        void HandleRequest(Request request)
+        {
+            SIPSessionCall call;
+            lock (_calls) _calls.TryGetValue(request.CallID ?? "", out call);
+            if (call == null) return;
+            if (request.RequestLine.Method.Type == MethodType.Bye) call.SetState(CallState.Completed);
+            else if (request.RequestLine.Method.Type == MethodType.Cancel) call.SetState(CallState.Cancelled);
+        }
+
+        /// <summary>The callee's answers passing back to the caller move the caller's call state.</summary>
+        void HandleResponse(Response response)
+        {
+            var cseq = response.CSeq;
+            if (cseq == null || response.CallID == null) return;
+            SIPSessionCall call;
+            lock (_calls) _calls.TryGetValue(response.CallID, out call);
+            if (call == null) return;
+            if (cseq.Method.Type == MethodType.Invite)
+            {
+                if (response.StatusCode == 180 || response.StatusCode == 183) call.SetState(CallState.Ringing);
+                else if (response.StatusCode >= 200 && response.StatusCode < 300) call.SetState(CallState.InCall);
+                else if (response.StatusCode == 486 || response.StatusCode == 600) call.SetState(CallState.Busy);
+                else if (response.StatusCode == 487) call.SetState(CallState.Cancelled);
+                else if (response.StatusCode == 404) call.SetState(CallState.NotFound);
+                else if (response.StatusCode >= 300) call.SetState(CallState.Rejected);
+            }
+            else if (cseq.Method.Type == MethodType.Bye && response.StatusCode >= 200)
+                call.SetState(CallState.Completed);
+        }
+    }
+
+    /// <summary>A call request of a phone proxied by the PBX, with its state from the answers seen.</summary>
+    public class SIPSessionCall : ISessionCall, ISIPCallOwnerSetter
+    {
+        CallState _state = CallState.Setup;
+
+        public string CallID { get; private set; }
+        public IExtensionBase Owner { get; private set; }
+        public DialInfo DialInfo { get; private set; }
+        public string ExtensionID { get { return Owner.ExtensionID; } }
+        public bool IsIncoming { get { return true; } }
+        public bool IsAnswered { get; private set; }
+        public string CallerIDAsCaller { get { return DialInfo.CallerID; } }
+        public CallState CallState { get { return _state; } }
+        public event EventHandler<CallStateChangedArgs> CallStateChanged;
+
+        public SIPSessionCall(string callID, IExtensionBase owner, DialInfo dialInfo)
+        {
+            CallID = callID;
+            Owner = owner;
+            DialInfo = dialInfo;
+        }
+
+        public void SetOwner(ISIPExtension owner) { Owner = owner; }
+
+        internal void SetState(CallState state)
+        {
+            var prev = _state;
+            if (prev == state || prev.IsCallEnded()) return;
+            if (state.IsInCall()) IsAnswered = true;
+            _state = state;
+            if (CallStateChanged != null) CallStateChanged(this, new CallStateChangedArgs(prev, state));
+        }
+
+        // The phones end proxied calls themselves (BYE/CANCEL pass through the PBX).
+        public void HangUp() { SetState(CallState.Completed); }
+        public void Answer() { }
+        public void Reject() { SetState(CallState.Rejected); }
+        public void Hold() { }
+        public void Unhold() { }
+        public void Forward(string target) { }
+        public void BlindTransfer(string target) { }
+        public void AttendedTransfer(IPBXCall target) { }
+
+        public override string ToString() { return CallID + " " + DialInfo; }
+    }
+}
