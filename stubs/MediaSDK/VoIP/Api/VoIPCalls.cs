@@ -237,6 +237,12 @@ namespace Ozeki.VoIP
         }
     }
 
+    /// <summary>What the dial plan gives for a dialed number: an extension, a redirection or a rejection.</summary>
+    public interface IDialplanResult
+    {
+        RoutingResultType Type { get; }
+    }
+
     public interface IDialplanProvider
     {
         IDialplanResult GetDestination(RouteInfo routeInfo);

@@ -189,6 +189,15 @@ namespace Ozeki.VoIP
             Type = type; DisplayName = displayName; UserName = userName; HostPort = hostPort;
         }
 
+        /// <summary>host:port of the address.</summary>
+        public string Address { get { return HostPort; } }
+
+        public string Host { get { return string.IsNullOrEmpty(HostPort) ? HostPort : SIPMessage.SplitHostPort(HostPort).Item1; } }
+
+        public int Port { get { return string.IsNullOrEmpty(HostPort) ? 0 : SIPMessage.SplitHostPort(HostPort).Item2; } }
+
+        public string AsRequestUri() { return ToAddrSpec().ToString(); }
+
         public AddrSpec ToAddrSpec()
         {
             var a = AddrSpec.Parse((Type == AddrSpecType.Sips ? "sips:" : "sip:") + (string.IsNullOrEmpty(UserName) ? "" : UserName + "@") + HostPort);

@@ -1,0 +1,30 @@
+// Stand-in for the absent VoIP SDK: the audio connections of a call. The PBX proxies the phones'
+// calls without carrying their RTP, so these are plain stand-ins that attach to a call and pass
+// nothing on.
+using System;
+using Ozeki.VoIP;
+
+namespace Ozeki.Media
+{
+    /// <summary>Sends the audio connected to it into a call.</summary>
+    public class PhoneCallAudioSender : AudioSender
+    {
+        public ICall Call { get; private set; }
+
+        public void AttachToCall(ICall call) { Call = call; }
+
+        public void Detach() { Call = null; }
+    }
+
+    /// <summary>Passes on the audio received from a call.</summary>
+    public class PhoneCallAudioReceiver : AudioReceiver
+    {
+        public ICall Call { get; private set; }
+
+        public void AttachToCall(ICall call) { Call = call; }
+
+        public void Detach() { Call = null; }
+
+        protected override void OnDataReceived(object sender, AudioData data) { }
+    }
+}
