@@ -8,6 +8,7 @@ namespace Ozeki.PBX
     /// </summary>
     public interface IOzPbxExtensionWithNumber
     {
+        string ID { get; }
         string ExtensionID { get; }
         void HandleExtensionRegistered();
         void HandleExtensionUnregistered();

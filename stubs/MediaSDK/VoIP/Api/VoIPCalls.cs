@@ -132,6 +132,53 @@ namespace Ozeki.VoIP
         CallState CallState { get; }
         event EventHandler<CallStateChangedArgs> CallStateChanged;
         void HangUp();
+        void Answer();
+        void AttendedTransfer(IPBXCall target);
+    }
+
+    /// <summary>The kinds of media a call offers.</summary>
+    public class CallMediaInfo
+    {
+        public CallMediaInfo() { SupportedMediaTypes = new List<CodecMediaType> { CodecMediaType.Audio }; }
+        public IEnumerable<CodecMediaType> SupportedMediaTypes { get; set; }
+    }
+
+    /// <summary>DTMF events of RFC 4733 (0-9, *, #, A-D).</summary>
+    public enum DtmfNamedEvents
+    {
+        Dtmf0, Dtmf1, Dtmf2, Dtmf3, Dtmf4, Dtmf5, Dtmf6, Dtmf7, Dtmf8, Dtmf9, DtmfStar, DtmfHashMark, DtmfA, DtmfB, DtmfC, DtmfD
+    }
+
+    public enum DtmfSignalingMode { OutOfBand, InBand, SIPInfo }
+
+    public class DtmfSignal
+    {
+        public DtmfNamedEvents Signal { get; set; }
+        public int Duration { get; set; }
+    }
+
+    public class DtmfInfo
+    {
+        public DtmfSignal Signal { get; set; }
+        public DtmfSignalingMode SignallingMode { get; set; }
+    }
+
+    public static class DtmfNamedEventConverter
+    {
+        const string Keys = "0123456789*#ABCD";
+
+        public static string DtmfNamedEventsToString(DtmfNamedEvents signal)
+        {
+            int i = (int)signal;
+            return i >= 0 && i < Keys.Length ? Keys[i].ToString() : "";
+        }
+
+        public static DtmfNamedEvents FromString(string key)
+        {
+            int i = Keys.IndexOf(key.Trim().ToUpperInvariant(), StringComparison.Ordinal);
+            if (key.Trim().Length != 1 || i < 0) throw new ArgumentException("Not a DTMF key: " + key);
+            return (DtmfNamedEvents)i;
+        }
     }
 
     /// <summary>A call leg of the PBX between one extension and the PBX.</summary>
@@ -140,13 +187,17 @@ namespace Ozeki.VoIP
         bool IsIncoming { get; }
         bool IsAnswered { get; }
         string CallerIDAsCaller { get; }
-        void Answer();
         void Reject();
         void Hold();
         void Unhold();
         void Forward(string target);
         void BlindTransfer(string target);
-        void AttendedTransfer(IPBXCall target);
+        CallMediaInfo Media { get; }
+        event EventHandler<VoIPEventArgs<DtmfInfo>> DtmfStarted;
+        event EventHandler<VoIPEventArgs<DtmfInfo>> DtmfReceived;
+        event EventHandler<VoIPEventArgs<TransferState>> TransferStateChanged;
+        void StartDTMFSignal(DtmfNamedEvents signal, DtmfSignalingMode mode);
+        void StopDTMFSignal(DtmfNamedEvents signal);
     }
 
     public interface ISessionCall : IPBXCall
@@ -162,6 +213,7 @@ namespace Ozeki.VoIP
     /// <summary>One side of a session.</summary>
     public class CallInfo
     {
+        public string CallID { get { return Call == null ? null : Call.CallID; } }
         public IExtensionBase Owner { get; set; }
         public IPBXCall Call { get; set; }
         public DialInfo DialInfo { get; set; }
@@ -198,6 +250,15 @@ namespace Ozeki.VoIP
         void CloseWithHangUp();
         void Close();
         void Log(string message);
+        void ConnectAudioSender(CallParty party, IAudioSender sender);
+        void DisconnectAudioSender(CallParty party, IAudioSender sender);
+        void ConnectAudioReceiver(CallParty party, IAudioReceiver receiver);
+        void DisconnectAudioReceiver(CallParty party, IAudioReceiver receiver);
+        void SendDTMF(int signal, CallParty party);
+        void Hold();
+        void Forward(string target);
+        void BlindTransfer(CallParty party, string target);
+        void AttendedTransfer(string sessionID);
     }
 
     /// <summary>The sessions of the call manager, found by ID, call or extension.</summary>
@@ -253,7 +314,9 @@ namespace Ozeki.VoIP
         SessionContainer SessionContainer { get; }
         IEnumerable<ISession> ActiveSessions { get; }
         event EventHandler<VoIPEventArgs<ISession>> SessionClosed;
+        event EventHandler<VoIPEventArgs<ISession>> SessionCreated;
         void RouteCall(ISessionCall call);
+        void RouteSessionCall(IPBXCall call, string masterSessionID, string parentSessionID, string uniqueId);
     }
 
     /// <summary>
@@ -282,6 +345,12 @@ namespace Ozeki.VoIP
         public virtual void RouteCall(ISessionCall caller)
         {
             RouteCall(caller, null);
+        }
+
+        public virtual void RouteSessionCall(IPBXCall call, string masterSessionID, string parentSessionID, string uniqueId)
+        {
+            var sessionCall = call as ISessionCall;
+            if (sessionCall != null) RouteCall(sessionCall, null);
         }
 
         /// <summary>Opens a session for the call; it closes when the call ends.</summary>
@@ -354,6 +423,17 @@ namespace Ozeki.VoIP
         public void Close() { CloseWithHangUp(); }
 
         public void Log(string message) { lock (_log) _log.Add(message); }
+
+        // The PBX proxies the phones' media and transfers; these have no effect on a proxied call.
+        public void ConnectAudioSender(CallParty party, IAudioSender sender) { }
+        public void DisconnectAudioSender(CallParty party, IAudioSender sender) { }
+        public void ConnectAudioReceiver(CallParty party, IAudioReceiver receiver) { }
+        public void DisconnectAudioReceiver(CallParty party, IAudioReceiver receiver) { }
+        public void SendDTMF(int signal, CallParty party) { }
+        public void Hold() { }
+        public void Forward(string target) { }
+        public void BlindTransfer(CallParty party, string target) { }
+        public void AttendedTransfer(string sessionID) { }
 
         public override string ToString() { return SessionID + " " + CallerInfo.DialInfo; }
     }

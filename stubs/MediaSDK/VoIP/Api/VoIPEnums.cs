@@ -7,6 +7,12 @@ namespace Ozeki.VoIP
         InCoverageAreaAnswer, Busy, NotFound, Rejected, Cancelled, Failed, Error, CallError, Completed
     }
 
+}
+
+namespace Ozeki
+{
+    using Ozeki.VoIP;
+
     public static class CallStateEx
     {
         public static bool IsCallEnded(this CallState state)
@@ -33,11 +39,40 @@ namespace Ozeki.VoIP
 
     public static class SessionStateEx
     {
-        public static bool IsInCall(SessionState state)
+        public static bool IsInCall(this SessionState state)
         {
             return state == SessionState.InCall || state == SessionState.Hold;
         }
+
+        public static bool IsHeld(this SessionState state)
+        {
+            return state == SessionState.Hold;
+        }
+
+        public static bool IsRinging(this SessionState state)
+        {
+            return state == SessionState.DialingCall || state == SessionState.ReceivingCall;
+        }
+
+        public static bool IsCompleted(this SessionState state)
+        {
+            return state == SessionState.ClosingCall || state == SessionState.HangingUp;
+        }
+
+        public static bool IsSessionEndedWithError(this SessionState state)
+        {
+            return state == SessionState.Busy || state == SessionState.Cancelled || state == SessionState.CallFailed;
+        }
+
+        public static bool IsSessionEnded(this SessionState state)
+        {
+            return state.IsCompleted() || state.IsSessionEndedWithError() || state == SessionState.Transferred;
+        }
     }
+}
+
+namespace Ozeki.VoIP
+{
 
     public enum CallParty { Caller, Callee, Local, Remote, CALLER = Caller, CALLEE = Callee }
 

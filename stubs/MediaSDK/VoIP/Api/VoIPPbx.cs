@@ -20,6 +20,14 @@ namespace Ozeki.VoIP
         public SIPAddress Contact { get; set; }
         public TransportInfo Transport { get; set; }
         public string UserAgent { get; set; }
+        public RegInfo RegInfo { get; set; }
+    }
+
+    public class RegInfo
+    {
+        public RegState State { get; set; }
+        public int Expires { get; set; }
+        public DateTime? LastRegisterDate { get; set; }
     }
 
     public interface ISIPClientCommon
@@ -197,6 +205,7 @@ namespace Ozeki.VoIP
         public static Func<DependencyContainer, ICallManager> CallManagerConstructor;
         public static Func<IExtensionContainer> ExtensionContainerConstructor;
         public static Func<ISIPExtensionRegisterContainer> SIPExtensionRegisterContainerConstructor;
+        public static Func<DependencyContainer, SIPBackupManager> SipBackupManagerConstructor;
     }
 
     /// <summary>
@@ -230,6 +239,11 @@ namespace Ozeki.VoIP
             {
                 var registrations = PBXDependencyGraph.SIPExtensionRegisterContainerConstructor();
                 _container.AddDependency<ISIPExtensionRegisterContainer>(() => registrations, true);
+            }
+            if (PBXDependencyGraph.SipBackupManagerConstructor != null)
+            {
+                var backup = PBXDependencyGraph.SipBackupManagerConstructor(_container);
+                _container.AddDependency<SIPBackupManager>(() => backup, true);
             }
 
             _core.AuthenticationRequired = (user, request) => OnAuthenticationRequired(SIPExtension.FromRequest(request), RequestAuthenticationInfo.FromRequest(request));
@@ -324,7 +338,11 @@ namespace Ozeki.VoIP
 
         static SIPExtension ToExtension(SIPRegistration reg)
         {
-            var instance = new SIPUAInstanceInfo { Identity = new SIPAddress(reg.User, reg.Contact.HostPort), Contact = reg.Contact.ToSIPAddress(), Transport = reg.Transport };
+            var instance = new SIPUAInstanceInfo
+            {
+                Identity = reg.AddressOfRecord.ToSIPAddress(), Contact = reg.Contact.ToSIPAddress(), Transport = reg.Transport,
+                RegInfo = new RegInfo { State = RegState.RegistrationSucceeded, Expires = reg.Expires, LastRegisterDate = DateTime.Now }
+            };
             return new SIPExtension(reg.User, reg.AuthName, instance) { Expires = reg.Expires, LastRegisterDate = DateTime.Now };
         }
 
@@ -397,12 +415,21 @@ namespace Ozeki.VoIP
         public string CallerIDAsCaller { get { return DialInfo.CallerID; } }
         public CallState CallState { get { return _state; } }
         public event EventHandler<CallStateChangedArgs> CallStateChanged;
+        public CallMediaInfo Media { get; private set; }
+#pragma warning disable 67 // DTMF and transfers travel between the phones of a proxied call
+        public event EventHandler<VoIPEventArgs<DtmfInfo>> DtmfStarted;
+        public event EventHandler<VoIPEventArgs<DtmfInfo>> DtmfReceived;
+        public event EventHandler<VoIPEventArgs<TransferState>> TransferStateChanged;
+#pragma warning restore 67
+        public void StartDTMFSignal(DtmfNamedEvents signal, DtmfSignalingMode mode) { }
+        public void StopDTMFSignal(DtmfNamedEvents signal) { }
 
         public SIPSessionCall(string callID, IExtensionBase owner, DialInfo dialInfo)
         {
             CallID = callID;
             Owner = owner;
             DialInfo = dialInfo;
+            Media = new CallMediaInfo();
         }
 
         public void SetOwner(ISIPExtension owner) { Owner = owner; }

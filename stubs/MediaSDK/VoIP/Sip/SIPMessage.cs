@@ -13,6 +13,15 @@ namespace Ozeki.Network
 {
     public enum TransportType { Udp, Tcp, Tls }
 
+    public static class TransportTypeEx
+    {
+        /// <summary>5061 for TLS, else 5060.</summary>
+        public static int GetDefaultPort(this TransportType transportType)
+        {
+            return transportType == TransportType.Tls ? 5061 : 5060;
+        }
+    }
+
     /// <summary>Where a message came from or goes to: the remote end point and the transport.</summary>
     public class TransportInfo
     {
@@ -171,14 +180,25 @@ namespace Ozeki.VoIP
     }
 
     /// <summary>A SIP identity: display name, user and host[:port].</summary>
+    public class SIPParam
+    {
+        public string Name { get; set; }
+        public string Value { get; set; }
+
+        public SIPParam() { }
+
+        public SIPParam(string name, string value) { Name = name; Value = value; }
+    }
+
     public class SIPAddress
     {
-        public AddrSpecType Type { get; set; }
+        public AddrSpecType AddrSpecType { get; set; }
+        public List<SIPParam> Parameters { get; set; }
         public string DisplayName { get; set; }
         public string UserName { get; set; }
         public string HostPort { get; set; }
 
-        public SIPAddress() { }
+        public SIPAddress() { Parameters = new List<SIPParam>(); }
 
         public SIPAddress(string userName, string hostPort) : this(AddrSpecType.Sip, null, userName, hostPort) { }
 
@@ -186,7 +206,17 @@ namespace Ozeki.VoIP
 
         public SIPAddress(AddrSpecType type, string displayName, string userName, string hostPort)
         {
-            Type = type; DisplayName = displayName; UserName = userName; HostPort = hostPort;
+            AddrSpecType = type; DisplayName = displayName; UserName = userName; HostPort = hostPort;
+            Parameters = new List<SIPParam>();
+        }
+
+        public void SetHostPort(string hostPort) { HostPort = hostPort; }
+
+        /// <summary>Same user at the same host and port (display names and parameters aside).</summary>
+        public bool ContactCompare(SIPAddress other)
+        {
+            return other != null && string.Equals(UserName, other.UserName) && string.Equals(Host, other.Host, StringComparison.OrdinalIgnoreCase)
+                && (Port == 0 ? 5060 : Port) == (other.Port == 0 ? 5060 : other.Port);
         }
 
         /// <summary>host:port of the address.</summary>
@@ -200,7 +230,7 @@ namespace Ozeki.VoIP
 
         public AddrSpec ToAddrSpec()
         {
-            var a = AddrSpec.Parse((Type == AddrSpecType.Sips ? "sips:" : "sip:") + (string.IsNullOrEmpty(UserName) ? "" : UserName + "@") + HostPort);
+            var a = AddrSpec.Parse((AddrSpecType == AddrSpecType.Sips ? "sips:" : "sip:") + (string.IsNullOrEmpty(UserName) ? "" : UserName + "@") + HostPort);
             return a;
         }
 
@@ -552,6 +582,13 @@ namespace Ozeki.VoIP
         public Request(MethodType method, AddrSpec uri) { RequestLine = new RequestLine { Method = new Method(method), Uri = uri }; }
 
         protected override string StartLine { get { return RequestLine.ToString(); } }
+
+        /// <summary>The username of the request's digest credentials, null without them.</summary>
+        public string GetUserNameFromAuthHeader()
+        {
+            var info = RequestAuthenticationInfo.FromRequest(this);
+            return info == null ? null : info.AuthName;
+        }
     }
 
     public class Response : SIPMessage

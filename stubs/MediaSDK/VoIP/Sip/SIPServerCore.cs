@@ -18,6 +18,8 @@ namespace Ozeki.VoIP
     {
         public string User { get; set; }
         public string AuthName { get; set; }
+        /// <summary>The To address of the REGISTER.</summary>
+        public AddrSpec AddressOfRecord { get; set; }
         public AddrSpec Contact { get; set; }
         public TransportInfo Transport { get; set; }
         public DateTime ExpiresAt { get; set; }
@@ -219,7 +221,7 @@ namespace Ozeki.VoIP
                     int expires = cp.Expires ?? defaultExpires;
                     var reg = new SIPRegistration
                     {
-                        User = user, AuthName = info == null ? user : info.AuthName, Contact = cp.Address,
+                        User = user, AuthName = info == null ? user : info.AuthName, Contact = cp.Address, AddressOfRecord = request.To.Address,
                         Transport = request.TransportInfo, Expires = expires, ExpiresAt = DateTime.UtcNow.AddSeconds(expires)
                     };
                     if (expires == 0) { RemoveBinding(reg, false); continue; }

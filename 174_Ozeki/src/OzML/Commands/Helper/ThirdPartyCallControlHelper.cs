@@ -4,6 +4,10 @@ using Ozeki.VoIP;
 
 namespace Ozeki.OzML.Commands.Helper
 {
+}
+
+namespace Ozeki.OzML.Commands
+{
     /// <summary>
     /// Parameter checks of the third party call control commands: the session a command acts on
     /// (by CallId, else the call of the context) and the party it acts on.
