@@ -91,4 +91,49 @@ public class SipTests
         Assert.Equal(200, ok.StatusCode);
         Assert.Equal(port, server.GetBindings("1001").Single().Contact.Port);
     }
+
+    [Fact]
+    public void AnInviteIsProxiedToTheRegisteredCalleeAndItsAnswerAndByeFollow()
+    {
+        using var server = new SIPServerCore { AuthenticationRequired = (user, req) => false };
+        server.Listen(new IPEndPoint(IPAddress.Loopback, 0));
+        var pbx = server.LocalEndPoints[0];
+        using var caller = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
+        using var callee = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
+        caller.Client.ReceiveTimeout = callee.Client.ReceiveTimeout = 5000;
+        int a = ((IPEndPoint)caller.Client.LocalEndPoint!).Port, b = ((IPEndPoint)callee.Client.LocalEndPoint!).Port;
+        var parser = new SIP3261Parser();
+
+        SIPMessage Exchange(UdpClient from, IPEndPoint to, string text, UdpClient at)
+        {
+            var data = Encoding.UTF8.GetBytes(text);
+            from.Send(data, data.Length, to);
+            var remote = new IPEndPoint(IPAddress.Any, 0);
+            return parser.Parse(Encoding.UTF8.GetString(at.Receive(ref remote)));
+        }
+
+        Exchange(callee, pbx, $"REGISTER sip:127.0.0.1 SIP/2.0\r\nVia: SIP/2.0/UDP 127.0.0.1:{b};branch=z9hG4bKr1\r\nFrom: <sip:1002@127.0.0.1>;tag=b1\r\n" +
+            $"To: <sip:1002@127.0.0.1>\r\nCall-ID: r1\r\nCSeq: 1 REGISTER\r\nContact: <sip:1002@127.0.0.1:{b}>\r\nContent-Length: 0\r\n\r\n", callee);
+
+        string sdp = SDPMessage.CreateAudio("127.0.0.1", 40000).ToString();
+        var invite = (Request)Exchange(caller, pbx, $"INVITE sip:1002@127.0.0.1:{pbx.Port} SIP/2.0\r\nVia: SIP/2.0/UDP 127.0.0.1:{a};branch=z9hG4bKi1\r\n" +
+            $"From: <sip:1001@127.0.0.1>;tag=a1\r\nTo: <sip:1002@127.0.0.1>\r\nCall-ID: c1\r\nCSeq: 1 INVITE\r\nContact: <sip:1001@127.0.0.1:{a}>\r\n" +
+            $"Max-Forwards: 70\r\nContent-Type: application/sdp\r\n\r\n{sdp}", callee);
+        Assert.Equal(b, invite.RequestLine.Uri.Port);
+        Assert.Equal(2, invite.GetVias().Count);
+        Assert.Equal("69", invite.GetHeaderValue("Max-Forwards"));
+        Assert.Equal(40000, SDPMessage.Parse(invite.Body).Media[0].Port);
+
+        var ok = Response.CreateFor(invite, 200, "OK", "b2");
+        ok.AddHeader("Contact", $"<sip:1002@127.0.0.1:{b}>");
+        var answer = (Response)Exchange(callee, pbx, ok.ToString(), caller);
+        Assert.Equal(200, answer.StatusCode);
+        Assert.Single(answer.GetVias());
+        string route = answer.GetHeaderValue("Record-Route")!;
+
+        var bye = (Request)Exchange(caller, pbx, $"BYE sip:1002@127.0.0.1:{b} SIP/2.0\r\nVia: SIP/2.0/UDP 127.0.0.1:{a};branch=z9hG4bKb1\r\nRoute: {route}\r\n" +
+            $"From: <sip:1001@127.0.0.1>;tag=a1\r\nTo: <sip:1002@127.0.0.1>;tag=b2\r\nCall-ID: c1\r\nCSeq: 2 BYE\r\nContent-Length: 0\r\n\r\n", callee);
+        Assert.Equal(MethodType.Bye, bye.RequestLine.Method.Type);
+        Assert.Null(bye.GetHeaderValue("Route"));
+    }
 }

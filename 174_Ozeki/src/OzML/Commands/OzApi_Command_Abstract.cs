@@ -138,7 +138,7 @@ namespace Ozeki.OzML.Commands
         {
         }
 
-        protected void OnErrorOccured(OzApi_CommandResultStandard error, string to)
+        protected void OnErrorOccured(OzApi_CommandResultStandard error, string to = null)
         {
             CallOnError(new CommandResultEventArgs(error, to));
         }

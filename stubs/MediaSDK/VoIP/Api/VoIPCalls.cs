@@ -315,7 +315,7 @@ namespace Ozeki.VoIP
         IEnumerable<ISession> ActiveSessions { get; }
         event EventHandler<VoIPEventArgs<ISession>> SessionClosed;
         event EventHandler<VoIPEventArgs<ISession>> SessionCreated;
-        void RouteCall(ISessionCall call);
+        void RouteCall(IPBXCall call);
         void RouteSessionCall(IPBXCall call, string masterSessionID, string parentSessionID, string uniqueId);
     }
 
@@ -342,15 +342,15 @@ namespace Ozeki.VoIP
 
         public IEnumerable<ISession> ActiveSessions { get { return SessionContainer.Sessions; } }
 
-        public virtual void RouteCall(ISessionCall caller)
+        public virtual void RouteCall(IPBXCall call)
         {
-            RouteCall(caller, null);
+            var sessionCall = call as ISessionCall;
+            if (sessionCall != null) RouteCall(sessionCall, null);
         }
 
         public virtual void RouteSessionCall(IPBXCall call, string masterSessionID, string parentSessionID, string uniqueId)
         {
-            var sessionCall = call as ISessionCall;
-            if (sessionCall != null) RouteCall(sessionCall, null);
+            RouteCall(call);
         }
 
         /// <summary>Opens a session for the call; it closes when the call ends.</summary>

@@ -14,6 +14,9 @@ namespace Ozeki.Media
         public void AttachToCall(ICall call) { Call = call; }
 
         public void Detach() { Call = null; }
+
+        /// <summary>Telephone audio: 8 kHz, mono, 16 bit, 20 ms packets.</summary>
+        public override AudioFormat GetAudioFormat() { return new AudioFormat(8000, 1, 16, 20); }
     }
 
     /// <summary>Passes on the audio received from a call.</summary>

@@ -18,9 +18,10 @@ namespace Ozeki.OzML.Commands
         /// The session of callId, or without callId the session of the context's call. Ok when
         /// found; a missing CallId gives InvalidParameter, an unknown one CallNotFound.
         /// </summary>
-        public static OzApi_CommandResultStandard FindSession(OzApi_ContextPbx context, string callId, string commandName, out ISession session)
+        public static OzApi_CommandResultStandard FindSession(OzApi_Context contextInput, string callId, string commandName, out ISession session)
         {
             session = null;
+            var context = contextInput as OzApi_ContextPbx;
             if (string.IsNullOrEmpty(callId))
             {
                 if (context != null)
