@@ -28,3 +28,21 @@ namespace Ozeki.PBX
     {
     }
 }
+
+namespace Ozeki.PBX
+{
+    /// <summary>A SIP phone connection: the PBX hands it the registered phone's client.</summary>
+    public interface IOzPBXSIPClient
+    {
+        string ExtensionID { get; }
+        VoIP.IPBXSIPClient InnerClient { get; set; }
+    }
+}
+
+namespace Ozeki
+{
+    /// <summary>A connection that OzML API commands can act through (the IVR).</summary>
+    public interface OzIApi
+    {
+    }
+}

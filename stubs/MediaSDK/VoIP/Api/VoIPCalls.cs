@@ -306,7 +306,9 @@ namespace Ozeki.VoIP
 
     public interface IDialplanProvider
     {
+        string Name { get; }
         IDialplanResult GetDestination(RouteInfo routeInfo);
+        SessionMode GetSessionMode(IBaseCall caller, IBaseCall callee, SessionMode defaultSessionMode);
     }
 
     public interface ICallManager

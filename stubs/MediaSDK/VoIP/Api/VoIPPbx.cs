@@ -7,6 +7,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using System.Net;
+using System.Threading;
 using Ozeki.Media;
 using Ozeki.Network;
 using TransportType = Ozeki.Network.TransportType;
@@ -35,7 +36,7 @@ namespace Ozeki.VoIP
         SIPUAInstanceInfo InstanceInfo { get; }
     }
 
-    public interface ISIPExtension : IExtensionBase, ISIPClientCommon
+    public interface ISIPExtension : IPBXSIPClient
     {
         string AuthName { get; }
         SIPClientID ClientID { get; }
@@ -56,6 +57,11 @@ namespace Ozeki.VoIP
         public SIPClientID ClientID { get; private set; }
         public int Expires { get; set; }
         public DateTime LastRegisterDate { get; set; }
+        public IOptionsManager Options { get { return null; } }
+        public ISIPConfiguration BaseConfig { get; private set; }
+        public OutboundCallHeaderMapper OutboundCallHeaderMapper { get; private set; }
+        public InboundCallHeaderMapper InboundCallHeaderMapper { get; private set; }
+        int _cseq;
 
         public SIPExtension(string extensionID, string authName, SIPUAInstanceInfo instanceInfo)
         {
@@ -63,6 +69,35 @@ namespace Ozeki.VoIP
             AuthName = authName ?? extensionID;
             InstanceInfo = instanceInfo;
             ClientID = new SIPClientID(instanceInfo.Transport, instanceInfo.Identity, AuthName);
+            BaseConfig = new SIPExtensionConfiguration { TransportType = instanceInfo.Transport == null ? TransportType.Udp : instanceInfo.Transport.TransportType, InboundCallMapping = new InboundCallHeaderMapping() };
+            OutboundCallHeaderMapper = new OutboundCallHeaderMapper();
+            InboundCallHeaderMapper = new InboundCallHeaderMapper { Mapping = BaseConfig.InboundCallMapping };
+        }
+
+        /// <summary>The user at the phone's contact address.</summary>
+        public SIPAddress GetDialInfoSIPAddress(string userID)
+        {
+            var at = InstanceInfo.Contact ?? InstanceInfo.Identity;
+            return new SIPAddress(userID, at == null ? null : at.HostPort);
+        }
+
+        public T GetManager<T>() where T : class { return null; }
+
+        public int GetNextCSeq() { return Interlocked.Increment(ref _cseq); }
+
+        public SIPAddress GetRequestURI(InternalDialInfo dialedInfo)
+        {
+            if (dialedInfo.SIPDialed != null) return dialedInfo.SIPDialed;
+            return GetDialInfoSIPAddress(dialedInfo.Dialed);
+        }
+
+        // Calls to a registered phone are proxied to its contact by the SIP core.
+        public void OnCalled(ISessionCall call, ISessionCall caller) { }
+
+        /// <summary>A request comes from this phone when it arrives from the phone's address.</summary>
+        public bool Recognize(Request req)
+        {
+            return req.TransportInfo != null && req.TransportInfo.Equals(InstanceInfo.Transport);
         }
 
         /// <summary>The extension of a request: To of a REGISTER, From of other requests.</summary>
@@ -206,6 +241,8 @@ namespace Ozeki.VoIP
         public static Func<IExtensionContainer> ExtensionContainerConstructor;
         public static Func<ISIPExtensionRegisterContainer> SIPExtensionRegisterContainerConstructor;
         public static Func<DependencyContainer, SIPBackupManager> SipBackupManagerConstructor;
+        /// <summary>Given the call manager once it is made (the program follows its sessions).</summary>
+        public static Action<ICallManager> ActiveCallsManagerConstructor;
     }
 
     /// <summary>
@@ -230,6 +267,7 @@ namespace Ozeki.VoIP
             _container.AddDependency<IConfigurator>(() => configurator, true);
             var callManager = PBXDependencyGraph.CallManagerConstructor != null ? PBXDependencyGraph.CallManagerConstructor(_container) : new CallManager(_container);
             _container.AddDependency<ICallManager>(() => callManager, true);
+            if (PBXDependencyGraph.ActiveCallsManagerConstructor != null) PBXDependencyGraph.ActiveCallsManagerConstructor(callManager);
             if (PBXDependencyGraph.ExtensionContainerConstructor != null)
             {
                 var extensions = PBXDependencyGraph.ExtensionContainerConstructor();
