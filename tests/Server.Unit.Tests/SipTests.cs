@@ -136,4 +136,45 @@ public class SipTests
         Assert.Equal(MethodType.Bye, bye.RequestLine.Method.Type);
         Assert.Null(bye.GetHeaderValue("Route"));
     }
+
+    [Fact]
+    public void ACallOfTheServerIsAnsweredAcknowledgedAndEndedByTheCallee()
+    {
+        using var server = new SIPServerCore();
+        server.Listen(new IPEndPoint(IPAddress.Loopback, 0));
+        var pbx = server.LocalEndPoints[0];
+        using var phone = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
+        phone.Client.ReceiveTimeout = 5000;
+        int port = ((IPEndPoint)phone.Client.LocalEndPoint!).Port;
+        var parser = new SIP3261Parser();
+        var answers = new List<int>();
+        Request? bye = null;
+        SIPMessage Receive() { var r = new IPEndPoint(IPAddress.Any, 0); return parser.Parse(Encoding.UTF8.GetString(phone.Receive(ref r))); }
+        void Send(SIPMessage m) { var d = Encoding.UTF8.GetBytes(m.ToString()); phone.Send(d, d.Length, pbx); }
+
+        server.Invite(AddrSpec.Parse($"sip:1002@127.0.0.1:{port}"), NameAddr.Parse("<sip:800@127.0.0.1>"),
+            address => SDPMessage.CreateAudio(address.ToString(), 5000), r => answers.Add(r.StatusCode), r => bye = r);
+        var invite = (Request)Receive();
+        Assert.Equal(MethodType.Invite, invite.RequestLine.Method.Type);
+        Assert.Equal(5000, SDPMessage.Parse(invite.Body).Media[0].Port);
+
+        Send(Response.CreateFor(invite, 180, "Ringing", "t1"));
+        var ok = Response.CreateFor(invite, 200, "OK", "t1");
+        ok.AddHeader("Contact", $"<sip:1002@127.0.0.1:{port}>");
+        Send(ok);
+        var ack = (Request)Receive();
+        Assert.Equal(MethodType.Ack, ack.RequestLine.Method.Type);
+        Assert.Equal("t1", ack.To.Tag);
+        Assert.Equal(new[] { 180, 200 }, answers);
+
+        var hangup = new Request(MethodType.Bye, AddrSpec.Parse(invite.GetHeader<Contact>()!.ContactParam[0].Address.ToString()));
+        hangup.AddHeader("Via", $"SIP/2.0/UDP 127.0.0.1:{port};branch=z9hG4bKbye");
+        hangup.AddHeader("From", ok.To.ToString());
+        hangup.AddHeader("To", invite.From.ToString());
+        hangup.AddHeader("Call-ID", invite.CallID);
+        hangup.AddHeader("CSeq", "2 BYE");
+        Send(hangup);
+        Assert.Equal(200, ((Response)Receive()).StatusCode);
+        Assert.Equal(MethodType.Bye, bye!.RequestLine.Method.Type);
+    }
 }

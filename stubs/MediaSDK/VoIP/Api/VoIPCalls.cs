@@ -61,6 +61,12 @@ namespace Ozeki.VoIP
 
         public DialInfo() { }
 
+        public DialInfo(string dialed, SIPAddress caller)
+            : this(dialed, caller == null ? null : caller.UserName, caller == null ? null : caller.DisplayName)
+        {
+            SIPCallerID = caller;
+        }
+
         public DialInfo(string dialed, string callerID = null, string callerDisplay = null)
         {
             Dialed = dialed;
@@ -85,6 +91,25 @@ namespace Ozeki.VoIP
 
     public class InternalDialInfo : DialInfo
     {
+    }
+
+    public class DialParameters
+    {
+        public DialInfo DialInfo { get; private set; }
+        public DialParameters(DialInfo dialInfo) { DialInfo = dialInfo; }
+    }
+
+    /// <summary>Makes calls of the PBX itself (an app calling an extension).</summary>
+    public interface IPBXCallFactory
+    {
+        IPBXCall CreateServerCall(IExtensionBase extension, string dialedNumber);
+        IPBXCall CreateServerCall(IExtensionBase extension, DialParameters dialParams);
+    }
+
+    /// <summary>A call that starts when the call manager routes it.</summary>
+    public interface IOutgoingCall
+    {
+        void Start();
     }
 
     public class CallStateChangedArgs : EventArgs
@@ -348,6 +373,8 @@ namespace Ozeki.VoIP
         {
             var sessionCall = call as ISessionCall;
             if (sessionCall != null) RouteCall(sessionCall, null);
+            var outgoing = call as IOutgoingCall;
+            if (outgoing != null) outgoing.Start();
         }
 
         public virtual void RouteSessionCall(IPBXCall call, string masterSessionID, string parentSessionID, string uniqueId)

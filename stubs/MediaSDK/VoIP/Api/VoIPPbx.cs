@@ -284,6 +284,9 @@ namespace Ozeki.VoIP
                 _container.AddDependency<SIPBackupManager>(() => backup, true);
             }
 
+            var factory = new PBXCallFactory(this);
+            _container.AddDependency<IPBXCallFactory>(() => factory, true);
+
             _core.AuthenticationRequired = (user, request) => OnAuthenticationRequired(SIPExtension.FromRequest(request), RequestAuthenticationInfo.FromRequest(request));
             _core.Authenticate = (info, request) => OnAuthenticationRequest(SIPExtension.FromRequest(request), info);
             _core.Registered = HandleRegistered;
@@ -294,6 +297,8 @@ namespace Ozeki.VoIP
             _core.RequestForwarded = HandleRequest;
             _core.MessageTrace = Trace;
         }
+
+        internal SIPServerCore Core { get { return _core; } }
 
         public int MinRtpPort { get { return _minRtpPort; } }
         public int MaxRtpPort { get { return _maxRtpPort; } }
@@ -490,6 +495,125 @@ namespace Ozeki.VoIP
         public void Forward(string target) { }
         public void BlindTransfer(string target) { }
         public void AttendedTransfer(IPBXCall target) { }
+
+        public override string ToString() { return CallID + " " + DialInfo; }
+    }
+
+    class PBXCallFactory : IPBXCallFactory
+    {
+        readonly PBXBase _pbx;
+        int _rtpPort;
+
+        public PBXCallFactory(PBXBase pbx) { _pbx = pbx; }
+
+        public IPBXCall CreateServerCall(IExtensionBase extension, string dialedNumber)
+        {
+            return CreateServerCall(extension, new DialParameters(new DialInfo(dialedNumber, extension.ExtensionID)));
+        }
+
+        public IPBXCall CreateServerCall(IExtensionBase extension, DialParameters dialParams)
+        {
+            if (extension == null || dialParams == null || dialParams.DialInfo == null || string.IsNullOrEmpty(dialParams.DialInfo.Dialed)) return null;
+            int span = Math.Max(1, (_pbx.MaxRtpPort - _pbx.MinRtpPort) / 2);
+            int port = _pbx.MinRtpPort + 2 * (System.Threading.Interlocked.Increment(ref _rtpPort) % span);
+            return new PBXServerCall(_pbx.Core, extension, dialParams.DialInfo, port);
+        }
+    }
+
+    /// <summary>
+    /// A call the PBX makes from one of its extensions (an IVR, the API) to the phone registered
+    /// under the dialed number: INVITE with an audio offer, ringing, answer (ACK), end (BYE or CANCEL).
+    /// </summary>
+    public class PBXServerCall : ISessionCall, IOutgoingCall
+    {
+        readonly SIPServerCore _core;
+        readonly int _rtpPort;
+        SIPClientDialog _dialog;
+        CallState _state = CallState.Setup;
+
+        public string CallID { get; private set; }
+        public IExtensionBase Owner { get; private set; }
+        public DialInfo DialInfo { get; private set; }
+        public string ExtensionID { get { return Owner.ExtensionID; } }
+        public bool IsIncoming { get { return false; } }
+        public bool IsAnswered { get; private set; }
+        public string CallerIDAsCaller { get { return DialInfo.CallerID; } }
+        public CallState CallState { get { return _state; } }
+        public CallMediaInfo Media { get; private set; }
+        public SDPMessage RemoteSDP { get; private set; }
+        public event EventHandler<CallStateChangedArgs> CallStateChanged;
+#pragma warning disable 67 // no media is carried, so no DTMF or transfer arrives
+        public event EventHandler<VoIPEventArgs<DtmfInfo>> DtmfStarted;
+        public event EventHandler<VoIPEventArgs<DtmfInfo>> DtmfReceived;
+        public event EventHandler<VoIPEventArgs<TransferState>> TransferStateChanged;
+#pragma warning restore 67
+
+        public PBXServerCall(SIPServerCore core, IExtensionBase owner, DialInfo dialInfo, int rtpPort)
+        {
+            _core = core;
+            Owner = owner;
+            DialInfo = dialInfo;
+            _rtpPort = rtpPort;
+            Media = new CallMediaInfo();
+            CallID = Guid.NewGuid().ToString("N").Substring(0, 12);
+        }
+
+        void SetState(CallState state)
+        {
+            var prev = _state;
+            if (prev == state || prev.IsCallEnded()) return;
+            if (state.IsInCall()) IsAnswered = true;
+            _state = state;
+            if (CallStateChanged != null) CallStateChanged(this, new CallStateChangedArgs(prev, state));
+        }
+
+        /// <summary>Calls the last registered contact of the dialed number; NotFound without one.</summary>
+        public void Start()
+        {
+            var binding = _core.GetBindings(DialInfo.Dialed).LastOrDefault();
+            if (binding == null) { SetState(CallState.NotFound); return; }
+            var from = new NameAddr(DialInfo.CallerDisplay, new AddrSpec(AddrSpecType.Sip, DialInfo.CallerID ?? Owner.ExtensionID, binding.Transport.LocalEndPoint == null ? "localhost" : binding.Transport.LocalEndPoint.Address.ToString()));
+            _dialog = _core.Invite(binding.Contact, from, address => SDPMessage.CreateAudio(address.ToString(), _rtpPort), OnResponse, OnRequest);
+            SetState(_dialog == null ? CallState.Error : CallState.InProgress);
+        }
+
+        void OnResponse(Response response)
+        {
+            var cseq = response.CSeq;
+            if (cseq == null || cseq.Method.Type != MethodType.Invite) return;
+            if (response.StatusCode == 180 || response.StatusCode == 183) SetState(CallState.Ringing);
+            else if (response.StatusCode >= 200 && response.StatusCode < 300)
+            {
+                if (!string.IsNullOrEmpty(response.Body)) RemoteSDP = SDPMessage.Parse(response.Body);
+                SetState(CallState.Answered);
+                SetState(CallState.InCall);
+            }
+            else if (response.StatusCode == 486 || response.StatusCode == 600) SetState(CallState.Busy);
+            else if (response.StatusCode == 487) SetState(CallState.Cancelled);
+            else if (response.StatusCode == 404) SetState(CallState.NotFound);
+            else if (response.StatusCode >= 300) SetState(CallState.Rejected);
+        }
+
+        void OnRequest(Request request)
+        {
+            if (request.RequestLine.Method.Type == MethodType.Bye) SetState(CallState.Completed);
+        }
+
+        public void HangUp()
+        {
+            if (_dialog != null) _dialog.HangUp();
+            SetState(IsAnswered ? CallState.Completed : CallState.Cancelled);
+        }
+
+        public void Reject() { HangUp(); }
+        public void Answer() { }
+        public void Hold() { }
+        public void Unhold() { }
+        public void Forward(string target) { }
+        public void BlindTransfer(string target) { }
+        public void AttendedTransfer(IPBXCall target) { }
+        public void StartDTMFSignal(DtmfNamedEvents signal, DtmfSignalingMode mode) { }
+        public void StopDTMFSignal(DtmfNamedEvents signal) { }
 
         public override string ToString() { return CallID + " " + DialInfo; }
     }

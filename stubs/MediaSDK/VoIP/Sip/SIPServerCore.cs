@@ -33,6 +33,7 @@ namespace Ozeki.VoIP
         readonly Dictionary<string, DateTime> _nonces = new Dictionary<string, DateTime>();
         readonly SIP3261Parser _parser = new SIP3261Parser();
         readonly object _sync = new object();
+        readonly Dictionary<string, SIPClientDialog> _dialogs = new Dictionary<string, SIPClientDialog>();
         Timer _expiryTimer;
         volatile bool _running;
 
@@ -289,6 +290,9 @@ namespace Ozeki.VoIP
         {
             var remote = request.TransportInfo.RemoteEndPoint;
             var type = request.RequestLine.Method.Type;
+            SIPClientDialog own;
+            lock (_sync) _dialogs.TryGetValue(request.CallID ?? "", out own);
+            if (own != null) { own.OnRequest(request); return; }
             RemoveOwnRoute(request);
             var uri = request.RequestLine.Uri;
             string target = uri.User;
@@ -382,6 +386,9 @@ namespace Ozeki.VoIP
         /// <summary>The top Via (ours) is removed and the response goes to the next one's received/rport or sent-by.</summary>
         void ForwardResponse(Response response, UdpClient socket)
         {
+            SIPClientDialog dialog;
+            lock (_sync) _dialogs.TryGetValue(response.CallID ?? "", out dialog);
+            if (dialog != null && response.GetVias().Count == 1) { dialog.OnResponse(response); return; }
             var vias = response.GetVias();
             if (vias.Count < 2) return;
             vias.RemoveAt(0);
@@ -398,6 +405,29 @@ namespace Ozeki.VoIP
             Send(response, new IPEndPoint(ip, port), socket);
         }
 
+        /// <summary>
+        /// Sends an INVITE of the server itself (a call the PBX makes) to target, with the offer made
+        /// for the local address it goes out from; the dialog passes
+        /// the answers and the callee's requests (BYE) to its handlers.
+        /// </summary>
+        public SIPClientDialog Invite(AddrSpec target, NameAddr from, Func<IPAddress, SDPMessage> offer, Action<Response> onResponse, Action<Request> onRequest)
+        {
+            var dest = Resolve(target);
+            IPEndPoint local;
+            lock (_sync) local = _sockets.Count == 0 ? null : (IPEndPoint)_sockets[0].Client.LocalEndPoint;
+            if (local == null) return null;
+            var sentBy = LocalAddressFor(dest, local);
+            var dialog = new SIPClientDialog(this, dest, sentBy, target, from, onResponse, onRequest);
+            lock (_sync) _dialogs[dialog.CallID] = dialog;
+            dialog.SendInvite(offer == null ? null : offer(sentBy.Address));
+            return dialog;
+        }
+
+        internal void EndDialog(SIPClientDialog dialog)
+        {
+            lock (_sync) _dialogs.Remove(dialog.CallID);
+        }
+
         public void Send(SIPMessage message, IPEndPoint remote, UdpClient socket = null)
         {
             if (socket == null) lock (_sync) socket = _sockets.FirstOrDefault();
@@ -407,6 +437,111 @@ namespace Ozeki.VoIP
             try { socket.Send(data, data.Length, remote); }
             catch (ObjectDisposedException) { }
             catch (SocketException) { }
+        }
+    }
+
+    /// <summary>A call the server makes as the caller (RFC 3261 13, 15): INVITE, ACK, CANCEL, BYE.</summary>
+    public class SIPClientDialog
+    {
+        readonly SIPServerCore _core;
+        readonly IPEndPoint _dest;
+        readonly IPEndPoint _sentBy;
+        readonly AddrSpec _target;
+        readonly NameAddr _from;
+        readonly Action<Response> _onResponse;
+        readonly Action<Request> _onRequest;
+        Request _invite;
+        NameAddr _to;
+        AddrSpec _remoteContact;
+        int _cseq = 1;
+
+        public string CallID { get; private set; }
+        public bool Confirmed { get; private set; }
+        public bool Ended { get; private set; }
+
+        internal SIPClientDialog(SIPServerCore core, IPEndPoint dest, IPEndPoint sentBy, AddrSpec target, NameAddr from, Action<Response> onResponse, Action<Request> onRequest)
+        {
+            _core = core; _dest = dest; _sentBy = sentBy; _target = target; _onResponse = onResponse; _onRequest = onRequest;
+            _from = new NameAddr(from.DisplayName, from.Address) { Tag = Guid.NewGuid().ToString("N").Substring(0, 10) };
+            CallID = Guid.NewGuid().ToString("N") + "@" + sentBy.Address;
+        }
+
+        string Host { get { return _sentBy.Address.AddressFamily == AddressFamily.InterNetworkV6 ? "[" + _sentBy.Address + "]" : _sentBy.Address.ToString(); } }
+
+        Request NewRequest(MethodType method, AddrSpec uri, int cseq, string branch = null)
+        {
+            var r = new Request(method, uri);
+            r.AddHeader("Via", "SIP/2.0/UDP " + Host + ":" + _sentBy.Port + ";branch=" + (branch ?? "z9hG4bK" + Guid.NewGuid().ToString("N").Substring(0, 16)));
+            r.AddHeader("Max-Forwards", "70");
+            r.AddHeader("From", _from.ToString());
+            r.AddHeader("To", (_to ?? new NameAddr(null, _target)).ToString());
+            r.AddHeader("Call-ID", CallID);
+            r.AddHeader("CSeq", cseq + " " + new Method(method));
+            return r;
+        }
+
+        internal void SendInvite(SDPMessage offer)
+        {
+            _invite = NewRequest(MethodType.Invite, _target, _cseq);
+            _invite.AddHeader("Contact", "<sip:" + (_from.Address.User ?? "pbx") + "@" + Host + ":" + _sentBy.Port + ">");
+            if (offer != null) { _invite.AddHeader("Content-Type", "application/sdp"); _invite.SDP = offer; }
+            _core.Send(_invite, _dest);
+        }
+
+        internal void OnResponse(Response response)
+        {
+            var cseq = response.CSeq;
+            if (cseq != null && cseq.Method.Type == MethodType.Invite && response.StatusCode >= 200)
+            {
+                if (_to == null) _to = response.To;
+                if (response.StatusCode < 300)
+                {
+                    var contact = response.GetHeader<Contact>();
+                    _remoteContact = contact != null && contact.ContactParam.Count > 0 ? contact.ContactParam[0].Address : _target;
+                    Confirmed = true;
+                    _core.Send(NewRequest(MethodType.Ack, _remoteContact, cseq.Number), _dest);
+                }
+                else
+                {
+                    // A failure is acknowledged in the INVITE's transaction (same branch).
+                    var ack = NewRequest(MethodType.Ack, _target, cseq.Number, _invite.GetFirstVia().Branch);
+                    ack.SetHeader("To", response.GetHeaderValue("To"));
+                    _core.Send(ack, _dest);
+                    End();
+                }
+            }
+            _onResponse(response);
+        }
+
+        internal void OnRequest(Request request)
+        {
+            var type = request.RequestLine.Method.Type;
+            if (type == MethodType.Ack) return;
+            if (type == MethodType.Bye) End();
+            _onRequest(request);
+            _core.Send(Response.CreateFor(request, 200, "OK"), request.TransportInfo.RemoteEndPoint);
+        }
+
+        /// <summary>BYE once answered, CANCEL while it is ringing.</summary>
+        public void HangUp()
+        {
+            if (Ended) return;
+            if (Confirmed)
+            {
+                _core.Send(NewRequest(MethodType.Bye, _remoteContact, ++_cseq), _dest);
+                End();
+            }
+            else if (_invite != null)
+            {
+                var cancel = NewRequest(MethodType.Cancel, _target, 1, _invite.GetFirstVia().Branch);
+                _core.Send(cancel, _dest);
+            }
+        }
+
+        void End()
+        {
+            Ended = true;
+            _core.EndDialog(this);
         }
     }
 }
