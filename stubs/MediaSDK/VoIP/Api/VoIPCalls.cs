@@ -119,6 +119,9 @@ namespace Ozeki.VoIP
         public int StatusCode { get; private set; }
         public string Reason { get; private set; }
 
+        /// <summary>Why the call failed (CallError, Error states); NoError otherwise.</summary>
+        public CallError Error { get; set; }
+
         public CallStateChangedArgs(CallState prevState, CallState state, int statusCode = 0, string reason = null)
         {
             PrevState = prevState;

@@ -19,7 +19,10 @@ namespace Ozeki.VoIP
     {
         public NatTraversalMethod TraversalMethodType { get; set; }
         public bool AutoDetect { get; set; }
-        public string PublicIPAddress { get; set; }
+        public string StaticPublicAddress { get; set; }
+        public string StunServerAddress { get; set; }
+
+        public NatConfiguration() { }
 
         public NatConfiguration(NatTraversalMethod method) { TraversalMethodType = method; }
     }

@@ -89,6 +89,7 @@ namespace Ozeki.VoIP
     public enum RegisterStatus { OK, Unauthorized, Forbidden, IntervalTooBrief, InternalServerError }
     public enum RegError { NoError, ConnectionError, AuthenticationError, Timeout }
     public enum CallType { Audio, Video }
+    public enum CallError { NoError, NotFound, Rejected, Timeout, ConnectionError, NoCodec }
     public enum SRTPMode { None, Prefer, Force, Security_None = None }
     public enum SessionMode { Direct, Relayed }
     public enum TransferState { Requested, Accepted, Connected, Failed }

@@ -161,7 +161,7 @@ namespace Ozeki.VoIP
         bool TryAddExtension(IExtensionBase extension);
         bool TryRemoveExtension(IExtensionBase extension);
         IExtensionBase GetExtension(string extensionID);
-        IEnumerable<IExtensionBase> GetExtensions();
+        List<IExtensionBase> GetExtensions();
     }
 
     public interface ISIPExtensionRegisterContainer
@@ -194,6 +194,12 @@ namespace Ozeki.VoIP
         int NatQueryInterval { get; set; }
         SRTPMode SRTPMode { get; set; }
         IEnumerable<Endpoint> ListenedEndpoints { get; }
+        IEnumerable<CodecInfo> Codecs { get; }
+        void EnableCodec(int payloadType);
+        void DisableCodec(int payloadType);
+        VideoQuality VideoEncoderQuality { get; set; }
+        NatConfiguration NatConfiguration { get; set; }
+        List<CertificateInfo> Certificates { get; set; }
     }
 
     public class Configurator : IConfigurator
@@ -232,6 +238,29 @@ namespace Ozeki.VoIP
         public int NatQueryInterval { get { return Get<int>("NatQueryInterval"); } set { Set("NatQueryInterval", value); } }
         public SRTPMode SRTPMode { get { return Get<SRTPMode>("SRTPMode"); } set { Set("SRTPMode", value); } }
         public IEnumerable<Endpoint> ListenedEndpoints { get { return _endpoints(); } }
+        public VideoQuality VideoEncoderQuality { get { return Get<VideoQuality>("VideoEncoderQuality"); } set { Set("VideoEncoderQuality", value); } }
+        public NatConfiguration NatConfiguration { get { return Get<NatConfiguration>("NatConfiguration"); } set { Set("NatConfiguration", value); } }
+        public List<CertificateInfo> Certificates { get { return Get<List<CertificateInfo>>("Certificates"); } set { Set("Certificates", value); } }
+
+        /// <summary>G.711 mu-law and A-law and RFC 4733 telephone events (what the SDP offer holds).</summary>
+        readonly List<CodecInfo> _codecs = new List<CodecInfo>
+        {
+            new CodecInfo(0, "PCMU", 8000, CodecMediaType.Audio),
+            new CodecInfo(8, "PCMA", 8000, CodecMediaType.Audio),
+            new CodecInfo(101, "telephone-event", 8000, CodecMediaType.Audio)
+        };
+
+        public IEnumerable<CodecInfo> Codecs { get { lock (_codecs) return _codecs.ToList(); } }
+
+        public void EnableCodec(int payloadType) { SetCodec(payloadType, true); }
+
+        public void DisableCodec(int payloadType) { SetCodec(payloadType, false); }
+
+        void SetCodec(int payloadType, bool enabled)
+        {
+            lock (_codecs) foreach (var c in _codecs.Where(c => c.PayloadType == payloadType)) c.Enabled = enabled;
+            if (PropertyChanged != null) PropertyChanged(this, new PropertyChangedEventArgs("Codecs"));
+        }
     }
 
     /// <summary>Constructors of the PBX's parts that the program provides.</summary>
