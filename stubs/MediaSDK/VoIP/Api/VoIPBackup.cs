@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Ozeki.Common;
 using System.Net;
 using Ozeki.Network;
 using TransportType = Ozeki.Network.TransportType;

@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Ozeki.Common;
 using Ozeki.Media;
 using Ozeki.Network;
 using TransportType = Ozeki.Network.TransportType;
@@ -468,5 +469,65 @@ namespace Ozeki.VoIP
         public void AttendedTransfer(string sessionID) { }
 
         public override string ToString() { return SessionID + " " + CallerInfo.DialInfo; }
+    }
+
+    /// <summary>SIP status codes the routing answers with.</summary>
+    public enum ResponseCodes
+    {
+        Trying = 100, Ringing = 180, OK = 200, MovedTemporarily = 302, BadRequest = 400, Unauthorized = 401, Forbidden = 403,
+        NotFound = 404, RequestTimeout = 408, TemporarilyUnavailable = 480, LoopDetected = 482, TooManyHops = 483,
+        BusyHere = 486, RequestTerminated = 487, ServerInternalError = 500, NotImplemented = 501, ServiceUnavailable = 503, Decline = 603
+    }
+
+    /// <summary>Decides whether a call may be made (set only with an activated licence).</summary>
+    public interface ICallFilter
+    {
+    }
+
+    public interface IExtensionStatusChecker
+    {
+        ExtensionStatusResult CheckStatus(RouteInfo routeParams);
+    }
+
+    public class SessionAttendedTransferEventArgs : EventArgs
+    {
+        public ISessionCall Transferor { get; set; }
+        public ISessionCall Transferee { get; set; }
+        public ISessionCall Target { get; set; }
+    }
+
+    public class SessionBlindTransferEventArgs : EventArgs
+    {
+        public ISessionCall Transferor { get; set; }
+        public ISessionCall Transferee { get; set; }
+        public string Target { get; set; }
+    }
+
+    public interface ITransferFilter
+    {
+        bool IsAttendedTransferAllowed(ISession transferringSession, SessionAttendedTransferEventArgs transferInfo);
+        bool IsBlindTransferAllowed(ISession transferringSession, SessionBlindTransferEventArgs transferInfo);
+    }
+
+    public interface ICallLogger
+    {
+        void LogWrite(LogEventArgs args);
+    }
+
+    /// <summary>The program's hooks into the call manager's routing.</summary>
+    public interface ICallManagerExtensions
+    {
+        ICallFilter CallFilter { get; set; }
+        IExtensionStatusChecker ExtensionStatusChecker { get; set; }
+        ITransferFilter TransferFilter { get; set; }
+        ICallLogger CallLogger { get; set; }
+    }
+
+    /// <summary>What the call router asks about extensions and sessions.</summary>
+    public interface IRoutingContainer
+    {
+        IExtensionBase GetExtension(string extensionID);
+        ExtensionStatusResult CheckExtensionStatus(RouteInfo routeInfo);
+        int GetSessionCount(string masterSessionID, string parentSessionID);
     }
 }

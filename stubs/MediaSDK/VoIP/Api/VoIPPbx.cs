@@ -6,6 +6,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
+using Ozeki.Common;
 using System.Net;
 using System.Threading;
 using Ozeki.Media;
@@ -313,6 +314,8 @@ namespace Ozeki.VoIP
                 _container.AddDependency<SIPBackupManager>(() => backup, true);
             }
 
+            var extensions = new CallManagerExtensions();
+            _container.AddDependency<ICallManagerExtensions>(() => extensions, true);
             var factory = new PBXCallFactory(this);
             _container.AddDependency<IPBXCallFactory>(() => factory, true);
 

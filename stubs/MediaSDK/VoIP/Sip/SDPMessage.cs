@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Text;
+using Ozeki.Common;
 
 namespace Ozeki.VoIP
 {
@@ -171,7 +172,10 @@ namespace Ozeki.VoIP
             message.SDP = _parser.Parse(message.Body);
         }
     }
+}
 
+namespace Ozeki.Common
+{
     /// <summary>A small dependency container: a factory per type, optionally kept as one instance.</summary>
     public class DependencyContainer
     {
