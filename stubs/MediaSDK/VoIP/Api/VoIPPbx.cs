@@ -314,8 +314,8 @@ namespace Ozeki.VoIP
                 _container.AddDependency<SIPBackupManager>(() => backup, true);
             }
 
-            var extensions = new CallManagerExtensions();
-            _container.AddDependency<ICallManagerExtensions>(() => extensions, true);
+            var callManagerExtensions = new CallManagerExtensions();
+            _container.AddDependency<ICallManagerExtensions>(() => callManagerExtensions, true);
             var factory = new PBXCallFactory(this);
             _container.AddDependency<IPBXCallFactory>(() => factory, true);
 
