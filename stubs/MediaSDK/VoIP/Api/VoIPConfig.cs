@@ -6,7 +6,7 @@ using System.Linq;
 using System.Security.Cryptography.X509Certificates;
 using Ozeki.Media;
 
-namespace Ozeki.VoIP
+namespace Ozeki.Media
 {
     /// <summary>A codec the PBX may offer in SDP.</summary>
     public class CodecInfo
@@ -26,7 +26,10 @@ namespace Ozeki.VoIP
 
         public override string ToString() { return CodecName + " (" + PayloadType + ")"; }
     }
+}
 
+namespace Ozeki.VoIP
+{
     public enum VideoQuality { DefaultQuality, Low, Medium, High }
 
     public class CertificateInfo

@@ -93,8 +93,16 @@ namespace Ozeki.VoIP
     public enum SRTPMode { None, Prefer, Force, Security_None = None }
     public enum SessionMode { Direct, Relayed }
     public enum TransferState { Requested, Accepted, Connected, Failed }
-    public enum NatTraversalMethod { None, STUN, TURN, Manual, Disabled = None }
     public enum KeepAliveMode { NONE, REGISTER, OPTIONS }
-    public enum CodecMediaType { Audio, Video }
     public enum RedirectionType { MovedTemporarily, MovedPermanently }
+}
+
+namespace Ozeki.Media
+{
+    public enum CodecMediaType { Audio, Video }
+}
+
+namespace Ozeki.Network
+{
+    public enum NatTraversalMethod { None, STUN, TURN, Manual, Disabled = None }
 }

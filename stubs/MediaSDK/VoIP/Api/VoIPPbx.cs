@@ -155,6 +155,14 @@ namespace Ozeki.VoIP
         public string Address { get; set; }
         public int Port { get; set; }
         public TransportType TransportType { get; set; }
+        public TransportType Transport { get { return TransportType; } }
+
+        public Endpoint() { }
+
+        public Endpoint(string address, TransportType transportType, int port)
+        {
+            Address = address; TransportType = transportType; Port = port;
+        }
     }
 
     public interface IExtensionContainer
