@@ -177,4 +177,43 @@ public class SipTests
         Assert.Equal(200, ((Response)Receive()).StatusCode);
         Assert.Equal(MethodType.Bye, bye!.RequestLine.Method.Type);
     }
+
+    [Fact]
+    public void ACallToAnAppOfTheServerIsAnsweredThereAndEndsOnTheCallersBye()
+    {
+        using var server = new SIPServerCore { AuthenticationRequired = (user, req) => false };
+        bool hungUp = false;
+        server.IncomingCall = (request, dialog) =>
+        {
+            if (request.RequestLine.Uri.User != "800") return false;
+            dialog.HungUp += (s, e) => hungUp = true;
+            dialog.Ringing();
+            dialog.Answer(SDPMessage.CreateAudio("127.0.0.1", 6000));
+            return true;
+        };
+        server.Listen(new IPEndPoint(IPAddress.Loopback, 0));
+        var pbx = server.LocalEndPoints[0];
+        using var phone = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
+        phone.Client.ReceiveTimeout = 5000;
+        int port = ((IPEndPoint)phone.Client.LocalEndPoint!).Port;
+        var parser = new SIP3261Parser();
+        Response Receive() { var r = new IPEndPoint(IPAddress.Any, 0); return (Response)parser.Parse(Encoding.UTF8.GetString(phone.Receive(ref r))); }
+        void Send(string text) { var d = Encoding.UTF8.GetBytes(text); phone.Send(d, d.Length, pbx); }
+        string Headers(string method, int cseq, string toTag) => $"Via: SIP/2.0/UDP 127.0.0.1:{port};branch=z9hG4bK{method}{cseq}\r\nFrom: <sip:1001@127.0.0.1>;tag=a1\r\n" +
+            $"To: <sip:{{0}}@127.0.0.1>{toTag}\r\nCall-ID: app1\r\nCSeq: {cseq} {method}\r\nContact: <sip:1001@127.0.0.1:{port}>\r\n";
+
+        Send($"INVITE sip:404@127.0.0.1:{pbx.Port} SIP/2.0\r\n" + string.Format(Headers("INVITE", 1, "").Replace("app1", "none"), "404") + "Content-Length: 0\r\n\r\n");
+        Assert.Equal(404, Receive().StatusCode);
+
+        Send($"INVITE sip:800@127.0.0.1:{pbx.Port} SIP/2.0\r\n" + string.Format(Headers("INVITE", 1, ""), "800") + "Content-Length: 0\r\n\r\n");
+        Assert.Equal(180, Receive().StatusCode);
+        var ok = Receive();
+        Assert.Equal(200, ok.StatusCode);
+        Assert.Equal(6000, SDPMessage.Parse(ok.Body).Media[0].Port);
+        string tag = ";tag=" + ok.To.Tag;
+        Send($"ACK sip:800@127.0.0.1:{pbx.Port} SIP/2.0\r\n" + string.Format(Headers("ACK", 1, tag), "800") + "Content-Length: 0\r\n\r\n");
+        Send($"BYE sip:800@127.0.0.1:{pbx.Port} SIP/2.0\r\n" + string.Format(Headers("BYE", 2, tag), "800") + "Content-Length: 0\r\n\r\n");
+        Assert.Equal(200, Receive().StatusCode);
+        Assert.True(hungUp);
+    }
 }

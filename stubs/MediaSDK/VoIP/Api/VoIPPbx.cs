@@ -333,6 +333,7 @@ namespace Ozeki.VoIP
             _core.Unregistered = reg => OnUnregisterReceived(ToExtension(reg));
             _core.RegistrationTimedOut = reg => OnRegisterTimedOut(ToExtension(reg));
             _core.CallRequested = HandleCallRequest;
+            _core.IncomingCall = HandleAppCall;
             _core.ResponseForwarded = HandleResponse;
             _core.RequestForwarded = HandleRequest;
             _core.MessageTrace = Trace;
@@ -445,6 +446,8 @@ namespace Ozeki.VoIP
 
         bool HandleCallRequest(Request request)
         {
+            // A number without a registered phone may be an app of the PBX (HandleAppCall).
+            if (_core.GetBindings(request.RequestLine.Uri.User ?? "").Count == 0) return true;
             var caller = SIPExtension.FromRequest(request);
             var call = new SIPSessionCall(request.CallID, caller, new DialInfo(request.RequestLine.Uri.User, caller.ExtensionID, request.From.DisplayName));
             lock (_calls) _calls[request.CallID] = call;
@@ -461,6 +464,32 @@ namespace Ozeki.VoIP
             if (request.RequestLine.Method.Type == MethodType.Bye) call.SetState(CallState.Completed);
             else if (request.RequestLine.Method.Type == MethodType.Cancel) call.SetState(CallState.Cancelled);
         }
+
+        /// <summary>
+        /// A call to an extension of the PBX itself (IVR, voicemail, echo test ...): the PBX
+        /// answers it as the app's call leg and hands it to the app.
+        /// </summary>
+        bool HandleAppCall(Request request, SIPServerDialog dialog)
+        {
+            var extensions = GetService<IExtensionContainer>();
+            var app = extensions == null ? null : extensions.GetExtension(request.RequestLine.Uri.User ?? "") as IExtension;
+            if (app == null) return false;
+            var caller = SIPExtension.FromRequest(request);
+            var dialInfo = new DialInfo(request.RequestLine.Uri.User, caller.ExtensionID, request.From.DisplayName);
+            int span = Math.Max(1, (_maxRtpPort - _minRtpPort) / 2);
+            int port = _minRtpPort + 2 * (System.Threading.Interlocked.Increment(ref _appCalls) % span);
+            var call = new PBXIncomingCall(dialog, app, dialInfo, port);
+            var callManager = GetService<ICallManager>();
+            if (callManager != null) callManager.RouteCall(call);
+            var callParams = new IncomingCallParams { SourceInitialDialInfo = dialInfo };
+            callParams.SessionIds.SessionId = call.CallID;
+            dialog.Ringing();
+            call.SetRinging();
+            app.OnCalled(call, callParams);
+            return true;
+        }
+
+        int _appCalls;
 
         /// <summary>The callee's answers passing back to the caller move the caller's call state.</summary>
         void HandleResponse(Response response)
@@ -647,6 +676,91 @@ namespace Ozeki.VoIP
 
         public void Reject() { HangUp(); }
         public void Answer() { }
+        public void Hold() { }
+        public void Unhold() { }
+        public void Forward(string target) { }
+        public void BlindTransfer(string target) { }
+        public void AttendedTransfer(IPBXCall target) { }
+        public void StartDTMFSignal(DtmfNamedEvents signal, DtmfSignalingMode mode) { }
+        public void StopDTMFSignal(DtmfNamedEvents signal) { }
+
+        public override string ToString() { return CallID + " " + DialInfo; }
+    }
+
+    /// <summary>
+    /// The app's leg of a call a phone makes to an app of the PBX: ringing until the app answers
+    /// (200 with an audio answer), ended by either side (BYE) or by the caller's CANCEL.
+    /// </summary>
+    public class PBXIncomingCall : ISessionCall
+    {
+        readonly SIPServerDialog _dialog;
+        readonly int _rtpPort;
+        CallState _state = CallState.Setup;
+
+        public string CallID { get; private set; }
+        public IExtensionBase Owner { get; private set; }
+        public DialInfo DialInfo { get; private set; }
+        public string ExtensionID { get { return Owner.ExtensionID; } }
+        public bool IsIncoming { get { return true; } }
+        public bool IsAnswered { get; private set; }
+        public string CallerIDAsCaller { get { return DialInfo.CallerID; } }
+        public CallState CallState { get { return _state; } }
+        public CallMediaInfo Media { get; private set; }
+        /// <summary>The caller's SDP offer.</summary>
+        public SDPMessage RemoteSDP { get; private set; }
+        public event EventHandler<CallStateChangedArgs> CallStateChanged;
+#pragma warning disable 67 // no media is carried, so no DTMF or transfer arrives
+        public event EventHandler<VoIPEventArgs<DtmfInfo>> DtmfStarted;
+        public event EventHandler<VoIPEventArgs<DtmfInfo>> DtmfReceived;
+        public event EventHandler<VoIPEventArgs<TransferState>> TransferStateChanged;
+#pragma warning restore 67
+
+        public PBXIncomingCall(SIPServerDialog dialog, IExtensionBase owner, DialInfo dialInfo, int rtpPort)
+        {
+            _dialog = dialog;
+            _rtpPort = rtpPort;
+            Owner = owner;
+            DialInfo = dialInfo;
+            CallID = dialog.CallID;
+            Media = new CallMediaInfo();
+            if (!string.IsNullOrEmpty(dialog.Invite.Body)) RemoteSDP = SDPMessage.Parse(dialog.Invite.Body);
+            dialog.Cancelled += (s, e) => SetState(CallState.Cancelled);
+            dialog.HungUp += (s, e) => SetState(CallState.Completed);
+        }
+
+        internal void SetRinging() { SetState(CallState.Ringing); }
+
+        void SetState(CallState state)
+        {
+            var prev = _state;
+            if (prev == state || prev.IsCallEnded()) return;
+            if (state.IsInCall()) IsAnswered = true;
+            _state = state;
+            if (CallStateChanged != null) CallStateChanged(this, new CallStateChangedArgs(prev, state));
+        }
+
+        public void Answer()
+        {
+            if (_state.IsCallEnded() || IsAnswered) return;
+            var local = _dialog.Invite.TransportInfo.LocalEndPoint;
+            string address = local == null || local.Address.Equals(IPAddress.Any) ? _dialog.Invite.TransportInfo.RemoteEndPoint.Address.ToString() : local.Address.ToString();
+            _dialog.Answer(SDPMessage.CreateAudio(address, _rtpPort));
+            SetState(CallState.Answered);
+            SetState(CallState.InCall);
+        }
+
+        public void Reject()
+        {
+            _dialog.Reject(486, "Busy Here");
+            SetState(CallState.Rejected);
+        }
+
+        public void HangUp()
+        {
+            _dialog.HangUp();
+            SetState(IsAnswered ? CallState.Completed : CallState.Cancelled);
+        }
+
         public void Hold() { }
         public void Unhold() { }
         public void Forward(string target) { }

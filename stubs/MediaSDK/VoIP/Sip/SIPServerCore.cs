@@ -33,7 +33,7 @@ namespace Ozeki.VoIP
         readonly Dictionary<string, DateTime> _nonces = new Dictionary<string, DateTime>();
         readonly SIP3261Parser _parser = new SIP3261Parser();
         readonly object _sync = new object();
-        readonly Dictionary<string, SIPClientDialog> _dialogs = new Dictionary<string, SIPClientDialog>();
+        readonly Dictionary<string, SIPDialog> _dialogs = new Dictionary<string, SIPDialog>();
         Timer _expiryTimer;
         volatile bool _running;
 
@@ -50,6 +50,11 @@ namespace Ozeki.VoIP
         public Action<SIPRegistration> RegistrationTimedOut { get; set; }
         /// <summary>A new INVITE is about to be routed; false answers 403.</summary>
         public Func<Request, bool> CallRequested { get; set; }
+        /// <summary>
+        /// An INVITE for a number with no registered phone: true when the server answers it
+        /// itself through the dialog (an app of the PBX); else 404.
+        /// </summary>
+        public Func<Request, SIPServerDialog, bool> IncomingCall { get; set; }
         /// <summary>A request passed on (BYE, CANCEL ... of a call).</summary>
         public Action<Request> RequestForwarded { get; set; }
         /// <summary>A response passed back to the caller (status code, Call-ID).</summary>
@@ -290,7 +295,7 @@ namespace Ozeki.VoIP
         {
             var remote = request.TransportInfo.RemoteEndPoint;
             var type = request.RequestLine.Method.Type;
-            SIPClientDialog own;
+            SIPDialog own;
             lock (_sync) _dialogs.TryGetValue(request.CallID ?? "", out own);
             if (own != null) { own.OnRequest(request); return; }
             RemoveOwnRoute(request);
@@ -313,6 +318,14 @@ namespace Ozeki.VoIP
                 if (CallRequested != null && !CallRequested(request)) { Send(Response.CreateFor(request, 403, "Forbidden", NewTag()), remote, socket); return; }
             }
 
+            if (type == MethodType.Invite && request.To.Tag == null && bindings.Count == 0 && forUs && IncomingCall != null)
+            {
+                var local = new SIPServerDialog(this, request, socket);
+                lock (_sync) _dialogs[request.CallID] = local;
+                if (IncomingCall(request, local)) return;
+                EndDialog(local);
+            }
+
             AddrSpec next;
             if (bindings.Count > 0) next = bindings[bindings.Count - 1].Contact;
             else if (!forUs) next = uri;
@@ -329,9 +342,8 @@ namespace Ozeki.VoIP
             request.RequestLine.Uri = next;
 
             var vias = request.GetVias();
-            var local = (IPEndPoint)socket.Client.LocalEndPoint;
             var dest = Resolve(next);
-            var sentBy = LocalAddressFor(dest, local);
+            var sentBy = LocalAddressFor(dest, (IPEndPoint)socket.Client.LocalEndPoint);
             // The branch is derived from the incoming one, so a CANCEL or ACK gets the branch of its INVITE.
             string incomingBranch = vias.Count > 0 ? vias[0].Branch ?? "" : "";
             string key = incomingBranch + (type == MethodType.Ack || type == MethodType.Cancel ? MethodType.Invite.ToString() : type.ToString());
@@ -386,7 +398,7 @@ namespace Ozeki.VoIP
         /// <summary>The top Via (ours) is removed and the response goes to the next one's received/rport or sent-by.</summary>
         void ForwardResponse(Response response, UdpClient socket)
         {
-            SIPClientDialog dialog;
+            SIPDialog dialog;
             lock (_sync) _dialogs.TryGetValue(response.CallID ?? "", out dialog);
             if (dialog != null && response.GetVias().Count == 1) { dialog.OnResponse(response); return; }
             var vias = response.GetVias();
@@ -423,7 +435,7 @@ namespace Ozeki.VoIP
             return dialog;
         }
 
-        internal void EndDialog(SIPClientDialog dialog)
+        internal void EndDialog(SIPDialog dialog)
         {
             lock (_sync) _dialogs.Remove(dialog.CallID);
         }
@@ -440,8 +452,127 @@ namespace Ozeki.VoIP
         }
     }
 
+    /// <summary>A call the server itself takes part in.</summary>
+    public abstract class SIPDialog
+    {
+        public string CallID { get; protected set; }
+        internal abstract void OnResponse(Response response);
+        internal abstract void OnRequest(Request request);
+    }
+
+    /// <summary>
+    /// A call the server answers itself (RFC 3261 13.3): ringing, 200 with an SDP answer, the
+    /// caller's ACK, BYE either way, CANCEL before the answer.
+    /// </summary>
+    public class SIPServerDialog : SIPDialog
+    {
+        readonly SIPServerCore _core;
+        readonly Request _invite;
+        readonly System.Net.Sockets.UdpClient _socket;
+        readonly string _tag = Guid.NewGuid().ToString("N").Substring(0, 10);
+        readonly IPEndPoint _remote;
+        int _cseq = 1;
+
+        public Request Invite { get { return _invite; } }
+        public bool Answered { get; private set; }
+        public bool Ended { get; private set; }
+        public event EventHandler Cancelled;
+        public event EventHandler HungUp;
+
+        internal SIPServerDialog(SIPServerCore core, Request invite, System.Net.Sockets.UdpClient socket)
+        {
+            _core = core; _invite = invite; _socket = socket;
+            _remote = invite.TransportInfo.RemoteEndPoint;
+            CallID = invite.CallID;
+        }
+
+        IPEndPoint Local { get { return (IPEndPoint)_socket.Client.LocalEndPoint; } }
+
+        Response Reply(int code, string reason)
+        {
+            var r = Response.CreateFor(_invite, code, reason, _tag);
+            var local = Local;
+            var ip = local.Address.Equals(IPAddress.Any) ? (_remote.Address.Equals(IPAddress.Loopback) ? IPAddress.Loopback : local.Address) : local.Address;
+            r.AddHeader("Contact", "<sip:" + (_invite.RequestLine.Uri.User ?? "pbx") + "@" + ip + ":" + local.Port + ">");
+            return r;
+        }
+
+        public void Ringing()
+        {
+            if (!Ended && !Answered) _core.Send(Reply(180, "Ringing"), _remote, _socket);
+        }
+
+        public void Answer(SDPMessage answer)
+        {
+            if (Ended || Answered) return;
+            Answered = true;
+            var ok = Reply(200, "OK");
+            if (answer != null) { ok.AddHeader("Content-Type", "application/sdp"); ok.SDP = answer; }
+            _core.Send(ok, _remote, _socket);
+        }
+
+        public void Reject(int code, string reason)
+        {
+            if (Ended || Answered) return;
+            _core.Send(Reply(code, reason), _remote, _socket);
+            End();
+        }
+
+        /// <summary>BYE to the caller's contact once answered; 487 before.</summary>
+        public void HangUp()
+        {
+            if (Ended) return;
+            if (!Answered) { Reject(487, "Request Terminated"); return; }
+            var contact = _invite.GetHeader<Contact>();
+            var uri = contact != null && contact.ContactParam.Count > 0 ? contact.ContactParam[0].Address : _invite.From.Address;
+            var bye = new Request(MethodType.Bye, uri);
+            var local = Local;
+            bye.AddHeader("Via", "SIP/2.0/UDP " + local.Address + ":" + local.Port + ";branch=z9hG4bK" + Guid.NewGuid().ToString("N").Substring(0, 16));
+            bye.AddHeader("Max-Forwards", "70");
+            var from = _invite.To; from.Tag = _tag;
+            bye.AddHeader("From", from.ToString());
+            bye.AddHeader("To", _invite.GetHeaderValue("From"));
+            bye.AddHeader("Call-ID", CallID);
+            bye.AddHeader("CSeq", (++_cseq) + " BYE");
+            _core.Send(bye, _remote, _socket);
+            End();
+        }
+
+        internal override void OnResponse(Response response) { }
+
+        internal override void OnRequest(Request request)
+        {
+            switch (request.RequestLine.Method.Type)
+            {
+                case MethodType.Ack:
+                    return;
+                case MethodType.Cancel:
+                    _core.Send(Response.CreateFor(request, 200, "OK", _tag), _remote, _socket);
+                    if (Answered || Ended) return;
+                    _core.Send(Reply(487, "Request Terminated"), _remote, _socket);
+                    End();
+                    if (Cancelled != null) Cancelled(this, EventArgs.Empty);
+                    return;
+                case MethodType.Bye:
+                    End();
+                    if (HungUp != null) HungUp(this, EventArgs.Empty);
+                    _core.Send(Response.CreateFor(request, 200, "OK", _tag), _remote, _socket);
+                    return;
+                default:
+                    _core.Send(Response.CreateFor(request, 200, "OK", _tag), _remote, _socket);
+                    return;
+            }
+        }
+
+        void End()
+        {
+            Ended = true;
+            _core.EndDialog(this);
+        }
+    }
+
     /// <summary>A call the server makes as the caller (RFC 3261 13, 15): INVITE, ACK, CANCEL, BYE.</summary>
-    public class SIPClientDialog
+    public class SIPClientDialog : SIPDialog
     {
         readonly SIPServerCore _core;
         readonly IPEndPoint _dest;
@@ -455,7 +586,6 @@ namespace Ozeki.VoIP
         AddrSpec _remoteContact;
         int _cseq = 1;
 
-        public string CallID { get; private set; }
         public bool Confirmed { get; private set; }
         public bool Ended { get; private set; }
 
@@ -488,7 +618,7 @@ namespace Ozeki.VoIP
             _core.Send(_invite, _dest);
         }
 
-        internal void OnResponse(Response response)
+        internal override void OnResponse(Response response)
         {
             var cseq = response.CSeq;
             if (cseq != null && cseq.Method.Type == MethodType.Invite && response.StatusCode >= 200)
@@ -513,7 +643,7 @@ namespace Ozeki.VoIP
             _onResponse(response);
         }
 
-        internal void OnRequest(Request request)
+        internal override void OnRequest(Request request)
         {
             var type = request.RequestLine.Method.Type;
             if (type == MethodType.Ack) return;
