@@ -134,6 +134,11 @@ namespace Ozeki.VoIP
 
     public class SessionIds
     {
+        public SessionIds() { }
+
+        /// <summary>A new session tree: the ID is master, parent and own.</summary>
+        public SessionIds(string id) { MasterSessionId = ParentSessionId = SessionId = id; }
+
         public string MasterSessionId { get; set; }
         public string ParentSessionId { get; set; }
         public string SessionId { get; set; }

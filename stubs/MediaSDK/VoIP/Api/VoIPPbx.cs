@@ -18,6 +18,11 @@ namespace Ozeki.VoIP
     /// <summary>Where and how a registered phone is reached.</summary>
     public class SIPUAInstanceInfo
     {
+        public SIPUAInstanceInfo() { }
+
+        public SIPUAInstanceInfo(SIPAddress identity, SIPAddress contact) { Identity = identity; Contact = contact; }
+
+        public SIPClientID ClientID { get; protected set; }
         public SIPAddress Identity { get; set; }
         public SIPAddress Contact { get; set; }
         public TransportInfo Transport { get; set; }
@@ -126,6 +131,10 @@ namespace Ozeki.VoIP
     {
         public string AuthName { get; set; }
         public string Password { get; set; }
+
+        public AuthInfo() { }
+
+        public AuthInfo(string authName, string password) { AuthName = authName; Password = password; }
     }
 
     /// <summary>A message passed to a manipulator: the text and where it goes or came from.</summary>

@@ -28,6 +28,7 @@ namespace Ozeki.Network
         public IPEndPoint RemoteEndPoint { get; private set; }
         public IPEndPoint LocalEndPoint { get; private set; }
         public TransportType TransportType { get; private set; }
+        public TransportType Protocol { get { return TransportType; } }
 
         public TransportInfo(IPEndPoint remoteEndPoint, TransportType transportType, IPEndPoint localEndPoint = null)
         {
