@@ -6,7 +6,6 @@ using System.Linq;
 using Ozeki.Common;
 using System.Net;
 using Ozeki.Network;
-using TransportType = Ozeki.Network.TransportType;
 
 namespace Ozeki.VoIP
 {

@@ -6,7 +6,6 @@ using System.Linq;
 using Ozeki.Common;
 using Ozeki.Media;
 using Ozeki.Network;
-using TransportType = Ozeki.Network.TransportType;
 
 namespace Ozeki.Media
 {

@@ -6,7 +6,6 @@ using System.Collections.Generic;
 using System.Threading;
 using Ozeki.Media;
 using Ozeki.Network;
-using TransportType = Ozeki.Network.TransportType;
 
 namespace Ozeki.VoIP
 {

@@ -11,7 +11,6 @@ using System.Net;
 using System.Threading;
 using Ozeki.Media;
 using Ozeki.Network;
-using TransportType = Ozeki.Network.TransportType;
 
 namespace Ozeki.VoIP
 {

@@ -7,7 +7,6 @@ using System.Linq;
 using System.Net;
 using System.Text;
 using Ozeki.Network;
-using TransportType = Ozeki.Network.TransportType;
 
 namespace Ozeki.Network
 {
