@@ -78,6 +78,7 @@ namespace Ozeki.PBX
             _converters = new List<IOzExtensionConverter>();
             _converters.Add(new OzSipTrunkConverter());
             _converters.Add(new OzVoipProviderConverter());
+            GetService<IConfigurator>().Authentication_Realm = OzC_PbxExtension_SipPhone.PbxRealm;
         }
 
         /// <summary>
