@@ -173,38 +173,3 @@ namespace Ozeki.VoIP
         }
     }
 }
-
-namespace Ozeki.Common
-{
-    /// <summary>A small dependency container: a factory per type, optionally kept as one instance.</summary>
-    public class DependencyContainer
-    {
-        readonly Dictionary<Type, Func<object>> _factories = new Dictionary<Type, Func<object>>();
-        readonly Dictionary<Type, object> _singletons = new Dictionary<Type, object>();
-        readonly HashSet<Type> _single = new HashSet<Type>();
-
-        public void AddDependency<T>(Func<T> factory, bool singleton)
-        {
-            lock (_factories)
-            {
-                _factories[typeof(T)] = () => factory();
-                _singletons.Remove(typeof(T));
-                if (singleton) _single.Add(typeof(T)); else _single.Remove(typeof(T));
-            }
-        }
-
-        public T Resolve<T>()
-        {
-            lock (_factories)
-            {
-                object o;
-                if (_singletons.TryGetValue(typeof(T), out o)) return (T)o;
-                Func<object> f;
-                if (!_factories.TryGetValue(typeof(T), out f)) throw new InvalidOperationException("No dependency registered for " + typeof(T).Name);
-                o = f();
-                if (_single.Contains(typeof(T))) _singletons[typeof(T)] = o;
-                return (T)o;
-            }
-        }
-    }
-}
