@@ -14,5 +14,14 @@ namespace Ozeki
             context.Response.ContentLength64 = 0;
             context.Response.Close();
         }
+
+        /// <summary>
+        /// Ends the request with the status code already set on the response (200 when none was
+        /// set) and an empty body.
+        /// </summary>
+        public static void WriteEmptyResponse(IOzHttpListenerContext context)
+        {
+            WriteEmptyResponse(context.Response.StatusCode, context);
+        }
     }
 }
