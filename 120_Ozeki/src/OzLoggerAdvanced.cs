@@ -24,6 +24,11 @@ namespace Ozeki
             OzLogger.Log(OzLogger.DefaultLogSource, LogLevel.Debug, message);
         }
 
+        public static void LogDebug(OzLogSource logSource, string message)
+        {
+            OzLogger.Log(logSource, LogLevel.Debug, message);
+        }
+
         /// <summary>
         /// Logs an HTTP request of a connection that logs its communication: the client, the
         /// method, the URL and the headers.

@@ -11,6 +11,14 @@ namespace Ozeki
     {
         public OzGPC_Grid<T> Grid { get; private set; }
 
+        /// <summary>
+        /// A view of the items the filter selects, with no type selector on its form.
+        /// </summary>
+        public OzGPC_ItemManagerView(OzItemManager<T> manager, Expression<Func<T, bool>> where)
+            : this(manager, where, null)
+        {
+        }
+
         public OzGPC_ItemManagerView(OzItemManager<T> manager, Expression<Func<T, bool>> where,
                 Type typeSelectorType, OzEntityDescription entityDescription = null, OzAdminType adminType = OzAdminType.GridWithForm)
         {

@@ -552,6 +552,21 @@ namespace Ozeki
         }
 
         /// <summary>
+        /// Signs the text with the certificate's RSA private key (SHA-384, PKCS #1, the text as
+        /// ASCII, as IsSignatureValid checks it) into Signature; false when it cannot.
+        /// </summary>
+        public bool Sign(System.Security.Cryptography.X509Certificates.X509Certificate2 certificate)
+        {
+            using (var rsa = certificate == null ? null : System.Security.Cryptography.X509Certificates.RSACertificateExtensions.GetRSAPrivateKey(certificate))
+            {
+                if (rsa == null)
+                    return false;
+                Signature = Convert.ToBase64String(rsa.SignData(new ASCIIEncoding().GetBytes(Text ?? ""), System.Security.Cryptography.HashAlgorithmName.SHA384, System.Security.Cryptography.RSASignaturePadding.Pkcs1));
+                return true;
+            }
+        }
+
+        /// <summary>
         /// Whether Signature was made over the text (as Sign makes it) with the key of the
         /// certificate. No certificate or no signature is not valid.
         /// </summary>

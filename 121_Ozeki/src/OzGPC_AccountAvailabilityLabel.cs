@@ -20,8 +20,8 @@ namespace Ozeki
 
 			OzFriend friend = account.ToFriend();
 
-			OzGPC_FriendStatusIndicationLedImg statusInd =
-				new OzGPC_FriendStatusIndicationLedImg(friend, "OzOnline.png", "OzOffline.png");
+			OzGPC_FriendStatusIndicationLed statusInd =
+				new OzGPC_FriendStatusIndicationLed(friend);
 			statusInd.CSS.Box.MarginTop = "5px";
 			statusInd.CSSUpdate();
 			this.Add(statusInd);

@@ -409,6 +409,16 @@ namespace Ozeki {
 			}
 			return false;
 		}
+		/// <summary>
+		/// Puts a date header before the new balloon when the day changed (its JS for the opened
+		/// page comes back in dateHeaderJSCommand) and tells the side of the balloon: right for
+		/// the messages of MySelf, left for the others'.
+		/// </summary>
+		bool isHeaderNeeded(OzMessage message, OzGPC_List list, out string dateHeaderJSCommand, out OzGPC_ChatBalloon.ArrowDirection arrow) {
+			arrow = message.FromConnection == MySelf.ConnectionID ? OzGPC_ChatBalloon.ArrowDirection.Right : OzGPC_ChatBalloon.ArrowDirection.Left;
+			return appendDateHeader(message, list, out dateHeaderJSCommand);
+		}
+
 		private void createNewChatBalloon(OzMessage message, bool isExecute, OzGPC_List list) {
 			bool headerNeeded;
 			string dateHeaderJSCommand;

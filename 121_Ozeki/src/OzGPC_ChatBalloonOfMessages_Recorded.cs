@@ -29,7 +29,7 @@ namespace Ozeki
 			if (_privateKey != privateKey)
 				_privateKey = privateKey;
 
-			OzGPC_ChatMessageWithContextMenu cm = GetMessageContext(messageID);
+			OzGPC_ChatMessageWithContextMenu cm = GetMessageGPCWithContextMenu(messageID);
 
 			if (null != cm)
 				DecryptMessage(_privateKey, cm);
@@ -75,7 +75,7 @@ namespace Ozeki
 		/// </summary>
 		private OzMessage getMessageOfContext(string messageID)
 		{
-			OzGPC_ChatMessageWithContextMenu cm = GetMessageContext(messageID);
+			OzGPC_ChatMessageWithContextMenu cm = GetMessageGPCWithContextMenu(messageID);
 
 			if (null == cm)
 				return null;

@@ -189,7 +189,7 @@ namespace Ozeki {
 
 		private void createSplitter() {
 			_splitter = new OzGPC_SplitContainer(1, OzOrientation.Vertical);
-			_splitter.SetSeparatorSize(separatorIndex: 1, size: 5);
+			_splitter.SetSeparatorSize(index: 1, size: 5);
 			_splitter.SetContent(1, _leftPanel);
 			_splitter.SetContent(2, _rightPanel);
 			// Keeps the conversation pane at least 330 wide in the desktop layout.
@@ -265,7 +265,7 @@ namespace Ozeki {
 				_conversationParticipantsHeader.Clear(false);
 			}
 			// Create chat with user header
-			_conversationParticipantsHeader.Add(new OzGPC_ChatConversation(_myself, conv));
+			_conversationParticipantsHeader.Add(new OzGPC_ConversationLabel(_myself, conv));
 		}
 
 		private void updateConversationButtonCaption(OzConversation conv) {

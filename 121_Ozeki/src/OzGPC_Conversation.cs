@@ -5,6 +5,7 @@ using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Timers;
+using Timer = System.Timers.Timer;
 
 namespace Ozeki
 {

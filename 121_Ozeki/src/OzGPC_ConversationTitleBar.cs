@@ -15,7 +15,7 @@ namespace Ozeki {
 			createHorizontalTitleList();
 			Add(CreateLogo());
 
-			OzGPC_ChatConversation c = createConversation(myself, conv);
+			OzGPC_ConversationLabel c = createConversation(myself, conv);
 			Add(c);
 
 		}
@@ -43,8 +43,8 @@ namespace Ozeki {
 			return Logo;
 		}
 
-		OzGPC_ChatConversation createConversation(OzFriend myself, OzConversation conv) {
-			OzGPC_ChatConversation c = new OzGPC_ChatConversation(myself, conv) {
+		OzGPC_ConversationLabel createConversation(OzFriend myself, OzConversation conv) {
+			OzGPC_ConversationLabel c = new OzGPC_ConversationLabel(myself, conv) {
 				CSS = {
 					Color = { Color = OzColor.White },
 					Box = { MarginRight = "auto" }

@@ -53,7 +53,7 @@ namespace Ozeki
 
         private void createCheckboxSmile()
         {
-            _checkboxsmile = new OzGPC_CheckBox("AutoSmileReplaceCheck", String.Empty);
+            _checkboxsmile = new OzGPC_CheckBox("AutoSmileReplaceCheck");
             // The stored flag is a "disabled" flag, so the checkbox shows its inverse.
             _checkboxsmile.Checked = (_account != null) ? !_account.GuiEmojiReplaceDisabled : false;
 

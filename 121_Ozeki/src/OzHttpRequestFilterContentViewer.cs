@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Text;
 using System.Timers;
+using Timer = System.Timers.Timer;
 
 namespace Ozeki {
   internal class OzHttpRequestFilterContentViewer : OzHttpRequestFilter {

@@ -87,7 +87,7 @@ namespace Ozeki
             // With no friends the whole container is hidden and no list is built.
             if (friends.Count() == 0)
             {
-                CSS.Box.Display = Box.BoxDisplay.None;
+                CSS.Box.Display = BoxDisplay.None;
                 CSSUpdate();
                 Refresh();
                 return;
@@ -95,9 +95,9 @@ namespace Ozeki
 
             // Display is restored to flex only when it was hidden earlier, avoiding a needless CSS
             // update.
-            if (CSS.Box.Display == Box.BoxDisplay.None)
+            if (CSS.Box.Display == BoxDisplay.None)
             {
-                CSS.Box.Display = Box.BoxDisplay.Flex;
+                CSS.Box.Display = BoxDisplay.Flex;
                 CSSUpdate();
                 Refresh();
             }

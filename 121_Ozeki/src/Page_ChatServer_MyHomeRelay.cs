@@ -11,14 +11,14 @@ namespace Ozeki
             this.CSS.Box.Padding = "10px";
             this.CSSUpdate();
 
-            Add_Title("My home relay", "auto", "auto").Content = new OzGPC_Label("This is how I connect to the chat network");
+            this.Add_Title("My home relay", "auto", "auto").Content = new OzGPC_Label("This is how I connect to the chat network");
 
             // The record key is "localhost@" plus this station's ID; a null result means the
             // station has no home relay, so the page stops after the notice.
             var dns = OzChatDNSClient.Instance.LookupDNSRecord("localhost@" + OzFeatureMyComputer.StationID, true);
             if (dns == null)
             {
-                Add_Label("This station is not connected to the chat network.", "auto", "auto");
+                this.Add_Label("This station is not connected to the chat network.", "auto", "auto");
                 return;
             }
 

@@ -44,7 +44,7 @@ namespace Ozeki
         /// earlier instances.
         /// </summary>
         public Page_Chat_EventsTab()
-            : base(TabPosition.left, TabControlStyle.Fullpage, OzContentStoreMode.ClientSide)
+            : base(TabPosition.Left, TabControlStyle.Fullpage, OzContentStoreMode.ClientSide)
         {
             setInitialCSS();
 

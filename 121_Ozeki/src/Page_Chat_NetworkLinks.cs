@@ -146,9 +146,9 @@ namespace Ozeki
         {
             try
             {
-                // The home relay page is hosted stateless and built from its type; if construction
-                // throws, the exception message is shown in its place.
-                return new OzGPC_ContainerStateLess(typeof(Page_ChatServer_MyHomeRelay));
+                // The home relay page is built here; if construction throws, the exception
+                // message is shown in its place.
+                return new OzGPC_Container(new Page_ChatServer_MyHomeRelay());
             }
             catch (Exception e)
             {
