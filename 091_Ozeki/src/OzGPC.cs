@@ -376,6 +376,19 @@ namespace Ozeki
         }
 
         /// <summary>
+        /// The component's HTML after its head elements (style and script tags), for HTML shown
+        /// away from the page the component lives on (e.g. kept in a message).
+        /// </summary>
+        public string GetHtmlWithHeads()
+        {
+            var sb = new StringBuilder();
+            foreach (OzHtmlHead head in GetHeadElements())
+                sb.AppendLine(head.ToString());
+            sb.Append(GetHTML(null));
+            return sb.ToString();
+        }
+
+        /// <summary>
         /// Runs before the first rendering only.
         /// </summary>
         protected virtual void IndexOnce(OzHttpRequestParams r)

@@ -282,6 +282,22 @@ namespace Ozeki
         }
 
         /// <summary>
+        /// Whether the connection takes the power: its power host creates none it refuses.
+        /// </summary>
+        public virtual bool CanCreatePower(Type t)
+        {
+            return true;
+        }
+
+        /// <summary>
+        /// Lets a connection release what its powers hold (event subscriptions) when it is
+        /// disposed.
+        /// </summary>
+        public virtual void DisposePowers()
+        {
+        }
+
+        /// <summary>
         /// Creates the powers every connection has: busy flags, and messaging unless the
         /// connection does not take part in messaging.
         /// </summary>
@@ -533,6 +549,7 @@ namespace Ozeki
         protected override void SafeDispose()
         {
             Stop();
+            DisposePowers();
             OnDisposed?.Invoke(this, EventArgs.Empty);
             base.SafeDispose();
         }

@@ -246,6 +246,8 @@ namespace Ozeki
                 ?? (OzPower)Activator.CreateInstance(powerType);
             if (!power.OwnerAllowed(Owner))
                 return null;
+            if (Owner is OzC ownerC && !ownerC.CanCreatePower(powerType))
+                return null;
 
             foreach (var dependency in power.GetDependencies())
                 createPower(dependency, prepared);

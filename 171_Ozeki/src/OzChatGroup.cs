@@ -21,7 +21,7 @@ namespace Ozeki
     [OzA_Icon("OzIcon_business_and_people/035-customer.svg")]
     [OzA_Description("Create a chat groop with multiple participants. If a message is sent to a group, all memebers will receive it.", DescriptionTitle = "Community", Order = 150)]
     [DataContract(Namespace = "Ozeki", Name = "OzChatGroup")]
-    public class OzChatGroup : OzChatBot, IOzUpdateNotification, OzOld.IOzTabpageProvider
+    public class OzChatGroup : OzChatBot, IOzUpdateNotification, IOzTabpageProvider
     {
         public OzChatGroup()
             : base()
