@@ -98,7 +98,7 @@ namespace Ozeki
             edit.AddChildType(PageName_SmartDevices, typeof(Page_ChatServer_SmartDevices), OzVisibility.Visible, "SmartDevices_toolbar.svg");
 
             var help = AppSitemap.AddChild("Help", OzVisibility.Visible);
-            help.AddChildTypeWithInitParam("About", typeof(Page_About), new OzAppLabeling_ChatServer[] { OzAppLabeling_ChatServer.Instance }, OzVisibility.Visible, "OzekiLogo_top_menu.svg");
+            help.AddChildTypeWithInitParam("About", typeof(Page_About), new FenreRaLabeling_ChatServer[] { FenreRaLabeling_ChatServer.Instance }, OzVisibility.Visible, "OzekiLogo_top_menu.svg");
             help.AddChildType("Events", typeof(Page_Chat_EventsTab), OzVisibility.Visible, "Page_Events_icon.svg");
         }
 

@@ -77,7 +77,7 @@ namespace Ozeki
             }
             catch (Exception exp)
             {
-                OzLogger.Log(FenreRaChatServer.Instance.LogSource, default(LogLevel), "Cannot create chat server settings tab. " + exp.Message);
+                OzLogger.Log(OzAppChatServer.Instance.LogSource, default(LogLevel), "Cannot create chat server settings tab. " + exp.Message);
             }
         }
 
@@ -91,7 +91,7 @@ namespace Ozeki
             }
             catch (Exception exp)
             {
-                OzLogger.Log(FenreRaChatServer.Instance.LogSource, default(LogLevel), "Cannot create chat domains tab. " + exp.Message);
+                OzLogger.Log(OzAppChatServer.Instance.LogSource, default(LogLevel), "Cannot create chat domains tab. " + exp.Message);
             }
         }
 
@@ -107,7 +107,7 @@ namespace Ozeki
             }
             catch (Exception exp)
             {
-                OzLogger.Log(FenreRaChatServer.Instance.LogSource, default(LogLevel), "Cannot create registered controllers tab. " + exp.Message);
+                OzLogger.Log(OzAppChatServer.Instance.LogSource, default(LogLevel), "Cannot create registered controllers tab. " + exp.Message);
             }
         }
 
@@ -121,7 +121,7 @@ namespace Ozeki
             }
             catch (Exception exp)
             {
-                OzLogger.Log(FenreRaChatServer.Instance.LogSource, default(LogLevel), "Cannot create file exchange tab. " + exp.Message);
+                OzLogger.Log(OzAppChatServer.Instance.LogSource, default(LogLevel), "Cannot create file exchange tab. " + exp.Message);
             }
         }
 
@@ -136,7 +136,7 @@ namespace Ozeki
             }
             catch (Exception exp)
             {
-                OzLogger.Log(FenreRaChatServer.Instance.LogSource, default(LogLevel), "Cannot create delivery queue tab. " + exp.Message);
+                OzLogger.Log(OzAppChatServer.Instance.LogSource, default(LogLevel), "Cannot create delivery queue tab. " + exp.Message);
             }
         }
 
@@ -151,7 +151,7 @@ namespace Ozeki
             }
             catch (Exception exp)
             {
-                OzLogger.Log(FenreRaChatServer.Instance.LogSource, default(LogLevel), "Cannot create authentication tab. " + exp.Message);
+                OzLogger.Log(OzAppChatServer.Instance.LogSource, default(LogLevel), "Cannot create authentication tab. " + exp.Message);
             }
         }
 
@@ -169,7 +169,7 @@ namespace Ozeki
             }
             catch (Exception exp)
             {
-                OzLogger.Log(FenreRaChatServer.Instance.LogSource, default(LogLevel), "Cannot create conversations tab. " + exp.Message);
+                OzLogger.Log(OzAppChatServer.Instance.LogSource, default(LogLevel), "Cannot create conversations tab. " + exp.Message);
             }
         }
 
@@ -184,7 +184,7 @@ namespace Ozeki
             }
             catch (Exception exp)
             {
-                OzLogger.Log(FenreRaChatServer.Instance.LogSource, default(LogLevel), "Cannot create chat accounts tab. " + exp.Message);
+                OzLogger.Log(OzAppChatServer.Instance.LogSource, default(LogLevel), "Cannot create chat accounts tab. " + exp.Message);
             }
         }
 
@@ -199,7 +199,7 @@ namespace Ozeki
             }
             catch (Exception exp)
             {
-                OzLogger.Log(FenreRaChatServer.Instance.LogSource, default(LogLevel), "Cannot create backup restore tab. " + exp.Message);
+                OzLogger.Log(OzAppChatServer.Instance.LogSource, default(LogLevel), "Cannot create backup restore tab. " + exp.Message);
             }
         }
 

@@ -96,7 +96,7 @@ namespace Ozeki
             }
         }
 
-        public OzGPC Title
+        public virtual OzGPC Title
         {
             get
             {
