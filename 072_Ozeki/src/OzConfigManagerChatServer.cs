@@ -64,7 +64,7 @@ namespace Ozeki
         /// Returns the entry named by T's nice type name. If none exists, it creates one and adds
         /// it, so it never returns null for a T that can be constructed.
         /// </summary>
-        public T SelectByType<T>() where T : OzConf
+        public T SelectByType<T>() where T : OzConf, new()
         {
             string niceTypeName = OzEntityDescription<T>.Get.NiceTypeName;
             T result = Select<T>(niceTypeName);

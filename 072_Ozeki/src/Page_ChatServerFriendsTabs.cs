@@ -19,13 +19,13 @@ namespace Ozeki
             relayTabs.CSS.Box.Width = "100%";
             this.CSSUpdate();
             
-            var friendshipAtRelay = new Page_ChatServer_FriendshipsAtRelay();
+            var friendshipAtRelay = new Page_ChatServer_FriendshipsAtDomains();
             var tab_friendshipAtRelay = new OzGPC_TabItem("Friendhsips at relay", friendshipAtRelay);
             tab_friendshipAtRelay.CSS.Box.Height = "100%";
             tab_friendshipAtRelay.CSSUpdate();
             relayTabs.AddTab(tab_friendshipAtRelay);
 
-            var friendsAtRelay = new Page_ChatServer_FriendsAtRelay();
+            var friendsAtRelay = new Page_ChatServer_FriendsAtDomains();
             var tab_friendsAtRelay = new OzGPC_TabItem("Friends at relay", friendsAtRelay);
             tab_friendsAtRelay.CSS.Box.Height = "100%";
             tab_friendsAtRelay.CSSUpdate();

@@ -20,7 +20,7 @@ namespace Ozeki
             CSS.Box.Width = "100%";
             CSSUpdate();
 
-            Add(CreateTabs(), x:"100%", y:"100%" );
+            Add(CreateTabs(), width:"100%", height:"100%" );
         }
 
 

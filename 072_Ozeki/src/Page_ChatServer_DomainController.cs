@@ -21,7 +21,7 @@ namespace Ozeki
             CSS.Box.Width = "100%";
             CSSUpdate();
 
-            Add(createComainControllerGrid(), x:"100%", y:"auto");
+            Add(createComainControllerGrid(), width:"100%", height:"auto");
         }
 
 

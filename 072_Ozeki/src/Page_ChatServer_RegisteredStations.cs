@@ -29,7 +29,7 @@ namespace Ozeki
             grid = OzP2PRemoteStationManager.Instance.Admin(OzAdminType.Grid) as OzGPC_Grid<OzP2PRemoteStation>;
 
 
-            Add(grid, x:"100%", y:"auto");
+            Add(grid, width:"100%", height:"auto");
 
 
         }

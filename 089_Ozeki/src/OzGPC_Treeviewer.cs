@@ -164,6 +164,40 @@ namespace Ozeki
             first.Refresh();
         }
 
+        /// <summary>
+        /// Opens the main node at the index (in the order the main nodes were added).
+        /// </summary>
+        public void OpenNode(int index)
+        {
+            OzGPC_TreeNode node;
+            lock (_allNodes)
+                node = _allNodes.Where(x => x.ParentNode == null).ElementAtOrDefault(index);
+            if (node == null)
+                return;
+            node.AddClass("TreeNodeOpen");
+            node.Refresh();
+        }
+
+        /// <summary>
+        /// Marks the node as the active one (class TreeNodeActive), taking the mark off the others.
+        /// </summary>
+        public void SetActiveNode(OzGPC_TreeNode node)
+        {
+            List<OzGPC_TreeNode> nodes;
+            lock (_allNodes)
+                nodes = _allNodes.ToList();
+            foreach (OzGPC_TreeNode n in nodes)
+            {
+                if (n != node && n.HasClass("TreeNodeActive"))
+                {
+                    n.RemoveClass("TreeNodeActive");
+                    n.Refresh();
+                }
+            }
+            node.AddClass("TreeNodeActive");
+            node.Refresh();
+        }
+
         private void register(OzGPC_TreeNode node)
         {
             node.NumberLabel.Visible = IsNumberEnabled;

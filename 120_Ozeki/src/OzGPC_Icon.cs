@@ -51,5 +51,16 @@ namespace Ozeki
             Add(_overlay);
             Refresh();
         }
+
+        /// <summary>
+        /// Takes the laid-over image (OverLay) off the icon.
+        /// </summary>
+        public void RemoveOverLays()
+        {
+            if (_overlay == null)
+                return;
+            Remove(_overlay, true);
+            _overlay = null;
+        }
     }
 }
