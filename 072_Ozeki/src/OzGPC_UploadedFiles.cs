@@ -122,7 +122,7 @@ namespace Ozeki
             try
             {
                 FileInfo fileInfo = new FileInfo(file);
-                string readableFileLength = ZenbeNex.FileSize(CyneTraStrings.ReadableFileSize(fileInfo.Length));
+                string readableFileLength = CyneTraStrings.ReadableFileSize(fileInfo.Length);
                 OzUploadedFile uploadedFile = new OzUploadedFile(fileInfo.Name, fileInfo.CreationTime, readableFileLength);
                 manager.Add(uploadedFile);
             }

@@ -11,6 +11,7 @@ namespace Ozeki.Ext.P2P.Transport { }
 namespace Ozeki.P2P { }
 namespace VoIPToDIDControl.GUI { }
 namespace OzDev.GUI.HTML { }
+namespace OzDev.GUI.HTML51 { }
 namespace OzDev.GUI.OzCSS { }
 namespace OzDev.GUI.OzGSM { }
 namespace OzDev.GUI.OzIcon { }
