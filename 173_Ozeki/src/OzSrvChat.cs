@@ -126,6 +126,12 @@ namespace Ozeki
             {
                 DomainController.Disconnect();
             }
+            // The relay serves every domain of the station: it stops with the last running one.
+            if (Config.ProvidesRelayService && !OzSrvManager.Instance.Select().Contains(x => x != this && x is OzSrvChat
+                && ((OzSrvChat)x).Config.ProvidesRelayService && x.ConnectionState == OzConnectionState.Connected))
+            {
+                OzRelayController.Instance.Disconnect();
+            }
         }
     }
 }
