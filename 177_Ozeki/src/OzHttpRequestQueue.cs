@@ -16,11 +16,12 @@ namespace Ozeki
         }
 
         /// <summary>
-        /// Ends the request with 200 and an empty body.
+        /// Ends the request with the status code already set on the response (200 when none was
+        /// set) and an empty body.
         /// </summary>
         public static void WriteEmptyResponse(IOzHttpListenerContext context)
         {
-            WriteEmptyResponse(200, context);
+            WriteEmptyResponse(context.Response.StatusCode, context);
         }
     }
 }
