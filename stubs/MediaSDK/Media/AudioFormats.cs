@@ -12,7 +12,7 @@ namespace Ozeki.Media
         G726_16, G726_24, G726_32, G726_40, SPEEX_32K, OPUS_20, OPUS
     }
 
-    public enum AudioConverterType { DMO, ACM, Speex }
+    public enum AudioConverterType { DMO, ACM, Speex, OzNative }
 
     public enum MediaType { Audio = 0, Video = 1, AUDIO = 0, VIDEO = 1 }
 

@@ -63,6 +63,9 @@ namespace Ozeki.Media
 
     public interface IAudioDataConverter : IDisposable
     {
+        WaveFormat InputFormat { get; }
+        WaveFormat OutputFormat { get; }
+        bool Disposed { get; }
         byte[] Convert(byte[] data);
     }
 
