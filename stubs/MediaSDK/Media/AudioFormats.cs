@@ -124,12 +124,12 @@ namespace Ozeki.Media
     /// <summary>Conversions between the PCM layout and the audio format of the media graph.</summary>
     public static class WaveFormatEx
     {
-        public static WaveFormat AsWaveFormat(AudioFormat format)
+        public static WaveFormat AsWaveFormat(this AudioFormat format)
         {
             return new WaveFormat(format.SampleRate, format.BitRate, format.Channels);
         }
 
-        public static AudioFormat AsVoIPMediaFormat(WaveFormat format, int packetizationTime)
+        public static AudioFormat AsVoIPMediaFormat(this WaveFormat format, int packetizationTime)
         {
             return new AudioFormat(format.SampleRate, format.Channels, format.BitsPerSample, packetizationTime);
         }
