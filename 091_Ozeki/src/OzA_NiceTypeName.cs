@@ -9,7 +9,7 @@ namespace Ozeki
     [Serializable]
     public class OzA_NiceTypeName: Attribute
     {
-        public string Name { get; private set; }
+        public string Name { get; protected set; }
         public string Plural { get; set; }
         public string LCFrist { get; set; }
         public string ShortName { get; set; }
