@@ -147,7 +147,8 @@ namespace Ozeki.Media
             {
                 if (!_buffers.ContainsKey(id))
                     _buffers[id] = MediaBuffer.Create(_bufferType, _frameSize);
-                if (!_timer.IsStarted)
+                // One source passes through its handler unmixed; the mixing clock runs from the second on.
+                if (_buffers.Count > 1 && !_timer.IsStarted)
                     _timer.Start();
             }
         }
@@ -158,7 +159,7 @@ namespace Ozeki.Media
             {
                 if (_buffers.Remove(id, out var buffer))
                     buffer.Dispose();
-                if (_buffers.Count == 0)
+                if (_buffers.Count <= 1 && _timer.IsStarted)
                     _timer.Stop();
             }
         }
