@@ -83,6 +83,51 @@ public class DatabaseTests
         }
     }
 
+    [Fact]
+    public void RowsOfTheOutgoingTableAreSentOnPostgreSql()
+    {
+        NewConnectionManager();
+        var sql = new OzC_DBMessaging_PostgreSQL { Name = "pgmsg" };
+        sql.ConfigOfDBConnection.DB.ConnectionDetails = new OzDatabaseConnStringGen_PostgreSQL { Server = "127.0.0.1", Port = 5432, Database = "ozekidb", UserID = "ozekidb", Password = "ozekidb" };
+        // The MySQL sample layout in PostgreSQL's types (.ci/run creates the database and user).
+        PgQuery("DROP TABLE IF EXISTS ozekimessagein, ozekimessageout");
+        PgQuery("CREATE TABLE ozekimessagein (id serial PRIMARY KEY, sender varchar(255), receiver varchar(255), msg text, senttime varchar(100), receivedtime varchar(100), operator varchar(100), msgtype varchar(160), reference varchar(100))");
+        PgQuery("CREATE TABLE ozekimessageout (id serial PRIMARY KEY, sender varchar(255), receiver varchar(255), msg text, senttime varchar(100), receivedtime varchar(100), reference varchar(100), status varchar(20), msgtype varchar(160), operator varchar(100), errormsg varchar(250))");
+
+        var tester = new OzC_TesterConnection { Name = "pgtester", IsReturnImmediately = true };
+        var sender = new Sender { Name = "pgsender" };
+        var rules = (OzRoutingRuleManager)Activator.CreateInstance(typeof(OzRoutingRuleManager), nonPublic: true);
+        rules.Add(new[] { new OzRoutingRule("pgout", sql, tester, OzRoutingAction.Move, false, false), new OzRoutingRule("pgin", sender, sql, OzRoutingAction.Move, false, false) });
+        OzRouter.UpdateCache(rules);
+        foreach (OzC c in new OzC[] { sql, tester, sender }) { OzConnectionManager.Instance.Add(c); c.Start(); c.Connect(); }
+        try
+        {
+            WaitFor(() => sql.ConnectionState == OzConnectionState.Connected);
+            PgQuery("INSERT INTO ozekimessageout (receiver, msg, status) VALUES ('+36201234567', 'first', 'send'), ('+36201234568', 'second', 'send')");
+            WaitFor(() => PgQuery("SELECT status FROM ozekimessageout WHERE senttime IS NOT NULL").Count(r => r[0] == "sent") == 2);
+
+            sender.Msg.Out(new OzMessageDeliveryTask(new OzMessage(sender.ID, "+36209999999", null, "+36201111111", "Into the table")));
+            WaitFor(() => PgQuery("SELECT sender, receiver, msg FROM ozekimessagein").Count == 1);
+            Assert.Equal(new[] { "+36209999999", "+36201111111", "Into the table" }, PgQuery("SELECT sender, receiver, msg FROM ozekimessagein")[0]);
+        }
+        finally
+        {
+            sql.Disconnect();
+        }
+    }
+
+    static List<string[]> PgQuery(string sql)
+    {
+        using var con = new Npgsql.NpgsqlConnection("Host=127.0.0.1;Port=5432;Database=ozekidb;Username=ozekidb;Password=ozekidb");
+        con.Open();
+        using var cmd = new Npgsql.NpgsqlCommand(sql, con);
+        using var r = cmd.ExecuteReader();
+        var rows = new List<string[]>();
+        while (r.Read())
+            rows.Add(Enumerable.Range(0, r.FieldCount).Select(i => r.IsDBNull(i) ? null : r.GetValue(i).ToString()).ToArray());
+        return rows;
+    }
+
     static T Field<T>(object o, string name) =>
         (T)o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
 
