@@ -638,6 +638,8 @@ namespace Ozeki
 
         private static Assembly CurrentDomain_AssemblyResolve(object sender, ResolveEventArgs args)
         {
+            // One resolve at a time: two threads asking for the same assembly would otherwise both miss the cache and the second get null.
+            lock (_dllChache) {
             if (resolveKnownAssembly(sender, args, out string assemblyFileName, out Assembly assembly)) return assembly;
 
             // Satellite resource lookups end here with null so the runtime falls back to neutral
@@ -668,6 +670,7 @@ namespace Ozeki
             {
                 OzLogger.Log(LogSource, LogLevel.Error, "Could not load: " + assemblyFileName + " " + ex.Message);
                 return null;
+            }
             }
         }
 
