@@ -25,6 +25,9 @@ namespace Ozeki
         /// </summary>
         protected override void PerformInitLoadedOrCreated2(OzCreateAction createAction)
         {
+            // The managed item's constructor runs this before the stack's configuration is given; the
+            // stack is built on the second run, with it.
+            if (!(base.Config is OzConf_ProtocolStack_ModbusTCP)) return;
             // The protocol is forced to "tcp" on every init, whatever value was stored.
             Config.TCPClientConfig.Protocol = "tcp";
             // The TCP client goes in at the bottom, Modbus TCP framing above it and the device

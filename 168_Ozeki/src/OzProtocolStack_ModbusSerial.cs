@@ -26,6 +26,9 @@ namespace Ozeki
         /// </summary>
         protected override void PerformInitLoadedOrCreated2(OzCreateAction createAction)
         {
+            // The managed item's constructor runs this before the stack's configuration is given; the
+            // stack is built on the second run, with it.
+            if (!(base.Config is OzConf_ProtocolStack_ModbusSerial)) return;
             // Layers are pushed bottom-up, so the framing layer goes in first and the device
             // manager on top receives decoded PDUs. RTU takes its own config for request pacing;
             // ASCII takes none.
