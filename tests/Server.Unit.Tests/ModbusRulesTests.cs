@@ -7,7 +7,7 @@ namespace Server.Unit.Tests;
 /// <summary>
 /// Modbus serial frames from the line: an RTU frame goes up without its CRC-16 when the CRC is
 /// right, an ASCII frame (":" hex, LRC, CRLF) goes up as its bytes when the LRC is right; a frame
-/// with a wrong check is dropped.
+/// with a wrong check is dropped; a Modbus TCP connection connects to its gateway.
 /// </summary>
 public class ModbusRulesTests
 {
@@ -51,5 +51,31 @@ public class ModbusRulesTests
         Assert.Equal(WriteCoilOn, up);
 
         Assert.Equal(PDUReceivedResultType.DoNothing, new Ascii().Receive(":01050000FF00FA\r\n").Item1);
+    }
+
+    [Fact]
+    public void ModbusTcpConnectionConnectsToItsGateway()
+    {
+        var gateway = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+        gateway.Start();
+        var accepted = gateway.AcceptTcpClientAsync();
+        OzFeatureBackground.Instance.Start();
+        var modbus = new OzC_ModbusConn_TCP { Name = "modbustcp" };
+        var tcp = modbus.ConfigOfCModbusConnTCP.ProtocolStackConfig.TCPClientConfig;
+        tcp.RemoteHost = "127.0.0.1";
+        tcp.RemotePort = ((System.Net.IPEndPoint)gateway.LocalEndpoint).Port;
+        try
+        {
+            modbus.Start();
+            modbus.Connect();
+
+            AppConnectionTests.WaitFor(() => modbus.ConnectionState == OzConnectionState.Connected);
+            Assert.True(accepted.Wait(5000));
+        }
+        finally
+        {
+            modbus.Disconnect();
+            gateway.Stop();
+        }
     }
 }
