@@ -69,6 +69,10 @@ namespace Ozeki
                     if (separator)
                         AddSeparatorToNode(node);
                 }
+                // Nodes made in the base constructor took the panel's first ID; a subclass that
+                // names the panel afterwards (the Control Panel) gets it on its nodes here.
+                foreach (OzGPC_NavigationPanelNode node in _nodesByType.Values)
+                    node.NavPanelId = ID;
             }
         }
 
