@@ -8,7 +8,9 @@ namespace Ozeki
     [OzA_Description("Rules that decide where messages go.")]
     public class Page_Routing : Page_Manager<OzRoutingRule>
     {
-        public Page_Routing()
+        // The routing table's manager is made on its first use; the page asks for it, so the
+        // table shows before any message was routed.
+        public Page_Routing() : base(OzRoutingRuleManager.Instance)
         {
         }
     }
