@@ -18,6 +18,23 @@ namespace Ozeki
             MakePersistent(app);
         }
 
+        /// <summary>
+        /// A job makes its tasks when it is saved or loaded (its HandleOnUpdated); the manager
+        /// tells it so when it is added and when the stored jobs are read.
+        /// </summary>
+        protected override void CallOnItemAdded(T item)
+        {
+            item.CallOnUpdated(OzUpdateEventType.Updated);
+            base.CallOnItemAdded(item);
+        }
+
+        public override void CallOnItemsLoaded(System.Collections.Generic.IEnumerable<T> items)
+        {
+            foreach (T item in items)
+                item.CallOnUpdated(OzUpdateEventType.Loaded);
+            base.CallOnItemsLoaded(items);
+        }
+
         void addConstraint_RejectJobUpdate()
         {
             var constraint = new OzConstraint_RejectJobUpdate<T>();

@@ -151,4 +151,28 @@ public class MessagingAppsRulesTests
         within.generateTasksNow();
         Assert.Equal(10, within.TaskCount);
     });
+
+    [Fact]
+    public void AJobAddedToTheBulkMessengersJobsMakesItsTasks() => WithOwnLicenses(() =>
+    {
+        var book = new OzAddressBook_Standard { Name = "Pair" };
+        book.Add(new OzContact { Name = "Alice", PhoneNumber = "+36201111111" });
+        book.Add(new OzContact { Name = "Bob", PhoneNumber = "+36202222222" });
+        var job = new OzDialerJob { Name = "Added" + Guid.NewGuid().ToString("N")[..6] };
+        job.Job.AddressBook = book;
+        job.Job.ContentToDeliver = new OzSMSMessage_TextMessage { MessageText = "Hi" };
+        job.Job.ConnectionDevice = new OzC_LoopbackConnection { Name = "bulk" };
+        var jobs = new OzDialerJobManager<OzDialerJob>(FenreRaBulkMessenger.Instance);
+        OzFeatureBackground.Instance.Start(); // the job makes its tasks on a background thread
+        try
+        {
+            jobs.Add(job);
+            WaitFor(() => job.TaskCount == 2);
+            Assert.Equal(2, job.TaskCount);
+        }
+        finally
+        {
+            jobs.Remove(job);
+        }
+    });
 }
