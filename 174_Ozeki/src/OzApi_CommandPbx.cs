@@ -5,7 +5,7 @@ namespace Ozeki
 	/// <summary> 
 	/// OzApi command that contains PBX related command information. 
 	/// </summary>
-	public class OzApi_CommandPbx : OzApi_Command
+	public abstract class OzApi_CommandPbx : OzApi_Command
 	{ 
 		/// <summary> 
 		/// Returns the description of this command. 

@@ -1,4 +1,5 @@
 using Ozeki.Common;
+using Ozeki.Common.License;
 using Ozeki.Network;
 using Ozeki.VoIP;
 

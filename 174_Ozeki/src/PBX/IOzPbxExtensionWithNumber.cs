@@ -10,6 +10,7 @@ namespace Ozeki.PBX
     {
         string ID { get; }
         string ExtensionID { get; }
+        OzConnectionState ConnectionState { get; }
         void HandleExtensionRegistered();
         void HandleExtensionUnregistered();
     }

@@ -1,3 +1,4 @@
+using System.Runtime.Serialization;
 using Ozeki.VoIP;
 
 namespace Ozeki.PBX

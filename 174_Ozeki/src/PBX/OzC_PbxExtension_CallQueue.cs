@@ -4,7 +4,7 @@ using System.Runtime.Serialization;
 using System.Xml.Linq;
 using Ozeki.Common;
 using Ozeki.Media;
-using Ozeki.OzA;
+using static Ozeki.OzA;
 using Ozeki.VoIP;
 
 namespace Ozeki.PBX

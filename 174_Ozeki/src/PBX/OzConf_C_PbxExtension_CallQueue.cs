@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.Serialization;
-using Ozeki.OzA;
+using static Ozeki.OzA;
 
 namespace Ozeki.PBX
 {

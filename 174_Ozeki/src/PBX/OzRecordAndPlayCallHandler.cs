@@ -3,6 +3,7 @@ using Ozeki.Media;
 using Ozeki.Common;
 using System;
 using System.Timers;
+using Timer = System.Timers.Timer;
 
 namespace Ozeki.PBX
 {

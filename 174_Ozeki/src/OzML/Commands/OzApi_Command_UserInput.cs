@@ -4,6 +4,7 @@ using System.Linq;
 using System.Xml.Linq;
 using System.Xml.XPath;
 using System.Timers;
+using Timer = System.Timers.Timer;
 using Ozeki.VoIP;
 
 namespace Ozeki.OzML.Commands

@@ -27,7 +27,7 @@ internal class WaitForMsgCommandFactory : OzApi_CommandFactory {
 
         // A parameter parsing error wins over the FromConnection check, so the first reported
         // fault is kept.
-        if (error.Code != OzApi_ResponseCodes.Ok) {
+        if (error.Code != (int)OzApi_ResponseCodes.Ok) {
             return null;
         }
 
@@ -38,7 +38,7 @@ internal class WaitForMsgCommandFactory : OzApi_CommandFactory {
                 string.Format("Missing or invalid parameter '{0}' for command '{1}'", "FromConnection", findDigitsTonePatternCommand.Name));
         }
 
-        if (error.Code != OzApi_ResponseCodes.Ok) {
+        if (error.Code != (int)OzApi_ResponseCodes.Ok) {
             return null;
         }
 

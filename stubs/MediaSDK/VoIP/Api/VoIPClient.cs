@@ -52,6 +52,20 @@ namespace Ozeki.VoIP
     {
         public Dictionary<string, SIPMappingField> Headers { get; private set; }
         public InboundCallHeaderMapping() { Headers = new Dictionary<string, SIPMappingField>(); }
+
+        public InboundCallHeaderMapping Clone()
+        {
+            var copy = new InboundCallHeaderMapping();
+            foreach (var header in Headers)
+                copy.Headers.Add(header.Key, header.Value);
+            return copy;
+        }
+    }
+
+    /// <summary>Outbound mapping of a line with no header mapped: each field keeps its default.</summary>
+    public class OutboundCallHeaderMapping : IOutboundCallHeaderMapping
+    {
+        public CallHeaderMappingResult GetValue(SIPMappingField field, InviteArgs args) { return null; }
     }
 
     public class OutboundCallHeaderMapper
@@ -76,6 +90,8 @@ namespace Ozeki.VoIP
         SRTPMode SRTPMode { get; set; }
         InboundCallHeaderMapping InboundCallMapping { get; set; }
         IOutboundCallHeaderMapping OutboundCallMapping { get; set; }
+        bool UseOutboundProxyAddress { get; }
+        bool ExplicitIdentity { get; }
     }
 
     public interface ISIPClientConfiguration : ISIPConfiguration
@@ -97,6 +113,8 @@ namespace Ozeki.VoIP
         public SRTPMode SRTPMode { get; set; }
         public InboundCallHeaderMapping InboundCallMapping { get; set; }
         public IOutboundCallHeaderMapping OutboundCallMapping { get; set; }
+        public bool UseOutboundProxyAddress { get { return false; } }
+        public bool ExplicitIdentity { get { return false; } }
     }
 
     /// <summary>OPTIONS requests of a client (keep-alive); nothing is sent by this stand-in.</summary>

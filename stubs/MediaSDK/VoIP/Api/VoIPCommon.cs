@@ -14,13 +14,6 @@ namespace Ozeki.Common
         public OzTuple(T1 item1, T2 item2) { Item1 = item1; Item2 = item2; }
     }
 
-    public class VoIPException : Exception
-    {
-        public int Code { get; private set; }
-
-        public VoIPException(int code, string message) : base(message) { Code = code; }
-    }
-
     public static class IPHelper
     {
         /// <summary>host, host:port, [v6]:port -> (host, port or defaultPort).</summary>
