@@ -41,7 +41,7 @@ namespace Ozeki.OzML
         /// </summary>
         public void RunBatch(string ozml)
         {
-            OzApi_CommandResultStandard error;
+            OzApi_CommandResultStandard error = null;
             List<OzApi_Command> commands = string.IsNullOrWhiteSpace(ozml)
                 ? new List<OzApi_Command>()
                 : new OzMLCommandParser().ParseResponseXmlCommands(ozml.Trim(), out error);
@@ -76,7 +76,7 @@ namespace Ozeki.OzML
             {
                 return new OzApi_CommandResultStandard(OzApi_ResponseCodes.ParseError, "The OzML script is empty.");
             }
-            OzApi_CommandResultStandard error;
+            OzApi_CommandResultStandard error = null;
             new OzMLCommandParser().ParseResponseXmlCommands(ozml.Trim(), out error);
             return error;
         }

@@ -7,8 +7,8 @@ namespace Ozeki.OzML.Commands
 {
     [OzA_NiceTypeName("Array")]
     [OzA_Description("The Array is a data structure which can store a fixed-size sequential collection of elements.", 
-                         Description100:"Every Array has an ID which is clearly identify that array and it has undeterminded number of string items.", 
-                         Description1000:"It's really practical when you would like to collect all of your information about the incoming new and old messages.")]
+                         Description100 = "Every Array has an ID which is clearly identify that array and it has undeterminded number of string items.", 
+                         Description1000 = "It's really practical when you would like to collect all of your information about the incoming new and old messages.")]
     [OzA_Example(Title="Simple example",
                 Description="The ID of this array is 'sampleArray'. For example if you would like to reach that array to iterate it with ForEach loop, the source of the ForEach will be that ID. The Array has two items: Hello and Welcome. And you can iterate this array with the ForEach loop.",
                 ExampleCode= simpleExample

@@ -4,7 +4,7 @@ namespace Ozeki.VoIP
     public enum CallState
     {
         Setup, InProgress, Ringing, Queued, Answered, InCall, LocalHeld, RemoteHeld, DuplexNoMedia,
-        InCoverageAreaAnswer, Busy, NotFound, Rejected, Cancelled, Failed, Error, CallError, Completed
+        InCoverageAreaAnswer, Busy, NotFound, Rejected, Cancelled, Failed, Error, CallError, Completed, Rerouted
     }
 
 }
@@ -29,6 +29,22 @@ namespace Ozeki
         {
             return state == CallState.Answered || state == CallState.InCall || state == CallState.LocalHeld
                 || state == CallState.RemoteHeld || state == CallState.DuplexNoMedia;
+        }
+
+        public static bool IsInSetupCall(this CallState state)
+        {
+            return state == CallState.Setup || state == CallState.InProgress;
+        }
+
+        public static bool IsHeld(this CallState state)
+        {
+            return state == CallState.LocalHeld || state == CallState.RemoteHeld;
+        }
+
+        /// <summary>The state's display name (its OzA_NiceTypeName, else the member name).</summary>
+        public static string NiceTypeName(this CallState state)
+        {
+            return state.Get();
         }
     }
 

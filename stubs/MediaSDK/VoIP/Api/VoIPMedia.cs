@@ -6,8 +6,26 @@ using Ozeki.VoIP;
 
 namespace Ozeki.Media
 {
-    /// <summary>Sends the audio connected to it into a call.</summary>
-    public class PhoneCallAudioSender : AudioSender
+    /// <summary>
+    /// Sends the audio connected to it into a call: on the media graph's side it is a receiver
+    /// (a player, the text-to-speech or a call's PhoneCallAudioReceiver connects to it).
+    /// </summary>
+    public class PhoneCallAudioSender : AudioReceiver
+    {
+        public ICall Call { get; private set; }
+
+        public void AttachToCall(ICall call) { Call = call; }
+
+        public void Detach() { Call = null; }
+
+        protected override void OnDataReceived(object sender, AudioData data) { }
+    }
+
+    /// <summary>
+    /// Passes on the audio received from a call: on the media graph's side it is a sender
+    /// (it connects to a recorder or to a call's PhoneCallAudioSender).
+    /// </summary>
+    public class PhoneCallAudioReceiver : AudioSender
     {
         public ICall Call { get; private set; }
 
@@ -17,17 +35,5 @@ namespace Ozeki.Media
 
         /// <summary>Telephone audio: 8 kHz, mono, 16 bit, 20 ms packets.</summary>
         public override AudioFormat GetAudioFormat() { return new AudioFormat(8000, 1, 16, 20); }
-    }
-
-    /// <summary>Passes on the audio received from a call.</summary>
-    public class PhoneCallAudioReceiver : AudioReceiver
-    {
-        public ICall Call { get; private set; }
-
-        public void AttachToCall(ICall call) { Call = call; }
-
-        public void Detach() { Call = null; }
-
-        protected override void OnDataReceived(object sender, AudioData data) { }
     }
 }
