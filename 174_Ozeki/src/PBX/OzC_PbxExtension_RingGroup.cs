@@ -1,5 +1,6 @@
 using Ozeki.Common;
 using Ozeki.VoIP;
+using Ozeki.Media;
 using System.Collections.Generic;
 using System.Runtime.Serialization;
 

@@ -358,7 +358,7 @@ namespace Ozeki.PBX
             {
                 this.incomingCall.Answer();
 
-                if (callQueueConfig.IntroPrompt == OzCallQueueIntroPromptType.File)
+                if (callQueueConfig.IntroPrompt == OzCallQueueIntroPromptType.FILE)
                 {
                     //if the file doesn't exit, we don't want to play it, ignore the setting
                     if (!System.IO.File.Exists(this.callQueueConfig.IntroPromptFile))
@@ -430,7 +430,7 @@ namespace Ozeki.PBX
                 this.introPromptTextToSpeech.Stopped += IntroStreamPlaying_Stopped;
                 this.mediaConnector.Connect(this.introPromptTextToSpeech, this.phoneCallAudioSender);
             }
-            else if (this.callQueueConfig.IntroPrompt == OzCallQueueIntroPromptType.File)
+            else if (this.callQueueConfig.IntroPrompt == OzCallQueueIntroPromptType.FILE)
             {
                 //if the file doesn't exit, we don't want to play it, ignore the setting
                 if (File.Exists(callQueueConfig.IntroPromptFile))

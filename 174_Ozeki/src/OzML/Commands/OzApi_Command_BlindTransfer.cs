@@ -329,7 +329,7 @@ namespace Ozeki.OzML.Commands
             
             // TransferorParty must parse to caller or callee, otherwise the parse error is
             // returned unchanged. This is why it is mandatory for third party call control.
-            if (errorResult.Code != OzApi_ResponseCodes.OK)
+            if (errorResult.Code != (int)OzApi_ResponseCodes.OK)
             {
                 return errorResult;
             }
@@ -341,7 +341,7 @@ namespace Ozeki.OzML.Commands
 
             // Interaction with PBX
 
-            if (errorResult.Code != OzApi_ResponseCodes.OK)
+            if (errorResult.Code != (int)OzApi_ResponseCodes.OK)
             {
                 return errorResult;
             }

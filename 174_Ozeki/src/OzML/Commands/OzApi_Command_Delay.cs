@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Reflection;
 using System.Timers;
+using Timer = System.Timers.Timer;
 using Ozeki.Core;
 
 namespace Ozeki.OzML.Commands

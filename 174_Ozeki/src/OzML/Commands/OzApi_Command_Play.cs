@@ -215,13 +215,13 @@ namespace Ozeki.OzML.Commands
             if (context == null || context.Call == null)
             {
                 OzApi_CommandResultStandard result = ThirdPartyCallControlHelper.ParsePartyParam(Party, Name, true, out _party);
-                if (result.Code != OzApi_ResponseCodes.OK)
+                if (result.Code != (int)OzApi_ResponseCodes.OK)
                 {
                     return result;
                 }
 
                 result = ThirdPartyCallControlHelper.FindSession(context, CallId, Name, out _session);
-                if (result.Code != OzApi_ResponseCodes.OK)
+                if (result.Code != (int)OzApi_ResponseCodes.OK)
                 {
                     return result;
                 }

@@ -289,6 +289,7 @@ namespace Ozeki.VoIP
         void DisconnectAudioReceiver(CallParty party, IAudioReceiver receiver);
         void SendDTMF(int signal, CallParty party);
         void Hold();
+        void Unhold();
         void Forward(string target);
         void BlindTransfer(CallParty party, string target);
         void AttendedTransfer(string sessionID);
@@ -468,6 +469,7 @@ namespace Ozeki.VoIP
         public void DisconnectAudioReceiver(CallParty party, IAudioReceiver receiver) { }
         public void SendDTMF(int signal, CallParty party) { }
         public void Hold() { }
+        public void Unhold() { }
         public void Forward(string target) { }
         public void BlindTransfer(CallParty party, string target) { }
         public void AttendedTransfer(string sessionID) { }

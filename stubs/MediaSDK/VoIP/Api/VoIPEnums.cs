@@ -48,6 +48,14 @@ namespace Ozeki
         }
     }
 
+    public static class TransferStateEx
+    {
+        public static bool IsTransferFailed(this TransferState state)
+        {
+            return state == TransferState.Failed;
+        }
+    }
+
     public enum SessionState
     {
         Initial, DialingCall, ReceivingCall, InCall, Hold, Transferred, Busy, Cancelled, CallFailed, HangingUp, ClosingCall
