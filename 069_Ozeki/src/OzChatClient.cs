@@ -202,6 +202,35 @@ namespace Ozeki
             OzLogger.Log(LogSource, LogLevel.Information, "--> " + fromAddress + " -> " + toAddress + ". " + pdu);
             s2s.SendData(p2pData);
         }
+
+        /// <summary>
+        /// Gives data encoded and encrypted by another station (a stored envelope of the relay's
+        /// store-and-forward queue) to the station-to-station layer as it is.
+        /// </summary>
+        public void MySendMessage_Encrypted(string fromStation, string toStation, string toDomain, string data, OzPDU_U2U pdu)
+        {
+            IOzP2P_S2S s2s = OzFeatureP2P.S2S_Layer;
+            if (s2s == null)
+            {
+                OzLogger.Log(LogSource, LogLevel.Warning, "Message not sent, the station-to-station layer is not set up. " + pdu);
+                return;
+            }
+
+            OzP2PData p2pData = new OzP2PData(fromStation, toStation, toDomain, data, pdu.ValidUntil);
+            _sentPDUs[p2pData.ID] = pdu;
+            OzLogger.Log(LogSource, LogLevel.Information, "--> " + fromStation + " -> " + toStation + " (stored). " + pdu);
+            s2s.SendData(p2pData);
+        }
+
+        private static OzLogSource _logSourceTunneling;
+
+        /// <summary>
+        /// The log of the tunnels the relay controller runs for this station.
+        /// </summary>
+        public OzLogSource LogSourceTunneling
+        {
+            get { return _logSourceTunneling ?? (_logSourceTunneling = OzLogSource.Create("Tunneling")); }
+        }
         #endregion
 
         #region Chat core requests

@@ -20,7 +20,9 @@ namespace Ozeki
     public enum OzAccessType
     {
         Allowed,
-        Blocked
+        Blocked,
+        NotDefinedYet,
+        Unblocked = Allowed
     }
 
     /// <summary>

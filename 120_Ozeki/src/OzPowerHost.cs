@@ -183,6 +183,22 @@ namespace Ozeki
         }
 
         /// <summary>
+        /// Drops every power that matches (as DeletePower); returns how many were dropped.
+        /// </summary>
+        public int Remove(Func<OzPower, bool> match)
+        {
+            List<OzPower> matching;
+            lock (_sync)
+            {
+                restorePowers();
+                matching = _powers.Values.Where(match).ToList();
+            }
+            foreach (OzPower power in matching)
+                DeletePower(power.GetType());
+            return matching.Count;
+        }
+
+        /// <summary>
         /// The folder of the owner's power files: DataDir/AppData/Powers/&lt;owner type&gt;/&lt;owner ID&gt;.
         /// </summary>
         [IgnoreDataMember]

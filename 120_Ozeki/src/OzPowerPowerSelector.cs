@@ -20,5 +20,13 @@ namespace Ozeki
     {
       return PowerHost.InstallPower(powerType);
     }
+
+    /// <summary>
+    /// The powers the user has chosen for the owner (its PowerHost).
+    /// </summary>
+    public OzPowerHost Powers
+    {
+      get { return PowerHost; }
+    }
   }
 }

@@ -305,7 +305,7 @@ namespace Ozeki
                 {
                     OzLogger.Log(OzFeatureP2PFileExchangeServer.Instance.LogSource,
                                  LogLevel.Trace,
-                                 "Upload not accepted. File size problem: " + len.ReadableFileSize() + ". (" + context.Request.RemoteEndPoint + "): " + context.Request.RawUrl);
+                                 "Upload not accepted. File size problem: " + CyneTraStrings.ReadableFileSize(len) + ". (" + context.Request.RemoteEndPoint + "): " + context.Request.RawUrl);
                     OzHttpRequestQueue.WriteEmptyResponse(413, context);
                     return;
                 }
@@ -324,8 +324,9 @@ namespace Ozeki
                 }
                 ZenbeNex.CreateDirIfNe(fileName);
 
-                string failureReason;
-                if (!OzHttpRequestFilterFileUpload.SaveFile(path, context.Request, null, out failureReason))
+                string failureReason = null;
+                try { OzHttpRequestFilterFileUpload.SaveFile(path, context.Request); } catch (Exception e) { failureReason = e.Message; }
+                if (failureReason != null)
                 {
                     OzLogger.Log(OzFeatureP2PFileExchangeServer.Instance.LogSource,
                                  LogLevel.Error,

@@ -184,7 +184,7 @@ namespace Ozeki
 			{
 				return;
 			}
-			ozConversation.Messages.Clear(clearLongLived:true, clearShortLived:true);
+			ozConversation.Messages.Clear(true, true);
 
 			string text = "Conversation cleared by " + fromFriend.GetConnectionIDWithOptionalAddress();
 			
@@ -824,7 +824,7 @@ namespace Ozeki
 
 		private void updateStationPublicKeyIfNeeded(OzAvailability station)
 		{
-			OzP2PRemoteStation record = OzP2PRemoteStationManager.Instance.FindOrCreateItem(station.StationID);
+			OzP2PRemoteStation record = OzP2PRemoteStationManager.Instance.FindOrCreateRemoteStation(station.StationID);
 			if (record.PublicKey != station.RSAPublicKey)
 			{
 				record.PublicKey = station.RSAPublicKey;
