@@ -199,6 +199,7 @@ namespace Ozeki
 
             OzP2PData p2pData = new OzP2PData(OzFeatureMyComputer.StationID, toStation, toDomain, data, pdu.ValidUntil);
             _sentPDUs[p2pData.ID] = pdu;
+            OzP2PSubmittedDataManager.Instance.Add(new OzP2PSubmittedData(pdu, p2pData.ID));
             OzLogger.Log(LogSource, LogLevel.Information, "--> " + fromAddress + " -> " + toAddress + ". " + pdu);
             s2s.SendData(p2pData);
         }
@@ -218,6 +219,7 @@ namespace Ozeki
 
             OzP2PData p2pData = new OzP2PData(fromStation, toStation, toDomain, data, pdu.ValidUntil);
             _sentPDUs[p2pData.ID] = pdu;
+            OzP2PSubmittedDataManager.Instance.Add(new OzP2PSubmittedData(pdu, p2pData.ID));
             OzLogger.Log(LogSource, LogLevel.Information, "--> " + fromStation + " -> " + toStation + " (stored). " + pdu);
             s2s.SendData(p2pData);
         }
@@ -405,6 +407,7 @@ namespace Ozeki
         {
             OzSubmitReport report = e.Item;
             if (report == null || string.IsNullOrEmpty(report.SubmitReference)) return;
+            OzP2PSubmittedDataManager.Instance.Remove(x => x.SubmitReference == report.SubmitReference);
             if (!_sentPDUs.TryRemove(report.SubmitReference, out OzPDU_U2U pdu)) return;
 
             string accountID = CyneTraStrings.GetUsernameAndDomainWithoutStation(pdu.FromConnectionAndStation);

@@ -415,6 +415,14 @@ namespace Ozeki
         }
 
         /// <summary>
+        /// Our embedded browser on a desktop PC (not the mobile one).
+        /// </summary>
+        public bool IsOurPCEmbeddedBrowser()
+        {
+            return IsOurEmbeddedBrowser() && !IsOurMobileEmbeddedBrowser();
+        }
+
+        /// <summary>
         /// Our desktop browser: its login names the CEF browser in the user agent it sends.
         /// </summary>
         public bool IsOurCefSharpBrowser()

@@ -387,6 +387,19 @@ namespace Ozeki
             return encoding.GetString(decryptLargeByteArray);
         }
 
+        /// <summary>
+        /// Decrypts text made by EncryptLarge (decoded to bytes by the given decoder) with the
+        /// private key of the keys. False when the key does not open it. The format carries no
+        /// signature, so the signer is empty.
+        /// </summary>
+        public static bool DecryptLarge(OzRSAKeys keys, string dataToDecrypt, out string decrypted, out string signer, Func<string, byte[]> decode)
+        {
+            signer = string.Empty;
+            byte[] data = new OzRSAEncrypt(keys).DecryptLargeByteArray(decode(dataToDecrypt));
+            decrypted = data == null ? null : System.Text.Encoding.UTF8.GetString(data);
+            return data != null;
+        }
+
         public byte[]? DecryptLargeByteArray(byte[] EncryptedData, bool optimalAsymmetricEncryptionPadding = true)
         {
             // The padding value is read to consume the header, but the rest of this method does

@@ -654,7 +654,7 @@ namespace Ozeki
             OzMessage msg = CreateOzMessage();
             msg.Text = text;
             signMessage(msg);
-            Conversation.Messages.AppendItem(msg);
+            Conversation.Messages.Add(msg);
             callOnMessageAddedFromGUI(msg);
             Conversation.CallOnMessageAddedFromGUI_SendToP2PNetwork(msg);
         }

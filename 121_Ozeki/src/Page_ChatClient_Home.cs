@@ -628,7 +628,7 @@ namespace Ozeki
         {
             if (r.Session.IsOurCefSharpBrowser())
             {
-                this.CSS.Box.OverflowY = Ozeki.Web.BoxOverflow.Scroll;
+                this.CSS.Box.OverflowY = BoxOverflow.Scroll;
                 this.CSSUpdate();
             }
         }

@@ -18,3 +18,4 @@ namespace OzDev.GUI.OzIcon { }
 namespace OzDev.IO { }
 namespace OzDev.Resources { }
 namespace OzShare.Client { }
+namespace Ozeki.Libs.Rest.Events { }
