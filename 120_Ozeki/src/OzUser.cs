@@ -179,11 +179,15 @@ namespace Ozeki
 
 		[OzA_Validator]
 		[OzA_Merge(Type = OzA_Merge.MergeType.Include)]
-		public string EmailAddress
+		public virtual string EmailAddress
 		{
 			get
 			{
 				return NameAtDomain;
+			}
+			set
+			{
+				NameAtDomain = value;
 			}
 		}
 
