@@ -66,7 +66,7 @@ namespace Ozeki
             get
             {
                 // Links this labeling to the chat server application type.
-                return typeof(Ozeki.FenreRaChatServer);
+                return typeof(OzAppChatServer);
             }
         }
 

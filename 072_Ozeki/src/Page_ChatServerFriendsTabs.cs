@@ -15,7 +15,7 @@ namespace Ozeki
 
         private void addTabPage_FriendshipsAtRelay()
         {
-            var relayTabs = new OzGPC_TabControl(TabPosition.Left, OzGPC_TabControl.TabControlStyle.Ozeki);
+            var relayTabs = new OzGPC_TabControl(TabPosition.Left, OzGPC_TabControl.TabControlStyle.Fullpage);
             relayTabs.CSS.Box.Width = "100%";
             this.CSSUpdate();
             
@@ -37,7 +37,7 @@ namespace Ozeki
 
         private void addTabPage_FriendshipsAtClient()
         {
-            var clientTabs = new OzGPC_TabControl(TabPosition.Left, OzGPC_TabControl.TabControlStyle.Ozeki);
+            var clientTabs = new OzGPC_TabControl(TabPosition.Left, OzGPC_TabControl.TabControlStyle.Fullpage);
             clientTabs.CSS.Box.Width = "100%";
             this.CSSUpdate();
 

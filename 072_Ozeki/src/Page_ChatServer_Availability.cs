@@ -10,7 +10,7 @@ namespace Ozeki
             this.CSS.Box.Height = "100%";
             this.CSSUpdate();
             
-            OzAdminType adminType = OzAdminType.LocalAdmin;
+            OzAdminType adminType = OzAdminType.Grid;
 
             var relay = OzAvailabilityManagerOfRelay.Instance.Admin(adminType);
             this.AddTab(new OzGPC_TabItem("Relay", relay));

@@ -24,7 +24,7 @@ namespace Ozeki
         
         private OzGPC_TabItem createTab_Domains()
         {
-            var domains = OzServicedDomainControllerManager.Instance.Admin(OzAdminType.LocalAdmin);
+            var domains = OzServicedDomainControllerManager.Instance.Admin(OzAdminType.Grid);
             var tabItem = new OzGPC_TabItem("Registered domains", domains) { CSS = { Box = { Height = "100%" } } };
             tabItem.CSSUpdate();
 

@@ -23,7 +23,7 @@ namespace Ozeki
             // Tunnel listeners
             try
             {
-                var tlist = OzTunnelListener.Instance.Admin();
+                var tlist = OzConnectionManager.Instance.Admin(OzAdminType.Grid, x => x is OzTunnelListener);
                 tc.AddTab("Leg A listening", tlist);
             }
             catch { }
