@@ -1,3 +1,4 @@
+using System.Threading;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -165,6 +166,8 @@ public class SipTests
         var ack = (Request)Receive();
         Assert.Equal(MethodType.Ack, ack.RequestLine.Method.Type);
         Assert.Equal("t1", ack.To.Tag);
+        // The ACK goes out before the 200 reaches the caller's handler.
+        SpinWait.SpinUntil(() => answers.Count == 2, 5000);
         Assert.Equal(new[] { 180, 200 }, answers);
 
         var hangup = new Request(MethodType.Bye, AddrSpec.Parse(invite.GetHeader<Contact>()!.ContactParam[0].Address.ToString()));
