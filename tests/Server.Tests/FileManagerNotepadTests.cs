@@ -17,8 +17,9 @@ public class FileManagerNotepadTests : IDisposable
 {
     private readonly ServerFixture _server;
     // The folder the apps work in, inside a parent of its own, so that nothing else puts files
-    // beside it.
-    private readonly string _parent = Path.Combine(Path.GetTempPath(), "fm-" + Guid.NewGuid().ToString("N")[..8]);
+    // beside it; under the test's own folder, as the folder tree lists every folder beside each
+    // one on the path (a crowded temp folder makes the page slow).
+    private readonly string _parent = Path.Combine(AppContext.BaseDirectory, "fm-" + Guid.NewGuid().ToString("N")[..8]);
     private string _dir => Path.Combine(_parent, "folder");
 
     public FileManagerNotepadTests(ServerFixture server)
