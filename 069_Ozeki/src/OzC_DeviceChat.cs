@@ -12,9 +12,7 @@ namespace Ozeki
     [DataContract(Name = "OzC_DeviceChat", Namespace = "Ozeki")]
     public class OzC_DeviceChat : OzC_Chat
     {
-#if CHAT_CORE
         OzChatAccount Account;
-#endif
         /// <summary>
         /// Sealed so subclasses extend through CreatePowers2; the conversation-open subscription
         /// always runs after powers are created.
@@ -25,16 +23,13 @@ namespace Ozeki
 
             CreatePowers2();
 
-#if CHAT_CORE
             subscribeConversationOpen();
-#endif
         }
 
         protected virtual void CreatePowers2()
         {
         }
 
-#if CHAT_CORE
         private void subscribeConversationOpen()
         {
             // Without an account power there is no event to subscribe to, and Account stays unset.
@@ -112,15 +107,12 @@ namespace Ozeki
             conv.AddIfNotAdded_FromP2PNetwork(welcomeMessage);
         }
 
-#endif
         /// <summary>
         /// Sealed so the unsubscribe always happens before the subclass's uninstall step runs.
         /// </summary>
         protected sealed override void PerformUninstall()
         {
-#if CHAT_CORE
             unsubscribeConversationOpen();
-#endif
             PerformUninstall2();
         }
 

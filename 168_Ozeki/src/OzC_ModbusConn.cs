@@ -84,16 +84,10 @@ namespace Ozeki
 		{
 			CreatePower(typeof(OzPowerEventLog));
 			CreatePower(typeof(OzPowerSubscribers));
-#if CHAT_CORE
 			CreatePower(typeof(OzPowerChat_Window));
-#endif
-#if CHAT_CORE
 			CreatePower(typeof(OzPowerChat_ConversationHost));
-#endif
 			CreatePower(typeof(OzPowerUninstall));
-#if CHAT_CORE
 			CreatePower(typeof(OzPowerChat_ForwardOutToNetwork_FriendsAsSubscribers));
-#endif
 			PowerHost.DeletePower(typeof(OzPowerMessaging_Encryption));
 		}
 		protected override void BeforeCallOnConnected()

@@ -150,15 +150,9 @@ namespace Ozeki
         {
             this.CreatePower(typeof(OzPowerEventLog));
             this.CreatePower(typeof(OzPowerSubscribers));
-#if CHAT_CORE
             this.CreatePower(typeof(OzPowerChat_Window));
-#endif
-#if CHAT_CORE
             this.CreatePower(typeof(OzPowerChat_ConversationHost));
-#endif
-#if CHAT_CORE
             this.CreatePower(typeof(OzPowerChat_ForwardOutToNetwork_FriendsAsSubscribers));
-#endif
 
             this.CreatePower(typeof(OzPowerUninstall));
 
