@@ -7,7 +7,8 @@ namespace Server.Unit.Tests;
 /// <summary>
 /// Modbus serial frames from the line: an RTU frame goes up without its CRC-16 when the CRC is
 /// right, an ASCII frame (":" hex, LRC, CRLF) goes up as its bytes when the LRC is right; a frame
-/// with a wrong check is dropped; a Modbus TCP connection connects to its gateway.
+/// with a wrong check is dropped; a Modbus TCP connection connects to its gateway; a relay device
+/// on it switches on when told "on" in chat.
 /// </summary>
 public class ModbusRulesTests
 {
@@ -71,6 +72,43 @@ public class ModbusRulesTests
 
             AppConnectionTests.WaitFor(() => modbus.ConnectionState == OzConnectionState.Connected);
             Assert.True(accepted.Wait(5000));
+        }
+        finally
+        {
+            modbus.Disconnect();
+            gateway.Stop();
+        }
+    }
+    [Fact]
+    public void RelayOnAModbusTcpConnectionWritesItsOnCommandWhenToldOn()
+    {
+        var gateway = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+        gateway.Start();
+        var accepted = gateway.AcceptTcpClientAsync();
+        OzFeatureBackground.Instance.Start();
+        var modbus = new OzC_ModbusConn_TCP { Name = "modbusrelay" + Random.Shared.Next(100000) };
+        var tcp = modbus.ConfigOfCModbusConnTCP.ProtocolStackConfig.TCPClientConfig;
+        tcp.RemoteHost = "127.0.0.1";
+        tcp.RemotePort = ((System.Net.IPEndPoint)gateway.LocalEndpoint).Port;
+        try
+        {
+            modbus.Start();
+            modbus.Connect();
+            AppConnectionTests.WaitFor(() => modbus.ConnectionState == OzConnectionState.Connected);
+            var relay = new OzDeviceModbus_Relay { Name = "relay" + Random.Shared.Next(100000) };
+            relay.Start();
+            ((OzProtocolStack_Modbus)modbus.Protocol).DeviceManager.AddConnection(relay);
+            relay.Address = "1";
+            AppConnectionTests.WaitFor(() => relay.ConnectionState == OzConnectionState.Connected);
+
+            Assert.Equal(OzProcResult.Processed, relay.In(new OzMessageDeliveryTask(new OzMessage("admin@localhost", relay.ID, "on"))));
+
+            // Slave 1, write single register 1 with the relay's "open" action (1) in the high byte.
+            var slave = accepted.Result.GetStream();
+            slave.ReadTimeout = 10000;
+            var request = new byte[12];
+            for (int n = 0; n < request.Length; ) n += slave.Read(request, n, request.Length - n);
+            Assert.Equal(new byte[] { 0x01, 0x06, 0x00, 0x01, 0x01, 0x00 }, request[6..]);
         }
         finally
         {
