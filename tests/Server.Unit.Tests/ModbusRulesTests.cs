@@ -87,6 +87,7 @@ public class ModbusRulesTests
         var accepted = gateway.AcceptTcpClientAsync();
         OzFeatureBackground.Instance.Start();
         var modbus = new OzC_ModbusConn_TCP { Name = "modbusrelay" + Random.Shared.Next(100000) };
+        var relay = new OzDeviceModbus_Relay { Name = "relay" + Random.Shared.Next(100000) };
         var tcp = modbus.ConfigOfCModbusConnTCP.ProtocolStackConfig.TCPClientConfig;
         tcp.RemoteHost = "127.0.0.1";
         tcp.RemotePort = ((System.Net.IPEndPoint)gateway.LocalEndpoint).Port;
@@ -95,7 +96,6 @@ public class ModbusRulesTests
             modbus.Start();
             modbus.Connect();
             AppConnectionTests.WaitFor(() => modbus.ConnectionState == OzConnectionState.Connected);
-            var relay = new OzDeviceModbus_Relay { Name = "relay" + Random.Shared.Next(100000) };
             relay.Start();
             ((OzProtocolStack_Modbus)modbus.Protocol).DeviceManager.AddConnection(relay);
             relay.Address = "1";
@@ -112,6 +112,7 @@ public class ModbusRulesTests
         }
         finally
         {
+            ((OzProtocolStack_Modbus)modbus.Protocol)?.DeviceManager.RemoveConnection(relay);
             modbus.Disconnect();
             gateway.Stop();
         }
