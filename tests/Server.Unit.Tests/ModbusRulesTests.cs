@@ -8,7 +8,7 @@ namespace Server.Unit.Tests;
 /// Modbus serial frames from the line: an RTU frame goes up without its CRC-16 when the CRC is
 /// right, an ASCII frame (":" hex, LRC, CRLF) goes up as its bytes when the LRC is right; a frame
 /// with a wrong check is dropped; a Modbus TCP connection connects to its gateway; a relay device
-/// on it switches on when told "on" in chat.
+/// on it sends its on and off commands when told "on" and "off".
 /// </summary>
 public class ModbusRulesTests
 {
@@ -80,7 +80,7 @@ public class ModbusRulesTests
         }
     }
     [Fact]
-    public void RelayOnAModbusTcpConnectionWritesItsOnCommandWhenToldOn()
+    public void RelayOnAModbusTcpConnectionSendsItsOnAndOffCommandsWhenTold()
     {
         var gateway = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
         gateway.Start();
@@ -109,6 +109,11 @@ public class ModbusRulesTests
             var request = new byte[12];
             for (int n = 0; n < request.Length; ) n += slave.Read(request, n, request.Length - n);
             Assert.Equal(new byte[] { 0x01, 0x06, 0x00, 0x01, 0x01, 0x00 }, request[6..]);
+
+            // The next command goes out once the first is reported sent: "off" (action 2).
+            relay.In(new OzMessageDeliveryTask(new OzMessage("admin@localhost", relay.ID, "off")));
+            for (int n = 0; n < request.Length; ) n += slave.Read(request, n, request.Length - n);
+            Assert.Equal(new byte[] { 0x01, 0x06, 0x00, 0x01, 0x02, 0x00 }, request[6..]);
         }
         finally
         {
