@@ -1936,17 +1936,19 @@ namespace Ozeki
 		}
 
 		/// <summary>
-		/// Sealed, so subclasses hook in through PerformInitLoadedOrCreated. Only Created resets
-		/// state, builds objects and starts the thread; other actions only clear the lower-layer
-		/// link.
+		/// Sealed, so subclasses hook in through PerformInitLoadedOrCreated. Created and Loaded reset
+		/// state, build objects and start the thread (a stored protocol, such as a serial port, is
+		/// read without its constructor); other actions only clear the lower-layer link.
 		/// </summary>
 		protected sealed override void InitLoadedOrCreated(OzCreateAction createAction)
 		{
 			_layerBelow = null;
 
 			//...Created = 0,...
-			if (createAction == OzCreateAction.Created)
+			if (createAction == OzCreateAction.Created || createAction == OzCreateAction.Loaded)
 			{
+				if (createAction == OzCreateAction.Loaded)
+					initVariablesDuringConstruction();
 				SetConstructedConnectionState();
 
 				initObjects();
