@@ -579,6 +579,15 @@ namespace Ozeki
             get { return _connectionState; }
         }
 
+        /// <summary>
+        /// Sets the state without running the connect or disconnect steps (e.g. a device loaded
+        /// from storage starts as disconnected).
+        /// </summary>
+        protected void SetConnectionState(OzConnectionState connectionState)
+        {
+            _connectionState = connectionState;
+        }
+
         public string ConnectionStateInfo
         {
             get { return _connectionStateInfo ?? _connectionState.ToString(); }

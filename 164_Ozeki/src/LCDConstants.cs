@@ -5,8 +5,8 @@ namespace Ozeki
     /// </summary>
     internal enum OzLCDColorType : byte
     {
-        Background = 0x00,
-        Foreground = 0x01,
+        LCD_COLOR_BACKGROUND = 0x00,
+        LCD_COLOR_FOREGROUND = 0x01,
     }
 
     /// <summary>

@@ -48,7 +48,7 @@ namespace Ozeki
             return false;
         }
 
-        protected override int MaximumConnectionTimeInSec()
+        protected virtual int MaximumConnectionTimeInSec()
         {
             return 15;
         }
@@ -248,7 +248,6 @@ namespace Ozeki
                 // These types are recognised but no device is created for them.
                 case OzLegoDeviceType.NXTLight:
                 case OzLegoDeviceType.NXTSound:
-                case OzLegoDeviceType.Empty2:
                 case OzLegoDeviceType.NXTTemperatureSensor:
                     break;
                 case OzLegoDeviceType.EV3LargeMotor:

@@ -47,7 +47,9 @@ namespace Ozeki
 		{
 			base.CreatePowers();
 			CreatePower(typeof(OzPowerEventLog));
+#if CHAT_CORE
 			CreatePower(typeof(OzPowerChat_Window));
+#endif
 			CreatePower(typeof(OzPowerSubscribers));
 			CreatePower(typeof(OzPowerChat_ConversationHost));
 		}

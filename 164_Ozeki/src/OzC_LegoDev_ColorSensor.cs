@@ -54,8 +54,8 @@ namespace Ozeki
             string responseString = String.Empty;
             switch (colorMode)
             {
-                case OzLegoColorMode.Reflection:
-                case OzLegoColorMode.AmbientLight:
+                case OzLegoColorMode.Reflective:
+                case OzLegoColorMode.Ambient:
                     responseString = intValue.ToString();
                     break;
                 case OzLegoColorMode.Color:

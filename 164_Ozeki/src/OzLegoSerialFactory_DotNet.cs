@@ -31,7 +31,7 @@ namespace Ozeki
             else
             {
 
-                port = OzPortManager.Instance.AddOrFindPort(portName);
+                port = OzPortManager.Instance.AddOrFindPort(portName) as OzP;
             }
             return port;
         }

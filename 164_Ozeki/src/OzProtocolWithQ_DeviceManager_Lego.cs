@@ -315,8 +315,7 @@ namespace Ozeki
                 case OzLegoReplyStatus.Success:
                 case OzLegoReplyStatus.EndOfFile:
                     {
-                        if ((eType == OzLegoReplyStatus.BusyFull) ||
-                            (eType == OzLegoReplyStatus.EndOfFile))
+                        if (eType == OzLegoReplyStatus.EndOfFile)
                         {
                             FileDownloadEnd();
                             break;
@@ -333,7 +332,7 @@ namespace Ozeki
                         if (_legoData != null)
                         {
                             uint chunkSize = Math.Min(CHUNKSIZE, (uint)(size - _sizeLegoSent));
-                            data = CyneTraStrings.GetByteArraySubstring(_legoData, (long)_sizeLegoSent, (long)chunkSize);
+                            data = CyneTraStrings.GetByteArraySubstring(_legoData, (int)_sizeLegoSent, (int)chunkSize);
                         }
                         else
                         {
