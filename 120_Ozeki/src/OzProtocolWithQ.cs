@@ -128,7 +128,7 @@ namespace Ozeki {
 			lock (SendLock) {
 
 				if (commandUnderSend != null) {
-					CallOnSubmitSuccessful(commandUnderSend, commandUnderSend.ID);
+					base.CallOnSubmitSuccessful(commandUnderSend, commandUnderSend.ID);
 				}
 				ReleaseSendLock();
 			}
@@ -141,7 +141,7 @@ namespace Ozeki {
 			timeOut.Stop();
 
 			lock (SendLock) {
-				CallOnSubmitFailed(commandUnderSend, reason);
+				base.CallOnSubmitFailed(commandUnderSend, reason);
 				ReleaseSendLock();
 			}
 			processNextCommand();
