@@ -1,6 +1,6 @@
 namespace Ozeki
 {
-    public class Loader_SMSGateway : OzLoader
+    public class Loader_ChatGateway : OzLoader
     {
         public override void CreateTypes(object context)
         {
