@@ -53,6 +53,8 @@ namespace Ozeki
             OzTypeSelector_Reg<OzChatMailService>.RegisterType(typeof(OzC_ChatMail_IMAP));
             OzTypeSelector_Reg<OzChatMailService>.RegisterType(typeof(OzC_ChatMail_POP3));
             OzTypeSelector_Reg<OzChatMailService>.RegisterType(typeof(OzC_ChatMail_Gmail));
+            OzTypeSelector_Reg<OzC_Messaging>.RegisterType(typeof(OzChatMailService));
+            OzTypeSelector_Reg<OzChatUserBase>.RegisterType(typeof(OzChatMailService));
         }
 
         /// <summary>
