@@ -59,6 +59,29 @@ namespace Ozeki
         /// </summary>
         public virtual bool SetParameter(string paramName, string value)
         {
+            if (!IsValidParameterName(paramName))
+            {
+                return false;
+            }
+
+            return LoadValueIntoProperty(paramName, value);
+        }
+
+        /// <summary>
+        /// True if the command has a writable property of the given name.
+        /// </summary>
+        protected bool IsValidParameterName(string paramName)
+        {
+            PropertyInfo property = GetType().GetProperty(paramName);
+            return property != null && property.CanWrite;
+        }
+
+        /// <summary>
+        /// Converts the text value to the type of the named property and sets it; false if there is
+        /// no such property or the value does not convert.
+        /// </summary>
+        protected bool LoadValueIntoProperty(string paramName, string value)
+        {
             PropertyInfo property = GetType().GetProperty(paramName);
             if (property == null || !property.CanWrite)
             {

@@ -7,7 +7,6 @@ using Ozeki.Common;
 using Ozeki.Media;
 using Ozeki.Network;
 using Ozeki.VoIP;
-using VideoQuality = Ozeki.VoIP.VideoQuality;
 
 namespace Ozeki.PBX;
 

@@ -11,7 +11,7 @@ namespace Ozeki.Media
 
     public enum H264Profile { Baseline = 66, Main = 77, Extended = 88, High = 100 }
 
-    public enum VideoQuality { VeryLow, Low, Medium, High, VeryHigh }
+    public enum VideoQuality { VeryLow, Low, Medium, High, VeryHigh, DefaultQuality }
 
     public enum TextOverlayPosition { TopLeft, TopCenter, TopRight, CenterLeft, CenterCenter, CenterRight, BottomLeft, BottomCenter, BottomRight }
 

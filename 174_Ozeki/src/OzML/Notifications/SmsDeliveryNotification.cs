@@ -12,7 +12,7 @@ namespace Ozeki.OzML.Notifications
         /// Delivered comes straight from the report status, and ID from the callback ID set when
         /// the SMS was submitted, so it matches the ID sent earlier.
         /// </summary>
-        public SmsDeliveryNotification(OzPBXPluginAPI.Message.ReportMessage deliveryMessage, string apiExtension)
+        public SmsDeliveryNotification(Ozeki.PBX.OzReportMessage deliveryMessage, string apiExtension)
         {
             Delivered = deliveryMessage.Status;
             ID = deliveryMessage.CallbackId;

@@ -132,7 +132,9 @@ namespace Ozeki.PBX
         [OzA_NiceTypeName("Text-to-speech")]
         TextToSpeech,
         [OzA_NiceTypeName("Transfer the call")]
-        BlindTransfer
+        BlindTransfer,
+        [OzA_NiceTypeName("Send to voicemail")]
+        SendToVoicemail
     }
     public enum OzEchoTestType
     {
@@ -239,7 +241,9 @@ namespace Ozeki.PBX
         [OzA_NiceTypeName("STUN server")]
         STUN,
         [OzA_NiceTypeName("Manual")]
-        Manual
+        Manual,
+        [OzA_NiceTypeName("No NAT traversal")]
+        No_Nat
     }
     public enum OzRecordingFormat
     {

@@ -39,9 +39,12 @@ namespace Ozeki.VoIP
         public IExtensionBase Source { get; private set; }
         public string Sender { get; private set; }
         public string Content { get; private set; }
+        public string ID { get; protected set; }
+        public string MessageType { get; protected set; }
 
         public Message(IExtensionBase source, string sender, string content)
         {
+            ID = Guid.NewGuid().ToString();
             Source = source;
             Sender = sender;
             Content = content;

@@ -4,6 +4,7 @@
 using System;
 using System.Collections.Generic;
 using System.Threading;
+using Ozeki.Common;
 using Ozeki.Media;
 using Ozeki.Network;
 

@@ -30,8 +30,6 @@ namespace Ozeki.Media
 
 namespace Ozeki.VoIP
 {
-    public enum VideoQuality { DefaultQuality, Low, Medium, High }
-
     public class CertificateInfo
     {
         public string Password { get; private set; }

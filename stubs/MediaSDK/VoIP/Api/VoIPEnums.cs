@@ -114,7 +114,6 @@ namespace Ozeki.VoIP
     public enum RegError { NoError, ConnectionError, AuthenticationError, Timeout }
     public enum CallType { Audio, Video }
     public enum CallError { NoError, NotFound, Rejected, Timeout, ConnectionError, NoCodec }
-    public enum SRTPMode { None, Prefer, Force, Security_None = None }
     public enum SessionMode { Direct, Relayed }
     public enum TransferState { Requested, Accepted, Connected, Failed }
     public enum KeepAliveMode { NONE, REGISTER, OPTIONS }
@@ -129,4 +128,10 @@ namespace Ozeki.Media
 namespace Ozeki.Network
 {
     public enum NatTraversalMethod { None, STUN, TURN, Manual, Disabled = None }
+}
+
+namespace Ozeki.Common
+{
+    // 174's call settings name it Ozeki.Common.SRTPMode
+    public enum SRTPMode { None, Prefer, Force, Security_None = None }
 }
