@@ -1,5 +1,6 @@
 using System.Linq;
 using Ozeki.VoIP;
+using Connection = Ozeki.OzC;
 
 namespace Ozeki.PBX;
 

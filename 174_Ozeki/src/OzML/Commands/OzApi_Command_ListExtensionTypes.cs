@@ -60,7 +60,7 @@ namespace Ozeki.OzML.Commands
         /// <returns>The result of the command.</returns>
         public override OzApi_CommandResultStandard OnStarted(OzApi_Context context)
         {
-            OzLogger.Log(context.User.LogSource, Ozeki.OzML.Commands.LogLevel.Information, context + " - Listing extension types");
+            OzLogger.Log(context.User.LogSource, LogLevel.Information, context + " - Listing extension types");
 
             List<string> extensions = new List<string>();
 

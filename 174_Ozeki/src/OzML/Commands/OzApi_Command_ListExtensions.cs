@@ -68,7 +68,7 @@ namespace Ozeki.OzML.Commands
         /// <returns>The result of the command.</returns>
         public override OzApi_CommandResultStandard OnStarted(OzApi_Context context)
         {
-            OzLogger.Log(context.User.LogSource, Ozeki.OzML.Commands.LogLevel.Information, context + " - Listing installed extensions");
+            OzLogger.Log(context.User.LogSource, LogLevel.Information, context + " - Listing installed extensions");
 
             // Connections that do not implement IOzPbxExtensionWithNumber are left out, so
             // extensions without a number never appear in the list.

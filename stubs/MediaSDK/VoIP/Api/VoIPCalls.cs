@@ -286,7 +286,7 @@ namespace Ozeki.VoIP
         void CloseWithHangUp();
         void Close();
         void Log(string message);
-        void ConnectAudioSender(CallParty party, IAudioSender sender);
+        bool ConnectAudioSender(CallParty party, IAudioSender sender);
         void DisconnectAudioSender(CallParty party, IAudioSender sender);
         void ConnectAudioReceiver(CallParty party, IAudioReceiver receiver);
         void DisconnectAudioReceiver(CallParty party, IAudioReceiver receiver);
@@ -465,8 +465,9 @@ namespace Ozeki.VoIP
 
         public void Log(string message) { lock (_log) _log.Add(message); }
 
-        // The PBX proxies the phones' media and transfers; these have no effect on a proxied call.
-        public void ConnectAudioSender(CallParty party, IAudioSender sender) { }
+        // The PBX proxies the phones' media and transfers; these have no effect on a proxied call
+        // (so no sender is connected).
+        public bool ConnectAudioSender(CallParty party, IAudioSender sender) { return false; }
         public void DisconnectAudioSender(CallParty party, IAudioSender sender) { }
         public void ConnectAudioReceiver(CallParty party, IAudioReceiver receiver) { }
         public void DisconnectAudioReceiver(CallParty party, IAudioReceiver receiver) { }

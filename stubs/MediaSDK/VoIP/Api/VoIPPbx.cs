@@ -36,6 +36,11 @@ namespace Ozeki.VoIP
         public DateTime? LastRegisterDate { get; set; }
     }
 
+    /// <summary>A SIP user agent of the PBX (extension, trunk or client line).</summary>
+    public interface IUserAgentInstance
+    {
+    }
+
     public interface ISIPClientCommon
     {
         SIPUAInstanceInfo InstanceInfo { get; }
