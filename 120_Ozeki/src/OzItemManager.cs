@@ -772,6 +772,11 @@ namespace Ozeki
             MasterAdd(item, OzUpdateEventType.Added, out error);
         }
 
+        public bool Add(T item, out string errorMessage)
+        {
+            return MasterAdd(item, OzUpdateEventType.Added, out errorMessage);
+        }
+
         public void Add(IEnumerable<T> items)
         {
             if (items == null)

@@ -25,7 +25,7 @@ namespace Ozeki.PBX
     }
 
     /// <summary>The PBX extension connections (phones, apps, database calls).</summary>
-    public interface IOzPbxExtension : IOzPbxExtensionWithNumber
+    public interface IOzPbxExtension : IOzPbxExtensionWithNumber, IExtensionBase
     {
     }
 }

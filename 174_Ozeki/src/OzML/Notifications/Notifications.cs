@@ -91,6 +91,12 @@ public class CallFinishedNotification : OzApi_CommandResult
     [OzA_Api_Param("Duration", "The talk duration of the call", "00:15", false, false)]
     public string Duration { get; set; }
 
+    /// <summary>A call that ended without talk (e.g. a failed transfer): no duration.</summary>
+    public CallFinishedNotification(string callId, string callerId, string calleeId)
+        : this(callId, callerId, calleeId, null)
+    {
+    }
+
     public CallFinishedNotification(string callId, string callerId, string calleeId, string duration)
     {
         CallId = callId;
