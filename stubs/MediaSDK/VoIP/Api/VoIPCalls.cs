@@ -169,6 +169,7 @@ namespace Ozeki.VoIP
         event EventHandler<CallStateChangedArgs> CallStateChanged;
         void HangUp();
         void Answer();
+        void Answer(CallType callType);
         void AttendedTransfer(IPBXCall target);
     }
 

@@ -36,4 +36,30 @@ namespace Ozeki.Media
         /// <summary>Telephone audio: 8 kHz, mono, 16 bit, 20 ms packets.</summary>
         public override AudioFormat GetAudioFormat() { return new AudioFormat(8000, 1, 16, 20); }
     }
+
+    /// <summary>
+    /// Sends the video connected to it into a call (the video side of PhoneCallAudioSender).
+    /// </summary>
+    public class PhoneCallVideoSender : VideoReceiver
+    {
+        public ICall Call { get; private set; }
+
+        public void AttachToCall(ICall call) { Call = call; }
+
+        public void Detach() { Call = null; }
+
+        protected override void OnDataReceived(object sender, VideoData data) { }
+    }
+
+    /// <summary>
+    /// Passes on the video received from a call (the video side of PhoneCallAudioReceiver).
+    /// </summary>
+    public class PhoneCallVideoReceiver : VideoSender
+    {
+        public ICall Call { get; private set; }
+
+        public void AttachToCall(ICall call) { Call = call; }
+
+        public void Detach() { Call = null; }
+    }
 }

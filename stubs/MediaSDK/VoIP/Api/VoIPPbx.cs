@@ -571,6 +571,7 @@ namespace Ozeki.VoIP
         // The phones end proxied calls themselves (BYE/CANCEL pass through the PBX).
         public void HangUp() { SetState(CallState.Completed); }
         public void Answer() { }
+        public void Answer(CallType callType) { Answer(); }
         public void Reject() { SetState(CallState.Rejected); }
         public void Hold() { }
         public void Unhold() { }
@@ -689,6 +690,7 @@ namespace Ozeki.VoIP
 
         public void Reject() { HangUp(); }
         public void Answer() { }
+        public void Answer(CallType callType) { Answer(); }
         public void Hold() { }
         public void Unhold() { }
         public void Forward(string target) { }
@@ -751,6 +753,9 @@ namespace Ozeki.VoIP
             _state = state;
             if (CallStateChanged != null) CallStateChanged(this, new CallStateChangedArgs(prev, state));
         }
+
+        // Audio only: the stand-in's calls carry no video.
+        public void Answer(CallType callType) { Answer(); }
 
         public void Answer()
         {
