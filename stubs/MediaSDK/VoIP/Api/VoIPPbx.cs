@@ -55,6 +55,7 @@ namespace Ozeki.VoIP
     public interface ISIPClientExtension : ISIPExtension
     {
         OzLogSource GetLogsource();
+        event EventHandler<RegistrationStateChangedArgs> RegistrationStateChanged;
     }
 
     /// <summary>A phone registered at the PBX (or asking to).</summary>

@@ -13,6 +13,9 @@ namespace Ozeki.VoIP
         public bool Success { get; private set; }
         public string Message { get; private set; }
 
+        /// <summary>Not authenticated.</summary>
+        public AuthenticationResult() : this(false) { }
+
         public AuthenticationResult(bool success, string message = null)
         {
             Success = success;
