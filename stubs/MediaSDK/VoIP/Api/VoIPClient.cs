@@ -110,6 +110,15 @@ namespace Ozeki.VoIP
     /// <summary>The settings of a phone registered at the PBX.</summary>
     public class SIPExtensionConfiguration : ISIPConfiguration
     {
+        public SIPExtensionConfiguration() { }
+
+        /// <summary>The settings of a SIP trunk line of the given ID.</summary>
+        public SIPExtensionConfiguration(string extensionID) { ExtensionID = extensionID; }
+
+        public string ExtensionID { get; private set; }
+        public string RemoteAddress { get; set; }
+        public int RemotePort { get; set; }
+        public int LocalPort { get; set; }
         public TransportType TransportType { get; set; }
         public SRTPMode SRTPMode { get; set; }
         public InboundCallHeaderMapping InboundCallMapping { get; set; }

@@ -293,6 +293,7 @@ namespace Ozeki.VoIP
         public static Func<IExtensionContainer> ExtensionContainerConstructor;
         public static Func<ISIPExtensionRegisterContainer> SIPExtensionRegisterContainerConstructor;
         public static Func<DependencyContainer, SIPBackupManager> SipBackupManagerConstructor;
+        public static Func<DependencyContainer, ExtensionManager> ExtensionFactoryConstructor;
         /// <summary>Given the call manager once it is made (the program follows its sessions).</summary>
         public static Action<ICallManager> ActiveCallsManagerConstructor;
     }
@@ -324,6 +325,11 @@ namespace Ozeki.VoIP
             {
                 var extensions = PBXDependencyGraph.ExtensionContainerConstructor();
                 _container.AddDependency<IExtensionContainer>(() => extensions, true);
+            }
+            if (PBXDependencyGraph.ExtensionFactoryConstructor != null)
+            {
+                var extensionFactory = PBXDependencyGraph.ExtensionFactoryConstructor(_container);
+                _container.AddDependency<IExtensionFactory>(() => extensionFactory, true);
             }
             if (PBXDependencyGraph.SIPExtensionRegisterContainerConstructor != null)
             {
