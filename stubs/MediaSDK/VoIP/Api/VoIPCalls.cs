@@ -39,9 +39,12 @@ namespace Ozeki.VoIP
         public IExtensionBase Source { get; private set; }
         public string Sender { get; private set; }
         public string Content { get; private set; }
+        public string ID { get; protected set; }
+        public string MessageType { get; protected set; }
 
         public Message(IExtensionBase source, string sender, string content)
         {
+            ID = Guid.NewGuid().ToString();
             Source = source;
             Sender = sender;
             Content = content;
@@ -166,6 +169,7 @@ namespace Ozeki.VoIP
         event EventHandler<CallStateChangedArgs> CallStateChanged;
         void HangUp();
         void Answer();
+        void Answer(CallType callType);
         void AttendedTransfer(IPBXCall target);
     }
 
@@ -283,7 +287,7 @@ namespace Ozeki.VoIP
         void CloseWithHangUp();
         void Close();
         void Log(string message);
-        void ConnectAudioSender(CallParty party, IAudioSender sender);
+        bool ConnectAudioSender(CallParty party, IAudioSender sender);
         void DisconnectAudioSender(CallParty party, IAudioSender sender);
         void ConnectAudioReceiver(CallParty party, IAudioReceiver receiver);
         void DisconnectAudioReceiver(CallParty party, IAudioReceiver receiver);
@@ -462,8 +466,9 @@ namespace Ozeki.VoIP
 
         public void Log(string message) { lock (_log) _log.Add(message); }
 
-        // The PBX proxies the phones' media and transfers; these have no effect on a proxied call.
-        public void ConnectAudioSender(CallParty party, IAudioSender sender) { }
+        // The PBX proxies the phones' media and transfers; these have no effect on a proxied call
+        // (so no sender is connected).
+        public bool ConnectAudioSender(CallParty party, IAudioSender sender) { return false; }
         public void DisconnectAudioSender(CallParty party, IAudioSender sender) { }
         public void ConnectAudioReceiver(CallParty party, IAudioReceiver receiver) { }
         public void DisconnectAudioReceiver(CallParty party, IAudioReceiver receiver) { }

@@ -36,6 +36,11 @@ namespace Ozeki.VoIP
         public DateTime? LastRegisterDate { get; set; }
     }
 
+    /// <summary>A SIP user agent of the PBX (extension, trunk or client line).</summary>
+    public interface IUserAgentInstance
+    {
+    }
+
     public interface ISIPClientCommon
     {
         SIPUAInstanceInfo InstanceInfo { get; }
@@ -50,6 +55,7 @@ namespace Ozeki.VoIP
     public interface ISIPClientExtension : ISIPExtension
     {
         OzLogSource GetLogsource();
+        event EventHandler<RegistrationStateChangedArgs> RegistrationStateChanged;
     }
 
     /// <summary>A phone registered at the PBX (or asking to).</summary>
@@ -287,6 +293,7 @@ namespace Ozeki.VoIP
         public static Func<IExtensionContainer> ExtensionContainerConstructor;
         public static Func<ISIPExtensionRegisterContainer> SIPExtensionRegisterContainerConstructor;
         public static Func<DependencyContainer, SIPBackupManager> SipBackupManagerConstructor;
+        public static Func<DependencyContainer, ExtensionManager> ExtensionFactoryConstructor;
         /// <summary>Given the call manager once it is made (the program follows its sessions).</summary>
         public static Action<ICallManager> ActiveCallsManagerConstructor;
     }
@@ -318,6 +325,11 @@ namespace Ozeki.VoIP
             {
                 var extensions = PBXDependencyGraph.ExtensionContainerConstructor();
                 _container.AddDependency<IExtensionContainer>(() => extensions, true);
+            }
+            if (PBXDependencyGraph.ExtensionFactoryConstructor != null)
+            {
+                var extensionFactory = PBXDependencyGraph.ExtensionFactoryConstructor(_container);
+                _container.AddDependency<IExtensionFactory>(() => extensionFactory, true);
             }
             if (PBXDependencyGraph.SIPExtensionRegisterContainerConstructor != null)
             {
@@ -566,6 +578,7 @@ namespace Ozeki.VoIP
         // The phones end proxied calls themselves (BYE/CANCEL pass through the PBX).
         public void HangUp() { SetState(CallState.Completed); }
         public void Answer() { }
+        public void Answer(CallType callType) { Answer(); }
         public void Reject() { SetState(CallState.Rejected); }
         public void Hold() { }
         public void Unhold() { }
@@ -684,6 +697,7 @@ namespace Ozeki.VoIP
 
         public void Reject() { HangUp(); }
         public void Answer() { }
+        public void Answer(CallType callType) { Answer(); }
         public void Hold() { }
         public void Unhold() { }
         public void Forward(string target) { }
@@ -746,6 +760,9 @@ namespace Ozeki.VoIP
             _state = state;
             if (CallStateChanged != null) CallStateChanged(this, new CallStateChangedArgs(prev, state));
         }
+
+        // Audio only: the stand-in's calls carry no video.
+        public void Answer(CallType callType) { Answer(); }
 
         public void Answer()
         {
