@@ -59,11 +59,13 @@ namespace Ozeki
 
         /// <summary>
         /// GetDependencies makes OzPowerAccount present, so its account can be marked as a
-        /// conversation host here.
+        /// conversation host here; a connection of the local domain has no chat account.
         /// </summary>
         protected override void Start()
         {
-            PowerHost.GetPower<OzPowerAccount>().Account.IsConversationHost = true;
+            var account = PowerHost.GetPower<OzPowerAccount>().Account;
+            if (account != null)
+                account.IsConversationHost = true;
         }
 
         protected override void SafeDispose()
