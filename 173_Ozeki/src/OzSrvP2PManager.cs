@@ -40,6 +40,10 @@ namespace Ozeki
 
         public void StartLocalP2PServices()
         {
+            // On first launch the station's own chat domain "localhost" is installed: its domain
+            // controller and relay are what local chat accounts connect to.
+            if (!OzSrvManager.Instance.Select().Contains(x => x is OzSrvChat))
+                OzSrvManager.Instance.AddWithoutStart(new OzSrvChat { Name = "localhost" });
             foreach (var srv in OzSrvManager.Instance.Select().Where(x => x is OzSrvChat && x.ConnectOnStartup).Query())
             {
                 srv.Connect();
