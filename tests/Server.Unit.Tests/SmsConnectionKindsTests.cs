@@ -68,11 +68,15 @@ public class SmsConnectionKindsTests
         var log = new StringWriter();
         var console = Console.Out;
         Console.SetOut(TextWriter.Synchronized(log));
-        using var op = new ParlayXOperator.ParlayXOperatorServer("http://127.0.0.1:9531/", "sp1", "pw1", null, null, null);
+        var free = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+        free.Start();
+        int port = ((System.Net.IPEndPoint)free.LocalEndpoint).Port;
+        free.Stop();
+        using var op = new ParlayXOperator.ParlayXOperatorServer("http://127.0.0.1:" + port + "/", "sp1", "pw1", null, null, null);
         op.Start();
         var mtn = new OzC_DriverMtnCameroon { Name = "mtn" };
-        mtn.ConfigOfImpl.SendSMSURL = "http://127.0.0.1:9531/SendSmsService/services/SendSms/";
-        mtn.ConfigOfImpl.SMSNotificationServiceURL = "http://127.0.0.1:9531/SmsNotificationManagerService/services/SmsNotificationManager/";
+        mtn.ConfigOfImpl.SendSMSURL = "http://127.0.0.1:" + port + "/SendSmsService/services/SendSms/";
+        mtn.ConfigOfImpl.SMSNotificationServiceURL = "http://127.0.0.1:" + port + "/SmsNotificationManagerService/services/SmsNotificationManager/";
         mtn.ConfigOfImpl.SPID = "sp1";
         mtn.ConfigOfImpl.SPPassword = "pw1";
         var phone = RouteThrough(mtn);
