@@ -265,8 +265,10 @@ namespace Ozeki.PBX {
 
             l.AddRange(base.GetTabs(r));
 
+#if API_HELP
             l.Add(new OzProvidedTabPage("Help", GetHelp(), "SuperNode_top_menu.png", OzVisibility.Visible, "OzBlueControlButton OzControlButton", false));
             l.Add(new OzProvidedTabPage("Test", GetTest(), "SuperNode_top_menu.png", OzVisibility.Visible, "OzBlueControlButton OzControlButton", false));
+#endif
 
             return l;
         }
@@ -311,6 +313,7 @@ namespace Ozeki.PBX {
             EditorSaved(sender);
         }
 
+#if API_HELP
         public OzGPC GetHelp()
         {
             return new OzGPC_Api_Help(this);
@@ -320,6 +323,7 @@ namespace Ozeki.PBX {
         {
             return new OzGPC_HttpApiTester(this);
         }
+#endif
 
         private void OkButton_OnClick(object sender, OzAjaxUpdateArgs e)
         {

@@ -14,7 +14,7 @@ namespace Ozeki.Media
 
     public enum AudioConverterType { DMO, ACM, Speex, OzNative }
 
-    public enum MediaType { Audio = 0, Video = 1, AUDIO = 0, VIDEO = 1 }
+    public enum MediaType { Audio = 0, Video = 1, AUDIO = 0, VIDEO = 1, PCMU = 2 }
 
     public enum AudioCodec { PCM = 1, PCMALaw = 6, PCMULaw = 7 }
 

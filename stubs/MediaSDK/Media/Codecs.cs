@@ -261,7 +261,7 @@ namespace Ozeki.Media
     }
 
     /// <summary>Holds the codec factories by payload type and which of them are enabled.</summary>
-    public abstract class SelectableCodecManagerWrapper : ICodecFactoryManager
+    public abstract partial class SelectableCodecManagerWrapper : ICodecFactoryManager
     {
         private readonly Dictionary<int, ICodecFactory> _factories = new Dictionary<int, ICodecFactory>();
         private readonly List<int> _enabled = new List<int>();

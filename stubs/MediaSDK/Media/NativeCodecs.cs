@@ -50,7 +50,7 @@ namespace Ozeki.Media
     /// The native codec entry. The native media library is not at hand, so every codec it would make
     /// reports failure (non-zero status, null instance) and its callers take their own failure paths.
     /// </summary>
-    public static class NativeAPI
+    public static partial class NativeAPI
     {
         private const int Failed = -1;
 

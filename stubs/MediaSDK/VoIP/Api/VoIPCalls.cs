@@ -100,6 +100,8 @@ namespace Ozeki.VoIP
     {
         public DialInfo DialInfo { get; private set; }
         public DialParameters(DialInfo dialInfo) { DialInfo = dialInfo; }
+        /// <summary>The media offered to the dialed party (an audio offer when not set).</summary>
+        public List<Ozeki.Media.MediaType> MediaTypes { get; set; }
     }
 
     /// <summary>Makes calls of the PBX itself (an app calling an extension).</summary>
@@ -170,14 +172,14 @@ namespace Ozeki.VoIP
         void HangUp();
         void Answer();
         void Answer(CallType callType);
-        void AttendedTransfer(IPBXCall target);
+        void AttendedTransfer(ICall target);
     }
 
     /// <summary>The kinds of media a call offers.</summary>
     public class CallMediaInfo
     {
-        public CallMediaInfo() { SupportedMediaTypes = new List<CodecMediaType> { CodecMediaType.Audio }; }
-        public IEnumerable<CodecMediaType> SupportedMediaTypes { get; set; }
+        public CallMediaInfo() { SupportedMediaTypes = new List<Ozeki.Media.MediaType> { Ozeki.Media.MediaType.PCMU }; }
+        public IEnumerable<Ozeki.Media.MediaType> SupportedMediaTypes { get; set; }
     }
 
     /// <summary>DTMF events of RFC 4733 (0-9, *, #, A-D).</summary>
@@ -237,7 +239,7 @@ namespace Ozeki.VoIP
         void StopDTMFSignal(DtmfNamedEvents signal);
     }
 
-    public interface ISessionCall : IPBXCall
+    public interface ISessionCall : IPBXCall, IOzPhoneCall
     {
         string ExtensionID { get; }
     }

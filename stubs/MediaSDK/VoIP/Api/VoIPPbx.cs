@@ -584,7 +584,7 @@ namespace Ozeki.VoIP
         public void Unhold() { }
         public void Forward(string target) { }
         public void BlindTransfer(string target) { }
-        public void AttendedTransfer(IPBXCall target) { }
+        public void AttendedTransfer(ICall target) { }
 
         public override string ToString() { return CallID + " " + DialInfo; }
     }
@@ -702,7 +702,7 @@ namespace Ozeki.VoIP
         public void Unhold() { }
         public void Forward(string target) { }
         public void BlindTransfer(string target) { }
-        public void AttendedTransfer(IPBXCall target) { }
+        public void AttendedTransfer(ICall target) { }
         public void StartDTMFSignal(DtmfNamedEvents signal, DtmfSignalingMode mode) { }
         public void StopDTMFSignal(DtmfNamedEvents signal) { }
 
@@ -790,7 +790,7 @@ namespace Ozeki.VoIP
         public void Unhold() { }
         public void Forward(string target) { }
         public void BlindTransfer(string target) { }
-        public void AttendedTransfer(IPBXCall target) { }
+        public void AttendedTransfer(ICall target) { }
         public void StartDTMFSignal(DtmfNamedEvents signal, DtmfSignalingMode mode) { }
         public void StopDTMFSignal(DtmfNamedEvents signal) { }
 
