@@ -110,7 +110,9 @@ namespace Ozeki
 		/// </summary>
 		public override void CreatePages()
 		{
+#if URL_REWRITER
 			OzHttpRequestFilterURLRewriter.Instance.AddRewriter(urlRewriter);
+#endif
 
 
 			AppSitemap = OzSiteMap.Instance.AddChild(AppName);
@@ -159,7 +161,9 @@ namespace Ozeki
 
 			OzGSN helpTabPage = AppSitemap.AddChild("Help", OzVisibility.Visible);
 			helpTabPage.AddLink(@"Online help", @"http://www.pbxvendor.example/", "OzContactDetail_Webpage.svg");
+#if PRODUCT_ACTIVATION
 			helpTabPage.AddChildType(PageName_Activation, PageName_Activation, typeof(Page_ProductActivation), OzVisibility.Visible, "ProductActivation_top_menu.svg");
+#endif
 			helpTabPage.AddChildTypeWithInitParam(@"About", typeof(Page_About), new[] { this }, OzVisibility.Visible, "Info.svg");
 		}
 
