@@ -1,0 +1,68 @@
+using System.Reflection;
+using Ozeki;
+using Ozeki.OzML;
+using Ozeki.OzML.Commands;
+using Ozeki.PBX;
+using Ozeki.VoIP;
+using Xunit;
+
+namespace Server.Unit.Tests;
+
+/// <summary>
+/// The phone system (174): a phone's REGISTER digest checked against its SIP extension, the dial
+/// plan's destination of a dialed number, and OzML text turned into commands.
+/// </summary>
+[Collection("Connection manager")]
+public class PbxTests
+{
+    [Fact]
+    public void ARegisterDigestIsCheckedAgainstTheSipExtensionsPassword()
+    {
+        typeof(OzConnectionManager).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static)
+            .SetValue(null, Activator.CreateInstance(typeof(OzConnectionManager), nonPublic: true));
+        var phone = new OzC_PbxExtension_SipPhone { Name = "1001" };
+        phone.Password = "p1001";
+        OzConnectionManager.Instance.Add(phone);
+        var provider = new OzAuthenticationProviderSIP();
+
+        OzAuthenticationStatus Register(string password)
+        {
+            // What a phone answers to the PBX's challenge (RFC 2617 without qop).
+            var info = new RequestAuthenticationInfo { AuthName = "1001", Realm = OzC_PbxExtension_SipPhone.PbxRealm, Nonce = "4f7a", Uri = "sip:127.0.0.1", Method = "REGISTER" };
+            string response = DigestAuthentication.ComputeResponse(DigestAuthentication.HA1("1001", info.Realm, password), info);
+            var request = new OzAuthenticationRequestSIP { Username = "1001", Password = response, Method = "REGISTER", Nonce = "4f7a", Uri = "sip:127.0.0.1" };
+            return provider.Authenticate(request).Status;
+        }
+
+        Assert.Equal(OzAuthenticationStatus.UserSuccessfullyLoggedIn, Register("p1001"));
+        Assert.Equal(OzAuthenticationStatus.UserLogonFailed, Register("wrong"));
+    }
+
+    [Fact]
+    public void TheDialPlanSendsADialedNumberToThatExtensionOnlyOnTheFirstRouting()
+    {
+        var plan = OzPbxDialPlan.CreateInstance(OzLogSource.Create("PBX test"));
+        var dial = new DialInfo("1002", new SIPAddress("1001", "1001", "127.0.0.1"));
+
+        var destination = Assert.IsType<Destination>(plan.GetDestination(new RouteInfo(null, dial, RoutingState.Calling)));
+
+        Assert.Equal("1002", destination.ExtensionID);
+        Assert.Null(plan.GetDestination(new RouteInfo(null, dial, RoutingState.Busy)));
+    }
+
+    [Fact]
+    public void OzMLIsReadIntoItsCommandsAndAnUnknownCommandIsRefused()
+    {
+        OzApi_Commands.AddCommand(typeof(OzApi_Command_Delay), OzApi_ExecutePbx.Instance);
+        OzApi_Commands.AddCommand(typeof(OzApi_Command_ListExtensions), OzApi_ExecutePbx.Instance);
+        var parser = new OzMLCommandParser();
+
+        var commands = parser.ParseResponseXmlCommands("<Response><Delay Time='3'/><ListExtensions/></Response>", out var error);
+
+        Assert.Equal((int)OzApi_ResponseCodes.Ok, error.Code);
+        Assert.Equal(3, Assert.IsType<OzApi_Command_Delay>(commands[0]).Time);
+        Assert.IsType<OzApi_Command_ListExtensions>(commands[1]);
+        Assert.Null(parser.ParseResponseXmlCommands("<Response><Dance/></Response>", out error));
+        Assert.Equal((int)OzApi_ResponseCodes.NotImplementedCommand, error.Code);
+    }
+}
