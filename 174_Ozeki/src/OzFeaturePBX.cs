@@ -107,7 +107,9 @@ namespace Ozeki
 			var authProviderSIP = query.Where(x => x is Ozeki.PBX.OzAuthenticationProviderSIP);
 			if (1 > authProviderSIP.Length)
 			{
-				OzAuthenticationProviderManager.Instance.AddProtectedItem(new Ozeki.PBX.OzAuthenticationProviderSIP());				
+				var sipProvider = new Ozeki.PBX.OzAuthenticationProviderSIP();
+				OzAuthenticationProviderManager.Instance.Add(sipProvider);
+				OzAuthenticationProviderManager.Instance.AddProtectedItem(sipProvider);
 			} // if
 		} // registerAuthenticationProvider
 

@@ -70,6 +70,7 @@ namespace Ozeki.PBX
 
                 if (!OzConnectionManager.Instance.ContainsKey(any.ID))
                 {
+                    OzConnectionManager.Instance.Add(any);
                     OzConnectionManager.Instance.AddProtectedItem(any);
                 }
 
