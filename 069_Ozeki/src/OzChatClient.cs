@@ -35,8 +35,8 @@ namespace Ozeki
         private static readonly object _sync = new object();
         private static OzChatClient _instance;
 
-        private readonly ConcurrentDictionary<string, OzPDU_U2U> _sentPDUs = new ConcurrentDictionary<string, OzPDU_U2U>();
-        private readonly List<Func<string, string, string, OzPDU_U2U, bool>> _sendInterceptors = new List<Func<string, string, string, OzPDU_U2U, bool>>();
+        private ConcurrentDictionary<string, OzPDU_U2U> _sentPDUs = new ConcurrentDictionary<string, OzPDU_U2U>();
+        private List<Func<string, string, string, OzPDU_U2U, bool>> _sendInterceptors = new List<Func<string, string, string, OzPDU_U2U, bool>>();
         private IOzP2P_S2S _s2s;
 
         public static OzChatClient Instance
@@ -71,6 +71,15 @@ namespace Ozeki
         protected override string GetID()
         {
             return StaticID;
+        }
+
+        /// <summary>
+        /// The chat client loaded from the connections' store ran no field initializers.
+        /// </summary>
+        protected override void PerformInitLoadedOrCreated(OzCreateAction createAction)
+        {
+            _sentPDUs = _sentPDUs ?? new ConcurrentDictionary<string, OzPDU_U2U>();
+            _sendInterceptors = _sendInterceptors ?? new List<Func<string, string, string, OzPDU_U2U, bool>>();
         }
 
         public override OzVisibility GetVisiblity()

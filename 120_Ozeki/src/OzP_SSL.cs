@@ -78,6 +78,10 @@ namespace Ozeki
 
         protected override OzConnectionState PerformConnect()
         {
+            // The layer over a listening server is the template forked for each accepted client:
+            // it has no peer to shake hands with.
+            if (LayerBelowToTheBottom.IsListenerHost)
+                return OzConnectionState.Connected;
             closeSsl();
             _tlsOnNextInput = false;
             _passthrough = sslConfig != null && sslConfig.EnableSimplePassthrough;

@@ -107,6 +107,10 @@ namespace Ozeki
 
         protected override void PerformConnect()
         {
+            if (Domain == "localhost")
+            {
+                registerLocalDNSRecords();
+            }
             if (Config.ProvidesDomainService)
             {
                 DomainController.Connect();
@@ -118,6 +122,20 @@ namespace Ozeki
                 OzRelayController.Instance.UpdateDNS(this);
             }
             CallOnConnected();
+        }
+
+        /// <summary>
+        /// The local domain is this station's own and is published to no Chat DNS server: its
+        /// record goes into the Chat DNS cache, where the domain controller and the relay look the
+        /// domain up, and also as "localhost@station", the record of this station's home relay.
+        /// </summary>
+        private void registerLocalDNSRecords()
+        {
+            foreach (string name in new[] { Domain, Domain + "@" + StationID })
+            {
+                OzChatDNSRecord.createDNSRecord(name, createDNSRecordEntries(), out OzChatDNSRecord record);
+                OzChatDNSRecordManager.Instance.AddOrUpdate(record);
+            }
         }
 
         protected override void PerformDisconnect()

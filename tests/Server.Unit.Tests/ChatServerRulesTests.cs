@@ -21,3 +21,36 @@ public class ChatServerRulesTests
         Assert.False(opened);
     }
 }
+
+public class ChatRelayRoutingTests
+{
+    // Connects on the caller's thread: no background job runner runs in the test process.
+    class LocalChatService : OzSrvChat
+    {
+        protected override bool isConnectOnThread() => false;
+    }
+
+    [Fact]
+    public void TheLocalChatServiceIsItsStationsHomeRelayWithoutAnOutsideLookup()
+    {
+        string me = OzFeatureMyComputer.StationID;
+        OzChatDNSClient.Instance.ClearDNSRecord("localhost");
+        OzChatDNSClient.Instance.ClearDNSRecord("localhost@" + me);
+        var srv = new LocalChatService { Name = "localhost" };
+        srv.Config.ProvidesDomainService = false;
+        try
+        {
+            srv.Connect();
+
+            var home = OzChatDNSClient.Instance.LookupDNSRecord("localhost@" + me, true);
+            Assert.NotNull(home);
+            Assert.Equal(me, home.RelayStationID);
+            Assert.EndsWith(":" + OzFeatureP2PTransport.GetConfiguredP2PListenerPort(), home.RelayEndpoint);
+        }
+        finally
+        {
+            OzChatDNSClient.Instance.ClearDNSRecord("localhost");
+            OzChatDNSClient.Instance.ClearDNSRecord("localhost@" + me);
+        }
+    }
+}
