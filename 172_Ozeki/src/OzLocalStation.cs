@@ -88,6 +88,14 @@ namespace Ozeki
             if (!string.IsNullOrEmpty(data.ValidUntil))
                 pdu.ValidUntil = data.ValidUntil;
             OzLogger.Log(M.LogSource, LogLevel.Information, "[LocalStation] Send. To: " + data.ToStation + ", PDU: " + pdu.ID);
+            // This station is its own relay and has no link to itself (the relay manager makes
+            // none): data addressed to it is received here.
+            if (data.ToStation == OzFeatureMyComputer.StationID)
+            {
+                callOnSubmitReport(data.ToStation, pdu, OzSubmitReport.SubmitStatusType.Submitted, "Submitted to " + data.ToStation);
+                receiveData(pdu);
+                return;
+            }
             OzDeliveryQueueImmediate.Instance.QueueForDelivery(pdu, data.ToStation, 0);
         }
 

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System;
 using Ozeki;
 using Xunit;
@@ -52,5 +53,28 @@ public class ChatRelayRoutingTests
             OzChatDNSClient.Instance.ClearDNSRecord("localhost");
             OzChatDNSClient.Instance.ClearDNSRecord("localhost@" + me);
         }
+    }
+
+    [Fact]
+    public void TheOwnRelaysAnswerReachesTheChatClientOfTheStation()
+    {
+        string me = OzFeatureMyComputer.StationID;
+        OzFeatureP2P.S2S_Layer = OzLocalStation.Instance;
+        OzChatClient.Instance.Start();
+        var registered = new List<OzP2PRemoteStation>();
+        EventHandler<OzEventArgs<OzP2PRemoteStation>> onRegistered = (s, e) => registered.Add(e.Item);
+        OzChatClient.Instance.OnRelayRegistrationSuccess += onRegistered;
+        try
+        {
+            var answer = new OzPDU_U2U_StationRegistrationInRelay_Response(OzRegistrationType.Registered, new string[0]);
+            OzChatClient.Instance.MasterSendMessage(null, OzFeatureEncryption.RSAKey.PublicKey,
+                "RelayController@localhost@" + me, "ChatClient@localhost@" + me, answer);
+        }
+        finally
+        {
+            OzChatClient.Instance.OnRelayRegistrationSuccess -= onRegistered;
+        }
+
+        Assert.Single(registered);
     }
 }
