@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System;
 using Ozeki;
 using Xunit;
@@ -19,5 +20,61 @@ public class ChatServerRulesTests
         try { opened = OzRSAEncrypt.DecryptLarge(new OzRSAKeys(true, 1024), crypted, out text, out _, Convert.FromBase64String) && text == "hello bob"; }
         catch (Exception) { opened = false; }
         Assert.False(opened);
+    }
+}
+
+public class ChatRelayRoutingTests
+{
+    // Connects on the caller's thread: no background job runner runs in the test process.
+    class LocalChatService : OzSrvChat
+    {
+        protected override bool isConnectOnThread() => false;
+    }
+
+    [Fact]
+    public void TheLocalChatServiceIsItsStationsHomeRelayWithoutAnOutsideLookup()
+    {
+        string me = OzFeatureMyComputer.StationID;
+        OzChatDNSClient.Instance.ClearDNSRecord("localhost");
+        OzChatDNSClient.Instance.ClearDNSRecord("localhost@" + me);
+        var srv = new LocalChatService { Name = "localhost" };
+        srv.Config.ProvidesDomainService = false;
+        try
+        {
+            srv.Connect();
+
+            var home = OzChatDNSClient.Instance.LookupDNSRecord("localhost@" + me, true);
+            Assert.NotNull(home);
+            Assert.Equal(me, home.RelayStationID);
+            Assert.EndsWith(":" + OzFeatureP2PTransport.GetConfiguredP2PListenerPort(), home.RelayEndpoint);
+        }
+        finally
+        {
+            OzChatDNSClient.Instance.ClearDNSRecord("localhost");
+            OzChatDNSClient.Instance.ClearDNSRecord("localhost@" + me);
+        }
+    }
+
+    [Fact]
+    public void TheOwnRelaysAnswerReachesTheChatClientOfTheStation()
+    {
+        string me = OzFeatureMyComputer.StationID;
+        OzFeatureP2P.S2S_Layer = OzLocalStation.Instance;
+        OzChatClient.Instance.Start();
+        var registered = new List<OzP2PRemoteStation>();
+        EventHandler<OzEventArgs<OzP2PRemoteStation>> onRegistered = (s, e) => registered.Add(e.Item);
+        OzChatClient.Instance.OnRelayRegistrationSuccess += onRegistered;
+        try
+        {
+            var answer = new OzPDU_U2U_StationRegistrationInRelay_Response(OzRegistrationType.Registered, new string[0]);
+            OzChatClient.Instance.MasterSendMessage(null, OzFeatureEncryption.RSAKey.PublicKey,
+                "RelayController@localhost@" + me, "ChatClient@localhost@" + me, answer);
+        }
+        finally
+        {
+            OzChatClient.Instance.OnRelayRegistrationSuccess -= onRegistered;
+        }
+
+        Assert.Single(registered);
     }
 }
