@@ -165,6 +165,8 @@ window.addEventListener('load', function () { OzGui.poll(); });
 // Event reports of the components.
 function CallOnClick(el) { clientAction(el.id, 'ca=OnClick'); }
 function CallOnTextBlur(el) { clientAction(el.id, 'ca=OnBlur&Text=' + encodeURIComponent(el.value)); }
+// A switch button (e.g. a serial port's Connected switch) reports its new state.
+function OnSwitchChange(el, id) { clientAction(id, 'ca=OnChange&checked=' + el.checked); }
 
 // Grid paging: the paging component reads Direction.
 function OnFirstClick(id) { clientAction(id, 'ca=OnClick&Direction=First'); }

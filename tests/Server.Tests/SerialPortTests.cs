@@ -110,4 +110,40 @@ public class SerialPortTests
         }
         Assert.True(shown);
     }
+
+    [Fact]
+    public async Task AGpsReceiverOnAnOpenedPortShowsItsFixOnTheGpsConnectionsDetailsPage()
+    {
+        string name = "/dev/ttyUSB" + Random.Shared.Next(100, 1000);
+        using HttpClient admin = await Admin();
+        using var device = new SocatPair(name, "/tmp/peer" + name[11..]);
+        string port = "Control%20Panel/?a=Serial+port+details&SerialPortID=" + Uri.EscapeDataString(name), html = "";
+        // The Linux monitor looks at /dev every 10 seconds; then the port has its details page.
+        for (int i = 0; i < 25 && !html.Contains(">" + name + "<"); i++)
+        {
+            await Task.Delay(1000);
+            html = await (await _server.GetAsync(port, admin)).Content.ReadAsStringAsync();
+        }
+        // The user opens the port with its Connected switch; its discovery listens to the device.
+        string connected = Regex.Match(html, "Connected:</label></td><td[^>]*><div id=\"(gpc\\d+)\" class=\"SwitchButton\"").Groups[1].Value;
+        await _server.GetAsync(port + "&mode=AjaxUpdate&browsertabid=T1&ca=OnChange&checked=true&id=" + connected, admin);
+
+        string details = "?a=connection_details&ConnectionID=" + Uri.EscapeDataString("GPS_" + name + "@localhost"), shown = "";
+        try
+        {
+            for (int i = 0; i < 30 && !shown.Contains("Latitude:"); i++)
+            {
+                using (var peer = new FileStream(device.Peer, FileMode.Open, FileAccess.Write))
+                    peer.Write("$GPRMC,123519,A,4807.038,N,01131.000,E,022.4,084.4,230394,003.1,W*6A\r\n$GPGGA,123519,4807.038,N,01131.000,E,1,08,0.9,545.4,M,46.9,M,,*47\r\n"u8);
+                await Task.Delay(1000);
+                shown = Regex.Replace(await (await _server.GetAsync(details, admin)).Content.ReadAsStringAsync(), "<[^>]+>", " ");
+            }
+            Assert.Matches("Latitude: +48\\.11730000&#176;", shown);
+            Assert.Matches("Longitude: +11\\.51666667&#176;", shown);
+        }
+        finally
+        {
+            File.Delete("/var/lib/ozeki/Data/Communication/Connections/C__GPS_" + name.Replace('/', '_') + "@localhost");
+        }
+    }
 }
