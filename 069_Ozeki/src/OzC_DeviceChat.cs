@@ -32,9 +32,10 @@ namespace Ozeki
 
         private void subscribeConversationOpen()
         {
-            // Without an account power there is no event to subscribe to, and Account stays unset.
+            // Without an account power, or a chat account (none on the localhost domain), there is
+            // no event to subscribe to, and Account stays unset.
             OzPowerAccount p = this.PowerHost.GetPower<OzPowerAccount>();
-            if (p == null)
+            if (p == null || p.Account == null)
                 return;
             Account = p.Account;
             Account.OnConversationOpen += Account_OnConversationOpen;
@@ -43,7 +44,7 @@ namespace Ozeki
         private void unsubscribeConversationOpen()
         {
             OzPowerAccount p = this.PowerHost.GetPower<OzPowerAccount>();
-            if (p == null)
+            if (p == null || p.Account == null)
                 return;
             Account = p.Account;
             Account.OnConversationOpen -= Account_OnConversationOpen;

@@ -8,7 +8,8 @@ namespace Server.Unit.Tests;
 /// Modbus serial frames from the line: an RTU frame goes up without its CRC-16 when the CRC is
 /// right, an ASCII frame (":" hex, LRC, CRLF) goes up as its bytes when the LRC is right; a frame
 /// with a wrong check is dropped; a Modbus TCP connection connects to its gateway; a relay device
-/// on it sends its on and off commands when told "on" and "off".
+/// on it sends its on and off commands when told "on" and "off"; a temperature sensor told
+/// "readtemp" reads its input register in a Modbus TCP frame and answers with the reply frame.
 /// </summary>
 public class ModbusRulesTests
 {
@@ -118,6 +119,46 @@ public class ModbusRulesTests
         finally
         {
             ((OzProtocolStack_Modbus)modbus.Protocol)?.DeviceManager.RemoveConnection(relay);
+            modbus.Disconnect();
+            gateway.Stop();
+        }
+    }
+
+    [Fact]
+    public void TemperatureSensorToldReadtempReadsInputRegisterOneAndAnswersWithTheReplyFrame()
+    {
+        var gateway = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+        gateway.Start();
+        var accepted = gateway.AcceptTcpClientAsync();
+        var modbus = new OzC_ModbusConn_TCP { Name = "modbustemp" + Random.Shared.Next(100000) };
+        var sensor = new OzDeviceModbus_TempSensorWithOffset { Name = "temp" + Random.Shared.Next(100000) };
+        var phone = AppConnectionTests.RouteThrough(sensor);
+        var tcp = modbus.ConfigOfCModbusConnTCP.ProtocolStackConfig.TCPClientConfig;
+        tcp.RemoteHost = "127.0.0.1";
+        tcp.RemotePort = ((System.Net.IPEndPoint)gateway.LocalEndpoint).Port;
+        try
+        {
+            modbus.Start();
+            modbus.Connect();
+            AppConnectionTests.WaitFor(() => modbus.ConnectionState == OzConnectionState.Connected);
+            ((OzProtocolStack_Modbus)modbus.Protocol).DeviceManager.AddConnection(sensor);
+            sensor.Address = "1";
+
+            AppConnectionTests.Send(phone, "readtemp");
+
+            // Slave 1, read input registers (4) from register 1, one register; the slave answers 23.45 (0x0929).
+            var slave = accepted.Result.GetStream();
+            slave.ReadTimeout = 10000;
+            var request = new byte[12];
+            for (int n = 0; n < request.Length; ) n += slave.Read(request, n, request.Length - n);
+            Assert.Equal(new byte[] { 0x00, 0x00, 0x00, 0x06, 0x01, 0x04, 0x00, 0x01, 0x00, 0x01 }, request[2..]);
+            slave.Write(request[..2].Concat(new byte[] { 0x00, 0x00, 0x00, 0x05, 0x01, 0x04, 0x02, 0x09, 0x29 }).ToArray());
+
+            AppConnectionTests.WaitFor(() => phone.Got.Count > 0);
+            Assert.Equal("0104020929", phone.Got[0].Text);
+        }
+        finally
+        {
             modbus.Disconnect();
             gateway.Stop();
         }
