@@ -145,10 +145,13 @@ namespace Ozeki
         }
 
         /// <summary>
-        /// Also removes the account from the manager, so a later attach creates a new one.
+        /// Also removes the account from the manager, so a later attach creates a new one. Without
+        /// an account (a connection of the localhost domain) attach subscribed to nothing.
         /// </summary>
         public void Detach()
         {
+            if (Account == null)
+                return;
             unsubscribeFromAccountEvents();
             unsubscribeForGuiLoginEvents();
             unsubscribeFromLocalStation_ConnectedDisconnected_Events();

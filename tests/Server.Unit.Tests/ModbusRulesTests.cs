@@ -159,6 +159,7 @@ public class ModbusRulesTests
         }
         finally
         {
+            ((OzProtocolStack_Modbus)modbus.Protocol)?.DeviceManager.RemoveConnection(sensor);
             modbus.Disconnect();
             gateway.Stop();
         }
