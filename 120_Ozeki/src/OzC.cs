@@ -16,7 +16,7 @@ namespace Ozeki
     [OzA_NiceTypeName("Connection")]
     [OzA_Icon("OzC_Net_TypeIcon.svg")]
     [DataContract(Name = "OzC", Namespace = "Ozeki")]
-    public class OzC : OzManagedItemWithVisibleName, IOzPowerHost, IOzConnectionManagement, IOzLogSource, IOzUpdateNotification, IOzTabControlProvider
+    public class OzC : OzManagedItemWithVisibleName, IOzPowerHost, IOzConnectionManagement, IOzLogSource, IOzUpdateNotification, IOzTabControlProvider, IOzTabpageProvider
     {
         public const string MSG_Config = "config";
 
