@@ -164,4 +164,15 @@ public class ModbusRulesTests
             gateway.Stop();
         }
     }
+
+    [Fact]
+    public void ModbusConnectionsDetailsPageOffersItsDevicesTab()
+    {
+        var modbus = new OzC_ModbusConn_TCP { Name = "modbustabs" + Random.Shared.Next(100000) };
+        modbus.Start();
+        var r = new OzHttpRequestParams(null, null, new OzHttpSession("session1"), new Dictionary<string, string>(), new OzHttpResp(), null);
+
+        var tabs = Assert.IsType<OzGPC_TabControl>(new OzGPC_EntityDetails(r, modbus).RightPanel.Content);
+        Assert.Contains(Enumerable.Range(0, tabs.TabItems.Count), i => tabs.GetTabContent(i) is Page_ModbusDeviceList);
+    }
 }
