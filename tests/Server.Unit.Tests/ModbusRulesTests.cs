@@ -9,7 +9,8 @@ namespace Server.Unit.Tests;
 /// right, an ASCII frame (":" hex, LRC, CRLF) goes up as its bytes when the LRC is right; a frame
 /// with a wrong check is dropped; a Modbus TCP connection connects to its gateway; a relay device
 /// on it sends its on and off commands when told "on" and "off"; a temperature sensor told
-/// "readtemp" reads its input register in a Modbus TCP frame and answers with the reply frame.
+/// "readtemp" reads its input register in a Modbus TCP frame and answers with the reply frame; the
+/// connection's details page offers the Devices tab where its devices are added.
 /// </summary>
 public class ModbusRulesTests
 {
