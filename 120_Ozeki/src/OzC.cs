@@ -890,6 +890,14 @@ namespace Ozeki
             return PowerHost.GetPowerTabs(r);
         }
 
+        /// <summary>
+        /// The connection's details view (its form and tabs), which Page_ConnectionDetails shows.
+        /// </summary>
+        public override OzGPC GPC_Details_Main(OzHttpRequestParams r)
+        {
+            return new OzGPC_EntityDetails(r, this);
+        }
+
         #endregion
 
         #region Update notification
