@@ -1,5 +1,5 @@
-using System.Collections.Generic;
 using System;
+using System.Collections.Generic;
 using Ozeki;
 using Xunit;
 
@@ -23,6 +23,10 @@ public class ChatServerRulesTests
     }
 }
 
+/// <summary>
+/// The station as its own relay: the local chat service's records in the Chat DNS cache and data
+/// the station addresses to itself (172's OzLocalStation) reaching its chat client.
+/// </summary>
 public class ChatRelayRoutingTests
 {
     // Connects on the caller's thread: no background job runner runs in the test process.
