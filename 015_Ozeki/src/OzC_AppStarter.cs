@@ -335,7 +335,7 @@ namespace Ozeki
                 writeDataToStandardOutput(messageDeliveryTask.ContentAsString);
             }
 
-            return OzProcResult.OK;
+            return OzProcResult.Accepted;
         }
 
 

@@ -125,10 +125,13 @@ namespace Ozeki
 
         /// <summary>
         /// Reports the message as Submitted at this station. Whether the message counts as
-        /// intercepted depends on the account accepting the report.
+        /// intercepted depends on the account accepting the report; a connection of the local
+        /// domain has no chat account.
         /// </summary>
         private bool submitAcceptedInterceptor(OzMessageDeliveryTask task)
         {
+            if (PowerHost.GetPower<OzPowerAccount>().Account == null)
+                return false;
             OzDeliveryReport report = new OzDeliveryReport();
             report.DeliveryDate = task.Message.ReceivedDate;
             report.DeliveryStatus = OzDeliveryReport.DeliveryStatusType.Pending;

@@ -15,10 +15,15 @@ public class AppConnectionTests
     internal class Phone : OzC
     {
         public readonly List<OzMessage> Got = new List<OzMessage>();
+        public readonly List<OzMessage> Accepted = new List<OzMessage>();
         public override OzProcResult In(OzMessageDeliveryTask task)
         {
             lock (Got) Got.Add(task.Message);
             return OzProcResult.Success;
+        }
+        public override void ProcessSubmitAccepted(OzMessageDeliveryTask task)
+        {
+            lock (Accepted) Accepted.Add(task.Message);
         }
     }
 
@@ -62,7 +67,22 @@ public class AppConnectionTests
         Send(phone, "hi it's me");
         WaitFor(() => phone.Got.Count > 0);
         Assert.Equal("got hi it's me", phone.Got[0].Text);
+        // The starter accepts the message (else the sender's submit times out and it is resent).
+        WaitFor(() => phone.Accepted.Count > 0);
         starter.Disconnect();
+    }
+
+    // Users of the local domain (admin too) carry the conversation host power but no chat account.
+    [Fact]
+    public void ASenderWithoutAChatAccountGetsItsMessageAccepted()
+    {
+        var receiver = new Phone { Name = "receiver" };
+        var sender = RouteThrough(receiver);
+        sender.PowerHost.InstallPower(typeof(OzPowerChat_ConversationHost));
+
+        Send(sender, "hi");
+        WaitFor(() => receiver.Got.Count > 0);
+        WaitFor(() => sender.Accepted.Count > 0);
     }
 
     [Fact]
