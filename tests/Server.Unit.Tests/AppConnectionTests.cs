@@ -72,17 +72,18 @@ public class AppConnectionTests
         starter.Disconnect();
     }
 
-    // Users of the local domain (admin too) carry the conversation host power but no chat account.
+    // Users of the local domain (admin too) carry the conversation host power but no chat
+    // account; the first accepted message must not stop the next.
     [Fact]
-    public void ASenderWithoutAChatAccountGetsItsMessageAccepted()
+    public void AUserWithoutAChatAccountKeepsTakingMessages()
     {
-        var receiver = new Phone { Name = "receiver" };
-        var sender = RouteThrough(receiver);
-        sender.PowerHost.InstallPower(typeof(OzPowerChat_ConversationHost));
+        var user = new Phone { Name = "user" };
+        var sender = RouteThrough(user);
+        user.PowerHost.InstallPower(typeof(OzPowerChat_ConversationHost));
 
-        Send(sender, "hi");
-        WaitFor(() => receiver.Got.Count > 0);
-        WaitFor(() => sender.Accepted.Count > 0);
+        Send(sender, "one");
+        Send(sender, "two");
+        WaitFor(() => user.Got.Count == 2 && sender.Accepted.Count == 2);
     }
 
     [Fact]
