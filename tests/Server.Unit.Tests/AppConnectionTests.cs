@@ -15,10 +15,15 @@ public class AppConnectionTests
     internal class Phone : OzC
     {
         public readonly List<OzMessage> Got = new List<OzMessage>();
+        public readonly List<OzMessage> Accepted = new List<OzMessage>();
         public override OzProcResult In(OzMessageDeliveryTask task)
         {
             lock (Got) Got.Add(task.Message);
             return OzProcResult.Success;
+        }
+        public override void ProcessSubmitAccepted(OzMessageDeliveryTask task)
+        {
+            lock (Accepted) Accepted.Add(task.Message);
         }
     }
 
@@ -62,7 +67,23 @@ public class AppConnectionTests
         Send(phone, "hi it's me");
         WaitFor(() => phone.Got.Count > 0);
         Assert.Equal("got hi it's me", phone.Got[0].Text);
+        // The starter accepts the message (else the sender's submit times out and it is resent).
+        WaitFor(() => phone.Accepted.Count > 0);
         starter.Disconnect();
+    }
+
+    // Users of the local domain (admin too) carry the conversation host power but no chat
+    // account; the first accepted message must not stop the next.
+    [Fact]
+    public void AUserWithoutAChatAccountKeepsTakingMessages()
+    {
+        var user = new Phone { Name = "user" };
+        var sender = RouteThrough(user);
+        user.PowerHost.InstallPower(typeof(OzPowerChat_ConversationHost));
+
+        Send(sender, "one");
+        Send(sender, "two");
+        WaitFor(() => user.Got.Count == 2 && sender.Accepted.Count == 2);
     }
 
     [Fact]
