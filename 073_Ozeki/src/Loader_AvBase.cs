@@ -7,6 +7,7 @@ namespace Ozeki
     {
         public override void CreateTypes(object context)
         {
+            OzMJPEGVideoReceiverFactory_Jpeg.Install();
         }
 
         public override void CreateFeatures(object context)

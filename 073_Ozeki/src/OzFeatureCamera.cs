@@ -26,6 +26,13 @@ namespace Ozeki
             OzDefaultItemManagerList.SetDefaultItemManager(typeof(OzC_Camera), OzConnectionManager.Instance, true);
         }
 
+        protected override void DoRegisterTypes()
+        {
+            OzEntityDescription<OzC_Video>.Get.TypeSelector = typeof(OzTypeSelector_C_Video);
+            OzTypeSelector_Reg<OzC>.RegisterType(typeof(OzC_Video));
+            OzTypeSelector_Reg<OzC_Video>.RegisterType(typeof(OzC_CameraDevice));
+        }
+
         #endregion
 
 

@@ -50,6 +50,7 @@ namespace Ozeki
         [OzA_NiceTypeName("Reverse")] Reverse,
         [OzA_NiceTypeName("SendReceive")] SendReceive,
         [OzA_NiceTypeName("SmsNet")] SmsNet,
+        [OzA_NiceTypeName("Advanced")] Advanced,
         [OzA_NiceTypeName("Standard")] Standard
     }
 }

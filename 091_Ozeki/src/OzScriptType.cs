@@ -1,7 +1,7 @@
 namespace Ozeki;
 
 /// <summary>
-/// The underlying type is sbyte, and values run from 0 (OnMouseEnter) to 16 (OnInput) in
+/// The underlying type is sbyte, and values run from 0 (OnMouseEnter) to 17 (others) in
 /// declaration order.
 /// </summary>
 public enum OzScriptType : sbyte {
@@ -38,6 +38,8 @@ public enum OzScriptType : sbyte {
 
     OnContextMenu,
 
-    OnInput
+    OnInput,
+
+    others
 
 }

@@ -24,6 +24,21 @@ namespace Ozeki
         }
 
         /// <summary>
+        /// The image showing the icon.
+        /// </summary>
+        public OzGPC_Image Image => _image;
+
+        /// <summary>
+        /// The icon to show when the type's own is not wanted; CreatePath puts it on the image.
+        /// </summary>
+        public string DefaultIcon { get; set; }
+
+        public void CreatePath()
+        {
+            _image.Src = DefaultIcon ?? "";
+        }
+
+        /// <summary>
         /// Sets the size of the icon in pixels.
         /// </summary>
         public void Resolution(int width, int height = -1)

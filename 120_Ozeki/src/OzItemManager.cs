@@ -882,6 +882,14 @@ namespace Ozeki
             MasterUpdate(item, true);
         }
 
+        public void UpdateItem(IEnumerable<T> items)
+        {
+            foreach (var item in items.ToList())
+            {
+                UpdateItem(item);
+            }
+        }
+
         public override bool MasterUpdate(OzManagedItem item, bool raiseEvent = true)
         {
             T t = item as T;
@@ -1108,6 +1116,11 @@ namespace Ozeki
         public OzGPC Admin(OzAdminType type, Expression<Func<T, bool>> filter)
         {
             return Admin(null, type, filter);
+        }
+
+        public OzGPC Admin(Expression<Func<T, bool>> filter)
+        {
+            return Admin(null, OzAdminType.GridWithForm, filter);
         }
 
         public OzGPC Admin(OzEntityDescription entityDescription)

@@ -130,6 +130,12 @@ public Dictionary<string,string> GetTagsCopy()
 	}
 }
 
+// The file is attached as it is: its bytes are sent, whatever the encoding named.
+public void AddAttachment(string filepath, OzMessageEncoding encoding)
+{
+	AddAttachment(filepath);
+}
+
 public void AddAttachment(string filepath,int attachmentPosition=0)
 {
 	string name;

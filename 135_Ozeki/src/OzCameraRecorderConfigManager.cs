@@ -1,4 +1,3 @@
-using OzApp.Cleanup.Libs;
 using System.Collections.Generic;
 
 namespace Ozeki

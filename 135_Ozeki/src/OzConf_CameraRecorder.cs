@@ -1,4 +1,3 @@
-using OzApp.Cleanup.Libs;
 using System;
 using System.Runtime.Serialization;
 

@@ -32,7 +32,7 @@ namespace Ozeki
         {
             if (isProtected == false) { return; }
 
-            Add_Label("This recording is protected", "auto", "auto");
+            this.Add_Label("This recording is protected", "auto", "auto");
 
             var questionMarkImage = new OzGPC_Image("question.svg");
             questionMarkImage.CSS.Box.Width = "20px";

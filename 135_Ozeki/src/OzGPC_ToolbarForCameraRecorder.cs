@@ -15,12 +15,14 @@ namespace Ozeki
             base.AddIcon("Home", new OzGPC_ToolbarButton("/Home.svg", "Home"), false, false, path, OzTargetPage._self);
             base.AddSeparator(false);
             //-------------------------------
+#if IP_CAMERA_DISCOVERY
             if (CyneTraWindows.IsRunningOnWindows())
             {
                 // Detect has no page name or path; it acts through its own click handler.
                 base.AddIcon(new OzGPC_ToolbarButton_DetectIPCamera("/Search_top_menu.svg", "Detect"), false, false);
                 base.AddSeparator(false);
             }
+#endif
             base.AddIcon("Split", new OzGPC_ToolbarButton("/SplitviewCamera_top_menu.svg", "Split"), false, false, path, OzTargetPage._self);
             base.AddIcon("List", new OzGPC_ToolbarButton("/CameraList_top_menu.svg", "List"), false, false, path, OzTargetPage._self);
             var pages = OzAppCameraRecorder.Instance;

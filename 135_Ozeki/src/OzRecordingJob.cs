@@ -431,7 +431,7 @@ namespace Ozeki
             UnsubscribeRecordingEvents(task);
             AddRecordingFile(task);
 
-            ActiveRecordings.Remove(task.ID, deep: true);
+            ActiveRecordings.Remove(task.ID, true);
         }
 
         /// <summary>

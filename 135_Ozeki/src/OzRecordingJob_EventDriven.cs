@@ -1,4 +1,3 @@
-using OzApp.Cleanup.Libs;
 using System;
 using System.Linq;
 using System.Runtime.Serialization;

@@ -1,4 +1,3 @@
-using OzApp.HeartBeat;
 using System;
 using System.Linq;
 using System.Runtime.Serialization;

@@ -17,8 +17,8 @@ namespace Ozeki
             var desc = OzEntityDescription.Get<OzC_Camera>();
             var export = new List<OzExportImportTypes>
             {
-                OzExportImportTypes.Csv,
-                OzExportImportTypes.Db
+                OzExportImportTypes.CSV,
+                OzExportImportTypes.SQL
             };
             // The instance is constructed and not stored.
             new OzItemManagerSelection<OzC>();
@@ -29,7 +29,7 @@ namespace Ozeki
                 desc);
             // The same CSV and DB list is passed for both arguments, so export and import allow
             // the same formats.
-            lst.Grid.ExportImport = new OzGPC_GridExportImport_C(export, export, lst.Grid, typeof(OzC_CameraDevice));
+            lst.Grid.Model.ExportImport = new OzGPC_GridExportImport_C(export, export, lst.Grid, typeof(OzC_CameraDevice));
             Content = lst;
         }
     }

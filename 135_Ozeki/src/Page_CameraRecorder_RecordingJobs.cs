@@ -19,9 +19,8 @@ namespace Ozeki
             // The filter offers one entry per distinct short type name, and the second one per
             // recording camera.
             itemview.Grid.FilterManager.AddComboGenericFilter<string>(
-                null,
-                x => x.EntityDescription.NiceTypeNameShort,
-                "- Type -");
+                "- Type -",
+                x => x.EntityDescription.NiceTypeNameShort);
             itemview.Grid.FilterManager.AddComboGenericFilter<OzC_CameraDevice>(
                 null,
                 x => x.RecorderDevice,

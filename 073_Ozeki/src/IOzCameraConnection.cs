@@ -1,0 +1,9 @@
+namespace Ozeki
+{
+    /// <summary>
+    /// Marks a connection that holds a camera.
+    /// </summary>
+    public interface IOzCameraConnection
+    {
+    }
+}
