@@ -107,6 +107,7 @@ namespace Ozeki
         {
             CreatePower(typeof(OzPowerEventLog));
             CreatePower(typeof(OzPowerUninstall));
+            base.CreatePowers();
         }
 
         #region SIP/VoIP

@@ -246,6 +246,7 @@ namespace Ozeki
 		{
 			CreatePower(typeof(OzPowerEventLog));
 			CreatePower(typeof(OzPowerUninstall));
+			base.CreatePowers();
 		}
 
 		#endregion

@@ -1,5 +1,4 @@
 using Ozeki;
-using Ozeki.Data;
 using Ozeki.VoIP;
 
 namespace Ozeki

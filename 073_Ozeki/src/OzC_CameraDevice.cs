@@ -41,6 +41,16 @@ namespace Ozeki
             Camera?.Start();
         }
 
+        /// <summary>
+        /// A message routed to the camera is passed to the ones watching it (e.g. a manual
+        /// recording job's start and stop texts).
+        /// </summary>
+        public override OzProcResult In(OzMessageDeliveryTask task)
+        {
+            CallOnMessageReceived(task.Message.Text);
+            return OzProcResult.Success;
+        }
+
         public override void DisposeCamera()
         {
             _camera?.Dispose();

@@ -126,7 +126,10 @@ namespace Ozeki.Camera
         }
     }
 
-    /// <summary>An IP camera serving MJPEG over HTTP: its frames go to the video channel as MJPEG video data.</summary>
+    /// <summary>
+    /// An IP camera serving MJPEG over HTTP: its frames go to the video channel as MJPEG video data.
+    /// Connecting, then Running once the stream's answer came, streaming while frames arrive.
+    /// </summary>
     public class MJPEGIPCamera : CameraBase
     {
         readonly string _url;
@@ -166,6 +169,7 @@ namespace Ozeki.Camera
                         var resolution = MJPEGFrameReader.ReadResolution(frame);
                         if (resolution == null) continue;
                         var format = new VideoFormat(VideoType.MJPEG, resolution);
+                        SetState(CameraState.streaming);
                         _video.Send(new VideoData(format, frame, (uint)(DateTime.UtcNow - started).TotalMilliseconds));
                     }
                 }

@@ -1,6 +1,6 @@
 // Stand-in for the absent VoIP SDK: the audio connections of a call. The PBX proxies the phones'
 // calls without carrying their RTP, so these are plain stand-ins that attach to a call and pass
-// nothing on.
+// nothing on, except on calls carried inside this process (ILocalAudioCall, the softphone stand-in).
 using System;
 using Ozeki.VoIP;
 
@@ -14,11 +14,14 @@ namespace Ozeki.Media
     {
         public ICall Call { get; private set; }
 
+        /// <summary>Takes telephone audio: 8 kHz, mono, 16 bit, 20 ms packets.</summary>
+        public PhoneCallAudioSender() { SetReceiveFormats(new AudioFormat(8000, 1, 16, 20)); }
+
         public void AttachToCall(ICall call) { Call = call; }
 
         public void Detach() { Call = null; }
 
-        protected override void OnDataReceived(object sender, AudioData data) { }
+        protected override void OnDataReceived(object sender, AudioData data) { (Call as ILocalAudioCall)?.SendAudio(data); }
     }
 
     /// <summary>
@@ -29,9 +32,11 @@ namespace Ozeki.Media
     {
         public ICall Call { get; private set; }
 
-        public void AttachToCall(ICall call) { Call = call; }
+        public void AttachToCall(ICall call) { Call = call; if (call is ILocalAudioCall local) local.AudioReceived += OnCallAudio; }
 
-        public void Detach() { Call = null; }
+        public void Detach() { if (Call is ILocalAudioCall local) local.AudioReceived -= OnCallAudio; Call = null; }
+
+        void OnCallAudio(object sender, AudioData data) { SendMediaData(data); }
 
         /// <summary>Telephone audio: 8 kHz, mono, 16 bit, 20 ms packets.</summary>
         public override AudioFormat GetAudioFormat() { return new AudioFormat(8000, 1, 16, 20); }
