@@ -76,7 +76,7 @@ public class CameraTests
         AppConnectionTests.RouteThrough(device);
         try
         {
-            AppConnectionTests.WaitFor(() => device.DeviceState == CameraState.streaming);
+            AppConnectionTests.WaitFor(() => device.DeviceState == CameraState.streaming, 30);
             OzHttpRequestFilterStatic_MJPEGStream.Instance.Register("ipcamtest", device.VideoChannel);
 
             int port = FreePort();
@@ -118,11 +118,11 @@ public class CameraTests
         job.RecorderDevice = device;
         try
         {
-            AppConnectionTests.WaitFor(() => device.DeviceState == CameraState.streaming);
+            AppConnectionTests.WaitFor(() => device.DeviceState == CameraState.streaming, 30);
             AppConnectionTests.Send(phone, "start");
-            AppConnectionTests.WaitFor(() => job.IsRecording && Directory.GetFiles(dir).Any(f => new FileInfo(f).Length > 3 * Jpeg(0).Length));
+            AppConnectionTests.WaitFor(() => job.IsRecording && Directory.GetFiles(dir).Any(f => new FileInfo(f).Length > 3 * Jpeg(0).Length), 30);
             AppConnectionTests.Send(phone, "stop");
-            AppConnectionTests.WaitFor(() => OzVideoRecordingManager.Instance.Select().Query().Any(r => r.RecordingJobID == job.ID));
+            AppConnectionTests.WaitFor(() => OzVideoRecordingManager.Instance.Select().Query().Any(r => r.RecordingJobID == job.ID), 30);
 
             var recording = OzVideoRecordingManager.Instance.Select().Query().Single(r => r.RecordingJobID == job.ID);
             var frames = new MJPEGFrameReader().Add(File.ReadAllBytes(recording.AbsolutePath), (int)new FileInfo(recording.AbsolutePath).Length);
