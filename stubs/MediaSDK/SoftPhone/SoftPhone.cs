@@ -193,7 +193,7 @@ namespace Ozeki.VoIP
             _peer?.HangUp();
         }
 
-        public void AttendedTransfer(IPBXCall target)
+        public void AttendedTransfer(ICall target)
         {
         }
 
