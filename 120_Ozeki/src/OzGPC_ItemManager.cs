@@ -25,6 +25,8 @@ namespace Ozeki
             AdminType = type;
             ItemManager = itemManager;
             Init();
+            GWF = (OzGPC_GWF<T>)ItemManager.Admin(AdminType);
+            _initialized = true;
         }
 
         bool _initialized = false;
@@ -50,7 +52,7 @@ namespace Ozeki
         }
 
         /// <summary>
-        /// These calls expect Index to have run already; before that GWF is null.
+        /// These calls go to the admin view the constructor built.
         /// </summary>
         public override bool IndexAjax_UpdateRequestedByID(OzHttpRequestParams r)
         {

@@ -162,6 +162,22 @@ function clientAction(id, params) {
 
 window.addEventListener('load', function () { OzGui.poll(); });
 
+// An upload component's button: each file of its input goes, as the form field "file", to the
+// input's upload-prefix followed by the component's ID (the input's ID less "_input"); the reply
+// is applied like any other, a refusal (e.g. a file type not allowed) is shown.
+function FileUpload(input) {
+    var id = input.id.replace(/_input$/, ''), prefix = input.getAttribute('upload-prefix') || '/upload/';
+    Array.prototype.forEach.call(input.files || [], function (file) {
+        var form = new FormData();
+        form.append('file', file, file.name);
+        OzGui.queue = OzGui.queue.then(function () {
+            return fetch(prefix + id, { method: 'POST', credentials: 'same-origin', body: form })
+                .then(function (resp) { return resp.text().then(function (text) { if (resp.ok) OzGui.reply(resp, text); else jAlert(text); }); })
+                .catch(function (e) { console.error('upload failed', e); });
+        });
+    });
+}
+
 // Event reports of the components.
 function CallOnClick(el) { clientAction(el.id, 'ca=OnClick'); }
 function CallOnTextBlur(el) { clientAction(el.id, 'ca=OnBlur&Text=' + encodeURIComponent(el.value)); }

@@ -208,9 +208,7 @@ namespace Ozeki
             var labelTabProduct = OzGPC_Image.CreateIconWithName("OzSMSServiceSMPP_Icon.svg","Products");
 
             var manager = OzProductForInstallManager.Instance;
-            // The cast assumes Admin() returns a grid of OzProduct; otherwise grid is null and the
-            // next line throws.
-            var grid = manager.Admin() as OzGPC_Grid<OzProduct>;
+            var grid = manager.Admin(OzAdminType.Grid) as OzGPC_Grid<OzProduct>;
 
             // Products whose header is marked hidden are left out of the list.
             grid.Filter.Add(e =>   !e.ProductHeader.IsHidden);
@@ -237,7 +235,7 @@ namespace Ozeki
         {
             var labelTabParts = OzGPC_Image.CreateIconWithName("OzSMSServiceSMPP_Icon.svg", "Store " + client.Name);
 
-            var grid = client.ProductInfos.Admin() as OzGPC_Grid<OzProductInfoOnStoreServer>;
+            var grid = client.ProductInfos.Admin(OzAdminType.Grid) as OzGPC_Grid<OzProductInfoOnStoreServer>;
             
             AddTab(labelTabParts, grid);
         }
