@@ -37,4 +37,59 @@ public class StoreRulesTests
             File.Delete(path);
         }
     }
+
+    static void WaitFor(Func<bool> done)
+    {
+        for (int i = 0; i < 300 && !done(); i++) Thread.Sleep(100);
+    }
+
+    // A store added as the Store app's Stores page adds it, then refreshed as its Preview page does.
+    static OzStoreClient Refreshed(StoreServer.StoreServerStandIn server, string product, bool testStore)
+    {
+        server.AddProduct(product, "1.0.0", "Demo product", "A product of the stand-in.");
+        var store = new OzStoreClient { Url = server.Url, IsTestStore = testStore };
+        bool certificateHandled = false;
+        store.OnDownloadCertificateCompleted += (s, e) => certificateHandled = true;
+        OzFeatureBackground.Instance.Start();
+        OzStoreClientManager.Instance.Add(store);
+        OzFeatureInstaller.Instance.PerformRefreshSynchronized();
+        WaitFor(() => certificateHandled && (!testStore || store.ProductInfos.Count > 0));
+        Assert.True(certificateHandled);
+        return store;
+    }
+
+    [Fact]
+    public void ATestStoreTakesTheStandInsOwnCertificateAndListsItsProduct()
+    {
+        using var server = new StoreServer.StoreServerStandIn();
+        string name = "Demo" + Guid.NewGuid().ToString("N")[..6];
+        var store = Refreshed(server, name, testStore: true);
+        try
+        {
+            Assert.NotNull(store.Certificate);
+            OzProductInfoOnStoreServer product = OzStoreClientManager.Instance.GetProductInfosOrdered().Single(p => p.Name == name);
+            Assert.Equal((server.Url, "Demo product"), (product.StoreURL, product.Title));
+        }
+        finally
+        {
+            OzStoreClientManager.Instance.Remove(store);
+        }
+    }
+
+    [Fact]
+    public void AStoreThatIsNoTestStoreDropsACertificateNotSignedByTheRootAndListsNothing()
+    {
+        using var server = new StoreServer.StoreServerStandIn();
+        var store = Refreshed(server, "Demo", testStore: false);
+        try
+        {
+            Assert.Null(store.Certificate);
+            Assert.Empty(store.ProductInfos.Select().Query());
+            lock (server.Requests) Assert.DoesNotContain(server.Requests, q => q.Contains("Content=PartList"));
+        }
+        finally
+        {
+            OzStoreClientManager.Instance.Remove(store);
+        }
+    }
 }
