@@ -48,7 +48,7 @@ namespace Ozeki
             var needCreateDefaultTemplates = false;
             var userIdFile = CyneTraStrings.ToFileName(UserID);
             var FileConfig = CreatePersistanceFileConfig(new string[] { "AppData", "SMSManager", "User", userIdFile, "Templates", "SMSTemplate_", });
-            if (Directory.Exists(FileConfig.DirectoryName) == false)
+            if (Directory.Exists(Path.Combine(ZenbeNex.DataDir, FileConfig.DirectoryName)) == false)
             {
                 needCreateDefaultTemplates = true;
             }

@@ -86,4 +86,22 @@ public class SmsMessengerTests
         Assert.Equal("Document upload failed. No excel sheets were found.", error.Text);
         Assert.Null(Field(Field(page, "_excelDisplay"), "itm"));
     }
+
+    [Fact]
+    public void TheDefaultTemplatesAreMadeOnlyOnTheUsersFirstStart()
+    {
+        string user = "tpl" + Guid.NewGuid().ToString("N")[..6] + "@localhost";
+        var managers = typeof(OzSMSTemplateManager).GetField("_managers", BindingFlags.NonPublic | BindingFlags.Static);
+        Assert.Equal(2, OzSMSTemplateManager.FindOrCreateTemplateManager(user).Count);
+        // The next start of the program makes the user's manager again, from the stored templates.
+        ((System.Collections.IDictionary)managers.GetValue(null)).Remove(user);
+        try
+        {
+            Assert.Equal(2, OzSMSTemplateManager.FindOrCreateTemplateManager(user).Count);
+        }
+        finally
+        {
+            Directory.Delete(Path.Combine(ZenbeNex.DataDir, "AppData", "SMSManager", "User", CyneTraStrings.ToFileName(user)), true);
+        }
+    }
 }
