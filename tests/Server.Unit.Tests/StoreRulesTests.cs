@@ -92,4 +92,15 @@ public class StoreRulesTests
             OzStoreClientManager.Instance.Remove(store);
         }
     }
+
+    // The Offline page's Install button checks no signature, so its upload must not take a package.
+    [Fact]
+    public void TheOfflinePagesUploadRefusesAPackageFile()
+    {
+        var page = new OzGPC_AppStore_InstallOffline();
+        var upload = (OzGPC_FileUploadBase)typeof(OzGPC_AppStore_InstallOffline)
+            .GetField("_fileUpload", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(page);
+        Assert.False(upload.IsAllowedFileName("demo.ozp", false, new OzConf_FileUploadValidation(), out string error));
+        Assert.Equal("File extension '.ozp' is not a known media type.", error);
+    }
 }
