@@ -14,7 +14,7 @@ namespace Ozeki
         /// Power added to a mailbox client that routes outgoing mail from a sender to every friend
         /// of that sender.
         /// </summary>
-        protected override void OwnerSet() { }
+        protected override void OwnerSet() { setupMsgInterceptor(); }
 
         public override void OwnerUninstalled() { }
 
@@ -90,7 +90,7 @@ namespace Ozeki
                 msg.FromStation = OzFeatureMyComputer.StationID;
 
                 // Availability is queried by connection and address with an empty second argument;
-                // an empty result is only logged and the copy is still addressed.
+                // an empty result is only logged; each availability gets the copy as a chat message.
                 List<OzAvailability> availabilities = OzAvailabilityManagerOfClient.Instance.GetAvailability(friend.ConnectionID, "", friend.Address);
                 if (availabilities.Count == 0)
                 {
@@ -100,6 +100,7 @@ namespace Ozeki
 
                 foreach (OzAvailability av in availabilities)
                 {
+                    OzChatClient.Instance.MasterSendMessage(C.LogSource, av.RSAPublicKey, C.ID + "@" + OzFeatureMyComputer.StationID, av.ConnectionID + "@" + av.StationID, new OzPDU_U2U_ChatMessage(msg));
                 }
             }
 

@@ -97,6 +97,48 @@ public class EmailClientTests
     }
 
     [Fact]
+    public void ChatMailClientHandsTheMailToTheSendersChatFriendAsAChatMessage()
+    {
+        using var server = Pop3Server(Mail);
+        var c = new OzC_ChatMail_POP3 { Name = "chatmail" + Guid.NewGuid().ToString("N")[..6] };
+        c.ConfigOfImpl.POP3Server.Host = "127.0.0.1";
+        c.ConfigOfImpl.POP3Server.Port = server.Port;
+        c.ConfigOfImpl.POP3Server.Username = c.Name;
+        c.ConfigOfImpl.POP3Server.Password = "secret";
+        // The chat friend of the mail's sender, online on this station.
+        var friend = new OzFriend("bob@localhost", "bob@localhost", OzFeatureMyComputer.StationID);
+        var friendship = new OzFriendship { Friend1 = new OzFriend(c.ID, "alice@example.org", OzFeatureMyComputer.StationID), Friend2 = friend };
+        var availability = new OzAvailability { ConnectionID = friend.ConnectionID, Address = friend.Address, StationID = friend.StationID };
+        OzFriendshipManagerOfClient.Instance.Add(friendship);
+        OzAvailabilityManagerOfClient.Instance.Add(availability);
+        var sent = new List<(string To, OzPDU_U2U Pdu)>();
+        Func<string, string, string, OzPDU_U2U, bool> take = (key, from, to, pdu) => { lock (sent) sent.Add((to, pdu)); return true; };
+        OzChatClient.Instance.RegisterSendInterceptor(take);
+        try
+        {
+            OzConnectionManager.Instance.Add(c);
+            c.Start();
+            c.Connect();
+            for (int i = 0; i < 100 && sent.Count == 0; i++)
+                Thread.Sleep(100);
+
+            var (to, pdu) = Assert.Single(sent);
+            Assert.Equal("bob@localhost@" + OzFeatureMyComputer.StationID, to);
+            var chat = Assert.IsType<OzPDU_U2U_ChatMessage>(pdu);
+            Assert.Equal("alice@example.org", chat.FromAddress);
+            Assert.Contains("Hello from the mailbox", chat.Text);
+        }
+        finally
+        {
+            OzChatClient.Instance.UnRegisterSendInterceptor(take);
+            OzFriendshipManagerOfClient.Instance.Remove(friendship);
+            OzAvailabilityManagerOfClient.Instance.Remove(availability);
+            c.Disconnect();
+            c.Dispose();
+        }
+    }
+
+    [Fact]
     public void ImapClientTurnsTheMailOfTheInboxIntoAMessage()
     {
         string fetch = "* 1 FETCH (UID 7 FLAGS ())";
