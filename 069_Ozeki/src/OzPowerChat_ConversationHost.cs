@@ -125,7 +125,8 @@ namespace Ozeki
 
         /// <summary>
         /// Reports the message as Submitted at this station. Whether the message counts as
-        /// intercepted depends on the account accepting the report.
+        /// intercepted depends on the account accepting the report; a connection of the local
+        /// domain has no chat account.
         /// </summary>
         private bool submitAcceptedInterceptor(OzMessageDeliveryTask task)
         {
@@ -136,7 +137,8 @@ namespace Ozeki
             report.DeliveredToAddress = task.Message.ToAddress;
             report.DeliveredToStation = OzFeatureMyComputer.StationID;
             string errmsg;
-            return PowerHost.GetPower<OzPowerAccount>().Account.HandleDeliveryReport(task.Message, report, out errmsg);
+            var account = PowerHost.GetPower<OzPowerAccount>().Account;
+            return account != null && account.HandleDeliveryReport(task.Message, report, out errmsg);
         }
 
         /// <summary>
