@@ -138,6 +138,29 @@ public class EmailClientTests
         }
     }
 
+    /// <summary>
+    /// A message a mail client hands to a local user (admin) is accepted there: the user's chat
+    /// conversation host has no chat account on the local domain and leaves the report alone.
+    /// </summary>
+    [Fact]
+    public void SubmitAcceptedAtALocalUserIsLeftToNormalHandlingByItsConversationHost()
+    {
+        var user = new OzC_HttpUser { Username = "host" + Guid.NewGuid().ToString("N")[..6] };
+        user.ID = user.NameAtDomain;
+        user.InitPowers();
+        user.CreatePower(typeof(OzPowerChat_ConversationHost));
+        var task = new OzMessageDeliveryTask(new OzMessage("pop3@localhost", "alice@example.org", user.ID, user.ID, "hello"));
+        try
+        {
+            Assert.False((bool)typeof(OzPowerMessaging).GetMethod("SubmitAcceptedIntercepted", BindingFlags.NonPublic | BindingFlags.Instance)!
+                .Invoke(user.Msg, new object[] { task })!);
+        }
+        finally
+        {
+            try { Directory.Delete(user.PowerHost.DataDir, true); } catch { }
+        }
+    }
+
     [Fact]
     public void ImapClientTurnsTheMailOfTheInboxIntoAMessage()
     {
