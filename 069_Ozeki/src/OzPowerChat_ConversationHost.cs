@@ -139,7 +139,8 @@ namespace Ozeki
             report.DeliveredToAddress = task.Message.ToAddress;
             report.DeliveredToStation = OzFeatureMyComputer.StationID;
             string errmsg;
-            return PowerHost.GetPower<OzPowerAccount>().Account.HandleDeliveryReport(task.Message, report, out errmsg);
+            var account = PowerHost.GetPower<OzPowerAccount>().Account;
+            return account != null && account.HandleDeliveryReport(task.Message, report, out errmsg);
         }
 
         /// <summary>
