@@ -139,8 +139,7 @@ namespace Ozeki
             report.DeliveredToAddress = task.Message.ToAddress;
             report.DeliveredToStation = OzFeatureMyComputer.StationID;
             string errmsg;
-            var account = PowerHost.GetPower<OzPowerAccount>().Account;
-            return account != null && account.HandleDeliveryReport(task.Message, report, out errmsg);
+            return PowerHost.GetPower<OzPowerAccount>().Account.HandleDeliveryReport(task.Message, report, out errmsg);
         }
 
         /// <summary>
