@@ -30,6 +30,9 @@ namespace Ozeki
             OzTypeSelector_Reg<OzC_ChatBot>.RegisterType(typeof(OzC_ChatBotAI_Chat));
             OzTypeSelector_Reg<IOzAIApplication>.RegisterType(typeof(OzC_ChatBotAI_Chat));
             OzTypeSelector_Reg<IOzSMSApplication>.RegisterType(typeof(OzC_ChatBotAI_Chat));
+            // A bot is reached as a chat account of its own (the AI chat page talks to that account).
+            OzPowerHost.PowerRegistrationForType(typeof(OzC_ChatBot), typeof(OzPowerAccount), OzPowerRegistrationMode.Forced);
+            OzPowerHost.PowerRegistrationForType(typeof(OzC_ChatBot), typeof(OzPowerChat_ConversationHost), OzPowerRegistrationMode.Forced);
         }
 
         protected override void DoInitialize()

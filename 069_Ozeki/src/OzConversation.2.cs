@@ -1561,6 +1561,10 @@ namespace Ozeki
         {
             this.ID = CreateID(participants);
             this.Participants.Add(participants);
+            // The stored conversation reads its participants back from the participant manager.
+            foreach (OzFriend p in participants)
+                if (!OzConversationParticipantManager.Instance.ContainsKey(p.ID))
+                    OzConversationParticipantManager.Instance.Add(p.Fork());
 
             initOnConstructionAndDeserialization();
         }

@@ -79,7 +79,38 @@ namespace Ozeki
 
 		public void SendMessageToP2PNetwork(OzConversation conv, OzMessage msg, bool shortLived = false)
 		{
+			if (sendMessageToLocalRecipients(conv, msg))
+				return;
 			OzChatClient.Instance.SendMessageToChatNetwork_ThroughAccount(conv, msg, shortLived);
+		}
+
+		/// <summary>
+		/// A participant on this station gets the message from the sender's connection, addressed
+		/// to it (its conversation host hands it to the participant's chat account, or the routing
+		/// to the participant). True when no participant is left for the chat network.
+		/// </summary>
+		bool sendMessageToLocalRecipients(OzConversation conv, OzMessage msg)
+		{
+			OzC sender = OzConnectionManager.Instance[CyneTraStrings.GetUsernameAndDomainWithoutStation(msg.FromConnection)];
+			if (sender == null || !string.IsNullOrEmpty(msg.ToConnection))
+				return false;
+			bool allLocal = true;
+			foreach (OzFriend p in conv.Participants.ToList())
+			{
+				if (p.ConnectionID == sender.ID)
+					continue;
+				if (!IsLocalRecipient(sender, p.ConnectionID + "@" + p.StationID))
+				{
+					allLocal = false;
+					continue;
+				}
+				OzMessage m = msg.Fork();
+				m.ToConnection = p.ConnectionID;
+				m.ToAddress = p.Address;
+				m.ToStation = p.StationID;
+				sender.Msg.Out(new OzMessageDeliveryTask(m));
+			}
+			return allLocal;
 		}
 
 		#endregion

@@ -59,10 +59,14 @@ namespace Ozeki
 
         /// <summary>
         /// GetDependencies makes OzPowerAccount present, so its account can be marked as a
-        /// conversation host here; a connection of the local domain has no chat account.
+        /// conversation host here.
         /// </summary>
         protected override void Start()
         {
+            // The account power makes none for a connection of the local domain: the conversation
+            // host sets it up under the connection's ID.
+            if (PowerHost.GetPower<OzPowerAccount>().Account == null)
+                PowerHost.GetPower<OzPowerAccount>().SetupAccount(C.ID);
             var account = PowerHost.GetPower<OzPowerAccount>().Account;
             if (account != null)
                 account.IsConversationHost = true;

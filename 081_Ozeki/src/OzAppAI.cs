@@ -70,21 +70,17 @@ public class OzAppAI : OzAppGw
 		helpMenu.AddSeparator();
 	}
 
-#if CHAT_CORE
 	protected override void AddHome()
 	{
 		// The Home entry uses the same page type as the AIChat entry under the File menu.
 		AppSitemap.AddChildType("Home", typeof(Page_AI_Home));
 	}
-#endif
 
 	public override void CreateGatewayPages()
 	{
 		// File Menu //
 		var fileMenu = AppSitemap.AddChild("File", OzVisibility.Visible, "");
-#if CHAT_CORE
 		fileMenu.AddChildType(PageName_AIChat, typeof(Page_AI_Home), OzVisibility.Visible, "MessageSettings_top_menu.svg");
-#endif
 		// The gateway page receives this app instance as its constructor argument and is only kept
 		// in the page cache, not shown in a menu.
 		fileMenu.AddChildTypeWithInitParam(PageName_AIGateway, typeof(Page_AI_Gateway), new object[] { this }, OzVisibility.Hidden, "");

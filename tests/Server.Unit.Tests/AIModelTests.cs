@@ -134,6 +134,46 @@ public class AIChatBotTests
         }
     }
 
+    // The AI app's chat page: its view of a bot (the bot is a chat account of its own) takes the
+    // signed-in user's questions to the bot, and the bot's replies come into the conversation.
+    [Fact]
+    public void BotAnswersTheQuestionsTypedOnTheChatPage()
+    {
+        string path = TinyGguf.Write(Path.Combine(Path.GetTempPath(), "ozeki-ai-tests-chatpage.gguf"));
+        var model = new OzAIModel_GGUF { Name = "chatpage-" + Guid.NewGuid().ToString("N")[..6], modelPath = path, ContextWindowSize = 256, ReplyTokenLimit = 16, GPULayers = 0, UseTemperature = true, Temperature = 0 };
+        OzAIModelManager.Instance.Add(model);
+        OzFeatureAI.Instance.Initialize();
+        // The signed-in user hosts its conversations, as the admin does.
+        var user = new AppConnectionTests.Phone { Name = "chatpageuser" };
+        user.PowerHost.CreatePower<OzPowerChat_ConversationHost>();
+        var bot = new OzC_ChatBotAI_Chat { Name = "chatpagebot" + Guid.NewGuid().ToString("N")[..6], AIModel = model };
+        OzRouter.UpdateCache((OzRoutingRuleManager)Activator.CreateInstance(typeof(OzRoutingRuleManager), nonPublic: true));
+        OzFeatureBackground.Instance.Start();
+        foreach (var c in new OzC[] { user, bot, OzChatClient.Instance })
+        {
+            OzConnectionManager.Instance.Add(c);
+            c.Start();
+            c.Connect();
+        }
+        try
+        {
+            var chat = new OzGPC_ChatForC(bot);
+            chat.IndexB(new OzHttpRequestParams(null, chat, new OzHttpSession("chatpage") { UserID = user.ID }, new Dictionary<string, string>(), new OzHttpResp(), chat.ID));
+            var view = Assert.IsType<OzGPC_Conversation>(chat.Content);
+            view.SendMessageFromGUI("What is the capital of France?");
+            view.SendMessageFromGUI("Hello");
+
+            List<OzMessage> Replies() => view.Conversation.Messages.ToList().Where(m => m.FromConnection == bot.ID).ToList();
+            AppConnectionTests.WaitFor(() => Replies().Count >= 2, 120);
+            Assert.All(Replies(), reply => Assert.False(string.IsNullOrWhiteSpace(reply.Text)));
+        }
+        finally
+        {
+            model.Stop();
+            OzAIModelManager.Instance.Remove(model);
+        }
+    }
+
     // The "What is" bot (044) answers a term with its patience message and then the model's
     // explanation; a term shorter than 2 characters is refused.
     [Fact]
