@@ -28,7 +28,7 @@ namespace Ozeki
         /// </summary>
         public OzC_DBCalls_MySQL()
         {            
-            this.ConfigOfDBConnection.DB.ConnectionType = OzDatabaseConnectionType.MySQL;  
+            this.ConfigOfDBConnection.DB.ConnectionType = OzDatabaseConnectionType.MYSQL;  
             OzDatabaseConnStringGen_MySQL mysql = new OzDatabaseConnStringGen_MySQL();
             mysql.Server = "localhost";
             mysql.Database = "ozekidb";

@@ -26,7 +26,7 @@ namespace Ozeki
         /// </summary>
         public OzC_DBCalls_Oracle()
         {            
-            this.ConfigOfDBConnection.DB.ConnectionType = OzDatabaseConnectionType.Oracle;
+            this.ConfigOfDBConnection.DB.ConnectionType = OzDatabaseConnectionType.ORACLE;
             this.ConfigOfDBConnection.DB.ConnectionDetails = new OzDatabaseConnStringGen_Oracle();
         }
 
