@@ -87,6 +87,8 @@ namespace Ozeki.OzML
             try
             {
                 XElement root = XDocument.Parse(ozml ?? "").Root;
+                // The database calls hand their Request inside a Response, as their sample scripts have it.
+                if (OzMLCommandParser.IsContainer(root) && root.Elements().Count() == 1) root = root.Elements().First();
                 if (!root.Name.LocalName.Equals("Request", StringComparison.OrdinalIgnoreCase))
                 {
                     result = new OzApi_CommandResultStandard(OzApi_ResponseCodes.ParseError, "The root element must be Request.");
