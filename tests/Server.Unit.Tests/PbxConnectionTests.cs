@@ -1,0 +1,175 @@
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Text;
+using System.Text.RegularExpressions;
+using MySql.Data.MySqlClient;
+using Ozeki;
+using Ozeki.OzML.Commands;
+using Ozeki.PBX;
+using Ozeki.VoIP;
+using Xunit;
+
+namespace Server.Unit.Tests;
+
+/// <summary>
+/// The connections that make calls through a SIP server: database calls (061) on MariaDB (.ci/run
+/// creates the database ozekidb and its user), where a row of ozekicallsout makes the PBX call the
+/// phone registered as 1002 and the call's end is written back into the row; the VoIP call
+/// connection (078), which registers its SIP account and dials its number on each message.
+/// </summary>
+[Collection("Connection manager")]
+public class PbxConnectionTests
+{
+    const string ConnectionString = "Server=127.0.0.1;Port=3306;Database=ozekidb;Uid=ozekidb;Pwd=ozekidb;";
+
+    static List<string[]> Query(string sql, params (string, object)[] values)
+    {
+        using var con = new MySqlConnection(ConnectionString);
+        con.Open();
+        using var cmd = new MySqlCommand(sql, con);
+        foreach (var (name, value) in values) cmd.Parameters.AddWithValue(name, value);
+        using var r = cmd.ExecuteReader();
+        var rows = new List<string[]>();
+        while (r.Read())
+            rows.Add(Enumerable.Range(0, r.FieldCount).Select(i => r.IsDBNull(i) ? null : r.GetValue(i).ToString()).ToArray());
+        return rows;
+    }
+
+    static void WaitFor(Func<bool> done)
+    {
+        for (int i = 0; i < 600 && !done(); i++) Thread.Sleep(100);
+        Assert.True(done());
+    }
+
+    /// <summary>The SIP server of the PBX (the media SDK's PBXBase) on a free port, phones registering without a password.</summary>
+    class Pbx : PBXBase
+    {
+        /// <summary>Null: phones register without one.</summary>
+        public string Password;
+        public Pbx() : base(21000, 21100) { SetListenPort("127.0.0.1", 0, Ozeki.Network.TransportType.Udp); }
+        public IPBXCallFactory CallFactory => GetService<IPBXCallFactory>();
+        public int Port => Core.LocalEndPoints[0].Port;
+        protected override bool OnAuthenticationRequired(ISIPExtension extension, RequestAuthenticationInfo requestAuthInfo) => Password != null;
+        protected override AuthenticationResult OnAuthenticationRequest(ISIPExtension extension, RequestAuthenticationInfo requestAuthInfo) =>
+            new AuthenticationResult(DigestAuthentication.Check(requestAuthInfo, Password));
+    }
+
+    /// <summary>A phone registered (without a password) as number at the PBX, on a UDP port of its own.</summary>
+    static UdpClient RegisteredPhone(string number, int pbxPort)
+    {
+        var phone = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
+        int phonePort = ((IPEndPoint)phone.Client.LocalEndPoint).Port;
+        string register = "REGISTER sip:127.0.0.1 SIP/2.0\r\nVia: SIP/2.0/UDP 127.0.0.1:" + phonePort + ";branch=z9hG4bKreg" + number + "\r\nMax-Forwards: 70\r\n" +
+            "From: <sip:" + number + "@127.0.0.1>;tag=r" + number + "\r\nTo: <sip:" + number + "@127.0.0.1>\r\nCall-ID: reg" + number + "\r\nCSeq: 1 REGISTER\r\n" +
+            "Contact: <sip:" + number + "@127.0.0.1:" + phonePort + ">\r\nExpires: 3600\r\nContent-Length: 0\r\n\r\n";
+        phone.Send(Encoding.UTF8.GetBytes(register), new IPEndPoint(IPAddress.Loopback, pbxPort));
+        Assert.StartsWith("SIP/2.0 200", Receive(phone));
+        return phone;
+    }
+
+    /// <summary>The phone's answer to a request: its Via lines, From, To (with the phone's tag), Call-ID and CSeq.</summary>
+    static string Reply(string request, int code, string reason, string extra = "")
+    {
+        var vias = Regex.Matches(request, "^Via:.*?\r?$", RegexOptions.Multiline).Select(m => m.Value.TrimEnd('\r'));
+        string to = Header(request, "To");
+        return "SIP/2.0 " + code + " " + reason + "\r\n" + string.Join("\r\n", vias) + "\r\nFrom: " + Header(request, "From") +
+            "\r\nTo: " + to + (to.Contains("tag=") ? "" : ";tag=phone") + "\r\nCall-ID: " + Header(request, "Call-ID") + "\r\nCSeq: " + Header(request, "CSeq") + "\r\n" + extra + "Content-Length: 0\r\n\r\n";
+    }
+
+    static string Receive(UdpClient phone)
+    {
+        var task = phone.ReceiveAsync();
+        Assert.True(task.Wait(30000), "nothing arrived at the phone");
+        return Encoding.UTF8.GetString(task.Result.Buffer);
+    }
+
+    static string Header(string message, string name) =>
+        Regex.Match(message, "^" + name + ":[ \t]*(.*?)\r?$", RegexOptions.Multiline | RegexOptions.IgnoreCase).Groups[1].Value;
+
+    [Fact]
+    public void ARowOfTheCallsOutTableRingsExtension1002AndTheRowTakesTheCallsEnd()
+    {
+        typeof(OzConnectionManager).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static)
+            .SetValue(null, Activator.CreateInstance(typeof(OzConnectionManager), nonPublic: true));
+        OzFeatureBackground.Instance.Start();
+        OzPbxCallManager.RegisterConstructorInDependencyGraph();
+        OzApi_Commands.Instance.Add(new Ozeki.OzML.Factories.OzApi_RequestCommandFactory());
+        foreach (var command in new[] { typeof(OzApi_Command_Delay), typeof(OzApi_Command_Speak), typeof(OzApi_Command_Hangup) })
+            OzApi_Commands.AddCommand(command, OzApi_ExecutePbx.Instance);
+        var pbx = new Pbx();
+        int pbxPort = pbx.Port;
+        typeof(OzFeaturePbxCallFactory).GetField("_callFactory", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(OzFeaturePbxCallFactory.Instance, pbx.CallFactory);
+        using var phone = RegisteredPhone("1002", pbxPort);
+        var pbxEndPoint = new IPEndPoint(IPAddress.Loopback, pbxPort);
+
+        // The connection with the tables of its own sample SQL.
+        var calls = new OzC_DBCalls_MySQL { Name = "1450" };
+        calls.ConfigOfDBConnection.DB.ConnectionDetails = new OzDatabaseConnStringGen_MySQL { Server = "127.0.0.1", Port = 3306, Database = "ozekidb", UserID = "ozekidb", Password = "ozekidb" };
+        string sample = (string)typeof(OzC_DBCalls_MySQL).GetMethod("GetSampleTable", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(calls, null);
+        Query("DROP TABLE IF EXISTS ozekicallsout");
+        Query(Regex.Match(sample, @"CREATE TABLE ozekicallsout \(.*?\) charset=utf8;", RegexOptions.Singleline).Value);
+        OzConnectionManager.Instance.Add(calls);
+        calls.Start();
+        calls.Connect();
+        try
+        {
+            Query("INSERT INTO ozekicallsout (status, receiver, msg) VALUES ('send', @r, @m)", ("@r", "1002"), ("@m", "This is a test call."));
+
+            // 1002 rings: the PBX's INVITE arrives; the phone rings, then declines.
+            string invite = Receive(phone);
+            Assert.StartsWith("INVITE sip:1002@127.0.0.1:" + ((IPEndPoint)phone.Client.LocalEndPoint).Port, invite);
+            Assert.Equal("sending", Query("SELECT status FROM ozekicallsout")[0][0]);
+            phone.Send(Encoding.UTF8.GetBytes(Reply(invite, 180, "Ringing")), pbxEndPoint);
+            phone.Send(Encoding.UTF8.GetBytes(Reply(invite, 603, "Decline")), pbxEndPoint);
+
+            string rejected = OzA_NiceTypeName.Get(CallState.Rejected);
+            WaitFor(() => Query("SELECT status FROM ozekicallsout")[0][0] == rejected);
+            Assert.NotNull(Query("SELECT endtime FROM ozekicallsout")[0][0]);
+        }
+        finally
+        {
+            calls.Disconnect();
+            pbx.Stop();
+        }
+    }
+
+    [Fact]
+    public void AVoIPCallConnectionRegistersItsAccountAndDialsItsNumberOnAMessage()
+    {
+        typeof(OzConnectionManager).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static)
+            .SetValue(null, Activator.CreateInstance(typeof(OzConnectionManager), nonPublic: true));
+        OzFeatureBackground.Instance.Start();
+        var pbx = new Pbx();
+        var pbxEndPoint = new IPEndPoint(IPAddress.Loopback, pbx.Port);
+        using var phone = RegisteredPhone("1777", pbx.Port);
+        pbx.Password = "p1779";
+        var voip = new OzC_VoIPCall { Name = "voipalert" };
+        OzConnectionManager.Instance.Add(voip);
+        ((OzConf_VoIPCall)voip.Config).SipAccount = new SIPAccount(true, "1779", "1779", "1779", "p1779", "127.0.0.1", pbx.Port);
+        voip.Start();
+        voip.Connect();
+        try
+        {
+            // Registered with the digest answer to the PBX's challenge.
+            WaitFor(() => voip.ConnectionState == OzConnectionState.Connected);
+
+            voip.In(new OzMessageDeliveryTask(new OzMessage("tester@localhost", "+3611", voip.ID, voip.ID, "Alarm")));
+            // (The PBX passes on the acknowledgement of its challenge to the INVITE.)
+            string invite;
+            do invite = Receive(phone); while (invite.StartsWith("ACK"));
+            Assert.StartsWith("INVITE sip:1777@", invite);
+            // Answered, the base connection hangs up at once.
+            int phonePort = ((IPEndPoint)phone.Client.LocalEndPoint).Port;
+            phone.Send(Encoding.UTF8.GetBytes(Reply(invite, 200, "OK", "Contact: <sip:1777@127.0.0.1:" + phonePort + ">\r\n")), pbxEndPoint);
+            string next;
+            do next = Receive(phone); while (next.StartsWith("ACK"));
+            Assert.StartsWith("BYE sip:1777@127.0.0.1:" + phonePort, next);
+        }
+        finally
+        {
+            voip.Disconnect();
+            pbx.Stop();
+        }
+    }
+}
