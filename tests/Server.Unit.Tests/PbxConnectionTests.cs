@@ -45,14 +45,10 @@ public class PbxConnectionTests
     /// <summary>The SIP server of the PBX (the media SDK's PBXBase) on a free port, phones registering without a password.</summary>
     class Pbx : PBXBase
     {
-        /// <summary>Null: phones register without one.</summary>
-        public string Password;
         public Pbx() : base(21000, 21100) { SetListenPort("127.0.0.1", 0, Ozeki.Network.TransportType.Udp); }
         public IPBXCallFactory CallFactory => GetService<IPBXCallFactory>();
         public int Port => Core.LocalEndPoints[0].Port;
-        protected override bool OnAuthenticationRequired(ISIPExtension extension, RequestAuthenticationInfo requestAuthInfo) => Password != null;
-        protected override AuthenticationResult OnAuthenticationRequest(ISIPExtension extension, RequestAuthenticationInfo requestAuthInfo) =>
-            new AuthenticationResult(DigestAuthentication.Check(requestAuthInfo, Password));
+        protected override bool OnAuthenticationRequired(ISIPExtension extension, RequestAuthenticationInfo requestAuthInfo) => false;
     }
 
     /// <summary>A phone registered (without a password) as number at the PBX, on a UDP port of its own.</summary>
@@ -77,10 +73,10 @@ public class PbxConnectionTests
             "\r\nTo: " + to + (to.Contains("tag=") ? "" : ";tag=phone") + "\r\nCall-ID: " + Header(request, "Call-ID") + "\r\nCSeq: " + Header(request, "CSeq") + "\r\n" + extra + "Content-Length: 0\r\n\r\n";
     }
 
-    static string Receive(UdpClient phone)
+    static string Receive(UdpClient phone, string after = null)
     {
         var task = phone.ReceiveAsync();
-        Assert.True(task.Wait(30000), "nothing arrived at the phone");
+        Assert.True(task.Wait(30000), "nothing arrived at the phone after " + after);
         return Encoding.UTF8.GetString(task.Result.Buffer);
     }
 
@@ -140,13 +136,22 @@ public class PbxConnectionTests
         typeof(OzConnectionManager).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static)
             .SetValue(null, Activator.CreateInstance(typeof(OzConnectionManager), nonPublic: true));
         OzFeatureBackground.Instance.Start();
-        var pbx = new Pbx();
-        var pbxEndPoint = new IPEndPoint(IPAddress.Loopback, pbx.Port);
-        using var phone = RegisteredPhone("1777", pbx.Port);
-        pbx.Password = "p1779";
+        // The SIP server (registrar and proxy) the account registers at: 1777 registers without a
+        // password, then every request is challenged and checked against 1779's password.
+        string password = null;
+        var sip = new SIPServerCore
+        {
+            Realm = "pbx",
+            AuthenticationRequired = (user, request) => password != null,
+            Authenticate = (info, request) => new AuthenticationResult(DigestAuthentication.Check(info, password)),
+        };
+        sip.Listen(new IPEndPoint(IPAddress.Loopback, 0));
+        var pbxEndPoint = sip.LocalEndPoints[0];
+        using var phone = RegisteredPhone("1777", pbxEndPoint.Port);
+        password = "p1779";
         var voip = new OzC_VoIPCall { Name = "voipalert" };
         OzConnectionManager.Instance.Add(voip);
-        ((OzConf_VoIPCall)voip.Config).SipAccount = new SIPAccount(true, "1779", "1779", "1779", "p1779", "127.0.0.1", pbx.Port);
+        ((OzConf_VoIPCall)voip.Config).SipAccount = new SIPAccount(true, "1779", "1779", "1779", "p1779", "127.0.0.1", pbxEndPoint.Port);
         voip.Start();
         voip.Connect();
         try
@@ -155,7 +160,7 @@ public class PbxConnectionTests
             WaitFor(() => voip.ConnectionState == OzConnectionState.Connected);
 
             voip.In(new OzMessageDeliveryTask(new OzMessage("tester@localhost", "+3611", voip.ID, voip.ID, "Alarm")));
-            // (The PBX passes on the acknowledgement of its challenge to the INVITE.)
+            // (The server passes on the acknowledgement of its challenge to the INVITE.)
             string invite;
             do invite = Receive(phone); while (invite.StartsWith("ACK"));
             Assert.StartsWith("INVITE sip:1777@", invite);
@@ -163,13 +168,13 @@ public class PbxConnectionTests
             int phonePort = ((IPEndPoint)phone.Client.LocalEndPoint).Port;
             phone.Send(Encoding.UTF8.GetBytes(Reply(invite, 200, "OK", "Contact: <sip:1777@127.0.0.1:" + phonePort + ">\r\n")), pbxEndPoint);
             string next;
-            do next = Receive(phone); while (next.StartsWith("ACK"));
+            do next = Receive(phone, invite); while (next.StartsWith("ACK"));
             Assert.StartsWith("BYE sip:1777@127.0.0.1:" + phonePort, next);
         }
         finally
         {
             voip.Disconnect();
-            pbx.Stop();
+            sip.Stop();
         }
     }
 }
