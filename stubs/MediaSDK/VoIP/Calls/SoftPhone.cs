@@ -118,7 +118,7 @@ namespace Ozeki.VoIP
                 try
                 {
                     var message = parser.Parse(Encoding.UTF8.GetString(data));
-                    message.TransportInfo = new TransportInfo(remote, TransportType.Udp);
+                    message.TransportInfo = new TransportInfo(remote, Ozeki.Network.TransportType.Udp);
                     var response = message as Response;
                     if (response != null)
                     {
@@ -178,7 +178,7 @@ namespace Ozeki.VoIP
 
         public PhoneLine(SoftPhone phone, SIPAccount account) { _phone = phone; SIPAccount = account; }
 
-        internal IPEndPoint Server { get { return SIPAccount.GetRemoteEndPoint(TransportType.Udp); } }
+        internal IPEndPoint Server { get { return SIPAccount.GetRemoteEndPoint(Ozeki.Network.TransportType.Udp); } }
         internal string Domain { get { return SIPAccount.DomainServerHost; } }
 
         internal Request NewRequest(MethodType method, AddrSpec uri, NameAddr from, string to, string callID, int cseq, IPAddress local)
