@@ -1,3 +1,4 @@
+using System.Net;
 using System.Reflection;
 using Ozeki;
 using Ozeki.VoIP;
@@ -6,8 +7,10 @@ using Xunit;
 namespace Server.Unit.Tests;
 
 /// <summary>
-/// Contact ID alarms (050): a message routed to the Contact ID sender is dialled to the receiver's
-/// line, carried as DTMF tones in the call's audio, checked and passed on by the receiver; and the
+/// Contact ID alarms (050): sender and receiver register their lines at a SIP server, a message routed
+/// to the Contact ID sender is dialled to the receiver's line (a line of this process, so the call
+/// is carried inside it), carried as DTMF tones in the call's audio, checked and passed on by the
+/// receiver; and the
 /// rules of the "ACCT MT Q XYZ GG CCC" message and its checksum digit.
 /// </summary>
 [Collection("Connection manager")]
@@ -25,14 +28,21 @@ public class ContactIdTests
         var rules = (OzRoutingRuleManager)Activator.CreateInstance(typeof(OzRoutingRuleManager), nonPublic: true);
         rules.Add(new[] { new OzRoutingRule("to", phone, sender, OzRoutingAction.Move, false, false), new OzRoutingRule("back", receiver, phone, OzRoutingAction.Move, false, false) });
         OzRouter.UpdateCache(rules);
+        var sip = new SIPServerCore { AuthenticationRequired = (user, request) => false };
+        sip.Listen(new IPEndPoint(IPAddress.Loopback, 0));
+        int port = sip.LocalEndPoints[0].Port;
+        foreach (var c in new OzC[] { phone, receiver, sender })
+            OzConnectionManager.Instance.Add(c);
+        ((OzConf_SipAccount_ContactIDReceiver)receiver.Config).SipAccount = new SIPAccount(true, "1777", "1777", "1777", "", "127.0.0.1", port);
+        ((OzConf_SipAccount_ContactIDSender)sender.Config).SipAccount = new SIPAccount(true, "1779", "1779", "1779", "", "127.0.0.1", port);
         foreach (var c in new OzC[] { phone, receiver, sender })
         {
-            OzConnectionManager.Instance.Add(c);
             c.Start();
             c.Connect();
         }
         try
         {
+            AppConnectionTests.WaitFor(() => receiver.ConnectionState == OzConnectionState.Connected && sender.ConnectionState == OzConnectionState.Connected);
             AppConnectionTests.Send(phone, "1234 18 1 131 01 015");
 
             AppConnectionTests.WaitFor(() => phone.Got.Count > 0, 30);
@@ -42,6 +52,7 @@ public class ContactIdTests
         {
             sender.Disconnect();
             receiver.Disconnect();
+            sip.Stop();
         }
     }
 
