@@ -444,7 +444,7 @@ namespace Ozeki.VoIP
         {
             var instance = new SIPUAInstanceInfo
             {
-                Identity = reg.AddressOfRecord.ToSIPAddress(), Contact = reg.Contact.ToSIPAddress(), Transport = reg.Transport,
+                Identity = reg.AddressOfRecord.ToSIPAddress(), Contact = reg.Contact.ToSIPAddress(), Transport = reg.Transport, UserAgent = reg.UserAgent ?? string.Empty,
                 RegInfo = new RegInfo { State = RegState.RegistrationSucceeded, Expires = reg.Expires, LastRegisterDate = DateTime.Now }
             };
             return new SIPExtension(reg.User, reg.AuthName, instance) { Expires = reg.Expires, LastRegisterDate = DateTime.Now };

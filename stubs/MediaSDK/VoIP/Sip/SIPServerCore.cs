@@ -23,6 +23,8 @@ namespace Ozeki.VoIP
         public TransportInfo Transport { get; set; }
         public DateTime ExpiresAt { get; set; }
         public int Expires { get; set; }
+        /// <summary>The User-Agent of the REGISTER (empty when the phone sends none).</summary>
+        public string UserAgent { get; set; }
     }
 
     public class SIPServerCore : IDisposable
@@ -227,7 +229,8 @@ namespace Ozeki.VoIP
                     var reg = new SIPRegistration
                     {
                         User = user, AuthName = info == null ? user : info.AuthName, Contact = cp.Address, AddressOfRecord = request.To.Address,
-                        Transport = request.TransportInfo, Expires = expires, ExpiresAt = DateTime.UtcNow.AddSeconds(expires)
+                        Transport = request.TransportInfo, Expires = expires, ExpiresAt = DateTime.UtcNow.AddSeconds(expires),
+                        UserAgent = request.GetHeaderValue("User-Agent") ?? string.Empty
                     };
                     if (expires == 0) { RemoveBinding(reg, false); continue; }
                     AddBinding(reg);
