@@ -33,6 +33,8 @@ namespace Ozeki
 
 		protected override void DoStart()
 		{
+			// The providers loaded from the data folder replace those registered before them.
+			registerAuthenticationProvider();
 			Ozeki.PBX.OzPbxServiceInstaller.Instance.Start();
 		} // DoStart
 
