@@ -172,7 +172,24 @@ namespace Ozeki.VoIP
             msg.Headers.InsertRange(index, vias.Select(v => new KeyValuePair<string, string>("Via", v.ToString())));
         }
 
-        string NewTag() { return Guid.NewGuid().ToString("N").Substring(0, 10); }
+        readonly HashSet<string> _localTags = new HashSet<string>();
+
+        /// <summary>A To tag of a response made here; the ACK of such a final response ends here.</summary>
+        string NewTag()
+        {
+            string tag = Guid.NewGuid().ToString("N").Substring(0, 10);
+            lock (_localTags)
+            {
+                if (_localTags.Count > 10000) _localTags.Clear();
+                _localTags.Add(tag);
+            }
+            return tag;
+        }
+
+        bool IsLocalTag(string tag)
+        {
+            lock (_localTags) return tag != null && _localTags.Remove(tag);
+        }
 
         string NewNonce()
         {
@@ -300,6 +317,8 @@ namespace Ozeki.VoIP
             SIPDialog own;
             lock (_sync) _dialogs.TryGetValue(request.CallID ?? "", out own);
             if (own != null) { own.OnRequest(request); return; }
+            // The ACK of a final response answered here (a challenge, 403, 404 ...) is not passed on.
+            if (type == MethodType.Ack && IsLocalTag(request.To.Tag)) return;
             RemoveOwnRoute(request);
             var uri = request.RequestLine.Uri;
             string target = uri.User;
