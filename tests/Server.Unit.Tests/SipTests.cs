@@ -219,4 +219,38 @@ public class SipTests
         Assert.Equal(200, Receive().StatusCode);
         Assert.True(hungUp);
     }
+
+    [Fact]
+    public void TheAckOfAChallengeEndsAtTheProxyAndOnlyTheAuthorizedInviteReachesTheCallee()
+    {
+        using var server = new SIPServerCore { AuthenticationRequired = (user, req) => req.RequestLine.Method.Type == MethodType.Invite };
+        server.Authenticate = (info, req) => new AuthenticationResult(true);
+        server.Listen(new IPEndPoint(IPAddress.Loopback, 0));
+        var pbx = server.LocalEndPoints[0];
+        using var caller = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
+        using var callee = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
+        caller.Client.ReceiveTimeout = callee.Client.ReceiveTimeout = 5000;
+        int a = ((IPEndPoint)caller.Client.LocalEndPoint!).Port, b = ((IPEndPoint)callee.Client.LocalEndPoint!).Port;
+        var parser = new SIP3261Parser();
+        void Send(UdpClient from, string text) { var d = Encoding.UTF8.GetBytes(text); from.Send(d, d.Length, pbx); }
+        SIPMessage Receive(UdpClient at) { var r = new IPEndPoint(IPAddress.Any, 0); return parser.Parse(Encoding.UTF8.GetString(at.Receive(ref r))); }
+        string Dialog(string method, int cseq, string toTag) => $"Via: SIP/2.0/UDP 127.0.0.1:{a};branch=z9hG4bKc{cseq}\r\nFrom: <sip:1001@127.0.0.1>;tag=a1\r\n" +
+            $"To: <sip:1002@127.0.0.1>{toTag}\r\nCall-ID: c9\r\nCSeq: {cseq} {method}\r\nContact: <sip:1001@127.0.0.1:{a}>\r\nMax-Forwards: 70\r\n";
+
+        Send(callee, $"REGISTER sip:127.0.0.1 SIP/2.0\r\nVia: SIP/2.0/UDP 127.0.0.1:{b};branch=z9hG4bKr9\r\nFrom: <sip:1002@127.0.0.1>;tag=b1\r\n" +
+            $"To: <sip:1002@127.0.0.1>\r\nCall-ID: r9\r\nCSeq: 1 REGISTER\r\nContact: <sip:1002@127.0.0.1:{b}>\r\nContent-Length: 0\r\n\r\n");
+        Assert.Equal(200, ((Response)Receive(callee)).StatusCode);
+
+        Send(caller, $"INVITE sip:1002@127.0.0.1:{pbx.Port} SIP/2.0\r\n" + Dialog("INVITE", 1, "") + "Content-Length: 0\r\n\r\n");
+        var challenge = (Response)Receive(caller);
+        Assert.Equal(407, challenge.StatusCode);
+        string nonce = RequestAuthenticationInfo.ParseParams(challenge.GetHeaderValue("Proxy-Authenticate")!.Substring(6))["nonce"];
+        Send(caller, $"ACK sip:1002@127.0.0.1:{pbx.Port} SIP/2.0\r\n" + Dialog("ACK", 1, ";tag=" + challenge.To.Tag) + "Content-Length: 0\r\n\r\n");
+        Send(caller, $"INVITE sip:1002@127.0.0.1:{pbx.Port} SIP/2.0\r\n" + Dialog("INVITE", 2, "") +
+            $"Proxy-Authorization: Digest username=\"1001\", realm=\"{server.Realm}\", nonce=\"{nonce}\", uri=\"sip:1002@127.0.0.1\", response=\"0\"\r\nContent-Length: 0\r\n\r\n");
+
+        var first = (Request)Receive(callee);
+        Assert.Equal(MethodType.Invite, first.RequestLine.Method.Type);
+        Assert.Equal(2, first.CSeq.Number);
+    }
 }
