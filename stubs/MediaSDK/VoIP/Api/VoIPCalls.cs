@@ -387,7 +387,7 @@ namespace Ozeki.VoIP
         public virtual void RouteCall(IPBXCall call)
         {
             var sessionCall = call as ISessionCall;
-            if (sessionCall != null) RouteCall(sessionCall, null);
+            if (sessionCall != null) RouteCall(sessionCall, FindDestination(sessionCall));
             var outgoing = call as IOutgoingCall;
             if (outgoing != null) outgoing.Start();
         }
@@ -397,10 +397,24 @@ namespace Ozeki.VoIP
             RouteCall(call);
         }
 
+        /// <summary>The dial plan's destination of the dialed number (null without a dial plan).</summary>
+        Destination FindDestination(ISessionCall call)
+        {
+            var plan = DialplanProvider;
+            if (plan == null || call.DialInfo == null) return null;
+            return plan.GetDestination(new RouteInfo(call.Owner, call.DialInfo, RoutingState.Calling)) as Destination;
+        }
+
         /// <summary>Opens a session for the call; it closes when the call ends.</summary>
         public virtual void RouteCall(ISessionCall caller, Destination destination)
         {
             var session = new CallSession(caller, destination);
+            if (destination != null)
+            {
+                IExtensionContainer extensions = null;
+                try { extensions = Container.Resolve<IExtensionContainer>(); } catch (InvalidOperationException) { }
+                session.CalleeInfo.Owner = extensions == null ? null : extensions.GetExtension(destination.ExtensionID);
+            }
             SessionContainer.Add(session);
             if (SessionCreated != null) SessionCreated(this, new VoIPEventArgs<ISession>(session));
             caller.CallStateChanged += (s, e) =>
