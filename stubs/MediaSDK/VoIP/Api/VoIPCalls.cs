@@ -288,7 +288,6 @@ namespace Ozeki.VoIP
         event EventHandler<SessionStateChangeEventArgs> SessionStateChanged;
         void CloseWithHangUp();
         void Close();
-        void Log(string message);
         bool ConnectAudioSender(CallParty party, IAudioSender sender);
         void DisconnectAudioSender(CallParty party, IAudioSender sender);
         void ConnectAudioReceiver(CallParty party, IAudioReceiver receiver);
