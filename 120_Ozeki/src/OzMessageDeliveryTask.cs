@@ -80,6 +80,7 @@ namespace Ozeki
             }
         }
 
+        [OzA_List("Text", Order = 30)]
         public string ContentAsString
         {
             get { return Message == null ? "" : Message.Text; }
@@ -88,6 +89,7 @@ namespace Ozeki
         /// <summary>
         /// The sender address of the message.
         /// </summary>
+        [OzA_List("From", Order = 10)]
         public string From
         {
             get { return Message == null ? "" : Message.FromAddress; }
@@ -96,9 +98,22 @@ namespace Ozeki
         /// <summary>
         /// The recipient address of the message.
         /// </summary>
+        [OzA_List("To", Order = 20)]
         public string To
         {
             get { return Message == null ? "" : Message.ToAddress; }
+        }
+
+        [OzA_List("Time", Order = 40)]
+        public DateTime Time
+        {
+            get { return Message == null ? CreateDate : Message.CreateDate; }
+        }
+
+        [OzA_List("Status", Type = typeof(OzGPC_MessageDeliveryResult), Order = 50)]
+        public OzMessageDeliveryStatus Status
+        {
+            get { return Message == null ? OzMessageDeliveryStatus.NotYetSubmitted : Message.DeliveryStatus; }
         }
 
         public void CallOnTaskSubmitted()

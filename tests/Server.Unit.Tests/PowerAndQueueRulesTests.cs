@@ -61,4 +61,25 @@ public class PowerAndQueueRulesTests
         Assert.Equal("Work", renamed.Tags.GetTag("Imap_Folder_Name"));
         Assert.Null(qm.RenameQ("Missing", "Other"));
     }
+
+    [Fact]
+    public void FolderGridShowsTheSenderTextAndTimeOfItsMessages()
+    {
+        var admin = new Device();
+        admin.InitPowers();
+        var qm = new OzQManager();
+        qm.Setup(admin);
+        qm.CreateQueues();
+        var message = new OzMessage("+36201234567", "admin", "Hello folder");
+        qm.In.Add(new OzMessageDeliveryTask(message));
+
+        // As the Inbox folder page (OzGPC_MessageQueue) makes its grid.
+        var grid = (OzGPC_Grid<OzMessageDeliveryTask>)qm.In.Admin(OzEntityDescription<OzMessageDeliveryTask>.GetCopy, OzAdminType.Grid);
+        grid.GenerateTable();
+        string html = grid.Model.Table.GetHTML();
+
+        Assert.Contains(">+36201234567<", html);
+        Assert.Contains(">Hello folder<", html);
+        Assert.Contains(">" + message.CreateDate.ToString() + "<", html);
+    }
 }
