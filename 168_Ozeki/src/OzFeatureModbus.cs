@@ -185,6 +185,7 @@ namespace Ozeki
 			OzTypeSelector_Reg<OzC_ModbusConn>.RegisterType(typeof(OzC_ModbusConn_Serial));
 			OzTypeSelector_Reg<OzC_ModbusConn>.RegisterType(typeof(OzC_ModbusConn_TCP));
 
+			OzTypeSelector_Reg<OzC_Sensor>.RegisterType(typeof(OzC_ModbusDev));
 			OzEntityDescription<OzC_ModbusDev>.Get.TypeSelector = typeof(OzGPC_TypeSelector_ModbusDevices);
 
 			OzTypeSelector_Reg<OzC_ModbusDev>.RegisterType(typeof(OzDeviceModbus_Relay));
