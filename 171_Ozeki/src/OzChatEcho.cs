@@ -20,12 +20,16 @@ namespace Ozeki
         {
             this.CreatePower(typeof(OzPowerEventLog));
             powerAccount = this.PowerHost.GetPower<OzPowerAccount>();
+            // The form's blank echo has no account power yet, and an unnamed or localhost echo no
+            // account until its conversation host sets it up at start.
+            if (powerAccount?.Account == null) return;
             powerAccount.Account.OnChatMessageDelivered += new EventHandler<OzEventArgs<OzMessage, OzDeliveryReport>>(PowerChat_OnChatMessageReceivedBy);
             powerAccount.Account.OnChatMessageViewedBy += new EventHandler<OzEventArgs<OzPDU_U2U_ChatMessage_Viewed>>(PowerChat_OnChatMessageViewedBy);
         }
 
         public override void DisposePowers()
         {
+            if (powerAccount?.Account == null) return;
             powerAccount.Account.OnChatMessageDelivered -= new EventHandler<OzEventArgs<OzMessage, OzDeliveryReport>>(PowerChat_OnChatMessageReceivedBy);
             powerAccount.Account.OnChatMessageViewedBy -= new EventHandler<OzEventArgs<OzPDU_U2U_ChatMessage_Viewed>>(PowerChat_OnChatMessageViewedBy);
         }
