@@ -181,6 +181,11 @@ function FileUpload(input) {
 // Event reports of the components.
 function CallOnClick(el) { clientAction(el.id, 'ca=OnClick'); }
 function CallOnTextBlur(el) { clientAction(el.id, 'ca=OnBlur&Text=' + encodeURIComponent(el.value)); }
+// The chat view's text field (121's OzGPC_Conversation): Send or Enter reports the typed text, which
+// the field takes as a new message; Shift+Enter starts a new line.
+function ChatSendClick(event, id) { var t = document.getElementById(id); if (!t || !t.value.trim()) return; clientAction(id, 'ca=OnBlur&Text=' + encodeURIComponent(t.value)); t.value = ''; }
+function ChatTextFieldEnter(event, el) { if (event.key == 'Enter' && !event.shiftKey) { event.preventDefault(); ChatSendClick(event, el.id); } }
+function ChatTextFieldOnLoad(id) { }
 // A switch button (e.g. a serial port's Connected switch) reports its new state.
 function OnSwitchChange(el, id) { clientAction(id, 'ca=OnChange&checked=' + el.checked); }
 
