@@ -280,6 +280,12 @@ namespace Ozeki
             if (!string.IsNullOrEmpty(r.GPCID))
                 layout.IndexAjax_UpdateRequestedByID(gsn, r);
             layout.IndexAjax_UpdateIfNecessary(gsn, r);
+            // The components sent in this answer bring their head files and load scripts, as in a
+            // whole page: the files are put into the page (once) before the scripts run.
+            foreach (var head in r.Response.GetHeads())
+                r.Response.ExecuteInCurrentResponse("OzGui.head(" + System.Text.Json.JsonSerializer.Serialize(head.ToString()) + ");");
+            foreach (var script in r.OnLoads)
+                r.Response.ExecuteInCurrentResponse(script);
             foreach (var script in r.Session.TakeExecutes(r.BrowserTabID))
                 r.Response.ExecuteInCurrentResponse(script);
             if (context.Response.IsClosed)

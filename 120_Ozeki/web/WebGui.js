@@ -73,7 +73,7 @@ var OzGui = {
                 headers: { 'Content-Type': 'application/x-www-form-urlencoded; charset=UTF-8' },
                 body: body.toString()
             }).then(function (resp) {
-                return resp.text().then(function (text) { self.reply(resp, text); });
+                return resp.text().then(function (text) { return self.reply(resp, text); });
             }).catch(function (e) {
                 console.error('web GUI request failed', e);
             });
@@ -93,9 +93,33 @@ var OzGui = {
             return;
         }
         this.live = true;
-        for (var i = 0; i < items.length; i++) {
-            try { this.apply(items[i]); } catch (e) { console.error('web GUI ' + items[i].type + ' failed', e); }
+        var self = this, done = Promise.resolve();
+        items.forEach(function (item) {
+            done = done.then(function () {
+                try { self.apply(item); } catch (e) { console.error('web GUI ' + item.type + ' failed', e); }
+                return self.loading;
+            });
+        });
+        return done;
+    },
+
+    // A head file (script or style sheet tag) of a component sent by an answer goes into the page
+    // unless the page has it; the answer's next items wait until a script has loaded.
+    loading: Promise.resolve(),
+    head: function (html) {
+        var el = parseHTML(html)[0];
+        if (!el || el.nodeType != 1) return;
+        var src = el.getAttribute('src') || el.getAttribute('href') || '', path = src.split('?')[0];
+        var have = document.querySelectorAll('script[src], link[href]');
+        for (var i = 0; i < have.length; i++)
+            if ((have[i].getAttribute('src') || have[i].getAttribute('href')).split('?')[0] == path) return;
+        var add = document.createElement(el.tagName);
+        for (var j = 0; j < el.attributes.length; j++) add.setAttribute(el.attributes[j].name, el.attributes[j].value);
+        if (add.tagName == 'SCRIPT') {
+            add.async = false;
+            this.loading = new Promise(function (resolve) { add.onload = add.onerror = function () { resolve(); }; });
         }
+        document.head.appendChild(add);
     },
 
     apply: function (item) {
