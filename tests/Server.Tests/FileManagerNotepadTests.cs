@@ -107,6 +107,30 @@ public class FileManagerNotepadTests : IDisposable
         Assert.Equal(Encoding.UTF8.GetBytes("edited\nline 2"), File.ReadAllBytes(file));
     }
 
+    // A component sent by an ajax answer brings its head files and then its load script, which
+    // binds the editor's text area (CodeEditor.js) so that what is typed reaches the server.
+    [Fact]
+    public async Task AnEditorSentByAnAjaxAnswerComesWithItsScriptAndLoadScript()
+    {
+        string file = Path.Combine(_dir, "s.txt");
+        File.WriteAllText(file, "text");
+        HttpClient browser = await LoggedIn();
+        string page = "Notepad/?a=Home&File=File__" + Convert.ToBase64String(Encoding.UTF8.GetBytes(file));
+        string html = await (await _server.GetAsync(page, browser)).Content.ReadAsStringAsync();
+        string editor = Regex.Match(html, "id='(gpc\\d+Editor)'").Groups[1].Value;
+
+        var fields = new Dictionary<string, string> { ["mode"] = "AjaxUpdate", ["browsertabid"] = "T1", ["id"] = editor };
+        var response = await browser.PostAsync(ServerFixture.Url + page, new FormUrlEncodedContent(fields));
+        var items = JsonDocument.Parse(await response.Content.ReadAsStringAsync()).RootElement.EnumerateArray()
+            .Select(x => (type: x.GetProperty("type").GetString(), id: x.GetProperty("id").GetString(), data: x.GetProperty("data").GetString())).ToList();
+
+        int update = items.FindIndex(x => x.type == "Update" && x.id == editor);
+        int head = items.FindIndex(x => x.type == "Execute" && x.data.Contains("CodeEditor/Source/CodeEditor.js"));
+        int load = items.FindIndex(x => x.type == "Execute" && x.data.StartsWith("initNotepadEditor('" + editor + "'"));
+        Assert.True(update >= 0 && head > update && load > head, string.Join("\n", items.Select(x => x.type + " " + x.id)));
+        Assert.Contains("function initSolvaVexEditor", await browser.GetStringAsync(ServerFixture.Url + "CodeEditor/Source/CodeEditor.js"));
+    }
+
     [DllImport("libc", SetLastError = true)]
     private static extern int kill(int pid, int signal);
 
