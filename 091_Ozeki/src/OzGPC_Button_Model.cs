@@ -4,7 +4,7 @@ using System.Text;
 namespace Ozeki
 {
     /// <summary>
-    /// A button element with an encoded caption.
+    /// A button element; its caption is HTML (OzGPC_ButtonWithImage gives an image and a label).
     /// </summary>
     public class OzGPC_Button_Model : OzGPC_Model
     {
@@ -23,7 +23,7 @@ namespace Ozeki
             Append(sb, CustomData);
             if (!string.IsNullOrEmpty(TitleAttribute)) Append(sb, "title='" + WebUtility.HtmlEncode(TitleAttribute) + "'");
             sb.Append('>');
-            AppendEncoded(sb, Label);
+            sb.Append(Label);
             sb.Append("</button>");
             sb.Append(Postfix);
             return sb.ToString();
