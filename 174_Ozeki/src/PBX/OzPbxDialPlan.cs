@@ -3,14 +3,16 @@ using Ozeki.VoIP;
 namespace Ozeki.PBX
 {
     /// <summary>
-    /// The PBX's dial plan: a dialed number is the extension of that number. The session mode
-    /// is the one the call manager is set to.
+    /// The PBX's dial plan: a dialed number is the extension of that number, as the VoIP core's
+    /// DefaultDialplanProvider decides (this adds the log line). The session mode is the one the
+    /// call manager is set to.
     /// </summary>
     public class OzPbxDialPlan : IDialplanProvider
     {
         static OzPbxDialPlan _instance;
         static readonly object _sync = new object();
         readonly OzLogSource _logSource;
+        readonly DefaultDialplanProvider _default = new DefaultDialplanProvider();
 
         public static OzPbxDialPlan Instance => _instance;
 
@@ -40,14 +42,12 @@ namespace Ozeki.PBX
                 return null;
             }
             OzLogger.Log(_logSource, LogLevel.Debug, "Dial plan: " + routeInfo.DialInfo + " -> extension " + routeInfo.DialInfo.Dialed);
-            var destination = new Destination(routeInfo.DialInfo.Dialed);
-            destination.DialInfo = routeInfo.DialInfo;
-            return destination;
+            return _default.GetDestination(routeInfo);
         }
 
         public SessionMode GetSessionMode(IBaseCall caller, IBaseCall callee, SessionMode defaultSessionMode)
         {
-            return defaultSessionMode;
+            return _default.GetSessionMode(caller, callee, defaultSessionMode);
         }
     }
 }
