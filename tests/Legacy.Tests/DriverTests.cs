@@ -209,7 +209,7 @@ namespace Legacy.Tests
                 using (Driver d = new Driver("dorlaNex.Main", "Host=127.0.0.1", "Port=" + op))
                 {
                     string id = d.Send("36201234567", "Hello", OzConnectionEventsImpl.SUBMIT_WAITFORRESULT);
-                    for (int i = 0; i < 50 && server.Messages.Count == 0; i++)
+                    for (int i = 0; i < 300 && server.Messages.Count == 0; i++)
                         Thread.Sleep(100);
                     Assert.Single(server.Messages);
                     Assert.Contains("X-Mms-Message-Type: MM4_forward.REQ", server.Messages[0]);

@@ -51,20 +51,18 @@ public class SmsWallTests
         : 0;
 
     /// <summary>
-    /// Sends the settings form with its fields as they stand, "Allow guest messages" set as given.
+    /// Sends the settings form with its fields as they stand, as the browser does (a check box as
+    /// true/false), "Allow guest messages" set as given.
     /// </summary>
     private async Task AllowGuestMessages(HttpClient admin, bool allow)
     {
         string page = await Page(admin, Settings);
         var fields = new Dictionary<string, string>();
         foreach (Match m in Regex.Matches(page, "<input id=\"gpc\\d+\" type=\"(checkbox|number|text)\" name=\"(\\w+)\" value=\"([^\"]*)\"([^>]*)>"))
-            if (m.Groups[1].Value != "checkbox" || m.Groups[4].Value.Contains("checked"))
-                fields[m.Groups[2].Value] = m.Groups[3].Value;
+            fields[m.Groups[2].Value] = m.Groups[1].Value != "checkbox" ? m.Groups[3].Value : m.Groups[4].Value.Contains("checked") ? "true" : "false";
         foreach (Match m in Regex.Matches(page, "<select id=\"gpc\\d+\" name=\"(\\w+)\"(?:(?!</select>).)*?<option[^>]*value=\"([^\"]*)\"[^>]*selected", RegexOptions.Singleline))
             fields[m.Groups[1].Value] = m.Groups[2].Value;
-        fields.Remove("PostMessageEnabled");
-        if (allow)
-            fields["PostMessageEnabled"] = "true";
+        fields["PostMessageEnabled"] = allow ? "true" : "false";
         fields["id"] = Regex.Match(page, "<input id=\"(gpc\\d+)\" type=\"submit\" name=\"gpc\\d+ModifySubmit\" value=\"Ok\"").Groups[1].Value;
         fields["ca"] = "OnClick";
         await Ajax(admin, Settings, fields);
