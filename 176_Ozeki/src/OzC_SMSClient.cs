@@ -387,6 +387,14 @@ namespace Ozeki
 			// System messages report success without being submitted.
 			if( msg.IsSystemMessage() )
 				return OzProcResult.Success;
+			// A "Signature" tag (e.g. the Bulk Messenger's) ends the text, as the e-mail client
+			// appends it to the body; taken off once appended, so a resubmit does not repeat it.
+			string signature = msg.Tags.GetTag("Signature");
+			if ( !string.IsNullOrEmpty(signature) )
+			{
+				msg.Text += "\n" + signature;
+				msg.Tags.RemoveTag("Signature");
+			}
 			updateOriginator(msg);
 			string address = CyneTraStrings.Trim(msg.ToAddress);
 

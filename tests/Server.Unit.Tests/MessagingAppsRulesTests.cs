@@ -130,6 +130,20 @@ public class MessagingAppsRulesTests
     });
 
     [Fact]
+    public void ABulkJobsSmsReachesItsSmsConnectionWithTheTrialSignatureAtTheEnd() => WithOwnLicenses(() =>
+    {
+        var book = new OzAddressBook_Standard { Name = "One" };
+        book.Add(new OzContact { Name = "Alice", PhoneNumber = "+36201111111" });
+        var sms = new OzC_SMSClient_SMPP { Name = "bulk" };
+        var job = Job("Hi", book, sms);
+        job.generateTasksNow();
+        var task = job.TaskManager.Select().Query().Single();
+
+        sms.In(task); // not connected: the submit fails, after the text is made
+        Assert.EndsWith("\nSent by my Ozeki (www.messenger-portal.example)", task.Message.Text);
+    });
+
+    [Fact]
     public void WithoutALicenseAJobOfMoreThanTenTasksIsRefused() => WithOwnLicenses(() =>
     {
         var book = new OzAddressBook_Standard { Name = "Twelve" };
