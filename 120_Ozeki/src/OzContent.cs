@@ -354,7 +354,7 @@ namespace Ozeki
         }
 
         /// <summary>
-        /// Tags from ToTags are attached as given, and the base ToTags returns null.
+        /// Tags from ToTags are attached as given; a content without tags (null) attaches none.
         /// </summary>
         public virtual OzMessage ToMessage(string ToAddress)
         {
@@ -363,7 +363,8 @@ namespace Ozeki
             message.ToAddress = ToAddress;
 
             var dictionary = ToTags();
-            message.Tags.AddTag(dictionary);
+            if (dictionary != null)
+                message.Tags.AddTag(dictionary);
 
             return message;
         }

@@ -144,6 +144,19 @@ public class MessagingAppsRulesTests
     });
 
     [Fact]
+    public void AJobOfAPlainTextTemplateMakesATaskForEachNumber() => WithOwnLicenses(() =>
+    {
+        var book = new OzAddressBook_Standard { Name = "Two" };
+        book.Add(new OzContact { Name = "Alice", PhoneNumber = "+36201111111" });
+        book.Add(new OzContact { Name = "Bob", PhoneNumber = "+36202222222" });
+        var job = Job("Hi", book, new OzC_LoopbackConnection { Name = "bulk" });
+        job.Job.ContentToDeliver = new OzTextMessage { MessageText = "Hi" }; // the templates page's "Text message"
+
+        job.generateTasksNow();
+        Assert.Equal(2, job.TaskCount);
+    });
+
+    [Fact]
     public void WithoutALicenseAJobOfMoreThanTenTasksIsRefused() => WithOwnLicenses(() =>
     {
         var book = new OzAddressBook_Standard { Name = "Twelve" };
