@@ -240,6 +240,7 @@ namespace Ozeki
                             Uri o = new Uri(path);
                             Uri d = new Uri(ZenbeNex.DataDir + System.IO.Path.DirectorySeparatorChar);
                             _link.Href = "/" + d.MakeRelativeUri(o).ToString();
+                            OzHttpRequestFilterStaticContent.RegisterContent(_link.Href, path, this);
                         }
                         _link.CSS.Box.RemoveCSS(BoxPropertiesEnum.Display);
                         _link.Refresh();
@@ -290,6 +291,7 @@ namespace Ozeki
 
                 ExportDispose();
                 ImportDispose();
+                OzHttpRequestFilterStaticContent.UnregisterAllContent(this);
                 if (_combo != null)
                 {
                     _combo.Dispose();

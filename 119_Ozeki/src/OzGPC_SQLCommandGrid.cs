@@ -134,6 +134,7 @@ namespace Ozeki
       }
       // The link is shown even if writing failed, since errors above are swallowed.
       this.hyper = new OzGPC_Hyperlink("/Command/" + fileName, "Download here");
+      OzHttpRequestFilterStaticContent.RegisterContent(this.hyper.Href, path, this);
       this.hyper.Download = true;
 
       this.horizontal.Add<OzGPC_Hyperlink>(this.hyper);

@@ -6,7 +6,7 @@ namespace Ozeki
 	/// <summary>
 	/// Download link for a file. An empty path gives an empty, non-downloading link. A rooted path
 	/// is changed into a site path relative to the data directory; for example, DataDir +
-	/// "/Uploads/a.txt" becomes "/Uploads/a.txt".
+	/// "/Uploads/a.txt" becomes "/Uploads/a.txt", which the web server then sends to logged-in users.
 	/// </summary>
 	public class OzGPC_DownloadHyperlink : OzGPC_Hyperlink
 	{
@@ -30,6 +30,7 @@ namespace Ozeki
                 // MakeRelativeUri returns escaped text, so it is unescaped to keep readable names
                 // such as spaces.
                 link = "/" + System.Uri.UnescapeDataString(link);
+                OzHttpRequestFilterStaticContent.RegisterContent(link, downloadLink.LocalPath, this);
                 Href = link;
 
             }

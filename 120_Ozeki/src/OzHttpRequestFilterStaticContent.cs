@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.IO;
 
 namespace Ozeki
@@ -6,7 +8,8 @@ namespace Ozeki
     /// <summary>
     /// Serves the files of the web root (the web server configuration's WWWRoot), then the
     /// program's own resources (the web GUI's scripts and style sheets); paths that would leave
-    /// the root are refused.
+    /// the root are refused. Files the GUI links for download (by their path in the data folder,
+    /// e.g. "/Exported/book.csv") are registered here and sent to logged-in users only.
     /// </summary>
     public class OzHttpRequestFilterStaticContent : OzHttpRequestFilter
     {
@@ -22,7 +25,38 @@ namespace Ozeki
         {
             string root = OzFeatureWebserver.Config?.WWWRoot ?? OzFeatureWebserver.WWWRoot;
             string path = Uri.UnescapeDataString(context.Request.Url?.AbsolutePath ?? "/");
-            return ResponseFromWWWRoot(context, root, path) || ResponseFromResource(context, path);
+            return ResponseFromRegisteredContent(context, path) || ResponseFromWWWRoot(context, root, path) || ResponseFromResource(context, path);
+        }
+
+        private static readonly ConcurrentDictionary<string, KeyValuePair<string, object>> _contents = new ConcurrentDictionary<string, KeyValuePair<string, object>>();
+
+        /// <summary>
+        /// Serves the file under the url (its site path, escaped or not) to logged-in users, until
+        /// its owner unregisters it or another file is registered under the url.
+        /// </summary>
+        public static void RegisterContent(string url, string filePath, object owner)
+        {
+            if (!string.IsNullOrEmpty(url) && !string.IsNullOrEmpty(filePath))
+                _contents[Uri.UnescapeDataString(url)] = new KeyValuePair<string, object>(filePath, owner);
+        }
+
+        public static void UnregisterAllContent(object owner)
+        {
+            foreach (var content in _contents)
+                if (content.Value.Value == owner)
+                    _contents.TryRemove(content);
+        }
+
+        private static bool ResponseFromRegisteredContent(IOzHttpListenerContext context, string path)
+        {
+            if (!_contents.TryGetValue(path, out var content))
+                return false;
+            if (!OzHttpSessionManager.Instance.FindSession(context, out _, out OzHttpSession session) || !session.IsLoggedIn)
+            {
+                OzHttpResponseGenerator.sendText(context, 403, "text/plain", "Not logged in");
+                return true;
+            }
+            return ResponseFromFileResource(context, content.Key);
         }
 
         /// <summary>

@@ -1,0 +1,64 @@
+using System.Net;
+using System.Net.Sockets;
+using Ozeki;
+using Xunit;
+
+namespace Server.Unit.Tests;
+
+/// <summary>
+/// Download links of exported files (the Address Book's exported-files grid builds them with
+/// OzGPC_DownloadHyperlink, as "/Exported/&lt;file&gt;"): the web GUI's static content filter sends
+/// the linked file to a logged-in browser and to no other.
+/// </summary>
+public class ExportDownloadTests
+{
+    static int FreePort()
+    {
+        var tcp = new TcpListener(IPAddress.Loopback, 0);
+        tcp.Start();
+        int port = ((IPEndPoint)tcp.LocalEndpoint).Port;
+        tcp.Stop();
+        return port;
+    }
+
+    static async Task<HttpResponseMessage> Get(string href, string sessionId)
+    {
+        int port = FreePort();
+        using var web = new HttpListener();
+        web.Prefixes.Add($"http://127.0.0.1:{port}/");
+        web.Start();
+        using var client = new HttpClient();
+        var request = new HttpRequestMessage(HttpMethod.Get, new Uri($"http://127.0.0.1:{port}{href}"));
+        if (sessionId != null)
+            request.Headers.Add("Cookie", OzHttpSession.CookieName + "=" + sessionId);
+        var getting = client.SendAsync(request);
+        Assert.True(OzHttpRequestFilterStaticContent.Instance.ProcessHttpRequest(new OzHttpListenerContextDotNet(await web.GetContextAsync())));
+        return await getting;
+    }
+
+    [Fact]
+    public async Task AnExportedFilesDownloadLinkSendsTheFileToALoggedInUserOnly()
+    {
+        string dir = Path.Combine(ZenbeNex.DataDir, "Exported");
+        Directory.CreateDirectory(dir);
+        string file = Path.Combine(dir, "book " + Guid.NewGuid().ToString("N") + ".csv");
+        File.WriteAllText(file, "Id,Name\n1,Alice\n");
+        var session = new OzHttpSession { UserID = "admin" };
+        OzHttpSessionManager.Instance.Add(session);
+        try
+        {
+            var link = new OzGPC_DownloadHyperlink(file);
+            Assert.StartsWith("/Exported/book ", link.Href);
+
+            var response = await Get(link.Href, session.ID);
+            Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+            Assert.Equal("Id,Name\n1,Alice\n", await response.Content.ReadAsStringAsync());
+            Assert.Equal(HttpStatusCode.Forbidden, (await Get(link.Href, null)).StatusCode);
+        }
+        finally
+        {
+            OzHttpSessionManager.Instance.Remove(session);
+            File.Delete(file);
+        }
+    }
+}
