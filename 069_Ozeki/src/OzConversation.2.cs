@@ -1627,6 +1627,7 @@ namespace Ozeki
                 _participants = null;
             }
 
+            OzHttpRequestFilterStaticContent.UnregisterAllContent(this);
         }
     }
 }

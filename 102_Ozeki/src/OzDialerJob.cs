@@ -275,6 +275,7 @@ namespace Ozeki
       // remove absolute root
       if (!path.StartsWith(ZenbeNex.DataDir)) { return null; }
       string href = path.Substring(ZenbeNex.DataDir.Length);
+      OzHttpRequestFilterStaticContent.RegisterContent(href, path, null);
       return href;
     }
 
