@@ -16,7 +16,8 @@ namespace Server.Unit.Tests;
 /// The connections that make calls through a SIP server: database calls (061) on MariaDB (.ci/run
 /// creates the database ozekidb and its user), where a row of ozekicallsout makes the PBX call the
 /// phone registered as 1002 and the call's end is written back into the row; the VoIP call
-/// connection (078), which registers its SIP account and dials its number on each message.
+/// connection (078), which registers its SIP account and dials its number on each message; the
+/// echo test (174), which sends a caller's RTP audio back.
 /// </summary>
 [Collection("Connection manager")]
 public class PbxConnectionTests
@@ -175,6 +176,48 @@ public class PbxConnectionTests
         {
             voip.Disconnect();
             sip.Stop();
+        }
+    }
+
+    [Fact]
+    public void TheEchoTestSendsTheCallersRtpAudioBack()
+    {
+        typeof(OzConnectionManager).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static)
+            .SetValue(null, Activator.CreateInstance(typeof(OzConnectionManager), nonPublic: true));
+        OzPbxExtensionManager.RegisterConstructorInDependencyGraph();
+        var echo = new OzC_PbxExtension_EchoTest("800");
+        OzConnectionManager.Instance.Add(echo);
+        echo.configEcho.EchoTestType = OzEchoTestType.DirectEcho;
+        var pbx = new Pbx();
+        using var phone = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
+        using var rtp = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
+        int sipPort = ((IPEndPoint)phone.Client.LocalEndPoint).Port, rtpPort = ((IPEndPoint)rtp.Client.LocalEndPoint).Port;
+        string sdp = "v=0\r\no=- 1 1 IN IP4 127.0.0.1\r\ns=-\r\nc=IN IP4 127.0.0.1\r\nt=0 0\r\nm=audio " + rtpPort + " RTP/AVP 0\r\n";
+        string invite = "INVITE sip:800@127.0.0.1:" + pbx.Port + " SIP/2.0\r\nVia: SIP/2.0/UDP 127.0.0.1:" + sipPort + ";branch=z9hG4bKe1\r\nMax-Forwards: 70\r\n" +
+            "From: <sip:1001@127.0.0.1>;tag=e1\r\nTo: <sip:800@127.0.0.1>\r\nCall-ID: echo1\r\nCSeq: 1 INVITE\r\nContact: <sip:1001@127.0.0.1:" + sipPort + ">\r\n" +
+            "Content-Type: application/sdp\r\nContent-Length: " + sdp.Length + "\r\n\r\n" + sdp;
+        try
+        {
+            phone.Send(Encoding.UTF8.GetBytes(invite), new IPEndPoint(IPAddress.Loopback, pbx.Port));
+            string ok;
+            do ok = Receive(phone, "INVITE"); while (!ok.StartsWith("SIP/2.0 200"));
+            int echoPort = SDPMessage.Parse(ok.Substring(ok.IndexOf("\r\n\r\n") + 4)).Media[0].Port;
+            // 20 ms of a 1 kHz tone in mu-law.
+            var tone = new byte[320];
+            for (int i = 0; i < 160; i++) BitConverter.GetBytes((short)(8000 * Math.Sin(2 * Math.PI * i / 8))).CopyTo(tone, 2 * i);
+            var payload = new Ozeki.Media.CodecG711uLaw().Encode(tone);
+            var packet = new Ozeki.Media.RTPPacket { PayloadType = 0, SequenceNumber = 1, SSRCIdentifier = 7 };
+            packet.SetPayload(payload, payload.Length);
+            rtp.Send(packet.Bytes, packet.Bytes.Length, new IPEndPoint(IPAddress.Loopback, echoPort));
+
+            var back = rtp.ReceiveAsync();
+            Assert.True(back.Wait(5000), "no RTP came back");
+            var pcm = new Ozeki.Media.CodecG711uLaw().Decode(Ozeki.Media.RTPPacket.Decode(back.Result.Buffer).Payload);
+            Assert.Contains(Enumerable.Range(0, pcm.Length / 2), i => Math.Abs(BitConverter.ToInt16(pcm, 2 * i)) > 7000);
+        }
+        finally
+        {
+            pbx.Stop();
         }
     }
 }

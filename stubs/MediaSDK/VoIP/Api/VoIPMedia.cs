@@ -1,6 +1,7 @@
 // Stand-in for the absent VoIP SDK: the audio connections of a call. The PBX proxies the phones'
 // calls without carrying their RTP, so these are plain stand-ins that attach to a call and pass
-// nothing on, except on calls carried inside this process (ILocalAudioCall, the softphone stand-in).
+// nothing on, except on calls whose audio the stand-in carries (ILocalAudioCall: the softphone's
+// calls inside this process, and the PBX's app calls over RTP).
 using System;
 using Ozeki.VoIP;
 

@@ -498,14 +498,15 @@ namespace Ozeki.VoIP
             var dialInfo = new DialInfo(request.RequestLine.Uri.User, caller.ExtensionID, request.From.DisplayName);
             int span = Math.Max(1, (_maxRtpPort - _minRtpPort) / 2);
             int port = _minRtpPort + 2 * (System.Threading.Interlocked.Increment(ref _appCalls) % span);
-            var call = new PBXIncomingCall(dialog, app, dialInfo, port);
+            var call = new PBXIncomingCall(dialog, app, dialInfo, port, _maxRtpPort);
             var callManager = GetService<ICallManager>();
             if (callManager != null) callManager.RouteCall(call);
             var callParams = new IncomingCallParams { SourceInitialDialInfo = dialInfo };
             callParams.SessionIds.SessionId = call.CallID;
+            // The app takes the call before it rings: the apps answer on its Ringing state.
+            app.OnCalled(call, callParams);
             dialog.Ringing();
             call.SetRinging();
-            app.OnCalled(call, callParams);
             return true;
         }
 
@@ -711,12 +712,14 @@ namespace Ozeki.VoIP
 
     /// <summary>
     /// The app's leg of a call a phone makes to an app of the PBX: ringing until the app answers
-    /// (200 with an audio answer), ended by either side (BYE) or by the caller's CANCEL.
+    /// (200 with an audio answer), ended by either side (BYE) or by the caller's CANCEL. Once
+    /// answered its audio goes over RTP (RTPAudioChannel) to and from the call's audio sender and receiver.
     /// </summary>
-    public class PBXIncomingCall : ISessionCall
+    public class PBXIncomingCall : ISessionCall, ILocalAudioCall
     {
         readonly SIPServerDialog _dialog;
-        readonly int _rtpPort;
+        readonly int _rtpPort, _maxRtpPort;
+        RTPAudioChannel _rtp;
         CallState _state = CallState.Setup;
 
         public string CallID { get; private set; }
@@ -731,16 +734,18 @@ namespace Ozeki.VoIP
         /// <summary>The caller's SDP offer.</summary>
         public SDPMessage RemoteSDP { get; private set; }
         public event EventHandler<CallStateChangedArgs> CallStateChanged;
-#pragma warning disable 67 // no media is carried, so no DTMF or transfer arrives
+        public event EventHandler<AudioData> AudioReceived;
+#pragma warning disable 67 // telephone-events are not read, so no DTMF or transfer arrives
         public event EventHandler<VoIPEventArgs<DtmfInfo>> DtmfStarted;
         public event EventHandler<VoIPEventArgs<DtmfInfo>> DtmfReceived;
         public event EventHandler<VoIPEventArgs<TransferState>> TransferStateChanged;
 #pragma warning restore 67
 
-        public PBXIncomingCall(SIPServerDialog dialog, IExtensionBase owner, DialInfo dialInfo, int rtpPort)
+        public PBXIncomingCall(SIPServerDialog dialog, IExtensionBase owner, DialInfo dialInfo, int rtpPort, int maxRtpPort)
         {
             _dialog = dialog;
             _rtpPort = rtpPort;
+            _maxRtpPort = maxRtpPort;
             Owner = owner;
             DialInfo = dialInfo;
             CallID = dialog.CallID;
@@ -758,6 +763,7 @@ namespace Ozeki.VoIP
             if (prev == state || prev.IsCallEnded()) return;
             if (state.IsInCall()) IsAnswered = true;
             _state = state;
+            if (state.IsCallEnded() && _rtp != null) _rtp.Dispose();
             if (CallStateChanged != null) CallStateChanged(this, new CallStateChangedArgs(prev, state));
         }
 
@@ -769,7 +775,10 @@ namespace Ozeki.VoIP
             if (_state.IsCallEnded() || IsAnswered) return;
             var local = _dialog.Invite.TransportInfo.LocalEndPoint;
             string address = local == null || local.Address.Equals(IPAddress.Any) ? _dialog.Invite.TransportInfo.RemoteEndPoint.Address.ToString() : local.Address.ToString();
-            _dialog.Answer(SDPMessage.CreateAudio(address, _rtpPort));
+            _rtp = new RTPAudioChannel(_rtpPort, _maxRtpPort, RemoteSDP, data => { if (AudioReceived != null) AudioReceived(this, data); });
+            var answer = SDPMessage.CreateAudio(address, _rtp.Port);
+            answer.Media[0].PayloadTypes.RemoveAll(pt => pt != 101 && pt != _rtp.PayloadType);
+            _dialog.Answer(answer);
             SetState(CallState.Answered);
             SetState(CallState.InCall);
         }
@@ -793,6 +802,8 @@ namespace Ozeki.VoIP
         public void AttendedTransfer(ICall target) { }
         public void StartDTMFSignal(DtmfNamedEvents signal, DtmfSignalingMode mode) { }
         public void StopDTMFSignal(DtmfNamedEvents signal) { }
+
+        public void SendAudio(AudioData data) { if (_rtp != null && _state.IsInCall()) _rtp.Send(data); }
 
         public override string ToString() { return CallID + " " + DialInfo; }
     }
