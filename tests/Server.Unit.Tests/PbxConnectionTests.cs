@@ -17,7 +17,8 @@ namespace Server.Unit.Tests;
 /// creates the database ozekidb and its user), where a row of ozekicallsout makes the PBX call the
 /// phone registered as 1002 and the call's end is written back into the row; the VoIP call
 /// connection (078), which registers its SIP account and dials its number on each message; the
-/// echo test (174), which sends a caller's RTP audio back.
+/// echo test (174), which sends a caller's RTP audio back; and a call the server puts through to a
+/// softphone's line (the Contact ID receiver, 050), which rings and is answered.
 /// </summary>
 [Collection("Connection manager")]
 public class PbxConnectionTests
@@ -218,6 +219,46 @@ public class PbxConnectionTests
         finally
         {
             pbx.Stop();
+        }
+    }
+
+    [Fact]
+    public void ACallToASoftphonesLineRingsAndIsAnsweredThere()
+    {
+        typeof(OzConnectionManager).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static)
+            .SetValue(null, Activator.CreateInstance(typeof(OzConnectionManager), nonPublic: true));
+        OzFeatureBackground.Instance.Start();
+        var sip = new SIPServerCore { AuthenticationRequired = (user, request) => false };
+        sip.Listen(new IPEndPoint(IPAddress.Loopback, 0));
+        var pbxEndPoint = sip.LocalEndPoints[0];
+        var receiver = new OzC_ContactIDReceiver { Name = "cidline" };
+        OzConnectionManager.Instance.Add(receiver);
+        ((OzConf_SipAccount_ContactIDReceiver)receiver.Config).SipAccount = new SIPAccount(true, "1002", "1002", "1002", "", "127.0.0.1", pbxEndPoint.Port);
+        receiver.Start();
+        receiver.Connect();
+        using var phone = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
+        int port = ((IPEndPoint)phone.Client.LocalEndPoint).Port;
+        string Request(string method, int cseq, string toTag) => method + " sip:1002@127.0.0.1:" + pbxEndPoint.Port + " SIP/2.0\r\nVia: SIP/2.0/UDP 127.0.0.1:" + port + ";branch=z9hG4bKs" + cseq +
+            "\r\nMax-Forwards: 70\r\nFrom: <sip:1001@127.0.0.1>;tag=s1\r\nTo: <sip:1002@127.0.0.1>" + toTag + "\r\nCall-ID: soft1\r\nCSeq: " + cseq + " " + method +
+            "\r\nContact: <sip:1001@127.0.0.1:" + port + ">\r\nContent-Length: 0\r\n\r\n";
+        try
+        {
+            WaitFor(() => receiver.ConnectionState == OzConnectionState.Connected);
+            phone.Send(Encoding.UTF8.GetBytes(Request("INVITE", 1, "")), pbxEndPoint);
+            Assert.StartsWith("SIP/2.0 180", Receive(phone, "INVITE"));
+            string ok = Receive(phone, "180");
+            Assert.StartsWith("SIP/2.0 200", ok);
+            Assert.Contains("m=audio ", ok);
+
+            string tag = Header(ok, "To").Substring(Header(ok, "To").IndexOf(";tag="));
+            phone.Send(Encoding.UTF8.GetBytes(Request("ACK", 1, tag)), pbxEndPoint);
+            phone.Send(Encoding.UTF8.GetBytes(Request("BYE", 2, tag)), pbxEndPoint);
+            Assert.StartsWith("SIP/2.0 200", Receive(phone, "BYE"));
+        }
+        finally
+        {
+            receiver.Disconnect();
+            sip.Stop();
         }
     }
 }

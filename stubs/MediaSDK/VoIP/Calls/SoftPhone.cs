@@ -1,8 +1,9 @@
 // Stand-in for the absent VoIP SDK: a softphone (a SIP user agent of its own on one UDP port of a
 // range) whose phone line registers a SIP account at its server (REGISTER, answered once more with
 // digest credentials after a 401/407) and whose calls dial a number through that server (INVITE with
-// a G.711 audio offer, ACK, BYE once answered, CANCEL while ringing); no media is carried on them and
-// INVITEs to it are refused. A number that a registered line of this process holds is called inside
+// a G.711 audio offer, ACK, BYE once answered, CANCEL while ringing; no media is carried on them).
+// An INVITE the server puts through to one of its lines rings as its IncomingCall: answered with a
+// G.711 answer, its audio goes over RTP (RTPAudioChannel); ended by BYE, or CANCEL before. A number that a registered line of this process holds is called inside
 // the process instead: that line's softphone raises IncomingCall, and once answered the audio a
 // call's PhoneCallAudioSender takes goes to the other end's PhoneCallAudioReceiver (ILocalAudioCall).
 using System;
@@ -63,9 +64,11 @@ namespace Ozeki.VoIP
         readonly object _sync = new object();
 
         internal int Port { get; private set; }
+        internal int MaxPort { get; private set; }
 
         public SoftPhone(int minPort, int maxPort)
         {
+            MaxPort = maxPort;
             for (int port = minPort; port <= maxPort && _socket == null; port++)
             {
                 try { _socket = new UdpClient(new IPEndPoint(IPAddress.Any, port)); Port = port; }
@@ -147,6 +150,18 @@ namespace Ozeki.VoIP
                     SoftPhoneCall call;
                     lock (_sync) _calls.TryGetValue(request.CallID ?? "", out call);
                     if (request.RequestLine.Method.Type == MethodType.Ack) continue;
+                    if (request.RequestLine.Method.Type == MethodType.Invite && call == null && request.To.Tag == null)
+                    {
+                        PhoneLine line;
+                        if (!Registered.TryGetValue(request.RequestLine.Uri.User ?? "", out line) || line.Phone != this) { Send(Response.CreateFor(request, 404, "Not Found", "nf"), remote); continue; }
+                        call = new SoftPhoneCall(this, line, request, remote);
+                        AddCall(call);
+                        call.Ring();
+                        if (IncomingCall != null) IncomingCall(this, new VoIPEventArgs<IPhoneCall>(call));
+                        continue;
+                    }
+                    if (call != null && request.RequestLine.Method.Type == MethodType.Invite) continue; // a repeated INVITE
+                    if (call != null && request.RequestLine.Method.Type == MethodType.Cancel) call.RemoteCancel();
                     if (call != null && request.RequestLine.Method.Type == MethodType.Bye) call.RemoteHangUp();
                     Send(Response.CreateFor(request, call == null && request.RequestLine.Method.Type != MethodType.Options ? 481 : 200, call == null && request.RequestLine.Method.Type != MethodType.Options ? "Call/Transaction Does Not Exist" : "OK"), remote);
                 }
@@ -254,11 +269,13 @@ namespace Ozeki.VoIP
         }
     }
 
-    class SoftPhoneCall : IPhoneCall
+    class SoftPhoneCall : IPhoneCall, ILocalAudioCall
     {
         readonly SoftPhone _phone;
         readonly PhoneLine _line;
         readonly string _tag = Guid.NewGuid().ToString("N").Substring(0, 10);
+        readonly bool _incoming;
+        RTPAudioChannel _rtp;
         Request _invite;
         string _to;
         AddrSpec _remoteContact;
@@ -271,6 +288,7 @@ namespace Ozeki.VoIP
         public DialInfo DialInfo { get; private set; }
         public CallState CallState { get { return _state; } }
         public event EventHandler<CallStateChangedArgs> CallStateChanged;
+        public event EventHandler<AudioData> AudioReceived;
 
         public SoftPhoneCall(SoftPhone phone, PhoneLine line, string dial)
         {
@@ -278,6 +296,40 @@ namespace Ozeki.VoIP
             CallID = Guid.NewGuid().ToString("N");
             DialInfo = new DialInfo(dial);
         }
+
+        /// <summary>The call of an INVITE the server (at server) put through to the line.</summary>
+        internal SoftPhoneCall(SoftPhone phone, PhoneLine line, Request invite, IPEndPoint server)
+        {
+            _phone = phone; _line = line; _invite = invite; _server = server; _incoming = true;
+            CallID = invite.CallID;
+            DialInfo = new DialInfo(line.SIPAccount.UserName, invite.From.Address.User, invite.From.DisplayName);
+            _to = invite.GetHeaderValue("From");
+            var contact = invite.GetHeader<Contact>();
+            _remoteContact = contact != null && contact.ContactParam.Count > 0 ? contact.ContactParam[0].Address : invite.From.Address;
+        }
+
+        /// <summary>The answer of the line to the INVITE put through to it.</summary>
+        Response Reply(int code, string reason)
+        {
+            var r = Response.CreateFor(_invite, code, reason, _tag);
+            r.AddHeader("Contact", "<sip:" + _line.SIPAccount.UserName + "@" + _phone.LocalAddressFor(_server) + ":" + _phone.Port + ">");
+            return r;
+        }
+
+        internal void Ring()
+        {
+            _phone.Send(Reply(180, "Ringing"), _server);
+            SetState(CallState.Ringing);
+        }
+
+        internal void RemoteCancel()
+        {
+            if (!_incoming || _state != CallState.Ringing) return;
+            _phone.Send(Reply(487, "Request Terminated"), _server);
+            SetState(CallState.Cancelled);
+        }
+
+        public void SendAudio(AudioData data) { if (_rtp != null && _state.IsInCall()) _rtp.Send(data); }
 
         NameAddr From { get { return new NameAddr(_line.SIPAccount.DisplayName, new AddrSpec(AddrSpecType.Sip, _line.SIPAccount.UserName, _line.Domain)) { Tag = _tag }; } }
 
@@ -352,12 +404,17 @@ namespace Ozeki.VoIP
             }
         }
 
-        /// <summary>BYE once answered, CANCEL while it is being set up or rings.</summary>
+        /// <summary>BYE once answered, CANCEL while it is being set up or rings (an incoming call is declined).</summary>
         public void HangUp()
         {
             if (_state.IsCallEnded() || _invite == null) return;
             var local = _phone.LocalAddressFor(_server);
-            if (_state.IsInCall())
+            if (!_state.IsInCall() && _incoming)
+            {
+                _phone.Send(Reply(603, "Decline"), _server);
+                SetState(CallState.Rejected);
+            }
+            else if (_state.IsInCall())
             {
                 var bye = _line.NewRequest(MethodType.Bye, _remoteContact, From, _to, CallID, ++_cseq, local);
                 CopyAuthorization(bye);
@@ -380,11 +437,27 @@ namespace Ozeki.VoIP
             if (prev == state || prev.IsCallEnded()) return;
             _state = state;
             if (state.IsCallEnded()) _phone.RemoveCall(this);
+            if (state.IsCallEnded() && _rtp != null) _rtp.Dispose();
             if (CallStateChanged != null) CallStateChanged(this, new CallStateChangedArgs(prev, state));
         }
 
-        public void Answer() { }
-        public void Answer(CallType callType) { }
+        /// <summary>An incoming call that rings is answered: 200 with a G.711 answer on its RTP port.</summary>
+        public void Answer()
+        {
+            if (!_incoming || _state != CallState.Ringing) return;
+            var local = _phone.LocalAddressFor(_server);
+            _rtp = new RTPAudioChannel(_phone.Port + 2, _phone.MaxPort, string.IsNullOrEmpty(_invite.Body) ? null : SDPMessage.Parse(_invite.Body), data => { if (AudioReceived != null) AudioReceived(this, data); });
+            var answer = SDPMessage.CreateAudio(local.ToString(), _rtp.Port);
+            answer.Media[0].PayloadTypes.RemoveAll(pt => pt != 101 && pt != _rtp.PayloadType);
+            var ok = Reply(200, "OK");
+            ok.AddHeader("Content-Type", "application/sdp");
+            ok.SDP = answer;
+            _phone.Send(ok, _server);
+            SetState(CallState.Answered);
+            SetState(CallState.InCall);
+        }
+
+        public void Answer(CallType callType) { Answer(); }
         public void AttendedTransfer(ICall target) { }
     }
 
@@ -467,7 +540,7 @@ namespace Ozeki.VoIP
 
 namespace Ozeki.Media
 {
-    /// <summary>A call whose audio is carried inside this process (the softphone stand-in's calls).</summary>
+    /// <summary>A call whose audio the stand-in carries (the softphone's calls inside this process, the PBX's app calls over RTP).</summary>
     public interface ILocalAudioCall
     {
         void SendAudio(AudioData data);
