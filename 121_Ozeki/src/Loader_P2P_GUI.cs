@@ -5,6 +5,9 @@ namespace Ozeki
         public override void CreateTypes(object context)
         {
             OzTypeSelector_Reg<OzPowerChatBase>.RegisterType(typeof(OzPowerChat_Window));
+            // A user (a chat service too) created from now on gets the "Chat" tab, as it gets
+            // the conversation host the window depends on (Loader_P2P.CreatePowersForUser).
+            OzPowerHost.PowerRegistrationForType(typeof(OzUser), typeof(OzPowerChat_Window), OzPowerRegistrationMode.Default);
 
             OzChatClient_Reg_MessageToGPC.Instance.RegisterProvider(OzChatClient_MessageToGPC_File.FileMessage);
 
