@@ -62,7 +62,7 @@ namespace Ozeki
 			{
 				if (_powerPassword != null)
 					return _powerPassword;
-				if (!PowerHost.PowersCreated)
+				if (!PowerHost.HasPower<OzPowerPassword>())
 					PowerHost.CreatePower<OzPowerPassword>();
 				_powerPassword = PowerHost.GetPower<OzPowerPassword>();
 				return _powerPassword;
