@@ -207,7 +207,8 @@ namespace Ozeki
         #region *** Helpers ***
 
         /// <summary>
-        /// Gives every type derived from t, in all assemblies, the details page of t. Does nothing
+        /// Gives every type derived from t, in all assemblies, the details page of t and the name of
+        /// its ID parameter. Does nothing
         /// while there is no web GUI.
         /// </summary>
         protected static void RedirectDetailsPagesOfChildTypes(Type t)
@@ -219,11 +220,14 @@ namespace Ozeki
             }
 
             var detailpage = OzEntityDescription.Create(t).DetailsPageName;
+            var idname = OzEntityDescription.Create(t).IDName;
             var types = OzReflection.FindDerivedTypesInAllAssemblies(t, false);
 
             foreach (var type in types)
             {
                 OzEntityDescription.Create(type).DetailsPageName = detailpage;
+                // The page reads the item's ID under t's name (a connection's: ConnectionID).
+                OzEntityDescription.Create(type).IDName = idname;
             }
         }
 
