@@ -921,9 +921,9 @@ namespace Ozeki
 		{
 			// Ignored means a send failure or a duplicate, and it is rejected here. Rejected means
 			// the connection has already reported the result itself, so nothing more is done.
-			// Processed and Done are the connections' names for a message taken (the text files
-			// connection writes its Sent file on the accepted report); a connection that reported
-			// the submit itself is not reported twice (ReportSubmitAccepted's guard).
+			// Processed and Done are the connections' names for a message taken (text files, GPS,
+			// Modbus ...); a connection that reported the submit itself is not reported twice
+			// (ReportSubmitAccepted's guard).
 			switch (SafeIn(task))
 			{
 				case OzProcResult.Accepted:

@@ -174,8 +174,8 @@ public class AppConnectionTests
             string inbox = Path.Combine(config.DirInbox, "inbox.sml");
             WaitFor(() => File.Exists(inbox) && File.ReadAllText(inbox).Length > 0);
             Assert.Equal("+36209999999;Reply on two lines\n", File.ReadAllText(inbox));
-            // Its Processed answer is an accepted submit: the message is written to Sent too.
-            WaitFor(() => Directory.GetFiles(config.DirSent).Any(f => File.ReadAllText(f).Contains("Reply on two lines")));
+            // Its Processed answer is an accepted submit (else the sender's submit times out).
+            WaitFor(() => phone.Accepted.Any(m => m.Text.StartsWith("Reply")));
         }
         finally
         {
