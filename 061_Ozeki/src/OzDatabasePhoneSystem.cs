@@ -515,9 +515,10 @@ namespace Ozeki
                 updateSetupCallInfo(dbid, rh, call, e);
             }
 
-            // Completed, Cancelled, DuplexNoMedia and Rejected all use the rejected statement,
-            // with no durations. The return keeps the Error branch from also running.
-            if (e.State == CallState.Completed || e.State == CallState.Cancelled || e.State == CallState.DuplexNoMedia || e.State == CallState.Rejected)
+            // Completed, Cancelled, DuplexNoMedia and the failed ends (Busy, NotFound, Failed,
+            // Rejected: those the request handler takes the end time at) all use the rejected
+            // statement, with no durations. The return keeps the Error branch from also running.
+            if (e.State == CallState.Completed || e.State == CallState.Cancelled || e.State == CallState.DuplexNoMedia || e.State == CallState.Busy || e.State == CallState.NotFound || e.State == CallState.Failed || e.State == CallState.Rejected)
             {
                 updateFailedCallInfo(dbid, rh, call, e);
                 return;

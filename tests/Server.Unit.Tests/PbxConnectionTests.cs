@@ -122,6 +122,11 @@ public class PbxConnectionTests
             string rejected = OzA_NiceTypeName.Get(CallState.Rejected);
             WaitFor(() => Query("SELECT status FROM ozekicallsout")[0][0] == rejected);
             Assert.NotNull(Query("SELECT endtime FROM ozekicallsout")[0][0]);
+
+            // A number no phone is registered as: the call ends NotFound, and so does the row.
+            Query("INSERT INTO ozekicallsout (status, receiver, msg) VALUES ('send', @r, @m)", ("@r", "1009"), ("@m", "This is a test call."));
+            string notFound = OzA_NiceTypeName.Get(CallState.NotFound);
+            WaitFor(() => Query("SELECT status, errormsg FROM ozekicallsout WHERE receiver = '1009'")[0] is [var status, var error] && status == notFound && error == OzA_NiceTypeName.Get(CallError.NotFound));
         }
         finally
         {
