@@ -1,3 +1,5 @@
+using System;
+
 namespace Ozeki
 {
     /// <summary>
@@ -10,8 +12,17 @@ namespace Ozeki
         /// </summary>
         public static void WriteEmptyResponse(int statusCode, IOzHttpListenerContext context)
         {
-            context.Response.StatusCode = statusCode;
-            context.Response.ContentLength64 = 0;
+            try
+            {
+                context.Response.StatusCode = statusCode;
+                context.Response.ContentLength64 = 0;
+            }
+            catch (InvalidOperationException)
+            {
+                // Its headers went out already (a stream whose browser left): it is only dropped.
+                context.Response.Abort();
+                return;
+            }
             context.Response.Close();
         }
 
