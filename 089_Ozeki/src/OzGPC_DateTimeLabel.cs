@@ -22,6 +22,14 @@ namespace Ozeki
             Title = dateTime.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture);
         }
 
+        /// <summary>
+        /// A length of time, such as a call's talk duration, as hours:minutes:seconds.
+        /// </summary>
+        public OzGPC_DateTimeLabel(TimeSpan duration)
+        {
+            Text = duration.ToString(@"hh\:mm\:ss", CultureInfo.InvariantCulture);
+        }
+
         public static string Format(DateTime dateTime, DateTimeType type)
         {
             if (dateTime == DateTime.MinValue)

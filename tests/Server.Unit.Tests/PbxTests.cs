@@ -10,7 +10,7 @@ namespace Server.Unit.Tests;
 
 /// <summary>
 /// The phone system (174): a phone's REGISTER digest checked against its SIP extension, the dial
-/// plan's destination of a dialed number, and OzML text turned into commands.
+/// plan's destination of a dialed number, OzML text turned into commands and the call history grid.
 /// </summary>
 [Collection("Connection manager")]
 public class PbxTests
@@ -64,5 +64,20 @@ public class PbxTests
         Assert.IsType<OzApi_Command_ListExtensions>(commands[1]);
         Assert.Null(parser.ParseResponseXmlCommands("<Response><Dance/></Response>", out error));
         Assert.Equal((int)OzApi_ResponseCodes.NotImplementedCommand, error.Code);
+    }
+
+    [Fact]
+    public void TheCallHistoryGridShowsACallWithItsDuration()
+    {
+        var history = new OzItemManager<OzCallHistoryEntry>();
+        history.Add(new OzCallHistoryEntry("1001", "1001", "1002", "1002", SessionState.ClosingCall, DateTime.Now) { TalkDuration = TimeSpan.FromSeconds(64) });
+
+        // As the Calls page (Page_Pbx_Calls) makes its Call history grid.
+        var grid = (OzGPC_Grid<OzCallHistoryEntry>)history.Admin(OzAdminType.Grid);
+        grid.GenerateTable();
+        string html = grid.Model.Table.GetHTML();
+
+        Assert.Contains(">Dialed<", html);
+        Assert.Contains(">00:01:04<", html);
     }
 }
