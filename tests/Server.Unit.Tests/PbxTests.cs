@@ -1,3 +1,4 @@
+using System.Net;
 using System.Reflection;
 using Ozeki;
 using Ozeki.OzML;
@@ -10,7 +11,8 @@ namespace Server.Unit.Tests;
 
 /// <summary>
 /// The phone system (174): a phone's REGISTER digest checked against its SIP extension, the dial
-/// plan's destination of a dialed number, OzML text turned into commands and the call history grid.
+/// plan's destination of a dialed number, OzML text turned into commands, the call history grid and a
+/// registration's backup.
 /// </summary>
 [Collection("Connection manager")]
 public class PbxTests
@@ -79,5 +81,18 @@ public class PbxTests
 
         Assert.Contains(">Dialed<", html);
         Assert.Contains(">00:01:04<", html);
+    }
+
+    [Fact]
+    public void ARegistrationsBackupIsSavedAndReadBack()
+    {
+        var transport = new Ozeki.Network.TransportInfo(new IPEndPoint(IPAddress.Loopback, 5062), Ozeki.Network.TransportType.Udp, new IPEndPoint(IPAddress.Loopback, 5060));
+        var phone = new SIPExtension("1001", "1001", new SIPUAInstanceInfo { Identity = new SIPAddress("1001", "127.0.0.1"), Contact = new SIPAddress("1001", "127.0.0.1:5062"), Transport = transport });
+
+        // As OzSipBackupService keeps a registered phone in its persistent manager.
+        byte[] saved = new SIPExtensionBackupInfo(phone).ToSipExtensionBackupConfig().Serialize_Env_ToBytes();
+        var loaded = (OzSipBackupConfig)saved.Deserialize_Env_FromBytes(false, null, out _);
+
+        Assert.Equal(new IPEndPoint(IPAddress.Loopback, 5062), loaded.ToSipExtensionBackupInfo().Transport.RemoteEndPoint.ToIPEndPoint());
     }
 }

@@ -3,15 +3,19 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Runtime.Serialization;
 using Ozeki.Common;
 using System.Net;
 using Ozeki.Network;
 
 namespace Ozeki.VoIP
 {
+    [DataContract]
     public class EndpointBackupInfo
     {
+        [DataMember]
         public string Address { get; set; }
+        [DataMember]
         public int Port { get; set; }
 
         public IPEndPoint ToIPEndPoint()
