@@ -11,15 +11,23 @@ namespace Server.Unit.Tests;
 
 /// <summary>
 /// The phone system (174): a phone's REGISTER digest checked against its SIP extension, the dial
-/// plan's destination of a dialed number, OzML text turned into commands, the call history grid and a
-/// registration's backup.
+/// plan's destination of a dialed number, OzML text turned into commands, the call history grid,
+/// a registration's backup and the PBX service's authentication provider.
 /// </summary>
 [Collection("Connection manager")]
 public class PbxTests
 {
+    /// <summary>
+    /// As the PBX feature does before its service installer runs: a SIP phone's password hash
+    /// makes the PBX service (saved in the data folder), whose new configuration takes this
+    /// provider; made without it, the Server would authenticate phones by its first provider.
+    /// </summary>
+    static void RegisterSipProvider() => typeof(OzFeaturePBX).GetMethod("registerAuthenticationProvider", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(OzFeaturePBX.Instance, null);
+
     [Fact]
     public void ARegisterDigestIsCheckedAgainstTheSipExtensionsPassword()
     {
+        RegisterSipProvider();
         typeof(OzConnectionManager).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static)
             .SetValue(null, Activator.CreateInstance(typeof(OzConnectionManager), nonPublic: true));
         var phone = new OzC_PbxExtension_SipPhone { Name = "1001" };
@@ -66,6 +74,14 @@ public class PbxTests
         Assert.IsType<OzApi_Command_ListExtensions>(commands[1]);
         Assert.Null(parser.ParseResponseXmlCommands("<Response><Dance/></Response>", out error));
         Assert.Equal((int)OzApi_ResponseCodes.NotImplementedCommand, error.Code);
+    }
+
+    [Fact]
+    public void ANewPbxServiceAuthenticatesPhonesByTheSipProvider()
+    {
+        RegisterSipProvider();
+
+        Assert.IsType<OzAuthenticationProviderSIP>(new OzConf_Srv_Pbx().AuthProvider.Item);
     }
 
     [Fact]
