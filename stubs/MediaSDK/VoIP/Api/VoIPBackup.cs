@@ -91,13 +91,12 @@ namespace Ozeki.VoIP
             Container = container;
         }
 
-        ISIPExtensionRegisterContainer Registrations
+        ISIPExtensionRegisterContainer Registrations { get { return Resolve<ISIPExtensionRegisterContainer>(); } }
+
+        T Resolve<T>() where T : class
         {
-            get
-            {
-                try { return Container.Resolve<ISIPExtensionRegisterContainer>(); }
-                catch (InvalidOperationException) { return null; }
-            }
+            try { return Container.Resolve<T>(); }
+            catch (InvalidOperationException) { return null; }
         }
 
         public SIPBackupInfo Backup()
@@ -126,6 +125,14 @@ namespace Ozeki.VoIP
                 };
                 var extension = new SIPExtension(info.ExtensionID, info.AuthName, instance);
                 registrations.TryAddExtension(extension.ClientID, extension);
+                // The SIP server's own binding, so calls reach the phone before it registers again.
+                var core = Resolve<SIPServerCore>();
+                if (core != null && info.Identity != null && info.Contact != null)
+                    core.AddBinding(new SIPRegistration
+                    {
+                        User = info.ExtensionID, AuthName = info.AuthName, AddressOfRecord = info.Identity.ToAddrSpec(), Contact = info.Contact.ToAddrSpec(),
+                        Transport = instance.Transport, Expires = info.Expires, ExpiresAt = info.LastRegisterDate.Value.ToUniversalTime().AddSeconds(info.Expires), UserAgent = info.UserAgent
+                    });
             }
         }
     }

@@ -318,6 +318,7 @@ namespace Ozeki.VoIP
             _core.Scheme = authenticationScheme;
             var configurator = new Configurator(() => _core.LocalEndPoints.Select(e => new Endpoint { Address = e.Address.ToString(), Port = e.Port, TransportType = TransportType.Udp }));
             _container.AddDependency<IConfigurator>(() => configurator, true);
+            _container.AddDependency<SIPServerCore>(() => _core, true);
             var callManager = PBXDependencyGraph.CallManagerConstructor != null ? PBXDependencyGraph.CallManagerConstructor(_container) : new CallManager(_container);
             _container.AddDependency<ICallManager>(() => callManager, true);
             if (PBXDependencyGraph.ActiveCallsManagerConstructor != null) PBXDependencyGraph.ActiveCallsManagerConstructor(callManager);

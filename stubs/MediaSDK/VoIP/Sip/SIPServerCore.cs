@@ -266,7 +266,7 @@ namespace Ozeki.VoIP
             Send(ok, remote, socket);
         }
 
-        void AddBinding(SIPRegistration reg)
+        internal void AddBinding(SIPRegistration reg)
         {
             lock (_sync)
             {
