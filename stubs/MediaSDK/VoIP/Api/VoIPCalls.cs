@@ -428,7 +428,9 @@ namespace Ozeki.VoIP
     /// <summary>A session of a caller and the extension it dialed.</summary>
     public class CallSession : ISession
     {
-        static int _counter;
+        // Counted on from the seconds since 2020 at start, so a session ID is not given again after
+        // a restart (the call history keeps its entries by it).
+        static int _counter = (int)((DateTime.UtcNow - new DateTime(2020, 1, 1)).TotalSeconds);
         DateTime? _answered;
         DateTime? _ended;
 
