@@ -1,3 +1,4 @@
+using System.Net;
 using System.Reflection;
 using Ozeki;
 using Ozeki.OzML;
@@ -10,14 +11,23 @@ namespace Server.Unit.Tests;
 
 /// <summary>
 /// The phone system (174): a phone's REGISTER digest checked against its SIP extension, the dial
-/// plan's destination of a dialed number, and OzML text turned into commands.
+/// plan's destination of a dialed number, OzML text turned into commands, the call history grid,
+/// a registration's backup and the PBX service's authentication provider.
 /// </summary>
 [Collection("Connection manager")]
 public class PbxTests
 {
+    /// <summary>
+    /// As the PBX feature does before its service installer runs: a SIP phone's password hash
+    /// makes the PBX service (saved in the data folder), whose new configuration takes this
+    /// provider; made without it, the Server would authenticate phones by its first provider.
+    /// </summary>
+    static void RegisterSipProvider() => typeof(OzFeaturePBX).GetMethod("registerAuthenticationProvider", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(OzFeaturePBX.Instance, null);
+
     [Fact]
     public void ARegisterDigestIsCheckedAgainstTheSipExtensionsPassword()
     {
+        RegisterSipProvider();
         typeof(OzConnectionManager).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static)
             .SetValue(null, Activator.CreateInstance(typeof(OzConnectionManager), nonPublic: true));
         var phone = new OzC_PbxExtension_SipPhone { Name = "1001" };
@@ -64,5 +74,41 @@ public class PbxTests
         Assert.IsType<OzApi_Command_ListExtensions>(commands[1]);
         Assert.Null(parser.ParseResponseXmlCommands("<Response><Dance/></Response>", out error));
         Assert.Equal((int)OzApi_ResponseCodes.NotImplementedCommand, error.Code);
+    }
+
+    [Fact]
+    public void ANewPbxServiceAuthenticatesPhonesByTheSipProvider()
+    {
+        RegisterSipProvider();
+
+        Assert.IsType<OzAuthenticationProviderSIP>(new OzConf_Srv_Pbx().AuthProvider.Item);
+    }
+
+    [Fact]
+    public void TheCallHistoryGridShowsACallWithItsDuration()
+    {
+        var history = new OzItemManager<OzCallHistoryEntry>();
+        history.Add(new OzCallHistoryEntry("1001", "1001", "1002", "1002", SessionState.ClosingCall, DateTime.Now) { TalkDuration = TimeSpan.FromSeconds(64) });
+
+        // As the Calls page (Page_Pbx_Calls) makes its Call history grid.
+        var grid = (OzGPC_Grid<OzCallHistoryEntry>)history.Admin(OzAdminType.Grid);
+        grid.GenerateTable();
+        string html = grid.Model.Table.GetHTML();
+
+        Assert.Contains(">Dialed<", html);
+        Assert.Contains(">00:01:04<", html);
+    }
+
+    [Fact]
+    public void ARegistrationsBackupIsSavedAndReadBack()
+    {
+        var transport = new Ozeki.Network.TransportInfo(new IPEndPoint(IPAddress.Loopback, 5062), Ozeki.Network.TransportType.Udp, new IPEndPoint(IPAddress.Loopback, 5060));
+        var phone = new SIPExtension("1001", "1001", new SIPUAInstanceInfo { Identity = new SIPAddress("1001", "127.0.0.1"), Contact = new SIPAddress("1001", "127.0.0.1:5062"), Transport = transport });
+
+        // As OzSipBackupService keeps a registered phone in its persistent manager.
+        byte[] saved = new SIPExtensionBackupInfo(phone).ToSipExtensionBackupConfig().Serialize_Env_ToBytes();
+        var loaded = (OzSipBackupConfig)saved.Deserialize_Env_FromBytes(false, null, out _);
+
+        Assert.Equal(new IPEndPoint(IPAddress.Loopback, 5062), loaded.ToSipExtensionBackupInfo().Transport.RemoteEndPoint.ToIPEndPoint());
     }
 }
