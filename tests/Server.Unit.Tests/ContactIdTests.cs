@@ -57,6 +57,35 @@ public class ContactIdTests
     }
 
     [Fact]
+    public void TheSenderRegistersAtAServerThatStartsListeningAfterIt()
+    {
+        typeof(OzConnectionManager).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static)
+            .SetValue(null, Activator.CreateInstance(typeof(OzConnectionManager), nonPublic: true));
+        OzFeatureBackground.Instance.Start();
+        int port;
+        using (var probe = new System.Net.Sockets.UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
+            port = ((IPEndPoint)probe.Client.LocalEndPoint!).Port;
+        var sender = new OzC_ContactIDSender { Name = "cidlate" };
+        OzConnectionManager.Instance.Add(sender);
+        ((OzConf_SipAccount_ContactIDSender)sender.Config).SipAccount = new SIPAccount(true, "1780", "1780", "1780", "", "127.0.0.1", port);
+        sender.Start();
+        sender.Connect();
+        // The Server starts the lines before the PBX listens: the first REGISTER finds no one.
+        Thread.Sleep(1000);
+        var sip = new SIPServerCore { AuthenticationRequired = (user, request) => false };
+        sip.Listen(new IPEndPoint(IPAddress.Loopback, port));
+        try
+        {
+            AppConnectionTests.WaitFor(() => sender.ConnectionState == OzConnectionState.Connected);
+        }
+        finally
+        {
+            sender.Disconnect();
+            sip.Stop();
+        }
+    }
+
+    [Fact]
     public void TheChecksumDigitMakesTheDigitSumAMultipleOfFifteen()
     {
         var alarm = ContactIdAlarm.FromValueString("1234 18 1 131 01 015");

@@ -1,5 +1,5 @@
 // Stand-in for the absent VoIP SDK: a softphone (a SIP user agent of its own on one UDP port of a
-// range) whose phone line registers a SIP account at its server (REGISTER, answered once more with
+// range; requests are sent again until answered) whose phone line registers a SIP account at its server (REGISTER, answered once more with
 // digest credentials after a 401/407) and whose calls dial a number through that server (INVITE with
 // a G.711 audio offer, ACK, BYE once answered, CANCEL while ringing; no media is carried on them).
 // An INVITE the server puts through to one of its lines rings as its IncomingCall: answered with a
@@ -106,10 +106,26 @@ namespace Ozeki.VoIP
             }
         }
 
+        /// <summary>
+        /// Over UDP a request is sent again until an answer comes (every 0.5 s, doubling to 4 s), and
+        /// after 32 s without one it ends as 408 (RFC 3261 17.1): a REGISTER sent before its server
+        /// listens (the PBX starting after the lines) still registers.
+        /// </summary>
         internal void SendRequest(Request request, IPEndPoint remote, Action<Response> onResponse)
         {
-            lock (_sync) _transactions[request.GetFirstVia().Branch] = onResponse;
+            bool answered = false;
+            lock (_sync) _transactions[request.GetFirstVia().Branch] = response => { answered = true; onResponse(response); };
             Send(request, remote);
+            new Thread(() =>
+            {
+                for (int wait = 500, spent = 0; spent < 32000; spent += wait, wait = Math.Min(wait * 2, 4000))
+                {
+                    Thread.Sleep(wait);
+                    if (answered) return;
+                    Send(request, remote);
+                }
+                if (!answered) onResponse(Response.CreateFor(request, 408, "Request Timeout"));
+            }) { IsBackground = true }.Start();
         }
 
         internal void Send(SIPMessage message, IPEndPoint remote)
