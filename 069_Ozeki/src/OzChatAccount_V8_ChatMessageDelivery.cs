@@ -88,8 +88,10 @@ namespace Ozeki
             dr.DeliveredToAddress = pdu.ReceivedByAddress;
             dr.DeliveredToStation = pdu.ReceivedByStation;
 
-            string errorMessage;
-            HandleDeliveryReport(message, dr, out errorMessage);
+            // As the view receipt above: the report goes to the conversation and message the
+            // receipt names (a conversation's message names no recipient of its own to find it by).
+            c.MessageReceivedByOtherParticipant(message.ID, dr);
+            callOnChatMessageDelivered(message.Fork(), dr);
         }
 
         internal bool HandleDeliveryReport(OzMessage message, OzDeliveryReport dr, out string errorMessage)

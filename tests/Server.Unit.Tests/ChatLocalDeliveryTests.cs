@@ -39,4 +39,22 @@ public class ChatLocalDeliveryTests
         Assert.Equal(user.ID, device.Got[0].FromConnection);
         Assert.Empty(user.Got);
     }
+
+    [Fact]
+    public void TheReceivedNoticeOfAParticipantMarksTheSentMessageDelivered()
+    {
+        string s = Guid.NewGuid().ToString("N")[..6];
+        var alice = new OzFriend("alice" + s + "@localhost", "", OzFeatureMyComputer.StationID);
+        var bob = new OzFriend("bob" + s + "@localhost", "", OzFeatureMyComputer.StationID);
+        OzConversation conv = OzConversationManagerLocal.Instance.FindOrCreateConversation(alice, bob);
+        OzMessage msg = OzConversationMessageCreator.CreateOzMessage(conv, alice);
+        msg.Text = "hi";
+        conv.Messages.Add(msg);
+
+        var notice = new OzPDU_U2U_ChatMessage_Received { ConversationID = conv.ID, MessageID = msg.ID, ToConnection = bob.ConnectionID, ReceivedByConnection = bob.ConnectionID };
+        notice.SetReceivedDate(DateTime.Now);
+        new OzChatAccount { Name = "alice" + s, Domain = "localhost" }.processFromUser_ChatMessage_Received(notice);
+
+        Assert.Equal(OzMessageDeliveryStatus.Delivered, conv.Messages[msg.ID].DeliveryStatus);
+    }
 }
