@@ -115,6 +115,9 @@ namespace Ozeki
             }
             if (Account == null)
             {
+                // A connection of the localhost domain: its conversation host sets the account up
+                // and starts this power again.
+                started = false;
                 return;
             }
             setupLocalStationAvailability();

@@ -66,7 +66,10 @@ namespace Ozeki
             // The account power makes none for a connection of the local domain: the conversation
             // host sets it up under the connection's ID.
             if (PowerHost.GetPower<OzPowerAccount>().Account == null)
+            {
                 PowerHost.GetPower<OzPowerAccount>().SetupAccount(C.ID);
+                PowerHost.GetPower<OzPowerAccount>().StartIfFeatureP2PStarted();
+            }
             var account = PowerHost.GetPower<OzPowerAccount>().Account;
             if (account != null)
                 account.IsConversationHost = true;

@@ -34,6 +34,9 @@ public class ControlPanelUsersTests
         Assert.Contains(">" + name + "<", await (await _server.GetAsync(UsersPage, admin)).Content.ReadAsStringAsync());
         using HttpClient user = await LoggedIn(name, "secret123");
         Assert.Contains("<title>Desktop</title>", await (await _server.GetAsync("", user)).Content.ReadAsStringAsync());
+        // Its chat account is available, so the notices of its chats reach it.
+        string available = await (await _server.GetAsync("?a=available&chatuser=" + name + "@localhost", user)).Content.ReadAsStringAsync();
+        Assert.Matches(@"<body>\s*Connected\s*</body>", available);
     }
 
     [Fact]
