@@ -588,6 +588,10 @@ namespace Ozeki
         public void RefreshClass()
         {
             Refresh();
+            // A component the browsers got inside a script (a chat balloon's delivery mark) has
+            // no version a browser saw, so no update of it is sent: a script sets its classes.
+            if (_sentVersions.IsEmpty)
+                ExecuteInAllBrowsers("var e = document.getElementById('" + ID + "'); if (e) e.className = '" + Class + "';");
         }
 
         /// <summary>
