@@ -189,6 +189,8 @@ namespace Ozeki
         {
             OzEntityDescription<OzC_Sensor>.Get.TypeSelector = typeof(OzTypeSelector_C_Sensor);
             OzTypeSelector_Reg<OzC>.RegisterType(typeof(OzC_Sensor));
+            OzEntityDescription<OzC_SensorBrowser>.Get.TypeSelector = typeof(OzTypeSelector_Reg<OzC_SensorBrowser>);
+            OzTypeSelector_Reg<OzC>.RegisterType(typeof(OzC_SensorBrowser));
         }
 
         void registerContentTypes()

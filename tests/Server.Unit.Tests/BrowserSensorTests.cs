@@ -1,3 +1,4 @@
+using System.Reflection;
 using Ozeki;
 using Xunit;
 
@@ -25,5 +26,20 @@ public class BrowserSensorTests
         AppConnectionTests.WaitFor(() => phone.Got.Count > 0);
         Assert.Equal("azimuth:30;pitch:10;roll:20", phone.Got[0].Text);
         Assert.Equal("30.000000°", sensor.Azimuth);
+    }
+
+    /// <summary>
+    /// Control Panel > Create new Connection offers "Browser sensor", under which the orientation
+    /// sensor is chosen.
+    /// </summary>
+    [Fact]
+    public void OrientationSensorIsOfferedAmongNewConnectionsUnderBrowserSensor()
+    {
+        foreach (OzFeature feature in new OzFeature[] { OzFeatureCommunication.Instance, OzFeatureBrowserOrientation.Instance })
+            typeof(OzFeature).GetMethod("DoRegisterTypes", BindingFlags.NonPublic | BindingFlags.Instance)!.Invoke(feature, null);
+
+        Assert.Contains(typeof(OzC_SensorBrowser), new OzTypeSelector_C().RegisteredTypeList);
+        var browserSensors = (OzTypeSelector)Activator.CreateInstance(OzEntityDescription.Create(typeof(OzC_SensorBrowser)).TypeSelector)!;
+        Assert.Contains(typeof(OzC_OrientationSensor_Web), browserSensors.RegisteredTypeList);
     }
 }
