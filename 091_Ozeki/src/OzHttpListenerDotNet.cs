@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Net;
 using System.Threading;
 using System.Threading.Tasks;
@@ -96,8 +97,9 @@ namespace Ozeki
             try
             {
                 // Up to 20 loops run side by side, each waiting for one request at a time, so as
-                // many as 20 contexts can be in flight at once.
-                Parallel.For(0, 20, x =>
+                // many as 20 contexts can be in flight at once. Each loop has its own thread: they
+                // block for good, so on thread-pool threads they starved the pool after start.
+                Task.WaitAll(Enumerable.Range(0, 20).Select(x => Task.Factory.StartNew(() =>
                     {
                         while (true)
                         {
@@ -118,7 +120,7 @@ namespace Ozeki
                                 break;
                             }
                         }
-                    }
+                    }, TaskCreationOptions.LongRunning)).ToArray()
                 );
             }
             catch

@@ -1,3 +1,5 @@
+using System.Net;
+using System.Net.Sockets;
 using System.Text.Json;
 using Ozeki;
 using Xunit;
@@ -24,5 +26,32 @@ public class WebGuiReplyTests
         Assert.Equal("<div id=\"gpc1\">new</div>", items[2]["data"]);
         Assert.Equal("color: red;", items[1]["data"]);
         Assert.Equal("window.location.href=\"/?a=Home\";", items[3]["data"]);
+    }
+
+    // The web server's listener waits for requests on threads of its own: its 20 waiting loops
+    // held thread-pool threads for good, so after a start timers and callbacks on the pool (the
+    // media timer's 20 ms tick of a call's audio) waited until the pool had grown past them.
+    [Fact]
+    public async Task TheListenerAnswersWithoutHoldingThreadPoolThreads()
+    {
+        var probe = new TcpListener(IPAddress.Loopback, 0);
+        probe.Start();
+        int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+        probe.Stop();
+        ThreadPool.GetAvailableThreads(out int freeBefore, out _);
+        var listener = new OzHttpListenerDotNet();
+        listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
+        listener.OnContextAvailable += (s, e) => e.Context.Response.Close(new byte[] { 79, 75 }, false);
+        listener.Start();
+        listener.BeginGettingContext();
+        try
+        {
+            await Task.Delay(2000);
+            ThreadPool.GetAvailableThreads(out int freeAfter, out _);
+            Assert.True(freeBefore - freeAfter < 3, (freeBefore - freeAfter) + " pool threads held");
+            using var http = new HttpClient();
+            Assert.Equal("OK", await http.GetStringAsync("http://127.0.0.1:" + port + "/"));
+        }
+        finally { listener.Stop(); }
     }
 }
