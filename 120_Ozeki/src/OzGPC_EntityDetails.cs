@@ -875,11 +875,15 @@ namespace Ozeki
                 if (tp == null)
                     continue;
 
-                // A tab whose button visibility names an audience is left out for other users.
+                // A button visibility that names an audience shows the quick button to that
+                // audience alone; the tab page (TabVisible) stays for everybody else too.
                 if (!tp.ButtonVisible.Admits(r?.Session?.UserID))
-                    continue;
-
-                AddTab(tp);
+                {
+                    RightPanel.Content = DefaultTabControl;
+                    createTabPage(tp, out _);
+                }
+                else
+                    AddTab(tp);
                 added = true;
             }
             return added;

@@ -17,4 +17,16 @@ public class VisibilityAccessTests
         Assert.True(forUsers.CanView("alice@localhost"));
         Assert.True(forGuests.CanView(null));
     }
+
+    [Fact]
+    public void APlainUserKeepsTheChatTabOfAnotherUsersDetailsPage()
+    {
+        var bob = new AppConnectionTests.Phone { Name = "bob" + Guid.NewGuid().ToString("N")[..6] };
+        bob.PowerHost.CreatePower<OzPowerChat_Window>();
+        var r = new OzHttpRequestParams(null, null, new OzHttpSession("alicetab") { UserID = "alice@localhost" }, new Dictionary<string, string>(), new OzHttpResp(), null);
+
+        // The Chat tab's visibility is its quick button's: administrators only.
+        var tabs = Assert.IsType<OzGPC_TabControl>(new OzGPC_EntityDetails(r, bob).RightPanel.Content);
+        Assert.Contains(Enumerable.Range(0, tabs.TabItems.Count), i => tabs.GetTabContent(i) is OzGPC_SessionContainer<OzGPC_ChatForC>);
+    }
 }
