@@ -246,6 +246,17 @@ namespace Ozeki
         }
 
 
+        /// <summary>
+        /// On a details page's tab the page is rendered as a part, which Index is not called for.
+        /// </summary>
+        public override void IndexB(OzHttpRequestParams r)
+        {
+            if (Account == null)
+                Account = OzChatAccountManager.Instance.FindChatAccount(r.Session.UserID);
+            if (Account != null)
+                lock (Account) { createContent(); updateCss(r); }
+        }
+
         #endregion
 
 

@@ -29,4 +29,18 @@ public class VisibilityAccessTests
         var tabs = Assert.IsType<OzGPC_TabControl>(new OzGPC_EntityDetails(r, bob).RightPanel.Content);
         Assert.Contains(Enumerable.Range(0, tabs.TabItems.Count), i => tabs.GetTabContent(i) is OzGPC_SessionContainer<OzGPC_ChatForC>);
     }
+
+    [Fact]
+    public void AUsersOwnChatTabShowsItsConversationList()
+    {
+        var bob = new AppConnectionTests.Phone { Name = "bob" + Guid.NewGuid().ToString("N")[..6] };
+        bob.PowerHost.CreatePower<OzPowerChat_Window>();
+        OzChatAccountManager.Instance.FindOrCreateChatAccount(bob.ID, null);
+        var r = new OzHttpRequestParams(null, null, new OzHttpSession("bobtab") { UserID = bob.ID }, new Dictionary<string, string>(), new OzHttpResp(), null);
+        var tabs = Assert.IsType<OzGPC_TabControl>(new OzGPC_EntityDetails(r, bob).RightPanel.Content);
+        var chat = Enumerable.Range(0, tabs.TabItems.Count).Select(i => tabs.GetTabContent(i)).OfType<OzGPC_ChatForDesktop>().Single();
+
+        string html = chat.EvaluteToString(r);
+        Assert.True(html.Contains("ChatForDesktopFriends"), html);
+    }
 }
