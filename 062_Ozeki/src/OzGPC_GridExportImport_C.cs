@@ -43,7 +43,7 @@ namespace Ozeki
                 case OzExportImportTypes.JSON:
                     return new OzExportImport_C_JSON();
                 default:
-                    return null;
+                    return base.GetExportProvider(value);
             }
         }
     }

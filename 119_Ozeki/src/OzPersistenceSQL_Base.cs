@@ -91,7 +91,7 @@ namespace Ozeki
 
         private static object getValue(OzManagedItem managedItem, OzSQLColumnInfo sqlColumnInfo)
         {
-            if (managedItem.GetType() == sqlColumnInfo.ownerType)
+            if (sqlColumnInfo.ownerType.IsAssignableFrom(managedItem.GetType()))
                 return sqlColumnInfo.PropertyInfo.GetValue(managedItem, null);
             if (!(managedItem is IOzPowerHost powerHostingThing))
                 return null;

@@ -284,6 +284,35 @@ public class DatabaseTests
         }
     }
 
+    class CameraListExport : OzGPC_GridExportImport_C
+    {
+        public CameraListExport() : base(new List<OzExportImportTypes> { OzExportImportTypes.CSV, OzExportImportTypes.SQL }, null, null, typeof(OzC_CameraDevice)) { }
+        public OzExportImport<OzC> Provider(OzExportImportTypes format) => GetExportProvider(format);
+    }
+
+    [Fact]
+    public void CameraListExportsItsCamerasAsCsvAndSql()
+    {
+        OzFeatureSQLExport.Instance.Initialize();
+        var control = new CameraListExport();
+        Assert.NotNull(control.Provider(OzExportImportTypes.CSV));
+        var export = control.Provider(OzExportImportTypes.SQL);
+        string path = Path.Combine(Path.GetTempPath(), "oz-camexport-" + Guid.NewGuid().ToString("N") + ".sql");
+        string written = null;
+        export.OnExportProgress += (_, e) => { if (e.Progress == 100) written = e.Path ?? ""; };
+        export.Export(new OzC[] { new OzC_CameraDevice { Name = "cam1" } }, path);
+        WaitFor(() => written != null);
+        try
+        {
+            Assert.Equal(path, written);
+            Assert.Contains("INSERT INTO OzManagedItemWithVisibleName (name) VALUES ('cam1');", File.ReadAllLines(path));
+        }
+        finally
+        {
+            File.Delete(path);
+        }
+    }
+
     [Fact]
     public void BtreeDatabaseStoreKeepsItemsOnDiskAcrossARestart()
     {
