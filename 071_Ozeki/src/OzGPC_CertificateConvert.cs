@@ -156,6 +156,7 @@ namespace Ozeki
             href = '/' + href;
 
             _lblDownload.Href = href;
+            OzHttpRequestFilterStaticContent.RegisterContent(href, resultPath, this);
             _lblDownload.Visibility = OzVisibility.Visible;
             _lblDownload.Refresh();
         }

@@ -54,6 +54,7 @@ namespace Ozeki
                 RelativePath = Uri.UnescapeDataString(dataDir.MakeRelativeUri(path).ToString());
 
                 Player.Path = "/" + RelativePath;
+                OzHttpRequestFilterStaticContent.RegisterContent("/" + RelativePath, _absolutePath, this);
                 Player.Refresh();
 
                 FileNameBox.Value = Path.GetFileName(_absolutePath);

@@ -61,4 +61,27 @@ public class ExportDownloadTests
             File.Delete(file);
         }
     }
+
+    [Fact]
+    public async Task AnAudioPlayersFileIsSentToALoggedInUser()
+    {
+        string dir = Path.Combine(ZenbeNex.DataDir, "Uploads");
+        Directory.CreateDirectory(dir);
+        string file = Path.Combine(dir, "voice" + Guid.NewGuid().ToString("N") + ".mp3");
+        File.WriteAllText(file, "ID3");
+        var session = new OzHttpSession { UserID = "admin" };
+        OzHttpSessionManager.Instance.Add(session);
+        try
+        {
+            var player = new OzGPC_AudioFileInput(file);
+            var response = await Get("/" + player.RelativePath, session.ID);
+            Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+            Assert.Equal("ID3", await response.Content.ReadAsStringAsync());
+        }
+        finally
+        {
+            OzHttpSessionManager.Instance.Remove(session);
+            File.Delete(file);
+        }
+    }
 }
