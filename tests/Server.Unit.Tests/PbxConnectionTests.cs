@@ -177,6 +177,9 @@ public class PbxConnectionTests
             string next;
             do next = Receive(phone, invite); while (next.StartsWith("ACK"));
             Assert.StartsWith("BYE sip:1777@127.0.0.1:" + phonePort, next);
+            // The BYE goes out before the call's Completed reaches the connection: disconnecting
+            // before then clears the call under its state handler.
+            WaitFor(() => typeof(OzC_VoIPCall).GetField("Call", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(voip) == null);
         }
         finally
         {
