@@ -573,10 +573,12 @@ namespace Ozeki
         }
 
         /// <summary>
-        /// Marks the component changed: every browser showing it gets it again at its next poll.
+        /// Marks the component changed: every browser showing it gets it again at its next poll,
+        /// with its style as its CSS rules are now.
         /// </summary>
         public virtual void Refresh()
         {
+            CSSUpdate();
             Interlocked.Increment(ref _version);
             if (SocketLinkEnabled && !IsDisposed)
                 Socket.Refresh();

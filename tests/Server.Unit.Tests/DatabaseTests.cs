@@ -313,6 +313,31 @@ public class DatabaseTests
         }
     }
 
+    // The camera list's Export writes the file, then shows its download link at the browser's
+    // next poll (the link is hidden until a file is written).
+    [Fact]
+    public void CameraListExportShowsTheDownloadLinkAtTheNextPoll()
+    {
+        NewConnectionManager();
+        OzConnectionManager.Instance.Add(new OzC_CameraDevice { Name = "cam1" });
+        var grid = ((OzGPC_ItemManagerView<OzC>)new Page_CameraRecorder_Cameras().Content).Grid;
+        var control = (OzGPC_GridExportImport<OzC>)grid.Model.ExportImport;
+        OzGPC part(string name) => (OzGPC)typeof(OzGPC_GridExportImport<OzC>).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(control);
+        var session = new OzHttpSession("exporttab") { UserID = "admin" };
+        OzHttpRequestParams request(Dictionary<string, string> values, string id) => new OzHttpRequestParams(null, null, session, values, new OzHttpResp(), id);
+        control.EvaluteToString(request(new Dictionary<string, string>(), null));
+        var link = (OzGPC_Hyperlink)part("_link");
+        Assert.True(control.IndexAjax_UpdateRequestedByID(request(new Dictionary<string, string> { ["ca"] = "OnClick" }, part("_exportBtn").ID)));
+        string file = Path.Combine(ZenbeNex.DataDir, link.Href.TrimStart('/'));
+        WaitFor(() => part("_exportBtn").Enabled == true);
+        Assert.Contains("cam1", File.ReadAllText(file));
+        var poll = request(new Dictionary<string, string>(), null);
+        control.IndexAjax_UpdateIfNecessary(poll);
+        File.Delete(file);
+        var update = System.Text.Json.JsonSerializer.Deserialize<List<Dictionary<string, string>>>(poll.Response.ToJson()).Single(x => x["id"] == link.ID);
+        Assert.DoesNotContain("display", update["data"]);
+    }
+
     [Fact]
     public void BtreeDatabaseStoreKeepsItemsOnDiskAcrossARestart()
     {
