@@ -210,6 +210,12 @@ function CallOnTextBlur(el) { clientAction(el.id, 'ca=OnBlur&Text=' + encodeURIC
 function ChatSendClick(event, id) { var t = document.getElementById(id); if (!t || !t.value.trim()) return; clientAction(id, 'ca=OnBlur&Text=' + encodeURIComponent(t.value)); t.value = ''; }
 function ChatTextFieldEnter(event, el) { if (event.key == 'Enter' && !event.shiftKey) { event.preventDefault(); ChatSendClick(event, el.id); } }
 function ChatTextFieldOnLoad(id) { }
+// Its balloon list (OzGPC_BalloonList) pushes each new message: a new balloon goes to the end of
+// the list, a message of the same sender within the minute to the end of the last balloon; a
+// balloon of the other side reports that it was viewed.
+function AppendToConversation(id, html) { insertIntoList(id, html, 'end'); }
+function AppendToChatBalloon(id, html) { insertIntoList(id, html, 'end'); }
+function MessageViewed(id) { clientAction(id, 'ca=MessageViewed'); }
 // A switch button (e.g. a serial port's Connected switch) reports its new state.
 function OnSwitchChange(el, id) { clientAction(id, 'ca=OnChange&checked=' + el.checked); }
 
