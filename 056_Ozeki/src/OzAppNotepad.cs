@@ -125,9 +125,9 @@ namespace Ozeki
         {
             OzGSN home = new OzGSN("Home");
             home.Prefix = AppName;
-            home.AddChild("File", OzVisibility.Hidden, "").AddChild(new OzGSN(), OzVisibility.Visible);
-            home.AddChild(MenuName_Format, OzVisibility.Hidden, "").AddChild(new OzGSN(), OzVisibility.Visible);
-            home.AddChild("Help", OzVisibility.Hidden, "").AddChildTypeWithInitParam("About", typeof(Page_About), new[] { OzAppLabeling_Notepad.Instance }, OzVisibility.Hidden, "OzekiLogo_top_menu.svg");
+            home.AddChild("File", OzVisibility.Visible, "").AddChild(new OzGSN(), OzVisibility.Visible);
+            home.AddChild(MenuName_Format, OzVisibility.Visible, "").AddChild(new OzGSN(), OzVisibility.Visible);
+            home.AddChild("Help", OzVisibility.Visible, "").AddChildTypeWithInitParam("About", typeof(Page_About), new[] { OzAppLabeling_Notepad.Instance }, OzVisibility.Hidden, "OzekiLogo_top_menu.svg");
 
             return home;
         }

@@ -101,7 +101,9 @@ public class FileManagerNotepadTests : IDisposable
         Assert.Contains(">original</textarea>", html);
 
         await Ajax(browser, page, home + "Editor", "OnCodeDownload", new() { ["Text"] = "edited\nline 2" });
-        string reply = await Ajax(browser, page, home, "OnClick", new() { ["dialog"] = "Save" });
+        // The File menu's Save, as its item's onclick sends it.
+        string save = Regex.Match(html, "clientAction\\('(gpc\\d+)', 'dialog=Save'\\)").Groups[1].Value;
+        string reply = await Ajax(browser, page, save, "OnClick", new() { ["dialog"] = "Save" });
 
         Assert.Contains("Successfully saved!", reply);
         Assert.Equal(Encoding.UTF8.GetBytes("edited\nline 2"), File.ReadAllBytes(file));
