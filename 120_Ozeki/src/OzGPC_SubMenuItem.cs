@@ -354,6 +354,12 @@ namespace Ozeki
                 addSeparatorItem(sender);
                 return;
             }
+            // A node without a name only makes its parent a submenu, which the application fills
+            // (Notepad's File and Format); it is no entry of its own.
+            if (child.Name.Length == 0)
+            {
+                return;
+            }
 
             // The root prefix is removed so top-level items sit at the menu root: "Home/Tools/X"
             // gives "Tools/X".

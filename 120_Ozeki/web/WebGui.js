@@ -179,8 +179,11 @@ function runScripts(node) {
 
 // Reports an event of component id to the server, e.g. clientAction('gpc5', 'ca=OnClick'), with
 // the page's input fields; the reply is applied at once. A click on a submit button submits.
+// Params without a "ca" (Notepad's menu: 'dialog=Save', a message box: 'result=ok') are an action
+// too: an empty "ca" goes with them, as a request without one only asks for the element again.
 function clientAction(id, params) {
     var el = document.getElementById(id);
+    if (!/(^|&)ca=/.test(params || '')) params = 'ca=&' + (params || '');
     return OzGui.send(id, params, el && el.type == 'submit' ? 'submit' : true);
 }
 
