@@ -202,7 +202,15 @@ namespace Ozeki
                 return;
             string classes = Class;
             Model.Class = string.IsNullOrEmpty(classes) ? null : "class=\"" + classes + "\"";
+            // A class script of RefreshClass not yet sent sets the classes the component has now,
+            // not those it had then (a file grid row refreshes its classes while it is built).
+            lock (_executes)
+                for (int i = 0; i < _executes.Count; i++)
+                    if (_executes[i].Key.StartsWith(classScript))
+                        _executes[i] = new KeyValuePair<string, HashSet<string>>(classScript + classes + "';", _executes[i].Value);
         }
+
+        private string classScript => "var e = document.getElementById('" + ID + "'); if (e) e.className = '";
 
         private bool? _enabled = true;
 
@@ -591,7 +599,7 @@ namespace Ozeki
             // A component the browsers got inside a script (a chat balloon's delivery mark) has
             // no version a browser saw, so no update of it is sent: a script sets its classes.
             if (_sentVersions.IsEmpty)
-                ExecuteInAllBrowsers("var e = document.getElementById('" + ID + "'); if (e) e.className = '" + Class + "';");
+                ExecuteInAllBrowsers(classScript + Class + "';");
         }
 
         /// <summary>

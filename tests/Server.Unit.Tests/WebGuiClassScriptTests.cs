@@ -1,0 +1,26 @@
+using Ozeki;
+using Xunit;
+
+namespace Server.Unit.Tests;
+
+/// <summary>
+/// The class script RefreshClass queues for a component no browser has seen (a file grid row
+/// refreshes its classes from its base constructor, before its own classes are added) sets the
+/// classes the component has when the script goes out.
+/// </summary>
+public class WebGuiClassScriptTests
+{
+    [Fact]
+    public void AQueuedClassScriptSetsTheClassesTheComponentHasWhenSent()
+    {
+        var row = new OzGPC_Label("a.txt");
+        row.Class = "GridTRHover";
+        row.RefreshClass();
+        row.Class = "OzFileRowContextMenu OzContextFile";
+
+        var r = new OzHttpRequestParams(null, row, new OzHttpSession("classscript"), new Dictionary<string, string> { ["browsertabid"] = "T1" }, new OzHttpResp(), null);
+        row.IndexAjax_UpdateIfNecessary(r);
+
+        Assert.Contains(r.Response.GetAjaxUpdateItems(), x => x.Data == "var e = document.getElementById('" + row.ID + "'); if (e) e.className = 'OzFileRowContextMenu OzContextFile';");
+    }
+}
