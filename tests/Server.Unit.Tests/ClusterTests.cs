@@ -81,15 +81,19 @@ public class ClusterTests
             OzClusterKeepAliveManager.Instance.SendKeepAlives();
             OzClusterManager.Instance.Start(OzClusterStartMode.Manual);
             Wait(() => OzClusterManager.Instance.IsStarted, 10);
+            // The master sends a change to the nodes online when its next sync runs (a change
+            // made before the other node is online goes to nobody).
+            Wait(() => nodes.Other.State == OzComputerState.Online, 10);
 
             string file = Path.Combine(dir, "a.txt");
             File.WriteAllText(file, "changed on the master");
 
             Request sent;
+            var until = DateTime.Now.AddSeconds(60);
             do
             {
                 Assert.True(peer.Requests.TryTake(out sent, TimeSpan.FromSeconds(20)), "no file reached the other node");
-            } while (!sent.Query.Contains("action=file"));
+            } while (!sent.Query.Contains("action=file") && DateTime.Now < until);
             Assert.Contains("path=" + Uri.EscapeDataString(file), sent.Query);
             Assert.Contains("changed on the master", sent.Body);
         }
