@@ -142,7 +142,6 @@ namespace Ozeki
         /// </summary>
         public string RefreshStyle()
         {
-            CSSUpdate();
             Refresh();
             return CSS?.ToString() ?? "";
         }
@@ -205,9 +204,14 @@ namespace Ozeki
             // A class script of RefreshClass not yet sent sets the classes the component has now,
             // not those it had then (a file grid row refreshes its classes while it is built).
             lock (_executes)
+            {
+                if (_executes.Count == 0)
+                    return;
+                string script = classScript;
                 for (int i = 0; i < _executes.Count; i++)
-                    if (_executes[i].Key.StartsWith(classScript))
-                        _executes[i] = new KeyValuePair<string, HashSet<string>>(classScript + classes + "';", _executes[i].Value);
+                    if (_executes[i].Key.StartsWith(script, StringComparison.Ordinal))
+                        _executes[i] = new KeyValuePair<string, HashSet<string>>(script + classes + "';", _executes[i].Value);
+            }
         }
 
         private string classScript => "var e = document.getElementById('" + ID + "'); if (e) e.className = '";

@@ -877,13 +877,7 @@ namespace Ozeki
 
                 // A button visibility that names an audience shows the quick button to that
                 // audience alone; the tab page (TabVisible) stays for everybody else too.
-                if (!tp.ButtonVisible.Admits(r?.Session?.UserID))
-                {
-                    RightPanel.Content = DefaultTabControl;
-                    createTabPage(tp, out _);
-                }
-                else
-                    AddTab(tp);
+                AddTab(tp, tp.ButtonVisible.Admits(r?.Session?.UserID));
                 added = true;
             }
             return added;
@@ -891,10 +885,10 @@ namespace Ozeki
 
         /// <summary>
         /// Adds the tab page to the default tab control, which is shown
-        /// in the right panel, and creates its quick button.
+        /// in the right panel, and creates its quick button (unless withButton is false).
         /// </summary>
         /// <param name="tabPage"></param>
-        protected OzGPC_Button AddTab(OzProvidedTabPage tabPage)
+        protected OzGPC_Button AddTab(OzProvidedTabPage tabPage, bool withButton = true)
         {
             // Adding any tab puts the default tab control into the right panel, replacing what was
             // shown there.
@@ -902,7 +896,7 @@ namespace Ozeki
 
             int tabIndex;
             createTabPage(tabPage, out tabIndex);
-            return createTabButton(tabPage, tabIndex);
+            return withButton ? createTabButton(tabPage, tabIndex) : null;
         }
 
         private void createTabPage(OzProvidedTabPage tabPage, out int tabIndex)
