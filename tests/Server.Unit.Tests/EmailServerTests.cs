@@ -33,7 +33,7 @@ public class EmailServerTests
         OzAuthenticationProviderNetworkUser.InstallIfNotInstalled();
     }
 
-    static int FreePort()
+    internal static int FreePort()
     {
         var tcp = new TcpListener(IPAddress.Loopback, 0);
         tcp.Start();

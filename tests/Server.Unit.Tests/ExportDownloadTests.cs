@@ -1,5 +1,4 @@
 using System.Net;
-using System.Net.Sockets;
 using Ozeki;
 using Xunit;
 
@@ -12,18 +11,9 @@ namespace Server.Unit.Tests;
 /// </summary>
 public class ExportDownloadTests
 {
-    static int FreePort()
-    {
-        var tcp = new TcpListener(IPAddress.Loopback, 0);
-        tcp.Start();
-        int port = ((IPEndPoint)tcp.LocalEndpoint).Port;
-        tcp.Stop();
-        return port;
-    }
-
     static async Task<HttpResponseMessage> Get(string href, string sessionId)
     {
-        int port = FreePort();
+        int port = EmailServerTests.FreePort();
         using var web = new HttpListener();
         web.Prefixes.Add($"http://127.0.0.1:{port}/");
         web.Start();

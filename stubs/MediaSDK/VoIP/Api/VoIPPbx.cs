@@ -777,9 +777,7 @@ namespace Ozeki.VoIP
             var local = _dialog.Invite.TransportInfo.LocalEndPoint;
             string address = local == null || local.Address.Equals(IPAddress.Any) ? _dialog.Invite.TransportInfo.RemoteEndPoint.Address.ToString() : local.Address.ToString();
             _rtp = new RTPAudioChannel(_rtpPort, _maxRtpPort, RemoteSDP, data => { if (AudioReceived != null) AudioReceived(this, data); });
-            var answer = SDPMessage.CreateAudio(address, _rtp.Port);
-            answer.Media[0].PayloadTypes.RemoveAll(pt => pt != 101 && pt != _rtp.PayloadType);
-            _dialog.Answer(answer);
+            _dialog.Answer(_rtp.Answer(address));
             SetState(CallState.Answered);
             SetState(CallState.InCall);
         }

@@ -463,11 +463,9 @@ namespace Ozeki.VoIP
             if (!_incoming || _state != CallState.Ringing) return;
             var local = _phone.LocalAddressFor(_server);
             _rtp = new RTPAudioChannel(_phone.Port + 2, _phone.MaxPort, string.IsNullOrEmpty(_invite.Body) ? null : SDPMessage.Parse(_invite.Body), data => { if (AudioReceived != null) AudioReceived(this, data); });
-            var answer = SDPMessage.CreateAudio(local.ToString(), _rtp.Port);
-            answer.Media[0].PayloadTypes.RemoveAll(pt => pt != 101 && pt != _rtp.PayloadType);
             var ok = Reply(200, "OK");
             ok.AddHeader("Content-Type", "application/sdp");
-            ok.SDP = answer;
+            ok.SDP = _rtp.Answer(local.ToString());
             _phone.Send(ok, _server);
             SetState(CallState.Answered);
             SetState(CallState.InCall);

@@ -41,6 +41,14 @@ namespace Ozeki.VoIP
         public int Port { get; private set; }
         public int PayloadType { get; private set; }
 
+        /// <summary>The SDP answer of the channel at address: its port, its G.711 type and telephone-events (101).</summary>
+        public SDPMessage Answer(string address)
+        {
+            var answer = SDPMessage.CreateAudio(address, Port);
+            answer.Media[0].PayloadTypes.RemoveAll(pt => pt != 101 && pt != PayloadType);
+            return answer;
+        }
+
         static ICodec CodecFor(int payloadType)
         {
             return payloadType == 0 ? new CodecG711uLaw() : payloadType == 8 ? new CodecG711ALaw() : (ICodec)null;
