@@ -18,6 +18,8 @@ namespace Ozeki
             // detached first, so it cannot raise events for this connection any more.
             cleanupPrevProtocolInstance();
 
+            // The stack's config name names the folder of this connection's devices, as on RS485.
+            ConfigOfCModbusConnTCP.ProtocolStackConfig.Name = Name;
             Protocol = new OzProtocolStackModbusTCP(ConfigOfCModbusConnTCP.ProtocolStackConfig);
             // Name and LogSource are copied before Connect so the stack logs under this
             // connection's identity.

@@ -9,8 +9,9 @@ namespace Server.Unit.Tests;
 /// right, an ASCII frame (":" hex, LRC, CRLF) goes up as its bytes when the LRC is right; a frame
 /// with a wrong check is dropped; a Modbus TCP connection connects to its gateway; a relay device
 /// on it sends its on and off commands when told "on" and "off"; a temperature sensor told
-/// "readtemp" reads its input register in a Modbus TCP frame and answers with the reply frame; the
-/// connection's details page offers the Devices tab where its devices are added.
+/// "readtemp" reads its input register in a Modbus TCP frame and answers with the reply frame; each
+/// Modbus TCP connection keeps its own devices; the connection's details page offers the Devices
+/// tab where its devices are added.
 /// </summary>
 public class ModbusRulesTests
 {
@@ -163,6 +164,32 @@ public class ModbusRulesTests
             ((OzProtocolStack_Modbus)modbus.Protocol)?.DeviceManager.RemoveConnection(sensor);
             modbus.Disconnect();
             gateway.Stop();
+        }
+    }
+
+    // A reply frame goes to the device with its slave address among the connection's devices, so
+    // a device added on one Modbus TCP connection must not turn up on another.
+    [Fact]
+    public void EachModbusTcpConnectionKeepsItsOwnDevices()
+    {
+        var lines = new[] { "modbusone", "modbustwo" }.Select(n => new OzC_ModbusConn_TCP { Name = n }).ToArray();
+        var relay = new OzDeviceModbus_Relay { Name = "relay" + Random.Shared.Next(100000) };
+        OzDeviceManager Devices(OzC_ModbusConn_TCP modbus)
+        {
+            modbus.ConfigOfCModbusConnTCP.ProtocolStackConfig.TCPClientConfig.RemoteHost = "127.0.0.1";
+            modbus.Start();
+            modbus.Connect();
+            return ((OzProtocolStack_Modbus)modbus.Protocol).DeviceManager;
+        }
+        try
+        {
+            Devices(lines[0]).AddConnection(relay);
+            Assert.DoesNotContain(relay.ID, Devices(lines[1]).GetDevices().Select(d => d.ID));
+        }
+        finally
+        {
+            ((OzProtocolStack_Modbus)lines[0].Protocol)?.DeviceManager.RemoveConnection(relay);
+            foreach (var modbus in lines) modbus.Disconnect();
         }
     }
 
