@@ -204,7 +204,7 @@ namespace Ozeki
 
         private OzFM GetOzFM(OzFileWatcherEventArgs args)
         {
-            string directoryPath = args.FullPath;
+            string directoryPath = Path.GetDirectoryName(args.FullPath);
             return GetOzFM(directoryPath);
         }
 

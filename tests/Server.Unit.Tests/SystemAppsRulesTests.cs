@@ -44,4 +44,33 @@ public class SystemAppsRulesTests
         Assert.Equal("Type name,Type,Count", lines[0]);
         Assert.Contains(lines, l => l.StartsWith("Scheduled jobs,Ozeki.OzHeartBeatEntry,"));
     }
+
+    // The File Manager's grid shows a folder's items; a file renamed on disk is renamed in the
+    // drive's tree by its watcher, and the folder tells its grid of the update.
+    [Fact]
+    public void AFileRenamedOnDiskIsRenamedInItsFoldersList()
+    {
+        string root = Directory.CreateTempSubdirectory("fm-drive-").FullName;
+        Directory.CreateDirectory(Path.Combine(root, "fm"));
+        File.WriteAllText(Path.Combine(root, "fm", "a.txt"), "a");
+        var drive = new OzFM_Drive(null) { Name = root, AbsolutePath = root };
+        drive.FM_Refresh();
+        OzFM folder = drive.Single(x => x.Name == "fm");
+        var updated = new System.Collections.Concurrent.ConcurrentQueue<string>();
+        folder.OnItemUpdated += (s, e) => updated.Enqueue(e.Item.Name);
+        drive.CreateFileSystemWatcher();
+        try
+        {
+            File.Move(Path.Combine(root, "fm", "a.txt"), Path.Combine(root, "fm", "b.txt"));
+            for (int i = 0; i < 100 && updated.IsEmpty; i++)
+                Thread.Sleep(100);
+            Assert.Equal(new[] { "b.txt" }, updated);
+            Assert.Equal(new[] { "b.txt" }, folder.Select(x => x.Name));
+        }
+        finally
+        {
+            drive.DisposeFileSystemWatcher();
+            Directory.Delete(root, true);
+        }
+    }
 }
