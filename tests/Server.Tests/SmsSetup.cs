@@ -63,7 +63,7 @@ public static class SmsSetup
 
         // What an administrator sets up on the routing page: each user's messages go out through
         // its connection, and what the loopback returns goes to its user.
-        foreach (OzRoutingRule r in new[]
+        OzRoutingRule[] routes = new[]
         {
             new OzRoutingRule("out_" + TesterUser, testerUser, tester, OzRoutingAction.Move, false, false),
             new OzRoutingRule("out_" + LoopbackUser, loopbackUser, loopback, OzRoutingAction.Move, false, false),
@@ -73,10 +73,16 @@ public static class SmsSetup
             new OzRoutingRule("in_" + ProviderUser, galrotro, providerUser, OzRoutingAction.Move, false, false),
             new OzRoutingRule("out_" + OzxSender, ozxSender, ozxClient, OzRoutingAction.Move, false, false),
             new OzRoutingRule("out_smstest_ozx", ozxUser, tester, OzRoutingAction.Move, false, false),
-        })
+        };
+        foreach (OzRoutingRule r in routes)
             Save(Path.Combine("Communication", "Routing", "Route__" + CyneTraStrings.ToFileName(r.ID)), r);
 
+        // The routing table loads in the order kept in Order_Route_, the routes it does not name
+        // last. A used data folder keeps the inbound route (any SMS connection to the user) of each
+        // user added before, at the top; so the seeded routes are named first.
         string routing = Path.Combine(ZenbeNex.DataDir, "Communication", "Routing");
+        string order = Path.Combine(routing, "Order_Route_");
+        File.WriteAllLines(order, routes.Select(r => r.ID).Concat(File.Exists(order) ? File.ReadAllLines(order) : new string[0]).ToList());
         foreach (string file in Directory.GetFiles(routing).Where(f => File.ReadAllText(f).Contains("&lt;Name&gt;out_sms&lt;/Name&gt;")))
         {
             PutAside[file] = File.ReadAllBytes(file);
