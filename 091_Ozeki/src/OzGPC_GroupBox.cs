@@ -7,7 +7,8 @@ namespace Ozeki
     public class OzGPC_GroupBox : OzGPC_Container
     {
         /// <summary>
-        /// How the group box shows: Normal, as a hint box (Info), collapsible (UpDown), or never.
+        /// How the group box shows: Normal, as a hint box (Info), collapsible (UpDown), or its
+        /// content without the frame and title (AlwaysHidden: a form's GroupBoxHidden).
         /// </summary>
         public enum GroupBoxInfo
         {
@@ -62,7 +63,6 @@ namespace Ozeki
                 _info = value;
                 if (value != GroupBoxInfo.Normal)
                     AddClass("GroupBox" + value);
-                Visibility = value == GroupBoxInfo.AlwaysHidden ? OzVisibility.Hidden : OzVisibility.Visible;
             }
         }
 

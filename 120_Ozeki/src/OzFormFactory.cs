@@ -931,8 +931,8 @@ namespace Ozeki
                 // TabPage and GroupBox reuses it instead of creating a new one.
                 addToGroupBoxes(attribute.TabPage, ret);
             }
-            // Hiding is sticky: one property asking for a hidden box makes the whole box always
-            // hidden.
+            // Hiding is sticky: one property asking for a hidden box makes the whole box show
+            // without its frame.
             if (attribute.GroupBoxHidden && ret.Info != OzGPC_GroupBox.GroupBoxInfo.AlwaysHidden)
             {
                 ret.Info = OzGPC_GroupBox.GroupBoxInfo.AlwaysHidden;

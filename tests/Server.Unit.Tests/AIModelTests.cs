@@ -86,6 +86,17 @@ public class AIModelTests
         Assert.Equal(TinyModel, path);
     }
 
+    // The temperature check box stands in a GroupBoxHidden group ("Creativity"): the form shows
+    // the group without its frame, so the box can be ticked.
+    [Fact]
+    public void TemperatureCheckBoxIsShownOnTheModelForm()
+    {
+        string html = OzFormFactory.CreateForm(new OzAIModel_GGUF()).GetHTML();
+        string box = html[..html.IndexOf("name=\"UseTemperature\"")];
+        string fieldset = box[box.LastIndexOf("<fieldset")..];
+        Assert.DoesNotContain(" hidden", fieldset[..fieldset.IndexOf('>')]);
+    }
+
     [Fact]
     public void MissingModelFileIsReported()
     {
