@@ -4,6 +4,7 @@ using System.Text;
 using System.Timers;
 using System.Windows.Forms;
 using System.Collections;
+using System.Linq;
 using System.Threading;
 
 using CyneTra;
@@ -141,6 +142,11 @@ namespace vallaDex
 		/// Used to hold the lock objece when handling PDUs to avoid concurrency problems
 		/// </summary>
 		private object _lockObj;
+
+		/// <summary>
+		/// Received bytes of a PDU whose rest has not arrived yet
+		/// </summary>
+		private byte[] _received = new byte[0];
 
 		/// <summary>
 		/// Initializing the USSD Driver here. This is called by the SMS server on Initialization
@@ -281,6 +287,7 @@ namespace vallaDex
 			}
 			try {
 				_connection = new Connection.UssdClientConnection(IPAddress.Parse(_host), _port);
+				_received = new byte[0];
 				_connection.DataReceived += OnDataReceived;
 				_connection.ConnectionEstablished += OnConnectionEstablished;
 				_connection.ConnectionTerminated += OnConnectionTerminated;
@@ -394,15 +401,31 @@ namespace vallaDex
 				_error.Report(5702);
 				return;
 			}
+			// A received chunk of the stream may hold several PDUs, or a part of one: each whole
+			// PDU (CommandLength bytes) is handled on its own, a part waits for the next chunk.
+			_received = _received.Concat(eventArgs.Value).ToArray();
+			int length;
+			while (_received.Length >= 20 && _received.Length >= (length = Math.Max(20, (int)BitConverter.ToUInt32(_received, 0)))) {
+				var data = _received.Take(length).ToArray();
+				_received = _received.Skip(length).ToArray();
+				OnPduReceived(data);
+			}
+		}
+
+		/// <summary>
+		/// Handles one whole PDU received from the server
+		/// </summary>
+		private void OnPduReceived(byte[] data)
+		{
 			if (SmsServer.CanLogComm) {
-				SmsServer.Logwriter.Log("->", SerializePdu(eventArgs.Value));
+				SmsServer.Logwriter.Log("->", SerializePdu(data));
 			}
 
 			//Decoding the recieved PDU Byte Stream to a formal Protocol.UssdPdu instance
 			//This is then interpretted and based on the response type we take actions
 			try
 			{
-				var pdu = Protocol.UssdPdu.Decode(eventArgs.Value);
+				var pdu = Protocol.UssdPdu.Decode(data);
 				// A payload that decodes to nothing is ignored without a report.
 				if (pdu == null) return;
 

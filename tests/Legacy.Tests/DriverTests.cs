@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -310,6 +311,27 @@ namespace Legacy.Tests
                     d.AssertReply("Re: Balance: 100");
                 }
             }
+        }
+
+        [Fact]
+        public void UssdPdusThatArriveInOneReadAreEachHandled()
+        {
+            int op = FreePort();
+            TcpListener gateway = new TcpListener(IPAddress.Loopback, op);
+            gateway.Start();
+            TcpClient client;
+            using (Driver d = new Driver("vallaDex.Main", "tHost=127.0.0.1", "tPort=" + op, "tUserName=ussduser", "PasswordCredential=ussdpw", "tSendUssdUnbind=off"))
+            {
+                client = gateway.AcceptTcpClient();
+                // the bind response and the handset's first message, as a busy driver reads them: in one chunk
+                byte[] pdus = UssdGateway.UssdGatewayServer.Pdu(UssdGateway.UssdGatewayServer.BindResp, 0, 0xFFFFFFFF, 0xFFFFFFFF, UssdGateway.UssdGatewayServer.Strings("ussduser"))
+                    .Concat(UssdGateway.UssdGatewayServer.Pdu(UssdGateway.UssdGatewayServer.Begin, 0, 1, 0xFFFFFFFF, new byte[] { 0x10, 0x01 }
+                        .Concat(UssdGateway.UssdGatewayServer.Strings("36201234567", "*100#")).Concat(new byte[] { 0x0F }).Concat(UssdGateway.UssdGatewayServer.Strings("Balance")).ToArray())).ToArray();
+                client.GetStream().Write(pdus, 0, pdus.Length);
+                d.AssertReply("Balance");
+            }
+            client.Close();
+            gateway.Stop();
         }
 
         [Fact]
