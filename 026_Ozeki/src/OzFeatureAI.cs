@@ -40,6 +40,11 @@ namespace Ozeki
             InitLogFile();
         }
 
+        protected override void DoAddSitemapNodes()
+        {
+            OzFeature.RedirectDetailsPagesOfChildTypes(typeof(OzAIModel));
+        }
+
         protected override void DoStart()
         {
             // Loads the stored models; a model is loaded into memory only when it is first used.

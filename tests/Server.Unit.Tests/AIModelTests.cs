@@ -97,6 +97,35 @@ public class AIModelTests
         Assert.DoesNotContain(" hidden", fieldset[..fieldset.IndexOf('>')]);
     }
 
+    // The AI models list's Details link of a GGUF model opens the AI app's model details page,
+    // which finds the model by the ID the link gives.
+    [Fact]
+    public void GgufModelsDetailsLinkOpensItsDetailsPage()
+    {
+        OzWebserverGui.Setup();
+        OzFeatureAI.Instance.Initialize();
+        OzFeatureAI.Instance.AddSitemapNodes();
+        var root = new OzGSN(OzSiteMap.PageName_Home);
+        root.AddDetailsPage<OzAIModel>(true);
+        var model = CreateModel(TinyModel);
+        model.Name = "details-" + Guid.NewGuid().ToString("N")[..6];
+        OzAIModelManager.Instance.Add(model);
+        try
+        {
+            CyneTraStrings.QueryStringToDictionary("?a=" + model.GetURL(), out var query, Encoding.UTF8);
+            var request = new OzGSNRequest(null, query["a"]);
+            Assert.NotNull(root.FindPage(ref request));
+            var page = new Page_Details<OzAIModel>();
+            var r = new OzHttpRequestParams(null, page, new OzHttpSession("details"), query, new OzHttpResp(), page.ID);
+            page.IndexB(r);
+            Assert.Contains(model.Name, page.GetHTML(r));
+        }
+        finally
+        {
+            OzAIModelManager.Instance.Remove(model);
+        }
+    }
+
     [Fact]
     public void MissingModelFileIsReported()
     {
