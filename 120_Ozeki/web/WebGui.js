@@ -219,6 +219,19 @@ function ChatTextFieldOnLoad(id) { }
 function AppendToConversation(id, html) { insertIntoList(id, html, 'end'); }
 function AppendToChatBalloon(id, html) { insertIntoList(id, html, 'end'); }
 function MessageViewed(id) { clientAction(id, 'ca=MessageViewed'); }
+// The list opens at its newest message; the "Typing" label (.ChatTyping) shows while the other
+// side types, until its message comes.
+function BalloonListOnLoad(id, isReadonly) { var list = document.getElementById(id); if (list) list.scrollTop = list.scrollHeight; }
+function DisplayTyping() { document.querySelectorAll('.ChatTyping').forEach(function (e) { e.style.visibility = 'visible'; }); }
+function StopTyping() { document.querySelectorAll('.ChatTyping').forEach(function (e) { e.style.visibility = 'hidden'; }); }
+// A number picker (OzGPC_NumberPicker) keeps its value within its min and max; leaving it
+// reports the number.
+function NumberCheckRange(el) {
+    if (el.value === '') return;
+    if (el.min !== '' && +el.value < +el.min) el.value = el.min;
+    if (el.max !== '' && +el.value > +el.max) el.value = el.max;
+}
+function NumberPickerChange(el) { clientAction(el.id, 'ca=OnBlur&number=' + encodeURIComponent(el.value)); }
 // A switch button (e.g. a serial port's Connected switch) reports its new state.
 function OnSwitchChange(el, id) { clientAction(id, 'ca=OnChange&checked=' + el.checked); }
 

@@ -69,4 +69,25 @@ public class ChatEchoTests
         foreach (System.Text.RegularExpressions.Match call in System.Text.RegularExpressions.Regex.Matches(calls, @"(?<![\w.$])([A-Z]\w*)\("))
             Assert.Contains("function " + call.Groups[1].Value + "(", script);
     }
+
+    // The chat page opens its balloon list with BalloonListOnLoad, which WebGui.js defines.
+    [Fact]
+    public void ChatPageLoadCallsWhatWebGuiJsDefines()
+    {
+        Loader_P2P.CreatePowersForUser();
+        var echo = new OzChatEcho { NameAtDomain = "echo" + Guid.NewGuid().ToString("N")[..6] };
+        var user = new AppConnectionTests.Phone { Name = "loaduser" };
+        user.PowerHost.CreatePower<OzPowerChat_ConversationHost>();
+        foreach (var c in new OzC[] { user, echo })
+        {
+            OzConnectionManager.Instance.Add(c);
+            c.Start();
+        }
+        var chat = new OzGPC_ChatForC(echo);
+        chat.EvaluteToString(new OzHttpRequestParams(null, chat, new OzHttpSession("loadtab") { UserID = user.ID }, new Dictionary<string, string>(), new OzHttpResp(), chat.ID));
+
+        using var gui = new StreamReader(typeof(OzGPC_BalloonList).Assembly.GetManifestResourceStream("Ozeki.WebGui.js")!);
+        Assert.StartsWith("BalloonListOnLoad(", ((OzGPC_Conversation)chat.Content).BalloonList.OnLoad);
+        Assert.Contains("function BalloonListOnLoad(", gui.ReadToEnd());
+    }
 }

@@ -1,0 +1,59 @@
+using Ozeki;
+using Xunit;
+
+namespace Server.Unit.Tests;
+
+/// <summary>
+/// A control's browser event calls a function of the script its page names (or of WebGui.js):
+/// a call of an undefined function stops the event's script there, before its report to the
+/// server, so the control does nothing.
+/// </summary>
+public class WebGuiScriptTests
+{
+    static string Script(string name)
+    {
+        using var s = typeof(OzGPC).Assembly.GetManifestResourceStream("Ozeki." + name);
+        Assert.NotNull(s);
+        return new StreamReader(s).ReadToEnd();
+    }
+
+    static void AssertCallsDefined(string html, string script, params string[] functions)
+    {
+        foreach (string f in functions)
+        {
+            Assert.Contains(f + "(", html);
+            Assert.Contains("function " + f + "(", Script(script));
+        }
+    }
+
+    // The recycle bin's, a drive's, a chat message's right-click menu.
+    [Fact]
+    public void RightClickOpensTheMenuThroughContextMenuJs()
+    {
+        var list = new OzGPC_ContextMenuList(new OzGPC_Label("icon"), new OzGPC_ContextMenu("m"));
+        AssertCallsDefined(list.GetHTML(), "ContextMenu.js", "OzContextMenuFunction");
+    }
+
+    // A connection's Events: Clear empties the lines.
+    [Fact]
+    public void LogviewerClearCallsLogviewerJs()
+    {
+        var log = new OzGPC_Logviewer();
+        AssertCallsDefined(log.GetHTML(), "Logviewer.js", "RemoveAllLine");
+    }
+
+    [Fact]
+    public void ClusterStartCircleCallsClusterStartJs()
+    {
+        var startStop = new OzGPC_ClusterStartStop();
+        AssertCallsDefined(startStop.GetHTML(), "ClusterStart.js", "ClusterStartClick");
+    }
+
+    // Leaving a number picker (a camera's, a certificate's) reports its number.
+    [Fact]
+    public void NumberPickerReportsItsNumberThroughWebGuiJs()
+    {
+        var picker = new OzGPC_NumberPickerInt("Days", 5, 1, 10);
+        AssertCallsDefined(picker.GetHTML(), "WebGui.js", "NumberPickerChange", "NumberCheckRange");
+    }
+}
