@@ -45,12 +45,18 @@ public sealed class ServerFixture : IDisposable
         var start = new ProcessStartInfo("dotnet") { WorkingDirectory = serverDir, RedirectStandardInput = true, RedirectStandardOutput = true };
         start.ArgumentList.Add(Path.Combine(serverDir, "Starter.dll"));
         start.ArgumentList.Add("/foreground");
-        _process = Process.Start(start);
+        // The web server listens while the apps are still making their pages (an app's page asked
+        // for then is not found yet): the program has started when its kernel says so.
+        var started = new ManualResetEventSlim();
+        _process = new Process { StartInfo = start };
+        _process.OutputDataReceived += (_, e) => { if (e.Data?.Contains("Kernel: Kernel started.") == true) started.Set(); };
+        _process.Start();
         _process.BeginOutputReadLine();
+        for (int i = 0; i < 180 && !started.Wait(1000) && !_process.HasExited; i++) { }
     }
 
     /// <summary>
-    /// Waits for the web server, which listens once the kernel has started its features.
+    /// Waits for the web server to answer.
     /// </summary>
     public async Task<HttpResponseMessage> GetAsync(string query, HttpClient client = null)
     {
