@@ -62,8 +62,7 @@ public class SystemAppsRulesTests
         try
         {
             File.Move(Path.Combine(root, "fm", "a.txt"), Path.Combine(root, "fm", "b.txt"));
-            for (int i = 0; i < 100 && updated.IsEmpty; i++)
-                Thread.Sleep(100);
+            AppConnectionTests.WaitFor(() => !updated.IsEmpty);
             Assert.Equal(new[] { "b.txt" }, updated);
             Assert.Equal(new[] { "b.txt" }, folder.Select(x => x.Name));
         }

@@ -1,5 +1,3 @@
-using System.Net;
-using System.Net.Sockets;
 using System.Text.Json;
 using Ozeki;
 using Xunit;
@@ -34,10 +32,7 @@ public class WebGuiReplyTests
     [Fact]
     public async Task TheListenerAnswersWithoutHoldingThreadPoolThreads()
     {
-        var probe = new TcpListener(IPAddress.Loopback, 0);
-        probe.Start();
-        int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-        probe.Stop();
+        int port = EmailServerTests.FreePort();
         ThreadPool.GetAvailableThreads(out int freeBefore, out _);
         var listener = new OzHttpListenerDotNet();
         listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
