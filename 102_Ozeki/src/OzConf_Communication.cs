@@ -21,9 +21,7 @@ namespace Ozeki
         /// </summary>
         public const string ConfigName = "Communication settings";
         private OzC_SMSClient _defaultSMSConnection = null;
-#if EMAIL_CLIENT
         private OzC_EmailClient _defaultEmailConnection = null;
-#endif
 #if VOIP_PHONE
         private OzC_TelephoneVoIP _defaultPhoneConnection = null;
 #endif
@@ -98,7 +96,6 @@ namespace Ozeki
             }
         }
 
-#if EMAIL_CLIENT
         [OzA_Form("Email connection", Type = typeof(OzGPC_DefaultEmailConnectionCombo), Description =
 "Please select the default connection for sending E-mail messages. In the following box you can select from the existing email connections.", TabPage = "Email", GroupBox = "Email settings")]
         public OzC_EmailClient DefaultEmailConnection
@@ -119,7 +116,6 @@ namespace Ozeki
             }
         }
 
-#endif
 #if VOIP_PHONE
         [OzA_Form("Phone connection", Type = typeof(OzGPC_DefaultPhoneConnectionCombo), Description =
             "Please select the default connection for making phone calls. In the following box you can select from the existing telephone connections.", TabPage = "Phone calls", GroupBox = "Phone settings")]
@@ -151,12 +147,10 @@ namespace Ozeki
         {
             base.OnDeserialized();
 
-#if EMAIL_CLIENT
             if (!String.IsNullOrEmpty(DefaultEmailConnection_ID))
             {
                 DefaultEmailConnection = OzConnectionManager.Instance[DefaultEmailConnection_ID] as OzC_EmailClient;
             }
-#endif
 
 #if VOIP_PHONE
             if (!String.IsNullOrEmpty(DefaultPhoneConnection_ID))

@@ -29,19 +29,13 @@ namespace Ozeki
   [OzA_ListHeader("OzDialerJob", TableNewButtonCaption = "Create new message delivery job")]
   [DataContract(Name="OzDialerJob", Namespace="Ozeki")]
   [KnownType(typeof(Ozeki.OzMessageDeliveryTask))]
-#if EMAIL_CLIENT
   [KnownType(typeof(Ozeki.OzEmailMessage))]
-#endif
   [KnownType(typeof(Ozeki.OzSMSMessage))]
   [KnownType(typeof(Ozeki.OzContactDialer))]
   [KnownType(typeof(Ozeki.OzContent))]
-#if EMAIL_CLIENT
   [KnownType(typeof(Ozeki.OzEmailQuickStart))]
-#endif
   [KnownType(typeof(Ozeki.OzSMSQuickStart))]
-#if EMAIL_CLIENT
   [KnownType(typeof(Ozeki.OzQuickEmailMessage))]
-#endif
   [KnownType(typeof(Ozeki.OzQuickSMSMessage))]
 #if VOIP_PHONE
   [KnownType(typeof(Ozeki.OzAudioFile))]

@@ -16,9 +16,7 @@ namespace Ozeki
 
             RegisterType(typeof(OzC_SMSClient));
 
-#if EMAIL_CLIENT
             RegisterType(typeof(OzC_EmailClient));
-#endif
 
             RegisterType(typeof(OzC_HTTPServer));
 

@@ -35,9 +35,7 @@ namespace Ozeki
             tabcontrol.CSSUpdate();
 
             tabcontrol.AddTab("Quick Start", new Page_BulkMessenger_Dashboard());
-#if EMAIL_CLIENT
             tabcontrol.AddTab("Email", new Page_QuickSend_Email());
-#endif
 #if QUICK_SEND
             tabcontrol.AddTab("SMS", new Page_QuickSend_SMS());
 #endif

@@ -72,10 +72,8 @@ namespace Ozeki
         //============================================================
         private void Instance_OnLicenseMessageNotification(object sender, OzEventArgs<string> e)
         {
-#if TRAY_ICON
             OzTrayStatusHint hint = new OzTrayStatusHint("OzAppLicense_desktop.svg", "License", e.Item);
             OzFeatureTrayIcon.Instance.ShowBalloonHint(hint);
-#endif
         }
 
         #endregion

@@ -97,9 +97,7 @@ namespace Ozeki
         {
             base.CreatePowers();
             CreatePower(typeof(OzPowerEventLog));
-#if CHAT_CORE
             CreatePower(typeof(OzPowerChat_ForwardOutToNetwork_FriendsAsSubscribers));
-#endif
         }
 
         private OzConf_RobotDeveloper AppConfig;

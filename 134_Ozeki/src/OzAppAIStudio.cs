@@ -119,11 +119,7 @@ namespace Ozeki
             // keys used by the toolbar buttons and by the "?a=" links on the home page. Renaming
             // one breaks those links.
             OzGSN file = AppSitemap.AddChild("File", OzVisibility.Visible, "");
-#if CHAT_CORE
             file.AddChildType("Home", typeof(Page_AI_Home), OzVisibility.Visible, "Home.svg", OzSessionType.Public);
-#else
-            file.AddChildType("Home", typeof(Page_AI_Models), OzVisibility.Visible, "Home.svg", OzSessionType.Public);
-#endif
 
             OzGSN edit = AppSitemap.AddChild("Edit", OzVisibility.Visible, "");
             edit.AddChildType("Chat bots", typeof(Page_Chatbots), OzVisibility.Visible, "OzIcon_social_media/038-chat.svg", OzSessionType.Public);

@@ -47,9 +47,7 @@ namespace Ozeki
 		{
 			base.CreatePowers();
 			CreatePower(typeof(OzPowerEventLog));
-#if CHAT_CORE
 			CreatePower(typeof(OzPowerChat_Window));
-#endif
 			CreatePower(typeof(OzPowerSubscribers));
 			CreatePower(typeof(OzPowerChat_ConversationHost));
 		}
