@@ -1,4 +1,5 @@
 using System.Runtime.Serialization;
+using Ozeki.HttpApiV2.Models;
 
 namespace Ozeki
 {
@@ -105,6 +106,58 @@ namespace Ozeki
             }
         }
 
+        //IMPL/ Webhooks ///////////////////////////////////////////////////////
+
+        private OzWebhookDispatcher _webhookDispatcher;
+
+        protected override OzProcResult In2(OzMessageDeliveryTask task)
+        {
+            OzProcResult result = base.In2(task);
+            if (result == OzProcResult.Accepted)
+            {
+                publishWebhookEvent(task, OzHttpApiV2MessageMapper.CreateMessageReceivedEnvelope(task, Username, this));
+            }
+            return result;
+        }
+
+        public override void ProcessSubmitAccepted(OzMessageDeliveryTask task) => publishStatusUpdated(task, OzMessageFolder.Sent);
+
+        public override void ProcessSubmitRejected(OzMessageDeliveryTask task) => publishStatusUpdated(task, OzMessageFolder.NotSent);
+
+        public override void ProcessDelivered(OzMessageDeliveryTask task) => publishStatusUpdated(task, OzMessageFolder.Sent);
+
+        public override void ProcessUndelivered(OzMessageDeliveryTask task) => publishStatusUpdated(task, OzMessageFolder.Sent);
+
+        private void publishStatusUpdated(OzMessageDeliveryTask task, OzMessageFolder folder)
+        {
+            publishWebhookEvent(task, OzHttpApiV2MessageMapper.CreateStatusUpdatedEnvelope(task, folder, Username));
+        }
+
+        /// <summary>
+        /// Posts the event to the user's webhook (OzPowerApiWebhook) when it subscribes to the
+        /// event's type, and a status update also to the URL its message was sent with.
+        /// </summary>
+        private void publishWebhookEvent(OzMessageDeliveryTask task, IOzWebhookEventEnvelope envelope)
+        {
+            OzConf_ApiWebhook webhook = PowerHost.GetPower<OzPowerApiWebhook>()?.Conf_ApiWebhook;
+            string messageUrl = envelope.Type == OzWebhookEventTypes.MessageStatusUpdated
+                ? task.Message.Tags.GetTag(OzHttpApiV2MessageMapper.WebhookUrlTagName) : null;
+            if (webhook == null && string.IsNullOrWhiteSpace(messageUrl))
+            {
+                return;
+            }
+
+            LazyInitializer.EnsureInitialized(ref _webhookDispatcher, () => new OzWebhookDispatcher(this));
+            if (webhook != null && !string.IsNullOrWhiteSpace(webhook.Url) && webhook.GetEventList().Contains(envelope.Type))
+            {
+                _webhookDispatcher.Enqueue(webhook.Url, webhook.Secret, envelope);
+            }
+            if (!string.IsNullOrWhiteSpace(messageUrl))
+            {
+                _webhookDispatcher.Enqueue(messageUrl, webhook?.Secret, envelope);
+            }
+        }
+
         //IMPL/ OzManagedItemWithName /////////////////////////////////////////
 
         protected override void CreatePowers()
@@ -155,6 +208,7 @@ namespace Ozeki
             {
                 OzHttpRequestFilterApi_Gui.Instance.UnregisterUser(this);
             }
+            _webhookDispatcher?.Dispose();
             base.SafeDispose();
         }
     }

@@ -7,8 +7,10 @@ namespace Server.Unit.Tests;
 
 /// <summary>
 /// The HTTP API's rules: v1 commands are found by their "action" and filled from the request's
-/// parameters, v2 paths reach their endpoints, and v2 refuses bad credentials.
+/// parameters, v2 paths reach their endpoints, and v2 refuses bad credentials; an HTTP user's
+/// webhook gets its events.
 /// </summary>
+[Collection("Connection manager")]
 public class HttpApiRulesTests
 {
     private static OzApi_Context_HttpRequest V1Request(params (string, string)[] parameters)
@@ -85,5 +87,48 @@ public class HttpApiRulesTests
         Assert.Equal(401, Assert.Throws<OzHttpApiV2Exception>(() => authenticator.AuthenticateAndResolveUser(context)).Code);
         raw.Response.Close();
         await sending;
+    }
+    // The user's webhook gets its incoming messages (the events it chose), signed with its secret;
+    // the status of a message it sent goes to the URL that message carries.
+    [Fact]
+    public async Task V2_WebhookGetsTheIncomingMessageSignedAndTheSentMessagesStatus()
+    {
+        string url = $"http://127.0.0.1:{EmailServerTests.FreePort()}/";
+        using var http = new HttpListener();
+        http.Prefixes.Add(url);
+        http.Start();
+        var user = new OzC_HttpUser("hook" + Guid.NewGuid().ToString("N")[..6]);
+        var webhook = new OzPowerApiWebhook();
+        webhook.Conf_ApiWebhook.Url = url + "account";
+        webhook.Conf_ApiWebhook.Events = "message.received";
+        user.PowerHost.InstallPower(typeof(OzPowerApiWebhook), [webhook]);
+        var phone = AppConnectionTests.RouteThrough(user);
+
+        async Task<(string Path, string Body, string Signature)> post()
+        {
+            Task<HttpListenerContext> next = http.GetContextAsync();
+            Assert.Same(next, await Task.WhenAny(next, Task.Delay(10000)));
+            HttpListenerContext context = next.Result;
+            string body = new StreamReader(context.Request.InputStream).ReadToEnd();
+            context.Response.Close();
+            return (context.Request.Url.AbsolutePath, body, context.Request.Headers["X-Hub-Signature-256"]);
+        }
+
+        AppConnectionTests.Send(phone, "hello hook");
+        var received = await post();
+        Assert.Equal("/account", received.Path);
+        var envelope = System.Text.Json.JsonDocument.Parse(received.Body).RootElement[0];
+        Assert.Equal(("message.received", "hello hook"), (envelope.GetProperty("type").GetString(), envelope.GetProperty("payload").GetProperty("content").GetString()));
+        byte[] mac = System.Security.Cryptography.HMACSHA256.HashData(System.Text.Encoding.UTF8.GetBytes(webhook.Conf_ApiWebhook.Secret), System.Text.Encoding.UTF8.GetBytes(received.Body));
+        Assert.Equal("sha256=" + Convert.ToHexStringLower(mac), received.Signature);
+
+        var task = new OzMessageDeliveryTask(new OzMessage(user.ID, "+36209999999", null, "+36201111111", "status me"));
+        task.Message.Tags.AddTag(OzHttpApiV2MessageMapper.WebhookUrlTagName, url + "message");
+        user.Msg.Out(task);
+        var status = await post();
+        Assert.Equal("/message", status.Path);
+        envelope = System.Text.Json.JsonDocument.Parse(status.Body).RootElement[0];
+        Assert.Equal(("message.status.updated", task.Message.ID, "submitted"), (envelope.GetProperty("type").GetString(),
+            envelope.GetProperty("payload").GetProperty("messageId").GetString(), envelope.GetProperty("payload").GetProperty("status").GetString()));
     }
 }
