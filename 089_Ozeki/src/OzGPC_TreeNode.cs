@@ -19,7 +19,7 @@ namespace Ozeki
         public OzNodeType NodeType { get; private set; }
         public OzGPC_TreeNode ParentNode { get; internal set; }
 
-        public OzGPC_TreeNode(string title, OzNodeType nodeType = OzNodeType.Simple) : this(new OzGPC_Label(title), nodeType, false)
+        public OzGPC_TreeNode(string title, OzNodeType nodeType = OzNodeType.Simple, bool isOpened = false) : this(new OzGPC_Label(title), nodeType, isOpened)
         {
         }
 

@@ -273,7 +273,10 @@ namespace Ozeki
         Initial,
 
         [OzA_NiceTypeName("inherit")]
-        Inherit
+        Inherit,
+
+        [OzA_NiceTypeName("visible auto")]
+        VisibleAuto
     }
 
     /// <summary>

@@ -36,6 +36,8 @@ namespace Ozeki
 			// The providers loaded from the data folder replace those registered before them.
 			registerAuthenticationProvider();
 			Ozeki.PBX.OzPbxServiceInstaller.Instance.Start();
+			// The IVR extension's Help tab lists the API commands registered by now and their examples.
+			OzFeatureBackground.Instance.Run("OzFeaturePBX/LoadApiHelp", OzJobClass.Computation, new Action(OzGPC_Api_Help.LoadTypes));
 		} // DoStart
 
 		protected override void DoStop()
