@@ -350,8 +350,8 @@ namespace dorlaNex
 					CloseSocket(client.Socket);
 					return;
 				}
-				BeginReceive(client);
 				ProcessData(client, data);
+				BeginReceive(client);
 			}
             catch(Exception)
             {

@@ -221,6 +221,64 @@ namespace Legacy.Tests
         }
 
         [Fact]
+        public void Mm4ReplyThatArrivesWhileThePreviousIsHandledCountsForTheNextStep()
+        {
+            int port = FreePort();
+            TcpListener mmsc = new TcpListener(IPAddress.Loopback, port);
+            mmsc.Start();
+            StringWriter output = new StringWriter();
+            TextWriter console = Console.Out;
+            Console.SetOut(TextWriter.Synchronized(output));
+            string[] ids = new string[5];
+            try
+            {
+                // the driver's own receiver wants the same port; here it cannot have it
+                using (Driver d = new Driver("dorlaNex.Main", "Host=127.0.0.1", "Port=" + port))
+                {
+                    for (int n = 0; n < ids.Length; n++)
+                    {
+                        ids[n] = d.Send("36201234567", "Hello " + n, OzConnectionEventsImpl.SUBMIT_WAITFORRESULT);
+                        using (TcpClient client = mmsc.AcceptTcpClient())
+                        {
+                            NetworkStream stream = client.GetStream();
+                            stream.ReadTimeout = 10000;
+                            StreamReader reader = new StreamReader(stream);
+                            // a greeting that fills the driver's read, and the answer to EHLO already behind it
+                            Write(stream, "220 " + new string('x', 65535 - 6) + "\r\n250 OK");
+                            foreach (string[] step in new[] { new[] { "EHLO", null }, new[] { "MAIL", "250 OK" }, new[] { "RCPT", "250 OK" }, new[] { "DATA", "354 go ahead" } })
+                            {
+                                Assert.StartsWith(step[0], reader.ReadLine());
+                                if (step[1] != null)
+                                    Write(stream, step[1]);
+                            }
+                            while (reader.ReadLine() != ".")
+                            {
+                            }
+                            Write(stream, "250 OK queued");
+                            Assert.Equal("QUIT", reader.ReadLine());
+                            Write(stream, "221 bye");
+                            for (int i = 0; i < 100 && !output.ToString().Contains("SUBMIT ACCEPTED " + ids[n]) && !output.ToString().Contains("SUBMIT REJECTED " + ids[n]); i++)
+                                Thread.Sleep(100);
+                        }
+                    }
+                }
+            }
+            finally
+            {
+                Console.SetOut(console);
+                mmsc.Stop();
+            }
+            foreach (string id in ids)
+                Assert.Contains("SUBMIT ACCEPTED " + id, output.ToString());
+        }
+
+        private static void Write(Stream stream, string line)
+        {
+            byte[] data = Encoding.ASCII.GetBytes(line + "\r\n");
+            stream.Write(data, 0, data.Length);
+        }
+
+        [Fact]
         public void Mm4DeliveryReportOverSmtpComesAsReport()
         {
             int port = FreePort();
