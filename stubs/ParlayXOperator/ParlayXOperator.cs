@@ -12,7 +12,7 @@
 //  - a request without credentials where HTTP Basic is asked gets 401 with the challenge; a wrong
 //    password or an unknown operation gets a SOAP fault (HTTP 500) with a ServiceException;
 //  - with Echo set, the handset answers: "Re: <text>" is sent to the customer as
-//    notifySmsReception.
+//    notifySmsReception (2.x: with the correlator the customer registered).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -30,7 +30,7 @@ namespace ParlayXOperator
         private const string NotificationNs = "http://www.csapi.org/schema/parlayx/sms/notification/v2_2/local";
         private readonly HttpListener listener = new HttpListener();
         private readonly string spId, spPassword, user, password, notifyUrl;
-        private string registeredEndpoint;
+        private string registeredEndpoint, registeredCorrelator;
         private int nextId = 1000;
 
         public bool Echo { get; set; }
@@ -124,7 +124,8 @@ namespace ParlayXOperator
             {
                 case "startSmsNotification":
                     registeredEndpoint = Field(operation, "endpoint");
-                    Log("startSmsNotification " + registeredEndpoint + " correlator " + Field(operation, "correlator"));
+                    registeredCorrelator = Field(operation, "correlator");
+                    Log("startSmsNotification " + registeredEndpoint + " correlator " + registeredCorrelator);
                     return Envelope("<ns1:startSmsNotificationResponse xmlns:ns1=\"" + ons + "\"/>");
                 case "stopSmsNotification":
                     Log("stopSmsNotification correlator " + Field(operation, "correlator"));
@@ -161,7 +162,7 @@ namespace ParlayXOperator
                     return;
                 Thread.Sleep(300);
                 if (!rpc && registeredEndpoint != null)
-                    Call(registeredEndpoint, "<ns1:notifySmsReception xmlns:ns1=\"" + NotificationNs + "\"><ns1:correlator>1</ns1:correlator><ns1:message><message>"
+                    Call(registeredEndpoint, "<ns1:notifySmsReception xmlns:ns1=\"" + NotificationNs + "\"><ns1:correlator>" + Escape(registeredCorrelator) + "</ns1:correlator><ns1:message><message>"
                         + Escape("Re: " + text) + "</message><senderAddress>" + Escape(to) + "</senderAddress><smsServiceActivationNumber>tel:" + Shortcode
                         + "</smsServiceActivationNumber><dateTime>" + DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ss") + "</dateTime></ns1:message></ns1:notifySmsReception>");
                 else if (rpc && notifyUrl != null)

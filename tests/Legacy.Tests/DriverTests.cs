@@ -413,12 +413,15 @@ namespace Legacy.Tests
             elroDex.TDCCPSConnectionSettings.ServiceBaseUrl = Url(op);
             try
             {
-                using (ParlayXOperator.ParlayXOperatorServer server = new ParlayXOperator.ParlayXOperatorServer(Url(op), "", "", "tdcuser", "tdcpw", null))
+                using (ParlayXOperator.ParlayXOperatorServer server = new ParlayXOperator.ParlayXOperatorServer(Url(op), "", "", "tdcuser", "tdcpw", null) { Echo = true })
                 {
                     server.Start();
                     using (Driver d = new Driver("elroDex.Main", "Username=tdcuser", "Password=tdcpw", "LocalEndPoint=" + Url(local), "ServiceName=SmsNotificationClient",
                         "SendSmsUserID=send1", "SmsNotificationUserID=notify1", "ReceiveSmsUserID=receive1", "PollingPeriod=60"))
+                    {
                         d.AssertReport(d.Send("4520123456", "Hello"), DeliveryStatus.Delivered);
+                        d.AssertReply("Re: Hello");
+                    }
                 }
             }
             finally
