@@ -101,12 +101,16 @@ namespace LegacyHost
             return messageId != null && aliases.TryGetValue(messageId, out id) ? id : messageId;
         }
 
-        public OzConnectionSMS WaitForMessage(int timeoutMs)
+        /// <summary>
+        /// Waits until the given number of incoming messages arrived; the last one, or null after
+        /// the timeout.
+        /// </summary>
+        public OzConnectionSMS WaitForMessage(int timeoutMs, int count = 1)
         {
             DateTime end = DateTime.Now.AddMilliseconds(timeoutMs);
             lock (Received)
             {
-                while (Received.Count == 0)
+                while (Received.Count < count)
                 {
                     int left = (int)(end - DateTime.Now).TotalMilliseconds;
                     if (left <= 0)

@@ -18,15 +18,16 @@ namespace LegacyHost
     /// assembly by class name and does the host's part:
     ///   LegacyHost.exe driver renreTia.Main key=value ... [--send recipient text] [--wait seconds]
     ///   LegacyHost.exe app ozAppForwarder.Main [--menu item key=value ...] [--receive sender recipient text] ... [--wait seconds]
-    ///   LegacyHost.exe report seltaNex.Main [--db type connectionstring] [--menu item key=value ...] [--event kind sender recipient text] ...
+    ///   LegacyHost.exe report seltaNex.Main [--db type connectionstring] [--menu item key=value ...] [--event kind sender recipient text] ... [--wait seconds]
     ///   LegacyHost.exe addressbook zennoZa.Main key=value ... [--add name mobile] [--group name keyword greeting leavekeyword bye] [--receive sender recipient text] [--lookup address] [--resolve name] ... [--wait seconds]
     /// key=value pairs are the module's configuration: a driver's or address book's settings, or
     /// the form an application or reporting plug-in gets posted through its menu item; an
     /// application's menu item without them is shown after the messages. An
-    /// application runs for --wait seconds after the messages. Plug-ins and applications run in
-    /// the host's own folder, as in the server they were written for (141 takes OzUtilASP.dll
-    /// from there); what they write with a relative path lands there, not where the host was
-    /// started.
+    /// application or reporting plug-in runs for --wait seconds after the messages or events; a
+    /// driver waits for a reply to each message it sent, or without --send listens for --wait
+    /// seconds. Plug-ins and applications run in the host's own folder, as in the server they
+    /// were written for (141 takes OzUtilASP.dll from there); what they write with a relative
+    /// path lands there, not where the host was started.
     /// </summary>
     public static class Program
     {
@@ -36,7 +37,7 @@ namespace LegacyHost
             {
                 Console.WriteLine("usage: LegacyHost.exe driver <Class> key=value ... [--send <recipient> <text>] [--wait <seconds>]");
                 Console.WriteLine("       LegacyHost.exe app <Class> [--menu <item> key=value ...] [--receive <sender> <recipient> <text>] ... [--wait <seconds>]");
-                Console.WriteLine("       LegacyHost.exe report <Class> [--db <type> <connectionstring>] [--menu <item> key=value ...] [--event received|accepted|network|handset|failed <sender> <recipient> <text>] ...");
+                Console.WriteLine("       LegacyHost.exe report <Class> [--db <type> <connectionstring>] [--menu <item> key=value ...] [--event received|accepted|network|handset|failed <sender> <recipient> <text>] ... [--wait <seconds>]");
                 Console.WriteLine("       LegacyHost.exe addressbook <Class> key=value ... [--add <name> <mobile>] [--group <name> <keyword> <greeting> <leavekeyword> <bye>] [--receive <sender> <recipient> <text>] [--lookup <address>] [--resolve <name>] ... [--wait <seconds>]");
                 return 2;
             }
@@ -77,7 +78,7 @@ namespace LegacyHost
             if (args[0] == "driver")
                 return RunDriver((IConnectionEvents)module, args[1], settings, sends, wait) ? 0 : 1;
             if (args[0] == "report")
-                return RunReporting((OzReportingEventsImpl)module, new HostReporting(args[1]), db, menu, settings, steps) ? 0 : 1;
+                return RunReporting((OzReportingEventsImpl)module, new HostReporting(args[1]), db, menu, settings, steps, waitGiven ? wait : 0) ? 0 : 1;
             if (args[0] == "addressbook")
                 return RunAddressbook((IAddressbookEvents)module, args[1], settings, steps, waitGiven ? wait : 2) ? 0 : 1;
             return RunApp((OzApplicationEventsImpl)module, new HostApplication(args[1]), menu, settings, steps.FindAll(s => s[0] == "receive"), waitGiven ? wait : 0) ? 0 : 1;
@@ -158,8 +159,8 @@ namespace LegacyHost
                         ok = false;
                     }
                 }
-                // incoming messages that follow
-                host.WaitForMessage(submitted.Count > 0 ? 2000 : waitSeconds * 1000);
+                // incoming messages that follow: a reply to each sent message, or all within the wait
+                host.WaitForMessage(submitted.Count > 0 ? 2000 : waitSeconds * 1000, submitted.Count > 0 ? submitted.Count : int.MaxValue);
                 host.Disconnect();
                 driver.OnShutdown();
                 return ok;
@@ -219,9 +220,10 @@ namespace LegacyHost
 
         /// <summary>
         /// Initializes the reporting plug-in, opens or posts its menu item (a form gets the
-        /// key=value pairs, a page is printed) and reports the message events to it.
+        /// key=value pairs, a page is printed), reports the message events to it and keeps it
+        /// running for the given time (a sound it plays on an event plays on after the event).
         /// </summary>
-        public static bool RunReporting(OzReportingEventsImpl module, HostReporting host, string[] db, string menu, ozHashtable settings, List<string[]> events)
+        public static bool RunReporting(OzReportingEventsImpl module, HostReporting host, string[] db, string menu, ozHashtable settings, List<string[]> events, int waitSeconds = 0)
         {
             Directory.SetCurrentDirectory(AppDomain.CurrentDomain.BaseDirectory);
             OzLogger logger = CreateLogger(host.InstanceId);
@@ -265,6 +267,11 @@ namespace LegacyHost
                             Print("UNKNOWN EVENT " + e[0]);
                             return false;
                     }
+                }
+                if (waitSeconds > 0)
+                {
+                    Print("RUNNING " + waitSeconds + " s");
+                    Thread.Sleep(waitSeconds * 1000);
                 }
                 module.OnShutdown();
                 return true;

@@ -1,6 +1,9 @@
+using System;
+using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
+using System.Threading;
 using CyneTra;
 using EggOperatorServer = EggOperator.EggOperatorServer;
 using LegacyHost;
@@ -76,6 +79,58 @@ namespace Legacy.Tests
                     host.Disconnect();
                     logger.StopAndWait();
                 }
+            }
+        }
+
+        [Fact]
+        public void DriverRunPrintsEveryMessageThatComesWithinItsWait()
+        {
+            int operatorPort = FreePort(), callbackPort = FreePort();
+            string callback = "http://127.0.0.1:" + callbackPort + "/EggCallback/";
+            using (EggOperatorServer server = new EggOperatorServer("http://127.0.0.1:" + operatorPort + "/api/", callback, "acme", "secret"))
+            {
+                server.Start();
+                StringWriter output = new StringWriter();
+                TextWriter console = Console.Out;
+                Console.SetOut(TextWriter.Synchronized(output));
+                // the handset's two messages, a second apart, once the driver listens
+                ThreadPool.QueueUserWorkItem(s =>
+                {
+                    using (WebClient client = new WebClient())
+                    {
+                        for (int i = 0; i < 100; i++)
+                        {
+                            try
+                            {
+                                client.DownloadString(callback + "?transid=mo1&time_rcvd=20261201100000&c_mobid=639171234567&shortcode=2910&message=One");
+                                break;
+                            }
+                            catch (WebException)
+                            {
+                                Thread.Sleep(100);
+                            }
+                        }
+                        Thread.Sleep(1000);
+                        try
+                        {
+                            client.DownloadString(callback + "?transid=mo2&time_rcvd=20261201100001&c_mobid=639171234567&shortcode=2910&message=Two");
+                        }
+                        catch (WebException)
+                        {
+                        }
+                    }
+                });
+                try
+                {
+                    Assert.Equal(0, Program.Main(new[] { "driver", "renreTia.Main", "tbProviderUrl=http://127.0.0.1:" + operatorPort + "/api/client.php",
+                        "tbCallbackUrl=" + callback, "tbAccount=acme", "tbKey=secret", "--wait", "4" }));
+                }
+                finally
+                {
+                    Console.SetOut(console);
+                }
+                Assert.Contains(": One", output.ToString());
+                Assert.Contains(": Two", output.ToString());
             }
         }
 

@@ -1,5 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text;
 using CyneTra;
 using LegacyHost;
 using ozAddressbookAPI;
@@ -61,6 +64,52 @@ namespace Legacy.Tests
                 LegacyAppsTests.Settings("cbAccepted=on", "SoundFileOnAccepted=/nonexistent/accepted.wav", "cbDeliveryError=off"),
                 new List<string[]> { new[] { "accepted", "+3610", "+36201111111", "Hello" }, new[] { "failed", "+3610", "+36202222222", "Hello" } }));
             Assert.Equal(new[] { "Cannot find sound file." }, host.Logged.ToArray());
+        }
+
+        [Fact]
+        public void ReportRunKeepsThePlugInRunningUntilItsSoundHasPlayed()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "sound-test-" + Guid.NewGuid().ToString("N").Substring(0, 8));
+            Directory.CreateDirectory(dir);
+            // two seconds of 8 kHz 16-bit mono
+            byte[] samples = new byte[32000];
+            for (int i = 0; i < samples.Length; i++)
+                samples[i] = (byte)(i % 64);
+            using (BinaryWriter w = new BinaryWriter(File.Create(Path.Combine(dir, "accepted.wav"))))
+            {
+                w.Write(Encoding.ASCII.GetBytes("RIFF"));
+                w.Write(36 + samples.Length);
+                w.Write(Encoding.ASCII.GetBytes("WAVEfmt "));
+                w.Write(16);
+                w.Write((short)1);
+                w.Write((short)1);
+                w.Write(8000);
+                w.Write(16000);
+                w.Write((short)2);
+                w.Write((short)16);
+                w.Write(Encoding.ASCII.GetBytes("data"));
+                w.Write(samples.Length);
+                w.Write(samples);
+            }
+            // the sound device: a file, filled at a device's pace
+            File.WriteAllText(Path.Combine(dir, "pace.py"), "import sys, time\nwith open(sys.argv[1], 'wb') as out:\n    while True:\n        chunk = sys.stdin.buffer.read(3200)\n"
+                + "        if not chunk:\n            break\n        out.write(chunk)\n        out.flush()\n        time.sleep(0.1)\n");
+            File.WriteAllText(Path.Combine(dir, "asound.conf"), "pcm.!default { type file; slave { pcm { type null } } file \"| python3 " + dir + "/pace.py " + dir + "/played.raw\" format \"raw\" }\n");
+            Environment.SetEnvironmentVariable("ALSA_CONFIG_PATH", Path.Combine(dir, "asound.conf"));
+            try
+            {
+                Assert.Equal(0, Program.Main(new[] { "report", "ralvaBex.Main", "--menu", "Sound notifications", "cbAccepted=on", "SoundFileOnAccepted=" + Path.Combine(dir, "accepted.wav"),
+                    "--event", "accepted", "+3610", "+36201111111", "Hello", "--wait", "4" }));
+                // the device's file takes its last buffer only when the device is closed
+                byte[] played = File.ReadAllBytes(Path.Combine(dir, "played.raw"));
+                Assert.True(played.Length >= samples.Length / 2, played.Length + " of " + samples.Length + " bytes played");
+                Assert.Equal(samples.Take(played.Length), played);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("ALSA_CONFIG_PATH", null);
+                Directory.Delete(dir, true);
+            }
         }
 
         [Fact]
