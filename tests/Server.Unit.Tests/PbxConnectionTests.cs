@@ -137,6 +137,41 @@ public class PbxConnectionTests
         }
     }
 
+    /// <summary>
+    /// The HTTP API's OzML Call (an IVR extension has the PBX call a number): the phone rings, and
+    /// only once it answers does the call's OzML run on it (here it hangs up).
+    /// </summary>
+    [Fact]
+    public void AnOzMLCallRunsItsCommandsOnlyOnceTheCalledPhoneAnswers()
+    {
+        OzFeatureBackground.Instance.Start();
+        OzPbxCallManager.RegisterConstructorInDependencyGraph();
+        if (OzApi_Commands.Instance.FindFactory("Hangup") == null)
+            OzApi_Commands.AddCommand(typeof(OzApi_Command_Hangup), OzApi_ExecutePbx.Instance);
+        var pbx = new Pbx();
+        typeof(OzFeaturePbxCallFactory).GetField("_callFactory", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(OzFeaturePbxCallFactory.Instance, pbx.CallFactory);
+        using var phone = RegisteredPhone("1003", pbx.Port);
+        var pbxEndPoint = new IPEndPoint(IPAddress.Loopback, pbx.Port);
+        var call = new OzApi_Command_Call { Dialed = "1003", RingTime = 20, ResponseOzML = "<Response><Hangup/></Response>" };
+        try
+        {
+            call.Start(new OzApi_Context { User = new OzC_PbxExtension_Ivr { Name = "9000" } });
+
+            string invite = Receive(phone);
+            Assert.StartsWith("INVITE sip:1003@", invite);
+            phone.Send(Encoding.UTF8.GetBytes(Reply(invite, 180, "Ringing")), pbxEndPoint);
+            phone.Send(Encoding.UTF8.GetBytes(Reply(invite, 200, "OK")), pbxEndPoint);
+
+            // The answer is acknowledged (not cancelled), then the call's OzML hangs up.
+            Assert.StartsWith("ACK ", Receive(phone, "200"));
+            Assert.StartsWith("BYE ", Receive(phone, "ACK"));
+        }
+        finally
+        {
+            pbx.Stop();
+        }
+    }
+
     [Fact]
     public void AVoIPCallConnectionRegistersItsAccountAndDialsItsNumberOnAMessage()
     {

@@ -109,7 +109,7 @@ namespace Ozeki.OzML.Commands
         public string Url { get; set; }
 
         /// <summary>
-        /// When call connected (when call state changes to InProgress), this OzML script will be executed on the call.
+        /// When call connected (when call state changes to Answered), this OzML script will be executed on the call.
         /// </summary>
         [OzA_Api_Param("ResponseOzML",
                        "When call connected, this OzML script will be executed on the call.",
@@ -479,7 +479,7 @@ namespace Ozeki.OzML.Commands
 
         private bool isCallAnswered(CallStateChangedArgs e)
         {
-            if (e.State != CallState.InProgress)
+            if (e.State != CallState.Answered)
             {
                 return false;
             }
