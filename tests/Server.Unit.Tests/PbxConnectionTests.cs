@@ -49,6 +49,7 @@ public class PbxConnectionTests
     {
         public Pbx() : base(21000, 21100) { SetListenPort("127.0.0.1", 0, Ozeki.Network.TransportType.Udp); }
         public IPBXCallFactory CallFactory => GetService<IPBXCallFactory>();
+        public ICallManager CallManager => GetService<ICallManager>();
         public int Port => Core.LocalEndPoints[0].Port;
         protected override bool OnAuthenticationRequired(ISIPExtension extension, RequestAuthenticationInfo requestAuthInfo) => false;
     }
@@ -258,6 +259,36 @@ public class PbxConnectionTests
             Assert.True(back.Wait(5000), "no RTP came back");
             var pcm = new Ozeki.Media.CodecG711uLaw().Decode(Ozeki.Media.RTPPacket.Decode(back.Result.Buffer).Payload);
             Assert.Contains(Enumerable.Range(0, pcm.Length / 2), i => Math.Abs(BitConverter.ToInt16(pcm, 2 * i)) > 7000);
+        }
+        finally
+        {
+            pbx.Stop();
+        }
+    }
+
+    /// <summary>A call from phone 1001 to the echo test is kept in Call history with 1001 as its source.</summary>
+    [Fact]
+    public void ACallToTheEchoTestHasTheCallingPhoneAsItsSourceInCallHistory()
+    {
+        typeof(OzConnectionManager).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static)
+            .SetValue(null, Activator.CreateInstance(typeof(OzConnectionManager), nonPublic: true));
+        OzPbxExtensionManager.RegisterConstructorInDependencyGraph();
+        var echo = new OzC_PbxExtension_EchoTest("801");
+        OzConnectionManager.Instance.Add(echo);
+        var pbx = new Pbx();
+        ISession session = null;
+        pbx.CallManager.SessionCreated += (s, e) => session = e.Item;
+        using var phone = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
+        int sipPort = ((IPEndPoint)phone.Client.LocalEndPoint).Port;
+        string invite = "INVITE sip:801@127.0.0.1:" + pbx.Port + " SIP/2.0\r\nVia: SIP/2.0/UDP 127.0.0.1:" + sipPort + ";branch=z9hG4bKh1\r\nMax-Forwards: 70\r\n" +
+            "From: <sip:1001@127.0.0.1>;tag=h1\r\nTo: <sip:801@127.0.0.1>\r\nCall-ID: history1\r\nCSeq: 1 INVITE\r\nContact: <sip:1001@127.0.0.1:" + sipPort + ">\r\nContent-Length: 0\r\n\r\n";
+        try
+        {
+            phone.Send(Encoding.UTF8.GetBytes(invite), new IPEndPoint(IPAddress.Loopback, pbx.Port));
+            Assert.StartsWith("SIP/2.0 1", Receive(phone, "INVITE"));
+
+            // As OzSessionEx.Log saves the call's entry on each of its state changes.
+            Assert.Equal("1001", new OzCallHistoryEntry(session).Source);
         }
         finally
         {

@@ -408,7 +408,7 @@ namespace Ozeki.VoIP
         public virtual void RouteCall(ISessionCall caller, Destination destination)
         {
             var session = new CallSession(caller, destination);
-            if (destination != null)
+            if (destination != null && session.CalleeInfo.Owner == null)
             {
                 IExtensionContainer extensions = null;
                 try { extensions = Container.Resolve<IExtensionContainer>(); } catch (InvalidOperationException) { }
@@ -451,8 +451,10 @@ namespace Ozeki.VoIP
             SessionID = System.Threading.Interlocked.Increment(ref _counter).ToString("x6");
             StartTime = DateTime.Now;
             SessionState = SessionState.DialingCall;
-            CallerInfo = new CallInfo { Owner = caller.Owner, Call = caller, DialInfo = caller.DialInfo };
-            CalleeInfo = new CallInfo { DialInfo = caller.DialInfo };
+            // A call to an app of the PBX is the app's leg (owned by the app): the phone calls the app.
+            var appCall = caller as PBXIncomingCall;
+            CallerInfo = new CallInfo { Owner = appCall != null ? appCall.Caller : caller.Owner, Call = caller, DialInfo = caller.DialInfo };
+            CalleeInfo = new CallInfo { Owner = appCall != null ? appCall.Owner : null, DialInfo = caller.DialInfo };
             caller.CallStateChanged += (s, e) => OnCallState(e.State);
         }
 

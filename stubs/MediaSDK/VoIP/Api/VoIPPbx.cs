@@ -499,7 +499,7 @@ namespace Ozeki.VoIP
             var dialInfo = new DialInfo(request.RequestLine.Uri.User, caller.ExtensionID, request.From.DisplayName);
             int span = Math.Max(1, (_maxRtpPort - _minRtpPort) / 2);
             int port = _minRtpPort + 2 * (System.Threading.Interlocked.Increment(ref _appCalls) % span);
-            var call = new PBXIncomingCall(dialog, app, dialInfo, port, _maxRtpPort);
+            var call = new PBXIncomingCall(dialog, app, dialInfo, port, _maxRtpPort) { Caller = caller };
             var callManager = GetService<ICallManager>();
             if (callManager != null) callManager.RouteCall(call);
             var callParams = new IncomingCallParams { SourceInitialDialInfo = dialInfo };
@@ -725,6 +725,8 @@ namespace Ozeki.VoIP
 
         public string CallID { get; private set; }
         public IExtensionBase Owner { get; private set; }
+        /// <summary>The phone that called the app (Owner is the app); its session's caller.</summary>
+        public IExtensionBase Caller { get; internal set; }
         public DialInfo DialInfo { get; private set; }
         public string ExtensionID { get { return Owner.ExtensionID; } }
         public bool IsIncoming { get { return true; } }
