@@ -7,7 +7,6 @@ using Ozeki;
 using Ozeki.AI;
 using System.Text;
 using Whisper.net;
-using Whisper.net.Wrapper;
 
 namespace Ozeki
 {
@@ -191,9 +190,8 @@ namespace Ozeki
                     .WithSingleSegment()
                     .WithLanguage(Language);
 
-                var g = builder.WithBeamSearchSamplingStrategy();
-                var sampling = g as BeamSearchSamplingStrategyBuilder;
-                sampling.WithPatience(0.2f).WithBeamSize(5);
+                // Whisper.net 1.9 takes the beam search settings as a callback on its builder.
+                builder.WithBeamSearchSamplingStrategy(sampling => sampling.WithPatience(0.2f).WithBeamSize(5));
 
                 processor = builder.Build();
 

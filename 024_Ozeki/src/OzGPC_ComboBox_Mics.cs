@@ -12,6 +12,7 @@ namespace Ozeki
 
             // Device IDs run from 0 to DeviceCount-1. Each option uses the product name as both
             // value and label, so the stored choice is a name, not an index.
+#if WINMM
             for (int deviceID = 0; deviceID < WaveIn.DeviceCount; deviceID++)
             {
                 var deviceInfo = WaveIn.GetCapabilities(deviceID);
@@ -19,6 +20,7 @@ namespace Ozeki
                 var opt = new OzGPC_Option(name, name);
                 options.Add(opt);
             }
+#endif
 
             return options;
         }

@@ -38,9 +38,11 @@ namespace Ozeki
                 return false;
             }
 
+#if WINMM
             var reader = new AudioFileReader(filePath);
             speaker.Init(reader);
             speaker.Play();
+#endif
 
             return true;
         }
@@ -53,7 +55,9 @@ namespace Ozeki
 
         private void setupSpeaker()
         {
+#if WINMM
             speaker = new WaveOutEvent();
+#endif
         }
 
         public bool DeleteAfterPlayback
@@ -89,7 +93,7 @@ namespace Ozeki
             var conf = new OzConf_TextToSpeech_Server();
 
             var speaker = Speaker.GetDefaultDevice();
-            conf.AudioDevice = speaker.DeviceInfo.DeviceID;
+            conf.AudioDevice = speaker?.DeviceInfo.DeviceID;
 
             return conf;
         }
@@ -118,7 +122,9 @@ namespace Ozeki
         }
 
 
+#if WINMM
         private WaveOutEvent speaker;
+#endif
         private List<string> _textQueue;
         private bool _isSavingToFile;
 

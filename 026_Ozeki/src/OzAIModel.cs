@@ -299,6 +299,10 @@ namespace Ozeki
             if (chatHistory == null)
                 chatHistory = new OzChatHistory();
 
+            // A model that is not loaded yet is loaded by its first request (the AI phone's speech
+            // models are not started by anything else); a failed load is logged by Start.
+            Start(out _);
+
             if (!UseGPU())
                 return inTries(input, chatHistory, out output, out errorMessage);
 

@@ -31,6 +31,19 @@ namespace Ozeki.Media
             return null;
         }
 
+        /// <summary>The sound cards' outputs: none here.</summary>
+        public static List<AudioDeviceInfo> GetDevices()
+        {
+            return new List<AudioDeviceInfo>();
+        }
+
+        public static Speaker GetDevice(AudioDeviceInfo info)
+        {
+            return null;
+        }
+
+        public AudioDeviceInfo DeviceInfo { get; protected set; }
+
         public abstract void Start();
     }
 

@@ -1,7 +1,8 @@
 // Stand-in for the absent media SDK's text-to-speech interfaces, and for the default engine of
 // 094's TextToSpeech (094's DefaultTextToSpeech speaks through Windows' System.Speech). Here the
 // default engine runs espeak-ng (Debian package espeak-ng) and hands on its PCM in the asked format;
-// without espeak-ng a text gives silence.
+// without espeak-ng a text gives silence. A text is also spoken into a WAV file (the AI text-to-speech
+// model's way).
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -17,6 +18,9 @@ namespace Ozeki.Media
         Stream Speak(string text);
         List<VoiceInfo> GetAvailableVoices();
         bool ChangeLanguage(string language, string name);
+        void SpeakAsyncIntoWavFile(string text, string path);
+        void SetOutputToNull();
+        event EventHandler<FileSystemEventArgs> OnSpeakCompleted;
     }
 
     public interface ITextToSpeechPlayback
@@ -85,6 +89,23 @@ namespace Ozeki.Media
             output.Position = 0;
             return output;
         }
+
+        /// <summary>The text as a WAV file of the engine's format, written in the background; OnSpeakCompleted tells when it is there.</summary>
+        public void SpeakAsyncIntoWavFile(string text, string path)
+        {
+            System.Threading.Tasks.Task.Run(() =>
+            {
+                using (var pcm = Speak(text))
+                using (var writer = new NAudio.Wave.WaveFileWriter(path, new NAudio.Wave.WaveFormat(_format.SampleRate, 16, _format.Channels)))
+                    pcm.CopyTo(writer);
+                OnSpeakCompleted?.Invoke(this, new FileSystemEventArgs(WatcherChangeTypes.Created, Path.GetDirectoryName(path), Path.GetFileName(path)));
+            });
+        }
+
+        /// <summary>The file output ends with each file; nothing stays open.</summary>
+        public void SetOutputToNull() { }
+
+        public event EventHandler<FileSystemEventArgs> OnSpeakCompleted;
 
         public List<VoiceInfo> GetAvailableVoices()
         {

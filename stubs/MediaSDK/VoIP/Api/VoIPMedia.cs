@@ -3,9 +3,9 @@
 // nothing on, except on calls whose audio the stand-in carries (ILocalAudioCall: the softphone's
 // calls inside this process, and the PBX's app calls over RTP).
 using System;
-using Ozeki.VoIP;
+using Ozeki.Media;
 
-namespace Ozeki.Media
+namespace Ozeki.VoIP
 {
     /// <summary>
     /// Sends the audio connected to it into a call: on the media graph's side it is a receiver

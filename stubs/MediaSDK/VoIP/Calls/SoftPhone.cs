@@ -28,6 +28,8 @@ namespace Ozeki.VoIP
 
     public interface IPhoneCall : ICall
     {
+        bool IsAnswered { get; }
+        string CallerIDAsCaller { get; }
         void Start();
     }
 
@@ -303,6 +305,8 @@ namespace Ozeki.VoIP
         public IExtensionBase Owner { get { return null; } }
         public DialInfo DialInfo { get; private set; }
         public CallState CallState { get { return _state; } }
+        public bool IsAnswered { get; private set; }
+        public string CallerIDAsCaller { get { return _incoming ? DialInfo.CallerID : _line.SIPAccount.UserName; } }
         public event EventHandler<CallStateChangedArgs> CallStateChanged;
         public event EventHandler<AudioData> AudioReceived;
 
@@ -452,6 +456,7 @@ namespace Ozeki.VoIP
             var prev = _state;
             if (prev == state || prev.IsCallEnded()) return;
             _state = state;
+            if (state == CallState.Answered) IsAnswered = true;
             if (state.IsCallEnded()) _phone.RemoveCall(this);
             if (state.IsCallEnded() && _rtp != null) _rtp.Dispose();
             if (CallStateChanged != null) CallStateChanged(this, new CallStateChangedArgs(prev, state));
@@ -494,6 +499,10 @@ namespace Ozeki.VoIP
         public IExtensionBase Owner => null;
         public DialInfo DialInfo => null;
         public CallState CallState { get; private set; }
+        public bool IsAnswered { get; private set; }
+        /// <summary>The calling line's number (the number an incoming end was made with).</summary>
+        public string CallerIDAsCaller { get { return _incoming ? _number : _line.SIPAccount.UserName; } }
+        bool _incoming;
         public event EventHandler<CallStateChangedArgs> CallStateChanged;
         public event EventHandler<AudioData> AudioReceived;
 
@@ -502,6 +511,7 @@ namespace Ozeki.VoIP
             var prev = CallState;
             if (prev == state) return;
             CallState = state;
+            if (state == CallState.Answered) IsAnswered = true;
             CallStateChanged?.Invoke(this, new CallStateChangedArgs(prev, state));
         }
 
@@ -515,6 +525,7 @@ namespace Ozeki.VoIP
             }
             SetState(CallState.Ringing);
             var incoming = new LocalPhoneCall(target, _line.SIPAccount.UserName);
+            incoming._incoming = true;
             incoming._peer = this;
             _peer = incoming;
             incoming.SetState(CallState.Ringing);
