@@ -269,4 +269,79 @@ public class PbxConnectionTests
             sip.Stop();
         }
     }
+
+    [Fact]
+    public void TheAIPhoneAnswersACallPutThroughToItSpeaksItsWelcomeAndTakesTheCallersSpeech()
+    {
+        typeof(OzConnectionManager).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static)
+            .SetValue(null, Activator.CreateInstance(typeof(OzConnectionManager), nonPublic: true));
+        OzFeatureBackground.Instance.Start();
+        var sip = new SIPServerCore { AuthenticationRequired = (user, request) => false };
+        sip.Listen(new IPEndPoint(IPAddress.Loopback, 0));
+        var pbxEndPoint = sip.LocalEndPoints[0];
+        // The welcome is spoken by espeak-ng; no Whisper model file is here, so speech to text fails.
+        var tts = new OzAIModel_TTS { Name = "aiphone-tts", Voice = new Ozeki.Media.VoiceInfo("en", "Default") };
+        var stt = new OzAIModel_STT { Name = "aiphone-stt", modelPath = Path.Combine(Path.GetTempPath(), "ozeki-no-whisper-model.bin") };
+        OzAIModelManager.Instance.Add(tts);
+        OzAIModelManager.Instance.Add(stt);
+        var aiPhone = new OzC_AIPhone { Name = "1500" };
+        OzConnectionManager.Instance.Add(aiPhone);
+        aiPhone.ConfigOfConnection.SipAccount = new SIPAccount(true, "1500", "1500", "1500", "", "127.0.0.1", pbxEndPoint.Port);
+        aiPhone.TTSModel = tts;
+        aiPhone.STTModel = stt;
+        aiPhone.Start();
+        aiPhone.Connect();
+        using var phone = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
+        using var rtp = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
+        int port = ((IPEndPoint)phone.Client.LocalEndPoint).Port, rtpPort = ((IPEndPoint)rtp.Client.LocalEndPoint).Port;
+        string sdp = "v=0\r\no=- 1 1 IN IP4 127.0.0.1\r\ns=-\r\nc=IN IP4 127.0.0.1\r\nt=0 0\r\nm=audio " + rtpPort + " RTP/AVP 0\r\n";
+        string Request(string method, int cseq, string toTag, string body = "") => method + " sip:1500@127.0.0.1:" + pbxEndPoint.Port + " SIP/2.0\r\nVia: SIP/2.0/UDP 127.0.0.1:" + port + ";branch=z9hG4bKai" + cseq + method +
+            "\r\nMax-Forwards: 70\r\nFrom: <sip:1001@127.0.0.1>;tag=a1\r\nTo: <sip:1500@127.0.0.1>" + toTag + "\r\nCall-ID: aiphone1\r\nCSeq: " + cseq + " " + method +
+            "\r\nContact: <sip:1001@127.0.0.1:" + port + ">\r\n" + (body == "" ? "" : "Content-Type: application/sdp\r\n") + "Content-Length: " + body.Length + "\r\n\r\n" + body;
+        string speechDir = Path.Combine(ZenbeNex.DataDir, "AI", "SpeechToText");
+        int recorded = Directory.Exists(speechDir) ? Directory.GetFiles(speechDir).Length : 0;
+        try
+        {
+            WaitFor(() => aiPhone.ConnectionState == OzConnectionState.Connected);
+            phone.Send(Encoding.UTF8.GetBytes(Request("INVITE", 1, "", sdp)), pbxEndPoint);
+            string ok;
+            do ok = Receive(phone, "INVITE"); while (!ok.StartsWith("SIP/2.0 200"));
+            int aiPort = SDPMessage.Parse(ok.Substring(ok.IndexOf("\r\n\r\n") + 4)).Media[0].Port;
+            string tag = Header(ok, "To").Substring(Header(ok, "To").IndexOf(";tag="));
+            phone.Send(Encoding.UTF8.GetBytes(Request("ACK", 1, tag)), pbxEndPoint);
+
+            // The welcome message comes back as speech: G.711 packets with a level.
+            int loudest = 0;
+            for (int i = 0; i < 500 && loudest < 1000; i++)
+            {
+                var packet = rtp.ReceiveAsync();
+                Assert.True(packet.Wait(30000), "no RTP came from the AI phone");
+                var pcm = new Ozeki.Media.CodecG711uLaw().Decode(Ozeki.Media.RTPPacket.Decode(packet.Result.Buffer).Payload);
+                for (int j = 0; j < pcm.Length / 2; j++) loudest = Math.Max(loudest, Math.Abs((int)BitConverter.ToInt16(pcm, 2 * j)));
+            }
+            Assert.True(loudest >= 1000, "the welcome came back silent");
+
+            // The caller speaks (1.5 s of a tone, then 1 s of silence): the utterance is written for
+            // speech to text, whose model cannot start without its file.
+            for (int i = 0; i < 125; i++)
+            {
+                var tone = new byte[320];
+                for (int j = 0; j < 160 && i < 75; j++) BitConverter.GetBytes((short)(8000 * Math.Sin(2 * Math.PI * j / 8))).CopyTo(tone, 2 * j);
+                var payload = new Ozeki.Media.CodecG711uLaw().Encode(tone);
+                var packet = new Ozeki.Media.RTPPacket { PayloadType = 0, SequenceNumber = (ushort)(i + 1), Timestamp = (uint)(160 * i), SSRCIdentifier = 9 };
+                packet.SetPayload(payload, payload.Length);
+                rtp.Send(packet.Bytes, packet.Bytes.Length, new IPEndPoint(IPAddress.Loopback, aiPort));
+                Thread.Sleep(5);
+            }
+            WaitFor(() => Directory.Exists(speechDir) && Directory.GetFiles(speechDir).Length > recorded);
+            Assert.False(stt.IsStarted);
+        }
+        finally
+        {
+            aiPhone.Disconnect();
+            sip.Stop();
+            OzAIModelManager.Instance.Remove(tts);
+            OzAIModelManager.Instance.Remove(stt);
+        }
+    }
 }
