@@ -51,15 +51,20 @@ public class OzValueUpdater
             if (managedItem != null)
                 manager = managedItem.M.GetItemManager() as OzItemManager;
 
+            // The values the item had before this update: a box left as the form showed it is not
+            // written, though an earlier box of the same value (Name, NameAtDomain) changed it.
+            System.Collections.Generic.List<object> shown = settable.Select(x => { try { return x.Key.GetPropertyValue(x.Key.ParentObject); } catch { return null; } }).ToList();
+
             // none invalid so nothing is wrong with the attribute values
             // we can try setting the ent
-            foreach (System.Collections.Generic.KeyValuePair<OzPropertyTreeItem, object> entry2 in settable)
+            for (int i = 0; i < settable.Count; i++)
             {
+                System.Collections.Generic.KeyValuePair<OzPropertyTreeItem, object> entry2 = settable[i];
                 bool temp = false;
                 bool retres;
                 // The first constraint failure stops the loop, so values written earlier in this
                 // loop stay written.
-                retres = updateTreeItem(entry2, managedItem, manager, ref temp, out object constraint, propandvalues);
+                retres = updateTreeItem(entry2, shown[i], managedItem, manager, ref temp, out object constraint, propandvalues);
                 if (!retres)
 
                     return ConstraintValidation(constraint, entry2.Key, modified, invalidValues);
@@ -442,7 +447,7 @@ public class OzValueUpdater
 
         data.Row.Refresh();
     }
-    private bool updateTreeItem(System.Collections.Generic.KeyValuePair<OzPropertyTreeItem, object> toSet,
+    private bool updateTreeItem(System.Collections.Generic.KeyValuePair<OzPropertyTreeItem, object> toSet, object shown,
         OzManagedItem managedItem, OzItemManager manager, ref bool modified, out object constraint, Dictionary<OzPropertyTreeItem, Dictionary<string, string>> propandvalues)
     {
         constraint = null;
@@ -469,9 +474,9 @@ public class OzValueUpdater
                 return inputWithObjectSet.SetObjectValue(prop, temp, converted, all, out modified, out _);
             }
 
-            // An unchanged value is neither constraint checked nor written, and it does not mark
-            // the item modified.
-            if ((converted != null) && (converted.Equals(temp)))
+            // An unchanged value (as it is now or as the form showed it) is neither constraint
+            // checked nor written, and it does not mark the item modified.
+            if ((converted != null) && (converted.Equals(temp) || converted.Equals(shown)))
             {
                 return true;
             }

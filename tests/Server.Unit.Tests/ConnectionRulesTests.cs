@@ -115,4 +115,21 @@ public class ConnectionRulesTests
         Assert.Single(m.GetSubmitReportListCopy());
         Assert.True(m.IsSubmitted);
     }
+
+    // A create form posts every box, the ones the user left as the form showed them too; Name and
+    // the E-mail (user id) box are one value, so the untouched box must not undo the typed one.
+    [Fact]
+    public void NameTypedOnTheNewUserFormIsTheUsersName()
+    {
+        var user = new OzUser();
+        var form = new OzFormFactory("").Create(user, new OzGForm_Style { ButtonType = OzButtonSet.OkCancel }, null);
+        form.ActionType = OzGPC_GForm.OzGFormActionType.New;
+        OzC added = null;
+        form.OnAdd += (_, e) => added = e.Item as OzC;
+        var post = new Dictionary<string, string> { ["Name"] = "carol", ["Username"] = user.NameAtDomain };
+
+        form.ModifySubmit(new OzAjaxUpdateArgs(new OzHttpRequestParams(null, form, new OzHttpSession("t1"), post, new OzHttpResp(), form.ID)));
+
+        Assert.Equal(("carol", "carol@localhost"), (added?.Name, added?.ID));
+    }
 }
