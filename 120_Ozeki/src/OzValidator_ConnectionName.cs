@@ -106,10 +106,11 @@ namespace Ozeki
             }
 
             OzGPC_GForm form = sender as OzGPC_GForm;
-            // On a create form the submitted value must equal the object's current Name.
+            // On a create form the submitted value must equal the object's current Name (on a
+            // connection, whose NameAtDomain box carries this check, its name@domain).
             if (form != null && form.ActionType == OzGPC_GForm.OzGFormActionType.New)
             {
-                if (connection.Name != value)
+                if (((connection as OzC)?.NameAtDomain ?? connection.Name) != value)
                 {
                     errorMessage = "This value cannot be changed";
                     return false;

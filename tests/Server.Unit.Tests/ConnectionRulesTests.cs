@@ -132,4 +132,20 @@ public class ConnectionRulesTests
 
         Assert.Equal(("carol", "carol@localhost"), (added?.Name, added?.ID));
     }
+
+    // The OZX user's install form shows its name@domain box beside the Username box; left as it
+    // was shown, the form saves the user under the typed username.
+    [Fact]
+    public void OzxUserInstalledWithATypedUsernameIsSaved()
+    {
+        var install = new OzGPC_InstallSolo();
+        install.Show(typeof(OzC_NetworkUserOZX));
+        var form = Assert.IsType<OzGPC_GForm>(install.Content);
+        var user = (OzC)form.DataObject;
+        var post = new Dictionary<string, string> { ["Name"] = user.Name, ["Username"] = "ozxtyped", ["NameAtDomain"] = user.NameAtDomain };
+
+        form.ModifySubmit(new OzAjaxUpdateArgs(new OzHttpRequestParams(null, form, new OzHttpSession("t2"), post, new OzHttpResp(), form.ID)));
+
+        Assert.IsType<OzC_NetworkUserOZX>(OzConnectionManager.Instance["ozxtyped@localhost"]);
+    }
 }
