@@ -218,9 +218,10 @@ namespace Ozeki {
 		}
 
 		public bool TryParse(OzHttpRequestParams request, object sender, string from, out object to) {
+			// The posted value names the chosen connection (the inner combo maps it to its
+			// option); one that names no connection of the list gives no connection.
 			if (_connectionCombo != null) {
-				to = _connectionCombo.Value;
-				return true;
+				return _connectionCombo.TryParse(request, sender, from, out to);
 			}
 			else {
 				to = null;

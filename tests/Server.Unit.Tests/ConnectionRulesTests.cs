@@ -148,4 +148,22 @@ public class ConnectionRulesTests
 
         Assert.IsType<OzC_NetworkUserOZX>(OzConnectionManager.Instance["ozxtyped@localhost"]);
     }
+
+    // The route form's From list takes the connection the form posts; one that names no
+    // connection is not replaced by the first connection of the list.
+    [Fact]
+    public void RouteFormFromAConnectionThatDoesNotExistIsNotFromTheFirstConnection()
+    {
+        foreach (string name in new[] { "first", "second" })
+            OzConnectionManager.Instance.Add(new AtOnceConnection { Name = name });
+        var form = new OzFormFactory("").Create(new OzRoutingRule(), new OzGForm_Style { ButtonType = OzButtonSet.OkCancel }, null);
+        form.ActionType = OzGPC_GForm.OzGFormActionType.New;
+        OzRoutingRule added = null;
+        form.OnAdd += (_, e) => added = e.Item as OzRoutingRule;
+        var post = new Dictionary<string, string> { ["Name"] = "r1", ["Source"] = "nosuch@localhost", ["Destination"] = "second@localhost" };
+
+        form.ModifySubmit(new OzAjaxUpdateArgs(new OzHttpRequestParams(null, form, new OzHttpSession("t3"), post, new OzHttpResp(), form.ID)));
+
+        Assert.Equal((null, "second@localhost"), (added?.SrcID, added?.DestID));
+    }
 }
