@@ -115,4 +115,55 @@ public class ConnectionRulesTests
         Assert.Single(m.GetSubmitReportListCopy());
         Assert.True(m.IsSubmitted);
     }
+
+    // A create form posts every box, the ones the user left as the form showed them too; Name and
+    // the E-mail (user id) box are one value, so the untouched box must not undo the typed one.
+    [Fact]
+    public void NameTypedOnTheNewUserFormIsTheUsersName()
+    {
+        var user = new OzUser();
+        var form = new OzFormFactory("").Create(user, new OzGForm_Style { ButtonType = OzButtonSet.OkCancel }, null);
+        form.ActionType = OzGPC_GForm.OzGFormActionType.New;
+        OzC added = null;
+        form.OnAdd += (_, e) => added = e.Item as OzC;
+        var post = new Dictionary<string, string> { ["Name"] = "carol", ["Username"] = user.NameAtDomain };
+
+        form.ModifySubmit(new OzAjaxUpdateArgs(new OzHttpRequestParams(null, form, new OzHttpSession("t1"), post, new OzHttpResp(), form.ID)));
+
+        Assert.Equal(("carol", "carol@localhost"), (added?.Name, added?.ID));
+    }
+
+    // The OZX user's install form shows its name@domain box beside the Username box; left as it
+    // was shown, the form saves the user under the typed username.
+    [Fact]
+    public void OzxUserInstalledWithATypedUsernameIsSaved()
+    {
+        var install = new OzGPC_InstallSolo();
+        install.Show(typeof(OzC_NetworkUserOZX));
+        var form = Assert.IsType<OzGPC_GForm>(install.Content);
+        var user = (OzC)form.DataObject;
+        var post = new Dictionary<string, string> { ["Name"] = user.Name, ["Username"] = "ozxtyped", ["NameAtDomain"] = user.NameAtDomain };
+
+        form.ModifySubmit(new OzAjaxUpdateArgs(new OzHttpRequestParams(null, form, new OzHttpSession("t2"), post, new OzHttpResp(), form.ID)));
+
+        Assert.IsType<OzC_NetworkUserOZX>(OzConnectionManager.Instance["ozxtyped@localhost"]);
+    }
+
+    // The route form's From list takes the connection the form posts; one that names no
+    // connection is not replaced by the first connection of the list.
+    [Fact]
+    public void RouteFormFromAConnectionThatDoesNotExistIsNotFromTheFirstConnection()
+    {
+        foreach (string name in new[] { "first", "second" })
+            OzConnectionManager.Instance.Add(new AtOnceConnection { Name = name });
+        var form = new OzFormFactory("").Create(new OzRoutingRule(), new OzGForm_Style { ButtonType = OzButtonSet.OkCancel }, null);
+        form.ActionType = OzGPC_GForm.OzGFormActionType.New;
+        OzRoutingRule added = null;
+        form.OnAdd += (_, e) => added = e.Item as OzRoutingRule;
+        var post = new Dictionary<string, string> { ["Name"] = "r1", ["Source"] = "nosuch@localhost", ["Destination"] = "second@localhost" };
+
+        form.ModifySubmit(new OzAjaxUpdateArgs(new OzHttpRequestParams(null, form, new OzHttpSession("t3"), post, new OzHttpResp(), form.ID)));
+
+        Assert.Equal((null, "second@localhost"), (added?.SrcID, added?.DestID));
+    }
 }
