@@ -458,7 +458,7 @@ namespace Ozeki
         public virtual OzHttpRespPage Index(OzHttpRequestParams r = null)
         {
             var page = new OzHttpRespPage();
-            page.Body = EvaluteToString(r);
+            page.Body = evaluate(r);
             return page;
         }
 
@@ -481,10 +481,19 @@ namespace Ozeki
         }
 
         /// <summary>
-        /// The HTML of the component for the request; the browser of the request is marked as
-        /// having seen the current version.
+        /// The HTML of the component for the request, as its Index renders it (a component that
+        /// overrides Index is shown by it inside other components too); the browser of the
+        /// request is marked as having seen the current version.
         /// </summary>
         public virtual string EvaluteToString(OzHttpRequestParams r)
+        {
+            if (IsDisposed)
+                return "";
+
+            return Index(r)?.Body ?? "";
+        }
+
+        private string evaluate(OzHttpRequestParams r)
         {
             if (IsDisposed)
                 return "";

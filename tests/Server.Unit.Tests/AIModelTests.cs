@@ -126,6 +126,18 @@ public class AIModelTests
         }
     }
 
+    // The AI app's Advanced > Settings shows AI Studio's Settings page (an OzGPC_ItemManager,
+    // which renders its settings grid in its Index) inside its navigation panel.
+    [Fact]
+    public void AISettingsPageShowsTheHardwareSettingsInsideAnotherPage()
+    {
+        var holder = new OzGPC_List();
+        holder.Add(new Page_AIStudio_Settings());
+        var r = new OzHttpRequestParams(null, holder, null, new Dictionary<string, string>(), new OzHttpResp(), holder.ID);
+
+        Assert.Contains(">Select the hardware the AI models run on.<", holder.EvaluteToString(r));
+    }
+
     [Fact]
     public void MissingModelFileIsReported()
     {
