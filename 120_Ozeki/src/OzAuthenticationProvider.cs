@@ -57,6 +57,18 @@ namespace Ozeki
             return res;
         }
 
+        [OzA_List("Name", Order = 50)]
+        public string ProviderName
+        {
+            get { return Name; }
+        }
+
+        [OzA_List("Description", Type = typeof(OzGPC_Label), Order = 70)]
+        public string Description
+        {
+            get { return GetDescription(); }
+        }
+
         protected virtual string GetDescription()
         {
             return ToString();

@@ -43,4 +43,19 @@ public class VisibilityAccessTests
         string html = chat.EvaluteToString(r);
         Assert.True(html.Contains("ChatForDesktopFriends"), html);
     }
+
+    // Control Panel > Users > Authentication: the providers grid (Page_Manager of the providers)
+    // draws a row for each provider, with its name and description.
+    [Fact]
+    public void TheAuthenticationProvidersGridListsTheProviders()
+    {
+        // Made at the program's start, the manager is the providers' default manager.
+        _ = OzAuthenticationProviderManager.Instance;
+        var grid = ((OzGPC_GWF<OzAuthenticationProvider>)new Page_Manager<OzAuthenticationProvider>().Page).Grid;
+        grid.GenerateTable();
+
+        string html = grid.Model.Table.GetHTML();
+        Assert.Contains(">Local users<", html);
+        Assert.Contains(">Basic authentication<", html);
+    }
 }
