@@ -416,23 +416,23 @@ namespace Ozeki
         }
 
         /// <summary>
-        /// Arrows are embedded PNGs inlined as base64 data URIs. The result of TryGetResource is
-        /// not checked before Decompress.
+        /// Arrows are embedded PNGs inlined as base64 data URIs; an arrow whose PNG is not
+        /// embedded is named by its file, as the program's other images are.
         /// </summary>
         private void initArrows()
         {
             OzEmbeddedResource resourceLeft;
             OzEmbeddedResourceManager.Instance.TryGetResource("OzArrowLeft.png", out resourceLeft);
-            byte[] imageBytesLeft = resourceLeft.Decompress();
-            _arrowLeft = new OzGPC_Image("data:image/png;base64, " + Convert.ToBase64String(imageBytesLeft));
+            byte[] imageBytesLeft = resourceLeft?.Decompress();
+            _arrowLeft = new OzGPC_Image(imageBytesLeft == null ? "OzArrowLeft.png" : "data:image/png;base64, " + Convert.ToBase64String(imageBytesLeft));
 
             _arrowLeft.ID = "arrowLeft";
             _arrowLeft.AddClass("arrowLeft");
 
             OzEmbeddedResource resourceRight;
             OzEmbeddedResourceManager.Instance.TryGetResource("OzArrowRight.png", out resourceRight);
-            byte[] imageBytesRight = resourceRight.Decompress();
-            _arrowRight = new OzGPC_Image("data:image/png;base64, " + Convert.ToBase64String(imageBytesRight));
+            byte[] imageBytesRight = resourceRight?.Decompress();
+            _arrowRight = new OzGPC_Image(imageBytesRight == null ? "OzArrowRight.png" : "data:image/png;base64, " + Convert.ToBase64String(imageBytesRight));
 
             _arrowRight.ID = "arrowRight";
             _arrowRight.AddClass("arrowRight");

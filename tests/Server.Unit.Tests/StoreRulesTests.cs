@@ -103,4 +103,20 @@ public class StoreRulesTests
         Assert.False(upload.IsAllowedFileName("demo.ozp", false, new OzConf_FileUploadValidation(), out string error));
         Assert.Equal("File extension '.ozp' is not a known media type.", error);
     }
+
+    // The Store's ProductInstall and ProductOnStoreServer menu pages, made as the web GUI makes a
+    // page for a session: their arrows' PNGs are not in the tree.
+    [Fact]
+    public void TheProductInstallPagesAreMadeForASession()
+    {
+        var root = new OzGSN(OzSiteMap.PageName_Home);
+        root.AddChildType("ProductInstall", typeof(Page_ProductInstallV1), OzVisibility.LoginRequired);
+        root.AddChildType("ProductOnStoreServer", typeof(Page_ProductInstallV2), OzVisibility.LoginRequired);
+        foreach (var (name, type) in new[] { ("ProductInstall", typeof(Page_ProductInstallV1)), ("ProductOnStoreServer", typeof(Page_ProductInstallV2)) })
+        {
+            var request = new OzGSNRequest(null, name);
+            var container = Assert.IsAssignableFrom<OzGPC_SessionContainer>(root.FindPage(ref request).GetHome());
+            Assert.IsType(type, container.GetGPC(new OzHttpRequestParamsBasic { Session = new OzHttpSession("store-" + name) }));
+        }
+    }
 }
