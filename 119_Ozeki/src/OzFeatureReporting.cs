@@ -74,6 +74,8 @@ namespace Ozeki
 		{
 			// Global page configuration // Manages subsequent configurations details pages.
 			OzEntityDescription<OzMessageReporter>.Get.TypeSelector = typeof( OzGPC_TypeSelector_MessageReporter );
+            // A reporter's links name it by "id"; its manager is not named (it is the only one).
+            OzEntityDescription.Create(typeof(OzMessageReporterManager)).IDName = null;
 
             // Each registered type becomes a choice in the reporter type selector set just above.
             OzTypeSelector_Reg<OzMessageReporter>.RegisterType( typeof( OzMessageReporter_MySQL ) );
@@ -146,6 +148,12 @@ namespace Ozeki
                 OzFeatureBackground.Instance,
                 OzFeatureCommunication.Instance,
             };
+        }
+
+        // A reporter's Details link (e.g. of a MySQL reporter) opens the reporters' details page.
+        protected override void DoAddSitemapNodes()
+        {
+            OzFeature.RedirectDetailsPagesOfChildTypes(typeof(OzMessageReporter));
         }
 
         /// <summary>

@@ -200,6 +200,36 @@ public class DatabaseTests
         }
     }
 
+    // A reporter's Details link in the SMS Gateway's Reporting list opens the reporters' details
+    // page (the SMS Gateway adds it for OzMessageReporter), which shows the reporter.
+    [Fact]
+    public void MySqlReportersDetailsLinkOpensItsDetailsPage()
+    {
+        OzWebserverGui.Setup();
+        OzFeatureReporting.Instance.Initialize();
+        OzFeatureReporting.Instance.AddSitemapNodes();
+        var root = new OzGSN(OzSiteMap.PageName_Home);
+        root.AddDetailsPage<OzMessageReporter>(true);
+        var reporter = new OzMessageReporter_MySQL { Name = "detailsreporter" };
+        OzMessageReporterManager.Instance.Add(reporter);
+        try
+        {
+            // Read as the web server reads a query: a name given twice has its values joined.
+            var values = System.Web.HttpUtility.ParseQueryString("a=" + reporter.GetURL());
+            var query = values.AllKeys.ToDictionary(k => k, k => values[k]);
+            var request = new OzGSNRequest(null, query["a"]);
+            Assert.NotNull(root.FindPage(ref request));
+            var page = new Page_Details<OzMessageReporter>();
+            var r = new OzHttpRequestParams(null, page, null, query, new OzHttpResp(), page.ID);
+            page.IndexB(r);
+            Assert.Contains("detailsreporter", page.GetHTML(r));
+        }
+        finally
+        {
+            OzMessageReporterManager.Instance.Remove(reporter);
+        }
+    }
+
     [Fact]
     public void SqlAnywhereConnectionQueriesThroughTheOdbcDriverOfTheMachine()
     {
