@@ -72,6 +72,8 @@ public class OzAddressbookManager : OzItemManager<OzAddressBook>
    {
       item.MakePersistent(OzAppAddressBook.Instance);
       base.CallOnItemAdded(item);
+      // A book made from an uploaded file imports it when it is added (OzAddressBookWithAttachment).
+      item.CallOnUpdated(OzUpdateEventType.Added);
    }
 
    /// <summary>

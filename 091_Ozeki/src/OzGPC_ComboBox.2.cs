@@ -79,7 +79,7 @@ namespace Ozeki
             {
                 _value = setValue(value);
                 foreach (OzGPC_Option option in Options.ToArray())
-                    option.IsSelected = option.Object != null ? Equals(option.Object, _value) : (_value == null && option.Value == NULL_OPTION_ID);
+                    option.IsSelected = option.Object != null ? Equals(option.Object, _value) : (_value == null ? option.Value == NULL_OPTION_ID : Equals(option.Value, _value));
             }
         }
 

@@ -13,12 +13,26 @@ namespace Ozeki
 
         public string FilePath { get; private set; }
 
+        // Forms make the uploader by reflection with their one InitParameter (the extensions),
+        // which finds no constructor with optional parameters.
+        public OzGPC_UploaderWithExtension(string extensions) : this(extensions, "Uploads") { }
+
         public OzGPC_UploaderWithExtension(string extensions, string dir = "Uploads", bool keepOnlyLast = false) : base("file", dir)
         {
             _keepOnlyLast = keepOnlyLast;
             if (!string.IsNullOrEmpty(extensions))
                 Extension = extensions;
             OnFileUploaded += uploader_OnFileUploaded;
+        }
+
+        /// <summary>
+        /// In a form the file input posts its chosen file's name; the value is the file uploaded
+        /// last (its full path), empty while none has been uploaded.
+        /// </summary>
+        public override bool TryParse(OzHttpRequestParams request, object sender, string from, out object to)
+        {
+            to = FilePath ?? string.Empty;
+            return true;
         }
 
         private void uploader_OnFileUploaded(object sender, FileUploadEventArgs e)

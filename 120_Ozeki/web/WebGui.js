@@ -36,9 +36,14 @@ var OzGui = {
         var inputs = document.querySelectorAll('input[name], select[name], textarea[name]');
         for (var i = 0; i < inputs.length; i++) {
             var el = inputs[i];
-            if (!el.name || el.disabled || el.type == 'file' || el.type == 'submit' || el.type == 'button' || el.type == 'image' || el.type == 'reset')
+            if (!el.name || el.disabled || el.type == 'submit' || el.type == 'button' || el.type == 'image' || el.type == 'reset')
                 continue;
-            if (el.dataset.onsubmit) {
+            // A file input is sent as its chosen file's name (as a plain HTML form sends it), none
+            // chosen as nothing; the file itself goes with its upload button (FileUpload).
+            if (el.type == 'file') {
+                if (el.files && el.files.length) body.set(el.name, el.files[0].name);
+            }
+            else if (el.dataset.onsubmit) {
                 if (!submit) continue;
                 var typed = el.value;
                 if ((0, eval)(el.dataset.onsubmit) === false) return false;

@@ -77,6 +77,56 @@ public class AddressBookAndSchedulerRulesTests
         }
     }
 
+    // Create new > CSV addressbook: the form makes its upload input (with the extension as its
+    // one init parameter); the file input posts the chosen file's name, which the form takes as
+    // the file uploaded last.
+    [Fact]
+    public void CsvBookFormTakesTheUploadedFile()
+    {
+        var form = OzFormFactory.CreateForm(new OzAddressBook_CSV());
+        var uploader = Assert.IsType<OzGPC_UploaderWithExtension>(form.InputLines["Upload"].Input);
+        string path = Path.Combine(ZenbeNex.DataDir, "Temp", "Upload", Guid.NewGuid().ToString("N"), "book.csv");
+        uploader.Upload(path, null);
+
+        Assert.True(uploader.TryParse(null, form, "book.csv", out object value));
+        Assert.Equal(path, value);
+    }
+
+    // A book added to the books hears that it was added: a book made from an uploaded file
+    // (CSV, XLSX ...) imports its file then.
+    [Fact]
+    public void BookAddedToTheBooksIsToldItWasAdded()
+    {
+        var books = OzAddressbookManager.FindOrCreateAddressbookManager("added" + Guid.NewGuid().ToString("N")[..6]);
+        var book = new OzAddressBook_CSV { Name = "csv" + Guid.NewGuid().ToString("N")[..6] };
+        var events = new List<OzUpdateEventType>();
+        book.OnUpdated += (s, e) => events.Add(e.UpdateEventType);
+        try
+        {
+            Assert.True(books.Add(book, out string error), error);
+            Assert.Contains(OzUpdateEventType.Added, events);
+        }
+        finally
+        {
+            books.Remove(book);
+        }
+    }
+
+    // A combined book's picker: Add takes the chosen book, then the next one offered.
+    [Fact]
+    public void CombinedBookPickerAddsOneBookAfterTheOther()
+    {
+        var items = new[] { "first", "second" }.Select(n => new OzCombinedListItem(new OzAddressBook_Standard { Name = n })).ToList();
+        var picker = new OzGPC_SelectCombinedItem();
+        picker.Init(items);
+        var add = (OzGPC_Button)typeof(OzGPC_SelectCombinedItem).GetField("_btnAdd", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(picker);
+
+        add.JS.CallOnClick(new OzAjaxUpdateArgs());
+        add.JS.CallOnClick(new OzAjaxUpdateArgs());
+
+        Assert.All(items, i => Assert.True(i.IsSelected));
+    }
+
     [Fact]
     public void RepeatedTaskSendsOnceInTheFirstOfItsMinutesThatCameDue()
     {

@@ -56,4 +56,13 @@ public class WebGuiScriptTests
         var picker = new OzGPC_NumberPickerInt("Days", 5, 1, 10);
         AssertCallsDefined(picker.GetHTML(), "WebGui.js", "NumberPickerChange", "NumberCheckRange");
     }
+
+    // An address book's Refresh button (SQL, LDAP, combined, file books) shows its loading image
+    // and reports the click.
+    [Fact]
+    public void AddressBookRefreshButtonCallsRefreshAndLoadingButtonJs()
+    {
+        var refresh = new OzGPC_RefreshAndLoadingButton(new OzAddressbook_Combined());
+        AssertCallsDefined(refresh.GetHTML(), "RefreshAndLoadingButton.js", "RefreshAndLoadingButton");
+    }
 }
