@@ -165,7 +165,7 @@ namespace Ozeki
             };
 
 
-            _closeIcon = new OzGPC_Label(@"&#10006;");
+            _closeIcon = new OzGPC_Label(@"&#10006;", OzGPC_Label.ContentMode.Html);
             _closeIcon.AddClass("StatusHintClose");
             _closeIcon.JS.Script.InitScript(OzScriptType.OnClick);
             _closeIcon.JS.OnClick += Close_OnClick;

@@ -108,9 +108,13 @@ namespace Ozeki
             }
         }
 
+        /// <summary>
+        /// The title is HTML (a grid's plural type name may be a link, as the Robot Developer's
+        /// "Connections").
+        /// </summary>
         public void SetTitleLabel(string text)
         {
-            var label = new OzGPC_Label(text);
+            var label = new OzGPC_Label(text, OzGPC_Label.ContentMode.Html);
             label.Class = "GridTitle";
             Title = label;
         }

@@ -65,4 +65,21 @@ public class WebGuiScriptTests
         var refresh = new OzGPC_RefreshAndLoadingButton(new OzAddressbook_Combined());
         AssertCallsDefined(refresh.GetHTML(), "RefreshAndLoadingButton.js", "RefreshAndLoadingButton");
     }
+
+    // A notification hint's close glyph is the cross, not its entity's text.
+    [Fact]
+    public void StatusHintCloseGlyphIsACross()
+    {
+        string html = new OzGPC_StatusHint().GetHTML();
+        Assert.Contains(">&#10006;<", html);
+    }
+
+    // The Robot Developer's connection panel titles its grid with a link to the connections.
+    [Fact]
+    public void RobotDeveloperConnectionsTitleIsALink()
+    {
+        var grid = (OzGPC_Grid<OzC>)new OzGPC_SolutionExplorer().ItemsCopy[0];
+        string html = grid.Title.GetHTML();
+        Assert.Contains("<a href='?a=Connections'", html);
+    }
 }
