@@ -239,6 +239,7 @@ namespace Ozeki
             comboColumnName.CSS.Box.MarginLeft = "25px";
             comboColumnName.CSSUpdate();
             comboColumnName.AddOptions(options);
+            comboColumnName.SelectedIndex = 0;
             return comboColumnName;
         }
 

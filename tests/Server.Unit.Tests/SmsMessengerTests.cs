@@ -76,6 +76,32 @@ public class SmsMessengerTests
         Assert.Equal(new[] { "+36201111111 Hi Ann", "+36202222222 Hi Bob", "+36203333333 Hi Cid" }, sent.Select(m => m.ToAddress + " " + m.Text).OrderBy(t => t));
     }
 
+    // The To list shows the sheet's first column after the upload: Send takes that column
+    // without the user choosing it again.
+    [Fact]
+    public void SheetsFirstColumnIsTheNumbersUntilAnotherIsChosen()
+    {
+        var user = new OzC_LoopbackConnection { Name = "messenger" };
+        var page = Page(user);
+        Upload(page, Xlsx(new[] { "Phone", "City" }, new[] { "+36201111111", "Pecs" }, new[] { "+36202222222", "Gyor" }, new[] { "+36203333333", "Eger" }));
+        var composer = Field(page, "_messageComposer");
+        ((OzGPC_SMSE_MessageText)Field(composer, "_composerTxtbox")).MessageBox.Value = "In #City#";
+        var sent = new List<OzMessage>();
+        OzPowerMessaging messaging = user.Msg ?? user.PowerHost.CreatePower<OzPowerMessaging>();
+        EventHandler<OzEventArgs<OzMessageDeliveryTask, OzRefBool>> capture = (s, e) => { lock (sent) sent.Add(e.Item1.Message); e.Item2.Value = true; };
+        messaging.OnSubmitRequest += capture;
+        try
+        {
+            composer.GetType().GetMethod("Send_OnClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(composer, new object[] { null, null });
+            for (int i = 0; i < 100 && sent.Count < 3; i++) Thread.Sleep(100);
+        }
+        finally
+        {
+            messaging.OnSubmitRequest -= capture;
+        }
+        Assert.Equal(new[] { "+36201111111 In Pecs", "+36202222222 In Gyor", "+36203333333 In Eger" }, sent.Select(m => m.ToAddress + " " + m.Text).OrderBy(t => t));
+    }
+
     [Fact]
     public void SheetWithoutRowsIsRefusedWithTheCodesMessage()
     {
