@@ -56,4 +56,30 @@ public class WebGuiScriptTests
         var picker = new OzGPC_NumberPickerInt("Days", 5, 1, 10);
         AssertCallsDefined(picker.GetHTML(), "WebGui.js", "NumberPickerChange", "NumberCheckRange");
     }
+
+    // An address book's Refresh button (SQL, LDAP, combined, file books) shows its loading image
+    // and reports the click.
+    [Fact]
+    public void AddressBookRefreshButtonCallsRefreshAndLoadingButtonJs()
+    {
+        var refresh = new OzGPC_RefreshAndLoadingButton(new OzAddressbook_Combined());
+        AssertCallsDefined(refresh.GetHTML(), "RefreshAndLoadingButton.js", "RefreshAndLoadingButton");
+    }
+
+    // A notification hint's close glyph is the cross, not its entity's text.
+    [Fact]
+    public void StatusHintCloseGlyphIsACross()
+    {
+        string html = new OzGPC_StatusHint().GetHTML();
+        Assert.Contains(">&#10006;<", html);
+    }
+
+    // The Robot Developer's connection panel titles its grid with a link to the connections.
+    [Fact]
+    public void RobotDeveloperConnectionsTitleIsALink()
+    {
+        var grid = (OzGPC_Grid<OzC>)new OzGPC_SolutionExplorer().ItemsCopy[0];
+        string html = grid.Title.GetHTML();
+        Assert.Contains("<a href='?a=Connections'", html);
+    }
 }
