@@ -80,6 +80,9 @@ public class AddressBookAndSchedulerTests
         const string scheduler = "Scheduler/?a=Home";
         string page = await Page(admin, scheduler);
         string form = Updates(await Ajax(admin, scheduler, new() { ["id"] = Button(page, "Create new Repeated Task"), ["ca"] = "OnClick" })).Single(d => d.Contains("name=\"Task name\""));
+        // Every minute: the Minutes list's "Select all" box, the box before its minute 0.
+        string selectAll = Regex.Matches(form[..form.IndexOf("type=\"checkbox\" name=\"0\"")], "<input id=\"(gpc\\d+)\" type=\"checkbox\"").Last().Groups[1].Value;
+        await Ajax(admin, scheduler, new() { ["id"] = selectAll, ["ca"] = "OnChange", ["checked"] = "true" });
         await Ajax(admin, scheduler, new() { ["id"] = Ok(form), ["ca"] = "OnClick", ["Task name"] = name, ["To connection"] = "admin@localhost", ["Message text"] = "ping" });
 
         string log = Path.Combine(DataDir, "Logs", "Connections", "Scheduler.txt");

@@ -78,6 +78,16 @@ public class AddressBookAndSchedulerRulesTests
     }
 
     [Fact]
+    public void ARepeatedTaskFormWithNoMinuteTickedIsRefused()
+    {
+        // The form says "(Check at least one minute)"; its checkbox list gives an empty list then.
+        var attribute = typeof(OzRepeatedTask).GetProperty(nameof(OzRepeatedTask.Minutes)).GetCustomAttribute<OzA_Validator>();
+        var validator = (OzValidator)Activator.CreateInstance(attribute.Type);
+        Assert.False(validator.IsValid(null, null, new OzStringList(), out _));
+        Assert.True(validator.IsValid(null, null, new OzStringList { "5" }, out _));
+    }
+
+    [Fact]
     public void RepeatedTaskSendsOnceInTheFirstOfItsMinutesThatCameDue()
     {
         var sent = new List<OzMessage>();
