@@ -27,6 +27,11 @@ namespace Ozeki
             Content = content;
         }
 
+        public OzGPC_Hyperlink(string href, string text, bool download) : this(href, text)
+        {
+            Download = download;
+        }
+
         public OzGPC_Hyperlink(string href, string text, OzTargetPage target) : this(href, text)
         {
             Target = target;

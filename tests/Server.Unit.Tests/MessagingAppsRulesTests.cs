@@ -180,6 +180,41 @@ public class MessagingAppsRulesTests
     });
 
     [Fact]
+    public void TheSendPagesGridListsAFinishedJobWithItsReportsBesideTheOthers() => WithOwnLicenses(() =>
+    {
+        var book = new OzAddressBook_Standard { Name = "One" };
+        book.Add(new OzContact { Name = "Alice", PhoneNumber = "+36201111111" });
+        var jobs = new JobManager();
+        var finished = Job("Finished" + Guid.NewGuid().ToString("N")[..6], book, new OzC_LoopbackConnection { Name = "bulk" });
+        finished.Job.Created = DateTime.Now; // the newest: the grid's first row
+        jobs.Add(finished);
+        jobs.Add(Job("Running", book, new OzC_LoopbackConnection { Name = "bulk" }));
+        jobs.Add(Job("NotStarted", book, new OzC_LoopbackConnection { Name = "bulk" }));
+        // Its reports are written, as at the end of its run.
+        finished.generateTasksNow();
+        typeof(OzDialerJob).GetMethod("createReports", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(finished, null);
+        try
+        {
+            WaitFor(() => finished.ReportPathCsvLink != null);
+            Assert.NotNull(finished.ReportPathCsvLink);
+
+            // As the Send page (Page_DialerJobs) makes its grid.
+            var grid = (OzGPC_Grid<OzDialerJob>)jobs.Admin(OzEntityDescription<OzDialerJob>.GetCopy, OzAdminType.Grid);
+            grid.GenerateTable();
+
+            var rows = grid.Model.Table.RecordsCopy;
+            Assert.Equal(3, rows.Count);
+            var links = rows.Single(r => r.Record.ID == finished.ID).Model.Data.Select(d => d.Element).OfType<OzGPC_Hyperlink>();
+            Assert.True(links.Single(l => l.Href == finished.ReportPathCsvLink).Download);
+        }
+        finally
+        {
+            File.Delete(finished.ReportPathCsv);
+            File.Delete(finished.ReportPathXml);
+        }
+    });
+
+    [Fact]
     public void AJobAddedToTheBulkMessengersJobsMakesItsTasks() => WithOwnLicenses(() =>
     {
         var book = new OzAddressBook_Standard { Name = "Pair" };
