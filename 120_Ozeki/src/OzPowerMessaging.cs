@@ -919,8 +919,9 @@ namespace Ozeki
 
 		void submitNextMessage_Now(OzMessageDeliveryTask task)
 		{
-			// Ignored means a send failure or a duplicate, and it is rejected here. Rejected means
-			// the connection has already reported the result itself, so nothing more is done.
+			// Ignored means a send failure or a duplicate, and it is rejected here, as is Failed (a
+			// send that failed). Rejected means the connection has already reported the result itself,
+			// so nothing more is done.
 			// Processed and Done are the connections' names for a message taken (text files, GPS,
 			// Modbus ...); a connection that reported the submit itself is not reported twice
 			// (ReportSubmitAccepted's guard).
@@ -933,6 +934,7 @@ namespace Ozeki
 					ReportSubmitAccepted(task);
 					break;
 				case OzProcResult.Ignored:
+				case OzProcResult.Failed:
 					ReportSubmitRejected(task);
 					break;
 				case OzProcResult.Rejected:

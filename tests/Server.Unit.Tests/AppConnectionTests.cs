@@ -16,6 +16,7 @@ public class AppConnectionTests
     {
         public readonly List<OzMessage> Got = new List<OzMessage>();
         public readonly List<OzMessage> Accepted = new List<OzMessage>();
+        public readonly List<OzMessage> Rejected = new List<OzMessage>();
         public override OzProcResult In(OzMessageDeliveryTask task)
         {
             lock (Got) Got.Add(task.Message);
@@ -24,6 +25,10 @@ public class AppConnectionTests
         public override void ProcessSubmitAccepted(OzMessageDeliveryTask task)
         {
             lock (Accepted) Accepted.Add(task.Message);
+        }
+        public override void ProcessSubmitRejected(OzMessageDeliveryTask task)
+        {
+            lock (Rejected) Rejected.Add(task.Message);
         }
     }
 

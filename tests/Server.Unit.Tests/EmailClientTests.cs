@@ -3,6 +3,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
 using System.Text;
+using System.Text.RegularExpressions;
 using MimeKit;
 using Ozeki;
 using Xunit;
@@ -46,7 +47,7 @@ public class EmailClientTests
             var message = new OzMessage { ToAddress = "bob@example.org", FromAddress = "+36201111111", Text = "Hello by e-mail" };
             message.Tags.AddTag("Subject", "Greeting");
 
-            Assert.Equal(OzProcResult.Ignored, c.In(new OzMessageDeliveryTask(message)));
+            Assert.Equal(OzProcResult.Accepted, c.In(new OzMessageDeliveryTask(message)));
 
             MimeMessage mail = null;
             for (int i = 0; i < 40 && mail == null; i++, await Task.Delay(100))
@@ -62,6 +63,45 @@ public class EmailClientTests
             Assert.Equal("bob@example.org", mail.To.Mailboxes.Single().Address);
             Assert.Equal("gateway@example.org", mail.From.Mailboxes.Single().Address);
             Assert.Contains("Hello by e-mail", mail.TextBody ?? mail.HtmlBody);
+        }
+        finally
+        {
+            smtpd.Kill();
+        }
+    }
+
+    /// <summary>
+    /// Mail the SMTP server took is an accepted submit at once (it was rejected and resent); a
+    /// send to a port where no server listens is rejected at once (it waited for the 60 s timeout).
+    /// </summary>
+    [Fact]
+    public void SmtpClientReportsTheSubmitOfEachRoutedMessageAtOnce()
+    {
+        int port = FreePort();
+        using var smtpd = Process.Start(new ProcessStartInfo("/usr/bin/python3", $"-u -m aiosmtpd -n -l 127.0.0.1:{port}") { RedirectStandardOutput = true });
+        var output = new StringBuilder();
+        smtpd.OutputDataReceived += (s, e) => { lock (output) output.AppendLine(e.Data); };
+        smtpd.BeginOutputReadLine();
+        WaitForPort(port);
+        try
+        {
+            var c = new OzC_EmailClient_SMTP { Name = "smtp_reports" };
+            c.ConfigOfConnection.SMTPServer.Host = "127.0.0.1";
+            c.ConfigOfConnection.SMTPServer.Port = port;
+            c.ConfigOfConnection.AddressFrom.FromEmail = "gateway@example.org";
+            var phone = AppConnectionTests.RouteThrough(c);
+
+            foreach (string text in new[] { "first", "second" })
+                phone.Msg.Out(new OzMessageDeliveryTask(new OzMessage(phone.ID, "+36201111111", null, "bob@example.org", text)));
+            AppConnectionTests.WaitFor(() => phone.Accepted.Count == 2);
+            Assert.Empty(phone.Rejected);
+            lock (output)
+                Assert.Equal(2, Regex.Matches(output.ToString(), "END MESSAGE").Count);
+
+            c.ConfigOfConnection.SMTPServer.Port = FreePort();
+            phone.Msg.Out(new OzMessageDeliveryTask(new OzMessage(phone.ID, "+36201111111", null, "bob@example.org", "third")));
+            AppConnectionTests.WaitFor(() => phone.Rejected.Count == 1);
+            c.Disconnect();
         }
         finally
         {

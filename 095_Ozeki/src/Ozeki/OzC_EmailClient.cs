@@ -314,7 +314,7 @@ public class OzC_EmailClient : OzC_Messaging_Email, IOzHumanMessaging_Send, IOzC
         Msg.LogMessageEvent(task,
             "Successfully submitted/processed by " + ID + ". Reference: " + submitReference);
 
-        return OzProcResult.Ignored;
+        return OzProcResult.Accepted;
     }
 
     public OzProcResult AttachSubmitFailedReport(OzMessageDeliveryTask task, string errorMessage)
