@@ -435,6 +435,11 @@ ALTER TABLE ozekimessageout ADD INDEX (id); ");
         private void DBConnEstablished()
         {
             OzLogger.Log(M.LogSource, LogLevel.Information, "Database connection established. " + DbConn);
+            // The messages that came while the database was not connected are inserted now.
+            var postponed = Msg.Qm.In_Processing_Postponed.Select().Query();
+            Msg.Qm.In_Processing_Postponed.RemoveWithoutEvent(postponed, false, false);
+            Msg.Qm.In.Add(postponed);
+            MessageThread.RunJobSync("OzC_DatabaseMessaging/In", processInbox);
         }
 
         public override List<OzProvidedTabPage> GetTabs(OzHttpRequestParams r)
@@ -971,7 +976,8 @@ ALTER TABLE ozekimessageout ADD INDEX (id); ");
             Msg.Qm.In.Add(task);
             MessageThread.RunJobSync("OzC_DatabaseMessaging/In", processInbox);
 
-            return OzProcResult.Pending;
+            // Taken into the inbox: the insert is reported as its delivery.
+            return OzProcResult.Accepted;
         }
 
         private void processInbox()

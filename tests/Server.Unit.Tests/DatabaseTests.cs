@@ -83,6 +83,70 @@ public class DatabaseTests
         }
     }
 
+    /// <summary>
+    /// Each message routed to the connection is one row and an accepted submit (the submit timed
+    /// out, the connection reconnected and the message came again as a second row).
+    /// </summary>
+    [Fact]
+    public void EachIncomingMessageIsAcceptedAndInsertedOnce()
+    {
+        var sql = new OzC_DBMessaging_MySQL { Name = "sqlonce" };
+        sql.ConfigOfDBConnection.DB.ConnectionDetails = Details();
+        string layout = (string)typeof(OzC_DBMessaging_MySQL).GetMethod("GetSampleTable", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(sql, null);
+        Query("DROP TABLE IF EXISTS ozekimessagein, ozekimessageout");
+        Query(layout);
+        var phone = AppConnectionTests.RouteThrough(sql);
+        try
+        {
+            WaitFor(() => sql.ConnectionState == OzConnectionState.Connected);
+            foreach (string text in new[] { "one", "two", "three" })
+                AppConnectionTests.Send(phone, text);
+            WaitFor(() => phone.Accepted.Count == 3);
+            WaitFor(() => Query("SELECT msg FROM ozekimessagein").Count == 3);
+            Assert.Equal(new[] { "one", "three", "two" }, Query("SELECT msg FROM ozekimessagein ORDER BY msg").Select(r => r[0]));
+        }
+        finally
+        {
+            sql.Disconnect();
+        }
+    }
+
+    /// <summary>
+    /// A message that comes while the connection's database is not connected is inserted once it
+    /// is (it was kept aside for good).
+    /// </summary>
+    [Fact]
+    public void AMessageThatCameWhileTheDatabaseWasNotConnectedIsInsertedAfterTheReconnect()
+    {
+        // A server that takes the connection and never answers: the database stays connecting.
+        var silent = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+        silent.Start();
+        var sql = new OzC_DBMessaging_MySQL { Name = "sqllater" };
+        var details = Details();
+        details.Port = ((System.Net.IPEndPoint)silent.LocalEndpoint).Port;
+        sql.ConfigOfDBConnection.DB.ConnectionDetails = details;
+        string layout = (string)typeof(OzC_DBMessaging_MySQL).GetMethod("GetSampleTable", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(sql, null);
+        Query("DROP TABLE IF EXISTS ozekimessagein, ozekimessageout");
+        Query(layout);
+        var phone = AppConnectionTests.RouteThrough(sql);
+        try
+        {
+            WaitFor(() => sql.ConnectionState == OzConnectionState.Connected);
+            AppConnectionTests.Send(phone, "later");
+            WaitFor(() => sql.Msg.Qm.In_Processing_Postponed.Count == 1);
+
+            sql.Disconnect();
+            details.Port = 3306;
+            sql.Connect();
+            WaitFor(() => Query("SELECT msg FROM ozekimessagein").Count == 1);
+        }
+        finally
+        {
+            sql.Disconnect();
+            silent.Stop();
+        }
+    }
+
     [Fact]
     public void RowsOfTheOutgoingTableAreSentOnPostgreSql()
     {
