@@ -45,9 +45,9 @@ namespace Ozeki
 
         bool startApp(OzMessage message = null)
         {
+            closeOrKillApp();
             lock (_syncApp)
             {
-                closeOrKillApp();
                 string arguments = getArguments(message);
 
                 Process p = createProcess(arguments);
@@ -69,24 +69,27 @@ namespace Ozeki
 
         void closeOrKillApp()
         {
+            // The process is taken under the lock and waited for outside it: its Exited handler
+            // takes this lock inside the process's own lock, which WaitForExit and Dispose take.
+            Process appProcess;
             lock (_syncApp)
             {
-                if (_appProcess == null)
+                appProcess = _appProcess;
+                if (appProcess == null)
                     return;
-
-                bool closed = _appProcess.WaitForExit(1000);
-                if (closed == true)
-                    _appProcess.WaitForExit();
-                if (closed == false)
-                    _appProcess.Kill();
-
-                wireDownEvents(_appProcess);
-                _appProcess.CancelOutputRead();
-                _appProcess.CancelErrorRead();
-                _appProcess.Dispose();
-                
                 _appProcess = null;
             }
+
+            bool closed = appProcess.WaitForExit(1000);
+            if (closed == true)
+                appProcess.WaitForExit();
+            if (closed == false)
+                appProcess.Kill();
+
+            wireDownEvents(appProcess);
+            appProcess.CancelOutputRead();
+            appProcess.CancelErrorRead();
+            appProcess.Dispose();
         }
 
 

@@ -77,6 +77,28 @@ public class AppConnectionTests
         starter.Disconnect();
     }
 
+    /// <summary>
+    /// A message that comes while the program of the one before still runs: the starter waits for
+    /// that program and then starts its own (it failed with a null reference or hung for good).
+    /// </summary>
+    [Fact]
+    public void AppStarterAnswersMessagesSentBackToBack()
+    {
+        string script = Path.Combine(Path.GetTempPath(), "u4slowecho" + Guid.NewGuid().ToString("N")[..6] + ".sh");
+        File.WriteAllText(script, "#!/bin/sh\nsleep 0.3\necho got $*\n");
+        File.SetUnixFileMode(script, UnixFileMode.UserRead | UnixFileMode.UserWrite | UnixFileMode.UserExecute);
+        var starter = new OzC_AppStarter { Name = "appstarter" };
+        starter.Config.AppPathWithArg = script + " $messagetext";
+        var phone = RouteThrough(starter);
+
+        foreach (string text in new[] { "one", "two", "three" })
+            Send(phone, text);
+        WaitFor(() => phone.Got.Count == 3);
+        Assert.Equal(new[] { "got one", "got three", "got two" }, phone.Got.Select(m => m.Text).OrderBy(t => t));
+        starter.Disconnect();
+        File.Delete(script);
+    }
+
     // Users of the local domain (admin too) carry the conversation host power but no chat
     // account; the first accepted message must not stop the next.
     [Fact]
