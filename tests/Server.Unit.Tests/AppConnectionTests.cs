@@ -16,6 +16,7 @@ public class AppConnectionTests
     {
         public readonly List<OzMessage> Got = new List<OzMessage>();
         public readonly List<OzMessage> Accepted = new List<OzMessage>();
+        public readonly List<OzMessage> Rejected = new List<OzMessage>();
         public override OzProcResult In(OzMessageDeliveryTask task)
         {
             lock (Got) Got.Add(task.Message);
@@ -24,6 +25,10 @@ public class AppConnectionTests
         public override void ProcessSubmitAccepted(OzMessageDeliveryTask task)
         {
             lock (Accepted) Accepted.Add(task.Message);
+        }
+        public override void ProcessSubmitRejected(OzMessageDeliveryTask task)
+        {
+            lock (Rejected) Rejected.Add(task.Message);
         }
     }
 
@@ -70,6 +75,28 @@ public class AppConnectionTests
         // The starter accepts the message (else the sender's submit times out and it is resent).
         WaitFor(() => phone.Accepted.Count > 0);
         starter.Disconnect();
+    }
+
+    /// <summary>
+    /// A message that comes while the program of the one before still runs: the starter waits for
+    /// that program and then starts its own (it failed with a null reference or hung for good).
+    /// </summary>
+    [Fact]
+    public void AppStarterAnswersMessagesSentBackToBack()
+    {
+        string script = Path.Combine(Path.GetTempPath(), "u4slowecho" + Guid.NewGuid().ToString("N")[..6] + ".sh");
+        File.WriteAllText(script, "#!/bin/sh\nsleep 0.3\necho got $*\n");
+        File.SetUnixFileMode(script, UnixFileMode.UserRead | UnixFileMode.UserWrite | UnixFileMode.UserExecute);
+        var starter = new OzC_AppStarter { Name = "appstarter" };
+        starter.Config.AppPathWithArg = script + " $messagetext";
+        var phone = RouteThrough(starter);
+
+        foreach (string text in new[] { "one", "two", "three" })
+            Send(phone, text);
+        WaitFor(() => phone.Got.Count == 3);
+        Assert.Equal(new[] { "got one", "got three", "got two" }, phone.Got.Select(m => m.Text).OrderBy(t => t));
+        starter.Disconnect();
+        File.Delete(script);
     }
 
     // Users of the local domain (admin too) carry the conversation host power but no chat
