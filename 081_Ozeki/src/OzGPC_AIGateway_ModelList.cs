@@ -177,18 +177,15 @@ namespace Ozeki
 
 
 		/// <summary>
-		/// The footer counts chat-bot connections other than OzC_Any, not the models in _list.
+		/// The footer counts the models in _list.
 		/// Example: 0 gives "Please install a AI model!", 1 gives "1 AI model installed", 3 gives
 		/// "3 AI models installed".
 		/// </summary>
 		public override void IndexB(OzHttpRequestParams requestParams)
 		{
-			addConnectionsToList ();
+			int modelCount = addConnectionsToList ();
 
 			string MODEL_NAME = "AI model";
-
-			var allConnections = OzConnectionManager.Instance.Select();
-			int modelCount = allConnections.Where(x => x is OzC_ChatBot && !(x is OzC_Any)).Length;
 
 			if(modelCount == 0)
 			{

@@ -174,6 +174,28 @@ public class AIChatBotTests
         }
     }
 
+    // The AI home's models box counts the models it lists, not the chat bots.
+    [Fact]
+    public void ModelListFooterCountsTheInstalledModels()
+    {
+        typeof(OzConnectionManager).GetField("_instance", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static)
+            .SetValue(null, Activator.CreateInstance(typeof(OzConnectionManager), nonPublic: true));
+        var model = new OzAIModel_GGUF { Name = "footer-" + Guid.NewGuid().ToString("N")[..6], modelPath = "footer.gguf" };
+        OzAIModelManager.Instance.Add(model);
+        try
+        {
+            int count = OzAIModelManager.Instance.Select().Query().Count;
+            var box = new OzGPC_AIGateway_ModelList();
+            var r = new OzHttpRequestParams(null, box, new OzHttpSession("footer"), new Dictionary<string, string>(), new OzHttpResp(), box.ID);
+            box.IndexB(r);
+            Assert.Contains(count + " AI model" + (count > 1 ? "s" : "") + " installed", box.GetHTML(r));
+        }
+        finally
+        {
+            OzAIModelManager.Instance.Remove(model);
+        }
+    }
+
     // The AI app's chat page: its view of a bot (the bot is a chat account of its own) takes the
     // signed-in user's questions to the bot, and the bot's replies come into the conversation.
     [Fact]
