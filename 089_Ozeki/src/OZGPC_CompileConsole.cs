@@ -50,7 +50,7 @@ public class OzGPC_CompileConsole : OzGPC_List_FullWidth
 
 	private void refreshLog()
 	{
-		_consoleLog.Socket.Refresh();
+		_consoleLog.Refresh();
 	}
 
 	public void AppendEvents(List<string> eventLogEntries)

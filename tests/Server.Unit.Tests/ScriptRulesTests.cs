@@ -120,4 +120,31 @@ public class ScriptRulesTests
             File.Delete(file);
         }
     }
+
+    // The editor page's result area, as a browser shows it: after Compile the browser's next poll
+    // brings "Compiled successfully" into it.
+    [Fact]
+    public void RobotDeveloperCompileResultReachesTheBrowser()
+    {
+        OzAppRobotDeveloper.Instance.Start();
+        string file = Path.Combine(Path.GetTempPath(), "robot_" + Guid.NewGuid().ToString("N") + ".cs");
+        File.WriteAllText(file, "using System;\nnamespace Ozeki\n{\n    public class Program\n    {\n        public void Start()\n        {\n        }\n    }\n}\n");
+        var page = new Page_Home_RobotController(file);
+        try
+        {
+            var result = (OzGPC)typeof(Page_Home_RobotController).GetField("_compileResult", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(page);
+            var session = new OzHttpSession("robot");
+            Assert.Contains("Ready.", result.EvaluteToString(new OzHttpRequestParams(null, page, session, new Dictionary<string, string>(), new OzHttpResp(), page.ID)));
+
+            page.Compile();
+            var poll = new OzHttpRequestParams(null, page, session, new Dictionary<string, string>(), new OzHttpResp(), page.ID);
+            result.IndexAjax_UpdateIfNecessary(poll);
+            Assert.Contains("Compiled successfully", poll.Response.ToJson());
+        }
+        finally
+        {
+            page.Dispose();
+            File.Delete(file);
+        }
+    }
 }
