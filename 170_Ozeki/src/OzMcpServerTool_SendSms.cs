@@ -117,7 +117,7 @@ namespace Ozeki
             {
                 status_code = 0,
                 status_message = "Message accepted for delivery.",
-                message_id = message.ID,
+                message_id = deliveryTask.ID,
                 recipient = message.ToAddress
             };
 

@@ -125,7 +125,8 @@ public class McpRulesTests
         for (int i = 0; i < 50 && arrived == null; i++, Thread.Sleep(100))
             arrived = recipient.Msg.Qm.GetQueueByType(OzQType.In).Select().Query().FirstOrDefault();
         Assert.NotNull(arrived);
-        Assert.Equal(id, arrived.Message.ID);
+        // The id returned is the one the program logs ("Task ID: ...") and keys its queues with.
+        Assert.Equal(id, arrived.ID);
         Assert.Equal("Hello", arrived.Message.Text);
     }
 
