@@ -45,7 +45,11 @@ namespace Ozeki
             foreach (OzA_Example example in commandType.GetCustomAttributes<OzA_Example>())
             {
                 Add(new OzGPC_Header(example.Title ?? "Example", OzHeaderType.H3));
-                Add(new OzApi_Example_Code(example.Description, example.ExampleCode).GetHelp());
+                Add(new OzGPC_HtmlRaw("<p>" + example.Description + "</p>"));
+                var code = new OzGPC_CodeEditor(SolvaVexSyntax.XML) { Value = example.ExampleCode, TextArea = { IsReadOnly = true } };
+                code.CSS.Box.Width = "100%";
+                code.CSSUpdate();
+                Add(code);
             }
 
             if (exampleTypes != null)
@@ -67,25 +71,6 @@ namespace Ozeki
                 test.JS.OnClick += (s, e) => OnTestButtonClicked.Raise(this, new OzEventArgs<OzHttpResp, string>(e.Response, request));
                 Add(test);
             }
-        }
-
-        /// <summary>
-        /// An example of the command's own attributes, shown as the API examples are.
-        /// </summary>
-        private class OzApi_Example_Code : OzApi_Example
-        {
-            private readonly string _description;
-            private readonly string _example;
-
-            public OzApi_Example_Code(string description, string example)
-            {
-                _description = description;
-                _example = example;
-            }
-
-            public override string Description => _description;
-            public override string Example => _example;
-            public override List<Type> CommandTypes => new List<Type>();
         }
     }
 }
