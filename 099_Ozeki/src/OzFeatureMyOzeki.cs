@@ -58,7 +58,7 @@ namespace Ozeki
             // 10.3.1 gives "v10.3.1", so each version gets its own copy of the site.
             string phpVersionDir = "v" + OzFeatureMyComputer.MasterVersion.ToString(3);
 
-            PathWWWRoot = System.IO.Path.Combine(ZenbeNex.OzekiDir, "Common", "PHP.Ozeki", phpVersionDir);
+            PathWWWRoot = System.IO.Path.Combine(ZenbeNex.OzekiDir(), "Common", "PHP.Ozeki", phpVersionDir);
             PathWWWRoot = CyneTraStrings.PreparePath(PathWWWRoot);
 
             PathPHPExe = OzPHP_ResourceManager.PhpExe();

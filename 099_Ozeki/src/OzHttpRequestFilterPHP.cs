@@ -224,23 +224,23 @@ namespace Ozeki
             psi.EnvironmentVariables.Add("SystemRoot", "C:\\Windows");
             psi.EnvironmentVariables.Add("SERVEDBY", "Ozeki10");
             psi.EnvironmentVariables.Add("SERVEDAS", "RELEASE");
-            if (SocketHttpListener.Ext.Contains(request.Headers, "Cookie"))
+            if (request.Headers["Cookie"] != null)
             {
                 psi.EnvironmentVariables.Add("HTTP_COOKIE", request.Headers["Cookie"]);
             }
-            if (SocketHttpListener.Ext.Contains(request.Headers, "Accept"))
+            if (request.Headers["Accept"] != null)
             {
                 psi.EnvironmentVariables.Add("HTTP_ACCEPT", request.Headers["Accept"]);
             }
-            if (SocketHttpListener.Ext.Contains(request.Headers, "Accept-Charset"))
+            if (request.Headers["Accept-Charset"] != null)
             {
                 psi.EnvironmentVariables.Add("HTTP_ACCEPT_CHARSET", request.Headers["Accept-Charset"]);
             }
-            if (SocketHttpListener.Ext.Contains(request.Headers, "Accept-Encoding"))
+            if (request.Headers["Accept-Encoding"] != null)
             {
                 psi.EnvironmentVariables.Add("HTTP_ACCEPT_ENCODING", request.Headers["Accept-Encoding"]);
             }
-            if (SocketHttpListener.Ext.Contains(request.Headers, "Accept-Language"))
+            if (request.Headers["Accept-Language"] != null)
             {
                 psi.EnvironmentVariables.Add("HTTP_ACCEPT_LANGUAGE", request.Headers["Accept-Language"]);
             }
@@ -418,11 +418,11 @@ namespace Ozeki
         private string getHostNameFromRequest(IOzHttpListenerContext context)
         {
             IOzHttpListenerRequest request = context.Request;
-            if (SocketHttpListener.Ext.Contains(request.Headers, "X-Forwarded-Host"))
+            if (request.Headers["X-Forwarded-Host"] != null)
             {
                 return request.Headers.GetValues("X-Forwarded-Host")[0].ToString();
             }
-            if (SocketHttpListener.Ext.Contains(request.Headers, "Host"))
+            if (request.Headers["Host"] != null)
             {
                 return request.Headers.GetValues("Host")[0].ToString();
             }
@@ -432,8 +432,8 @@ namespace Ozeki
         private string getRequestScheme(IOzHttpListenerContext context)
         {
             IOzHttpListenerRequest request = context.Request;
-            if (SocketHttpListener.Ext.Contains(request.Headers, "X-Forwarded-Host") &&
-                SocketHttpListener.Ext.Contains(request.Headers, "Referer"))
+            if (request.Headers["X-Forwarded-Host"] != null &&
+                request.Headers["Referer"] != null)
             {
                 string forwardedHost = request.Headers.GetValues("X-Forwarded-Host")[0].ToString();
                 string referer = request.Headers.GetValues("Referer")[0].ToString();

@@ -51,7 +51,7 @@ namespace Ozeki
         private static void addCustomHeader(NameValueCollection Headers, string headerName, StringDictionary vars)
         {
             string headerInLower = headerName.ToLowerInvariant();
-            if (SocketHttpListener.Ext.Contains(Headers, headerInLower) == false)
+            if (Headers[headerInLower] == null)
             {
                 return;
             }
@@ -169,7 +169,7 @@ namespace Ozeki
         private static void addCookieToRequest(IOzHttpListenerContext context, ProcessStartInfo psi, string cookiename, string cookievalue, DateTime expires)
         {
             string oldCookies = "";
-            if (SocketHttpListener.Ext.Contains(context.Request.Headers, "Cookie"))
+            if (context.Request.Headers["Cookie"] != null)
             {
                 oldCookies = context.Request.Headers["Cookie"];
             }
@@ -206,7 +206,7 @@ namespace Ozeki
                 return false;
             }
 
-            tokenSafe = CyneTraStrings.ToFileName(accessToken, false, false);
+            tokenSafe = CyneTraStrings.ToFileName(accessToken);
             sessionFile = Path.Combine(OzFeatureMyOzeki.DataDir, "sessions", "browser", tokenSafe);
             if (File.Exists(sessionFile) == false)
             {

@@ -165,8 +165,9 @@ $opensslconf = ""{openSslConf}"";
         }
         private static string getTimeZone() {
             // Windows time zone ids, for example "W. Europe Standard Time", are turned into IANA
-            // names such as "Europe/Berlin", because PHP expects IANA ids.
-            return TZConvert.WindowsToIana(TimeZoneInfo.Local.Id);
+            // names such as "Europe/Berlin", because PHP expects IANA ids; a system that names its
+            // zones by IANA id (Linux: "Etc/UTC") gives its own.
+            return TimeZoneInfo.Local.HasIanaId ? TimeZoneInfo.Local.Id : TZConvert.WindowsToIana(TimeZoneInfo.Local.Id);
         }
 
         private static bool createConfig_services_php(out string errorMessage) {

@@ -9,6 +9,7 @@ using System.Security.Cryptography.X509Certificates;
 using System.Text;
 
 using Ozeki;
+using ManagedConnection = Ozeki.OzC;
 
 namespace Ozeki {
     /// <summary>
@@ -415,7 +416,7 @@ namespace Ozeki {
                 return false;
 
             // Matches every saved private key file, whatever password hash its name carries.
-            string[] files = ZenbeNex.ListFiles(Path.Combine(RegDir, useridhash), "privatekey_*");
+            List<string> files = ZenbeNex.ListFiles(Path.Combine(RegDir, useridhash), "privatekey_*");
             foreach (string f in files)
                 ZenbeNex.DeleteFile(f);
             return true;

@@ -479,6 +479,18 @@ namespace Ozeki
             Execute("var p=document.querySelector('input[type=password]'); if(p){p.value=" + JsonSerializer.Serialize(password ?? "") + ";}");
         }
 
+        /// <summary>
+        /// The password the browser keeps for this session. SavePasswordToBrowser only fills the
+        /// login form's field, so no request carries it back: the password is empty, and callers
+        /// take the user account's.
+        /// </summary>
+        public bool LoadPasswordFromBrowser(IOzHttpListenerContext context, out string password, out string passwordDetails)
+        {
+            password = null;
+            passwordDetails = null;
+            return true;
+        }
+
         #endregion
 
         public override string ToString()

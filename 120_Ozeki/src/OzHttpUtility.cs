@@ -25,6 +25,11 @@ namespace Ozeki
             return s == null ? "" : HttpUtility.UrlDecode(s);
         }
 
+        public static string UrlDecode(string s, System.Text.Encoding encoding)
+        {
+            return s == null ? "" : HttpUtility.UrlDecode(s, encoding ?? System.Text.Encoding.UTF8);
+        }
+
         public static string UrlEncode(string s)
         {
             return s == null ? "" : HttpUtility.UrlEncode(s);

@@ -162,6 +162,7 @@ namespace Ozeki.Web.Php { }
 namespace Ozeki.WebGUI { }
 namespace Ozeki.WebInterface.GPC.Accessory { }
 namespace Ozeki.WebInterface.GPC.Tools { }
+namespace Ext.PHP.Windows { }
 namespace ObmeLia.Security { }
 namespace OzBase { }
 namespace OzTools { }

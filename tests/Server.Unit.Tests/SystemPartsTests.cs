@@ -7,7 +7,7 @@ namespace Server.Unit.Tests;
 
 /// <summary>
 /// White Label (140), the web desktop's notification tray icon (034), the Linux service provider
-/// (079, 175) and the Raspberry Pi key provider (131).
+/// (079, 175), the Raspberry Pi key provider (131) and MyOzeki's setup (099).
 /// </summary>
 public class SystemPartsTests
 {
@@ -56,6 +56,31 @@ public class SystemPartsTests
 
         OzFeatureTrayIcon.Instance.ShowBalloonHint(new OzTrayStatusHint(text, "again"));
         Assert.DoesNotContain("again", icon.GetHTML());
+    }
+
+    // MyOzeki's setup (099) writes the PHP site's config.php with the system's time zone as PHP
+    // names it (an IANA id); on Linux the system names its zone by IANA id already.
+    [Fact]
+    public void MyOzekiSetupWritesTheSystemsTimeZoneIntoThePhpConfig()
+    {
+        string wwwRoot = Path.Combine(Path.GetTempPath(), "u10-myozeki-" + Guid.NewGuid().ToString("N"));
+        string configDir = Path.Combine(ZenbeNex.DataDir, "My", "c");
+        // The data folder's own config files are put back as they were (those it had not, removed).
+        var kept = new[] { "dirs.php", "config.php", "services.php", "admin.php" }
+            .ToDictionary(f => f, f => File.Exists(Path.Combine(configDir, f)) ? File.ReadAllBytes(Path.Combine(configDir, f)) : null);
+        try
+        {
+            OzMyOzekiSetup.Install(wwwRoot, out string error);
+
+            Assert.Contains("$timezone = \"" + TimeZoneInfo.Local.Id + "\";", File.ReadAllText(Path.Combine(configDir, "config.php")));
+        }
+        finally
+        {
+            foreach (var f in kept)
+                if (f.Value != null) File.WriteAllBytes(Path.Combine(configDir, f.Key), f.Value);
+                else File.Delete(Path.Combine(configDir, f.Key));
+            Directory.Delete(wwwRoot, true);
+        }
     }
 
     // Services on Linux: a service's state is what `service --status-all` tells of it.
