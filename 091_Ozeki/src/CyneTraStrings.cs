@@ -287,7 +287,7 @@ namespace Ozeki
         public static bool IsEmail2(string s)
         {
             if (string.IsNullOrWhiteSpace(s)) return false;
-            return Regex.IsMatch(s.Trim(), "^[^@\\s]+@[^@\\s]+\\.[^@\\s]+$");
+            return Regex.IsMatch(s.Trim(), "^[^@\\s]+@[^@\\s]+$");
         }
 
         /// <summary>

@@ -246,7 +246,7 @@ namespace Ozeki {
             userDetails.Add("dateregistered", OzDateTime.NowMySQLString);
             userDetails.Add("regip", OzFeatureMyComputer.Instance.PublicIPAddress);
             // The country comes from the server's current culture, not from the user.
-            string country = (new RegionInfo(CultureInfo.CurrentCulture.LCID)).EnglishName;
+            string country = RegionInfo.CurrentRegion.EnglishName;
             userDetails.Add("country", country);
 
             // Registration details are encrypted with the shared AES key. The profile is encrypted

@@ -7,7 +7,7 @@ namespace Server.Unit.Tests;
 
 /// <summary>
 /// White Label (140), the web desktop's notification tray icon (034), the Linux service provider
-/// (079, 175), the Raspberry Pi key provider (131) and MyOzeki's setup (099).
+/// (079, 175), the Raspberry Pi key provider (131) and MyOzeki's setup and user creator (099).
 /// </summary>
 public class SystemPartsTests
 {
@@ -80,6 +80,34 @@ public class SystemPartsTests
                 if (f.Value != null) File.WriteAllBytes(Path.Combine(configDir, f.Key), f.Value);
                 else File.Delete(Path.Combine(configDir, f.Key));
             Directory.Delete(wwwRoot, true);
+        }
+    }
+
+    // MyOzeki's user creator registers a user of the program, whose id is an address of the local
+    // domain (the user form's own example: myuser@localhost), with the server's country: its keys
+    // and registration under the registrations folder.
+    [Fact]
+    public void MyOzekiRegistersAUserOfTheLocalDomain()
+    {
+        string dir = Path.Combine(Path.GetTempPath(), "u10-myozeki-" + Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(dir);
+        File.WriteAllText(Path.Combine(dir, "admin.php"), "<?php\n$adminuser=\"u10alice@localhost\";\n?>");
+        File.WriteAllText(Path.Combine(dir, "config.php"), "<?php\n$siteid = \"" + OzAES.GenerateSymmetricKeyString(32) + "\";\n?>");
+        var creator = OzMyOzekiUserCreator.Instance;
+        (string reg, string conf, string data) = (creator.RegDir, creator.ConfigDir, creator.DataDir);
+        creator.RegDir = Path.Combine(dir, "registrations");
+        creator.ConfigDir = creator.DataDir = dir;
+        var user = new OzUser { NameAtDomain = "u10alice@localhost", PasswordPlain = "secret" };
+        try
+        {
+            Assert.True(creator.CreateMyOzekiUser(user, out string error), error);
+
+            Assert.True(File.Exists(Path.Combine(dir, "registrations", CyneTraStrings.md5("u10alice@localhost"), "registration.txt")));
+        }
+        finally
+        {
+            (creator.RegDir, creator.ConfigDir, creator.DataDir) = (reg, conf, data);
+            Directory.Delete(dir, true);
         }
     }
 
