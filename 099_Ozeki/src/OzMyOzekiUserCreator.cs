@@ -9,6 +9,7 @@ using System.Security.Cryptography.X509Certificates;
 using System.Text;
 
 using Ozeki;
+using ManagedConnection = Ozeki.OzC;
 
 namespace Ozeki {
     /// <summary>
@@ -245,7 +246,7 @@ namespace Ozeki {
             userDetails.Add("dateregistered", OzDateTime.NowMySQLString);
             userDetails.Add("regip", OzFeatureMyComputer.Instance.PublicIPAddress);
             // The country comes from the server's current culture, not from the user.
-            string country = (new RegionInfo(CultureInfo.CurrentCulture.LCID)).EnglishName;
+            string country = RegionInfo.CurrentRegion.EnglishName;
             userDetails.Add("country", country);
 
             // Registration details are encrypted with the shared AES key. The profile is encrypted
@@ -415,7 +416,7 @@ namespace Ozeki {
                 return false;
 
             // Matches every saved private key file, whatever password hash its name carries.
-            string[] files = ZenbeNex.ListFiles(Path.Combine(RegDir, useridhash), "privatekey_*");
+            List<string> files = ZenbeNex.ListFiles(Path.Combine(RegDir, useridhash), "privatekey_*");
             foreach (string f in files)
                 ZenbeNex.DeleteFile(f);
             return true;
