@@ -138,7 +138,7 @@ namespace Ozeki
         /// Returns true if at least one sheet had rows; sheets without rows are left out of the
         /// dictionary and their errors are dropped.
         /// </summary>
-        private bool loadSheetNamesWithContent(string path, out Dictionary<string, DataTable> sheetsWithContent, out string errorMessage)
+        internal static bool loadSheetNamesWithContent(string path, out Dictionary<string, DataTable> sheetsWithContent, out string errorMessage)
         {
             sheetsWithContent = new Dictionary<string, DataTable>();
             errorMessage = string.Empty;
@@ -169,7 +169,7 @@ namespace Ozeki
         /// The first row becomes the column names and is also added as a data row, so the table
         /// repeats the header in row 0.
         /// </summary>
-        private bool loadItemsFromSheet(SpreadsheetDocument doc, Sheet s, out DataTable dt, out string errorMessage)
+        private static bool loadItemsFromSheet(SpreadsheetDocument doc, Sheet s, out DataTable dt, out string errorMessage)
         {
             errorMessage = "";
             dt = new DataTable();
@@ -360,7 +360,7 @@ namespace Ozeki
         /// Row cells may omit empty columns; this yields empty placeholder cells so that position n
         /// in the sequence is column n (A = 0).
         /// </summary>
-        private IEnumerable<Cell> GetCells(Row row)
+        private static IEnumerable<Cell> GetCells(Row row)
         {
             int count = 0;
             foreach (Cell cell in row.Descendants<Cell>())
@@ -380,7 +380,7 @@ namespace Ozeki
             }
         }
 
-        private string GetColumnName(string reference)
+        private static string GetColumnName(string reference)
         {
             var regex = new System.Text.RegularExpressions.Regex("(?i)[a-z]+");
             var match = regex.Match(reference);
@@ -392,7 +392,7 @@ namespace Ozeki
         /// Zero-based column index: "A" = 0, "Z" = 25, "AA" = 26, "AB" = 27. Lower-case or empty
         /// names throw ArgumentException.
         /// </summary>
-        private int ConvertColumnNameToNumber(string name)
+        private static int ConvertColumnNameToNumber(string name)
         {
             System.Text.RegularExpressions.Regex regex = new System.Text.RegularExpressions.Regex(@"^[A-Z]+$");
 

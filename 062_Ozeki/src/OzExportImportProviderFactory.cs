@@ -69,6 +69,7 @@ namespace Ozeki
             RegisterFormatProvider(OzExportImportTypes.XML.ToString(), typeof(OzXML<>));
             RegisterFormatProvider(OzExportImportTypes.JSON.ToString(), typeof(OzJson<>));
             RegisterFormatProvider(OzExportImportTypes.TXT.ToString(), typeof(OzTXT<>));
+            RegisterFormatProvider(OzExportImportTypes.XLSX.ToString(), typeof(OzExcel<>));
         }
 
         /// <summary>

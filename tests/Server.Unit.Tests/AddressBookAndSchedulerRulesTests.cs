@@ -112,6 +112,32 @@ public class AddressBookAndSchedulerRulesTests
         }
     }
 
+    // Create new > XLSX address book: the book imports its uploaded .xlsx (first row the column
+    // names) when it is added, through the XLSX provider of the export/import factory.
+    [Fact]
+    public void XlsxBookImportsTheContactsOfItsUploadedFile()
+    {
+        string path = Path.Combine(ZenbeNex.DataDir, "Temp", "Upload", Guid.NewGuid().ToString("N"), "book.xlsx");
+        Directory.CreateDirectory(Path.GetDirectoryName(path));
+        File.Move(SmsMessengerTests.Xlsx(new[] { "Name", "Phone", "Email" }, new[] { "Ann", "+36201111111", "ann@example.com" }, new[] { "Bob", "+36202222222", "" }), path);
+        var books = OzAddressbookManager.FindOrCreateAddressbookManager("xlsx" + Guid.NewGuid().ToString("N")[..6]);
+        var book = new OzAddressBook_XLSX { Name = "xlsx" + Guid.NewGuid().ToString("N")[..6], Upload = path };
+        OzFeatureBackground.Instance.Start(); // the added book loads its folder on the disk thread
+        try
+        {
+            Assert.True(books.Add(book, out string error), error);
+            AppConnectionTests.WaitFor(() => book.Count == 2);
+            var contacts = book.Select().Query().OrderBy(c => c.Name).ToList();
+            Assert.Equal(new[] { "Ann", "Bob" }, contacts.Select(c => c.Name));
+            Assert.Equal("+36201111111", contacts[0].PhoneNumber);
+            Assert.Equal("ann@example.com", contacts[0].Email);
+        }
+        finally
+        {
+            books.Remove(book);
+        }
+    }
+
     // A combined book's picker: Add takes the chosen book, then the next one offered.
     [Fact]
     public void CombinedBookPickerAddsOneBookAfterTheOther()

@@ -16,7 +16,7 @@ public class SmsMessengerTests
         o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Public).GetValue(o);
 
     // A workbook with one sheet holding the given rows (the first is the header row).
-    static string Xlsx(params string[][] rows)
+    internal static string Xlsx(params string[][] rows)
     {
         string path = Path.Combine(Path.GetTempPath(), "oz-batch-" + Guid.NewGuid().ToString("N") + ".xlsx");
         using var doc = SpreadsheetDocument.Create(path, SpreadsheetDocumentType.Workbook);
