@@ -1928,8 +1928,10 @@ namespace Ozeki
 		{
 			_threadName = name;
 			// The config is assigned before init so that createDefaultLogSource can read the
-			// configured Name.
+			// configured Name; the log source the base constructor made from the default config's
+			// name (a serial port's "/dev/ttyUSB0") is dropped, so init makes it from this one.
 			Config = conf;
+			M.LogSource = null;
 			init();
 
 			PerformInitLoadedOrCreated(OzCreateAction.Created);

@@ -42,6 +42,19 @@ public class SerialPortDiscoveryTests
         Assert.NotNull(port.LayerAbove.LayerAbove);
     }
 
+    /// <summary>
+    /// A port found on the system is made as the port manager makes it; its log lines carry its own
+    /// name, not the default config's "/dev/ttyUSB0".
+    /// </summary>
+    [Fact]
+    public void ANewPortLogsUnderItsOwnName()
+    {
+        string name = "/dev/ttyUSB" + Guid.NewGuid().ToString("N")[..8];
+        var port = OzSerialPortFactory.CreateSerialInstance(new OzConfigOfSerialPort(name));
+
+        Assert.Equal(name, port.LogSource.Name);
+    }
+
     [Fact]
     public void TextNoRegisteredProtocolKnowsInstallsNothing()
     {
