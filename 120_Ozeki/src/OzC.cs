@@ -118,6 +118,9 @@ namespace Ozeki
             }
             _logSource = OzLogSource.Create(ID);
             M.LogSource = _logSource;
+            // The powers took the connection's log source when they were given their owner.
+            foreach (Type powerType in PowerHost.GetPowers())
+                PowerHost.GetPower(powerType).M.LogSource = _logSource;
         }
 
         /// <summary>

@@ -701,8 +701,9 @@ namespace Ozeki
             if (_valueUpdaterAndValidator == null) { return null; }
             if (_valueUpdaterAndValidator.Update(e.Request, this, DataObject, PropertyTree, e.RequestParameters, Name, FormStyle, tmp).IsSuccess)
             {
-                // A new connection is stored under the name@domain its form gave it.
+                // A new connection is stored and logs under the name@domain its form gave it.
                 (DataObject as OzC)?.CreateNewID();
+                (DataObject as OzC)?.InitLogging(true);
                 return new OzAjaxUpdateArgs_WithItem(e, DataObject);
             }
 

@@ -133,6 +133,22 @@ public class ConnectionRulesTests
         Assert.Equal(("carol", "carol@localhost"), (added?.Name, added?.ID));
     }
 
+    // The Phone System's MySQL Calls extension logs while it is made, under the form's default
+    // number; made with a typed name, it logs under that name.
+    [Fact]
+    public void ExtensionMadeOnItsFormLogsUnderTheTypedName()
+    {
+        var extension = new OzC_DBCalls_MySQL();
+        var form = new OzFormFactory("").Create(extension, new OzGForm_Style { ButtonType = OzButtonSet.OkCancel }, null);
+        form.ActionType = OzGPC_GForm.OzGFormActionType.New;
+        var post = new Dictionary<string, string> { ["Name"] = "callsext" };
+
+        form.ModifySubmit(new OzAjaxUpdateArgs(new OzHttpRequestParams(null, form, new OzHttpSession("t4"), post, new OzHttpResp(), form.ID)));
+
+        Assert.Equal(("callsext@localhost", "callsext@localhost"), (extension.LogSource.Name, extension.M.LogSource.Name));
+        Assert.Equal("callsext@localhost", extension.PowerHost.GetPower<OzPowerKeepConnection>().M.LogSource.Name);
+    }
+
     // The OZX user's install form shows its name@domain box beside the Username box; left as it
     // was shown, the form saves the user under the typed username.
     [Fact]
