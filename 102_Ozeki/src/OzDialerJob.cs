@@ -193,7 +193,16 @@ namespace Ozeki
         }
         return _job;
       }
-      set { _job = value; }
+      set
+      {
+        _job = value;
+        // The job form's request carries the typed name: the job's own name and its log file,
+        // set up from the generated name when the job was made, follow it.
+        if (value?.Name == null || value.Name == base.Name) { return; }
+        base.Name = value.Name;
+        unregisterLogConsumer();
+        setupLogging();
+      }
     }
 
     [DataMember(Order = 0)]

@@ -179,6 +179,19 @@ public class MessagingAppsRulesTests
         Assert.Equal(10, within.TaskCount);
     });
 
+    // The job form's editor hands the new job a request of the typed name; the job's log file,
+    // set up when the job was made, is named after it.
+    [Fact]
+    public void AJobMadeOnItsFormLogsIntoAFileOfItsTypedName()
+    {
+        var job = new OzDialerJob();
+
+        job.Job = new OzDialerJobRequest { Name = "Typed job" };
+
+        Assert.Equal("Typed job", job.Name);
+        Assert.StartsWith("Typed job_", job.LogSource.Name);
+    }
+
     [Fact]
     public void AJobAddedToTheBulkMessengersJobsMakesItsTasks() => WithOwnLicenses(() =>
     {
