@@ -11,6 +11,11 @@ namespace Ozeki
     [DataContract(Name = "OzStore", Namespace = "Ozeki")]
     public abstract class OzStore : OzManagedItemWithName
     {
+        // The name its product cards show ("Store: ...").
+        [OzA_List("Name", Order = 0)]
+        [OzA_Form("Name", Label = "Name", Order = 0, Description = "A name for this store, shown on its product cards")]
+        public override string Name { get => base.Name; set => base.Name = value; }
+
         [DataMember]
         [OzA_List("Url", Order = 10)]
         [OzA_SQLColumn("url")]

@@ -58,6 +58,21 @@ public class StoreRulesTests
         return store;
     }
 
+    // Store > Advanced > Stores > Create new: the name typed on the form is the store's name, which
+    // its product cards show ("Store: ...").
+    [Fact]
+    public void AStoreMadeOnItsFormHasTheTypedName()
+    {
+        var store = new OzStoreClient();
+        var form = new OzFormFactory("").Create(store, new OzGForm_Style { ButtonType = OzButtonSet.OkCancel }, null);
+        form.ActionType = OzGPC_GForm.OzGFormActionType.New;
+        var post = new Dictionary<string, string> { ["Name"] = "Typed store", ["Url"] = "http://127.0.0.1:9600/" };
+
+        form.ModifySubmit(new OzAjaxUpdateArgs(new OzHttpRequestParams(null, form, new OzHttpSession("s1"), post, new OzHttpResp(), form.ID)));
+
+        Assert.Equal(("Typed store", "http://127.0.0.1:9600/"), (store.Name, store.Url));
+    }
+
     [Fact]
     public void ATestStoreTakesTheStandInsOwnCertificateAndListsItsProduct()
     {
