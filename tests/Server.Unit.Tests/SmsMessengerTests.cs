@@ -58,8 +58,17 @@ public class SmsMessengerTests
 
         // The user picks the sheet's column of the numbers and writes the text.
         ((OzGPC_SMSBatch_AddressBar)Field(page, "_addressBar")).PhoneNumberCombo.SetComboValue("Phone");
+        Assert.Equal(new[] { "+36201111111 Hi Ann", "+36202222222 Hi Bob", "+36203333333 Hi Cid" }, Send(user, page, "Hi #Name#"));
+    }
+
+    /// <summary>
+    /// Types the text into the page's composer and presses Send: the messages it hands to the
+    /// user's messaging, as "number text".
+    /// </summary>
+    private static IEnumerable<string> Send(OzC user, object page, string text)
+    {
         var composer = Field(page, "_messageComposer");
-        ((OzGPC_SMSE_MessageText)Field(composer, "_composerTxtbox")).MessageBox.Value = "Hi #Name#";
+        ((OzGPC_SMSE_MessageText)Field(composer, "_composerTxtbox")).MessageBox.Value = text;
         var sent = new List<OzMessage>();
         OzPowerMessaging messaging = user.Msg ?? user.PowerHost.CreatePower<OzPowerMessaging>();
         EventHandler<OzEventArgs<OzMessageDeliveryTask, OzRefBool>> capture = (s, e) => { lock (sent) sent.Add(e.Item1.Message); e.Item2.Value = true; };
@@ -73,7 +82,7 @@ public class SmsMessengerTests
         {
             messaging.OnSubmitRequest -= capture;
         }
-        Assert.Equal(new[] { "+36201111111 Hi Ann", "+36202222222 Hi Bob", "+36203333333 Hi Cid" }, sent.Select(m => m.ToAddress + " " + m.Text).OrderBy(t => t));
+        return sent.Select(m => m.ToAddress + " " + m.Text).OrderBy(t => t);
     }
 
     // The To list shows the sheet's first column after the upload: Send takes that column
@@ -84,22 +93,7 @@ public class SmsMessengerTests
         var user = new OzC_LoopbackConnection { Name = "messenger" };
         var page = Page(user);
         Upload(page, Xlsx(new[] { "Phone", "City" }, new[] { "+36201111111", "Pecs" }, new[] { "+36202222222", "Gyor" }, new[] { "+36203333333", "Eger" }));
-        var composer = Field(page, "_messageComposer");
-        ((OzGPC_SMSE_MessageText)Field(composer, "_composerTxtbox")).MessageBox.Value = "In #City#";
-        var sent = new List<OzMessage>();
-        OzPowerMessaging messaging = user.Msg ?? user.PowerHost.CreatePower<OzPowerMessaging>();
-        EventHandler<OzEventArgs<OzMessageDeliveryTask, OzRefBool>> capture = (s, e) => { lock (sent) sent.Add(e.Item1.Message); e.Item2.Value = true; };
-        messaging.OnSubmitRequest += capture;
-        try
-        {
-            composer.GetType().GetMethod("Send_OnClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(composer, new object[] { null, null });
-            for (int i = 0; i < 100 && sent.Count < 3; i++) Thread.Sleep(100);
-        }
-        finally
-        {
-            messaging.OnSubmitRequest -= capture;
-        }
-        Assert.Equal(new[] { "+36201111111 In Pecs", "+36202222222 In Gyor", "+36203333333 In Eger" }, sent.Select(m => m.ToAddress + " " + m.Text).OrderBy(t => t));
+        Assert.Equal(new[] { "+36201111111 In Pecs", "+36202222222 In Gyor", "+36203333333 In Eger" }, Send(user, page, "In #City#"));
     }
 
     [Fact]
