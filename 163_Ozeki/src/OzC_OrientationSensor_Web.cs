@@ -173,6 +173,7 @@ namespace Ozeki
         public void SendMessage(OzOrientationData data, string userID, string sessionID)
         {
             string message = CreateMessage(data);
+            OzLogger.Log(LogSource, LogLevel.Info, "Orientation: " + message);
             // The reply carries the HTTP session tag so it is routed to the browser session that
             // produced the reading.
             Out_ToEngine(userID, sessionID, message);
@@ -186,7 +187,8 @@ namespace Ozeki
             outmessage.IsDeliveryReportRequested = false;
             outmessage.Tags.AddTag("HttpSession", sessionID);
 
-            Msg.Out(outmessage);
+            // Through the chat connection's own path, which takes the To address of its Advanced tab.
+            base.Out_ToEngine(outmessage);
         }
 
         private void Out_ToEngine(OzMessageDeliveryTask task, string messageText)

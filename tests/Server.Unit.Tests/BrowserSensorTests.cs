@@ -19,13 +19,40 @@ public class BrowserSensorTests
         AppConnectionTests.WaitFor(() => sensor.ConnectionState == OzConnectionState.Connected);
         // The desktop's tray place of the orientation sensors holds the sensor's control.
         var control = (OzGPC)Assert.Single(new OzTrayIcon_OrientationSensor().OfType<OzGPC_OrientationSensor_Web>());
+        var logged = new List<string>();
+        EventHandler<OzLoggerEventArgs> hook = (s, e) => { lock (logged) logged.Add(e.LogMessage.Message); };
+        OzLogger.OnLogWrite += hook;
+
+        control.OnClientActionReceived(new OzHttpRequestParams(null, control, new OzHttpSession("session1"),
+            new Dictionary<string, string> { ["ca"] = "DeviceOrientation", ["x"] = "10", ["y"] = "20", ["z"] = "30" }, new OzHttpResp(), control.ID));
+
+        AppConnectionTests.WaitFor(() => phone.Got.Count > 0);
+        OzLogger.OnLogWrite -= hook;
+        Assert.Equal("azimuth:30;pitch:10;roll:20", phone.Got[0].Text);
+        Assert.Equal("30.000000°", sensor.Azimuth);
+        // The reading leaves a line in the connection's log (as the VR sensor's "Position: ...").
+        lock (logged) Assert.Contains("Orientation: azimuth:30;pitch:10;roll:20", logged);
+    }
+
+    /// <summary>
+    /// With no route for it, a reading goes to the To address on the connection's Advanced tab
+    /// (as a GPS connection's position does); it was sent without one and dropped unrouted.
+    /// </summary>
+    [Fact]
+    public void OrientationReadingGoesToTheToAddressOfTheConnectionWithoutARoute()
+    {
+        var sensor = new OzC_OrientationSensor_Web { Name = "orientation" };
+        sensor.Config.ToAddressOutgoing = "phone";
+        var phone = AppConnectionTests.RouteThrough(sensor);
+        OzRouter.UpdateCache((OzRoutingRuleManager)Activator.CreateInstance(typeof(OzRoutingRuleManager), nonPublic: true)!);
+        AppConnectionTests.WaitFor(() => sensor.ConnectionState == OzConnectionState.Connected);
+        var control = (OzGPC)Assert.Single(new OzTrayIcon_OrientationSensor().OfType<OzGPC_OrientationSensor_Web>());
 
         control.OnClientActionReceived(new OzHttpRequestParams(null, control, new OzHttpSession("session1"),
             new Dictionary<string, string> { ["ca"] = "DeviceOrientation", ["x"] = "10", ["y"] = "20", ["z"] = "30" }, new OzHttpResp(), control.ID));
 
         AppConnectionTests.WaitFor(() => phone.Got.Count > 0);
         Assert.Equal("azimuth:30;pitch:10;roll:20", phone.Got[0].Text);
-        Assert.Equal("30.000000°", sensor.Azimuth);
     }
 
     /// <summary>
