@@ -1746,7 +1746,7 @@ namespace Ozeki
         }
         void stopCleanup()
         {
-            OzFeatureBackground.Instance.BackgroundThreadCPUAsync.Unschedule(_hbe);
+            OzFeatureBackground.Instance.BackgroundThreadCPUSync.Unschedule(_hbe);
         }
 
         void myDisconnectInactiveConnections()

@@ -65,7 +65,7 @@ namespace Ozeki
 
         private void stopCleanupTimer()
         {
-            OzFeatureBackground.Instance.BackgroundThreadCPUAsync.Unschedule(hbe);
+            OzFeatureBackground.Instance.BackgroundThreadCPUSync.Unschedule(hbe);
         }
 
         /// <summary>

@@ -205,6 +205,32 @@ public class EmailServerTests
     }
 
     [Fact]
+    public void StoppingTheSmtpServiceLeavesTheCpuAsyncJobOfItsTimersNumberScheduled()
+    {
+        // The service's cleanup timer is numbered on the CPU sync thread; the job that has the
+        // same number on the CPU async thread (the Scheduler's once-a-minute call in the program)
+        // must not be the one taken out when the service stops.
+        var smtp = Listening(new OzSrv_Email_SMTP());
+        var timer = (OzHeartBeatEntry)typeof(OzSrv_NetworkBase).GetField("hbe", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(smtp);
+        OzThreadModule async = OzFeatureBackground.Instance.BackgroundThreadCPUAsync;
+        var fillers = new List<OzHeartBeatEntry>();
+        while (!async.GetScheduledListCopy().Any(j => j.PostMessageId == timer.PostMessageId))
+            fillers.Add(async.Schedule("EmailServerTests/filler", () => { }, TimeSpan.FromHours(1)));
+        OzHeartBeatEntry sameNumber = async.GetScheduledListCopy().Single(j => j.PostMessageId == timer.PostMessageId);
+        try
+        {
+            smtp.Disconnect();
+
+            Assert.Contains(sameNumber, async.GetScheduledListCopy());
+            Assert.DoesNotContain(timer, OzFeatureBackground.Instance.BackgroundThreadCPUSync.GetScheduledListCopy());
+        }
+        finally
+        {
+            fillers.ForEach(async.Unschedule);
+        }
+    }
+
+    [Fact]
     public void SmtpServiceWithSmtpAuthenticationRefusesMailBeforeLoginAndAWrongPassword()
     {
         User(new OzC_NetworkUser_SmtpServer("dave"));
