@@ -228,12 +228,15 @@ namespace Ozeki
         }
 
         /// <summary>
-        /// Saves the owner, and with it PowerData, through its item manager.
+        /// Saves the owner, and with it PowerData, through its item manager. An owner not yet in
+        /// its manager (a new item on its form, e.g. a password typed there) is saved, PowerData
+        /// with it, when it is added.
         /// </summary>
         public void SavePowerData()
         {
             var im = Owner?.M.GetItemManager() as OzItemManager;
-            im?.MasterUpdate(Owner, true);
+            if (im != null && im.GetItems().Contains(Owner))
+                im.MasterUpdate(Owner, true);
         }
 
         /// <summary>

@@ -149,6 +149,26 @@ public class ConnectionRulesTests
         Assert.Equal("callsext@localhost", extension.PowerHost.GetPower<OzPowerKeepConnection>().M.LogSource.Name);
     }
 
+    // The Phone System's IVR extension takes its API password on its form (Advanced tab), before
+    // it is added: saving the password there failed against the connection manager, and the
+    // extension list showed the browser alert "The item is not in the list".
+    [Fact]
+    public void PasswordTypedOnANewExtensionsFormFailsNoUpdate()
+    {
+        var provider = new OzGFormProvider { ItemManager = OzConnectionManager.Instance };
+        var form = (OzGPC_GForm)provider.GetFormForInsertWithObject(new Ozeki.PBX.OzC_PbxExtension_Ivr());
+        var failed = new List<string>();
+        OzConnectionManager.Instance.OnItemUpdateFailed += (s, e) => failed.Add(e.Message);
+        OzC added = null;
+        provider.OnDataForInsertAvailable += (s, e) => added = (OzC)e.Item;
+        var post = new Dictionary<string, string> { ["Name"] = "ivrext", ["Password"] = "ivrpass" };
+
+        form.ModifySubmit(new OzAjaxUpdateArgs(new OzHttpRequestParams(null, form, new OzHttpSession("t5"), post, new OzHttpResp(), form.ID)));
+
+        Assert.Empty(failed);
+        Assert.NotEmpty(added?.PowerHost.GetPower<OzPowerPassword>().PasswordHash ?? "");
+    }
+
     // The OZX user's install form shows its name@domain box beside the Username box; left as it
     // was shown, the form saves the user under the typed username.
     [Fact]
