@@ -43,7 +43,7 @@ namespace Ozeki {
         
         #region Properties
         protected override void DoRegisterTypes() {
-            OzEntityDescription<OzPowerChatBase>.Get.TypeSelector = typeof(OzTypeSelector_Power);
+            OzEntityDescription<OzPowerChatBase>.Get.TypeSelector = typeof(OzTypeSelector_PowerChat);
 
             OzTypeSelector_Reg<OzPower>.RegisterType(typeof(OzPowerChatBase));
             OzTypeSelector_Reg<OzPowerSecurity>.RegisterType(typeof(OzPowerRemoteFriends));

@@ -22,6 +22,18 @@ namespace Ozeki
     }
 
     /// <summary>
+    /// The Powers tab: the registered power types (OzTypeSelector_Power); the one chosen is added
+    /// to the owner, and its own tabs (e.g. Credits) show when the owner's page is opened again.
+    /// </summary>
+    public override System.Collections.Generic.List<OzProvidedTabPage> GetTabs(OzHttpRequestParams r)
+    {
+      var selector = new OzTypeSelector_Power();
+      selector.InitGPC();
+      selector.OnTypeSelected += (sender, e) => CreatePower(e.T);
+      return new System.Collections.Generic.List<OzProvidedTabPage> { new OzProvidedTabPage("Powers", selector) };
+    }
+
+    /// <summary>
     /// The powers the user has chosen for the owner (its PowerHost).
     /// </summary>
     public OzPowerHost Powers
