@@ -866,7 +866,7 @@ namespace Ozeki
             SQLRequest.ErrorMessage = errorMessage;
             SQLRequest.IsSuccess = false;
 
-            if (!ConfigOfDBConnection.DB.EnableFailSafeExecution)
+            if (ConfigOfDBConnection.DB.EnableFailSafeExecution)
                 this.FailedQueryManager.HandleFailedSQLExecution(SQLRequest);
 
             if (ConfigOfDBConnection.DB.ReconnectOnError == true)

@@ -147,6 +147,39 @@ public class DatabaseTests
         }
     }
 
+    /// <summary>
+    /// An insert that fails while the connection still counts its database as connected (the
+    /// server just went away) is kept by the fail safe execution the connection turns on, and
+    /// runs when the database is connected again.
+    /// </summary>
+    [Fact]
+    public void AMessageWhoseInsertFailedIsInsertedAfterTheReconnect()
+    {
+        var sql = new OzC_DBMessaging_MySQL { Name = "sqlfailsafe" };
+        sql.ConfigOfDBConnection.DB.ConnectionDetails = Details();
+        string layout = (string)typeof(OzC_DBMessaging_MySQL).GetMethod("GetSampleTable", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(sql, null);
+        Query("DROP TABLE IF EXISTS ozekimessagein, ozekimessageout, ozekimessagein_away");
+        Query(layout);
+        var phone = AppConnectionTests.RouteThrough(sql);
+        try
+        {
+            WaitFor(() => sql.ConnectionState == OzConnectionState.Connected);
+            Query("RENAME TABLE ozekimessagein TO ozekimessagein_away");
+            AppConnectionTests.Send(phone, "during");
+            WaitFor(() => phone.Accepted.Count == 1);
+            Thread.Sleep(1000);
+            Query("RENAME TABLE ozekimessagein_away TO ozekimessagein");
+
+            sql.Disconnect();
+            sql.Connect();
+            WaitFor(() => Query("SELECT msg FROM ozekimessagein").Count == 1);
+        }
+        finally
+        {
+            sql.Disconnect();
+        }
+    }
+
     [Fact]
     public void RowsOfTheOutgoingTableAreSentOnPostgreSql()
     {
