@@ -67,6 +67,14 @@ namespace Ozeki
             return GetManagedItems();
         }
 
+        /// <summary>
+        /// Whether the manager holds an item of the ID.
+        /// </summary>
+        public virtual bool ContainsKey(string id)
+        {
+            return !string.IsNullOrEmpty(id) && GetManagedItems().Any(x => x.ID == id);
+        }
+
         protected virtual List<OzManagedItem> GetManagedItems()
         {
             return new List<OzManagedItem>();
@@ -645,7 +653,7 @@ namespace Ozeki
             }
         }
 
-        public bool ContainsKey(string id)
+        public override bool ContainsKey(string id)
         {
             T item;
             return !string.IsNullOrEmpty(id) && TryGetItem(id, out item);

@@ -235,7 +235,7 @@ namespace Ozeki
         public void SavePowerData()
         {
             var im = Owner?.M.GetItemManager() as OzItemManager;
-            if (im != null && im.GetItems().Contains(Owner))
+            if (im != null && im.ContainsKey(Owner.ID))
                 im.MasterUpdate(Owner, true);
         }
 
