@@ -45,9 +45,7 @@ namespace Ozeki
 		protected override void DoRegisterTypes()
 		{
 			OzTypeSelector_Reg<IOzNotificationChannel>.RegisterType(typeof(OzC_ContactIDSender));
-#if VOIP_CALL_ALERT
 			OzTypeSelector_Reg<IOzNotificationChannel>.RegisterType(typeof(OzC_VoIPCall_DesktopImp));
-#endif
 			OzTypeSelector_Reg<IOzAlarmSource>.RegisterType(typeof(OzC_ContactIDReceiver));
 			OzTypeSelector_Reg<OzC>.RegisterType(typeof(OzC_ContactIDSender));
 			OzTypeSelector_Reg<OzC>.RegisterType(typeof(OzC_ContactIDReceiver));

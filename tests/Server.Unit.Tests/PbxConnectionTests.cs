@@ -224,6 +224,57 @@ public class PbxConnectionTests
         }
     }
 
+    /// <summary>The VoIP alert call (050): answered, its text is spoken (espeak-ng) into the call as G.711 RTP to the callee's SDP, then it hangs up.</summary>
+    [Fact]
+    public void TheVoIPAlertCallSpeaksItsTextAsRtpToTheAnsweringPhoneThenHangsUp()
+    {
+        typeof(OzConnectionManager).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static)
+            .SetValue(null, Activator.CreateInstance(typeof(OzConnectionManager), nonPublic: true));
+        OzFeatureBackground.Instance.Start();
+        var sip = new SIPServerCore { AuthenticationRequired = (user, request) => false };
+        sip.Listen(new IPEndPoint(IPAddress.Loopback, 0));
+        var pbxEndPoint = sip.LocalEndPoints[0];
+        using var phone = RegisteredPhone("1777", pbxEndPoint.Port);
+        using var rtp = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
+        var voip = new OzC_VoIPCall_DesktopImp { Name = "voipspeak" };
+        OzConnectionManager.Instance.Add(voip);
+        var config = (OzConf_VoIPCall_DesktopImp)voip.Config;
+        config.SipAccount = new SIPAccount(true, "1779", "1779", "1779", "", "127.0.0.1", pbxEndPoint.Port);
+        config.PlaybackSource = OzPlaybackSource.TextToSpeech;
+        config.TextToSpeech = "Alarm in the server room.";
+        voip.Start();
+        voip.Connect();
+        try
+        {
+            WaitFor(() => voip.ConnectionState == OzConnectionState.Connected);
+            voip.In(new OzMessageDeliveryTask(new OzMessage("tester@localhost", "+3611", voip.ID, voip.ID, "Alarm")));
+            string invite = Receive(phone);
+            Assert.StartsWith("INVITE sip:1777@", invite);
+            string sdp = "v=0\r\no=- 1 1 IN IP4 127.0.0.1\r\ns=-\r\nc=IN IP4 127.0.0.1\r\nt=0 0\r\nm=audio " + ((IPEndPoint)rtp.Client.LocalEndPoint).Port + " RTP/AVP 8\r\n";
+            string ok = Reply(invite, 200, "OK", "Contact: <sip:1777@" + phone.Client.LocalEndPoint + ">\r\nContent-Type: application/sdp\r\n");
+            phone.Send(Encoding.UTF8.GetBytes(ok.Replace("Content-Length: 0", "Content-Length: " + sdp.Length) + sdp), pbxEndPoint);
+
+            // The spoken text arrives as A-law packets with a level.
+            int loudest = 0;
+            for (int i = 0; i < 500 && loudest < 1000; i++)
+            {
+                var packet = rtp.ReceiveAsync();
+                Assert.True(packet.Wait(10000), "no RTP came from the VoIP call");
+                var pcm = new Ozeki.Media.CodecG711ALaw().Decode(Ozeki.Media.RTPPacket.Decode(packet.Result.Buffer).Payload);
+                for (int j = 0; j < pcm.Length / 2; j++) loudest = Math.Max(loudest, Math.Abs((int)BitConverter.ToInt16(pcm, 2 * j)));
+            }
+            Assert.True(loudest >= 1000, "the text came silent");
+            string next;
+            do next = Receive(phone, "200"); while (next.StartsWith("ACK"));
+            Assert.StartsWith("BYE sip:1777@", next);
+        }
+        finally
+        {
+            voip.Disconnect();
+            sip.Stop();
+        }
+    }
+
     [Fact]
     public void TheEchoTestSendsTheCallersRtpAudioBack()
     {

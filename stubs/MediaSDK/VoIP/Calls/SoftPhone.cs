@@ -1,7 +1,7 @@
 // Stand-in for the absent VoIP SDK: a softphone (a SIP user agent of its own on one UDP port of a
 // range; requests are sent again until answered) whose phone line registers a SIP account at its server (REGISTER, answered once more with
 // digest credentials after a 401/407) and whose calls dial a number through that server (INVITE with
-// a G.711 audio offer, ACK, BYE once answered, CANCEL while ringing; no media is carried on them).
+// a G.711 audio offer on its RTP port, ACK, BYE once answered, CANCEL while ringing; answered, its audio goes over RTP to the answer's SDP).
 // An INVITE the server puts through to one of its lines rings as its IncomingCall: answered with a
 // G.711 answer, its audio goes over RTP (RTPAudioChannel); ended by BYE, or CANCEL before. A number that a registered line of this process holds is called inside
 // the process instead: that line's softphone raises IncomingCall, and once answered the audio a
@@ -360,7 +360,8 @@ namespace Ozeki.VoIP
             if (_server == null) { SetState(CallState.Error); return; }
             var local = _phone.LocalAddressFor(_server);
             var target = new AddrSpec(AddrSpecType.Sip, DialInfo.Dialed, _line.Domain);
-            var sdp = SDPMessage.CreateAudio(local.ToString(), _phone.Port + 2);
+            _rtp = new RTPAudioChannel(_phone.Port + 2, _phone.MaxPort, null, data => { if (AudioReceived != null) AudioReceived(this, data); });
+            var sdp = SDPMessage.CreateAudio(local.ToString(), _rtp.Port);
             sdp.Media[0].PayloadTypes.RemoveAll(pt => pt != 101 && !_phone.EnabledPayloadTypes.Contains(pt));
             Func<int, Request> create = cseq =>
             {
@@ -390,6 +391,7 @@ namespace Ozeki.VoIP
                 {
                     var contact = response.GetHeader<Contact>();
                     _remoteContact = contact != null && contact.ContactParam.Count > 0 ? contact.ContactParam[0].Address : target;
+                    _rtp.SetRemote(string.IsNullOrEmpty(response.Body) ? null : SDPMessage.Parse(response.Body));
                     Ack(response, response.CSeq.Number, false);
                     SetState(CallState.Answered);
                     SetState(CallState.InCall);

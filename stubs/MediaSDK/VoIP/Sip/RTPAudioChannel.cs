@@ -1,5 +1,5 @@
 // Stand-in for the absent VoIP SDK: the RTP audio (RFC 3550) of a call leg the PBX ends itself
-// (a call to one of its apps): G.711 mu-law (0) or A-law (8) packets arriving on the port of its
+// (a call to one of its apps) or a softphone's call: G.711 mu-law (0) or A-law (8) packets arriving on the port of its
 // SDP are decoded into 8 kHz 16-bit PCM for the call's audio receiver, and the PCM sent into the
 // call is encoded and sent to the address and port of the other side's SDP.
 using System;
@@ -16,8 +16,8 @@ namespace Ozeki.VoIP
         static readonly AudioFormat Pcm = new AudioFormat(8000, 1, 16, 20);
         readonly UdpClient _socket;
         readonly Action<AudioData> _received;
-        readonly IPEndPoint _remote;
-        readonly ICodec _codec;
+        IPEndPoint _remote;
+        ICodec _codec;
         readonly uint _ssrc = (uint)Guid.NewGuid().GetHashCode();
         ushort _sequence;
         uint _timestamp;
@@ -30,12 +30,18 @@ namespace Ozeki.VoIP
                 catch (SocketException) { }
             if (_socket == null) throw new SocketException((int)SocketError.AddressAlreadyInUse);
             _received = received;
+            SetRemote(remote);
+            new Thread(Receive) { IsBackground = true, Name = "RTP " + Port }.Start();
+        }
+
+        /// <summary>Sends to the address and port of the remote SDP (an offer, or the answer to the channel's own offer) in its first G.711 type.</summary>
+        public void SetRemote(SDPMessage remote)
+        {
             var media = remote == null ? null : remote.Media.FirstOrDefault(m => m.MediaType == "audio");
             PayloadType = media == null ? 0 : media.PayloadTypes.FirstOrDefault(pt => pt == 0 || pt == 8);
             _codec = CodecFor(PayloadType);
             IPAddress ip;
             if (media != null && IPAddress.TryParse(remote.GetMediaAddress(media), out ip)) _remote = new IPEndPoint(ip, media.Port);
-            new Thread(Receive) { IsBackground = true, Name = "RTP " + Port }.Start();
         }
 
         public int Port { get; private set; }
