@@ -439,7 +439,7 @@ namespace Ozeki
 
             try
             {
-                if (ConnectionState == OzConnectionState.Connected)
+                if (ConnectionState == OzConnectionState.Connected || DesiredConnectionState == OzDesiredConnectionState.Connected)
                 {
                     Disconnect("Stopped");
                 }
@@ -736,10 +736,17 @@ namespace Ozeki
 
         public void Disconnect(string reason = "")
         {
+            // A connection down whose connect is still being retried (its keep-alive layer, its
+            // link) releases that work too.
+            bool retrying = _connectionState == OzConnectionState.Disconnected && _desiredConnectionState == OzDesiredConnectionState.Connected;
             _desiredConnectionState = OzDesiredConnectionState.Disconnected;
             foreach (OzPower p in getPowers())
             {
                 p.GetReadyForDisConnect();
+            }
+            if (retrying)
+            {
+                PerformDisconnect();
             }
             setDisconnected(reason);
         }

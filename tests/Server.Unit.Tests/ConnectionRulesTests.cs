@@ -14,10 +14,11 @@ public class ConnectionRulesTests
     // work; the connection reports itself when the other side has answered.
     class BindLaterConnection : OzC
     {
-        public int ConnectAttempts;
+        public int ConnectAttempts, Releases;
         public override OzMessagingModeType MessagingMode => OzMessagingModeType.NonMessaging;
         public override OzThreadingModel ThreadModel() => OzThreadingModel.Disabled;
         protected override void PerformConnect() => ConnectAttempts++;
+        protected override void PerformDisconnect() => Releases++;
         public void Bound() => CallOnConnected();
         public void BindFailed() => CallOnDisconnected();
     }
@@ -66,6 +67,24 @@ public class ConnectionRulesTests
         Assert.Equal(OzDesiredConnectionState.Disconnected, c.DesiredConnectionState);
         Assert.Equal(2, disconnected);
         c.Dispose();
+    }
+
+    // A connection whose connect failed is retried by its Keep connection power (SQL messaging on
+    // a database that refuses the login) or by its own work (the SMPP client's keep-alive layer);
+    // deleted, it logged "Reconnect requested" every 16 s.
+    [Fact]
+    public void DeletedConnectionWhoseConnectFailedIsNotRetried()
+    {
+        var c = new BindLaterConnection { Name = "retried" };
+        c.PowerHost.CreatePower<OzPowerKeepConnection>().KeepConnectionConfig.ReconnectPeriod_Sec = 0;
+        OzConnectionManager.Instance.Add(c);
+        c.Connect();
+        c.BindFailed();
+
+        OzConnectionManager.Instance.Remove(c);
+        Thread.Sleep(4500); // the power looks every 2 s
+
+        Assert.Equal((1, 1), (c.ConnectAttempts, c.Releases));
     }
 
     [Fact]
