@@ -21,8 +21,9 @@ namespace Ozeki
         public override OzGPC GetFormForInsert(OzHttpRequestParams request, Type t, bool isrefresh = true)
         {
             Type type = t ?? _baseType;
-            // A kind already chosen (a type other than the base one) gets its form at once.
-            if (TypeSelectorType == null || type != _baseType)
+            // A kind already chosen (a type other than the base one) gets its form at once; an
+            // interface or abstract type (IOzSerialPort) is no kind, its selector offers them.
+            if (TypeSelectorType == null || (type != _baseType && !type.IsAbstract))
                 return base.GetFormForInsert(request, type, isrefresh);
 
             disposeSelector();

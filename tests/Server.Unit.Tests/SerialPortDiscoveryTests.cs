@@ -66,4 +66,18 @@ public class SerialPortDiscoveryTests
         Assert.Empty(discovered);
         Assert.Null(port.LayerAbove.LayerAbove);
     }
+
+    // Control Panel > Serial ports > Create new Serial port showed nothing and logged "Cannot
+    // dynamically create an instance of type 'Ozeki.IOzSerialPort'": it offers the kinds of port.
+    [Fact]
+    public void CreateNewSerialPortOffersTheKindsOfPort()
+    {
+        var admin = (OzGPC_GWF<OzP>)OzPortManager.Instance.Admin(new OzPortDescription(), OzAdminType.GridWithForm);
+
+        admin.CallAddButton_Click(null);
+
+        var shown = Assert.IsType<OzGPC_Container>(admin.FormContainer.Content);
+        Assert.IsType<OzGPC_EntityTypeSelector_Serial>(shown.Content);
+        admin.Dispose();
+    }
 }
