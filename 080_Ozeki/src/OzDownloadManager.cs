@@ -107,7 +107,7 @@ namespace Ozeki
         {
             if (hbeMon == null)
                 return;
-            OzFeatureBackground.Instance.BackgroundThreadCPUAsync.Unschedule(hbeMon);
+            OzFeatureBackground.Instance.BackgroundThreadDisk.Unschedule(hbeMon);
             hbeMon = null;
         }
         void touchProgress()

@@ -108,6 +108,34 @@ public class StoreRulesTests
         }
     }
 
+    // A test store's product is downloaded for the preview (the stand-in answers 404, three tries),
+    // each try watched by a stall check on the disk thread: its end must leave every CPU async job
+    // scheduled (in the program the Scheduler's once-a-minute call is one of them).
+    [Fact]
+    public void AStoresDownloadsLeaveTheCpuAsyncJobsScheduled()
+    {
+        using var server = new StoreServer.StoreServerStandIn();
+        OzFeatureBackground.Instance.Start();
+        OzThreadModule async = OzFeatureBackground.Instance.BackgroundThreadCPUAsync;
+        int top = 1020 + OzFeatureBackground.Instance.BackgroundThreadDisk.GetScheduledListCopy().Count;
+        var fillers = new List<OzHeartBeatEntry>();
+        while (Enumerable.Range(1000, top - 1000).Any(n => !async.GetScheduledListCopy().Any(j => j.PostMessageId == n)))
+            fillers.Add(async.Schedule("StoreRulesTests/filler", () => { }, TimeSpan.FromHours(1)));
+        OzStoreClient store = null;
+        try
+        {
+            store = Refreshed(server, "Demo" + Guid.NewGuid().ToString("N")[..6], testStore: true);
+            WaitFor(() => server.Requests.ToArray().Count(q => q.Contains("Content=Part&")) == 3 && OzDownloadManager.Instance.Count == 0);
+
+            Assert.All(fillers, filler => Assert.Contains(filler, async.GetScheduledListCopy()));
+        }
+        finally
+        {
+            fillers.ForEach(async.Unschedule);
+            if (store != null) OzStoreClientManager.Instance.Remove(store);
+        }
+    }
+
     // The Offline page's Install button checks no signature, so its upload must not take a package.
     [Fact]
     public void TheOfflinePagesUploadRefusesAPackageFile()
