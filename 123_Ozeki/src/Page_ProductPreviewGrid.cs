@@ -8,9 +8,16 @@ namespace Ozeki
     /// </summary>
     public abstract class Page_ProductPreviewGrid : OzGPC_List
     {
+        /// <summary>
+        /// The cards are sent again on their own: sending the page again runs its Index, where
+        /// Page_ProductCards fetches the product list, whose arrival updates the cards.
+        /// </summary>
+        private readonly OzGPC_List _cards = new OzGPC_List();
+
         protected Page_ProductPreviewGrid()
         {
             AddClass("ProductPreviewGrid");
+            Add(_cards);
         }
 
         protected override List<OzHtmlHead> HeadElements()
@@ -31,7 +38,7 @@ namespace Ozeki
         {
             lock (SYNC)
             {
-                Clear();
+                _cards.Clear();
                 foreach (var productInfo in productInfos)
                 {
                     if (productInfo == null)
@@ -40,10 +47,10 @@ namespace Ozeki
                     }
                     var link = new OzGPC_Hyperlink(createProductLinkURL(productInfo), createProductCard(productInfo), OzTargetPage._self);
                     link.AddClass("ProductSelectorHyperlink");
-                    Add(link);
+                    _cards.Add(link);
                 }
             }
-            Refresh();
+            _cards.Refresh();
         }
     }
 }

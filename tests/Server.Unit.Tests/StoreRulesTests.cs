@@ -136,6 +136,41 @@ public class StoreRulesTests
         }
     }
 
+    // Store > Preview open in a browser that polls it: the card it was last sent opens its product
+    // on the ProductOnStoreServer page, which finds the product by the card's ProductID.
+    [Fact]
+    public void APreviewCardPolledByItsBrowserNamesAProductTheProductPageFinds()
+    {
+        using var server = new StoreServer.StoreServerStandIn();
+        string name = "Demo" + Guid.NewGuid().ToString("N")[..6];
+        var store = Refreshed(server, name, testStore: true);
+        WaitFor(() => OzDownloadManager.Instance.Count == 0);
+        var page = new Page_ProductCards();
+        try
+        {
+            var session = new OzHttpSession("preview-" + name);
+            OzHttpRequestParams request() => new OzHttpRequestParams(null, page, session, new Dictionary<string, string>(), new OzHttpResp(), null);
+            string shown = page.Index(request()).Body;
+            for (int i = 0; i < 5; i++)
+            {
+                Thread.Sleep(1000);
+                var poll = request();
+                page.IndexAjax_UpdateIfNecessary(poll);
+                foreach (var update in System.Text.Json.JsonSerializer.Deserialize<List<Dictionary<string, string>>>(poll.Response.ToJson()))
+                    if (update["data"]?.Contains("ProductID=") == true) shown = update["data"];
+            }
+            Thread.Sleep(1000);
+
+            string id = System.Text.RegularExpressions.Regex.Match(shown, "ProductID=([^&\"]+)").Groups[1].Value;
+            Assert.Equal(name, OzStoreClientManager.Instance.GetProductInfosOrdered().SingleOrDefault(p => p.ID == id)?.Name);
+        }
+        finally
+        {
+            page.Dispose();
+            OzStoreClientManager.Instance.Remove(store);
+        }
+    }
+
     // The Offline page's Install button checks no signature, so its upload must not take a package.
     [Fact]
     public void TheOfflinePagesUploadRefusesAPackageFile()
