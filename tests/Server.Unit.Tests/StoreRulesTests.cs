@@ -108,6 +108,69 @@ public class StoreRulesTests
         }
     }
 
+    // A test store's product is downloaded for the preview (the stand-in answers 404, three tries),
+    // each try watched by a stall check on the disk thread: its end must leave every CPU async job
+    // scheduled (in the program the Scheduler's once-a-minute call is one of them).
+    [Fact]
+    public void AStoresDownloadsLeaveTheCpuAsyncJobsScheduled()
+    {
+        using var server = new StoreServer.StoreServerStandIn();
+        OzFeatureBackground.Instance.Start();
+        OzThreadModule async = OzFeatureBackground.Instance.BackgroundThreadCPUAsync;
+        int top = 1020 + OzFeatureBackground.Instance.BackgroundThreadDisk.GetScheduledListCopy().Count;
+        var fillers = new List<OzHeartBeatEntry>();
+        while (Enumerable.Range(1000, top - 1000).Any(n => !async.GetScheduledListCopy().Any(j => j.PostMessageId == n)))
+            fillers.Add(async.Schedule("StoreRulesTests/filler", () => { }, TimeSpan.FromHours(1)));
+        OzStoreClient store = null;
+        try
+        {
+            store = Refreshed(server, "Demo" + Guid.NewGuid().ToString("N")[..6], testStore: true);
+            WaitFor(() => server.Requests.ToArray().Count(q => q.Contains("Content=Part&")) == 3 && OzDownloadManager.Instance.Count == 0);
+
+            Assert.All(fillers, filler => Assert.Contains(filler, async.GetScheduledListCopy()));
+        }
+        finally
+        {
+            fillers.ForEach(async.Unschedule);
+            if (store != null) OzStoreClientManager.Instance.Remove(store);
+        }
+    }
+
+    // Store > Preview open in a browser that polls it: the card it was last sent opens its product
+    // on the ProductOnStoreServer page, which finds the product by the card's ProductID.
+    [Fact]
+    public void APreviewCardPolledByItsBrowserNamesAProductTheProductPageFinds()
+    {
+        using var server = new StoreServer.StoreServerStandIn();
+        string name = "Demo" + Guid.NewGuid().ToString("N")[..6];
+        var store = Refreshed(server, name, testStore: true);
+        WaitFor(() => OzDownloadManager.Instance.Count == 0);
+        var page = new Page_ProductCards();
+        try
+        {
+            var session = new OzHttpSession("preview-" + name);
+            OzHttpRequestParams request() => new OzHttpRequestParams(null, page, session, new Dictionary<string, string>(), new OzHttpResp(), null);
+            string shown = page.Index(request()).Body;
+            for (int i = 0; i < 5; i++)
+            {
+                Thread.Sleep(1000);
+                var poll = request();
+                page.IndexAjax_UpdateIfNecessary(poll);
+                foreach (var update in System.Text.Json.JsonSerializer.Deserialize<List<Dictionary<string, string>>>(poll.Response.ToJson()))
+                    if (update["data"]?.Contains("ProductID=") == true) shown = update["data"];
+            }
+            Thread.Sleep(1000);
+
+            string id = System.Text.RegularExpressions.Regex.Match(shown, "ProductID=([^&\"]+)").Groups[1].Value;
+            Assert.Equal(name, OzStoreClientManager.Instance.GetProductInfosOrdered().SingleOrDefault(p => p.ID == id)?.Name);
+        }
+        finally
+        {
+            page.Dispose();
+            OzStoreClientManager.Instance.Remove(store);
+        }
+    }
+
     // The Offline page's Install button checks no signature, so its upload must not take a package.
     [Fact]
     public void TheOfflinePagesUploadRefusesAPackageFile()
