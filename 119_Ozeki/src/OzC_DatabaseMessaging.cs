@@ -272,7 +272,7 @@ namespace Ozeki
                 "Database periodic reconnection is scheduled to take place after " + 
                 ConfigOfDBConnection.ReconnectInterval.ToString() + " hours.");
 
-            OzFeatureBackground.Instance.BackgroundThreadCPUAsync.Schedule(
+            _hbeReconnect = OzFeatureBackground.Instance.BackgroundThreadCPUAsync.Schedule(
                 "OzC_DatabaseMessaging/enableReconnect", performReconnect, TimeSpan.FromHours(hours), false);
         }
         

@@ -84,6 +84,27 @@ public class DatabaseTests
     }
 
     /// <summary>
+    /// A database messaging connection with periodic reconnects, disconnected (deleted), leaves no
+    /// reconnect scheduled: the scheduled job was never kept, so it was never taken out.
+    /// </summary>
+    [Fact]
+    public void ADisconnectedConnectionLeavesNoPeriodicReconnectScheduled()
+    {
+        NewConnectionManager();
+        var sql = new OzC_DBMessaging_MySQL { Name = "sqlperiodic" };
+        sql.ConfigOfDBConnection.DB.ConnectionDetails = Details();
+        sql.ConfigOfDBConnection.UsePeriodicReconnects = true;
+        OzConnectionManager.Instance.Add(sql);
+        sql.Start();
+        sql.Connect();
+        WaitFor(() => OzFeatureBackground.Instance.BackgroundThreadCPUAsync.GetScheduledListCopy().Any(j => j.Function.StartsWith("OzC_DatabaseMessaging/enableReconnect")));
+
+        sql.Disconnect();
+
+        Assert.DoesNotContain(OzFeatureBackground.Instance.BackgroundThreadCPUAsync.GetScheduledListCopy(), j => j.Function.StartsWith("OzC_DatabaseMessaging/enableReconnect"));
+    }
+
+    /// <summary>
     /// Each message routed to the connection is one row and an accepted submit (the submit timed
     /// out, the connection reconnected and the message came again as a second row).
     /// </summary>
