@@ -5,9 +5,14 @@
 //    store client keeps it only when the store is set as a "Test store" (its own setting for a
 //    developer's store server); any other store drops it and lists nothing.
 //  - a=Download&Content=PartList: the product list, a JSON array of product infos (Name, Version,
-//    Product, Title, ShortDesc, Size, MD5).
-//  - anything else (product packages, install pages, update checks): 404; it holds no packages, so
-//    nothing of it can be installed.
+//    Product, Title, ShortDesc, Size, MD5, InstallPageURL).
+//  - a=InstallPage&Name=..&Version=..: the product's install page (the client adds contentOnly=true),
+//    plain HTML made from the product's own Title and ShortDesc in the form the client cuts: the
+//    part between "<!-- Product info start -->" and "<!-- Product info end -->", the install button
+//    between its own markers (the client puts its own there), the version as "1.0.0" (the client
+//    writes the product's version in its place).
+//  - anything else (product packages, update checks): 404; it holds no packages, so nothing of it
+//    can be installed.
 // Each request's query is kept in Requests.
 using System;
 using System.Collections.Generic;
@@ -58,7 +63,24 @@ namespace StoreServer
             {
                 ["Name"] = name, ["Version"] = version, ["Product"] = true, ["Title"] = title,
                 ["ShortDesc"] = shortDesc, ["Size"] = 1024, ["MD5"] = "00000000000000000000000000000000",
+                ["InstallPageURL"] = Url + "?a=InstallPage&Name=" + Uri.EscapeDataString(name) + "&Version=" + Uri.EscapeDataString(version),
             });
+        }
+
+        /// <summary>The install page of the product of that name and version (null: no such product).</summary>
+        private string InstallPage(string name, string version)
+        {
+            var product = products.Find(p => (string)p["Name"] == name && (string)p["Version"] == version);
+            if (product == null) return null;
+            string title = WebUtility.HtmlEncode((string)product["Title"]);
+            return "<html><head><title>" + title + "</title></head><body>\n" +
+                "<!-- Product info start -->\n" +
+                "<h1>" + title + "</h1>\n" +
+                "<p>" + WebUtility.HtmlEncode(name) + " v1.0.0</p>\n" +
+                "<p>" + WebUtility.HtmlEncode((string)product["ShortDesc"]) + "</p>\n" +
+                "<!-- Install button start --><p>Install it from the Store app.</p><!-- Install button end -->\n" +
+                "<!-- Product info end -->\n" +
+                "</body></html>\n";
         }
 
         private void Serve()
@@ -83,9 +105,11 @@ namespace StoreServer
                 body = JsonSerializer.Serialize(new[] { certificatePem });
             else if (a == "Download" && content == "PartList")
                 body = JsonSerializer.Serialize(products);
+            else if (a == "InstallPage")
+                body = InstallPage(context.Request.QueryString["Name"], context.Request.QueryString["Version"]);
             context.Response.StatusCode = body == null ? 404 : 200;
             byte[] bytes = Encoding.UTF8.GetBytes(body ?? "Not found");
-            context.Response.ContentType = body == null ? "text/plain" : "application/json";
+            context.Response.ContentType = body == null ? "text/plain" : a == "InstallPage" ? "text/html" : "application/json";
             context.Response.OutputStream.Write(bytes, 0, bytes.Length);
             context.Response.Close();
         }
