@@ -239,6 +239,18 @@ function NumberCheckRange(el) {
 function NumberPickerChange(el) { clientAction(el.id, 'ca=OnBlur&number=' + encodeURIComponent(el.value)); }
 // A switch button (e.g. a serial port's Connected switch) reports its new state.
 function OnSwitchChange(el, id) { clientAction(id, 'ca=OnChange&checked=' + el.checked); }
+// A connection list with a type filter (OzGPC_ComboBox_Connection_Filtered, e.g. a route's From and
+// To): its cog shows or hides the check boxes of the connection types; a click outside hides them.
+function ToggleMultiCheckBox(containerID) {
+    var c = document.getElementById(containerID);
+    if (c) c.style.display = getComputedStyle(c).display == 'none' ? 'block' : 'none';
+}
+function InitMultiCheckBoxOut(listID, containerID) {
+    document.addEventListener('click', function (e) {
+        var list = document.getElementById(listID), c = document.getElementById(containerID);
+        if (list && c && !list.contains(e.target)) c.style.display = 'none';
+    });
+}
 
 // Grid paging: the paging component reads Direction.
 function OnFirstClick(id) { clientAction(id, 'ca=OnClick&Direction=First'); }

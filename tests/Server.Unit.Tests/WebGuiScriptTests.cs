@@ -49,6 +49,15 @@ public class WebGuiScriptTests
         AssertCallsDefined(startStop.GetHTML(), "ClusterStart.js", "ClusterStartClick");
     }
 
+    // A route's From / To list: its cog opens the connection type filter ("Any connection").
+    [Fact]
+    public void ConnectionFilterCogOpensThroughWebGuiJs()
+    {
+        var combo = new OzGPC_ComboBox_Connection_Filtered();
+        AssertCallsDefined(combo.GetHTML() + combo.OnLoad, "WebGui.js", "ToggleMultiCheckBox", "InitMultiCheckBoxOut");
+        combo.Dispose();
+    }
+
     // Leaving a number picker (a camera's, a certificate's) reports its number.
     [Fact]
     public void NumberPickerReportsItsNumberThroughWebGuiJs()
