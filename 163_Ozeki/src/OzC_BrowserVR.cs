@@ -153,7 +153,8 @@ namespace Ozeki
 
             OzLogger.Log(LogSource, LogLevel.Info, "Position: " + content.ToString());
 
-            Msg.Out(message);
+            // Through the chat connection's own path, which takes the To address of its Advanced tab.
+            Out_ToEngine(message);
             // The outbox is cleared right after sending.
             Msg.Qm.Out.ClearOutbox();
         }

@@ -188,7 +188,8 @@ namespace Ozeki
             outmessage.IsDeliveryReportRequested = false;
             outmessage.Tags.AddTag("HttpSession", sessionID);
 
-            Msg.Out(outmessage);
+            // Through the chat connection's own path, which takes the To address of its Advanced tab.
+            base.Out_ToEngine(outmessage);
         }
 
         /// <summary>

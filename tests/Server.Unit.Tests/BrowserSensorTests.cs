@@ -56,6 +56,58 @@ public class BrowserSensorTests
     }
 
     /// <summary>
+    /// The VR sensor's reading (its frame's deviceorientation report) goes to the To address on its
+    /// Advanced tab with no route, as the orientation sensor's; it went with no To and was lost.
+    /// </summary>
+    [Fact]
+    public void VRReadingGoesToTheToAddressOfTheConnectionWithoutARoute()
+    {
+        var sensor = new OzC_BrowserVR { Name = "vr" };
+        sensor.Config.ToAddressOutgoing = "phone";
+        var phone = AppConnectionTests.RouteThrough(sensor);
+        OzRouter.UpdateCache((OzRoutingRuleManager)Activator.CreateInstance(typeof(OzRoutingRuleManager), nonPublic: true)!);
+        AppConnectionTests.WaitFor(() => sensor.ConnectionState == OzConnectionState.Connected);
+        var control = (OzGPC)Assert.Single(new OzTrayIcon_VRSensor().OfType<OzGPC_BrowserVR>());
+
+        control.OnClientActionReceived(new OzHttpRequestParams(null, control, new OzHttpSession("session1"),
+            new Dictionary<string, string> { ["ca"] = "DeviceOrientation", ["x"] = "11", ["y"] = "22", ["z"] = "33" }, new OzHttpResp(), control.ID));
+
+        AppConnectionTests.WaitFor(() => phone.Got.Count > 0);
+        Assert.Equal("x:11;y:22;z:33", phone.Got[0].Text);
+    }
+
+    /// <summary>
+    /// A word the browser's speech recognition reports goes to the speech to text connection's To
+    /// address with no route; it went with no To and was lost.
+    /// </summary>
+    [Fact]
+    public void RecognisedWordGoesToTheToAddressOfTheSpeechToTextConnectionWithoutARoute()
+    {
+        var speech = new OzC_SpeechToText_Web { Name = "speech" };
+        speech.Config.ToAddressOutgoing = "phone";
+        // It connects only with a word to detect.
+        var word = new OzSimpleWord { Name = "hello" };
+        speech.DetectableWords.Add(word);
+        try
+        {
+            var phone = AppConnectionTests.RouteThrough(speech);
+            OzRouter.UpdateCache((OzRoutingRuleManager)Activator.CreateInstance(typeof(OzRoutingRuleManager), nonPublic: true)!);
+            AppConnectionTests.WaitFor(() => speech.ConnectionState == OzConnectionState.Connected);
+            var control = (OzGPC)Assert.Single(new OzTrayIcon_SpeechToText().OfType<OzGPC_SpeechToText_Web>());
+
+            control.OnClientActionReceived(new OzHttpRequestParams(null, control, new OzHttpSession("session1"),
+                new Dictionary<string, string> { ["ca"] = "SpeechResult", ["word"] = "hello", ["confidence"] = "0.9" }, new OzHttpResp(), control.ID));
+
+            AppConnectionTests.WaitFor(() => phone.Got.Count > 0);
+            Assert.Equal("hello", phone.Got[0].Text);
+        }
+        finally
+        {
+            speech.DetectableWords.Remove(word);
+        }
+    }
+
+    /// <summary>
     /// Control Panel > Create new Connection offers "Browser sensor", under which the orientation
     /// sensor is chosen.
     /// </summary>
