@@ -370,7 +370,7 @@ namespace Ozeki
 
         /// <summary>
         /// Switches to the persistence the config names (files by default) and loads the stored
-        /// items; items held in memory before are carried over.
+        /// items; items held in memory before are carried over into its folder once it has set it.
         /// </summary>
         public void MakePersistent(OzPersistenceConfig config)
         {
@@ -390,6 +390,7 @@ namespace Ozeki
             OzPersistence<T> persistence = (OzPersistence<T>)Activator.CreateInstance(pt, this);
             persistence.Config = config;
             SetPersistance(persistence);
+            persistence.MakePersistent();
 
             foreach (T item in carried)
             {
@@ -397,7 +398,6 @@ namespace Ozeki
                 persistence.TryAdd(item.ID, item, out error);
             }
 
-            persistence.MakePersistent();
             OzItemManagerManager.Instance.Register(this);
         }
 

@@ -153,6 +153,44 @@ public class AddressBookAndSchedulerRulesTests
         Assert.All(items, i => Assert.True(i.IsSelected));
     }
 
+    // Create new > Combined address book: the form merges the chosen books into the new book before
+    // it is added to the books; it keeps them in its folder under the data folder (not under the
+    // working folder) and finds them there on the next start.
+    [Fact]
+    public void CombinedBookKeepsItsMergedContactsUnderTheDataFolder()
+    {
+        string tag = Guid.NewGuid().ToString("N")[..6];
+        var source = new OzAddressBook_Standard { Name = "src" + tag };
+        source.Add(new OzContact { Name = "Ann" });
+        source.Add(new OzContact { Name = "Bob" });
+        var combined = new OzAddressbook_Combined { Name = "comb" + tag };
+        var books = OzAddressbookManager.FindOrCreateAddressbookManager("comb" + tag);
+        OzFeatureBackground.Instance.Start(); // a book loads its folder on the disk thread
+        try
+        {
+            Assert.True(OzAddressbookManager.Instance.Add(source, out string error), error);
+            var or = combined.SelectedItems.Items.Single(i => i.ItemID == source.ID);
+            or.Rule = OzMergeRule.Union;
+            or.IsSelected = true;
+            combined.SelectedItems.Merge();
+            Assert.True(books.Add(combined, out error), error);
+
+            string folder = Directory.GetDirectories(Path.Combine(ZenbeNex.DataDir, "AppData"), combined.ID, SearchOption.AllDirectories).Single();
+            Assert.Equal(2, Directory.GetFiles(folder, "abook_*").Length);
+            var again = new OzAddressbook_Combined { ID = combined.ID };
+            again.MakePersistent(OzAppAddressBook.Instance);
+            AppConnectionTests.WaitFor(() => again.Count == 2);
+        }
+        finally
+        {
+            books.Remove(combined);
+            OzAddressbookManager.Instance.Remove(source);
+            foreach (string id in new[] { source.ID, combined.ID })
+                foreach (string folder in Directory.GetDirectories(Path.Combine(ZenbeNex.DataDir, "AppData"), id, SearchOption.AllDirectories))
+                    Directory.Delete(folder, true);
+        }
+    }
+
     [Fact]
     public void ARepeatedTaskFormWithNoMinuteTickedIsRefused()
     {
