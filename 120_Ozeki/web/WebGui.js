@@ -27,13 +27,16 @@ var OzGui = {
         return id;
     },
 
-    // The named inputs of the page as the server reads them (form fields are named form name +
-    // attribute name): a check box as true/false, a radio group as its checked value. An input
+    // The named inputs as the server reads them (form fields are named form name + attribute
+    // name): those of the generated form that the sending element is in (another form of the page,
+    // e.g. a book's hidden form beside its contact form, has boxes of the same names), else those
+    // of the page; a check box as true/false, a radio group as its checked value. An input
     // with a data-onsubmit script (the password editor's box) is sent only with a submit: its
     // script runs first and may put the value to send into the box (which gets the typed value
     // back); a script that returns false stops the submit (returns false).
-    formFields: function (body, submit) {
-        var inputs = document.querySelectorAll('input[name], select[name], textarea[name]');
+    formFields: function (body, submit, id) {
+        var from = id && document.getElementById(id);
+        var inputs = ((from && from.closest('.GeneratedForm')) || document).querySelectorAll('input[name], select[name], textarea[name]');
         for (var i = 0; i < inputs.length; i++) {
             var el = inputs[i];
             if (!el.name || el.disabled || el.type == 'submit' || el.type == 'button' || el.type == 'image' || el.type == 'reset')
@@ -66,7 +69,7 @@ var OzGui = {
         var self = this;
         self.queue = self.queue.then(function () {
             var body = new URLSearchParams();
-            if (withFields && self.formFields(body, withFields == 'submit') === false) return;
+            if (withFields && self.formFields(body, withFields == 'submit', id) === false) return;
             new URLSearchParams(params || '').forEach(function (v, k) { body.set(k, v); });
             body.set('mode', 'AjaxUpdate');
             if (id) body.set('id', id);

@@ -66,6 +66,17 @@ public class WebGuiScriptTests
         AssertCallsDefined(refresh.GetHTML(), "RefreshAndLoadingButton.js", "RefreshAndLoadingButton");
     }
 
+    // A book's Contacts page holds its contact form beside the book's own (hidden) form, both with
+    // a Name box: a form's Ok posts the boxes of its own generated form, so the server reads the
+    // typed name (the box named form name + attribute name).
+    [Fact]
+    public void FormOkPostsTheBoxesOfItsOwnGeneratedForm()
+    {
+        string form = OzFormFactory.CreateForm(new OzContact()).GetHTML();
+        Assert.Matches("(?s)class='GeneratedForm'>.*name=\"Name\".*value=\"Ok\"", form);
+        Assert.Contains("closest('.GeneratedForm')", Script("WebGui.js"));
+    }
+
     // A notification hint's close glyph is the cross, not its entity's text.
     [Fact]
     public void StatusHintCloseGlyphIsACross()
