@@ -44,7 +44,7 @@ namespace Ozeki
 
         public override List<OzConf> CreateDefaultEntries()
         {
-            return new List<OzConf>() { new OzConf_AIHWSettings() };
+            return new List<OzConf>() { new OzConf_AIHWSettings() { ID = OzEntityDescription<OzConf_AIHWSettings>.Get.NiceTypeName } };
         }
     }
 }

@@ -138,6 +138,29 @@ public class AIModelTests
         Assert.Contains(">Select the hardware the AI models run on.<", holder.EvaluteToString(r));
     }
 
+    // AI Studio > Settings: the hardware settings made on a fresh folder are the ones the AI
+    // system looks up by their type, so they are stored and listed once, also after a restart.
+    [Fact]
+    public void HardwareSettingsAreStoredOnceAlsoAfterARestart()
+    {
+        string dir = Path.Combine(Path.GetTempPath(), "oz-aiconf-" + Guid.NewGuid().ToString("N"));
+        try
+        {
+            for (int start = 0; start < 2; start++)
+            {
+                var settings = (OzConfigManagerAI)Activator.CreateInstance(typeof(OzConfigManagerAI), nonPublic: true);
+                settings.MakePersistent(new OzPersistenceFileConfig(dir, OzConfigManager.Prefix));
+                settings.SelectByType<OzConf_AIHWSettings>();
+                Assert.Single(settings.Select().Query());
+            }
+            Assert.Single(Directory.GetFiles(dir));
+        }
+        finally
+        {
+            try { Directory.Delete(dir, true); } catch { }
+        }
+    }
+
     [Fact]
     public void MissingModelFileIsReported()
     {
