@@ -169,7 +169,7 @@ namespace Ozeki
 			image.CSSUpdate ();
 			panal.Add (image);
 
-			var caption = new OzGPC_Label("<b><span style='color:red'>OZEKI</span> AI</b>");
+			var caption = new OzGPC_Label("<b><span style='color:red'>OZEKI</span> AI</b>", OzGPC_Label.ContentMode.Html);
 			caption.CSS.Text.FontSize = "48px";
 			caption.CSS.Text.TextAlign = TextAlign.Center;
 			caption.CSS.Box.MarginLeft = "auto";

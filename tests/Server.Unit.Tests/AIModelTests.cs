@@ -231,6 +231,17 @@ public class AIChatBotTests
         }
     }
 
+    // The AI home with no chat bot shows the product's styled name as its caption, not its markup.
+    [Fact]
+    public void HomeWithoutChatBotsShowsTheStyledName()
+    {
+        typeof(OzConnectionManager).GetField("_instance", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static)
+            .SetValue(null, Activator.CreateInstance(typeof(OzConnectionManager), nonPublic: true));
+        var page = new Page_AI_Home();
+        var r = new OzHttpRequestParams(null, page, new OzHttpSession("home"), new Dictionary<string, string>(), new OzHttpResp(), page.ID);
+        Assert.Contains("><b><span style='color:red'>OZEKI</span> AI</b></label>", page.EvaluteToString(r));
+    }
+
     // The AI app's chat page: its view of a bot (the bot is a chat account of its own) takes the
     // signed-in user's questions to the bot, and the bot's replies come into the conversation.
     [Fact]
