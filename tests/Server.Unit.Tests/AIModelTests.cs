@@ -138,6 +138,29 @@ public class AIModelTests
         Assert.Contains(">Select the hardware the AI models run on.<", holder.EvaluteToString(r));
     }
 
+    // AI Studio > Settings: the hardware settings made on a fresh folder are the ones the AI
+    // system looks up by their type, so they are stored and listed once, also after a restart.
+    [Fact]
+    public void HardwareSettingsAreStoredOnceAlsoAfterARestart()
+    {
+        string dir = Path.Combine(Path.GetTempPath(), "oz-aiconf-" + Guid.NewGuid().ToString("N"));
+        try
+        {
+            for (int start = 0; start < 2; start++)
+            {
+                var settings = (OzConfigManagerAI)Activator.CreateInstance(typeof(OzConfigManagerAI), nonPublic: true);
+                settings.MakePersistent(new OzPersistenceFileConfig(dir, OzConfigManager.Prefix));
+                settings.SelectByType<OzConf_AIHWSettings>();
+                Assert.Single(settings.Select().Query());
+            }
+            Assert.Single(Directory.GetFiles(dir));
+        }
+        finally
+        {
+            try { Directory.Delete(dir, true); } catch { }
+        }
+    }
+
     [Fact]
     public void MissingModelFileIsReported()
     {
@@ -206,6 +229,17 @@ public class AIChatBotTests
         {
             OzAIModelManager.Instance.Remove(model);
         }
+    }
+
+    // The AI home with no chat bot shows the product's styled name as its caption, not its markup.
+    [Fact]
+    public void HomeWithoutChatBotsShowsTheStyledName()
+    {
+        typeof(OzConnectionManager).GetField("_instance", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static)
+            .SetValue(null, Activator.CreateInstance(typeof(OzConnectionManager), nonPublic: true));
+        var page = new Page_AI_Home();
+        var r = new OzHttpRequestParams(null, page, new OzHttpSession("home"), new Dictionary<string, string>(), new OzHttpResp(), page.ID);
+        Assert.Contains("><b><span style='color:red'>OZEKI</span> AI</b></label>", page.EvaluteToString(r));
     }
 
     // The AI app's chat page: its view of a bot (the bot is a chat account of its own) takes the
