@@ -24,6 +24,7 @@ namespace Ozeki
 
             OzTypeSelector_Reg<OzC_TextToSpeech>.RegisterType(typeof(OzC_TextToSpeech_Web));
             OzTypeSelector_Reg<OzSpeechToText>.RegisterType(typeof(OzC_SpeechToText_Web));
+            OzEntityDescription<OzDetectableWord>.Get.TypeSelector = typeof(OzGPC_TypeSelector_DetectableWord);
         }
 
         /// <summary>

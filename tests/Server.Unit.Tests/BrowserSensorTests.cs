@@ -108,6 +108,25 @@ public class BrowserSensorTests
     }
 
     /// <summary>
+    /// The speech to text connection's Detectable words tab: Create new offers the word types
+    /// (simple word, word set); it opened an empty form of the base type, so no word could be added.
+    /// </summary>
+    [Fact]
+    public void CreateNewDetectableWordOffersTheWordTypes()
+    {
+        typeof(OzFeature).GetMethod("DoRegisterTypes", BindingFlags.NonPublic | BindingFlags.Instance)!.Invoke(OzFeatureBrowserSpeech.Instance, null);
+        var speech = new OzC_SpeechToText_Web { Name = "speech" };
+        // The tab's page is the admin of the connection's word list (OzGPC_EntityDetails.createTab_ItemManager).
+        var admin = (OzGPC_GWF<OzDetectableWord>)speech.DetectableWords.Admin();
+
+        admin.CallAddButton_Click(null);
+
+        var shown = Assert.IsType<OzGPC_Container>(admin.FormContainer.Content);
+        Assert.IsType<OzGPC_TypeSelector_DetectableWord>(shown.Content);
+        admin.Dispose();
+    }
+
+    /// <summary>
     /// Control Panel > Create new Connection offers "Browser sensor", under which the orientation
     /// sensor is chosen.
     /// </summary>
