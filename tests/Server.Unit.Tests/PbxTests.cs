@@ -84,6 +84,38 @@ public class PbxTests
         Assert.IsType<OzAuthenticationProviderSIP>(new OzConf_Srv_Pbx().AuthProvider.Item);
     }
 
+    /// <summary>
+    /// An IVR extension made while the PBX runs (its service installed by an earlier extension) is
+    /// connected as those the PBX connects at its start: its script is checked, so its calls are
+    /// not rejected as "Invalid XML".
+    /// </summary>
+    [Fact]
+    public void AnIvrExtensionAddedToARunningPbxChecksItsScript()
+    {
+        typeof(OzConnectionManager).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static)
+            .SetValue(null, Activator.CreateInstance(typeof(OzConnectionManager), nonPublic: true));
+        typeof(OzPbxExtensionManager).GetMethod("CreateInstance", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
+        OzApi_Commands.AddCommand(typeof(OzApi_Command_Delay), OzApi_ExecutePbx.Instance);
+        OzApi_Commands.AddCommand(typeof(OzApi_Command_Speak), OzApi_ExecutePbx.Instance);
+        // As after the first extension installed the PBX service.
+        var installer = OzPbxServiceInstaller.Instance;
+        var installed = typeof(OzPbxServiceInstaller).GetField("_pbxServiceInstalled", BindingFlags.NonPublic | BindingFlags.Instance);
+        installed.SetValue(installer, true);
+        installer.Start();
+        try
+        {
+            var ivr = new OzC_PbxExtension_Ivr("1822");
+            OzConnectionManager.Instance.Add(ivr);
+
+            Assert.True(ivr.IsValidOzML);
+        }
+        finally
+        {
+            installer.Stop();
+            installed.SetValue(installer, false);
+        }
+    }
+
     [Fact]
     public void TheCallHistoryGridShowsACallWithItsDuration()
     {

@@ -76,6 +76,12 @@ namespace Ozeki.PBX
             {
                 installPBXServiceIfNotInstalled();
             }
+
+            // A service extension added later is connected as the PBX connects those it holds at its start.
+            if (e.Item is OzC_PbxExtension_Service)
+            {
+                e.Item.Connect();
+            }
         }
 
         private void installPBXServiceIfNotInstalled()
