@@ -29,6 +29,9 @@ namespace Ozeki
 
 		protected override void DoInitialize()
 		{
+			// The call manager the API's call commands (ListActiveCalls ...) read is there before
+			// the first extension installs the PBX service; the PBX takes it when it is built.
+			Ozeki.PBX.OzPbxCallManager.CreateInstance(new Ozeki.Common.DependencyContainer());
 		} // DoInitialize
 
 		protected override void DoStart()

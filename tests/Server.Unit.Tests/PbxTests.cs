@@ -116,6 +116,31 @@ public class PbxTests
         }
     }
 
+    /// <summary>
+    /// The HTTP API's ListActiveCalls before the first extension installs the PBX service: the PBX
+    /// feature, which registers the command, has made the call manager it lists from.
+    /// </summary>
+    [Fact]
+    public void ListActiveCallsAnswersBeforeThePbxIsBuilt()
+    {
+        var instance = typeof(OzPbxCallManager).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static);
+        object made = instance.GetValue(null);
+        instance.SetValue(null, null);
+        try
+        {
+            // As the kernel initializes the feature at its start.
+            typeof(OzFeaturePBX).GetMethod("DoInitialize", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(OzFeaturePBX.Instance, null);
+
+            var result = new OzApi_Command_ListActiveCalls().OnStarted(new OzApi_Context { User = new OzC_HttpUser { Username = "f34api" } });
+
+            Assert.Equal((int)OzApi_ResponseCodes.OK, result.Code);
+        }
+        finally
+        {
+            instance.SetValue(null, made);
+        }
+    }
+
     [Fact]
     public void TheCallHistoryGridShowsACallWithItsDuration()
     {

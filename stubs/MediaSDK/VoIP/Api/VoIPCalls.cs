@@ -366,7 +366,7 @@ namespace Ozeki.VoIP
     /// </summary>
     public class CallManager : ICallManager
     {
-        protected DependencyContainer Container { get; private set; }
+        protected internal DependencyContainer Container { get; internal set; }
         public SessionContainer SessionContainer { get; private set; }
         public event EventHandler<VoIPEventArgs<ISession>> SessionClosed;
         public event EventHandler<VoIPEventArgs<ISession>> SessionCreated;

@@ -320,6 +320,8 @@ namespace Ozeki.VoIP
             _container.AddDependency<IConfigurator>(() => configurator, true);
             _container.AddDependency<SIPServerCore>(() => _core, true);
             var callManager = PBXDependencyGraph.CallManagerConstructor != null ? PBXDependencyGraph.CallManagerConstructor(_container) : new CallManager(_container);
+            // A call manager made before this PBX (by the PBX feature, or for an earlier PBX) finds this PBX's parts.
+            if (callManager is CallManager made) made.Container = _container;
             _container.AddDependency<ICallManager>(() => callManager, true);
             if (PBXDependencyGraph.ActiveCallsManagerConstructor != null) PBXDependencyGraph.ActiveCallsManagerConstructor(callManager);
             if (PBXDependencyGraph.ExtensionContainerConstructor != null)
