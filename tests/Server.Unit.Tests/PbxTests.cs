@@ -84,6 +84,63 @@ public class PbxTests
         Assert.IsType<OzAuthenticationProviderSIP>(new OzConf_Srv_Pbx().AuthProvider.Item);
     }
 
+    /// <summary>
+    /// An IVR extension made while the PBX runs (its service installed by an earlier extension) is
+    /// connected as those the PBX connects at its start: its script is checked, so its calls are
+    /// not rejected as "Invalid XML".
+    /// </summary>
+    [Fact]
+    public void AnIvrExtensionAddedToARunningPbxChecksItsScript()
+    {
+        typeof(OzConnectionManager).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static)
+            .SetValue(null, Activator.CreateInstance(typeof(OzConnectionManager), nonPublic: true));
+        typeof(OzPbxExtensionManager).GetMethod("CreateInstance", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
+        OzApi_Commands.AddCommand(typeof(OzApi_Command_Delay), OzApi_ExecutePbx.Instance);
+        OzApi_Commands.AddCommand(typeof(OzApi_Command_Speak), OzApi_ExecutePbx.Instance);
+        // As after the first extension installed the PBX service.
+        var installer = OzPbxServiceInstaller.Instance;
+        var installed = typeof(OzPbxServiceInstaller).GetField("_pbxServiceInstalled", BindingFlags.NonPublic | BindingFlags.Instance);
+        installed.SetValue(installer, true);
+        installer.Start();
+        try
+        {
+            var ivr = new OzC_PbxExtension_Ivr("1822");
+            OzConnectionManager.Instance.Add(ivr);
+
+            Assert.True(ivr.IsValidOzML);
+        }
+        finally
+        {
+            installer.Stop();
+            installed.SetValue(installer, false);
+        }
+    }
+
+    /// <summary>
+    /// The HTTP API's ListActiveCalls before the first extension installs the PBX service: the PBX
+    /// feature, which registers the command, has made the call manager it lists from.
+    /// </summary>
+    [Fact]
+    public void ListActiveCallsAnswersBeforeThePbxIsBuilt()
+    {
+        var instance = typeof(OzPbxCallManager).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static);
+        object made = instance.GetValue(null);
+        instance.SetValue(null, null);
+        try
+        {
+            // As the kernel initializes the feature at its start.
+            typeof(OzFeaturePBX).GetMethod("DoInitialize", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(OzFeaturePBX.Instance, null);
+
+            var result = new OzApi_Command_ListActiveCalls().OnStarted(new OzApi_Context { User = new OzC_HttpUser { Username = "f34api" } });
+
+            Assert.Equal((int)OzApi_ResponseCodes.OK, result.Code);
+        }
+        finally
+        {
+            instance.SetValue(null, made);
+        }
+    }
+
     [Fact]
     public void TheCallHistoryGridShowsACallWithItsDuration()
     {
