@@ -162,8 +162,9 @@ namespace Ozeki
         }
 
         /// <summary>
-        /// Pages open to guests are shown to everybody; the others only to a logged-in user. A
-        /// page whose visibility names its audience is shown to that audience alone.
+        /// Pages open to guests are shown to everybody; the others only to a logged-in user whose
+        /// groups the site map admits there (OzGSN.CanView, as the menus ask). A page whose
+        /// visibility names its audience is shown to that audience alone.
         /// </summary>
         private static bool isAllowed(OzGSN gsn, OzHttpSession session)
         {
@@ -171,7 +172,7 @@ namespace Ozeki
                 return gsn.Visibility.Admits(session.UserID);
             if (gsn.AllowedUserGroups.ContainsKey(OzUserGroupManager.Instance.GroupGuests.ID))
                 return true;
-            return session.IsLoggedIn;
+            return gsn.CanView(session.UserID);
         }
 
         /// <summary>

@@ -98,10 +98,9 @@ namespace Ozeki
 
 			OzUserGroup g = new OzUserGroup(groupName);
 
+			Add(g);
 			if (protectedGroup)
 				AddProtectedItem(g);
-			else
-				Add(g);
 
 			return g;
 		}

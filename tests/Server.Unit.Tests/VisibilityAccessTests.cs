@@ -1,3 +1,4 @@
+using System.Net;
 using Ozeki;
 using Xunit;
 
@@ -16,6 +17,60 @@ public class VisibilityAccessTests
         Assert.False(forUsers.CanView(null));
         Assert.True(forUsers.CanView("alice@localhost"));
         Assert.True(forGuests.CanView(null));
+    }
+
+    // The web GUI's page check asks the site map's groups as the menus do (OzGSN.CanView): a
+    // logged-in user who is no administrator gets no page of an app for administrators only
+    // (the SMS Gateway's Routing page, its users' details), not even an Ajax request of it.
+    [Fact]
+    public async Task AUserGetsNoPageOfAnAppForAdministratorsOnly()
+    {
+        string name = "AdminsApp" + Guid.NewGuid().ToString("N")[..6];
+        OzGSN app = OzSiteMap.Instance.AddChild(name, OzVisibility.Hidden, "");
+        app.Prefix = name;
+        app.AllowedUserGroups.Add(OzUserGroupManager.Instance.GroupAdministrators);
+        app.AddChild("Routing", new OzGPC_Label("routes"), OzVisibility.Hidden);
+        var session = new OzHttpSession { UserID = "bob@localhost" };
+        OzHttpSessionManager.Instance.Add(session);
+        int port = EmailServerTests.FreePort();
+        using var web = new HttpListener();
+        web.Prefixes.Add($"http://127.0.0.1:{port}/");
+        web.Start();
+        try
+        {
+            using var client = new HttpClient();
+            var request = new HttpRequestMessage(HttpMethod.Post, $"http://127.0.0.1:{port}/{name}/?a=Routing") { Content = new StringContent("mode=AjaxUpdate", System.Text.Encoding.UTF8, "application/x-www-form-urlencoded") };
+            request.Headers.Add("Cookie", OzHttpSession.CookieName + "=" + session.ID);
+            var getting = client.SendAsync(request);
+            Assert.True(new OzHttpResponseGenerator(new OzGPL_Main()).ProcessHttpRequest(new OzHttpListenerContextDotNet(await web.GetContextAsync())));
+            Assert.Equal(HttpStatusCode.NotFound, (await getting).StatusCode);
+        }
+        finally
+        {
+            OzHttpSessionManager.Instance.Remove(session);
+            OzSiteMap.Instance.RemoveChild(app);
+        }
+    }
+
+    // A user is put into the System users group when it is made (OzUser's powers), so the pages
+    // (and start menu entries) of an app for that group are the user's.
+    [Fact]
+    public void ANewUserMayViewThePagesOfAnAppForSystemUsers()
+    {
+        var user = new OzUser();
+        OzConnectionManager.Instance.Add(user);
+        user.Start(); // its powers are made as the program starts it
+        try
+        {
+            var app = new OzGSN("UsersApp");
+            app.AllowedUserGroups.Add(OzUserGroupManager.Instance.GroupSystemUsers);
+            Assert.True(app.AddChild("Home").CanView(user.ID));
+        }
+        finally
+        {
+            user.PowerHost.GetPower<OzPowerGroupMember>()?.Remove(OzUserGroupManager.GroupName_SystemUsers);
+            OzConnectionManager.Instance.Remove(user);
+        }
     }
 
     [Fact]
