@@ -9,6 +9,9 @@ namespace Ozeki
     {
         public override void CreateTypes(object context)
         {
+            // A job's links (its Open button) name it by "id"; its manager, the app's only one, is
+            // not named, or the job's details page finds no job.
+            OzEntityDescription.Create(typeof(OzDialerJobManager<OzDialerJob>)).IDName = null;
         }
 
         public override void CreateFeatures(object context)

@@ -80,7 +80,7 @@ namespace Ozeki
             }
         }
 
-        [OzA_List("Text", Order = 30)]
+        [OzA_List("Text", Order = 30), OzA_Export("Text", 3)]
         public string ContentAsString
         {
             get { return Message == null ? "" : Message.Text; }
@@ -89,7 +89,7 @@ namespace Ozeki
         /// <summary>
         /// The sender address of the message.
         /// </summary>
-        [OzA_List("From", Order = 10)]
+        [OzA_List("From", Order = 10), OzA_Export("From", 1)]
         public string From
         {
             get { return Message == null ? "" : Message.FromAddress; }
@@ -98,7 +98,7 @@ namespace Ozeki
         /// <summary>
         /// The recipient address of the message.
         /// </summary>
-        [OzA_List("To", Order = 20)]
+        [OzA_List("To", Order = 20), OzA_Export("To", 2)]
         public string To
         {
             get { return Message == null ? "" : Message.ToAddress; }
@@ -110,7 +110,7 @@ namespace Ozeki
             get { return Message == null ? CreateDate : Message.CreateDate; }
         }
 
-        [OzA_List("Status", Type = typeof(OzGPC_MessageDeliveryResult), Order = 50)]
+        [OzA_List("Status", Type = typeof(OzGPC_MessageDeliveryResult), Order = 50), OzA_Export("Status", 4)]
         public OzMessageDeliveryStatus Status
         {
             get { return Message == null ? OzMessageDeliveryStatus.NotYetSubmitted : Message.DeliveryStatus; }

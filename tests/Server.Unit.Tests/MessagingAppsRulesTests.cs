@@ -227,6 +227,43 @@ public class MessagingAppsRulesTests
         }
     });
 
+    // A finished job's CSV report, as its run writes it, has a row per message with its sender,
+    // recipient, text and status.
+    [Fact]
+    public void AJobsCsvReportListsEachMessagesRecipientTextAndStatus() => WithOwnLicenses(() =>
+    {
+        var book = new OzAddressBook_Standard { Name = "One" };
+        book.Add(new OzContact { Name = "Alice", PhoneNumber = "+36201111111" });
+        var job = Job("Report" + Guid.NewGuid().ToString("N")[..6], book, new OzC_LoopbackConnection { Name = "bulk" });
+        job.generateTasksNow();
+        typeof(OzDialerJob).GetMethod("createReports", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(job, null);
+        try
+        {
+            WaitFor(() => job.ReportPathCsvLink != null && File.ReadAllLines(job.ReportPathCsv).Length == 2);
+            string[] lines = File.ReadAllLines(job.ReportPathCsv);
+            string separator = System.Globalization.CultureInfo.CurrentCulture.TextInfo.ListSeparator;
+            Assert.Equal(new[] { "Id", "From", "To", "Text", "Status" }, lines[0].Split(separator));
+            Assert.Equal(new[] { "+36201111111", "Hi", "NotYetSubmitted" }, lines[1].Split(separator)[2..]);
+        }
+        finally
+        {
+            File.Delete(job.ReportPathCsv);
+            File.Delete(job.ReportPathXml);
+        }
+    });
+
+    // The job list's Open button links the job's details page by the job's id alone: the page
+    // reads one "id" (a second one, its manager's, joined to it, found no job: a blank page).
+    [Fact]
+    public void AJobsOpenLinkNamesTheJobAlone()
+    {
+        new Loader_BulkMessenger().CreateTypes(null); // as the program's start
+        var job = new OzDialerJob { Name = "Open" + Guid.NewGuid().ToString("N")[..6] };
+        job.M.SetItemManager(new OzDialerJobManager<OzDialerJob>(FenreRaBulkMessenger.Instance));
+
+        Assert.Equal("OzDialerJobDetails&id=" + job.ID, OzGPC_Button_DetailsBasic.GetUrl(job));
+    }
+
     [Fact]
     public void AJobAddedToTheBulkMessengersJobsMakesItsTasks() => WithOwnLicenses(() =>
     {
