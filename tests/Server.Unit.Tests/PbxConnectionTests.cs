@@ -317,6 +317,53 @@ public class PbxConnectionTests
         }
     }
 
+    /// <summary>An IVR with its default script answers a call when its script speaks into it: 200, the spoken text as RTP, then the BYE.</summary>
+    [Fact]
+    public void AnIvrAnswersItsCallAndSpeaksItsScriptAsRtp()
+    {
+        typeof(OzConnectionManager).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static)
+            .SetValue(null, Activator.CreateInstance(typeof(OzConnectionManager), nonPublic: true));
+        OzPbxExtensionManager.RegisterConstructorInDependencyGraph();
+        OzPbxCallManager.RegisterConstructorInDependencyGraph();
+        OzApi_Commands.AddCommand(typeof(OzApi_Command_Delay), OzApi_ExecutePbx.Instance);
+        OzApi_Commands.AddCommand(typeof(OzApi_Command_Speak), OzApi_ExecutePbx.Instance);
+        var pbx = new Pbx();
+        var ivr = new OzC_PbxExtension_Ivr("1822");
+        OzConnectionManager.Instance.Add(ivr);
+        ivr.Connect();
+        using var phone = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
+        using var rtp = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
+        int sipPort = ((IPEndPoint)phone.Client.LocalEndPoint).Port, rtpPort = ((IPEndPoint)rtp.Client.LocalEndPoint).Port;
+        string sdp = "v=0\r\no=- 1 1 IN IP4 127.0.0.1\r\ns=-\r\nc=IN IP4 127.0.0.1\r\nt=0 0\r\nm=audio " + rtpPort + " RTP/AVP 0\r\n";
+        string invite = "INVITE sip:1822@127.0.0.1:" + pbx.Port + " SIP/2.0\r\nVia: SIP/2.0/UDP 127.0.0.1:" + sipPort + ";branch=z9hG4bKi1\r\nMax-Forwards: 70\r\n" +
+            "From: <sip:1820@127.0.0.1>;tag=i1\r\nTo: <sip:1822@127.0.0.1>\r\nCall-ID: ivr1\r\nCSeq: 1 INVITE\r\nContact: <sip:1820@127.0.0.1:" + sipPort + ">\r\n" +
+            "Content-Type: application/sdp\r\nContent-Length: " + sdp.Length + "\r\n\r\n" + sdp;
+        try
+        {
+            phone.Send(Encoding.UTF8.GetBytes(invite), new IPEndPoint(IPAddress.Loopback, pbx.Port));
+            string answer;
+            do answer = Receive(phone, "INVITE"); while (answer.StartsWith("SIP/2.0 1"));
+            Assert.StartsWith("SIP/2.0 200", answer);
+            int loudest = 0;
+            for (int i = 0; i < 500 && loudest < 1000; i++)
+            {
+                var packet = rtp.ReceiveAsync();
+                Assert.True(packet.Wait(10000), "no RTP came from the IVR");
+                var pcm = new Ozeki.Media.CodecG711uLaw().Decode(Ozeki.Media.RTPPacket.Decode(packet.Result.Buffer).Payload);
+                for (int j = 0; j < pcm.Length / 2; j++) loudest = Math.Max(loudest, Math.Abs((int)BitConverter.ToInt16(pcm, 2 * j)));
+            }
+            Assert.True(loudest >= 1000, "the script's text came silent");
+            string next;
+            do next = Receive(phone, "200"); while (next.StartsWith("SIP/2.0 200"));
+            Assert.StartsWith("BYE sip:1820@", next);
+        }
+        finally
+        {
+            ivr.Disconnect();
+            pbx.Stop();
+        }
+    }
+
     /// <summary>A call from phone 1001 to the echo test is kept in Call history with 1001 as its source.</summary>
     [Fact]
     public void ACallToTheEchoTestHasTheCallingPhoneAsItsSourceInCallHistory()

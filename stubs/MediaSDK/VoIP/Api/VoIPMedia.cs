@@ -1,7 +1,8 @@
 // Stand-in for the absent VoIP SDK: the audio connections of a call. The PBX proxies the phones'
 // calls without carrying their RTP, so these are plain stand-ins that attach to a call and pass
 // nothing on, except on calls whose audio the stand-in carries (ILocalAudioCall: the softphone's
-// calls inside this process, and the PBX's app calls over RTP).
+// calls inside this process, and the PBX's app calls over RTP). Attached to an app call of the PBX
+// that still rings (an IVR's script speaking or playing into its call), they answer it first.
 using System;
 using Ozeki.Media;
 
@@ -18,7 +19,7 @@ namespace Ozeki.VoIP
         /// <summary>Takes telephone audio: 8 kHz, mono, 16 bit, 20 ms packets.</summary>
         public PhoneCallAudioSender() { SetReceiveFormats(new AudioFormat(8000, 1, 16, 20)); }
 
-        public void AttachToCall(ICall call) { Call = call; }
+        public void AttachToCall(ICall call) { Call = call; if (call is PBXIncomingCall app && app.CallState.IsRinging()) app.Answer(); }
 
         public void Detach() { Call = null; }
 
@@ -33,7 +34,7 @@ namespace Ozeki.VoIP
     {
         public ICall Call { get; private set; }
 
-        public void AttachToCall(ICall call) { Call = call; if (call is ILocalAudioCall local) local.AudioReceived += OnCallAudio; }
+        public void AttachToCall(ICall call) { Call = call; if (call is ILocalAudioCall local) local.AudioReceived += OnCallAudio; if (call is PBXIncomingCall app && app.CallState.IsRinging()) app.Answer(); }
 
         public void Detach() { if (Call is ILocalAudioCall local) local.AudioReceived -= OnCallAudio; Call = null; }
 
