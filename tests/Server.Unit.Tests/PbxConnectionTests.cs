@@ -83,6 +83,23 @@ public class PbxConnectionTests
         return Encoding.UTF8.GetString(task.Result.Buffer);
     }
 
+    /// <summary>
+    /// Reads the RTP packets that come to rtp until one carries sound (a level of 1000 or more) in
+    /// the codec's G.711 law; each packet must come within waitMs.
+    /// </summary>
+    static void AssertSoundArrives(UdpClient rtp, Ozeki.Media.ICodec codec, int waitMs, string from, string silent)
+    {
+        int loudest = 0;
+        for (int i = 0; i < 500 && loudest < 1000; i++)
+        {
+            var packet = rtp.ReceiveAsync();
+            Assert.True(packet.Wait(waitMs), "no RTP came from " + from);
+            var pcm = codec.Decode(Ozeki.Media.RTPPacket.Decode(packet.Result.Buffer).Payload);
+            for (int j = 0; j < pcm.Length / 2; j++) loudest = Math.Max(loudest, Math.Abs((int)BitConverter.ToInt16(pcm, 2 * j)));
+        }
+        Assert.True(loudest >= 1000, silent);
+    }
+
     static string Header(string message, string name) =>
         Regex.Match(message, "^" + name + ":[ \t]*(.*?)\r?$", RegexOptions.Multiline | RegexOptions.IgnoreCase).Groups[1].Value;
 
@@ -255,15 +272,7 @@ public class PbxConnectionTests
             phone.Send(Encoding.UTF8.GetBytes(ok.Replace("Content-Length: 0", "Content-Length: " + sdp.Length) + sdp), pbxEndPoint);
 
             // The spoken text arrives as A-law packets with a level.
-            int loudest = 0;
-            for (int i = 0; i < 500 && loudest < 1000; i++)
-            {
-                var packet = rtp.ReceiveAsync();
-                Assert.True(packet.Wait(10000), "no RTP came from the VoIP call");
-                var pcm = new Ozeki.Media.CodecG711ALaw().Decode(Ozeki.Media.RTPPacket.Decode(packet.Result.Buffer).Payload);
-                for (int j = 0; j < pcm.Length / 2; j++) loudest = Math.Max(loudest, Math.Abs((int)BitConverter.ToInt16(pcm, 2 * j)));
-            }
-            Assert.True(loudest >= 1000, "the text came silent");
+            AssertSoundArrives(rtp, new Ozeki.Media.CodecG711ALaw(), 10000, "the VoIP call", "the text came silent");
             string next;
             do next = Receive(phone, "200"); while (next.StartsWith("ACK"));
             Assert.StartsWith("BYE sip:1777@", next);
@@ -344,15 +353,7 @@ public class PbxConnectionTests
             string answer;
             do answer = Receive(phone, "INVITE"); while (answer.StartsWith("SIP/2.0 1"));
             Assert.StartsWith("SIP/2.0 200", answer);
-            int loudest = 0;
-            for (int i = 0; i < 500 && loudest < 1000; i++)
-            {
-                var packet = rtp.ReceiveAsync();
-                Assert.True(packet.Wait(10000), "no RTP came from the IVR");
-                var pcm = new Ozeki.Media.CodecG711uLaw().Decode(Ozeki.Media.RTPPacket.Decode(packet.Result.Buffer).Payload);
-                for (int j = 0; j < pcm.Length / 2; j++) loudest = Math.Max(loudest, Math.Abs((int)BitConverter.ToInt16(pcm, 2 * j)));
-            }
-            Assert.True(loudest >= 1000, "the script's text came silent");
+            AssertSoundArrives(rtp, new Ozeki.Media.CodecG711uLaw(), 10000, "the IVR", "the script's text came silent");
             string next;
             do next = Receive(phone, "200"); while (next.StartsWith("SIP/2.0 200"));
             Assert.StartsWith("BYE sip:1820@", next);
@@ -475,15 +476,7 @@ public class PbxConnectionTests
             phone.Send(Encoding.UTF8.GetBytes(Request("ACK", 1, tag)), pbxEndPoint);
 
             // The welcome message comes back as speech: G.711 packets with a level.
-            int loudest = 0;
-            for (int i = 0; i < 500 && loudest < 1000; i++)
-            {
-                var packet = rtp.ReceiveAsync();
-                Assert.True(packet.Wait(30000), "no RTP came from the AI phone");
-                var pcm = new Ozeki.Media.CodecG711uLaw().Decode(Ozeki.Media.RTPPacket.Decode(packet.Result.Buffer).Payload);
-                for (int j = 0; j < pcm.Length / 2; j++) loudest = Math.Max(loudest, Math.Abs((int)BitConverter.ToInt16(pcm, 2 * j)));
-            }
-            Assert.True(loudest >= 1000, "the welcome came back silent");
+            AssertSoundArrives(rtp, new Ozeki.Media.CodecG711uLaw(), 30000, "the AI phone", "the welcome came back silent");
 
             // The caller speaks (1.5 s of a tone, then 1 s of silence): the utterance is written for
             // speech to text, whose model cannot start without its file.

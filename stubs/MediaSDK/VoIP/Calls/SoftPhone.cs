@@ -349,6 +349,9 @@ namespace Ozeki.VoIP
             SetState(CallState.Cancelled);
         }
 
+        /// <summary>The call's RTP audio on the first free port above the phone's, its audio raised as AudioReceived.</summary>
+        RTPAudioChannel OpenRtp(SDPMessage remote) { return new RTPAudioChannel(_phone.Port + 2, _phone.MaxPort, remote, data => { if (AudioReceived != null) AudioReceived(this, data); }); }
+
         public void SendAudio(AudioData data) { if (_rtp != null && _state.IsInCall()) _rtp.Send(data); }
 
         NameAddr From { get { return new NameAddr(_line.SIPAccount.DisplayName, new AddrSpec(AddrSpecType.Sip, _line.SIPAccount.UserName, _line.Domain)) { Tag = _tag }; } }
@@ -360,7 +363,7 @@ namespace Ozeki.VoIP
             if (_server == null) { SetState(CallState.Error); return; }
             var local = _phone.LocalAddressFor(_server);
             var target = new AddrSpec(AddrSpecType.Sip, DialInfo.Dialed, _line.Domain);
-            _rtp = new RTPAudioChannel(_phone.Port + 2, _phone.MaxPort, null, data => { if (AudioReceived != null) AudioReceived(this, data); });
+            _rtp = OpenRtp(null);
             var sdp = SDPMessage.CreateAudio(local.ToString(), _rtp.Port);
             sdp.Media[0].PayloadTypes.RemoveAll(pt => pt != 101 && !_phone.EnabledPayloadTypes.Contains(pt));
             Func<int, Request> create = cseq =>
@@ -469,7 +472,7 @@ namespace Ozeki.VoIP
         {
             if (!_incoming || _state != CallState.Ringing) return;
             var local = _phone.LocalAddressFor(_server);
-            _rtp = new RTPAudioChannel(_phone.Port + 2, _phone.MaxPort, string.IsNullOrEmpty(_invite.Body) ? null : SDPMessage.Parse(_invite.Body), data => { if (AudioReceived != null) AudioReceived(this, data); });
+            _rtp = OpenRtp(string.IsNullOrEmpty(_invite.Body) ? null : SDPMessage.Parse(_invite.Body));
             var ok = Reply(200, "OK");
             ok.AddHeader("Content-Type", "application/sdp");
             ok.SDP = _rtp.Answer(local.ToString());
