@@ -49,14 +49,16 @@ namespace Ozeki
         }
 
         /// <summary>
-        /// Counts the run and moves to the next; returns false when the job has no more runs.
+        /// Counts the run and moves to the next, whole periods after the one that was due (so a
+        /// once-a-minute job keeps its second; runs already past are skipped); returns false when
+        /// the job has no more runs.
         /// </summary>
         public bool Advance(DateTime now)
         {
             Fired++;
             if (Period <= TimeSpan.Zero) return false;
             if (RepeatCount > 0 && Fired >= RepeatCount) return false;
-            NextRun = now + Period;
+            do NextRun += Period; while (NextRun <= now);
             return NextRun <= EndTime;
         }
 

@@ -245,4 +245,24 @@ public class AddressBookAndSchedulerRulesTests
             messaging.OnSubmitRequest -= capture;
         }
     }
+
+    [Fact]
+    public void TheSchedulersOnceAMinuteCheckKeepsItsSecondWhenTheHeartbeatSeesItLate()
+    {
+        // The heartbeat sees a due job up to a tick late; the next check must still come one
+        // minute after the one that was due, or the checks drift until one window spans two
+        // minutes and a task of the skipped minute never runs.
+        OzThreadModule async = OzFeatureBackground.Instance.BackgroundThreadCPUAsync;
+        OzHeartBeatEntry check = async.Schedule("AddressBookAndSchedulerRulesTests/check", () => { }, TimeSpan.FromMinutes(1));
+        try
+        {
+            DateTime due = check.NextRun;
+            check.Advance(due.AddMilliseconds(450));
+            Assert.Equal(due.AddMinutes(1), check.NextRun);
+        }
+        finally
+        {
+            async.Unschedule(check);
+        }
+    }
 }
