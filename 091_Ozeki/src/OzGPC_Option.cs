@@ -43,6 +43,9 @@ namespace Ozeki
             if (IsSelected)
                 sb.Append(" selected");
             OzGPC_Model.Append(sb, Model?.Class);
+            // Its custom attributes: the item manager combo's data-itemtype, by which a connection
+            // group's type filter shows or hides it.
+            OzGPC_Model.Append(sb, Model?.CustomData);
             // The option's event scripts (an editable combo's click and hover) are written as
             // OzGPC.GetHTML writes them for other components.
             if (Model != null && JS != null)

@@ -254,6 +254,61 @@ function InitMultiCheckBoxOut(listID, containerID) {
         if (list && c && !list.contains(e.target)) c.style.display = 'none';
     });
 }
+// A connection group's members (176's OzGPC_ConnectionSelector): its cog shows or hides the type
+// filter as above (closed at first; its check boxes scroll within its height). A type's check box
+// shows or hides the connections of that type (an option's data-itemtype) and reports the choice to
+// the selector, which keeps it in the session; "- No connection found -" shows only when no
+// connection is left. Add puts the chosen connection on the member list once, as the hidden field
+// "<Name>_<ID>" (the combo is named "<Name>_") that the form posts and the selector's TryParse
+// reads; its X takes it off again.
+function ConnectionGroupMultiCheckBox(containerID) { ToggleMultiCheckBox(containerID); }
+function InitConnectionGroupMultiCheckBoxOut(listID, containerID) {
+    var c = document.getElementById(containerID);
+    if (c) { c.style.display = 'none'; c.style.overflowY = 'auto'; }
+    InitMultiCheckBoxOut(listID, containerID);
+}
+function ConnectionGroupTypeShow(type, comboID, show) {
+    var combo = document.getElementById(comboID);
+    if (!combo) return;
+    Array.prototype.forEach.call(combo.options, function (o) { if (o.dataset.itemtype == type) o.hidden = !show; });
+    OnLoadSetConnectionGroupComboValue(comboID);
+}
+function ConnectionGroupTypeFirstUnCheck(type, comboID) { ConnectionGroupTypeShow(type, comboID, false); }
+function ConnectionGroupTypeCheck(selectorID, checkBoxID, labelID, comboID) {
+    var box = document.getElementById(checkBoxID), type = document.getElementById(labelID).textContent;
+    ConnectionGroupTypeShow(type, comboID, box.checked);
+    clientAction(selectorID, 'ConnFilterChecked=' + box.checked + '&ConnFilterName=' + encodeURIComponent(type));
+}
+function OnLoadSetConnectionGroupComboValue(comboID) {
+    var combo = document.getElementById(comboID);
+    if (!combo) return;
+    var shown = Array.prototype.filter.call(combo.options, function (o) { return o.value != 'nulloption' && !o.hidden; });
+    Array.prototype.forEach.call(combo.options, function (o) { if (o.value == 'nulloption') o.hidden = shown.length > 0; });
+    if (!combo.selectedOptions.length || combo.selectedOptions[0].hidden) combo.value = shown.length ? shown[0].value : 'nulloption';
+}
+function AddConnectionGroupButtonClick(comboID, itemsListID) {
+    var combo = document.getElementById(comboID);
+    if (combo && combo.value != 'nulloption') AddConnectionGroupFromCombo(combo.value, comboID, itemsListID);
+}
+function AddConnectionGroupFromCombo(connectionID, comboID, itemsListID) {
+    var combo = document.getElementById(comboID), list = document.getElementById(itemsListID);
+    if (!combo || !list) return;
+    var name = combo.name + connectionID;
+    if (Array.prototype.some.call(list.querySelectorAll('input[type=hidden]'), function (i) { return i.name == name; })) return;
+    var option = Array.prototype.find.call(combo.options, function (o) { return o.value == connectionID; });
+    var row = document.createElement('div'), label = document.createElement('label'), input = document.createElement('input'), remove = document.createElement('button');
+    row.className = 'OzDefaultHorizontalList';
+    label.textContent = option ? option.textContent : connectionID;
+    input.type = 'hidden';
+    input.name = name;
+    input.value = connectionID;
+    remove.type = 'button';
+    remove.className = 'OzButton';
+    remove.textContent = 'X';
+    remove.onclick = function () { row.remove(); };
+    row.append(label, input, remove);
+    list.appendChild(row);
+}
 
 // Grid paging: the paging component reads Direction.
 function OnFirstClick(id) { clientAction(id, 'ca=OnClick&Direction=First'); }

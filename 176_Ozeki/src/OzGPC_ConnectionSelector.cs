@@ -302,6 +302,9 @@ namespace Ozeki
 				}
 			}
 			FillCheckList(Manager);
+			// The browser's Add (WebGui.js) names a member's hidden field after the combo:
+			// "<Name>_<connectionId>".
+			Combo.Name = base.Name + "_";
 			base.IndexB(requestParams);
 		}
 

@@ -1,3 +1,4 @@
+using System.Text.RegularExpressions;
 using Ozeki;
 using Xunit;
 
@@ -8,6 +9,7 @@ namespace Server.Unit.Tests;
 /// a call of an undefined function stops the event's script there, before its report to the
 /// server, so the control does nothing.
 /// </summary>
+[Collection("Connection manager")]
 public class WebGuiScriptTests
 {
     static string Script(string name)
@@ -56,6 +58,36 @@ public class WebGuiScriptTests
         var combo = new OzGPC_ComboBox_Connection_Filtered();
         AssertCallsDefined(combo.GetHTML() + combo.OnLoad, "WebGui.js", "ToggleMultiCheckBox", "InitMultiCheckBoxOut");
         combo.Dispose();
+    }
+
+    // A connection group's Members (Control Panel > Create new Connection > Messaging connection >
+    // Connection Group): the user opens the type filter with the cog, checks a type, picks a
+    // connection and clicks Add; the member Add lists (the combo's name and the ID) is what the
+    // form's TryParse reads.
+    [Fact]
+    public void ConnectionGroupMembersAddThroughWebGuiJsIsWhatTheFormReads()
+    {
+        var member = new OzC_TesterConnection { Name = "groupmember" + Guid.NewGuid().ToString("N")[..6] };
+        OzConnectionManager.Instance.Add(member);
+        var selector = new OzGPC_ConnectionSelector { Name = "ConfigMembers" };
+        try
+        {
+            selector.SetValue(new OzGroupConnectionList(new List<OzC> { member }), null);
+            selector.IndexB(new OzHttpRequestParams(null, selector, new OzHttpSession("group"), new Dictionary<string, string>(), new OzHttpResp(), selector.ID));
+            string html = selector.GetHTML() + selector.OnLoad;
+            AssertCallsDefined(html, "WebGui.js", "ConnectionGroupMultiCheckBox", "ConnectionGroupTypeCheck", "AddConnectionGroupButtonClick",
+                "AddConnectionGroupFromCombo", "ConnectionGroupTypeFirstUnCheck", "InitConnectionGroupMultiCheckBoxOut", "OnLoadSetConnectionGroupComboValue");
+            // The type boxes show or hide a connection by the type its option names.
+            Assert.Contains("value=\"" + member.ID + "\" data-itemtype='Tester connection'", html);
+            string combo = Regex.Match(html, "<select id=\"" + selector.Combo.ID + "\" name=\"([^\"]*)\"").Groups[1].Value;
+            selector.TryParse(null, null, new Dictionary<string, string> { [combo] = member.ID, [combo + member.ID] = member.ID }, null, null, out object members, new List<OzInvalidValue>());
+            Assert.Equal(new OzC[] { member }, (IEnumerable<OzC>)members);
+        }
+        finally
+        {
+            selector.Dispose();
+            OzConnectionManager.Instance.Remove(member);
+        }
     }
 
     // Leaving a number picker (a camera's, a certificate's) reports its number.
