@@ -61,6 +61,19 @@ namespace Ozeki
         }
 
         /// <summary>
+        /// An item its manager holds is kept there under its new ID (an extension renumbered on
+        /// its form), so the manager finds, updates, stores and removes it by that ID.
+        /// </summary>
+        protected override void SetID(string value)
+        {
+            OzItemManager manager = _m?.GetItemManager() as OzItemManager;
+            string oldID = manager == null ? null : ID;
+            base.SetID(value);
+            if (oldID != null && oldID != value)
+                manager.UpdateID(this, oldID, value);
+        }
+
+        /// <summary>
         /// see <see cref="M.EntityDescription"/>
         /// </summary>
         public OzEntityDescription EntityDescription

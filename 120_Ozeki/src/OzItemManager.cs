@@ -105,6 +105,13 @@ namespace Ozeki
         }
 
         /// <summary>
+        /// Keeps the item it holds under oldID under newID, the item's new ID.
+        /// </summary>
+        public virtual void UpdateID(OzManagedItem item, string oldID, string newID)
+        {
+        }
+
+        /// <summary>
         /// Asks every constraint whether the property of the item may take the value; constraint
         /// gets the one that refused.
         /// </summary>
@@ -936,6 +943,21 @@ namespace Ozeki
 
             CallOnItemUpdated(item, raiseEvent);
             return true;
+        }
+
+        /// <summary>
+        /// The item it holds under oldID is stored under newID from now on (its file renamed); a
+        /// copy of it, or an item it does not hold, is left as it is.
+        /// </summary>
+        public override void UpdateID(OzManagedItem item, string oldID, string newID)
+        {
+            T held;
+            string errorMessage;
+            if (PersistentStorage.TryGetValue(oldID, out held) && ReferenceEquals(held, item)
+                && !PersistentStorage.UpdateID(oldID, newID, out errorMessage))
+            {
+                OzLogger.Log(LogSource, LogLevel.Warning, "Cannot change the ID of item '" + oldID + "' to '" + newID + "'. " + errorMessage);
+            }
         }
 
         protected virtual void CallOnItemUpdated(T item, bool raiseEvent = true)

@@ -188,6 +188,33 @@ public class ConnectionRulesTests
         Assert.NotEmpty(added?.PowerHost.GetPower<OzPowerPassword>().PasswordHash ?? "");
     }
 
+    // Phone System > extension 1866 > Phone number and Name 1867 > Ok: the browser alerted "The
+    // item is not in the list", and the extension stayed stored (and came back) as 1866.
+    [Fact]
+    public void ExtensionRenumberedOnItsFormIsKeptUnderItsNewNumberOnly()
+    {
+        string dir = Path.Combine(Path.GetTempPath(), "oz-conn-" + Guid.NewGuid().ToString("N"));
+        var manager = OzConnectionManager.Instance;
+        manager.MakePersistent(new OzPersistenceFileConfig(dir, "C_"));
+        var phone = new Ozeki.PBX.OzC_PbxExtension_SipPhone { Name = "1866", ExtensionID = "1866" };
+        manager.Add(phone);
+        var provider = new OzGFormProvider { ItemManager = manager };
+        var form = (OzGPC_GForm)provider.GetFormForUpdate(phone);
+        // As the extension list does with its form's Ok.
+        provider.OnUpdatedDataAvailable += (s, e) => manager.UpdateItem((OzC)e.Item);
+        var failed = new List<string>();
+        manager.OnItemUpdateFailed += (s, e) => failed.Add(e.Message);
+        var post = new Dictionary<string, string> { ["Name"] = "1867", ["ExtensionPhoneNumber"] = "1867" };
+
+        form.ModifySubmit(new OzAjaxUpdateArgs(new OzHttpRequestParams(null, form, new OzHttpSession("t6"), post, new OzHttpResp(), form.ID)));
+
+        for (int i = 0; i < 50 && File.Exists(Path.Combine(dir, "C__1866@localhost")); i++) Thread.Sleep(100);
+        Assert.Empty(failed);
+        Assert.Equal((phone, null), (manager["1867@localhost"], manager["1866@localhost"]));
+        Assert.Equal(new[] { "C__1867@localhost" }, Directory.GetFiles(dir).Select(Path.GetFileName));
+        Directory.Delete(dir, true);
+    }
+
     // The OZX user's install form shows its name@domain box beside the Username box; left as it
     // was shown, the form saves the user under the typed username.
     [Fact]
