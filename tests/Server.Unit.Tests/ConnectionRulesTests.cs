@@ -194,7 +194,7 @@ public class ConnectionRulesTests
     public void ExtensionRenumberedOnItsFormIsKeptUnderItsNewNumberOnly()
     {
         string dir = Path.Combine(Path.GetTempPath(), "oz-conn-" + Guid.NewGuid().ToString("N"));
-        var manager = OzConnectionManager.Instance;
+        var manager = new OzItemManager<OzC>();
         manager.MakePersistent(new OzPersistenceFileConfig(dir, "C_"));
         var phone = new Ozeki.PBX.OzC_PbxExtension_SipPhone { Name = "1866", ExtensionID = "1866" };
         manager.Add(phone);
