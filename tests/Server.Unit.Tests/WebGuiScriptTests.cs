@@ -73,7 +73,10 @@ public class WebGuiScriptTests
         try
         {
             selector.SetValue(new OzGroupConnectionList(new List<OzC> { member }), null);
-            selector.IndexB(new OzHttpRequestParams(null, selector, new OzHttpSession("group"), new Dictionary<string, string>(), new OzHttpResp(), selector.ID));
+            // The type box the user unchecked before (kept in the session) is unchecked on load.
+            var session = new OzHttpSession("group");
+            session.AddOrUpdatePersistentSessionData("ConnectionComboSessionFiltered", "Tester connection");
+            selector.IndexB(new OzHttpRequestParams(null, selector, session, new Dictionary<string, string>(), new OzHttpResp(), selector.ID));
             string html = selector.GetHTML() + selector.OnLoad;
             AssertCallsDefined(html, "WebGui.js", "ConnectionGroupMultiCheckBox", "ConnectionGroupTypeCheck", "AddConnectionGroupButtonClick",
                 "AddConnectionGroupFromCombo", "ConnectionGroupTypeFirstUnCheck", "InitConnectionGroupMultiCheckBoxOut", "OnLoadSetConnectionGroupComboValue");
