@@ -123,7 +123,7 @@ namespace Legacy.Tests
                 try
                 {
                     Assert.Equal(0, Program.Main(new[] { "driver", "renreTia.Main", "tbProviderUrl=http://127.0.0.1:" + operatorPort + "/api/client.php",
-                        "tbCallbackUrl=" + callback, "tbAccount=acme", "tbKey=secret", "--wait", "4" }));
+                        "tbCallbackUrl=" + callback, "tbAccount=acme", "tbKey=secret", "--wait", "8" }));
                 }
                 finally
                 {

@@ -68,8 +68,8 @@ public class WebGuiScriptTests
     public void ConnectionGroupMembersAddThroughWebGuiJsIsWhatTheFormReads()
     {
         var member = new OzC_TesterConnection { Name = "groupmember" + Guid.NewGuid().ToString("N")[..6] };
-        OzConnectionManager.Instance.Add(member);
         var selector = new OzGPC_ConnectionSelector { Name = "ConfigMembers" };
+        selector.Manager.Add(member);
         try
         {
             selector.SetValue(new OzGroupConnectionList(new List<OzC> { member }), null);
@@ -88,8 +88,8 @@ public class WebGuiScriptTests
         }
         finally
         {
+            selector.Manager.Remove(member);
             selector.Dispose();
-            OzConnectionManager.Instance.Remove(member);
         }
     }
 
