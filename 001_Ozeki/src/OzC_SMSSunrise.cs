@@ -208,6 +208,7 @@ namespace Ozeki {
             if (string.IsNullOrEmpty(ConfigOfSunrise.username) || string.IsNullOrEmpty(ConfigOfSunrise.password)) {
                 OzLogger.Log(M.LogSource, LogLevel.Information, "The username and password connfig fields cannot be left empty.");
                 CallOnDisconnected();
+                return;
             }
             init();
 #if PARLAYX_HOSTING
@@ -247,7 +248,7 @@ namespace Ozeki {
             receiveNotificationHost.Stop();
 #endif
             List<string> keys = new List<string>() { ConfigOfSunrise.username, ConfigOfSunrise.TelephoneNumber, Regex.Replace(ConfigOfSunrise.TelephoneNumber, "[^0-9]", "") };
-            foreach (string key in keys.Where(key => Instances.ContainsKey(key))) {
+            foreach (string key in keys.Where(key => Instances != null && Instances.ContainsKey(key))) {
                 Instances.Remove(key);
             }
 
