@@ -92,6 +92,8 @@ namespace Ozeki
 		private List<OzExchange> Refresh(bool flag)
 		{
 			var ecbResult = OzCurrencyExchangeResolver_ECB.GetHistory();
+			if (ecbResult == null)
+				return new List<OzExchange>();
 			// Only currencies present in the currency list are imported.
 			List<string> names = OzCurrencyManager.Instance.Select(x => x.Name);
 			List<OzExchange> updatedExchanges = new List<OzExchange>();
