@@ -74,7 +74,7 @@ namespace Ozeki {
             out string errorMessage
         ) {
             errorMessage = "";
-            return !param.ToString().Equals("Please select");
+            return param.ToString().Length > 0 && !param.ToString().Equals("Please select");
         }
     }
     #endregion
