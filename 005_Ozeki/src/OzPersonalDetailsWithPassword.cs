@@ -14,7 +14,7 @@ namespace Ozeki
 
 		[DataMember]
 		[OzA_Form("Password", Type = typeof(OzGPC_PasswordEditor), GroupBox = "Login and security", TabPage = "General", LabelPosition = OzA.LabelPosition.Above, CSSStyle = "width: 100%; font-size:21px", Order = 3, Label = "Password")]
-		public string Password { get { return _password; } set { _password = value; _RSAKeysAsPEM = null; } }
+		public string Password { get { return _password; } set { _RSAKeys = RSAKeys; _password = value; _RSAKeysAsPEM = null; } }
 
 		public OzRSAKeys RSAKeys
 		{
