@@ -152,9 +152,9 @@ namespace Ozeki
                 _password = value;
                 if (value != null)
                 {
-                    if (RSAKeys == null && !string.IsNullOrEmpty(_RSAKeysAsPEM))
+                    if (_RSAKeys != null && !string.IsNullOrEmpty(_RSAKeysAsPEM))
                     {
-                        _RSAKeysAsPEM = RSAKeys.ExportPrivateKeyAsPEM(Password);
+                        _RSAKeysAsPEM = _RSAKeys.ExportPrivateKeyAsPEM(Password);
                     }
                 }
             }
