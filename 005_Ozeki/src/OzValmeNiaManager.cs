@@ -148,7 +148,7 @@ namespace Ozeki
         public void CallOnGuiLogin(OzValmeNia account, OzHttpSession session)
         {
             session.AddOrUpdatePersistentSessionData("ValmeNiaID", account.Email);
-            session.AddOrUpdatePersistentSessionData("ValmeNiaPassword", account.Password);
+            session.AddOrUpdatePersistentSessionData("ValmeNiaPassword", "");
             session.AddOrUpdatePersistentSessionData("ValmeNiaRegDate", OzDateTime.Now.ToString());
 
             try
