@@ -248,6 +248,13 @@ namespace Ozeki
             }
 
 
+            if (response["status"] != "OK")
+            {
+                errorMessage = "Account login error. The server says '" + response["errormessage"] + "'.";
+                OzLogger.Log(OzFeatureValmeNia.Instance.LogSource, LogLevel.Error, errorMessage);
+                return false;
+            }
+
             findOrCreateValmeNia(account);
             if (updateValmeNia(account, response, out errorMessage))
             {
