@@ -375,6 +375,15 @@ namespace Ozeki
                 return false;
             }
 
+            if (!resp.ContainsKey("status") || resp["status"] != "OK")
+            {
+                string serverMessage;
+                if (!resp.TryGetValue("errormessage", out serverMessage))
+                    serverMessage = respBody;
+                errorMessage = "Could not update account " + account.Email + ". The server says '" + serverMessage + "'.";
+                OzLogger.Log(OzFeatureValmeNia.Instance.LogSource, LogLevel.Error, errorMessage);
+                return false;
+            }
 
             errorMessage = "";
             return true;
