@@ -201,6 +201,7 @@ namespace Ozeki
 
         private void showForm()
         {
+            hideSecurityQuestionsForm();
             _personalDetailsForm.CSS.Box.Display = BoxDisplay.Block;
             _personalDetailsForm.CSSUpdate();
             _personalDetailsForm.Refresh();
