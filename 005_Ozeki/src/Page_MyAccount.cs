@@ -223,6 +223,7 @@ namespace Ozeki
             if (_currentAccount != null)
             {
                 detachCurrentAccount();
+                _currentAccount = null;
             }
 
             if (a == null)
