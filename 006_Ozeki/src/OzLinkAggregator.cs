@@ -46,6 +46,11 @@ namespace Ozeki
                 // A VeryReliable answer from a later provider ends the search at once. A
                 // VeryReliable first provider is only kept, so if both are VeryReliable, the later
                 // one is returned.
+                if (info == null)
+                {
+                    continue;
+                }
+
                 if (info.ConnectionReliability == OzConnectionReliability.VeryReliable)
                 {
                     return provider;
@@ -94,6 +99,11 @@ namespace Ozeki
                 if (bestInfo == null)
                 {
                     bestInfo = info;
+                    continue;
+                }
+
+                if (info == null)
+                {
                     continue;
                 }
 
@@ -203,6 +213,7 @@ namespace Ozeki
             {
                 OzEventArgsExtension.Raise(this.OnDataSendFailed, this, new OzP2PDataTransmitArgs(toStationID, data,
                     "The chat host is disabled"));
+                return;
             }
 
             // The link is chosen per call, so successive sends to the same station may use
