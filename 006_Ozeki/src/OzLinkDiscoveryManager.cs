@@ -14,7 +14,7 @@ namespace Ozeki
   public class OzLinkDiscoveryManager : OzItemManager<OzLinkDiscovered>
   {
     /// <summary>
-    /// Plain counter without Interlocked; concurrent discoveries can lose updates to it. While
+    /// Number of discoveries in progress, updated atomically. While
     /// zero, link events are ignored.
     /// </summary>
     private int AnyDiscoveryInProgress;
@@ -28,9 +28,16 @@ namespace Ozeki
     /// </summary>
     public bool FindBestEndpoint(string remoteStationID, List<string> possibleEndpoints, out string endpoint, out string errorMessage)
     {
-      AnyDiscoveryInProgress++;
-      bool result =  findBestEndpointNow(remoteStationID, possibleEndpoints, out endpoint, out errorMessage);
-      AnyDiscoveryInProgress--;
+      Interlocked.Increment(ref AnyDiscoveryInProgress);
+      bool result;
+      try
+      {
+        result =  findBestEndpointNow(remoteStationID, possibleEndpoints, out endpoint, out errorMessage);
+      }
+      finally
+      {
+        Interlocked.Decrement(ref AnyDiscoveryInProgress);
+      }
 
       return result;
     }
