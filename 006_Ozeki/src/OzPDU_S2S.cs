@@ -522,7 +522,7 @@ namespace Ozeki
 			return new OzPDU_S2S_DataPartAck(ID)
 			{
 				FromStation = OzFeatureMyComputer.StationID,
-				ToStation = ToStation,
+				ToStation = FromStation,
 				DataID = this.DataID
 			};
 		}
@@ -672,7 +672,7 @@ namespace Ozeki
 			return new OzPDU_S2S_DataForwardedAck(ID)
 			{
 				FromStation = OzFeatureMyComputer.StationID,
-				ToStation = ToStation
+				ToStation = FromStation
 			};
 
 		}

@@ -72,7 +72,7 @@ namespace Ozeki
             return new OzPDU_S2S_DataRejectedAck(ID)
             {
                 FromStation = OzFeatureMyComputer.StationID,
-                ToStation = ToStation
+                ToStation = FromStation
             };
         }
 
