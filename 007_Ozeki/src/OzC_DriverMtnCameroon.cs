@@ -480,7 +480,7 @@ namespace Ozeki
                     {
                         Header = getRequestSOAPHeader(),
                         Body = new getSmsDeliveryStatus { requestIdentifier = item.ID, },
-                        Url = ConfigOfImpl.GetReceivedSMSURL,
+                        Url = ConfigOfImpl.SendSMSURL,
                         MainInstance = this
                     };
 
