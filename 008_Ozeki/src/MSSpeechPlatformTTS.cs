@@ -175,10 +175,16 @@ namespace Ozeki
         {
             try
             {
-                // The language string is passed to SelectVoice as a voice name, so it only
-                // succeeds when it matches an installed voice's name.
-                _speech.SelectVoice(language);
-                return true;
+                // The first installed voice whose culture name matches the language string is
+                // selected.
+                foreach (InstalledVoice IV in _speech.GetInstalledVoices())
+                {
+                    if (IV.VoiceInfo.Culture.ToString().Equals(language))
+                    {
+                        _speech.SelectVoice(IV.VoiceInfo.Name);
+                        return true;
+                    }
+                }
             }
             catch (Exception ex)
             {
