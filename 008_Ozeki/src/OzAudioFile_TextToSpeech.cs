@@ -123,6 +123,8 @@ namespace Ozeki
                 _txts.ChangeLanguage(Details.Voice.Language, Details.Voice.Name);
             }
 
+            _txts.Rate = SpeechSpeed;
+
             // The engine is fetched after the voice change so the subscriptions go to the engine
             // that will speak.
             engine = _txts.GetCurrentEngine();
