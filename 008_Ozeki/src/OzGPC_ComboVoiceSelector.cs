@@ -68,11 +68,11 @@ namespace Ozeki
         /// </summary>
         void setValueSelectedIndex()
         {
-            // SelectedIndex is used directly as an index into VoiceList, while the options list
+            // SelectedIndex is shifted by one before indexing VoiceList, since the options list
             // starts with the null option, so the index and the list are one apart.
-            if (VoiceList.Count > 0 && SelectedIndex < VoiceList.Count)
+            if (VoiceList.Count > 0 && SelectedIndex >= 0 && SelectedIndex <= VoiceList.Count)
             {
-                ((OzGPC_Input<VoiceInfo>)this).Value = VoiceList[SelectedIndex];
+                ((OzGPC_Input<VoiceInfo>)this).Value = SelectedIndex > 0 ? VoiceList[SelectedIndex - 1] : null;
             }
         }
 
@@ -138,10 +138,10 @@ namespace Ozeki
                 // Voices match on name and language together, not on reference.
                 if (item.Name == voice.Name && item.Language == voice.Language)
                 {
-                    return VoiceList.IndexOf(item);
+                    return VoiceList.IndexOf(item) + 1;
                 }
             }
-            // Not found also yields 0, indistinguishable from the first voice.
+            // Not found yields 0, the null option.
             return 0;
         }
 

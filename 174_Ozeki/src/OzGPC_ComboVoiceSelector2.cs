@@ -51,11 +51,10 @@ namespace Ozeki
 
         private void setValueSelectedIndex()
         {
-            // The index is read straight from VoiceList. The null option is added before the
-            // voices, so an index past the last voice is skipped here, not mapped.
-            if (VoiceList.Count > 0 && SelectedIndex < VoiceList.Count)
+            // The null option is added before the voices, so the index is shifted by one.
+            if (VoiceList.Count > 0 && SelectedIndex >= 0 && SelectedIndex <= VoiceList.Count)
             {
-                Value = VoiceList[SelectedIndex];
+                Value = SelectedIndex > 0 ? VoiceList[SelectedIndex - 1] : null;
             }
         }
 
