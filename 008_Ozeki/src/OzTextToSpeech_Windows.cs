@@ -174,15 +174,15 @@ namespace Ozeki
         {
             if (_textQueue == null || _textQueue.Count == 0)
             {
-                _isSavingToFile = false;
                 return;
             }
 
             string waveText = string.Empty;
             lock (_textQueue)
             {
-                // Checked again under the lock since the count above was read unlocked.
-                if (_textQueue.Count == 0)
+                // Checked again under the lock since the count above was read unlocked; a running
+                // save picks up the next text from its completion handler.
+                if (_isSavingToFile || _textQueue.Count == 0)
                     return;
 
                 if (string.IsNullOrEmpty(waveText))
@@ -190,6 +190,8 @@ namespace Ozeki
                     waveText = _textQueue[0];
                     _textQueue.RemoveAt(0);
                 }
+
+                _isSavingToFile = true;
             }
 
             saveIntoFile(waveText);
