@@ -3,6 +3,7 @@ using DocumentFormat.OpenXml.Spreadsheet;
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 
@@ -181,14 +182,16 @@ namespace Ozeki
             var count = rows.Count();
             if (count != 0)
             {
-                // The column count comes from the first row only; a later row with more cells
-                // makes Rows.Add throw, which ends up in the upload's generic error message.
-                var maxColCount = rows.First().Cast<Cell>().Count();
-                var firstRow = rows.First().Cast<Cell>().Take(maxColCount);
+                // The column count is that of the widest row, gaps included; columns beyond the
+                // header's last cell get default names.
+                var maxColCount = rows.Max(r => GetCells(r).Count());
+                var firstRow = GetCells(rows.First()).Take(maxColCount);
                 foreach (Cell cell in firstRow)
                 {
                     dt.Columns.Add(GetValue(cell, doc));
                 }
+                while (dt.Columns.Count < maxColCount)
+                    dt.Columns.Add("");
 
                 foreach (Row row in rows)
                 {
@@ -254,7 +257,7 @@ namespace Ozeki
             string formatedValue;
             try
             {
-                formatedValue = cell.InnerText;
+                formatedValue = cell.CellValue?.InnerText ?? cell.InnerText;
                 // In case it's date
                 if (cf != null)
                 {
@@ -268,7 +271,7 @@ namespace Ozeki
                     {
                         // Excel stores dates as OLE Automation serial numbers; for example,
                         // 45000.5 is noon of the day numbered 45000.
-                        var time = DateTime.FromOADate(double.Parse(cell.InnerText));
+                        var time = DateTime.FromOADate(double.Parse(cell.CellValue?.InnerText ?? cell.InnerText, CultureInfo.InvariantCulture));
                         var format = getDateFormatString((int)cf.NumberFormatId.Value);
                         if (format == null)
                             formatedValue = time.ToString();
@@ -280,14 +283,17 @@ namespace Ozeki
                 // In case if it's formated
                 if (cf != null && cf.NumberFormatId != 0)
                 {
-                    // Built-in format ids have no entry in NumberingFormats, so First() throws for
-                    // them and the catch returns the raw text, discarding a date formatted above.
+                    // Built-in format ids have no entry in NumberingFormats, so for them the value
+                    // computed above is returned as is.
                     NumberingFormats numberingFormats = document.WorkbookPart.WorkbookStylesPart.Stylesheet.NumberingFormats;
                     if (numberingFormats == null)
                         return formatedValue;
 
-                    string format = numberingFormats.Elements<NumberingFormat>().Where(i => i.NumberFormatId.Value == cf.NumberFormatId.Value).First().FormatCode;
-                    double v = double.Parse(cell.InnerText);
+                    var numberingFormat = numberingFormats.Elements<NumberingFormat>().Where(i => i.NumberFormatId.Value == cf.NumberFormatId.Value).FirstOrDefault();
+                    if (numberingFormat == null)
+                        return formatedValue;
+                    string format = numberingFormat.FormatCode;
+                    double v = double.Parse(cell.CellValue?.InnerText ?? cell.InnerText, CultureInfo.InvariantCulture);
 
                     // Excel uses mm representing both month and minutes. Only mm seems to be used in excel's formatCodes, so cheat a bit. 
                     format = format.Replace("-mm", "-MM").Replace("mm-", "MM-");
@@ -307,7 +313,7 @@ namespace Ozeki
 
             }
 
-            formatedValue = cell.InnerText;
+            formatedValue = cell.CellValue?.InnerText ?? cell.InnerText;
             return formatedValue;
         }
         /// <summary>

@@ -96,6 +96,17 @@ public class SmsMessengerTests
         Assert.Equal(new[] { "+36201111111 In Pecs", "+36202222222 In Gyor", "+36203333333 In Eger" }, Send(user, page, "In #City#"));
     }
 
+    // A row with a cell beyond the header's last one is previewed with the others.
+    [Fact]
+    public void RowWiderThanTheHeaderIsPreviewed()
+    {
+        var page = Page(new OzC_LoopbackConnection { Name = "messenger" });
+        Upload(page, Xlsx(new[] { "Phone", "Name" }, new[] { "+36201111111", "Ann", "x" }, new[] { "+36202222222", "Bob" }));
+
+        var preview = (OzItemManager<OzGridRow>)Field(Field(page, "_excelDisplay"), "itm");
+        Assert.Equal(2, preview.Select().Query().Count());
+    }
+
     [Fact]
     public void SheetWithoutRowsIsRefusedWithTheCodesMessage()
     {
