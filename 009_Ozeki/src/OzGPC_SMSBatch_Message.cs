@@ -144,7 +144,8 @@ namespace Ozeki
                 var strencoded = CyneTraStrings.HtmlSpecialChars(str, false);
                 if (str == "- Type in message -")
                 {
-                    strencoded = "";
+                    MessageSourceCombo.AddOption("", str);
+                    continue;
                 }
                 // Column names are wrapped in # signs so the message holds a placeholder like
                 // #Name#.
@@ -516,7 +517,7 @@ namespace Ozeki
                 TAB2.CSS.Background.ColorStr = "#efefef";
                 TAB2.CSS.Box.Width = "unset";
                 TAB2.CSSUpdate();
-                TAB0.IsAutoDisposable = false;
+                TAB2.IsAutoDisposable = false;
             }
             page.Add(editor);
             page.Add(_tabControl);
