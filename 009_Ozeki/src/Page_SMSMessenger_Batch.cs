@@ -79,6 +79,12 @@ namespace Ozeki
 
                 DateTime scheduled = DateTime.Now;
                 bool isScheduled = getScheduleDate(x, scheduleCommand, calendarDate, out scheduled);
+                // A recipient whose schedule cell is missing or not a date is skipped, not sent at
+                // once.
+                if (!isScheduled && scheduleCommand != null && scheduleCommand != "- Send immediately -")
+                {
+                    continue;
+                }
 
                 OzMessage message = new OzMessage();
 
@@ -149,7 +155,8 @@ namespace Ozeki
         }
 
         /// <summary>
-        /// Returns false when the message should go out at once. Any other combo value is taken as
+        /// Returns false when the message should go out at once, or when the column cell cannot be
+        /// read as a date. Any other combo value is taken as
         /// a column name, and the value in row x is read as a date.
         /// </summary>
         private bool getScheduleDate(int x, string command, DateTime calendarDate, out DateTime scheduled)
