@@ -10,6 +10,7 @@ namespace Ozeki
     {
         string _currentUserID;
         OzC _currentUser;
+        private readonly object _userLock = new object();
 
         public Page_SMSMessenger_SenderIDs()
         {
@@ -68,12 +69,15 @@ namespace Ozeki
         {
             // The page object is shared across requests, so a change of session user reloads its
             // content before rendering.
-            if (r.Session.UserID != _currentUserID)
+            lock (_userLock)
             {
-                switchUser(r.Session.UserID);
-            }
+                if (r.Session.UserID != _currentUserID)
+                {
+                    switchUser(r.Session.UserID);
+                }
 
-            return base.Index(r);
+                return base.Index(r);
+            }
         }
 
         private void switchUser(string userID)
