@@ -11,6 +11,7 @@ namespace Ozeki
     {
         string _currentUserID;
         OzC _currentUser;
+        readonly object _userLock = new object();
         
         public Page_SMSMessenger_Templates()
         {
@@ -27,12 +28,15 @@ namespace Ozeki
 
         public override OzHttpRespPage Index(OzHttpRequestParams r)
         {
-            if (r.Session.UserID != _currentUserID)
+            lock (_userLock)
             {
-                switchUser(r.Session.UserID);
-            }
+                if (r.Session.UserID != _currentUserID)
+                {
+                    switchUser(r.Session.UserID);
+                }
 
-            return base.Index(r);
+                return base.Index(r);
+            }
         }
 
         private void switchUser(string userID)
