@@ -72,6 +72,7 @@ namespace ozRAS
         // Error information from IPExport Header
         public const int ERROR_INVALID_PARAMETER = 87;
         public const int ERROR_NOT_SUPPORTED = 50;
+        public const int ERROR_OBJECT_ALREADY_EXISTS = 5010;
 
         #endregion
 
@@ -125,8 +126,8 @@ namespace ozRAS
                 //Add the route entry
                 int Status = CreateIpForwardEntry(ref route);
 
-                // Only these two status codes produce an error message. Any other return value
-                // falls through to the success path below.
+                // These two status codes produce a named error message. Any other non-zero return
+                // value is reported with its number only; a route that already exists is kept.
                 if (Status == ERROR_INVALID_PARAMETER)
                 {
                     errormsg = "IP Routing error #" + Status.ToString() + " ERROR_INVALID_ROPARAMETER";
@@ -135,6 +136,11 @@ namespace ozRAS
                 else if (Status == ERROR_NOT_SUPPORTED)
                 {
                     errormsg = "IP Routing error #" + Status.ToString() + " ERROR_NOT_SUPPORTED";
+                    return (false);
+                }
+                else if (Status != 0 && Status != ERROR_OBJECT_ALREADY_EXISTS)
+                {
+                    errormsg = "IP Routing error #" + Status.ToString();
                     return (false);
                 }
                 #endregion
