@@ -126,6 +126,7 @@ namespace ozRAS
             if (!connectionPhaseComplete.WaitOne(60000, true))
             {
                 errorMessage = error.Report(4209);
+                Disconnect();
                 fConnected = false;
                 return (false);
             }
@@ -135,6 +136,7 @@ namespace ozRAS
             if (!fConnected)
             {
                 errorMessage = error.Report(4210);
+                Disconnect();
                 return (false);
             }
 
