@@ -56,15 +56,17 @@ namespace Ozeki
                 {
                     try
                     {
-                        SearchResultCollection results = searcher.FindAll();
                         List<OzContact> contacts = new List<OzContact>();
-                        Dictionary<string, string> actual_mapping = mapping.ParseMapping();
-                        // The book is cleared only after the search succeeds, so a failed search
-                        // leaves the old contacts in place.
-                        addressbook.Clear();
-                        foreach (SearchResult result in results)
+                        using (SearchResultCollection results = searcher.FindAll())
                         {
-                            contacts.Add(CreateAddressbookEntry(result, actual_mapping));
+                            Dictionary<string, string> actual_mapping = mapping.ParseMapping();
+                            // The book is cleared only after the search succeeds, so a failed search
+                            // leaves the old contacts in place.
+                            addressbook.Clear();
+                            foreach (SearchResult result in results)
+                            {
+                                contacts.Add(CreateAddressbookEntry(result, actual_mapping));
+                            }
                         }
                         addressbook.Add(contacts);
                         OzAddressbookManager.Instance.UpdateItem(addressbook);
