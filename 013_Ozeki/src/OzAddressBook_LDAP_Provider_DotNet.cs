@@ -91,9 +91,10 @@ namespace Ozeki
                     // interleave Clear and Add.
                     lock(_sync)
                     {
+                        SearchResultCollection searchResults = null;
                         try
                         {
-                            SearchResultCollection searchResults = searcher.FindAll();
+                            searchResults = searcher.FindAll();
                             List<OzContact> list = new List<OzContact>();
 
                             // ParseMapping swallows its own errors. A broken mapping gives
@@ -127,6 +128,11 @@ namespace Ozeki
                             // The book is cleared before results are read and filled only after
                             // all are read, so a failure after Clear leaves it empty.
                             OzLogger.Log(addressbook.LogSource, LogLevel.Error, $"LDAP search failed: {ex.Message}.");
+                        }
+                        finally
+                        {
+                            if (searchResults != null)
+                                searchResults.Dispose();
                         }
                     }
                 }
