@@ -232,9 +232,9 @@ namespace Ozeki
                         
                     using (var searcher = new PrincipalSearcher(new UserPrincipal(context)))
                     {
-                        // This uses the raw request.Username, not the normalized username above.
+                        // This uses the normalized username above.
                         // Finding nothing throws, which the catch turns into Denied.
-                        searcher.QueryFilter.SamAccountName = request.Username;
+                        searcher.QueryFilter.SamAccountName = username;
                         var user = searcher.FindOne();
                         if (user == null) throw new Exception("User not found.");
                         // Drops the first RDN, so "CN=Ann,OU=Staff,DC=d" gives "OU=Staff,DC=d".

@@ -246,10 +246,10 @@ namespace Ozeki
 					}
 
 					// Last resort: succeed when the parent container of the user equals Container,
-					// ignoring case. It searches with request.Username as given, not userId.
+					// ignoring case. It searches with userId.
 					using (PrincipalSearcher searcher = new PrincipalSearcher(new UserPrincipal(searchDomain)))
 					{
-						searcher.QueryFilter.SamAccountName = request.Username;
+						searcher.QueryFilter.SamAccountName = userId;
 
 						var user1 = searcher.FindOne();
 
