@@ -344,11 +344,21 @@ namespace Ozeki
         }
 
         /// <summary>
-        /// Returns everything after the first comma, or "" when there is none.
+        /// Returns everything after the first unescaped comma, or "" when there is none.
         /// </summary>
         private static string GetContainer(string name)
         {
-            int firstCommaPosition = name.IndexOf(',');
+            int firstCommaPosition = -1;
+            for (int j = 0; j < name.Length; j++)
+            {
+                if (name[j] == '\\')
+                    j++;
+                else if (name[j] == ',')
+                {
+                    firstCommaPosition = j;
+                    break;
+                }
+            }
             if (firstCommaPosition == -1) return "";
             return name.Substring(firstCommaPosition + 1);
         }

@@ -353,7 +353,17 @@ namespace Ozeki
 		/// </summary>
 		private static string GetContainer(string name)
 		{
-			int i = name.IndexOf(',');
+			int i = -1;
+			for (int j = 0; j < name.Length; j++)
+			{
+				if (name[j] == '\\')
+					j++;
+				else if (name[j] == ',')
+				{
+					i = j;
+					break;
+				}
+			}
 			if (i == -1)
 				return "";
 			return name.Substring(i + 1);
