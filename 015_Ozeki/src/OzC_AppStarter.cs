@@ -114,6 +114,9 @@ namespace Ozeki
         {
             lock (_syncApp)
             {
+                if (!ReferenceEquals(sender, _appProcess))
+                    return;
+
                 if (Config != null && Config.KeepProcessAlive)
                 {
                     startApp();
