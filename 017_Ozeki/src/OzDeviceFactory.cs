@@ -93,7 +93,7 @@ namespace Ozeki
                 if (drv == null)
                 {
                     newDev = createNewDeive(deviceManager, className, id, nicename);
-                    drv = OzConnectionManager.Instance.Select().Where(x => x.ID == newDev.ID).First() as OzC_DeviceSerial;
+                    drv = OzConnectionManager.Instance.Select().Where(x => newDev != null && x.ID == newDev.ID).First() as OzC_DeviceSerial;
                 }
 
                 if (drv != null)

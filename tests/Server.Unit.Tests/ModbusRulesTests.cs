@@ -127,6 +127,31 @@ public class ModbusRulesTests
     }
 
     [Fact]
+    public void ADeviceOfATypeNoOneKnowsIsNotCreated()
+    {
+        var gateway = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+        gateway.Start();
+        OzFeatureBackground.Instance.Start();
+        var modbus = new OzC_ModbusConn_TCP { Name = "modbusunknown" + Random.Shared.Next(100000) };
+        var tcp = modbus.ConfigOfCModbusConnTCP.ProtocolStackConfig.TCPClientConfig;
+        tcp.RemoteHost = "127.0.0.1";
+        tcp.RemotePort = ((System.Net.IPEndPoint)gateway.LocalEndpoint).Port;
+        OzConnectionManager.Instance.Add(modbus);
+        try
+        {
+            modbus.Start();
+            modbus.Connect();
+            Assert.Null(((OzProtocolStack_Modbus)modbus.Protocol).DeviceManager.CreateDevice("NoSuchDevice", "7", "nosuch"));
+        }
+        finally
+        {
+            modbus.Disconnect();
+            OzConnectionManager.Instance.Remove(modbus);
+            gateway.Stop();
+        }
+    }
+
+    [Fact]
     public void TemperatureSensorToldReadtempReadsInputRegisterOneAndAnswersWithTheReplyFrame()
     {
         var gateway = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
