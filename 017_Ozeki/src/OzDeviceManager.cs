@@ -204,8 +204,15 @@ namespace Ozeki
         public void AddDevice(OzC_DeviceSerial device)
         {
             AddConnection(device);
-            // The connected event and Connect() run even when AddConnection ignored the device as
-            // a duplicate.
+
+            // The connected event and Connect() run only when AddConnection registered this device.
+            OzC registered;
+            lock (deviceAccessLock)
+                registered = Devices.ContainsKey(device.ID) ? Devices[device.ID] : null;
+
+            if (!ReferenceEquals(registered, device))
+                return;
+
             CallOnDeviceConnected(device);
         }
 
