@@ -43,7 +43,13 @@ namespace Ozeki
             return base.In(messageDeliveryTask);
         }
 
-        private double previousReading;
+        private double previousReading = -1;
+
+        [OnDeserializing]
+        private void resetPreviousReading(StreamingContext context)
+        {
+            previousReading = -1;
+        }
 
         /// <summary>
         /// Logic to decide what to be done with the value.
