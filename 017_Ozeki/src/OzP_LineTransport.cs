@@ -657,7 +657,7 @@ namespace Ozeki
 
         protected override void PerformDisconnect()
         {
-            this._stopped = false;
+            this._stopped = true;
             this.killAckTimer();
 
             // Releases any sender still blocked in waitForAck, so StopAndWait can finish.
