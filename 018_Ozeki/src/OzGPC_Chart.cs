@@ -64,7 +64,7 @@ namespace Ozeki
 
             // Double quotes become single quotes so the JSON can sit inside a double-quoted HTML
             // attribute or script string.
-            return temp.Replace("'", "'").Replace("\"", "'");
+            return temp.Replace("'", "\\'").Replace("\"", "'");
         }
 
         public override void IndexB(OzHttpRequestParams r)
