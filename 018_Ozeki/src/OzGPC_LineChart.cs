@@ -19,14 +19,16 @@ namespace Ozeki
 
         public override void IndexB(OzHttpRequestParams r)
         {
-            // Returns before base.IndexB when there is no data, so the base render step and Flag
-            // are skipped and Refresh stays inactive until a render with data.
+            // When there is no data, only the base render step runs, so the chart element exists
+            // and Refresh can push data added later.
             if (this.Data == null)
             {
+                base.IndexB(r);
                 return;
             }
             if (this.Data.Count() == 0)
             {
+                base.IndexB(r);
                 return;
             }
 
