@@ -59,7 +59,7 @@ namespace Ozeki
                 this.Data.Height = this.CSS.Box.Height;
                 this.Data.Width = this.CSS.Box.Width;
 
-                return this.Data.Serialize().Replace("'", "'").Replace("\"", "'");
+                return this.Data.Serialize().Replace("'", "\\'").Replace("\"", "'");
             }
             else
             {
