@@ -62,7 +62,7 @@ namespace Ozeki
 
             // The first key in the container is taken as the private key. A key that is not RSA
             // becomes null through the cast.
-            OzCertGenerator.SetPrivateKey(X509Cert_temp, (pkcs12.Keys[0] as RSA));
+            OzCertGenerator.SetPrivateKey(X509Cert_temp, (pkcs12.Keys.Count > 0 ? pkcs12.Keys[0] as RSA : null));
             return X509Cert_temp;
         }
 
