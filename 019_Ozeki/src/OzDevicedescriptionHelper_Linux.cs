@@ -150,9 +150,9 @@ namespace Ozeki
         }
 
         /// <summary>
-        /// Scans the "model name" lines of cpuinfo. A name containing "armhf" means 32-bit ARM, and
-        /// any other name containing "arm" maps to ARM64. The "armhf" test must come first because
-        /// it also contains "arm".
+        /// Scans the "model name" lines of cpuinfo. A name containing "armv6" or "armv7" means 32-bit
+        /// ARM, and any other name containing "arm" maps to ARM64. The 32-bit test must come first
+        /// because those names also contain "arm".
         /// </summary>
         private void ParseArch()
         {
@@ -167,7 +167,7 @@ namespace Ozeki
                         line = sr.ReadLine();
                         if (line.Contains("model name"))
                         {
-                            if (line.ToLower().Contains("armhf"))
+                            if (line.ToLower().Contains("armv7") || line.ToLower().Contains("armv6"))
                             {
                                 _arch = CPUPlatform.Armhf;
                                 break;
