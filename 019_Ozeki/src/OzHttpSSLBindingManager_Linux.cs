@@ -81,7 +81,7 @@ namespace Ozeki
             var queryable = _bindings.Select(binding => new OzSSLBindingInformation { IpPort = new IPEndPoint(IPAddress.Any, binding.Key), ThumbPrint = binding.Value.X509Cert.Thumbprint }).AsQueryable();
             if (queryable.Any(binding => binding.IpPort.Port == ipPort.Port))
             {
-                return queryable.First(binding => binding.IpPort.Equals(ipPort));
+                return queryable.First(binding => binding.IpPort.Port == ipPort.Port);
             }
             return null;
         }
