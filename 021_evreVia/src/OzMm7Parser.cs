@@ -157,10 +157,10 @@ namespace evreVia
                 expList.Add(@"(?<=<Transaction-ID.xsi:type=""xsd:string"">).*(?=</mm7:Transaction-ID>)");
                 expList.Add(@"(?<=<Transaction-ID xsi:type=""xsd:string"">).*(?=</Transaction-ID>)");
                 expList.Add(@"(?<=<Transaction-ID.xsi:type='xsd:string'>).*(?=</mm7:Transaction-ID>)");
-                expList.Add(@"(?<=<Transaction-ID.xsi:type='xsd:string'>).*(?=<Transaction-ID>)");
+                expList.Add(@"(?<=<Transaction-ID.xsi:type='xsd:string'>).*(?=</Transaction-ID>)");
                 expList.Add(@"(?<=SOAP-ENV:mustUnderstand=""1"">).*(?=</mm7:TransactionID>)");
                 expList.Add(@"(?<=<ns1:TransactionID soapenv:mustUnderstand=""1"" xsi:type=""xsd:string"" xmlns:ns1=""http://www.3gpp.org/ftp/Specs/archive/23_series/23.140/schema/REL-6-MM7-1-4"">).*(?=</ns1:TransactionID>)");
-                expList.Add(@"(?<=soapenv:mustUnderstand=""0"">).*(</ns2:TransactionID>)");
+                expList.Add(@"(?<=soapenv:mustUnderstand=""0"">).*(?=</ns2:TransactionID>)");
                 expDictionary.Add(Mm7Field.TransactionId, expList);
 
                 expList = new List<string>();
