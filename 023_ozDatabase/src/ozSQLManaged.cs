@@ -345,7 +345,7 @@ namespace ozDatabase
 								//Gets id string. Rehash if there is a regex match on the string.
 								string regexIdString = "\\) values \\('(.*?)',";
 								Match matches = Regex.Match(sqlToExecute, regexIdString);
-								if (matches.Success)
+								if (matches.Success && e.Message.Contains(matches.Groups[1].ToString()))
 								{
 									string oldId = matches.Groups[1].ToString();
 									string newId = Guid.NewGuid().ToString();
