@@ -211,6 +211,9 @@ namespace Ozeki
         protected override void PerformStop()
         {
             processor?.Dispose();
+            processor = null;
+            whisperFactory?.Dispose();
+            whisperFactory = null;
         }
 
         /// <summary>
