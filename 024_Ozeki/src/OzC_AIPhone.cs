@@ -346,6 +346,12 @@ public class OzC_AIPhone : OzC_TelephoneVoIP, IOzSMSNetConnection, IOzMonitored
         msg.Text = WaveFile;
 
         // The speech to text model takes the WAV file path as the message text.
+        if (STTModel == null)
+        {
+            OzLogger.Log(LogSource, LogLevel.Error, "No speech to text model found.");
+            return;
+        }
+
         if (!STTModel.In(msg, new OzChatHistory(), out OzMessage output, out string errMsg))
         {
             return;
@@ -779,6 +785,7 @@ public class OzC_AIPhone : OzC_TelephoneVoIP, IOzSMSNetConnection, IOzMonitored
         }
 
         OzLogger.Log(M.LogSource, LogLevel.Info, "Keepalive: Trying to reconnect.");
+        _started = false;
         Connect();
 
     }
