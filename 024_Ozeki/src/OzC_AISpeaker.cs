@@ -251,6 +251,7 @@ namespace Ozeki
             if (!SpeechToText.Start(out error))
             {
                 OzLogger.Log(LogSource, LogLevel.Error, error);
+                _started = false;
                 CallOnDisconnected();
                 return;
             }
@@ -263,6 +264,7 @@ namespace Ozeki
             if (!TextToSpeech.Start(out error))
             {
                 OzLogger.Log(LogSource, LogLevel.Error, error);
+                _started = false;
                 CallOnDisconnected();
                 return;
             }
