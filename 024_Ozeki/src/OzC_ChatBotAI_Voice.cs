@@ -206,6 +206,7 @@ namespace Ozeki
             if (!SpeechToText.Start(out error))
             {
                 OzLogger.Log(LogSource, LogLevel.Error, error);
+                _started = false;
                 CallOnDisconnected();
                 return;
             }
@@ -218,6 +219,7 @@ namespace Ozeki
             if (!TextToSpeech.Start(out error))
             {
                 OzLogger.Log(LogSource, LogLevel.Error, error);
+                _started = false;
                 CallOnDisconnected();
                 return;
             }
