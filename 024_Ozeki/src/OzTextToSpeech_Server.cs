@@ -39,7 +39,14 @@ namespace Ozeki
             }
 
 #if WINMM
-            var reader = new AudioFileReader(filePath);
+            while (speaker.PlaybackState != NAudio.Wave.PlaybackState.Stopped)
+            {
+                Thread.Sleep(50);
+            }
+
+            // The previous file has finished playing, so its reader is released here.
+            reader?.Dispose();
+            reader = new AudioFileReader(filePath);
             speaker.Init(reader);
             speaker.Play();
 #endif
@@ -124,6 +131,7 @@ namespace Ozeki
 
 #if WINMM
         private WaveOutEvent speaker;
+        private AudioFileReader reader;
 #endif
         private List<string> _textQueue;
         private bool _isSavingToFile;
