@@ -13,6 +13,15 @@ namespace Server.Unit.Tests;
 /// </summary>
 public class SipTests
 {
+    // A line's account read back from its stored settings registers at the port it was given.
+    [Fact]
+    public void AStoredAccountKeepsItsServerPort()
+    {
+        var account = new SIPAccount(true, "1001", "1001", "1001", "p1001", "pbx.example", 5080);
+        var back = (SIPAccount)Ozeki.OzSerialize.Deserialize_Env_FromBytes(Ozeki.OzSerialize.Serialize_Env_ToBytes(account), false, null, out _);
+        Assert.Equal("pbx.example:5080", back.GetSIPHostPort(Ozeki.Network.TransportType.Udp));
+    }
+
     [Fact]
     public void AnInviteIsReadWithItsViaContactAndSdp()
     {

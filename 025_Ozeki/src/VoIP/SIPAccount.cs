@@ -19,6 +19,14 @@ namespace Ozeki.VoIP
         /// </summary>
         internal bool PortSet { get; private set; }
 
+        [OnDeserializing]
+        private void OnDeserializing(StreamingContext context)
+        {
+            // PortSet is not stored; a loaded account uses its port like one built by the
+            // parameterless constructor.
+            PortSet = true;
+        }
+
         internal static Regex ValidIpAddressRegex = new Regex(@"^(([0-9]|[1-9][0-9]|1[0-9]{2}|2[0-4][0-9]|25[0-5])\.){3}([0-9]|[1-9][0-9]|1[0-9]{2}|2[0-4][0-9]|25[0-5])$");
         /// <summary>
         /// Needs at least one dot and may carry ":port" and a trailing slash; the pattern is not
