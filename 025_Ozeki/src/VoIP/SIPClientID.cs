@@ -73,7 +73,7 @@ namespace Ozeki.VoIP
             if (this.AuthName != null)
                 authNameHash = this.AuthName.GetHashCode();
 
-            return this.TransportInfo.GetHashCode() + this.Identity.GetHashCode() + authNameHash;
+            return this.TransportInfo.GetHashCode() + authNameHash;
         }
     }
 }
