@@ -449,16 +449,15 @@ public class OzAIModel_GGUF : OzAIModel, IOzAITemperature
 
 
 	/// <summary>
-	/// Keeps only the text after the last role marker and drops anything from a later "\nUser" line
-	/// onward. The offset of 10 is the length of "Assistant:". For the lowercase "assistant" it is
-	/// 9 letters plus one more character, so the character that follows is also dropped. Because of
+	/// Keeps only the text after a leading "assistant" or any "Assistant:" marker and drops anything
+	/// from a later "\nUser" line onward. The offset of 10 is the length of "Assistant:". Because of
 	/// the "&gt; 0" test, a "\nUser" at position 0 is kept.
 	/// </summary>
 	private string cleanReply(string reply)
 	{
-		int index = reply.IndexOf("assistant");
+		int index = reply.StartsWith("assistant", StringComparison.Ordinal) ? 0 : -1;
 		if (index > -1)
-			reply = reply.Substring(index + 10);
+			reply = reply.Substring(index + "assistant".Length);
 
 		index = reply.IndexOf("Assistant:");
 		if (index > -1)
@@ -738,6 +737,8 @@ public class OzAIModel_GGUF : OzAIModel, IOzAITemperature
 				if (!createStateLessExecutorOzeki(parameters, out executor, out model, out error))
 				{
 					error = "Could not create model executor. " + error;
+					model?.Dispose();
+					model = null;
 					return false;
 				}
 			}
