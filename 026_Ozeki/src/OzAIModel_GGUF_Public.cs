@@ -128,14 +128,14 @@ namespace Ozeki
       
 
         /// <summary>
-        /// Keeps only the text after an "assistant" or "Assistant:" marker and drops everything
+        /// Keeps only the text after a leading "assistant" or any "Assistant:" marker and drops everything
         /// from the last "\nUser" line on.
         /// </summary>
         private string cleanReply(string reply)
         {
-            int assistantPos = reply.IndexOf("assistant");
+            int assistantPos = reply.StartsWith("assistant", StringComparison.Ordinal) ? 0 : -1;
             if (assistantPos > -1)
-                reply = reply.Substring(assistantPos + 10);
+                reply = reply.Substring(assistantPos + "assistant".Length);
 
             int assistantPos2 = reply.IndexOf("Assistant:");
             if (assistantPos2 > -1)
