@@ -37,7 +37,7 @@ namespace Ozeki
         }
         #endregion /impl
 
-        private bool _isInitializd = false;
+        private volatile bool _isInitializd = false;
         private object _cudoLockObj;
 
         public void InitCuda()
@@ -56,13 +56,13 @@ namespace Ozeki
                 {
                     return;
                 }
-                // The flag is set before setup runs, so a load failure is logged once and never
-                // retried in this process.
-                _isInitializd = true;
                 // Logging is set up first because initCudaNow writes to LogSourceLLama, which is
                 // null until setupLogging runs.
                 setupLogging();
                 initCudaNow();
+                // The flag is set after setup runs, so a load failure is logged once and never
+                // retried in this process.
+                _isInitializd = true;
             }
         }
 
@@ -355,8 +355,8 @@ namespace Ozeki
             #region dlls loading
 
             // Order matters: ggml-base, then the CPU and CUDA backends, then ggml, then the
-            // libraries built on it. ggml-cuda is required here, so a machine whose CUDA runtime
-            // cannot be loaded fails at this step even after falling back to AVX2.
+            // libraries built on it. ggml-cuda is required only when CUDA12 was chosen; otherwise
+            // a failed load of it is skipped so the CPU backend can still be used.
             if (!OzNative_DllLoader.TryLoadLibrary(Path.Combine(localDepsPath, "ggml-base.dll"), out GGML_Base_Dll, out errorMessage))
             {
                 return false;
@@ -366,7 +366,7 @@ namespace Ozeki
             {
                 return false;
             }
-            if (!OzNative_DllLoader.TryLoadLibrary(Path.Combine(localDepsPath, "ggml-cuda.dll"), out GGML_Cuda_Dll, out errorMessage))
+            if (!OzNative_DllLoader.TryLoadLibrary(Path.Combine(localDepsPath, "ggml-cuda.dll"), out GGML_Cuda_Dll, out errorMessage) && cpuType == OzEnum_AICPUType.CUDA12)
             {
                 return false;
             }
@@ -415,9 +415,9 @@ namespace Ozeki
             {
                 var filename = Path.GetFileName(path);
                 var targetPath = Path.Combine(localPath, filename);
-                if (!File.Exists(targetPath))
+                if (!File.Exists(targetPath) || File.GetLastWriteTimeUtc(path) != File.GetLastWriteTimeUtc(targetPath))
                 {
-                    File.Copy(path, targetPath);
+                    File.Copy(path, targetPath, true);
                 }
             }
 
