@@ -180,8 +180,10 @@ namespace Ozeki
 			base.OnLoad(e);
 			// BootLoader handlers and the ShowHomeButton methods ignore calls until this is set.
 			_loaded = true;
-			// Shows the caption that ShowHomeButton stored before the form had loaded.
+			// Shows the captions that ShowHomeButton and ShowHomeButton2 stored before the form had loaded.
 			InvokeThread(displayHomeButton);
+			if (_homeBtnCaption2 != null)
+				ShowHomeButton2(_homeBtnCaption2);
 		}
 
 		private void StartApplication_Shown(object sender, EventArgs e)
@@ -227,7 +229,10 @@ namespace Ozeki
 		{
 			// Clears the buffer as well as the box, so the next refresh does not bring the old
 			// text back.
-			logMessageBuilder.Clear();
+			lock (logMessageBuilder)
+			{
+				logMessageBuilder.Clear();
+			}
 			logMsgText.Clear();
 		}
 
