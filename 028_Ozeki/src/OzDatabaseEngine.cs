@@ -42,7 +42,7 @@ namespace Ozeki
             }
         }
 
-        public bool LoadAll(IOzID[] data, out string errorMessage)
+        public bool LoadAll(out IOzID[] data, out string errorMessage)
         {
             return Store.LoadAll(Index, out data, out errorMessage);
         }
@@ -89,12 +89,17 @@ namespace Ozeki
                 return Store.Add(indexRecord, recBytes, out errorMessage);
             }
 
-            if (!Delete(rec, out errorMessage))
+            if (!add(recBytes, rec.ID, out errorMessage))
             {
                 return false;
             }
 
-            return add(recBytes, rec.ID, out errorMessage);
+            if (!Store.DeleteRecord(indexRecord, out errorMessage))
+            {
+                return false;
+            }
+
+            return Index.DeleteRecord(indexRecord, out errorMessage);
         }
 
         public bool GetRecord(string id, out IOzID rec, out string errorMessage)
