@@ -91,9 +91,9 @@ namespace Ozeki
                         // longer old file had.
                         File.Delete(FullPath);
                         IndexFile = new FileStream(FullPath, FileMode.OpenOrCreate);
-                        IndexFile.Write(bytes, 0, bytes.Length);
-                        IndexFile.Flush();
                     }
+                    IndexFile.Write(bytes, 0, bytes.Length);
+                    IndexFile.Flush();
                 }
                 errorMessage = null;
                 return true;
@@ -340,11 +340,10 @@ namespace Ozeki
 
         private bool deleteFromBT(OzIndexRecord indexRecord, out string errorMessage)
         {
-            indexRecord.IsDeleted = true;
-
             lock (BT)
             {
-                List<OzIndexRecord> l = BT[indexRecord.IDHash];
+                List<OzIndexRecord> l;
+                BT.TryGetValue(indexRecord.IDHash, out l);
 
                 if (l == null)
                 {
@@ -365,6 +364,7 @@ namespace Ozeki
                 }
             }
 
+            indexRecord.IsDeleted = true;
             errorMessage = null;
             return true;
         }
@@ -417,9 +417,10 @@ namespace Ozeki
                         OzFeatureDatabaseOzeki
                             .Instance
                             .LogSource,
-                        LogLevel.Info,
+                        LogLevel.Error,
                         $"Could not read index {FullPath}. {ex.Message}"
                     );
+                _loaded.Set();
             }
         }
 
