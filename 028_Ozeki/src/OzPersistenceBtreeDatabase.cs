@@ -63,8 +63,9 @@ namespace Ozeki
         /// From disk
         protected void RemoveFromDisk(string key)
         {
-            // A key still waiting in the add queue never reached disk, so dropping the pending add
-            // is enough and no disk delete is queued.
+            // A key still waiting in the add queue is dropped from it; a disk delete is queued
+            // only if an earlier version is already on disk.
+            bool wasQueued = false;
             lock (DiskJobs)
             {
                 if (DiskJobs.TryGetValue(key, out T dummy))
@@ -72,11 +73,12 @@ namespace Ozeki
                     DiskJobs.Remove(key);
                     AddJobCount--;
                     DeletedFromJobList++;
-                    return;
+                    wasQueued = true;
                 }
             }
+            if (wasQueued && !Database.GetRecord(key, out _, out _)) return;
 
-            // Otherwise the item may already be stored, so a delete job is queued for the
+            // The item may already be stored, so a delete job is queued for the
             // background disk job.
             lock (DeleteJobs)
             {
@@ -122,21 +124,20 @@ namespace Ozeki
         protected void AddToMemory(string id, T item)
         {
             // Updates an existing entry first; only a key that is not present yet is added.
-            if (!BTree.TryUpdate(id, item))
+            lock (BTree)
             {
-                lock (BTree) BTree.TryAdd(id, item);
+                if (!BTree.TryUpdate(id, item)) BTree.TryAdd(id, item);
             }
         }
 
         private void AddToDisk(string id, IOzID item)
         {
             var t = (T)item;
-            // BTreeDictionary.Add fails on a duplicate key, so a second add of the same ID before
-            // the first is written makes this call fail.
+            // A second add of the same ID before the first is written replaces the pending item.
             lock (DiskJobs)
             {
-                AddJobCount++;
-                DiskJobs.Add(t.ID, t);
+                if (DiskJobs.TryAdd(t.ID, t)) AddJobCount++;
+                else DiskJobs.TryUpdate(t.ID, t);
             }
             requestDiskJob();
         }
@@ -208,11 +209,11 @@ namespace Ozeki
                 }
 
 
-                // BTree.Add fails on a duplicate key, so an ID already added in memory before the
-                // reload finishes makes this loop fail.
+                // An ID already added in memory before the reload finishes keeps its in-memory item.
+                if (items != null)
                 foreach (T item in items)
                 {
-                    BTree.Add(item.ID, item);
+                    lock (BTree) BTree.TryAdd(item.ID, item);
                 }
                 // Set only after every stored record is in memory, so later changes are mirrored
                 // to disk.
@@ -274,12 +275,16 @@ namespace Ozeki
 
         protected List<T> Items()
         {
-            var items = new List<T>(BTree.Count);
-
-            var enmrtr = BTree.GetEnumerator();
-            while (enmrtr.MoveNext())
+            List<T> items;
+            lock (BTree)
             {
-                items.Add(enmrtr.Current.Value);
+                items = new List<T>(BTree.Count);
+
+                var enmrtr = BTree.GetEnumerator();
+                while (enmrtr.MoveNext())
+                {
+                    items.Add(enmrtr.Current.Value);
+                }
             }
 
             return items;
@@ -352,11 +357,17 @@ namespace Ozeki
                 item.ID = newKey;
             }
 
-            // UpdateID changes only the in-memory tree; no disk job is queued for either key.
             if (!BTree.TryAdd(item.ID, item))
             {
                 errorMessage = "Could not add item to btree. " + item.ID;
                 return false;
+            }
+
+            // On a persistent store the disk record is moved from the old key to the new one.
+            if (_isPersistent)
+            {
+                RemoveFromDisk(oldKey);
+                AddToDisk(item.ID, item);
             }
 
             errorMessage = "";

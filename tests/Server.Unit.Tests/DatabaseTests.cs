@@ -520,6 +520,35 @@ public class DatabaseTests
     }
 
     [Fact]
+    public void BtreeDatabaseStoreKeepsAChangedIDAcrossARestart()
+    {
+        OzFeatureBackground.Instance.Start();
+        string dir = Path.Combine(Path.GetTempPath(), "oz-btree-" + Guid.NewGuid().ToString("N"));
+        try
+        {
+            var book = new OzAddressBook_Standard { Name = "btree" };
+            book.MakePersistent(new OzPersistenceBtreeDatabaseConfig(dir, "c_"));
+            var store = (OzPersistenceBtreeDatabase<OzContact>)book.PersistentStorage;
+            WaitFor(() => Field<bool>(store, "_isPersistent"));
+            var alice = new OzContact { Name = "Alice", PhoneNumber = "+36201111111" };
+            book.Add(alice);
+            WaitFor(() => store.AddedToDisk == 1 && store.AddJobCount == 0);
+            book.UpdateID(alice, alice.ID, "alice");
+            WaitFor(() => store.DeletedFromDisk == 1);
+            store.Database.Close(out _);
+
+            var again = new OzAddressBook_Standard { Name = "btree" };
+            again.MakePersistent(new OzPersistenceBtreeDatabaseConfig(dir, "c_"));
+            WaitFor(() => Field<bool>(again.PersistentStorage, "_isPersistent"));
+            Assert.Equal("alice", again.Select().Query().Single().ID);
+        }
+        finally
+        {
+            try { Directory.Delete(dir, true); } catch { }
+        }
+    }
+
+    [Fact]
     public void SqlExpressSettingsGiveTheClientItsServerPortAndLogin()
     {
         var express = (OzDatabaseConnStringGen_SQLExpress)new OzC_Database_SQLExpress().ConfigOfDBConnection.DB.ConnectionDetails;
