@@ -19,8 +19,9 @@ namespace Ozeki
                     {
                         if (_instance == null)
                         {
-                            _instance = new DormeTorManager();
-                            _instance.InitDefaultValues();
+                            var instance = new DormeTorManager();
+                            instance.InitDefaultValues();
+                            System.Threading.Volatile.Write(ref _instance, instance);
                         }
                     }
                 }
