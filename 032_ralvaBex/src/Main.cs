@@ -363,13 +363,20 @@ namespace ralvaBex
 			if (!configForm.playSoundOnMessageReceived()) return;
 
 			string textOrFileToPlay=configForm.soundFileOnMessageReceived();
+			string template=textOrFileToPlay;
 			// Only incoming messages get $MSG replaced. The other events pass their text
 			// unchanged, so a $MSG there is spoken as written.
 			textOrFileToPlay=textOrFileToPlay.Replace("$MSG",msg.MessageData);
-			// The substitution happens before PlaySound decides between file and speech, so the
-			// message text steers that choice. With "Message received $MSG" and the text "see
-			// 1/2", the result holds a slash, so it is logged as a missing file and not spoken.
-			PlaySound(textOrFileToPlay);
+			// The choice between file and speech is made on the configured text, so the
+			// message text does not steer it. A text template holding $MSG is read aloud.
+			if (template.Contains("$MSG") && !template.Contains("\\") && !template.Contains("/"))
+			{
+				// Called inside a try, as PlaySound calls it, so a speech engine that cannot be
+				// loaded is logged and not thrown to the host.
+				try { SpeakText(textOrFileToPlay); }
+				catch (Exception ex) { Server.Log(ErrorCodes.report(ErrorCodes.OZERROR_CANNOTREADTEXT,"Param: '"+textOrFileToPlay+"'. "+ex.Message)); }
+			}
+			else PlaySound(textOrFileToPlay);
 		}
 
 		public override void OnEnvelopeAcceptedForDelivery(OzReportingSms msg)

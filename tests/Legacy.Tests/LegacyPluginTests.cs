@@ -67,6 +67,16 @@ namespace Legacy.Tests
         }
 
         [Fact]
+        public void SoundReportingReadsOutAnIncomingMessageHoldingASlash()
+        {
+            HostReporting host = Host("sound-received");
+            Assert.True(Program.RunReporting((OzReportingEventsImpl)Program.CreateModule("ralvaBex.Main"), host, null, "Sound notifications",
+                LegacyAppsTests.Settings("cbMessageReceived=on"),
+                new List<string[]> { new[] { "received", "+36201111111", "+3610", "see 1/2" } }));
+            Assert.DoesNotContain("Cannot find sound file.", host.Logged);
+        }
+
+        [Fact]
         public void ReportRunKeepsThePlugInRunningUntilItsSoundHasPlayed()
         {
             string dir = Path.Combine(Path.GetTempPath(), "sound-test-" + Guid.NewGuid().ToString("N").Substring(0, 8));
