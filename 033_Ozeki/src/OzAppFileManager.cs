@@ -318,7 +318,7 @@ namespace Ozeki
             string dest = Path.Combine(toPath, fileName);
 
             //skipping recursion
-            if (Directory.Exists(fromPath) && deleteAfterCopy // check only move operation to avoid deletion of target folder
+            if (Directory.Exists(fromPath) // check both copy and move of folders
                 && !dest.Equals(fromPath) && // check also autoselect movement
                 dest.StartsWith(fromPath + Path.DirectorySeparatorChar))
             {
@@ -347,14 +347,14 @@ namespace Ozeki
                     }
                     else if (File.Exists(fromPath))
                     {
-                        // Files are compared with and copied to toPath, not to dest. When toPath
-                        // is a folder, the copy is passed the folder path itself.
-                        if (fromPath == toPath)
+                        // Files are compared with and copied to dest, the file path inside the
+                        // target folder.
+                        if (fromPath == dest)
                         {
                             return;
                         }
 
-                        ZenbeNex.Copy(fromPath, toPath, true);
+                        ZenbeNex.Copy(fromPath, dest, true);
                         if (deleteAfterCopy)
                         {
                             ZenbeNex.DeleteFile(fromPath);
@@ -629,9 +629,9 @@ namespace Ozeki
         /// </summary>
         protected override void StopApp()
         {
-            // The upload filter added in StartApp is not removed here, so it stays active after
-            // stop.
+            // Both filters added in StartApp are removed here.
             OzWebserverGui.Instance.RemoveFilter(OzHttpRequestFilterStatic_FileDownload.Instance);
+            OzWebserverGui.Instance.RemoveFilter(OzHttpRequestFilterStatic_FileManagerUpload.Instance);
 
             if (_recentManagers != null)
             {
