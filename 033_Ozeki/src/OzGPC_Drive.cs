@@ -237,6 +237,8 @@ namespace Ozeki
                 if (isRefresh)
                     _sizeLabel.Refresh();
                 SetDriveSize(freeBytes, totalBytes);
+                if (isRefresh && _sizeLine != null)
+                    _sizeLine.Refresh();
                 return true;
             }
 
