@@ -396,6 +396,7 @@ namespace Ozeki
             {
                 fmLego.FileUpload();
                 fmLego.Request = request;
+                fmLego.LegoFileData -= LegoFile_LegoFileData;
                 fmLego.LegoFileData += LegoFile_LegoFileData;
             }
             else
