@@ -86,7 +86,7 @@ namespace Ozeki
                     string extension = System.IO.Path.GetExtension(fm.AbsolutePath);
                     // The extension keeps its leading dot, e.g. ".txt", or is empty if the path
                     // has none.
-                    CustomData += $" data-extension='{extension}'";
+                    CustomData += $" data-extension='{System.Net.WebUtility.HtmlEncode(extension)}'";
                     break;
                 case OzFM_ItemType.RecentFile:
                     AddClass("OzContextFile");
