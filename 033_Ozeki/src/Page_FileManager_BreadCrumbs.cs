@@ -94,7 +94,7 @@ namespace Ozeki
     private void InitContextMenu()
     {
       // The root gets no copy-path menu.
-      if (_directory == OzAppFileManager.Instance.FileManagerRoot) return;
+      if (_directory == null || _directory == OzAppFileManager.Instance.FileManagerRoot) return;
       var menu = new OzGPC_ContextMenu("Menu");
       var menuItem1 = createCopyItem();
       menu.AddMenuItem(menuItem1);
@@ -121,6 +121,7 @@ namespace Ozeki
       else
       {
         path = path.Replace("//", "/");
+        path = path.Replace("\\", "\\\\");
       }
       // Single quotes are escaped because the path is embedded in a single-quoted JS string.
       path = path.Replace("'", "\\'");
