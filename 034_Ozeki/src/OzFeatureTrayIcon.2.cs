@@ -103,7 +103,7 @@ namespace Ozeki
         #region Pending Notification
 
         /// <summary>
-        /// Guard flag: the manager is created and the login handler subscribed at most once.
+        /// Guard flag: the manager is created once and the login handler subscribed at most once per start.
         /// </summary>
         private bool _setup = false;
         private void setupPendingNotifications()
@@ -114,13 +114,17 @@ namespace Ozeki
             }
             _setup = true;
 
-            createPendingNotificationManager();
+            if (pendingNotifications == null)
+            {
+                createPendingNotificationManager();
+            }
             subscribeForUserLoginEvents();
         }
 
         private void destroyPendingNotifications()
         {
             unsubscribeForUserLoginEvents();
+            _setup = false;
         }
 
         private void createPendingNotificationManager()

@@ -161,19 +161,21 @@ namespace Ozeki
 
         private void setupPendingNotifications()
         {
-            // Runs at most once. AddPendingNotification also calls it, so adding before start
-            // already creates the store and subscribes to logins.
+            // Runs at most once per start. AddPendingNotification also calls it, so adding before
+            // start already creates the store and subscribes to logins.
             if (_setup)
                 return;
 
             _setup = true;
-            createPendingNotificationManager();
+            if (pendingNotifications == null)
+                createPendingNotificationManager();
             subscribeForUserLoginEvents();
         }
 
         private void destroyPendingNotifications()
         {
             unsubscribeForUserLoginEvents();
+            _setup = false;
         }
 
         private void createPendingNotificationManager()
