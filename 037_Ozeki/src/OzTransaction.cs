@@ -54,17 +54,17 @@ namespace Ozeki
     public string TransactionType { get; set; }
 
     /// <summary>
-    /// Comment, Amount and the preceding TransactionType all use the same "TransactionType" list
+    /// Comment and Amount each use their own list
     /// and form labels.
     /// </summary>
     [DataMember]
-    [OzA_List("TransactionType")]
-    [OzA_Form("TransactionType")]
+    [OzA_List("Comment")]
+    [OzA_Form("Comment")]
     public string Comment { get; set; }
 
     [DataMember]
-    [OzA_List("TransactionType")]
-    [OzA_Form("TransactionType")]
+    [OzA_List("Amount")]
+    [OzA_Form("Amount")]
     public string Amount { get; set; }
 
     /// <summary>
