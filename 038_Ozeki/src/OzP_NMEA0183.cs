@@ -89,7 +89,13 @@ namespace Ozeki
 
             string command;
             int index = CyneTraStrings.IndexOfAny(buffer, KnownDataTypes, out command);
-            if (index == -1) index = getUnknownCommand(buffer, out command);
+            string unknownCommand;
+            int unknownIndex = getUnknownCommand(buffer, out unknownCommand);
+            if (unknownIndex != -1 && (index == -1 || unknownIndex < index))
+            {
+                index = unknownIndex;
+                command = unknownCommand;
+            }
             if (index == -1) return;
             if (index > 0) buffer = buffer.Substring(index);
 

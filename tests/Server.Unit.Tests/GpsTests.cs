@@ -58,4 +58,24 @@ public class GpsTests
             socat.WaitForExit();
         }
     }
+
+    class Nmea : OzP_NMEA0183
+    {
+        public void Receive(string text)
+        {
+            object data = new OzPDUString { Str = text };
+            ProcessDataReceivedFromLayerBelow(ref data);
+        }
+    }
+
+    [Fact]
+    public void TheModemNmeaLayerGivesTheFixOfAGgaSentenceFollowedByAGsaSentence()
+    {
+        var nmea = new Nmea();
+        var fixes = new List<OzGPSData>();
+        nmea.OnDataReceived += (_, e) => { lock (fixes) fixes.Add((OzGPSData)e.PDU); };
+        nmea.Receive("$GPGGA,123519,4807.038,N,01131.000,E,1,08,0.9,545.4,M,46.9,M,,*47\r\n$GPGSA,A,3,04,05,,09,12,,,24,,,,,2.5,1.3,2.1*39\r\n");
+        for (int i = 0; i < 50 && fixes.Count == 0; i++) Thread.Sleep(100);
+        Assert.Equal(48.1173, Assert.Single(fixes).Latitude, 4);
+    }
 }
