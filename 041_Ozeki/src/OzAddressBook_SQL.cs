@@ -39,7 +39,7 @@ namespace Ozeki
         public OzGPC Help { get { return GetHelpGPC(); } }
 
         [OzA_Details_ControlTable("Connection", Name = "Database", Section = "Source")]
-        public string Connection { get { return DatabaseConnection.ToString(); } }
+        public string Connection { get { return DatabaseConnection == null ? string.Empty : DatabaseConnection.ToString(); } }
 
         /// <summary>
         /// The ID of the selected database connection.
