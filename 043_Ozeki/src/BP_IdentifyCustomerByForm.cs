@@ -34,8 +34,8 @@ namespace Ozeki
         protected override OzTaskExecutionMode DoExecute()
         {
             SendFormIfNecessary();
-            // Always returns DelayedExecution. The task completes only when CallOnTaskCompleted
-            // runs in a reply handler.
+            // Always returns DelayedExecution. Unless the context already holds a customer ID, the
+            // task completes only when CallOnTaskCompleted runs in a reply handler.
             return OzTaskExecutionMode.DelayedExecution;
         }
 
@@ -44,6 +44,7 @@ namespace Ozeki
             // Nothing is sent when the context already holds a customer ID.
             if (!IsIdentificationNeccessary())
             {
+                CallOnTaskCompleted();
                 return;
             }
 

@@ -33,6 +33,16 @@ public class BusinessSalesTests
     }
 
     [Fact]
+    public void PurchaseProcedureGoesOnWhenTheCustomerIsAlreadyKnown()
+    {
+        var purchase = new OzBP_ProductPurchase();
+        purchase.Context.Data["CustomerID"] = new OzBE_CustomerIdentificationForm { Name = "Alice" };
+        purchase.Execute();
+        Assert.Equal(OzTaskExecutionResult.ExecutionSuccess, purchase.Tasks[0].ExecutionResult);
+        Assert.Equal(OzTaskExecutionResult.ExecutionSuccess, purchase.Tasks[1].ExecutionResult);
+    }
+
+    [Fact]
     public void CollectingAPaymentWithoutAnOrderFailsAndEndsTheProcedure()
     {
         var procedure = new OzTaskList();
