@@ -3,13 +3,13 @@ using System.Runtime.Serialization;
 namespace Ozeki
 {
     /// <summary>
-    /// Collect-in-person delivery method, with the data contract name OzDeliveryMethod.
+    /// Collect-in-person delivery method, with the data contract name OzDeliveryMethod_CollectInPerson.
     /// </summary>
     [OzA_NiceTypeName("Delivery method")]
     [OzA_Icon("addbutton.svg")]
     [OzA_Description("Edit or add delivery methods")]
     [OzA_FormHeader(DescriptionTitle = "Delivery method", DescriptionLabel = "Enter the delivery method details.")]
-	[DataContract(Name = "OzDeliveryMethod", Namespace = "Ozeki")]
+	[DataContract(Name = "OzDeliveryMethod_CollectInPerson", Namespace = "Ozeki")]
 	public class OzDeliveryMethod_CollectInPerson : OzDeliveryMethod
     {
         /// <summary>
