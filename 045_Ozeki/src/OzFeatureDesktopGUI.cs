@@ -33,12 +33,12 @@ namespace Ozeki
                 "https://appleid.apple.com",
             };
 
-            if (validUrls.Any(validBaseUrl => (url.StartsWith(validBaseUrl) || url.Contains("loading.html") || url.Contains("WorkspaceSelector/index.html"))))
+            if (validUrls.Any(validBaseUrl => (url.StartsWith(validBaseUrl) || (url.StartsWith("file:///", StringComparison.OrdinalIgnoreCase) && (url.Contains("loading.html") || url.Contains("WorkspaceSelector/index.html"))))))
             {
                 return false;
             }
 
-            if (loginPrefixUrls.Any(loginForm => url.StartsWith(loginForm)))
+            if (loginPrefixUrls.Any(loginForm => url == loginForm || url.StartsWith(loginForm + "/")))
             {
                 return false;
             }
