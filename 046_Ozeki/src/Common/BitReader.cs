@@ -98,8 +98,7 @@ namespace Ozeki.Common
         public long ReadLongBits(int numBits)
         {
             var allbits = ReadBits(numBits);
-            if ((BitConverter.IsLittleEndian && _bigEndian) ||
-                (!BitConverter.IsLittleEndian && !_bigEndian))
+            if (!BitConverter.IsLittleEndian)
                 Array.Reverse(allbits);//no elegant way to manage different endianness :(
             if (numBits <= 8) return allbits[0];
             if (numBits <= 16) return BitConverter.ToUInt16(allbits, 0);
