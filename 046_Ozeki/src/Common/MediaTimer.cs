@@ -281,6 +281,7 @@ namespace Ozeki.Common
         private int procCount;
         private object sync;
         private bool isStarted;
+        private volatile int generation;
 
         public WorkLeader(int workInterval)
         {
@@ -331,15 +332,20 @@ namespace Ozeki.Common
         {
             // Ticks only set a flag, so ticks that arrive during a pass merge into one further
             // pass instead of queueing.
+            var myGeneration = ++generation;
             var thread = new Thread(() =>
             {
-                while(isStarted)
+                while(isStarted && myGeneration == generation)
                 {
                     manResetEvent.Wait();
+                    if (myGeneration != generation)
+                    {
+                        break;
+                    }
                     manResetEvent.Reset();
                     foreach (var w in workers)
                     {
-                        if (!isStarted)
+                        if (!isStarted || myGeneration != generation)
                         {
                             break;
                         }
