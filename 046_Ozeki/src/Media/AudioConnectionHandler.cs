@@ -63,7 +63,7 @@ namespace Ozeki.Media
                         AudioData filtered = ConvertAudio(data, audioDataCache, mediaReceiver);
                         if (filtered == null)
                         {
-                            return;
+                            continue;
                         }
                         mediaReceiver.OnDataReceived(sender, filtered);
                     }
