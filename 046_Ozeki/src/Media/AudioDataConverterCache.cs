@@ -103,8 +103,8 @@ namespace Ozeki.Media
             {
                 foreach (var j in i.Value)
                 {
-                    // Stored null converters are not skipped here.
-                    j.Value.Dispose();
+                    // Stored null converters are skipped here.
+                    j.Value?.Dispose();
                 }
             }
         }
