@@ -30,7 +30,7 @@ namespace Ozeki.Media
                 {
                     if (CodecFactoryWrapper.Instance != null)
                     {
-                        return CodecFactoryWrapper.Instance.CreateAudioEncoder(outputEncodedFormat)!.GetInputFormat();
+                        return CodecFactoryWrapper.Instance.CreateAudioEncoder(outputEncodedFormat)?.GetInputFormat() ?? new AudioFormat();
                     }
                     else
                     {
