@@ -394,7 +394,7 @@ namespace Ozeki.Media
 
             if (_runningForDemand)
             {
-                if (FramesCaptured == _framesRequested)
+                if (FramesCaptured >= _framesRequested)
                 {
                     Stop(true);
                     return;
