@@ -9,9 +9,10 @@ namespace Ozeki.Media {
         /// <param name="hexProfile">H.264 profile encoded as a string.</param>
         /// <returns>H.264 profile</returns>
         public static H264Profile FromHexProfileId(string hexProfile) {
-            // The whole string, level bytes included, becomes one integer. Non-hex text throws
+            // Only the leading profile byte becomes the integer; constraint and level bytes are skipped. Non-hex text throws
             // FormatException.
-            return (H264Profile)Convert.ToInt32(hexProfile, 16);
+            string profileHex = hexProfile != null && hexProfile.Length > 2 ? hexProfile.Substring(0, 2) : hexProfile;
+            return (H264Profile)Convert.ToInt32(profileHex, 16);
         }
     }
 }
