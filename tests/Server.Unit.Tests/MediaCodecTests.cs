@@ -66,4 +66,15 @@ public class MediaCodecTests
         for (int i = 0; i < samples.Length; i++)
             Assert.InRange(back[i] - samples[i], -(Math.Abs(samples[i]) / 30 + 16), Math.Abs(samples[i]) / 30 + 16);
     }
+
+    [Fact]
+    public void APacketBufferGivesFramesInTheOrderTheBytesCame()
+    {
+        using var buffer = MediaBuffer.Create(MediaBufferType.PacketQueue, 4);
+        buffer.Put(new byte[] { 1, 2 });
+        buffer.Put(new byte[] { 3, 4, 5, 6 });
+        buffer.Put(new byte[] { 7, 8 });
+        Assert.Equal(new byte[] { 1, 2, 3, 4 }, buffer.Get());
+        Assert.Equal(new byte[] { 5, 6, 7, 8 }, buffer.Get());
+    }
 }

@@ -33,9 +33,8 @@ namespace Ozeki.Media {
         }
         public  void Put(byte[] data) {
             lock (_sync) {
-                // A chunk of exactly one frame is passed on directly, without going through the
-                // pending bytes.
-                if (data.Length == _dataSize) {
+                // A chunk of exactly one frame is passed on directly when no bytes are pending.
+                if (data.Length == _dataSize && _tempStream.Length == 0) {
                     _buffer.Put(data);
                     return;
                 }
@@ -45,22 +44,28 @@ namespace Ozeki.Media {
                 if (frameSizeInBytes == 0) {
                     frameSizeInBytes = data.Length;
                 }
-                // Frames are split out only when the pending bytes are a whole number of frames.
+                // Frames are split out once at least one whole frame is pending; the bytes of an
+                // incomplete frame are kept.
                 // With 160-byte frames, chunks of 100 and 220 give 320 bytes and two frames.
-                if (_tempStream.Length % frameSizeInBytes != 0) {
+                if (_tempStream.Length < frameSizeInBytes) {
                     return;
                 }
                 _tempStream.Position = 0;
+                byte[] remainder = new byte[0];
                 while (true) {
                     byte[] buffer = new byte[frameSizeInBytes];
                     int read = _tempStream.Read(buffer, 0, frameSizeInBytes);
-                    if (read != frameSizeInBytes)
+                    if (read != frameSizeInBytes) {
+                        remainder = new byte[read];
+                        System.Array.Copy(buffer, remainder, read);
                         break;
+                    }
                     _buffer.Put(buffer);
                 }
-                // The stream is replaced once fully drained.
+                // The stream is replaced, keeping the bytes of any incomplete frame.
                 _tempStream.Dispose();
                 _tempStream = new MemoryStream();
+                _tempStream.Write(remainder, 0, remainder.Length);
             }
         }
         public byte[] Get() {
