@@ -190,11 +190,12 @@ namespace Ozeki.Media
     {
       UInt32 firstDWord = 0;
       // Each field is ORed in and shifted left by the width of the next field, ending with the
-      // sequence number in the low 16 bits. Only the 12-byte fixed header is written.
+      // sequence number in the low 16 bits. Only the 12-byte fixed header is written, so the
+      // extension bit and CSRC count are encoded as zero.
       firstDWord = (firstDWord | V) << 1;
       firstDWord = (firstDWord | P) << 1;
-      firstDWord = (firstDWord | X) << 4;
-      firstDWord = (firstDWord | CSRCCount) << 1;
+      firstDWord = firstDWord << 4;
+      firstDWord = firstDWord << 1;
       firstDWord = (firstDWord | M) << 7;
       firstDWord = (firstDWord | PT) << 16;
       firstDWord = (firstDWord | SequenceNumber);
