@@ -1,3 +1,4 @@
+using System;
 using Ozeki.Common;
 
 namespace Ozeki.Media {
@@ -26,8 +27,13 @@ namespace Ozeki.Media {
                 var readCount = _stream.Read(_output, 0, _output.Length);
                 if (readCount == 0)
                     return null;
-                // The same array is returned every time and overwritten by the next Get; after a
-                // short read, its tail still holds bytes from earlier reads.
+                // The same array is returned after a full read and overwritten by the next Get; after a
+                // short read, a new array holding only the bytes read is returned.
+                if (readCount < _output.Length) {
+                    var part = new byte[readCount];
+                    Array.Copy(_output, part, readCount);
+                    return part;
+                }
                 return _output;
             }
         }
