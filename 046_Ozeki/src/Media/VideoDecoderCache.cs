@@ -38,12 +38,13 @@ namespace Ozeki.Media
                     }
                     var decoder = CodecFactoryWrapper.Instance.CreateVideoDecoder(data.Format!.CodecType, fmtp!);
                     // An H.264 decoder whose format has no resolution, or a width or height of 1,
-                    // is refused and not cached, and it is not disposed here.
+                    // is refused, not cached, and disposed here.
                     if (decoder is IH264Decoder)
                     {
                         var inputFormat = (decoder as IH264Decoder)!.GetFormat();
                         if (inputFormat!.Resolution == null || inputFormat.Resolution.Width == 1 || inputFormat.Resolution.Height == 1)
                         {
+                            decoder.Dispose();
                             return false;
                         }
                     }
