@@ -172,10 +172,10 @@ namespace Ozeki.Media
 
     public virtual VideoFormat Modify(OzResolution resolution, double framerate, int bitrate)
     {
-      // Keeps codec and encoder prototype, but passes RGB24 as the pixel format, and the palette
+      // Keeps codec, encoder prototype and pixel format, but the palette
       // is not carried over.
       return new VideoFormat(CodecType, framerate, resolution,
-          bitrate, OzPixelFormat.RGB24)
+          bitrate, PixelFormat)
       {
         EncoderPrototype = this.EncoderPrototype,
       };
