@@ -132,7 +132,7 @@ namespace Ozeki.Media
                 // For H.264 the bitrate is the smaller of the requested maximum and the value
                 // derived from quality, resolution and framerate.
                 int bitrateFromQuality = VideoQualityConverter.ConvertToBitrate(h264videoFormat.Quality, destFormatResolution!.Width, destFormatResolution.Height, destMaxFramerate);
-                if (bitrateFromQuality < destMaxBitrate)
+                if (destMaxBitrate == 0 || bitrateFromQuality < destMaxBitrate)
                 {
                     destMaxBitrate = bitrateFromQuality;
                 }
@@ -320,11 +320,11 @@ namespace Ozeki.Media
                 }
 
                 var closestResolution = sourceFormat.Resolution.GetClosest(format1.Resolution, format2.Resolution);
-                if (closestResolution == format1.Resolution)
+                if (closestResolution == format1.Resolution && closestResolution != format2.Resolution)
                 {
                     return -1;
                 }
-                if (closestResolution == format2.Resolution)
+                if (closestResolution == format2.Resolution && closestResolution != format1.Resolution)
                 {
                     return 1;
                 }
