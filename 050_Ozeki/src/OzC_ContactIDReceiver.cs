@@ -114,8 +114,12 @@ namespace Ozeki
 
         private void softphone_IncomingCall(object sender, VoIPEventArgs<IPhoneCall> e)
         {
-            // A new call replaces the shared reference; the previous call's state handler stays
-            // attached.
+            // A new call replaces the shared reference. The media is shared, so a call still active
+            // is hung up first, and its Completed tears down its media before the new call's is set
+            // up; the active call itself, raised again to another receiver's handler, is left alone.
+            if (_call == e.Item) return;
+            if (_call != null && !_call.CallState.IsCallEnded())
+                _call.HangUp();
             _call = e.Item;
             _call.CallStateChanged += contactIDReceiver_call_CallStateChanged;
             _call.Answer();
