@@ -49,9 +49,11 @@ namespace Ozeki
 
 		/// <summary>
 		/// Alarms queued for the next call. Every queued alarm goes out on the next answered call,
-		/// and the list is cleared only when the handler reports the send as completed.
+		/// and alarms handed to the handler are removed only when it reports the send as completed.
 		/// </summary>
 		List<ContactIdAlarm> NotificationsToBeSent;
+
+		int sentCount;
 
 		string dialNumber;
 
@@ -345,6 +347,7 @@ namespace Ozeki
 			{
 				OzLogger.Log(LogSource, LogLevel.Normal, "Contact ID sender: registration success - Online!");
 				CallOnConnected();
+				SendAlarmNotificationNow();
 			}
 		}
 
@@ -381,6 +384,9 @@ namespace Ozeki
 		void SendAlarmNotificationNow()
 		{
 			if (sendNotificationRequested == false)
+				return;
+
+			if (_call != null && !_call.CallState.IsCallEnded())
 				return;
 
 			sendNotificationRequested = false;
@@ -429,6 +435,11 @@ namespace Ozeki
 			{
 				stopDevices();
 			}
+
+			if (e.State.IsCallEnded())
+			{
+				SendAlarmNotificationNow();
+			}
 		}
 
 		void setupDevices()
@@ -470,6 +481,7 @@ namespace Ozeki
 
 		void sendNotification()
 		{
+			sentCount = NotificationsToBeSent.Count;
 			foreach (var ca in NotificationsToBeSent)
 			{
 				_contactIdHandler.SendNotification(ca);
@@ -489,10 +501,11 @@ namespace Ozeki
 		void _contactIdHandler_ContactIdSendCompleted(object sender, EventArgs e)
 		{
 			OzLogger.Log(LogSource, LogLevel.Normal, "Contact ID sender: contact ID send completed. Hanging up call."); 
+			// The handed alarms are removed whether the individual alarms succeeded or failed,
+			// before the hang-up dials any alarm queued meanwhile.
+			NotificationsToBeSent.RemoveRange(0, sentCount);
 			// Hanging up on completion makes the call reach Completed, which triggers stopDevices.
 			_call.HangUp();
-			// The queue is cleared whether the individual alarms succeeded or failed.
-			NotificationsToBeSent.Clear();	
 		}
 
 		#endregion

@@ -57,6 +57,47 @@ public class ContactIdTests
     }
 
     [Fact]
+    public void AnAlarmGivenBeforeTheSenderRegisteredIsDialledOnceItHas()
+    {
+        typeof(OzConnectionManager).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static)
+            .SetValue(null, Activator.CreateInstance(typeof(OzConnectionManager), nonPublic: true));
+        OzFeatureBackground.Instance.Start();
+        var phone = new AppConnectionTests.Phone { Name = "firstpanel" };
+        var sender = new OzC_ContactIDSender { Name = "cidfirst" };
+        var receiver = new OzC_ContactIDReceiver { Name = "cidfirstreceiver" };
+        var rules = (OzRoutingRuleManager)Activator.CreateInstance(typeof(OzRoutingRuleManager), nonPublic: true);
+        rules.Add(new[] { new OzRoutingRule("back", receiver, phone, OzRoutingAction.Move, false, false) });
+        OzRouter.UpdateCache(rules);
+        var sip = new SIPServerCore { AuthenticationRequired = (user, request) => false };
+        sip.Listen(new IPEndPoint(IPAddress.Loopback, 0));
+        int port = sip.LocalEndPoints[0].Port;
+        foreach (var c in new OzC[] { phone, receiver, sender })
+            OzConnectionManager.Instance.Add(c);
+        ((OzConf_SipAccount_ContactIDReceiver)receiver.Config).SipAccount = new SIPAccount(true, "1777", "1777", "1777", "", "127.0.0.1", port);
+        ((OzConf_SipAccount_ContactIDSender)sender.Config).SipAccount = new SIPAccount(true, "1781", "1781", "1781", "", "127.0.0.1", port);
+        foreach (var c in new OzC[] { phone, receiver })
+        {
+            c.Start();
+            c.Connect();
+        }
+        try
+        {
+            AppConnectionTests.WaitFor(() => receiver.ConnectionState == OzConnectionState.Connected);
+            // The first alarm finds no softphone yet: it starts the registration and waits for it.
+            sender.SendAlarmNotification(new List<ContactIdAlarm> { ContactIdAlarm.FromValueString("1234 18 1 131 01 015") });
+
+            AppConnectionTests.WaitFor(() => phone.Got.Count > 0, 30);
+            Assert.Equal("1234 18 1 131 01 015", phone.Got[0].Text);
+        }
+        finally
+        {
+            sender.Disconnect();
+            receiver.Disconnect();
+            sip.Stop();
+        }
+    }
+
+    [Fact]
     public void TheSenderRegistersAtAServerThatStartsListeningAfterIt()
     {
         typeof(OzConnectionManager).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static)
