@@ -21,10 +21,11 @@ public class OzGPC_AudioFileInput : OzGPC_List, IInput<string>
     {
         get { return _absolutePath; }
         // Setting a new path deletes the previous file first, so each control owns at most one
-        // file on disk; assigning the same path again deletes that file before it is shown.
+        // file on disk; assigning the same path again, or null or empty, deletes nothing.
         set
         {
-            if (!String.IsNullOrEmpty(_absolutePath))
+            if (!String.IsNullOrEmpty(_absolutePath) && !String.IsNullOrEmpty(value)
+                && value != _absolutePath)
             {
                 // A failed delete is only logged, so the new path is still applied.
                 try { ZenbeNex.DeleteFile(_absolutePath); }

@@ -22,9 +22,10 @@ namespace Ozeki
             set
             {
                 // Assigning a new path deletes the file behind the previous one. Re-assigning the
-                // same path therefore removes that file too. A failed delete is only logged, so
+                // same path, or null or empty, deletes nothing. A failed delete is only logged, so
                 // the assignment still goes ahead.
-                if (!string.IsNullOrEmpty(_absolutePath))
+                if (!string.IsNullOrEmpty(_absolutePath) && !string.IsNullOrEmpty(value)
+                    && value != _absolutePath)
                 {
                     try
                     {

@@ -74,4 +74,23 @@ public class ExportDownloadTests
             File.Delete(file);
         }
     }
+
+    [Fact]
+    public void AnAudioPlayerGivenItsOwnFileAgainKeepsIt()
+    {
+        string dir = Path.Combine(ZenbeNex.DataDir, "Uploads");
+        Directory.CreateDirectory(dir);
+        string file = Path.Combine(dir, "voice" + Guid.NewGuid().ToString("N") + ".mp3");
+        File.WriteAllText(file, "ID3");
+        try
+        {
+            var player = new OzGPC_AudioFileInput(file);
+            player.SetValue(file);
+            Assert.True(File.Exists(file));
+        }
+        finally
+        {
+            File.Delete(file);
+        }
+    }
 }
