@@ -237,10 +237,16 @@ namespace evreVia
 			{
 				lock(requestLock)
 				{            
-                    ozSupportedHttpListenerContext context = activeListener.EndGetContext(result);
-
-					// Make listener asynchrinously listen for next context
-					this.listener.BeginGetContext(ListenerCallback,this.listener);
+                    ozSupportedHttpListenerContext context;
+					try
+					{
+						context = activeListener.EndGetContext(result);
+					}
+					finally
+					{
+						// Make listener asynchrinously listen for next context
+						this.listener.BeginGetContext(ListenerCallback,this.listener);
+					}
 				
 					// Process the context
 					try{ProcessRequest(context);}catch(Exception ){}

@@ -147,15 +147,21 @@ namespace ozDrvTropo
             try
             {
                 // Take a context from end
-                var context = _httpListener.EndGetContext(ar);
+                ozSupportedHttpListenerContext context;
+                try
+                {
+                    context = _httpListener.EndGetContext(ar);
+                }
+                finally
+                {
+                    // Continue asynchronous listening
+                    if (_httpListener.IsListening)
+                        _httpListener.BeginGetContext(RequestReceivedCallback, null);
+                }
 
                 // Get request and response
                 var request = context.Request;
                 var response = context.Response;
-
-                // Continue asynchronous listening
-                if (_httpListener.IsListening)
-                    _httpListener.BeginGetContext(RequestReceivedCallback, null);
 
                 // Data received call Event
                 ProcessRequest(request);

@@ -188,16 +188,22 @@ namespace ozDrvTwilio
 
 			try
 			{
-				ozSupportedHttpListenerContext ctxt = httpListener.EndGetContext( ar );
+				ozSupportedHttpListenerContext ctxt;
+				try
+				{
+					ctxt = httpListener.EndGetContext( ar );
+				}
+				finally
+				{
+					//continue listening for requests, except when the driver is about to disconnect
+					if ( httpListener.IsListening )
+					{
+						httpListener.BeginGetContext( RequestReceivedCallback, null );
+					}
+				}
 
 				ozSupportedHttpListenerRequest request = ctxt.Request;
 				ozSupportedHttpListenerResponse response = ctxt.Response;
-
-				//continue listening for requests, except when the driver is about to disconnect
-				if ( httpListener.IsListening )
-				{
-					httpListener.BeginGetContext( RequestReceivedCallback, null );
-				}
 
 				ProcessRequest( request );
 

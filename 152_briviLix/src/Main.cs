@@ -207,8 +207,15 @@ namespace briviLix
             {
                 lock (requestLock)
                 {
-                    ozSupportedHttpListenerContext context = listener.EndGetContext(result);
-                    Listener.BeginGetContext(ListenerCallback, Listener);
+                    ozSupportedHttpListenerContext context;
+                    try
+                    {
+                        context = listener.EndGetContext(result);
+                    }
+                    finally
+                    {
+                        Listener.BeginGetContext(ListenerCallback, Listener);
+                    }
                     try
                     {
                             ProcessRequest(context);

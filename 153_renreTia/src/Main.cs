@@ -464,9 +464,16 @@ namespace renreTia
         lock (requestLock)
         {
           // HttpListenerContext
-          ozSupportedHttpListenerContext context = tmpListener.EndGetContext(result);
-          // wait for next request
-          listener.BeginGetContext(ListenerCallback, listener);
+          ozSupportedHttpListenerContext context;
+          try
+          {
+            context = tmpListener.EndGetContext(result);
+          }
+          finally
+          {
+            // wait for next request
+            listener.BeginGetContext(ListenerCallback, listener);
+          }
           try
           {
             // processing logics

@@ -868,10 +868,16 @@ namespace priveRex
                 lock (requestLock)
                 {
                     // Call EndGetContext to complete the asynchronous operation.
-                    ozSupportedHttpListenerContext context = listener.EndGetContext(result);
-                    
-                    //continue listenner. This might generate a LOT of threads!
-                    Listener.BeginGetContext(ListenerCallback, Listener);
+                    ozSupportedHttpListenerContext context;
+                    try
+                    {
+                        context = listener.EndGetContext(result);
+                    }
+                    finally
+                    {
+                        //continue listenner. This might generate a LOT of threads!
+                        Listener.BeginGetContext(ListenerCallback, Listener);
+                    }
 
                     try
                     {

@@ -526,9 +526,15 @@ namespace ozDrvSonofonDenmark
 			{
 				lock (requestLock)//only one request may pass!
 				{
-					ozSupportedHttpListenerContext context = listener.EndGetContext(result);
-
-					Listener.BeginGetContext(ListenerCallback, Listener); // To keep spare "thread"
+					ozSupportedHttpListenerContext context;
+					try
+					{
+						context = listener.EndGetContext(result);
+					}
+					finally
+					{
+						Listener.BeginGetContext(ListenerCallback, Listener); // To keep spare "thread"
+					}
 
 					// Obtain a response object.
 					try

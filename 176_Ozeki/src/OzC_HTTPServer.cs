@@ -339,8 +339,15 @@ namespace Ozeki
             }            
             try
             {
-                HttpListenerContext context = listener.EndGetContext(result);
-                this.listener.BeginGetContext(ListenerCallback, this.listener);
+                HttpListenerContext context;
+                try
+                {
+                    context = listener.EndGetContext(result);
+                }
+                finally
+                {
+                    this.listener.BeginGetContext(ListenerCallback, this.listener);
+                }
 
                 //process requests in the same thread
                 ProcessRequest(new OzHttpListenerContextDotNet(context));

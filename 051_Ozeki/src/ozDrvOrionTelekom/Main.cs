@@ -524,8 +524,15 @@ namespace ozDrvOrionTelekom
                 // accepts stays constant.
                 lock (requestSync)
                 {
-                    var context = listener.EndGetContext(result);
-                    listener.BeginGetContext(listenerCallback, listener);
+                    ozSupportedHttpListenerContext context;
+                    try
+                    {
+                        context = listener.EndGetContext(result);
+                    }
+                    finally
+                    {
+                        listener.BeginGetContext(listenerCallback, listener);
+                    }
                     processHttpRequest(context);
                 }
             }
