@@ -204,7 +204,7 @@ namespace seltaNex
             {
                 starttimestr = (string)actionParams["repStartTime"];
             }
-            data.Append("<Input type=text name=repStartTime size=16 value='" + starttimestr + "'>");
+            data.Append("<Input type=text name=repStartTime size=16 value='" + System.Net.WebUtility.HtmlEncode(starttimestr) + "'>");
             data.Append("</td>");
             data.Append("<td>-</td><td>");
             string stoptimestr = DateTime.Now.ToString(dateformat);
@@ -212,7 +212,7 @@ namespace seltaNex
             {
                 stoptimestr = (string)actionParams["repStopTime"];
             }
-            data.Append("<Input type=text name=repStopTime size=16 value='" + stoptimestr + "'>");
+            data.Append("<Input type=text name=repStopTime size=16 value='" + System.Net.WebUtility.HtmlEncode(stoptimestr) + "'>");
             data.Append("</td>");
             data.Append("<td>");
             data.Append("<Input type='submit' name='operation' value='Search' onclick=\"document.searchform.format.value='html';return true\">");
