@@ -73,7 +73,7 @@ namespace Ozeki
             if (string.IsNullOrEmpty(username))
                 return createResonse(OzApi_ResponseCodes.InvalidParameter, "The 'username' parameter cannot be empty");
 
-            if (password.Length>20)
+            if (password != null && password.Length>20)
             {
                 var s = OzFeatureEncryption.Decrypt(password);
                 if(string.IsNullOrEmpty(s))
