@@ -162,6 +162,8 @@ namespace Ozeki
 			updateState(OzScheduledJobState.Executing);
 
 			identifyConnection();
+			if (C == null)
+				return;
 
 			OzFeatureBackground.Instance.BackgroundThreadCPUAsync.RunJobAsync("OzScheduledJob/executeJob",
 				new Action(executeJobInBackground));
@@ -187,9 +189,14 @@ namespace Ozeki
 
 				executionInProgress = true;
 
-				executeSynchronized();
-
-				executionInProgress = false;
+				try
+				{
+					executeSynchronized();
+				}
+				finally
+				{
+					executionInProgress = false;
+				}
 			}
 		}
 
@@ -311,7 +318,7 @@ namespace Ozeki
 				return;
 			}
 
-			if (messageList.messagecount == "0")
+			if (messageList == null || messageList.messages == null || messageList.messagecount == "0")
 			{
 				log(LogLevel.Error, "No messages found in scheduled job.");
 
