@@ -46,10 +46,11 @@ public class OzAddressbookManager : OzItemManager<OzAddressBook>
       foreach (byte[] serAs in serializedItems)
       {
          string errorCause;
-         // The deserialization result is cast without checking errorCause, so each entry must be
-         // an exported address book with items.
-         var item = ((OzExportedAddressbookWithItems)OzSerialize.Deserialize_Env_FromBytes(serAs, false, null, out errorCause))
-            .ToAddressBook();
+         // Entries that fail to deserialize or are not exported address books with items are skipped.
+         var exported = OzSerialize.Deserialize_Env_FromBytes(serAs, false, null, out errorCause) as OzExportedAddressbookWithItems;
+         if (exported == null)
+            continue;
+         var item = exported.ToAddressBook();
          newList.Add(item);
       }
 
@@ -114,13 +115,13 @@ public class OzAddressbookManager : OzItemManager<OzAddressBook>
    /// </summary>
    public static OzAddressbookManager FindOrCreateAddressbookManager(string userId)
    {
-      if (_managers == null)
-         _managers = new Dictionary<string, OzAddressbookManager>();
-
-      // The dictionary is created before the lock, and lookup and insert happen under it so one
+      // The dictionary is created, and lookup and insert happen, under the lock so one
       // user never gets two managers.
-      lock (_managers)
+      lock (_sync)
       {
+         if (_managers == null)
+            _managers = new Dictionary<string, OzAddressbookManager>();
+
          if (_managers.ContainsKey(userId))
             return _managers[userId];
 
