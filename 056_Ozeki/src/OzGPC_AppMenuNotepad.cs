@@ -138,7 +138,11 @@ namespace Ozeki
         {
             if (request.RequestParamList.ContainsKey("wrap"))
             {
-                _isWrap = request.RequestParamList["wrap"];
+                bool wrap;
+                if (bool.TryParse(request.RequestParamList["wrap"], out wrap))
+                {
+                    _isWrap = wrap ? "true" : "false";
+                }
             }
 
             base.OnClientActionReceived(request);
