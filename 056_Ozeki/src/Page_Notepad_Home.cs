@@ -389,6 +389,10 @@ namespace Ozeki
                         return;
                     }
                     ShowDialog(OzGPC_AppMenuNotepad.SaveDialog, e.Request, false);
+                    if (!string.IsNullOrEmpty(GetFilePath(e.Request)))
+                    {
+                        NavigateToHome(e.Request);
+                    }
                     break;
             }
         }
