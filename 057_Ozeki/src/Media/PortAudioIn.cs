@@ -129,8 +129,8 @@ namespace Ozeki.Media
         }
 
         /// <summary>
-        /// Runs on a native thread. It copies framesPerBuffer 16-bit samples into the circular
-        /// buffer.
+        /// Runs on a native thread. It copies framesPerBuffer frames of 16-bit samples, one sample
+        /// per channel in each frame, into the circular buffer.
         /// </summary>
         private void Callback(IntPtr buffer, int framesPerBuffer, IntPtr userData)
         {
@@ -139,7 +139,7 @@ namespace Ozeki.Media
             if (framesPerBuffer <= 0) return;
             // Reset and Set bracket the write so that Dispose can wait for it to finish.
             _callback_canDispose.Reset();
-            var data = new short[framesPerBuffer];
+            var data = new short[framesPerBuffer * this.WaveFormat.Channels];
             Marshal.Copy(buffer, data, 0, data.Length);
             byte[] bytes = Converters.ToByteArray(data);
             _stream.Write(bytes, 0, bytes.Length);
