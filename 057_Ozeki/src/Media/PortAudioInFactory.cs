@@ -21,9 +21,9 @@ namespace Ozeki.Media
             {
                 IntPtr ptr = PortAudioInterop.GetMicrophoneDevice(k);
                 PortAudioDeviceInfo pm = (PortAudioDeviceInfo)Marshal.PtrToStructure(ptr, typeof(PortAudioDeviceInfo));
-                // An entry is kept only if it has a positive low input latency, output channels
+                // An entry is kept only if it has a positive low input latency, input channels
                 // and a non-empty name.
-                if (pm.defaultLowInputLatency > 0 && pm.maxOutputChannels > 0 && !string.IsNullOrEmpty(pm.name))
+                if (pm.defaultLowInputLatency > 0 && pm.maxInputChannels > 0 && !string.IsNullOrEmpty(pm.name))
                 {
                     var device = new AudioDeviceInfo(DeviceType.Microphone, k.ToString(), pm.name);
                     device.LowLevelDeviceInfo = pm;
