@@ -85,14 +85,18 @@ namespace Ozeki.Media
                 return;
             lock (sync)
             {
-                // Every byte is written twice: [a, b] becomes [a, a, b, b].
+                if (this._instance == IntPtr.Zero)
+                    return;
+                // Every 16-bit sample is written twice: [a, b] becomes [a, b, a, b].
                 byte[] data2 = new byte[data.Length * 2];
 
 
-                for (int i = 0; i < data.Length; i++)
+                for (int i = 0; i + 1 < data.Length; i += 2)
                 {
                     data2[i * 2] = data[i];
-                    data2[i * 2 + 1] = data[i];
+                    data2[i * 2 + 1] = data[i + 1];
+                    data2[i * 2 + 2] = data[i];
+                    data2[i * 2 + 3] = data[i + 1];
                 }
 
                 Marshal.Copy(data2, 0, unmanagedPointer, data2.Length);
@@ -108,14 +112,17 @@ namespace Ozeki.Media
         /// </summary>
         public void Dispose()
         {
-            if(this._instance == IntPtr.Zero)
+            lock (sync)
             {
-                return;
+                if(this._instance == IntPtr.Zero)
+                {
+                    return;
+                }
+                Marshal.FreeHGlobal(unmanagedPointer);
+                PortAudioInterop.DestroySpeaker(this._instance);
+                this._instance = IntPtr.Zero;
+                PortAudioInterop.Close();
             }
-            Marshal.FreeHGlobal(unmanagedPointer);
-            PortAudioInterop.DestroySpeaker(this._instance);
-            this._instance = IntPtr.Zero;
-            PortAudioInterop.Close();
         }
 
         public PlaybackState PlaybackState { get; private set; }
