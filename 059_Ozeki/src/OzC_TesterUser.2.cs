@@ -233,16 +233,23 @@ namespace Ozeki
 		{
 			// The timer is stopped while a batch is sent, so a slow send cannot overlap the next
 			// tick.
-			_timer.Stop();
+			System.Timers.Timer timer = (System.Timers.Timer)sender;
+			timer.Stop();
 			sendBatchForSecond();
-			_timer.Start();
+			lock (timer)
+			{
+				if (_continuousTestRunning && timer == _timer) timer.Start();
+			}
 		}
 
 		private void stopTimer()
 		{
 			if (_timer == null) return;
 			// The stopped timer is not disposed; startTimer replaces it with a new instance.
-			_timer.Stop();
+			lock (_timer)
+			{
+				_timer.Stop();
+			}
 		}
 
 		private void sendBatchForSecond()
