@@ -376,9 +376,15 @@ namespace Ozeki
         /// </summary>
         private void _timer_Elapsed(object sender, System.Timers.ElapsedEventArgs e)
         {
-            _timer.Stop();
+            var timer = (System.Timers.Timer)sender;
+            timer.Stop();
             sendBatchForSecond();
-            _timer.Start();
+            if (_continuousTestRunning && timer == _timer)
+            {
+                timer.Start();
+                if (!_continuousTestRunning || timer != _timer)
+                    timer.Stop();
+            }
         }
 
         private void stopTimer()
