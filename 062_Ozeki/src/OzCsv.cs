@@ -42,6 +42,7 @@ namespace Ozeki
             catch (Exception ex)
             {
                 OzLogger.Log(logSource, LogLevel.Error, "OzCsv is not working: " + ex.Message);
+                CallOnExceptionOccurred(ex);
                 return;
             }
             finally
@@ -81,7 +82,7 @@ namespace Ozeki
             }
             catch
             {
-                return;
+                throw;
             }
             finally
             {
