@@ -93,11 +93,18 @@ namespace Ozeki
         public void Export(IEnumerable<T> list, string path)
         {
             // Fire-and-forget: the caller returns at once, and results arrive only through the
-            // progress and import events. Exceptions thrown by DoExport stay on the task and are
-            // not passed to OnExceptionOccurred.
+            // progress and import events. Exceptions thrown by DoExport are passed to
+            // OnExceptionOccurred.
             Task.Factory.StartNew(() =>
            {
-               DoExport(list, path);
+               try
+               {
+                   DoExport(list, path);
+               }
+               catch (Exception ex)
+               {
+                   CallOnExceptionOccurred(ex);
+               }
            });
         }
 
@@ -186,7 +193,14 @@ namespace Ozeki
             // thread and not on the caller's.
             Task.Factory.StartNew(() =>
             {
-                DoImport(path);
+                try
+                {
+                    DoImport(path);
+                }
+                catch (Exception ex)
+                {
+                    CallOnExceptionOccurred(ex);
+                }
             });
         }
 
@@ -306,9 +320,9 @@ namespace Ozeki
                     if (progress < 100)
                         CallOnExportProgress(progress, null);
                 }
-                CallOnExportProgress(100, zipPath);
                 ZenbeNex.DeleteDirIfE(dir2);
             }
+            CallOnExportProgress(100, zipPath);
         }
 
         protected override void DoImport(string path)
@@ -398,9 +412,9 @@ namespace Ozeki
                     if (progress < 100)
                         CallOnExportProgress(progress, null);
                 }
-                CallOnExportProgress(100, zipPath);
                 Directory.Delete(dir2, true);
             }
+            CallOnExportProgress(100, zipPath);
         }
 
         protected override void DoImport(string path)
