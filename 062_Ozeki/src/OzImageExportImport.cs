@@ -48,11 +48,11 @@ namespace Ozeki
                 return null;
             }
 
-            CyneTraStrings.SimplifyPath(AbsolutePath);
+            string simplifiedPath = CyneTraStrings.SimplifyPath(AbsolutePath);
 
             string sourceFolder = CyneTraStrings.SimplifyPath(ZenbeNex.DataDir);
 
-            RelativePath = AbsolutePath.Replace(sourceFolder, "");
+            RelativePath = simplifiedPath.Replace(sourceFolder, "");
 
             return RelativePath;
         }
@@ -66,6 +66,10 @@ namespace Ozeki
 
             string absolutePath = ZenbeNex.DataDir + RelativePath;
             absolutePath = CyneTraStrings.PreparePath(absolutePath);
+            if (IsInsideDataDir(absolutePath) == false)
+            {
+                return;
+            }
             AbsolutePath = absolutePath;
 
             if (string.IsNullOrEmpty(_answerImageImport))
@@ -92,6 +96,19 @@ namespace Ozeki
             }
             catch
             {
+            }
+        }
+
+        private static bool IsInsideDataDir(string path)
+        {
+            try
+            {
+                string root = Path.GetFullPath(ZenbeNex.DataDir).TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar) + Path.DirectorySeparatorChar;
+                return Path.GetFullPath(path).StartsWith(root, StringComparison.OrdinalIgnoreCase);
+            }
+            catch
+            {
+                return false;
             }
         }
 
