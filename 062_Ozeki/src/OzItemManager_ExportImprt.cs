@@ -102,7 +102,7 @@ namespace Ozeki
         {
             var props = item.EntityDescription.GetPropertiesWithAttribute(typeof(OzA_Export));
             var types = new List<OzPropertyDesc>();
-            foreach (var prop in props.ToList())
+            foreach (var prop in props.OrderBy(x => x.GetAttribute<OzA_Export>().Order).ToList())
             {
                 try
                 {
@@ -120,8 +120,8 @@ namespace Ozeki
                 catch { }
             }
             // Sorting follows the Order value on each property's OzA_Export attribute, so nested
-            // properties are sorted together with the parent's properties.
-            return types.OrderBy(x => x.GetAttribute<OzA_Export>().Order).ToList();
+            // properties stay grouped at the position of their parent property.
+            return types;
         }
 
         private string[] getDefaultHeaders()
