@@ -33,7 +33,17 @@ namespace Ozeki
                 object value = prop.GetValue(item, false);
                 if (value == null)
                 {
-                    list.Add("");
+                    var count = 1;
+                    if (typeof(OzManagedItem).IsAssignableFrom(prop.PropertyType))
+                    {
+                        var empty = Export((OzManagedItem)Activator.CreateInstance(prop.PropertyType));
+                        count = empty?.Length ?? 1;
+                    }
+
+                    for (var i = 0; i < count; i++)
+                    {
+                        list.Add("");
+                    }
                 }
                 else if (value is string)
                 {
