@@ -89,31 +89,31 @@ namespace Ozeki
 
         private static string[] GetColumns(string line)
         {
-            // Fast path: with no escaped semicolon a plain split is enough.
-            if (line.Contains("\\;"))
+            // Fast path: with no backslash escape a plain split is enough.
+            if (line.Contains("\\"))
             {
                 var length = line.Length;
-                var indices = new List<int>();
+                var columns = new List<string>();
+                var sb = new System.Text.StringBuilder();
                 for (var i = 0; i < length; ++i)
                 {
-                    if (line[i] == ';')
+                    if (line[i] == '\\' && i + 1 < length)
                     {
-                        // A semicolon right after a backslash is escaped data, not a separator,
-                        // and a semicolon at position 0 is never recorded as a split point.
-                        if ((i > 0) && (line[i - 1] != '\\'))
-                        {
-                            // The index is stored one before the separator because the unescape
-                            // below removes one backslash for each escaped semicolon ahead of it,
-                            // shifting later positions left.
-                            indices.Add(i - 1);
-                        }
+                        // A backslash escapes the next character, so an escaped semicolon is data.
+                        sb.Append(line[++i]);
+                    }
+                    else if (line[i] == ';')
+                    {
+                        columns.Add(sb.ToString());
+                        sb.Clear();
+                    }
+                    else
+                    {
+                        sb.Append(line[i]);
                     }
                 }
-                line = line.Replace("\\;", ";");
-                line = Regex.Replace(line, @"\\", @"\");
-
-
-                return SplitAt(line, indices.ToArray());
+                columns.Add(sb.ToString());
+                return columns.ToArray();
             }
             else
             {
