@@ -8,8 +8,11 @@ namespace Ozeki.Camera
     [DataContract(Name = "CameraAudioType", Namespace = "Ozeki.Camera")]
     public enum CameraAudioType
     {
+        [EnumMember]
         None = 0,
+        [EnumMember]
         G711 = 10,
+        [EnumMember]
         G726 = 20
     }
 }
