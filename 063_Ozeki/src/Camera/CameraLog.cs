@@ -110,7 +110,7 @@ namespace Ozeki.Camera
             lock (_sncy)
             {
                 if (Enabled)
-                    return _logs;
+                    return new List<OzLogMessage>(_logs);
                 else
                     return new List<OzLogMessage>();
             }
