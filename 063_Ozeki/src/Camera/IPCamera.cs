@@ -68,6 +68,18 @@ namespace Ozeki.Camera
             handler?.Invoke(this, e);
         }
 
+        private void camera_SetupCompleted(object sender, GenericEventArgs<RtspClientInfo> e)
+        {
+            var handler = SetupCompleted;
+            handler?.Invoke(this, e);
+        }
+
+        private void camera_AvailableStreamsChanged(object sender, EventArgs e)
+        {
+            var handler = AvailableStreamsChanged;
+            handler?.Invoke(this, e);
+        }
+
         private void camera_CameraErrorOccurred(object sender, CameraErrorEventArgs e)
         {
             var handler = CameraErrorOccurred;
@@ -244,6 +256,8 @@ namespace Ozeki.Camera
             (_camera as ICamera).CameraStateChanged += camera_CameraStateChanged;
             _camera.CameraErrorOccurred += camera_CameraErrorOccurred;
             _camera.RtspUriReceived += camera_RtspUriReceived;
+            _camera.SetupCompleted += camera_SetupCompleted;
+            _camera.AvailableStreamsChanged += camera_AvailableStreamsChanged;
             _camera.AuthenticationRequested += camera_AuthenticationRequested;
             (_camera as Ozeki.IOzBaseCamera).Disposed += _camera_Disposed;
         }
@@ -257,6 +271,8 @@ namespace Ozeki.Camera
             (_camera as ICamera).CameraStateChanged -= camera_CameraStateChanged;
             _camera.CameraErrorOccurred -= camera_CameraErrorOccurred;
             _camera.RtspUriReceived -= camera_RtspUriReceived;
+            _camera.SetupCompleted -= camera_SetupCompleted;
+            _camera.AvailableStreamsChanged -= camera_AvailableStreamsChanged;
             _camera.AuthenticationRequested -= camera_AuthenticationRequested;
             (_camera as Ozeki.IOzBaseCamera).Disposed -= _camera_Disposed;
         }
