@@ -16,8 +16,8 @@ namespace Ozeki.Camera
         /// </summary>
         private IWebCamera webCamera = null;
         /// <summary>
-        /// Set only together with webCamera, so a connection string that parses to a non-web camera
-        /// leaves both null.
+        /// Holds any parsed camera, so a connection string that parses to a non-web camera
+        /// sets this field while webCamera stays null.
         /// </summary>
         private ICamera camera = null;
 
@@ -74,13 +74,17 @@ namespace Ozeki.Camera
                 }
 
                 var res = Media.ConnectionParser.ParseToCamera(connectionString);
-                // Only IWebCamera results are kept and marked USB; any other parse result is
-                // dropped and Type keeps its default value.
+                // IWebCamera results are also kept as web cameras and marked USB; any other parse
+                // result is kept as the camera only and Type keeps its default value.
                 if (res is IWebCamera)
                 {
                     this.webCamera = res as IWebCamera;
                     this.camera = res;
                     this.Type = CameraType.USB;
+                }
+                else
+                {
+                    this.camera = res;
                 }
 
                 // Forwards the inner camera's events with this wrapper as the sender, so
@@ -310,6 +314,10 @@ namespace Ozeki.Camera
                 }
 
                 webCamera.Dispose();
+            }
+            else if (camera != null)
+            {
+                camera.Dispose();
             }
 
             // Unhooks the forwarded events so the wrapper no longer relays anything raised after
