@@ -16,7 +16,10 @@ namespace Ozeki.Camera
 
         public List<OzLogMessage> GetHeads()
         {
-            return _messages;
+            lock (_sync)
+            {
+                return new List<OzLogMessage>(_messages);
+            }
         }
 
         internal void Add(OzLogMessage msg)
