@@ -238,9 +238,9 @@ namespace Ozeki.Camera
             _videoConcat.GlobalCellResolution = _settings.CellResolution;
             _videoConcat.CropPicture = _settings.Crop;
 
-            // The settings' own list is held by reference, so the Clear in Disconnect also empties
-            // the caller's Senders list.
-            _cameraList = _settings.Senders;
+            // A copy of the settings' list is held, so the Clear in Disconnect leaves the caller's
+            // Senders list intact.
+            _cameraList = _settings.Senders == null ? null : _settings.Senders.ToList();
 
             // With no pairs, the grid is configured but nothing is subscribed, started or
             // announced, and Initialized stays false.
@@ -266,7 +266,7 @@ namespace Ozeki.Camera
             }
 
             // When no camera is active yet, the camera stays uninitialised and the concat is not
-            // started.
+            // started until a camera reaches LocalMedia.
             if (senders.Count == 0)
             {
                 return;
@@ -404,6 +404,12 @@ namespace Ozeki.Camera
                         if (video != null)
                         {
                             AddSources(new List<IVideoSender> { video });
+                            if (!Initialized)
+                            {
+                                Initialized = true;
+                                Start();
+                                CallOnStateChanged(CameraState.LocalMedia);
+                            }
                         }
 
                         break;
