@@ -82,7 +82,7 @@ namespace Ozeki.Media
                 length = length - (length % blockAlign);
             }
 
-            while (writed < length)
+            while (writed < destination.Length)
             {
                 // Each pass loads at most one ACM source buffer's worth of data.
                 int toLoad = Math.Min(converter.SourceBuffer.Length, destination.Length);
