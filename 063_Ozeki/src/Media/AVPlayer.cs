@@ -49,8 +49,8 @@ public class AVPlayer : IMedia, IDisposable {
     #region Private functions
 
     /// <summary>
-    /// AudioStopped is always raised. The overall Stopped comes only when video is initialized and
-    /// has ended too.
+    /// AudioStopped is always raised. The overall Stopped comes as well when video is not initialized
+    /// or has ended.
     /// </summary>
     private void audioPlayerWrapper_Stopped(object? sender, EventArgs e) {
         bool wasStopped = false;
@@ -58,7 +58,7 @@ public class AVPlayer : IMedia, IDisposable {
         lock (sync) {
             _audioStopped = true;
 
-            if (videoPlayerWrapper.IsInitialized && _videoStopped) {
+            if (!videoPlayerWrapper.IsInitialized || _videoStopped) {
                 InternalStop();
                 wasStopped = true;
             }
@@ -73,7 +73,7 @@ public class AVPlayer : IMedia, IDisposable {
     }
 
     /// <summary>
-    /// Mirror of the audio handler: the overall stop needs audio initialized and ended.
+    /// Mirror of the audio handler: the overall stop needs audio not initialized or ended.
     /// </summary>
     private void videoPlayerWrapper_Stopped(object? sender, EventArgs e) {
         bool wasStopped = false;
@@ -81,7 +81,7 @@ public class AVPlayer : IMedia, IDisposable {
         lock (sync) {
             _videoStopped = true;
 
-            if (audioPlayerWrapper.IsInitialized && _audioStopped) {
+            if (!audioPlayerWrapper.IsInitialized || _audioStopped) {
                 InternalStop();
                 wasStopped = true;
             }
@@ -155,6 +155,10 @@ public class AVPlayer : IMedia, IDisposable {
         if (Interlocked.Exchange(ref _isStarted, 1) != 0 &&
             !videoPlayerWrapper.IsPaused && !audioPlayerWrapper.IsPaused) {
             return;
+        }
+
+        if (_avReader == null) {
+            Initialization();
         }
 
         if (audioPlayerWrapper.IsInitialized) {
@@ -248,10 +252,11 @@ public class AVPlayer : IMedia, IDisposable {
     }
 
     private void OnStopped() {
-        // The reader is released before Stopped handlers run. _avReader stays set, so Dispose
-        // reaches it too.
+        // The reader is released before Stopped handlers run. _avReader is cleared, so a later
+        // Start opens the file again.
         if (_avReader != null) {
             _avReader.Dispose();
+            _avReader = null!;
         }
 
         EventHandler<EventArgs>? handler = Stopped;
