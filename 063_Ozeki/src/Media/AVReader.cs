@@ -86,6 +86,10 @@ public class AVReader : IDisposable
             // threads at once.
             lock (sync)
             {
+                if (_disposed == 1)
+                {
+                    return null;
+                }
                 var status = NativeAPI.GetNextVideoData(instance, out VideoPacket pkt);
                 if (status != StatusCode.OK)
                 {
@@ -122,6 +126,10 @@ public class AVReader : IDisposable
 
             lock (sync)
             {
+                if (_disposed == 1)
+                {
+                    return null;
+                }
                 var status = NativeAPI.GetNextAudioData(instance, out AudioPacket pkt);
                 if (status != StatusCode.OK)
                 {
@@ -155,6 +163,9 @@ public class AVReader : IDisposable
             return;
         }
 
-        NativeAPI.ReleaseReader(instance);
+        lock (sync)
+        {
+            NativeAPI.ReleaseReader(instance);
+        }
     }
 }
