@@ -134,6 +134,9 @@ namespace Ozeki.Media
 
             // Uses the left frame's format and timestamp for the blended output.
             SendMediaData(new VideoData(videoData1.Format, ConvertToByteArray(newImage), videoData1.Timestamp));
+            newImage.Dispose();
+            image1.Dispose();
+            image2.Dispose();
             // Cleared outside the lock; a frame that arrived during blending is lost as well.
             videoData1 = null;
             videoData2 = null;
