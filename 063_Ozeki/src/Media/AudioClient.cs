@@ -164,10 +164,9 @@ namespace Ozeki.Media
         {
             get
             {
-                if (!Initialized)
+                if (_audioClientInterface == null)
                 {
-                    // This returns null before Initialize, even though the underlying call would
-                    // succeed earlier.
+                    // This returns null once the instance has been disposed.
                     return null;
                 }
 
