@@ -85,6 +85,11 @@ internal class AudioPlayer : TimerBasedMediaHandler, IMedia {
             return;
         }
 
+        if (pcmData == null)
+        {
+            return;
+        }
+
         AudioData data = new AudioData(avReader.AudioFormat, pcmData, systemTime);
 
         SendMediaData(data);
@@ -99,6 +104,7 @@ internal class AudioPlayer : TimerBasedMediaHandler, IMedia {
             return;
         }
 
+        IsPaused = false;
         startTimer();
     }
 

@@ -54,12 +54,13 @@ namespace Ozeki.Media
         public void Start()
         {
             // A second Start is ignored unless the player is paused, in which case it resumes the
-            // timer. IsPaused is not cleared here.
+            // timer.
             if (Interlocked.Exchange(ref _isStarted, 1) != 0 && !IsPaused)
             {
                 return;
             }
 
+            IsPaused = false;
             _fpsTimer.Start();
         }
 
@@ -144,6 +145,11 @@ namespace Ozeki.Media
             if (stopped)
             {
                 OnStopped();
+                return;
+            }
+
+            if (rawData == null)
+            {
                 return;
             }
 
