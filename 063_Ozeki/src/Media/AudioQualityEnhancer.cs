@@ -30,7 +30,7 @@ namespace Ozeki.Media
         private bool _aGC;
         private int _aGCMaxgain;
         private int _aGCSpeed;
-        private object _sync;
+        private object _sync = new object();
         private bool _disposing;
         private bool _refreshing;
         private NoiseReductionLevel _noiseReductionLevel;
@@ -167,7 +167,7 @@ namespace Ozeki.Media
                 {
                     return;
                 }
-                if (!_started)
+                if (!_started || _disposing)
                 {
                     return;
                 }
@@ -288,6 +288,8 @@ namespace Ozeki.Media
             // cached settings; the unit stays stopped until Start is called again.
             NativeExceptions.Try(() =>
             {
+              lock (_sync)
+              {
                 _refreshing = true;
                 _started = false;
 
@@ -308,6 +310,7 @@ namespace Ozeki.Media
                 _echoFilter.EchoDelay = _echoDelay;
 
                 _refreshing = false;
+              }
             });
         }
 
@@ -368,11 +371,14 @@ namespace Ozeki.Media
 
             // Set before the native objects are freed so a concurrent OnDataReceived skips
             // processing.
+            lock (_sync)
+            {
             _disposing = true;
 
             if (_echoFilter != null)
             {
                 _echoFilter.Dispose();
+            }
             }
 
             if( _speakerSender != null)
@@ -385,6 +391,8 @@ namespace Ozeki.Media
                 _remoteEcho.Dispose();
             }
 
+            lock (_sync)
+            {
             try
             {
                 if (_processor != null)
@@ -394,6 +402,7 @@ namespace Ozeki.Media
             }
             catch
             {
+            }
             }
             base.Dispose(disposing);
             if (_logger != null)
