@@ -130,10 +130,10 @@ namespace Ozeki.Media
                     case AudioType.PREF_99: sampleRate = 16000; break;
                     case AudioType.NELLY_8: sampleRate = 8000; break;
                     case AudioType.L16: sampleRate = format.SampleRate; break;
-                    case AudioType.G726_16: sampleRate = 16000; break;
-                    case AudioType.G726_24: sampleRate = 24000; break;
-                    case AudioType.G726_32: sampleRate = 32000; break;
-                    case AudioType.G726_40: sampleRate = 40000; break;
+                    case AudioType.G726_16: sampleRate = 8000; break;
+                    case AudioType.G726_24: sampleRate = 8000; break;
+                    case AudioType.G726_32: sampleRate = 8000; break;
+                    case AudioType.G726_40: sampleRate = 8000; break;
                     case AudioType.SPEEX_32K: sampleRate = 32000; break;
                     // Opus is the only case whose output channel count follows the format. Every
                     // other decoder output is mono.
