@@ -92,11 +92,17 @@ public class CodeciLBC : ICodec
 			// ms. The decoder is recreated to match before decoding.
 			if (_mode == 20 && data.Length == 50)
 			{
-				ReInit(30);
+				lock (_encSync)
+				{
+					ReInit(30);
+				}
 			}
 			else if (_mode == 30 && data.Length == 38)
 			{
-				ReInit(20);
+				lock (_encSync)
+				{
+					ReInit(20);
+				}
 			}
 			IntPtr iLBCData;
 			int pcmDataLength = NativeAPI.ILBCDecode(instance, data, data.Length, out iLBCData);
