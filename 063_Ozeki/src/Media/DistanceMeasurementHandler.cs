@@ -54,7 +54,12 @@ namespace Ozeki.Media
             snapshot = new Snapshot(data);
             using (var image = (Image)snapshot.ToImage())
             {
+                var previousBitmap = bitmap;
                 bitmap = new Bitmap(image);
+                if (previousBitmap != null)
+                {
+                    previousBitmap.Dispose();
+                }
                 // The forwarded bytes are taken before the blob rectangle is drawn, so the sent
                 // frame never shows the rectangle.
                 byte[] bbb = ImageToByteArray.Convert24(image);
@@ -97,16 +102,20 @@ namespace Ozeki.Media
         /// </summary>
         public void MeasureDistance()
         {
+            Bitmap tmp = null;
             try
             {
-                Bitmap tmp = new ColorFiltering()
+                tmp = new ColorFiltering()
                 {
                     Red = new IntRange(_colorData.RedMin, _colorData.RedMax),
                     Green = new IntRange(_colorData.GreenMin, _colorData.GreenMax),
                     Blue = new IntRange(_colorData.BlueMin, _colorData.BlueMax),
                 }.Apply(bitmap);
 
-                tmp = new GrayscaleBT709().Apply(tmp);
+                using (Bitmap colorFiltered = tmp)
+                {
+                    tmp = new GrayscaleBT709().Apply(colorFiltered);
+                }
                 new Threshold(_colorData.Threshold).ApplyInPlace(tmp);
 
                 if (_colorData.Erosion)
@@ -148,6 +157,13 @@ namespace Ozeki.Media
             {
 
             }
+            finally
+            {
+                if (tmp != null)
+                {
+                    tmp.Dispose();
+                }
+            }
 
         }
         private void RangeChanged()
@@ -162,7 +178,6 @@ namespace Ozeki.Media
 
         private void DrawRectangleOnBlob(Image image)
         {
-            var gg = Graphics.FromImage(image);
             // Draws around the largest blob even when several were found.
             if (blobInfo == null || blobInfo.Length == 0)
             {
@@ -173,8 +188,11 @@ namespace Ozeki.Media
             rect.X -= 10;
             rect.Width += 20;
             rect.Height += 20;
-            gg.DrawRectangle(new Pen(Color.Green), rect);
-            gg.Dispose();
+            using (var gg = Graphics.FromImage(image))
+            using (var pen = new Pen(Color.Green))
+            {
+                gg.DrawRectangle(pen, rect);
+            }
         }
     }
 }
