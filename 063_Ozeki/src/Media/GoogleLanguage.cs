@@ -77,6 +77,7 @@ namespace Ozeki.Media
         /// <summary>
         /// Denotes the English-US language.
         /// </summary>
+        [OzAttribute(Name = "en-US")]
         ENGLISH_US,
         /// <summary>
         /// Denotes the Estonian language.
@@ -281,8 +282,7 @@ namespace Ozeki.Media
         /// <returns> The language code of the given google language.</returns>
         public static string GetCode(this GoogleLanguage language)
         {
-            // The code comes from each member's OzAttribute Name; ENGLISH_US has no such
-            // attribute, so its result comes from whatever fallback Get uses.
+            // The code comes from each member's OzAttribute Name.
             return OzA_NiceTypeName.Get(language);
         }
 
