@@ -174,8 +174,9 @@ namespace Ozeki.Media
             {
                 int imgOptimal = _watermarkWidth * 3;
 
-                // The column comes from the shared cursor, not from the column argument, so it
-                // only matches while pixels arrive strictly left to right.
+                // For TopLeft the cursor is set from the column argument; for TopRight it comes
+                // from the shared cursor, so it only matches while pixels arrive left to right.
+                if (Anchor == WatermarkAnchor.TopLeft) _wmWidthPos = column - _locationX;
                 int watermarkByteOffset = _wmWidthPos * 3 + (row - _locationY) * imgOptimal;
 
                 int webo = watermarkByteOffset + 2;
@@ -337,9 +338,9 @@ namespace Ozeki.Media
                 // an out-of-range watermark index ends up in the catch.
                 if (IsWhiteTransparencyEnabled && WatermarkBytes[offsetWebo2] >= WhiteTransparencyValue && WatermarkBytes[offsetWebo1] >= WhiteTransparencyValue && WatermarkBytes[offsetWebo0] >= WhiteTransparencyValue) return;
 
-                // Only the overflow past the end of the frame is blocked; rows past the right edge
-                // wrap onto the next row.
-                if (data.Length <= videoLineTop) return;
+                // The overflow past the end of the frame and pixels past the right edge are
+                // blocked.
+                if (data.Length <= videoLineTop || x >= _videoWidth) return;
 
                 // The blend cannot exceed 255 as long as AlphaValue + RemainedValue is 255.
                 byte b0 = (byte)((data[videoLineTop] * RemainedValue + (WatermarkBytes[offsetWebo0] * AlphaValue)) / 0xff);
