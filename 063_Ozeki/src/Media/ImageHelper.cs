@@ -6,9 +6,9 @@ namespace Ozeki.Media
     public class ImageHelper
     {
         /// <summary>
-        /// BMP stores pixel rows bottom-up, so the last width*height*3 bytes are taken as 24-bit
-        /// pixel data and flipped to top-down order. Any exception yields an empty string rather
-        /// than throwing.
+        /// BMP stores pixel rows bottom-up, each padded to four bytes, so the last height rows are
+        /// taken as 24-bit pixel data without the padding and flipped to top-down order. Any
+        /// exception yields an empty string rather than throwing.
         /// </summary>
         public string GetBytes(System.Drawing.Image image)
         {
@@ -22,8 +22,12 @@ namespace Ozeki.Media
                     // Three bytes per pixel. For example, 640x480 gives 921600 bytes.
                     int lenghtPayload = (image.Width * image.Height) * 3;
                     byte[] payload = new byte[lenghtPayload];
-                    int startIdx = imageBytes.Length - lenghtPayload;
-                    Array.Copy(imageBytes, startIdx, payload, 0, payload.Length);
+                    int rowStride = (image.Width * 3 + 3) & ~3;
+                    int startIdx = imageBytes.Length - rowStride * image.Height;
+                    for (int r = 0; r < image.Height; ++r)
+                    {
+                        Array.Copy(imageBytes, startIdx + r * rowStride, payload, r * image.Width * 3, image.Width * 3);
+                    }
                     data = FlipData(payload, image.Width, image.Height);
                 }
                 return Convert.ToBase64String(data);
