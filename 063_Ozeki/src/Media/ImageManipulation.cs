@@ -68,6 +68,7 @@ namespace Ozeki.Media
                     {
                         Bitmap frame = (Bitmap)ToImage(data);
                         Bitmap processed = (Bitmap)Process(frame);
+                        frame.Dispose();
                         byte[] byteData = ImageToByteArray.Convert24(processed);
 
                         VideoFormat format = data.Format;
@@ -78,6 +79,8 @@ namespace Ozeki.Media
                         {
                             format = format.Modify(new OzResolution(processed.Width, processed.Height), format.MaxFramerate, format.MaxBitrate);
                         }
+
+                        processed.Dispose();
 
                         VideoData newData = new VideoData(format, byteData, data.Timestamp);
                         SendData(newData);
@@ -176,7 +179,10 @@ namespace Ozeki.Media
             {
                 // Each filter receives the previous filter's output, so the order of Add calls
                 // decides the order of application.
+                Bitmap previous = result;
                 result = item.Apply(result);
+                if (!ReferenceEquals(previous, result))
+                    previous.Dispose();
             }
 
             return result;
