@@ -27,6 +27,7 @@ namespace Ozeki.Media
         private string _password;
         private MJPEGReceiver _jpegReceiver;
         private Image _previous;
+        private static readonly Encoding _binaryEncoding = Encoding.GetEncoding("iso-8859-1");
 
 
         public bool ReceivingVideo { get; private set; }
@@ -143,8 +144,8 @@ namespace Ozeki.Media
         private List<string> GetJpegTokens(byte[] data)
         {
 
-            string[] tokens = Encoding.Default.GetString(data).Split(new string[] { _boundary }, StringSplitOptions.None);
-            _remaining = Encoding.Default.GetBytes(tokens[tokens.Length - 1]);
+            string[] tokens = _binaryEncoding.GetString(data).Split(new string[] { _boundary }, StringSplitOptions.None);
+            _remaining = _binaryEncoding.GetBytes(tokens[tokens.Length - 1]);
 
             string[] jpegImage = new string[tokens.Length - 1];
             if (jpegImage.Length == 0 && jpegImage.Length == 1)
@@ -246,8 +247,12 @@ namespace Ozeki.Media
 
         private void Disconnect(bool throwEvent=true)
         {
-            TCPClient.OnConnected -= TCPClient_OnConnected;
-            TCPClient.OnDataReceived -= TCPClient_InitialResponseReceived;
+            if (TCPClient != null)
+            {
+                TCPClient.OnConnected -= TCPClient_OnConnected;
+                TCPClient.OnDataReceived -= TCPClient_InitialResponseReceived;
+                TCPClient.OnDataReceived -= TCPClient_OnJPEGData;
+            }
             
             Stop();
             PerformDisconnect();
@@ -356,10 +361,10 @@ namespace Ozeki.Media
             {
                 byte[] imageBytes;
 
-                if ((length <= Encoding.Default.GetByteCount(data) && length > 0))
+                if ((length <= _binaryEncoding.GetByteCount(data) && length > 0))
                 {
                     imageBytes = new byte[length];
-                    byte[] tempbytes = Encoding.Default.GetBytes(data);
+                    byte[] tempbytes = _binaryEncoding.GetBytes(data);
                     int start = 0;
 
                     //Check for image start
@@ -375,8 +380,8 @@ namespace Ozeki.Media
                 }
                 else
                 {
-                    imageBytes = new byte[Encoding.Default.GetByteCount(data)];
-                    byte[] tempbytes = Encoding.Default.GetBytes(data);
+                    imageBytes = new byte[_binaryEncoding.GetByteCount(data)];
+                    byte[] tempbytes = _binaryEncoding.GetBytes(data);
                     Array.Copy(tempbytes, 0, imageBytes, 0, tempbytes.Length);
 
                 }
@@ -426,6 +431,10 @@ namespace Ozeki.Media
             try
             {
                 var convertedImage = (Image)imageConverter.ConvertFrom(byteArrayIn);
+                if (_previous != null && _previous != convertedImage)
+                {
+                    _previous.Dispose();
+                }
                 _previous = convertedImage;
                 return convertedImage;
             }
@@ -502,7 +511,7 @@ namespace Ozeki.Media
             try
             {
 
-                string ascii = Encoding.Default.GetString(data);
+                string ascii = _binaryEncoding.GetString(data);
                 _headerBuffer.Append(ascii);
 
                 if (!_headerBuffer.ToString().Contains (HEADER_END))
@@ -524,7 +533,7 @@ namespace Ozeki.Media
 
                 foreach (string[] key in globalHeaders)
                 {
-                    HTTPHeaders.Add(key[0], key.Length>1 ? key[1].Trim() : string.Empty);
+                    HTTPHeaders[key[0]] = key.Length>1 ? key[1].Trim() : string.Empty;
                 }
 
                 if (_boundary == string.Empty)
@@ -560,10 +569,10 @@ namespace Ozeki.Media
                         }
                     }
 
-                    _remaining = Encoding.Default.GetBytes(sb.ToString());
+                    _remaining = _binaryEncoding.GetBytes(sb.ToString());
                 }
                 else
-                    _remaining = Encoding.Default.GetBytes(split.Length < 2 ? string.Empty : split[1] ?? "");              
+                    _remaining = _binaryEncoding.GetBytes(split.Length < 2 ? string.Empty : split[1] ?? "");              
             }
             catch (Exception)
             {
