@@ -65,6 +65,7 @@ namespace Ozeki.Media
                     {
                     }
                     _stream.Seek(0, SeekOrigin.Begin);
+                    _stream.SetLength(0);
                 }
                 // The LAME preset sets quality; the requested mpegBitRate is not used here.
                 _mp3Writer = new LameMP3FileWriter(_stream, this.AudioWaveFormat, LAMEPreset.V1);
@@ -86,6 +87,7 @@ namespace Ozeki.Media
                     {
                     }
                     _stream.Seek(0, SeekOrigin.Begin);
+                    _stream.SetLength(0);
                 }
 
                 _mp3Writer_linux = new NativeMP3Writer(_stream);

@@ -122,6 +122,7 @@ namespace Ozeki.Media
                     // Rewinding needs a seekable stream; a new writer then overwrites the earlier
                     // output from byte 0.
                     stream.Seek(0, SeekOrigin.Begin);
+                    stream.SetLength(0);
                 }
                 var wf = WaveFormatEx.AsWaveFormat(audioFormat);
                 // The encoder config takes its sample layout from the same wave format given to
