@@ -17,6 +17,7 @@ namespace Ozeki.Media
 
         private Stream _stream;
         private uint _mpegBitRate;
+        private bool _paused;
 
         /// <summary>
         /// Bound once in the constructor to the Windows or Linux writer; on any other platform they
@@ -262,8 +263,8 @@ namespace Ozeki.Media
         {
             lock (_sync)
             {
-                // A repeated Start is ignored; after Pause, Start reinitialises the writer and
-                // rewinds the stream.
+                // A repeated Start is ignored; after Stop, Start reinitialises the writer and
+                // rewinds the stream, after Pause it resumes with the open writer.
                 if (IsStreaming)
                 {
                     return;
@@ -271,7 +272,11 @@ namespace Ozeki.Media
 
                 IsStreaming = true;
 
-                InitWaveRecorder();
+                if (!_paused)
+                {
+                    InitWaveRecorder();
+                }
+                _paused = false;
             }
         }
 
@@ -280,10 +285,10 @@ namespace Ozeki.Media
         /// </summary>
         public void Pause()
         {
-            // Pause does not raise Stopped, and the next Start restarts the file from the
-            // beginning.
+            // Pause does not raise Stopped, and the next Start resumes the recording.
             lock (_sync)
             {
+                _paused |= IsStreaming;
                 IsStreaming = false;
             }
         }
@@ -295,6 +300,7 @@ namespace Ozeki.Media
         {
             lock (_sync)
             {
+                _paused = false;
                 if (!IsStreaming)
                 {
                     return;

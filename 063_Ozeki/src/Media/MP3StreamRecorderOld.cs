@@ -15,6 +15,7 @@ namespace Ozeki.Media
 
         private readonly object sync;
         private Mp3Writer mp3Writer;
+        private bool paused;
         private readonly Stream stream;
         private readonly uint mpegBitRate;
         private readonly AudioFormat audioFormat;
@@ -75,18 +76,23 @@ namespace Ozeki.Media
                     return;
                 }
                 IsStreaming = true;
-                InitWaveRecorder();
+                if (!paused)
+                {
+                    InitWaveRecorder();
+                }
+                paused = false;
             }
         }
 
         /// <summary>
-        /// Pause keeps the writer open, so the next Start rebuilds the writer and overwrites from
-        /// the beginning of the stream.
+        /// Pause keeps the writer open, so the next Start resumes writing after the data already
+        /// recorded.
         /// </summary>
         public void Pause()
         {
             lock (sync)
             {
+                paused |= IsStreaming;
                 IsStreaming = false;
             }
         }
@@ -95,6 +101,7 @@ namespace Ozeki.Media
         {
             lock (sync)
             {
+                paused = false;
                 // Stopped fires only on a change from streaming to stopped, never twice in a row.
                 if (!IsStreaming)
                 {
