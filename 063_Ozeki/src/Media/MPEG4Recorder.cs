@@ -92,6 +92,7 @@ namespace Ozeki.Media
             AudioMdatFile audioMdat = null;
             VideoMdatFile videoMdat = null;
             MPEG4Writer mpeg4Writer = null;
+            bool failed = false;
 
             try
             {
@@ -282,9 +283,9 @@ namespace Ozeki.Media
             }
             catch (Exception ex)
             {
-                // Exceptions are logged and not rethrown. Control still reaches the success event
-                // below.
+                // Exceptions are logged and not rethrown. The event below then reports false.
                 _log.Log(LogLevel.Error, 56033, ex.Message);
+                failed = true;
             }
             finally
             {
@@ -302,9 +303,9 @@ namespace Ozeki.Media
                 }
             }
 
-            // Early returns inside the try raise false and skip this line. A normal finish and a
-            // caught exception both end here with true.
-            OnMultiplexFinished(true);
+            // Early returns inside the try raise false and skip this line. A normal finish ends
+            // here with true, a caught exception with false.
+            OnMultiplexFinished(!failed);
         }
 
         private void OnMultiplexFinished(bool success)
