@@ -29,6 +29,7 @@ namespace Ozeki.Media
             // only if the directory has at least one file.
             List<string> files = Directory.EnumerateFiles(path).ToList();
             this._files = new List<Stream>();
+            this._path = path;
 
             if (files.Count > 0)
             {
@@ -135,7 +136,13 @@ namespace Ozeki.Media
             }
             catch (Exception)
             {
-
+                try
+                {
+                    context.Response.Close();
+                }
+                catch
+                {
+                }
             }
         }
 
