@@ -166,6 +166,8 @@ namespace Ozeki.Media
                 // Built once, from the format known at the first frame; later format changes do
                 // not rebuild it.
                 if (_transcoder == null) {
+                        if (this.Format == null)
+                            return;
                         _transcoder = new H264Transcoder(this.Format.Width, this.Format.Height, this.Format.MaxFramerate, true);
 
                 }
