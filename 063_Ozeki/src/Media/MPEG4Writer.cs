@@ -280,10 +280,13 @@ namespace Ozeki.Media
             }
             catch { }
 
-            if (_instance != IntPtr.Zero)
+            lock (_sync)
             {
-                NativeExceptions.Try(()=> releaseMPEGWriter(_instance));
-                _instance = IntPtr.Zero;
+                if (_instance != IntPtr.Zero)
+                {
+                    NativeExceptions.Try(()=> releaseMPEGWriter(_instance));
+                    _instance = IntPtr.Zero;
+                }
             }
 
             // Suppressed only after release, so an early return above never suppresses the
