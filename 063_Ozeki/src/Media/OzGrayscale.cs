@@ -53,7 +53,10 @@ namespace Ozeki.Media
 
         public Bitmap Apply(Bitmap bitmap)
         {
-            return otherfilter.Apply(filter.Apply(bitmap));
+            using (Bitmap gray = filter.Apply(bitmap))
+            {
+                return otherfilter.Apply(gray);
+            }
         }
 
         /// <summary>
