@@ -201,13 +201,14 @@ public class OzNativeMediaWriter : IDisposable
 
     public bool WriteEncodedVideoData(byte[] data, int length, long timestamp)
     {
+        _canDispose_video.Reset();
+        
         // Writes after disposal or during setup return false rather than throw.
         if (Interlocked.Read(ref _disposed) == 1 || Interlocked.Read(ref _initInProgress) == 1)
         {
+            _canDispose_video.Set();
             return false;
         }
-        
-        _canDispose_video.Reset();
         
         StatusCode status = StatusCode.FAILED;
         NativeExceptions.Try(()=> status = OzNativeCodecApi.Instance.MMWriteEncodedVideo(_instance, data, length, timestamp));
@@ -219,12 +220,13 @@ public class OzNativeMediaWriter : IDisposable
 
     public bool WriteEncodedAudioData(byte[] data, int length, long timestamp)
     {
+        _canDispose_audio.Reset();
+
         if (Interlocked.Read(ref _disposed) == 1  || Interlocked.Read(ref _initInProgress) == 1)
         {
+            _canDispose_audio.Set();
             return false;
         }
-
-        _canDispose_audio.Reset();
         
         StatusCode status = StatusCode.FAILED;
         NativeExceptions.Try(()=> status = OzNativeCodecApi.Instance.MMWriteEncodedAudio(_instance, data, length, timestamp));

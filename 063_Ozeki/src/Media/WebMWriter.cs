@@ -230,6 +230,11 @@ namespace Ozeki.Media
                 // The event stays unset for the length of the native call, and Dispose waits on it
                 // before releasing the instance.
                 _canDispose_video.Reset();
+                if (Interlocked.Read(ref _disposed) == 1)
+                {
+                    _canDispose_video.Set();
+                    return;
+                }
                 Try(() =>
                 {
                     OzNativeCodecApi.Instance.MMWriteEncodedVideo(_instance, data, data.Length, pts);
@@ -250,6 +255,11 @@ namespace Ozeki.Media
             {
                 _prevAudioPts = timestamp;
                 _canDispose_audio.Reset();
+                if (Interlocked.Read(ref _disposed) == 1)
+                {
+                    _canDispose_audio.Set();
+                    return;
+                }
                 Try(() =>
                 {
                     OzNativeCodecApi.Instance.MMWriteEncodedAudio(_instance, data, data.Length, timestamp);
