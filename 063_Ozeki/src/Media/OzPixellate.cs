@@ -58,7 +58,7 @@ namespace Ozeki.Media
 
         public OzPixellate(int PixelHeight, int PixelWidth)
         {
-            filter = new Pixellate(PixelHeight, PixelWidth);
+            filter = new Pixellate(PixelWidth, PixelHeight);
         }
 
         public OzPixellate(int PixelSize)
