@@ -31,7 +31,10 @@ namespace Ozeki.Media
             // original frame size. This lets the output keep data.Format.
             var bitmapCropper = new BitmapCropper(data.Format.Width, data.Format.Height);
 
-            byte[] bytes = ImageToByteArray.Convert24(bitmapCropper.FitImage(new System.Drawing.Bitmap(image), data.Format.PixelFormat.AsDrawingPixelFormat()));
+            var copy = new System.Drawing.Bitmap(image);
+            byte[] bytes = ImageToByteArray.Convert24(bitmapCropper.FitImage(copy, data.Format.PixelFormat.AsDrawingPixelFormat()));
+            copy.Dispose();
+            image.Dispose();
 
             return new VideoData(data.Format, bytes, data.Timestamp);
         }
