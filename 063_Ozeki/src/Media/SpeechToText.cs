@@ -253,8 +253,8 @@ namespace Ozeki.Media{
                     SpeechEngine.SpeechDetected += SpeechEngine_SpeechDetected;
                     SpeechEngine.RecognitionCompleted += SpeechEngine_RecognitionCompleted;
                     // Init runs after the handlers are attached, so events raised during Init are
-                    // still forwarded. If Init throws, the engine stays assigned and hooked but
-                    // RecognitionStream is not recreated.
+                    // still forwarded. If Init throws, the engine stays assigned and hooked, and
+                    // an empty RecognitionStream is created only when none exists.
                     SpeechEngine.Init(format, Choices);
 
                     RecognitionStream = new MemoryStream();
@@ -271,6 +271,10 @@ namespace Ozeki.Media{
                 catch (Exception e)
                 {
                     LogManager.LogWithCode(Logger, 56028, engine.Name, e.Message);
+                    if (RecognitionStream == null)
+                    {
+                        RecognitionStream = new MemoryStream();
+                    }
                 }
                 return false;
             }
