@@ -124,10 +124,16 @@ namespace Ozeki.Media
                 while (!streamsConverted)
                 {
                     byte[] newSource = new byte[bufferSize];
-                    if (sourceStream.Read(newSource, 0, bufferSize) == 0)
+                    int bytesRead = sourceStream.Read(newSource, 0, bufferSize);
+                    if (bytesRead == 0)
                     {
                         IsBusy = false;
                         streamsConverted = true;
+                        continue;
+                    }
+                    if (bytesRead < bufferSize)
+                    {
+                        Array.Resize(ref newSource, bytesRead);
                     }
                     byte[] destinationBuffer = newConv.Convert(newSource);
                     destinationStream.Write(destinationBuffer, 0, destinationBuffer.Length);
