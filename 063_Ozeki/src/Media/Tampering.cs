@@ -158,9 +158,9 @@ namespace Ozeki.Media
             {
                 // tamper detection
                 double percent = 0;
-                // Byte-by-byte comparison, so each frame must be at least as long as the reference
-                // frame.
-                for (int i = 0; i < data.Data.Length; i++)
+                // Byte-by-byte comparison over the bytes present in both this frame and the
+                // reference frame.
+                for (int i = 0; i < data.Data.Length && i < _tempData.Data.Length; i++)
                 {
                     // A byte counts as changed only if it differs from the reference by more than
                     // 10.
