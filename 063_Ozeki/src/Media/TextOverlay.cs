@@ -52,7 +52,9 @@ namespace Ozeki.Media
         {
             // The frame is always read as 24bpp here, then redrawn onto a bitmap in the frame's
             // own pixel format.
-            var bitmap = new Bitmap(ToImage(data));
+            Bitmap bitmap;
+            using (var image = ToImage(data))
+                bitmap = new Bitmap(image);
         
 
             var newBitmap = new Bitmap(bitmap.Width, bitmap.Height, data.Format.PixelFormat.AsDrawingPixelFormat());
@@ -103,6 +105,7 @@ namespace Ozeki.Media
             }
 
             byte[] bytes = ImageToByteArray.Convert24(newBitmap);
+            newBitmap.Dispose();
 
 
             return new VideoData(data.Format, bytes, data.Timestamp);
