@@ -370,7 +370,7 @@ namespace Ozeki.Media
 
                 // PixelAmountSensitivy is a percentage of cells. At 0.3, 4800 cells give 14.4,
                 // which is truncated to 14.
-                _pixelAmount = (int)(_pixels * (PixelAmountSensitivy / 100));
+                _pixelAmount = Math.Max(1, (int)(_pixels * (PixelAmountSensitivy / 100)));
 
                 // The first frame after construction or Reset only becomes the background. It
                 // raises no event and is not compared.

@@ -115,7 +115,7 @@ namespace Ozeki.Media
 
                 // PixelAmountSensitivy is a percentage of the block count. 0.3 over 4800 blocks
                 // gives 14 blocks needed to count as motion.
-                _pixelAmount = (int)(area * (PixelAmountSensitivy / 100));
+                _pixelAmount = Math.Max(1, (int)(area * (PixelAmountSensitivy / 100)));
 
                 // The buffers are sized only on the first frame, so a later change in resolution
                 // keeps the old size until Reset.
