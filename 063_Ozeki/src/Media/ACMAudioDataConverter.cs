@@ -25,7 +25,6 @@ namespace Ozeki.Media
         private readonly ACMStream converter;
         private readonly WaveFormat sourceFormat;
         private readonly WaveFormat destinationFormat;
-        private readonly int blockAlign;
         private bool disposed;
 
         public AudioConverterType Type { get { return AudioConverterType.ACM; } }
@@ -46,9 +45,6 @@ namespace Ozeki.Media
             converter = new ACMStream(sourceFormat, destinationFormat);
             this.sourceFormat = sourceFormat;
             this.destinationFormat = destinationFormat;
-            // This holds the destination size of one source block, not the source BlockAlign.
-            // Convert trims the input length to a multiple of it.
-            blockAlign = converter.SourceToDest(sourceFormat.BlockAlign);
         }
 
         /// <summary>
@@ -73,14 +69,6 @@ namespace Ozeki.Media
             byte[] destination = new byte[converter.SourceToDest(source.Length)];
             MemoryStream packetsStream = new MemoryStream(source);
             int writed = 0;
-            int length = (int)packetsStream.Length;
-
-            // Trailing bytes past a whole multiple are not converted. For example, with a value of
-            // 4, 1030 input bytes are cut to 1028.
-            if (length % blockAlign != 0)
-            {
-                length = length - (length % blockAlign);
-            }
 
             while (writed < destination.Length)
             {
