@@ -107,12 +107,12 @@ namespace Ozeki.Media
             var result = string.Empty;
 
             if (!string.IsNullOrEmpty(username))
-                result = username;
+                result = System.Uri.EscapeDataString(username);
 
-            // The password appears only together with a username. Both are inserted as given,
-            // without URL escaping.
+            // The password appears only together with a username. Both are inserted
+            // URL-escaped.
             if ((!string.IsNullOrEmpty(username)) && (!string.IsNullOrEmpty(password)))
-                result += ":" + password;
+                result += ":" + System.Uri.EscapeDataString(password);
 
             return result;
         }
