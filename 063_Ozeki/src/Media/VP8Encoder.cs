@@ -45,7 +45,7 @@ public class VP8Encoder : IVideoEncoder, IDisposable
 		_params.slices = 8;
 		_params.thread_type = 2;
 		_params.qmin = 4;
-		_params.qmin = 56;
+		_params.qmax = 56;
 		_params.priv_data = "quality=realtime;cpu-used=0;deadline=30;preset=ultrafast;speed=4;passes=1;end-usage=cbr";
 		_params.thread_count = 4;
 	}
@@ -60,6 +60,11 @@ public class VP8Encoder : IVideoEncoder, IDisposable
 		// Cleared while native output is in use. Dispose waits until it is set again, so every
 		// return path after this must call Set.
 		_canDispose.Reset();
+		if (Interlocked.Read(ref _disposed) == 1)
+		{
+			_canDispose.Set();
+			return null;
+		}
 		StatusCode sts = StatusCode.FAILED;
 		IntPtr outdata = IntPtr.Zero;
 		int outlength = 0;
