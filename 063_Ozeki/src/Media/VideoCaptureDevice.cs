@@ -292,7 +292,10 @@ namespace Ozeki.Media
 
                 // release in case of newly created object
                 if (needToRelease)
+                {
                     Marshal.ReleaseComObject(_sourceObj);
+                    _sourceObj = null;
+                }
             }
         }
 
@@ -328,6 +331,7 @@ namespace Ozeki.Media
             {
                 try
                 {
+                    DisposeCOMObjects();
                     CreateCamera();
                     if (_control == null)
                         throw new MediaException((int)ErrorCodes.VideoCaptureControlIsNull, "Control is null.");
@@ -681,6 +685,7 @@ namespace Ozeki.Media
                     // The new info carries no capabilities, so CreateCamera queries them from the
                     // stream config.
                     DeviceInfo = dev.AsInternalVideoDeviceInfo();
+                    _needReinit = true;
                     devFound = true;
                     break;
                 }
@@ -765,6 +770,11 @@ namespace Ozeki.Media
             DisposeObject(_sampleObj);
             DisposeObject(_capGraphBuilderObj);
             DisposeObject(_videoStreamConfigObj);
+            _graphObj = null;
+            _sourceObj = null;
+            _sampleObj = null;
+            _capGraphBuilderObj = null;
+            _videoStreamConfigObj = null;
         }
 
         /// <summary>
