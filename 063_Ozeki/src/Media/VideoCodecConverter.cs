@@ -58,10 +58,9 @@ namespace Ozeki.Media
             {
                 case VideoType.H263:
                 case VideoType.H263_1998:
-                    // The old encoder is disposed before its replacement is created. This needs an
-                    // existing encoder from the constructor, which creates one only when the
-                    // destination was an H.263 type.
-                    _h263Encoder.Dispose();
+                    // The old encoder, if any, is disposed before its replacement is created. The
+                    // constructor creates one only when the destination was an H.263 type.
+                    if (_h263Encoder != null) _h263Encoder.Dispose();
                     // H263_1998 also builds an H263-type encoder.
                     _h263Encoder = new H263Encoder(VideoType.H263);
                     double pixel = VideoQualityConverter.ConvertToBitsPerPixel(new_quality);
@@ -70,7 +69,7 @@ namespace Ozeki.Media
                     break;
 
                 case VideoType.H264:
-                    _h264Transcoder.Dispose();
+                    if (_h264Transcoder != null) _h264Transcoder.Dispose();
                     _h264Transcoder = new H264Transcoder(new_format.Width, new_format.Height,
                         new_format.MaxFramerate, ForceTranscode, new_quality);
                     break;
@@ -218,9 +217,9 @@ namespace Ozeki.Media
 
             VideoData processed_data;
 
-            // H.264 output always goes through the transcoder, even when the source already
-            // matches.
-            if (DestinationFormat.CodecType == VideoType.H264)
+            // H.264 output goes through the transcoder whenever one exists, even when the source
+            // already matches.
+            if (DestinationFormat.CodecType == VideoType.H264 && _h264Transcoder != null)
             {
                 processed_data = _h264Transcoder.Transcode(data);
                 SendData(processed_data);
