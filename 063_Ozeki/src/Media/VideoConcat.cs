@@ -357,8 +357,8 @@ namespace Ozeki.Media
             {
                 return false;
             }
-            // The index is converted to 1-based because the overload below subtracts one.
-            return SwapSources(from + 1, to);
+            // The indices are converted to 1-based because the overload below subtracts one.
+            return SwapSources(from + 1, to + 1);
         }
 
         /// <summary>
@@ -389,18 +389,21 @@ namespace Ozeki.Media
 
         public void ClearSources()
         {
-            for (int i = 0; i < Senders.Count; i++)
+            lock (_sync)
             {
-                _connector.Disconnect(Senders[i], _formatHandlers[i]);
+                for (int i = 0; i < Senders.Count; i++)
+                {
+                    _connector.Disconnect(Senders[i], _formatHandlers[i]);
+                }
+                foreach (var handler in _formatHandlers)
+                {
+                    handler.MediaDataSent -= Sender_MediaDataSent;
+                }
+                Senders.Clear();
+                _formatHandlers.Clear();
+                _lastImages = null;
+                _allFrameRates = null;
             }
-            foreach (var handler in _formatHandlers)
-            {
-                handler.MediaDataSent -= Sender_MediaDataSent;
-            }
-            Senders.Clear();
-            _formatHandlers.Clear();
-            _lastImages = null;
-            _allFrameRates = null;
         }
 
         /// <summary>
@@ -445,6 +448,7 @@ namespace Ozeki.Media
                     Resolution = new OzResolution(Width, Height);
                 }
                 byte[] returnByteArray = ImageToByteArray.Convert24(combinedImage);
+                combinedImage.Dispose();
                 VideoData returnVideoData = new VideoData(new VideoFormat(VideoType.RAW, FrameRate, Resolution, OzPixelFormat.Format24bppRgb), returnByteArray, e.Timestamp);
                 SendMediaData(returnVideoData);
             }
@@ -528,6 +532,13 @@ namespace Ozeki.Media
             {
                 returner?.Dispose();
                 throw e;
+            }
+            finally
+            {
+                foreach (Bitmap smallBitMap in smallBitMaps)
+                {
+                    smallBitMap.Dispose();
+                }
             }
         }
 
