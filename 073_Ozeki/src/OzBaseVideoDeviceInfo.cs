@@ -81,5 +81,11 @@ namespace Ozeki
             // this side throws.
             return this.MonikerString.Equals(o.MonikerString);
         }
+
+        public override int GetHashCode()
+        {
+            // Consistent with Equals: the moniker alone.
+            return MonikerString == null ? 0 : MonikerString.GetHashCode();
+        }
     }
 }

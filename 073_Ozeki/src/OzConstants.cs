@@ -100,5 +100,10 @@ namespace Ozeki
 			return string.Equals(MonikerString, _obj.MonikerString);
 		}
 
+		public override int GetHashCode()
+		{
+			return MonikerString == null ? 0 : MonikerString.GetHashCode();
+		}
+
 	}
 }

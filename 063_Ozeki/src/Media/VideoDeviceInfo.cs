@@ -101,6 +101,15 @@ namespace Ozeki.Media
 
             return MonikerString.Equals(a.MonikerString);
         }
+
+        /// <summary>
+        /// Returns a hash code based on the moniker string, consistent with Equals.
+        /// </summary>
+        /// <returns>Hash code of the moniker string</returns>
+        public override int GetHashCode()
+        {
+            return MonikerString == null ? 0 : MonikerString.GetHashCode();
+        }
         #endregion
 
     }
