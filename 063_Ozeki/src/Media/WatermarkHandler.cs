@@ -139,6 +139,8 @@ namespace Ozeki.Media
         public void SetWatermarkImage(string path)
         {
             _filePath = path;
+            _watermarkImage = null;
+            _shouldResize = true;
         }
 
         /// <summary>
