@@ -28,11 +28,11 @@ namespace Ozeki.Media
         private int _currentWidthOffsetInByte;
         private int _currentHeightOffset;
         /// <summary>
-        /// Changing the size after construction does not reallocate the buffers. That happens only
-        /// when Init sees a new source size.
+        /// Changing the size after construction does not reallocate the buffers at once. That happens
+        /// on the next Init.
         /// </summary>
-        public int Width { get { return _initialWidth; } set { _initialWidth = value; } }
-        public int Height { get { return _initialHeight; } set { _initialHeight = value; } }
+        public int Width { get { return _initialWidth; } set { _initialWidth = value; _initialStride = value * _bytesPerPixel; _resolution = new OzResolution(value, _initialHeight); _currentWidth = 0; } }
+        public int Height { get { return _initialHeight; } set { _initialHeight = value; _resolution = new OzResolution(_initialWidth, value); _currentWidth = 0; } }
 
         internal WatermarkResizer(int width, int height, byte bytesPerPixel = 3)
         {
