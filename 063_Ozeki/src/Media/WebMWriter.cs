@@ -13,8 +13,8 @@ namespace Ozeki.Media
     /// </summary>
     public class WebMWriter : IDisposable
     {
-        private ManualResetEventSlim _canDispose_audio = new ManualResetEventSlim();
-        private ManualResetEventSlim _canDispose_video = new ManualResetEventSlim();
+        private ManualResetEventSlim _canDispose_audio = new ManualResetEventSlim(true);
+        private ManualResetEventSlim _canDispose_video = new ManualResetEventSlim(true);
         private long _initInProgress = 0;
         protected CommonNativeDelegates.FFMPEGWriteDelegate _native_write = null;
         protected readonly String _path;
@@ -289,6 +289,7 @@ namespace Ozeki.Media
                 return;
             }
 
+            lock (_sync)
             if (_instance != IntPtr.Zero)
             {
                 // Both events must be set before the native instance is released.
