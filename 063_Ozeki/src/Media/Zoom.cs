@@ -166,9 +166,15 @@ namespace Ozeki.Media
             Rectangle source = (new Rectangle(x, y, w, h));
             Bitmap part = (new Bitmap(w, h, PixelFormat.Format24bppRgb));
 
-            Graphics.FromImage(part).DrawImage(image, 0, 0, source, GraphicsUnit.Pixel);
+            using (Graphics graphics = Graphics.FromImage(part))
+            {
+                graphics.DrawImage(image, 0, 0, source, GraphicsUnit.Pixel);
+            }
 
-            byte[] value = ImageToByteArray.ArgbToRbg(ImageToByteArray.Convert32(new Bitmap(part, new Size(image.Width, image.Height))));
+            Bitmap scaled = new Bitmap(part, new Size(image.Width, image.Height));
+            part.Dispose();
+            byte[] value = ImageToByteArray.ArgbToRbg(ImageToByteArray.Convert32(scaled));
+            scaled.Dispose();
             return new VideoData(data.Format, value, data.Timestamp);
         }
 
