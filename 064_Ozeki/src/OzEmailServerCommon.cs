@@ -110,8 +110,8 @@ namespace Ozeki
 
         private static string utf8Encode(string headerVal)
         {
-            string encoded = CyneTraStrings.ToQuotedPrintable(headerVal, Encoding.UTF8);
-            return "=?UTF-8?Q?" + encoded + "?=";
+            string encoded = Convert.ToBase64String(Encoding.UTF8.GetBytes(headerVal));
+            return "=?UTF-8?B?" + encoded + "?=";
         }
     }
 }
