@@ -68,6 +68,10 @@ namespace Ozeki
                 if (start < 1 || end < start)
                     return null;
 
+                // "*" as start means the last message.
+                if (start == int.MaxValue && 0 < tasksOrdered.Count)
+                    start = tasksOrdered.Count;
+
                 // Ignore non existing messages.
                 if (tasksOrdered.Count < start)
                     continue;
@@ -153,7 +157,16 @@ namespace Ozeki
                 // Only the first two parts are read, so "1:2:3" is treated as "1:2".
                 var startAndEnd = range.Split(':');
 
-                if (false == tryParseRangeVal(startAndEnd[0], out start))
+                // "*:n" covers the same messages as "n:*".
+                if (startAndEnd[0] == "*")
+                {
+                    startAndEnd[0] = startAndEnd[1];
+                    startAndEnd[1] = "*";
+                }
+
+                if (startAndEnd[0] == "*")
+                    start = int.MaxValue;
+                else if (false == tryParseRangeVal(startAndEnd[0], out start))
                     return false;
 
                 // "*" is mapped to int.MaxValue; the range is later capped to the real message
@@ -170,8 +183,10 @@ namespace Ozeki
             }
             else
             {
-                // A bare "*" outside a range fails to parse and invalidates the whole set.
-                if (!int.TryParse(range, out start))
+                // A bare "*" outside a range means the last message.
+                if (range == "*")
+                    start = int.MaxValue;
+                else if (!int.TryParse(range, out start))
                     return false;
                 end = start;
             }
