@@ -49,6 +49,7 @@ namespace Ozeki
             // read and the command completes at once.
             if(_messageLength < 0)
             {
+                _readyForLiteralData = false;
                 return;
             }
 
