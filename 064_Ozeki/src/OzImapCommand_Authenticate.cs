@@ -21,12 +21,18 @@ namespace Ozeki
 		/// </summary>
 		public override void AppendCommandParams(string commandParams)
 		{
-			if (commandParams.ToUpperInvariant() == "PLAIN")
+			string[] mechParts = commandParams.Split(new char[] { ' ' }, 2);
+			if (mechParts[0].ToUpperInvariant() == "PLAIN")
 			{
 				// A "+" body marks that a continuation is pending, and IsCompleted reports false
 				// until data arrives.
 				_responseBody = "+";
 				_authMethod = AuthMethodType.PLAIN;
+				// An initial response on the same line is handled as the continuation data.
+				if (mechParts.Length > 1)
+				{
+					AppendCommandData(mechParts[1]);
+				}
 			}
 		}
 		
