@@ -2,6 +2,8 @@ namespace Ozeki
 {
     class OzImapCommand_Create : OzImapCommand
     {
+        private bool createFailed;
+
         public override void AppendCommandParams(string commandParams)
         {
             // The whole parameter string is taken as the folder name, with surrounding quotes
@@ -15,7 +17,10 @@ namespace Ozeki
                 {
                     // Check if folder exists.
                     if (qm.ContainsKey(oldOosKey))
+                    {
+                        createFailed = true;
                         return;
+                    }
 
                     var newOozkey = OzImapFolderNameMatch.ConvertToSystemQName(oldImapName);
                     // The new queue key is derived from the IMAP name; the original IMAP name is
@@ -26,6 +31,7 @@ namespace Ozeki
                 }
                 catch
                 {
+                    createFailed = true;
                     return;
                 }
             }
@@ -33,6 +39,8 @@ namespace Ozeki
 
         public override string GetResponseSingleLine()
         {
+            if (createFailed)
+                return "NO Create failed.";
             return "OK Create completed.";
         }
     }
