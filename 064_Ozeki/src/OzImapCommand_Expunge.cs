@@ -33,7 +33,7 @@ namespace Ozeki
 
         protected void AppendExpungeResponses(StringBuilder sb, IEnumerable<OzMessageDeliveryTask> tasksMarkedAsDeleted)
         {
-            foreach(OzMessageDeliveryTask task in tasksMarkedAsDeleted)
+            foreach(OzMessageDeliveryTask task in tasksMarkedAsDeleted.OrderByDescending(t => int.Parse(t.Message.Tags.GetTag("Imap_Position"))))
             {
                 string pos = task.Message.Tags.GetTag("Imap_Position");
                 // * 3 EXPUNGE
