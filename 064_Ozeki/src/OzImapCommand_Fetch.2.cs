@@ -142,7 +142,7 @@ namespace Ozeki
         /// remaining text for the next pass. For "BODY[HEADER]&lt;0.100&gt; FLAGS" these are
         /// "BODY", "[HEADER]", "&lt;0.100&gt;" and "FLAGS".
         /// </summary>
-        const string REGEX_ARG_PARSER = @"^([A-Z0-9.]+)([\[][^\]]*[\]])?([<].*[>])?[ ]*(.*)$";
+        const string REGEX_ARG_PARSER = @"^([A-Z0-9.]+)([\[][^\]]*[\]])?([<][^>]*[>])?[ ]*(.*)$";
 
         protected bool TryParseFetchArguments(string argument, out List<OzImapFetchDataItem> result)
         {

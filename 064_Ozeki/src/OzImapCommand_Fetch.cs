@@ -18,7 +18,7 @@ namespace Ozeki
         /// Example: "BODY.PEEK[HEADER]&lt;0.100&gt; FLAGS" gives name, "[HEADER]", "&lt;0.100&gt;",
         /// and the rest, "FLAGS". The rest is parsed on the next loop pass.
         /// </summary>
-        private const string REGEX_ARG_PARSER = @"^([A-Z0-9.]+)([\[][^\]]*[\]])?([<].*[>])?[ ]*(.*)$";
+        private const string REGEX_ARG_PARSER = @"^([A-Z0-9.]+)([\[][^\]]*[\]])?([<][^>]*[>])?[ ]*(.*)$";
 
         public override void AppendCommandParams(string commandParams)
         {
