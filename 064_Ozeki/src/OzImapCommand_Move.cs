@@ -31,8 +31,8 @@ namespace Ozeki
             // Only expunge updates are sent, because the moved messages have left the selected
             // folder and clients must drop their numbers.
             Session.AppendUpdateMessagesOnlyExpunges(sb);
-            // Unlike the other responses, this tagged line has no trailing CRLF.
-            sb.Append(Tag + " OK " + GetCommandName() + " completed.");
+            // Like the other responses, this tagged line ends with CRLF.
+            sb.Append(Tag + " OK " + GetCommandName() + " completed.\r\n");
             return sb.ToString();
         }
 
