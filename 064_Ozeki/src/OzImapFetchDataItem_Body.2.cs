@@ -9,7 +9,7 @@ namespace Ozeki
 {
     /// <summary>
     /// FETCH BODY: no section gives the body structure, an empty section gives the whole raw
-    /// message, and otherwise a section and an optional &lt;start.end&gt; range pick the data.
+    /// message, and otherwise a section and an optional &lt;origin.count&gt; range pick the data.
     /// </summary>
     internal class OzImapFetchDataItem_Body : OzImapFetchDataItem
     {
@@ -62,7 +62,7 @@ namespace Ozeki
 
             foreach (string headerKey in allHeaders.Keys)
             {
-                if(headersNotRequiredList.Contains(headerKey))
+                if(headersNotRequiredList.Contains(headerKey.ToUpperInvariant()))
                 {
                     continue;
                 }
@@ -84,7 +84,7 @@ namespace Ozeki
         }
 
         /// <summary>
-        /// The range is start to end index, and the end is clamped to the data length. For example,
+        /// The range is an origin and an octet count, and the count is clamped to the data left. For example,
         /// "2.10" on "abcdef" gives "cdef", while a start past the end gives an empty string.
         /// </summary>
         private bool tryProcessPartialVal(string partialVal, string data, out string dataTruncated)
@@ -101,7 +101,7 @@ namespace Ozeki
                 return true;
             }
 
-            // format: <partialStartIdx>.<partialEndIdx>
+            // format: <origin>.<count>
             string[] splittedPartialVal = partialVal.Split('.');
             if(splittedPartialVal.Length != 2)
             {
@@ -120,7 +120,7 @@ namespace Ozeki
                 return false;
             }
 
-            if(partialStartIdx < 0 || partialEndIdx < partialStartIdx)
+            if(partialStartIdx < 0 || partialEndIdx < 0)
             {
                 return false;
             }
@@ -131,12 +131,12 @@ namespace Ozeki
                 return true;
             }
 
-            if (data.Length < partialEndIdx)
+            if (data.Length - partialStartIdx < partialEndIdx)
             {
-                partialEndIdx = data.Length;
+                partialEndIdx = data.Length - partialStartIdx;
             }
 
-            dataTruncated = data.Substring(partialStartIdx, partialEndIdx - partialStartIdx);
+            dataTruncated = data.Substring(partialStartIdx, partialEndIdx);
             return true;
         }
 
@@ -280,12 +280,13 @@ namespace Ozeki
             sb.Append("[" + _sectionVal + "]");
             if (!string.IsNullOrEmpty(_partialVal))
             {
-                sb.Append("<" + _partialVal + ">");
+                sb.Append("<" + _partialVal.Split('.')[0] + ">");
             }
-            // The literal size counts ASCII bytes plus the 2 bytes of the trailing CRLF. Any
-            // non-ASCII character is counted as one byte.
-            sb.Append(" {" + (Encoding.ASCII.GetBytes(data).Length + 2).ToString() + "}\r\n");
-            sb.Append(data + "\r\n");
+            // The literal size counts ASCII bytes plus the 2 bytes of the trailing CRLF, which a
+            // partial range does not get. Any non-ASCII character is counted as one byte.
+            string crlf = string.IsNullOrEmpty(_partialVal) ? "\r\n" : "";
+            sb.Append(" {" + (Encoding.ASCII.GetBytes(data).Length + crlf.Length).ToString() + "}\r\n");
+            sb.Append(data + crlf);
             return sb.ToString();
         }
 

@@ -155,6 +155,30 @@ public class EmailServerTests
         }
     }
 
+    [Fact]
+    public void ImapUserDownloadsItsMessageInChunks()
+    {
+        var carol = User(new OzC_NetworkUser_ImapServer("carol"));
+        InInbox(carol, "hello carol");
+        var imap = Listening(new OzSrv_Email_Imap());
+        try
+        {
+            using var client = new ImapClient();
+            client.Connect("127.0.0.1", imap.Conf_Srv_NetworkService.Port, SecureSocketOptions.None);
+            client.Authenticate("carol", "secret");
+            client.Inbox.Open(FolderAccess.ReadWrite);
+
+            // A chunk is an origin and an octet count: "<2.3>" of the body "hello carol" is "llo".
+            using (var chunk = client.Inbox.GetStream(0, "TEXT", 2, 3))
+                Assert.Equal("llo", new StreamReader(chunk).ReadToEnd());
+            client.Disconnect(true);
+        }
+        finally
+        {
+            imap.Disconnect();
+        }
+    }
+
     // Where the routes take the SMTP user's messages.
     class Phone : OzC
     {
