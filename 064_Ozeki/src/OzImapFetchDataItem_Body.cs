@@ -101,12 +101,13 @@ namespace Ozeki
             sb.Append("[" + _sectionVal + "]");
             if ( !String.IsNullOrEmpty(_partialVal) )
             {
-                sb.Append("<" + _partialVal + ">"); 
+                sb.Append("<" + _partialVal.Split('.')[0] + ">"); 
             }
-            // The literal counts the trailing CRLF appended below. Example: "abc" gives
-            // "{5}\r\nabc\r\n".
-            sb.Append(" {" + (Encoding.ASCII.GetBytes(bodyValue).Length + 2).ToString() + "}\r\n");
-            sb.Append(bodyValue + "\r\n");
+            // The literal counts the trailing CRLF appended below, which a partial range does not
+            // get. Example: "abc" gives "{5}\r\nabc\r\n".
+            string crlf = String.IsNullOrEmpty(_partialVal) ? "\r\n" : "";
+            sb.Append(" {" + (Encoding.ASCII.GetBytes(bodyValue).Length + crlf.Length).ToString() + "}\r\n");
+            sb.Append(bodyValue + crlf);
             return sb.ToString();
         }
 
@@ -147,13 +148,13 @@ namespace Ozeki
         {
             var builder = new StringBuilder();
             var headers = emailMessage.Headers.AllHeaders;
-            // The exclusion list is upper-cased and compared exactly with each stored header name.
+            // The exclusion list is upper-cased and compared with each upper-cased stored header name.
             var exclude = headersNotRequired.ToUpperInvariant().Split((char[])null, StringSplitOptions.RemoveEmptyEntries)
                                             .ToList();
 
             foreach (string headerName in headers.Keys)
             {
-                if (!exclude.Contains(headerName))
+                if (!exclude.Contains(headerName.ToUpperInvariant()))
                 {
                     var headerValues = headers.GetValues(headerName);
                     if (headerValues != null)
