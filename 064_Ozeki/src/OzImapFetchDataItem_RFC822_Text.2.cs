@@ -11,10 +11,10 @@ namespace Ozeki
         {
             StringBuilder sb = new StringBuilder();
             sb.Append("RFC822.TEXT ");
-            // The size is the length of the body, not of the decoded text that is sent, so the two
-            // can differ for encoded bodies.
-            sb.Append("{" + (emailMessage.MessagePart.Body.Length + 2).ToString() + "}\r\n");
-            sb.Append(emailMessage.MessagePart.GetBodyAsText() + "\r\n");
+            // The size is taken from the same text that is sent. The +2 covers the trailing CRLF.
+            string bodyText = emailMessage.MessagePart.GetBodyAsText();
+            sb.Append("{" + (bodyText.Length + 2).ToString() + "}\r\n");
+            sb.Append(bodyText + "\r\n");
             return sb.ToString();
         }
     }

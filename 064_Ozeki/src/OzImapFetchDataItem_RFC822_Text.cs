@@ -9,10 +9,11 @@ namespace Ozeki
         {
             var sb = new StringBuilder();
             sb.Append("RFC822.TEXT ");
-            // The size is taken from Body while the text comes from GetBodyAsText. The +2 covers
+            // The size is taken from the same text that GetBodyAsText returns. The +2 covers
             // the trailing CRLF.
-            sb.Append("{" + (emailMessage.MessagePart.Body.Length + 2).ToString() + "}\r\n");
-            sb.Append(emailMessage.MessagePart.GetBodyAsText() + "\r\n");
+            var bodyText = emailMessage.MessagePart.GetBodyAsText();
+            sb.Append("{" + (bodyText.Length + 2).ToString() + "}\r\n");
+            sb.Append(bodyText + "\r\n");
 
             return sb.ToString();
         }
