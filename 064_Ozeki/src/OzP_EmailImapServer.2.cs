@@ -216,6 +216,8 @@ namespace Ozeki
                 {
                     OzLogger.Log(M.LogSource, LogLevel.Error, "Could not parse command '" + pdu + "' " + ex.Message);
                     disconnectedByClient = true;
+                    currentCommand = null;
+                    responseMessage = "* BYE Server error\r\n";
                 }
 
                 // The |= operator keeps a close already requested by an earlier command.
