@@ -44,9 +44,15 @@ namespace Ozeki
         /// </summary>
         public void SendAllUpdateMessagesIfIdle()
         {
+            // Checked before the lock too: the caller may hold the shared mailbox lock, which a busy
+            // session that is not idling can be waiting for under _sync.
             if (!_isIdleCommadActive) { return; }
-            SendAllUpdateMessages(1);
-            DisableNewTaskNotification();
+            lock (_sync)
+            {
+                if (!_isIdleCommadActive || _mailboxCopy == null) { return; }
+                SendAllUpdateMessages(1);
+                DisableNewTaskNotification();
+            }
         }
 
         public void EnableNewTaskNotification() { _isIdleCommadActive = true; }

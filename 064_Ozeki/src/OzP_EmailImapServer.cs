@@ -106,14 +106,23 @@ namespace Ozeki
 
 		public void SendAllUpdateMessagesIfIdle()
 		{
+			// Checked before the lock too: the caller may hold the shared mailbox lock, which a busy
+			// session that is not idling can be waiting for under _sync.
 			if (! _isIdleCommadActive)
-            {
+			{
 				return;
-            }
+			}
+			lock (_sync)
+			{
+				if (! _isIdleCommadActive || _mailboxCopy == null)
+				{
+					return;
+				}
 
-			// Limited to one line; notification is then switched off until enabled again.
-			SendAllUpdateMessages(1);
-			DisableNewTaskNotification();
+				// Limited to one line; notification is then switched off until enabled again.
+				SendAllUpdateMessages(1);
+				DisableNewTaskNotification();
+			}
 		}
 
 		public void EnableNewTaskNotification()
@@ -208,6 +217,8 @@ namespace Ozeki
 					// A failure while handling a line marks the session to close after the next
 					// confirmed write.
 					disconnect = true;
+					currentCommand = null;
+					responseData = "* BYE Server error\r\n";
 				}
 
 				// OR-ed in, so a close request made earlier is never cleared here.
