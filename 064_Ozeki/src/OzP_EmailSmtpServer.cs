@@ -226,7 +226,7 @@ namespace Ozeki
 
 			var messageParts = message.MessageParts;
 			if (messageParts == null)
-				return string.Empty;
+				return message.ContentType.MediaType == "text/html" ? getEmailHtmlBody(message) : string.Empty;
 
 			string fbBody = string.Empty;
 
@@ -365,8 +365,10 @@ namespace Ozeki
 			if (processRCPT(line, ucommand, param, out ret))
 				return true;
 
-			processDATA(line, ucommand, param, out ret);
+			if (processDATA(line, ucommand, param, out ret))
+				return true;
 
+			ret = "502 Command not implemented" + "\r\n";
 			return true;
 		}
 
@@ -496,6 +498,7 @@ namespace Ozeki
 					{
 						// test if username is base64 encoded or not
 						string base64_U = CyneTraStrings.ByteArrayToString(System.Convert.FromBase64String(authParam[1]));
+						this.username = base64_U;
 
 						currentState = 3;
 						ret = "334 UGFzc3dvcmQ6" + "\r\n";

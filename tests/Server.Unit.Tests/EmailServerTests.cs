@@ -179,6 +179,34 @@ public class EmailServerTests
         }
     }
 
+    [Fact]
+    public void HtmlOnlyMailSubmittedToTheSmtpServiceKeepsItsTextAsPlainText()
+    {
+        var bob = User(new OzC_NetworkUser_Pop3Server("bob"));
+        var smtp = Listening(new OzSrv_Email_SMTP());
+        try
+        {
+            var mail = new MimeMessage();
+            mail.From.Add(MailboxAddress.Parse("alice@example.org"));
+            mail.To.Add(MailboxAddress.Parse("bob@localhost"));
+            mail.Subject = "hi";
+            mail.Body = new TextPart("html") { Text = "<p>hello</p>" };
+            using (var client = new SmtpClient())
+            {
+                client.Connect("127.0.0.1", smtp.Conf_Srv_NetworkService.Port, SecureSocketOptions.None);
+                client.Send(mail);
+                client.Disconnect(true);
+            }
+
+            WaitFor(() => bob.Msg.Qm.In.Select().Query().Count == 1);
+            Assert.Equal("hi hello", bob.Msg.Qm.In.Select().Query()[0].Message.Text);
+        }
+        finally
+        {
+            smtp.Disconnect();
+        }
+    }
+
     // Where the routes take the SMTP user's messages.
     class Phone : OzC
     {
