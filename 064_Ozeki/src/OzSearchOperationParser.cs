@@ -23,15 +23,24 @@ namespace Ozeki
                 {
                     case OzSearchKeyType.Lparent:
                     {
-                        // Pairs "(" with the first ")" after it, not the matching one, so nested
-                        // groups such as "( A ( B ) C )" end at the inner ")".
+                        // Pairs "(" with its matching ")", so nested groups such as
+                        // "( A ( B ) C )" end at the outer ")".
                         int closingIndex = -1;
+                        int depth = 0;
                         for (int j = i + 1; j < tokens.Length; j++)
                         {
-                            if (tokens[j].MyType == OzSearchKeyType.Rparent)
+                            if (tokens[j].MyType == OzSearchKeyType.Lparent)
                             {
-                                closingIndex = j;
-                                break;
+                                depth++;
+                            }
+                            else if (tokens[j].MyType == OzSearchKeyType.Rparent)
+                            {
+                                if (depth == 0)
+                                {
+                                    closingIndex = j;
+                                    break;
+                                }
+                                depth--;
                             }
                         }
                         if (closingIndex == -1)
@@ -91,7 +100,8 @@ namespace Ozeki
         }
 
         /// <summary>
-        /// Fills Left, then Right; a third element wraps the full binary node in an AND with it.
+        /// Fills Left, then Right, each first completing an operator still waiting for operands;
+        /// an element after a complete node wraps it in an AND with it.
         /// </summary>
         private static IOzSearchElement addElementToBinaryOp(OzSearchOperationBinary binaryOp, IOzSearchElement element)
         {
@@ -100,9 +110,19 @@ namespace Ozeki
                 binaryOp.Left = element;
                 return binaryOp;
             }
+            if (!isComplete(binaryOp.Left))
+            {
+                binaryOp.Left = expandTree(binaryOp.Left, element);
+                return binaryOp;
+            }
             if (binaryOp.Right == null)
             {
                 binaryOp.Right = element;
+                return binaryOp;
+            }
+            if (!isComplete(binaryOp.Right))
+            {
+                binaryOp.Right = expandTree(binaryOp.Right, element);
                 return binaryOp;
             }
             return createBinaryAndElement(binaryOp, element);
@@ -118,7 +138,30 @@ namespace Ozeki
                 unaryOp.Child = element;
                 return unaryOp;
             }
+            if (!isComplete(unaryOp.Child))
+            {
+                unaryOp.Child = expandTree(unaryOp.Child, element);
+                return unaryOp;
+            }
             return createBinaryAndElement(unaryOp, element);
+        }
+
+        /// <summary>
+        /// False while a NOT or OR in the element still waits for an operand.
+        /// </summary>
+        private static bool isComplete(IOzSearchElement element)
+        {
+            OzSearchOperatorUnary unaryOp = element as OzSearchOperatorUnary;
+            if (unaryOp != null)
+            {
+                return unaryOp.Child != null && isComplete(unaryOp.Child);
+            }
+            OzSearchOperationBinary binaryOp = element as OzSearchOperationBinary;
+            if (binaryOp != null)
+            {
+                return binaryOp.Left != null && binaryOp.Right != null && isComplete(binaryOp.Left) && isComplete(binaryOp.Right);
+            }
+            return true;
         }
 
         private static IOzSearchElement createBinaryAndElement(IOzSearchElement leftElement, IOzSearchElement rightElement)

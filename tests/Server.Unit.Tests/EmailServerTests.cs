@@ -6,6 +6,7 @@ using MailKit;
 using MailKit.Net.Imap;
 using MailKit.Net.Pop3;
 using MailKit.Net.Smtp;
+using MailKit.Search;
 using MailKit.Security;
 using MimeKit;
 using Ozeki;
@@ -171,6 +172,30 @@ public class EmailServerTests
             // A chunk is an origin and an octet count: "<2.3>" of the body "hello carol" is "llo".
             using (var chunk = client.Inbox.GetStream(0, "TEXT", 2, 3))
                 Assert.Equal("llo", new StreamReader(chunk).ReadToEnd());
+            client.Disconnect(true);
+        }
+        finally
+        {
+            imap.Disconnect();
+        }
+    }
+
+    [Fact]
+    public void ImapSearchWithOrAfterAnotherTermTakesTheTwoTermsAfterTheOr()
+    {
+        var carol = User(new OzC_NetworkUser_ImapServer("carol"));
+        InInbox(carol, "hello carol");
+        var imap = Listening(new OzSrv_Email_Imap());
+        try
+        {
+            using var client = new ImapClient();
+            client.Connect("127.0.0.1", imap.Conf_Srv_NetworkService.Port, SecureSocketOptions.None);
+            client.Authenticate("carol", "secret");
+            client.Inbox.Open(FolderAccess.ReadWrite);
+
+            // "UNSEEN OR FROM alice FROM nobody" is UNSEEN and (FROM alice or FROM nobody).
+            var found = client.Inbox.Search(SearchQuery.NotSeen.And(SearchQuery.FromContains("alice").Or(SearchQuery.FromContains("nobody"))));
+            Assert.Single(found);
             client.Disconnect(true);
         }
         finally
