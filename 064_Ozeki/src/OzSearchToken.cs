@@ -80,8 +80,8 @@ namespace Ozeki
                 return true;
             }
             OzSearchKeyType type;
-            // Enum.TryParse is case-sensitive here and also accepts numeric strings as key values.
-            if (!Enum.TryParse<OzSearchKeyType>(input, out type))
+            // Enum.TryParse is case-sensitive here; only defined key names count as keys.
+            if (!Enum.TryParse<OzSearchKeyType>(input, out type) || !Enum.IsDefined(typeof(OzSearchKeyType), input))
             {
                 return false;
             }
@@ -111,6 +111,10 @@ namespace Ozeki
                 }
                 else if ((c == '(') || (c == ')'))
                 {
+                    if (i > startIndex)
+                    {
+                        list.Add(input.Substring(startIndex, i - startIndex));
+                    }
                     list.Add(c.ToString());
                     startIndex = i + 1;
                 }
