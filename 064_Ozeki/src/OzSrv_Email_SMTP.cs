@@ -111,6 +111,11 @@ namespace Ozeki
                     Conf_P_EmailSmtpServer.STARTTLS = true;
                     SSLServerConfig.EnableSimplePassthrough = true;
                 }
+                else
+                {
+                    Conf_P_EmailSmtpServer.STARTTLS = false;
+                    SSLServerConfig.EnableSimplePassthrough = false;
+                }
 
                 InitSSLProtocolLayer();
             }
