@@ -2319,12 +2319,12 @@ namespace Ozeki
 		{
 			var newMsgs = parseMessageDataList(user, conv, resp.messages);
 			var newReports = parseReportDataList(user, conv, resp.reports);
-			var lastEnv = resp.messages.Last();
+			var lastEnv = resp.messages.LastOrDefault();
 
 			// Append
 			List<OzMessage> addedMessages = appendMessages(conv, newMsgs);
 			List<OzChatMessageReport> addedReports = appendReports(conv, newReports);
-			conv.LastMessageEnvelopeCreateDate = OzDateTime.FromUtcString(lastEnv.Created);
+			if (lastEnv != null) conv.LastMessageEnvelopeCreateDate = OzDateTime.FromUtcString(lastEnv.Created);
 
 			// Identify messages with new reports
 			return createUpdateResult(user, conv, addedMessages, addedReports);
@@ -3378,14 +3378,15 @@ namespace Ozeki
 		bool isDisposed = false;
 
 		/// <summary>
-		/// Only the wanted connection state is reset. The shared UDP connection is closed only by
-		/// Disconnect.
+		/// Disconnects when a connection is wanted, then resets the wanted connection state. The
+		/// shared UDP connection is closed only by Disconnect.
 		/// </summary>
 		public void Dispose()
 		{
 			if (isDisposed) return;
 			isDisposed = true;
 
+			if (DesiredConnectionState == OzConnectionState.Connected) Disconnect();
 			resetConnectionStates();
 		}
 
