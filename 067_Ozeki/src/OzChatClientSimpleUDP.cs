@@ -73,7 +73,7 @@ namespace Ozeki
 
         public void Dispose()
         {
-            this.Connected = false;
+            this.Disconnect();
             this.NetworkLinkAvailable = false;
             this.unsubscribeNetworkEvents();
         }
