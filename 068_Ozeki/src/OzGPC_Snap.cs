@@ -156,8 +156,8 @@ namespace Ozeki
                 DatabaseMessageReceived(msg, session);
             else
             {
-                string txt = msg.Text.Replace("\r\n", " ").Replace("\n", " ").Replace("\r", " ").Replace("\t", " ").Replace("'", "\\'");
-                ExecuteJS("ozMessageReceived(" + "'" + msg.FromConnection + "', '" + msg.FromAddress + "', '" + txt + "');", session);
+                string txt = JsEscape(msg.Text.Replace("\r\n", " ").Replace("\n", " ").Replace("\r", " ").Replace("\t", " "));
+                ExecuteJS("ozMessageReceived(" + "'" + msg.FromConnection + "', '" + JsEscape(msg.FromAddress) + "', '" + txt + "');", session);
             }
         }
 
@@ -234,6 +234,12 @@ namespace Ozeki
         }
 
         #endregion
+
+        private static string JsEscape(string s)
+        {
+            if (s == null) return string.Empty;
+            return s.Replace("\\", "\\\\").Replace("'", "\\'").Replace("\"", "\\\"");
+        }
 
         void ExecuteJS(string function, OzHttpSession session = null)
         {
@@ -399,8 +405,8 @@ namespace Ozeki
         {
             if (!IsDatabaseExtensionIncluded()) return;
             var txt = msg.Text;
-            txt = txt.Replace("'", "\\'");
-            var transactionID = msg.Tags.GetTag("ID");
+            txt = JsEscape(txt);
+            var transactionID = JsEscape(msg.Tags.GetTag("ID"));
             ExecuteJS("DatabaseMessageReceived(" + "'" + msg.FromConnection + "', '" + txt + "', '" + transactionID + "');", session);
         }
 
@@ -498,7 +504,7 @@ namespace Ozeki
 
             var logLevel = msg.Tags.GetTag("LegoSensorMode");
             if (!string.IsNullOrEmpty(logLevel)) txt = logLevel + ": " + txt;
-            ExecuteJS("LegoSensorMessageReceived(" + "'" + msg.FromConnection + "', '" + msg.FromAddress + "', '" + txt + "');", session);
+            ExecuteJS("LegoSensorMessageReceived(" + "'" + msg.FromConnection + "', '" + JsEscape(msg.FromAddress) + "', '" + JsEscape(txt) + "');", session);
         }
 
         void handleLegoMessageRequest(string ca, Dictionary<string, string> parameters)
