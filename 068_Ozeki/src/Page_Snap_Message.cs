@@ -14,7 +14,7 @@ namespace Ozeki
 	}
 
 	[Serializable]
-	[CollectionDataContractAttribute(Name = "OzMessageTag", Namespace = "Ozeki")]
+	[DataContractAttribute(Name = "OzMessageTag", Namespace = "Ozeki")]
 	public class OzMessageTag
 	{
 		[DataMember]
