@@ -90,6 +90,7 @@ namespace Ozeki
             if (File.Exists(fn))
                 s = ZenbeNex.ReadFileTrimmed(fn);
             preferredserver = s;
+            Model.Server = s;
         }
 
 
