@@ -268,6 +268,7 @@ namespace Ozeki { // namespace
             StationID = friend.StationID;
             TypeName = friend.TypeName;
             TypeNameNice = friend.TypeNameNice;
+            AddressRequired = friend.AddressRequired;
             // The local RSA public key is only filled in when the friend is on this station. Other
             // stations have no key here.
             if(friend.StationID==OzFeatureMyComputer.StationID){
@@ -394,7 +395,7 @@ namespace Ozeki { // namespace
 			System.Text.StringBuilder availability=new System.Text.StringBuilder();
 			availability.Append(GetIDWithNiceName()+";");
 			availability.Append(ConnectionState.GetString+";");
-			availability.Append(ConnectionStateInfo+";");
+			availability.Append(ConnectionStateInfo?.Replace(";","")+";");
 			availability.Append(CreateDate.ToUniversalTime().ToString("yyyy-MM-dd HH:mm:ss")+";");
 			availability.Append(LastSeenDate.ToUniversalTime().ToString("yyyy-MM-dd HH:mm:ss")+";");
 			availability.Append(RSAPublicKey+";");
@@ -452,9 +453,9 @@ namespace Ozeki { // namespace
             	availability.LastSeenDate=dut.ToLocalTime();
 			}
 			availability.RSAPublicKey=splitted[5];
-			if(splitted.Length>6){
+			if(splitted.Length>6 && !string.IsNullOrEmpty(splitted[6])){
 				// Version.Parse throws on malformed text. An empty seventh field, as ToCsv writes
-				// when Version is null, throws as well.
+				// when Version is null, is skipped.
 				availability.Version=System.Version.Parse(splitted[6]);
 			}
             if(splitted.Length>7){

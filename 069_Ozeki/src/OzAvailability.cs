@@ -28,7 +28,7 @@ namespace Ozeki
 			// fields.
 			sb.Append(GetIDWithNiceName() + ";");
 			sb.Append(ConnectionState.GetString + ";");
-			sb.Append(ConnectionStateInfo + ";");
+			sb.Append(ConnectionStateInfo?.Replace(";", "") + ";");
 			sb.Append(CreateDate.ToUniversalTime().ToString("yyyy-MM-dd HH:mm:ss") + ";");
 			sb.Append(LastSeenDate.ToUniversalTime().ToString("yyyy-MM-dd HH:mm:ss") + ";");
 			sb.Append(RSAPublicKey + ";");
@@ -42,7 +42,7 @@ namespace Ozeki
 
 		/// <summary>
 		/// Returns null when there are fewer than six fields. Fields 6 and 7 are optional, so
-		/// shorter lines still load. Version.Parse throws if field 6 is not a version string.
+		/// shorter lines still load. An empty field 6 is skipped; Version.Parse throws on other non-version text.
 		/// </summary>
 		public static OzAvailability FromCsv(string csv)
 		{
@@ -107,7 +107,7 @@ namespace Ozeki
 
 			staticRoute.RSAPublicKey = sv[5];
 
-			if (sv.Length > 6)
+			if (sv.Length > 6 && !string.IsNullOrEmpty(sv[6]))
 			{
 				staticRoute.Version = Version.Parse(sv[6]);
 			}
