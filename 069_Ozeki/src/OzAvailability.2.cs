@@ -472,7 +472,7 @@ namespace Ozeki { // namespace
         }
 		
 		/// <summary>
-		/// Makes a detached copy. RSAPublicKeyUser, TypeName-derived caches and the friend cache
+		/// Makes a detached copy. TypeName-derived caches and the friend cache
 		/// are not carried over. Object initializers run after the constructor, so the copy's
 		/// created flag stays false.
 		/// </summary>
@@ -490,6 +490,7 @@ namespace Ozeki { // namespace
 				CreateDate = CreateDate,
 				LastSeenDate = LastSeenDate,
                 RSAPublicKey = RSAPublicKey,
+                RSAPublicKeyUser = RSAPublicKeyUser,
                 Version = Version,
 			};
 		}

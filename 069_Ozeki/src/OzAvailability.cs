@@ -227,6 +227,7 @@ namespace Ozeki
 				CreateDate = CreateDate,
 				LastSeenDate = LastSeenDate,
 				RSAPublicKey = RSAPublicKey,
+				RSAPublicKeyUser = RSAPublicKeyUser,
 				Version = Version
 			};
 		}
@@ -301,6 +302,7 @@ namespace Ozeki
 			this.FullName = friend.Name;
 			this.ConnectionID = friend.ConnectionID;
 			this.Address = friend.Address;
+			this.AddressRequired = friend.AddressRequired;
 			this.StationID = friend.StationID;
 			this.TypeName = friend.TypeName;
 			this.TypeNameNice = friend.TypeNameNice;
