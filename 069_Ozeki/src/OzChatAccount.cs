@@ -606,7 +606,7 @@ namespace Ozeki
 
         public void HandleAvailabilityUpdate(OzAvailability av)
         {
-            if ((av.ConnectionState == OzConnectionState.Connected) || (_connectionState != OzConnectionState.Connected))
+            if ((av.ConnectionState == OzConnectionState.Connected) && (_connectionState != OzConnectionState.Connected))
             {
                 ConnectionState = OzConnectionState.Connected;
                 return;
@@ -615,7 +615,7 @@ namespace Ozeki
             bool anyConnected = OzAvailabilityManagerOfClient.Instance
                                     .Select()
                                     .Where(x => (x.ConnectionID == NameAtDomain) &&
-                                                (this.ConnectionState == OzConnectionState.Connected))
+                                                (x.ConnectionState == OzConnectionState.Connected))
                                     .Query().Count
                                 > 0;
 
