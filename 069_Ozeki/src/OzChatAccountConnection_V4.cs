@@ -17,6 +17,7 @@ namespace Ozeki
 
         public void GoAvailable()
         {
+            OzConnectionState previousState = this.ConnectionState;
             this.ConnectionState = OzConnectionState.Connected;
 
             OzAvailability t = new OzAvailability(this);
@@ -36,6 +37,8 @@ namespace Ozeki
             if ((!IsLocalAccount()) && (!OzFeatureP2P.ChatNetwork.GoAvailable(this, out errorMessage)))
             {
                 OzLogger.Log(LogSource, LogLevel.Error, "Could not go available. " + errorMessage);
+                this.ConnectionState = previousState;
+                a.SetDisconnected();
                 return;
             }
 
