@@ -158,8 +158,8 @@ namespace Ozeki
                 string dir2 = Path.Combine(dir1, conv);
                 ZenbeNex.CreateDirIfNe(dir2);
                 string newname = Path.Combine(dir2, namewithext);
-                if (!File.Exists(newname))
-                    File.Copy(filename, newname);
+                if (!string.Equals(Path.GetFullPath(filename), Path.GetFullPath(newname), StringComparison.OrdinalIgnoreCase))
+                    File.Copy(filename, newname, true);
             }
             catch (Exception e)
             {
