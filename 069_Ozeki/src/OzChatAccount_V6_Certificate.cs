@@ -69,6 +69,12 @@ namespace Ozeki
                 if (File.Exists(certConfPath))
                 {
                     _certificateConfig = OzSerialize.Deserialize_Env(OzFeatureEncryption.Decrypt(ZenbeNex.ReadFile(certConfPath)), out string errorMessage) as OzConf_Certificate;
+                    if (_certificateConfig == null)
+                    {
+                        OzLogger.Log(LogSource, LogLevel.Error, "Error while lading certificate. " + errorMessage);
+                        _certificateConfig = new OzConf_Certificate();
+                        return;
+                    }
                 }
 
                 if (_certificateConfig != null)
@@ -82,6 +88,7 @@ namespace Ozeki
             {
                 OzLogger.Log(LogSource, LogLevel.Error, "Error while lading certificate. " + e.Message);
                 _certificateConfig = new OzConf_Certificate();
+                return;
             }
 
             SaveCertficiate();
