@@ -125,11 +125,12 @@ namespace Ozeki {
 			// only if the relay lists this domain.
 			get
             {
-                if (String.IsNullOrEmpty(DNSRecord.RelayStationID))
+                OzChatDNSRecord dnsRecord = DNSRecord;
+                if (dnsRecord == null || String.IsNullOrEmpty(dnsRecord.RelayStationID))
                 {
                     return false;
                 }
-                OzP2PRemoteStation relay = OzP2PRemoteStationManager.Instance.FindStation(DNSRecord.RelayStationID);
+                OzP2PRemoteStation relay = OzP2PRemoteStationManager.Instance.FindStation(dnsRecord.RelayStationID);
                 if (relay == null)
                     return false;
                 return relay.DomainControllerAvailability.ContainsKey(DomainName);
