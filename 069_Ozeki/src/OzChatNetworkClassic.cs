@@ -20,10 +20,14 @@ namespace Ozeki
             OzPDU_U2U_LoginRequest pdu = createLoginPDU(account);
 
             // The second argument is true here, while ResetNetwork and the connection-lost handler
-            // pass false right after clearing or losing the domain. The result is dereferenced
-            // below without a null check, so a failed lookup throws out of Login instead of
-            // raising CallOnLoginFailed.
+            // pass false right after clearing or losing the domain. A failed lookup raises
+            // CallOnLoginFailed and no request is sent.
             OzChatDNSRecord domainRecord = OzChatDNSClient.Instance.LookupDNSRecord(account.Domain, true);
+            if (domainRecord == null)
+            {
+                CallOnLoginFailed(account, "Could not look up domain " + account.Domain);
+                return;
+            }
 
             string fromStation = OzChatClient.GetFromAddress(account.Domain);
             string toStation = domainRecord.GetDomainControllerEndpoint();
@@ -430,7 +434,8 @@ namespace Ozeki
 
         private void sendPDUDirect(OzChatAccount account, OzFriend friend, OzPDU_U2U pdu)
         {
-            OzFriend myself = account.ToFriend();
+            OzFriend myself = account.ToFriend().Fork();
+            myself.StationID = "";
 
             var friendAvs = OzAvailabilityManagerOfClient.Instance
                 .Select()
