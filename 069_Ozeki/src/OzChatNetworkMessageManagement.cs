@@ -517,7 +517,7 @@ namespace Ozeki
             // MESSAGE
             OzMessage chatMessage = msg.Fork();
             chatMessage.FromConnection = user.UserID;
-            chatMessage.ToConnection = conversation.ConnectionID;
+            chatMessage.ToConnection = CyneTraStrings.GetUsername(conversation.ConnectionID);
 
             // BIG MESSAGE: if file message
             if (chatMessage.IsFileMessage()) {
