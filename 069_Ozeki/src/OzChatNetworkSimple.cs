@@ -334,7 +334,10 @@ namespace Ozeki
             foreach (OzMessage newMessage in e.NewMessages)
             {
                 string errorMessage;
-                dispatchNewMessageToAccount(client, newMessage, out errorMessage);
+                if (!dispatchNewMessageToAccount(client, newMessage, out errorMessage))
+                {
+                    OzLogger.Log(OzChatClientSimple.LogSource, LogLevel.Error, "Cannot deliver new message. " + errorMessage);
+                }
             }
 
             foreach (OzMessage submittedMessage in e.NewMessages)
