@@ -112,7 +112,7 @@ namespace Ozeki
 		private bool downloadChatServerAddressUsingDomain(string domain, out OzChatServerAddress serverAddress, out string errorMessage)
 		{
 			//GET request to the server
-			if (!OzHttpClient.HttpGET("http://" + domain + "/chat.txt", out string response, out errorMessage))
+			if (!OzHttpClient.HttpGET("https://" + domain + "/chat.txt", out string response, out errorMessage))
 			{
 				serverAddress = null;
 				return false;
