@@ -569,7 +569,8 @@ namespace Ozeki
 
             foreach (KeyValuePair<string, string> entry in keysPerParticipant)
             {
-                if (_KeyPerParticipant[entry.Key] != entry.Value)
+                string localValue;
+                if (!_KeyPerParticipant.TryGetValue(entry.Key, out localValue) || localValue != entry.Value)
                 {
                     return false;
                 }
@@ -601,7 +602,7 @@ namespace Ozeki
             {
                 int lastSeparatorIndex = s.LastIndexOf(";");
                 string key = s.Substring(0, lastSeparatorIndex);
-                string value = s.Substring(lastSeparatorIndex);
+                string value = s.Substring(lastSeparatorIndex + 1);
                 map.Add(key, value);
             }
 
