@@ -64,7 +64,7 @@ namespace Ozeki
 
         /// <summary>
         /// The ID is derived from the participants, so asking again with the same participants
-        /// returns the stored conversation instead of a duplicate. setupRSAKey is not read here.
+        /// returns the stored conversation instead of a duplicate. setupRSAKey controls whether keys are set up for a new conversation.
         /// </summary>
         public OzConversation FindOrCreateConversation(List<OzFriend> participants, bool setupRSAKey = true)
         {
@@ -74,6 +74,8 @@ namespace Ozeki
                 return this[convId];
 
             OzConversation conv = new OzConversation(participants);
+            if (setupRSAKey)
+                setupKeys(conv);
             this.Add(conv);
             return conv;
         }
