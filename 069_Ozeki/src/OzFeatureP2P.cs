@@ -120,6 +120,9 @@ namespace Ozeki {
             ServerUpgradeRequests--;
             if (ServerUpgradeRequests > 0) return;
             if (OperationMode != OzChatOperationModeType.Server) return;
+            if (OperationModeOfKernelSetup == OzChatOperationModeType.Off) {
+                DoStop();
+            }
             OperationMode = OperationModeOfKernelSetup;
             
             if (OperationMode == OzChatOperationModeType.Off) {
@@ -139,6 +142,7 @@ namespace Ozeki {
             if (OperationMode == OzChatOperationModeType.Client) return;
             if (OperationMode == OzChatOperationModeType.Server) return;
             OperationMode = OzChatOperationModeType.Client;
+            if (!featureInitialized) DoInitialize();
             if (!FeatureStarted) DoStart();
         }
         public const string PageName_Chat_DNS = "DNS";
