@@ -34,11 +34,13 @@ namespace Ozeki
 
         public void HandleAvailabilityUpdate(OzAvailability av)
         {            
-            if (av.ConnectionState==OzConnectionState.Connected||_connectionState!=OzConnectionState.Connected)
+            if (av.ConnectionState==OzConnectionState.Connected)
             {
                 ConnectionState = OzConnectionState.Connected;
                 return;
             }
+            if (_connectionState!=OzConnectionState.Connected)
+                return;
 
             // is there an open availabilty left?
             OzQuery<OzAvailability> query = OzAvailabilityManagerOfClient.Instance.Select();
