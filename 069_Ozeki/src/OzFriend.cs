@@ -232,13 +232,13 @@ namespace Ozeki
 
         public void HandleAvailabilityUpdate(OzAvailability av)
         {
-            if (av.ConnectionState == OzConnectionState.Connected || _connectionState != OzConnectionState.Connected)
+            if (av.ConnectionState == OzConnectionState.Connected)
             {
                 ConnectionState = OzConnectionState.Connected;
             }
             else
             {
-                // Reached only when this update is not Connected while the friend is Connected.
+                // Reached only when this update is not Connected.
                 // The friend stays online while any other matching availability record, for
                 // example from another station, is still Connected.
                 OzQuery<OzAvailability> result = OzAvailabilityManagerOfClient.Instance.Select();
