@@ -17,8 +17,19 @@ namespace Ozeki {
 		
 		public OzFriendship FindOrCreateFriendship(OzFriend f1, OzFriend f2, out bool newlyCreated) {
 			bool updated;
-			// A new friendship starts as allowed by both sides and stamped with the current time.
-			return updateFriendship(f1,f2,OzAccessType.Allowed,OzAccessType.Allowed,OzDateTime.Now,out updated, out newlyCreated);
+			bool triggerAddEvent = false;
+			OzFriendship friendShip;
+			lock(FrindshipCreateLock) {
+				friendShip = this.FindFriendship(f1,f2);
+				newlyCreated = false;
+				// A new friendship starts as allowed by both sides and stamped with the current time.
+				if (friendShip == null) friendShip = createNewFriendship(f1,f2,OzAccessType.Allowed,OzAccessType.Allowed,OzDateTime.Now,out updated,out newlyCreated,out triggerAddEvent);
+			}
+			if (triggerAddEvent) {
+				this.UpdateItem(friendShip);
+				CallOnFriendshipAdded(friendShip);
+			}
+			return friendShip;
 		}
 		
 		public void UpdateFriendship(OzFriendship friendShip, out bool updated, out bool created) {

@@ -57,4 +57,21 @@ public class ChatCoreRulesTests
         Assert.Equal(parts.Select(p => p.ID).OrderBy(x => x), link.Sent.Select(x => ((OzPDU_S2S_DataPartAck)x.Pdu).ReferencedPduID).OrderBy(x => x));
         Assert.All(link.Sent, x => Assert.Equal(("alice.station", data.ID), (x.To, ((OzPDU_S2S_DataPartAck)x.Pdu).DataID)));
     }
+
+    [Fact]
+    public void AskingAgainForAFriendshipKeepsTheBlockOfOneSide()
+    {
+        var friendships = new OzFriendshipManager { FriendManager = new OzFriendManager() };
+        var alice = new OzFriend("alice@example.com", "", "alice.station");
+        var bob = new OzFriend("bob@example.com", "", "bob.station");
+        var friendship = friendships.FindOrCreateFriendship(alice, bob, out bool created);
+        Assert.True(created);
+        friendship.AccessAllowedByFriend2 = OzAccessType.Blocked;
+        friendships.UpdateItem(friendship);
+
+        var again = friendships.FindOrCreateFriendship(alice, bob, out created);
+
+        Assert.False(created);
+        Assert.Equal(OzAccessType.Blocked, again.AccessAllowedByFriend2);
+    }
 }
