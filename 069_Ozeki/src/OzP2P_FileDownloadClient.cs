@@ -188,7 +188,7 @@ namespace Ozeki
             httpParams.ProgressMonitor = this;
             httpParams.ResponseFilePath = filePaths[0];
             httpParams.StateObject = stateObj;
-            httpParams.DisableCertificateValidation = true; // server uses self-signed certificate, which needs to be allowed
+            httpParams.DisableCertificateValidation = false; // server certificate must be trusted by the system
             OzHttpClient.HttpDownloadFile(httpParams);
             callOnDownloadStarted(httpParams);
         }
