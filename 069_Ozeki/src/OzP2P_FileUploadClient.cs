@@ -268,7 +268,9 @@ namespace Ozeki
             }
             catch (Exception ex)
             {
+                cache.ErrorMessage = "An error occured during file upload.";
                 callOnFileUploadFailed(msg, "An error occured during file upload.", ex.Message);
+                cache.Uploaded.Set();
             }
         }
 
