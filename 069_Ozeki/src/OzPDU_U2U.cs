@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.Serialization;
+using System.Globalization;
 namespace Ozeki
 {
     /// <summary>
@@ -74,13 +75,13 @@ namespace Ozeki
         public bool IsValid()
         {
             DateTime createDate;
-            bool createOk = DateTime.TryParse( CreateDate, out createDate );
+            bool createOk = DateTime.TryParse( CreateDate, CultureInfo.InvariantCulture, DateTimeStyles.None, out createDate );
             if ( !createOk )
             {
                 return true;
             }
             DateTime validUntil;
-            bool validOk = DateTime.TryParse( ValidUntil, out validUntil );
+            bool validOk = DateTime.TryParse( ValidUntil, CultureInfo.InvariantCulture, DateTimeStyles.None, out validUntil );
             if ( !validOk )
             {
                 return true;
@@ -101,8 +102,8 @@ namespace Ozeki
         public OzPDU_U2U()
         {
             DateTime now = OzDateTime.UtcNow;
-            this.CreateDate = now.ToString( "yyyy-MM-dd HH:mm:ss" );
-            this.ValidUntil = now.AddSeconds( getValidityPeriodInSeconds() ).ToString( "yyyy-MM-dd HH:mm:ss" );
+            this.CreateDate = now.ToString( "yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture );
+            this.ValidUntil = now.AddSeconds( getValidityPeriodInSeconds() ).ToString( "yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture );
         }
         protected virtual int getValidityPeriodInSeconds()
         {
@@ -116,7 +117,7 @@ namespace Ozeki
         public DateTime GetValidityDate()
         {
             DateTime dt;
-            if ( !DateTime.TryParse( ValidUntil, out dt ) )
+            if ( !DateTime.TryParse( ValidUntil, CultureInfo.InvariantCulture, DateTimeStyles.None, out dt ) )
             {
                 return DateTime.Now;
             }

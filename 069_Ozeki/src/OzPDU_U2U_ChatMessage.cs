@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.Serialization;
+using System.Globalization;
 namespace Ozeki
 {
     /// <summary>
@@ -87,8 +88,8 @@ namespace Ozeki
             this.MessageID = msg.ID;
             // Dates travel as UTC strings without a zone marker; ToMessage treats them as UTC
             // again when reading them back.
-            this.CreateDate = msg.CreateDate.ToUniversalTime().ToString( "yyyy-MM-dd HH:mm:ss" );
-            this.ValidUntil = msg.ValidUntil.ToUniversalTime().ToString( "yyyy-MM-dd HH:mm:ss" );
+            this.CreateDate = msg.CreateDate.ToUniversalTime().ToString( "yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture );
+            this.ValidUntil = msg.ValidUntil.ToUniversalTime().ToString( "yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture );
             this.Signature = msg.Signature;
             Dictionary<string,string> tagsCopy =
                 msg.Tags.GetTagsCopy();
@@ -127,7 +128,7 @@ namespace Ozeki
             result.Signature = this.Signature;
 
             DateTime cd;
-            if ( !DateTime.TryParse( this.CreateDate, out cd ) )
+            if ( !DateTime.TryParse( this.CreateDate, CultureInfo.InvariantCulture, DateTimeStyles.None, out cd ) )
             {
                 result.CreateDate = DateTime.Now;
             }
@@ -140,7 +141,7 @@ namespace Ozeki
             }
 
             DateTime vu;
-            if ( !DateTime.TryParse( this.ValidUntil, out vu ) )
+            if ( !DateTime.TryParse( this.ValidUntil, CultureInfo.InvariantCulture, DateTimeStyles.None, out vu ) )
             {
                 result.ValidUntil = DateTime.Now.AddDays( 7 );
             }
