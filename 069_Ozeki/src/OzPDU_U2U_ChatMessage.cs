@@ -71,9 +71,8 @@ namespace Ozeki
                         fromConnectionStation
                     :
                         msg.FromStation;
-            // The combined form uses the full connection string of the message, not the split ID,
-            // followed by the chosen station.
-            this.FromConnectionAndStation = msg.FromConnection + "@" + FromStation;
+            // The combined form uses the split connection ID, followed by the chosen station.
+            this.FromConnectionAndStation = fromConnectionID + "@" + FromStation;
             this.FromAddress = msg.FromAddress;
             this.ToAddress = msg.ToAddress;
             this.ToConnection = toConnectionID;
@@ -83,7 +82,7 @@ namespace Ozeki
                         toConnectionStation
                     :
                         msg.ToStation;
-            this.ToConnectionAndStation = msg.ToConnection + "@" + ToStation;
+            this.ToConnectionAndStation = toConnectionID + "@" + ToStation;
             this.Text = msg.Text;
             this.MessageID = msg.ID;
             // Dates travel as UTC strings without a zone marker; ToMessage treats them as UTC
