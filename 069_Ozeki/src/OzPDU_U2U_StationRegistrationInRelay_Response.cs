@@ -64,8 +64,8 @@ namespace Ozeki
 
 		public override string ToString()
 		{
-			// String.Join throws if Domains is null, as it is after the parameterless constructor.
-			return base.ToString()+"; "+RegistrationResult+"; Dir: "+String.Join(",", Domains);
+			// Domains is null after the parameterless constructor; it is then shown as empty.
+			return base.ToString()+"; "+RegistrationResult+"; Dir: "+String.Join(",", Domains ?? new String[0]);
 		}
 
 	}
