@@ -62,11 +62,13 @@ namespace Ozeki
         /// </summary>
         public void Detach()
         {
-            unsubscribeFromAccountEvents();
+            if (Account != null)
+                unsubscribeFromAccountEvents();
             unsubscribeForGuiLoginEvents();
             unsubscribeFromLocalStation_ConnectedDisconnected_Events();
             unsubscribeFromNetworkConnectionEvent();
-            OzChatAccountManager.Instance.Remove(Account);
+            if (Account != null)
+                OzChatAccountManager.Instance.Remove(Account);
         }
         #endregion
         
