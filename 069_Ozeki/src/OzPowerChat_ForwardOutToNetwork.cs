@@ -251,6 +251,8 @@ namespace Ozeki
             m.Text = message.Text;
             m.Tags.AddTag(message.Tags.GetTagsCopy(), true);
 
+            C.PowerHost.GetPower<OzPowerAccount>().Account.SendChatMessage(m);
+
         }
 
         /// <summary>
