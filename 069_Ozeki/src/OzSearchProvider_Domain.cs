@@ -125,8 +125,12 @@ namespace Ozeki {
             OzPDU_U2U_FriendSearchRequest searchRequest
                 = new OzPDU_U2U_FriendSearchRequest(query,
                     OzFeatureEncryption.RSAKey.PublicKey); // Use |PublicKey|, not |PublicKeyPack|, because it doesn't contain password.
-            // No null check is made here, so this relies on the account's own domain resolving.
+            // When the account's own domain does not resolve, an empty result is returned.
             OzChatDNSRecord record = OzChatDNSClient.Instance.LookupDNSRecord(ChatAccount.Domain, true);
+            if (record == null) {
+                CallOnSearchResponseReceived(query, new List<OzFriend>());
+                return;
+            }
             string fromConnectionAndStation = ChatAccount.NameAtDomain + "@" + OzFeatureMyComputer.StationID;
             string toConnectionAndStation = "DomainController@" + ChatAccount.Domain + "@" + record.DomainControllerStationID;
             OzChatClient.Instance.MasterSendMessage(
