@@ -22,9 +22,9 @@ namespace Ozeki
             {
                 try
                 {
-                    // Suffix match on the full path, so every file ending with this name in any
-                    // subfolder is deleted, including longer names sharing the suffix.
-                    if (dir.EndsWith(i.FileName))
+                    // Exact match on the file name, so every file with this name in any
+                    // subfolder is deleted.
+                    if (Path.GetFileName(dir) == i.FileName)
                     {
                         // Failures per file are swallowed so one locked file does not stop the
                         // rest.

@@ -19,7 +19,7 @@ namespace Ozeki
             {
                 try
                 {
-                    if (file.EndsWith(i.FileName))
+                    if (Path.GetFileName(file) == i.FileName)
                     {
                         File.Delete(file);
                     }

@@ -21,6 +21,30 @@ public class ChatServerRulesTests
         catch (Exception) { opened = false; }
         Assert.False(opened);
     }
+
+    [Fact]
+    public void DeletingAnUploadedFileLeavesTheFilesWhoseNamesEndLikeIt()
+    {
+        string dir = System.IO.Path.Combine(OzFeatureP2PFileExchangeServer.Instance.FileExchangeConfig.UploadDirectory, "conv" + Guid.NewGuid().ToString("N"));
+        System.IO.Directory.CreateDirectory(dir);
+        try
+        {
+            System.IO.File.WriteAllText(System.IO.Path.Combine(dir, "a.txt"), "a");
+            System.IO.File.WriteAllText(System.IO.Path.Combine(dir, "data.txt"), "data");
+            var uploaded = new OzUploadedFileManager();
+            var file = new OzUploadedFile("a.txt", DateTime.Now, "1 B");
+            uploaded.Add(file);
+
+            uploaded.Remove(file);
+
+            Assert.False(System.IO.File.Exists(System.IO.Path.Combine(dir, "a.txt")));
+            Assert.True(System.IO.File.Exists(System.IO.Path.Combine(dir, "data.txt")));
+        }
+        finally
+        {
+            System.IO.Directory.Delete(dir, true);
+        }
+    }
 }
 
 /// <summary>
