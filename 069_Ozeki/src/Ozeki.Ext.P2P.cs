@@ -166,11 +166,11 @@ public class OzFeatureP2P : OzFeature
         }
         // Falls back to the mode captured at construction (or set by UpgradeToClient), and stops
         // the feature only when that mode is None.
-        this.OperationMode = OperationModeOfKernelSetup;
-        if (OperationMode == OzChatOperationModeType.None)
+        if (OperationModeOfKernelSetup == OzChatOperationModeType.None)
         {
             DoStop();
         }
+        this.OperationMode = OperationModeOfKernelSetup;
     }
     public void UpgradeToClient()
     {
@@ -190,6 +190,10 @@ public class OzFeatureP2P : OzFeature
             return;
         }
         this.OperationMode = OzChatOperationModeType.Client;
+        if (!featureInitialized)
+        {
+            DoInitialize();
+        }
         if (!OzFeatureP2P.FeatureStarted)
         {
             DoStart();
