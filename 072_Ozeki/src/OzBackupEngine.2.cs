@@ -399,7 +399,8 @@ namespace Ozeki
                 if (fromBytesMethod != null)
                 {
                     var parameters = new object[] { dataBytes };
-                    var item = fromBytesMethod.Invoke(null, parameters);
+                    var target = fromBytesMethod.IsStatic ? null : Activator.CreateInstance(type, true);
+                    var item = fromBytesMethod.Invoke(target, parameters);
                     return item;
                 }
 
