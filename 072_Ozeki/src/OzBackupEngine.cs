@@ -406,7 +406,7 @@ namespace Ozeki
                 var type = OzReflection.GetTypeExCached(typeName);
                 var method = type.GetMethod("FromBytes");
                 if (method != null)
-                    return method.Invoke(null, new object[] { dataBytes });
+                    return method.Invoke(method.IsStatic ? null : Activator.CreateInstance(type), new object[] { dataBytes });
                 
                 string errorMessage;
                 return OzSerialize.Deserialize_Env_FromBytes(dataBytes, false, null, out errorMessage);
