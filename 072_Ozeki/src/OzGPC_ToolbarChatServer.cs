@@ -104,8 +104,8 @@ namespace Ozeki
         }
 
         /// <summary>
-        /// Detaches Start and attaches Stop. Repeated calls attach Stop again, so it can be wired
-        /// several times.
+        /// Detaches Start and attaches Stop. Stop is detached before it is attached, so repeated
+        /// calls leave it wired once.
         /// </summary>
         private void SetRunningState(bool isRefresh = false) 
         {
@@ -113,6 +113,7 @@ namespace Ozeki
             // webserver events.
             if (_startButton == null || _stopButton == null) return;
             _startButton.JS.OnClick -= Start_OnClick;
+            _stopButton.JS.OnClick -= Stop_OnClick;
             _stopButton.JS.OnClick += Stop_OnClick;
             _startButton.Image.Src = "start-disabled.png";
             _stopButton.Image.Src = "stop-enabled.png";
@@ -130,7 +131,8 @@ namespace Ozeki
             if (_startButton == null || _stopButton == null)
                 return;
 
-            // Mirror of SetRunningState: repeated stopped updates attach Start more than once.
+            // Mirror of SetRunningState: Start is detached before it is attached, so it is wired once.
+            _startButton.JS.OnClick -= Start_OnClick;
             _startButton.JS.OnClick += Start_OnClick;
             _stopButton.JS.OnClick -= Stop_OnClick;
             _startButton.Image.Src = "start-enabled.png";
