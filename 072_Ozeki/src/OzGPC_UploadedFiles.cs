@@ -14,7 +14,7 @@ namespace Ozeki
         private OzGPC_Container _uploadedFilesContainer;
 
         /// <summary>
-        /// This override does not call base.Dispose, unlike the other pages here.
+        /// This override calls base.Dispose after releasing its own resources.
         /// </summary>
         public override void Dispose()
         {
@@ -33,6 +33,7 @@ namespace Ozeki
                     _labelSetUp = null;
                 }
             }
+            base.Dispose();
         }
 
         /// <summary>
@@ -76,8 +77,8 @@ namespace Ozeki
             if (OzFeatureP2PServer.Instance.GetFirstSrvChat() != null)
             {
                 // The previous content is disposed before a new grid is built; the setup label is
-                // disposed too if it is still the content.
-                if(_uploadedFilesContainer.Content != null)
+                // kept so it can be shown again later.
+                if(_uploadedFilesContainer.Content != null && _uploadedFilesContainer.Content != _labelSetUp)
                 {
                     _uploadedFilesContainer.Content.Dispose();
                     _uploadedFilesContainer.Content = null;
