@@ -154,9 +154,8 @@ Ozeki Chat Proxy service by filling out the following form.
             label2.CSSUpdate();
             lst.Add(label2);
             _inputPassword = new OzGPC_PasswordBoxSimple("myozekipassword");
-            // The stored password is put back into the field, so a user can resubmit without
-            // retyping it.
-            _inputPassword.Value = FenreRaChatServer.Instance.ConfigValmeNia.Password;
+            // The stored password is not put back into the field; the user retypes it to resubmit.
+            _inputPassword.Value = "";
             _inputPassword.CSS.Box.MarginTop = "3px";
             _inputPassword.CSSUpdate();
             lst.Add(_inputPassword);
