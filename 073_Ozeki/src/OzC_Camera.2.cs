@@ -721,10 +721,11 @@ namespace Ozeki
 
         protected void _camera_CameraStateChanged(object sender, EventArgs e)
         {
-            // Reads StateCode before the null check below, so that check never protects this line.
-            var cameraState = (CameraState)_camera.StateCode;
+            // A missing device is reported as unplugged, matching DeviceState.
+            var camera = _camera;
+            var cameraState = camera == null ? CameraState.Unplugged : (CameraState)camera.StateCode;
 
-            if (_camera == null || cameraState == CameraState.Unplugged || cameraState == CameraState.NotInitialized)
+            if (camera == null || cameraState == CameraState.Unplugged || cameraState == CameraState.NotInitialized)
             {
                 HandleStateChangeDisconnected();
             }

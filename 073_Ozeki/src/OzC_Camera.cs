@@ -571,9 +571,11 @@ public class OzC_Camera : OzC_Video, IOzCameraConnection {
     /// States other than NotInitialized, Closed and Running are only logged and forwarded.
     /// </summary>
     protected void _camera_CameraStateChanged(object sender, EventArgs e) {
-        var state = (CameraState)_camera.StateCode;
+        // A missing device is reported as NotInitialized, matching DeviceState.
+        var camera = _camera;
+        var state = camera == null ? CameraState.NotInitialized : (CameraState)camera.StateCode;
         
-        if (Camera == null || state == CameraState.NotInitialized || state == CameraState.Closed) {
+        if (camera == null || state == CameraState.NotInitialized || state == CameraState.Closed) {
             HandleStateChangeDisconnected();
         }
         else if (state == CameraState.Running) {
