@@ -199,6 +199,8 @@ namespace Ozeki
         {
             if (_camera == null) return;
             Filters.Clear();
+            disposeConnectors();
+            Connectors.Clear();
             ConnectorCount = 0;
             LastVideoSender = Camera.VideoChannel;
 

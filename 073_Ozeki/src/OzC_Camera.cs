@@ -199,6 +199,8 @@ public class OzC_Camera : OzC_Video, IOzCameraConnection {
         // Filters and Connectors, raise ConnectorCount, and move LastVideoSender forward, because
         // DisconnectFilters walks those lists by index.
         Filters.Clear();
+        disposeConnectors();
+        Connectors.Clear();
         ConnectorCount = 0;
         LastVideoSender = Camera.VideoChannel;
 
