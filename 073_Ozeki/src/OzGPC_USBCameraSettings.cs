@@ -32,9 +32,9 @@ namespace Ozeki
         {
             _cameraCombo = new OzGPC_USBCameraComboBox("ConfigOzVideoSettingsCamera");
             _resolutionCombo = new OzGPC_CameraResolutionComboBox("ConfigOzVideoSettingsResolution");
-            // The picker allows 1 to 30 and starts at 1; the upper bound is lowered later to the
+            // The picker allows 1 to 30 and starts at 5; the upper bound is lowered later to the
             // chosen resolution's MaxFrameRate.
-            _frameRatePicker = new OzGPC_NumberPickerInt("ConfigOzVideoSettingsFrameRate", 1, 1, 30);
+            _frameRatePicker = new OzGPC_NumberPickerInt("ConfigOzVideoSettingsFrameRate", 5, 1, 30);
             if (!framerateCanChange)
             {
                 _frameRatePicker.Enabled = false;
@@ -162,8 +162,11 @@ namespace Ozeki
 
             _frameRatePicker.MaxValue = _resolutionCombo.Value.MaxFrameRate;
             _frameRatePicker.MinValue = 1;
-            // Each rebuild resets the frame rate to 5, even if it was set to another value before.
-            _frameRatePicker.SetValue(5);
+            // Each rebuild keeps the current frame rate, lowered to the resolution's maximum when needed.
+            if (_frameRatePicker.Value > _resolutionCombo.Value.MaxFrameRate)
+            {
+                _frameRatePicker.Value = _resolutionCombo.Value.MaxFrameRate;
+            }
 
             if (refresh)
             {
