@@ -72,9 +72,9 @@ namespace Ozeki
                 {
                     return false;
                 }
-                // Only the part before the first '$' is used as the key, so "/mjpeg/cam1$x=1"
+                // Only the part before the first '$' or '?' is used as the key, so "/mjpeg/cam1$x=1"
                 // looks up "cam1".
-                identifier = identifier.Split(new char[] { '$' })[0]; // cutting off incase the identifier was injected with url request params
+                identifier = identifier.Split(new char[] { '$', '?' })[0]; // cutting off incase the identifier was injected with url request params
                 OzMJPEGStreamConnection connection;
                 // Returning false lets other filters try the request; an unknown stream id is not
                 // answered here.

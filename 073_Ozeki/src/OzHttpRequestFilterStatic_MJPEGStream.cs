@@ -78,9 +78,9 @@ namespace Ozeki
                     return false;
                 }
 
-                // Everything from the first '$' on is dropped, so "/mjpeg/cam1$123" looks up
+                // Everything from the first '$' or '?' on is dropped, so "/mjpeg/cam1$123" looks up
                 // "cam1".
-                name = name.Split('$')[0];
+                name = name.Split('$', '?')[0];
 
 
                 OzMJPEGStreamConnection connection;
