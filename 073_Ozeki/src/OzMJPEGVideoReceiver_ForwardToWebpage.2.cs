@@ -62,7 +62,7 @@ namespace Ozeki
                 {
                     if (!_writeThread.IsAlive)
                     {
-                        _writeThread.Abort();
+                        _writeThread.Join();
                         _writeThread = new Thread(WriteThread);
                         _writeThread.Start();
                     }
