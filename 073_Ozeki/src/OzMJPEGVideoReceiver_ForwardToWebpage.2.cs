@@ -98,6 +98,7 @@ namespace Ozeki
                 catch (Exception )
                 {
                     OzHttpRequestQueue.WriteEmptyResponse(_context);
+                    break;
                 }
                 finally
                 {

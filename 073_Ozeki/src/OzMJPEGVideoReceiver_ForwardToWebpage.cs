@@ -126,10 +126,10 @@ namespace Ozeki
                 }
                 catch (Exception)
                 {
-                    // Any other failure answers the request with an empty response and keeps
-                    // looping on the same context.
+                    // Any other failure answers the request with an empty response and ends
+                    // the loop, so the next SendStreamTo can start a new writer.
                     OzHttpRequestQueue.WriteEmptyResponse(this._context);
-                    continue;
+                    break;
                 } finally
                 {
                     if (ms != null)
