@@ -15,6 +15,7 @@ namespace Ozeki {
 
 		public OzAddress GetCustomerAddressFromCache(string customerID, string addressName) {
 			Dictionary<string, OzAddress> dict = null;
+			lock( CustomerCache ) {
 			// On a cache hit the named address is returned at once; when the customer is cached
 			// but lacks the name, the store is queried again and the existing dictionary is
 			// extended.
@@ -53,10 +54,11 @@ namespace Ozeki {
 				return null;
 			}
 			return dict[addressName];
+			}
 		}
 
 		static readonly object _sync = new object();
-		static OzAddressOwnerManager _instance;
+		static volatile OzAddressOwnerManager _instance;
 
 		/// <summary>
 		/// Gets the singleton instance of the OzAddressOwnerManager class
@@ -80,10 +82,11 @@ namespace Ozeki {
 					return;
 				}
 
-				_instance = new OzAddressOwnerManager();
+				var instance = new OzAddressOwnerManager();
 				// Setup builds CustomerCache; GetCustomerAddressFromCache dereferences it, so the
 				// instance must be set up before use.
-				_instance.Setup();
+				instance.Setup();
+				_instance = instance;
 			}
 		}
 		
