@@ -57,8 +57,8 @@ namespace Ozeki
             businessProcedure.M.LogSource = OzLogSource.Create(logName);
             // Keeps procedure logs out of the system log, so they appear only in their own source.
             OzSystemLogger.ExcludeFromSyslog(businessProcedure.M.LogSource);
-            // The file consumer is created for the hub's log source rather than the procedure's.
-            OzLogConsumerFile.CreateLogFile(M.LogSource, Path.Combine("BusinessProcedures", logName.ToFileName()));
+            // The file consumer is created for the procedure's own log source.
+            OzLogConsumerFile.CreateLogFile(businessProcedure.M.LogSource, Path.Combine("BusinessProcedures", logName.ToFileName()));
             OzLogger.Log(businessProcedure.M.LogSource, LogLevel.Error, "Business procedure triggered " + logName);
         }
 
@@ -157,9 +157,10 @@ namespace Ozeki
                 {
                     return false;
                 }
-                // Calls once per matching procedure type. Each call starts every procedure for the
-                // event, so several matches launch duplicates.
+                // Calls once for the event. The call starts every procedure for the event, so the
+                // loop stops after it.
                 HandleBusinessEvent(bets[0], message);
+                break;
                 
             }
             return true;

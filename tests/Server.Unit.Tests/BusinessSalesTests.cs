@@ -43,6 +43,19 @@ public class BusinessSalesTests
     }
 
     [Fact]
+    public void AnEventMessageStartsItsProceduresOnceWhenTwoProcedureTypesWaitForIt()
+    {
+        string name = "Visit" + Guid.NewGuid().ToString("N");
+        OzBusinessEventTypeManager.Instance.Add(new OzBusinessEventType { Name = name });
+        OzBusinessProcedureTypeManager.Instance.Add(new OzBusinessProcedureType { Name = "Welcome" + name, TriggerEvent = name });
+        OzBusinessProcedureTypeManager.Instance.Add(new OzBusinessProcedureType { Name = "Greet" + name, TriggerEvent = name });
+
+        OzBusinessHub.Instance.In(new OzMessageDeliveryTask { Message = new OzMessage { Text = name } });
+
+        Assert.Single(OzBusinessEventManager.Instance.Select().Where(x => x.Name == name).Query());
+    }
+
+    [Fact]
     public void CollectingAPaymentWithoutAnOrderFailsAndEndsTheProcedure()
     {
         var procedure = new OzTaskList();
