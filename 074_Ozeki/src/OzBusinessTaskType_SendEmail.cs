@@ -3,7 +3,7 @@ using System.Runtime.Serialization;
 namespace Ozeki
 {
     /// <summary>
-    /// A task type with recipient and text fields, which are not marked as data members.
+    /// A task type with recipient and text fields, which are marked as data members.
     /// </summary>
     [OzA_NiceTypeName("Send e-mail", ShortName = "Email")]
     [OzA_Icon("OzIcon_business_and_people/063-sent.svg")]
@@ -11,7 +11,9 @@ namespace Ozeki
     [DataContract(Namespace = "Ozeki", Name = "OzBusinessTaskType_SendEmail")]
     public class OzBusinessTaskType_SendEmail : OzBusinessTaskType
     {
+        [DataMember]
         public  string To;
+        [DataMember]
         public string Text;
     }
 }
