@@ -13,6 +13,7 @@ namespace Ozeki
     [DataContract(Namespace = "Ozeki", Name = "OzBusinessTaskType_TriggerBusinessProcedure")]
     public class OzBusinessTaskType_TriggerBusinessProcedure : OzBusinessTaskType
     {
+        [DataMember]
         public String EventName;
     }
 }
