@@ -598,10 +598,10 @@ namespace Ozeki
 
 		void createDefaultMonthPlan()
 		{
-			// The plan needs four slots: index 1 holds the ticked day numbers and index 2 the
+			// The plan needs three slots: index 1 holds the ticked day numbers and index 2 the
 			// locked ones, both as comma lists such as "1,2,15". A shorter or null value is
 			// replaced with an empty plan for the current month.
-			if(_monthPlan == null || _monthPlan.Length < 4)
+			if(_monthPlan == null || _monthPlan.Length < 3)
 				_monthPlan= new string[] { OzDateTime.Now.ToString("yyyy-MM"), "", "", "" };
 		}
 
