@@ -76,8 +76,8 @@ namespace Ozeki
 
         public override string ToString()
         {
-            // Requires a resolvable DataType; without one this throws.
-            return DataType.Name + ": " + DataValue;
+            // Without a resolvable DataType the type name part is left empty.
+            return DataType?.Name + ": " + DataValue;
         }
     }
 }
