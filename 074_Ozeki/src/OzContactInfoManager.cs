@@ -3,7 +3,7 @@ namespace Ozeki
     public class OzContactInfoManager : OzItemManager<OzContactInfo> 
     {
         private static readonly object _sync = new object();
-        private static OzContactInfoManager _instance;
+        private static volatile OzContactInfoManager _instance;
         public static OzContactInfoManager Instance
         {
             get
@@ -28,10 +28,11 @@ namespace Ozeki
                 if (_instance != null)
                     return;
 
-                _instance = new OzContactInfoManager();
-                // Setup runs inside the lock, yet other threads may read the instance before setup
+                var instance = new OzContactInfoManager();
+                // Setup runs inside the lock, and the instance is published only after setup
                 // has finished.
-                _instance.setup();
+                instance.setup();
+                _instance = instance;
             }
         }
 
