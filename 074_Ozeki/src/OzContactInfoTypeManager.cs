@@ -94,8 +94,9 @@ namespace Ozeki
 			lock(_sync){
 				if(_instance != null)
 					return;
-				_instance = new OzContactInfoTypeManager();
-				_instance.setup();
+				OzContactInfoTypeManager inst = new OzContactInfoTypeManager();
+				inst.setup();
+				_instance = inst;
 			}
 		}
 		
