@@ -96,6 +96,9 @@ namespace Ozeki
 
         public override void Dispose()
         {
+            _form.OnUpdated -= _form_OnUpdated;
+            _form.FormItems.OnItemUpdated -= FormItems_OnItemUpdated;
+            _form.FormItems.OnItemAdded -= FormItems_OnItemAdded;
             disposeButton();
             disposeContainer();
             base.Dispose();
