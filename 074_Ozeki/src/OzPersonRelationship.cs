@@ -87,8 +87,8 @@ namespace Ozeki
 
         public override string ToString()
         {
-            // Person must be set here, or this call fails on a null reference.
-            return Person.ToString() + " " + RoleName;
+            // When Person is not set, only the role name is shown.
+            return Person?.ToString() + " " + RoleName;
         }
     }
 }
