@@ -27,10 +27,11 @@ namespace Ozeki
                 if (_instance != null)
                     return;
 
-                _instance = new OzPersonRelationshipManager();
-                // Setup runs inside the lock, after the instance is already visible to callers
+                var instance = new OzPersonRelationshipManager();
+                // Setup runs inside the lock, before the instance becomes visible to callers
                 // outside it.
-                _instance.setup();
+                instance.setup();
+                _instance = instance;
             }
         }
 
