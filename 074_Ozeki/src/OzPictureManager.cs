@@ -28,10 +28,11 @@ namespace Ozeki
                 if (_instance != null)
                     return;
 
-                _instance = new OzPictureManager();
-                // Setup runs inside the lock, so another thread can still see the instance before
+                OzPictureManager instance = new OzPictureManager();
+                // Setup runs before the instance is published, so no thread can see it before
                 // it is registered as the default manager.
-                _instance.setup();
+                instance.setup();
+                _instance = instance;
             }
         }
 
