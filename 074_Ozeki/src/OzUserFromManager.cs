@@ -169,10 +169,13 @@ namespace Ozeki
 
 			Type type = getFormInputType(prop, fa);
 
-			OzA_NiceTypeName ntn = OzA_NiceTypeName.Get(type);
-			// Falls back to the control's plain type name when it has no nice name, so InputType
-			// is never left empty when a type was found.
-			ufi.InputType = ntn == null || string.IsNullOrEmpty(ntn.Name) ? type.Name : ntn.Name;
+			if (type != null)
+			{
+				OzA_NiceTypeName ntn = OzA_NiceTypeName.Get(type);
+				// Falls back to the control's plain type name when it has no nice name, so InputType
+				// is never left empty when a type was found.
+				ufi.InputType = ntn == null || string.IsNullOrEmpty(ntn.Name) ? type.Name : ntn.Name;
+			}
 
 			ufi.LabelPositionComboBox = fa.LabelPosition;
 			ufi.AfterLabel = fa.After;
