@@ -46,6 +46,8 @@ namespace Ozeki
         object sender,
         OzEventArgs<OzHttpSession, string> e)
       {
+         this._currentSession = e.Item1;
+         this._currentUser = e.Item2;
          this.displayContent();
       }
 
