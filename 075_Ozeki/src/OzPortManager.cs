@@ -18,6 +18,8 @@ namespace Ozeki
 
         private bool started = false;
 
+        private Thread stopThread;
+
         /// <summary>
         /// Constructor for the OzPortManager
         /// </summary>
@@ -493,7 +495,11 @@ namespace Ozeki
         /// </summary>
         public void Start()
         {
-
+            Thread pendingStop = stopThread;
+            if (pendingStop != null)
+            {
+                pendingStop.Join();
+            }
 
             // A second Start only logs. The started flag is set inside the job, so two calls close
             // together can both get past this check.
@@ -529,6 +535,7 @@ namespace Ozeki
             // Stop returns at once. Discovery stop and port reset run on a new thread, so the
             // manager may still be running when Stop returns.
             Thread newThread = new Thread(new ThreadStart(stopInThread));
+            stopThread = newThread;
             newThread.Start();
         }
 
