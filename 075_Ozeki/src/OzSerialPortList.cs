@@ -94,7 +94,7 @@ namespace Ozeki
 
 		/// <summary>
 		/// Reduces a display name to a port name the OS accepts. "usb serial port (com4)" becomes
-		/// "COM4", and "X (/dev/ttyUSB4)" gives the upper-cased "/DEV/TTYUSB4". Input that matches
+		/// "COM4", and "X (/dev/ttyUSB4)" gives "/dev/ttyUSB4" as written. Input that matches
 		/// no pattern is returned unchanged, not upper-cased.
 		/// </summary>
 		public static string extractPortName(string port)
@@ -110,9 +110,9 @@ namespace Ozeki
 				return port;
 			}
       // match: "USB Serial Port (/dev/ttyUSB4)"
-      if (Regex.Match(t, "^.*[(]/dev/[^)]*[)]$").Success)
+      if (Regex.Match(port.Trim(), "^.*[(]/dev/[^)]*[)]$").Success)
       {
-        var groups = Regex.Match(t, "^.*[(](/dev/[^)]*)[)]$").Groups;
+        var groups = Regex.Match(port.Trim(), "^.*[(](/dev/[^)]*)[)]$").Groups;
 				if (groups.Count > 1) return groups[1].ToString();
         return port;
       }

@@ -55,6 +55,13 @@ public class SerialPortDiscoveryTests
         Assert.Equal(name, port.LogSource.Name);
     }
 
+    /// <summary>A port listed by its display name opens the device path in its parentheses.</summary>
+    [Fact]
+    public void APortNamedWithItsDevicePathOpensThatPath()
+    {
+        Assert.Equal("/dev/ttyUSB4", OzSerialPortList.extractPortName("USB Serial Port (/dev/ttyUSB4)"));
+    }
+
     [Fact]
     public void TextNoRegisteredProtocolKnowsInstallsNothing()
     {
