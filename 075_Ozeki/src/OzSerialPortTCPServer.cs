@@ -82,8 +82,9 @@ namespace Ozeki
 
 		protected override void PerformDisconnect()
 		{
-			// The base disconnect is not called here, unlike the UDP port.
+			// The base disconnect is called here, as in the UDP port.
 			OnTCPClientConnecting -= OzSerialPortTCPServer_OnTCPClientConnecting;
+			base.PerformDisconnect();
 		}
 
 		private void OzSerialPortTCPServer_OnTCPClientConnecting(object sender, OzClientConnectingArgs e)
@@ -204,7 +205,7 @@ namespace Ozeki
 		protected override void PerformDisconnect()
 		{
 			OnUDPClientConnecting -= OzSerialPortTCPServer_OnTCPClientConnecting;
-			// Unlike the TCP port, the base disconnect also runs.
+			// As in the TCP port, the base disconnect also runs.
 			base.PerformDisconnect();
 		}
 

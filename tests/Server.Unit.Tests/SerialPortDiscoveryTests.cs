@@ -55,6 +55,28 @@ public class SerialPortDiscoveryTests
         Assert.Equal(name, port.LogSource.Name);
     }
 
+    /// <summary>
+    /// A TCP serial port that is disconnected closes its listening socket, so the port takes no
+    /// more clients and can be bound again.
+    /// </summary>
+    [Fact]
+    public void ADisconnectedTcpSerialPortStopsListening()
+    {
+        var free = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+        free.Start();
+        int listenPort = ((System.Net.IPEndPoint)free.LocalEndpoint).Port;
+        free.Stop();
+        OzFeatureBackground.Instance.Start();
+        var tcpPort = new OzSerialPortTCPServer();
+        tcpPort.Configuration.ListenPort = listenPort;
+        Assert.True(tcpPort.ConnectAndWait());
+        AppConnectionTests.WaitFor(() => { try { new System.Net.Sockets.TcpClient("127.0.0.1", listenPort).Dispose(); return true; } catch { return false; } });
+
+        tcpPort.Disconnect();
+
+        Assert.ThrowsAny<System.Net.Sockets.SocketException>(() => new System.Net.Sockets.TcpClient("127.0.0.1", listenPort));
+    }
+
     /// <summary>A port listed by its display name opens the device path in its parentheses.</summary>
     [Fact]
     public void APortNamedWithItsDevicePathOpensThatPath()
