@@ -76,7 +76,7 @@ namespace DalraVel {
                 Task<string> task;
                 if (_args.Contains("-post")) {
                     string url = uri.AbsoluteUri;
-                    int eqLen = url.IndexOf('&');
+                    int eqLen = url.IndexOf('?');
                     if (eqLen == -1) return false;
                     string baseUri = url.Substring(0, eqLen);
                     string querystring = url.Substring(eqLen + 1, url.Length - eqLen - 1);

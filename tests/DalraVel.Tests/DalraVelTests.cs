@@ -62,7 +62,7 @@ public class DalraVelTests
     }
 
     [Fact]
-    public async Task PostSendsWhatFollowsTheFirstAmpersandAsTheFormAndPnameNamesTheStation()
+    public async Task PostSendsTheQueryAsTheFormAndPnameNamesTheStation()
     {
         var (url, request) = Serve("ok");
 
@@ -70,8 +70,8 @@ public class DalraVelTests
 
         var (method, pathAndQuery, body) = await request;
         Assert.Equal(0, exit);
-        Assert.Equal(("POST", "/reg?a=1"), (method, pathAndQuery));
-        Assert.Equal("st=" + OzHardware.Instance.ID + "_MY_APP&x=y", body);
+        Assert.Equal(("POST", "/reg"), (method, pathAndQuery));
+        Assert.Equal("a=1&st=" + OzHardware.Instance.ID + "_MY_APP&x=y", body);
         // The response goes to the console.
         Assert.Contains("Response received: ok", output);
     }
@@ -83,8 +83,8 @@ public class DalraVelTests
         Assert.Equal(0, RunTool().exit);
         // Only http and https URLs are taken: ERROR_INVALID_URI (-1).
         Assert.Equal(255, RunTool("ftp://127.0.0.1/file?hw=${HARDWAREID}").exit);
-        // -post needs a '&' to split the URL from the form: ERROR_REQUEST_FAIL (-2), before any request.
-        Assert.Equal(254, RunTool("http://127.0.0.1:1/?a=1", "-post").exit);
+        // -post needs a '?' to split the URL from the form: ERROR_REQUEST_FAIL (-2), before any request.
+        Assert.Equal(254, RunTool("http://127.0.0.1:1/", "-post").exit);
         // The output path runs through a file: ERROR_FILE_WRITE_FAIL (-3).
         var (url, _) = Serve("body");
         var file = Path.GetTempFileName();
