@@ -111,7 +111,7 @@ public class OzC_VoIPCall : OzC, IOzNotificationChannel
 		{
 			StartDevices();
 		}
-		else if (e.State == CallState.Completed)
+		else if (e.State.IsCallEnded())
 		{
 			StopDevices();
 			// Unsubscribe before clearing so the finished call object cannot reach this handler
@@ -172,6 +172,11 @@ public class OzC_VoIPCall : OzC, IOzNotificationChannel
 
 	private bool setupSoftphoneWithPCMACodec()
 	{
+		// The softphone is created once and reused by every later registration.
+		if (_softphone != null)
+		{
+			return true;
+		}
 		try
 		{
 			// create softphone
@@ -225,20 +230,13 @@ public class OzC_VoIPCall : OzC, IOzNotificationChannel
 			HangupCall();
 			StopDevices();
 			DestroyDevices();
-			// If there is no line or no softphone, the fields are left as they are and the early
-			// return skips clearing them.
-			if (_phoneLine == null)
+			// The line is unregistered if present; the softphone is kept for the next registration.
+			if (_phoneLine != null)
 			{
-				return;
+				_phoneLine.RegistrationStateChanged -= phoneLine_RegistrationStateChanged;
+				_softphone?.UnregisterPhoneLine(_phoneLine);
+				_phoneLine = null;
 			}
-			_phoneLine.RegistrationStateChanged -= phoneLine_RegistrationStateChanged;
-			if (_softphone == null)
-			{
-				return;
-			}
-			_softphone.UnregisterPhoneLine(_phoneLine);
-			_softphone = null;
-			_phoneLine = null;
 		}
 		catch (Exception e)
 		{

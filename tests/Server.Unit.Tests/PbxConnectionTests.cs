@@ -241,6 +241,41 @@ public class PbxConnectionTests
         }
     }
 
+    [Fact]
+    public void AVoIPCallConnectionDialsAgainAfterABusyCall()
+    {
+        typeof(OzConnectionManager).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static)
+            .SetValue(null, Activator.CreateInstance(typeof(OzConnectionManager), nonPublic: true));
+        OzFeatureBackground.Instance.Start();
+        var sip = new SIPServerCore { AuthenticationRequired = (user, request) => false };
+        sip.Listen(new IPEndPoint(IPAddress.Loopback, 0));
+        var pbxEndPoint = sip.LocalEndPoints[0];
+        using var phone = RegisteredPhone("1777", pbxEndPoint.Port);
+        var voip = new OzC_VoIPCall { Name = "voipbusy" };
+        OzConnectionManager.Instance.Add(voip);
+        ((OzConf_VoIPCall)voip.Config).SipAccount = new SIPAccount(true, "1779", "1779", "1779", "", "127.0.0.1", pbxEndPoint.Port);
+        voip.Start();
+        voip.Connect();
+        try
+        {
+            WaitFor(() => voip.ConnectionState == OzConnectionState.Connected);
+            voip.In(new OzMessageDeliveryTask(new OzMessage("tester@localhost", "+3611", voip.ID, voip.ID, "Alarm")));
+            string invite = Receive(phone);
+            Assert.StartsWith("INVITE sip:1777@", invite);
+            phone.Send(Encoding.UTF8.GetBytes(Reply(invite, 486, "Busy Here")), pbxEndPoint);
+            // The busy call is over, so the next alert dials again.
+            WaitFor(() => typeof(OzC_VoIPCall).GetField("Call", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(voip) == null);
+            voip.In(new OzMessageDeliveryTask(new OzMessage("tester@localhost", "+3611", voip.ID, voip.ID, "Alarm")));
+            string next;
+            do next = Receive(phone, "the second alert"); while (!next.StartsWith("INVITE") || Header(next, "Call-ID") == Header(invite, "Call-ID"));
+        }
+        finally
+        {
+            voip.Disconnect();
+            sip.Stop();
+        }
+    }
+
     /// <summary>The VoIP alert call (050): answered, its text is spoken (espeak-ng) into the call as G.711 RTP to the callee's SDP, then it hangs up.</summary>
     [Fact]
     public void TheVoIPAlertCallSpeaksItsTextAsRtpToTheAnsweringPhoneThenHangsUp()
