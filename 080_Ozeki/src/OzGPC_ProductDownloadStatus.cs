@@ -64,7 +64,7 @@ namespace Ozeki
                 return;
             }
 
-            _downloadItem = downloadItem;
+            wireUpPercentChangedEvent(downloadItem);
         }
 
         private void changeStatusLabel(string text)
