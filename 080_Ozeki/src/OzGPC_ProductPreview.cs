@@ -119,8 +119,9 @@ namespace Ozeki
             Clear(false);
             Init();
             this.Refresh();
-            // Init subscribes only to the install event when the new state is not installed; this
-            // extra subscription keeps uninstall events watched as well.
+            // Init subscribes only to the install event when the new state is not installed; any
+            // existing subscription is removed first so that only one remains.
+            OzInstallManager.Instance.OnProductInstalled -= InstallManager_OnProductInstalled;
             OzInstallManager.Instance.OnProductInstalled += InstallManager_OnProductInstalled;
         }
 
@@ -137,7 +138,8 @@ namespace Ozeki
             Init();
             this.Refresh();
             // Init already subscribes to uninstall events if the product now counts as installed,
-            // so this adds a second subscription.
+            // so any existing subscription is removed first to keep only one.
+            OzUninstallManager.Instance.OnProductUninstalled -= UninstallManager_OnProductUninstalled;
             OzUninstallManager.Instance.OnProductUninstalled += UninstallManager_OnProductUninstalled;
         }
 
