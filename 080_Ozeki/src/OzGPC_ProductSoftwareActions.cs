@@ -92,6 +92,7 @@ namespace Ozeki
       // reflects the change.
       if (!OzInstalledManager.Instance.IsInstalled(_software))
       {
+        display_InstallOrUpdate();
         return;
       }
       OzGPC_Button open = CreateButton_Open();
