@@ -39,9 +39,8 @@ namespace Ozeki
 
         public override string GetMD5()
         {
-            // When the prefix is set, which the constructor does, BootIniPath is not part of the
-            // hash.
-            return OzMD5.CalculateMD5(BootIniPathPrefix ?? (BootIniPath ?? ""));
+            // Both the prefix and BootIniPath are part of the hash.
+            return OzMD5.CalculateMD5((BootIniPathPrefix ?? "") + (BootIniPath ?? ""));
         }
     }
 }

@@ -37,15 +37,13 @@ namespace Ozeki
         public string ProductVersion;
 
         /// <summary>
-        /// Hashes only the first non-null of the prefix or the install dir. The constructor sets
-        /// the prefix, so InstallDir is left out unless the prefix is set to null.
+        /// Hashes both the prefix and the install dir.
         /// </summary>
         public override string GetMD5()
         {
             string str =
-                InstallDirPrefix ??
-                InstallDir ??
-                "";
+                (InstallDirPrefix ?? "") +
+                (InstallDir ?? "");
             return OzMD5.CalculateMD5(str);
         }
 
