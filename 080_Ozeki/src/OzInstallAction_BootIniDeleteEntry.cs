@@ -61,9 +61,8 @@ namespace Ozeki
 
         public override string GetMD5()
 		{
-			// This adds the array object, not its contents, so its text is the type name and the
-			// patterns do not change the hash.
-			return OzMD5.CalculateMD5(EvaluateBootIniPath() + MatchPattern);
+			// The patterns are joined into the text, so their contents change the hash.
+			return OzMD5.CalculateMD5(EvaluateBootIniPath() + (MatchPattern == null ? "" : String.Join("\n", MatchPattern)));
         }
         
         public override string ToString()
