@@ -61,9 +61,8 @@ namespace Ozeki
 
         public override string GetMD5()
 		{
-			// The array is added as an object, so its text is the type name and the patterns
-			// themselves do not affect the hash.
-			return OzMD5.CalculateMD5(base.GetMD5() + MatchPattern);
+			// The patterns are joined into text so that each of them affects the hash.
+			return OzMD5.CalculateMD5(base.GetMD5() + (MatchPattern == null ? "" : String.Join("\n", MatchPattern)));
         }
         
         public override string ToString()
