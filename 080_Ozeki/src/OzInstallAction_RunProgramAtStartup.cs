@@ -40,7 +40,7 @@ namespace Ozeki {
 			OzLogger.Log(M.LogSource, LogLevel.Info, $"Making program run at startup: {ProgramName} ({fullFilePath})");
 			RegistryKey rk = Registry.LocalMachine.OpenSubKey("Software\\Microsoft\\Windows\\CurrentVersion\\Run", true);
 			string parameters = Params == null ? string.Empty : " " + string.Join(" ", Params);
-			rk.SetValue(ProgramName, fullFilePath + parameters, RegistryValueKind.String);
+			rk.SetValue(ProgramName, "\"" + fullFilePath + "\"" + parameters, RegistryValueKind.String);
 			rk.Close();
 		}
 
