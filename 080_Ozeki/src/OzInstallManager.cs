@@ -358,13 +358,13 @@ namespace Ozeki
             }
             var dependencyInfoHeader = dependencyInfoHeaders.OrderByDescending(x => new Version(x.Version)).First();
             var lines = CyneTraWindows.GetPlatformLabels();
-            // The walk ends with true at the first dependency already in the list. Dependencies
-            // listed after it in this header are not visited.
+            // A dependency already in the list is skipped, and the walk goes on with the
+            // dependencies listed after it in this header.
             foreach (var dependency in dependencyInfoHeader.GetPlatformDependencies(lines))
             {
                 if (dependencyList.Contains(dependency))
                 {
-                    return true;
+                    continue;
                 }
                 // A false from any branch stops the whole walk.
                 if (!getAllDependencies(store, dependency, ref dependencyList))
