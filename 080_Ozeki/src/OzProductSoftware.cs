@@ -200,7 +200,8 @@ namespace Ozeki
             base.M.LogSource = OzFeatureInstaller.Instance.LogSource;
             foreach (OzInstallAction action in InstallActions)
             {
-                action.M.LogSource = OzFeatureInstaller.Instance.LogSource;
+                if (action != null)
+                    action.M.LogSource = OzFeatureInstaller.Instance.LogSource;
             }
 
         }
@@ -558,9 +559,8 @@ namespace Ozeki
                                     M.LogSource,
                                     LogLevel.Warning,
                                     "Install action unknown. Not executed.");
-                    // A null action stops all later actions and the method returns normally, so
-                    // Install still reports success.
-                    return;
+                    // A null action is skipped and the remaining actions still run.
+                    continue;
                 }
 
                 OzLogger.Log(
@@ -608,13 +608,13 @@ namespace Ozeki
         protected void DoUnInstall()
         {
             // A copy is reversed, leaving the stored order untouched. Actions are undone
-            // last-first, and actions with uninstall disabled are skipped.
+            // last-first; unknown (null) actions and actions with uninstall disabled are skipped.
             List<OzInstallAction> reversedActions = InstallActions.ToList();
             reversedActions.Reverse();
 
             foreach (OzInstallAction installAction in reversedActions)
             {
-                if (!installAction.UninstallDisabled)
+                if (installAction != null && !installAction.UninstallDisabled)
                 {
                     OzLogger.Log(
                                 M.LogSource,
