@@ -105,7 +105,11 @@ namespace Ozeki {
 				return true;
 			}
 			saveProductHeader(uploadParams);
-			saveUploadedFile(uploadParams);
+			try {
+				saveUploadedFile(uploadParams);
+			} catch (Exception) {
+				return false;
+			}
 			updateProductInfos(uploadParams);
 			return true;
 		}
@@ -169,6 +173,7 @@ namespace Ozeki {
 				File.Copy(uploadParams.FilePathToUpload, path);
 			} catch (Exception e) {
 				OzLogger.Log(CombinedLogSource, LogLevel.Error, $"Could not upload file to offline store. {e.Message}");
+				throw;
 			}
 		}
 
