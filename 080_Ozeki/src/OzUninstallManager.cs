@@ -589,9 +589,11 @@ namespace Ozeki
 				if (OzInstalledManager.Instance.IsInstalled(product) == false)
 				{
 					OzLogger.Log(_combinedLogSource, LogLevel.Warning, "Product already uninstalled: " + product.ToString());
+					Remove(product);
 					callOnSoftwareUninstalled(product);
 					// A product that is no longer installed still raises the uninstalled events
-					// but is not removed from the queue here.
+					// and is removed from the queue before the remaining items are processed.
+					UninstallOthers();
 					return true;
 				}
 

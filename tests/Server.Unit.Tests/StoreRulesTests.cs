@@ -197,4 +197,19 @@ public class StoreRulesTests
             Assert.IsType(type, container.GetGPC(new OzHttpRequestParamsBasic { Session = new OzHttpSession("store-" + name) }));
         }
     }
+
+    // The uninstall queue, which outlives the program: a product in it that is no longer
+    // installed leaves it, so the products queued after it are uninstalled.
+    [Fact]
+    public void AQueuedProductThatIsNoLongerInstalledLeavesTheUninstallQueue()
+    {
+        var part = new OzProductSoftware();
+        part.ProductHeader.Name = "Gone" + Guid.NewGuid().ToString("N")[..6];
+        part.ProductHeader.Version = "1.0.0";
+        string name = part.NamePlusVersion;
+
+        OzUninstallManager.Instance.Add(part);
+
+        Assert.DoesNotContain(OzUninstallManager.Instance.Select().Query(), p => p.NamePlusVersion == name);
+    }
 }
