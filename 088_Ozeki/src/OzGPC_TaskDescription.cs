@@ -47,14 +47,21 @@ namespace Ozeki
 		{
 			_tsdesc = shortDesc;
 			_tldesc = longDesc;
-			_desc = new OzGPC_Label();
-			_popupDescription = new OzGPC_Image("Form/GeneratedForm/Image/question.svg");
-            _popupDescription.Class="TaskDescription";
+			bool isNew = _desc == null;
+			if (isNew)
+			{
+				_desc = new OzGPC_Label();
+				_popupDescription = new OzGPC_Image("Form/GeneratedForm/Image/question.svg");
+				_popupDescription.Class="TaskDescription";
+			}
 			// The long description appears only in the icon's tooltip, never as visible text.
 			OzGPCEx_ToolTip.AddToolTip(_popupDescription, _tldesc, null);
 			_desc.Text = _tsdesc;
-            Add(_desc);
-			Add(_popupDescription);
+			if (isNew)
+			{
+				Add(_desc);
+				Add(_popupDescription);
+			}
 		}
 
         /// <summary>
