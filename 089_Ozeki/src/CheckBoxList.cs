@@ -444,6 +444,7 @@ namespace Ozeki
         public void SetValue(object item, OzPropertyTreeItem prop)
         {
             fillOptions(prop);
+            foreach (var box in _checkboxes) box.Checked = false;
             if (item == null) return;
 
             var list = item as List<string>;
