@@ -207,7 +207,7 @@ public class OzGPC_Audio : OzGPC, IDisposable
         {
             // The stored string has a trailing comma, so reading back yields one extra empty
             // element, e.g. {"a","b"} reads as {"a","b",""}.
-            return this.Model!.MultiplePath.Split(',');
+            return (this.Model!.MultiplePath ?? string.Empty).Split(',');
         }
 
         set
@@ -215,7 +215,7 @@ public class OzGPC_Audio : OzGPC, IDisposable
             System.Text.StringBuilder str = new System.Text.StringBuilder();
 
             foreach (string path in value)
-            { str.Append(path).Append(','); }
+            { str.Append(OzHttpUtility.HtmlEncode(path)).Append(','); }
 
             this.Model!.MultiplePath = str.ToString();
         }
