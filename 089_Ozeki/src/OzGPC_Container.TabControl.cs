@@ -288,6 +288,7 @@ namespace Ozeki
             _tabs.Clear();
             // Both lists are now empty, so SetIndex only sets the index to -1 and never reaches
             // the refresh.
+            _selectedIndex = -1;
             SetIndex(0, true);
         }
         /// <summary>
@@ -297,17 +298,20 @@ namespace Ozeki
         /// <param name="tabItem"></param>
         public void InsertTab(int index, OzGPC_TabItem tabItem)
         {
-            // An index equal to Count appends the tab. The new tab always starts hidden. Its
+            // An index equal to Count appends the tab. In ClientSide mode the new tab starts hidden. Its
             // header gets no AccessKey, so it renders without an accesskey attribute.
             if (index > _tabs.Count || index < 0)
             {
                 return;
             }
-            var th = new OzGPC_TabHeader(tabItem.ID, tabItem.Header);
+            var th = new OzGPC_TabHeader(ContentStoreMode == OzContentStoreMode.ServerSide ? "''" : tabItem.ID, tabItem.Header);
             _headers.Insert(index, th);
             _tabs.Insert(index, tabItem);
-            tabItem.CSS.Box.Display = BoxDisplay.None;
-            tabItem.CSSUpdate();
+            if (ContentStoreMode == OzContentStoreMode.ClientSide)
+            {
+                tabItem.CSS.Box.Display = BoxDisplay.None;
+                tabItem.CSSUpdate();
+            }
             // The selected tab moved one place right, so the index is bumped to keep pointing at
             // the same tab.
             if (index <= SelectedIndex)
@@ -566,9 +570,12 @@ namespace Ozeki
                     SetIndex(newIndex);
                     break;
             }
-            // In ServerSide mode SetIndex has already raised the event, so it fires twice on that
-            // path.
-            CallOnSelectionChanged(newIndex); // this function does NOT the display
+            // In ServerSide mode SetIndex has already raised the event, so it is raised here only
+            // in ClientSide mode.
+            if (ContentStoreMode == OzContentStoreMode.ClientSide)
+            {
+                CallOnSelectionChanged(newIndex); // this function does NOT the display
+            }
 
             DisplayRequested(request);
         }
