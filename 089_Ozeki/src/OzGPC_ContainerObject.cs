@@ -38,13 +38,13 @@ namespace Ozeki
                    
                     // A list of controls has each item disposed and is then emptied; a single
                     // control is disposed directly.
-                    if (Content is IList<OzGPC> conts)
+                    if (Content is IEnumerable<OzGPC> conts && Content is not OzGPC)
                     {
                         foreach (OzGPC cont in conts)
                         {
                             cont?.Dispose();
                         }
-                        conts.Clear();
+                        (conts as System.Collections.IList)?.Clear();
                         conts = null;
                     }
                     else if(Content is OzGPC cont)
