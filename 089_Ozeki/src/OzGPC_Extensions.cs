@@ -242,8 +242,7 @@ namespace Ozeki
         }
 
         /// <summary>
-        /// Puts the link at index. When index is past the last item, the link is first appended and
-        /// then also inserted.
+        /// Puts the link at index. When index is past the last item, the link is appended instead.
         /// </summary>
         public static OzGPC_Hyperlink Insert_Link(this OzGPC_List list, string href, OzGPC title, int index)
         {
@@ -251,8 +250,8 @@ namespace Ozeki
             OzGPC_Hyperlink hyperlink = new OzGPC_Hyperlink(href, title, OzTargetPage._self);
             if (list.Count - 1 < index)
                 list.Add(hyperlink);
-
-            list.Insert(index, hyperlink, "auto","auto");
+            else
+                list.Insert(index, hyperlink, "auto","auto");
 
             return hyperlink;
         }
