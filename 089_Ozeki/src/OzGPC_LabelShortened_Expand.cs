@@ -89,7 +89,7 @@ namespace Ozeki
             if (lblHtml.Length > width)
             {
                 shortened = true;
-                shortLabelText = lblHtml.Substring(0, width) + (width > 0 ? "..." : "");
+                shortLabelText = lblHtml.Substring(0, markupSafeCut(lblHtml, width)) + (width > 0 ? "..." : "");
             }
             else
             {
@@ -100,6 +100,24 @@ namespace Ozeki
             LabelShortened.CSS.Box.MarginRight = "2px";
             LabelShortened.CSSUpdate();
             return LabelShortened;
+        }
+
+        private static int markupSafeCut(string html, int cut)
+        {
+            if (cut <= 0) return cut;
+            int lt = html.LastIndexOf('<', cut - 1);
+            if (lt >= 0)
+            {
+                int gt = html.IndexOf('>', lt);
+                if (gt < 0 || gt >= cut) return lt;
+            }
+            int amp = html.LastIndexOf('&', cut - 1);
+            if (amp >= 0)
+            {
+                int semi = html.IndexOf(';', amp);
+                if (semi < 0 || semi >= cut) return amp;
+            }
+            return cut;
         }
 
         OzGPC createPreviewImage()
