@@ -83,6 +83,8 @@ namespace Ozeki
             {
                 _orientation = value;
 
+                RemoveClass(Class_Left + " " + Class_Right);
+
                 switch (_orientation)
                 {
                     case NavPanelOrientation.Left:
@@ -232,6 +234,9 @@ namespace Ozeki
                 if (node.Content == c.Content)
                     ContentList.Remove(c);
             }
+
+            if (node == _selectedNode)
+                _selectedNode = null;
 
             Nodes.Remove(node);
 
@@ -453,9 +458,11 @@ namespace Ozeki
 
             // The old content is hidden before the selection moves and the new one is shown after,
             // so exactly one container ends up displayed.
-            SetHidden(false);
+            if (_selectedNode != null)
+                SetHidden(false);
             switchToNode(request, index);
-            SetVisible(false);
+            if (_selectedNode != null)
+                SetVisible(false);
 
             CallOnSelectionChanged(request, index);
         }
@@ -575,8 +582,8 @@ namespace Ozeki
 
         public void SelectNode(int value, bool refresh = false)
         {
-            // Indexes at or past the node count are ignored.
-            if (value >= Nodes.Count)
+            // Negative indexes and indexes at or past the node count are ignored.
+            if (value < 0 || value >= Nodes.Count)
                 return;
 
             var node = Nodes[value];

@@ -23,4 +23,20 @@ public class WebGuiClassScriptTests
 
         Assert.Contains(r.Response.GetAjaxUpdateItems(), x => x.Data == "var e = document.getElementById('" + row.ID + "'); if (e) e.className = 'OzFileRowContextMenu OzContextFile';");
     }
+
+    // The Hardware page removes the node of a drive that went away and selects its first node.
+    [Fact]
+    public void ANavigationPanelSelectsAnotherNodeAfterItsSelectedNodeIsRemoved()
+    {
+        var panel = new OzGPC_NavigationPanel();
+        var first = panel.AddNode("CPU", new OzGPC_Label("cpu"));
+        var drive = panel.AddNode("Disk", new OzGPC_Label("disk"));
+        panel.SelectNode(drive);
+        panel.RemoveNode(drive);
+
+        panel.SelectNode(first);
+
+        Assert.Equal(0, panel.SelectedIndex);
+        Assert.Contains("PanelNodeActive", first.Class);
+    }
 }
