@@ -22,11 +22,12 @@ namespace Ozeki
         public string BorderColor;
 
         /// <summary>
-        /// Stops at the first child set whose visit returns true. TopInfoPanel is never visited
-        /// here, only rendered.
+        /// Stops at the first child set whose visit returns true.
         /// </summary>
         public override bool IndexChildren(System.Func<OzGPC, bool> function)
         {
+            if(base.IndexChildren(TopInfoPanel, function))
+                return true;
             if(base.IndexChildren(Nodes,function))
                 return true;
             if(base.IndexChildren(ContentContainer, function))
