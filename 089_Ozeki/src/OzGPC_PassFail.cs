@@ -84,11 +84,13 @@ namespace Ozeki
             {
                 if (value.ToString() == "Pass")
                 {
+                    this._value = "Pass";
                     bpass.Class = "OzGreenControlButton" + " OzControlButton";
                 }
 
                 if (value.ToString() == "Fail")
                 {
+                    this._value = "Fail";
                     bfail.Class = "OzRedControlButton" + " OzControlButton";
                 }
             }
@@ -100,8 +102,8 @@ namespace Ozeki
         }
         public bool TryParse(OzHttpRequestParams request, object sender, string from, out object to)
         {
-            // Returns the value from the last button click and ignores the request; it is null
-            // before any click, and parsing always succeeds.
+            // Returns the value from the last button click or SetValue and ignores the request; it is
+            // null before either, and parsing always succeeds.
             to = _value;
             return true;
         }
@@ -113,7 +115,7 @@ namespace Ozeki
 
         public bool TryParse(OzHttpRequestParams request, object sender, Dictionary<string, string> from, object obj, OzPropertyTreeItem reflection, out object to, List<OzInvalidValue> invalidValues)
         {
-            // Same rule as the simpler overload: the last clicked value, always successful.
+            // Same rule as the simpler overload: the last clicked or set value, always successful.
             to = _value;
             return true;
         }
