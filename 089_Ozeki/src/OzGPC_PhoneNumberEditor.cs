@@ -51,6 +51,7 @@ namespace Ozeki
         public OzGPC_PhoneNumberEditor(string phone, string placeholder = "+36 20 555 6666")
         {
             Model.PhoneBox = new OzGPC_TextBox(String.Empty, phone);
+            _phone = phone ?? string.Empty;
             Model.PhoneBox.Placeholder = placeholder;
             Model.PhoneBox.CSS.Box.MaxWidth = "184px";
             Model.PhoneBox.CSS.Box.Width = "100%";
@@ -144,6 +145,7 @@ namespace Ozeki
                 // Value is set before the flag is updated, so the stored value follows every key
                 // press.
                 this.Value = text;
+                this.Phone = text;
 
                 this.PhoneFlagAndNumber(text);
             }
@@ -188,7 +190,7 @@ namespace Ozeki
             {
                 base.SetValue(tmp);
 
-                Model.PhoneBox.Value = this.Value;
+                Phone = this.Value;
 
                 PhoneFlagAndNumber(this.Value);
             }
