@@ -168,7 +168,7 @@ namespace Ozeki
             if (Contents.Capacity > 2 * index - 2 && index > 0)
             {
                 OzGPC_SplitterContent item = Contents[2 * index - 2] as OzGPC_SplitterContent;
-                if (item.Content != null)
+                if (item.Content != null && !ReferenceEquals(item.Content, content))
                 {
                     // The previous content is disposed under its own lock before the new one is
                     // attached. The container owns whatever content it holds.
