@@ -82,22 +82,22 @@ namespace Ozeki
 
             set
             {
-                Model.Temperature = value.ToString("n1", System.Globalization.CultureInfo.InvariantCulture).Replace(",", ".");
-
                 if (value < Min) value = Min;
 
                 if (value > Max) value = Max;
 
                 _temperature = value;
 
+                Model.Temperature = value.ToString("n1", System.Globalization.CultureInfo.InvariantCulture).Replace(",", ".");
+
                 // With Min -10 and Max 30, middle is 10 and one unit is 7 degrees. 30 maps to 140
                 // and -10 maps to 360 - 140 = 220, so the needle sweeps 280 degrees around 0.
-                double middle = Max - (Math.Abs(Min) + Max) / 2d;
+                double middle = (Min + Max) / 2d;
 
                 if (_temperature >= middle)
-                    Degree = (_temperature - middle) / ((Math.Abs(Min) + Math.Abs(Max)) / 280d);
+                    Degree = (_temperature - middle) / ((Max - Min) / 280d);
                 else
-                    Degree = (360 - (middle - _temperature) / ((Math.Abs(Min) + Math.Abs(Max)) / 280d));
+                    Degree = (360 - (middle - _temperature) / ((Max - Min) / 280d));
 
                 // Every open browser gets the new needle position. This also happens during
                 // construction.
