@@ -127,7 +127,7 @@ namespace Ozeki
                 Max = Width;
 
                 double result;
-                if (CyneTraStrings.TryToDoubleInvariant((Width / (_division - 1)).ToString(), out result))
+                if (CyneTraStrings.TryToDoubleInvariant((Width / Math.Max(_division - 1, 1)).ToString(), out result))
                 {
                     Step = result.ToString();
                 }
