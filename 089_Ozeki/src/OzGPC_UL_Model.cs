@@ -60,7 +60,7 @@ namespace Ozeki
         }
 
         /// <summary>
-        /// Returns the live list itself, not a copy, so callers that enumerate it are outside the
+        /// Returns a copy of the list taken under the lock, so callers can enumerate it outside the
         /// lock.
         /// </summary>
         public List<OzGPC_LI> GetItems()
@@ -68,7 +68,7 @@ namespace Ozeki
             lock (_sync)
             {
 
-                return items;
+                return new List<OzGPC_LI>(items);
             }
         }
 
@@ -161,11 +161,11 @@ namespace Ozeki
             return builder.ToString();
         }
         /// <summary>
-        /// Walks the items directly, without taking _sync.
+        /// Walks a copy of the items taken under _sync.
         /// </summary>
         public override bool IndexChildren(Func<OzGPC, bool> function)
         {
-            return IndexChildren((IEnumerable<OzGPC>)items, function);
+            return IndexChildren(GetItems(), function);
         }
     }
 }
