@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Text.Encodings.Web;
 
 namespace Ozeki
@@ -42,7 +43,7 @@ namespace Ozeki
         }
 
         /// <summary>
-        /// Zero until the browser reports a whole-second duration.
+        /// Zero until the browser reports a duration; fractional seconds are truncated.
         /// </summary>
         public int Duration;
 
@@ -107,15 +108,16 @@ clientAction('{ID}','duration='+videoplayer_{ID}.duration);
         }
 
         /// <summary>
-        /// Ignores requests without a duration or with a value that does not parse as an int, so a
-        /// fractional value like 12.5 is dropped.
+        /// Ignores requests without a duration or with a value that does not parse as a finite number;
+        /// a fractional value like 12.5 is truncated to whole seconds.
         /// </summary>
         public override void OnClientActionReceived(OzHttpRequestParams request)
         {
             if (!request.RequestParamList.ContainsKey("duration")) return;
-            int durationInSeconds;
-            if (!int.TryParse(request.RequestParamList["duration"], out durationInSeconds)) return;
-            Duration = durationInSeconds;
+            double durationInSeconds;
+            if (!double.TryParse(request.RequestParamList["duration"], NumberStyles.Float, CultureInfo.InvariantCulture, out durationInSeconds)) return;
+            if (double.IsNaN(durationInSeconds) || double.IsInfinity(durationInSeconds)) return;
+            Duration = (int)durationInSeconds;
             CallOnDurationAvailable(Duration);
         }
 
