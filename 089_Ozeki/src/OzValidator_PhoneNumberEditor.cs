@@ -42,8 +42,8 @@ namespace Ozeki
         {
             errorMessage = "";
 
-            // A null param would throw here, before the empty check is reached.
-            var phone = param.ToString();
+            // A null param is treated as an empty value.
+            var phone = param == null ? "" : param.ToString();
 
             // When empty values are not allowed, an empty string also fails the regex, because it
             // needs at least one character.
