@@ -674,7 +674,7 @@ public class OzGPC_Table : OzGPC
     /// </summary>
     public OzGPC_TableRow? GetRow(int index)
     {
-        if (Records.Count > index)
+        if (index >= 0 && Records.Count > index)
         {
             return Records[index];
         }
