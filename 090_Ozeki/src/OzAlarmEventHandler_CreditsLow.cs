@@ -79,11 +79,11 @@ namespace Ozeki
 		List<OzC> __monitoredCs;
 
 		/// <summary>
-		/// Adds matching connections without checking for duplicates, so each rescan can add the
-		/// same connection again.
+		/// Adds matching connections without checking for duplicates, so the list is cleared
+		/// before each rescan.
 		/// </summary>
 		void subscribeConnectionErrors() { foreach (var c in OzConnectionManager.Instance.Select().Where(c => IsConnectionMonitored(c)).Query()) { _monitoredCs.Add(c); } }
-		void unsubscribeConnectionErrors() { var l = _monitoredCs.ToList(); foreach (var c in l) { } l.Clear(); }
+		void unsubscribeConnectionErrors() { var l = _monitoredCs.ToList(); foreach (var c in l) { } _monitoredCs.Clear(); }
 
 		/// <summary>
 		/// Runs under the same lock as Start and Stop so a rescan cannot interleave with them.
@@ -92,8 +92,8 @@ namespace Ozeki
 		{
 			lock (this)
 			{
-				subscribeConnectionErrors();
 				unsubscribeConnectionErrors();
+				subscribeConnectionErrors();
 			}
 		}
 		#endregion
