@@ -57,9 +57,9 @@ namespace Ozeki
 
         public BoxClear? Clear
         {
-            // The lookup result is cast straight to BoxClear; the declared type is nullable, but
-            // the getter does not test for a missing rule the way Display does.
-            get { return (BoxClear)OzA_NiceTypeName.GetEnumFromAttributeName(typeof(BoxClear), CSS.GetProperty("clear")); }
+            // The lookup result is cast to the nullable BoxClear, so a missing rule reads back as
+            // null instead of a default value the way Display does.
+            get { return (BoxClear?)OzA_NiceTypeName.GetEnumFromAttributeName(typeof(BoxClear), CSS.GetProperty("clear")); }
             set { CSS.Add("clear", OzA_NiceTypeName.Get(value)); }
         }
 
