@@ -37,12 +37,12 @@ namespace Ozeki
         [OzA_NiceTypeName("hebrew")]
         Hebrew = 7,
 
-        /// <summary>hiragina.</summary>
-        [OzA_NiceTypeName("hiragina")]
+        /// <summary>hiragana.</summary>
+        [OzA_NiceTypeName("hiragana")]
         Hiragana = 8,
 
-        /// <summary>hiragina-iroha.</summary>
-        [OzA_NiceTypeName("hiragina-iroha")]
+        /// <summary>hiragana-iroha.</summary>
+        [OzA_NiceTypeName("hiragana-iroha")]
         Hiragana_Iroha = 9,
 
         /// <summary>katakana.</summary>
