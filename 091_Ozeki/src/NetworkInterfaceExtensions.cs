@@ -65,7 +65,7 @@ namespace Ozeki
                 .OrderBy(addressInfo => GetIPv6AddressPriority(addressInfo.Address))
                 .ThenBy(addressInfo => IsTemporaryIPv6Address(addressInfo) ? 1 : 0)
                 .Select(addressInfo => addressInfo.Address)
-                .FirstOrDefault() ?? IPAddress.Loopback;
+                .FirstOrDefault() ?? IPAddress.IPv6Loopback;
         }
 
         private static int GetIPv6AddressPriority(IPAddress address)
