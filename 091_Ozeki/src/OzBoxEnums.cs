@@ -516,7 +516,7 @@ namespace Ozeki
     /// <seealso cref="System.Enum" />
     public enum BoxVisibility
     {
-        [OzA_NiceTypeName("baseline")]
+        [OzA_NiceTypeName("visible")]
         Visible,
 
         [OzA_NiceTypeName("hidden")]
