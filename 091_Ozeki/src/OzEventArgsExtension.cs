@@ -46,7 +46,7 @@ namespace Ozeki
         /// <returns>bool</returns> 
         public static bool Raise<T>(this EventHandler<T> handler, object sender, Action<Exception> errorAction = null)
         {
-            if (handler == null)
+            if (handler == null || !(EventArgs.Empty is T))
             {
                 return false;
             }
