@@ -104,11 +104,11 @@ namespace Ozeki
         /// </summary>
         public override bool Close()
         {
-            if (!_fileIsAvailable)
+            if (!_fileIsAvailable && _sw == null)
                 return true;
             lock (lockObject)
             {
-                if (!_fileIsAvailable)
+                if (!_fileIsAvailable && _sw == null)
                     return true;
                 _fileIsAvailable = false;
                 try
@@ -178,7 +178,7 @@ namespace Ozeki
                 try
                 {
                     // The append encoding depends on the operating system: Latin-1 on Linux,
-                    // UTF-16 elsewhere. ReadTail always decodes as UTF-16.
+                    // UTF-16 elsewhere. ReadTail decodes with the same choice.
                     if (CommonOS.Os == OsType.Linux)
                     {
                         _sw = new System.IO.StreamWriter(FullFilePath, true, Encoding.GetEncoding("iso-8859-1"));
@@ -241,7 +241,7 @@ namespace Ozeki
             {
                 try
                 {
-                    using (System.IO.StreamReader sr = new System.IO.StreamReader(FullFilePath, Encoding.Unicode))
+                    using (System.IO.StreamReader sr = new System.IO.StreamReader(FullFilePath, CommonOS.Os == OsType.Linux ? Encoding.GetEncoding("iso-8859-1") : Encoding.Unicode))
                     {
                         // Seeking to a byte count that is not even can start decoding partway
                         // through a UTF-16 character.
