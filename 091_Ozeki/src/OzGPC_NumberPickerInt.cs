@@ -47,15 +47,20 @@ namespace Ozeki
 
         /// <summary>
         /// Accepts decimal text and rounds it with Convert.ToInt32, which rounds half to even: 2.5
-        /// gives 2 and 3.5 gives 4. Values outside the int range throw OverflowException instead of
-        /// returning false.
+        /// gives 2 and 3.5 gives 4. Values outside the int range or non-finite values return false.
         /// </summary>
         public override bool TryParse(OzHttpRequestParams request, object sender, string from, out object to)
         {
             if (OzGPC_NumberPicker<double>.Parse(from, out to))
             {
-                to = Convert.ToInt32(to);
-                return true;
+                try
+                {
+                    to = Convert.ToInt32(to);
+                    return true;
+                }
+                catch (OverflowException)
+                {
+                }
             }
 
             to = 0;

@@ -24,8 +24,14 @@ namespace Ozeki
         {
             if (OzGPC_NumberPicker<double>.Parse(from, out to))
             {
-                to = Convert.ToInt32(to);
-                return true;
+                try
+                {
+                    to = Convert.ToInt32(to);
+                    return true;
+                }
+                catch (OverflowException)
+                {
+                }
             }
 
             to = 0;

@@ -23,15 +23,19 @@ namespace Ozeki
             // Parses as a double, then Convert.ToInt32 rounds, so "12.6" becomes 13.
             if (OzGPC_NumberPicker<double>.Parse(from, out to))
             {
-                to = Convert.ToInt32(to);
-                return true;
+                try
+                {
+                    to = Convert.ToInt32(to);
+                    return true;
+                }
+                catch (OverflowException)
+                {
+                }
             }
-            else
-            {
-                // If parsing fails, it returns false with the broadcast address 0.
-                to = BROADCAST_ADDR;
-                return false;
-            }
+
+            // If parsing or the int conversion fails, it returns false with the broadcast address 0.
+            to = BROADCAST_ADDR;
+            return false;
         }
 
         public override string ToHtmlString(int value)
