@@ -124,7 +124,10 @@ namespace Ozeki
             if (request.RequestParamList.ContainsKey("ca") && request.RequestParamList["ca"] == "OnKeyUp" && request.RequestParamList.ContainsKey("Text"))
             {
                 string text = request.RequestParamList["Text"];
-                Value = text;
+                if (text != "_OzekiProtected_")
+                {
+                    Value = text;
+                }
                 OzAjaxUpdateArgs args = new OzAjaxUpdateArgs(request);
 
                 CallOnInputValueChange(args);

@@ -188,6 +188,21 @@ public class ConnectionRulesTests
         Assert.NotEmpty(added?.PowerHost.GetPower<OzPowerPassword>().PasswordHash ?? "");
     }
 
+    // A connection's form shows its stored password as the placeholder text; a key that edits
+    // nothing there (Tab, Shift, an arrow) reports that text, and the form's Ok keeps the password.
+    [Fact]
+    public void KeyThatEditsNothingInAStoredPasswordsBoxKeepsThePassword()
+    {
+        var box = new OzGPC_PasswordBox("Password", "secret1");
+        Assert.Contains("_OzekiProtected_", box.GetHTML());
+        var keyUp = new Dictionary<string, string> { ["ca"] = "OnKeyUp", ["Text"] = "_OzekiProtected_" };
+
+        box.OnClientActionReceived(new OzHttpRequestParams(null, box, new OzHttpSession("t6"), keyUp, new OzHttpResp(), box.ID));
+
+        Assert.True(box.TryParse(null, box, "_OzekiProtected_", out object posted));
+        Assert.Equal("secret1", posted);
+    }
+
     // Phone System > extension 1866 > Phone number and Name 1867 > Ok: the browser alerted "The
     // item is not in the list", and the extension stayed stored (and came back) as 1866.
     [Fact]
