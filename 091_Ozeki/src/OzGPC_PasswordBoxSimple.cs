@@ -89,6 +89,7 @@ namespace Ozeki
             Orientation = OzListItemType.Horizontal_Stretched;
             ItemDistance = "2px";
             PassBox = new OzGPC_PasswordBox();
+            PassBox.OnInputValueChanged += (s, e) => OnInputValueChanged?.Invoke(this, e);
             _eye = new OzGPC_Image("SMSWall_show.svg");
             _eye.Class = "PasswordBoxSimpleInfos";
             _eye.JS.Script.InitScript(OzScriptType.OnClick, null);
