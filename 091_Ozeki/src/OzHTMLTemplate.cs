@@ -6,6 +6,7 @@ using System.Collections;
 using System.Reflection.Emit;
 using System.Reflection;
 using System.Text.RegularExpressions;
+using System.Net;
 
 namespace Ozeki
 {
@@ -75,21 +76,19 @@ namespace Ozeki
         }
 
         /// <summary>
-        /// Builds a label containing the type, message and stack trace of the exception and of
+        /// Builds a label containing the HTML-encoded type name of the exception and of
         /// every inner exception, outermost first.
         /// </summary>
         private static string convertExceptionToText(Exception ex)
         {
             string result = "<label>";
-            result = result + ex.GetType().Name + ", " +
-                ex.Message + " at " + ex.StackTrace;
+            result = result + WebUtility.HtmlEncode(ex.GetType().Name);
 
             Exception innerException = ex.InnerException;
             while (innerException != null)
             {
                 result = result + "<br /> Inner exception is " +
-                    innerException.GetType().Name + ", " +
-                    innerException.Message + " at " + innerException.StackTrace;
+                    WebUtility.HtmlEncode(innerException.GetType().Name);
                 innerException = innerException.InnerException;
             }
             result = result + "</label>";
