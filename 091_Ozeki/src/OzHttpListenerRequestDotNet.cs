@@ -180,7 +180,7 @@ namespace Ozeki
             {
                 _rawURL = value;
                 string rawUrl = Url.OriginalString.Substring(0, Url.OriginalString.Length - Url.PathAndQuery.Length);
-                _Url = new Uri(rawUrl + "/" + value);
+                _Url = new Uri(rawUrl + (value.StartsWith("/") ? "" : "/") + value);
             }
         }
 
