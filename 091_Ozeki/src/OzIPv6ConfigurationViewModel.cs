@@ -1,4 +1,5 @@
 using System.Net;
+using System.Net.Sockets;
 
 namespace Ozeki
 {
@@ -53,7 +54,7 @@ namespace Ozeki
                 // Text that does not parse leaves parsedIp null and is stored as typed, so the
                 // validator decides whether it is accepted.
                 IPAddress.TryParse(value, out IPAddress parsedIp);
-                if (parsedIp != null)
+                if (parsedIp != null && parsedIp.AddressFamily == AddressFamily.InterNetworkV6)
                     parsedIp.ScopeId = 0;
                 Configuration.DefaultGateway = parsedIp?.ToString() ?? value;
             }
