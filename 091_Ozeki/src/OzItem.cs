@@ -104,9 +104,9 @@ namespace Ozeki
                 var ozItem = item as OzItem;
                 if (ozItem == null)
                 {
-                    // The first element that is not an OzItem ends the whole walk, so later
-                    // elements are skipped; mixed collections are handled only up to that point.
-                    return;
+                    // An element that is not an OzItem is skipped and the walk goes on
+                    // with the later elements.
+                    continue;
                 }
 
                 ozItem.OnDeserializedByOzF2();
