@@ -975,8 +975,10 @@ namespace Ozeki
 				transferReferenceIDorErrorMessage = "Could not send data. Data: '" + data + "'" + error.Message;
 				if (LogDataTransmissionErrors)
 				{
-					CallOnSubmitFailed(data, "Could not send data. Data: '" + data + "'" + error.Message);
+					OzLogger.Log(M.LogSource, LogLevel.Error, transferReferenceIDorErrorMessage);
 				}
+
+				CallOnSubmitFailed(data, "Could not send data. Data: '" + data + "'" + error.Message);
 
 				result = OzProcResult.Rejected;
 			}
@@ -1484,9 +1486,9 @@ namespace Ozeki
 		{
 			object o = null;
 			// The config constructor is used only when the type has exactly one public
-			// single-parameter constructor. In every other case the parameterless one is used, and
-			// the copied config is not applied.
-			var constructors = t.GetConstructors().Where(c => c.GetParameters().Length == 1).ToList();
+			// single-parameter constructor that accepts the config. In every other case the
+			// parameterless one is used, and the copied config is not applied.
+			var constructors = t.GetConstructors().Where(c => c.GetParameters().Length == 1 && c.GetParameters()[0].ParameterType.IsAssignableFrom(cho_config.GetType())).ToList();
 			if (constructors.Count == 1)
 			{
 				o = Activator.CreateInstance(t, cho_config);
