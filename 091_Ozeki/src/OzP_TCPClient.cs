@@ -293,7 +293,7 @@ namespace Ozeki
             
             ip = getIP(Config.RemoteHost);
 
-            // An unresolvable host leaves Client set but unconnected; the state becomes
+            // An unresolvable host closes and clears Client; the state becomes
             // Disconnected.
             if (ip == null)
             {
@@ -301,6 +301,8 @@ namespace Ozeki
                 {
                     OzLogger.Log(M.LogSource, LogLevel.Error, "[TCP client] Could not resolve network endpoint " + Config.RemoteHost + ".");
                 }
+                Client.Close();
+                Client = null;
                 return false;
             }
 
@@ -653,7 +655,7 @@ namespace Ozeki
         {
             try
             {
-                // This early exit logs only; no submit failure is raised for this data.
+                // This early exit logs and raises a submit failure for this data.
                 if (!_openForSending)
                 {
                     if (LogDataTransmissionErrors)
@@ -662,6 +664,7 @@ namespace Ozeki
                             "[TCP client] Error during data sending to " + GetRemoteEP() + ". The connection was disconnected.");
                         
                     }
+                    CallOnSubmitFailed(data, "The connection to " + GetRemoteEP() + " is not open for sending.");
                     return;
                 }
 
