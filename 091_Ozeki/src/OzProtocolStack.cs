@@ -776,8 +776,8 @@ namespace Ozeki
     /// </summary>
     private void layerBelow_onSubmitSuccessful(object sender, OzPDUTransferEventArgs e)
     {
-      // The transfer message is dropped; the success is forwarded with an empty message.
-      CallOnSubmitSuccessful(e.PDU, "");
+      // The transfer reference is forwarded with the success.
+      CallOnSubmitSuccessful(e.PDU, e.TransferReferenceID);
     }
 
     /// <summary>
