@@ -53,10 +53,10 @@ namespace Ozeki
         /// </summary>
         /// <param name="objectType">The type to inspect.</param>
         /// <param name="attributeType">The attribute type to check for.</param>
-        /// <returns><c>true</c> if the attribute is absent; otherwise <c>false</c>.</returns>
+        /// <returns><c>true</c> if the attribute is present; otherwise <c>false</c>.</returns>
         public static bool HasCustomAttribute(Type objectType, Type attributeType)
         {
-            return (GetCustomAttribute(objectType, attributeType) == null);
+            return (GetCustomAttribute(objectType, attributeType) != null);
         }
 
         /// <summary>
@@ -459,7 +459,7 @@ namespace Ozeki
 
         public static TypeBuilder CreateType(string typeName, Type baseType)
         {
-            return AssemblyModuleBuilder().DefineType(typeName, TypeAttributes.Public | TypeAttributes.AutoClass | TypeAttributes.ExplicitLayout, baseType);
+            return AssemblyModuleBuilder().DefineType(typeName, TypeAttributes.Public | TypeAttributes.AutoClass | TypeAttributes.AutoLayout, baseType);
         }
 
         /// <summary>
@@ -568,7 +568,7 @@ namespace Ozeki
 
         private static Dictionary<string, Type> _alltypesByFullName = new Dictionary<string, Type>();
         private static Dictionary<string, Type> _alltypesByName = new Dictionary<string, Type>();
-        private static bool _alltypesCached = false;
+        private static volatile bool _alltypesCached = false;
 
         /// <summary>
         /// Discovers and caches all Ozeki-related types from Ozeki-related assemblies.
@@ -588,7 +588,6 @@ namespace Ozeki
                 // The flag is set once and never cleared, so assemblies loaded after the first
                 // lookup are never indexed. ReloadAssemblies and ClearAssemblyCache do not reset
                 // it.
-                _alltypesCached = true;
                 // Only already-loaded assemblies whose FullName starts with "Oz" (case-sensitive)
                 // are indexed. This is a different set from GetAssemblies, which also loads files
                 // from the base directory.
@@ -597,6 +596,7 @@ namespace Ozeki
                 {
                     cacheAllOzekiTypesInAssembly(ass);
                 }
+                _alltypesCached = true;
             }
         }
 
@@ -653,7 +653,7 @@ namespace Ozeki
         }
 
         /// <summary>
-        /// Cuts at the first comma, then drops text up to the first dot. For example, "Ozeki.Foo,
+        /// Cuts at the first comma, then drops text up to the last dot. For example, "Ozeki.Foo,
         /// Ozeki.Common" becomes "Foo". A name without a comma, or starting with one, comes back
         /// unchanged.
         /// </summary>
@@ -663,7 +663,7 @@ namespace Ozeki
             if (indexOfComma > 0)
             {
                 string shorter = name.Substring(0, indexOfComma);
-                var indexOfDot = shorter.IndexOf('.');
+                var indexOfDot = shorter.LastIndexOf('.');
                 if (indexOfDot > 0)
                 {
                     return shorter.Substring(indexOfDot + 1);
