@@ -28,9 +28,9 @@ namespace Ozeki
                 {
                     return false;
                 }
-                // Separators are refused so that the value is a bare name rather than a path.
+                // Separators and the other characters named in LongDescriptionMessage are refused so that the value is a bare name rather than a path.
                 // "dir/a.txt" fails.
-                if (value.Contains("/") || value.Contains("\\"))
+                if (value.Contains("/") || value.Contains("\\") || value.IndexOfAny(new[] { ':', '*', '?', '"', '<', '>', '|' }) >= 0)
                 {
                     return false;
                 }
