@@ -20,7 +20,7 @@ namespace Ozeki
         public static bool IsValidIpv4(string value)
         {
             // TryParse also accepts IPv6 text, which the family check then rejects.
-            return IPAddress.TryParse(value, out var ipAddress) && ipAddress.AddressFamily == AddressFamily.InterNetwork;
+            return value.Split('.').Length == 4 && IPAddress.TryParse(value, out var ipAddress) && ipAddress.AddressFamily == AddressFamily.InterNetwork;
         }
     }
 }
