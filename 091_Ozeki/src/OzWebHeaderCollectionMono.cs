@@ -60,7 +60,14 @@ namespace Ozeki
         public string GetKey(int index) => _collection.GetKey(index);
 
         /// <summary> Adds an object of type System.Net.HttpRequestHeader to the collection. </summary>
-        public void Add(HttpRequestHeader header, string value) => _collection.Add(header.ToString(), value);
+        public void Add(HttpRequestHeader header, string value) => _collection.Add(GetHeaderName(header), value);
+
+        private static string GetHeaderName(HttpRequestHeader header)
+        {
+            var names = new System.Net.WebHeaderCollection();
+            names.Add(header, string.Empty);
+            return names.GetKey(0);
+        }
 
         /// <summary> Removes all headers from this OzWebHeaderCollectionMono. </summary>
         public void Clear() => _collection.Clear();

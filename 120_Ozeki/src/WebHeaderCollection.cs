@@ -196,12 +196,14 @@ namespace Ozeki
         }
 
         /// <summary>
-        /// The header is added under the enum member's name; for example,
-        /// HttpRequestHeader.ContentType becomes "ContentType", not "Content-Type".
+        /// The header is added under its HTTP name; for example,
+        /// HttpRequestHeader.ContentType becomes "Content-Type".
         /// </summary>
         public void Add(HttpRequestHeader header, string value)
         {
-            _collection.Add(header.ToString(), value);
+            var names = new System.Net.WebHeaderCollection();
+            names.Add(header, string.Empty);
+            _collection.Add(names.GetKey(0), value);
         }
 
         public void Clear()
