@@ -27,7 +27,7 @@ public enum TextPropertiesEnum : int {
     WhiteSpace,
     [OzA_NiceTypeName("word-break")]
     WordBreak,
-    [OzA_NiceTypeName("word-space")]
+    [OzA_NiceTypeName("word-spacing")]
     WordSpacing,
     [OzA_NiceTypeName("word-wrap")]
     WordWrap,
