@@ -139,7 +139,7 @@ namespace Ozeki
                     string pattern = line.Substring(1);
                     string match = string.Empty;
 
-                    char controlCharacter = line[0];
+                    char controlCharacter = line.ToLower().StartsWith("select") ? ' ' : line[0];
 
                     switch (controlCharacter)
                     {
@@ -231,7 +231,7 @@ namespace Ozeki
 
                 try
                 {
-                    for (int i = 0; i < parts.Length; ++i)
+                    for (int i = parts.Length - 1; i >= 0; --i)
                     {
                         sql = sql.Replace("$" + (i + 1), parts[i]);
                         sql = sql.Replace("$U" + (i + 1), parts[i].ToUpper());

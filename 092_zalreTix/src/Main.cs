@@ -256,7 +256,7 @@ namespace zalreTix
                     string aLine = allLines[i].Trim();
                     if (aLine.Length > 0)
                     {
-                        if (aLine[0] == 'n' || aLine[0] == 's' || aLine[0] == 'm' || aLine[0] == 'k')
+                        if ((aLine[0] == 'n' || aLine[0] == 's' || aLine[0] == 'm' || aLine[0] == 'k') && !aLine.ToLower().StartsWith("select"))
                         {
                             string condition = aLine.Substring(1);
                             string value = "";
@@ -397,7 +397,7 @@ namespace zalreTix
 
                 try
                 {
-                    for (int j = 0; j < values.Length; j++)
+                    for (int j = values.Length - 1; j >= 0; j--)
                     {
                         sqlComm = sqlComm.Replace("$" + (j + 1), EscapeSqlValue(values[j], repF, repT));
                         sqlComm = sqlComm.Replace("$U" + (j + 1), EscapeSqlValue(values[j].ToUpper(), repF, repT));

@@ -212,6 +212,21 @@ namespace Legacy.Tests
         }
 
         [Fact]
+        public void AutoreplyDatabaseTakesALowercaseSelectLineAsSql()
+        {
+            Assert.True(Sql.Exec("CREATE TABLE IF NOT EXISTS keywordresponse (keyword varchar(20), messagetext varchar(160))",
+                "DELETE FROM keywordresponse", "INSERT INTO keywordresponse VALUES ('PRICE','Price is 10 EUR')"));
+            HostApplication host = Host("autoreply-lower");
+            string script = Path.Combine(host.GetConfigDir(), "lowercase.txt");
+            File.WriteAllText(script, "kHELP\nselect '$sender', count(*) from keywordresponse\n\nkPRICE\nselect '$sender', messagetext from keywordresponse where keyword='$1'\n");
+            Assert.True(Run("zalreTix.Main", host, "Database setup", Settings("DBCONNECTIONTYPE=Odbc", "DBCONNECTIONSTRING=" + Db,
+                    "SQLSCRIPTFILE=" + script, "SQLVALUEREPLACEFROM1='", "SQLVALUEREPLACETO1=''", "DATEFORMATSTRING=yyyy-MM-dd HH:mm:ss"), 0,
+                "+36201111111", "+3610", "PRICE please"));
+            Assert.Single(host.Sent);
+            Assert.Equal("Price is 10 EUR", host.Sent[0].MessageData);
+        }
+
+        [Fact]
         public void AspNetScriptAnswersEveryMessage()
         {
             HostApplication host = Host("asp");
