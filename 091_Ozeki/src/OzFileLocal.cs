@@ -170,6 +170,12 @@ namespace Ozeki
             }
         }
 
+        /// <summary>
+        /// The file's encoding depends on the operating system: Latin-1 on Linux, UTF-16
+        /// elsewhere. Appending and ReadTail both use it.
+        /// </summary>
+        private static Encoding FileEncoding => CommonOS.Os == OsType.Linux ? Encoding.GetEncoding("iso-8859-1") : Encoding.Unicode;
+
         public override bool OpenForAppend()
         {
             lock (lockObject)
@@ -177,16 +183,7 @@ namespace Ozeki
                 Close();
                 try
                 {
-                    // The append encoding depends on the operating system: Latin-1 on Linux,
-                    // UTF-16 elsewhere. ReadTail decodes with the same choice.
-                    if (CommonOS.Os == OsType.Linux)
-                    {
-                        _sw = new System.IO.StreamWriter(FullFilePath, true, Encoding.GetEncoding("iso-8859-1"));
-                    }
-                    else
-                    {
-                        _sw = new System.IO.StreamWriter(FullFilePath, true, Encoding.Unicode);
-                    }
+                    _sw = new System.IO.StreamWriter(FullFilePath, true, FileEncoding);
 
                     _fileIsAvailable = true;
                     return true;
@@ -241,7 +238,7 @@ namespace Ozeki
             {
                 try
                 {
-                    using (System.IO.StreamReader sr = new System.IO.StreamReader(FullFilePath, CommonOS.Os == OsType.Linux ? Encoding.GetEncoding("iso-8859-1") : Encoding.Unicode))
+                    using (System.IO.StreamReader sr = new System.IO.StreamReader(FullFilePath, FileEncoding))
                     {
                         // Seeking to a byte count that is not even can start decoding partway
                         // through a UTF-16 character.
