@@ -106,7 +106,7 @@ namespace Ozeki
                 return null;
 
             // The length is checked against the buffer but is not used to bound DecodeData. Each
-            // subclass reads its own fields, so offset ends wherever those reads stop.
+            // subclass reads its own fields, then offset is moved to the end of the stated payload.
             int len = CyneTraBytes.BytesToInt(src, ref offset);
 
             if (len < 0 || src.Length - offset < len)
@@ -115,7 +115,9 @@ namespace Ozeki
                 return null;
             }
 
+            int dataStart = offset;
             DecodeData(src, ref offset, ret);
+            offset = dataStart + len;
 
             return ret;
         }

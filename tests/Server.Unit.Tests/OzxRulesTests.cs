@@ -39,6 +39,8 @@ public class OzxRulesTests
         // The acknowledgements carry the ID the sender matches its report by.
         Assert.Equal("m1", Decode<OzPDU_OZX_Send_DeliverySuccess_Resp>(new OzPDU_OZX_Send_DeliverySuccess_Resp { MessageID = "m1" }).MessageID);
         Assert.Equal("m1", Decode<OzPDU_OZX_Send_Success_Resp>(new OzPDU_OZX_Send_Success_Resp { MessageID = "m1" }).MessageID);
+        // One whose ID is not read back is still read to the end of its stated length.
+        Decode<OzPDU_OZX_Send_Viewed_Resp>(new OzPDU_OZX_Send_Viewed_Resp { MessageID = "m1" });
 
         // A packet without data is its command byte alone.
         Assert.Equal(new byte[] { OzPDU_OZX.Keepalive }, new OzPDU_OZX_Keepalive().Encode());

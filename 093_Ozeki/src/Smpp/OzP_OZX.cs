@@ -451,7 +451,9 @@ public class OzP_OZX : OzP_NetworkServiceWithKeepalive
         if (pdu_length < 0) { offset = inputBuffer.Length; Disconnect(); return false; }
         if ((inputBuffer.Length - offset) < pdu_length) { offset = start; return false; }
 
+        int dataStart = offset;
         OzPDU_OZX.DecodeData(inputBuffer, ref offset, pdu);
+        offset = dataStart + pdu_length;
         OnPduReceived(pdu);
         return true;
     }
