@@ -357,6 +357,10 @@ namespace Ozeki
 
         protected override OzConnectionState PerformConnect()
         {
+            lock (_receiveLock)
+            {
+                inputBuffer = new byte[] { };
+            }
             _authState = AuthState.NotAuthenticated;
             if (Config is OzConf_P_OZXClient)
             {

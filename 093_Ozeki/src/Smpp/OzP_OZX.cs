@@ -316,6 +316,10 @@ public class OzP_OZX : OzP_NetworkServiceWithKeepalive
 
     protected override OzConnectionState PerformConnect()
     {
+        lock (_receiveLock)
+        {
+            inputBuffer = new byte[0];
+        }
         _authState = AuthState.NotAuthenticated;
 
         if (Config is OzConf_P_OZXClient)
