@@ -5,7 +5,7 @@ namespace Ozeki.Common
 {
     /// <summary>
     /// Watches WMI every 3 seconds for Plug and Play devices being added or removed, and reports
-    /// cameras, microphones and speakers.
+    /// cameras, microphones, network adapters and speakers.
     /// </summary>
     public class PnPDeviceWatcher_Windows : OzPnPDeviceWatcher_Wrapper
     {
@@ -98,6 +98,9 @@ namespace Ozeki.Common
                                         pnpType = OzPnPDeviceType.Microphone;
                                         break;
                                     case "{4d36e972-e325-11ce-bfc1-08002be10318}":
+                                        pnpType = OzPnPDeviceType.NetworkAdapter;
+                                        break;
+                                    case "{4d36e96c-e325-11ce-bfc1-08002be10318}":
                                         pnpType = OzPnPDeviceType.Speaker;
                                         break;
                                 }
