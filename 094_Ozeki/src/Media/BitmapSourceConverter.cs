@@ -58,10 +58,13 @@ namespace Ozeki.Media
 		public BitmapSource? ByteArrayToObject(byte[] array)
 		{
 			var result = Task.Factory.StartNew(() => {
-				if (!_initialized)
-					return null;
+				lock (_lockObj)
+				{
+					if (!_initialized)
+						return null;
 
-				UpdateMemorySection(array);
+					UpdateMemorySection(array);
+				}
 
 				// The same bitmap instance is returned for every frame; its pixels change whenever
 				// the next frame is written.
