@@ -74,8 +74,8 @@ namespace Ozeki.Media
 			_width = source.PixelWidth;
 			_height = source.PixelHeight;
 			int bytesPerPixel = (source.Format.BitsPerPixel + 7) / 8;
-			// The stride comes from the source size, so a 90-degree rotation of a non-square image
-			// gives a buffer that does not match for GetBytes.
+			// The stride comes from the source size; GetBytes sizes its buffer from the
+			// transformed bitmap instead.
 			_stride = _width * bytesPerPixel;
 			_flipHorizontally = flipX;
 			_flipVertically = flipY;
@@ -141,9 +141,11 @@ namespace Ozeki.Media
 
 		public byte[] GetBytes()
 		{
-			byte[] pixels = new byte[_height * _stride];
+			int bytesPerPixel = (_transformedBitmap.Format.BitsPerPixel + 7) / 8;
+			int stride = _transformedBitmap.PixelWidth * bytesPerPixel;
+			byte[] pixels = new byte[_transformedBitmap.PixelHeight * stride];
 
-			_transformedBitmap.CopyPixels(pixels, _stride, 0);
+			_transformedBitmap.CopyPixels(pixels, stride, 0);
 
 			return pixels;
 		}
