@@ -215,6 +215,7 @@ namespace Ozeki.Media
                 _recognition.RecognizeCompleted += recognition_RecognizeCompleted;
                 _recognition.SpeechDetected += recognition_SpeechDetected;
                 _recognition.SpeechRecognized += recognition_SpeechRecognized;
+                _recognition.SpeechHypothesized += recognition_SpeechHypothesized;
 
                 // The audio format's bit rate and channel count are cast straight to the
                 // System.Speech enums, so they must match those enum values.
@@ -243,7 +244,7 @@ namespace Ozeki.Media
             _recognition.RecognizeCompleted -= recognition_RecognizeCompleted;
             _recognition.SpeechDetected -= recognition_SpeechDetected;
             _recognition.SpeechRecognized -= recognition_SpeechRecognized;
-            // SpeechHypothesized is never subscribed in InitSTT, so this removal has no effect.
+            // SpeechHypothesized is subscribed in InitSTT along with the other handlers.
             _recognition.SpeechHypothesized -= recognition_SpeechHypothesized;
 
             _recognition.Dispose();
