@@ -104,6 +104,7 @@ namespace Ozeki.Media
 
         private void Speech_SpeakCompleted(object sender, SpeakCompletedEventArgs e)
         {
+            speech.SetOutputToNull();
             // Raised as a Created event for the target file, whether the synthesis finished or was
             // cancelled.
             FileSystemEventArgs args = new FileSystemEventArgs(WatcherChangeTypes.Created, Path.GetDirectoryName(_path), Path.GetFileName(_path));
