@@ -345,6 +345,14 @@ namespace Ozeki.Media
 
         protected override void Dispose(bool disposing)
         {
+            if (mp3player != null)
+            {
+                mp3player.Stopped -= Mp3player_Stopped;
+                connector.Disconnect(mp3player, this);
+                mp3player.Stop();
+                mp3player.Dispose();
+                mp3player = null;
+            }
             Mp3PlayerDispose();
             if (playlist != null)
             {
