@@ -326,10 +326,9 @@ namespace Ozeki.Media
                             // bit.
                             if (currentCursor.flags == CURSOR_SHOWING)
                             {
-                                // The cursor is drawn at its screen coordinates, with no offset
-                                // for the capture origin, so it lines up only when the capture
-                                // starts at 0,0.
-                                DrawIcon(graphics.GetHdc(), currentCursor.ptScreenPos.x, currentCursor.ptScreenPos.y, currentCursor.hCursor);
+                                // The cursor is drawn at its screen coordinates offset by the
+                                // capture origin.
+                                DrawIcon(graphics.GetHdc(), currentCursor.ptScreenPos.x - X, currentCursor.ptScreenPos.y - Y, currentCursor.hCursor);
                                 graphics.ReleaseHdc();
                             }
                         }
@@ -343,7 +342,7 @@ namespace Ozeki.Media
                         {
                             if (currentCursor.flags == CURSOR_SHOWING)
                             {
-                                DrawIcon(graphics.GetHdc(), currentCursor.ptScreenPos.x, currentCursor.ptScreenPos.y, currentCursor.hCursor);
+                                DrawIcon(graphics.GetHdc(), currentCursor.ptScreenPos.x - X, currentCursor.ptScreenPos.y - Y, currentCursor.hCursor);
                                 graphics.ReleaseHdc();
                             }
                         }
@@ -353,10 +352,13 @@ namespace Ozeki.Media
                         break;
                 }
             }
-            // When scaled, a new bitmap is returned and the unscaled capture is left for the
-            // garbage collector.
+            // When scaled, a new bitmap is returned and the unscaled capture is disposed.
             if (_resChanged)
-                return new Bitmap(image, DesiredResolution.Width, DesiredResolution.Height);
+            {
+                Bitmap scaled = new Bitmap(image, DesiredResolution.Width, DesiredResolution.Height);
+                image.Dispose();
+                return scaled;
+            }
             else
                 return image;
         }
