@@ -154,7 +154,7 @@ namespace Ozeki.Media
                 // The previous stream is disposed before the queue is checked, so an empty queue
                 // leaves no stream behind.
                 DisposeStream();
-                if (_texts.Count == 0)
+                if (_texts.Count == 0 || _tts == null)
                     return;
 
                 string? speakText = _texts.Dequeue();
