@@ -46,9 +46,13 @@ namespace Ozeki.Media
 				{
 					if (Application.Current != null)
 					{
-						// On Windows, the application dispatcher is used only when a WPF
-						// Application exists; otherwise the dispatcher stays null.
+						// On Windows, the application dispatcher is used when a WPF
+						// Application exists; otherwise the current thread's dispatcher is used.
 						dispatcher = Application.Current.Dispatcher;
+					}
+					else
+					{
+						dispatcher = Dispatcher.CurrentDispatcher;
 					}
 				}
 				else
