@@ -592,6 +592,9 @@ namespace Ozeki.Media
         {
             _flipMode = FlipMode.None;
             _rotateAngle = 0;
+            _flippedX = false;
+            _flippedY = false;
+            UpdateRotateFlip();
         }
 
         /// <summary>
@@ -1044,9 +1047,9 @@ namespace Ozeki.Media
         /// <param name="e">Parameters of the event.</param>
         void _snapShotMenuItem_Click(object sender, System.EventArgs e)
         {
-            // The snapshot is taken from DefaultBox. If that box has no image, the dialog is not
-            // opened at all.
-            Image img = DefaultBox.Image;
+            // The snapshot is taken from the box that is currently showing frames. If that box has
+            // no image, the dialog is not opened at all.
+            Image img = _popUpWindow.Visible ? _fullScreenBox.Image : DefaultBox.Image;
             if (img == null)
             {
                 return;
