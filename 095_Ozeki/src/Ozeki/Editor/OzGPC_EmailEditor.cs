@@ -206,8 +206,8 @@ public class OzGPC_EmailEditor : OzGPC
         // "Resources/attachments/" does.
         string AttachmentSavePath = _attachmentsPath;
         AttachmentSavePath += fileName;
-        // Dictionary.Add throws if the same control reports a second upload.
-        Attachments.Add(fuAttachment.ID, AttachmentSavePath);
+        // A second upload from the same control replaces the earlier entry.
+        Attachments[fuAttachment.ID] = AttachmentSavePath;
 
         foreach (OzGPC child in Model.Attachments.ItemsCopy)
         {
@@ -341,14 +341,17 @@ public class OzGPC_EmailEditor : OzGPC
     private void AddMoreRecipient(string emailAddress, string textBoxId = "")
     {
         //The generated initial recipient textbox = Model.Recipients[0].
-        if (_recipients == 0)
+        OzGPC_TextBox textbox = ((Model.Recipients[0] as OzGPC_List)[1] as OzGPC_TextBox);
+        if (_recipients == 0 && (string.IsNullOrEmpty(textBoxId) || textBoxId == textbox.ID))
         {
-            // The first call always fills the static initial text box, whatever textBoxId was
-            // passed, and stores the address without validation.
-            OzGPC_TextBox textbox = ((Model.Recipients[0] as OzGPC_List)[1] as OzGPC_TextBox);
+            // The first call without a box ID, or for the initial box, fills the static initial
+            // text box and stores the address only if it is valid.
             textBoxId = textbox.ID;
             textbox.Value = emailAddress;
-            Recipients.Add(textBoxId, emailAddress);
+            if (IsValidEmailAddress(emailAddress))
+            {
+                Recipients.Add(textBoxId, emailAddress);
+            }
             _recipients++;
         }
         else
