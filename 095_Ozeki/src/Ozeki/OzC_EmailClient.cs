@@ -376,8 +376,8 @@ public class OzC_EmailClient : OzC_Messaging_Email, IOzHumanMessaging_Send, IOzC
     }
 
     /// <summary>
-    /// One SMTP client is shared by all tasks. result is overwritten on each loop pass, so only the
-    /// last task's outcome and error are returned.
+    /// One SMTP client is shared by all tasks. result becomes false when any task fails, and the
+    /// error of the last failed task is returned.
     /// </summary>
     private bool Send(List<OzMessageDeliveryTask> tasks, out string error)
     {
@@ -390,7 +390,13 @@ public class OzC_EmailClient : OzC_Messaging_Email, IOzHumanMessaging_Send, IOzC
                 return false;
 
             foreach (var task in tasks)
-                result = sendTask(sendClient, task, out error);
+            {
+                if (!sendTask(sendClient, task, out var taskError))
+                {
+                    result = false;
+                    error = taskError;
+                }
+            }
 
             if (!result)
                 OzLogger.Log(M.LogSource, LogLevel.Error, error);
@@ -427,7 +433,7 @@ public class OzC_EmailClient : OzC_Messaging_Email, IOzHumanMessaging_Send, IOzC
 
     private bool sendTask(SmtpClient client, OzMessageDeliveryTask task, out string error)
     {
-        var mail = CreateEmailBody(task, out var err);
+        using var mail = CreateEmailBody(task, out var err);
         if (mail == null)
         {
             Msg.CallOnSubmitFailed(task, "Could not create email message.\n " + err);
