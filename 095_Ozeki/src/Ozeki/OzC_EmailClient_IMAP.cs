@@ -405,7 +405,10 @@ namespace Ozeki
                 // not handled in this poll.
                 foreach (int uid in uids)
                     if (!processMessage(uid))
+                    {
+                        _uidLastPolled = _uidLastProcessed;
                         return;
+                    }
 
                 // Messages marked for deletion are removed only after every message in the batch
                 // succeeded.
