@@ -304,6 +304,42 @@ public class EmailClientTests
         c.Dispose();
     }
 
+    /// <summary>A mail the server cannot hand over is neither forwarded nor deleted as a handled one.</summary>
+    [Fact]
+    public void Pop3ClientLeavesAMailThatCannotBeRetrievedOnTheServer()
+    {
+        using var server = new LineServer((line, w) =>
+        {
+            string[] p = line.Split(' ');
+            switch (p[0].ToUpperInvariant())
+            {
+                case "UIDL": return p.Length > 1 ? "+OK " + p[1] + " uid-" + p[1] : "+OK\r\n1 uid-1\r\n2 uid-2\r\n.";
+                case "STAT": return "+OK 2 " + 2 * Mail.Length;
+                case "LIST": return p.Length > 1 ? "+OK " + p[1] + " " + Mail.Length : "+OK\r\n1 " + Mail.Length + "\r\n2 " + Mail.Length + "\r\n.";
+                case "RETR": return p[1] == "1" ? "+OK\r\n" + Mail + "." : "-ERR no such message";
+                case "CAPA": return "-ERR";
+                case "QUIT": w.Close = true; return "+OK bye";
+                default: return "+OK";
+            }
+        }, "+OK POP3 ready");
+        var c = new OzC_EmailClient_POP3 { Name = "pop3_retr" };
+        c.ConfigOfImpl.POP3Server.Host = "127.0.0.1";
+        c.ConfigOfImpl.POP3Server.Port = server.Port;
+        c.ConfigOfImpl.POP3Server.Username = "erin" + Guid.NewGuid().ToString("N")[..6];
+        c.ConfigOfImpl.Recipient.UseRecipientInEmailSubject = true;
+        c.ConfigOfImpl.DeleteDownloadedEmails = OzConf_EmailClient_POP3.DeleteType.Filtered;
+        List<OzMessage> received = Capture(c);
+
+        c.Connect();
+        for (int i = 0; i < 100 && !server.Received.Contains("QUIT"); i++)
+            Thread.Sleep(100);
+        Assert.Contains("RETR 2", server.Received);
+        Assert.Single(received);
+        Assert.Equal(new[] { "DELE 1" }, server.Received.Where(l => l.StartsWith("DELE")));
+        c.Disconnect();
+        c.Dispose();
+    }
+
     /// <summary>The messages the connection hands to messaging (kept here, not routed).</summary>
     static List<OzMessage> Capture(OzC c)
     {

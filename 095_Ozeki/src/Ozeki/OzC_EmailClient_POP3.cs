@@ -418,8 +418,8 @@ namespace Ozeki
         }
 
         /// <summary>
-        /// All deletes every handled mail. Filtered deletes only mails that passed the filter (or
-        /// failed to load, see loadEmail). Any other value deletes nothing.
+        /// All deletes every handled mail. Filtered deletes only mails that passed the filter.
+        /// Any other value deletes nothing.
         /// </summary>
         private bool canDelete(bool filterPassed)
         {
@@ -523,8 +523,7 @@ namespace Ozeki
         }
 
         /// <summary>
-        /// A thrown error returns true, so processing goes on with whatever message state the
-        /// client holds.
+        /// A thrown error returns false, so the message state the client holds is not processed.
         /// </summary>
         private bool loadEmail(long pos)
         {
@@ -536,7 +535,7 @@ namespace Ozeki
             catch (Exception e)
             {
                 OzLogger.Log(LogSource, LogLevel.Warning, e.Message);
-                return true;
+                return false;
             }
         }
 
