@@ -235,14 +235,14 @@ namespace Ozeki
 
 
         /// <summary>
-        /// The indexer throws KeyNotFoundException when HtmlBody is missing, which is what ToTags
-        /// produces for an empty body. Attachments are added to the current list, not used in its
+        /// A missing HtmlBody, which is what ToTags produces for an empty body, yields an empty
+        /// body. Attachments are added to the current list, not used in its
         /// place.
         /// </summary>
         public override void FromTags(Dictionary<string, string> tags)
         {
             Subject = tags["Subject"];
-            MessageText = tags["HtmlBody"];
+            MessageText = tags.TryGetValue("HtmlBody", out string htmlBody) ? htmlBody : string.Empty;
             foreach (var item in tags.Where(x => x.Key.StartsWith("Attachment_Path_")).Select(x => x.Value).ToList())
             {
                 Attachments.Add(item);
