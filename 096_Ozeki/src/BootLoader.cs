@@ -960,6 +960,7 @@ namespace Ozeki
         {
             string dllOrig = dll;
             string[] folders = dll.Split(Path.DirectorySeparatorChar);
+            if (folders.Length < 2) return dll;
             string assemblyName = folders[folders.Length - 1];
             string assemblyVersion = folders[folders.Length - 2];
 

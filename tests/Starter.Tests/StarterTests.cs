@@ -39,4 +39,21 @@ public class StarterTests
         Assert.Equal(new[] { app, Path.Combine(dir, "Extra.dll"), Path.Combine(dir, "Pinned.dll") }, File.ReadAllLines(compiled));
         Assert.Equal("App", ZenbeNex.MainExeName());
     }
+
+    // A boot.ini line without a folder, like the sample lines of BootLoader's header, is kept as written.
+    [Fact]
+    public void BootIniLineWithoutFolderIsKept()
+    {
+        var dir = Path.Combine(Path.GetTempPath(), "starter-test-" + Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(dir);
+        var app = Path.Combine(dir, "App.exe");
+        var line = "System.Runtime, Version=10.0.0.0, Culture=neutral, PublicKey=b03f5f7f11d50a3a";
+        File.WriteAllLines(Path.Combine(dir, "boot.ini"), new[] { app, line });
+        ZenbeNex.StarterAssemblyPath = Path.Combine(dir, "Starter.dll");
+        BootLoader.Args = new string[0];
+
+        BootLoader.Boot();
+
+        Assert.Equal(new[] { app, line }, File.ReadAllLines(Path.Combine(ZenbeNex.DataDir, "boot.ini.Starter.compiled")));
+    }
 }
