@@ -42,12 +42,15 @@ namespace Ozeki
         }
 
         /// <summary>
-        /// This is reference-based and so is inconsistent with Equals. Two equal instances can land
-        /// in different hash buckets.
+        /// This is based on ServiceName and DisplayName and so is consistent with Equals.
         /// </summary>
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            unchecked
+            {
+                int hash = ServiceName == null ? 0 : ServiceName.GetHashCode();
+                return hash * 31 + (DisplayName == null ? 0 : DisplayName.GetHashCode());
+            }
         }
 
     }
