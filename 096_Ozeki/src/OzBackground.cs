@@ -15,9 +15,8 @@ public static class OzBackground
     public static void RunJobAsync(string source,Action job)
     {
         OzLogger.Log(LogSource, LogLevel.Debug, "Running background job: " + source);
-        // The returned task is discarded, so an exception from the job is stored in the task and
-        // never observed or logged.
-        StartSTATask(job);
+        // An exception from the job is stored in the returned task and logged by a continuation.
+        StartSTATask(job).ContinueWith(t => OzLogger.Log(LogSource, LogLevel.Error, "Background job failed: " + source + " " + t.Exception), TaskContinuationOptions.OnlyOnFaulted);
     }
     
     private static Task StartSTATask(Action action)
