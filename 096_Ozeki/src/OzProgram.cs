@@ -474,6 +474,11 @@ namespace Ozeki
                     ForeGround = true;
                     break;
 
+                case "/background":
+                    Mode = OzRunMode.Console;
+                    ForeGround = false;
+                    break;
+
                 case "/linux":
                     Mode = OzRunMode.ServiceLinux;
                     break;
