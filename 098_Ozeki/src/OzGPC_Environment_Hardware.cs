@@ -39,11 +39,10 @@ namespace Ozeki
 
             TryAddRow("Slots", MemoryDevices.ToString());
 
-            // Speed.Count is read before the null check, so that check never prevents a null Speed
-            // from failing here.
-            int usedSlots = Speed.Count;
+            // Speed.Count is read only after the null check, so a null Speed skips this row.
             if (Speed != null)
             {
+                int usedSlots = Speed.Count;
                 TryAddRow("Used slot", usedSlots.ToString());
             }
 
@@ -60,7 +59,7 @@ namespace Ozeki
                 }
 
                 uint memorySpeed = 0;
-                if (i < Speed.Count)
+                if (Speed != null && i < Speed.Count)
                 {
                     memorySpeed = Speed[i];
                 }
