@@ -16,6 +16,8 @@ namespace Ozeki
 
         private Dictionary<object, OzGPC_Resource_Dictionary> Managers { get; set; }
 
+        private readonly List<Action> Unsubscribers = new List<Action>();
+
         public void AddItemManager<T>(OzItemManager<T> manager) where T : OzManagedItemWithName, new()
         {
             // A manager is added only once; adding it again would subscribe twice and add a
@@ -25,6 +27,7 @@ namespace Ozeki
 
             Type type = typeof(T);
             manager.OnItemCountChanged += Manager_OnItemCountChanged;
+            Unsubscribers.Add(() => manager.OnItemCountChanged -= Manager_OnItemCountChanged);
             OzGPC_Treeviewer expander = new OzGPC_Treeviewer(OzContentStoreMode.ClientSide);
             Managers.Add(manager, new OzGPC_Resource_Dictionary(type, expander));
 
@@ -47,9 +50,9 @@ namespace Ozeki
         private void Manager_OnItemCountChanged(object sender, EventArgs e)
         {
             object manager = sender;
-            // The result of TryGetValue is not checked. Only managers added through AddItemManager
-            // are subscribed, so a lookup miss is not expected.
-            Managers.TryGetValue(manager, out OzGPC_Resource_Dictionary entry);
+            // A lookup miss means the panel was disposed; the event is then ignored.
+            if (!Managers.TryGetValue(manager, out OzGPC_Resource_Dictionary entry) || entry == null)
+                return;
             OzGPC_Treeviewer tv = entry.Expander;
             Type type = entry.Type;
 
@@ -106,8 +109,12 @@ namespace Ozeki
                 if (this.IsDisposed)
                     return;
 
-                // Only the trees are disposed. The item-count handlers stay attached to their
-                // managers.
+                // The item-count handlers are detached from their managers and the trees are disposed.
+                foreach (Action unsubscribe in Unsubscribers)
+                {
+                    unsubscribe();
+                }
+                Unsubscribers.Clear();
                 foreach (KeyValuePair<object, OzGPC_Resource_Dictionary> entry in Managers)
                 {
                     OzGPC_Resource_Dictionary resource = entry.Value;
