@@ -118,8 +118,8 @@ namespace Ozeki
         }
 
         /// <summary>
-        /// Only used space and folder size are refreshed; total, free, format and type keep their
-        /// values from construction. Nothing happens unless update is true.
+        /// Only used space, free space and folder size are refreshed; total, format and type keep
+        /// their values from construction. Nothing happens unless update is true.
         /// </summary>
         public override void Update(bool update, bool refresh)
         {
@@ -130,6 +130,7 @@ namespace Ozeki
                     circleChart.Refresh();
                 }
                 usedData.SetInfo(Device.UsedData, refresh);
+                freeData.SetInfo(Device.FreeData, refresh);
 
                 // Guards the null folderSize on other partitions.
                 if (partitionFlag)
