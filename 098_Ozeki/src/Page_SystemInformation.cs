@@ -83,6 +83,8 @@ namespace Ozeki
                 EnvironmentDetails = null;
             }
 
+            base.Dispose();
+
             return;
         }
     }
