@@ -169,6 +169,11 @@ namespace Ozeki
 
             // get file path, directory and name from request path
             string filePath = Path.Combine(WWWRoot, requestPath);
+            string rootFullPath = Path.GetFullPath(WWWRoot).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
+            if (Path.GetFullPath(filePath).StartsWith(rootFullPath, StringComparison.OrdinalIgnoreCase) == false)
+            {
+                throw new UnauthorizedAccessException("Access denied");
+            }
             string directory = Path.GetDirectoryName(filePath);
             string fileName = Path.GetFileName(filePath);
             string tempFolder = Path.Combine(ZenbeNex.DataDir, "Web", "PHP", "Temp");
