@@ -205,8 +205,8 @@ include_once(""$servicesdir/chat/_include.php"");
             ConfigDir = Path.Combine(ZenbeNex.DataDir, "My", "c");
             DataDir = Path.Combine(ZenbeNex.DataDir, "My", "d");
 
-            string cdir = ConfigDir;
-            string ddir = DataDir;
+            string cdir = escapePhpString(ConfigDir);
+            string ddir = escapePhpString(DataDir);
 
             string fileContent = $@"<?php
 //***************************************************
