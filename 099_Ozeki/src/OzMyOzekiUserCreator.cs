@@ -56,66 +56,82 @@ namespace Ozeki {
             if (userExists(useridhash, out string userHome))
                 return true;
 
-            // Create user directory
-            if (!createUserHomeDir(userHome,out string error)) {
-                errorMessage = "Cannot create user home directory. " + error;
+            // Validate password
+            string password = user.PasswordPlain;
+            if (!isValidPassword(password, out string error)) {
+                errorMessage = "Invalid password. " + error;
                 return false;
             }
 
-            // Validate password
-            string password = user.PasswordPlain;
-            if (!isValidPassword(password, out error)) {
-                errorMessage = "Invalid password. " + error;
+            // Create user directory
+            if (!createUserHomeDir(userHome,out error)) {
+                errorMessage = "Cannot create user home directory. " + error;
                 return false;
             }
 
             // Load RSA key pair
             if (!user.PowerHost.GetPower<OzPowerPassword>().LoadRSAPrivateKey(password, out OzRSAKeys privateKey, out error)) {
                 errorMessage = "Could not load admin private key pair. " + error;
+                removeUserHomeDir(userHome);
                 return false;
             }
             
             // save keys
             if (!saveRSAKeysOfUser(useridhash, password, privateKey, out error)) {
                 errorMessage = "Could not generate key pair. " + error;
+                removeUserHomeDir(userHome);
                 return false;
             }
 
             // encrypt user RSA Private System key with System master key into "sharedto" directory
             if (!shareKeysWithAdmin(useridhash, privateKey, out error)) {
                 errorMessage = "Could not share key with admin. " + error;
+                removeUserHomeDir(userHome);
                 return false;
             }
 
             // Generate AES Keys
             if (!saveAesKeys(useridhash, privateKey, out string aesShared, out string aesPrivate, out error)) {
                 errorMessage = "Could not save AES keys. " + error;
+                removeUserHomeDir(userHome);
                 return false;
             }
 
             // Load and save user details
             if (!saveUserDetails(useridhash, user, aesShared, out Dictionary<string, string> userDetails, out error)) {
                 errorMessage = "Could not save user details. " + error;
+                removeUserHomeDir(userHome);
                 return false;
             }
 
             // Save public details
             if (!loadSiteAESKey(out string siteAESKey, out error)) {
                 errorMessage = "Could not load key. " + error;
+                removeUserHomeDir(userHome);
                 return false;
             }
             if (!savePublicDetails(useridhash, user, siteAESKey, out error)) {
                 errorMessage = "Could not save public details. " + error;
+                removeUserHomeDir(userHome);
                 return false;
             }
 
             // Save profile
             if (!saveProfile(useridhash, user, aesShared, userDetails, out error)) {
                 errorMessage = "Could not save profile. " + error;
+                removeUserHomeDir(userHome);
                 return false;
             }
 
             return true;
+        }
+        private void removeUserHomeDir(string userHome) {
+            try {
+                if (Directory.Exists(userHome))
+                    Directory.Delete(userHome, true);
+            } catch (IOException) {
+            } catch (UnauthorizedAccessException) {
+            }
         }
         private bool userExists(string useridhash, out string userHome) {
             userHome = Path.Combine(RegDir, useridhash);
