@@ -71,6 +71,10 @@ namespace Ozeki
 
             // extract value
             string[] parts = line.Split(new[] { '=' }, 2);
+            if (parts[0].Trim() != varname)
+            {
+                return false;
+            }
             string rawValue = parts[1];
 
             //remove opening and closing quotes and closing semicolon
