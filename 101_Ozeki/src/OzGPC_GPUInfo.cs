@@ -36,7 +36,7 @@ namespace Ozeki
             {
                 // Creating a context fails when no NVIDIA device or driver is present, and that
                 // lands in the catch below.
-                CudaContext cudaContext = new();
+                using CudaContext cudaContext = new();
                 int deviceCount = CudaContext.GetDeviceCount();
                 Add(new OzGPC_Label($"Number of available AI GPUs: {deviceCount}"));
                 for (int i = 0; i < deviceCount; i++)
@@ -52,7 +52,7 @@ namespace Ozeki
 
         private void addDeviceProperties(int i)
         {
-            CudaContext cudaContext = new(i);
+            using CudaContext cudaContext = new(i);
             CudaDeviceProperties properties = cudaContext.GetDeviceInfo();
             string realName = properties.DeviceName;
             SizeT totalMemory = cudaContext.GetTotalDeviceMemorySize();
