@@ -57,7 +57,7 @@ namespace Ozeki
         }
 
         /// <summary>
-        /// Returns the first connection whose type is assignable to the given type. First() throws
+        /// Returns the first connection whose type is assignable to the given type, or null
         /// when there is none.
         /// </summary>
         public OzC GetDefaultConnection(Type type)
@@ -141,7 +141,7 @@ namespace Ozeki
 
         /// <summary>
         /// Rebuilds the connections from their stored IDs. An ID whose connection is missing or has
-        /// the wrong type leads to the setter receiving null.
+        /// the wrong type leaves the cached connection null.
         /// </summary>
         protected override void OnDeserialized()
         {
@@ -149,19 +149,19 @@ namespace Ozeki
 
             if (!String.IsNullOrEmpty(DefaultEmailConnection_ID))
             {
-                DefaultEmailConnection = OzConnectionManager.Instance[DefaultEmailConnection_ID] as OzC_EmailClient;
+                _defaultEmailConnection = OzConnectionManager.Instance[DefaultEmailConnection_ID] as OzC_EmailClient;
             }
 
 #if VOIP_PHONE
             if (!String.IsNullOrEmpty(DefaultPhoneConnection_ID))
             {
-                DefaultPhoneConnection = OzConnectionManager.Instance[DefaultPhoneConnection_ID] as OzC_TelephoneVoIP;
+                _defaultPhoneConnection = OzConnectionManager.Instance[DefaultPhoneConnection_ID] as OzC_TelephoneVoIP;
             }
 #endif
 
             if (!String.IsNullOrEmpty(DefaultSMSConnection_ID))
             {
-                DefaultSMSConnection = OzConnectionManager.Instance[DefaultSMSConnection_ID] as OzC_SMSClient;
+                _defaultSMSConnection = OzConnectionManager.Instance[DefaultSMSConnection_ID] as OzC_SMSClient;
             }
         }
     }

@@ -287,4 +287,14 @@ public class MessagingAppsRulesTests
             jobs.Remove(job);
         }
     });
+
+    // The Bulk Messenger's communication settings still load when their SMS connection was deleted.
+    [Fact]
+    public void CommunicationSettingsLoadWhenTheirSmsConnectionIsGone()
+    {
+        var stored = new OzConf_Communication("Communication settings") { DefaultSMSConnection_ID = "gone" + Guid.NewGuid().ToString("N")[..6] };
+        var loaded = (OzConf_Communication)OzSerialize.Deserialize_Env_FromBytes(OzSerialize.Serialize_Env_ToBytes(stored), false, null, out string error);
+        Assert.True(loaded != null, error);
+        Assert.Equal(stored.DefaultSMSConnection_ID, loaded.DefaultSMSConnection_ID);
+    }
 }
