@@ -202,6 +202,12 @@ namespace Ozeki
         {
             var content = contentitem as OzContent;
 
+            var jobConnectionListed = false;
+            foreach (var c in OzConnectionManager.Instance.Select().Where(x => x is IOzHumanMessaging_Send).Query())
+                if (Value.Connection_ID == c.ID)
+                    jobConnectionListed = true;
+            var anySelected = false;
+
             // Only connections that can send human messages (IOzHumanMessaging_Send) are offered.
             // The content argument is converted to OzContent but is not used to filter them.
             foreach (var con in OzConnectionManager.Instance.Select().Where(x => x is IOzHumanMessaging_Send).Query())
@@ -213,13 +219,15 @@ namespace Ozeki
 
                     // The communication settings are fetched again on every pass of the loop.
                     var confcomm = OzConfigManager.Instance.Select<OzConf_Communication>("Communication settings");
-                    // Besides the job's own connection, the default e-mail, phone and SMS
-                    // connections are also marked as selected, so more than one option may be
+                    // When the job's own connection is not listed, the first default e-mail, phone
+                    // or SMS connection is marked as selected instead, so at most one option is
                     // marked.
-                    if (!found)
+                    if (!found && !jobConnectionListed && !anySelected)
                         if (confcomm.DefaultEmailConnection_ID == con.ID ||
                             confcomm.DefaultPhoneConnection_ID == con.ID || confcomm.DefaultSMSConnection_ID == con.ID)
                             found = true;
+                    if (found)
+                        anySelected = true;
 
                     var option = new OzGPC_Option(con.Name, con.ID, found);
                     option.Object = con;
