@@ -126,7 +126,13 @@ namespace Ozeki
         {
             if (e.Property == "completed")
             {
-                _popupMessageDeliveryCompleted.Close();
+                if (_showCompleted && !_job.DonePopupMessageDeliveryCompleted)
+                {
+                    if (!this.Contains(_popupMessageDeliveryCompleted))
+                        this.Add(_popupMessageDeliveryCompleted);
+                    ShowCompletedMessageBox();
+                    _showCompleted = false;
+                }
             }
         }
 
