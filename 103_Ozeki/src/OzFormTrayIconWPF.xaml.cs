@@ -224,7 +224,7 @@ public partial class OzFormTrayIconWPF : Window
     {
         try
         {
-            ProgramInit.Instance.InvokeAsyncActionOnMainThread(()=> {
+            InvokeGUi(()=> {
                 foreach (var item in contextMenu.Items)
                 {
                     var menuItem = item as MenuItem;
