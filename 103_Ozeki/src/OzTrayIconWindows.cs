@@ -42,7 +42,12 @@ public class OzTrayIconWindows : IOzTrayIcon
         }
         else
         {
-            var thread = new Thread(initializeInThread);
+            var thread = new Thread(() =>
+            {
+                initializeInThread();
+                Dispatcher.Run();
+            });
+            thread.IsBackground = true;
             thread.SetApartmentState(ApartmentState.STA);
             thread.Start();
             // The wait ends only because initializeInThread always calls Set, including after an
@@ -110,8 +115,10 @@ public class OzTrayIconWindows : IOzTrayIcon
         Form.OnLeftClick -= Form_OnLeftClick;
         //Destroy the old icon instance. There is a problem when we try to change tray icon to something else (eg: large product counter). The old icon remains on the taskbar, just the hint became larger.
         //The reason for this is that the old icon instance (and its handle) is not destroyed. Same reason applies when the context menu's items turn on/off.
-        DestroyIcon(this.Form.OzTrayIcon.Icon.Handle);
-        Form.Close();
+        Form.Dispatcher.Invoke(() => {
+            DestroyIcon(this.Form.OzTrayIcon.Icon.Handle);
+            Form.Close();
+        });
         // After this, methods that use Form throw until Initialize has run on a new instance.
         // Initialize itself will not run again because _initialized stays true.
         Form = null;
