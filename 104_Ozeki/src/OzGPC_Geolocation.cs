@@ -69,19 +69,19 @@ namespace Ozeki
                 return;
             }
 
-            // double.TryParse uses the current culture, so the decimal separator the client sends
-            // has to match the server's culture.
-            if (!double.TryParse(lat, out double dLat))
+            // Values are parsed with the invariant culture, matching the dot decimal separator
+            // the client sends regardless of the server's culture.
+            if (!double.TryParse(lat, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out double dLat))
             {
                 return;
             }
 
-            if (!double.TryParse(lon, out double dLon))
+            if (!double.TryParse(lon, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out double dLon))
             {
                 return;
             }
 
-            if (!double.TryParse(acc, out double dAcc))
+            if (!double.TryParse(acc, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out double dAcc))
             {
                 return;
             }
