@@ -80,8 +80,8 @@ namespace Ozeki
 
                 return new OzGeoCoordinates
                 {
-                    Latitude = double.Parse(nodeFields["lat"].InnerText),
-                    Longitude = double.Parse(nodeFields["lon"].InnerText)
+                    Latitude = double.Parse(nodeFields["lat"].InnerText, System.Globalization.CultureInfo.InvariantCulture),
+                    Longitude = double.Parse(nodeFields["lon"].InnerText, System.Globalization.CultureInfo.InvariantCulture)
                 };
             }
             catch (Exception ex)
