@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Xml;
 
 namespace Ozeki
@@ -81,8 +82,8 @@ namespace Ozeki
 
                 return new OzGeoCoordinates
                 {
-                    Latitude = double.Parse(nodeFields["latitude"].InnerText),
-                    Longitude = double.Parse(nodeFields["longitude"].InnerText)
+                    Latitude = double.Parse(nodeFields["latitude"].InnerText, CultureInfo.InvariantCulture),
+                    Longitude = double.Parse(nodeFields["longitude"].InnerText, CultureInfo.InvariantCulture)
                 };
             }
             catch (Exception ex)
