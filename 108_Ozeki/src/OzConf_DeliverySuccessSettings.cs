@@ -31,7 +31,7 @@ namespace Ozeki
 		[DataMember]
 		public int MaxRetryAge { get; set; }
 		//------------------------------------------------------------------------
-		[OzA_Form("MaxRetryCou nt", TabPage = "General", GroupBox = "Message resubmission", Type = typeof(OzGPC_NumberPickerInt), Label = "Max try count", Popup = "Set to 0 to consider unlimited tries", Description = "Set the number of resubmit attempts.")]
+		[OzA_Form("MaxRetryCount", TabPage = "General", GroupBox = "Message resubmission", Type = typeof(OzGPC_NumberPickerInt), Label = "Max try count", Popup = "Set to 0 to consider unlimited tries", Description = "Set the number of resubmit attempts.")]
 		[DataMember]
 		public int MaxRetryCount { get; set; }
 		//------------------------------------------------------------------------
