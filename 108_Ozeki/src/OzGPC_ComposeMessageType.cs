@@ -55,8 +55,7 @@ namespace Ozeki
         }
 
         /// <summary>
-        /// Each row is disposed before the list is cleared. Unlike the row class, this does not
-        /// call base.Dispose.
+        /// Each row is disposed before the list is cleared, then base.Dispose is called.
         /// </summary>
         public override void Dispose()
         {
@@ -74,6 +73,7 @@ namespace Ozeki
                     ComposeMessageList = null;
                 }
             }
+            base.Dispose();
         }
     }
 }
