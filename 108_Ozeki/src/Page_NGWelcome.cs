@@ -12,7 +12,7 @@ namespace Ozeki
             CSSUpdate();
 
             OzGPC_List hor = new OzGPC_List();
-            hor.Orientation = OzListItemType.Vertical;
+            hor.Orientation = OzListItemType.Horizontal;
             Add(hor, "calc(100% - 170px)", "auto");
 
             OzGPC_List colA = new OzGPC_List() { ItemDistance = "30px" };
