@@ -11,7 +11,7 @@ namespace Ozeki
         /// </summary>
         public OzC_DBMessaging_MSAccess()
         {
-            ConfigOfDBConnection.DB.ConnectionType = OzDatabaseConnectionType.MSACCESS;
+            ConfigOfDBConnection.DB.ConnectionType = OzDatabaseConnectionType.MSAccess;
             ConfigOfDBConnection.DB.ConnectionDetails = new OzDatabaseConnStringGen_MSAccess();
             // $id and $senttime are placeholders in the SQL text. The status values move through
             // sending, then sent or notsent, then delivered or undelivered.

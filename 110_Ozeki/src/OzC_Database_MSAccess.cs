@@ -22,7 +22,7 @@ namespace Ozeki
         /// </summary>
         public OzC_Database_MSAccess()
         {
-            ConfigOfDBConnection.DB.ConnectionType = OzDatabaseConnectionType.MSACCESS;
+            ConfigOfDBConnection.DB.ConnectionType = OzDatabaseConnectionType.MSAccess;
             ConfigOfDBConnection.DB.ConnectionDetails = new OzDatabaseConnStringGen_MSAccess();
         }
     }

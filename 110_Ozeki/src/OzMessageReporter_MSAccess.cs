@@ -21,7 +21,7 @@ namespace Ozeki
         /// </summary>
         public OzMessageReporter_MSAccess()
         {
-            Config.DB.ConnectionType = OzDatabaseConnectionType.MSACCESS;
+            Config.DB.ConnectionType = OzDatabaseConnectionType.MSAccess;
             Config.DB.ConnectionDetails = new OzDatabaseConnStringGen_MSAccess();
         }
 
