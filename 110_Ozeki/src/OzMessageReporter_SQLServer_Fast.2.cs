@@ -555,6 +555,7 @@ namespace Ozeki
 
         #region connection ids
         Dictionary<string, int> ConnectionIDs;
+        bool connectionIDsLoaded;
         void createConnectionIDs()
         {
             ConnectionIDs = new Dictionary<string, int>();
@@ -586,6 +587,7 @@ namespace Ozeki
                             ConnectionIDs.Add(n, id);
                         }
                     }
+                    connectionIDsLoaded = true;
                 }
             }
             catch (Exception ex)
@@ -598,6 +600,10 @@ namespace Ozeki
         {
             lock (ConnectionIDs)
             {
+                if (!connectionIDsLoaded && IsDatabaseReady())
+                {
+                    loadConnectionIDs();
+                }
                 if (ConnectionIDs.ContainsKey(connectionName))
                 {
                     return (ConnectionIDs[connectionName]);

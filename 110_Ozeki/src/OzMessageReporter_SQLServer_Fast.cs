@@ -333,6 +333,7 @@ public class OzMessageReporter_SQLServer_Fast : OzMessageReporter, IOzConnection
     #region DB handling
 
     private Dictionary<string, int> ConnectionIDs;
+    private bool connectionIDsLoaded;
 
     private void execute(string SQLCommand)
     {
@@ -394,6 +395,7 @@ public class OzMessageReporter_SQLServer_Fast : OzMessageReporter, IOzConnection
                         ConnectionIDs.Add(name,id);
                     }
                 }
+                connectionIDsLoaded = true;
             }
         }
         catch (Exception e)
@@ -406,6 +408,10 @@ public class OzMessageReporter_SQLServer_Fast : OzMessageReporter, IOzConnection
     {
         lock (ConnectionIDs)
         {
+            if (!connectionIDsLoaded && IsDatabaseReady())
+            {
+                loadConnectionIDs();
+            }
             if (ConnectionIDs.ContainsKey(connectionName))
             {
                 return ConnectionIDs[connectionName];
