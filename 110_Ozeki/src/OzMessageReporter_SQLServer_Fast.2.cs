@@ -317,7 +317,11 @@ namespace Ozeki
         {
             var tabs = new List<OzProvidedTabPage>();
 
-            tabs.Add(createTab_SQLConsole());
+            OzProvidedTabPage sqlTab=createTab_SQLConsole();
+            if(sqlTab!=null)
+            {
+                tabs.Add(sqlTab);
+            }
             tabs.Add(OzGPC_EntityDetails.createTab_Configure(this));
             tabs.Add(OzGPC_EntityDetails.createTab_Events(this));
             OzProvidedTabPage helpTab=createHelp();

@@ -447,7 +447,11 @@ public class OzMessageReporter_SQLServer_Fast : OzMessageReporter, IOzConnection
     public override List<OzProvidedTabPage> GetTabs(OzHttpRequestParams r)
     {
         List<OzProvidedTabPage> tabs = new List<OzProvidedTabPage>();
-        tabs.Add(createTab_SQLConsole());
+        OzProvidedTabPage sqlTab = createTab_SQLConsole();
+        if (sqlTab != null)
+        {
+            tabs.Add(sqlTab);
+        }
         tabs.Add(OzGPC_EntityDetails.createTab_Configure(this));
         tabs.Add(OzGPC_EntityDetails.createTab_Events(this));
         OzProvidedTabPage helpTab = createHelp();
