@@ -80,10 +80,9 @@ namespace Ozeki
         /// <param name="count">The total number of items to be exported.</param>
         private void WriteToFile(StreamWriter file, string path, IEnumerable<T> list, double count)
         {
-            // The file is opened with overwrite, so an existing file is replaced. Encoding.Default
-            // is the system ANSI code page, even though the table is declared with a utf8
-            // character set.
-            using (file = new StreamWriter(path, false, Encoding.Default))
+            // The file is opened with overwrite, so an existing file is replaced. It is written as
+            // UTF-8 without a byte order mark, matching the utf8 character set of the table.
+            using (file = new StreamWriter(path, false, new UTF8Encoding(false)))
             {
                 OzSQLTableInfo tableInfo = OzSQLTableInfo.Create(typeof(T));
                 // The create statement goes first so that the inserts that follow have a table to
