@@ -126,9 +126,9 @@ namespace Ozeki
             missingParamName = null;
             PropertyInfo propertyInfo = T.GetProperty(paramDescription.PropertyName);
             string name = paramDescription.Name.ToLowerInvariant();
-            // Falls back to the "action" request parameter when this name is absent, and always
-            // for the "command" property if "action" is present.
-            if ((!r.Request.RequestParamList.ContainsKey(name) || name == "command") && r.Request.RequestParamList.ContainsKey("action"))
+            // The "command" property is always read from the "action" request parameter if
+            // "action" is present.
+            if (name == "command" && r.Request.RequestParamList.ContainsKey("action"))
             {
                 name = "action";
             }

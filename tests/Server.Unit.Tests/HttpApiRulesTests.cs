@@ -36,6 +36,13 @@ public class HttpApiRulesTests
     }
 
     [Fact]
+    public void V1_AnOmittedOptionalParameterKeepsItsDefault()
+    {
+        var authenticate = Assert.IsType<OzApi_Command_Authenticate>(Commands().CreateCommand(V1Request(("action", "authenticate"), ("username", "bob"), ("password", "pw")), out _));
+        Assert.Null(authenticate.responseformat);
+    }
+
+    [Fact]
     public void V1_AnUnknownCommandOrAMissingParameterGivesTheApisError()
     {
         Assert.Null(Commands().CreateCommand(V1Request(("action", "nosuchcommand")), out var unknown));
