@@ -303,9 +303,22 @@ namespace Ozeki
             ConcurrentDictionary<Type, List<Type>> cmdWithExampleTypes = new ConcurrentDictionary<Type, List<Type>>();
             foreach (Type exampleType in exampleTypes)
             {
-                // Every example type needs a public parameterless constructor and a non-null
-                // CommandTypes.
-                OzApi_Example example = Activator.CreateInstance(exampleType) as OzApi_Example;
+                // Example types that cannot be created or have no CommandTypes are skipped.
+                OzApi_Example example;
+                try
+                {
+                    example = Activator.CreateInstance(exampleType) as OzApi_Example;
+                }
+                catch (Exception)
+                {
+                    continue;
+                }
+
+                if (example == null || example.CommandTypes == null)
+                {
+                    continue;
+                }
+
                 foreach (Type cmdType in example.CommandTypes)
                 {
                     // Duplicate example types for one command are skipped.
