@@ -75,9 +75,9 @@ public class OzHttpApiV2 : OzManagedItem
         catch (Exception ex)
         {
             LogUnexpectedException(ex);
-            // The exception message is sent back to the client as the error detail. When that
-            // message is blank, a generic text is used instead.
-            var errorResponse = CreateInternalServerError(ex.Message);
+            // A generic text is sent back to the client as the error detail; the exception
+            // message is only logged.
+            var errorResponse = CreateInternalServerError(null);
             return new OzHttpApiV2EndpointResult(500, OzHttpApiV2Json.Serialize(errorResponse), null);
         }
     }

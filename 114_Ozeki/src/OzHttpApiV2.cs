@@ -71,9 +71,9 @@ public class OzHttpApiV2 : OzManagedItem
         catch (Exception ex)
         {
             LogUnexpectedException(ex);
-            // Any other exception is logged and becomes a 500. Its message is used as the details,
-            // or generic text when the message is blank.
-            OzApiErrorResponse error = CreateInternalServerError(ex.Message);
+            // Any other exception is logged and becomes a 500 with generic text as the details;
+            // its message is only logged.
+            OzApiErrorResponse error = CreateInternalServerError(null);
             string json = OzHttpApiV2Json.Serialize(error);
             return new OzHttpApiV2EndpointResult(500, json, null, default);
         }
