@@ -54,12 +54,12 @@ namespace Ozeki
 		{
 			var sb = new System.Text.StringBuilder();
 
-			sb.Append($"Message ID: {MessageID}{sep}");
-			sb.Append($"Originator: {Originator}{sep}");
-			sb.Append($"Recipient: {Recipient}{sep}");
-			sb.Append($"Messagedata: {MessageData}{sep}");
-			sb.Append($"SentTime: {SentTime}{sep}");
-			sb.Append($"ReceivedTime: {ReceivedTime}{sep}");
+			sb.Append($"Message ID: {System.Net.WebUtility.HtmlEncode(MessageID)}{sep}");
+			sb.Append($"Originator: {System.Net.WebUtility.HtmlEncode(Originator)}{sep}");
+			sb.Append($"Recipient: {System.Net.WebUtility.HtmlEncode(Recipient)}{sep}");
+			sb.Append($"Messagedata: {System.Net.WebUtility.HtmlEncode(MessageData)}{sep}");
+			sb.Append($"SentTime: {System.Net.WebUtility.HtmlEncode(SentTime)}{sep}");
+			sb.Append($"ReceivedTime: {System.Net.WebUtility.HtmlEncode(ReceivedTime)}{sep}");
 
 			return sb.ToString();
 		}
