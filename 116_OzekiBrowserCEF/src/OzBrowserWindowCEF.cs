@@ -190,7 +190,6 @@ namespace Ozeki.Browser.CEF
             {
                 try
                 {
-                    _initFlag.Wait();
                     ((System.Windows.Forms.Integration.WindowsFormsHost)Content).Child = null;
                     SizeChanged -= new SizeChangedEventHandler(OzBrowserWindowCEF_SizeChanged);
                     LocationChanged -= new EventHandler(OzBrowserWindowCEF_LocationChanged);
@@ -201,10 +200,17 @@ namespace Ozeki.Browser.CEF
                     ChromeBrowser.LoadingStateChanged -= ChromeBrowser_LoadingStateChanged;
                     _jscallback.OnBrowserCallback -= Form_OnBrowserCallback;
 
-                    _chromeThread.InvokeAsync(() =>
+                    if (_initFlag.IsSet)
                     {
-                        ChromeBrowser.GetBrowser().CloseBrowser(forceClose: true);
-                    });
+                        _chromeThread.InvokeAsync(() =>
+                        {
+                            ChromeBrowser.GetBrowser().CloseBrowser(forceClose: true);
+                        });
+                    }
+                    else
+                    {
+                        ChromeBrowser.Dispose();
+                    }
                     
                     if (_reloadTimer != null)
                     {
@@ -743,7 +749,9 @@ namespace Ozeki.Browser.CEF
                     MultiThreadedMessageLoop = true,
                     CachePath = cacheDir,
                     LogSeverity = LogSeverity.Disable,
+#if DEBUG
                     RemoteDebuggingPort = _debugPort,
+#endif
                     UserAgentProduct = $"Chrome/{Cef.ChromiumVersion} Ozeki/{Labeling.ProductVersion} ({suffix}) {agent}",
                 };
 
