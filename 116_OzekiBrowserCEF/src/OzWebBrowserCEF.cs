@@ -33,6 +33,11 @@ namespace Ozeki.Browser.CEF
         /// calls on loading pages are dropped rather than queued.
         /// </summary>
         EventHandler<LoadingStateChangedEventArgs> _loadingStateChangedHandler;
+        /// <summary>
+        /// Description and script of the currently deferred script, read by the timer when it fires.
+        /// </summary>
+        OzBrowserWindowDescription _invokeJSDesc;
+        string _invokeJSScript;
         #endregion
 
         
@@ -210,8 +215,10 @@ namespace Ozeki.Browser.CEF
 
         private void myLoadingStateChangeHandler(object sender, LoadingStateChangedEventArgs args, OzBrowserWindowDescription desc, string js)
         {
-            // The timer and its Elapsed lambda are created once, so the lambda keeps the desc, js
-            // and args of the first call. Later restarts reuse those captured values.
+            // The timer and its Elapsed lambda are created once; the lambda reads the current
+            // desc and js from fields, which are refreshed on every call.
+            _invokeJSDesc = desc;
+            _invokeJSScript = js;
             if (_invokeJSTimer == null)
             {
                 _invokeJSTimer = new System.Timers.Timer(1000); //trigger every one seconds
@@ -221,24 +228,22 @@ namespace Ozeki.Browser.CEF
                     (object timer, System.Timers.ElapsedEventArgs e) =>
                     {
                         
-                        // This checks the captured args from the first loading-state change, not
-                        // the current browser state. If that first change reported IsLoading true,
-                        // the script never runs.
-                        if (args.IsLoading == false)
+                        // This checks the current browser state of the deferred description.
+                        var w = (OzBrowserWindowCEF)_invokeJSDesc.Window;
+                        if (w != null)
                         {
-                            var w = (OzBrowserWindowCEF)desc.Window;
                             var browser = w.ChromeBrowser;
 
-                            if (browser != null && browser.IsDisposed == false)
+                            if (browser != null && browser.IsDisposed == false && browser.IsLoading == false)
                             {
                                 var mf = browser.GetBrowser().MainFrame;
                                 // The script runs in the main frame with "about:blank" as its
                                 // source URL and 1 as its starting line number.
-                                mf.ExecuteJavaScriptAsync(js, "about:blank", 1);
-                                // The handler is detached from the browser, but the field stays
-                                // non-null, so executeJSWhenLoadingCopmlete returns early on every
-                                // later call.
+                                mf.ExecuteJavaScriptAsync(_invokeJSScript, "about:blank", 1);
+                                // The handler is detached from the browser and the field is
+                                // cleared, so a later call can defer a new script.
                                 browser.LoadingStateChanged -= _loadingStateChangedHandler;
+                                _loadingStateChangedHandler = null;
                             }
                         }
                     }
@@ -430,9 +435,9 @@ namespace Ozeki.Browser.CEF
         {
             OzBrowserWindowCEF w = (OzBrowserWindowCEF)desc.Window;
 
-            // Reload(true) bypasses the cache. A destroyed or uninitialized browser is skipped
-            // silently.
-            if (!w.IsDestroyed && w.IsBrowserInitialized)
+            // Reload(true) bypasses the cache. A missing, destroyed or uninitialized browser is
+            // skipped silently.
+            if (w != null && !w.IsDestroyed && w.IsBrowserInitialized)
                 w.ChromeBrowser.Reload(true);
         }
 
