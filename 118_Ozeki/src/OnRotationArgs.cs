@@ -3,8 +3,8 @@ using System;
 namespace Ozeki
 {
     /// <summary>
-    /// Event data for a rotation; the single-argument constructor leaves Position null, so ToString
-    /// would then throw.
+    /// Event data for a rotation; the single-argument constructor leaves Position null, and ToString
+    /// then leaves it out.
     /// </summary>
     public class OnRotationArgs : EventArgs
     {
@@ -21,7 +21,7 @@ namespace Ozeki
         }
         public override string ToString()
         {
-            return Position.ToString() + " (" + Turn.ToString() +")";
+            return (Position != null ? Position.ToString() : "") + " (" + Turn.ToString() +")";
         }
     }
 }
