@@ -65,19 +65,19 @@ namespace Ozeki
             double x = 0;
             switch (from)
             {
-                case Name.InchPerMin: x = speed.Value * 0.0254 * 60.0; break;
+                case Name.InchPerMin: x = speed.Value * 0.0254 / 60.0; break;
                 case Name.InchPerSec: x = speed.Value * 0.0254; break;
                 case Name.MeterPerSec: x = speed.Value; break;
-                case Name.MillimeterPerMin: x = speed.Value * 0.001 * 60.0; break;
+                case Name.MillimeterPerMin: x = speed.Value * 0.001 / 60.0; break;
                 case Name.MillimeterPerSec: x = speed.Value * 0.001; break;
             }
 
             switch (to)
             {
-                case Name.InchPerMin : return (x / 0.0254) / 60.0;
+                case Name.InchPerMin : return (x / 0.0254) * 60.0;
                 case Name.InchPerSec : return (x / 0.0254);
                 case Name.MeterPerSec : return x;
-                case Name.MillimeterPerMin : return (x / 0.001) / 60.0;
+                case Name.MillimeterPerMin : return (x / 0.001) * 60.0;
                 case Name.MillimeterPerSec : return (x / 0.001);
             }
             // Reached only for a target not listed in the switch above.
