@@ -19,7 +19,7 @@ namespace Ozeki
     }
 
     /// <summary>
-    /// Position stays null with this overload, and ToString reads it.
+    /// Position stays null with this overload; ToString then leaves it out.
     /// </summary>
     public OnRotationArgs(OzRotation turn)
     {
@@ -28,7 +28,7 @@ namespace Ozeki
 
     public override string ToString()
     {
-      return this.Position.ToString() + " (" + this.Turn.ToString() + ")";
+      return this.Position?.ToString() + " (" + this.Turn?.ToString() + ")";
     }
   }
 
