@@ -71,13 +71,17 @@ namespace Ozeki.SVG
 
 			string transform = string.Empty;
 
-			// The last two comma-separated parts are taken as the offset, e.g. "translate(10,20)"
-			// splits to "translate(10" and "20)"; the offset is added after any x/y update.
+			// A translate or matrix transform is split into its name and numbers, e.g.
+			// "translate(10,20)" gives "translate", "10" and "20"; the last two numbers are the
+			// offset (also of "matrix(1 0 0 1 10 20)"), added after any x/y update.
 			if(e.Attributes.TryGetValue("transform", out transform))
 			{
-				var splits = transform.Split(',');
-				Text.Position.X += CyneTraStrings.ToDoubleInvariant(splits[splits.Length -2]);
-				Text.Position.Y += CyneTraStrings.ToDoubleInvariant(splits[splits.Length -1]);
+				var splits = transform.Split(new[] { ',', ' ', '\t', '(', ')' }, StringSplitOptions.RemoveEmptyEntries);
+				if (splits.Length >= 3 && (splits[0] == "translate" || splits[0] == "matrix"))
+				{
+					Text.Position.X += CyneTraStrings.ToDoubleInvariant(splits[splits.Length -2]);
+					Text.Position.Y += CyneTraStrings.ToDoubleInvariant(splits[splits.Length -1]);
+				}
 			}
 
 			string style = string.Empty;
