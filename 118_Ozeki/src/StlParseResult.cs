@@ -44,7 +44,7 @@ namespace Ozeki
         /// <param name="resultObject">The resulting XDObject model. </param>        
         public StlParseCompletedArgs(XDObject resultObject)
         {
-            // Can be a partly filled object when both reads failed, never null from StlParser.
+            // Null from StlParser when neither the text nor the binary read could parse the file.
             ResultObject = resultObject;
         }
     }

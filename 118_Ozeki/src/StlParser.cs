@@ -45,7 +45,10 @@ namespace Ozeki
 
             if (!TextRead(fullFilePath, out stlObj))
             {
-                BinaryRead(fullFilePath, out stlObj);
+                if (!BinaryRead(fullFilePath, out stlObj))
+                {
+                    stlObj = null;
+                }
             }
 
 
@@ -59,15 +62,14 @@ namespace Ozeki
         }
 
         /// <summary>
-        /// Only one path is stored, so starting a second parse before the first task reads
-        /// _filePath replaces the first file. The result comes through FileParsed on a worker
-        /// thread.
+        /// Each task parses the path it was started with. The result comes through FileParsed
+        /// on a worker thread.
         /// </summary>
         public void TryParseAsync(string fullFilePath)
         {
             _filePath = fullFilePath;
 
-            System.Threading.Tasks.Task.Factory.StartNew(ParceTask);
+            System.Threading.Tasks.Task.Factory.StartNew(() => CallOnParsed(ParseAsync(fullFilePath)));
 
         }
 
@@ -411,7 +413,7 @@ namespace Ozeki
         {
             // Also matches an empty token or "-", so such tokens are taken as coordinates that
             // parse as 0.
-            Regex pointCheck = new Regex(@"^-?[0-9]*(?:\.[0-9]*)?$");
+            Regex pointCheck = new Regex(@"^-?[0-9]*(?:\.[0-9]*)?(?:e[-+]?[0-9]+)?$");
 
             double[] coordinates = new double[3];
 
