@@ -18,18 +18,14 @@ namespace Ozeki
         private bool rset;
 
         /// <summary>
-        /// Radius is cached after the first read. Only an update to PointOnCircle clears the cache,
-        /// so moving Center leaves a stale radius.
+        /// Radius is computed from the current Center and PointOnCircle on each read.
         /// </summary>
         public double R
         {
             get
             {
-                if (!this.rset)
-                {
-                    this.r = this.Center.DistanceFrom(this.PointOnCircle);
-                    this.rset = true;
-                }
+                this.r = this.Center.DistanceFrom(this.PointOnCircle);
+                this.rset = true;
                 return this.r;
             }
         }
@@ -79,13 +75,13 @@ namespace Ozeki
         #region Clonable
 
         /// <summary>
-        /// Copies both points but not the color, so the clone gets the default color.
+        /// Copies both points and the color.
         /// </summary>
         public object Clone()
         {
             XDPoint center = (XDPoint)this.Center.Clone();
             XDPoint pointOnCircle = (XDPoint)this.PointOnCircle.Clone();
-            XDCircle circle = new XDCircle(center, pointOnCircle);
+            XDCircle circle = new XDCircle(center, pointOnCircle, base.Color);
 
             return circle;
         }
