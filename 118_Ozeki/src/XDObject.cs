@@ -66,11 +66,15 @@ namespace Ozeki
         public void AddFaces(XDTriangleFace face) { AddFaces( new List<XDTriangleFace>() { face } ) ; }
         public void AddFaces(List<XDTriangleFace> faces) {
             foreach (var face in faces) {
-                // BinarySearch needs Points sorted by XDPoint's comparer for these indices to
-                // hold. A point that is not found yields a negative index.
+                // BinarySearch finds a corner quickly in Points sorted by XDPoint's comparer (as the
+                // STL parser adds them); a corner it misses is looked up in any order, or appended,
+                // so the indices always refer to valid points.
                 int A = this.Points.BinarySearch(face.A);
+                if (A < 0) A = AddOrFindPoint(face.A);
                 int B = this.Points.BinarySearch(face.B);
+                if (B < 0) B = AddOrFindPoint(face.B);
                 int C = this.Points.BinarySearch(face.C);
+                if (C < 0) C = AddOrFindPoint(face.C);
                 var newFace = new XDTriangleFaceIndexed(A, B, C, face.N);
                 this.Faces.Add(newFace);
             }
