@@ -53,11 +53,7 @@ namespace Ozeki
 
         public override int GetHashCode()
         {
-            return CyneTraStrings.CombineHashCodes(
-                base.GetHashCode(),
-                DB.ConnectionDetails.GetHashCode(),
-                DB.CommandTimeout.GetHashCode()
-            );
+            return Name == null ? 0 : Name.GetHashCode();
         }
         #endregion //Constructors 
 
