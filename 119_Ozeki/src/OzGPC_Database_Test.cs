@@ -90,9 +90,8 @@ namespace Ozeki {
             _lbSqlMessage.Text = message2;
             _lbSqlMessage.Refresh();
 
-            // Results is dereferenced here without the null check used above; an empty result
-            // keeps header, paging and table hidden after ClearTable.
-            if (comm.Results.Length == 0) {
+            // A missing or empty result keeps header, paging and table hidden after ClearTable.
+            if (comm.Results == null || comm.Results.Length == 0) {
                 return;
             }
 
@@ -283,6 +282,9 @@ namespace Ozeki {
         /// </summary>
         private void populateSavedQueriesCombobox() {
             _cbSavedQueries.Clear();
+            if (_savedQueryManager == null) {
+                return;
+            }
 
             int index = 0;
             _savedQueryManager
@@ -527,11 +529,12 @@ namespace Ozeki {
             }
         }
         /// <summary>
-        /// When the rows fit on one page the control keeps its current visibility; it is not hidden
-        /// here.
+        /// When the rows fit on one page the control is hidden.
         /// </summary>
         private void UpdatePaging() {
             if(_filtered.Count <= _itemsPerPage) {
+                _paging.CSS.Box.Display = BoxDisplay.None;
+                _paging.RefreshStyle();
                 return;
             }
 
@@ -663,7 +666,7 @@ namespace Ozeki {
             searchText.JS.Script.InitScript(OzScriptType.OnKeyUp);
             // Sends each keystroke to the server URI-encoded, and the change script is removed so
             // the same value is not sent twice.
-            searchText.JS.Script.OnKeyUp.Function = new OzJSFunction("clientAction(this.id, 'ca=OnKeyUp&Text=encodeURIComponent(this.value));");
+            searchText.JS.Script.OnKeyUp.Function = new OzJSFunction("clientAction(this.id, 'ca=OnKeyUp&Text=' + encodeURIComponent(this.value));");
             searchText.JS.Script.RemoveScript(OzScriptType.OnChange);
             searchText.Class = "SearchText";
             searchText.OnInputValueChanged += SearchText_OnInputValueChanged;
