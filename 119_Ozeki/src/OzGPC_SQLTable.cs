@@ -291,7 +291,7 @@ namespace Ozeki {
             searchText = new OzGPC_TextBox("search", "", "");
             searchText.Placeholder = "Search...";
             searchText.JS.Script.InitScript(OzScriptType.OnKeyUp);
-            searchText.JS.Script.OnKeyUp.Function = new OzJSFunction("clientAction(this.id, 'ca=OnKeyUp&Text=encodeURIComponent(this.value));");
+            searchText.JS.Script.OnKeyUp.Function = new OzJSFunction("clientAction(this.id, 'ca=OnKeyUp&Text=' + encodeURIComponent(this.value));");
             searchText.JS.Script.RemoveScript(OzScriptType.OnChange);
             searchText.Class = "SearchText";
             searchText.OnInputValueChanged += SearchText_OnInputValueChanged;
@@ -337,6 +337,8 @@ namespace Ozeki {
             // Paging shows only when filtered rows exceed 200; at exactly 200 everything fits on
             // one page.
             if (_itemsPerPage < _filtered.Count == false) {
+                _paging.CSS.Box.Display = BoxDisplay.None;
+                _paging.RefreshStyle();
                 return;
             }
 
