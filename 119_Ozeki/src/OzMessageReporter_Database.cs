@@ -758,11 +758,10 @@ namespace Ozeki {
                 return;
             }
 
+            logFileDate = DateTime.Now.Date;
             String fileName = logFileDate.ToString("yyMMdd");
             String path = Path.Combine(dir, "messages_" + fileName + ".sql");
             try {
-                logFileDate = DateTime.Now.Date;
-
                 if (sw != null) {
                     try { sw.Close(); }
                     catch { }
