@@ -11,12 +11,12 @@ namespace Ozeki
     {
         public override string SQL_MessageCount(string fromday, string today, string where)
         {
-            return "SELECT to_char(datecreated,'YYYY-MM-DD') as day,count(*) as Cnt FROM messagereport WHERE to_char(datecreated,'YYYY-MM-DD')>='" + fromday + "' and to_char(datecreated,'YYYY-MM-DD')<='" + today + "' " + where + "GROUP BY day ORDER BY day desc";
+            return "SELECT to_char(CAST(datecreated AS timestamp),'YYYY-MM-DD') as day,count(*) as Cnt FROM messagereport WHERE to_char(CAST(datecreated AS timestamp),'YYYY-MM-DD')>='" + fromday + "' and to_char(CAST(datecreated AS timestamp),'YYYY-MM-DD')<='" + today + "' " + where + "GROUP BY day ORDER BY day desc";
         }
 
         public override string SQL_DeliveryState(string fromday, string today, string where)
         {
-            return "SELECT status,count(*) as Cnt FROM messagereport WHERE to_char(datecreated,'YYYY-MM-DD')>='" + fromday + "' and to_char(datecreated,'YYYY-MM-DD')<='" + today + "' " + where + "GROUP BY status ORDER BY status desc";
+            return "SELECT status,count(*) as Cnt FROM messagereport WHERE to_char(CAST(datecreated AS timestamp),'YYYY-MM-DD')>='" + fromday + "' and to_char(CAST(datecreated AS timestamp),'YYYY-MM-DD')<='" + today + "' " + where + "GROUP BY status ORDER BY status desc";
         }
 
 

@@ -318,6 +318,16 @@ public class DatabaseTests
         }
     }
 
+    [Fact]
+    public void PostgreSqlReporterCountsTheMessagesOfEachDayOfItsSampleTable()
+    {
+        var reporter = new OzMessageReporter_PostgreSQL();
+        PgQuery("DROP TABLE IF EXISTS messagereport");
+        PgQuery((string)typeof(OzMessageReporter_PostgreSQL).GetMethod("GetSampleTable", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(reporter, null));
+        PgQuery("INSERT INTO messagereport (messageid, datecreated, status) VALUES ('a', '2024-05-06 08:00:00', 'created'), ('b', '2024-05-06 18:00:00', 'created')");
+        Assert.Equal(new[] { "2024-05-06", "2" }, PgQuery(reporter.SQL_MessageCount("2024-05-01", "2024-05-31", ""))[0]);
+    }
+
     // A reporter's Details link in the SMS Gateway's Reporting list opens the reporters' details
     // page (the SMS Gateway adds it for OzMessageReporter), which shows the reporter.
     [Fact]
