@@ -224,19 +224,19 @@ namespace Ozeki
             switch (ConfigOfImpl.ReportingPeriod)
             {
                 case OzReportingPeriod.Minute:
-                    return now.ToString("yyMMddhhmm");
+                    return now.ToString("yyMMddHHmm");
 
                 case OzReportingPeriod.FiveMinutes:
-                    return now.ToString("yyMMddhh") + (now.Minute / 5 * 5).ToString().PadLeft(2, '0');
+                    return now.ToString("yyMMddHH") + (now.Minute / 5 * 5).ToString().PadLeft(2, '0');
 
                 case OzReportingPeriod.TenMinutes:
-                    return now.ToString("yyMMddhh") + (now.Minute / 10 * 10).ToString().PadLeft(2, '0');
+                    return now.ToString("yyMMddHH") + (now.Minute / 10 * 10).ToString().PadLeft(2, '0');
 
                 case OzReportingPeriod.TwentyMinutes:
-                    return now.ToString("yyMMddhh") + (now.Minute / 20 * 20).ToString().PadLeft(2, '0');
+                    return now.ToString("yyMMddHH") + (now.Minute / 20 * 20).ToString().PadLeft(2, '0');
 
                 case OzReportingPeriod.Hour:
-                    return now.ToString("yyMMddhh");
+                    return now.ToString("yyMMddHH");
 
                 case OzReportingPeriod.TwoHours:
                     return now.ToString("yyMMdd") + (now.Hour / 2 * 2).ToString().PadLeft(2, '0');
