@@ -118,9 +118,9 @@ namespace Ozeki
         /// <param name="throughConnection">The through connection.</param>
         private string createEntry( OzMessageDeliveryTask task, OzSubmitReport submitReport, OzC creatorConnection, OzC throughConnection )
         {
-            // The field separator comes from the current culture's list separator, so it differs
-            // between machines. The configured ItemSeparator is not used here.
-            string listSeparator = CultureInfo.CurrentCulture.TextInfo.ListSeparator;
+            // The field separator comes from the configured ItemSeparator; the current culture's
+            // list separator is used only when none is configured.
+            string listSeparator = string.IsNullOrEmpty(Config.ItemSeparator) ? CultureInfo.CurrentCulture.TextInfo.ListSeparator : Config.ItemSeparator;
             string sep = "\"" + listSeparator + "\"";
             var res = new StringBuilder();
             res.Append('"');
@@ -157,8 +157,8 @@ namespace Ozeki
         /// <param name="s">The string.</param>
         private string addSlashes(string s)
         {
-            // Escapes quotes with a backslash, so a"b becomes a\"b. A null input throws.
-            return s.Replace("\"","\\\"");
+            // Doubles quotes, so a"b becomes a""b. A null input throws.
+            return s.Replace("\"","\"\"");
         }
 
         /// <summary>
