@@ -312,12 +312,12 @@ namespace Ozeki
                 IOzSQLTableDescription table_desc = ParseTableDescription(i);
 
                 OzA_SQLColumn sqlColumn = null;
-                // Only the key kinds "" and "PRI" are mapped. Any other key kind (such as MUL or
-                // UNI) leaves sqlColumn null, and the assignment below then throws;
-                // UpdateTableSchema catches and logs that exception.
+                // Only the key kind "PRI" is mapped to a primary column. Any other key kind (such
+                // as "", MUL or UNI) is read as a plain column.
                 switch (table_desc.Key)
                 {
                     case "":
+                    default:
                         sqlColumn = new OzA_SQLColumn();
                         break;
                     case "PRI":
