@@ -336,31 +336,22 @@ namespace Ozeki
 
     protected bool SaveSynced(object item, out string errorMessage)
     {
-      OzFeatureBackground.Instance.BackgroundThreadDisk.RunJobSync("OzPersistenceSQLSerialized/SaveSynced", () =>
-      {
-        string saveError;
-        SaveSyncedNow(item, out saveError);
-      });
-      errorMessage = null;
-      return true;
-    }
-
-    protected bool SaveSyncedNow(object item, out string errorMessage)
-    {
+      // The checks and the serialization run here, so their failure reaches the caller; only
+      // the database write is queued.
       bool ret;
       if (!canSave(item, out errorMessage, out ret))
         return ret;
 
-      if (!SerializeAndSaveToDB(item, out errorMessage))
+      byte[] bytes;
+      if (!serialize(item, out bytes, out errorMessage))
         return false;
 
+      OzFeatureBackground.Instance.BackgroundThreadDisk.RunJobSync("OzPersistenceSQLSerialized/SaveSynced", () => saveToDB(((T)item).ID, bytes));
       return true;
-
     }
 
-    private bool SerializeAndSaveToDB(object item, out string errorMessage)
+    private bool serialize(object item, out byte[] bytes, out string errorMessage)
     {
-      byte[] bytes;
       try
       {
         bytes = OzSerialize.Serialize_Env_ToBytes(item);
@@ -369,10 +360,10 @@ namespace Ozeki
       {
         OzLogger.Log(new[] { this.LogSource, OzFramework.LogSource }, LogLevel.Error, "While serializing object '" + item.ToString() + "'. Could not save item." + ex.Message);
         errorMessage = "Serialization exception: " + ex.Message;
+        bytes = null;
         return false;
       }
 
-      saveToDB(((T)item).ID, bytes);
       errorMessage = "";
       return true;
     }
@@ -431,7 +422,7 @@ namespace Ozeki
           SB.Append(data);
           SB.Append("','");
           SB.Append(OzDateTime.NowMySQLString);
-          SB.Append("');");
+          SB.Append("') ON DUPLICATE KEY UPDATE data=VALUES(data);");
 
           var SQL = SB.ToString();
 
@@ -566,6 +557,7 @@ namespace Ozeki
     void _connection_OnConnected(object sender, OzConnEventArgs e)
     {
       DB.OnConnected -= _connection_OnConnected;
+      Init();
       InitTable();
     }
 
