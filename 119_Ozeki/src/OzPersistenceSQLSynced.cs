@@ -60,6 +60,7 @@ namespace Ozeki
         public override bool TryAdd(string id, T item, out string errorMessage)
         {
             bool result = FileSide.TryAdd(id, item, out errorMessage);
+            if (result)
             OzFeatureBackground.Instance.BackgroundThreadNetwork.RunJobSync("OzPersistenceSQLSynced/TryAdd", 
             ()=>SQLSide.AddAsync(item));
             return result;
