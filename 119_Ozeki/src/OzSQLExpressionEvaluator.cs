@@ -48,11 +48,11 @@ namespace Ozeki
       if (member == null)
         return null;
 
-      var expStr = BuildWhereClause(member.Expression, member);
+      var expStr = member.Expression != null ? BuildWhereClause(member.Expression, member) : null;
       if (!string.IsNullOrEmpty(expStr))
         return expStr;
 
-      var val = OzSQLExpressionEvaulator.GetValue(parent as MemberExpression);
+      var val = OzSQLExpressionEvaulator.GetValue(member.Expression != null ? parent as MemberExpression : member);
       if (val == null)
         return null;
 
@@ -425,7 +425,7 @@ namespace Ozeki
         return null;
 
       var builder = new StringBuilder();
-      var buildCall = BuildWhereClause(call.Object, call);
+      var buildCall = call.Object != null ? BuildWhereClause(call.Object, call) : null;
       switch (call.Method.Name)
       {
         case "ToString":
