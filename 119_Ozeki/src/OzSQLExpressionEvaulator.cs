@@ -86,7 +86,7 @@ namespace Ozeki
                 return null;
             // Members of the lambda parameter, for example x.ID, have no value of their own and
             // return null. They become column references, not constants.
-            if (member.Expression.NodeType == ExpressionType.Parameter || member.Expression.NodeType == ExpressionType.TypeAs)
+            if (member.Expression != null && (member.Expression.NodeType == ExpressionType.Parameter || member.Expression.NodeType == ExpressionType.TypeAs))
                 return null;
             var objectMember = Expression.Convert(member, typeof(object));
             var getterLambda = Expression.Lambda<Func<object>>(objectMember);
