@@ -39,8 +39,8 @@ namespace Ozeki
         }
 
         /// <summary>
-        /// Clause order is fixed: SELECT, FROM, JOIN, WHERE, ORDER BY, GROUP BY, LIMIT. GROUP BY is
-        /// emitted after ORDER BY, so a query that sets both gets them in that order.
+        /// Clause order is fixed: SELECT, FROM, JOIN, WHERE, GROUP BY, ORDER BY, LIMIT. GROUP BY is
+        /// emitted before ORDER BY, so a query that sets both gets them in that order.
         /// </summary>
         private string generateQueryFromParts()
         {
@@ -49,8 +49,8 @@ namespace Ozeki
             appendFrom(queryBuilder);
             appendJoin(queryBuilder);
             appendWhere(queryBuilder);
-            appendOrderBy(queryBuilder);
             appendGroupBy(queryBuilder);
+            appendOrderBy(queryBuilder);
             appendLimit(queryBuilder);
             string generatedQuery = queryBuilder.ToString();
             return generatedQuery;
@@ -189,8 +189,8 @@ namespace Ozeki
         }
 
         /// <summary>
-        /// Each query part is stored with Dictionary.Add, so calling Limit, Where, OrderBy, GroupBy
-        /// or Select a second time on the same query throws on the duplicate key.
+        /// Each query part except WHERE is stored with Dictionary.Add, so calling Limit, OrderBy,
+        /// GroupBy or Select a second time on the same query throws on the duplicate key.
         /// </summary>
         public override OzQuery<T> Limit(int startIndex, int count, int? length = null)
         {
@@ -254,6 +254,7 @@ namespace Ozeki
                 }
                 catch (Exception)
                 {
+                    i++;
                 }
             }
             ((OzManagedItem)item).InitLoadedOrCreatedIfNotConstructed();
@@ -339,7 +340,7 @@ namespace Ozeki
         }
 
         /// <summary>
-        /// Builds "SELECT FUNC(column) as FUNC" with the current JOIN, WHERE, ORDER BY, GROUP BY
+        /// Builds "SELECT FUNC(column) as FUNC" with the current JOIN, WHERE, GROUP BY, ORDER BY
         /// and LIMIT, then reads the value by the FUNC alias. Any failure, including a null result,
         /// returns default(TResult).
         /// </summary>
@@ -353,8 +354,8 @@ namespace Ozeki
                 appendFrom(builder);
                 appendJoin(builder);
                 appendWhere(builder);
-                appendOrderBy(builder);
                 appendGroupBy(builder);
+                appendOrderBy(builder);
                 appendLimit(builder);
                 string sql = builder.ToString();
                 OzSQLCommand result = DB.ExecuteAndWait(sql);
@@ -512,8 +513,8 @@ namespace Ozeki
             builder.Append(" FROM ").Append(this.TableName);
             appendJoin(builder);
             appendWhere(builder);
-            appendOrderBy(builder);
             appendGroupBy(builder);
+            appendOrderBy(builder);
             appendLimit(builder);
             string sql = builder.ToString();
             OzSQLCommand result = DB.ExecuteAndWait(sql);
@@ -674,7 +675,12 @@ namespace Ozeki
             {
                 whereClause = GetEvaulatorWhere(condition.Body, null, false);
             }
-            if (!string.IsNullOrEmpty(whereClause))
+            object existingWhere = null;
+            if (!string.IsNullOrEmpty(whereClause) && this.queryParts.TryGetValue("WHERE", out existingWhere))
+            {
+                this.queryParts["WHERE"] = "(" + existingWhere + ") AND (" + whereClause + ")";
+            }
+            else if (!string.IsNullOrEmpty(whereClause))
             {
                 this.queryParts.Add("WHERE", whereClause);
             }

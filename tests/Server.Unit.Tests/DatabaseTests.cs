@@ -328,6 +328,32 @@ public class DatabaseTests
         Assert.Equal(new[] { "2024-05-06", "2" }, PgQuery(reporter.SQL_MessageCount("2024-05-01", "2024-05-31", ""))[0]);
     }
 
+    [Fact]
+    public void SqlQueryThatGroupsAndOrdersReturnsTheGroupedRows()
+    {
+        NewConnectionManager();
+        var info = OzSQLEntityDescription.Create(typeof(OzCountry));
+        Query("DROP TABLE IF EXISTS querytest");
+        Query(OzPersistenceSQL_Base.CreateTableQuery("querytest", info));
+        foreach (string name in new[] { "Hungary", "Austria", "Hungary" })
+            Query(OzPersistenceSQL_Base.GenerateInsertQuery("querytest", info, new OzCountry { Name = name }, false));
+        var db = new OzC_Database_MySQL { Name = "sqlquery" };
+        db.ConfigOfDBConnection.DB.ConnectionDetails = Details();
+        OzConnectionManager.Instance.Add(db);
+        db.Start();
+        db.Connect();
+        try
+        {
+            WaitFor(() => db.ConnectionState == OzConnectionState.Connected);
+            var query = new OzSQLQuery<OzCountry>("querytest", info, db).Select().GroupBy(x => x.Name).OrderBy(x => x.Name);
+            Assert.Equal(new[] { "Austria", "Hungary" }, query.Query().Select(x => x.Name));
+        }
+        finally
+        {
+            db.Disconnect();
+        }
+    }
+
     // A reporter's Details link in the SMS Gateway's Reporting list opens the reporters' details
     // page (the SMS Gateway adds it for OzMessageReporter), which shows the reporter.
     [Fact]
