@@ -647,7 +647,7 @@ namespace Ozeki
         {
             Task = task;
             ProcessingFunc = processingFunc;
-            QueueType = OzQType.Out_Submit_Accepted;
+            QueueType = OzQType.Out_Submit_Accepted_Delivered;
             EventName = "Delivered";
             EventType = OzProcessingEventType.Submit_Accepted_Delivered;
         }
@@ -660,7 +660,7 @@ namespace Ozeki
         {
             Task = task;
             ProcessingFunc = processingFunc;
-            QueueType = OzQType.Out_Submit_Accepted;
+            QueueType = OzQType.Out_Submit_Accepted_DeliveryFailed;
             EventName = "DeliveryFailed";
             EventType = OzProcessingEventType.Submit_Accepted_DeliveryFailed;
         }
