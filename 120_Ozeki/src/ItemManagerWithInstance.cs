@@ -8,7 +8,7 @@ namespace Ozeki
 	/// </summary>
 	public class OzItemManagerWithInstance<T>: OzItemManager<T> where T:OzManagedItem, new()
 	{
-		private static readonly object _sync = new object();
+		private static readonly object _sync = OzItemManagerWithInstance.Sync;
 
         /// <summary>
         /// Returns the one shared manager for T, creating and registering it on first use; the lock
@@ -54,19 +54,24 @@ namespace Ozeki
 	public static class OzItemManagerWithInstance
 	{
 		/// <summary>
-		/// Maps item type to its shared manager; this map is used without a lock in this class,
-		/// unlike the Instance getter.
+		/// Maps item type to its shared manager; this class and the Instance getter use it under
+		/// the same lock.
 		/// </summary>
 		public static Dictionary<Type, OzItemManager> InstanceByType = new Dictionary<Type, OzItemManager>();
+
+		internal static readonly object Sync = new object();
 
 		public static OzItemManagerWithInstance<T> Get<T>() where T: OzManagedItem, new()
 		{
             // Throws if no manager was ever created for T; use Instance to create one on demand.
-            return (OzItemManagerWithInstance<T>)(Object)InstanceByType[typeof(T)];
+            lock(Sync) {
+                return (OzItemManagerWithInstance<T>)(Object)InstanceByType[typeof(T)];
+            }
 		}
 
 		public static OzItemManager Get(Type t)
 		{
+			lock(Sync) {
 			if (InstanceByType.ContainsKey(t)) {
                 return InstanceByType[t];
             }
@@ -75,6 +80,7 @@ namespace Ozeki
             object inst = Activator.CreateInstance(typeof(OzItemManagerWithInstance<>).MakeGenericType(t));
             InstanceByType.Add(t, (OzItemManager)inst);
             return (OzItemManager)inst;
+			}
         }
 	}
 
