@@ -645,7 +645,7 @@ namespace Ozeki
         public void SafeStart()
         {
             // Guards against the double call from StartImplementation and the boot loop. The flag
-            // is never cleared, so StartApp runs at most once per object.
+            // is cleared on stop, so StartApp runs at most once per start.
             if (safeStarted)
             {
                 return;
@@ -673,6 +673,7 @@ namespace Ozeki
         {
             // Order: the app hook first, then base stop, then teardown through DestroyApp.
             StopApp();
+            safeStarted = false;
 
             base.StopImplementation();
 

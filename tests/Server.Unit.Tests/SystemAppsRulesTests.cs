@@ -72,4 +72,20 @@ public class SystemAppsRulesTests
             Directory.Delete(root, true);
         }
     }
+
+    // An app stopped and started again (Services: Stop, then Start) runs its start again: the
+    // File Manager puts back the download filter that its stop took off the web server.
+    [Fact]
+    public void FileManagerStartedAgainAfterAStopServesDownloadsAgain()
+    {
+        var app = OzAppFileManager.Instance;
+        app.Start();
+        app.SafeStart(); // the apps feature's start calls it for every app
+        app.Stop();
+        Assert.DoesNotContain(OzHttpRequestFilterStatic_FileDownload.Instance, OzWebserverGui.Instance.GetFiltersCopy());
+
+        app.Start();
+        app.SafeStart();
+        Assert.Contains(OzHttpRequestFilterStatic_FileDownload.Instance, OzWebserverGui.Instance.GetFiltersCopy());
+    }
 }
