@@ -253,13 +253,16 @@ namespace Ozeki
         }
 
         /// <summary>
-        /// The constructor resets both lists, so a settings page registered through the static list
-        /// before the singleton is created is lost.
+        /// The constructor resets the sitemap node list; settings pages registered through the static
+        /// list before the singleton is created are kept.
         /// </summary>
         protected OzAppControlPanel()
         {
             RegisteredSitemapNodes = [];
-            SettingsPages = [];
+            lock (syncSettingsPages)
+            {
+                SettingsPages ??= [];
+            }
         }
 
         #endregion Singleton
