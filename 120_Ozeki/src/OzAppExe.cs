@@ -207,10 +207,16 @@ namespace Ozeki
                 return ;
             }
 
-            // Thread.Abort throws PlatformNotSupportedException on .NET Core and later, so this
-            // path ends in the general catch.
-            startThread.Abort();
-            startThread.Join();
+            // Thread.Abort throws PlatformNotSupportedException on .NET Core and later; there the
+            // thread is not joined and the app's Stop method is still invoked.
+            try
+            {
+                startThread.Abort();
+                startThread.Join();
+            }
+            catch (PlatformNotSupportedException)
+            {
+            }
             startThread = null;
         }
 
