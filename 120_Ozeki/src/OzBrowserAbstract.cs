@@ -318,8 +318,7 @@ namespace Ozeki
                 Add(manager);
             }
 
-            // The passed window is always stored, so CreateOrLoadWindow will then find it here and
-            // only show it, never create it.
+            // The passed window is always stored, so the user's manager knows it afterwards.
             if (manager.FirstOrDefault(x => x.WindowID == defaultWindow.WindowID) == null)
             {
                 manager.Add(defaultWindow);
@@ -340,7 +339,12 @@ namespace Ozeki
 
             lock (_sync)
             {
-                var manager = findOrCreateBrowserWindowManager(userName, windowDesc);
+                var manager = FindManagerOfUser(userName);
+                if (manager == null)
+                {
+                    manager = new OzBrowserWindowManagerOfUser(userName);
+                    Add(manager);
+                }
                 if (manager == null)
                 {
                     OzLoggerAdvanced.LogDebug("manager is null, return");
