@@ -14,7 +14,7 @@ namespace Ozeki
         public T ReadFrom(Stream stream)
         {
             byte[] lenBuff = new byte[4];
-            stream.Read(lenBuff, 0, 4);
+            stream.ReadExactly(lenBuff, 0, 4);
 
             int len = BytesToInt(lenBuff);
 
