@@ -107,6 +107,7 @@ namespace Ozeki
             if (_items == null)
                 return;
 
+            InitTimer();
             _items.Clear();
         }
 
