@@ -409,7 +409,13 @@ namespace Ozeki
             // Incoming traffic from the client is also used as a trigger to push the next stored
             // message to it.
             if (p != null)
-            { pushStoredMessagesToClientP(p); }            
+            {
+                lock (Msg.Qm.In)
+                {
+                    if (!submittingFlag && outStanding <= 100 && Msg.Qm.In.Count > 0)
+                    { pushStoredMessagesToClientP(p); }
+                }
+            }
 
             base.handleOnDataReceived(sender, e);
         }
