@@ -171,7 +171,10 @@ namespace Ozeki
             StringBuilder client = ClientBufferMessages[connPair];
             // Each received PDU is stored as one CRLF-terminated line until SendToServer flushes
             // the buffer. A null PDU adds an empty line.
-            client.Append(e.PDU?.ToString() + "\r\n");
+            lock (_sync)
+            {
+                client.Append(e.PDU?.ToString() + "\r\n");
+            }
             OnClientDataReceived.Raise(this, e);
         }
 
@@ -295,7 +298,10 @@ namespace Ozeki
                 ServerBufferMessages.TryAdd(connPair, new StringBuilder());
             }
             StringBuilder server = ServerBufferMessages[connPair];
-            server.Append(e.PDU?.ToString() + "\r\n");
+            lock (_sync)
+            {
+                server.Append(e.PDU?.ToString() + "\r\n");
+            }
             OnServerDataReceived.Raise(this, e);
         }
 
