@@ -565,7 +565,7 @@ namespace Ozeki
         /// <summary>
         ///     This static field is used to have just one instance of this class
         /// </summary>
-        private static OzConnectionManager _instance;
+        private static volatile OzConnectionManager _instance;
 
         /// <summary>
         ///     A static property that gives back the declared static field of this class.
@@ -582,11 +582,12 @@ namespace Ozeki
                 {
                     if (_instance != null) return _instance;
 
-                    _instance = new OzConnectionManager();
+                    var instance = new OzConnectionManager();
                     // Persistence is set up before createDefaultCs, so the lookup for
                     // Any@localhost can see stored connections.
-                    _instance.makePersistent();
-                    _instance.createDefaultCs();
+                    instance.makePersistent();
+                    instance.createDefaultCs();
+                    _instance = instance;
                 }
 
                 return _instance;
