@@ -39,7 +39,7 @@ namespace Ozeki
             {
                 resource = ManipulateResource(buildParams, cached);
                 if (resource == cached && resource is OzEmbeddedResourceByte rb) rb.CompressIfNotCompressed();
-                return true;
+                return resource != null;
             }
 
             if (!ResourcesInAssemblies.TryGetValue(resourceName, out var item))
@@ -67,7 +67,7 @@ namespace Ozeki
 
             // never add here the resource with tail params to the ResourceCache, use normal TryToAdd first!
             resource = ManipulateResource(buildParams, resource);
-            return true;
+            return resource != null;
         }
 
         private OzEmbeddedInfo_AssemblyNameAndResourceID tryToFindResourceInAllAssemblies(string resourceName)
@@ -455,11 +455,13 @@ namespace Ozeki
 
         private bool TryGetResourceFromMemoryCache(string name, out OzEmbeddedResource resource)
         {
+            if (!string.IsNullOrEmpty(name) && !name.StartsWith(".")) name = "." + name;
             return ResourceCacheInMemory.TryGetValue(name, out resource);
         }
 
         private bool ExistsInMemoryCache(string name)
         {
+            if (!string.IsNullOrEmpty(name) && !name.StartsWith(".")) name = "." + name;
             return ResourceCacheInMemory.ContainsKey(name);
         }
 
