@@ -128,7 +128,7 @@ namespace Ozeki
         /// <summary>
         /// Singleton design pattern implementation
         /// </summary>
-        private static OzFeatureBackground _instance;
+        private static volatile OzFeatureBackground _instance;
 
         /// <summary>
         /// Singleton design pattern implementation
@@ -145,11 +145,11 @@ namespace Ozeki
                     {
                         if (_instance == null)
                         {
-                            _instance = new OzFeatureBackground();
-                            // init runs inside the lock, so no other caller can observe the
-                            // instance before its threads exist, though they can see _instance set
-                            // before init returns only if they skip the lock.
-                            _instance.init();
+                            OzFeatureBackground inst = new OzFeatureBackground();
+                            // init runs inside the lock and _instance is published only after it
+                            // returns, so no caller can observe the instance before its threads exist.
+                            inst.init();
+                            _instance = inst;
                         }
                     }
                 }
