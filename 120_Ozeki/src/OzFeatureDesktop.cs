@@ -425,6 +425,7 @@ namespace Ozeki
                     desktop = new OzDesktop(username);
                     desktop.AddShortCut(shortcut, raiseEvent);
                     OzDesktopManager.Instance.Add(desktop);
+                    return shortcut.Name;
                 }
                 // check existing icon!!
                 if (desktop.Contains(shortcut))
