@@ -121,6 +121,7 @@ public abstract class OzFeatureUpdater_Handler : IDisposable
         if (e.Error != null) return;
 
         var files = UnzipDownloadedFile(e.FilePath, true);
+        if (files == null) return;
         CopyFiles(files);
         StopApplication();
     }
@@ -132,6 +133,10 @@ public abstract class OzFeatureUpdater_Handler : IDisposable
             if (deleteZipFile) {
                 ZenbeNex.DeleteFile(filePath);
             }
+        }
+        else {
+            OzLogger.Log(_logSource, LogLevel.Error, "Unzipping update file failed: " + filePath);
+            return null;
         }
 
         return ftrUnzippedFiles;
