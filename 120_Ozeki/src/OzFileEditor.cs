@@ -157,11 +157,12 @@ public class OzFileEditor : IDisposable
             }
         }
 
+        linesToInsert.Reverse();
         foreach (int i in linesToInsert)
         {
-            // The line goes at i - 1, one place above the match; at index 0 it goes before the
-            // match. Earlier insertions shift later saved indexes.
-            int itemp = i - 1;
+            // The line goes directly above the match. Matches are handled from the last one up,
+            // so insertions do not shift the saved indexes still to be used.
+            int itemp = i;
             if (itemp < 0)
             {
                 itemp = 0;
@@ -186,9 +187,10 @@ public class OzFileEditor : IDisposable
             }
         }
 
+        linesToInsert.Reverse();
         foreach (int i in linesToInsert)
         {
-            int itemp = i - 1;
+            int itemp = i;
             if (itemp < 0)
             {
                 itemp = 0;
@@ -213,10 +215,11 @@ public class OzFileEditor : IDisposable
             }
         }
 
+        linesToInsert.Reverse();
         foreach (int i in linesToInsert)
         {
-            // Each insertion shifts later saved indexes by one, so with several matches later
-            // lines land one more place off per earlier insert.
+            // Matches are handled from the last one up, so insertions do not shift the saved
+            // indexes still to be used.
             int itemp = i + 1;
             if (itemp < 0)
             {
@@ -274,6 +277,7 @@ public class OzFileEditor : IDisposable
             }
         }
 
+        linesToInsert.Reverse();
         foreach (int i in linesToInsert)
         {
             int itemp = i + 1;
