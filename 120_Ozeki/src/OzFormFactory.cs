@@ -61,6 +61,7 @@ namespace Ozeki
         {
             return list.OrderBy(x =>
             {
+                if (x.FormAttr == null) return 0;
                 int ret = ((OzA_AttributeDisplay)x.FormAttr).Order;
                 if (x.ParentDescription != null)
                 {
