@@ -6,8 +6,8 @@ namespace Ozeki
 	{
 	    public OzGPC_AttachmentLabel(List<string> paths)
 	    {
-	        // Paths are inserted as raw HTML with no encoding.
-	        Html = string.Join("; ", paths);
+	        // Paths are HTML-encoded before being inserted as HTML.
+	        Html = string.Join("; ", paths.ConvertAll(p => System.Net.WebUtility.HtmlEncode(p)));
 	    }
     }
 }
