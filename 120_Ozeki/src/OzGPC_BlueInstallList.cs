@@ -101,7 +101,7 @@ namespace Ozeki
 
                 // Horizontal lists put a transparent vertical rule before every section except the
                 // first.
-                if (this.Count >= 1 && subList.Count > 1)
+                if (this.Count >= 1 && subList.Count > 0)
                 {
                     if (this.Orientation == OzListItemType.Horizontal)
                     {
@@ -112,9 +112,9 @@ namespace Ozeki
                 }
 
 
-                // A titled section holds its label plus at least one item, so its count is above
-                // one. Only then is it added and a fresh section list started.
-                if (subList.Count > 1)
+                // A section holds at least one item (the untitled one has no label), so its count
+                // is above zero. Only then is it added and a fresh section list started.
+                if (subList.Count > 0)
                 {
                     this.Add(subList);
                     subList = this.CreateSectionList();

@@ -230,6 +230,16 @@ public class ConnectionRulesTests
         Directory.Delete(dir, true);
     }
 
+    // An install list gives a lone type without a section title a section of its own, ahead of
+    // the titled section, rather than a place in that section.
+    [Fact]
+    public void ALoneUntitledInstallTypeKeepsASectionOfItsOwn()
+    {
+        var list = new OzGPC_BlueInstallList();
+        list.RegisterTypes(new List<Type> { typeof(OzC_HttpUser), typeof(OzC_ManagedMessaging) });
+        Assert.Equal(new[] { 1, 2 }, list.Cast<OzGPC_List>().Select(x => x.Count));
+    }
+
     // The OZX user's install form shows its name@domain box beside the Username box; left as it
     // was shown, the form saves the user under the typed username.
     [Fact]
