@@ -294,9 +294,12 @@ namespace Ozeki
 
         private void DecryptLocalVariables(Dictionary<string, string> paramList)
         {
-            // Any decryption failure is swallowed. The fields then keep the values they had before
-            // this submit.
+            // Any decryption failure is swallowed. The fields are then left empty, so validation
+            // rejects this submit.
             var decrypt = new OzRSAEncrypt(_rsaKeyPair);
+            _oldPassword = null;
+            _newPassword = null;
+            _newPassword2 = null;
             try
             {
                 if (paramList.ContainsKey("oldPassword"))
@@ -320,6 +323,9 @@ namespace Ozeki
             }
             catch
             {
+                _oldPassword = null;
+                _newPassword = null;
+                _newPassword2 = null;
             }
         }
 
@@ -339,8 +345,8 @@ namespace Ozeki
                 OzPasswordChangeResultWithUser best = null;
 
                 // Every login provider is asked to change the password. A success or "not changed"
-                // result replaces the kept one; otherwise only the first result is kept. So the
-                // last success wins over earlier failures.
+                // result replaces the kept one unless a success is already kept; otherwise only the
+                // first result is kept. So a success is never overwritten by a later result.
                 foreach (var provider in providers)
                 {
                     var result = provider.ChangePassword(
@@ -348,9 +354,10 @@ namespace Ozeki
                         _newPassword,
                         _oldPassword);
 
-                    if (result.Value == OzPasswordChangeResult.Name.PasswordChangedSuccessfully ||
-                        result.Value == OzPasswordChangeResult.Name.PasswordNotChanged ||
-                        best == null)
+                    if (best == null ||
+                        (best.Value != OzPasswordChangeResult.Name.PasswordChangedSuccessfully &&
+                         (result.Value == OzPasswordChangeResult.Name.PasswordChangedSuccessfully ||
+                          result.Value == OzPasswordChangeResult.Name.PasswordNotChanged)))
                     {
                         best = result;
                     }
@@ -437,7 +444,7 @@ namespace Ozeki
             // in isInputValid.
             _isValid = true;
             var atLeast4Result = false;
-            if (_newPassword.Length >= AT_LEAST_CHARACTERS)
+            if (_newPassword != null && _newPassword.Length >= AT_LEAST_CHARACTERS)
             {
                 // Clears only the error this method set, so any other error message stays.
                 if (validationError == "The password is too short")
