@@ -432,6 +432,10 @@ namespace Ozeki
             if (!Manager.ContainsKey(item.ID))
             {
                 Manager.Add(item);
+                if (Options.Any(x => x.Value == item.ID))
+                {
+                    return;
+                }
             }
             AddOption(new OzGPC_Option(getComboLabel(_propsWithComboOption, item), item.ID, false));
         }
