@@ -133,10 +133,9 @@ namespace Ozeki
             // 3. fill up with items from repository
             foreach (var storageItem in _storage)
             {
-                // A stored item is added unless the query holds an entry with the same ID that
-                // compares equal to it.
+                // A stored item is added unless the query holds an entry with the same ID.
                 if (items.FirstOrDefault(x =>
-                        x.ID == storageItem.Key && x == storageItem.Value) ==
+                        x.ID == storageItem.Key) ==
                     null)
                 {
                     items.Add(storageItem.Value);
