@@ -76,9 +76,9 @@ namespace Ozeki
                 OzA_Details_ControlTable a = controlTableEntry.A;
                 OzPropertyDesc prop = controlTableEntry.Prop;
 
-                // Reads from the managed item itself, not from the power that AddValueRow may have
+                // Reads from the same owner, the item or one of its powers, that AddValueRow
                 // read the initial value from.
-                object value = prop.GetValue(_managedItem);
+                object value = prop.GetValue(GetPropertyOwner(prop));
 
                 // The old control is disposed before the new one is assigned, so the cell never
                 // keeps a disposed element.
