@@ -121,13 +121,13 @@ namespace Ozeki
         }
 
         /// <summary>
-        /// Replaces the insert form with a new insert form for the originally edited type, using
-        /// that type's default manager and forcing a refresh.
+        /// Points the selector at the originally edited type's default manager and puts the
+        /// enclosing form back in place of the insert form.
         /// </summary>
         private void Rollback(OzHttpRequestParams r)
         {
             _typeSelector.ItemManager = OzDefaultItemManagerList.GetDefaultItemManager(_type);
-            container.Change(_typeSelector.GetFormForInsert(r, _type, true));
+            container.Change(gform);
             parent.Refresh();
         }
 
