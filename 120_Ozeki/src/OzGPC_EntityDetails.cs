@@ -866,6 +866,8 @@ namespace Ozeki
             // sort tabs based on Order
             providedTabPages.Sort(delegate (OzProvidedTabPage x, OzProvidedTabPage y)
             {
+                if (x == null || y == null)
+                    return (x == null ? 0 : 1) - (y == null ? 0 : 1);
                 return x.Order.CompareTo(y.Order);
             });
 
@@ -1238,7 +1240,7 @@ namespace Ozeki
 
             var tableItems = ControlTableProvider.GetControlTableItems(r);
 
-            var itemFound = tableItems.FirstOrDefault(x => x.Name == tableItemName);
+            var itemFound = tableItems.FirstOrDefault(x => x != null && x.Name == tableItemName);
             if (itemFound == null)
                 return;
 
