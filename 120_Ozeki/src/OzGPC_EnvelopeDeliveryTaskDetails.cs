@@ -112,7 +112,7 @@ namespace Ozeki
 		{
 			// The label offers the opposite of the current state, so a highlighted message shows
 			// "Mark as not important".
-			string markToString = _task.Message.IsHighlighted ? MarkasnotImportant : MarkasImportant;
+			string markToString = _task.Message != null && _task.Message.IsHighlighted ? MarkasnotImportant : MarkasImportant;
 			_markAsImportant = new OzGPC_Label(markToString);
 			_markAsImportant.AddClass("MarkAsImportent");
 			_markAsImportant.JS.Script.InitScript(OzScriptType.OnClick);
@@ -146,6 +146,9 @@ namespace Ozeki
 
 		private void MarkAsImportant_OnClick(object sender, OzAjaxUpdateArgs e)
 		{
+			if (_task.Message == null)
+				return;
+
 			// The flag is toggled first so that the stored item and the label both reflect the new
 			// state.
 			_task.Message.IsHighlighted = !_task.Message.IsHighlighted;
