@@ -346,7 +346,8 @@ namespace Ozeki
             {
                 case OzButtonSet.Ok:
                     // Only creates a new button when the current one is null or disposed; the
-                    // handler is attached again on creation.
+                    // handler is attached again on creation. A form that keeps its first Ok (the
+                    // selection form) submits through its own handler.
                     CreateOKButton();
                     flist.Add(Ok);
                     break;
@@ -354,6 +355,8 @@ namespace Ozeki
                     CreateOKButton();
                     flist.Add(Ok);
                     CreateCancelButton();
+                    Cancel.JS.OnClick -= CancelButton_OnClick;
+                    Cancel.JS.OnClick += CancelButton_OnClick;
                     flist.Add(Cancel);
                     break;
             }
@@ -1016,7 +1019,7 @@ namespace Ozeki
 
                 // The redirect is built from the request path followed by "/?a=" and the URL for
                 // OK.
-                string host = e.Context.Request.Url.AbsolutePath;
+                string host = e.Context.Request.Url.AbsolutePath.TrimEnd('/');
                 if (!string.IsNullOrEmpty(_jumpToUrlOnOK))
                 {
                     e.Response.NavigateTo(host + "/?a=" + _jumpToUrlOnOK);

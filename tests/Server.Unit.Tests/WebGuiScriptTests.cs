@@ -121,6 +121,18 @@ public class WebGuiScriptTests
         Assert.Contains("closest('.GeneratedForm')", Script("WebGui.js"));
     }
 
+    // A form made without the factory (a device list's add form) keeps the buttons its
+    // constructor made: its Cancel still reaches the form.
+    [Fact]
+    public void CancelOfAFormMadeWithoutTheFactoryReachesTheForm()
+    {
+        var form = new OzGPC_GForm(new OzGForm_Style { ButtonType = OzButtonSet.OkCancel });
+        bool cancelled = false;
+        form.OnCancel += (_, _) => cancelled = true;
+        form.Cancel.JS.CallOnClick(new OzAjaxUpdateArgs());
+        Assert.True(cancelled);
+    }
+
     // A notification hint's close glyph is the cross, not its entity's text.
     [Fact]
     public void StatusHintCloseGlyphIsACross()
