@@ -374,8 +374,11 @@ namespace Ozeki
 
         public void GenerateTable(bool refreshRequested = false)
         {
-            selectItems(refreshRequested);
-            refreshGridAfterGridGeneration(refreshRequested);
+            lock (SYNC)
+            {
+                selectItems(refreshRequested);
+                refreshGridAfterGridGeneration(refreshRequested);
+            }
         }
         private void UpdatePaging(bool refresh)
         {
@@ -1377,16 +1380,19 @@ namespace Ozeki
 
         private void Paging_OnPaging(object sender, PagingEventArgs e)
         {
-            // The paging control reports a 1-based "from" position while the filter start is
-            // 0-based, so From 101 becomes Start 100.
-            Filter.Start = e.Info.From - 1;
-            Filter.Count = Display.ItemsPerPage;
-            List<T> items = ItemManager.SelectItems(Filter);
-            _gridRecords = generateRecords(items);
-            if (Model != null)
+            lock (SYNC)
             {
-                generateTable(_gridRecords, true);
-                Model.Table.Refresh();
+                // The paging control reports a 1-based "from" position while the filter start is
+                // 0-based, so From 101 becomes Start 100.
+                Filter.Start = e.Info.From - 1;
+                Filter.Count = Display.ItemsPerPage;
+                List<T> items = ItemManager.SelectItems(Filter);
+                _gridRecords = generateRecords(items);
+                if (Model != null)
+                {
+                    generateTable(_gridRecords, true);
+                    Model.Table.Refresh();
+                }
             }
         }
 
@@ -1626,9 +1632,16 @@ namespace Ozeki
             {
                 _ = Task.Factory.StartNew(() =>
                 {
-                    Filter.SearchText = tolower;
-                    Filter.Count = Display.ItemsPerPage;
-                    GenerateTable(true);
+                    lock (SYNC)
+                    {
+                        if (IsDisposed)
+                        {
+                            return;
+                        }
+                        Filter.SearchText = tolower;
+                        Filter.Count = Display.ItemsPerPage;
+                        GenerateTable(true);
+                    }
                 });
             }
             else
