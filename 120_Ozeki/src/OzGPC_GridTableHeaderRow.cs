@@ -37,6 +37,7 @@ namespace Ozeki
         public void SetHeader(List<OzGPC_GridTableColumnHeader> elements, List<int> hiddenCol, OzItemFilter filter)
         {
             DisposePreviousHeaderItems();
+            _selectedHeader = null;
 
             List<OzGPC_TableColumnHeader> modelData = new List<OzGPC_TableColumnHeader>();
 
