@@ -93,7 +93,7 @@ namespace Ozeki
 		private void UploaderPsd_OnFileUploaded(object sender, FileUploadEventArgs e)
 		{
 			PsdPath = e.Path;
-			HrefPsd.Href = e.Path;
+			HrefPsd.Href = e.RelativePath;
 			HrefPsd.Content = new OzGPC_Label(e.Name);
 			HrefPsd.Refresh();
 		}
