@@ -54,7 +54,7 @@ namespace Ozeki
 		private Type identifyInstallType(string installTypeName)
 		{
 			Type installType = createTypeFromTypeName(installTypeName);
-			if (installType == null)
+			if (installType == null || !typeof(OzC).IsAssignableFrom(installType))
 			{
 				string errLabel = "Could not create type " + installTypeName;
 				displayError(errLabel);
@@ -112,8 +112,8 @@ namespace Ozeki
 
 		private void showDetailsPageOfC(string connectionID, OzHttpRequestParams request)
 		{
-			// connectionID goes into the URL and the script string as it is, without encoding.
-			string NewTabUrlPart = "?a=connection_details&ConnectionID=" + connectionID + CyneTraStrings.NoCacheRandomString();
+			// connectionID is escaped before it goes into the URL and the script string.
+			string NewTabUrlPart = "?a=connection_details&ConnectionID=" + Uri.EscapeDataString(connectionID) + CyneTraStrings.NoCacheRandomString();
 			string jscommand = "window.location.href = '" + NewTabUrlPart + "'";
 			request.Response.ExecuteInCurrentResponse(jscommand);
 		}

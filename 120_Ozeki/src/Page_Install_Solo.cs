@@ -79,7 +79,7 @@ namespace Ozeki
 		private Type identifyInstallType(string installTypeName)
 		{
 			Type installType = createTypeFromTypeName(installTypeName);
-			if (installType == null)
+			if (installType == null || !typeof(OzC).IsAssignableFrom(installType))
 			{
 				string errLabel = "Could not create type " + installTypeName;
 				displayError(errLabel);
@@ -166,7 +166,7 @@ namespace Ozeki
 
 		private void showDetailsPageOfC(string connectionID, OzHttpRequestParams request)
 		{
-			string NewTabUrlPart = "?a=connection_details&ConnectionID=" + connectionID + CyneTraStrings.NoCacheRandomString();
+			string NewTabUrlPart = "?a=connection_details&ConnectionID=" + Uri.EscapeDataString(connectionID) + CyneTraStrings.NoCacheRandomString();
 			string jscommand = "window.location.href = '" + NewTabUrlPart + "'";
 			request.Response.ExecuteInCurrentResponse(jscommand);
 		}
