@@ -261,7 +261,9 @@ namespace Ozeki
             if (logConsumer == null) return;
             _logCache = logConsumer.GetLogCacheCopy();
 
-            var logs = LogList(_logCache, 0);
+            var start = _logCache.Count - MaxLogEntriesOnGUI;
+            if (start < 0) start = 0;
+            var logs = LogList(_logCache, start);
 
             var JScommand =
                 $"RemoveAllLine('{LogPanel.ID}');";
@@ -269,12 +271,16 @@ namespace Ozeki
             var newIDs = new List<string>();
             // The browser lines are removed first, then the cached entries are added back oldest
             // first through FirstChildAppend.
+            lock (_sync)
+            {
+            LogPanel.Clear(false);
             for (var i = logs.Count - 1; i >= 0; i--)
             {
                 newHTMLs.Add(logs[i].GetHTML());
                 newIDs.Add(logs[i].ID);
 
                 LogPanel.Insert(0, logs[i], "auto", "auto");
+            }
             }
             var JSHTML = OzSerialize.SerializeJsonToString(newHTMLs);
             var JSIDs = OzSerialize.SerializeJsonToString(newIDs);
@@ -344,6 +350,7 @@ namespace Ozeki
 
             OzSystemLogger.UnRegisterLogConsumer(this);
             _connectedToLogSystem = false;
+            _logCachloaded = false;
         }
 
         public override void IndexB(OzHttpRequestParams r)
@@ -448,12 +455,15 @@ namespace Ozeki
             var newIDs = new List<string>();
             // The list is walked from newest to oldest. Each one is inserted at index 0, so the
             // panel ends up oldest first above the entries already shown.
+            lock (_sync)
+            {
             for (var i = logs.Count - 1; i >= 0; i--)
             {
                 newHTMLs.Add(logs[i].GetHTML());
                 newIDs.Add(logs[i].ID);
 
                 LogPanel.Insert(0, logs[i], "auto", "auto");
+            }
             }
             var JSHTML = OzSerialize.SerializeJsonToString(newHTMLs);
             var JSIDs = OzSerialize.SerializeJsonToString(newIDs);
@@ -562,7 +572,7 @@ namespace Ozeki
         private void LoadLogCache()
         {
             // The flag is set before the consumer lookup, so a missing consumer is not tried again
-            // on a later connect.
+            // until the viewer disconnects.
             if (_logCachloaded) return;
            _logCachloaded=true;
             var logConsumer = OzSystemLogger.GetPrimaryCacheConsumer(ItemLogSource);
