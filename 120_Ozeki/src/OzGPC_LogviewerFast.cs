@@ -287,7 +287,7 @@ namespace Ozeki
         /// </summary>
         public void AppendToLog(string fullyFormattedLogMessage)
         {
-            string[] c = fullyFormattedLogMessage.Split(_separator, 2);
+            string[] c = fullyFormattedLogMessage.Split(_separator);
             LogLevel lvl = LogLevel.Information;
             // INFO, ERRO, WARN, DEBU, NONE, TRAC
             if (c.Length > 2)
