@@ -143,7 +143,7 @@ namespace Ozeki
         }
         /// <summary>
         /// Flips the highlight flag and pushes the task back through the item manager so the change
-        /// is stored; the row colour is only repainted later, through ImportantState.
+        /// is stored, then repaints the row colour and label through ImportantState.
         /// </summary>
         private void MarkAsImportant_OnClick(object? sender, OzAjaxUpdateArgs e)
         {
@@ -155,6 +155,8 @@ namespace Ozeki
 
             if (im != null)
                 im.UpdateItem(this._task);
+
+            ImportantState(this._task, true);
 
         }
         /// <summary>
