@@ -82,6 +82,7 @@ namespace Ozeki
         private void Uploader_OnFileUploaded(object sender, FileUploadEventArgs e)
         {
             AbsolutePath = e.Path;
+            _lastUploadedPath = e.Path;
         }
 
         public override void Dispose()

@@ -46,7 +46,7 @@ namespace Ozeki
         public OzGPC_TextBox FileNameBox { get; private set; }
         public const string default_image = "add_image.svg";
 
-        string _lastUploadedPath;
+        protected string _lastUploadedPath;
         string _absolutePath;
 
         /// <summary>
@@ -84,7 +84,7 @@ namespace Ozeki
             _absolutePath = value;
             if (!string.IsNullOrEmpty(value))
             {
-                _lastUploadedPath = _absolutePath;
+                _lastUploadedPath = null;
 
                 // Rooted paths are made relative to the data directory so the browser can load
                 // them by URL. Example: DataDir C:\d and path C:\d\Resources\a.png give
@@ -222,6 +222,7 @@ namespace Ozeki
         private void Uploader_OnFileUploaded(object sender, FileUploadEventArgs e)
         {
             AbsolutePath = e.Path;
+            _lastUploadedPath = e.Path;
         }
 
         public OzGPC_PictureFileInput(string absolutePath) : this()
