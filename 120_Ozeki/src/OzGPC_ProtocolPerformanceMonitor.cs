@@ -51,6 +51,8 @@ namespace Ozeki {
 
 		public override void IndexB(OzHttpRequestParams r) {
 			updateStats();
+
+			base.IndexB(r);
 		}
 
 		protected override void IndexAjax_UpdateIfNeeded(OzHttpRequestParams r) {
