@@ -65,14 +65,23 @@ namespace Ozeki
 
             // Certificate loading runs on a background thread so the request thread is not
             // blocked. Results reach the user only through browser alerts, and the button state
-            // set above is not restored in this handler.
+            // set above is restored when the job finishes.
             OzFeatureBackground.Instance.BackgroundThreadCPUAsync.RunJobAsync("OzGPC_RSAVerifyCert/Verify_OnClick", () =>
             {
                 try
                 {
                     // Reads the certificate embedded in the signature of the uploaded file; a file
                     // with no signature throws and falls into the general error branch.
-                    X509Certificate signedFileCertificate = X509Certificate.CreateFromSignedFile(_uploaderSignedFile.FilePath);
+                    X509Certificate signedFileCertificate;
+                    try
+                    {
+                        signedFileCertificate = X509Certificate.CreateFromSignedFile(_uploaderSignedFile.FilePath);
+                    }
+                    catch (CryptographicException)
+                    {
+                        this.ExecuteInAllBrowsers("alert('Something went wrong!', 'Error')");
+                        return;
+                    }
 
                     // The password typed in the box opens the PKCS#12 file; a wrong password
                     // normally surfaces as a CryptographicException.
@@ -96,6 +105,16 @@ namespace Ozeki
                 catch (Exception)
                 {
                     this.ExecuteInAllBrowsers("alert('Something went wrong!', 'Error')");
+                }
+                finally
+                {
+                    OzGPC_Submit btn = _btnVerify;
+                    if (btn != null)
+                    {
+                        btn.Enabled = true;
+                        btn.Value = "Verify";
+                        btn.Refresh();
+                    }
                 }
             });
         }
