@@ -73,11 +73,9 @@ namespace Ozeki
                 string,
                 OzSessionGPCInstance
             >();
-            // TryAdd is used so that a concurrent add wins. This method then returns its own
-            // dictionary, which is not the stored one, and the component registered in it is lost
-            // on the next request.
-            SessionGpcInstancesByURL.TryAdd(sessionID, sessionGpcsByUrl);
-            return sessionGpcsByUrl;
+            // GetOrAdd is used so that a concurrent add wins. This method then returns the stored
+            // dictionary, so the component registered in it is kept.
+            return SessionGpcInstancesByURL.GetOrAdd(sessionID, sessionGpcsByUrl);
         }
 
         /// <summary>
@@ -374,6 +372,7 @@ namespace Ozeki
                 // Drops the leading "/" so the key matches the one built from the query in
                 // GetRequestURL, for example "S1" + "?a=Home".
                 url = session.ID + url.Substring(1);
+                url = CleanUrl(url);
             }
 
             if (!gpcListByUrl.TryGetValue(url, out var sessionGPCInstance))
@@ -414,7 +413,7 @@ namespace Ozeki
             else
             {
                 url = session.ID + url.Substring(1);
-                // This is cleaned only on disconnect, so the connect key may not match a URL that
+                // This is cleaned the same way on connect, so both keys match a URL that
                 // carries cache or tick parameters.
                 url = CleanUrl(url);
             }
