@@ -279,9 +279,16 @@ namespace Ozeki
             }
             // No item matched, so the first segment is created first. The recursive call then
             // finds it and goes down the path.
-            AddMenu(menuItem, menutree, url, icon, type, isSub, label, target, onclickjs);
             if (menutree.Length > 1)
             {
+                if (type == MenuItemType.Item)
+                {
+                    addLeaf(menutree[0], url, target, onclickjs, icon);
+                }
+                else
+                {
+                    addSubmenu(menutree[0], isSub, onclickjs, icon);
+                }
                 ModifyMenuItem(menuItem, url, isSub, icon, type, label, target, onclickjs);
             }
         }
