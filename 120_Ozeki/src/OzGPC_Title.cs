@@ -84,8 +84,6 @@ namespace Ozeki
             //Whole header should be a link to home page
             OzGPC_Hyperlink hyperlink = createHomeLink(logoAndTitle);
 
-            list.Add(hyperlink);
-
             //Create the menu show/hide button for the responsive toolbar
             OzGPC_Container collapsedMenu = createMenuShowHideDiv();
 
