@@ -88,6 +88,9 @@ public static class OzJsonApiClient
                 Url = url
             };
 
+            if (requestHeaders != null)
+                requestHeaders = new Dictionary<string, string>(requestHeaders, requestHeaders.Comparer);
+
             if (requestHeaders == null)
             {
                 requestHeaders = [];
