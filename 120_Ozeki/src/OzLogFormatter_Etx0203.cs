@@ -20,7 +20,7 @@ namespace Ozeki
             }
 
             datastring = "<stx>" + 
-                datastring.Substring(1,datastring.Length - 1) +
+                datastring.Substring(1,Math.Max(datastring.Length - 2, 0)) +
                 "<etx>";
 
             return datastring;
