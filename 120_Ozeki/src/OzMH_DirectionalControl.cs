@@ -37,7 +37,8 @@ public class OzMH_DirectionalControl
 		if(!match.Success)
 			return null;
 
-		var result = Double.Parse(match.Groups[1].ToString().Replace(',','.'), System.Globalization.CultureInfo.InvariantCulture); 
+		if(!Double.TryParse(match.Groups[1].ToString().Replace(',','.'), System.Globalization.NumberStyles.Float | System.Globalization.NumberStyles.AllowThousands, System.Globalization.CultureInfo.InvariantCulture, out var result))
+			return null;
 		// Readings between -0.4 and 0.4 inclusive count as a dead zone and give "None".
 		if(result < -0.4)
 		{
