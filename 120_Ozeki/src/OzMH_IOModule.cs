@@ -74,8 +74,8 @@ namespace Ozeki
         }
 
         /// <summary>
-        /// Unlike the input and set handlers, this one does not subtract one, so "getDigitOut,1"
-        /// passes address 1 to the module.
+        /// Like the input and set handlers, this one subtracts one, so "getDigitOut,1"
+        /// passes address 0 to the module.
         /// </summary>
         static private bool handle_ReadDigitalOutputState(IOzMH_IOModule c, String stringRep, OzMessage msg)
         {
@@ -89,7 +89,8 @@ namespace Ozeki
                         int address;
                         if (!int.TryParse(m.Groups[1].ToString(), out address))
                             return false;
-                        // A match is digits only, so this check never rejects anything here.
+                        address -= 1;
+                        // A command address of 0 becomes -1 and is rejected here.
                         if (address < 0)
                             return false;
 

@@ -126,6 +126,46 @@ public class ModbusRulesTests
         }
     }
 
+    // Output 1 of the help's "getDigitOut,1" is coil 0, the coil "setDigitOut,1,on" switches.
+    [Fact]
+    public void IOModuleToldGetDigitOutOneReadsTheCoilItsSetCommandSwitches()
+    {
+        var gateway = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+        gateway.Start();
+        var accepted = gateway.AcceptTcpClientAsync();
+        OzFeatureBackground.Instance.Start();
+        var modbus = new OzC_ModbusConn_TCP { Name = "modbusio" + Random.Shared.Next(100000) };
+        var io = new OzDeviceModbus_IOModule { Name = "io" + Random.Shared.Next(100000) };
+        var tcp = modbus.ConfigOfCModbusConnTCP.ProtocolStackConfig.TCPClientConfig;
+        tcp.RemoteHost = "127.0.0.1";
+        tcp.RemotePort = ((System.Net.IPEndPoint)gateway.LocalEndpoint).Port;
+        try
+        {
+            modbus.Start();
+            modbus.Connect();
+            AppConnectionTests.WaitFor(() => modbus.ConnectionState == OzConnectionState.Connected);
+            io.Start();
+            ((OzProtocolStack_Modbus)modbus.Protocol).DeviceManager.AddConnection(io);
+            io.Address = "1";
+            AppConnectionTests.WaitFor(() => io.ConnectionState == OzConnectionState.Connected);
+
+            Assert.Equal(OzProcResult.Processed, io.In(new OzMessageDeliveryTask(new OzMessage("admin@localhost", io.ID, "getDigitOut,1"))));
+
+            // Slave 1, read coils (1) from coil 0, one coil.
+            var slave = accepted.Result.GetStream();
+            slave.ReadTimeout = 10000;
+            var request = new byte[12];
+            for (int n = 0; n < request.Length; ) n += slave.Read(request, n, request.Length - n);
+            Assert.Equal(new byte[] { 0x01, 0x01, 0x00, 0x00, 0x00, 0x01 }, request[6..]);
+        }
+        finally
+        {
+            ((OzProtocolStack_Modbus)modbus.Protocol)?.DeviceManager.RemoveConnection(io);
+            modbus.Disconnect();
+            gateway.Stop();
+        }
+    }
+
     [Fact]
     public void ADeviceOfATypeNoOneKnowsIsNotCreated()
     {
