@@ -34,10 +34,9 @@ namespace Ozeki
         {
             lock (c)
             {
-                // The match is unanchored, so any text containing a digit from 1 to 9 passes, for
-                // example "abc5". Input such as "0" alone does not match. The whole string, not
-                // the matched digits, is then converted.
-                Match m = Regex.Match(stringRep, "[1-9][0-9]*", RegexOptions.IgnoreCase | RegexOptions.CultureInvariant);
+                // The match is anchored, so only text made of digits (optionally surrounded by
+                // whitespace) passes, including "0". The whole string is then converted.
+                Match m = Regex.Match(stringRep, @"^\s*[0-9]+\s*$", RegexOptions.IgnoreCase | RegexOptions.CultureInvariant);
                 if (m.Success)
                 {
                     // The range 0-255 in the help text is not enforced here. Whatever the
