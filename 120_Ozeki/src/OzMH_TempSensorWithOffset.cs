@@ -26,13 +26,13 @@ namespace Ozeki
         };
 
         /// <summary>
-        /// Group 1 takes any single character as the sign; only "-" negates, so "+", a space or a
+        /// Group 1 takes an optional single non-digit character as the sign; only "-" negates, so "+", a space or a
         /// letter all give a positive value. Group 2 is digits only.
         /// </summary>
         public static string[] SetTemperatureOffsetPatterns = new string[]
         {
-            "^settempoffset,(.)([0-9][0-9]*)$",
-            "^settemperatureoffset,(.)([0-9][0-9]*)$",
+            "^settempoffset,([^0-9\n]?)([0-9][0-9]*)$",
+            "^settemperatureoffset,([^0-9\n]?)([0-9][0-9]*)$",
         };
 
         /// <summary>
