@@ -490,10 +490,14 @@ namespace Ozeki
             var itemManager = ItemManager;
             
             // An unset ID is filled from the manager's first item, so reading Item has a side
-            // effect. With an empty manager, First() can throw here.
+            // effect. With an empty manager, the ID stays unset.
             if (ID == null)
             {
-                ID = itemManager.Select().First().ID;
+                foreach (var first in itemManager.Select().Query())
+                {
+                    ID = first.ID;
+                    break;
+                }
             }
 
             // An ID that is no longer in the manager gives null rather than an exception.
@@ -508,8 +512,9 @@ namespace Ozeki
 
         public override string ToString()
         {
-            // Throws when no item resolves, because Item is null then.
-            return Item.ToString();
+            // Gives an empty string when no item resolves.
+            var item = Item;
+            return item != null ? item.ToString() : string.Empty;
         }
     }
 }
