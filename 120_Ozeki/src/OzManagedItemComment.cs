@@ -27,12 +27,12 @@ namespace Ozeki
         public DateTime CreateDate { get; set; }
 
         /// <summary>
-        /// Declared as a string but listed and edited with date-time controls.
+        /// Declared as a string and listed and edited with text controls.
         /// </summary>
         [DataMember]
-        [OzA_List("CreateUser", Type = typeof(OzGPC_DateTimeLabel))]
+        [OzA_List("CreateUser", Type = typeof(OzGPC_LabelShortened_ToolTip))]
         [
-            OzA_Form("User", Type = typeof(OzGPC_DateTimePicker), GroupBox = "Comment", TabPage = "General")
+            OzA_Form("User", Type = typeof(OzGPC_TextArea), GroupBox = "Comment", TabPage = "General")
         ]
         [OzA_Validator(typeof(OzValidator_NotEmpty))]
         public string CreateUser { get; set; }
