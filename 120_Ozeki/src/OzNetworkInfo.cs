@@ -22,7 +22,7 @@ namespace Ozeki
 
         private static readonly object _sync = new object();
 
-        private static OzNetworkInfo _instance = null;
+        private static volatile OzNetworkInfo _instance = null;
 
         /**
         Stores the last IP address that was returned by OzNetworkInfo.Instance.DefaultIp.ToString()
@@ -481,8 +481,9 @@ namespace Ozeki
                     if (_instance != null)
                         return _instance;
 
-                    _instance = new OzNetworkInfo();
-                    _instance.Init();
+                    OzNetworkInfo instance = new OzNetworkInfo();
+                    instance.Init();
+                    _instance = instance;
                 }
 
                 return _instance;
