@@ -24,7 +24,7 @@ namespace Ozeki
                                        (i.ConnectionStatus == OzManagedNetworkInterface.ConnectionState.Connected)
                                        && i.GetIPProperties().GatewayAddresses.FirstOrDefault() != null
                                        && !i.GetIPProperties().GatewayAddresses.FirstOrDefault()
-                                           .Address.ToString().Equals("0.0.0.0")).First();
+                                           .Address.ToString().Equals("0.0.0.0")).FirstOrDefault();
         }
 
         [System.Obsolete]
