@@ -151,7 +151,8 @@ namespace Ozeki
 
 		public static void RegisterRunTypeType(string typeName, Type t)
 		{
-			if (registeredTypes.ContainsKey(typeName)) return;
+			Type existing;
+			if (registeredTypes.TryGetValue(typeName, out existing) && existing != null) return;
 
 			registeredTypes.AddOrUpdate(typeName, t, (string key, Type value) => t);
 		}
