@@ -38,7 +38,7 @@ namespace Ozeki
         {
             string dps = ((OzPDUString)data).ToString();
             // Calls this class's private decode, which hides the OzProtocolImpl helpers of the
-            // same name, so "abc" becomes "Decoded(abc)" and the key argument takes no part.
+            // same name, so "Encoded(abc)" becomes "abc" and the key argument takes no part.
             OzPDUString res = new OzPDUString(decode(ConfigOfProtocol.encryptionKey, dps));
             data = res;
             return PDUReceivedResultType.SendToLayerAbove;
@@ -51,8 +51,7 @@ namespace Ozeki
         protected override OzProcResult PerformSendData(object data, out String transferReferenceIDorErrorMessage)
         {
             string dps = ((OzPDUString)data).ToString();
-            // Sends "Encoded(abc)" for "abc"; a peer's decode only wraps the text again and never
-            // strips this prefix.
+            // Sends "Encoded(abc)" for "abc"; a peer's decode strips this wrapper again.
             OzPDUString res = new OzPDUString(encode(ConfigOfProtocol.encryptionKey, dps));
             return SendDataToLayerBelow(res, out transferReferenceIDorErrorMessage);
         }
@@ -70,7 +69,9 @@ namespace Ozeki
 
         private string decode(string key, string s)
         {
-            return "Decoded(" + s + ")";
+            if (s != null && s.StartsWith("Encoded(", StringComparison.Ordinal) && s.EndsWith(")", StringComparison.Ordinal))
+                return s.Substring(8, s.Length - 9);
+            return s;
         }
     }
 }
