@@ -183,17 +183,25 @@ namespace Ozeki
                             _ = SendDataToLayerBelow(data!, out _);
                         }
                     }
-                    // The flag is cleared under the same lock that SendDataAsync uses. An enqueue
-                    // that saw the flag still set may therefore have its packet left queued until
-                    // the next send starts a worker.
+                    // The flag is cleared under the same lock that SendDataAsync uses. A packet
+                    // enqueued while the flag was still set is picked up by a new worker here.
                     lock (outGoingData)
                     {
                         sendingData = false;
+                        if (!outGoingData.IsEmpty)
+                        {
+                            sendingData = true;
+                            WriteAsync();
+                        }
                     }
                 }
                 catch (Exception e)
                 {
                     OzLogger.Log(this.M.LogSource, LogLevel.Warn, e.Message);
+                    lock (outGoingData)
+                    {
+                        sendingData = false;
+                    }
                 }
             });
         }
@@ -220,11 +228,20 @@ namespace Ozeki
                     lock (inComingData)
                     {
                         receivingData = false;
+                        if (!inComingData.IsEmpty)
+                        {
+                            receivingData = true;
+                            ReadAsync();
+                        }
                     }
                 }
                 catch (Exception e)
                 {
                     OzLogger.Log(this.M.LogSource, LogLevel.Warn, e.Message);
+                    lock (inComingData)
+                    {
+                        receivingData = false;
+                    }
                 }
             });
         }
