@@ -30,6 +30,7 @@ namespace Ozeki
 		protected override PDUReceivedResultType ProcessDataReceivedFromLayerBelow(ref object data)
 		{
 			object o = OzSerialize.Deserialize_Env_FromBytes(((OzPDU)data).Bytes, false, null, out string strErrMessage);
+			if (o == null) return PDUReceivedResultType.InvalidDataReceived;
 			data = (OzManagedItem)o;
 			return PDUReceivedResultType.SendToLayerAbove;
 		}
