@@ -107,6 +107,7 @@ namespace Ozeki
                         offset += buffer[i].Length;
                     }
 
+                    _inputBuffer.Remove(sn);
                     data = new OzPDUString(result);
 
                     return PDUReceivedResultType.SendToLayerAbove;
@@ -175,6 +176,10 @@ namespace Ozeki
 
 		public override void CallOnSubmitFailed(object pdu, string errorMessage)
 		{
+            if (!enabled) {
+                base.CallOnSubmitFailed(pdu, errorMessage);
+                return;
+            }
             OzPDU lastPdu = (OzPDU) pdu;
 			if (lastPdu.Bytes[3] != lastPdu.Bytes[4])
 			{
@@ -185,6 +190,10 @@ namespace Ozeki
 
         public override void CallOnSubmitSuccessful(Object pdu, String transferReferneceID)
 		{
+            if (!enabled) {
+                base.CallOnSubmitSuccessful(pdu, transferReferneceID);
+                return;
+            }
             OzPDU lastPdu = (OzPDU)pdu;
 			if (lastPdu.Bytes[3] != lastPdu.Bytes[4])
 			{
