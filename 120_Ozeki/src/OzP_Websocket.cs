@@ -289,9 +289,9 @@ namespace Ozeki
 
         protected override OzProcResult PerformSendData(object data, out string transferReferenceIDorErrorMessage)
         {
-            Send(data.ToString());
+            OzProcResult result = Send(data.ToString());
             transferReferenceIDorErrorMessage = "";
-            return OzProcResult.Done;
+            return result;
         }
 
         /// <summary>
