@@ -141,13 +141,14 @@ namespace Ozeki
 		}
 
 		private bool IsPersistenceCalled;
+		private volatile bool IsPersistenceDone;
 		/// <summary>
 		/// Runs DoMakePersistent at most once; the unlocked check skips the lock after the first
 		/// call, the locked check stops a second concurrent run.
 		/// </summary>
 		public void MakePersistent()
 		{
-			if (IsPersistenceCalled)
+			if (IsPersistenceDone)
 			{
 				return;
 			}
@@ -162,7 +163,14 @@ namespace Ozeki
 				// The flag is set before the work, so a failing DoMakePersistent is not retried.
 				IsPersistenceCalled = true;
 
-				DoMakePersistent();
+				try
+				{
+					DoMakePersistent();
+				}
+				finally
+				{
+					IsPersistenceDone = true;
+				}
 			}
 		}
 
