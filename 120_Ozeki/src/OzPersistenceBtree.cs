@@ -142,6 +142,7 @@ namespace Ozeki
 
             if (BTree.TryGetValue(newKey, out var _))
             {
+                BTree.TryAdd(oldKey, item);
                 errorMessage = "The key update failed, because the new key is already in the list '" + newKey + "'";
                 return false;
             }
