@@ -618,7 +618,7 @@ namespace Ozeki
 
         /// <summary>
         /// On failure it retries once only when the directory is missing. If the directory exists
-        /// the original error is swallowed by the early return and never logged.
+        /// the original error is logged.
         /// </summary>
         private void saveToPath(string path, byte[] bytes)
         {
@@ -638,9 +638,8 @@ namespace Ozeki
                         {
                             ZenbeNex.CreateDirIfNe(dir);
                             File.WriteAllBytes(path, bytes);
+                            return;
                         }
-
-                        return;
                     }
                     catch
                     {
@@ -781,11 +780,11 @@ namespace Ozeki
             Init();
         }
         /// <summary>
-        /// This overload does not call Init, so the dictionary and file lock stay null until
-        /// OnDeserialized runs.
+        /// This overload also sets the config.
         /// </summary>
         public OzPersistenceFile(OzItemManager<T> manager, OzPersistenceConfig config) : base(manager)
         {
+            Init();
             Config = config;
         }
 
