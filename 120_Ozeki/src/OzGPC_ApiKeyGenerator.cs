@@ -57,8 +57,8 @@ namespace Ozeki
     }
 
     /// <summary>
-    /// Deleting clears the key data but does not save it here, and the text box is emptied so an
-    /// old full key cannot be copied afterwards.
+    /// Deleting clears and saves the key data, and the text box is emptied so an old full key
+    /// cannot be copied afterwards.
     /// </summary>
     private void btnDelete_OnClick(object? sender, OzAjaxUpdateArgs? e)
     {

@@ -111,6 +111,7 @@ namespace Ozeki
       this.PowerHost.PowerData.TryRemove("ApiKeyKeyId", out str);
       this.PowerHost.PowerData.TryRemove("ApiKeyRsaPublicKeyPem", out str);
       this.PowerHost.PowerData.TryRemove("ApiKeyApiKeyChunk", out str);
+      this.PowerHost.SavePowerData();
     }
 
     /// <summary>

@@ -138,4 +138,24 @@ public class HttpApiRulesTests
         Assert.Equal(("message.status.updated", task.Message.ID, "submitted"), (envelope.GetProperty("type").GetString(),
             envelope.GetProperty("payload").GetProperty("messageId").GetString(), envelope.GetProperty("payload").GetProperty("status").GetString()));
     }
+
+    // A user's API key > Delete, then a restart: the deleted key came back from the stored user
+    // and still verified.
+    [Fact]
+    public void ADeletedApiKeyStaysDeletedAfterARestart()
+    {
+        string dir = Path.Combine(Path.GetTempPath(), "oz-apikey-" + Guid.NewGuid().ToString("N"));
+        var manager = new OzItemManager<OzC>();
+        manager.MakePersistent(new OzPersistenceFileConfig(dir, "C_"));
+        var user = new OzC_HttpUser("keyuser");
+        manager.Add(user);
+        var power = user.PowerHost.GetPower<OzPowerApiKey>() ?? user.PowerHost.CreatePower<OzPowerApiKey>();
+        string key = power.GenerateNew();
+        power.Delete();
+
+        var again = new OzItemManager<OzC>();
+        again.MakePersistent(new OzPersistenceFileConfig(dir, "C_"));
+        Assert.False(again[user.ID].PowerHost.GetPower<OzPowerApiKey>().Verify(key));
+        Directory.Delete(dir, true);
+    }
 }
