@@ -13,7 +13,7 @@ namespace Ozeki
   public class OzPowerGUIAccess : OzPowerOfC
   {
     /// <summary>
-    /// The session list is locked on itself; the active session counter is updated outside that
+    /// The session list is locked on itself; the active session counter is updated inside that
     /// lock.
     /// </summary>
     private List<string> sessionList;
@@ -103,8 +103,8 @@ namespace Ozeki
         if (this.sessionList.Contains(sessionID))
           return;
         this.sessionList.Add(sessionID);
+        this.ActiveSessionsCount = this.ActiveSessionsCount + 1;
       }
-      this.ActiveSessionsCount = this.ActiveSessionsCount + 1;
       this.CallOnLoggedIn(sessionID);
     }
 
@@ -114,13 +114,15 @@ namespace Ozeki
     /// </summary>
     public void DisconnectSession(string sessionID)
     {
+      int count;
       lock (this.sessionList)
       {
         if (this.sessionList.Contains(sessionID))
           this.sessionList.Remove(sessionID);
+        this.ActiveSessionsCount = this.ActiveSessionsCount - 1;
+        count = this.ActiveSessionsCount;
       }
-      this.ActiveSessionsCount = this.ActiveSessionsCount - 1;
-      if (this.ActiveSessionsCount >= 1)
+      if (count >= 1)
         return;
       this.CallOnLoggedOut();
     }
