@@ -1600,10 +1600,10 @@ namespace Ozeki
 				OzMessageDeliveryTask remoteTask = Qm.Out_Submit_Accepted[taskID] as OzMessageDeliveryTask;
 				#endregion
 
-				remoteTask.Message.AddToDeliveryReportList(deliveryReport);
-				LogMessageEvent(remoteTask, "Delivery failed at "+C.ID + ". '"+ deliveryReportInfo(remoteTask) + "'.", false);
-
+				if (deliveryReport != null)
+					remoteTask.Message.AddToDeliveryReportList(deliveryReport);
 				appendDeliverFailedReportIfNotPresent(ref deliveryReport, remoteTask);
+				LogMessageEvent(remoteTask, "Delivery failed at "+C.ID + ". '"+ deliveryReportInfo(remoteTask) + "'.", false);
 				
 				if (isDeliveryReportingComplete(remoteTask))
                 {
