@@ -163,6 +163,7 @@ namespace Ozeki
             cPForm.CSSUpdate();
             cPForm.FormStyle = style;
             cPForm.ActionType = OzGPC_GForm.OzGFormActionType.Modify;
+            subscribeFormEvents(cPForm);
             return cPForm;
         }
 
