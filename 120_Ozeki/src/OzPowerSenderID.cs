@@ -262,7 +262,7 @@ namespace Ozeki
             List<OzRoutingRule> routesToDelete = OzRoutingRuleManager.Instance.Where(x => x.Name.StartsWith(routePrefix)).ToList();
 
             //Also add the default - if exists
-            List<OzRoutingRule> defRoutes = OzRoutingRuleManager.Instance.Where(x => x.Name.StartsWith("in_" + C.Name)).ToList();
+            List<OzRoutingRule> defRoutes = OzRoutingRuleManager.Instance.Where(x => x.Name == "in_" + C.Name).ToList();
 
             if (defRoutes.Count > 0)
             {
@@ -278,7 +278,7 @@ namespace Ozeki
         private List<OzRoutingRule> findDefaultRoute()
         {
             string routePrefix = createDefaultRoutePrefix();
-            List<OzRoutingRule> routesToDelete = OzRoutingRuleManager.Instance.Where(x => x.Name.StartsWith(routePrefix)).ToList();
+            List<OzRoutingRule> routesToDelete = OzRoutingRuleManager.Instance.Where(x => x.Name == routePrefix).ToList();
             return routesToDelete;
 
         }
