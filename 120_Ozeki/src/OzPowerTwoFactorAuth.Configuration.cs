@@ -2,6 +2,8 @@ namespace Ozeki;
 
 public partial class OzPowerTwoFactorAuth
 {
+	private bool _configurationIsFallback;
+
 	/// <summary>
 	/// Lazily loads on first access; falls back to an empty configuration when loading fails, so
 	/// callers never see null.
@@ -168,20 +170,21 @@ public partial class OzPowerTwoFactorAuth
 	{
 		// Double-checked load: the unlocked check skips the lock on the common path, and the
 		// second check inside the lock stops two threads both loading.
-		if (_configurationUnsafe != null)
+		if (_configurationUnsafe != null && !_configurationIsFallback)
 		{
 			return;
 		}
 			
 		lock (_configurationLock)
 		{
-			if (_configurationUnsafe != null)
+			if (_configurationUnsafe != null && !_configurationIsFallback)
 			{
 				return;
 			}
 			if (!TryReloadConfiguration(out _))
 			{
-				_configurationUnsafe = new OzTwoFactorConfiguration();
+				_configurationUnsafe ??= new OzTwoFactorConfiguration();
+				_configurationIsFallback = true;
 			}
 		}
 	}
@@ -231,6 +234,7 @@ public partial class OzPowerTwoFactorAuth
 			}
 
 			_configurationUnsafe = conf!;
+			_configurationIsFallback = false;
 			return true;
 		}
 		catch (Exception ex)
