@@ -16,8 +16,6 @@ namespace Ozeki
 
         private Dictionary<object, OzGPC_Resource_Dictionary> Managers { get; set; }
 
-        private readonly List<Action> Unsubscribers = new List<Action>();
-
         public void AddItemManager<T>(OzItemManager<T> manager) where T : OzManagedItemWithName, new()
         {
             // A manager is added only once; adding it again would subscribe twice and add a
@@ -27,7 +25,6 @@ namespace Ozeki
 
             Type type = typeof(T);
             manager.OnItemCountChanged += Manager_OnItemCountChanged;
-            Unsubscribers.Add(() => manager.OnItemCountChanged -= Manager_OnItemCountChanged);
             OzGPC_Treeviewer expander = new OzGPC_Treeviewer(OzContentStoreMode.ClientSide);
             Managers.Add(manager, new OzGPC_Resource_Dictionary(type, expander));
 
@@ -110,13 +107,9 @@ namespace Ozeki
                     return;
 
                 // The item-count handlers are detached from their managers and the trees are disposed.
-                foreach (Action unsubscribe in Unsubscribers)
-                {
-                    unsubscribe();
-                }
-                Unsubscribers.Clear();
                 foreach (KeyValuePair<object, OzGPC_Resource_Dictionary> entry in Managers)
                 {
+                    ((OzItemManager)entry.Key).OnItemCountChanged -= Manager_OnItemCountChanged;
                     OzGPC_Resource_Dictionary resource = entry.Value;
 
                     if (resource != null)

@@ -202,15 +202,13 @@ namespace Ozeki
         {
             var content = contentitem as OzContent;
 
-            var jobConnectionListed = false;
-            foreach (var c in OzConnectionManager.Instance.Select().Where(x => x is IOzHumanMessaging_Send).Query())
-                if (Value.Connection_ID == c.ID)
-                    jobConnectionListed = true;
-            var anySelected = false;
-
             // Only connections that can send human messages (IOzHumanMessaging_Send) are offered.
             // The content argument is converted to OzContent but is not used to filter them.
-            foreach (var con in OzConnectionManager.Instance.Select().Where(x => x is IOzHumanMessaging_Send).Query())
+            var connections = OzConnectionManager.Instance.Select().Where(x => x is IOzHumanMessaging_Send).Query();
+            var jobConnectionListed = connections.Any(c => c.ID == Value.Connection_ID);
+            var anySelected = false;
+
+            foreach (var con in connections)
             {
                 var checkable = true;
                 if (checkable)

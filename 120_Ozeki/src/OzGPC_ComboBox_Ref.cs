@@ -108,19 +108,7 @@ namespace Ozeki
         protected override void SelectValue(OzGPC_Option option)
         {
             // Value.Item becomes null when the option's Object is not a T2 and no item has the option's ID.
-            T2 found = option.Object as T2;
-            if (found == null)
-            {
-                foreach (var item in Value.ItemManager.Select().Query())
-                {
-                    if (item.ID == option.Value)
-                    {
-                        found = item;
-                        break;
-                    }
-                }
-            }
-            Value.Item = found;
+            Value.Item = option.Object as T2 ?? Value.ItemManager[option.Value];
         }
 
         public override void IndexB(OzHttpRequestParams r)

@@ -493,11 +493,7 @@ namespace Ozeki
             // effect. With an empty manager, the ID stays unset.
             if (ID == null)
             {
-                foreach (var first in itemManager.Select().Query())
-                {
-                    ID = first.ID;
-                    break;
-                }
+                ID = itemManager.Select().FirstOrDefault()?.ID;
             }
 
             // An ID that is no longer in the manager gives null rather than an exception.
