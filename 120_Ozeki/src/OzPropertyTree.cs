@@ -132,7 +132,8 @@ public class OzPropertyTree
 
         for(int i =0;i<entities.Count;i++ )
         {
-            var temp = GetPropertyTree4Form(entities[i], prop, style);
+            var temp = GetPropertyTreeItems4Form(entities[i], prop, style, maxrecursion - 1);
+            if (temp == null) continue;
             temp.ForEach(
                 x => {
                     // Names each element's fields with the list name and index, for example
