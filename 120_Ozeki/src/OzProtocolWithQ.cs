@@ -91,6 +91,7 @@ namespace Ozeki {
 				commandUnderSend = popNextCommand();
 
 				if (commandUnderSend == null) {
+					sendInProgress = false;
 					return;
 				}
 
@@ -181,10 +182,16 @@ namespace Ozeki {
 		protected void ClearCommandQ() {
 
 			List<OzPDU> declinedPDUs = null;
-			lock (commandQ) {
-				declinedPDUs = commandQ.ToList();
-				commandQ.Clear();
-				ReleaseSendLock();
+			lock (SendLock) {
+				lock (commandQ) {
+					declinedPDUs = commandQ.ToList();
+					commandQ.Clear();
+					timeOut.Stop();
+					if (commandUnderSend != null) {
+						declinedPDUs.Insert(0, commandUnderSend);
+					}
+					ReleaseSendLock();
+				}
 			}
 			foreach (var item in declinedPDUs) {
 				CallOnSubmitFailed(item, "Queue was cleared");
