@@ -468,8 +468,6 @@ namespace Ozeki
 			if (IsSortedFlag || SortedIDList.Count == 0)
 				return items;
 
-			IsSortedFlag = true;
-
 			var temp = items.ToList();
 			List<T> result = new List<T>();
 			foreach (var i in SortedIDList)
@@ -497,11 +495,9 @@ namespace Ozeki
 		protected IEnumerable<T> SortingElementsWhere(IEnumerable<T> items, Func<T, bool> condition)
 		{
 			if (SortedIDList == null || items == null)
-				return items;
+				return items == null ? items : items.Where(condition);
 			if (IsSortedFlag || SortedIDList.Count == 0)
-				return items;
-
-			IsSortedFlag = true;
+				return items.Where(condition);
 
 			return from a in SortedIDList 
 				   join o in items on a equals o.ID 
