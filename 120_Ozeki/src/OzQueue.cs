@@ -65,7 +65,7 @@ namespace Ozeki
         {
             // Example: an outbox queue of connection "c1" prints "Outbox Q of c1"; without a
             // manager only the type and " Q" are printed.
-            return QType.ToString() + " Q" + (Qm == null ? "" : " of " + Qm.C.ID);
+            return QType.ToString() + " Q" + (Qm == null || Qm.C == null ? "" : " of " + Qm.C.ID);
         }
 
         /// <summary>
