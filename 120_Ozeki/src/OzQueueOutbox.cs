@@ -194,8 +194,8 @@ namespace Ozeki
 
         /// <summary>
         /// Must be called under the _qualifiedDestinations lock. The exact ID is used only when its
-        /// list is non-empty; otherwise the first OzC_Any that accepts dest wins, in dictionary
-        /// order.
+        /// list is non-empty; otherwise the first OzC_Any that accepts dest and has pending tasks
+        /// wins, in dictionary order.
         /// </summary>
         private string getQualifiedQueueID(OzC dest)
         {
@@ -211,7 +211,7 @@ namespace Ozeki
                     // Every value in _qualifiedAnyDestinations is added only after an OzC_Any type
                     // check, so this cast holds.
                     OzC_Any anyDest = (OzC_Any)destQueue;
-                    if (anyDest.isPossibleDestination(dest))
+                    if (anyDest.isPossibleDestination(dest) && _qualifiedDestinations.ContainsKey(anyDest.ID) && _qualifiedDestinations[anyDest.ID].Count > 0)
                         return anyDest.ID;
                 }
             }
@@ -224,7 +224,7 @@ namespace Ozeki
         /// </summary>
         public void SortQualifiedDestinationQueues()
         {
-            lock (_qualifiedAnyDestinations)
+            lock (_qualifiedDestinations)
             {
                 try
                 {
@@ -269,7 +269,7 @@ namespace Ozeki
         private bool shouldSleep(OzMessageDeliveryTask task)
         {
             long now = Environment.TickCount;            
-            if(lastSleepDelay > 0 && lastSent + lastSleepDelay > now)
+            if(lastSleepDelay > 0 && unchecked((uint)((int)now - (int)lastSent)) < (uint)lastSleepDelay)
             {              
                 return true;
             }
