@@ -19,7 +19,7 @@ public class OzQuickSorting<T>
 		count = num - 1;
 		// Cache of keys computed so far, kept at the same index as its element; a null slot means
 		// "not computed yet".
-		array = new IComparable[num];
+		array = new object[num];
 	}
 
 	/// <summary>
@@ -33,6 +33,7 @@ public class OzQuickSorting<T>
 		{
 			return elements;
 		}
+		Array.Clear(array, 0, array.Length);
 		Comparer<TKey> comparer = Comparer<TKey>.Default;
 		Quicksort(predicate, 0, count, start, start + end, flag, comparer);
 		return elements;
