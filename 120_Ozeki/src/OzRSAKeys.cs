@@ -60,9 +60,11 @@ namespace Ozeki
                 // DER PKCS#8, or the decode or the cast throws.
                 if (IsPEM(value))
                 {
-                    // CreateFromPEM gets no password, so an encrypted PEM loads nothing and leaves
-                    // the key null.
-                    var OzRSAKey = CreateFromPEM(value);
+                    // No password is given, so an encrypted PEM loads nothing and the import
+                    // error is thrown.
+                    var OzRSAKey = new OzRSAKeys(false, 2048);
+                    if (!ImportPEM(OzRSAKey, value, null, out string err) || OzRSAKey.PrivateKeyParameters == null)
+                        throw new ArgumentException(err ?? "This is not a valid private key", nameof(value));
                     this._privateKey = OzRSAKey.PrivateKey;
                     this.PrivateKeyParameters = OzRSAKey.PrivateKeyParameters;
                 }
@@ -395,12 +397,11 @@ namespace Ozeki
                             error = "This is not a valid public key";
                             return false;
                         }
-                        // Assigning PublicKey goes through the setter, which parses the base64
-                        // again and sets the parameters a second time.
-                        if (rsa.PublicKey == null && rsa.PublicKeyParameters != null)
-                            rsa.PublicKey = rsa.serializePublicKey(rsa.PublicKeyParameters);
-                        if (rsa.PrivateKey == null && rsa.PrivateKeyParameters != null)
-                            rsa.PrivateKey = rsa.serializePrivateKey(rsa.PrivateKeyParameters);
+                        // The public key string is refreshed and any previous private key is
+                        // dropped, so the instance holds only the imported public key.
+                        rsa._publicKey = rsa.serializePublicKey(rsa.PublicKeyParameters);
+                        rsa._privateKeyParameters = null;
+                        rsa._privateKey = null;
                         return true;
                     }
                 }
