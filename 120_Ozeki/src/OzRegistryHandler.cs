@@ -58,7 +58,7 @@ namespace Ozeki
 		public string ReadValue(string keyName, string valueName, string defaultValue, bool useDefaultOnEmpty)
 		{
 			string em, value = null;
-			return ReadValue(keyName, valueName, defaultValue, true, true, out value, out em) ? value : "";
+			return ReadValue(keyName, valueName, defaultValue, true, useDefaultOnEmpty, out value, out em) ? value : defaultValue;
 		}
 
 		/// <summary>

@@ -196,8 +196,7 @@ namespace CyneTra
         }
 
         /// <summary>
-        /// Whenever the read fails, this returns an empty string rather than defaultValue.
-        /// defaultValue appears only through useDefaultOnEmpty.
+        /// Whenever the read fails, this returns defaultValue.
         /// </summary>
         public static string ReadValue(string keyName, string valueName, string defaultValue,
             bool useDefaultOnEmpty)
@@ -211,7 +210,7 @@ namespace CyneTra
             }
             else
             {
-                return ("");
+                return (defaultValue);
             }
         }
 
