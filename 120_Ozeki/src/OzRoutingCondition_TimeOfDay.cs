@@ -32,11 +32,12 @@ public class OzRoutingCondition_TimeOfDay : OzRoutingCondition_Time
 		}
 		set
 		{
-			// NotBefore must be set before NotAfter, or a valid later time may be rejected against
-			// a stale earlier value; the constructor keeps that order.
+			// A latest time before NotBefore is an overnight window and is moved to the next day.
+			// NotBefore should be set before NotAfter so the comparison uses the current earliest
+			// value; the constructor keeps that order.
 			if (value < NotBefore)
 			{
-				throw new Exception();
+				value = value.AddDays(1.0);
 			}
 			_latest = value;
 		}

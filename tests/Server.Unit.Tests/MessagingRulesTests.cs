@@ -42,6 +42,13 @@ public class MessagingRulesTests
     }
 
     [Fact]
+    public void TimeOfDayConditionTakesAWindowOverMidnight()
+    {
+        var night = new OzRoutingCondition_TimeOfDay { NotBefore = DateTime.Today.AddHours(22), NotAfter = DateTime.Today.AddHours(2) };
+        Assert.Equal("Time invertal: 22:00 - 02:00", night.ToString());
+    }
+
+    [Fact]
     public void ConnectionManagerFindsConnectionsAndKeepsLockedOnes()
     {
         var connections = NewManager<OzConnectionManager>();
