@@ -51,12 +51,11 @@ public class OzRoutingModifier_MPM : OzRoutingModifier
 	}
 
 	/// <summary>
-	/// Not a data member, so the wait time is zeroed here and rebuilt only when MessagePerMinute is
-	/// set.
+	/// Not a data member, so the wait time is rebuilt here from the current message rate.
 	/// </summary>
 	private void Init()
 	{
-		_waitTime_ms = 0;
+		_waitTime_ms = _mpm > 0 ? 60000 / _mpm : 0;
 		_lastSent = Environment.TickCount;
 	}
 

@@ -49,6 +49,18 @@ public class MessagingRulesTests
     }
 
     [Fact]
+    public void SpeedLimitStillSpacesMessagesAfterItIsLoaded()
+    {
+        // 300 messages a minute: 200 ms between two messages.
+        var stored = new OzRoutingModifier_MPM { MessagePerMinute = 300 };
+        var loaded = (OzRoutingModifier_MPM)OzSerialize.Deserialize_Env_FromBytes(OzSerialize.Serialize_Env_ToBytes(stored), false, null, out _);
+        var watch = System.Diagnostics.Stopwatch.StartNew();
+        loaded.Process(new OzMessage("a@x", "b@x", "x"), out _);
+        loaded.Process(new OzMessage("a@x", "b@x", "y"), out _);
+        Assert.True(watch.ElapsedMilliseconds >= 150, watch.ElapsedMilliseconds + " ms");
+    }
+
+    [Fact]
     public void ConnectionManagerFindsConnectionsAndKeepsLockedOnes()
     {
         var connections = NewManager<OzConnectionManager>();
