@@ -132,11 +132,11 @@ public class OzRoutingModifier_MessageLimitByDest : OzRoutingModifier
 	}
 
 	/// <summary>
-	/// A blank To skips the modifier, although the form text says blank matches all.
+	/// A blank To applies the modifier, as the form text says blank matches all.
 	/// </summary>
 	public override bool ShouldApply()
 	{
-		return !string.IsNullOrEmpty(To);
+		return true;
 	}
 
 	/// <summary>
