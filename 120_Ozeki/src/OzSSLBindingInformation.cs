@@ -182,7 +182,7 @@ namespace Ozeki;
 
         /// <summary>
         /// Equal when thumbprint, application id, store name and endpoint all match; null
-        /// StoreNiceName or IpPort on the other object throws here.
+        /// StoreNiceName or IpPort values match only another null.
         /// </summary>
         public override bool Equals(object obj)
         {
@@ -195,9 +195,9 @@ namespace Ozeki;
                 {
                     if (other.AppId.Equals(AppId))
                     {
-                        if (other.StoreNiceName.Equals(StoreNiceName))
+                        if (string.Equals(other.StoreNiceName, StoreNiceName))
                         {
-                            return other.IpPort.Equals(IpPort);
+                            return object.Equals(other.IpPort, IpPort);
                         }
                     }
                 }
