@@ -690,7 +690,7 @@ namespace Ozeki
             {
                 var propType = Nullable.GetUnderlyingType(prop.PropertyType) ?? prop.PropertyType;
 
-                if (propType == typeof(DateTime) && ((DateTime)prop.GetValue(obj, null) == DateTime.MinValue) && prop.CanWrite)
+                if (propType == typeof(DateTime) && (prop.GetValue(obj, null) is DateTime dtValue && dtValue == DateTime.MinValue) && prop.CanWrite)
                     prop.SetValue(obj, new DateTime(0, DateTimeKind.Utc));
             }
         }
@@ -1157,7 +1157,7 @@ namespace Ozeki
         /// <returns>Object (null if error)</returns>
         public static T DeserializeXml<T>(string serialized)
         {
-            return (T)Deserialize(typeof(T), serialized);
+            return (T)DeserializeXml(typeof(T), serialized);
         }
 
         /// <summary>
