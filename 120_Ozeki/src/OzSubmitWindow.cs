@@ -86,9 +86,15 @@ namespace Ozeki
         /// </summary>
         public void Clear()
         {
-            // Resets the count without firing WindowOpen, and outside the lock used by add and
-            // remove.
-            WindowItemCount = 0;
+            // Resets the count and fires WindowOpen if the window was full, under the lock used
+            // by add and remove.
+            lock (this)
+            {
+                bool wasFull = WindowItemCount >= WindowSize;
+                WindowItemCount = 0;
+                if (wasFull)
+                    WindowOpen();
+            }
         }
     }
 }
