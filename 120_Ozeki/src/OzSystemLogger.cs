@@ -179,6 +179,10 @@ namespace Ozeki
                 return;
             }
 
+            // The registry is released by Stop, so it is created again here
+            if (_logConsumerRegistry == null)
+                _logConsumerRegistry = new ConcurrentDictionary<OzLogSource, List<IOzLogConsumer>>();
+
             // Create (and register) the default log file sublogger - this is the consumer to create log files
             DefaultLogFile = new OzLogConsumerFile(OzFeatureLogging.ConfigOfLogging);
             // The default file consumer is system-wide, so it receives every source that is not
