@@ -10,7 +10,7 @@ namespace Ozeki  {
 
         private static bool instanceCreated = false;
 
-        private static OzThreadPerformanceManager _instance;
+        private static volatile OzThreadPerformanceManager _instance;
 
 
         /// <summary>
@@ -107,10 +107,11 @@ namespace Ozeki  {
                         if (_instance == null)
                         {
                             instanceCreated = true;
-                            _instance = new OzThreadPerformanceManager();
+                            OzThreadPerformanceManager created = new OzThreadPerformanceManager();
                             // The cache is built right after construction and before the instance
                             // is returned to other callers.
-                            _instance.setup();
+                            created.setup();
+                            _instance = created;
                         }
                     }
                 }
