@@ -25,9 +25,18 @@ namespace Ozeki
         {
             Started = OzDateTime.Now;
             StartedEvent.Set();
-            Thread newthread = new Thread(a.Invoke);
+            Thread newthread = new Thread(() =>
+            {
+                try
+                {
+                    a.Invoke();
+                }
+                finally
+                {
+                    OzThreadPool.Instance.ThreadCompleted(this);
+                }
+            });
             newthread.Start();
-            OzThreadPool.Instance.ThreadCompleted(this);
         }
     }
 }
