@@ -18,7 +18,7 @@ namespace Ozeki
         public DateTime Earliest { get; set; }
 
         /// <summary>
-        /// The Latest setter throws when the value is earlier than Earliest, so Earliest must
+        /// The Latest setter moves a value earlier than Earliest into the next day, so Earliest must
         /// always be assigned first, as the constructor does.
         /// </summary>
         private DateTime _latest;
@@ -34,7 +34,7 @@ namespace Ozeki
             {
                 if (value < Earliest)
                 {
-                    throw new Exception();
+                    value = value.AddDays(1);
                 }
                 _latest = value;
             }
