@@ -1,6 +1,7 @@
 #nullable enable
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.Threading;
 
 namespace Ozeki;
@@ -72,7 +73,7 @@ public class OzTwoFactorChallengeStore : IDisposable
 		if (challenge.ExpiresAt < OzDateTime.UtcNow)
 		{
 			_store.TryRemove(challengeId, out _);
-			_connectionIndex.TryRemove(challenge.ConnectionId, out _);
+			_connectionIndex.TryRemove(new KeyValuePair<string, string>(challenge.ConnectionId, challengeId));
 			return null;
 		}
 
@@ -90,7 +91,7 @@ public class OzTwoFactorChallengeStore : IDisposable
 		if (!_store.TryRemove(challengeId, out var challenge))
 			return false;
 
-		_connectionIndex.TryRemove(challenge.ConnectionId, out _);
+		_connectionIndex.TryRemove(new KeyValuePair<string, string>(challenge.ConnectionId, challengeId));
 
 		return true;
 	}
@@ -126,7 +127,7 @@ public class OzTwoFactorChallengeStore : IDisposable
 			if (challenge.ExpiresAt < now)
 			{
 				_store.TryRemove(id, out _);
-				_connectionIndex.TryRemove(challenge.ConnectionId, out _);
+				_connectionIndex.TryRemove(new KeyValuePair<string, string>(challenge.ConnectionId, id));
 			}
 		}
 
