@@ -337,7 +337,10 @@ namespace Ozeki
 			CyneTraStrings.GetUsernameAndDomain(username_at_domain, out string userName, out string domainName);
 			Name = userName;
 			Domain = domainName;
-			Password = password;
+			if (string.IsNullOrEmpty(password))
+				Password = password;
+			else
+				PowerPassword.SetPassword(password);
 			ID = Name + "@" + Domain;
 		}
 
