@@ -87,7 +87,7 @@ public class OzValueUpdater
 
         if (style != null)
             if (style.RequiredProperties != null)
-                properties = properties.Where(x => style.RequiredProperties.Contains((x as OzPropertyDesc).FormAttr.OriginalName)).ToList(); 
+                properties = properties.Where(x => (x as OzPropertyDesc).FormAttr != null && style.RequiredProperties.Contains((x as OzPropertyDesc).FormAttr.OriginalName)).ToList(); 
         return properties;
     }
 
@@ -306,9 +306,8 @@ public class OzValueUpdater
             if (!input.TryParse(request, sender, onedict, currentOfObject, prop, out retVal,invalidValues))
             {
 
-                // Returns a boxed false, not null, so the caller still treats a failed collection
-                // parse as a value.
-                return false;
+                // Returns null so the caller aborts the update on a failed collection parse.
+                return null;
             }
         }
         else
