@@ -52,7 +52,7 @@ namespace Ozeki
             {
                 Major = v.Major;
                 Minor = v.Minor;
-                Patch = v.Build;
+                Patch = Math.Max(0, v.Build);
             }
         }
 
