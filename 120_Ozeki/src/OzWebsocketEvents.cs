@@ -36,7 +36,12 @@ namespace Ozeki
 
         public string GetSubstringByString(string a, string b, string c)
         {
-            return c.Substring(c.IndexOf(a) + a.Length, c.IndexOf(b) - c.IndexOf(a) - a.Length);
+            int start = c.IndexOf(a);
+            if (start < 0) return string.Empty;
+            start += a.Length;
+            int end = c.IndexOf(b, start);
+            if (end < 0) end = c.Length;
+            return c.Substring(start, end - start);
         }
     }
 
