@@ -381,6 +381,8 @@ namespace Ozeki
             if (UpAndDown != null)
             {
                 UpAndDown.OnChange -= UpAndDown_OnChange;
+                if (Model.Data != null)
+                    lock (Model.Data) { Model.Data.RemoveAll(d => d.Element == UpAndDown); }
                 UpAndDown.Dispose();
                 UpAndDown = null;
             }
@@ -574,6 +576,8 @@ namespace Ozeki
 
         public void Add(OzGPC_GridTableData d)
         {
+            if (Data == null)
+                Data = new List<OzGPC_GridTableData>();
             lock (Data)
             {
                 Data.Add(d);
