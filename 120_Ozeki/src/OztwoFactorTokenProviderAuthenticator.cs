@@ -1,6 +1,7 @@
 #nullable enable
 using OtpNet;
 using System;
+using System.Collections.Generic;
 
 namespace Ozeki;
 
@@ -19,6 +20,20 @@ public class OzTwoFactorTokenProviderAuthenticator : IOzTwoFactorTokenProvider
 	// -- IOzTwoFactorTokenProvider ---------------------------------------------
 
 	public OzTwoFactorProviderType Type => OzTwoFactorProviderType.Authenticator;
+
+	private static readonly object _usedStepsLock = new object();
+	private static readonly Dictionary<string, long> _lastUsedSteps = new Dictionary<string, long>();
+
+	private static bool TryMarkStepUsed(string secret, long timeStep)
+	{
+		lock (_usedStepsLock)
+		{
+			if (_lastUsedSteps.TryGetValue(secret, out long last) && timeStep <= last)
+				return false;
+			_lastUsedSteps[secret] = timeStep;
+			return true;
+		}
+	}
 
 	/// <summary>
 	/// No active token is sent to the user.
@@ -73,7 +88,8 @@ public class OzTwoFactorTokenProviderAuthenticator : IOzTwoFactorTokenProvider
 		Totp totp = new Totp(Base32Encoding.ToBytes(tokenProviderRecord.Secret), step: 30, mode: OtpHashMode.Sha1);
 
 		// RFC 6238 § 6 - verify with ±1 step leniency (window of 1)
-		if (!totp.VerifyTotp(token.Trim(), out _, new VerificationWindow(1, 1))) 
+		if (!totp.VerifyTotp(token.Trim(), out long timeStepMatched, new VerificationWindow(1, 1))
+			|| !TryMarkStepUsed(tokenProviderRecord.Secret, timeStepMatched))
 		{
 			errorMessage = "Invalid verification code. Please try again.";
 			return false;

@@ -113,4 +113,20 @@ public class VisibilityAccessTests
         Assert.Contains(">Local users<", html);
         Assert.Contains(">Basic authentication<", html);
     }
+
+    // A code of the authenticator app opens the second login step once: the same code sent
+    // again within its 30 seconds is refused.
+    [Fact]
+    public void AnAuthenticatorCodeLogsInOnlyOnce()
+    {
+        var user = new OzUser { NameAtDomain = "totp" + Guid.NewGuid().ToString("N")[..6] + "@localhost" };
+        user.PowerPassword.SetPassword("totppw");
+        var authenticator = new OzTwoFactorTokenProviderAuthenticator();
+        authenticator.TryStartSetup(user, out string secret, out _, out _);
+        string code = new OtpNet.Totp(OtpNet.Base32Encoding.ToBytes(secret)).ComputeTotp();
+        Assert.True(authenticator.TryFinishSetup(user, secret, code, out string error), error);
+
+        Assert.True(authenticator.ValidateToken(user, "totppw", code, out error), error);
+        Assert.False(authenticator.ValidateToken(user, "totppw", code, out _));
+    }
 }
