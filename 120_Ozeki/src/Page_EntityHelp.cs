@@ -73,9 +73,11 @@ namespace Ozeki
 
             OzEntityDescription ed = OzEntityDescription.Create(t);
 
-            // Assumes the type has an OzA_Description attribute; when it is missing, desc is null
-            // and reading Description throws.
+            // When the type has no OzA_Description attribute, desc is null
+            // and the default help is shown instead.
             var desc = ed.Attribute<OzA_Description>();
+            if (desc == null)
+                return createDefaultHelp();
 
             result.Add_Title(ed.NiceTypeNamePlural, "100%", "auto");
 
