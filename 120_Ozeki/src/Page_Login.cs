@@ -767,7 +767,7 @@ namespace Ozeki
             if (x > userCount)
                 return;
 
-            // Each user and password entry above x moves down one slot, and the last slot is then
+            // Each user, password and details entry above x moves down one slot, and the last slot is then
             // removed. Example: with count 3, forgetting 2 copies slot 3 into 2, deletes 3 and
             // stores count 2.
             for (int i = x; i < userCount; i++)
@@ -786,6 +786,15 @@ namespace Ozeki
 
                 if (s.TryGetPersistentSessionData(varNamePass1, out valuePass))
                     s.AddOrUpdatePersistentSessionData(varNamePass, valuePass);
+
+                string varNameDetails = SessionVarPrefix_StoreDetails + postfix + i.ToString();
+                string varNameDetails1 = SessionVarPrefix_StoreDetails + postfix + (i + 1).ToString();
+                string valueDetails;
+
+                if (s.TryGetPersistentSessionData(varNameDetails1, out valueDetails))
+                    s.AddOrUpdatePersistentSessionData(varNameDetails, valueDetails);
+                else
+                    s.DeletePersistentSessionData(varNameDetails);
             }
 
             string varNameLast = SessionVarPrefix_StoreUser + postfix + userCount.ToString();
@@ -793,6 +802,9 @@ namespace Ozeki
 
             string varNameLastPass = SessionVarPrefix_StorePassword + postfix + userCount.ToString();
             s.DeletePersistentSessionData(varNameLastPass);
+
+            string varNameLastDetails = SessionVarPrefix_StoreDetails + postfix + userCount.ToString();
+            s.DeletePersistentSessionData(varNameLastDetails);
 
             userCount--;
 
