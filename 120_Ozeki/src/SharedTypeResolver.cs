@@ -17,7 +17,12 @@ namespace Ozeki
             }
             else
             {
-                return Type.GetType(typeName + ", " + typeNamespace);
+                Type resolvedType = Type.GetType(typeName + ", " + typeNamespace);
+                if (resolvedType != null && declaredType.GetTypeInfo().IsAssignableFrom(resolvedType.GetTypeInfo()))
+                {
+                    return resolvedType;
+                }
+                return knownTypeResolver.ResolveName(typeName, typeNamespace, declaredType, null);
             }
         }
 
