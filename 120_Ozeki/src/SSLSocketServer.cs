@@ -51,6 +51,8 @@ namespace Ozeki
                 if (e.InnerException != null)
                     OzLogger.Log(Server, LogLevel.Debug, String.Format("Inner exception: {0}", e.InnerException.Message));
                 OzLogger.Log(Server, LogLevel.Debug, "SSL authentication failed - closing the connection.");
+                SslStream.Close();
+                throw;
             }
         }
     }

@@ -50,6 +50,8 @@ namespace Ozeki
                     OzLogger.Log(Client, LogLevel.Debug, String.Format("Inner exception: {0}", e.InnerException.Message));
                 }
                 OzLogger.Log(Client, LogLevel.Debug, "SSL authentication failed - closing the connection.");
+                SslStream.Close();
+                throw;
             }
         }
     }
