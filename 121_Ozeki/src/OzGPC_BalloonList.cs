@@ -342,6 +342,8 @@ namespace Ozeki {
 					doRemoveMessageFromGui(message);
 				} catch (Exception) {
 					Clear(true, false);
+					MessageDisplay_Start = -1;
+					MessageDisplay_Count = PageLength;
 					LoadChatMessages();
 					Refresh();
 				}
