@@ -497,6 +497,11 @@ namespace Ozeki
         {
             // The balloon is restyled even for a deleted message, whose own item is then left
             // unchanged.
+            var storedMessage = Messages.FirstOrDefault(m => m.ID == message.ID);
+            if (storedMessage != null)
+            {
+                storedMessage.IsHighlighted = message.IsHighlighted;
+            }
             SetBalloonBackgroundStyle();
             ChatBalloon.RefreshBackground();
             refreshSingleClass(Class_Highlighted);
