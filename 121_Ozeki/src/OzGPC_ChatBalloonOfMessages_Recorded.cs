@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using Ozeki.Web;
 
 namespace Ozeki
@@ -10,6 +11,7 @@ namespace Ozeki
 	public class OzGPC_ChatBalloonOfMessages_Recorded : OzGPC_ChatBalloonOfMessages
 	{
 		private string _privateKey;
+		private readonly Dictionary<OzMessage, KeyValuePair<string, string>> _sourceTexts = new Dictionary<OzMessage, KeyValuePair<string, string>>();
 
 		public OzGPC_ChatBalloonOfMessages_Recorded(
 			OzMessage message, OzGPC_ChatBalloon.ArrowDirection arrow, bool addHeader, bool isGroup)
@@ -46,6 +48,10 @@ namespace Ozeki
 			string signer = string.Empty;
 
 			string cryptedMessage = cm.Message.Text;
+			KeyValuePair<string, string> source;
+			if (_sourceTexts.TryGetValue(cm.Message, out source) && source.Value == cryptedMessage)
+				cryptedMessage = source.Key;
+			string originalText = cryptedMessage;
 			if (cryptedMessage.StartsWith("_ENC_"))
 				cryptedMessage = cryptedMessage.Substring(5);
 
@@ -63,9 +69,10 @@ namespace Ozeki
 				}
 
 			}
-			// The message text is overwritten, so later calls start from the decrypted text or the
-			// error notice, not the ciphertext.
+			// The message text is overwritten; the original text is kept so later calls start from
+			// the ciphertext again.
 			cm.Message.Text = decryptedMessage;
+			_sourceTexts[cm.Message] = new KeyValuePair<string, string>(originalText, decryptedMessage);
 			cm.Update_ModifiedOrDeleted();
 		}
 
