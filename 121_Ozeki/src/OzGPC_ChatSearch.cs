@@ -502,7 +502,10 @@ namespace Ozeki
             //clear current content of search response container
             if (_searchResponseContainer.Content != null)
             {
-                _searchResponseContainer.Content.Dispose();
+                if (_searchResponseContainer.Content != _responseList)
+                    _searchResponseContainer.Content.Dispose();
+                else if (_responseList.Count > 0)
+                    _responseList.Clear(true);
                 _searchResponseContainer.Content = null;
             }
 
