@@ -113,6 +113,7 @@ namespace Ozeki {
 
 			// Filling
 			Add(_splitter);
+			Add(_footer);
 
 			// Setup
 			setCSSStyles();
@@ -270,7 +271,7 @@ namespace Ozeki {
 
 		private void updateConversationButtonCaption(OzConversation conv) {
 			_conversationButton.Label = conv.GetDisplayName(_myself);
-			_conversationButton.CSS.Box.RemoveCSS(BoxPropertiesEnum.Margin);
+			_conversationButton.CSS.Box.RemoveCSS(BoxPropertiesEnum.Display);
 			_conversationButton.CSSUpdate();
 		}
 
@@ -307,7 +308,7 @@ namespace Ozeki {
 							showConversation();
 							break;
 					}
-					_footer.CSS.Box.RemoveCSS(BoxPropertiesEnum.Margin);
+					_footer.CSS.Box.RemoveCSS(BoxPropertiesEnum.Display);
 					_footer.RefreshStyle();
 				} else if (res >= MinScreenWidth && _mobile) {
 
