@@ -86,7 +86,10 @@ namespace Ozeki
                 SetSplitterSize();
             }
 
-            restoreStoredPassword(r);
+            if (_friend != null)
+            {
+                restoreStoredPassword(r);
+            }
             base.IndexB(r);
         }
 
