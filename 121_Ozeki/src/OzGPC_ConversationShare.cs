@@ -51,7 +51,7 @@ namespace Ozeki
         }
 
         /// <summary>
-        /// Only the share panel controls are released; device event subscriptions stay attached.
+        /// Releases the share panel controls and detaches the device event subscriptions.
         /// </summary>
         public override void Dispose()
         {
@@ -66,7 +66,9 @@ namespace Ozeki
                     return;
                 }
 
+                DeviceUnsubscribe();
                 disposeShareList();
+                base.Dispose();
             }
         }
 
