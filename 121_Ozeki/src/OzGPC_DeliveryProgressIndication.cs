@@ -104,8 +104,10 @@ namespace Ozeki
 			SetIconStyle();
 			if (_withReports) {
 				_imageContainer.Content = new OzGPC_Image(Img_Loading);
+				_imageContainer.Refresh();
 			}
 			this.RemoveClass(Class_Border);
+			this.RefreshClass();
 		}
 
 		/// <summary>
