@@ -34,8 +34,8 @@ namespace Ozeki
         /// </summary>
         public void InitDeliveryStatusUsingMessage(OzMessage message)
         {
-            // The constructor has already applied the modifier, so calling this again adds the
-            // same class a second time.
+            // The constructor has already applied the modifier; applying it again replaces the
+            // earlier modifier class.
             InitModifierUsingMessage(message);
 
             if(!_deliveryIndicatorRequired)
@@ -73,6 +73,8 @@ namespace Ozeki
         /// </summary>
         void InitModifierUsingMessage(OzMessage message)
         {
+            removeModifier();
+
             if (message.IsDeleted)
             {
                 AddClass(ClassModifierDeleted);
