@@ -72,8 +72,7 @@ namespace Ozeki
         #region Methods
 
         /// <summary>
-        /// Only the font size labels are released here, and base.Dispose is not called from this
-        /// override.
+        /// The font size labels are released here, then base.Dispose releases the rest.
         /// </summary>
         public override void Dispose()
         {
@@ -91,6 +90,7 @@ namespace Ozeki
                 }
 
                 disposeFontSize();
+                base.Dispose();
             }
         }
 
