@@ -74,11 +74,13 @@ namespace Ozeki
         }
 
         /// <summary>
-        /// Assumes _account is set. The change is stored through the account manager, and the shown
+        /// Does nothing when _account is not set. The change is stored through the account manager, and the shown
         /// messages are refreshed so that replacement is applied or removed at once.
         /// </summary>
         private void Checkboxsmile_Checked(object sender, OzEventArgs<OzHttpRequestParams> e)
         {
+            if (_account == null)
+                return;
             _account.GuiEmojiReplaceDisabled = false;
             OzChatAccountManager.Instance.UpdateItem(_account);
             if (_chatMessagesOnGUI != null)
@@ -89,6 +91,8 @@ namespace Ozeki
 
         private void Checkboxsmile_UnChecked(object sender, OzEventArgs<OzHttpRequestParams> e)
         {
+            if (_account == null)
+                return;
             _account.GuiEmojiReplaceDisabled = true;
             OzChatAccountManager.Instance.UpdateItem(_account);
             if (_chatMessagesOnGUI != null)
