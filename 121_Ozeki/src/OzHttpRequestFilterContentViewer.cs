@@ -82,7 +82,7 @@ namespace Ozeki {
         return false;
       }
       hash = parts[1];
-      fileName = parts[2];
+      fileName = Uri.UnescapeDataString(parts[2]);
       return true;
     }
 
@@ -208,7 +208,7 @@ namespace Ozeki {
     }
 
     private void responseForUpload(IOzHttpListenerContext context, string hash, string fileName, int statusCode) {
-      byte[] responseBytes = Encoding.ASCII.GetBytes("/content_view/" + hash + "/" + fileName);
+      byte[] responseBytes = Encoding.UTF8.GetBytes("/content_view/" + hash + "/" + fileName);
       context.Response.StatusCode = statusCode;
       context.Response.OutputStream.Write(responseBytes, 0, responseBytes.Length);
       context.Response.OutputStream.Close();

@@ -93,4 +93,30 @@ public class ExportDownloadTests
             File.Delete(file);
         }
     }
+
+    // The chat's content viewer answers an upload with the file's view link; the browser asks for
+    // it with the space in the name percent-encoded.
+    [Fact]
+    public async Task AContentViewLinkSendsAFileWhoseNameHasASpace()
+    {
+        int port = EmailServerTests.FreePort();
+        using var web = new HttpListener();
+        web.Prefixes.Add($"http://127.0.0.1:{port}/");
+        web.Start();
+        using var client = new HttpClient();
+        async Task<HttpResponseMessage> Send(HttpRequestMessage request)
+        {
+            var sending = client.SendAsync(request);
+            Assert.True(OzHttpRequestFilterContentViewer.Instance.ProcessHttpRequest(new OzHttpListenerContextDotNet(await web.GetContextAsync())));
+            return await sending;
+        }
+        string text = new string('x', 300), name = "note " + Guid.NewGuid().ToString("N")[..6] + ".txt";
+        var upload = await Send(new HttpRequestMessage(HttpMethod.Post, $"http://127.0.0.1:{port}/content_upload?src=t&file={Uri.EscapeDataString(name)}") { Content = new StringContent(text) });
+        string link = await upload.Content.ReadAsStringAsync();
+        Assert.EndsWith("/" + name, link);
+
+        var response = await Send(new HttpRequestMessage(HttpMethod.Get, new Uri($"http://127.0.0.1:{port}{link}")));
+        Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+        Assert.Equal(text, await response.Content.ReadAsStringAsync());
+    }
 }
