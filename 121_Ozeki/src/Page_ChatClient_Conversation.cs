@@ -175,11 +175,12 @@ namespace Ozeki
             if (CyneTraWindows.IsRunningOnAndroid())
             {
                 refreshNeeded = true;
-                return true;
+                // The mobile view is built with its conversation (Page_ChatClient_Home); a request
+                // that names one is still looked up and checked like on other platforms.
+                if (!r.RequestParamList.ContainsKey(PARAM_CONVERSATION_ID))
+                    return true;
             }
 
-            // On Android the page returns before _conversation is looked up, so it keeps whatever
-            // conversation it already held.
             string oldConverstion = _conversation?.ConvID;
 
             _conversation = this.findConversation(r);
@@ -196,7 +197,7 @@ namespace Ozeki
             }
             // A rebuild is needed only when the conversation id differs from the previous one; the
             // first load always counts as different.
-            refreshNeeded = oldConverstion != _conversation.ID;
+            refreshNeeded = refreshNeeded || oldConverstion != _conversation.ID;
             return true;
         }
 
