@@ -39,7 +39,10 @@ namespace Ozeki
             _account = account;
 
             if (_account != null)
+            {
                 _accountAsFriend = OzFriendManagerOfClient.Instance.FindOrCreateFriend(_account.ToFriend());
+                _account.OnFriendListUpdated += _friend_OnFriendListUpdated;
+            }
 
             CSS.Background.Background = "#eaebfb";
             CSSUpdate();
