@@ -85,8 +85,14 @@ namespace Ozeki
 			// pool threads.
 			if (flag) return;
 			flag = true;
-			SetCPUDatas();
-			flag = false;
+			try
+			{
+				SetCPUDatas();
+			}
+			finally
+			{
+				flag = false;
+			}
 		}
 
 		/// <summary>
@@ -151,6 +157,7 @@ namespace Ozeki
 			ProcessPercent = PercentageOfCpuApp.ToString() + " %";
 			AvgPercent = Math.Round(sum / counter, 4).ToString() + " %";
 
+			Process.Refresh();
 			App_HandleData = Process.HandleCount.ToString();
 			App_ThreadsData = Process.Threads.Count.ToString();
 		}
