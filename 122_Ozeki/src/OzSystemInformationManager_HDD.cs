@@ -36,11 +36,10 @@ namespace Ozeki
 
 		private static void CallOnUpdate(object sender, ElapsedEventArgs e)
 		{
+			if (flag) return;
+			flag = true;
 			try
 			{
-				if (flag) return;
-				flag = true;
-
 				// The counter resets to zero and is increased after each tick, so a refresh
 				// happens when it reaches 60 again.
 				if (count == 60)
@@ -63,9 +62,9 @@ namespace Ozeki
 				}
 
 				count++;
-				flag = false;
 			}
 			catch (InvalidOperationException) { DrivesChanged(); }
+			finally { flag = false; }
 		}
 		private static void CallOnDevicesChanged() => OnDevicesChanged.Raise(OzHDDInformationProvider.Instance, EventArgs.Empty);
 
