@@ -127,8 +127,14 @@ namespace Ozeki
             if (flag)
                 return;
             flag = true;
-            SetRamData();
-            flag = false;
+            try
+            {
+                SetRamData();
+            }
+            finally
+            {
+                flag = false;
+            }
         }
 
         private static void SetRamData()
@@ -139,6 +145,8 @@ namespace Ozeki
             var FreePhysicalMemory = OzMemoryInformationProvider.Convert(OzMemoryInformationProvider.Instance.FreePhysicalMemory(), ConversionRatio.Mega);
             var UsedRemRounded = Math.Round(Math.Round(TotalVisibleMemoryGB - FreePhysicalMemory, 2) / TotalVisibleMemoryGB * 100, 2);
             MemoryData = $"{UsedRemRounded}%";
+
+            Process.Refresh();
 
             // Integer division by 1024 drops the remainder before the ratio is taken.
             // TotalVisibleMemory is read once in Init and is not refreshed here.
