@@ -93,7 +93,6 @@ namespace Ozeki
         private void unsubscribeFromStoreProgessUpdates()
         {
             var stores = OzStoreClientManager.Instance.Select()
-                .Where(st => st.Enabled)
                 .Query();
 
             foreach (var store in stores)
