@@ -304,7 +304,7 @@ namespace Ozeki
 
         private void setNeighbourVisiblity(OzGPC_Container container)
         {
-            if(container.ID == "unPrevious" && container.ID == "unNext")
+            if(container.ID == "unPrevious" || container.ID == "unNext")
             {
                 return;
             }
