@@ -123,7 +123,7 @@ namespace Ozeki
                         {
                             //we should check the number of running ozeki systems
                             Process[] ozProcesses = Process.GetProcessesByName("OzekiClient");
-                            if (ozProcesses != null)
+                            if (ozProcesses != null && ozProcesses.Length > 0)
                             {
                                 // The last Exited event, counted down from this number, triggers
                                 // the restart.
@@ -131,9 +131,9 @@ namespace Ozeki
                                 foreach (var p in ozProcesses)
                                 {
                                     //we listen to the exit event of the process.
+                                    p.EnableRaisingEvents = true;
                                     p.Exited += Item_Exited;
                                     p.CloseMainWindow();
-                                    p.Close();
                                 }
                                 break;
                             }
@@ -155,6 +155,7 @@ namespace Ozeki
         private void Item_Exited(object sender, EventArgs e)
         {
             ((Process)sender).Exited -= Item_Exited;
+            ((Process)sender).Close();
             _processCount--;
             // The restart happens only when the count reaches exactly zero.
             if (_processCount == 0)
@@ -180,7 +181,7 @@ namespace Ozeki
             // With &&, net start runs only if net stop succeeds.
             info.Arguments = $@"/C net stop {serviceName} && net start {serviceName} /update";
             info.LoadUserProfile = false;
-            info.UseShellExecute = false;
+            info.UseShellExecute = true;
             info.WindowStyle = ProcessWindowStyle.Hidden;
             proc.StartInfo = info;
             proc.Start();
@@ -225,6 +226,7 @@ namespace Ozeki
             ProcessStartInfo processInfo = new ProcessStartInfo()
             {
                 Verb = "runas",
+                UseShellExecute = true,
                 FileName = fileName,
                 Arguments = OzA_NiceTypeName.Get(action) + " " + additionalParams
             };
