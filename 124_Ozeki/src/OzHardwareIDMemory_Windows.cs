@@ -8,7 +8,7 @@ namespace Ozeki
         {
             // Total physical memory, in bytes, of the first Win32_ComputerSystem instance, as
             // text.
-            return (OzWindowsIdentifier.Identifier("Win32_ComputerSystem", "TotalPhysicalMemory")).ToString();
+            return (OzWindowsIdentifier.Identifier("Win32_ComputerSystem", "TotalPhysicalMemory"))?.ToString();
         }
 
     }
