@@ -36,8 +36,8 @@ namespace Ozeki
 
         public override int /*OzMediaPlayerItem.*/Open(string filePath)
         {
-            // With no stored arguments the file path alone is passed, unquoted, so a path with
-            // spaces reaches the program as several arguments.
+            // With no stored arguments the file path alone is passed, quoted, so a path with
+            // spaces reaches the program as one argument.
             string args = evaluateArguments(filePath);
             System.Diagnostics.Process process = System.Diagnostics.Process.Start(FilePath, args);
 
@@ -47,7 +47,7 @@ namespace Ozeki
         string evaluateArguments(string filePath)
         {
             if (string.IsNullOrEmpty(Arguments))
-                return filePath;
+                return "\"" + filePath + "\"";
 
             // Only the literal "%1" is replaced; other placeholders such as "%L" or "%*" are
             // passed through unchanged.
