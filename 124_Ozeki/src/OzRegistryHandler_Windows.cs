@@ -385,11 +385,10 @@ namespace Ozeki
                 baseKey = Registry.LocalMachine;
 
                 int skLen = HKEY_LOCAL_MACHINE.Length;
-                // Strips the hive name, its separator and one trailing character:
-                // "HKEY_LOCAL_MACHINE\SOFTWARE\X\" (30 chars) gives Substring(19, 10) =
-                // "SOFTWARE\X". Paths must therefore end with a separator or their last character
-                // is lost.
-                keyName = keyName.Substring(skLen + 1, keyName.Length - skLen - 2);
+                // Strips the hive name, its separator and any trailing separator:
+                // "HKEY_LOCAL_MACHINE\SOFTWARE\X\" and "HKEY_LOCAL_MACHINE\SOFTWARE\X" both give
+                // "SOFTWARE\X".
+                keyName = keyName.Substring(skLen + 1).TrimEnd('\\');
                 return true;
             }
             if (keyName.StartsWith(HKEY_CURRENT_USER))
@@ -397,7 +396,7 @@ namespace Ozeki
                 baseKey = Registry.CurrentUser;
 
                 int skLen = HKEY_CURRENT_USER.Length;
-                keyName = keyName.Substring(skLen + 1, keyName.Length - skLen - 2);
+                keyName = keyName.Substring(skLen + 1).TrimEnd('\\');
 
                 return true;
             }
