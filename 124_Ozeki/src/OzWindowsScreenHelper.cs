@@ -86,6 +86,9 @@ namespace Ozeki
             catch (EntryPointNotFoundException)
             {
             }
+            catch (DllNotFoundException)
+            {
+            }
         }
 
         /// <summary>
@@ -109,7 +112,21 @@ namespace Ozeki
             // The point one pixel inside the screen's top-left corner selects that screen's
             // monitor.
             IntPtr my = MonitorFromPoint(new System.Drawing.Point(screen.Bounds.Left + 1, screen.Bounds.Top + 1), 2 /*MONITOR_DEFAULTTONEAREST*/);
-            GetDpiForMonitor(my, dpiType, out dpiX, out dpiY);
+            try
+            {
+                if (GetDpiForMonitor(my, dpiType, out dpiX, out dpiY) != IntPtr.Zero)
+                {
+                    dpiX = dpiY = 96;
+                }
+            }
+            catch (DllNotFoundException)
+            {
+                dpiX = dpiY = 96;
+            }
+            catch (EntryPointNotFoundException)
+            {
+                dpiX = dpiY = 96;
+            }
         }
 
         public override int GetDefaultScreenWorkingAreaHeight()
