@@ -518,6 +518,7 @@ namespace Ozeki
             if (myComputer.Priority == 0)
                 return;
 
+            lock (startLock)
             lock (myComputer)
             {
                 if (myComputer.Priority == 0)   //already master
@@ -544,13 +545,13 @@ namespace Ozeki
 
         public void StartBootTimer()
         {
-            validateBootTimeConfig();
-
             try
             {
                 _bootTimer = new Timer();
                 if (!IsClusterIPValid())
                     return;
+
+                validateBootTimeConfig();
 
                 OzLogger.Log(OzAppCluster.Instance.LogSource, LogLevel.Debug, "Cluster will start automatically in " + ClusterIP.BootDelay.BootTime + " seconds at " + OzDateTime.Now.AddSeconds(ClusterIP.BootDelay.BootTime) + ". You may configure the boot delay in the Configuration menu.");
                 _bootTimer.Elapsed += new ElapsedEventHandler(_timer_Elapsed);
