@@ -671,10 +671,10 @@ namespace Ozeki
                 return gateway;
             }
 
-            // The fallback indexes GatewayAddresses[0], so a primary interface without any gateway
-            // raises an exception here.
+            // The fallback takes the first gateway of the primary interface, or an empty string
+            // when it has none.
             return (OzNetworkInfo.Instance.DefaultIP != null)
-                ? OzNetworkInfo.Instance.PrimaryNetworkInterface.GetIPProperties().GatewayAddresses[0].Address.ToString()
+                ? OzNetworkInfo.Instance.PrimaryNetworkInterface.GetIPProperties().GatewayAddresses.FirstOrDefault()?.Address.ToString() ?? ""
                 : "";
         }
 
