@@ -154,5 +154,34 @@ namespace Legacy.Tests
             Assert.Equal("+36202222222", Sql.Get("SELECT mobile FROM Contact WHERE name='Bob'"));
             Assert.Equal("2", Sql.Get("SELECT COUNT(*) FROM Membership m JOIN ContactGroup g ON g.id = m.groupId WHERE g.name='News'"));
         }
+
+        [Fact]
+        public void AGroupExportedAsCsvAndImportedAgainKeepsItsComments()
+        {
+            Book book = new Book();
+            ozContactGroup group = new ozContactGroup("News");
+            book.CreateGroup(group);
+            ozContact alice = new ozContact("Alice", "+36201111111") { Comment = "met at work" };
+            book.CreateContact(alice);
+            book.AddToGroup(group, alice);
+            MemoryStream ms;
+            Assert.Equal(ContactResult.Successful, book.Export(out ms, FormatType.Csv, group));
+            string file = Path.GetTempFileName();
+            File.WriteAllBytes(file, ms.ToArray());
+            Book copy = new Book();
+            Assert.Equal(ContactResult.Successful, copy.Import(file, FormatType.Csv));
+            File.Delete(file);
+            Assert.Equal("met at work", copy.Find("Alice", PropertyType.Name).Comment);
+        }
+
+        /// <summary>
+        /// An address book that keeps its contacts and groups in memory only.
+        /// </summary>
+        private class Book : OzAddressbookEventsImpl
+        {
+            public override ContactResult CreateContact(ozContact contact) { Contacts.Add(contact); return ContactResult.Successful; }
+            public override ContactResult CreateGroup(ozContactGroup group) { Groups.Add(group); return ContactResult.Successful; }
+            public override ContactResult AddToGroup(ozContactGroup group, ozContact contact) { group.Contacts.Add(contact); return ContactResult.Successful; }
+        }
     }
 }

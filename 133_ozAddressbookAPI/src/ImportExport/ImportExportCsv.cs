@@ -101,8 +101,7 @@ namespace ozAddressbookAPI.ImportExport
         }
 
         /// <summary>
-        /// Group export writes no group values; its header uses a comma before Group, which differs
-        /// from the full export.
+        /// Group export writes empty group values; its header matches the full export.
         /// </summary>
         public override ContactResult Export(MemoryStream ms, List<ozContact> list)
         {
@@ -111,12 +110,12 @@ namespace ozAddressbookAPI.ImportExport
                 // The writer is not disposed so the caller's stream stays open; Flush pushes the
                 // text into it.
                 var file = new StreamWriter(ms);
-                file.WriteLine("Name; Mobile; Telephone; Fax; Email; Im; Other; Comment, Group");
+                file.WriteLine("Name; Mobile; Telephone; Fax; Email; Im; Other; Comment; Group");
                 foreach (ozContact item in list)
                 {
                     file.WriteLine(item.Name + "; " + item.MobileStr + "; " + item.TelephoneStr + "; " + item.FaxStr +
                                    "; " + item.EmailStr + "; " + item.ImStr + "; " + item.OtherStr + "; " +
-                                   item.Comment);
+                                   item.Comment + "; ");
                 }
                 file.Flush();
                 return ContactResult.Successful;
