@@ -174,6 +174,22 @@ namespace Legacy.Tests
             Assert.Equal("met at work", copy.Find("Alice", PropertyType.Name).Comment);
         }
 
+        [Fact]
+        public void ASpreadsheetThatLeavesOutEmptyCellsIsImportedIntoTheRightColumns()
+        {
+            string file = Path.GetTempFileName();
+            File.WriteAllText(file, "<?xml version=\"1.0\"?><Workbook xmlns=\"urn:schemas-microsoft-com:office:spreadsheet\" xmlns:ss=\"urn:schemas-microsoft-com:office:spreadsheet\"><Worksheet ss:Name=\"Sheet1\"><Table>"
+                + "<Row><Cell><Data ss:Type=\"String\">Name</Data></Cell><Cell><Data ss:Type=\"String\">Mobile</Data></Cell><Cell><Data ss:Type=\"String\">Telephone</Data></Cell><Cell><Data ss:Type=\"String\">Email</Data></Cell></Row>"
+                + "<Row><Cell><Data ss:Type=\"String\">Bob</Data></Cell><Cell ss:Index=\"4\"><Data ss:Type=\"String\">bob@example.com</Data></Cell></Row>"
+                + "</Table></Worksheet></Workbook>");
+            Book book = new Book();
+            Assert.Equal(ContactResult.Successful, book.Import(file, FormatType.Excel));
+            File.Delete(file);
+            ozContact bob = book.Find("Bob", PropertyType.Name);
+            Assert.Empty(bob.Mobile);
+            Assert.Equal(new[] { "bob@example.com" }, bob.Email);
+        }
+
         /// <summary>
         /// An address book that keeps its contacts and groups in memory only.
         /// </summary>

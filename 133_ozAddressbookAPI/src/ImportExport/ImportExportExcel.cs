@@ -51,6 +51,10 @@ namespace ozAddressbookAPI.ImportExport
         /// it.
         /// </summary>
         private const string C_TIME_FORMAT = "yyyy-MM-ddTHH:mm:ss";
+        /// <summary>
+        /// Namespace of the ss:Index attribute that a cell carries when earlier cells were omitted.
+        /// </summary>
+        private const string EXCEL_NS = "urn:schemas-microsoft-com:office:spreadsheet";
 
         #endregion
 
@@ -86,15 +90,17 @@ namespace ozAddressbookAPI.ImportExport
                         // Groups contact belongs to
                         string groupStr = string.Empty;
                         // Cycling one excel row
-                        ozContact cont = new ozContact(row.ChildNodes[0].InnerText);
                         // Column 0 is always the name and is consumed by the ozContact
-                        // constructor, so property columns start at index 1.
-                        for (int j = 1; j < row.ChildNodes.Count; j++)
+                        // constructor, so property columns start after it; a row whose empty
+                        // name cell was omitted starts with a later column and has no name.
+                        bool hasName = ColumnOf(row, 0) == 0;
+                        ozContact cont = new ozContact(hasName ? row.ChildNodes[0].InnerText : string.Empty);
+                        for (int j = hasName ? 1 : 0; j < row.ChildNodes.Count; j++)
                         {
                             // The column meaning is taken from the first Row, the header, at the
-                            // same cell index. A data row with more cells than the header throws,
-                            // and the whole import fails. Unknown headers are ignored.
-                            switch (rows[0].ChildNodes[j].InnerText.Trim().ToUpperInvariant())
+                            // same column, honouring explicit cell index attributes. A cell beyond
+                            // the header's columns is ignored, as are unknown headers.
+                            switch (HeaderAt(rows[0], ColumnOf(row, j)).Trim().ToUpperInvariant())
                             {
                                 // TEL and MOBILE both fill Mobile; each matching column adds one
                                 // more value, so repeated columns give several numbers.
@@ -175,6 +181,35 @@ namespace ozAddressbookAPI.ImportExport
             {
                 return ContactResult.Failed;
             }
+        }
+
+        /// <summary>
+        /// Column index of the cell at the given position, following ss:Index attributes
+        /// </summary>
+        private static int ColumnOf(XmlNode row, int position)
+        {
+            int column = -1;
+            for (int k = 0; k <= position; k++)
+            {
+                XmlAttribute index = row.ChildNodes[k].Attributes == null ? null : row.ChildNodes[k].Attributes["Index", EXCEL_NS];
+                column = index != null ? XmlConvert.ToInt32(index.Value) - 1 : column + 1;
+            }
+            return column;
+        }
+
+        /// <summary>
+        /// Header text at the given column index, or empty if that column has no header cell
+        /// </summary>
+        private static string HeaderAt(XmlNode header, int column)
+        {
+            for (int k = 0; k < header.ChildNodes.Count; k++)
+            {
+                if (ColumnOf(header, k) == column)
+                {
+                    return header.ChildNodes[k].InnerText;
+                }
+            }
+            return string.Empty;
         }
 
         #endregion
