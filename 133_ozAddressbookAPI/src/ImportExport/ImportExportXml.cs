@@ -17,9 +17,12 @@ namespace ozAddressbookAPI.ImportExport
         {
             try
             {
-                var xmlReader = XmlReader.Create(File.Open(fileName, FileMode.Open, FileAccess.Read));
                 var xmlDoc = new XmlDocument();
-                xmlDoc.Load(xmlReader);
+                using (var fileStream = File.Open(fileName, FileMode.Open, FileAccess.Read))
+                using (var xmlReader = XmlReader.Create(fileStream))
+                {
+                    xmlDoc.Load(xmlReader);
+                }
 
                 XmlNodeList contactList = xmlDoc.GetElementsByTagName("Contact");
 
