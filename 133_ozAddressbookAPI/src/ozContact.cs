@@ -72,17 +72,17 @@ namespace ozAddressbookAPI
 
             foreach (string address in pFax.Split(new char[] {','}))
             {
-                fax.Add(address.Trim());
+                AddPrefixed(fax, "fax://", address);
             }
 
             foreach (string address in pEmail.Split(new char[] {','}))
             {
-                email.Add(address.Trim());
+                AddPrefixed(email, "email://", address);
             }
 
             foreach (string address in pIm.Split(new char[] {','}))
             {
-                im.Add(address.Trim());
+                AddPrefixed(im, "im://", address);
             }
 
             foreach (string address in pOther.Split(new char[] {','}))
@@ -107,6 +107,14 @@ namespace ozAddressbookAPI
             : this(pName, pMobile, pTelephone, pFax, pEmail, pIm, pOther, pComment, pCreateTime)
         {
             Id = pId;
+        }
+
+        private static void AddPrefixed(List<string> pList, string pPrefix, string pAddress)
+        {
+            string s = pAddress.Trim();
+            if (s == string.Empty)
+                return;
+            pList.Add(!s.StartsWith(pPrefix) ? pPrefix + s : s);
         }
 
         public List<string> Mobile
@@ -147,7 +155,7 @@ namespace ozAddressbookAPI
         {
             set
             {
-                fax.Clear();
+                fax = new List<string>();
                 foreach (string s in value)
                 {
                     if (s == string.Empty)
@@ -170,7 +178,7 @@ namespace ozAddressbookAPI
         {
             set
             {
-                email.Clear();
+                email = new List<string>();
                 foreach (string s in value)
                 {
                     if (s == string.Empty)
@@ -191,7 +199,7 @@ namespace ozAddressbookAPI
         {
             set
             {
-                im.Clear();
+                im = new List<string>();
                 foreach (string s in value)
                 {
                     if (s == string.Empty)
