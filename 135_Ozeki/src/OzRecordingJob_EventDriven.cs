@@ -93,9 +93,9 @@ namespace Ozeki
         }
 
         /// <summary>
-        /// Marks stored recordings of this job visible if they reach back into the RecordBefore
-        /// window. Example: with RecordBefore 2 min and an event at 10:05, a file started at
-        /// 10:03:30 gives 10:05:30 ≥ 10:05 and is shown.
+        /// Marks stored recordings of this job visible if they can reach into the RecordBefore
+        /// window, as a slice lasts at most MaxFileSize. Example: with RecordBefore 2 min, MaxFileSize
+        /// 10 min and an event at 10:05, a file started at 9:54 gives 10:06 ≥ 10:05 and is shown.
         /// </summary>
         private void EventOccurred()
         {
@@ -104,7 +104,7 @@ namespace Ozeki
 
             var relatedRecordings = OzVideoRecordingManager.Instance
                 .Select()
-                .Where(x => x.RecordingJobID == ID && (x.StartDate.Add(RecordBefore)) >= _lastEvent)
+                .Where(x => x.RecordingJobID == ID && (x.StartDate.Add(RecordBefore).Add(MaxFileSize)) >= _lastEvent)
                 .Query();
 
             if (relatedRecordings.Count == 0)
