@@ -137,7 +137,16 @@ namespace Ozeki
         /// </summary>
         private void _recorder_MultiplexFinished(object sender, VoIPEventArgs<bool> e)
         {
-            DisposeRecorder();
+            var finished = sender as MPEG4Recorder;
+            if (finished != null && finished != _recorder)
+            {
+                finished.MultiplexFinished -= _recorder_MultiplexFinished;
+                finished.Dispose();
+            }
+            else
+            {
+                DisposeRecorder();
+            }
             CallOnMultiplexCompleted();
         }
 
