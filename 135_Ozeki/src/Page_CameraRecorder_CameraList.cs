@@ -245,11 +245,13 @@ namespace Ozeki
             _cameras.Remove(camera);
             gpc.JS.OnClick -= Camera_OnClick;
             _cameraLeftList.Remove(gpc, true);
-            // If the deleted camera was shown, the right pane is cleared, but _selectedCamera
-            // still holds it, so a later load will not reselect it.
+            // If the deleted camera was shown, the right pane is cleared and the selection is
+            // dropped, so a later load will not reselect it.
             if (_selectedCamera == camera)
             {
                 DisposeRightContent();
+                _selectedCamera = null;
+                _selectedGPC = null;
                 RightBox.Refresh();
             }
         }
