@@ -25,13 +25,13 @@ namespace Ozeki
             {
                 if (dict["ngp"].Contains("driverprops"))
                 {
-                    dict.Add("MENU", "DRIVERMENU");
-                    dict.Add("MAIN", "DRIVERMAIN");
+                    dict["MENU"] = "DRIVERMENU";
+                    dict["MAIN"] = "DRIVERMAIN";
                 }
                 else if (dict["ngp"].Contains("USERprops"))
                 {
-                    dict.Add("MENU", "USERMENU");
-                    dict.Add("MAIN", "USERMAIN");
+                    dict["MENU"] = "USERMENU";
+                    dict["MAIN"] = "USERMAIN";
                 }
             }
             else
