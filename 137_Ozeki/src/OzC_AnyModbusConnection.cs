@@ -27,7 +27,7 @@ namespace Ozeki
         {
             base.PerformInitLoadedOrCreated(createAction);
             this.Domain = "localhost";
-            Condition = x => x is IOzSMSNetConnection && !(x is OzC_Any) && x.ConnectionState == OzConnectionState.Connected;
+            Condition = x => x is IOzModbusConnection && !(x is OzC_Any) && x.ConnectionState == OzConnectionState.Connected;
         }
 
         protected override bool IsLogToFile()

@@ -82,6 +82,33 @@ public class ModbusRulesTests
             gateway.Stop();
         }
     }
+    // The Any Modbus connection, where the Modbus Gateway routes what its users send, hands the
+    // message to a connected Modbus line.
+    [Fact]
+    public void AnyModbusConnectionSendsToAConnectedModbusLine()
+    {
+        var gateway = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+        gateway.Start();
+        OzFeatureBackground.Instance.Start();
+        var modbus = new OzC_ModbusConn_TCP { Name = "modbusany" };
+        var tcp = modbus.ConfigOfCModbusConnTCP.ProtocolStackConfig.TCPClientConfig;
+        tcp.RemoteHost = "127.0.0.1";
+        tcp.RemotePort = ((System.Net.IPEndPoint)gateway.LocalEndpoint).Port;
+        try
+        {
+            modbus.Start();
+            modbus.Connect();
+            AppConnectionTests.WaitFor(() => modbus.ConnectionState == OzConnectionState.Connected);
+
+            Assert.Same(modbus, new OzC_AnyModbusConnection().selectPreferedDestination(new OzC[] { modbus }));
+        }
+        finally
+        {
+            modbus.Disconnect();
+            gateway.Stop();
+        }
+    }
+
     [Fact]
     public void RelayOnAModbusTcpConnectionSendsItsOnAndOffCommandsWhenTold()
     {
