@@ -8,6 +8,11 @@ namespace Ozeki
 {
     public class OzGPC_APIConnections : OzGPC_Connections
     {
+        public OzGPC_APIConnections(Expression<Func<OzC, bool>> condition, string caption = "")
+            : base(condition, caption)
+        {
+        }
+
         protected override System.Type GetFormType()
         {
             return typeof(OzC_Application);
@@ -142,6 +147,11 @@ namespace Ozeki
     
     public class OzGPC_ModbusConnections : OzGPC_Connections
     {
+        public OzGPC_ModbusConnections(Expression<Func<OzC, bool>> condition, string caption = "")
+            : base(condition, caption)
+        {
+        }
+
         protected override Type GetFormType()
         {
             return typeof (OzC_ModbusConn);
