@@ -71,10 +71,7 @@ namespace Ozeki
             set
             {
                 _addressBook = value;
-                if (_addressBook != null)
-                {
-                    this.AddressBook_ID = _addressBook.ID;
-                }
+                this.AddressBook_ID = _addressBook != null ? _addressBook.ID : null;
             }
         }
 
