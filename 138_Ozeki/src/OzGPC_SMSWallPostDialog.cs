@@ -20,7 +20,7 @@ namespace Ozeki
             // The title is empty; the form supplies its own heading.
             AlertDialog = new OzGPC_MessageBox(_post, "", OzMessageBoxType.Ok);
             // Close is hooked on both buttons, so the box also closes when a send is skipped for
-            // empty text or disabled posting.
+            // empty text.
             _post.SendButton.JS.OnClick += MessageBox_Close;
             _post.CancelButton.JS.OnClick += MessageBox_Close;
             base.Add(AlertDialog);

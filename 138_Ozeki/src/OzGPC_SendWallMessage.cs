@@ -15,6 +15,12 @@ namespace Ozeki
         private OzGPC_Label _feedback;
         private OzConf_SMSWallGeneral _config;
 
+        /// <summary>
+        /// Set by Page_SendWallMessage: only the form of the PostToWall page is stopped by the
+        /// PostMessageEnabled switch; the staff Post dialogs are not.
+        /// </summary>
+        public bool IsPostToWallPage { get; set; }
+
         public OzGPC_SendWallMessage()
         {
             _config = OzAppSMSWall.SMSWallConfig;
@@ -63,11 +69,8 @@ namespace Ozeki
 
         private void SendButton_OnClick(object sender, OzAjaxUpdateArgs e)
         {
-            string action = string.Empty;
-            // If "a" is missing, action ends up null and the PostMessageEnabled switch is not
-            // checked. Only a request with a=PostToWall can be blocked by it.
-            e.RequestParameters.TryGetValue("a", out action);
-            if (action == "PostToWall" && !_config.ModerationConfig.PostMessageEnabled)
+            // The PostToWall page's form is stopped whatever the request's "a" holds.
+            if (IsPostToWallPage && !_config.ModerationConfig.PostMessageEnabled)
             {
                 return;
             }

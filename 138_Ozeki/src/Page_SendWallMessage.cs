@@ -21,6 +21,7 @@ namespace Ozeki
             OzGSN gsn = OzSiteMap.Instance.FindPage(ref req);
 
             OzGPC_SendWallMessage res = sendMessage;
+            res.IsPostToWallPage = true;
             res.CSS.Box.Padding = "15px";
             res.CSS.Box.Width = "100%";
             res.CSSUpdate();
