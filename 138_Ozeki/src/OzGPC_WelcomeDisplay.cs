@@ -131,13 +131,19 @@ namespace Ozeki
             OzWallSmsMessage message = e.Item;
             // Appended at the end; DisplayNextSms takes from the front, so messages show in
             // arrival order.
-            _smsQueue.Add(message);
+            lock (_smsQueue)
+            {
+                _smsQueue.Add(message);
+            }
         }
 
         private void SmsMessageManager_OnItemDeleted(Object sender, OzEventArgs<OzWallSmsMessage> e)
         {
             // A deleted message still waiting in the queue is never shown.
-            _smsQueue.Remove(e.Item);
+            lock (_smsQueue)
+            {
+                _smsQueue.Remove(e.Item);
+            }
         }
 
         private void Sms_OnMessageHighlighted(object sender, EventArgs e)
@@ -231,12 +237,16 @@ namespace Ozeki
         {
             // On an empty queue the tick does nothing; the timer keeps running and picks up later
             // arrivals.
-            if (_smsQueue.Count == 0)
+            OzWallSmsMessage mes;
+            lock (_smsQueue)
             {
-                return;
+                if (_smsQueue.Count == 0)
+                {
+                    return;
+                }
+                mes = _smsQueue.First();
+                _smsQueue.RemoveAt(0);
             }
-            OzWallSmsMessage mes = _smsQueue.First();
-            _smsQueue.RemoveAt(0);
             _welcomeBody.AddMessage(mes);
         }
 
