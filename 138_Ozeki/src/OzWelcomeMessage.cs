@@ -39,9 +39,6 @@ namespace Ozeki
         {
             Init();
             Message = msg;
-            // Replaces the Init value with the stored count plus one: three messages ordered 1, 3,
-            // 4 give 4, not 5.
-            Order = OzWelcomeMessageManager.Instance.Count + 1;
         }
 
         /// <summary>

@@ -44,9 +44,9 @@ namespace Ozeki
         {
             return new List<OzWelcomeMessage>()
             {
-                new OzWelcomeMessage("Welcome to Ozeki SMS Wall! Now you can display SMS messages on a projector"),
-                new OzWelcomeMessage("All you need to do is to setup a connection to the mobile network"),
-                new OzWelcomeMessage("Your audiance will love this way of communication. Give it a try! ")
+                new OzWelcomeMessage("Welcome to Ozeki SMS Wall! Now you can display SMS messages on a projector") { Order = 1 },
+                new OzWelcomeMessage("All you need to do is to setup a connection to the mobile network") { Order = 2 },
+                new OzWelcomeMessage("Your audiance will love this way of communication. Give it a try! ") { Order = 3 }
             };
         }
 

@@ -72,6 +72,15 @@ public class MessagingAppsRulesTests
         }
     });
 
+    // On a first start the wall's three default welcome lines are all kept, each in its order.
+    [Fact]
+    public void TheWallsThreeDefaultWelcomeLinesAreAllKept()
+    {
+        var manager = NewManager<OzWelcomeMessageManager>();
+        manager.Add(manager.CreateDefaultEntries());
+        Assert.Equal(new[] { 1, 2, 3 }, manager.Select().Query().Select(x => x.Order).OrderBy(x => x));
+    }
+
     [Fact]
     public void TheWallsTrialLastsSevenDaysAndIsNoActivation() => WithOwnLicenses(() =>
     {
