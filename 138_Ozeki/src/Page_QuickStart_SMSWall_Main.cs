@@ -43,6 +43,8 @@ namespace Ozeki
         public Page_QuickStart_SMSWall_Main(string selectedPage = "") : base()
         {
             _selectedPage = selectedPage;
+            OzSMSWallConnectionManager.Instance.OnItemCountChanged -= ConnectionManager_OnItemModified;
+            OzAddressbookManager.Instance.OnItemCountChanged -= AddressBook_OnItemModified;
             this.Clear(false);
             this.init();
             InitCSS();
@@ -178,7 +180,7 @@ namespace Ozeki
                 // Handlers are detached before the labels they update are disposed and set to
                 // null.
                 OzAddressbookManager.Instance.OnItemCountChanged -= AddressBook_OnItemModified;
-                OzConnectionManager.Instance.OnItemCountChanged -= ConnectionManager_OnItemModified;
+                OzSMSWallConnectionManager.Instance.OnItemCountChanged -= ConnectionManager_OnItemModified;
 
                 if (_connectionTitle != null)
                 {
