@@ -1003,7 +1003,7 @@ namespace Ozeki
 
                 // Handlers are removed so the singleton managers stop calling into a disposed
                 // page.
-                OzConfigManager.Instance.OnItemUpdated -= Instance_OnItemUpdated;
+                OzSMSWallConfigManager.Instance.OnItemUpdated -= Instance_OnItemUpdated;
                 OzWallSmsMessageManager.Instance.OnIgnoreMessage -= SmsMessageManager_OnIgnore;
                 OzWallSmsMessageManager.Instance.OnItemDeleted -= SmsMessageManager_OnItemDeleted;
                 OzIgnoreListManager.Instance.OnUserAddedToIgnoreList -= IgnoreList_OnUserIgnored;
