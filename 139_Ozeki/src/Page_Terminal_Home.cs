@@ -458,6 +458,8 @@ namespace Ozeki
                 if (buttonConnect.Enabled == false)
                     return;
 
+                if (port != null)
+                    closeConnectionAndWiredownEvents();
                 disableConnectButton();
                 
                 var config = createSerialPortConfig();
