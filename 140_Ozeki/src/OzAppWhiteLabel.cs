@@ -97,9 +97,10 @@ namespace Ozeki
         private void setupMainLabels()
         {
             loadMainConfig();
+            if ( Conf_WhiteLabelMain == null ) { return; }
 
             // Empty or null config values leave the current labels unchanged rather than blanking
-            // them. Conf_WhiteLabelMain must have loaded, or these lines throw.
+            // them. Without a loaded Conf_WhiteLabelMain the current labels stay as they are.
             if ( !string.IsNullOrEmpty( Conf_WhiteLabelMain.BrandName ) ) { Labeling.BrandNameLabeled = Conf_WhiteLabelMain.BrandName; }
             if ( !string.IsNullOrEmpty( Conf_WhiteLabelMain.ProductName ) ) { Labeling.ProductNameLabeled = Conf_WhiteLabelMain.ProductName; }
             if ( !string.IsNullOrEmpty( Conf_WhiteLabelMain.ProductLogo ) ) { Labeling.ProductLogo = Conf_WhiteLabelMain.ProductLogo; }
