@@ -174,10 +174,37 @@ namespace fenbeVo
 				{
 				SmsServer.SaveForm(configForm, configFileName);
 				scriptFileName = configForm.GetScriptFileName();
+				MakeDefaultScript(scriptFileName);
+				RecreateHost();
 				return configForm;
 				}
 			return "";
 			}  //Form OnFormPost
+
+		/// <summary>
+		/// Creates a new asp host for the current script file.
+		/// </summary>
+		private void RecreateHost()
+			{
+			try
+				{
+				string path = System.IO.Path.GetDirectoryName(scriptFileName);
+				string binDir = path + CyneTra.CyneTraStrings.FileSep + "bin";
+				CyneTra.CyneTraWindows.OzCreateDirIfNe(binDir);
+				string destfile = binDir + CyneTra.CyneTraStrings.FileSep + "OzUtilASP.dll";
+				if (!System.IO.File.Exists(destfile))
+					System.IO.File.Copy(typeof(OzUtilASP.AspHost).Assembly.Location, destfile);
+				string file = System.IO.Path.GetFileName(scriptFileName);
+				SmsServer.Log(String.Format("INFO {0}: New asp host: {1}, {2}. ", INFO_HOST_CREATING, path, file));
+				host = new OzUtilASP.AspHost(CyneTra.CyneTraStrings.SimplifyPath(path), file);
+				SmsServer.Log(String.Format("INFO {0}: Asp host created: {1}, {2}. ", INFO_HOST_CREATED, path, file));
+				}
+			catch (Exception e)
+				{
+				SmsServer.Log(String.Format("ERROR {0}: Cannot create asp host: {1}. ",
+					ERROR_CANNOTCREATE_HOST, e));
+				}
+			}
 
 		/// <summary>
 		/// Make an inactive file beginning,
@@ -273,7 +300,7 @@ namespace fenbeVo
 					result.Append("</PRE>");
 					}
 				else //VIEW_HTML
-					result.Append(text);
+					result.Append(text.Replace("&", "&amp;").Replace("<", "&lt;"));
 				result.Append("</TD></TR>");
 				if (viewMode==VIEW_TEXT)
 					result.Append("<TR bgcolor=#ceceef><TD><b>Total number of lines: " + lines.Length + "</b></TD></TR>");
