@@ -57,6 +57,12 @@ namespace draneTec
         bool ftpCanAppend = false;
 
         /// <summary>
+        /// Set by Upload when the last upload on the calling thread did not complete.
+        /// </summary>
+        [ThreadStatic]
+        static bool uploadFailed;
+
+        /// <summary>
         /// Returns the encoding to use based on the encoding List
         /// </summary>
         Encoding FileEncoding
@@ -382,14 +388,19 @@ namespace draneTec
             // The pending reports are copied and the shared queue is cleared before any FTP work,
             // so that reports arriving during the pass go into the empty queue and are handled
             // next time. Reports copied here that match no row in any sent file are not put back.
-            LinkedList<OzApplicationSMS> _tempqueue = new LinkedList<OzApplicationSMS>(deliveredQueue);
-            deliveredQueue.Clear();
+            LinkedList<OzApplicationSMS> _tempqueue;
+            lock (deliveredQueue)
+            {
+                _tempqueue = new LinkedList<OzApplicationSMS>(deliveredQueue);
+                deliveredQueue.Clear();
+            }
             // Every file in the sent folder is read and rewritten: rows that match a delivered
             // message are taken out, and the remaining rows are uploaded again under the same
             // name.
             foreach (string fileName in GetFileList(sent))
             {
                 string fileContent = Download(fileName, sent);
+                if (fileContent == null) continue;
 
                 LinkedList<OzApplicationSMS> found = new LinkedList<OzApplicationSMS>();
                 StringBuilder newsent = new StringBuilder();
@@ -433,13 +444,13 @@ namespace draneTec
                             // CSV rows are split at the current culture's list separator, so files
                             // written on a machine with another regional setting may not split the
                             // same way. The first field is the receiver and the last field is
-                            // dropped; the fields in between are joined without their separators
+                            // dropped; the fields in between are joined with the list separator
                             // to form the message.
                             string[] contents = rows[i].Split(csvseparator);
                             string receiver = contents[0];
                             string messagedata = "";
                             for (int j = 1; j < contents.Length - 1; j += 1)
-                                messagedata += contents[j];
+                                messagedata += (j > 1 ? listsep : "") + contents[j];
                             // Surrounding quotes are stripped only when the field is longer than
                             // two characters and starts with '"'. Doubled quotes inside the
                             // message are turned back into single ones, as in CSV quoting.
@@ -509,11 +520,16 @@ namespace draneTec
         /// </summary>
         private void ProcessFailed()
         {
-            LinkedList<OzApplicationSMS> _tempqueue = new LinkedList<OzApplicationSMS>(failedQueue);
-            failedQueue.Clear();
+            LinkedList<OzApplicationSMS> _tempqueue;
+            lock (failedQueue)
+            {
+                _tempqueue = new LinkedList<OzApplicationSMS>(failedQueue);
+                failedQueue.Clear();
+            }
             foreach (string fileName in GetFileList(sent))
             {
                 string fileContent = Download(fileName, sent);
+                if (fileContent == null) continue;
 
                 LinkedList<OzApplicationSMS> found = new LinkedList<OzApplicationSMS>();
                 StringBuilder newsent = new StringBuilder();
@@ -555,7 +571,7 @@ namespace draneTec
                             string receiver = contents[0];
                             string messagedata = "";
                             for (int j = 1; j < contents.Length - 1; j += 1)
-                                messagedata += contents[j];
+                                messagedata += (j > 1 ? listsep : "") + contents[j];
 
                             if (receiver.Length > 2 && receiver[0] == '"') receiver = receiver.Substring(1, receiver.Length - 2);
                             if (messagedata.Length > 2 && messagedata[0] == '"')
@@ -615,6 +631,7 @@ namespace draneTec
             // The file is always read from the outbox, whatever directory was passed in, while the
             // lock and unlock use that directory.
             string sms = Download(fileName, outbox);
+            if (sms == null) { UnlockFile(fileName, directory, "sending"); return; }
             switch (fileFormat)
             {
                 // Each format has its own follow-up. Simple and CSV files are moved to the sent
@@ -704,7 +721,7 @@ namespace draneTec
                     string receiver = contents[0];
                     string messagedata = "";
                     for (int j = 1; j < contents.Length - 1; j += 1)
-                        messagedata += contents[j];
+                        messagedata += (j > 1 ? listsep : "") + contents[j];
 
                     if (receiver.Length > 2 && receiver[0] == '"') receiver = receiver.Substring(1, receiver.Length - 2);
                     if (messagedata.Length > 2 && messagedata[0] == '"')
@@ -810,10 +827,10 @@ namespace draneTec
                         // List and CSV reports are only queued here, because their rows share
                         // files with other messages. The files are rewritten in batches by the
                         // next timer pass or at shutdown.
-                        deliveredQueue.AddLast(sms);
+                        lock (deliveredQueue) deliveredQueue.AddLast(sms);
                         break;
                     case "CSV":
-                        deliveredQueue.AddLast(sms);
+                        lock (deliveredQueue) deliveredQueue.AddLast(sms);
                         break;
                     case "XML": break;
                 }
@@ -851,10 +868,10 @@ namespace draneTec
                         Move(fileName, sent, failed, messageVer);
                         break;
                     case "List":
-                        failedQueue.AddLast(sms);
+                        lock (failedQueue) failedQueue.AddLast(sms);
                         break;
                     case "CSV":
-                        failedQueue.AddLast(sms);
+                        lock (failedQueue) failedQueue.AddLast(sms);
                         break;
                     case "XML": break;
                 }
@@ -922,6 +939,7 @@ namespace draneTec
         private void Upload(string fileName, string directory, string content, bool append)
         {
             string url = "";
+            uploadFailed = false;
             try
             {
                 url = "ftp://" + (ftpAddress + ":" + ftpPort + "/" + directory + "/" + fileName).Replace("//", "/");
@@ -956,6 +974,7 @@ namespace draneTec
             {
                 Log($"Exception @ Upload({url}): {ex.Message}");
                 LogLow($"StackTrace @ Upload({url}): {ex.StackTrace}");
+                uploadFailed = true;
             }
         }
 
@@ -1003,7 +1022,7 @@ namespace draneTec
                 LockFile(fileName, to, "lock");
                 Upload(newfileName, to, sms, false);
                 UnlockFile(fileName, to, "lock");
-                Delete(fileName, from);
+                if (!uploadFailed) Delete(fileName, from);
             }
             catch (Exception ex)
             {
@@ -1031,16 +1050,17 @@ namespace draneTec
                     requestFtp.Proxy = proxy;
                 }
 
-                // A failed download is logged and returns an empty string, so callers process
-                // empty content instead of handling an exception.
-                StreamReader sourceStream = new StreamReader(((FtpWebResponse)requestFtp.GetResponse()).GetResponseStream(), FileEncoding);
-                return sourceStream.ReadToEnd();
+                // A failed download is logged and returns null, so callers can tell it apart
+                // from empty content instead of handling an exception.
+                using (FtpWebResponse response = (FtpWebResponse)requestFtp.GetResponse())
+                using (StreamReader sourceStream = new StreamReader(response.GetResponseStream(), FileEncoding))
+                    return sourceStream.ReadToEnd();
             }
             catch (Exception ex)
             {
                 Log($"Exception @ Download({url}): {ex.Message}");
                 LogLow($"StackTrace @ Download({url}): {ex.StackTrace}");
-                return "";
+                return null;
             }
         }
 
