@@ -226,10 +226,9 @@ namespace fenriBex
                 commands.Add(sql);
             }
 
-            // The list is cleared before the batch runs, so messages are not kept for a retry if
-            // the insert fails.
-            msgs.Clear();
-            this.BatchUpdate(commands);
+            // The list is cleared only after the batch commits, so messages are kept for a retry
+            // if the insert fails.
+            if (this.BatchUpdate(commands)) msgs.Clear();
         }
 
         /// <summary>

@@ -361,8 +361,6 @@ namespace ozAppORACLE
                              "Status changed to sent (" + submitted.Count + ")/failed (" + rejected.Count + ") on " +
                              msgs.Count + " messages in the database");
                         reported.Clear();
-                        submitted.Clear();
-                        rejected.Clear();
                         delivery = timer.TimerValue(2);
                         Log("Message processing speed on this batch is " + Math.Round(msgs.Count/(delivery/1000d)) +
                             " MPS");
@@ -599,8 +597,7 @@ namespace ozAppORACLE
                 updates.Add(sql);
                 
             }
-            msgs.Clear();    
-            BatchUpdate(updates);
+            if (BatchUpdate(updates)) msgs.Clear();
            
         }
 
@@ -634,8 +631,9 @@ namespace ozAppORACLE
             if (updates.Count > 0)
             {
                 Log("Status changed to " + state + " in the database on " + msgs.Count + " messages");
-                msgs.Clear();
-                return BatchUpdate(updates);
+                var ok = BatchUpdate(updates);
+                if (ok) msgs.Clear();
+                return ok;
             }
             return true;
         }
