@@ -238,10 +238,10 @@ namespace ozAppSnmpQuery
 
                             if (smsOption1.Equals("="))
                             {
-                                // The comparison is textual, not numeric, and ignores case under
-                                // the invariant culture. So "10" < "9" is true, and "ON" = "on"
-                                // matches.
-                                if (string.Compare(value, sms1Value, true, new CultureInfo("")) == 0)
+                                // The comparison is numeric when both sides parse as numbers,
+                                // otherwise textual, ignoring case under the invariant culture.
+                                // So "9" < "10" is true, and "ON" = "on" matches.
+                                if (CompareValues(value, sms1Value) == 0)
                                 {
                                     Log(string.Format("Matching: {0} = {1}", value, sms1Value));
                                     SendAlert();
@@ -249,7 +249,7 @@ namespace ozAppSnmpQuery
                             }
                             else if (smsOption1.Equals("<"))
                             {
-                                if (string.Compare(value, sms1Value, true, new CultureInfo("")) < 0)
+                                if (CompareValues(value, sms1Value) < 0)
                                 {
                                     Log(string.Format("Matching: {0} < {1}", value, sms1Value));
                                     SendAlert();
@@ -257,7 +257,7 @@ namespace ozAppSnmpQuery
                             }
                             else if (smsOption1.Equals(">"))
                             {
-                                if (string.Compare(value, sms1Value, true, new CultureInfo("")) > 0)
+                                if (CompareValues(value, sms1Value) > 0)
                                 {
                                     Log(string.Format("Matching: {0} > {1}", value, sms1Value));
                                     SendAlert();
@@ -265,7 +265,7 @@ namespace ozAppSnmpQuery
                             }
                             else if (smsOption1.Equals("<="))
                             {
-                                if (string.Compare(value, sms1Value, true, new CultureInfo("")) <= 0)
+                                if (CompareValues(value, sms1Value) <= 0)
                                 {
                                     Log(string.Format("Matching: {0} <= {1}", value, sms1Value));
                                     SendAlert();
@@ -273,7 +273,7 @@ namespace ozAppSnmpQuery
                             }
                             else if (smsOption1.Equals(">="))
                             {
-                                if (string.Compare(value, sms1Value, true, new CultureInfo("")) >= 0)
+                                if (CompareValues(value, sms1Value) >= 0)
                                 {
                                     Log(string.Format("Matching: {0} >= {1}", value, sms1Value));
                                     SendAlert();
@@ -281,7 +281,7 @@ namespace ozAppSnmpQuery
                             }
                             else if (smsOption1.Equals("<>"))
                             {
-                                if (string.Compare(value, sms1Value, true, new CultureInfo("")) != 0)
+                                if (CompareValues(value, sms1Value) != 0)
                                 {
                                     Log(string.Format("Matching: {0} <> {1}", value, sms1Value));
                                     SendAlert();
@@ -333,11 +333,11 @@ namespace ozAppSnmpQuery
                         {
                             if (smsOption2.Equals("between"))
                             {
-                                // Both bounds are inclusive and compared as text. With bounds "10"
-                                // and "20", the value "15" matches but "9" does not, since "9"
-                                // sorts after "20".
-                                if (string.Compare(value, sms2Value1, true, new CultureInfo("")) >= 0 
-                                    && string.Compare(value, sms2Value2, true, new CultureInfo("")) <= 0)
+                                // Both bounds are inclusive and compared numerically when all
+                                // sides parse as numbers, otherwise as text. With bounds "10"
+                                // and "20", the value "15" matches but "9" does not.
+                                if (CompareValues(value, sms2Value1) >= 0 
+                                    && CompareValues(value, sms2Value2) <= 0)
                                 {
                                     Log(string.Format("Matching: {0} is between {1} and {2}", value, sms2Value1, sms2Value2));
                                     SendAlert();
@@ -345,8 +345,8 @@ namespace ozAppSnmpQuery
                             }
                             else if (smsOption2.Equals("not between"))
                             {
-                                if (string.Compare(value, sms2Value1, true, new CultureInfo("")) < 0 
-                                    || string.Compare(value, sms2Value2, true, new CultureInfo("")) > 0)
+                                if (CompareValues(value, sms2Value1) < 0 
+                                    || CompareValues(value, sms2Value2) > 0)
                                 {
                                     Log(string.Format("Matching: {0} is not between {1} and {2}", value, sms2Value1, sms2Value2));
                                     SendAlert();
@@ -397,6 +397,17 @@ namespace ozAppSnmpQuery
             p = p.Replace("$HOST", snmpAgentHost);
             p = p.Replace("$OID", oid);
             return p;
+        }
+
+        private static int CompareValues(string a, string b)
+        {
+            double x, y;
+            if (double.TryParse(a, NumberStyles.Float, CultureInfo.InvariantCulture, out x)
+                && double.TryParse(b, NumberStyles.Float, CultureInfo.InvariantCulture, out y))
+            {
+                return x.CompareTo(y);
+            }
+            return string.Compare(a, b, true, new CultureInfo(""));
         }
 
         #endregion

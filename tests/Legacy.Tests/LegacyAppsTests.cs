@@ -184,6 +184,44 @@ namespace Legacy.Tests
         }
 
         [Fact]
+        public void SnmpQueryComparesNumbersAsNumbers()
+        {
+            using (UdpClient agent = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
+            {
+                int port = ((IPEndPoint)agent.Client.LocalEndPoint).Port;
+                Task answer = Task.Run(() =>
+                {
+                    agent.Client.ReceiveTimeout = 10000;
+                    IPEndPoint from = null;
+                    SnmpSequence request = Packet(agent.Receive(ref from));
+                    SnmpSequence binding = new SnmpSequence();
+                    binding.AddSnmpObject(new SnmpOid("1.3.6.1.4.1.99999.1"));
+                    binding.AddSnmpObject(new SnmpInteger(15));
+                    SnmpSequence bindings = new SnmpSequence();
+                    bindings.AddSnmpObject(binding);
+                    SnmpSequence pdu = new SnmpSequence(SnmpUtil.SNMPGETRESPONSE);
+                    pdu.AddSnmpObject(((SnmpSequence)request.GetSnmpObjectAt(2)).GetSnmpObjectAt(0));
+                    pdu.AddSnmpObject(new SnmpInteger(0));
+                    pdu.AddSnmpObject(new SnmpInteger(0));
+                    pdu.AddSnmpObject(bindings);
+                    SnmpSequence response = new SnmpSequence();
+                    response.AddSnmpObject(new SnmpInteger(0));
+                    response.AddSnmpObject(new SnmpOctetString("public"));
+                    response.AddSnmpObject(pdu);
+                    agent.Send(response.GetBerEncoding(), response.GetBerEncoding().Length, from);
+                });
+                HostApplication host = Host("query-number");
+                Run("ozAppSnmpQuery.Main", host, "SNMP Query settings",
+                    Settings("TBSNMPAGENTHOST=127.0.0.1", "TBSNMPAGENTPORT=" + port, "TBQUERYINTERVAL=1", "TBOID=1.3.6.1.4.1.99999.1",
+                        "CBSNMPPROTOCOLVERSION=v1", "TBCOMMUNITYNAME=public", "TBSMSALERTTEXT=$HOST is over 9", "TBTELEPHONENUMBERS=+36201111111",
+                        "CHBSENDSMS1=on", "CBSMSOPTION1=>", "TBSMS1VALUE=9"), 3);
+                answer.Wait();
+                Assert.Single(host.Sent);
+                Assert.Equal("127.0.0.1 is over 9", host.Sent[0].MessageData);
+            }
+        }
+
+        [Fact]
         public void VotingCountsKeywordsInAnyCaseAndAnswersUnknownOnes()
         {
             HostApplication host = Host("voting");
