@@ -8,9 +8,8 @@ namespace CyneTra
 
 		public static double UnixNow()
 		{
-			// Measured from local wall-clock time, so the result includes the machine's UTC
-			// offset.
-			var t = DateTime.Now - new DateTime(1970,1,1,0,0,0,0);
+			// Measured from UTC time, so the result does not depend on the machine's time zone.
+			var t = DateTime.UtcNow - new DateTime(1970,1,1,0,0,0,0);
 			return t.TotalSeconds;
 		}
 
@@ -31,7 +30,7 @@ namespace CyneTra
 
 		public static string[] Days = { "Sun","Mon","Tue","Wed","Thu","Fri","Sat","Sun" };
 
-		public static string[] Months = { "jan","feb","mar","apr","may","jun","jul","aug","sep","okt","nov","dec" };
+		public static string[] Months = { "jan","feb","mar","apr","may","jun","jul","aug","sep","oct","nov","dec" };
 
 		public static string ToEmailDate(DateTime dt)
 		{
