@@ -33,11 +33,11 @@ namespace CyneTra
 
 			if (value.Days > 30)
 				result = (byte)(192 + value.Days / 7);
-			else if (value.Days > 1)
+			else if (value.Days > 0)
 				result = (byte)(166 + value.Days);
-			else if (value.Hours > 12)
+			else if (value.Hours >= 12)
 				result = (byte)(143 + (value.Hours - 12) * 2 + value.Minutes / 30);
-			else if (value.Hours > 1 || value.Minutes > 1)
+			else if (value.Hours > 0 || value.Minutes > 1)
 				result = (byte)(value.Hours * 12 + value.Minutes / 5 - 1);
 
 			return result;
