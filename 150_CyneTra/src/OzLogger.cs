@@ -404,8 +404,14 @@ namespace CyneTra
                 // from either setting keep their numbering.
                 if (useZip && File.Exists(source))
                 {
-                    Zip(source);
-                    DeleteFile(source);
+                    try
+                    {
+                        Zip(source);
+                        DeleteFile(source);
+                    }
+                    catch (Exception)
+                    {
+                    }
                 }
                 var target = this.Filename + "." + (i + 1);
                 if (File.Exists(target))
@@ -420,15 +426,24 @@ namespace CyneTra
             // The current file is zipped next to itself. The zip is moved to .1, and the plain
             // file stays in place until OpenLogFile overwrites it.
             if (useZip)
-                Zip(this.Filename);
+            {
+                try
+                {
+                    Zip(this.Filename);
+                }
+                catch (Exception)
+                {
+                    zip = ""; // keep the plain file as the backup
+                }
+            }
             if (LogHistoryCount > 0)
                 MoveFile(this.Filename + zip, this.Filename + ".1" + zip); //move the current log to a backup
             OpenLogFile(this.Filename, false);
         }
 
         /// <summary>
-        /// Failures are swallowed. The caller still deletes the source, so a failed zip can lose
-        /// that backup.
+        /// On failure the partial archive is removed and the error is passed to the caller, which
+        /// then keeps the plain file.
         /// </summary>
         private static void Zip(string fileName)
         {
@@ -442,6 +457,8 @@ namespace CyneTra
             }
             catch (Exception)
             {
+                File.Delete(fileName + ".zip");
+                throw;
             }
         }
 
