@@ -221,14 +221,14 @@ namespace CyneTra
             {
                 baseKey = Registry.LocalMachine;
                 int skipLength = "HKEY_LOCAL_MACHINE".Length;
-                keyName = keyName.Substring(skipLength + 1, keyName.Length - skipLength - 2);
+                keyName = keyName.Substring(skipLength + 1).TrimEnd('\\');
                 return (true);
             }
             else if (keyName.StartsWith("HKEY_CURRENT_USER"))
             {
                 baseKey = Registry.CurrentUser;
                 int skipLength = "HKEY_CURRENT_USER".Length;
-                keyName = keyName.Substring(skipLength + 1, keyName.Length - skipLength - 2);
+                keyName = keyName.Substring(skipLength + 1).TrimEnd('\\');
                 return (true);
             }
             else
@@ -238,8 +238,8 @@ namespace CyneTra
             }
         }
         /// <summary>
-        /// Wraps the object overload. A null result maps to a null array, and any other result is
-        /// cast to Byte[].
+        /// Wraps the object overload. A Byte[] result is returned as is; any other result maps to
+        /// a null array.
         /// </summary>
         public static bool ReadValue(string keyName, string valueName, Byte[] defaultValue,
             bool useDefaultOnError, bool useDefaultOnEmpty,
@@ -248,7 +248,7 @@ namespace CyneTra
             object dv = (object)defaultValue;
             bool result = ReadValue(keyName, valueName, dv, useDefaultOnError, useDefaultOnEmpty,
                 out object rv, out errorMessage);
-            if (rv != null)
+            if (rv is Byte[])
             {
                 retValue = (Byte[])rv;
                 return (result);
