@@ -565,8 +565,7 @@ namespace Ozeki
           valueProperties.ErrorString = Environment.NewLine +
             OzNGErrorLog.Instance.Report(valueProperties.Logger,
             1813,
-            "VALUE", DateTime.ParseExact(DateTime.Now.ToString(valueProperties.GetStringParamValue),
-              valueProperties.GetStringParamValue, null).ToString());
+            "VALUE", valueProperties.GetStringParamValue);
         }
         return false;
       }

@@ -528,12 +528,11 @@ namespace CyneTra
                 valueProperties.ErrorCode = 1813;
                 if (valueProperties.Logger != null)
                 {
-                    // The report repeats the round-trip parse. If that parse throws, the exception
-                    // leaves this method and the caller clears the value.
+                    // The report gives the format text as it was written.
                     valueProperties.ErrorString = System.Environment.NewLine +
                         valueProperties.Logger.Error.Report(
                         1813,
-                        "VALUE", DateTime.ParseExact(DateTime.Now.ToString(valueProperties.GetStringParamValue), valueProperties.GetStringParamValue, null).ToString()
+                        "VALUE", valueProperties.GetStringParamValue
                     );
                 }
                 return false;
