@@ -38,14 +38,14 @@ namespace briviLix
 					{
 						byte[] numArray = EaifDecoder.ReadField(newbuff, ref i, 0);
 						str3 = string.Concat(str3, Encoding.ASCII.GetString(numArray), ", ");
-						message.hBcc.Add(str3);
+						message.hBcc.Add(Encoding.ASCII.GetString(numArray));
 						break;
 					}
 					case 2:
 					{
 						byte[] numArray1 = EaifDecoder.ReadField(newbuff, ref i, 0);
 						str2 = string.Concat(str2, Encoding.ASCII.GetString(numArray1), ", ");
-						message.hCc.Add(str2);
+						message.hCc.Add(Encoding.ASCII.GetString(numArray1));
 						break;
 					}
 					case 4:
@@ -56,7 +56,12 @@ namespace briviLix
 						string str4 = EaifDecoder.ReadWellKnownMedia(num3);
 						if (num3 - 128 != 51)
 						{
-							if (num3 - 128 <= 0)
+							if (num3 < 32)
+							{
+								i--;
+								str4 = EaifDecoder.ReadContentTypeValue(newbuff, ref i);
+							}
+							else if (num3 - 128 <= 0)
 							{
 								i--;
 								byte[] numArray2 = EaifDecoder.ReadField(newbuff, ref i, 0);
@@ -198,7 +203,7 @@ namespace briviLix
 					{
 						byte[] numArray7 = EaifDecoder.ReadField(newbuff, ref i, 0);
 						str1 = string.Concat(str1, Encoding.ASCII.GetString(numArray7), ", ");
-						message.addRecipientTel(str1);
+						message.addRecipientTel(Encoding.ASCII.GetString(numArray7));
 						break;
 					}
 					case 24:
@@ -279,6 +284,12 @@ namespace briviLix
 								{
 									ozConnectionDeliveryReport.StatusCode = DeliveryStatus.DELIVERY_FAILED;
 									ozConnectionDeliveryReport.StatusMessage = string.Concat("Deferred message. Timestamp: ", str2);
+									break;
+								}
+								else if (chr == '\u0085' || chr == '\u0087')
+								{
+									ozConnectionDeliveryReport.StatusCode = DeliveryStatus.DELIVERY_FAILED;
+									ozConnectionDeliveryReport.StatusMessage = string.Concat((chr == '\u0085' ? "Indeterminate message status" : "Message recipient unreachable"), ". Timestamp: ", str2);
 									break;
 								}
 								else if (chr != '\u0084')
@@ -884,12 +895,14 @@ namespace briviLix
 			{
 				int num4 = EaifDecoder.ReadUintvar(data, ref idx);
 				int num5 = EaifDecoder.ReadUintvar(data, ref idx);
+				int num6 = idx;
 				string str = EaifDecoder.ReadContentTypeValue(data, ref idx);
 				if (EaifDecoder.UnsignedByte(data[idx]) == 142)
 				{
 					idx = idx + 1;
 					EaifDecoder.ReadTextString(data, ref idx);
 				}
+				idx = num6 + num4;
 				EaifDecoder.SaveAttachment(EaifDecoder.ReadField(data, idx, num5), str, num3, ref mms, path);
 				idx = idx + num5;
 				num3++;
@@ -914,6 +927,7 @@ namespace briviLix
 					idx = idx + 1;
 					EaifDecoder.ReadTextString(data, ref idx);
 				}
+				idx = num5 + num3;
 				EaifDecoder.SaveAttachment(EaifDecoder.ReadField(data, idx, num4), str, num, ref mms, path);
 				idx = idx + num4;
 				num++;
