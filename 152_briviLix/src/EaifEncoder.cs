@@ -91,24 +91,24 @@ namespace briviLix
 
                 //Expiry - Not mandatory
                 output.WriteByte(Convert.ToByte(0x88));
-                temp = WriteValueLength(mms.hExpiry + 2L);
+                byte[] encoded = EncodeMultiByteNumber(mms.hExpiry);
+                temp = WriteValueLength(encoded[0] - 0x80 + 2L);
                 output.Write(temp, 0, temp.Length);
                 // Convert.ToByte(true) is 1.
                 output.WriteByte(Convert.ToByte(true));
-                temp = WriteValueLength(mms.hExpiry);
+                temp = WriteValueLength(encoded[0] - 0x80);
                 output.Write(temp, 0, temp.Length);
-                temp = EncodeMultiByteNumber(mms.hExpiry);
-                output.Write(temp, 0, temp[0] - 0x80);
+                output.Write(encoded, 1, encoded[0] - 0x80);
 
                 //Delivery Time - Not mandatory
                 output.WriteByte(Convert.ToByte(0x87));
-                temp = WriteValueLength(mms.hDeliveryTime + 2L);
+                encoded = EncodeMultiByteNumber(mms.hDeliveryTime);
+                temp = WriteValueLength(encoded[0] - 0x80 + 2L);
                 output.Write(temp, 0, temp.Length);
                 output.WriteByte(Convert.ToByte(true));
-                temp = WriteValueLength(mms.hDeliveryTime);
+                temp = WriteValueLength(encoded[0] - 0x80);
                 output.Write(temp, 0, temp.Length);
-                temp = EncodeMultiByteNumber(mms.hDeliveryTime);
-                output.Write(temp, 0, temp[0] - 0x80);
+                output.Write(encoded, 1, encoded[0] - 0x80);
 
                 // Priority - Not mandatory
                 output.WriteByte(Convert.ToByte(0x8f));
@@ -124,7 +124,8 @@ namespace briviLix
                 // This is 1 for the well-known 0xB3 code, plus each string with its parameter byte
                 // and zero terminator. Here that is 1 + 39 + 4 = 44.
                 int len = 1 + (a + 2) + (b + 2);
-                WriteValueLength(len);
+                temp = WriteValueLength(len);
+                output.Write(temp, 0, temp.Length);
                 output.WriteByte(Convert.ToByte(0xb3));
 
                 output.WriteByte(0x89);
@@ -173,6 +174,7 @@ namespace briviLix
             output.WriteByte(0x8b);
 
             // Transaction Id
+            output.WriteByte(0x98);
             output.Write(Encoding.ASCII.GetBytes(mms.hMessageId), 0, Encoding.ASCII.GetBytes(mms.hMessageId).Length);
             output.WriteByte(0x00);
 
@@ -186,7 +188,7 @@ namespace briviLix
             // As in EncodeMessage, the 0x80 flag is stripped so that temp[0] becomes the count of
             // value bytes.
             temp[0] -= 0x80;
-            output.Write(temp, 0, temp.Length);
+            output.Write(temp, 0, temp[0] + 1);
 
             // To
             output.WriteByte(0x97);
