@@ -284,13 +284,13 @@ namespace renreTia
         // parameters to add to the request
         StringBuilder data = new StringBuilder();
         // add unique identifier to the query string which identifies the SMS being sent out
-        data.Append("transid=" + env.MessageId);
+        data.Append("transid=" + CyneTraStrings.UrlEncode(env.MessageId));
         // add account name used to login to the Egg server
-        data.Append("&account=" + account);
+        data.Append("&account=" + CyneTraStrings.UrlEncode(account));
         // add account plain password used to send SMS to the Egg server
-        data.Append("&key=" + key);
+        data.Append("&key=" + CyneTraStrings.UrlEncode(key));
         // add recipient number
-        data.Append("&c_mobid=" + env.Receiver);
+        data.Append("&c_mobid=" + CyneTraStrings.UrlEncode(env.Receiver));
 
         // send a text message
         switch (env.MessageType)

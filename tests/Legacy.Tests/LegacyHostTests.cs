@@ -158,6 +158,34 @@ namespace Legacy.Tests
         }
 
         [Fact]
+        public void DriverSendsAnInternationalNumberWithItsPlus()
+        {
+            int operatorPort = FreePort(), callbackPort = FreePort();
+            using (EggOperatorServer server = new EggOperatorServer("http://127.0.0.1:" + operatorPort + "/api/", "http://127.0.0.1:" + callbackPort + "/EggCallback/", "acme", "secret") { Echo = true })
+            {
+                server.Start();
+                IConnectionEvents driver = (IConnectionEvents)Program.CreateModule("renreTia.Main");
+                OzLogger logger = Program.CreateLogger("renreTia-test-" + callbackPort);
+                HostConnection host = Connect(driver, operatorPort, callbackPort, "secret", logger);
+                try
+                {
+                    OzConnectionSMS sms = Message("Hello");
+                    sms.Receiver = "+639171234567";
+                    Assert.Equal(OzConnectionEventsImpl.SUBMIT_ACCEPTED, host.Submit(sms));
+                    // the handset answers from the number the operator took
+                    OzConnectionSMS reply = host.WaitForMessage(10000);
+                    Assert.NotNull(reply);
+                    Assert.Equal("+639171234567", reply.Sender);
+                }
+                finally
+                {
+                    host.Disconnect();
+                    logger.StopAndWait();
+                }
+            }
+        }
+
+        [Fact]
         public void ApplicationReceivesMessageAndForwardsIt()
         {
             OzApplicationEventsImpl app = (OzApplicationEventsImpl)Program.CreateModule("ozAppForwarder.Main");
