@@ -26,6 +26,7 @@ namespace garviNia
     private int _defaultTimeout;
 
     private readonly object _lockObj;
+    private volatile bool _timedOut;
 
     #region Events
     public event EventHandler ResponseReceived;
@@ -58,6 +59,7 @@ namespace garviNia
     {
       _request = null;
       _parameters = null;
+      _timedOut = false;
       errorMessage = "";
 
       try
@@ -127,9 +129,10 @@ namespace garviNia
 
         if (uri.StartsWith("https:"))
         {
-          // The handler is added to a process-wide callback on every HTTPS build, so handlers
-          // accumulate across calls.
-          ServicePointManager.ServerCertificateValidationCallback += (sender, certificate, chain, errors) => errors == SslPolicyErrors.None;
+          // The handler is added to a process-wide callback; removing it first keeps a single
+          // copy across calls.
+          ServicePointManager.ServerCertificateValidationCallback -= ValidateServerCertificate;
+          ServicePointManager.ServerCertificateValidationCallback += ValidateServerCertificate;
         }
 
         return true;
@@ -139,6 +142,11 @@ namespace garviNia
         errorMessage = "Error occured while building the http request: " + e.Message;
         return false;
       }
+    }
+
+    private static bool ValidateServerCertificate(object sender, X509Certificate certificate, X509Chain chain, SslPolicyErrors errors)
+    {
+      return errors == SslPolicyErrors.None;
     }
 
     /// <summary>
@@ -165,7 +173,7 @@ namespace garviNia
       {
         IAsyncResult asyncResult = _request.BeginGetResponse(GetResponseCallback, this);
         // The wait fires once after the timeout and aborts the request; EndGetResponse then fails
-        // and raises RequestTimedOut again.
+        // without raising RequestTimedOut again.
         ThreadPool.RegisterWaitForSingleObject(asyncResult.AsyncWaitHandle, TimeoutCallback, _request,
                                                        _defaultTimeout, true);
       }
@@ -243,7 +251,7 @@ namespace garviNia
         {
           if (_responseStream != null) _responseStream.Close();
           if (_response != null) _response.Close();
-          OnRequestTimedOut();
+          if (!_timedOut) OnRequestTimedOut();
           return;
         }
       }
@@ -255,6 +263,7 @@ namespace garviNia
       // expiry.
       if (timedOut)
       {
+        _timedOut = true;
         var request = state as HttpWebRequest;
         if (request != null)
         {
