@@ -47,11 +47,12 @@ namespace garviNia
         request.Expect = null;
         request.Timeout = _defaultTimeout;
 
-        // The gzip/deflate header is added by hand without AutomaticDecompression set, so a
-        // compressed reply would be read raw.
+        // The gzip/deflate header is added by hand, with AutomaticDecompression set so a
+        // compressed reply is decompressed before it is read.
         if (isGalrotroWeb2Sms)
         {
           request.Headers.Add("Accept-Encoding: gzip,deflate");
+          request.AutomaticDecompression = DecompressionMethods.GZip | DecompressionMethods.Deflate;
           request.UserAgent = _provider.SmsServer.ProductName + "/" + _provider.SmsServer.ProductVersion;
           request.Host = request.RequestUri.Host;
           request.KeepAlive = true;
@@ -110,7 +111,7 @@ namespace garviNia
 
         if (uri.StartsWith("https:"))
         {
-          ServicePointManager.ServerCertificateValidationCallback += (sender, certificate, chain, errors) =>
+          request.ServerCertificateValidationCallback = (sender, certificate, chain, errors) =>
           {
             // Only certificates that pass the default validation are accepted...
             return errors == SslPolicyErrors.None;
