@@ -450,7 +450,7 @@ namespace garviNia
                     sb.Append(string.Format("Content-Type: {0}\r\n", voiceAttachment.contentType));
                     sb.Append("Content-Transfer-Encoding: base64\r\n\r\n");
                     sb.Append(voiceAttachment.makeBody(MMSMessageAttachment.BodyFormat.SINGLE_LINE)).Append("\r\n");
-                    sb.Append(string.Format("--{0}\r\n", boundsep));
+                    sb.Append(string.Format("--{0}--\r\n", boundsep));
                     contentType = ContentType.MultipartFormData.Value + ";boundary=" + boundsep;
                     return sb.ToString();
                 }
