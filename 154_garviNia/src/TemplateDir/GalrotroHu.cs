@@ -203,7 +203,7 @@ namespace garviNia.TemplateDir
         public string mrn { get; set; }
 
         /// <summary>
-        /// Each pair is URL-decoded before splitting. A decoded '=' inside a value truncates it,
+        /// Each pair is URL-decoded and then split at its first '=', so a decoded '=' stays in the value,
         /// and a decoded '&amp;' is not re-split.
         /// </summary>
         public GalrotroHu_IncomingSMS(string sms)
@@ -211,7 +211,7 @@ namespace garviNia.TemplateDir
             var parsedsms = sms.Split('&');
             foreach (var item in parsedsms)
             {
-                var pair = HttpUtility.UrlDecode(item).Split('=');
+                var pair = HttpUtility.UrlDecode(item).Split(new[] { '=' }, 2);
                 switch (pair[0])
                 {
                     case "username":
