@@ -147,7 +147,7 @@ namespace garviNia.TemplateDir
         /// line.
         /// </summary>
         private const string Pattern = @"<SubmitSMSRequest.+>";
-        private const string Replacement = "<SubmitSMSRequest xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\" xmlns:=\"http://www.edafa.com/web2sms/sms/model/\" xsi:schemaLocation=\"http://www.edafa.com/web2sms/sms/model/SMSAPI.xsd\" xsi:type=\"SubmitSMSRequest\">";
+        private const string Replacement = "<SubmitSMSRequest xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\" xmlns=\"http://www.edafa.com/web2sms/sms/model/\" xsi:schemaLocation=\"http://www.edafa.com/web2sms/sms/model/SMSAPI.xsd\" xsi:type=\"SubmitSMSRequest\">";
 
         /// <summary>
         /// Returns an empty string on any failure, which callers must treat as a build error.
