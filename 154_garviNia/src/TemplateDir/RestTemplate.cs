@@ -50,12 +50,12 @@ namespace garviNia.TemplateDir
         public string Message { get; private set; }
 
         /// <summary>
-        /// Decodes once before parsing the query. An encoded '&amp;' or '=' in the text will then
-        /// split the message.
+        /// Parses the query, which decodes each value once, so an encoded '&amp;' or '=' stays
+        /// in the text.
         /// </summary>
         public RestSmsReply(String message)
         {
-            var parsedMessage = HttpUtility.ParseQueryString(HttpUtility.UrlDecode(message));
+            var parsedMessage = HttpUtility.ParseQueryString(message);
             this.SmsId = parsedMessage["smsid"];
             this.Number = parsedMessage["number"];
             this.Date = parsedMessage["date"];
@@ -151,7 +151,7 @@ namespace garviNia.TemplateDir
 
         public static RestSmsStatus ParseSmsStatus(String smsStatus)
         {
-            var parsedSmsStatus = HttpUtility.ParseQueryString(HttpUtility.UrlDecode(smsStatus));
+            var parsedSmsStatus = HttpUtility.ParseQueryString(smsStatus);
 
             return new RestSmsStatus
             {
