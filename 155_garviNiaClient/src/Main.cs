@@ -169,6 +169,12 @@ namespace garviNiaClient
                 {
                     SetBasicAuthHeader(request);
                 }
+                else if (HttpAuthorizationMethod.ToLower() == "digest")
+                {
+                    var digestCache = new CredentialCache();
+                    digestCache.Add(request.RequestUri, "Digest", new NetworkCredential(HttpAuthorizationUser, HttpAuthorizationPassword));
+                    request.Credentials = digestCache;
+                }
 
                 request.Timeout = submitTimeOut * 1000;
 
@@ -884,7 +890,7 @@ namespace garviNiaClient
                 requestParams.Replace("$" + s, UrlEnc(env.OptionalParameters[item.Key], EncodingSelected));
             }
 
-            var time = DateTime.Now - new DateTime(1970, 1, 1) + env.Validityperiodrel;
+            var time = DateTime.UtcNow - new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc) + env.Validityperiodrel;
 
             requestParams.Replace("$validitytime", ((long)time.TotalMilliseconds).ToString());
         }
