@@ -59,23 +59,23 @@ namespace garviNiaClient
         public const int ERROR_CERTIFICATE = ERROR_BASE + 7;
         #endregion
 
-        # region ================ Inform message from 4607 to 4697
+        # region ================ Inform message from 4608 to 4697
         /// <summary>
         /// Informative base definition.
         /// </summary>
-        private const int INFO_BASE = ERROR_BASE + 7;
+        private const int INFO_BASE = ERROR_BASE + 8;
 
         /// <summary>
         /// HTTP request has been sent.
         /// Error code: 4608
         /// </summary>
-        public const int INFO_REQUEST_SENT = INFO_BASE + 1;
+        public const int INFO_REQUEST_SENT = INFO_BASE;
 
         /// <summary>
         /// HTTP response has been received.
         /// Error code: 4609
         /// </summary>
-        public const int INFO_RESPONSE_RECEIVED = INFO_BASE + 2;
+        public const int INFO_RESPONSE_RECEIVED = INFO_BASE + 1;
         #endregion
 
         /// <summary>
