@@ -58,7 +58,7 @@ namespace dorlaNex
 					m_requestStatusCode = value;
 					break;
 				default:
-					m_optionalParameters.Add(key, value);
+					m_optionalParameters[key] = value;
 					break;
 			}
 		}
