@@ -285,7 +285,7 @@ namespace ozDrvO2M2M
             HttpAcceptInvalidCertDate = op.GetBoolParamValue;
 
             op = OzValueValidator.CheckValueOnOffOff(SmsServer.Logwriter, "CheckUniqueFromID", settings, error);
-            dontdoUniquefromidchecking = op.GetBoolParamValue;
+            dontdoUniquefromidchecking = !op.GetBoolParamValue;
 
             op = OzValueValidator.CheckValueOnOffOff(SmsServer.Logwriter, "UseAggregation", settings, error);
             useAggregation = op.GetBoolParamValue;
@@ -452,7 +452,7 @@ namespace ozDrvO2M2M
 
             messageSource.Append(
                     "from-client=\"");
-            messageSource.Append(PartnerName);
+            messageSource.Append(CyneTraXml.XmlEncode(PartnerName));
             messageSource.Append("\" from-id=\"");
             messageSource.Append(env.CallbackId);
             messageSource.Append("\" timestamp=\"");
@@ -476,7 +476,7 @@ namespace ozDrvO2M2M
                         "\r\n" +
                         "        <sms:application-number>"
                 );
-                messageSource.Append(env.Sender);
+                messageSource.Append(CyneTraXml.XmlEncode(env.Sender));
                 messageSource.Append(
                         "</sms:application-number>"
                 );
@@ -487,7 +487,7 @@ namespace ozDrvO2M2M
                         "\r\n" +
                         "        <sms:phone-number>"
                 );
-                messageSource.Append(env.Sender);
+                messageSource.Append(CyneTraXml.XmlEncode(env.Sender));
                 messageSource.Append(
                         "</sms:phone-number>"
                 );
@@ -498,7 +498,7 @@ namespace ozDrvO2M2M
                         "\r\n" +
                         "        <sms:alphanumeric>"
                 );
-                messageSource.Append(env.Sender);
+                messageSource.Append(CyneTraXml.XmlEncode(env.Sender));
                 messageSource.Append(
                         "</sms:alphanumeric>"
                 );
@@ -509,7 +509,7 @@ namespace ozDrvO2M2M
                     "      <sms:recipient>\r\n" +
                     "        <sms:phone-number>"
             );
-            messageSource.Append(env.Receiver);
+            messageSource.Append(CyneTraXml.XmlEncode(env.Receiver));
             messageSource.Append(
                     "</sms:phone-number>\r\n" +
                     "      </sms:recipient>\r\n" +
@@ -824,7 +824,7 @@ namespace ozDrvO2M2M
                                             errorMessage = myError.Report(4824);
                                             return;
                                         case MessageType.TextMessage:
-                                            incomingfromids.Add(fromIdAppId, DateTime.Now);
+                                            incomingfromids[fromIdAppId] = DateTime.Now;
                                             OzConnectionSMS message = new OzConnectionSMS();
                                             message.Sender = sender;
                                             message.Receiver = receiver;
@@ -845,7 +845,7 @@ namespace ozDrvO2M2M
                                             SmsServer.MessageReceived(message);
                                             break;
                                         case MessageType.BinaryMessage:
-                                            incomingfromids.Add(fromIdAppId, DateTime.Now);
+                                            incomingfromids[fromIdAppId] = DateTime.Now;
                                             OzConnectionSMS messageBinary = new OzConnectionSMS();
                                             messageBinary.Sender = sender;
                                             messageBinary.Receiver = receiver;

@@ -50,7 +50,7 @@ namespace ozDrvO2M2M
             );
             messageSource.Append(
                     " from-client=\"");
-            messageSource.Append(Owner.PartnerName);
+            messageSource.Append(CyneTraXml.XmlEncode(Owner.PartnerName));
             messageSource.Append("\" from-id=\"");
             messageSource.Append(aggregationid);
             messageSource.Append("\" timestamp=\"");
