@@ -48,6 +48,10 @@ namespace ozDrvO2M2M
                     {
                         return false;
                     }
+                    if ((chainsts.Status & ~(X509ChainStatusFlags.NotTimeNested | X509ChainStatusFlags.NotTimeValid | X509ChainStatusFlags.PartialChain | X509ChainStatusFlags.UntrustedRoot)) != 0)
+                    {
+                        return false;
+                    }
                 }
             }
 
