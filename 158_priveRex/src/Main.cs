@@ -445,6 +445,7 @@ namespace priveRex
                         errorMessage += " CIMD msg:" + ht["ErrorText"];
 
                     errorMessage = MyError.Report(4605, "MSG", errorMessage);
+                    return 1;
                 }
 
                 return 0;
