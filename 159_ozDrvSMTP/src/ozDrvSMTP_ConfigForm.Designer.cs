@@ -502,6 +502,7 @@ namespace ozDrvSMTP
             // 
             this.PASSWORDSMTP.Location = new System.Drawing.Point(146, 141);
             this.PASSWORDSMTP.Name = "PASSWORDSMTP";
+            this.PASSWORDSMTP.PasswordChar = '*';
             this.PASSWORDSMTP.Size = new System.Drawing.Size(126, 22);
             this.PASSWORDSMTP.TabIndex = 11;
             // 
