@@ -52,6 +52,7 @@ namespace prireFen
 
     [GeneratedCode("System.ServiceModel", "3.0.0.0")]
     [ServiceContract(Namespace = "http://www.csapi.org/wsdl/parlayx/sms", ConfigurationName = "SmsNotificationService")]
+    [XmlSerializerFormat(Style = OperationFormatStyle.Rpc, Use = OperationFormatUse.Encoded)]
     public interface SmsNotificationService
     {
         [OperationContract(Action = "", ReplyAction = "*")]
