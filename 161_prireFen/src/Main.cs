@@ -117,7 +117,15 @@ namespace prireFen
         public override int OnConnect()
         {
             if (usePolling) SmsServer.StartPolling(pollingInterval);
-            wshost.Start();
+            try
+            {
+                wshost.Start();
+            }
+            catch (Exception e)
+            {
+                SmsServer.Logwriter.Log(e.Message);
+                return CONNSTATE_NOTCONNECTED;
+            }
             return base.OnConnect();
         }
 

@@ -39,7 +39,7 @@ namespace prireFen
             }
             catch
             {
-                // All failures are swallowed here. Setting running to false keeps Stop from
+                // All failures are passed on to the caller. Setting running to false keeps Stop from
                 // closing the host.
                 running = false;
                 // handle the exception
@@ -49,6 +49,7 @@ namespace prireFen
                     // faulted and Close would throw.
                     host.Abort();
                 }
+                throw;
             }
 
 
