@@ -34,6 +34,8 @@ namespace vallaDex.Connection
 
             try
             {
+                _clientSocket.Close();
+                _clientSocket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
                 _clientSocket.Connect(_endPoint);
                 // The receive is posted before Connected is set, so DoReceive can run on another
                 // thread first.
@@ -68,7 +70,8 @@ namespace vallaDex.Connection
         {
             try
             {
-                var len = _clientSocket.EndReceive(ar);
+                var socket = (Socket)ar.AsyncState;
+                var len = socket.EndReceive(ar);
 
                 if (len != 0)
                 {
@@ -80,6 +83,17 @@ namespace vallaDex.Connection
                     {
                         Value = data
                     });
+                }
+                else
+                {
+                    OnConnectionTerminated(new GenericEventArgs<string>
+                    {
+                        Value = "Connection closed by remote host"
+                    });
+
+                    if (socket == _clientSocket)
+                        Disconnect();
+                    return;
                 }
 
 
@@ -96,7 +110,8 @@ namespace vallaDex.Connection
                     }
                 );
 
-                Disconnect();
+                if (ar.AsyncState == _clientSocket)
+                    Disconnect();
             }
         }
 

@@ -33,6 +33,8 @@ namespace vallaDex.Connection
 
             try
             {
+                _serverSocket.Close();
+                _serverSocket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
                 _serverSocket.Bind(_endPoint);
                 // Backlog of 1. Listen accepts only a single client.
                 _serverSocket.Listen(1);
@@ -69,6 +71,11 @@ namespace vallaDex.Connection
                 {
                     string message = System.Text.Encoding.ASCII.GetString(_buffer).Trim('\n', '\r');
                     Console.WriteLine("Received message: {0}", message);
+                }
+                else
+                {
+                    Disconnect();
+                    return;
                 }
 
                 _buffer = new byte[1024];
