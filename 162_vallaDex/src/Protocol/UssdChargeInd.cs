@@ -43,10 +43,9 @@ namespace vallaDex.Protocol
                 bytes = Encoder.GetBytes(ChargeSource);
                 memoryStream.Write(bytes, 0, bytes.Length);
 
-                // ChargeLocation is written as 4 bytes, but DecodePdu reads one byte. Any change
+                // ChargeLocation is written as one byte, as DecodePdu reads it. Any change
                 // to either side has to keep the two sizes matched.
-                bytes = Encoder.GetBytes((uint)ChargeLocation);
-                memoryStream.Write(bytes, 0, bytes.Length);
+                memoryStream.WriteByte((byte)ChargeLocation);
 
                 return memoryStream.ToArray();
             }
