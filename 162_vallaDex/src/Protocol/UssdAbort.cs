@@ -18,7 +18,7 @@ namespace vallaDex.Protocol
 
         public override byte[] GetBytes()
         {
-            return Header.GetBytes();
+            return new byte[0];
         }
 
         public override string ToString()

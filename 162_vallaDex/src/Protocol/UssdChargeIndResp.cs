@@ -18,12 +18,11 @@ namespace vallaDex.Protocol
         }
 
         /// <summary>
-        /// Returns the header bytes as the body. Encode then adds the header again, giving 40 bytes
-        /// with CommandLength 40.
+        /// Returns an empty body. Encode then adds the header, giving a header-only message.
         /// </summary>
         public override byte[] GetBytes()
         {
-            return Header.GetBytes();
+            return new byte[0];
         }
 
         public override string ToString()

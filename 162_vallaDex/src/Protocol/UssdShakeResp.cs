@@ -18,11 +18,11 @@ namespace vallaDex.Protocol
         }
 
         /// <summary>
-        /// Header bytes are returned as the body, so the encoded message is 40 bytes.
+        /// Returns an empty body. Encode then adds the header, giving a header-only message.
         /// </summary>
         public override byte[] GetBytes()
         {
-            return Header.GetBytes();
+            return new byte[0];
         }
 
         public override string ToString()
