@@ -315,9 +315,9 @@ namespace vallaDex
 			// When bound and unbind is enabled, only the unbind request is sent here. The socket
 			// stays open until the unbind response arrives. That handler clears _bound and calls
 			// this method again, and the second call reaches the teardown below.
-			if (_connection == null || !_connection.Connected) return;
+			if (_connection == null) return;
 			lock (_lockObj) {
-				if (_bound && _sendUnBind) {
+				if (_bound && _sendUnBind && _connection.Connected) {
 					SendProtocolPdu(Protocol.Components.CommandId.UssdUnBind);
 					return;
 				}
@@ -373,7 +373,10 @@ namespace vallaDex
 		{
 			_error.Report(5722, "MSG", eventArgs.Value);
 
-			// Disconnect
+			// The link is gone, so no unbind is sent: OnDisconnect tears it down at once.
+			lock (_lockObj) {
+				_bound = false;
+			}
 			OnDisconnect();
 		}
 
@@ -629,6 +632,7 @@ namespace vallaDex
 						// taken as dead and closed instead of sending another handshake.
 						if (!_handShaken) {
 							_error.Report(5701);
+							_bound = false;
                             OnDisconnect();
 							return;
 						}

@@ -393,6 +393,34 @@ namespace Legacy.Tests
         }
 
         [Fact]
+        public void UssdBindsAgainAfterTheGatewayClosedTheLink()
+        {
+            int op = FreePort();
+            TcpListener gateway = new TcpListener(IPAddress.Loopback, op);
+            gateway.Start();
+            using (Driver d = new Driver("vallaDex.Main", "tHost=127.0.0.1", "tPort=" + op, "tUserName=ussduser", "PasswordCredential=ussdpw"))
+            {
+                TcpClient client = gateway.AcceptTcpClient();
+                byte[] bindResp = UssdGateway.UssdGatewayServer.Pdu(UssdGateway.UssdGatewayServer.BindResp, 0, 0xFFFFFFFF, 0xFFFFFFFF, UssdGateway.UssdGatewayServer.Strings("ussduser"));
+                client.GetStream().Write(bindResp, 0, bindResp.Length);
+                Thread.Sleep(500);
+                client.Close();
+                for (int i = 0; i < 100 && d.Host.ConnectionStateConnnected(); i++)
+                    Thread.Sleep(100);
+                Assert.False(d.Host.ConnectionStateConnnected());
+                // the next connect logs in again
+                Assert.True(d.Host.Connect());
+                client = gateway.AcceptTcpClient();
+                client.ReceiveTimeout = 10000;
+                byte[] header = new byte[20];
+                Assert.Equal(20, client.GetStream().Read(header, 0, 20));
+                Assert.Equal(UssdGateway.UssdGatewayServer.Bind, BitConverter.ToUInt32(header, 4));
+                client.Close();
+            }
+            gateway.Stop();
+        }
+
+        [Fact]
         public void EaifMmsSentToItsOwnListenerComesBack()
         {
             int port = FreePort();
