@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Text.RegularExpressions;
 
 namespace Ozeki
@@ -51,7 +52,7 @@ namespace Ozeki
         public string ToXYZString()
         {
             // Axes are written in x, y, z order, the reverse of the constructor's argument order.
-            return $"x:{Pitch};y:{Roll};z:{Azimuth}";
+            return string.Format(CultureInfo.InvariantCulture, "x:{0};y:{1};z:{2}", Pitch, Roll, Azimuth);
         }
 
         /// <summary>
@@ -63,7 +64,7 @@ namespace Ozeki
             try
             {
                 // The pattern is anchored only at the start, so trailing text is allowed; commas
-                // are accepted because double.Parse uses the current culture.
+                // are matched by the pattern but rejected by the invariant-culture number parse.
                 Regex regex = new Regex(@"^x:([-0-9,.]*);y:([-0-9,.]*);z:([-0-9,.]*)");
                 Match match = regex.Match(text);
                 if (!match.Success)
@@ -74,9 +75,9 @@ namespace Ozeki
                 string pitchS = match.Groups[1].Value;
                 string rollS = match.Groups[2].Value;
                 string azimuthS = match.Groups[3].Value;
-                double pitch = double.Parse(pitchS);
-                double roll = double.Parse(rollS);
-                double azimuth = double.Parse(azimuthS);
+                double pitch = double.Parse(pitchS, NumberStyles.Float, CultureInfo.InvariantCulture);
+                double roll = double.Parse(rollS, NumberStyles.Float, CultureInfo.InvariantCulture);
+                double azimuth = double.Parse(azimuthS, NumberStyles.Float, CultureInfo.InvariantCulture);
 
                 return new OzOrientationData(azimuth, pitch, roll);
             }
