@@ -47,7 +47,8 @@ namespace Ozeki
             byte type;
             byte mode;
             float value;
-            TryParseReceivedData(bytes, out type, out mode, out value);
+            if (!TryParseReceivedData(bytes, out type, out mode, out value))
+                return false;
             int intValue = (int)value;
             OzLegoColorMode colorMode = (OzLegoColorMode)mode;
             string modeString = colorMode.ToString();

@@ -364,7 +364,8 @@ namespace Ozeki
             byte type;
             byte mode;
             float value;
-            TryParseReceivedData(bytes, out type, out mode, out value);
+            if (!TryParseReceivedData(bytes, out type, out mode, out value))
+                return false;
             int intValue = (int)value;
 
             //Port View response

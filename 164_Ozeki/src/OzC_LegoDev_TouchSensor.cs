@@ -56,9 +56,11 @@ namespace Ozeki
 			byte type;
 			byte mode;
 			float siValue;
-			// Parse failures are not checked; a short reply reads as 0 and reports "off" in Touch
-			// mode.
-			this.TryParseReceivedData(bytes, out type, out mode, out siValue);
+			// A short or failed reply is dropped, as it holds no reading.
+			if (!this.TryParseReceivedData(bytes, out type, out mode, out siValue))
+			{
+				return true;
+			}
 
 			int val = (int)siValue;
 			OzLegoTouchMode touchMode = (OzLegoTouchMode)mode;

@@ -49,7 +49,8 @@ namespace Ozeki
             byte type;
             byte mode;
             float value;
-            TryParseReceivedData(bytes, out type, out mode, out value);
+            if (!TryParseReceivedData(bytes, out type, out mode, out value))
+                return true;
 
             // Rounded to two decimals before formatting, so 12.3456 becomes "12.35".
             double tValue = Math.Round(value, 2);

@@ -221,9 +221,11 @@ namespace Ozeki
 				byte type;
 				byte mode;
 				float siValue;
-				// The parse result is ignored; a short reply yields an SI value of 0 and is still
-				// processed.
-				this.TryParseReceivedData(bytes, out type, out mode, out siValue);
+				// A short or failed reply is dropped, as it holds no reading.
+				if (!this.TryParseReceivedData(bytes, out type, out mode, out siValue))
+				{
+					return true;
+				}
 				string messageText = string.Format("SI value: {0}", siValue);
 				this.handleMessagePollingResponse(siValue, messageText, string.Empty);
 			}
