@@ -163,10 +163,10 @@ namespace Ozeki
 				byte type;
 				byte containedMode;
 				float siValue;
-				this.TryParseReceivedData(bytes, out type, out containedMode, out siValue);
-				// A float parsed from a short or failed reply is 0, not NaN, so this check passes
-				// those through.
-				if(float.IsNaN(siValue))
+				bool parsed = this.TryParseReceivedData(bytes, out type, out containedMode, out siValue);
+				// A float parsed from a short or failed reply is 0, not NaN, so the parse result is
+				// checked as well.
+				if(!parsed || float.IsNaN(siValue))
 				{
 					return true;
 				}
