@@ -49,7 +49,7 @@ namespace Ozeki
 			try
 			{
 				Bitmap bitmap = new Bitmap(path);
-				Bitmap bitmap2 = new Bitmap(178, 128, bitmap.PixelFormat);
+				Bitmap bitmap2 = new Bitmap(178, 128, PixelFormat.Format32bppArgb);
 				base.CalculateDimensions(bitmap.Width, bitmap.Height, out var width, out var height, out var y, out var x);
 				Rectangle rectangle = new Rectangle(x, y, width, height);
 				Rectangle rectangle2 = new Rectangle(0, 0, bitmap.Width, bitmap.Height);
