@@ -84,11 +84,11 @@ namespace Ozeki
 
             // Handlers are detached before the old layer goes, so its events no longer reach this
             // connection.
+            Port.OnConnected -= Port_OnConnected;
+            Port.OnDisconnected -= Port_OnDisconnected;
+
             if (Port.LayerAbove != null)
             {
-                Port.OnConnected -= Port_OnConnected;
-                Port.OnDisconnected -= Port_OnDisconnected;
-
                 OzP oldProtocol = Port.LayerAbove;
 
                 Port.RemoveAboveLayer();
