@@ -376,7 +376,7 @@ namespace Ozeki
 
         public void ReadRunningTime(OzMessage msg)
         {
-            // No response subscription is made here, unlike the other reads.
+            SubscribeForResponse(msg);
             byte[] command = GetRunningTimeData((byte)ConfigOfCModbusDev.IntAddress);
             sendDevCmd(command);
         }
