@@ -21,8 +21,8 @@ namespace Ozeki
             OzPDU pdu = data as OzPDU;
             byte[] bytes = pdu.Bytes;
 
-            // Fewer than four bytes cannot hold the LRC characters and the trailing two bytes.
-            if (bytes.Length < 4)
+            // Fewer than five bytes cannot hold the ':', the LRC characters and the trailing two bytes.
+            if (bytes.Length < 5)
             {
                 return PDUReceivedResultType.DoNothing;
             }
