@@ -108,8 +108,14 @@ namespace Ozeki {
 			for (int i = 0; i < response[2]; i++) {
 				total = total * 0x100 + response[3 + i]; // Skiping the first 3 bytes (slaveID, function code, numOfBytes)
 			}
-			// A reply to getSlaveID goes through the same division, so address 5 comes back as
-			// 0.5.
+			if (numOfBytes == 2 && total >= 0x8000) {
+				total -= 0x10000; // The register holds a signed 16-bit value
+			}
+			// A reply to getSlaveID (read holding registers) carries the address as is.
+			if (response[1] == 0x03) {
+				reading = total;
+				return true;
+			}
 			reading = (double)total / 10; // The reading is stored in a 16-bit register, and we need to divide by 10 to get the actual value
 			return true;
 		}

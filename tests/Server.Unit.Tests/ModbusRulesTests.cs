@@ -9,7 +9,8 @@ namespace Server.Unit.Tests;
 /// right, an ASCII frame (":" hex, LRC, CRLF) goes up as its bytes when the LRC is right; a frame
 /// with a wrong check is dropped; a Modbus TCP connection connects to its gateway; a relay device
 /// on it sends its on and off commands when told "on" and "off"; a temperature sensor told
-/// "readtemp" reads its input register in a Modbus TCP frame and answers with the reply frame; each
+/// "readtemp" reads its input register in a Modbus TCP frame and answers with the reply frame, a DHT
+/// sensor answers a temperature below zero as negative; each
 /// Modbus TCP connection keeps its own devices; the connection's details page offers the Devices
 /// tab where its devices are added.
 /// </summary>
@@ -250,6 +251,46 @@ public class ModbusRulesTests
 
             AppConnectionTests.WaitFor(() => phone.Got.Count > 0);
             Assert.Equal("0104020929", phone.Got[0].Text);
+        }
+        finally
+        {
+            ((OzProtocolStack_Modbus)modbus.Protocol)?.DeviceManager.RemoveConnection(sensor);
+            modbus.Disconnect();
+            gateway.Stop();
+        }
+    }
+
+    [Fact]
+    public void DhtSensorToldReadtempAnswersATemperatureBelowZero()
+    {
+        var gateway = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+        gateway.Start();
+        var accepted = gateway.AcceptTcpClientAsync();
+        var modbus = new OzC_ModbusConn_TCP { Name = "modbusdht" + Random.Shared.Next(100000) };
+        var sensor = new OzDeviceModbus_TempAndHumidySensor { Name = "dht" + Random.Shared.Next(100000) };
+        var phone = AppConnectionTests.RouteThrough(sensor);
+        var tcp = modbus.ConfigOfCModbusConnTCP.ProtocolStackConfig.TCPClientConfig;
+        tcp.RemoteHost = "127.0.0.1";
+        tcp.RemotePort = ((System.Net.IPEndPoint)gateway.LocalEndpoint).Port;
+        try
+        {
+            modbus.Start();
+            modbus.Connect();
+            AppConnectionTests.WaitFor(() => modbus.ConnectionState == OzConnectionState.Connected);
+            ((OzProtocolStack_Modbus)modbus.Protocol).DeviceManager.AddConnection(sensor);
+            sensor.Address = "1";
+
+            AppConnectionTests.Send(phone, "readtemp");
+
+            // The slave answers -10.0 degrees: the signed register value -100 (0xFF9C).
+            var slave = accepted.Result.GetStream();
+            slave.ReadTimeout = 10000;
+            var request = new byte[12];
+            for (int n = 0; n < request.Length; ) n += slave.Read(request, n, request.Length - n);
+            slave.Write(request[..2].Concat(new byte[] { 0x00, 0x00, 0x00, 0x05, 0x01, 0x04, 0x02, 0xFF, 0x9C }).ToArray());
+
+            AppConnectionTests.WaitFor(() => phone.Got.Count > 0);
+            Assert.Equal("-10", phone.Got[0].Text);
         }
         finally
         {
