@@ -117,7 +117,9 @@ namespace Ozeki
         {
             if (!IsPrivate()) return true;
 
-            string connectionID = friend.ConnectionID + "@" + friend.StationID;
+            string fun, fdom;
+            CyneTraStrings.GetUsernameAndDomain(friend.ConnectionID, out fun, out fdom);
+            string connectionID = friend.ConnectionID + "@" + (fdom == "localhost" ? friend.StationID : "%");
             string address = friend.Address;
             // An address that repeats the connection ID, or is empty, is stored as null. The
             // lookup has to normalise the same way or stored entries would never match.
@@ -149,6 +151,7 @@ namespace Ozeki
             string connectionID = task.Message.FromConnection;
             string address = task.Message.FromAddress;
             if (address == task.Message.FromConnection) address = null;
+            if (address == "") address = null;
 
             string un, dom;
             CyneTraStrings.GetUsernameAndDomain(task.Message.FromConnection, out un, out dom);
