@@ -239,6 +239,8 @@ namespace Ozeki
 
                         targetGroup.Delete();
                         targetGroup.Stop();
+                        if (_selectedGroup == targetGroup)
+                            _selectedGroup = null;
                         OzConnectionManager.Instance.Remove(targetGroup);
                         return "Successfully deleted: " + connID;
                     }
