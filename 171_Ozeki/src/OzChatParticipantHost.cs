@@ -145,7 +145,7 @@ namespace Ozeki
         {
             if (message == null)
                 return;
-            if (message.Text.ToLowerInvariant() != "reset")
+            if (message.Text == null || message.Text.ToLowerInvariant() != "reset")
                 return;
             resetState();
         }
