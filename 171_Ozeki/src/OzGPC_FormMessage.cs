@@ -59,7 +59,10 @@ namespace Ozeki
                 return null;
             Type typeLocallyAvailable = OzReflection.GetTypeExCached(formType);
             if (typeLocallyAvailable != null)
-                return typeLocallyAvailable;
+            {
+                builtType = typeLocallyAvailable;
+                return Activator.CreateInstance(typeLocallyAvailable);
+            }
 
             if (!sysmsg.Params.TryGetValue(OzMessageSystem_Form.KEY_TypeSerialized, out String formTypeSerialized))
                 return null;
