@@ -313,8 +313,7 @@ namespace Ozeki
             outstandingPDUs.TryRemove(PDU.ID, out _);
             outstandingSegments.TryRemove(PDU.ID, out _);
 
-            // Copied to a list because moveToStorage and removeTask remove items while the loop
-            // runs.
+            // Copied to a list because moveToStorage and Remove remove items while the loop runs.
             var tasks = Select().Where(task => task.PDU.ID == PDU.ID).Query().ToList();
             if (tasks.Count == 0) return;
             foreach (var task in tasks)
@@ -326,7 +325,7 @@ namespace Ozeki
                 else
                 {
                     CallOnP2PDataSendFailed(StationID, PDU, "[OzDeliveryQueueImmediate] Removed PDU from P2P delivery queue. " + reason);
-                    removeTask(task, "Send failed.");
+                    Remove(task);
                 }
         }
         private void handlePartialPduSendFailed(string StationID, OzPDU_S2S_DataPart PDU)
