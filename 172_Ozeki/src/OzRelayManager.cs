@@ -402,10 +402,16 @@ namespace Ozeki
             {
                 relay.LinkCreationInProgress = true;
                 relay.IsConnectionRequestedByMe = true;
-                master_CreateLinkToRelay_Locked(relay);
-                // This line is not reached if creation throws, so the in-progress flag stays set
-                // and later requests for this relay are ignored.
-                relay.LinkCreationInProgress = false;
+                try
+                {
+                    master_CreateLinkToRelay_Locked(relay);
+                }
+                finally
+                {
+                    // Cleared even if creation throws, so later requests for this relay are
+                    // still handled.
+                    relay.LinkCreationInProgress = false;
+                }
             }
         }
 
