@@ -511,6 +511,18 @@ namespace Ozeki
             OzFriend fromFriend = OzFriend.CreateFromID(pdu.InitiatingFriendID);
             OzFriend toFriend = OzFriend.CreateFromID(pdu.TargetFriendID);
 
+            string senderUsername;
+            string senderDomain;
+            string senderStation;
+            CyneTraStrings.GetUsernameAndDomainAndStation(pdu.FromConnectionAndStation, out senderUsername, out senderDomain, out senderStation);
+            string senderID = senderUsername + "@" + senderDomain;
+            if (!String.Equals(fromFriend.ConnectionID, senderID, StringComparison.OrdinalIgnoreCase) &&
+                !String.Equals(toFriend.ConnectionID, senderID, StringComparison.OrdinalIgnoreCase))
+            {
+                OzLogger.Log(M.LogSource, LogLevel.Warning, "Friend delete request dropped because the sender is not a member of the friendship");
+                return;
+            }
+
             OzFriendship fi = OzFriendshipManagerOfRelay.Instance.FindFriendship(fromFriend, toFriend);
             if (fi == null) return;
             OzFriendshipManagerOfRelay.Instance.Remove(fi);
@@ -566,6 +578,12 @@ namespace Ozeki
             CyneTraStrings.GetUsernameAndDomainAndStation(pdu.FromConnectionAndStation, out fromUsername, out fromDomain, out fromStation);
             OzFriend fromFriend = OzFriend.CreateFromID(pdu.InitiatingFriendID);
             OzFriend toFriend = OzFriend.CreateFromID(pdu.TargetFriendID);
+
+            if (!String.Equals(fromFriend.ConnectionID, fromUsername + "@" + fromDomain, StringComparison.OrdinalIgnoreCase))
+            {
+                OzLogger.Log(M.LogSource, LogLevel.Warning, "Friendship request dropped because the sender is not the initiating friend");
+                return;
+            }
 
             if (this.isBlackListedBy(toFriend, fromFriend))
             {

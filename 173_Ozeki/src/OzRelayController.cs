@@ -456,6 +456,14 @@ namespace Ozeki
 			OzFriend initiatingFriend = OzFriend.CreateFromID(pdu.InitiatingFriendID);
 			OzFriend targetFriend = OzFriend.CreateFromID(pdu.TargetFriendID);
 
+			string senderID = CyneTraStrings.GetUsername(pdu.FromConnectionAndStation) + "@" + CyneTraStrings.GetDomain(pdu.FromConnectionAndStation);
+			if (!String.Equals(initiatingFriend.ConnectionID, senderID, StringComparison.OrdinalIgnoreCase) &&
+				!String.Equals(targetFriend.ConnectionID, senderID, StringComparison.OrdinalIgnoreCase))
+			{
+				OzLogger.Log(this.M.LogSource, LogLevel.Warn, "[RelayController] Friendship delete request dropped because the sender is not a member of the friendship");
+				return;
+			}
+
 			this.notifyStationOfTargetFriend(targetFriend, pdu);
 			
 			this.removeFriendShipAtRelay(initiatingFriend, targetFriend);
@@ -944,6 +952,12 @@ namespace Ozeki
 
 			OzFriend initiatingFriend = OzFriend.CreateFromID(pdu.InitiatingFriendID);
 			OzFriend targetFriend = OzFriend.CreateFromID(pdu.TargetFriendID);
+
+			if (!String.Equals(initiatingFriend.ConnectionID, username + "@" + domain, StringComparison.OrdinalIgnoreCase))
+			{
+				OzLogger.Log(this.M.LogSource, LogLevel.Warn, "[RelayController] Friendship request dropped because the sender is not the initiating friend");
+				return;
+			}
 
             //drop pending friendship request if black list member
             if (this.isBlackListedby(targetFriend, initiatingFriend)) 
