@@ -1441,7 +1441,7 @@ private OzServicedDomainControllerManager registeredDomainControllers
 			directoryServerAvailability = OzConnectionState.Connected;
 
 			var dnsrc = OzChatDNSClient.Instance.LookupDNSRecord(domain, true);
-            directoryServerID = dnsrc.DomainControllerStationID;
+            if (dnsrc != null) directoryServerID = dnsrc.DomainControllerStationID;
 		}
 
 		/// <summary>
@@ -1828,8 +1828,11 @@ private OzServicedDomainControllerManager registeredDomainControllers
             if (!string.IsNullOrEmpty(input))
             {
                 OzPDUString d= new OzPDUString(input);
-				OzPDUTransferEventArgs e = new OzPDUTransferEventArgs(d, "");
-			    this._p_OnDataReceivedAtClient(this, e);
+				tunnel.Last = OzDateTime.Now;
+				lock (tunnel.buffer)
+				{
+					tunnel.buffer.Add(d);
+				}
             }
 
 			return true;
@@ -1854,7 +1857,7 @@ private OzServicedDomainControllerManager registeredDomainControllers
 			OzControlledTunnelManager.Instance.Remove(tunnel);
 
 
-			OzLogger.Log(OzChatClient.Instance.LogSourceTunneling, LogLevel.Info, "[RelayController] #link request received on tunnel " + tunnel.ID + " from " + tunnel.PToDestination.RemoteEndPoint);
+			OzLogger.Log(OzChatClient.Instance.LogSourceTunneling, LogLevel.Info, "[RelayController] #link request received on tunnel " + tunnel.ID + " from " + tunnelFound.PToDestination.RemoteEndPoint);
 			
 			return true;
 		}
