@@ -220,7 +220,7 @@ namespace Ozeki.OzML.Commands
             }
             else
             {
-                return onStartedIfThirdPartyCall(context);
+                return onStartedIfThirdPartyCall(contextInput);
             }
         }
 

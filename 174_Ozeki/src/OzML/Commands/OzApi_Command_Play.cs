@@ -291,7 +291,7 @@ namespace Ozeki.OzML.Commands
                 return new OzApi_CommandResultStandard(OzApi_ResponseCodes.InvalidParameter, string.Format("Audio file not found at {0}", AudioFile));
             }
 
-            OzLogger.Log(context.User.LogSource, LogLevel.Info, context.ToString() + " - " + "Playing file " + fileName);
+            OzLogger.Log(contextInput.User.LogSource, LogLevel.Info, contextInput.ToString() + " - " + "Playing file " + fileName);
 
             if (InitPlayer(stream, fileName, context) &&
                             Timeout > 0)

@@ -305,7 +305,7 @@ namespace Ozeki.OzML.Commands
 
                 if (_session.SessionState.IsInCall())
                 {
-                    OzLogger.Log(context.User.LogSource, LogLevel.Info, context + " - Recording started");
+                    OzLogger.Log(contextInput.User.LogSource, LogLevel.Info, contextInput + " - Recording started");
 
                     StartRecording();
                 }

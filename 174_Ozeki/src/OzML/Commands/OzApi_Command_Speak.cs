@@ -369,10 +369,10 @@ class OzApi_Command_Speak : OzApi_Command_Abstract
 		{
 			return onStartedIfApiExtension(context);
 		}
-		return onStartedIfThridPartyCall(context);
+		return onStartedIfThridPartyCall(contextInput);
 	}
 
-	private OzApi_CommandResultStandard onStartedIfThridPartyCall(OzApi_ContextPbx context)
+	private OzApi_CommandResultStandard onStartedIfThridPartyCall(OzApi_Context context)
 	{
 		// The third-party path requires Party; the flag passed as true makes it mandatory, as the
 		// note says.
