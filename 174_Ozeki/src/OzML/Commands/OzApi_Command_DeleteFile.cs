@@ -94,7 +94,16 @@ namespace Ozeki.OzML.Commands
             {
                 return new OzApi_CommandResultStandard(OzApi_ResponseCodes.MissingOrInvalidParameter, string.Format("Missing or invalid parameter '{0}' for command '{1}'", FilePath, Name));
             }
-            if (!IncludedDirectories.Any(dir => FilePath.StartsWith(dir)))
+            string fullPath;
+            try
+            {
+                fullPath = Path.GetFullPath(FilePath);
+            }
+            catch (Exception)
+            {
+                return new OzApi_CommandResultStandard(OzApi_ResponseCodes.MissingOrInvalidParameter, string.Format("Missing or invalid parameter '{0}' for command '{1}'", FilePath, Name));
+            }
+            if (!IncludedDirectories.Any(dir => fullPath.StartsWith(dir)))
             {
                 return new OzApi_CommandResultStandard(OzApi_ResponseCodes.MissingOrInvalidParameter, string.Format("Missing or invalid parameter '{0}' for command '{1}'", FilePath, Name));
             }
