@@ -87,7 +87,7 @@ namespace Ozeki.OzML.Commands
         /// </summary>
         public override bool ResponseSupported
         {
-            get { return false; }
+            get { return true; }
         }
 
         /// <summary>
@@ -194,7 +194,7 @@ namespace Ozeki.OzML.Commands
             PropertyInfo[] properties = item.GetType().GetProperties();
             foreach (var prop in properties)
             {
-                context.SetVar("item." + prop.Name, prop.GetValue(item, null).ToString());
+                context.SetVar("item." + prop.Name, Convert.ToString(prop.GetValue(item, null)));
             }
         }
     }
