@@ -115,6 +115,7 @@ namespace Ozeki.OzML.Commands
             catch (Exception e)
             {
                 OzLogger.Log(context.User.LogSource, LogLevel.Debug, context + " - Cannot delete file " + FilePath + ". " + e.Message);
+                return new OzApi_CommandResultStandard(OzApi_ResponseCodes.MissingOrInvalidParameter, string.Format("Cannot delete file '{0}' for command '{1}': {2}", FilePath, Name, e.Message));
             }
 
             OnCompleted(false);

@@ -111,12 +111,12 @@ namespace Ozeki.OzML.Commands
                 return new OzApi_CommandResultStandard(OzApi_ResponseCodes.InvalidParameter, string.Format("Missing or invalid parameter '{0}' for command '{1}'", this.TargetDirectory, this.Name));
             }
 
-            if (!this.IncludedDirectories.Any(dir => this.TargetDirectory.StartsWith(dir)))
+            if (!this.IncludedDirectories.Any(dir => Path.GetFullPath(this.TargetDirectory).StartsWith(Path.GetFullPath(dir))))
             {
                 return new OzApi_CommandResultStandard(OzApi_ResponseCodes.InvalidParameter, string.Format("Missing or invalid parameter '{0}' for command '{1}'", this.TargetDirectory, this.Name));
             }
 
-            if (!this.IncludedDirectories.Any(dir => this.SourceFile.StartsWith(dir)))
+            if (!this.IncludedDirectories.Any(dir => Path.GetFullPath(this.SourceFile).StartsWith(Path.GetFullPath(dir))))
             {
                 return new OzApi_CommandResultStandard(OzApi_ResponseCodes.InvalidParameter, string.Format("Missing or invalid parameter '{0}' for command '{1}'", this.SourceFile, this.Name));
             }
@@ -141,6 +141,7 @@ namespace Ozeki.OzML.Commands
             {
                 OzLogger.Log(context.User.LogSource, LogLevel.Info,
                     context.ToString() + " - " + "Error while Moving file. " + ex.Message);
+                return new OzApi_CommandResultStandard(OzApi_ResponseCodes.InvalidParameter, string.Format("Error while moving file '{0}' for command '{1}': {2}", this.SourceFile, this.Name, ex.Message));
             }
 
             this.OnCompleted(false);
