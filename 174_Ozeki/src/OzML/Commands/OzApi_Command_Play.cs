@@ -137,6 +137,12 @@ namespace Ozeki.OzML.Commands
                 _audioPlayer.Dispose();
                 _mediaConnector.Dispose();
             }
+            else if (_audioPlayer != null)
+            {
+                _audioPlayer.Stopped -= audioStopped;
+                _audioPlayer.Stop();
+                _audioPlayer.Dispose();
+            }
         }
 
         public override string Name
@@ -316,7 +322,7 @@ namespace Ozeki.OzML.Commands
         protected bool InitPlayer(FileStream stream, string fileName, OzApi_Context contextInput)
         {
             OzApi_ContextPbx context = contextInput as OzApi_ContextPbx;
-            if (context != null)
+            if (context != null && context.Call != null)
             {
                 //Create player based on the file extension
                 string error;
