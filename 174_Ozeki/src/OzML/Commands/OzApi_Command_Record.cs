@@ -323,7 +323,9 @@ namespace Ozeki.OzML.Commands
             string path;
             if (InnerCommandContext is OzApi_ContextPbx context && context.Call != null)
             {
-                if (!string.IsNullOrEmpty(RecordPath))
+                // A file path is the record file itself (the voicemail scripts pass one); a
+                // directory gets a new file in it.
+                if (!string.IsNullOrEmpty(RecordPath) && !System.IO.Directory.Exists(RecordPath))
                 {
                     string dir = System.IO.Directory.GetParent(RecordPath).FullName;
                     if (!System.IO.Directory.Exists(dir))
@@ -333,7 +335,7 @@ namespace Ozeki.OzML.Commands
                     return RecordPath;
                 }
 
-                path = System.IO.Path.Combine(ZenbeNex.DataDir, "PBX", RecordsDir);
+                path = System.IO.Directory.Exists(RecordPath) ? RecordPath : System.IO.Path.Combine(ZenbeNex.DataDir, "PBX", RecordsDir);
             }
             else
             {
@@ -388,7 +390,7 @@ namespace Ozeki.OzML.Commands
                 otherExtensionId = otherCall.Owner.ExtensionID;
             }
 
-            string fileUrl = "";
+            string fileUrl = recordSuccess ? _recordFile ?? "" : "";
             var notification = new RecordCompletedNotification(recordSuccess, fileUrl, (int)_recordDuration.TotalSeconds, extensionId, otherExtensionId);
             ParseOzML(SendNotification(notification, FinishedUrl));
             OnCompleted(false);
