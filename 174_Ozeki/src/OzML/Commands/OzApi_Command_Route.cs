@@ -24,7 +24,7 @@ namespace Ozeki.OzML.Commands
         #region Examples
 
         // Blank Destination: the call is disconnected and the caller is rejected.
-        private const string example1 = "<Response>\r\n    <Route Destination=\"/>\r\n</Response>";
+        private const string example1 = "<Response>\r\n    <Route Destination=\"\"/>\r\n</Response>";
         // Rings extension 1000 for up to 30 seconds.
         private const string example2 = "<Response>\r\n    <Route RingTime=\"30\" Destination=\"1000\"/>\r\n</Response>";
         // Routes through the outside line named voipservice1.
