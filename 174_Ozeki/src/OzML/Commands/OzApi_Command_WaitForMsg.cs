@@ -49,6 +49,7 @@ namespace Ozeki.OzML.Commands
         public int Timeout { get; set; }
 
         private Timer _timeOutTimer;
+        private bool _messageReceived;
         private OzApi_ContextPbx _context;
         private OzC_PbxExtension_Ivr _user;
         private const string simpleExample = "<Response>\r\n  "
@@ -162,6 +163,7 @@ namespace Ozeki.OzML.Commands
             OzLogger.Log(_context.User.LogSource, LogLevel.DEBUG, string.Format("{0} - Waiting for message from {1}", _context, FromConnection));
             // The subscription is made before the Execute block runs, so a message arriving while
             // that block is still running is already handled.
+            _messageReceived = false;
             _user.OnMessageDeliveryTaskReceived += OnMessageDeliveryTaskReceived;
             List<OzApi_Command> commands;
             if (_commandsByMsgState.TryGetValue("execute", out commands))
@@ -177,8 +179,8 @@ namespace Ozeki.OzML.Commands
             return new OzApi_CommandResultStandard(OzApi_ResponseCodes.Ok, Name);
         }
 
-        // The first message that does not match the connection or address filter also ends the
-        // wait and completes the command. Later messages are no longer seen.
+        // A message that does not match the connection or address filter is ignored and the
+        // wait continues.
         private void OnMessageDeliveryTaskReceived(object sender, OzEventArgs<OzMessageDeliveryTask> e)
         {
             var message = e.Item.Message;
@@ -186,14 +188,13 @@ namespace Ozeki.OzML.Commands
             // case-sensitive.
             if (!string.IsNullOrWhiteSpace(FromConnection) && !message.FromConnection.Equals(FromConnection))
             {
-                Unsubscribe();
                 return;
             }
             if (!string.IsNullOrWhiteSpace(FromAddress) && !message.FromAddress.Equals(FromAddress))
             {
-                Unsubscribe();
                 return;
             }
+            _messageReceived = true;
             // These variables are set even when there is no OnMessage block, so the commands after
             // WaitForMsg can still read them.
             _context.SetVar("FromConnection", message.FromConnection);
@@ -202,11 +203,10 @@ namespace Ozeki.OzML.Commands
             _context.SetVar("ToAddress", message.ToAddress);
             _context.SetVar("Text", message.Text);
             List<OzApi_Command> commands;
+            // The timer is stopped whether or not an OnMessage block exists.
+            StopTimer();
             if (_commandsByMsgState.TryGetValue("onmessage", out commands))
             {
-                // The timer is stopped only when an OnMessage block exists. Without one, a running
-                // timer can still fire OnTimeout after the command has completed.
-                StopTimer();
                 var executor = SetExecutor(commands);
                 executor.OnCompleted += Message_OnCompleted;
                 executor.Start();
@@ -244,17 +244,16 @@ namespace Ozeki.OzML.Commands
             {
                 executorSender.OnCompleted -= Execute_OnCompleted;
             }
-            StartTimer();
+            if (!_messageReceived)
+            {
+                StartTimer();
+            }
         }
 
         private void StartTimer()
         {
-            // Without an OnTimeout block no timer is created, and the command waits until a
-            // message arrives.
-            if (!_commandsByMsgState.ContainsKey("ontimeout"))
-            {
-                return;
-            }
+            // The timer is created even without an OnTimeout block, so the wait ends after the
+            // timeout.
             // A timeout of zero or less falls back to 90 seconds, giving an interval of 90 * 1000
             // = 90000 ms.
             if (Timeout < 1)
@@ -280,6 +279,10 @@ namespace Ozeki.OzML.Commands
                 var executor = SetExecutor(commands);
                 executor.OnCompleted += Timeout_OnCompleted;
                 executor.Start();                
+            }
+            else
+            {
+                Unsubscribe();
             }
         }
 
