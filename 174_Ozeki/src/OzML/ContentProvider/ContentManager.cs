@@ -156,6 +156,13 @@ class ContentManager : IContentManager
             }
 
             client.DownloadFileCompleted += DownloadFileCompleted;
+            client.DownloadProgressChanged += (sender, e) =>
+            {
+                if (_urlContentLimit > 0 && e.BytesReceived > _urlContentLimit)
+                {
+                    client.CancelAsync();
+                }
+            };
             pendingDownload = new PendingDownload(filePath);
             pendingDownload.AddAction(completedAction);
             client.DownloadFileAsync(new Uri(contentUrl), filePath.GetFullPath(), pendingDownload);
