@@ -60,7 +60,7 @@ class OzMLExample_ListenToVoiceMessages : OzApi_Example
                     <Play>$item.message</Play>
                     <UserInput digits='1' timeout='3'>
                         <InitialCommands>
-                            <Speak>To delete this message, press 1.</Speak>
+                            <Speak>To delete this message, press 3.</Speak>
                         </InitialCommands>
                         <Inputs>
                             <Input key='3'>
