@@ -25,7 +25,7 @@ namespace Ozeki.OzML.Commands
         "<Response>\r\n" +
         "  <ReceiveAlarmNotification>\r\n" +
         "    <Received>\r\n" +
-        "      <SendMsg ToConnection='admin @localhost'>\r\n" +
+        "      <SendMsg ToConnection='admin@localhost'>\r\n" +
         "        Account number: $account,\r\n" +
         "        Event qualifier: $eventqualifier,\r\n" +
         "        Event code: $eventcode,\r\n" +
@@ -57,7 +57,7 @@ namespace Ozeki.OzML.Commands
         private const string adminExample = "<Response>\r\n" +
         "  <ReceiveAlarmNotification>\r\n" +
         "    <Received>\r\n" +
-        "      <SendMsg ToConnection='admin @localhost'>\r\n" +
+        "      <SendMsg ToConnection='admin@localhost'>\r\n" +
         "        Account number: $account,\r\n" +
         "        Event qualifier: $eventqualifier,\r\n" +
         "        Event code: $eventcode,\r\n" +

@@ -66,7 +66,7 @@ namespace Ozeki.OzML.Commands
             + "</WaitForMsg>\r\n"
             + "</Response>";
         private const string emailExample = "<Response>\r\n  "
-            + "<WaitForMsg FromConnection='gmail_client_1@localhost' FromAddress='your_email @mail.com' Timeout='120'>\r\n    "
+            + "<WaitForMsg FromConnection='gmail_client_1@localhost' FromAddress='your_email@mail.com' Timeout='120'>\r\n    "
             + "<Execute>\r\n      <Speak>Waiting for an email message from 'your_email@mail.com'.</Speak>\r\n    </Execute>\r\n    "
             + "<OnMessage>\r\n      <Speak>Message received from $FromAddress</Speak>\r\n      "
             + "<Speak>The message is as follows: $Text</Speak>\r\n    </OnMessage>\r\n  "

@@ -34,7 +34,7 @@ class OzMLExample_ReadTheTemperature : OzApi_Example
             return @"<Response>
     <Delay>2</Delay>
     <Speak>Reading the temperature. Please wait.</Speak>
-    <SendMsg ToConnection='TemperatureSensor_1 @localhost'>read</SendMsg>
+    <SendMsg ToConnection='TemperatureSensor_1@localhost'>read</SendMsg>
     <WaitForMsg FromConnection='TemperatureSensor_1@localhost' Timeout='10'/>
     <Speak>The temperature is $Text degrees celsius.</Speak>
 </Response>";
