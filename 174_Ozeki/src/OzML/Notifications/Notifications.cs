@@ -78,7 +78,7 @@ public class CallConnectedNotification : OzApi_CommandResultNotification
 }
 
 [OzA_Api_NotificationDescription(NotificationType, "Sent after the call created after the blind transfer has ended.", OzApi_CommandCategory.Misc)]
-public class CallFinishedNotification : OzApi_CommandResult
+public class CallFinishedNotification : OzApi_CommandResultNotification
 {
     public new const string NotificationType = "CallFinished";
 
@@ -99,6 +99,7 @@ public class CallFinishedNotification : OzApi_CommandResult
 
     public CallFinishedNotification(string callId, string callerId, string calleeId, string duration)
     {
+        NotificationName = NotificationType;
         CallId = callId;
         CallerId = callerId;
         CalleeId = calleeId;
