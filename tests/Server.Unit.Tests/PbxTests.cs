@@ -157,6 +157,16 @@ public class PbxTests
     }
 
     [Fact]
+    public void ABlacklistEntryKeepsItsAddressesWhenItsTextIsRead()
+    {
+        // As a stored entry is loaded (only its IP list is kept) and its form reads the text.
+        var entry = new OzBlacklistEntry { IPList = new OzList<string> { "10.0.0.1", "10.0.0.2" } };
+        _ = entry.IPListText;
+
+        Assert.Equal("10.0.0.1, 10.0.0.2", entry.IPListTextPretty);
+    }
+
+    [Fact]
     public void ARegistrationsBackupIsSavedAndReadBack()
     {
         var transport = new Ozeki.Network.TransportInfo(new IPEndPoint(IPAddress.Loopback, 5062), Ozeki.Network.TransportType.Udp, new IPEndPoint(IPAddress.Loopback, 5060));

@@ -106,8 +106,10 @@ namespace Ozeki.PBX
             {
                 sb.AppendLine(ip);
             }
-            // AppendLine adds a trailing newline, so reading the text back adds a final empty
-            // entry to IPList.
+            // AppendLine adds a trailing newline, which is removed so reading the text back
+            // gives the same entries.
+            if (sb.Length >= Environment.NewLine.Length)
+                sb.Length -= Environment.NewLine.Length;
             IPListText = sb.ToString();
         }
 
