@@ -366,10 +366,10 @@ namespace Ozeki.PBX
                 {
                     return;
                 }
-                // A 32-character value is taken as an already computed MD5 hex hash and stored as
-                // is. Any other length is hashed. A 32-character plain password would be stored
-                // unhashed, and a SHA-256 hash (64 characters) would be hashed again.
-                if (value.Length == 32)
+                // A value as long as a hex hash of the current scheme (32 for MD5, 64 for SHA-256)
+                // is taken as an already computed hash and stored as is. Any other length is
+                // hashed. A plain password of that length would be stored unhashed.
+                if (value.Length == CreateHashAlgorithm().HashSize / 4)
                 {
                     _password = value;
                 }
