@@ -137,6 +137,7 @@ namespace Ozeki.PBX
         /// stay null or default.
         /// </summary>
         public OzCallHistoryEntry(string source, string callerId, string dialedNumber, string destination, SessionState sessionState, DateTime fromDate)
+            : this()
         {
             Source = source;
             DialedNumber = dialedNumber;
