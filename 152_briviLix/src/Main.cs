@@ -296,8 +296,10 @@ namespace briviLix
 
                 SmsServer.MessageReceived(e);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                SmsServer.Logwriter.Log(ex.Message);
+                context.Response.StatusCode = (int)HttpStatusCode.InternalServerError;
                 if (item != null)
                 {
                     var rep = EaifEncoder.EncodeReport(item);
