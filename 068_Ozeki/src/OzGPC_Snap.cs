@@ -156,8 +156,8 @@ namespace Ozeki
                 DatabaseMessageReceived(msg, session);
             else
             {
-                string txt = JsEscape(msg.Text.Replace("\r\n", " ").Replace("\n", " ").Replace("\r", " ").Replace("\t", " "));
-                ExecuteJS("ozMessageReceived(" + "'" + msg.FromConnection + "', '" + JsEscape(msg.FromAddress) + "', '" + txt + "');", session);
+                string txt = OzHttpUtility.JavaScriptStringEncode(msg.Text.Replace("\r\n", " ").Replace("\n", " ").Replace("\r", " ").Replace("\t", " "));
+                ExecuteJS("ozMessageReceived(" + "'" + msg.FromConnection + "', '" + OzHttpUtility.JavaScriptStringEncode(msg.FromAddress) + "', '" + txt + "');", session);
             }
         }
 
@@ -234,12 +234,6 @@ namespace Ozeki
         }
 
         #endregion
-
-        private static string JsEscape(string s)
-        {
-            if (s == null) return string.Empty;
-            return s.Replace("\\", "\\\\").Replace("'", "\\'").Replace("\"", "\\\"");
-        }
 
         void ExecuteJS(string function, OzHttpSession session = null)
         {
@@ -405,8 +399,8 @@ namespace Ozeki
         {
             if (!IsDatabaseExtensionIncluded()) return;
             var txt = msg.Text;
-            txt = JsEscape(txt);
-            var transactionID = JsEscape(msg.Tags.GetTag("ID"));
+            txt = OzHttpUtility.JavaScriptStringEncode(txt);
+            var transactionID = OzHttpUtility.JavaScriptStringEncode(msg.Tags.GetTag("ID"));
             ExecuteJS("DatabaseMessageReceived(" + "'" + msg.FromConnection + "', '" + txt + "', '" + transactionID + "');", session);
         }
 
@@ -504,7 +498,7 @@ namespace Ozeki
 
             var logLevel = msg.Tags.GetTag("LegoSensorMode");
             if (!string.IsNullOrEmpty(logLevel)) txt = logLevel + ": " + txt;
-            ExecuteJS("LegoSensorMessageReceived(" + "'" + msg.FromConnection + "', '" + JsEscape(msg.FromAddress) + "', '" + JsEscape(txt) + "');", session);
+            ExecuteJS("LegoSensorMessageReceived(" + "'" + msg.FromConnection + "', '" + OzHttpUtility.JavaScriptStringEncode(msg.FromAddress) + "', '" + OzHttpUtility.JavaScriptStringEncode(txt) + "');", session);
         }
 
         void handleLegoMessageRequest(string ca, Dictionary<string, string> parameters)

@@ -36,19 +36,11 @@ namespace Ozeki
             }
             else if (e.IsContentEncrypted)
             {
-                e.Request.Response.ExecuteInCurrentResponse("ShowPreviewIfEncryptedImage('" + EscapeJsString(e.NameOriginal) + "', '" + imgSrc+ "', '" + Image.ID + "')");
+                e.Request.Response.ExecuteInCurrentResponse("ShowPreviewIfEncryptedImage('" + OzHttpUtility.JavaScriptStringEncode(e.NameOriginal) + "', '" + imgSrc+ "', '" + Image.ID + "')");
                 return true;
             }
 
             return false; 
-        }
-
-        private static string EscapeJsString(string s)
-        {
-            if (s == null) return s;
-            return s.Replace("\\", "\\\\").Replace("'", "\\'").Replace("\"", "\\\"")
-                    .Replace("\r", "\\r").Replace("\n", "\\n").Replace("<", "\\x3C")
-                    .Replace("\u2028", "\\u2028").Replace("\u2029", "\\u2029");
         }
         protected override OzGPC GetFileProgressContainerContent()
         {

@@ -70,20 +70,11 @@ namespace ozAddressbookAPI
                 telephone.Add(address.Trim());
             }
 
-            foreach (string address in pFax.Split(new char[] {','}))
-            {
-                AddPrefixed(fax, "fax://", address);
-            }
+            Fax = pFax.Split(new char[] {','}).Select(address => address.Trim()).ToList();
 
-            foreach (string address in pEmail.Split(new char[] {','}))
-            {
-                AddPrefixed(email, "email://", address);
-            }
+            Email = pEmail.Split(new char[] {','}).Select(address => address.Trim()).ToList();
 
-            foreach (string address in pIm.Split(new char[] {','}))
-            {
-                AddPrefixed(im, "im://", address);
-            }
+            Im = pIm.Split(new char[] {','}).Select(address => address.Trim()).ToList();
 
             foreach (string address in pOther.Split(new char[] {','}))
             {
@@ -107,14 +98,6 @@ namespace ozAddressbookAPI
             : this(pName, pMobile, pTelephone, pFax, pEmail, pIm, pOther, pComment, pCreateTime)
         {
             Id = pId;
-        }
-
-        private static void AddPrefixed(List<string> pList, string pPrefix, string pAddress)
-        {
-            string s = pAddress.Trim();
-            if (s == string.Empty)
-                return;
-            pList.Add(!s.StartsWith(pPrefix) ? pPrefix + s : s);
         }
 
         public List<string> Mobile

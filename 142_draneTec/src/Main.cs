@@ -57,12 +57,6 @@ namespace draneTec
         bool ftpCanAppend = false;
 
         /// <summary>
-        /// Set by Upload when the last upload on the calling thread did not complete.
-        /// </summary>
-        [ThreadStatic]
-        static bool uploadFailed;
-
-        /// <summary>
         /// Returns the encoding to use based on the encoding List
         /// </summary>
         Encoding FileEncoding
@@ -936,10 +930,12 @@ namespace draneTec
             }
         }
 
-        private void Upload(string fileName, string directory, string content, bool append)
+        /// <summary>
+        /// Returns false when the upload did not complete.
+        /// </summary>
+        private bool Upload(string fileName, string directory, string content, bool append)
         {
             string url = "";
-            uploadFailed = false;
             try
             {
                 url = "ftp://" + (ftpAddress + ":" + ftpPort + "/" + directory + "/" + fileName).Replace("//", "/");
@@ -968,13 +964,13 @@ namespace draneTec
                 requestStream.Write(bytes, 0, bytes.Length);
                 requestStream.Close();
                 ((FtpWebResponse)ftpRequest.GetResponse()).Close();
-
+                return true;
             }
             catch (Exception ex)
             {
                 Log($"Exception @ Upload({url}): {ex.Message}");
                 LogLow($"StackTrace @ Upload({url}): {ex.StackTrace}");
-                uploadFailed = true;
+                return false;
             }
         }
 
@@ -1020,9 +1016,9 @@ namespace draneTec
             try
             {
                 LockFile(fileName, to, "lock");
-                Upload(newfileName, to, sms, false);
+                bool uploaded = Upload(newfileName, to, sms, false);
                 UnlockFile(fileName, to, "lock");
-                if (!uploadFailed) Delete(fileName, from);
+                if (uploaded) Delete(fileName, from);
             }
             catch (Exception ex)
             {

@@ -14,9 +14,6 @@ namespace briviLix
 		{
 			MMSMessage message = new MMSMessage(attachmentPath);
 			string str = "";
-			string str1 = "";
-			string str2 = "";
-			string str3 = "";
 			byte num = 0;
 			int i = 0;
 			if ((int)((newbuff[i++] - 128 != 12 ? 0 : 1)) != 0)
@@ -37,14 +34,12 @@ namespace briviLix
 					case 1:
 					{
 						byte[] numArray = EaifDecoder.ReadField(newbuff, ref i, 0);
-						str3 = string.Concat(str3, Encoding.ASCII.GetString(numArray), ", ");
 						message.hBcc.Add(Encoding.ASCII.GetString(numArray));
 						break;
 					}
 					case 2:
 					{
 						byte[] numArray1 = EaifDecoder.ReadField(newbuff, ref i, 0);
-						str2 = string.Concat(str2, Encoding.ASCII.GetString(numArray1), ", ");
 						message.hCc.Add(Encoding.ASCII.GetString(numArray1));
 						break;
 					}
@@ -202,7 +197,6 @@ namespace briviLix
 					case 23:
 					{
 						byte[] numArray7 = EaifDecoder.ReadField(newbuff, ref i, 0);
-						str1 = string.Concat(str1, Encoding.ASCII.GetString(numArray7), ", ");
 						message.addRecipientTel(Encoding.ASCII.GetString(numArray7));
 						break;
 					}

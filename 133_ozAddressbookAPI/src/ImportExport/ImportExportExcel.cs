@@ -84,6 +84,14 @@ namespace ozAddressbookAPI.ImportExport
 
                     // Selecting all 'Row' elements
                     XmlNodeList rows = doc.GetElementsByTagName(EXCEL_ROW);
+                    // Header text by column, the first cell of a column winning
+                    Dictionary<int, string> headers = new Dictionary<int, string>();
+                    int[] headerColumns = rows.Count > 0 ? ColumnsOf(rows[0]) : new int[0];
+                    for (int k = 0; k < headerColumns.Length; k++)
+                    {
+                        if (!headers.ContainsKey(headerColumns[k]))
+                            headers.Add(headerColumns[k], rows[0].ChildNodes[k].InnerText);
+                    }
                     // Cycling the excel sheet rows
                     foreach (XmlNode row in rows)
                     {
@@ -93,14 +101,16 @@ namespace ozAddressbookAPI.ImportExport
                         // Column 0 is always the name and is consumed by the ozContact
                         // constructor, so property columns start after it; a row whose empty
                         // name cell was omitted starts with a later column and has no name.
-                        bool hasName = ColumnOf(row, 0) == 0;
+                        int[] columns = ColumnsOf(row);
+                        bool hasName = columns[0] == 0;
                         ozContact cont = new ozContact(hasName ? row.ChildNodes[0].InnerText : string.Empty);
                         for (int j = hasName ? 1 : 0; j < row.ChildNodes.Count; j++)
                         {
                             // The column meaning is taken from the first Row, the header, at the
                             // same column, honouring explicit cell index attributes. A cell beyond
                             // the header's columns is ignored, as are unknown headers.
-                            switch (HeaderAt(rows[0], ColumnOf(row, j)).Trim().ToUpperInvariant())
+                            string header;
+                            switch ((headers.TryGetValue(columns[j], out header) ? header : string.Empty).Trim().ToUpperInvariant())
                             {
                                 // TEL and MOBILE both fill Mobile; each matching column adds one
                                 // more value, so repeated columns give several numbers.
@@ -184,32 +194,19 @@ namespace ozAddressbookAPI.ImportExport
         }
 
         /// <summary>
-        /// Column index of the cell at the given position, following ss:Index attributes
+        /// Column index of each cell of the row, following ss:Index attributes
         /// </summary>
-        private static int ColumnOf(XmlNode row, int position)
+        private static int[] ColumnsOf(XmlNode row)
         {
+            int[] columns = new int[row.ChildNodes.Count];
             int column = -1;
-            for (int k = 0; k <= position; k++)
+            for (int k = 0; k < columns.Length; k++)
             {
                 XmlAttribute index = row.ChildNodes[k].Attributes == null ? null : row.ChildNodes[k].Attributes["Index", EXCEL_NS];
                 column = index != null ? XmlConvert.ToInt32(index.Value) - 1 : column + 1;
+                columns[k] = column;
             }
-            return column;
-        }
-
-        /// <summary>
-        /// Header text at the given column index, or empty if that column has no header cell
-        /// </summary>
-        private static string HeaderAt(XmlNode header, int column)
-        {
-            for (int k = 0; k < header.ChildNodes.Count; k++)
-            {
-                if (ColumnOf(header, k) == column)
-                {
-                    return header.ChildNodes[k].InnerText;
-                }
-            }
-            return string.Empty;
+            return columns;
         }
 
         #endregion

@@ -243,7 +243,7 @@ namespace Ozeki.PBX
             if (_confOfVoicemail.GreetingMessageBehaviour == OzGreetingMessageBehaviour.TextToSpeech &&
                 !string.IsNullOrEmpty(_confOfVoicemail.GreetingMessageText))
             {
-                return "<Speak>" + _confOfVoicemail.GreetingMessageText.Replace("&", "&amp;").Replace("<", "&lt;").Replace(">", "&gt;") + "</Speak>";
+                return "<Speak>" + CyneTraStrings.XmlStringEncode(_confOfVoicemail.GreetingMessageText) + "</Speak>";
             }
 
             string greetingMessageFilePath = OzVoiceMailHelper.GetGreetingMessageFilePath(_callee);

@@ -185,7 +185,7 @@ namespace Ozeki.OzML.Commands
 
             ozml = "<?xml version=\"1.0\"?>\r\n" +
                             "<Response>\r\n" +
-                            "    <Speak>" + ozml.Replace("&", "&amp;").Replace("<", "&lt;").Replace(">", "&gt;") + "</Speak>\r\n" +
+                            "    <Speak>" + CyneTraStrings.XmlStringEncode(ozml) + "</Speak>\r\n" +
                             "</Response>";
 
             return ozml;
