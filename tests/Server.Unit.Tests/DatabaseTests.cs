@@ -512,8 +512,9 @@ public class DatabaseTests
         control.EvaluteToString(request(new Dictionary<string, string>(), null));
         var link = (OzGPC_Hyperlink)part("_link");
         Assert.True(control.IndexAjax_UpdateRequestedByID(request(new Dictionary<string, string> { ["ca"] = "OnClick" }, part("_exportBtn").ID)));
-        string file = Path.Combine(ZenbeNex.DataDir, link.Href.TrimStart('/'));
         WaitFor(() => part("_exportBtn").Enabled == true);
+        // The written file's link is the data folder's relative URI, so its space is escaped.
+        string file = Path.Combine(ZenbeNex.DataDir, Uri.UnescapeDataString(link.Href.TrimStart('/')));
         Assert.Contains("cam1", File.ReadAllText(file));
         var poll = request(new Dictionary<string, string>(), null);
         control.IndexAjax_UpdateIfNecessary(poll);
