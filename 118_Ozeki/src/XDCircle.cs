@@ -13,10 +13,6 @@ namespace Ozeki
 
         public XDPoint PointOnCircle;
 
-        private double r;
-
-        private bool rset;
-
         /// <summary>
         /// Radius is computed from the current Center and PointOnCircle on each read.
         /// </summary>
@@ -24,9 +20,7 @@ namespace Ozeki
         {
             get
             {
-                this.r = this.Center.DistanceFrom(this.PointOnCircle);
-                this.rset = true;
-                return this.r;
+                return this.Center.DistanceFrom(this.PointOnCircle);
             }
         }
 
@@ -54,14 +48,8 @@ namespace Ozeki
         public XDCircle(XDPoint center, XDPoint anyPointOnCircle, OzColor color)
         {
             this.PointOnCircle = anyPointOnCircle;
-            this.PointOnCircle.OnPointUpdated += new EventHandler(this.PointOnCircle_OnPointUpdated);
             this.Center = center;
             base.Color = color;
-        }
-
-        private void PointOnCircle_OnPointUpdated(object sender, EventArgs e)
-        {
-            this.rset = false;
         }
 
         public override string ShapeName

@@ -675,14 +675,16 @@ namespace Ozeki
             {
                 whereClause = GetEvaulatorWhere(condition.Body, null, false);
             }
-            object existingWhere = null;
-            if (!string.IsNullOrEmpty(whereClause) && this.queryParts.TryGetValue("WHERE", out existingWhere))
+            if (!string.IsNullOrEmpty(whereClause))
             {
-                this.queryParts["WHERE"] = "(" + existingWhere + ") AND (" + whereClause + ")";
-            }
-            else if (!string.IsNullOrEmpty(whereClause))
-            {
-                this.queryParts.Add("WHERE", whereClause);
+                if (this.queryParts.TryGetValue("WHERE", out object existingWhere))
+                {
+                    this.queryParts["WHERE"] = "(" + existingWhere + ") AND (" + whereClause + ")";
+                }
+                else
+                {
+                    this.queryParts.Add("WHERE", whereClause);
+                }
             }
             return base.Where(condition);
         }

@@ -302,12 +302,17 @@ namespace Ozeki
             // can't race with closing that user's windows.
             lock (_sync)
             {
-                var manager = findOrCreateBrowserWindowManager(userName, defaultWindow);
+                var manager = findOrCreateBrowserWindowManager(userName);
+                // The passed window is always stored, so the user's manager knows it afterwards.
+                if (manager.FirstOrDefault(x => x.WindowID == defaultWindow.WindowID) == null)
+                {
+                    manager.Add(defaultWindow);
+                }
                 manager.DisplayWindows(defaultWindow);
             }
         }
 
-        private OzBrowserWindowManagerOfUser findOrCreateBrowserWindowManager(string userName, OzBrowserWindowDescription defaultWindow)
+        private OzBrowserWindowManagerOfUser findOrCreateBrowserWindowManager(string userName)
         {
             // Looked up by UserName instead of by key; a missing user gets a new, persistent
             // manager.
@@ -316,12 +321,6 @@ namespace Ozeki
             {
                 manager = new OzBrowserWindowManagerOfUser(userName);
                 Add(manager);
-            }
-
-            // The passed window is always stored, so the user's manager knows it afterwards.
-            if (manager.FirstOrDefault(x => x.WindowID == defaultWindow.WindowID) == null)
-            {
-                manager.Add(defaultWindow);
             }
 
             return manager;
@@ -339,12 +338,7 @@ namespace Ozeki
 
             lock (_sync)
             {
-                var manager = FindManagerOfUser(userName);
-                if (manager == null)
-                {
-                    manager = new OzBrowserWindowManagerOfUser(userName);
-                    Add(manager);
-                }
+                var manager = findOrCreateBrowserWindowManager(userName);
                 if (manager == null)
                 {
                     OzLoggerAdvanced.LogDebug("manager is null, return");

@@ -96,7 +96,6 @@ namespace Ozeki
 			OzHttpSession s = r.Session;
 			int count = Page_Login.GetStoredUserCount(s, _sessionVarPostFix);
 			List<OzGPC_UserSelect> list = new List<OzGPC_UserSelect>();
-			Dictionary<OzGPC_UserSelect, string> names = new Dictionary<OzGPC_UserSelect, string>();
 			// Stored users use 1-based slots from 1 to count inclusive. A count of zero leaves
 			// only the "Other account" entry.
 			for (int x = 1; x < count + 1; x++)
@@ -104,13 +103,11 @@ namespace Ozeki
 				OzGPC_UserSelect useritem = createGPCforSavedUser(s, x);
 				if (useritem != null)
 				{
-					s.TryGetPersistentSessionData("StoredUser_" + _sessionVarPostFix + x, out string name);
-					names[useritem] = name;
 					list.Add(useritem);
 				}
 			}
 			// Entries are ordered by Username, descending, not by slot number.
-			List<OzGPC_UserSelect> sorted = list.OrderByDescending(x => names[x]).ToList();
+			List<OzGPC_UserSelect> sorted = list.OrderByDescending(x => OzGPC_Label.GetLabelTextOfGPC(x.Username)).ToList();
 
 			finallist.AddRange(sorted);
 			// The "Other account" entry is added after the sorted users, so it is always last.

@@ -335,7 +335,7 @@ namespace Ozeki.OzML.Commands
                     return RecordPath;
                 }
 
-                path = System.IO.Directory.Exists(RecordPath) ? RecordPath : System.IO.Path.Combine(ZenbeNex.DataDir, "PBX", RecordsDir);
+                path = string.IsNullOrEmpty(RecordPath) ? System.IO.Path.Combine(ZenbeNex.DataDir, "PBX", RecordsDir) : RecordPath;
             }
             else
             {
