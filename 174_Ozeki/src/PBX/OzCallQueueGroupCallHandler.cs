@@ -24,6 +24,8 @@ namespace Ozeki.PBX
 
         private OzGroupQueueResult groupQueueResult;
 
+        private bool maximumWaitTimeEarned;
+
         private OzCallQueueStreamPlayer callQueueStreamPlayer;
 
         
@@ -65,18 +67,44 @@ namespace Ozeki.PBX
         private void callQueueStreamPlayer_IntroPlayInFinished(object sender, EventArgs eventArgs)
         {
             // Ringing starts only once the intro prompt has finished, so members are not rung
-            // while the welcome message plays.
-            RingingStrategy = CallQueueStrategyFactory.Get(IncomingCall, OwnerExtension, config, LogSource);
-            RingingStrategy.OnCompleted += RingingStrategy_Completed;
-            RingingStrategy.Start();
+            // while the welcome message plays, nor once the maximum wait time has run out.
+            lock (sync)
+            {
+                if (maximumWaitTimeEarned)
+                {
+                    return;
+                }
+                RingingStrategy = CallQueueStrategyFactory.Get(IncomingCall, OwnerExtension, config, LogSource);
+                RingingStrategy.OnCompleted += RingingStrategy_Completed;
+                RingingStrategy.Start();
+            }
         }
 
         private void EndCallQueueByMaximumWaitTimer_Elapsed(object sender, ElapsedEventArgs e)
         {
             // The result is recorded before the goodbye speech starts, so Dispose, which runs when
-            // that speech completes, reports the timeout.
-            groupQueueResult = OzGroupQueueResult.MaximumQueueWaitTimeEarned;
-            callQueueStreamPlayer.MaximumWaitTimeEarned();
+            // that speech completes (or at once if the call never rang), reports the timeout.
+            lock (sync)
+            {
+                if (isDisposed != 0 || maximumWaitTimeEarned)
+                {
+                    return;
+                }
+                maximumWaitTimeEarned = true;
+                delayBetweenCyclesTimer.Stop();
+                if (RingingStrategy != null)
+                {
+                    RingingStrategy.OnCompleted -= RingingStrategy_Completed;
+                }
+                groupQueueResult = OzGroupQueueResult.MaximumQueueWaitTimeEarned;
+            }
+            var player = callQueueStreamPlayer;
+            if (player == null)
+            {
+                Dispose();
+                return;
+            }
+            player.MaximumWaitTimeEarned();
         }
 
         private void callQueueStreamPlayer_GoodBySpeechCompleted(object sender, EventArgs e)
@@ -103,8 +131,11 @@ namespace Ozeki.PBX
                 delayBetweenCyclesTimer.Elapsed -= delayTimer_Elapsed;
                 delayBetweenCyclesTimer.Dispose();        
                 IncomingCall.CallStateChanged -= IncomingCall_CallStateChanged;
-                callQueueStreamPlayer.IntroPlayInFinished -= callQueueStreamPlayer_IntroPlayInFinished;
-                callQueueStreamPlayer.GoodBySpeechCompleted -= callQueueStreamPlayer_GoodBySpeechCompleted;
+                if (callQueueStreamPlayer != null)
+                {
+                    callQueueStreamPlayer.IntroPlayInFinished -= callQueueStreamPlayer_IntroPlayInFinished;
+                    callQueueStreamPlayer.GoodBySpeechCompleted -= callQueueStreamPlayer_GoodBySpeechCompleted;
+                }
 
                 if (RingingStrategy!=null)
                 {
@@ -121,17 +152,24 @@ namespace Ozeki.PBX
         /// </summary>
         private void RingingStrategy_Completed(object sender, VoIPEventArgs<bool> e)
         {
-            if (e.Item)
+            lock (sync)
             {
-                EndCallQueueByMemberAnswered();
-                return;
+                if (maximumWaitTimeEarned)
+                {
+                    return;
+                }
+                if (e.Item)
+                {
+                    EndCallQueueByMemberAnswered();
+                    return;
+                }
+                if (CallStateEx.IsCallEnded(IncomingCall.CallState))
+                {
+                    EndCallQueueByCallerHungedUp();
+                    return;
+                }
+                delayBetweenCyclesTimer.Start(); // Restart call queue
             }
-            if (CallStateEx.IsCallEnded(IncomingCall.CallState))
-            {
-                EndCallQueueByCallerHungedUp();
-                return;
-            }
-            delayBetweenCyclesTimer.Start(); // Restart call queue
         }
 
         private void EndCallQueueByMemberAnswered()
@@ -164,7 +202,14 @@ namespace Ozeki.PBX
             // Stopped first because the timer would otherwise keep firing every 5 s and start
             // overlapping cycles.
             delayBetweenCyclesTimer.Stop();
-            RestartCallQueue();
+            lock (sync)
+            {
+                if (maximumWaitTimeEarned)
+                {
+                    return;
+                }
+                RestartCallQueue();
+            }
         }
     }
 }
