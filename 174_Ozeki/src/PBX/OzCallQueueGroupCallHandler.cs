@@ -62,6 +62,18 @@ namespace Ozeki.PBX
                 callQueueStreamPlayer.GoodBySpeechCompleted += callQueueStreamPlayer_GoodBySpeechCompleted;
                 callQueueStreamPlayer.TryPlayIntroPrompt();
             }
+            // A caller who leaves before any ringing cycle began (the stream player releases itself
+            // then) is reported here, as no cycle will report it.
+            else if (CallStateEx.IsCallEnded(e.State) && RingingStrategy == null)
+            {
+                lock (sync)
+                {
+                    if (!maximumWaitTimeEarned)
+                    {
+                        EndCallQueueByCallerHungedUp();
+                    }
+                }
+            }
         }
 
         private void callQueueStreamPlayer_IntroPlayInFinished(object sender, EventArgs eventArgs)

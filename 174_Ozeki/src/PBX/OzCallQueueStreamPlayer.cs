@@ -120,6 +120,12 @@ namespace Ozeki.PBX
                 }
 
             }
+
+            // The caller hung up before the timeout step began; release everything.
+            if (this.state != CallQueueStates.RingTimeout && e.State.IsCallEnded())
+            {
+                this.Dispose();
+            }
         }
 
         #endregion IncomingCall events
@@ -356,7 +362,11 @@ namespace Ozeki.PBX
         {
             if (this.callQueueConfig.EnableIntroPrompt && !incomingCall.CallState.IsInCall())
             {
-                this.incomingCall.Answer();
+                // A missing intro file is answered by HandleNoIntro instead.
+                if (callQueueConfig.IntroPrompt != OzCallQueueIntroPromptType.FILE || System.IO.File.Exists(this.callQueueConfig.IntroPromptFile))
+                {
+                    this.incomingCall.Answer();
+                }
 
                 if (callQueueConfig.IntroPrompt == OzCallQueueIntroPromptType.FILE)
                 {
@@ -364,6 +374,7 @@ namespace Ozeki.PBX
                     if (!System.IO.File.Exists(this.callQueueConfig.IntroPromptFile))
                     {
                         HandleNoIntro();
+                        return;
                     }
 
                     //MediaConnector connected in constructor
