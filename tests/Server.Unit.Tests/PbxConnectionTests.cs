@@ -17,8 +17,9 @@ namespace Server.Unit.Tests;
 /// creates the database ozekidb and its user), where a row of ozekicallsout makes the PBX call the
 /// phone registered as 1002 and the call's end is written back into the row; the VoIP call
 /// connection (078), which registers its SIP account and dials its number on each message; the
-/// echo test (174), which sends a caller's RTP audio back; and a call the server puts through to a
-/// softphone's line (the Contact ID receiver, 050), which rings and is answered.
+/// echo test (174), which sends a caller's RTP audio back; a conference room (174), which a caller
+/// joins after its welcome; and a call the server puts through to a softphone's line (the Contact
+/// ID receiver, 050), which rings and is answered.
 /// </summary>
 [Collection("Connection manager")]
 public class PbxConnectionTests
@@ -396,6 +397,51 @@ public class PbxConnectionTests
         finally
         {
             ivr.Disconnect();
+            pbx.Stop();
+        }
+    }
+
+    /// <summary>
+    /// A conference room: a second caller still hearing its welcome when the only participant leaves
+    /// (so the room is torn down) joins a room of its own once the welcome ends.
+    /// </summary>
+    [Fact]
+    public void ACallerWhoseWelcomeEndsAfterTheLastParticipantLeftJoinsTheConference()
+    {
+        typeof(OzConnectionManager).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static)
+            .SetValue(null, Activator.CreateInstance(typeof(OzConnectionManager), nonPublic: true));
+        OzPbxExtensionManager.RegisterConstructorInDependencyGraph();
+        OzPbxCallManager.RegisterConstructorInDependencyGraph();
+        var pbx = new Pbx();
+        var room = new OzC_PbxExtension_ConferenceRoom("1870");
+        OzConnectionManager.Instance.Add(room);
+        room.Connect();
+        using var first = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
+        using var second = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
+        string Invite(UdpClient phone, string from) => "INVITE sip:1870@127.0.0.1:" + pbx.Port + " SIP/2.0\r\nVia: SIP/2.0/UDP 127.0.0.1:" + ((IPEndPoint)phone.Client.LocalEndPoint).Port +
+            ";branch=z9hG4bKc" + from + "\r\nMax-Forwards: 70\r\nFrom: <sip:" + from + "@127.0.0.1>;tag=c" + from + "\r\nTo: <sip:1870@127.0.0.1>\r\nCall-ID: conf" + from + "\r\nCSeq: 1 INVITE\r\n" +
+            "Contact: <sip:" + from + "@127.0.0.1:" + ((IPEndPoint)phone.Client.LocalEndPoint).Port + ">\r\nContent-Length: 0\r\n\r\n";
+        try
+        {
+            first.Send(Encoding.UTF8.GetBytes(Invite(first, "1871")), new IPEndPoint(IPAddress.Loopback, pbx.Port));
+            string ok;
+            do ok = Receive(first, "INVITE"); while (!ok.StartsWith("SIP/2.0 200"));
+            WaitFor(() => room.ActiveParticipants == 1);
+
+            second.Send(Encoding.UTF8.GetBytes(Invite(second, "1872")), new IPEndPoint(IPAddress.Loopback, pbx.Port));
+            string answer;
+            do answer = Receive(second, "INVITE"); while (!answer.StartsWith("SIP/2.0 200"));
+            // The first caller hangs up while the second hears its welcome.
+            string bye = "BYE sip:1870@127.0.0.1:" + pbx.Port + " SIP/2.0\r\nVia: SIP/2.0/UDP 127.0.0.1:" + ((IPEndPoint)first.Client.LocalEndPoint).Port + ";branch=z9hG4bKcbye\r\n" +
+                "Max-Forwards: 70\r\nFrom: <sip:1871@127.0.0.1>;tag=c1871\r\nTo: " + Header(ok, "To") + "\r\nCall-ID: conf1871\r\nCSeq: 2 BYE\r\nContent-Length: 0\r\n\r\n";
+            first.Send(Encoding.UTF8.GetBytes(bye), new IPEndPoint(IPAddress.Loopback, pbx.Port));
+            WaitFor(() => room.ActiveParticipants == 0);
+
+            WaitFor(() => room.ActiveParticipants == 1);
+        }
+        finally
+        {
+            room.Disconnect();
             pbx.Stop();
         }
     }

@@ -249,6 +249,7 @@ namespace Ozeki.PBX
                 state.OnCompleted -= WelcomeState_OnCompleted;
                 _states.Remove(state);
 
+                tryCreateConferenceRoom();
                 _conferenceRoom.AddToConference(state.Call);
             }
         }
