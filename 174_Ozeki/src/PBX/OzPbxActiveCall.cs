@@ -243,22 +243,23 @@ namespace Ozeki.PBX
             var talkDuration = session.TalkDuration.ToString(_timeSpanFormat);
             // Call duration is ring plus talk time, for example 00:00:12 + 00:02:30 = 00:02:42.
             var callDuration = (session.RingDuration + session.TalkDuration).ToString(_timeSpanFormat);
+            var callee = session.CalleeInfo?.Owner?.ExtensionID ?? "Unknown";
 
             // Answer events log ring time only; completed calls log all three durations; other
             // states log only the state.
             if (e.IsCallAnsweredEvent)
             {
                 session.Log(
-                    $"call state changed at \"{session.CalleeInfo.Owner.ExtensionID}\": {e.SessionState}. Ring duration {ringDuration}.");
+                    $"call state changed at \"{callee}\": {e.SessionState}. Ring duration {ringDuration}.");
             }
             else if (e.SessionState.IsCompleted())
             {
                 session.Log(
-                    $"call state changed at \"{session.CalleeInfo.Owner.ExtensionID}\": {e.SessionState}. Ring duration: {ringDuration}. Talk duration: {talkDuration}. Call duration {callDuration}.");
+                    $"call state changed at \"{callee}\": {e.SessionState}. Ring duration: {ringDuration}. Talk duration: {talkDuration}. Call duration {callDuration}.");
             }
             else
             {
-                session.Log($"call state changed at \"{session.CalleeInfo.Owner.ExtensionID}\": {e.SessionState}.");
+                session.Log($"call state changed at \"{callee}\": {e.SessionState}.");
             }
         }
 
