@@ -54,17 +54,9 @@ namespace Ozeki.PBX
 
         public override int GetHashCode()
         {
-            // With a MAC present the hash uses only the MAC, matching Equals, so two locations
-            // with one MAC and different IPs hash alike.
-            if (MacAddress != null)
-            {
-                return MacAddress.GetHashCode();
-            }
-
-            unchecked
-            {
-                return ((((IPAddress != null) ? IPAddress.GetHashCode() : 0) * 397) ^ ((MacAddress != null) ? MacAddress.GetHashCode() : 0)) * 397 ^ Port;
-            }
+            // Equals may match on the MAC alone or on IP address plus port alone, so no field is
+            // shared by every equal pair; a constant hash keeps hash codes consistent with Equals.
+            return 0;
         }
     }
 }
