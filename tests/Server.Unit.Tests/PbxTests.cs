@@ -12,7 +12,7 @@ namespace Server.Unit.Tests;
 /// <summary>
 /// The phone system (174): a phone's REGISTER digest checked against its SIP extension, the dial
 /// plan's destination of a dialed number, OzML text turned into commands, the call history grid,
-/// a registration's backup and the PBX service's authentication provider.
+/// a registration's renewal and backup and the PBX service's authentication provider.
 /// </summary>
 [Collection("Connection manager")]
 public class PbxTests
@@ -177,5 +177,27 @@ public class PbxTests
         var loaded = (OzSipBackupConfig)saved.Deserialize_Env_FromBytes(false, null, out _);
 
         Assert.Equal(new IPEndPoint(IPAddress.Loopback, 5062), loaded.ToSipExtensionBackupInfo().Transport.RemoteEndPoint.ToIPEndPoint());
+    }
+
+    [Fact]
+    public void ARegistrationRenewedFromThePhonesAddressIsFoundByThatAddress()
+    {
+        var transport = new Ozeki.Network.TransportInfo(new IPEndPoint(IPAddress.Loopback, 5064), Ozeki.Network.TransportType.Udp, new IPEndPoint(IPAddress.Loopback, 5060));
+        SIPExtension Phone() => new SIPExtension("1003", "1003", new SIPUAInstanceInfo { Identity = new SIPAddress("1003", "127.0.0.1"), Contact = new SIPAddress("1003", "127.0.0.1:5064"), Transport = transport });
+        var registrations = OzSIPExtensionRegisterContainer.Instance;
+        var first = Phone();
+        var renewed = Phone();
+        try
+        {
+            // The phone registers, then renews its registration from the same address.
+            registrations.TryAddExtension(first.ClientID, first);
+            registrations.TryAddExtension(renewed.ClientID, renewed);
+
+            Assert.Same(renewed, registrations.GetExtension(transport));
+        }
+        finally
+        {
+            registrations.TryRemoveExtension(renewed.ClientID);
+        }
     }
 }

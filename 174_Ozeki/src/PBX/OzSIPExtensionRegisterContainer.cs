@@ -40,12 +40,13 @@ namespace Ozeki.PBX
                 // one entry per identity.
                 if (this.ContainsKey(registration.ID))
                 {
+                    ISIPExtension replaced = this[registration.ID].Extension;
                     this.Remove(registration.ID, true);
+                    this.RemoveExtensionByRemoteEndpoint(replaced.ClientID.TransportInfo, replaced);
                 }
                 this.Add(registration);
-                // The endpoint index is appended to without removing the replaced registration's
-                // entry, so a re-register from the same endpoint adds the client to that list
-                // again.
+                // The replaced registration's endpoint entry was removed above, so the endpoint
+                // index holds the client once.
                 this.AddExtensionByRemoteEndpoint(key.TransportInfo, client);
                 return true;
             }
