@@ -27,7 +27,7 @@ namespace Ozeki.PBX
                     return string.Empty;
                 }
 
-                return Extension.InstanceInfo.Transport.RemoteEndPoint.ToString();
+                return Extension.InstanceInfo.Transport.RemoteEndPoint.Address.ToString();
             }
         }
 
