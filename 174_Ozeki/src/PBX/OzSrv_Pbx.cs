@@ -167,6 +167,14 @@ namespace Ozeki.PBX
                 catch (Exception e)
                 {
                     OzLoggerAdvanced.LogException(LogSource, e, "An error occured ");
+                    try
+                    {
+                        stopPbx();
+                    }
+                    catch (Exception stopException)
+                    {
+                        OzLoggerAdvanced.LogException(LogSource, stopException, "An error occured ");
+                    }
                     CallOnDisconnected();
                 }
             }
