@@ -167,6 +167,14 @@ public class PbxTests
     }
 
     [Fact]
+    public void ABlacklistEntrysAddressesTypedOneALineMayEndWithANewLine()
+    {
+        var validator = new OzValidator_IpListOrIpRanges();
+        Assert.True(validator.IsValid(null, null, "10.0.0.1\r\n10.0.0.5-10.0.0.9\r\n", out _));
+        Assert.False(validator.IsValid(null, null, "10.0.0.1\r\n10.0.0.x\r\n", out _));
+    }
+
+    [Fact]
     public void ARegistrationsBackupIsSavedAndReadBack()
     {
         var transport = new Ozeki.Network.TransportInfo(new IPEndPoint(IPAddress.Loopback, 5062), Ozeki.Network.TransportType.Udp, new IPEndPoint(IPAddress.Loopback, 5060));

@@ -74,7 +74,7 @@ namespace Ozeki.PBX
             else
                 IPList = param.ToString().Split('\n').ToList();
 
-            IPList = IPList.Select(line => Regex.Replace(line, @"\s", "")).ToList();
+            IPList = IPList.Select(line => Regex.Replace(line, @"\s", "")).Where(line => line.Length > 0).ToList();
 
             return IPList;
         }
