@@ -1,5 +1,6 @@
 using Ozeki.VoIP;
 using System;
+using System.Collections.Generic;
 
 namespace Ozeki.PBX
 {
@@ -7,6 +8,7 @@ namespace Ozeki.PBX
     {
         private IExtensionContainer _extensionContainer;
         private IExtensionFactory _extensionFactory;
+        private readonly Dictionary<object, OzVoipProviderOutsideLine> _outsideLines = new Dictionary<object, OzVoipProviderOutsideLine>();
 
         #region Singleton
 
@@ -72,6 +74,11 @@ namespace Ozeki.PBX
                 
                 _extensionFactory.RegisterSIPClientExtension(phone_line);
 
+                if (config.LineID != null)
+                {
+                    lock (_outsideLines) { _outsideLines[config.LineID] = phone_line; }
+                }
+
                 return true;
             }
             catch (Exception e)
@@ -107,8 +114,25 @@ namespace Ozeki.PBX
             {
                 var sip_client = OzPbxExtensionManager.Instance.GetExtension(config.LineID);
 
+                OzVoipProviderOutsideLine pending = null;
+                if (config.LineID != null)
+                {
+                    lock (_outsideLines)
+                    {
+                        if (_outsideLines.TryGetValue(config.LineID, out pending))
+                        { _outsideLines.Remove(config.LineID); }
+                    }
+                }
+
                 if (sip_client == null)
-                { return false; }
+                {
+                    if (pending == null)
+                    { return false; }
+
+                    pending.RegistrationStateChanged -= VoipProviderOutsideLine_RegistrationStateChanged;
+                    _extensionFactory.UnregisterSIPClientExtension(pending);
+                    return true;
+                }
 
                 if (sip_client is OzVoipProviderOutsideLine exslot)
                 {
