@@ -179,9 +179,9 @@ namespace Ozeki {
 
       serviceName = match.Groups[1].Value;
 
-      // Only letters, digits, dots and the separator are captured, so a path with spaces or dashes
-      // is cut short at the first such character.
-      regex = new Regex(@"BINARY_PATH=(([a-zA-Z0-9\." + Path.DirectorySeparatorChar + @"]*))");
+      // Letters, digits, dots, dashes, underscores, spaces and the separator are captured; a path
+      // is cut short at the first other character.
+      regex = new Regex(@"BINARY_PATH=(([a-zA-Z0-9\.\-_ " + Path.DirectorySeparatorChar + @"]*))");
       match = regex.Match(content);
       if ( !match.Success )
         return false;
