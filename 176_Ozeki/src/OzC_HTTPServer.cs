@@ -489,7 +489,7 @@ namespace Ozeki
         private bool IsValidHTTPPrefix()
         {
             string prefix = ConfigOfImpl.BaseURL;
-            Regex plusForm = new Regex(@"^http(s)?:\/\/([+]){1}:(\d)+(\/)?$");
+            Regex plusForm = new Regex(@"^http(s)?:\/\/([+]){1}:(\d)+(\/\S*)?$");
             Regex explicitIPForm = new Regex(@"^http(s)?:\/\/([\w-]+.)+[\w-]+(\/[\w- ./?%&=])?(\/)?$");
 
             if (!explicitIPForm.IsMatch(prefix) && !plusForm.IsMatch(prefix))
@@ -570,7 +570,7 @@ namespace Ozeki
             catch (Exception ex)
             {
                 OzLoggerAdvanced.LogException(LogSource, ex, "An error occured ");
-                return true;
+                return false;
             }
         }
         

@@ -8,8 +8,8 @@ using static Server.Unit.Tests.AppConnectionTests;
 namespace Server.Unit.Tests;
 
 /// <summary>
-/// The autoreply database application (004), the Orion Telekom protocol (051) and the ParlayX
-/// connections (007, 001).
+/// The autoreply database application (004), the Orion Telekom protocol (051), the ParlayX
+/// connections (007, 001) and the HTTP server connection (176).
 /// </summary>
 [Collection("Connection manager")]
 public class SmsConnectionKindsTests
@@ -173,5 +173,24 @@ public class SmsConnectionKindsTests
         Assert.Contains(">Grüezi</message>", request);
         Assert.Equal("sr-1", message.SubmitReport.SubmitReference);
         sunrise.Disconnect();
+    }
+
+    [Fact]
+    public void HttpServerConnectionListensOnABaseUrlWithAPath()
+    {
+        var server = new OzC_HTTPServer { Name = "httpserverpath" };
+        server.ConfigOfImpl.BaseURL = "http://+:9471/sms/";
+        server.Connect();
+        try
+        {
+            WaitFor(() => server.ConnectionState != OzConnectionState.Connecting);
+            Assert.Equal(OzConnectionState.Connected, server.ConnectionState);
+            using var http = new HttpClient();
+            Assert.Equal(HttpStatusCode.OK, http.GetAsync("http://127.0.0.1:9471/sms/").Result.StatusCode);
+        }
+        finally
+        {
+            server.Disconnect();
+        }
     }
 }
