@@ -197,9 +197,9 @@ namespace Ozeki
 
 		public static bool isValidAlphanumericAddress(string originator)
 		{
-			// Only ASCII letters and digits match. Together with the length check, that allows 0
-			// to 11 characters. The empty string matches the pattern.
-			Regex valid_alphanumeric_pattern = new Regex("^[a-zA-Z0-9]*$");
+			// Only ASCII letters and digits match. Together with the length check, that allows 1
+			// to 11 characters. The empty string does not match the pattern.
+			Regex valid_alphanumeric_pattern = new Regex("^[a-zA-Z0-9]+$");
 			if (valid_alphanumeric_pattern.IsMatch(originator) == false)
 				return false;
 
