@@ -87,7 +87,7 @@ namespace Ozeki {
             // after a dispose.
             if ( ProtocolStack == null ) return;
 
-            ((OzP_KeepAlive)ProtocolStack.Find(typeof(OzP_CIMD2))).ConfigKeepAlive.TimerConfig.KeepConnectionEnabled = true;
+            ((OzP_KeepAlive)ProtocolStack.Find(typeof(OzP_CIMD2))).ConfigKeepAlive.TimerConfig.KeepConnectionEnabled = false;
             ProtocolStack.Disconnect();
             disposeProtocolStack();
         }
