@@ -377,9 +377,9 @@ namespace Ozeki
 			// a local server.
 			URL_Forward_Text_Gsm7 = "http://127.0.0.1/sms/incoming.php?sender=$originator&receiver=$recipient&msgdata=$messagedata&msgid=$messageid";
 			URL_Forward_Text_Unicode = "";
-			// Unlike the other parameters, the DCS parameter here is joined with "$" instead of
-			// "&", so "$DCS" follows the UDH value with no separator.
-			URL_Forward_Binary = "http://127.0.0.1/sms/incoming.php?sender=$originator&receiver=$recipient&UD=$ud&UDH=$udh$DCS=$dcs&pid=$PID";
+			// Like the other parameters, the DCS parameter here is joined with "&", so "DCS"
+			// is a separate query parameter after the UDH value.
+			URL_Forward_Binary = "http://127.0.0.1/sms/incoming.php?sender=$originator&receiver=$recipient&UD=$ud&UDH=$udh&DCS=$dcs&pid=$PID";
 			URL_Polling = "http://127.0.0.1/sms/outgoing.php";
             // The polling period and the request timeout are both in seconds, as the form labels
             // state.
