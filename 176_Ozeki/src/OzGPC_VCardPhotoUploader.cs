@@ -17,7 +17,7 @@ namespace Ozeki
             // Outside loading, any previous attachment is cleared first so that only one photo is
             // kept.
             ClearAttachments(true);
-            new OzGPC_Attachment(abspath, true);
+            base.AddAttachment(abspath, isLoad);
         }
     }
 
