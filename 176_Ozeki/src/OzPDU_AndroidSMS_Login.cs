@@ -30,7 +30,7 @@ namespace Ozeki
 
         public override string ToString()
         {
-            return "Login; Sequence: " + Sequence + "; Username: " + Username + "; Password: " + Password + "; System: " + System;
+            return "Login; Sequence: " + Sequence + "; Username: " + Username + "; Password: ***; System: " + System;
         }
     }
 }
