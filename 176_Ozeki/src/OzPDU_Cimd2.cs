@@ -1095,9 +1095,9 @@ namespace Ozeki
             }
             foreach (string item in values)
             {
-                // The first item whose code matches wins. Only the text up to the next colon is
+                // The first item whose code matches wins. Everything after the first colon is
                 // returned as the value.
-                string[] split = item.Split(new char[] { ':' });
+                string[] split = item.Split(new char[] { ':' }, 2);
                 if (split.Length >= 2)
                 {
                     if (split[0] == paramID)
