@@ -57,10 +57,9 @@ namespace Ozeki {
         /// <returns>This message is ready to serve</returns>
         public bool IsLastMultiPartMsgSegment()
         {
-            // Compares total minus one with the sequence number, so the test holds when the
-            // sequence number is zero-based. With no concatenation header both calls return 1, and
-            // 1 - 1 != 1, so a single-part message is never reported as the last segment.
-            return SAR_TotalNumberOfParts() - 1 == SAR_SequenceNumberOfPart();
+            // Compares the total with the one-based sequence number. With no concatenation header
+            // both calls return 1, so a single-part message is excluded by IsMultiPartMsgSegment.
+            return IsMultiPartMsgSegment() && SAR_TotalNumberOfParts() == SAR_SequenceNumberOfPart();
         }
         
         /// <summary>
