@@ -85,7 +85,7 @@ namespace Ozeki
             }
 
             if (Values.Length > 0) this.AdC = Values[0];
-            if (Values.Length > 1) this.OAdC = Values[1];
+            if (Values.Length > 1) this.OAdC_Without_OTOA = Values[1];
             if (Values.Length > 2) this.AC = Values[2];
             if (Values.Length > 3) this.NRq = Values[3];
             if (Values.Length > 4) this.NAdC = Values[4];
