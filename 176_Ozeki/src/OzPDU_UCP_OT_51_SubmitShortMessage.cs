@@ -73,8 +73,8 @@ namespace Ozeki
             Presence.Add("NT", "O");
             Presence.Add("NPID", "O");
             Presence.Add("LRq", "O");
-            Presence.Add("LRAd", "M");
-            Presence.Add("LPID", "M");
+            Presence.Add("LRAd", "O");
+            Presence.Add("LPID", "O");
             Presence.Add("DD", "O");
             Presence.Add("DDT", "O");
             Presence.Add("VP", "O");
