@@ -288,11 +288,14 @@ public class OzP_CIMD2 : OzP_NetworkServiceWithKeepalive
 		/// <summary>
 		/// Stops the login timer by clearing the flag and releases the login transaction number. A
 		/// positive answer activates the link; a negative one disconnects with the mapped error
-		/// text, or "Unknown error" when the code is not in the table. Any other PDU type only
-		/// clears the flag and leaves the state pending.
+		/// text, or "Unknown error" when the code is not in the table. Any other PDU type is
+		/// ignored and leaves the login timer running.
 		/// </summary>
 		private void handleLoginResponse(OzPDU_CIMD2 receivedData)
 			{
+				if (!(receivedData is OzPDU_CIMD2_01_LoginRequest_ResPositive) && !(receivedData is OzPDU_CIMD2_01_LoginRequest_ResNegative))
+					return;
+
 				loginInProgress = false;
 
 				deleteTRN(receivedData.Header.PN);
@@ -700,8 +703,8 @@ public class OzP_CIMD2 : OzP_NetworkServiceWithKeepalive
 				if (recivedData == null)
 					return PDUReceivedResultType.DoNothing;
 
-				// While the login is pending, every parsed PDU is treated as the login answer,
-				// whatever its operation code.
+				// While the login is pending, every parsed PDU goes to the login handler, which
+				// acts only on the login answer.
 				if (ConnectionState == OzConnectionState.Connecting)
 					handleLoginResponse(recivedData);
 				else
