@@ -216,7 +216,8 @@ namespace Ozeki
                 sendInProgress = true;
                 // The send happens while the queue lock is held, so queuePDU calls from other
                 // threads wait until it returns.
-                sendSNPP_PDU(pduUnderSend);
+                if (sendSNPP_PDU(pduUnderSend) == OzProcResult.Rejected)
+                    ReleaseSendLock();
             }
         }
         #endregion
