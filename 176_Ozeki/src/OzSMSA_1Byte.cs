@@ -13,6 +13,7 @@ namespace Ozeki
         /// <summary>
         /// The encoded value of the attribute
         /// </summary>
+        [field: DataMember(Name = "Value")]
         public virtual byte Value
         {
             get;
