@@ -57,14 +57,13 @@ namespace Ozeki
 		
 		public override bool Decode(ref string pdu, ref string errorMessage)
 		{
-			// Uses bit 0x04, the same bit that TP-MMS reads; which one applies depends on the
-			// message type being decoded.
-			switch ((pdu[0] & 4))
+			// Uses bit 0x20 of the first octet; TP-MMS reads bit 0x04.
+			switch ((pdu[0] & 0x20))
 			{
 				case 0:
 					this.Value = SRIType.SRI_NotPresent;
 					return true;
-				case 4:
+				case 0x20:
 					this.Value = SRIType.SRI_Present;
 					return true;
 				default:
