@@ -28,7 +28,7 @@ namespace Ozeki {
 			set {
 				// Setting Payload also sets PayLoadLength to its character count, overwriting any
 				// length set earlier.
-				PayLoadLength = value.Length;
+				if(value != null) PayLoadLength = value.Length;
 				_payload = value;
 				if(string.IsNullOrEmpty(_payloadOriginalUnencoded)) _payloadOriginalUnencoded = Payload;
 			}
