@@ -99,9 +99,8 @@ namespace Ozeki {
 								errorMessage = "Invalid TLV in PDU.";
 								return false;
 							}
-							OzUDHE_Concatenated_16_bit tpe8 = new OzUDHE_Concatenated_16_bit();
-							// value[0..1] are the reference number, but here they are not copied.
-							// The constructor draws a random one.
+							OzUDHE_Concatenated_16_bit tpe8 = new OzUDHE_Concatenated_16_bit(CyneTraStrings.ConcatByteArrays(new byte[][] { new byte[] { (byte)iei, (byte)iedl }, value }));
+							// value[0..1] are the reference number and are taken from the element bytes.
 							tpe8.TotalNumberOfParts = value[2];
 							tpe8.SequenceNumber = value[3];
 							AddAttr(tpe8);
@@ -114,9 +113,9 @@ namespace Ozeki {
 							break;
 					}
 				}
+				return string.IsNullOrEmpty(errorMessage);
 			}
-			// Reached whenever no 8-bit concatenation element ended the loop, including a
-			// successful parse.
+			// Reached when the PDU is too short to hold a header.
 			return false;
 		}
 		private static bool ChopTLV(ref string udh, out int iei, out int iedl, out string ied, out string errorMessage) {
