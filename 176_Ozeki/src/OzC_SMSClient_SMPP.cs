@@ -169,7 +169,7 @@ DescriptionTitle="IP SMS connections (SMS)", Order = -990)]
 			if ( ProtocolStack==null )
 				return;
 			OzP_KeepAlive smpp = ( OzP_KeepAlive) ProtocolStack.Find(typeof(Ozeki.Smpp.OzP_Smpp ));
-			smpp.ConfigKeepAlive.TimerConfig.KeepConnectionEnabled = true;
+			smpp.ConfigKeepAlive.TimerConfig.KeepConnectionEnabled = false;
 			ProtocolStack.Disconnect();
 			disposeProtocolStack();
 		}

@@ -144,7 +144,7 @@ namespace Ozeki
 				return;
 			}
 			OzP_KeepAlive smppProtocolLayer = (OzP_KeepAlive)ProtocolStack.Find(typeof(OzP_Ucp));
-			smppProtocolLayer.ConfigKeepAlive.TimerConfig.KeepConnectionEnabled = true;
+			smppProtocolLayer.ConfigKeepAlive.TimerConfig.KeepConnectionEnabled = false;
 			ProtocolStack.Disconnect();
 			disposeProtocolStack();
 		}
