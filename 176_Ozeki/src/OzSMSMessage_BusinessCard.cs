@@ -261,6 +261,7 @@ namespace Ozeki
             sb.Append(this.EmailHome.GetValue());
             sb.Append(this.EmailWork.GetValue());
             sb.Append(this.HomepageUrl.GetValue());
+            sb.Append(this.Birthday.GetValue());
             sb.Append(this.Photo.GetValue());
             sb.Append(this.Note.GetValue()); // NOTE:xyz
             // END:VCARD gets no trailing line break.
