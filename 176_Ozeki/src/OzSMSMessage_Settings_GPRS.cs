@@ -65,9 +65,9 @@ namespace Ozeki
             String gprsAccessPointName = GprsAccessPointName;
             String gprsUserName = GprsUserName;
             String gprsLoginType = ConvertLoginTypeToString(GPRSLoginType);
-            // Only an exact empty string stops here; a null name continues, as the field was never
+            // A null or empty name stops here, as the field was never
             // filled in.
-            if (gprsAccessPointName == String.Empty)
+            if (String.IsNullOrEmpty(gprsAccessPointName))
             {
                 return;
             }

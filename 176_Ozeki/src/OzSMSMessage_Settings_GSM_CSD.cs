@@ -89,9 +89,8 @@ namespace Ozeki
             string ispPassword = IspPassword;
             string ispLoginType = ConvertLoginTypeToString(IspLoginType);
 
-            // Only an exact empty string stops the build here; a null number passes this check and
-            // still produces a NAPDEF whose NAP-ADDRESS is null.
-            if (ispPhoneNumber == String.Empty)
+            // A null or empty number stops the build here.
+            if (String.IsNullOrEmpty(ispPhoneNumber))
             {
                 return;
             }
