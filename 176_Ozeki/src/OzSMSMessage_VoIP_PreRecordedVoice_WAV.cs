@@ -16,6 +16,7 @@ namespace Ozeki
         /// </summary>
         [OzA_Form("Attachments", Type = typeof(OzGPC_AttachmentUpload), Label = "File to play. (.wav file)", TabPage = "General", GroupBox = "Sms settings", InitParameters = new object[] { ".wav", false, OzGPC_AttachmentUpload.OzAttachmentStyle.Normal }, LabelPosition = OzA.LabelPosition.Above)]
         [OzA_List("Attachments", Type = typeof(OzGPC_AttachmentLabel))]
+        [DataMember]
         public OzAttachmentList Attachments { get; set; }
 
         /// <summary>
