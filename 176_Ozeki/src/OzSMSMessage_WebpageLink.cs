@@ -158,7 +158,7 @@ namespace Ozeki
             foreach (string key in prefixChar.Keys)
             {
                 httpString = key;
-                if (link.ToLower(System.Globalization.CultureInfo.InvariantCulture).IndexOf(key) > -1)
+                if (link.ToLower(System.Globalization.CultureInfo.InvariantCulture).StartsWith(key, StringComparison.Ordinal))
                 {
                     hrefToken = prefixChar[key];
                     isHttpContained = true;
@@ -321,7 +321,7 @@ namespace Ozeki
                 httpString = key;
                 // Same prefix rule as the service indication encoder, but with this class's own
                 // token values; the keys must stay longest-first.
-                if (link.ToLower(System.Globalization.CultureInfo.InvariantCulture).IndexOf(key) > -1)
+                if (link.ToLower(System.Globalization.CultureInfo.InvariantCulture).StartsWith(key, StringComparison.Ordinal))
                 {
                     hrefToken = prefixChar[key];
                     isHttpContained = true;
