@@ -37,9 +37,8 @@ namespace Ozeki
 
                 if (!IsEmptyField(this.Name.Family))
                 { 
-                    // Family is followed by ", " even when no suffix follows, so "John Smith"
-                    // renders as "FN:John Smith, ".
-                    output += this.Name.Family + @", "; 
+                    // Family is followed by ", " only when a suffix follows.
+                    output += this.Name.Family + (IsEmptyField(this.Name.Suffix) ? string.Empty : @", "); 
                 }
 
                 if (!IsEmptyField(this.Name.Suffix))
