@@ -52,7 +52,7 @@ namespace Ozeki
                 OzVCardItem another = obj as OzVCardItem;
                 // Two items are equal when their input text is equal, whatever their type. Items
                 // that keep the base GetInput always return an empty string and so compare equal.
-                return this.GetInput().Equals(another.GetInput());
+                return string.Equals(this.GetInput(), another.GetInput());
             }
 
             return false;
