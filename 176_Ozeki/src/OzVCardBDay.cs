@@ -3,7 +3,7 @@ using System.Runtime.Serialization;
 
 namespace Ozeki
 {
-    [DataContract(Name = "OzVCardName", Namespace = "Ozeki")]
+    [DataContract(Name = "OzVCardBDay", Namespace = "Ozeki")]
     public class OzVCardBDay : OzVCardItem
     {
         [DataMember]

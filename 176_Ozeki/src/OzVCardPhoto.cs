@@ -4,7 +4,7 @@ using System.Runtime.Serialization;
 
 namespace Ozeki
 {
-    [DataContract(Name = "OzVCardNote", Namespace = "Ozeki")]
+    [DataContract(Name = "OzVCardPhoto", Namespace = "Ozeki")]
     public class OzVCardPhoto : OzVCardItem
     {
         private FileInfo _fileInfo;

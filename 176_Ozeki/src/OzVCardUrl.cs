@@ -2,7 +2,7 @@ using System.Runtime.Serialization;
 
 namespace Ozeki
 {
-    [DataContract(Name = "OzVCardName", Namespace = "Ozeki")]
+    [DataContract(Name = "OzVCardUrl", Namespace = "Ozeki")]
     public class OzVCardUrl : OzVCardItem
     {
         [DataMember]
