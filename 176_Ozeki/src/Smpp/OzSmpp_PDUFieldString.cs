@@ -76,8 +76,9 @@ namespace Ozeki.Smpp
             // Advances past the text and its terminator, to 3 in the example above.
             pos = pos + (stringBytes.Length + CyneTraStrings.BoolToInt(TrailingZero));
 
-            // Only OriginalBytes is set here; Value is filled only through DecodeBytes.
+            // Keeps the raw bytes in OriginalBytes and fills Value through DecodeBytes.
             OriginalBytes = stringBytes;
+            DecodeBytes(stringBytes);
 
             return true;
         }

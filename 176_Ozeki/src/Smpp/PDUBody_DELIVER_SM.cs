@@ -421,7 +421,7 @@ namespace Ozeki.Smpp
             pdu.TP_PID = PID.ToMsgA() as OzSMSA_TP_PID;
             // The validity period is converted only when it holds a value. Otherwise TP_VP keeps
             // its default.
-            if (ValidityPeriod.Value != null)
+            if (!string.IsNullOrEmpty(ValidityPeriod.Value))
                 pdu.TP_VP = ValidityPeriod.ToMsgA() as OzSMSA_TP_VP;
             pdu.TP_DCS = DataCoding.ToMsgA() as OzSMSA_TP_DCS;
             pdu.AddAttr<OzSmpp_EsmClass>(EsmClass);
