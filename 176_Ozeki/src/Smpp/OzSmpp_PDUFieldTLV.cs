@@ -45,7 +45,7 @@ namespace Ozeki.Smpp
                     break;
 
                 case OzSmpp_PDUFieldTlvType.TypeName.MessagePayload:
-                    TlvValue = new OzSmpp_PDUFieldTLV_MessagePayLoad(tlvValue);
+                    TlvValue = new OzSmpp_PDUField(tlvValue);
                     break;
                 
                 default:

@@ -40,7 +40,7 @@ namespace Ozeki.Smpp
             TLVs.TryGetTLV(OzSmpp_PDUFieldTlvType.TypeName.MessagePayload, out msgPaylodTlv);
             if (msgPaylodTlv != null)
             {
-                ShortMessage.DecodeFromDCS(((OzSmpp_PDUFieldTLV_MessagePayLoad)msgPaylodTlv).TlvValue.Bytes, DataCoding.Value);
+                ShortMessage.DecodeFromDCS(msgPaylodTlv.TlvValue.Bytes, DataCoding.Value);
             }
 
             IsDeliveryReport = OzSmppDeliveryReport.IsSmppDeliveryReport(EsmClass.Value);
