@@ -24,11 +24,14 @@ namespace Ozeki.Smpp
         }
 
         /// <summary>
-        /// Hidden auto-properties: the base class's Value and EValue are not updated.
+        /// These hide the base members; Value reads and writes the base class's Value, and EValue follows it.
         /// </summary>
-        public new FlagType EValue { get; set; }
+        public new FlagType EValue {
+            get { return Value > 3 ? FlagType.Other : (FlagType)Value; }
+            set { if (value != FlagType.Other) Value = (byte)value; }
+        }
 
-        public new byte Value { get; set; }
+        public new byte Value { get { return (byte)base.Value; } set { base.Value = value; } }
         
         public override byte[] Bytes { get { return new byte[] { Value }; } }
 
