@@ -30,6 +30,7 @@ namespace Ozeki.Smpp
 
             set {
                 EValue = value ? RegisteredDeliveryType.DeliveryReceipt : RegisteredDeliveryType.None;
+                Value = (byte)EValue;
             }
         }
 
