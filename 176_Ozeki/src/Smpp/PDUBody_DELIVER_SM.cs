@@ -162,10 +162,12 @@ namespace Ozeki.Smpp
         {
             byte[] bytes = null;
             string text = sms.TP_UD.PayloadOriginalUnencoded;
-            // UCS2 text is turned into bytes directly. Every other charset, binary included, is
-            // encoded as GSM 7-bit.
+            // UCS2 text is turned into bytes directly. Binary payload is encoded as 8-bit binary.
+            // Every other charset is encoded as GSM 7-bit.
             if (sms.TP_DCS.CharSet.Value == OzSMSA_Charset.CharsetType.GSM_UCS2_16bit)
                 bytes = CyneTraStrings.StringToByteArray(text);
+            else if (sms.TP_DCS.CharSet.Value == OzSMSA_Charset.CharsetType.Binary_8bit)
+                bytes = sms.TP_UD.EncodePayLoad(text, OzSMSA_Charset.CharsetType.Binary_8bit);
             else
                 bytes = sms.TP_UD.EncodePayLoad(text, OzSMSA_Charset.CharsetType.GSM_7bit);
             return bytes;
