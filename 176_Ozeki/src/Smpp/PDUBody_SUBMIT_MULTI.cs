@@ -27,8 +27,8 @@ namespace Ozeki.Smpp
 
 		/// <summary>
 		/// DestAddress is built here, before CreateFields, because it depends on destFlag.
-		/// CreateFields leaves it alone, so the byte-array constructor relies on the base to set it
-		/// up.
+		/// CreateFields keeps it and only supplies a default when it is still unset, as in the
+		/// byte-array constructor.
 		/// </summary>
 		public PDUBody_SUBMIT_MULTI(OzSmpp_DestFlagName destFlag)
 		{
@@ -49,6 +49,8 @@ namespace Ozeki.Smpp
 			ServiceType = new OzSmpp_ServiceType();
 			SourceAddr = new OzSmpp_Address();
 			NumberOfDests = new OzSmpp_NumberOfDests();
+			if (DestAddress == null)
+				DestAddress = new OzSmpp_DestAddress(OzSmpp_DestFlagName.SmeAddress);
 			EsmClass = new OzSmpp_EsmClass();
 			ProtocolId = new OzSmpp_ProtocolID();
 			PriorityFlag = new OzSmpp_PriorityFlag();
