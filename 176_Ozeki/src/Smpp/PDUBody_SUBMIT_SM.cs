@@ -167,9 +167,8 @@ namespace Ozeki.Smpp
                 submitUd = CyneTraStrings.ConcatByteArrays(new List<byte[]>() { sms.TP_UD.Udh.Bytes, smBytes });
                 return true;
             }
-            var shortMessageEncoded = OzSMSA_TP_UD.encode7Bit(sms.TP_UD.PayloadOriginalUnencoded);
-            submitUdl = shortMessageEncoded.Length;
-            submitUd = CyneTraStrings.StringToByteArray(shortMessageEncoded);
+            submitUdl = smBytes.Length;
+            submitUd = smBytes;
             return true;
         }
 
