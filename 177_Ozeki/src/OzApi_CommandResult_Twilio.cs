@@ -73,7 +73,7 @@ namespace Ozeki
                 return CreateErrorResponse(errorCode, "", errorDetail);
             }
 
-            return CreateErrorResponse(ERR_CODE_UNKNOWN_ERROR_CODE, errorDetail, "");
+            return CreateErrorResponse(ERR_CODE_UNKNOWN_ERROR_CODE, "", errorDetail);
         }
 
         /// <summary>
