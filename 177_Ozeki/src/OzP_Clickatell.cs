@@ -27,9 +27,16 @@ namespace Ozeki
         private void validateResponse_ThrowIfFailed(JToken jsonRoot)
         {
             JToken messagesToken = jsonRoot["messages"];
-            // Any non-empty messages array counts as success, whatever its entries contain.
+            // A non-empty messages array counts as success unless an entry is marked as not accepted,
+            // in which case that entry's error fields are reported.
             if (messagesToken != null && messagesToken.Type == JTokenType.Array && messagesToken.Count() > 0)
-                return;
+            {
+                JToken rejected = messagesToken.FirstOrDefault(m => m.Type == JTokenType.Object
+                    && m["accepted"]?.Type == JTokenType.Boolean && !(bool)m["accepted"]);
+                if (rejected == null)
+                    return;
+                jsonRoot = rejected;
+            }
             // Missing error fields get placeholder text, so the exception always has a full
             // message, for example "X Y Error code: 123."
             string errorCode = jsonRoot["errorCode"]?.ToString() ?? "no error code";

@@ -182,6 +182,8 @@ public class ProviderRulesTests
         var clickatell = new OzP_Clickatell(new OzConf_P_Clickatell());
         Assert.Equal("ca-1", ReadAnswer(clickatell, HttpStatusCode.Accepted, "{\"messages\":[{\"apiMessageId\":\"ca-1\",\"accepted\":true,\"to\":\"36201111111\"}],\"errorCode\":null}"));
         Assert.Contains("Invalid or missing parameter", ReadAnswer(clickatell, HttpStatusCode.BadRequest, "{\"messages\":[],\"errorCode\":101,\"error\":\"Invalid or missing parameter\",\"errorDescription\":\"to\"}"));
+        // A message the gateway did not accept is refused with its own error, though the array is not empty.
+        Assert.Contains("Invalid destination address", ReadAnswer(clickatell, HttpStatusCode.Accepted, "{\"messages\":[{\"apiMessageId\":null,\"accepted\":false,\"to\":\"1\",\"errorCode\":105,\"error\":\"Invalid destination address\",\"errorDescription\":\"to\"}],\"errorCode\":null}"));
 
         var telnyx = new OzP_Telnyx(new OzConf_P_Telnyx());
         Assert.Equal("tx-1", ReadAnswer(telnyx, HttpStatusCode.OK, "{\"data\":{\"id\":\"tx-1\",\"to\":[{\"phone_number\":\"+36201111111\",\"status\":\"queued\"}],\"errors\":[]},\"errors\":[]}"));
