@@ -132,12 +132,13 @@ namespace Ozeki
             char valueSeparator = '=';
 
             // message bird v1 protocol
-            string requestDataMessageBirdV1 = OzHttpUtility.UrlDecode(dataUrl.Replace("\"", ""));
+            string requestDataMessageBirdV1 = dataUrl;
+            string decodedData = OzHttpUtility.UrlDecode(dataUrl);
 
             // message bird v2 protocol detection
-            if (requestDataMessageBirdV1.StartsWith("{") && requestDataMessageBirdV1.EndsWith("}"))
+            if (decodedData.StartsWith("{") && decodedData.EndsWith("}"))
             {
-                requestDataMessageBirdV1 = requestDataMessageBirdV1.Replace("{", "").Replace("}", "");
+                requestDataMessageBirdV1 = decodedData.Replace("\"", "").Replace("{", "").Replace("}", "");
                 fieldSeparator = ',';
                 valueSeparator = ':';
             }
@@ -145,6 +146,10 @@ namespace Ozeki
             foreach (string param in requestDataMessageBirdV1.Split(fieldSeparator))
             {
                 string[] keyValue = param.Split(new char[] { valueSeparator }, 2);
+                if (fieldSeparator == '&')
+                {
+                    keyValue = keyValue.Select(s => OzHttpUtility.UrlDecode(s)).ToArray();
+                }
                 if (keyValue.Length == 0)
                 {
                     continue;

@@ -111,17 +111,21 @@ namespace Ozeki
 			var paramSeparator = '&';
 			var keyValueSeparator = '=';
 
-			data = OzHttpUtility.UrlDecode(data.Replace("\"", ""));
-			if (data.StartsWith("{") && data.EndsWith("}"))
+			var decodedData = OzHttpUtility.UrlDecode(data);
+			if (decodedData.StartsWith("{") && decodedData.EndsWith("}"))
 			{
 				// This is delivery report from Nexmo
 				paramSeparator = ',';
 				keyValueSeparator = ':';
-				data = data.Replace("{", "").Replace("}", "");
+				data = decodedData.Replace("\"", "").Replace("{", "").Replace("}", "");
 			}
 			foreach (var paramContent in data.Split(paramSeparator))
 			{
 				var keyValue = paramContent.Split(new[] { keyValueSeparator }, 2);
+				if (paramSeparator == '&')
+				{
+					keyValue = keyValue.Select(s => OzHttpUtility.UrlDecode(s)).ToArray();
+				}
 				if (keyValue.Length == 0)
 				{
 					continue;

@@ -236,11 +236,13 @@ public class ProviderRulesTests
         var fromNexmo = Received(nexmo);
         nexmo.ProcessRequest("{\"msisdn\":\"36201111111\",\"to\":\"36209999999\",\"messageId\":\"nx-1\",\"status\":\"delivered\"}");
         nexmo.ProcessRequest("msisdn=36201111111&to=36209999999&messageId=nx-2&text=Hi+there&type=text");
+        nexmo.ProcessRequest("msisdn=36201111111&to=36209999999&messageId=nx-3&text=Tom+%26+Jerry%3D%22pals%22&type=text");
 
         var messageBird = new OzP_MessageBird(new OzConf_P_MessageBird());
         var fromMessageBird = Received(messageBird);
         messageBird.ProcessRequest("id=mb-1&recipient=36201111111&status=delivered");
         messageBird.ProcessRequest("originator=36201111111&recipient=36209999999&sender=36201111111&message=Hi+there");
+        messageBird.ProcessRequest("originator=36201111111&recipient=36209999999&sender=36201111111&message=Tom+%26+Jerry%3D%22pals%22");
 
         var galrotro = new OzP_Galrotro(new OzConf_P_Galrotro());
         var fromGalrotro = Received(galrotro);
@@ -257,8 +259,11 @@ public class ProviderRulesTests
 
         Assert.Equal(("nx-1", OzDeliveryReport.DeliveryStatusType.Delivered), Report(fromNexmo[0]));
         Assert.Equal(("36201111111", "Hi there"), Incoming(fromNexmo[1]));
+        // An ampersand, equals sign or quote in the text stays in it.
+        Assert.Equal(("36201111111", "Tom & Jerry=\"pals\""), Incoming(fromNexmo[2]));
         Assert.Equal(("mb-1", OzDeliveryReport.DeliveryStatusType.Delivered), Report(fromMessageBird[0]));
         Assert.Equal(("36201111111", "Hi there"), Incoming(fromMessageBird[1]));
+        Assert.Equal(("36201111111", "Tom & Jerry=\"pals\""), Incoming(fromMessageBird[2]));
         Assert.Equal(("gr-1", OzDeliveryReport.DeliveryStatusType.Delivered), Report(fromGalrotro[0]));
         Assert.Equal(("gr-2", OzDeliveryReport.DeliveryStatusType.NotDelivered), Report(fromGalrotro[1]));
         Assert.Equal("Hi there", Incoming(fromGalrotro[2]).Item2);
