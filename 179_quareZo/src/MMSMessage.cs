@@ -110,12 +110,11 @@ namespace quareZo
             // both subject and body, with both reports on, high priority and the personal class.
             if (!ozMMSXML.Trim().StartsWith("<"))
                 {
-                // The text is spliced in unescaped, so a '<' or '&' in it makes the XML malformed.
-                // The catch below then swallows the error, leaving sender and recipient set but no
-                // subject or body.
+                // The text is escaped before it is spliced in, so a '<' or '&' in it stays text.
+                string ozText = System.Security.SecurityElement.Escape(ozMMSXML);
                 ozMMSXML = @"<MMS>
-                <subject>"+ozMMSXML+@"</subject>
-                <messagetext>"+ozMMSXML+@"</messagetext>
+                <subject>"+ozText+@"</subject>
+                <messagetext>"+ozText+@"</messagetext>
                 <deliveryreport>on</deliveryreport>
                 <readreport>on</readreport>
                 <priority>high</priority>
@@ -1028,9 +1027,9 @@ namespace quareZo
                 }
             NoOfDigits = Position;
             encodedNumber = "";
-            // The loop starts at 1 and drops sRet[0], the first significant byte. For 0x01020304
-            // it yields 02 03 04.
-            for (int j = 1; j <= NoOfDigits; j++)
+            // The loop copies every significant byte in order. For 0x01020304
+            // it yields 01 02 03 04.
+            for (int j = 0; j < NoOfDigits; j++)
                 encodedNumber = encodedNumber + (sRet[j]).ToString();
             return (encodedNumber);
             }
@@ -1042,8 +1041,8 @@ namespace quareZo
             for (int i = 0; i < len; i++)
                 {
                 dig = CyneTraStrings.ChopChar(ref pdu);
-                // Each byte is multiplied by 255, not 256.
-                ret = ret * 255 + dig;
+                // Each byte shifts the result by 256.
+                ret = ret * 256 + dig;
                 }
             return (ret);
             }
@@ -1116,11 +1115,11 @@ namespace quareZo
                     Position += 1;
                     }
                 }
-            // Slot 0 gets the count. The copy starts at 0 and stops at Position, so the output
-            // holds that count octet plus all but the final group. For 300 it yields 02 82.
+            // Slot 0 gets the count. The copy starts at 1 and includes Position, so the output
+            // holds only the groups. For 300 it yields 82 2C.
             sRet[0] = (char)Position;
             string ret = "";
-            for (int j = 0; j < Position; j++)
+            for (int j = 1; j <= Position; j++)
                 ret = ret + (sRet[j]).ToString();
             return (ret);
             }

@@ -431,6 +431,17 @@ namespace Legacy.Tests
             }
         }
 
+        [Fact]
+        public void EaifMmsKeepsAPlainTextWithAnAmpersand()
+        {
+            int port = FreePort();
+            using (Driver d = new Driver("briviLix.Main", "tbListeningAddress=" + Url(port), "TbTerminatingAA=" + Url(port)))
+            {
+                d.Send("36201234567", "Fish & chips");
+                Assert.Contains("<subject>Fish &amp; chips</subject>", d.Host.WaitForMessage(10000).MessageData);
+            }
+        }
+
         // Drivers whose operator host is fixed in their code: no setting points them here.
 
         [Fact]
