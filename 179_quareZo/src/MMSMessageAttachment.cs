@@ -508,6 +508,7 @@ namespace quareZo
       }
       catch
       {
+        throw;
       }
     }
 
