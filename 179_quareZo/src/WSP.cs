@@ -65,11 +65,11 @@ namespace quareZo
                     {
                     if (res[0] == WSP_PDUTYPE_CONNECT_REPLY)
                         {
-                        this.connected = true;
                         parsePDUConnectReply(res);
                         // The connect reply is parsed for logging only and is then acknowledged at
                         // the WTP level. The result of the connect is the result of that ack.
-                        return (wtp.ack(out errorMessage));
+                        this.connected = wtp.ack(out errorMessage);
+                        return (this.connected);
                         }
                     else if (res[0] == WSP_PDUTYPE_CONNECT_REDIRECTY)
                         {
