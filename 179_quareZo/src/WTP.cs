@@ -361,9 +361,8 @@ namespace quareZo
 
 		private string PDU_Build_NACK(int rid, int tid, int[] missingPacketList)
 		{
-			// This overload sets CON on, so the NACK claims a TPI follows even though none is
-			// appended.
-			return PDU_Build_NACK(CON_ON_more_tpi_elements, rid, tid, missingPacketList);
+			// This overload sets CON off, as no TPI is appended to the NACK.
+			return PDU_Build_NACK(CON_OFF_no_more_tpi_elements, rid, tid, missingPacketList);
 		}
 
 		private string PDU_Build_NACK(int con, int rid, int tid, int[] missingPacketList)
@@ -694,17 +693,17 @@ namespace quareZo
 									int retransmit = 0;
 
 									wtpRespPDU = "";
-									while (wtpRespPDU == "" &&
-										Nack(retransmitList, retransmit, WAIT_NO, out errorMessage) &&
-										retry-- > 0)
+									while (wtpRespPDU == "" && retry > 0 &&
+										Nack(retransmitList, retransmit, WAIT_NO, out errorMessage))
 									{
+										retry--;
 										wdp.receive(out wtpRespPDU, out errorMessage);
 										retransmit = 1;
 									}
 
 									// Once the retries are used up, a NACK with an empty list is
 									// sent and one more receive is attempted.
-									if (retry == 0)
+									if (retry == 0 && wtpRespPDU == "")
 									{
 										Nack(new int[0], retransmit, WAIT_NO, out errorMessage);
 										wdp.receive(out wtpRespPDU, out errorMessage);
@@ -839,7 +838,7 @@ namespace quareZo
 		public bool Nack(int[] packetSequenceNumbers, int retransmission, 
 			bool waitForAnswer, out string errorMessage)
 		{
-			// The CON-on overload is used. packetSequenceNumbers must hold values below 256, and
+			// The CON-off overload is used. packetSequenceNumbers must hold values below 256, and
 			// at most 255 of them.
 			string wtpNack = PDU_Build_NACK(retransmission, getTransactionIDCurrent(), packetSequenceNumbers);
 			string resp;
