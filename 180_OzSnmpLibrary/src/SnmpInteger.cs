@@ -45,7 +45,10 @@ namespace OzSnmpLibrary {
 
         private void ExtractValueFromBerEncoding(byte[] enc) {
             var vEnc = new byte[4];
-            for (var i = 0; i < enc.Length; i++)
+            if (enc.Length > 0 && (enc[0] & 0x80) != 0)
+                for (var i = 0; i < 4; i++)
+                    vEnc[i] = 0xFF;
+            for (var i = Math.Max(0, enc.Length - 4); i < enc.Length; i++)
                 vEnc[4 - enc.Length + i] = enc[i];
             if (BitConverter.IsLittleEndian)
                 Array.Reverse(vEnc);

@@ -27,5 +27,13 @@ namespace Legacy.Tests
             Assert.Equal(0x30, tlv.Tag);
             Assert.Equal(304, tlv.Value.Length);
         }
+
+        [Fact]
+        public void IntegerShorterThanFourBytesKeepsItsSign()
+        {
+            Assert.Equal(-1, new SnmpInteger(new byte[] { 0xFF }).GetValue());
+            Assert.Equal(-200, new SnmpInteger(new byte[] { 0xFF, 0x38 }).GetValue());
+            Assert.Equal(200, new SnmpInteger(new byte[] { 0x00, 0xC8 }).GetValue());
+        }
     }
 }
