@@ -55,7 +55,7 @@ namespace OzSnmpLibrary {
         public string ToHexString() {
             var sb = new StringBuilder();
             foreach (var t in Data)
-                sb.Append(string.Format("{0:X2 }", t));
+                sb.Append(string.Format("{0:X2} ", t));
             return sb.ToString();
         }
     }
