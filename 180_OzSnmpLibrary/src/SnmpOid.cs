@@ -31,9 +31,9 @@ namespace OzSnmpLibrary {
             if (o is int[])
                 Digits = (int[]) o;
             else if (o is int) {
-                Digits = new int[Digits.Length];
+                Digits = new int[1];
                 for (var i = 0; i < Digits.Length; i++) {
-                    Digits[i] = Digits[i];
+                    Digits[i] = (int) o;
                 }
             } else if (o is string)
                 ConvertDigitString((string) o);
