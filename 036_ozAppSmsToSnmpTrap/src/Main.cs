@@ -169,12 +169,11 @@ namespace ozAppSmsToSnmpTrap
                 {
                     sequence = this.SendTrapMessageV2(sender, message);
                 }
-                // This uses an IPv4 socket, so the first address resolved for the host must be
-                // IPv4, or SendTo throws. That exception is caught and logged below. The receive
+                // The socket takes the family of the first address resolved for the host. The receive
                 // timeout of 5000 ms has no effect here because nothing is received.
-                Socket socket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
-                socket.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReceiveTimeout, 0x1388);
                 IPAddress address = Dns.GetHostEntry(this.snmpTrapHost).AddressList[0];
+                Socket socket = new Socket(address.AddressFamily, SocketType.Dgram, ProtocolType.Udp);
+                socket.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReceiveTimeout, 0x1388);
                 IPEndPoint to = new IPEndPoint(address, Convert.ToInt32(this.snmpTrapPort));
                 // The message is BER-encoded twice: once for the bytes and once for the length.
                 // Any exception, including a failed DNS lookup, is logged and swallowed, so a trap

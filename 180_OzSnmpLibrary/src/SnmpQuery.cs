@@ -49,9 +49,9 @@ namespace OzSnmpLibrary {
             var receivePacket = new byte[0xFFFF];
 
             // Socket information
-            var socket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
-            socket.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReceiveTimeout, 5000);
             var hostEndPoint = new IPEndPoint(Dns.GetHostEntry(host).AddressList[0], System.Convert.ToInt32(port));
+            var socket = new Socket(hostEndPoint.AddressFamily, SocketType.Dgram, ProtocolType.Udp);
+            socket.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReceiveTimeout, 5000);
             EndPoint remoteEndPoint = hostEndPoint;
 
             // Send packets
