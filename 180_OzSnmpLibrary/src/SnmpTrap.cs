@@ -105,7 +105,7 @@ namespace OzSnmpLibrary {
         }
 
         public string GetTimeStamp() {
-            return GetVersion().Equals("0") ? timeStamp.ToString() : timeStamp2.ToString();
+            return GetVersion().Equals("0") ? timeStamp.ToString() : ((SnmpSequence) varList.GetSnmpObjectAt(0)).GetSnmpObjectAt(1).ToString();
         }
 
         public bool ContainsKey(string key) {
