@@ -250,12 +250,12 @@ namespace Ozeki.PBX
 
             if (_confOfVoicemail.GreetingMessageBehaviour == OzGreetingMessageBehaviour.RecordedVoice && File.Exists(greetingMessageFilePath))
             {
-                return "<Play>" + greetingMessageFilePath + "</Play>";
+                return "<Play>" + CyneTraStrings.XmlStringEncode(greetingMessageFilePath) + "</Play>";
             }
 
             if (_confOfVoicemail.GreetingMessageBehaviour == OzGreetingMessageBehaviour.SoundFile && File.Exists(_confOfVoicemail.GreetingMessageSoundFilePath))
             {
-                return "<Play>" + _confOfVoicemail.GreetingMessageSoundFilePath + "</Play>";
+                return "<Play>" + CyneTraStrings.XmlStringEncode(_confOfVoicemail.GreetingMessageSoundFilePath) + "</Play>";
             }
 
             return "";
