@@ -111,7 +111,7 @@ namespace quareZo
             if (!ozMMSXML.Trim().StartsWith("<"))
                 {
                 // The text is escaped before it is spliced in, so a '<' or '&' in it stays text.
-                string ozText = System.Security.SecurityElement.Escape(ozMMSXML);
+                string ozText = CyneTraXml.XmlEncode(ozMMSXML);
                 ozMMSXML = @"<MMS>
                 <subject>"+ozText+@"</subject>
                 <messagetext>"+ozText+@"</messagetext>

@@ -24,7 +24,7 @@ namespace Ozeki.PBX
 
         private OzGroupQueueResult groupQueueResult;
 
-        private bool maximumWaitTimeEarned;
+        private bool maximumWaitTimeEarned => groupQueueResult == OzGroupQueueResult.MaximumQueueWaitTimeEarned;
 
         private OzCallQueueStreamPlayer callQueueStreamPlayer;
 
@@ -102,7 +102,6 @@ namespace Ozeki.PBX
                 {
                     return;
                 }
-                maximumWaitTimeEarned = true;
                 delayBetweenCyclesTimer.Stop();
                 if (RingingStrategy != null)
                 {

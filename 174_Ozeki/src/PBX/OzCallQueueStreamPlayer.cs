@@ -355,28 +355,19 @@ namespace Ozeki.PBX
         }
 
         /// <summary>
-        /// The intro plays only when enabled and the call is not yet in call. The call is answered
-        /// first so audio can flow.
+        /// The intro plays only when enabled, the call is not yet in call and, for a file intro, the
+        /// file exists; otherwise the call goes on as with no intro. The call is answered first so
+        /// audio can flow.
         /// </summary>
         public void TryPlayIntroPrompt()
         {
-            if (this.callQueueConfig.EnableIntroPrompt && !incomingCall.CallState.IsInCall())
+            if (this.callQueueConfig.EnableIntroPrompt && !incomingCall.CallState.IsInCall()
+                && (callQueueConfig.IntroPrompt != OzCallQueueIntroPromptType.FILE || System.IO.File.Exists(this.callQueueConfig.IntroPromptFile)))
             {
-                // A missing intro file is answered by HandleNoIntro instead.
-                if (callQueueConfig.IntroPrompt != OzCallQueueIntroPromptType.FILE || System.IO.File.Exists(this.callQueueConfig.IntroPromptFile))
-                {
-                    this.incomingCall.Answer();
-                }
+                this.incomingCall.Answer();
 
                 if (callQueueConfig.IntroPrompt == OzCallQueueIntroPromptType.FILE)
                 {
-                    //if the file doesn't exit, we don't want to play it, ignore the setting
-                    if (!System.IO.File.Exists(this.callQueueConfig.IntroPromptFile))
-                    {
-                        HandleNoIntro();
-                        return;
-                    }
-
                     //MediaConnector connected in constructor
                     if (this.callQueueConfig.IntroPromptFile.EndsWith("wav"))
                     {

@@ -333,12 +333,12 @@ namespace Ozeki.WbXml
         {
             StringBuilder hparmstr = new StringBuilder();
             //open standard parm
-            hparmstr.Append(" NAME=\"" + System.Security.SecurityElement.Escape(attributes["NAME"].ToString()) + "\"");
+            hparmstr.Append(" NAME=\"" + CyneTraStrings.XmlStringEncode(attributes["NAME"].ToString()) + "\"");
             // NAME is always written. VALUE is written only while its key exists, which the
             // constructor sets up.
             if (attributes.ContainsKey("VALUE"))
             {
-                hparmstr.Append(" VALUE=\"" + System.Security.SecurityElement.Escape(attributes["VALUE"].ToString()) + "\"");
+                hparmstr.Append(" VALUE=\"" + CyneTraStrings.XmlStringEncode(attributes["VALUE"].ToString()) + "\"");
             }
             sb.Append("<" + nodename + hparmstr.ToString() + "/>");
             sb.Append(newLineString);

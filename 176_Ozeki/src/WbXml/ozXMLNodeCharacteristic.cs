@@ -644,9 +644,9 @@ namespace Ozeki.WbXml
             StringBuilder openText = new StringBuilder();
             // attributes["TYPE"] is read here before the ContainsKey test below, so this method
             // needs TYPE to be present.
-            openText.Append(" TYPE=\"" + System.Security.SecurityElement.Escape(this.attributes["TYPE"].ToString()) + "\"");
+            openText.Append(" TYPE=\"" + CyneTraStrings.XmlStringEncode(this.attributes["TYPE"].ToString()) + "\"");
             if (this.attributes.ContainsKey("VALUE"))
-                openText.Append(" VALUE=\"" + System.Security.SecurityElement.Escape(this.attributes["VALUE"].ToString()) + "\"");
+                openText.Append(" VALUE=\"" + CyneTraStrings.XmlStringEncode(this.attributes["VALUE"].ToString()) + "\"");
             bool putChild = false;
             if (this.attributes.ContainsKey("TYPE"))
             {
