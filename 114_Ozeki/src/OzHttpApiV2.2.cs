@@ -77,7 +77,7 @@ public class OzHttpApiV2 : OzManagedItem
             LogUnexpectedException(ex);
             // A generic text is sent back to the client as the error detail; the exception
             // message is only logged.
-            var errorResponse = CreateInternalServerError(null);
+            var errorResponse = CreateInternalServerError();
             return new OzHttpApiV2EndpointResult(500, OzHttpApiV2Json.Serialize(errorResponse), null);
         }
     }
@@ -119,12 +119,12 @@ public class OzHttpApiV2 : OzManagedItem
         }
     }
 
-    private static OzApiErrorResponse CreateInternalServerError(string? detail)
+    private static OzApiErrorResponse CreateInternalServerError()
     {
         return new OzApiErrorResponse(
             new OzApiErrorDetail(
                 Code: 500,
-                Message: string.IsNullOrWhiteSpace(detail) ? "An unexpected server error occurred while processing the request." : detail,
+                Message: "An unexpected server error occurred while processing the request.",
                 Resolution: "Retry the request later or contact system administrator if the issue persists.",
                 Timestamp: DateTimeOffset.Now
             )

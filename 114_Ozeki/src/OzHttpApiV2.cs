@@ -73,7 +73,7 @@ public class OzHttpApiV2 : OzManagedItem
             LogUnexpectedException(ex);
             // Any other exception is logged and becomes a 500 with generic text as the details;
             // its message is only logged.
-            OzApiErrorResponse error = CreateInternalServerError(null);
+            OzApiErrorResponse error = CreateInternalServerError();
             string json = OzHttpApiV2Json.Serialize(error);
             return new OzHttpApiV2EndpointResult(500, json, null, default);
         }
@@ -177,13 +177,11 @@ public class OzHttpApiV2 : OzManagedItem
         }
     }
 
-    private static OzApiErrorResponse CreateInternalServerError(string? detail)
+    private static OzApiErrorResponse CreateInternalServerError()
     {
         return new OzApiErrorResponse(new OzApiErrorDetail(
             Code: 500,
-            Description: string.IsNullOrWhiteSpace(detail)
-                ? "An unexpected server error occurred while processing the request."
-                : detail,
+            Description: "An unexpected server error occurred while processing the request.",
             Action: "Retry the request later or contact system administrator if the issue persists.",
             Timestamp: DateTimeOffset.Now));
     }

@@ -25,8 +25,6 @@ namespace Ozeki
 
         #region FIELDS
         private static readonly OzLogSource LogSource = OzLogSource.Create("StlParser");
-
-        private string _filePath;
         #endregion
 
 
@@ -55,20 +53,12 @@ namespace Ozeki
             return stlObj;
         }
 
-        private void ParceTask()
-        {
-            XDObject obj = ParseAsync(_filePath);
-            CallOnParsed(obj);
-        }
-
         /// <summary>
         /// Each task parses the path it was started with. The result comes through FileParsed
         /// on a worker thread.
         /// </summary>
         public void TryParseAsync(string fullFilePath)
         {
-            _filePath = fullFilePath;
-
             System.Threading.Tasks.Task.Factory.StartNew(() => CallOnParsed(ParseAsync(fullFilePath)));
 
         }

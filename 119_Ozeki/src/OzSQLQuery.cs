@@ -245,14 +245,15 @@ namespace Ozeki
                 {
                     if (info.PropertyInfo.GetSetMethod() == null)
                     {
-                        i++;
                         continue;
                     }
                     string value = queryResult[i];
                     setPropertyValue(item, info, value);
-                    i++;
                 }
                 catch (Exception)
+                {
+                }
+                finally
                 {
                     i++;
                 }

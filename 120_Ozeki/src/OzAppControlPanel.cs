@@ -259,10 +259,6 @@ namespace Ozeki
         protected OzAppControlPanel()
         {
             RegisteredSitemapNodes = [];
-            lock (syncSettingsPages)
-            {
-                SettingsPages ??= [];
-            }
         }
 
         #endregion Singleton

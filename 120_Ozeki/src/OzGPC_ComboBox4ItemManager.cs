@@ -432,7 +432,7 @@ namespace Ozeki
             if (!Manager.ContainsKey(item.ID))
             {
                 Manager.Add(item);
-                if (Options.Any(x => x.Value == item.ID))
+                if (ContainsOptionValue(item.ID))
                 {
                     return;
                 }

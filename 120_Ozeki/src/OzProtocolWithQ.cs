@@ -91,7 +91,7 @@ namespace Ozeki {
 				commandUnderSend = popNextCommand();
 
 				if (commandUnderSend == null) {
-					sendInProgress = false;
+					ReleaseSendLock();
 					return;
 				}
 

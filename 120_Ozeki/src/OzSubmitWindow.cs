@@ -90,7 +90,7 @@ namespace Ozeki
             // by add and remove.
             lock (this)
             {
-                bool wasFull = WindowItemCount >= WindowSize;
+                bool wasFull = !IsWindowOpen();
                 WindowItemCount = 0;
                 if (wasFull)
                     WindowOpen();

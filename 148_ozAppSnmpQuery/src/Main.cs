@@ -407,7 +407,7 @@ namespace ozAppSnmpQuery
             {
                 return x.CompareTo(y);
             }
-            return string.Compare(a, b, true, new CultureInfo(""));
+            return string.Compare(a, b, true, CultureInfo.InvariantCulture);
         }
 
         #endregion

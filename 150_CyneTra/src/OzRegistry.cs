@@ -248,16 +248,8 @@ namespace CyneTra
             object dv = (object)defaultValue;
             bool result = ReadValue(keyName, valueName, dv, useDefaultOnError, useDefaultOnEmpty,
                 out object rv, out errorMessage);
-            if (rv is Byte[])
-            {
-                retValue = (Byte[])rv;
-                return (result);
-            }
-            else
-            {
-                retValue = null;
-                return (result);
-            }
+            retValue = rv as Byte[];
+            return (result);
         }
         public static bool ReadValue(string keyName, string valueName, string defaultValue, 
             bool useDefaultOnError, bool useDefaultOnEmpty,

@@ -117,9 +117,7 @@ namespace Ozeki
         {
             if (!IsPrivate()) return true;
 
-            string fun, fdom;
-            CyneTraStrings.GetUsernameAndDomain(friend.ConnectionID, out fun, out fdom);
-            string connectionID = friend.ConnectionID + "@" + (fdom == "localhost" ? friend.StationID : "%");
+            string connectionID = friend.ConnectionID + "@" + (CyneTraStrings.GetDomain(friend.ConnectionID) == "localhost" ? friend.StationID : "%");
             string address = friend.Address;
             // An address that repeats the connection ID, or is empty, is stored as null. The
             // lookup has to normalise the same way or stored entries would never match.

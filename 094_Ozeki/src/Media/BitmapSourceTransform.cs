@@ -10,9 +10,6 @@ namespace Ozeki.Media
 	{
 		private readonly System.Windows.Media.Imaging.BitmapSource _source;
 		private System.Windows.Media.Imaging.TransformedBitmap? _transformedBitmap;
-		private readonly int _width;
-		private readonly int _height;
-		private readonly int _stride;
 
 		private bool _flipVertically;
 		private bool _flipHorizontally;
@@ -71,12 +68,6 @@ namespace Ozeki.Media
 			// A clone is used so that later rewrites of a shared-memory bitmap do not change the
 			// source.
 			_source = source.Clone();
-			_width = source.PixelWidth;
-			_height = source.PixelHeight;
-			int bytesPerPixel = (source.Format.BitsPerPixel + 7) / 8;
-			// The stride comes from the source size; GetBytes sizes its buffer from the
-			// transformed bitmap instead.
-			_stride = _width * bytesPerPixel;
 			_flipHorizontally = flipX;
 			_flipVertically = flipY;
 			_rotateAngle = rotateAngle;

@@ -353,7 +353,6 @@ namespace Ozeki.Media
                 mp3player.Dispose();
                 mp3player = null;
             }
-            Mp3PlayerDispose();
             if (playlist != null)
             {
                 playlist.Clear();
