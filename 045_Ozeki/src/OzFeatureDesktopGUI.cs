@@ -239,7 +239,7 @@ namespace Ozeki
 
             OzBCM_SuccessfulLogout bcm = callbackMessage as OzBCM_SuccessfulLogout;
 
-            #region Issue 2630
+            #region Browser windows
 
             if (_defaultBrowserWindow.ContentGPC_ID != null)
             {
@@ -251,7 +251,7 @@ namespace Ozeki
 
             string myUsername = _localUserNameWithDomain;
             OzBrowserWindowManager.Instance.CloseAndSaveWindows(myUsername, _defaultBrowserWindow);
-            #endregion Issue 2630
+            #endregion
         }
 
         private void CaseOfCloseWindows(OzBCM callbackMessage)
@@ -260,7 +260,7 @@ namespace Ozeki
 
             OzBCM_CloseWindows bcm = callbackMessage as OzBCM_CloseWindows;
 
-            #region Issue 2630
+            #region Browser windows
 
             string myUsername = _localUserNameWithDomain;
             OzBrowserWindowManager.Instance.CloseWindow(myUsername, string.Empty, _defaultBrowserWindow);
@@ -411,7 +411,7 @@ namespace Ozeki
 
             }
         }
-        // Issue DesktopGUI #17 - Delete file after Program Shutdown
+        // Delete file after Program Shutdown
         void removeFileWhenProcessExited(Process process, string filePath)
         {
             process.WaitForExit();
@@ -440,7 +440,7 @@ namespace Ozeki
 
         private void CaseOfShowStatusHint(OzBCM callbackMessage)
         {
-            // Issue DesktopGUI #4 - Message Notification on Android
+            // Message Notification on Android
             if (CyneTraWindows.IsRunningOnAndroid()) { return; }
 
             OzBCM_ShowStatusHint bcm = callbackMessage as OzBCM_ShowStatusHint;
@@ -487,7 +487,7 @@ namespace Ozeki
         #region Server logic
         private void StatusHintSelected(string url)
         {
-            // Issue DesktopGUI #4 - Message Notification on Android
+            // Message Notification on Android
             // show only a hint on these platform.
             if (string.IsNullOrEmpty(url)) { return; }
             if (CyneTraWindows.IsRunningOniOS()) { return; }
@@ -847,7 +847,7 @@ namespace Ozeki
             }
             else
             {
-                //Issue 1327: Alerts on Browser Launch
+                // Alerts on Browser Launch
                 // -> in this case ID is unknown
                 SetTaskbarIconHighlight(true);
             }
@@ -863,9 +863,7 @@ namespace Ozeki
 
         void Icon_OnTaskbarIconHighlight(object sender, OzEventArgs<string> e)
         {
-            // Issue 1513 - Taskbar icon highlight does not work
-            //      -> Id could be 'source' or 'conversationGpcId'
-            //
+            // Id could be 'source' or 'conversationGpcId'
             if (string.IsNullOrEmpty(e.Item))
             {
                 SetTaskbarIconHighlight(true);
@@ -878,9 +876,7 @@ namespace Ozeki
 
         void Icon_OnTaskbarIconUnhighlight(object sender, OzEventArgs<string> e)
         {
-            // Issue 1513 - Taskbar icon highlight does not work
-            //      -> Id could be 'source' or 'conversationGpcId'
-            //
+            // Id could be 'source' or 'conversationGpcId'
             if (string.IsNullOrEmpty(e.Item))
             {
                 SetTaskbarIconHighlight(false);
@@ -908,9 +904,7 @@ namespace Ozeki
 
         void SetTaskbarIconHighlight(string windowID, bool highlight)
         {
-            // Issue 1513 - Taskbar icon highlight does not work
-            //      -> Generally don't to anything if id not found
-            //
+            // Generally don't to anything if id not found
             if (string.IsNullOrEmpty(windowID)) { return; }
 
             OzBrowserWindowManagerOfUser myBrowserWindows = OzBrowserWindowManager.Instance.FirstOrDefault(x => x.UserName == _localUserNameWithDomain);
