@@ -399,8 +399,8 @@ namespace Ozeki.Media
             }
 
             // Only a 4-byte start code at offset 0 triggers splitting; 3-byte start codes do not.
-            byte[] tmp = data.Data;
-            return tmp[0] == 0 && tmp[1] == 0 && tmp[2] == 0 && tmp[3] == 1;
+            byte[] bytes = data.Data;
+            return bytes[0] == 0 && bytes[1] == 0 && bytes[2] == 0 && bytes[3] == 1;
         }
 
         private static List<int> SearchPattern(byte[] data)
@@ -444,9 +444,9 @@ namespace Ozeki.Media
                     length = searchResult[i + 1] - startIndex;
                 }
 
-                byte[] tmp = new byte[length];
-                Array.Copy(array, startIndex, tmp, 0, length);
-                splittedArray.Add(tmp);
+                byte[] part = new byte[length];
+                Array.Copy(array, startIndex, part, 0, length);
+                splittedArray.Add(part);
             }
 
             return splittedArray;

@@ -88,18 +88,18 @@ namespace Ozeki.Media
                 if (this._instance == IntPtr.Zero)
                     return;
                 // Every 16-bit sample is written twice: [a, b] becomes [a, b, a, b].
-                byte[] data2 = new byte[data.Length * 2];
+                byte[] doubledData = new byte[data.Length * 2];
 
 
                 for (int i = 0; i + 1 < data.Length; i += 2)
                 {
-                    data2[i * 2] = data[i];
-                    data2[i * 2 + 1] = data[i + 1];
-                    data2[i * 2 + 2] = data[i];
-                    data2[i * 2 + 3] = data[i + 1];
+                    doubledData[i * 2] = data[i];
+                    doubledData[i * 2 + 1] = data[i + 1];
+                    doubledData[i * 2 + 2] = data[i];
+                    doubledData[i * 2 + 3] = data[i + 1];
                 }
 
-                Marshal.Copy(data2, 0, unmanagedPointer, data2.Length);
+                Marshal.Copy(doubledData, 0, unmanagedPointer, doubledData.Length);
                 // The length passed is half the input byte count. For example, 640 input bytes
                 // give 1280 copied bytes and a length of 320.
                 PortAudioInterop.WriteSpeaker(_instance, unmanagedPointer, data.Length / 2);

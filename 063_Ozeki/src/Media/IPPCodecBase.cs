@@ -66,32 +66,32 @@ public abstract class IPPCodecBase : ICodec, IDisposable
 		}
 		// The packet is cut into EncoderDataSize chunks. A chunk that fails to encode is dropped
 		// silently, and the remaining output is still joined.
-		List<byte[]> list = ArrayUtil.Split(data, EncoderDataSize);
-		List<byte[]> list2 = new List<byte[]>();
-		foreach (byte[] item in list)
+		List<byte[]> chunks = ArrayUtil.Split(data, EncoderDataSize);
+		List<byte[]> encodedChunks = new List<byte[]>();
+		foreach (byte[] chunk in chunks)
 		{
-			byte[] item2 = InternalEncode(item);
-			if (item2 != null)
+			byte[] encodedChunk = InternalEncode(chunk);
+			if (encodedChunk != null)
 			{
-				list2.Add(item2);
+				encodedChunks.Add(encodedChunk);
 			}
 		}
-		return ArrayUtil.Aggregate(list2);
+		return ArrayUtil.Aggregate(encodedChunks);
 	}
 
 	public virtual byte[] Decode(byte[] data)
 	{
-		List<byte[]> list = ArrayUtil.Split(data, DecoderDataSize);
-		List<byte[]> list2 = new List<byte[]>();
-		foreach (byte[] item in list)
+		List<byte[]> chunks = ArrayUtil.Split(data, DecoderDataSize);
+		List<byte[]> decodedChunks = new List<byte[]>();
+		foreach (byte[] chunk in chunks)
 		{
-			byte[] item2 = InternalDecode(item);
-			if (item2 != null)
+			byte[] decodedChunk = InternalDecode(chunk);
+			if (decodedChunk != null)
 			{
-				list2.Add(item2);
+				decodedChunks.Add(decodedChunk);
 			}
 		}
-		return ArrayUtil.Aggregate(list2);
+		return ArrayUtil.Aggregate(decodedChunks);
 	}
 
 	public virtual string GetFmtp()
