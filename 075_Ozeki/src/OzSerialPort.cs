@@ -525,32 +525,32 @@ namespace Ozeki
       if (!_com.IsOpen) { return false; }
       try
       {
-        var isSent = false;
+        var sendInChunks = false;
         if (Configuration.SlowModem)
         {
           System.Threading.Thread.Sleep(50);
-          isSent = true;
+          sendInChunks = true;
         }
-        if (isSent)
+        if (sendInChunks)
         {
           var bufferSize = 64;
-          int r = data.Length;
-          int b = 0;
-          // r is held at or below 64 after each chunk, so the loop always writes full 64-byte
+          int remaining = data.Length;
+          int offset = 0;
+          // remaining is held at or below 64 after each chunk, so the loop always writes full 64-byte
           // chunks and the tail of 1 to 63 bytes goes out after it. Data of exactly 64 bytes is
-          // one loop write with r then 0.
-          while (r > bufferSize - 1)
+          // one loop write with remaining then 0.
+          while (remaining > bufferSize - 1)
           {
-            if (b > 0)
+            if (offset > 0)
               System.Threading.Thread.Sleep(20);
-            _com.Write(data, b, bufferSize);
-            b = (b + bufferSize);
-            r = (data.Length - b);
-            if (r > bufferSize)
-              r = bufferSize;
+            _com.Write(data, offset, bufferSize);
+            offset = (offset + bufferSize);
+            remaining = (data.Length - offset);
+            if (remaining > bufferSize)
+              remaining = bufferSize;
           }
-          if (r > 0)
-            _com.Write(data, b, r);
+          if (remaining > 0)
+            _com.Write(data, offset, remaining);
         }
         else
           _com.Write(data, 0, data.Length);

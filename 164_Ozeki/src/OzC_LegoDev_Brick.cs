@@ -401,13 +401,13 @@ namespace Ozeki
             {
                 return;
             }
-            byte[] buttonSatus = CyneTraStrings.GetByteArraySubstring(bytes, 3, bytes.Length - 3);
+            byte[] buttonStatus = CyneTraStrings.GetByteArraySubstring(bytes, 3, bytes.Length - 3);
             foreach (byte item in _buttonList)
             {
                 OzBrickButton button = (OzBrickButton)item;
                 int i = item - 1;
-                string msg = button + (buttonSatus[i] == 0 ? " off" : " on");
-                buttonMessagePolling(button, ref _previousSIValues[i], buttonSatus[i], msg, string.Empty);
+                string msg = button + (buttonStatus[i] == 0 ? " off" : " on");
+                buttonMessagePolling(button, ref _previousSIValues[i], buttonStatus[i], msg, string.Empty);
             }
         }
 

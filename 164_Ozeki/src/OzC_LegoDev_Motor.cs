@@ -490,13 +490,13 @@ namespace Ozeki
         /// </summary>
         protected override void SendMessageWihtLegoSensorTags(string messageText, string mode)
         {
-            var b = messageText.Split();
-            if (b.Length != 2)
+            var parts = messageText.Split();
+            if (parts.Length != 2)
                 return;
             var messageToSend = new OzMessage(this.ID, ID, "", "", messageText);
             messageToSend.Tags.AddTag("LegoSensor", "");
-            messageToSend.Tags.AddTag("LegoSensorMode", "MOTOR_" + b[0]);
-            messageToSend.Tags.AddTag("LegoSensorValue", b[1]);
+            messageToSend.Tags.AddTag("LegoSensorMode", "MOTOR_" + parts[0]);
+            messageToSend.Tags.AddTag("LegoSensorValue", parts[1]);
             messageToSend.Tags.AddTag("BULK");
             Msg.Out(messageToSend);
         }

@@ -105,12 +105,12 @@ namespace Ozeki
             if (legoConn == null)
             { return; }
 
-            var destiPath = AbsolutePath + "/" + System.IO.Path.GetFileName(sourcePath);
+            var destPath = AbsolutePath + "/" + System.IO.Path.GetFileName(sourcePath);
             // Copying a file onto itself on the same connection is skipped.
-            if(legoConn == _legoConn && destiPath == sourcePath)
+            if(legoConn == _legoConn && destPath == sourcePath)
             { return; }
 
-            legoConn.FileUpload(sourcePath, destiPath, _legoConn, afterCopyDeleted);
+            legoConn.FileUpload(sourcePath, destPath, _legoConn, afterCopyDeleted);
         }
     }
 }
