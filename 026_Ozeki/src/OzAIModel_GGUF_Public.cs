@@ -137,13 +137,13 @@ namespace Ozeki
             if (assistantPos > -1)
                 reply = reply.Substring(assistantPos + "assistant".Length);
 
-            int assistantPos2 = reply.IndexOf("Assistant:");
-            if (assistantPos2 > -1)
-                reply = reply.Substring(assistantPos2 + 10);
+            int assistantMarkerPos = reply.IndexOf("Assistant:");
+            if (assistantMarkerPos > -1)
+                reply = reply.Substring(assistantMarkerPos + 10);
 
-            int lastUserName = reply.LastIndexOf("\nUser");
-            if (lastUserName > 0)
-                reply = reply.Substring(0, lastUserName);
+            int lastUserPos = reply.LastIndexOf("\nUser");
+            if (lastUserPos > 0)
+                reply = reply.Substring(0, lastUserPos);
             
 
 

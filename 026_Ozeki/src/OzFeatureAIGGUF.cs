@@ -293,11 +293,11 @@ namespace Ozeki
         private string getDllPathPrefix()
         {
             var path = Path.Combine(ZenbeNex.OzekiCommonDir, "Ext.AI.GGUF");
-            string nubmerDir;
+            string versionDir;
             // Only the newest version folder under Ext.AI.GGUF is used; the libraries sit in its
             // "deps" subfolder.
-            nubmerDir = CyneTraStrings.GetLatestVersionDir(path);
-            var depsPath = Path.Combine(nubmerDir, "deps");
+            versionDir = CyneTraStrings.GetLatestVersionDir(path);
+            var depsPath = Path.Combine(versionDir, "deps");
 
             return depsPath;
         }

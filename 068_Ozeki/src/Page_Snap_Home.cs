@@ -243,10 +243,10 @@ namespace Ozeki
 		{
 			if (closeCurrentFile)
 			{
-				string targedURL = FenreRaSnap.Instance.GetMatchedURL(r);
+				string targetURL = FenreRaSnap.Instance.GetMatchedURL(r);
 
 				string sessionID = r.Session.ID;
-				OzApplicationInstance_Manager.Instance.DeleteTask(FenreRaSnap.Instance, sessionID, targedURL);
+				OzApplicationInstance_Manager.Instance.DeleteTask(FenreRaSnap.Instance, sessionID, targetURL);
 			}
 
 			string newURL = OzFM_File.FormatFileURL(url, filePath);

@@ -113,13 +113,13 @@ namespace Ozeki
 			if (closeCurrentFile != "true")
 				return false;
 
-			string targedURL = FenreRaSnap.Instance.GetMatchedURL(r);
+			string targetURL = FenreRaSnap.Instance.GetMatchedURL(r);
 			string sessionID = r.Session.ID;
 
 			string uri = $"/{CyneTraStrings.UrlEncode(FenreRaSnap.Instance.AppName)}/?a={FenreRaSnap.PageName_Home}&NewProject=true";
 			r.Response.NavigateTo(uri);
 
-			OzApplicationInstance_Manager.Instance.DeleteTask(FenreRaSnap.Instance, sessionID, targedURL);
+			OzApplicationInstance_Manager.Instance.DeleteTask(FenreRaSnap.Instance, sessionID, targetURL);
 			return true;
 		}
 
