@@ -61,24 +61,24 @@ namespace Ozeki.PBX
             {
                 var sip_account = config.SipAccount;
 
-                var config2 = new SIPExtensionConfiguration(config.LineID);
+                var extensionConfig = new SIPExtensionConfiguration(config.LineID);
 
-                config2.RemoteAddress = sip_account.DomainServerHost;
-                config2.RemotePort = sip_account.DomainServerPort;
-                config2.LocalPort = config.LocalPort;
+                extensionConfig.RemoteAddress = sip_account.DomainServerHost;
+                extensionConfig.RemotePort = sip_account.DomainServerPort;
+                extensionConfig.LocalPort = config.LocalPort;
 
-                var extension = _extensionFactory.CreateSIPTrunk(config2);
+                var extension = _extensionFactory.CreateSIPTrunk(extensionConfig);
 
                 if (extension == null)
                 {
                     return false;
                 }
 
-                var sS = new OzSipTrunkOutsideLine(config, extension);
+                var outsideLine = new OzSipTrunkOutsideLine(config, extension);
 
-                _extensionFactory.RegisterSIPTrunk(sS);
+                _extensionFactory.RegisterSIPTrunk(outsideLine);
 
-                _extensionContainer.TryAddExtension(sS);
+                _extensionContainer.TryAddExtension(outsideLine);
                 return true;
             }
             catch (Exception e)

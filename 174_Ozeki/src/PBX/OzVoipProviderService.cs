@@ -62,12 +62,12 @@ namespace Ozeki.PBX
 
             try
             {
-                var config2 = new PhoneLineConfiguration(config.SipAccount);
-                config2.LocalPort = config.LocalPort;
-                config2.ExpirationTime = config.ExpirationTime;
-                config2.NatConfig = item.GetNatConfiguration();
+                var lineConfig = new PhoneLineConfiguration(config.SipAccount);
+                lineConfig.LocalPort = config.LocalPort;
+                lineConfig.ExpirationTime = config.ExpirationTime;
+                lineConfig.NatConfig = item.GetNatConfiguration();
 
-                var extension = _extensionFactory.CreateSIPClientExtension(config.SipAccount.UserName, config2);
+                var extension = _extensionFactory.CreateSIPClientExtension(config.SipAccount.UserName, lineConfig);
                 var phone_line = new OzVoipProviderOutsideLine(config, extension);
                 
                 phone_line.RegistrationStateChanged += VoipProviderOutsideLine_RegistrationStateChanged;
