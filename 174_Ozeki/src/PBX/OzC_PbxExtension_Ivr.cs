@@ -144,7 +144,7 @@ namespace Ozeki.PBX {
 
             var engine = new Ozeki.OzML.OzMLEngine(new OzApi_Context {User = this});
             var result = engine.IsValidResponseSyntax(xml);
-            if (result.Code != 200)
+            if (result.Code != (int)OzApi_ResponseCodes.Ok)
             {
                 OzLogger.Log(logger, LogLevel.Warning, string.Format("Invalid OzML syntax: {0}, {1}", result.Code, result.Message));
                 IsValidOzML = false;

@@ -48,13 +48,13 @@ namespace Ozeki.OzML.Commands
         {
             SessionParty party;
             var errorResult = ThirdPartyCallControlHelper.ParsePartyParam(this.Party, Name, true, out party);
-            if(errorResult.Code != DtmfPause) {
+            if(errorResult.Code != (int)OzApi_ResponseCodes.Success) {
                 return errorResult;
             }
 
             ISession session;
             errorResult = ThirdPartyCallControlHelper.FindSession(context, this.CallId, Name, out session);
-            if(errorResult.Code != DtmfPause) {
+            if(errorResult.Code != (int)OzApi_ResponseCodes.Success) {
                 return errorResult;
             }
 
