@@ -30,13 +30,13 @@ public class OzGPC_CameraThumbnail_Icon : OzGPC_Icon {
         SetResolution();
 
         // Get the last camera thumbnail icon.
-        var od = OzCameraSnapshot_Manager.Instance.Select().Where(x => x.DeviceID == _camera.ID && x.IsThumbnail).OrderByDescending(x => x.CreateDate).Limit(1).Query();
-        if (od == null || od.Count == 0) {
+        var thumbnails = OzCameraSnapshot_Manager.Instance.Select().Where(x => x.DeviceID == _camera.ID && x.IsThumbnail).OrderByDescending(x => x.CreateDate).Limit(1).Query();
+        if (thumbnails == null || thumbnails.Count == 0) {
             SetIcon(null);
             return;
         }
         // No Refresh here, because this runs from the constructor.
-        SetIcon(od[0], false);
+        SetIcon(thumbnails[0], false);
     }
 
     void Snapshot_OnItemAdded(object sender, OzEventArgs<OzCameraSnapshot> e) {
