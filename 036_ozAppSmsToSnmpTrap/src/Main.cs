@@ -38,22 +38,22 @@ namespace ozAppSmsToSnmpTrap
         /// </summary>
         private System.Collections.Hashtable GetConfigData()
         {
-            System.Collections.Hashtable hashtable1 = new System.Collections.Hashtable();
-            hashtable1.Add("tbSnmpTrapHost", this.snmpTrapHost);
-            hashtable1.Add("tbSnmpTrapPort", this.snmpTrapPort.ToString(CultureInfo.InvariantCulture));
-            hashtable1.Add("cbSnmpProtocolVersion", this.snmpProtocolVersion);
-            hashtable1.Add("tbCommunityName", this.communityName);
-            hashtable1.Add("tbGtc", this.gtc.ToString(CultureInfo.InvariantCulture));
-            hashtable1.Add("tbStc", this.stc.ToString(CultureInfo.InvariantCulture));
-            hashtable1.Add("tbTrapOid", this.trapOid);
-            hashtable1.Add("chbSendSms1", Bool2String(this.sendSms1));
-            hashtable1.Add("chbSendSms2", Bool2String(this.sendSms2));
-            hashtable1.Add("chbSendSms3", Bool2String(this.sendSms3));
-            hashtable1.Add("tbSenderOid", this.senderOid);
-            hashtable1.Add("tbDataOid", this.dataOid);
-            hashtable1.Add("tbOtherOid", this.otherOid);
-            hashtable1.Add("tbOtherText", this.otherText);
-            return hashtable1;
+            System.Collections.Hashtable configData = new System.Collections.Hashtable();
+            configData.Add("tbSnmpTrapHost", this.snmpTrapHost);
+            configData.Add("tbSnmpTrapPort", this.snmpTrapPort.ToString(CultureInfo.InvariantCulture));
+            configData.Add("cbSnmpProtocolVersion", this.snmpProtocolVersion);
+            configData.Add("tbCommunityName", this.communityName);
+            configData.Add("tbGtc", this.gtc.ToString(CultureInfo.InvariantCulture));
+            configData.Add("tbStc", this.stc.ToString(CultureInfo.InvariantCulture));
+            configData.Add("tbTrapOid", this.trapOid);
+            configData.Add("chbSendSms1", Bool2String(this.sendSms1));
+            configData.Add("chbSendSms2", Bool2String(this.sendSms2));
+            configData.Add("chbSendSms3", Bool2String(this.sendSms3));
+            configData.Add("tbSenderOid", this.senderOid);
+            configData.Add("tbDataOid", this.dataOid);
+            configData.Add("tbOtherOid", this.otherOid);
+            configData.Add("tbOtherText", this.otherText);
+            return configData;
         }
 
         public System.Collections.Hashtable GetFormWithSettings()
@@ -200,10 +200,10 @@ namespace ozAppSmsToSnmpTrap
             OzSnmpLibrary.SnmpSequence sequence = new OzSnmpLibrary.SnmpSequence();
             try
             {
-                OzSnmpLibrary.SnmpSequence sequence2 = new OzSnmpLibrary.SnmpSequence();
-                OzSnmpLibrary.SnmpInteger integer = new OzSnmpLibrary.SnmpInteger(0);
-                OzSnmpLibrary.SnmpOctetString string2 = new OzSnmpLibrary.SnmpOctetString(this.communityName);
-                OzSnmpLibrary.SnmpSequence sequence3 = new OzSnmpLibrary.SnmpSequence(0xa4);
+                OzSnmpLibrary.SnmpSequence varBindList = new OzSnmpLibrary.SnmpSequence();
+                OzSnmpLibrary.SnmpInteger snmpVersion = new OzSnmpLibrary.SnmpInteger(0);
+                OzSnmpLibrary.SnmpOctetString community = new OzSnmpLibrary.SnmpOctetString(this.communityName);
+                OzSnmpLibrary.SnmpSequence trapPdu = new OzSnmpLibrary.SnmpSequence(0xa4);
                 OzSnmpLibrary.SnmpOid oid = new OzSnmpLibrary.SnmpOid(this.trapOid);
                 // The agent address is the first address resolved for the local host name. That
                 // can be an IPv6 or loopback address, depending on the host's configuration.
@@ -211,40 +211,40 @@ namespace ozAppSmsToSnmpTrap
                 // The time stamp is built from the wall clock, not from uptime. For example, 14:35
                 // gives 14*100+35 = 1435.
                 OzSnmpLibrary.SnmpTimeTicks ticks = new OzSnmpLibrary.SnmpTimeTicks((DateTime.Now.Hour * 100) + DateTime.Now.Minute);
-                OzSnmpLibrary.SnmpInteger integer2 = new OzSnmpLibrary.SnmpInteger(this.gtc);
-                OzSnmpLibrary.SnmpInteger integer3 = new OzSnmpLibrary.SnmpInteger(this.stc);
-                sequence.AddSnmpObject(integer);
-                sequence.AddSnmpObject(string2);
-                sequence.AddSnmpObject(sequence3);
-                sequence3.AddSnmpObject(oid);
-                sequence3.AddSnmpObject(address);
-                sequence3.AddSnmpObject(integer2);
-                sequence3.AddSnmpObject(integer3);
-                sequence3.AddSnmpObject(ticks);
+                OzSnmpLibrary.SnmpInteger genericTrap = new OzSnmpLibrary.SnmpInteger(this.gtc);
+                OzSnmpLibrary.SnmpInteger specificTrap = new OzSnmpLibrary.SnmpInteger(this.stc);
+                sequence.AddSnmpObject(snmpVersion);
+                sequence.AddSnmpObject(community);
+                sequence.AddSnmpObject(trapPdu);
+                trapPdu.AddSnmpObject(oid);
+                trapPdu.AddSnmpObject(address);
+                trapPdu.AddSnmpObject(genericTrap);
+                trapPdu.AddSnmpObject(specificTrap);
+                trapPdu.AddSnmpObject(ticks);
                 // The variable-binding list is added empty. Each enabled field then appends one
                 // (OID, string) pair, so it holds between zero and three bindings, always in the
                 // order sender, text, extra text.
-                sequence3.AddSnmpObject(sequence2);
+                trapPdu.AddSnmpObject(varBindList);
                 if (this.sendSms1)
                 {
-                    OzSnmpLibrary.SnmpSequence sequence4 = new OzSnmpLibrary.SnmpSequence();
-                    sequence4.AddSnmpObject(new OzSnmpLibrary.SnmpOid(this.senderOid));
-                    sequence4.AddSnmpObject(new OzSnmpLibrary.SnmpOctetString(sender));
-                    sequence2.AddSnmpObject(sequence4);
+                    OzSnmpLibrary.SnmpSequence senderBinding = new OzSnmpLibrary.SnmpSequence();
+                    senderBinding.AddSnmpObject(new OzSnmpLibrary.SnmpOid(this.senderOid));
+                    senderBinding.AddSnmpObject(new OzSnmpLibrary.SnmpOctetString(sender));
+                    varBindList.AddSnmpObject(senderBinding);
                 }
                 if (this.sendSms2)
                 {
-                    OzSnmpLibrary.SnmpSequence sequence5 = new OzSnmpLibrary.SnmpSequence();
-                    sequence5.AddSnmpObject(new OzSnmpLibrary.SnmpOid(this.dataOid));
-                    sequence5.AddSnmpObject(new OzSnmpLibrary.SnmpOctetString(message));
-                    sequence2.AddSnmpObject(sequence5);
+                    OzSnmpLibrary.SnmpSequence textBinding = new OzSnmpLibrary.SnmpSequence();
+                    textBinding.AddSnmpObject(new OzSnmpLibrary.SnmpOid(this.dataOid));
+                    textBinding.AddSnmpObject(new OzSnmpLibrary.SnmpOctetString(message));
+                    varBindList.AddSnmpObject(textBinding);
                 }
                 if (this.sendSms3)
                 {
-                    OzSnmpLibrary.SnmpSequence sequence6 = new OzSnmpLibrary.SnmpSequence();
-                    sequence6.AddSnmpObject(new OzSnmpLibrary.SnmpOid(this.otherOid));
-                    sequence6.AddSnmpObject(new OzSnmpLibrary.SnmpOctetString(this.otherText));
-                    sequence2.AddSnmpObject(sequence6);
+                    OzSnmpLibrary.SnmpSequence otherTextBinding = new OzSnmpLibrary.SnmpSequence();
+                    otherTextBinding.AddSnmpObject(new OzSnmpLibrary.SnmpOid(this.otherOid));
+                    otherTextBinding.AddSnmpObject(new OzSnmpLibrary.SnmpOctetString(this.otherText));
+                    varBindList.AddSnmpObject(otherTextBinding);
                 }
             }
             catch (Exception exception)
@@ -267,49 +267,49 @@ namespace ozAppSmsToSnmpTrap
             OzSnmpLibrary.SnmpSequence sequence = new OzSnmpLibrary.SnmpSequence();
             try
             {
-                OzSnmpLibrary.SnmpSequence sequence2 = new OzSnmpLibrary.SnmpSequence();
-                OzSnmpLibrary.SnmpSequence sequence3 = new OzSnmpLibrary.SnmpSequence();
-                OzSnmpLibrary.SnmpSequence sequence4 = new OzSnmpLibrary.SnmpSequence();
-                OzSnmpLibrary.SnmpInteger integer = new OzSnmpLibrary.SnmpInteger(1);
-                OzSnmpLibrary.SnmpOctetString string2 = new OzSnmpLibrary.SnmpOctetString(this.communityName);
-                OzSnmpLibrary.SnmpSequence sequence5 = new OzSnmpLibrary.SnmpSequence(0xa7);
+                OzSnmpLibrary.SnmpSequence varBindList = new OzSnmpLibrary.SnmpSequence();
+                OzSnmpLibrary.SnmpSequence upTimeBinding = new OzSnmpLibrary.SnmpSequence();
+                OzSnmpLibrary.SnmpSequence trapOidBinding = new OzSnmpLibrary.SnmpSequence();
+                OzSnmpLibrary.SnmpInteger snmpVersion = new OzSnmpLibrary.SnmpInteger(1);
+                OzSnmpLibrary.SnmpOctetString community = new OzSnmpLibrary.SnmpOctetString(this.communityName);
+                OzSnmpLibrary.SnmpSequence trapPdu = new OzSnmpLibrary.SnmpSequence(0xa7);
                 // This uses the same hour*100+minute value as v1. For example, 09:05 gives 905.
-                OzSnmpLibrary.SnmpInteger integer2 = new OzSnmpLibrary.SnmpInteger((DateTime.Now.Hour * 100) + DateTime.Now.Minute);
-                OzSnmpLibrary.SnmpInteger integer3 = new OzSnmpLibrary.SnmpInteger(0);
-                OzSnmpLibrary.SnmpInteger integer4 = new OzSnmpLibrary.SnmpInteger(0);
-                sequence.AddSnmpObject(integer);
-                sequence.AddSnmpObject(string2);
-                sequence.AddSnmpObject(sequence5);
-                sequence5.AddSnmpObject(integer2);
-                sequence5.AddSnmpObject(integer3);
-                sequence5.AddSnmpObject(integer4);
-                sequence5.AddSnmpObject(sequence2);
-                sequence3.AddSnmpObject(new OzSnmpLibrary.SnmpOid("1.3.6.1.2.1.1.3.0"));
-                sequence3.AddSnmpObject(new OzSnmpLibrary.SnmpTimeTicks((DateTime.Now.Hour * 100) + DateTime.Now.Minute));
-                sequence2.AddSnmpObject(sequence3);
-                sequence4.AddSnmpObject(new OzSnmpLibrary.SnmpOid("1.3.6.1.6.3.1.1.4.1.0"));
-                sequence4.AddSnmpObject(new OzSnmpLibrary.SnmpOid(this.gtc == 6 ? this.trapOid + ".0." + this.stc : "1.3.6.1.6.3.1.1.5." + (this.gtc + 1)));
-                sequence2.AddSnmpObject(sequence4);
+                OzSnmpLibrary.SnmpInteger requestId = new OzSnmpLibrary.SnmpInteger((DateTime.Now.Hour * 100) + DateTime.Now.Minute);
+                OzSnmpLibrary.SnmpInteger errorStatus = new OzSnmpLibrary.SnmpInteger(0);
+                OzSnmpLibrary.SnmpInteger errorIndex = new OzSnmpLibrary.SnmpInteger(0);
+                sequence.AddSnmpObject(snmpVersion);
+                sequence.AddSnmpObject(community);
+                sequence.AddSnmpObject(trapPdu);
+                trapPdu.AddSnmpObject(requestId);
+                trapPdu.AddSnmpObject(errorStatus);
+                trapPdu.AddSnmpObject(errorIndex);
+                trapPdu.AddSnmpObject(varBindList);
+                upTimeBinding.AddSnmpObject(new OzSnmpLibrary.SnmpOid("1.3.6.1.2.1.1.3.0"));
+                upTimeBinding.AddSnmpObject(new OzSnmpLibrary.SnmpTimeTicks((DateTime.Now.Hour * 100) + DateTime.Now.Minute));
+                varBindList.AddSnmpObject(upTimeBinding);
+                trapOidBinding.AddSnmpObject(new OzSnmpLibrary.SnmpOid("1.3.6.1.6.3.1.1.4.1.0"));
+                trapOidBinding.AddSnmpObject(new OzSnmpLibrary.SnmpOid(this.gtc == 6 ? this.trapOid + ".0." + this.stc : "1.3.6.1.6.3.1.1.5." + (this.gtc + 1)));
+                varBindList.AddSnmpObject(trapOidBinding);
                 if (this.sendSms1)
                 {
-                    OzSnmpLibrary.SnmpSequence sequence6 = new OzSnmpLibrary.SnmpSequence();
-                    sequence6.AddSnmpObject(new OzSnmpLibrary.SnmpOid(this.senderOid));
-                    sequence6.AddSnmpObject(new OzSnmpLibrary.SnmpOctetString(sender));
-                    sequence2.AddSnmpObject(sequence6);
+                    OzSnmpLibrary.SnmpSequence senderBinding = new OzSnmpLibrary.SnmpSequence();
+                    senderBinding.AddSnmpObject(new OzSnmpLibrary.SnmpOid(this.senderOid));
+                    senderBinding.AddSnmpObject(new OzSnmpLibrary.SnmpOctetString(sender));
+                    varBindList.AddSnmpObject(senderBinding);
                 }
                 if (this.sendSms2)
                 {
-                    OzSnmpLibrary.SnmpSequence sequence7 = new OzSnmpLibrary.SnmpSequence();
-                    sequence7.AddSnmpObject(new OzSnmpLibrary.SnmpOid(this.dataOid));
-                    sequence7.AddSnmpObject(new OzSnmpLibrary.SnmpOctetString(message));
-                    sequence2.AddSnmpObject(sequence7);
+                    OzSnmpLibrary.SnmpSequence textBinding = new OzSnmpLibrary.SnmpSequence();
+                    textBinding.AddSnmpObject(new OzSnmpLibrary.SnmpOid(this.dataOid));
+                    textBinding.AddSnmpObject(new OzSnmpLibrary.SnmpOctetString(message));
+                    varBindList.AddSnmpObject(textBinding);
                 }
                 if (this.sendSms3)
                 {
-                    OzSnmpLibrary.SnmpSequence sequence8 = new OzSnmpLibrary.SnmpSequence();
-                    sequence8.AddSnmpObject(new OzSnmpLibrary.SnmpOid(this.otherOid));
-                    sequence8.AddSnmpObject(new OzSnmpLibrary.SnmpOctetString(this.otherText));
-                    sequence2.AddSnmpObject(sequence8);
+                    OzSnmpLibrary.SnmpSequence otherTextBinding = new OzSnmpLibrary.SnmpSequence();
+                    otherTextBinding.AddSnmpObject(new OzSnmpLibrary.SnmpOid(this.otherOid));
+                    otherTextBinding.AddSnmpObject(new OzSnmpLibrary.SnmpOctetString(this.otherText));
+                    varBindList.AddSnmpObject(otherTextBinding);
                 }
             }
             catch (Exception exception)
