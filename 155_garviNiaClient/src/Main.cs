@@ -184,17 +184,17 @@ namespace garviNiaClient
                     {
                         if(UseCert == true)
                         {
-                          X509Certificate2 cert2 = null;
+                          X509Certificate2 certificate = null;
                           if (this.clientCertPass == "")
                           {
-                            cert2 = new X509Certificate2(CertFile);
+                            certificate = new X509Certificate2(CertFile);
                           }
                           else
                           {
-                            cert2 = new X509Certificate2(CertFile, this.clientCertPass);
+                            certificate = new X509Certificate2(CertFile, this.clientCertPass);
 
                           }
-                          request.ClientCertificates.Add(cert2);
+                          request.ClientCertificates.Add(certificate);
                         }
 
                     }
@@ -809,75 +809,75 @@ namespace garviNiaClient
             requestParams.Replace("$udhudhex", CyneTra.CyneTraStrings.ToHexString(env.UdhPlusUd));
             requestParams.Replace("$udhudHEX", CyneTra.CyneTraStrings.ToHexString(env.UdhPlusUd));
 
-            var s2 = CyneTra.CyneTraStrings.ToHexString(env.Udl.ToString());
-            requestParams.Replace("$udl", UrlEnc(s2, EncodingSelected));
+            var udlHex = CyneTra.CyneTraStrings.ToHexString(env.Udl.ToString());
+            requestParams.Replace("$udl", UrlEnc(udlHex, EncodingSelected));
 
-            var s3 = CyneTra.CyneTraStrings.ToHexString(env.Dcs.ToString());
-            requestParams.Replace("$dcshex", UrlEnc(s3, EncodingSelected));
-            requestParams.Replace("$dcsHEX", UrlEnc(s3, EncodingSelected));
+            var dcsHex = CyneTra.CyneTraStrings.ToHexString(env.Dcs.ToString());
+            requestParams.Replace("$dcshex", UrlEnc(dcsHex, EncodingSelected));
+            requestParams.Replace("$dcsHEX", UrlEnc(dcsHex, EncodingSelected));
 
-            var s4 = env.Dcs.ToString();
-            requestParams.Replace("$dcsdec", UrlEnc(s4, EncodingSelected));
-            requestParams.Replace("$dcsDEC", UrlEnc(s4, EncodingSelected));
+            var dcsDec = env.Dcs.ToString();
+            requestParams.Replace("$dcsdec", UrlEnc(dcsDec, EncodingSelected));
+            requestParams.Replace("$dcsDEC", UrlEnc(dcsDec, EncodingSelected));
 
-            var s1 = CyneTra.CyneTraStrings.ToHexString(env.Dcs.ToString());
-            requestParams.Replace("$dcs", UrlEnc(s1, EncodingSelected));
+            var dcsParam = CyneTra.CyneTraStrings.ToHexString(env.Dcs.ToString());
+            requestParams.Replace("$dcs", UrlEnc(dcsParam, EncodingSelected));
 
-            var s5 = CyneTra.CyneTraStrings.ToHexString(env.Pid.ToString());
-            requestParams.Replace("$pidhex", UrlEnc(s5, EncodingSelected));
-            requestParams.Replace("$pidHEX", UrlEnc(s5, EncodingSelected));
+            var pidHex = CyneTra.CyneTraStrings.ToHexString(env.Pid.ToString());
+            requestParams.Replace("$pidhex", UrlEnc(pidHex, EncodingSelected));
+            requestParams.Replace("$pidHEX", UrlEnc(pidHex, EncodingSelected));
 
-            var s6 = env.Pid.ToString();
-            requestParams.Replace("$piddec", UrlEnc(s6, EncodingSelected));
-            requestParams.Replace("$pidDEC", UrlEnc(s6, EncodingSelected));
+            var pidDec = env.Pid.ToString();
+            requestParams.Replace("$piddec", UrlEnc(pidDec, EncodingSelected));
+            requestParams.Replace("$pidDEC", UrlEnc(pidDec, EncodingSelected));
 
-            var s7 = env.Deliveryreportrequest ? "1" : "0";
-            requestParams.Replace("$tpdrreqint", UrlEnc(s7, EncodingSelected));
-            requestParams.Replace("$tpdrreqINT", UrlEnc(s7, EncodingSelected));
+            var tpdrreqInt = env.Deliveryreportrequest ? "1" : "0";
+            requestParams.Replace("$tpdrreqint", UrlEnc(tpdrreqInt, EncodingSelected));
+            requestParams.Replace("$tpdrreqINT", UrlEnc(tpdrreqInt, EncodingSelected));
 
-            string s8 = env.Deliveryreportrequest ? "true" : "false";
-            requestParams.Replace("$tpdrreqbool", UrlEnc(s8, EncodingSelected));
-            requestParams.Replace("$tpdrreqBOOL", UrlEnc(s8, EncodingSelected));
+            string tpdrreqBool = env.Deliveryreportrequest ? "true" : "false";
+            requestParams.Replace("$tpdrreqbool", UrlEnc(tpdrreqBool, EncodingSelected));
+            requestParams.Replace("$tpdrreqBOOL", UrlEnc(tpdrreqBool, EncodingSelected));
 
-            string s9 = env.Tpmms ? "1" : "0";
-            requestParams.Replace("$tpmmsint", UrlEnc(s9, EncodingSelected));
-            requestParams.Replace("$tpmmsINT", UrlEnc(s9, EncodingSelected));
+            string tpmmsInt = env.Tpmms ? "1" : "0";
+            requestParams.Replace("$tpmmsint", UrlEnc(tpmmsInt, EncodingSelected));
+            requestParams.Replace("$tpmmsINT", UrlEnc(tpmmsInt, EncodingSelected));
 
-            string s10 = env.Tpmms ? "true" : "false";
-            requestParams.Replace("$tpmmsbool", UrlEnc(s10, EncodingSelected));
-            requestParams.Replace("$tpmmsBOOL", UrlEnc(s10, EncodingSelected));
+            string tpmmsBool = env.Tpmms ? "true" : "false";
+            requestParams.Replace("$tpmmsbool", UrlEnc(tpmmsBool, EncodingSelected));
+            requestParams.Replace("$tpmmsBOOL", UrlEnc(tpmmsBool, EncodingSelected));
 
-            string s11 = env.Tprp ? "1" : "0";
-            requestParams.Replace("$tprpint", UrlEnc(s11, EncodingSelected));
-            requestParams.Replace("$tprpINT", UrlEnc(s11, EncodingSelected));
+            string tprpInt = env.Tprp ? "1" : "0";
+            requestParams.Replace("$tprpint", UrlEnc(tprpInt, EncodingSelected));
+            requestParams.Replace("$tprpINT", UrlEnc(tprpInt, EncodingSelected));
 
-            string s12 = env.Tprp ? "true" : "false";
-            requestParams.Replace("$tprpbool", UrlEnc(s12, EncodingSelected));
-            requestParams.Replace("$tprpBOOL", UrlEnc(s12, EncodingSelected));
+            string tprpBool = env.Tprp ? "true" : "false";
+            requestParams.Replace("$tprpbool", UrlEnc(tprpBool, EncodingSelected));
+            requestParams.Replace("$tprpBOOL", UrlEnc(tprpBool, EncodingSelected));
 
 
             var vprelDecimal = CyneTra.CyneTraGsm.ValidityPeriodToGsmByte(env.Validityperiodrel);
-            var s13 = CyneTra.CyneTraStrings.ToHexString(vprelDecimal);
-            requestParams.Replace("$vprelhex", UrlEnc(s13, EncodingSelected));
-            requestParams.Replace("$vprelHEX", UrlEnc(s13, EncodingSelected));
+            var vprelHex = CyneTra.CyneTraStrings.ToHexString(vprelDecimal);
+            requestParams.Replace("$vprelhex", UrlEnc(vprelHex, EncodingSelected));
+            requestParams.Replace("$vprelHEX", UrlEnc(vprelHex, EncodingSelected));
 
-            var s14 = vprelDecimal.ToString();
-            requestParams.Replace("$vpreldec", UrlEnc(s14, EncodingSelected));
-            requestParams.Replace("$vprelDEC", UrlEnc(s14, EncodingSelected));
+            var vprelDec = vprelDecimal.ToString();
+            requestParams.Replace("$vpreldec", UrlEnc(vprelDec, EncodingSelected));
+            requestParams.Replace("$vprelDEC", UrlEnc(vprelDec, EncodingSelected));
 
-            var s15 = env.Validityperiodabs.ToString("yyyy-MM-dd HH:mm:ss");
-            requestParams.Replace("$vpabs", UrlEnc(s15, EncodingSelected));
+            var vpabsText = env.Validityperiodabs.ToString("yyyy-MM-dd HH:mm:ss");
+            requestParams.Replace("$vpabs", UrlEnc(vpabsText, EncodingSelected));
 
-            string s16 = CyneTra.CyneTraStrings.ToHexString(env.Firstdeliveryrel.ToString());
-            requestParams.Replace("$fdtrelhex", UrlEnc(s16, EncodingSelected));
-            requestParams.Replace("$fdtrelHEX", UrlEnc(s16, EncodingSelected));
+            string fdtrelHex = CyneTra.CyneTraStrings.ToHexString(env.Firstdeliveryrel.ToString());
+            requestParams.Replace("$fdtrelhex", UrlEnc(fdtrelHex, EncodingSelected));
+            requestParams.Replace("$fdtrelHEX", UrlEnc(fdtrelHex, EncodingSelected));
 
-            var s17 = env.Firstdeliveryrel.ToString();
-            requestParams.Replace("$fdtreldec", UrlEnc(s17, EncodingSelected));
-            requestParams.Replace("$fdtrelDEC", UrlEnc(s17, EncodingSelected));
+            var fdtrelDec = env.Firstdeliveryrel.ToString();
+            requestParams.Replace("$fdtreldec", UrlEnc(fdtrelDec, EncodingSelected));
+            requestParams.Replace("$fdtrelDEC", UrlEnc(fdtrelDec, EncodingSelected));
 
-            var s18 = env.Firstdeliveryabs.ToString("yyyy-MM-dd HH:mm:ss");
-            requestParams.Replace("$fdtabs", UrlEnc(s18, EncodingSelected));
+            var fdtabsText = env.Firstdeliveryabs.ToString("yyyy-MM-dd HH:mm:ss");
+            requestParams.Replace("$fdtabs", UrlEnc(fdtabsText, EncodingSelected));
 
             //MulticommFields
             requestParams.Replace("$dbid", UrlEnc(env.Userstr, EncodingSelected));
