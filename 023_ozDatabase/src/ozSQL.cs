@@ -237,8 +237,8 @@ namespace ozDatabase
         {
             result = 0;
             string strResult;
-            bool f = mGet(SQL, out strResult, out errorMessage);
-            if (f)
+            bool success = mGet(SQL, out strResult, out errorMessage);
+            if (success)
             {
                 try
                 {
@@ -251,17 +251,17 @@ namespace ozDatabase
                 catch (Exception e)
                 {
                     errorMessage = e.Message;
-                    f = false;
+                    success = false;
                 }
             }
-            return f;
+            return success;
         } // mGet
 
         public bool mGet(string SQL, out string result, out string errorMessage)
         {
             result = "";
             ArrayList Data;
-            bool f = false;
+            bool found = false;
             if (mExec(SQL, out Data, out errorMessage))
             {
                 // Only the first column of the first row is used. If there are no rows or no
@@ -272,11 +272,11 @@ namespace ozDatabase
                     if (row.Length > 0)
                     {
                         result = row[0];
-                        f = true;
+                        found = true;
                     }
                 }
             }
-            return f;
+            return found;
         } // mGet
 
         public bool mExec(string SQL, out string errorMessage)
@@ -296,25 +296,25 @@ namespace ozDatabase
         public bool mExec(string SQL, out ArrayList resultSet, out string[] columnames, out string errorMessage)
         {
             resultSet = new ArrayList();
-            List<List<string>> resultSet1 = new List<List<string>>();
-            List<string> columnames1 = new List<string>();
+            List<List<string>> rowList = new List<List<string>>();
+            List<string> columnList = new List<string>();
 
-            bool r = mExec(SQL, resultSet1, columnames1, out errorMessage);
+            bool success = mExec(SQL, rowList, columnList, out errorMessage);
 
-            columnames = new string[columnames1.Count];
-            for (int i = 0; i < columnames1.Count; i++)
-                columnames[i] = columnames1[i];
+            columnames = new string[columnList.Count];
+            for (int i = 0; i < columnList.Count; i++)
+                columnames[i] = columnList[i];
 
-            for (int i = 0; i < resultSet1.Count; i++)
+            for (int i = 0; i < rowList.Count; i++)
             {
-                string[] row = new string[resultSet1[i].Count];
-                for (int j = 0; j < resultSet1[i].Count; j++)
-                    row[j] = resultSet1[i][j];
+                string[] row = new string[rowList[i].Count];
+                for (int j = 0; j < rowList[i].Count; j++)
+                    row[j] = rowList[i][j];
 
                 resultSet.Add(row);
             }
 
-            return r;
+            return success;
         } // mExec
 
         public bool mExec(string SQL, List<List<string>> resultSet, List<string> columnames, out string errorMessage)
@@ -407,25 +407,25 @@ namespace ozDatabase
 
         public static string printDataTable(DataTable dt)
         {
-            OzDisplayTable t = new OzDisplayTable();
+            OzDisplayTable table = new OzDisplayTable();
             foreach (DataColumn c in dt.Columns)
-                t.AddColumn(c.ColumnName);
-            int sc = 0;
-            int sr = 0;
+                table.AddColumn(c.ColumnName);
+            int colIndex = 0;
+            int rowIndex = 0;
             // fill the result set
             foreach (DataRow r in dt.Rows)
             {
-                sc = 0;
+                colIndex = 0;
                 foreach (DataColumn c in dt.Columns)
                 {
-                    t.Add(sr, sc, r[c].ToString());
-                    sc++;
+                    table.Add(rowIndex, colIndex, r[c].ToString());
+                    colIndex++;
                 }
-                sr++;
+                rowIndex++;
             }
             // print out the result set
             StringBuilder Display = new StringBuilder();
-            t.Print(Display);
+            table.Print(Display);
             return Display.ToString();
         } // printDataTable
 
