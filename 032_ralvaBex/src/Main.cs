@@ -479,13 +479,13 @@ namespace ralvaBex
 		{
 			try
 			{
-				SpeechAudioFormatInfo x = new SpeechAudioFormatInfo(8000, AudioBitsPerSample.Eight, AudioChannel.Mono);
-				// make x coding simple
-				x = new SpeechAudioFormatInfo(EncodingFormat.Pcm,x.SamplesPerSecond,x.BitsPerSample,x.ChannelCount,x.AverageBytesPerSecond,x.BlockAlign,new byte[]{}); 
-				SpeechSynthesizer xx = new SpeechSynthesizer();
+				SpeechAudioFormatInfo format = new SpeechAudioFormatInfo(8000, AudioBitsPerSample.Eight, AudioChannel.Mono);
+				// make format coding simple
+				format = new SpeechAudioFormatInfo(EncodingFormat.Pcm,format.SamplesPerSecond,format.BitsPerSample,format.ChannelCount,format.AverageBytesPerSecond,format.BlockAlign,new byte[]{}); 
+				SpeechSynthesizer synthesizer = new SpeechSynthesizer();
 				// Speak is synchronous, so the event handler blocks until the phrase has been read
 				// out. Wave files go through SoundPlayer.Play, which does not wait.
-				xx.Speak(textToSay);
+				synthesizer.Speak(textToSay);
 			}
 			catch (Exception ex) 
 			{
