@@ -42,13 +42,13 @@ namespace CyneTra
             try
             {
                 RegistryKey rk = BaseRegistryKey;
-                RegistryKey sk1 = rk.OpenSubKey(SubKey);
+                RegistryKey subKey = rk.OpenSubKey(SubKey);
                 //if it does exist, retrieve the stored values  
-                if (sk1 != null)
+                if (subKey != null)
                 {
                     try
                     {
-                        return (string)sk1.GetValue(keyName.ToUpper(CultureInfo.InvariantCulture));
+                        return (string)subKey.GetValue(keyName.ToUpper(CultureInfo.InvariantCulture));
                     }
                     catch (Exception e)
                     {
@@ -75,24 +75,24 @@ namespace CyneTra
             {
                 //opening the subkey  
                 RegistryKey rk = BaseRegistryKey;
-                RegistryKey sk1;
+                RegistryKey subKey;
                 try {
-                    sk1 = rk.CreateSubKey(SubKey);
+                    subKey = rk.CreateSubKey(SubKey);
                 }
                 catch (UnauthorizedAccessException) {
                     BaseRegistryKey = Registry.CurrentUser;
                     rk = BaseRegistryKey;
                     // A second refusal here is not caught locally and falls to the outer handler,
                     // returning false.
-                    sk1 = rk.CreateSubKey(SubKey);
+                    subKey = rk.CreateSubKey(SubKey);
                 }
                 //I have to use CreateSubKey  
                 //(create or open it if already exits),  
                 //'cause OpenSubKey open a subKey as read-only  
-                if (sk1 != null)
+                if (subKey != null)
                 {
                     //save the value  
-                    sk1.SetValue(keyName.ToUpper(CultureInfo.InvariantCulture), value);
+                    subKey.SetValue(keyName.ToUpper(CultureInfo.InvariantCulture), value);
                     return true;
                 }
                 else
@@ -144,9 +144,9 @@ namespace CyneTra
             try
             {
                 RegistryKey rk = BaseRegistryKey;
-                RegistryKey sk1 = rk.OpenSubKey(SubKey);
+                RegistryKey subKey = rk.OpenSubKey(SubKey);
                 // If tracker key dont exists in the registry just return  
-                if (sk1 != null)
+                if (subKey != null)
                 {
                     rk.DeleteSubKeyTree(SubKey);
                 }
@@ -168,9 +168,9 @@ namespace CyneTra
             try
             {
                 RegistryKey rk = BaseRegistryKey;
-                RegistryKey sk1 = rk.OpenSubKey(SubKey);
+                RegistryKey subKey = rk.OpenSubKey(SubKey);
                 // If tracker key dont exists in the registry just return  
-                return (sk1 != null)? sk1.SubKeyCount : 0;
+                return (subKey != null)? subKey.SubKeyCount : 0;
             }
             catch (Exception e)
             {
@@ -184,9 +184,9 @@ namespace CyneTra
             try
             {
                 RegistryKey rk = BaseRegistryKey;
-                RegistryKey sk1 = rk.OpenSubKey(SubKey);
+                RegistryKey subKey = rk.OpenSubKey(SubKey);
                 // If tracker key dont exists in the registry just return  
-                return (sk1 != null) ? sk1.ValueCount : 0;
+                return (subKey != null) ? subKey.ValueCount : 0;
             }
             catch (Exception e)
             {
