@@ -653,7 +653,7 @@ namespace quareZo
         private void readMMHeader(ref string pdu)
             {
             bool flagReadHeader = true;
-            bool trace3 = false;
+            bool traceFields = false;
             while (flagReadHeader && pdu.Length > 0)
                 {
                 // The high bit of the field name is dropped, so the cases below use the 7-bit
@@ -663,19 +663,19 @@ namespace quareZo
                     {
                     case (char)0x0C:                                                                // 0x8c
                         {                                                                           // Message Type
-                        if (logger != null && trace3) logger.Log("FN_MESSAGE_TYPE (0C)");
+                        if (logger != null && traceFields) logger.Log("FN_MESSAGE_TYPE (0C)");
                         hMessageType = CyneTraStrings.ChopChar(ref pdu);
                         }
                         break;
                     case (char)0x18:                                                                // 0x98
                         {                                                                           // Transaction Id
-                        if (logger != null && trace3) logger.Log("FN_TRANSACTION_ID (18)");
+                        if (logger != null && traceFields) logger.Log("FN_TRANSACTION_ID (18)");
                         hTransactionId = CyneTraStrings.Splithead('\0', ref pdu);
                         }
                         break;
                     case (char)0x0B:                                                                // 0x8b
                         {
-                        if (logger != null && trace3) logger.Log("FN_MESSAGE_ID (0B)");
+                        if (logger != null && traceFields) logger.Log("FN_MESSAGE_ID (0B)");
                         hMessageId = CyneTraStrings.Splithead('\0', ref pdu);
                         }
                         break;
@@ -691,19 +691,19 @@ namespace quareZo
                         break;
                     case (char)0x15:                                                                // 0x95
                         {
-                        if (logger != null && trace3) logger.Log("FN_STATUS (15)");
+                        if (logger != null && traceFields) logger.Log("FN_STATUS (15)");
                         hStatus = CyneTraStrings.ChopChar(ref pdu);
                         }
                         break;
                     case (char)0x0D:                                                                // 0x8d
                         {
-                        if (logger != null && trace3) logger.Log("FN_MMS_VERSION (0D)");
+                        if (logger != null && traceFields) logger.Log("FN_MMS_VERSION (0D)");
                         hVersion = (int)(CyneTraStrings.ChopChar(ref pdu) & 0x7f);
                         }
                         break;
                     case (char)0x17:                                                                // 0x97
                         {
-                        if (logger != null && trace3) logger.Log("FN_TO (17)");
+                        if (logger != null && traceFields) logger.Log("FN_TO (17)");
                         string h = CyneTraStrings.Splithead('\0', ref pdu);
                         // An address that begins with its own length octet is treated as
                         // length-prefixed. Two leading chars are then dropped, leaving the bare
@@ -718,7 +718,7 @@ namespace quareZo
                         break;
                     case (char)0x02:                                                                // 0x82
                         {
-                        if (logger != null && trace3) logger.Log("FN_CC (02)");
+                        if (logger != null && traceFields) logger.Log("FN_CC (02)");
                         string h = CyneTraStrings.Splithead('\0', ref pdu);
                         if (h.Length == (int)h[0])
                             {
@@ -730,7 +730,7 @@ namespace quareZo
                         break;
                     case (char)0x01:                                                                // 0x81
                         {
-                        if (logger != null && trace3) logger.Log("FN_BCC (01)");
+                        if (logger != null && traceFields) logger.Log("FN_BCC (01)");
                         string h = CyneTraStrings.Splithead('\0', ref pdu);
                         if (h.Length == (int)h[0])
                             {
@@ -742,7 +742,7 @@ namespace quareZo
                         break;
                     case (char)0x05:                                                                // 0x85
                         {
-                        if (logger != null && trace3) logger.Log("FN_DATE (05)");
+                        if (logger != null && traceFields) logger.Log("FN_DATE (05)");
                         // The date is read and thrown away, so hReceivedDate keeps its local
                         // value.
                         CyneTraStrings.Splitnum((int)(CyneTraStrings.ChopChar(ref pdu)), ref pdu);
@@ -750,7 +750,7 @@ namespace quareZo
                         break;
                     case (char)0x06:                                                                // 0x86
                         {
-                        if (logger != null && trace3) logger.Log("FN_DELIVERY_REPORT (06)");
+                        if (logger != null && traceFields) logger.Log("FN_DELIVERY_REPORT (06)");
                         if (CyneTraStrings.ChopChar(ref pdu) == 0x80)
                             deliveryReport = true;
                         else
@@ -759,7 +759,7 @@ namespace quareZo
                         break;
                     case (char)0x14:                                                                // 0x94
                         {
-                        if (logger != null && trace3) logger.Log("FN_STATUS (14)");
+                        if (logger != null && traceFields) logger.Log("FN_STATUS (14)");
                         // Here 0x80 sets the flag to false, which is the opposite of how
                         // encodeMessage writes it.
                         if (CyneTraStrings.ChopChar(ref pdu) == 0x80)
@@ -770,7 +770,7 @@ namespace quareZo
                         break;
                     case (char)0x10:                                                                // 0x90
                         {
-                        if (logger != null && trace3) logger.Log("FN_READ_REPLY (10)");
+                        if (logger != null && traceFields) logger.Log("FN_READ_REPLY (10)");
                         if (CyneTraStrings.ChopChar(ref pdu) == 0x80)
                             hReadReply = true;
                         else
@@ -779,7 +779,7 @@ namespace quareZo
                         break;
                     case (char)0x09:                                                                // 0x89
                         {
-                        if (logger != null && trace3) logger.Log("FN_FROM (09)");
+                        if (logger != null && traceFields) logger.Log("FN_FROM (09)");
                         // Skips the value-length octet, then reads an address only when the token
                         // is 0x80. Any other token leaves hFrom unchanged.
                         CyneTraStrings.ChopChar(ref pdu);
@@ -789,7 +789,7 @@ namespace quareZo
                         break;
                     case (char)0x16:                                                                // 0x96
                         {
-                        if (logger != null && trace3) logger.Log("FN_SUBJECT (16)");
+                        if (logger != null && traceFields) logger.Log("FN_SUBJECT (16)");
                         // When the second octet is 0xEA, the subject is taken as UTF-8 text behind
                         // a two-octet charset prefix. Otherwise it is read as raw text. Three
                         // chars or fewer left in pdu means the subject is skipped, and the field
@@ -809,31 +809,31 @@ namespace quareZo
                         break;
                     case (char)0x0A:                                                                // 0x8a
                         {
-                        if (logger != null && trace3) logger.Log("FN_MESSAGE_CLASS (0A)");
+                        if (logger != null && traceFields) logger.Log("FN_MESSAGE_CLASS (0A)");
                         messageClass = CyneTraStrings.ChopChar(ref pdu);
                         }
                         break;
                     case (char)0x08:                                                                // 0x88
                         {
-                        if (logger != null && trace3) logger.Log("FN_EXPIRY (08)");
+                        if (logger != null && traceFields) logger.Log("FN_EXPIRY (08)");
                         hExpiry = decodeTime(ref pdu, ref flagExpiryAbsolute);
                         }
                         break;
                     case (char)0x07:                                                                // 0x87
                         {
-                        if (logger != null && trace3) logger.Log("FN_DELIVERY_TIME (07)");
+                        if (logger != null && traceFields) logger.Log("FN_DELIVERY_TIME (07)");
                         hDeliveryTime = decodeTime(ref pdu, ref flagDeliveryTimeAbsolute);
                         }
                         break;
                     case (char)0x0F:                                                                // 0x8f
                         {
-                        if (logger != null && trace3) logger.Log("FN_PRIORITY (0F)");
+                        if (logger != null && traceFields) logger.Log("FN_PRIORITY (0F)");
                         hPriority = CyneTraStrings.ChopChar(ref pdu);
                         }
                         break;
                     case (char)0x04:                                                                // 0x84
                         {
-                        if (logger != null && trace3) logger.Log("FN_CONTENT_TYPE (04)");
+                        if (logger != null && traceFields) logger.Log("FN_CONTENT_TYPE (04)");
                         hContentType = readContentTypeValue(ref pdu, out multipartRelatedType, out presentationId);
                         // Content type is the last header, so reading stops here.
                         flagReadHeader = false;
