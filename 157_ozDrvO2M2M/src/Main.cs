@@ -269,9 +269,9 @@ namespace ozDrvO2M2M
                 true, true, false, OzValueValidator.ValueCheckGeneral, false, error);
             PartnerPass = op.GetStringParamValue;
 
-            ArrayList al = new ArrayList { "Hash" };
+            ArrayList authMethods = new ArrayList { "Hash" };
 
-            op = OzValueValidator.CheckValue(SmsServer.Logwriter, "Authmethod", settings, al, "Hash",
+            op = OzValueValidator.CheckValue(SmsServer.Logwriter, "Authmethod", settings, authMethods, "Hash",
                 true, false, false, OzValueValidator.ValueCheckGeneral, false, error);
             _authMethod = op.GetStringParamValue;
 
@@ -290,9 +290,9 @@ namespace ozDrvO2M2M
             op = OzValueValidator.CheckValueOnOffOff(SmsServer.Logwriter, "UseAggregation", settings, error);
             useAggregation = op.GetBoolParamValue;
 
-            ArrayList al2 = new ArrayList { "final", "failures", "none" };
+            ArrayList reportLevels = new ArrayList { "final", "failures", "none" };
 
-            op = OzValueValidator.CheckValue(SmsServer.Logwriter, "ReportLevel", settings, al2, "final",
+            op = OzValueValidator.CheckValue(SmsServer.Logwriter, "ReportLevel", settings, reportLevels, "final",
                 true, false, false, OzValueValidator.ValueCheckGeneral, false, error);
             reportlevel = op.GetStringParamValue;
 

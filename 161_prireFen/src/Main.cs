@@ -76,13 +76,13 @@ namespace prireFen
             usePolling = p.GetBoolParamValue;
 
             // The polling interval must be between 60 and 65535 seconds, and defaults to 120.
-            var v = new ArrayList { 60, 65535 };
-            p = OzValueValidator.CheckValue(SmsServer.Logwriter, "PollingInterval", settings, v, 120, true, true, false, OzValueValidator.ValueCheckBypassInt32MinMax, true, error);
+            var range = new ArrayList { 60, 65535 };
+            p = OzValueValidator.CheckValue(SmsServer.Logwriter, "PollingInterval", settings, range, 120, true, true, false, OzValueValidator.ValueCheckBypassInt32MinMax, true, error);
             pollingInterval = p.GetInt32ParamValue;
 
             // Message age is limited to 90 to 65535 seconds, and defaults to one hour.
-            v = new ArrayList { 90, 65535 };
-            p = OzValueValidator.CheckValue(SmsServer.Logwriter, "maxMessageAge", settings, v, 60 * 60, true, true, false, OzValueValidator.ValueCheckBypassInt32MinMax, true, error);
+            range = new ArrayList { 90, 65535 };
+            p = OzValueValidator.CheckValue(SmsServer.Logwriter, "maxMessageAge", settings, range, 60 * 60, true, true, false, OzValueValidator.ValueCheckBypassInt32MinMax, true, error);
             maxMessageAge = p.GetInt32ParamValue;
 
             // wshost is created only in OnInit when SmsServer is set, so configuring without a
