@@ -20,7 +20,7 @@ namespace evreVia
 	{
 		#region Private Variables
 
-		EvreViaConfigForm form1;
+		EvreViaConfigForm configForm;
 			
 		OzError myError=null;
 
@@ -66,9 +66,9 @@ namespace evreVia
 
 		public override Form OnGetConfigformControl()
 		{
-			if(form1==null)
-				form1=new EvreViaConfigForm();
-			return form1;
+			if(configForm==null)
+				configForm=new EvreViaConfigForm();
+			return configForm;
 		}
 			
 		public override string OnGetConfigFormControlName()

@@ -17,7 +17,7 @@ namespace renreTia
   {
     // web server for receiving callbacks
     private ozSupportedHttpListener listener;
-    private RenreTiaConfigForm form1;
+    private RenreTiaConfigForm configForm;
     // error manager
     private OzError myError;
     // the url of the Egg service provider
@@ -87,7 +87,7 @@ namespace renreTia
     public override Form OnGetConfigformControl()
     {
       // create if it is not yet created
-      return form1 ?? (form1 = new RenreTiaConfigForm());
+      return configForm ?? (configForm = new RenreTiaConfigForm());
     }
 
     // the class name of the configuration form

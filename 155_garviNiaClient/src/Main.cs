@@ -62,7 +62,7 @@ namespace garviNiaClient
 
         private string clientCertPass = "";
         private SslProtocolVersion SslProtocol;
-        private OzDriverHttpClientConfigForm form1;
+        private OzDriverHttpClientConfigForm configForm;
         protected OzError MyError;
         protected bool CbSegment = true;
 
@@ -404,7 +404,7 @@ namespace garviNiaClient
 
         public override Form OnGetConfigformControl()
         {
-            return form1 ?? (form1 = new OzDriverHttpClientConfigForm());
+            return configForm ?? (configForm = new OzDriverHttpClientConfigForm());
         }
 
         public override string OnGetConfigFormControlName()

@@ -60,7 +60,7 @@ namespace ozDrvO2M2M
         Thread receiver = null;
 
         ///<summary>Form for GUI</summary>
-        OzDrvO2M2MConfigForm form1;
+        OzDrvO2M2MConfigForm configForm;
 
         /// <summary>
         /// Error reporting object.
@@ -73,9 +73,9 @@ namespace ozDrvO2M2M
         /// <returns>Reference for config form</returns>
         public override Form OnGetConfigformControl()
         {
-            if (form1 == null)
-                form1 = new OzDrvO2M2MConfigForm();
-            return form1;
+            if (configForm == null)
+                configForm = new OzDrvO2M2MConfigForm();
+            return configForm;
         }
 
         /// <summary>

@@ -7,7 +7,7 @@ namespace ozDrvSMTP
 {
     public class Main : OzConnectionEventsImpl
     {
-        private ozDrvSMTP_ConfigForm form1;
+        private ozDrvSMTP_ConfigForm configForm;
         private ozError myError;
 
         // config variables
@@ -31,7 +31,7 @@ namespace ozDrvSMTP
         {
             // The configuration form is created on first request and the same instance is returned
             // afterwards.
-            return form1 ?? (form1 = new ozDrvSMTP_ConfigForm());
+            return configForm ?? (configForm = new ozDrvSMTP_ConfigForm());
         }
 
 

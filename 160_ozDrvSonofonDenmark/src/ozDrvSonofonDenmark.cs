@@ -117,7 +117,7 @@ namespace ozDrvSonofonDenmark
 
     public class Main : OzConnectionEventsImpl
     {
-        private OzDrvSonofonDenmarkConfigForm form1;
+        private OzDrvSonofonDenmarkConfigForm configForm;
         private OzSonofonError myErrorSonofon;
 
         private String sonfonusername = "TestUser";
@@ -142,7 +142,7 @@ namespace ozDrvSonofonDenmark
         /// 
         public override Form OnGetConfigformControl()
         {
-            return form1 ?? (form1 = new OzDrvSonofonDenmarkConfigForm());
+            return configForm ?? (configForm = new OzDrvSonofonDenmarkConfigForm());
         }
 
         /// <summary>

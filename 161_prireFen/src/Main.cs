@@ -11,7 +11,7 @@ namespace prireFen
 {
     public class Main : OzConnectionEventsImpl
     {
-        private PrireFenConfigForm form1;
+        private PrireFenConfigForm configForm;
 
         public OzError MyError;
 
@@ -25,7 +25,7 @@ namespace prireFen
 
         private OzWebServiceHost wshost;
 
-        public override Form OnGetConfigformControl() => form1 ?? (form1 = new PrireFenConfigForm());
+        public override Form OnGetConfigformControl() => configForm ?? (configForm = new PrireFenConfigForm());
         public override string OnGetConfigFormControlName() => "prireFen.prireFen_ConfigForm";
 
         public override void OnInit()
