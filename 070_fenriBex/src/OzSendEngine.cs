@@ -163,32 +163,32 @@ namespace fenriBex
                     timer.ResetMarker(1);
                     timer.ResetMarker(2);
 
-                    List<OzApplicationSMS> lst1 = db.ReadMessagesForSending(count);
+                    List<OzApplicationSMS> batchMessages = db.ReadMessagesForSending(count);
                     
-                    if (lst1.Count > 0)
+                    if (batchMessages.Count > 0)
                     {
                         if (totalCount == 0)
                         {
                             timer.ResetMarker(3);
                         }
 
-                        totalCount += lst1.Count;
+                        totalCount += batchMessages.Count;
 
                         Log("--------------- Batch processing started " + totalBatchCounter.ToString() + "/" + batchCounter++.ToString() + " ------------------");
-                        Logt(1, lst1.Count.ToString() + " messages are found in the database");
+                        Logt(1, batchMessages.Count.ToString() + " messages are found in the database");
                         allprocessed = false;
-                        SendBatch(lst1);
+                        SendBatch(batchMessages);
                         Logt(1, "Messages are queued for delivery");
                         // Without this, rows keep stat 1 until the sent/failed update below.
                         if (UpdateAfterSelect)
                         {
-                            List<string> acceptList = db.UpdateMessageAccepted(lst1);
+                            List<string> acceptList = db.UpdateMessageAccepted(batchMessages);
                             db.BatchUpdate(acceptList);
-                            Logt(1, "Status changed to accepted in the database on " + lst1.Count.ToString() + " messages");
+                            Logt(1, "Status changed to accepted in the database on " + batchMessages.Count.ToString() + " messages");
                         }
 
-                        int counter2 = 0;
-                        bool black = false;
+                        int pollCount = 0;
+                        bool warned = false;
                         int last = 0;
 
                         // Waits until CheckAllSent has matched every sent message. Every 302 polls
@@ -199,14 +199,14 @@ namespace fenriBex
                         {
                             PeekMessages();
 
-                            if (counter2++ > 300)
+                            if (pollCount++ > 300)
                             {
-                                counter2 = 0;
+                                pollCount = 0;
 
                                 if (reported.Keys.Count - last == 0)
                                 {
-                                    if(!black) Log("Warning: Message delivery speed is less then 5 MPM, this indicates a non-functional mobile network connection. Please check your connection's event log!");
-                                    black = true;
+                                    if(!warned) Log("Warning: Message delivery speed is less then 5 MPM, this indicates a non-functional mobile network connection. Please check your connection's event log!");
+                                    warned = true;
 
                                     if (incoming.Count > 0)
                                     {
@@ -220,10 +220,10 @@ namespace fenriBex
                         }
 
                         double val = timer.TimerValue(1);
-                        Logt(1, "Delivery attempt of " + lst1.Count.ToString() + " messages completed");
+                        Logt(1, "Delivery attempt of " + batchMessages.Count.ToString() + " messages completed");
                         // For example, 5000 messages over 10000 ms give 5000 / (10000 / 1000) =
                         // 500 MPS.
-                        Log("Message delivery speed on mobile network connection is " + Math.Round(lst1.Count / (val / 1000)).ToString() + " MPS");
+                        Log("Message delivery speed on mobile network connection is " + Math.Round(batchMessages.Count / (val / 1000)).ToString() + " MPS");
 
                         List<string> lst = db.UpdateMessageSubmitResult(submitted, rejected, StoreMessageReferences);
                         bool succeed = db.BatchUpdate(lst);
@@ -240,7 +240,7 @@ namespace fenriBex
                             succeed = db.BatchUpdate(lst);
                         }
 
-                        Logt(1, "Status changed to sent (" + submitted.Count.ToString() + ")/failed (" + rejected.Count.ToString() + ") on " + lst1.Count.ToString() + " messages in the database");
+                        Logt(1, "Status changed to sent (" + submitted.Count.ToString() + ")/failed (" + rejected.Count.ToString() + ") on " + batchMessages.Count.ToString() + " messages in the database");
 
                         // Cleared only after the status update has committed.
                         reported.Clear();
@@ -248,7 +248,7 @@ namespace fenriBex
                         rejected.Clear();
 
                         val = timer.TimerValue(2);
-                        Log("Message processing speed on this batch is " + Math.Round(lst1.Count / (val / 1000)).ToString() + " MPS");
+                        Log("Message processing speed on this batch is " + Math.Round(batchMessages.Count / (val / 1000)).ToString() + " MPS");
                     }
                     else
                     {
