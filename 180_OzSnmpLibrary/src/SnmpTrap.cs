@@ -17,7 +17,7 @@ namespace OzSnmpLibrary {
         private readonly SnmpTimeTicks timeStamp;
 
         // use only for v2+
-        private readonly SnmpInteger timeStamp2;
+        private readonly SnmpInteger requestId;
 
         private readonly SnmpSequence varList;
         private readonly Hashtable varListTable = new Hashtable();
@@ -36,7 +36,7 @@ namespace OzSnmpLibrary {
                 timeStamp = (SnmpTimeTicks) trapPdu.GetSnmpObjectAt(4);
                 varList = (SnmpSequence) trapPdu.GetSnmpObjectAt(5);
             } else if ((int) version.GetValue() == 1) {
-                timeStamp2 = (SnmpInteger) trapPdu.GetSnmpObjectAt(0);
+                requestId = (SnmpInteger) trapPdu.GetSnmpObjectAt(0);
                 gtc = (SnmpInteger) trapPdu.GetSnmpObjectAt(1);
                 stc = (SnmpInteger) trapPdu.GetSnmpObjectAt(2);
                 varList = (SnmpSequence) trapPdu.GetSnmpObjectAt(3);
