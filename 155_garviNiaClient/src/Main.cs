@@ -743,19 +743,19 @@ namespace garviNiaClient
                     return;
                 }
 
-                string match0 = match.Groups[0].ToString();
-                string[] match1 = match.Groups[1].ToString().Split(new char[] { ',' });
+                string placeholder = match.Groups[0].ToString();
+                string[] fields = match.Groups[1].ToString().Split(new char[] { ',' });
 
                 var onestring = string.Empty;
-                for (int i = 0; i < match1.Length; i++)
+                for (int i = 0; i < fields.Length; i++)
                 {
-                    match1[i] = match1[i].Trim();
-                    onestring += match1[i];
+                    fields[i] = fields[i].Trim();
+                    onestring += fields[i];
                 }
 
                 string md5Hash = CalculateMD5Hash(onestring);
 
-                sb.Replace(match0, md5Hash);
+                sb.Replace(placeholder, md5Hash);
             }
             catch (Exception e)
             {
