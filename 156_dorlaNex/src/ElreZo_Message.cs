@@ -65,8 +65,8 @@ namespace dorlaNex
         
 		protected string GetDateTime(DateTime date)
 		{
-			string date2 = date.ToString("ddd, dd MMM yyyy HH:mm:ss zzz", CultureInfo.InvariantCulture);
-			return date2.ReplaceLastOccurrence(":", "");
+			string dateText = date.ToString("ddd, dd MMM yyyy HH:mm:ss zzz", CultureInfo.InvariantCulture);
+			return dateText.ReplaceLastOccurrence(":", "");
 		}
 
 		public DateTime ParseDateTime()
