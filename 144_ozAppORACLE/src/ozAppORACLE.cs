@@ -699,10 +699,10 @@ namespace ozAppORACLE
                 ret = BatchUpdate(updates);
             }
 
-            var ret1 = StoreState(submitted, "3") & StoreState(rejected, "4");
+            var statesStored = StoreState(submitted, "3") & StoreState(rejected, "4");
             
             
-            return ret1 && ret;
+            return statesStored && ret;
         }
 
 
