@@ -260,8 +260,8 @@ namespace ozRAS
         /// </summary>
         public bool Disconnect()
         {
-            string p1;
-            return (Disconnect(out p1));
+            string errorMessage;
+            return (Disconnect(out errorMessage));
         }
 
         public bool Disconnect(out string errorMessage)
