@@ -261,16 +261,16 @@ namespace CyneTra
                     // the provisional cache line.
                     if (this.lastLogCount > 1)
                     {
-                        string msg2 = "" + this.lastLogMsg + "(Repeated " + this.lastLogCount + " times)";
+                        string repeatedMsg = "" + this.lastLogMsg + "(Repeated " + this.lastLogCount + " times)";
                         if (this.LogToConsole)
-                            Console.WriteLine(msg2);
+                            Console.WriteLine(repeatedMsg);
                         if (this.OnLogWrite != null)
-                            this.OnLogWrite(msg2);
+                            this.OnLogWrite(repeatedMsg);
 
-                        this.sw.WriteLine(msg2);
+                        this.sw.WriteLine(repeatedMsg);
                         this.sw.Flush();
                         this.writtenLines++;
-                        UpdateLogCache(msg2 + CyneTraStrings.Eol, true);
+                        UpdateLogCache(repeatedMsg + CyneTraStrings.Eol, true);
                     }
                     else if (this.lastLogCount == 1)
                     {

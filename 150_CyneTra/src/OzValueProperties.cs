@@ -215,9 +215,9 @@ public class OzValueProperties
             // and fragment are then dropped.
             Regex oRegX = new Regex(@"^(?<s1>(?<s0>[^:/\?#]+):)?(?<a1>//(?<a0>[^/\?#]*))?(?<p0>[^\?#]*)(?<q1>\?(?<q0>[^#]*))?(?<f1>#(?<f0>.*))?", RegexOptions.ExplicitCapture);
 
-            Match m2 = oRegX.Match(Url.ToLower());
+            Match uriMatch = oRegX.Match(Url.ToLower());
 
-            return m2.Groups["s1"].Value + m2.Groups["a1"].Value + m2.Groups["p0"].Value.TrimEnd(@"/".ToCharArray()) + "/";
+            return uriMatch.Groups["s1"].Value + uriMatch.Groups["a1"].Value + uriMatch.Groups["p0"].Value.TrimEnd(@"/".ToCharArray()) + "/";
         }
     }
 
