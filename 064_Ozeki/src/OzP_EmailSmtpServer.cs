@@ -500,7 +500,7 @@ namespace Ozeki
 						string base64_U = CyneTraStrings.ByteArrayToString(System.Convert.FromBase64String(authParam[1]));
 						this.username = base64_U;
 
-						currentState = 3;
+						currentState = CLIENTSTATE_PASSWORD;
 						ret = "334 UGFzc3dvcmQ6" + "\r\n";
 					}
 					catch (Exception e)
