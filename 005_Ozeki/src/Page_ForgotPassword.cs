@@ -392,8 +392,8 @@ namespace Ozeki
         /// </summary>
         private void processNewPasswordSubmit(OzAjaxUpdateArgs e)
         {
-            string a1 = ((OzGPC_TextBox)_answerBox1).Value;
-            string a2 = ((OzGPC_TextBox)_answerBox2).Value;
+            string answer1 = ((OzGPC_TextBox)_answerBox1).Value;
+            string answer2 = ((OzGPC_TextBox)_answerBox2).Value;
             string newPasswd1 = ((OzGPC_Input<string>)_newPassword1).Value;
             string newPasswd2 = ((OzGPC_Input<string>)_newPassword2).Value;
             // This is an ordinal string comparison: a difference in case or in spaces counts as a
@@ -408,7 +408,7 @@ namespace Ozeki
             // Runs on the click handler itself, not a background job, so the request waits for the
             // service reply. The service result alone decides success; there are no further checks
             // on the password here.
-            bool success = OzValmeNia_WebClient.Instance.AccountPasswordUpdate(_loginNameToUseForSignin, a1, a2, newPasswd1, out errorMessage);
+            bool success = OzValmeNia_WebClient.Instance.AccountPasswordUpdate(_loginNameToUseForSignin, answer1, answer2, newPasswd1, out errorMessage);
             if (!success)
             {
                 log(LogLevel.Error, errorMessage);

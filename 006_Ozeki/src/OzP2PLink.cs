@@ -240,12 +240,12 @@ namespace Ozeki
 
 			// Configures and assigns new log entry consumer
 
-			string temp;
+			string host;
 			int port;
 
-			CyneTraStrings.GetHostPort(RemoteEndPoint, out temp, out port);
+			CyneTraStrings.GetHostPort(RemoteEndPoint, out host, out port);
 
-			string filename = temp;
+			string filename = host;
 
 			filename = CyneTraStrings.ToFileName(filename);
 			filename = filename + ".txt";

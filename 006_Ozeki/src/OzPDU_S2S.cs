@@ -335,9 +335,9 @@ namespace Ozeki
 				// Subclasses of subclasses without their own CommandID inherit the parent's public
 				// const through GetField, so two types can match the same ID and the first one
 				// found wins.
-				FieldInfo v = t.GetField("CommandID");
-				string mys = (string)v.GetValue(null);
-				if (mys == commandID)
+				FieldInfo commandIDField = t.GetField("CommandID");
+				string typeCommandID = (string)commandIDField.GetValue(null);
+				if (typeCommandID == commandID)
 				{
 					return t;
 				}

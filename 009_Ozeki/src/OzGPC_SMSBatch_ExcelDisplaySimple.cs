@@ -72,17 +72,17 @@ namespace Ozeki
             fileName = CyneTraStrings.GetFrontWithDots(fileName, 30);
             grid_design.NiceTypeName = fileName;
             grid_design.NiceTypeNamePlural = fileName;
-            int tempNumber = 0;
+            int columnIndex = 0;
             foreach (var columnName in columnHeaders)
             {
                 var ozaList = new OzA_List();
                 // Column names are positional (FormItem0, FormItem1 and so on), so header texts
                 // with spaces or duplicates cannot clash.
-                ozaList.Name = "FormItem"+tempNumber;
-                ozaList.Label = columnHeaders[tempNumber];
+                ozaList.Name = "FormItem"+columnIndex;
+                ozaList.Label = columnHeaders[columnIndex];
                 ozaList.Type = typeof(OzGPC_Label);
                 grid_design.AddColDesc(ozaList);
-                tempNumber++;
+                columnIndex++;
             }
 
             rows = new OzItemManager<OzGridRow>();

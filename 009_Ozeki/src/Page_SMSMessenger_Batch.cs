@@ -24,9 +24,9 @@ namespace Ozeki
         private OzGPC_SMSBatch_ExcelDisplaySimple _excelDisplay;
         private OzGPC_SMSBatch_AddressBar _addressBar;
         private OzGPC_SMSBatch_Message _messageComposer;
-        private OzItemManager itm;
-        private OzItemManager tmp;
-        private OzAddressbookManager addr;
+        private OzItemManager _senderIDManager;
+        private OzItemManager _templateManager;
+        private OzAddressbookManager _addressbookManager;
 
         private string[] columnHeaders = null;
 
@@ -367,8 +367,8 @@ namespace Ozeki
             _addressBar.OnAddressBookLoaded += new EventHandler<OzEventArgs<DataTable, string>>(_addressBook_OnDataSetLoaded);
             _addressBar.IsAutoDisposable = false;
 
-            addr = OzAddressbookManager.FindOrCreateAddressbookManager(this.C.ID);
-            addr.OnItemCountChanged += new EventHandler<EventArgs>(Addr_OnItemCountChanged);
+            _addressbookManager = OzAddressbookManager.FindOrCreateAddressbookManager(this.C.ID);
+            _addressbookManager.OnItemCountChanged += new EventHandler<EventArgs>(Addr_OnItemCountChanged);
 
             _messageComposer = new OzGPC_SMSBatch_Message(c);
             _messageComposer.EditorTopLeft.Content = _addressBar;
@@ -380,11 +380,11 @@ namespace Ozeki
             _addressBar.DisplayAddressBar(null);
             _messageComposer.DisplayMessage(null);
 
-            itm = OzSMSSenderIDManager.FindOrCreateSenderIDManager(this.C.ID);
-            itm.OnItemCountChanged += new EventHandler<EventArgs>(SenderID_OnItemCountChanged);
+            _senderIDManager = OzSMSSenderIDManager.FindOrCreateSenderIDManager(this.C.ID);
+            _senderIDManager.OnItemCountChanged += new EventHandler<EventArgs>(SenderID_OnItemCountChanged);
 
-            tmp = OzSMSTemplateManager.FindOrCreateTemplateManager(this.C.ID);
-            tmp.OnItemCountChanged += new EventHandler<EventArgs>(Template_OnItemCountChanged);
+            _templateManager = OzSMSTemplateManager.FindOrCreateTemplateManager(this.C.ID);
+            _templateManager.OnItemCountChanged += new EventHandler<EventArgs>(Template_OnItemCountChanged);
         }
 
         /// <summary>
@@ -455,19 +455,19 @@ namespace Ozeki
                 _addressBar.OnAddressBookLoaded -= new EventHandler<OzEventArgs<DataTable, string>>(_addressBook_OnDataSetLoaded);
             }
 
-            if (itm != null)
+            if (_senderIDManager != null)
             {
-                itm.OnItemCountChanged -= new EventHandler<EventArgs>(SenderID_OnItemCountChanged);
+                _senderIDManager.OnItemCountChanged -= new EventHandler<EventArgs>(SenderID_OnItemCountChanged);
             }
             
-            if (tmp != null)
+            if (_templateManager != null)
             {
-                tmp.OnItemCountChanged -= new EventHandler<EventArgs>(Template_OnItemCountChanged);
+                _templateManager.OnItemCountChanged -= new EventHandler<EventArgs>(Template_OnItemCountChanged);
             }
 
-            if(addr != null)
+            if(_addressbookManager != null)
             {
-                addr.OnItemCountChanged -= new EventHandler<EventArgs>(Addr_OnItemCountChanged);
+                _addressbookManager.OnItemCountChanged -= new EventHandler<EventArgs>(Addr_OnItemCountChanged);
             }
             base.Dispose();
         }

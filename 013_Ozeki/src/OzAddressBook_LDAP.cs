@@ -235,8 +235,8 @@ namespace Ozeki
 					string name = property.Info.GetValue(this, null) as string;
 					if (!string.IsNullOrEmpty(name) && property.HasAttribute(typeof(OzA_NiceTypeName)))
 					{
-						OzA_NiceTypeName tmp = (OzA_NiceTypeName)property.GetAttribute(typeof(OzA_NiceTypeName));
-						ret.Add(tmp.Name, name);
+						OzA_NiceTypeName niceTypeName = (OzA_NiceTypeName)property.GetAttribute(typeof(OzA_NiceTypeName));
+						ret.Add(niceTypeName.Name, name);
 					}
 				}
 			}
