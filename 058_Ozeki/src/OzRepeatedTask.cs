@@ -176,20 +176,20 @@ public class OzRepeatedTask : OzManagedItemWithName
 
 	private void Instance_OnItemUpdated(object sender, OzEventArgs<OzCalendarDayType> e)
 	{
-		bool flag = false;
+		bool typeChanged = false;
 		OzCalendarDayType item = e.Item;
 		// Compared by reference. Reassigning the same object only marks that a save is needed.
 		if (item == IncludeDay)
 		{
 			IncludeDay = item;
-			flag = true;
+			typeChanged = true;
 		}
 		if (item == ExcludeDay)
 		{
 			ExcludeDay = item;
-			flag = true;
+			typeChanged = true;
 		}
-		if (flag)
+		if (typeChanged)
 		{
 			OzRepeatedTaskManager.Instance.MasterUpdate(this);
 		}
@@ -243,12 +243,12 @@ public class OzRepeatedTask : OzManagedItemWithName
 		// An empty list means "any value". Entries are matched as text, so weekdays must be stored
 		// as the DayOfWeek names, such as "Monday", and numbers without leading zeros, such as "5"
 		// and not "05".
-		bool flag = ((DayOfWeek.Count != 0) ? DayOfWeek.Exists((string x) => x == dayOfWeek.ToString()) : true);
-		bool flag2 = ((Months.Count != 0) ? Months.Exists((string x) => x == month.ToString()) : true);
-		bool flag3 = ((DayOfMonth.Count != 0) ? DayOfMonth.Exists((string x) => x == dayofmonth.ToString()) : true);
-		bool flag4 = ((Hours.Count != 0) ? Hours.Exists((string x) => x == hour.ToString()) : true);
-		bool flag5 = ((Minutes.Count != 0) ? Minutes.Exists((string x) => x == minute.ToString()) : true);
-		if (flag && flag2 && flag3 && flag4 && flag5)
+		bool dayOfWeekMatches = ((DayOfWeek.Count != 0) ? DayOfWeek.Exists((string x) => x == dayOfWeek.ToString()) : true);
+		bool monthMatches = ((Months.Count != 0) ? Months.Exists((string x) => x == month.ToString()) : true);
+		bool dayOfMonthMatches = ((DayOfMonth.Count != 0) ? DayOfMonth.Exists((string x) => x == dayofmonth.ToString()) : true);
+		bool hourMatches = ((Hours.Count != 0) ? Hours.Exists((string x) => x == hour.ToString()) : true);
+		bool minuteMatches = ((Minutes.Count != 0) ? Minutes.Exists((string x) => x == minute.ToString()) : true);
+		if (dayOfWeekMatches && monthMatches && dayOfMonthMatches && hourMatches && minuteMatches)
 		{
 			OzLogger.Log(OzAppScheduler.Instance.SchedulerLogSource, LogLevel.Info, "Executing (" + time.ToString() + "). " + ToString());
 			SendTaskOut(time);
@@ -261,7 +261,7 @@ public class OzRepeatedTask : OzManagedItemWithName
 		{
 			return false;
 		}
-		if (!flag4 || !flag5)
+		if (!hourMatches || !minuteMatches)
 		{
 			return false;
 		}

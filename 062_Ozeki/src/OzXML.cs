@@ -145,10 +145,10 @@ namespace Ozeki
             {
                 var entity = OzEntityDescription.Create(typeof(T));
 
-                string text = entity.NiceTypeName.Replace(" ", "-");
-                string text2 = entity.NiceTypeNamePlural.Replace(" ", "-");
+                string itemElementName = entity.NiceTypeName.Replace(" ", "-");
+                string listElementName = entity.NiceTypeNamePlural.Replace(" ", "-");
 
-                writer.WriteStartElement(text2);
+                writer.WriteStartElement(listElementName);
                 foreach (var item in itemList)
                 {
                     var exportList = OzManagedItemImportExport.Export(item);
@@ -156,7 +156,7 @@ namespace Ozeki
                     // progress.
                     if (exportList != null)
                     {
-                        writer.WriteStartElement(text);
+                        writer.WriteStartElement(itemElementName);
                         Writer(exportList, writer);
                         writer.WriteEndElement();
                         writer.Flush();

@@ -23,10 +23,10 @@ namespace Ozeki
         {
             // Fork copies the event, then it gets a new ID and date so it is stored as a separate
             // event rather than replacing the original.
-            var be2 = _businessEvent.M.Fork() as OzBusinessEvent;
-            be2.CreateNewID();
-            be2.CreateDate = OzDateTime.Now;
-            OzBusinessHub.Instance.HandleBusinessEvent(be2);
+            var relaunchedEvent = _businessEvent.M.Fork() as OzBusinessEvent;
+            relaunchedEvent.CreateNewID();
+            relaunchedEvent.CreateDate = OzDateTime.Now;
+            OzBusinessHub.Instance.HandleBusinessEvent(relaunchedEvent);
         }
     }
 }
