@@ -1317,9 +1317,9 @@ namespace Ozeki
 			// Process http response
 			foreach (var item in resp.urls)
 			{
-				string v = item.Key;
-				string v2 = item.Value;
-				registerUrlInPageCache(pageCache, v, v2);
+				string action = item.Key;
+				string url = item.Value;
+				registerUrlInPageCache(pageCache, action, url);
 			}
 
 			// Try the page cache again

@@ -580,9 +580,9 @@ namespace Ozeki
 
             OzFriend f1 = new OzFriend(pdu.FromConnection, pdu.FromAddress);
             OzFriend f2 = new OzFriend(pdu.ToConnection, pdu.ToAddress);
-            string c1 = OzConversation.CreateID(new List<OzFriend>() { f1, f2 });
+            string expectedID = OzConversation.CreateID(new List<OzFriend>() { f1, f2 });
 
-            if (c1 != pdu.ConversationID)
+            if (expectedID != pdu.ConversationID)
             {
                 OzLogger.Log(LogSource, LogLevel.Warning,
                     "Clear conversation request dropped. Conversation id is different from expected. " + f1 + "," +

@@ -87,15 +87,15 @@ namespace Ozeki
             get { return (this.Name + "@" + Domain); }
         }
 
-        private OzFriend _f;
+        private OzFriend _friend;
         public OzFriend ToFriend()
         {
-            if (_f != null)
-                return _f;
+            if (_friend != null)
+                return _friend;
 
             OzFriend friend = OzFriend.CreateFromAccount(this);
-            _f = OzFriendManagerOfClient.Instance.FindOrCreateFriend(friend);
-            return _f;
+            _friend = OzFriendManagerOfClient.Instance.FindOrCreateFriend(friend);
+            return _friend;
         }
         public override string ToString()
         {

@@ -33,14 +33,14 @@ namespace Ozeki
         {
             OzFriend from = new OzFriend(message.ToConnection, message.ToAddress, message.ToStation);
             OzFriend to = new OzFriend(message.FromConnection, message.FromAddress, message.FromStation);
-            string c1 = OzConversation.CreateID(from, to);
+            string conversationID = OzConversation.CreateID(from, to);
 
-            if (!OzConversationManagerLocal.Instance.ContainsKey(c1))
+            if (!OzConversationManagerLocal.Instance.ContainsKey(conversationID))
             {
-                errorMessage = "View report received, but could not find matching conversation. " + c1;
+                errorMessage = "View report received, but could not find matching conversation. " + conversationID;
                 return false;
             }
-            OzConversation c = OzConversationManagerLocal.Instance[c1];
+            OzConversation c = OzConversationManagerLocal.Instance[conversationID];
 
             OzMessage originalMessage = findStoredMessage(c, message);
 
@@ -98,14 +98,14 @@ namespace Ozeki
         {
             OzFriend from = new OzFriend(message.ToConnection, message.ToAddress, message.ToStation);
             OzFriend to = new OzFriend(message.FromConnection, message.FromAddress, message.FromStation);
-            string c1 = OzConversation.CreateID(from, to);
+            string conversationID = OzConversation.CreateID(from, to);
 
-            if (!OzConversationManagerLocal.Instance.ContainsKey(c1))
+            if (!OzConversationManagerLocal.Instance.ContainsKey(conversationID))
             {
-                errorMessage = "Delivery report received, but could not find matching conversation. " + c1;
+                errorMessage = "Delivery report received, but could not find matching conversation. " + conversationID;
                 return false;
             }
-            OzConversation c = OzConversationManagerLocal.Instance[c1];
+            OzConversation c = OzConversationManagerLocal.Instance[conversationID];
 
             OzMessage m = findStoredMessage(c, message);
             if (m == null)

@@ -688,14 +688,14 @@ namespace Ozeki
         {
             // Unlike Matches, an address equal to its own ConnectionID counts as absent, and an
             // absent address then matches any address.
-            string a1 = _address;
-            if (a1 == ConnectionID) a1 = null;
+            string ownAddress = _address;
+            if (ownAddress == ConnectionID) ownAddress = null;
 
-            string a2 = friend.Address;
-            if (a2 == friend.ConnectionID) a2 = null;
+            string friendAddress = friend.Address;
+            if (friendAddress == friend.ConnectionID) friendAddress = null;
 
             if (ConnectionID != friend.ConnectionID) return false;
-            if (!AddressMatches(a1, a2)) return false;
+            if (!AddressMatches(ownAddress, friendAddress)) return false;
             if (!StationIDMatches(StationID, friend.StationID)) return false;
 
             return true;

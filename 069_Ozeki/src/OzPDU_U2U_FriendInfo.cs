@@ -150,18 +150,18 @@ namespace Ozeki
 		public static OzFriendship FriendshipFromCSV(String csv)
 		{
 			try {
-				String[] tmp = csv.Split(';');
+				String[] fields = csv.Split(';');
 				OzFriendship f = new OzFriendship();
-				f.Friend1 = OzFriend.CreateFromID(tmp[0]);
-				f.Friend2 = OzFriend.CreateFromID(tmp[1]);
+				f.Friend1 = OzFriend.CreateFromID(fields[0]);
+				f.Friend2 = OzFriend.CreateFromID(fields[1]);
 				// Anything other than the exact text "True" counts as Blocked, including "true".
-				if ( tmp[2]=="True") {
+				if ( fields[2]=="True") {
 					f.AccessAllowedByFriend1 = OzAccessType.Allowed;
 				}
 				else {
 					f.AccessAllowedByFriend1 = OzAccessType.Blocked;
 				}
-				if ( tmp[3]=="True") {
+				if ( fields[3]=="True") {
 					f.AccessAllowedByFriend2 = OzAccessType.Allowed;
 				}
 				else {
@@ -170,9 +170,9 @@ namespace Ozeki
 
 				// A line with only four fields has no timestamp and is stamped with the current
 				// time.
-				if (tmp.Length > 4)
+				if (fields.Length > 4)
 				{ 
-					f.Updated = OzDateTime.FromUtcString(tmp[4]);
+					f.Updated = OzDateTime.FromUtcString(fields[4]);
 				}
 				else
 				{

@@ -74,9 +74,9 @@ namespace Ozeki
             // The new instance gets the defaults from its constructor. This relies on every config
             // type keeping its Name equal to its nice type name, or the next lookup will miss it
             // and add a duplicate.
-            OzConf tmp = Activator.CreateInstance(typeof(T)) as OzConf;            
-            Add(tmp);
-            return (T)tmp;
+            OzConf conf = Activator.CreateInstance(typeof(T)) as OzConf;            
+            Add(conf);
+            return (T)conf;
         }
     }
 }
