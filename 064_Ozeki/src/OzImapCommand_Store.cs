@@ -126,9 +126,9 @@ namespace Ozeki
             }
             flagList = flagList.TrimStart(new char[] { '(' })
                 .TrimEnd(new char[] { ')' });
-            string[] strArray = flagList.Split(new char[] { ' ' });
+            string[] flags = flagList.Split(new char[] { ' ' });
             List<string> list = new List<string>();
-            foreach (string str in strArray)
+            foreach (string str in flags)
             {
                 // Words without a leading backslash or "$", and invalid system flags, are skipped
                 // silently.

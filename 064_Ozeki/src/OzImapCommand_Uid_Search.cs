@@ -15,12 +15,12 @@ namespace Ozeki
         protected override string GetMessageIds(OzMessageDeliveryTask[] tasks)
         {
             // A message without an Imap_Uid tag gives whatever GetTag returns, joined in place.
-            string[] strArray = (
+            string[] uids = (
                 from x in tasks
                 select x.Message.Tags.GetTag("Imap_Uid")
             ).ToArray<string>();
 
-            return string.Join(" ", strArray);
+            return string.Join(" ", uids);
         }
     }
 }

@@ -7,12 +7,12 @@ namespace Ozeki
     {
         public override string CreateResponse()
         {
-            int num = 0;
+            int messageCount = 0;
             if (this.Q != null)
             {
-                num = this.Q.Count;
+                messageCount = this.Q.Count;
             }
-            return ("MESSAGES " + num.ToString());
+            return ("MESSAGES " + messageCount.ToString());
         }
     }
 }

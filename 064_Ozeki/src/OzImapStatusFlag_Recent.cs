@@ -10,12 +10,12 @@ namespace Ozeki
     {
         public override string CreateResponse()
         {
-            int num = 0;
+            int recentCount = 0;
             if (this.Q != null)
             {
-                num = this.Q.Select().Count(task => (task.Message.CreateDate.AddDays(1.0) > OzDateTime.Now));
+                recentCount = this.Q.Select().Count(task => (task.Message.CreateDate.AddDays(1.0) > OzDateTime.Now));
             }
-            return ("RECENT " + num.ToString());
+            return ("RECENT " + recentCount.ToString());
         }
     }
 }

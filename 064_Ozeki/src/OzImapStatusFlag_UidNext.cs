@@ -8,16 +8,16 @@ namespace Ozeki
     {
         public override string CreateResponse()
         {
-            int num = 0;
+            int uidNext = 0;
             if (this.Q != null)
             {
                 string tag = this.Q.Tags.GetTag("Imap_Max_Uid");
                 if (!string.IsNullOrEmpty(tag))
                 {
-                    num = CyneTraStrings.ToInt(tag) + 1;
+                    uidNext = CyneTraStrings.ToInt(tag) + 1;
                 }
             }
-            return ("UIDNEXT " + num.ToString());
+            return ("UIDNEXT " + uidNext.ToString());
         }
     }
 }

@@ -10,14 +10,14 @@ namespace Ozeki
     {
         public override string CreateResponse()
         {
-            int num = 0;
+            int unseenCount = 0;
             if (this.Q != null)
             {
-                num = this.Q.Select().Count(
+                unseenCount = this.Q.Select().Count(
                     task => task.Message.Tags.ContainsTag("Imap_Uid")
                 );
             }
-            return ("UNSEEN " + num.ToString());
+            return ("UNSEEN " + unseenCount.ToString());
         }
     }
 }
