@@ -399,15 +399,15 @@ namespace Ozeki
                         indexRecord.DataPositionInFile = DataFile.Position;
                     }
 
-                    var datalngth = data.Length;
-                    indexRecord.DataSizeInBytes = datalngth;
+                    var dataSize = data.Length;
+                    indexRecord.DataSizeInBytes = dataSize;
 
-                    var dataLength = CyneTraStrings.IntToBytes(datalngth);
+                    var dataLength = CyneTraStrings.IntToBytes(dataSize);
                     // Capacity is taken from the index record, so an in-place overwrite keeps the
                     // slot's original size.
                     var capacityLength = CyneTraStrings.IntToBytes(indexRecord.CapacityInBytes);
 
-                    var dataBytes = new byte[9 + datalngth];
+                    var dataBytes = new byte[9 + dataSize];
 
                     dataBytes[0] = 0; // not deleted
                     // 1, 2, 3, 4 for cap len

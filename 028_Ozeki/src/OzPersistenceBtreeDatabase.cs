@@ -280,10 +280,10 @@ namespace Ozeki
             {
                 items = new List<T>(BTree.Count);
 
-                var enmrtr = BTree.GetEnumerator();
-                while (enmrtr.MoveNext())
+                var enumerator = BTree.GetEnumerator();
+                while (enumerator.MoveNext())
                 {
-                    items.Add(enmrtr.Current.Value);
+                    items.Add(enumerator.Current.Value);
                 }
             }
 
