@@ -72,8 +72,8 @@ namespace Ozeki
             {
                 int sizeInBytes = 0;
 
-                // 21 matches OzIndexRecord.SizeInBytes, the length of each ToBytes result.
-                byte[] bytes = new byte[indexRecords.Length * 21];
+                // OzIndexRecord.SizeInBytes is the length of each ToBytes result.
+                byte[] bytes = new byte[indexRecords.Length * OzIndexRecord.SizeInBytes];
                 foreach (var indexRecord in indexRecords)
                 {
                     indexRecord.IndexPositionInFile = sizeInBytes;
