@@ -15,7 +15,7 @@ namespace Ozeki
     {
         private static OzECB_Envelope RequestToECB()
         {
-            string xxml = string.Empty;
+            string responseXml = string.Empty;
             using (MemoryStream ms = new MemoryStream())
             {
                 try
@@ -25,7 +25,7 @@ namespace Ozeki
                     // XmlSerializer reads it. On .NET Framework that is the system ANSI code page.
                     OzWebRequestExecutor.Instance.ExecuteRequest(webRequest).GetResponseStream().CopyTo(ms);
                     byte[] bytes = ms.ToArray();
-                    xxml = Encoding.Default.GetString(bytes);
+                    responseXml = Encoding.Default.GetString(bytes);
                 }
                 catch (Exception)
                 {
@@ -35,12 +35,12 @@ namespace Ozeki
             try
             {
                 XmlSerializer xmlSerializer = new XmlSerializer(typeof(OzECB_Envelope));
-                OzECB_Envelope result2;
-                using (TextReader reader = new StringReader(xxml))
+                OzECB_Envelope envelope;
+                using (TextReader reader = new StringReader(responseXml))
                 {
-                    result2 = (OzECB_Envelope)xmlSerializer.Deserialize(reader);
+                    envelope = (OzECB_Envelope)xmlSerializer.Deserialize(reader);
                 }
-                return result2;
+                return envelope;
             }
             catch (Exception)
             {

@@ -1526,10 +1526,10 @@ namespace Ozeki
                 myReceive(connection, pdu);
                 var end = Environment.TickCount;
 
-                var lng = end - start;
-                if (lng > TIMEOUT_NoTraffic)
+                var elapsedMs = end - start;
+                if (elapsedMs > TIMEOUT_NoTraffic)
                 {
-                    OzLogger.Log(this.LogSource, LogLevel.Warning, "[LinkManager] PDU processing took too long: " + connection.RemoteEndPoint + " -> " + pdu.GetType().Name + ". Time: " + lng + "ms.");
+                    OzLogger.Log(this.LogSource, LogLevel.Warning, "[LinkManager] PDU processing took too long: " + connection.RemoteEndPoint + " -> " + pdu.GetType().Name + ". Time: " + elapsedMs + "ms.");
                 }
             }
             catch (Exception ex)

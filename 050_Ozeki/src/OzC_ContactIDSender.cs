@@ -125,8 +125,8 @@ namespace Ozeki
 		void createAlerts()
 		{
 			Alerts = new OzContactIDAlarmsToSendManager();
-			var cfg1 = new OzPersistenceFileConfig(Path.Combine(DataDir, "Alerts"), "Alert2Send_");
-			Alerts.MakePersistent(cfg1);
+			var alertsConfig = new OzPersistenceFileConfig(Path.Combine(DataDir, "Alerts"), "Alert2Send_");
+			Alerts.MakePersistent(alertsConfig);
 			Alerts.CreateDefaultMessages();
 		}
 
