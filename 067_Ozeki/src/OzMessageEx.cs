@@ -209,14 +209,14 @@ internal static class OzMessageEx {
         
         // AESKey, HASHFILENAME and NiceName are read by indexer, so all three must be present in
         // the decoded parameters.
-        string hs  = msg.Params["AESKey"];
-        string hfn = msg.Params["HASHFILENAME"];
-        string nn  = msg.Params["NiceName"];
+        string aesKey  = msg.Params["AESKey"];
+        string hashFileName = msg.Params["HASHFILENAME"];
+        string niceName  = msg.Params["NiceName"];
         
         OzAttachmentData a = new OzAttachmentData {
-            EncryptionKey = hs,
-            StoredName    = hfn,
-            NiceName      = nn
+            EncryptionKey = aesKey,
+            StoredName    = hashFileName,
+            NiceName      = niceName
         };
         // A missing or non-numeric FileSize leaves Size at 0, which is the same value that
         // getMessageText treats as unknown.
