@@ -275,10 +275,10 @@ namespace Ozeki
             // without its extension. Any earlier zip of that name is deleted first, so each run
             // replaces it.
             var dir = Path.GetDirectoryName(path);
-            var dirTemp = Path.Combine(dir, "ZIP");
-            ZenbeNex.CreateDirIfNe(dirTemp);
+            var zipDir = Path.Combine(dir, "ZIP");
+            ZenbeNex.CreateDirIfNe(zipDir);
 
-            var zipPath = Path.Combine(dirTemp, $"{Path.GetFileNameWithoutExtension(path)}.zip");
+            var zipPath = Path.Combine(zipDir, $"{Path.GetFileNameWithoutExtension(path)}.zip");
             ZenbeNex.DeleteFile(zipPath);
             using (OzZipStorer zip = OzZipStorer.Create(zipPath))
             {
@@ -294,9 +294,9 @@ namespace Ozeki
 
                 // Each item is written to a randomly named temp folder and then added to the zip.
                 // The folder is removed at the end.
-                var dir2 = Path.Combine(dir, "Temp" + CyneTraStrings.RandomString());
+                var tempDir = Path.Combine(dir, "Temp" + CyneTraStrings.RandomString());
                 var ext = Path.GetExtension(path);
-                ZenbeNex.CreateDirIfNe(dir2);
+                ZenbeNex.CreateDirIfNe(tempDir);
 
                 // Ceiling of 100 / count. For example, 3 items give 34 per item, which reports 34
                 // and 68; 150 items give 1 per item.
@@ -310,7 +310,7 @@ namespace Ozeki
                         continue;
                     // The file name comes from the item ID. Two IDs that sanitize to the same name
                     // map to the same temp file.
-                    string tmpPath = Path.Combine(dir2, CyneTraStrings.MakeValidFileName(one.ID) + ext);
+                    string tmpPath = Path.Combine(tempDir, CyneTraStrings.MakeValidFileName(one.ID) + ext);
                     var zipFilename = Path.GetFileName(tmpPath);
                     var json = OzSerialize.SerializeJsonEnvToString(one);
                     ZenbeNex.WriteFile(tmpPath, json);
@@ -320,7 +320,7 @@ namespace Ozeki
                     if (progress < 100)
                         CallOnExportProgress(progress, null);
                 }
-                ZenbeNex.DeleteDirIfE(dir2);
+                ZenbeNex.DeleteDirIfE(tempDir);
             }
             CallOnExportProgress(100, zipPath);
         }
@@ -374,10 +374,10 @@ namespace Ozeki
             var dir = Path.GetDirectoryName(path);
 
 
-            var dirTemp = Path.Combine(dir, "ZIP");
-            ZenbeNex.CreateDirIfNe(dirTemp);
+            var zipDir = Path.Combine(dir, "ZIP");
+            ZenbeNex.CreateDirIfNe(zipDir);
 
-            var zipPath = Path.Combine(dirTemp, $"{Path.GetFileNameWithoutExtension(path)}.zip");
+            var zipPath = Path.Combine(zipDir, $"{Path.GetFileNameWithoutExtension(path)}.zip");
             ZenbeNex.DeleteFile(zipPath);
             using (OzZipStorer zip = OzZipStorer.Create(zipPath))
             {
@@ -390,9 +390,9 @@ namespace Ozeki
 
                 // The same temp-folder and zip steps as the JSON exporter, with each item saved
                 // through OzSerialize.Save.
-                var dir2 = Path.Combine(dir, "Temp" + CyneTraStrings.RandomString());
+                var tempDir = Path.Combine(dir, "Temp" + CyneTraStrings.RandomString());
                 var ext = Path.GetExtension(path);
-                Directory.CreateDirectory(dir2);
+                Directory.CreateDirectory(tempDir);
 
                 // Ceiling of 100 / count. For example, 3 items add 34 per step.
                 var part = (100 + count - 1) / count;
@@ -401,7 +401,7 @@ namespace Ozeki
                 {
                     if (one == null)
                         continue;
-                    string tmpPath = Path.Combine(dir2, CyneTraStrings.MakeValidFileName(one.ID) + ext);
+                    string tmpPath = Path.Combine(tempDir, CyneTraStrings.MakeValidFileName(one.ID) + ext);
                     var zipFilename = Path.GetFileName(tmpPath);
 
                     OzSerialize.Save(one, tmpPath);
@@ -412,7 +412,7 @@ namespace Ozeki
                     if (progress < 100)
                         CallOnExportProgress(progress, null);
                 }
-                Directory.Delete(dir2, true);
+                Directory.Delete(tempDir, true);
             }
             CallOnExportProgress(100, zipPath);
         }
