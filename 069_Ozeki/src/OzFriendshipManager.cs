@@ -40,13 +40,13 @@ namespace Ozeki {
 		/// Creates the pair if absent, else applies the access values; returns null when creation
 		/// is not allowed.
 		/// </summary>
-		OzFriendship updateFriendship(OzFriend friend1, OzFriend friend2, OzAccessType accessByFriend1, OzAccessType accessByFriend2, DateTime updatedTimeStamp, out bool updated, out bool created) {
+		OzFriendship updateFriendship(OzFriend friend1, OzFriend friend2, OzAccessType accessAllowedByFriend1, OzAccessType accessAllowedByFriend2, DateTime updatedTimeStamp, out bool updated, out bool created) {
 			OzFriendship friendShip = null;
 			bool triggerAddEvent = false;
 			lock(FrindshipCreateLock) {
 				friendShip = this.FindFriendship(friend1,friend2);
 				if (friendShip == null) {
-					friendShip = createNewFriendship(friend1, friend2, accessByFriend1,accessByFriend2,updatedTimeStamp, out updated,out created,out triggerAddEvent);
+					friendShip = createNewFriendship(friend1, friend2, accessAllowedByFriend1,accessAllowedByFriend2,updatedTimeStamp, out updated,out created,out triggerAddEvent);
 				} else {
 					updated = false;
 					created = false;
@@ -55,7 +55,7 @@ namespace Ozeki {
 					if (friendShip.Updated > updatedTimeStamp) return friendShip;
 				}
 				if (friendShip != null) {
-					updateAccess(friendShip,accessByFriend1,accessByFriend2,ref updated);
+					updateAccess(friendShip,accessAllowedByFriend1,accessAllowedByFriend2,ref updated);
 					friendShip.Updated = updatedTimeStamp;
 				}
 			}
@@ -68,14 +68,14 @@ namespace Ozeki {
 			return friendShip;
 		}
 
-		OzFriendship createNewFriendship(OzFriend friend1, OzFriend friend2, OzAccessType accessByFriend1, OzAccessType accessByFriend2, DateTime updatedTimeStamp, out bool updated, out bool created, out bool triggerAddedEvent) {
+		OzFriendship createNewFriendship(OzFriend friend1, OzFriend friend2, OzAccessType accessAllowedByFriend1, OzAccessType accessAllowedByFriend2, DateTime updatedTimeStamp, out bool updated, out bool created, out bool triggerAddedEvent) {
 			if (!isFriendshipCreationAllowed(friend1, friend2)) {
 				triggerAddedEvent = false;
 				updated = false;
 				created = false;
 				return null;
 			}
-			OzFriendship friendShip = new OzFriendship(friend1, friend2, accessByFriend1, accessByFriend2, updatedTimeStamp);
+			OzFriendship friendShip = new OzFriendship(friend1, friend2, accessAllowedByFriend1, accessAllowedByFriend2, updatedTimeStamp);
 			this.Add(friendShip);
 			FriendManager.FindOrCreateFriend(friend1);
 			FriendManager.FindOrCreateFriend(friend2);
@@ -90,14 +90,14 @@ namespace Ozeki {
 		/// </summary>
 		protected virtual bool isFriendshipCreationAllowed(OzFriend friend1,OzFriend friend2) {return true;}
 
-		void updateAccess(OzFriendship f, OzAccessType accessByFriend1, OzAccessType accessByFriend2, ref bool updated) {
-			if (f.AccessAllowedByFriend1 != accessByFriend1) {
+		void updateAccess(OzFriendship f, OzAccessType accessAllowedByFriend1, OzAccessType accessAllowedByFriend2, ref bool updated) {
+			if (f.AccessAllowedByFriend1 != accessAllowedByFriend1) {
 				updated = true;
-				f.AccessAllowedByFriend1 = accessByFriend1;
+				f.AccessAllowedByFriend1 = accessAllowedByFriend1;
 			}
-			if (f.AccessAllowedByFriend2 != accessByFriend2) {
+			if (f.AccessAllowedByFriend2 != accessAllowedByFriend2) {
 				updated = true;
-				f.AccessAllowedByFriend2 = accessByFriend2;
+				f.AccessAllowedByFriend2 = accessAllowedByFriend2;
 			}
 		}
 
