@@ -338,11 +338,11 @@ namespace Ozeki {
 			OzGPC_List list = new OzGPC_List();
 			list.Orientation = OzListItemType.Horizontal;
 			list.AddClass("screenshotList");
-			int num = 1;
+			int screenshotNumber = 1;
 			string[] pictures = _product.ProductHeader.Pictures;
 			foreach (string base64EncodedBitmap in pictures) {
-				string resourceName = _product.ProductHeader.NamePlusVersionAsFileName() + "_screenshot_" + num + ".png";
-				num++;
+				string resourceName = _product.ProductHeader.NamePlusVersionAsFileName() + "_screenshot_" + screenshotNumber + ".png";
+				screenshotNumber++;
 				OzGPC_Image screenshotImage = new OzGPC_Image(OzEmbeddedResourceManager.CacheBase64ImageDataAsResource(resourceName, base64EncodedBitmap));
 				screenshotImage.AddClass("screenshots");
 				list.Add(screenshotImage);
