@@ -349,7 +349,7 @@ namespace Ozeki
             foreach (char ch in szGSM7_Encoded)
             {
                 counter++;
-                byte asdf = (byte)(ch & 0x7f);
+                byte septet = (byte)(ch & 0x7f);
 
                 dataLenBits += 7;
 
@@ -357,15 +357,15 @@ namespace Ozeki
                 {
                     dataLenBits -= 8;
 
-                    data += ((asdf & ((1 << (7 - dataLenBits)) - 1)) << (8 - (7 - dataLenBits)));
+                    data += ((septet & ((1 << (7 - dataLenBits)) - 1)) << (8 - (7 - dataLenBits)));
 
                     sb.Append(data.ToString("X2"));
 
-                    data = asdf >> (7 - dataLenBits);
+                    data = septet >> (7 - dataLenBits);
                 }
                 else
                 {
-                    data += asdf << (dataLenBits - 7);
+                    data += septet << (dataLenBits - 7);
                 }
 
                 if (counter == szGSM7_Encoded.Length)
@@ -400,7 +400,7 @@ namespace Ozeki
 
             foreach (char ch in szGSM7_Encoded)
             {
-                byte asdf = (byte)(ch & 0x7f);
+                byte septet = (byte)(ch & 0x7f);
 
                 // A bit offset that is not a multiple of 8 means the current byte is partly
                 // filled. The low part of the new septet completes it, and the rest carries over.
@@ -408,13 +408,13 @@ namespace Ozeki
                 {
                     dataLenBits += 7;
 
-                    data += ((asdf & ((1 << (7 - (dataLenBits & 0x07))) - 1)) << (8 - (7 - (dataLenBits & 0x07))));
+                    data += ((septet & ((1 << (7 - (dataLenBits & 0x07))) - 1)) << (8 - (7 - (dataLenBits & 0x07))));
                     sb.Append(data.ToString("X2"));
-                    data = asdf >> (7 - (dataLenBits & 0x07));
+                    data = septet >> (7 - (dataLenBits & 0x07));
                 }
                 else  //if dataLenBits==0 then this is the first iteration, always do it
                 {
-                    data += asdf << (dataLenBits & 0x07); //append new data to what is left over from previous members
+                    data += septet << (dataLenBits & 0x07); //append new data to what is left over from previous members
                     dataLenBits += 7;
                 }
 
@@ -505,19 +505,19 @@ namespace Ozeki
 
             foreach (byte b in inbytes)
             {
-                byte asdf = (byte)(b & 0x7f);
+                byte septet = (byte)(b & 0x7f);
 
                 if ((dataLenBits & 0x07) != 0) //not full byte yet, needs padding
                 {
                     dataLenBits += 7;
 
-                    data += ((asdf & ((1 << (7 - (dataLenBits & 0x07))) - 1)) << (8 - (7 - (dataLenBits & 0x07))));
+                    data += ((septet & ((1 << (7 - (dataLenBits & 0x07))) - 1)) << (8 - (7 - (dataLenBits & 0x07))));
                     outBytes[(dataLenBits>> 3)-1] = (byte)data;
-                    data = asdf >> (7 - (dataLenBits & 0x07));
+                    data = septet >> (7 - (dataLenBits & 0x07));
                 }
                 else  //if dataLenBits==0 then this is the first iteration, always do it
                 {
-                    data += asdf << (dataLenBits & 0x07); //append new data to what is left over from previous members
+                    data += septet << (dataLenBits & 0x07); //append new data to what is left over from previous members
                     dataLenBits += 7;
                 }
 
@@ -708,19 +708,19 @@ namespace Ozeki
 
             foreach (char ch in instr)
             {
-                int asdf = ch & 0x7f;
+                int septet = ch & 0x7f;
 
                 if ((dataLenBits & 0x07) != 0) //not full byte yet, needs padding
                 {
                     dataLenBits += 7;
 
-                    data += ((asdf & ((1 << (7 - (dataLenBits & 0x07))) - 1)) << (8 - (7 - (dataLenBits & 0x07))));
+                    data += ((septet & ((1 << (7 - (dataLenBits & 0x07))) - 1)) << (8 - (7 - (dataLenBits & 0x07))));
                     sb.Append((char)data);
-                    data = asdf >> (7 - (dataLenBits & 0x07));
+                    data = septet >> (7 - (dataLenBits & 0x07));
                 }
                 else  //if dataLenBits==0 then this is the first iteration, always do it
                 {
-                    data += asdf << (dataLenBits & 0x07); //append new data to what is left over from previous members
+                    data += septet << (dataLenBits & 0x07); //append new data to what is left over from previous members
                     dataLenBits += 7;
                 }
 

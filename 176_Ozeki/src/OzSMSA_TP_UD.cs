@@ -93,9 +93,9 @@ namespace Ozeki {
 				string encodedText = CyneTraStrings.ByteArrayToString(value);
 				if(!_payLoadLengthSet)OzLogger.Log(M.LogSource, LogLevel.Debug, "The message payload length needs to be set before decoding takses place");
 				// Skips the header's padding bits, then reads at most PayLoadLength septets.
-				string hex7=OzSMSA_TP_UD.decode7Bit(encodedText, Udh.BitsNeededToGetToSeptetBoundary, PayLoadLength);
+				string septets=OzSMSA_TP_UD.decode7Bit(encodedText, Udh.BitsNeededToGetToSeptetBoundary, PayLoadLength);
 				OzSMSCharset.EncodingResultType res;
-				Payload = OzSMSCharset_GSM7bit.Instance.Decode(hex7, out res);
+				Payload = OzSMSCharset_GSM7bit.Instance.Decode(septets, out res);
 			} else if(Charset.Value == OzSMSA_Charset.CharsetType.GSM_UCS2_16bit) Payload = CyneTraStrings.GetStringFromUcs2Bytes(value);
 			  else if(Charset.Value == OzSMSA_Charset.CharsetType.ISO_8859_1) {
 				  Payload = Encoding.GetEncoding("ISO-8859-1").GetString(value);
