@@ -216,11 +216,11 @@ namespace Ozeki
             string tryStr = task.Message.Tags.GetTag("DeliverySuccessTries");
             // A missing or unparsable counter counts as no tries yet.
             if (string.IsNullOrEmpty(tryStr)) return false;
-            int try1;
-            if (!int.TryParse(tryStr, out try1)) return false;
+            int tryCount;
+            if (!int.TryParse(tryStr, out tryCount)) return false;
             // A MaxRetryCount of 0 blocks every message that already has a counter, so it does not
             // mean unlimited.
-            if (try1 >= Config.MaxRetryCount) return true;
+            if (tryCount >= Config.MaxRetryCount) return true;
             return false;
         }
 		//........................................................................
@@ -250,12 +250,12 @@ namespace Ozeki
         //........................................................................
         void resubmitFailedMessage(OzC user, OzMessageDeliveryTask task)
         {
-            int try1;
+            int tryCount;
             // The counter is raised before the move, so it is saved on the message even if the
             // resend fails.
-            increaseTryCount(task, out try1);
-            OzLogger.Log(user.LogSource, LogLevel.Notice, "Delivery success system is moving message from the Not sent folder to the Outbox for resubmission. Resubmit try: " + try1 + ". Message: " + task.ToString());
-            task.Message.AddToDeliveryHistory("Delivery success system is moving this message from the Not sent folder to the Outbox for resubmission. Resubmit try: " + try1);
+            increaseTryCount(task, out tryCount);
+            OzLogger.Log(user.LogSource, LogLevel.Notice, "Delivery success system is moving message from the Not sent folder to the Outbox for resubmission. Resubmit try: " + tryCount + ". Message: " + task.ToString());
+            task.Message.AddToDeliveryHistory("Delivery success system is moving this message from the Not sent folder to the Outbox for resubmission. Resubmit try: " + tryCount);
             task.Message.ClearReports();
             // Removed from Not sent before re-queueing, so the task is never in both folders.
             user.Msg.Qm.Out_Submit_Rejected.Remove(task);
