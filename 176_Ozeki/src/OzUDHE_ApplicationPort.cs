@@ -36,7 +36,7 @@ namespace Ozeki {
 		public OzUDHE_ApplicationPort() : this(WdpPortDefault, WdpPortDefault) { }
 		public OzUDHE_ApplicationPort(int destinationPort) : this(WdpPortDefault, destinationPort) { }
 		public OzUDHE_ApplicationPort(int sourcePort, int destinationPort) {
-			IEI = 5;
+			IEI = IeiApplicationPort;
 			SourcePort = sourcePort;
 			DestinationPort = destinationPort;
 		}

@@ -235,8 +235,8 @@ namespace Ozeki.WbXml
             // appendStringToStringTable is not emitted by this call.
             sb.Append((char)WBXMLVersion/*version*/);
             sb.Append((char)publicIdentifier /*public indentifier*/);
-            sb.Append((char)106 /*charset*/);
-            sb.Append((char)0x00 /*string table length*/);
+            sb.Append((char)WAP_OTA_charset /*charset*/);
+            sb.Append((char)WAP_OTA_string_table_length /*string table length*/);
         }
 
 
