@@ -58,14 +58,14 @@ namespace Ozeki
                 OzLogger.Log(logSource, LogLevel.Warning, "Invalid data received: '" + data + "'");
                 return;
             }
-            string tmp = tok[0];
+            string codeToken = tok[0];
             // The first token is read as the numeric reply code.
-            Code = CyneTraStrings.ToInt(tmp);
+            Code = CyneTraStrings.ToInt(codeToken);
             if (tok.Length > 1)
             {
                 // TrimStart removes any leading digits that occur in the code, then Trim removes
                 // the spaces, which leaves the reply text.
-                Message = data.TrimStart(tmp.ToCharArray()).Trim();
+                Message = data.TrimStart(codeToken.ToCharArray()).Trim();
             }
         }
         #endregion USER_INTERFACE_CALLBACKS

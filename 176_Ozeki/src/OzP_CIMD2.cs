@@ -438,11 +438,11 @@ public class OzP_CIMD2 : OzP_NetworkServiceWithKeepalive
 						return;
 					}
 
-				string ssss = payload;
+				string octets = payload;
 				if (sms.TP_DCS.CharSet.Value != OzSMSA_Charset.CharsetType.GSM_UCS2_16bit)
-					ssss = CyneTraStrings.String2Ucs2(payload);
+					octets = CyneTraStrings.String2Ucs2(payload);
 
-				string hex = OzPDU_CIMD2.StringToHexString(ssss);
+				string hex = OzPDU_CIMD2.StringToHexString(octets);
 				pdu.UDB = hex;
 			}
 

@@ -70,8 +70,8 @@ namespace Ozeki
         {
             // The keep-alive sends an SNPP RESE command. It waits in the same queue as other
             // commands, so it never overtakes a command that is awaiting its reply.
-            OzPDU_SNPP_Operation_Reset temp = new OzPDU_SNPP_Operation_Reset();
-            queuePDU(temp);
+            OzPDU_SNPP_Operation_Reset reset = new OzPDU_SNPP_Operation_Reset();
+            queuePDU(reset);
             pduAvailable();
         }
 

@@ -27,8 +27,8 @@ namespace Ozeki.Smpp
 
         public override void FromMsgA(OzMsgA smsa) {
             // A direct cast, so a wrong model type throws InvalidCastException.
-            OzSMSA_TP_PID tmp = (OzSMSA_TP_PID)smsa;
-            Value = tmp.Value;
+            OzSMSA_TP_PID pid = (OzSMSA_TP_PID)smsa;
+            Value = pid.Value;
         }
 
         public override OzMsgA ToMsgA() {

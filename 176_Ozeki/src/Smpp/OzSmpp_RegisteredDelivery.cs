@@ -116,9 +116,9 @@ namespace Ozeki.Smpp
         /// Non-SRR input is ignored and leaves the field unchanged.
         /// </summary>
         public override void FromMsgA(OzMsgA smsa) {
-            OzSMSA_TP_SRR tmp = smsa as OzSMSA_TP_SRR;
-            if (tmp != null) {
-                if (tmp.BoolValue) {
+            OzSMSA_TP_SRR srr = smsa as OzSMSA_TP_SRR;
+            if (srr != null) {
+                if (srr.BoolValue) {
                     EValue = RegisteredDeliveryType.DeliveryReceipt;
                     Value = 1;
                 } else {

@@ -170,8 +170,8 @@ namespace Ozeki.WbXml
                         // An unknown byte is reported and skipped, and reading goes on with the
                         // next byte instead of stopping.
                         default:
-                            string tmp = String.Format("{0:X2}", intValue);
-                            ERR_0 = new ozXMLError(4, "Code " + tmp + " is not CHARACTERISTIC element!");
+                            string hexCode = String.Format("{0:X2}", intValue);
+                            ERR_0 = new ozXMLError(4, "Code " + hexCode + " is not CHARACTERISTIC element!");
                             errorList.Add(ERR_0);
                             break;
                     }
