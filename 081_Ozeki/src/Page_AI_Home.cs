@@ -33,12 +33,12 @@ namespace Ozeki
 			// Splitter ranges are in pixels, with -1 leaving that side unbounded.
 			right.Splitter.SetRangesInPixels (400, -1);
 
-			var me = new OzGPC_SplitContainer_LeftRight();
-			me.Splitter.SetRangesInPixels(-1,400);
-			me.Left = createChatdialog();
-			me.Right = right;
+			var split = new OzGPC_SplitContainer_LeftRight();
+			split.Splitter.SetRangesInPixels(-1,400);
+			split.Left = createChatdialog();
+			split.Right = right;
 
-			Add(me);
+			Add(split);
         }
 
 		protected override void IndexOnce (OzHttpRequestParams r)

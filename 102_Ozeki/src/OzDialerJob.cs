@@ -558,9 +558,9 @@ namespace Ozeki
     private List<string> getDataValues<T>(OzContact contact) where T : OzContactDetail
     {
       var query = contact.Select();
-      var tmp = OzExpression.Parameter(typeof(OzContactDetail), "c");
-      var queryExpression = OzExpression.TypeIs(tmp, typeof(T));
-      var lambdaExpression = OzExpression.Lambda<Func<OzContactDetail, bool>>(queryExpression, tmp);
+      var parameter = OzExpression.Parameter(typeof(OzContactDetail), "c");
+      var queryExpression = OzExpression.TypeIs(parameter, typeof(T));
+      var lambdaExpression = OzExpression.Lambda<Func<OzContactDetail, bool>>(queryExpression, parameter);
       var cds = query.Where(lambdaExpression).Query();
       var result = new List<string>(cds.Count);
       foreach (var cd in cds)

@@ -594,11 +594,11 @@ namespace Ozeki
 		public override List<OzProvidedTabPage> GetTabs( OzHttpRequestParams r)
 		{
 
-			var psp=base.GetTabs(r);
+			var tabs=base.GetTabs(r);
 			
-			psp.Add(createTabCreditManagement());
-			psp.Add(createTabCreditLog());
-			return psp;
+			tabs.Add(createTabCreditManagement());
+			tabs.Add(createTabCreditLog());
+			return tabs;
 		} 
         private OzProvidedTabPage createTabCreditManagement()
 		{

@@ -64,13 +64,13 @@ namespace Ozeki
 					 return false;
 				}
 
-				var dummy = OzConnectionManager.Instance.Select().Where(x => x.ID == uid && x is OzChatGuest).Query();
-				if (dummy.Count == 0)
+				var guests = OzConnectionManager.Instance.Select().Where(x => x.ID == uid && x is OzChatGuest).Query();
+				if (guests.Count == 0)
 				{
 					 return false;
 				}
 
-				UserGuestC = dummy[0] as OzChatGuest;
+				UserGuestC = guests[0] as OzChatGuest;
 
             UserGuestC.PowerHost.GetPower<OzPowerGUIAccess>().ConnectSession(r.Session.ID);
             r.Session.UserID = UserGuestC.ID;

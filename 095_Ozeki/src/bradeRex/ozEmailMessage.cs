@@ -18,10 +18,10 @@ namespace bradeRex
             // Carriage returns are stripped first so that splitting on newline gives clean lines
             // for both CRLF and LF input.
             messageBody = messageBody.Replace("\r", "");
-            var tmp = messageBody.Split('\n');
+            var lines = messageBody.Split('\n');
 
             ozPop3Message parsedMessage = new ozPop3Message(findAllRecipient);
-            parsedMessage.ParseEmail(tmp);
+            parsedMessage.ParseEmail(lines);
 
             from = parsedMessage.From;
             recipients = parsedMessage.recipients;
