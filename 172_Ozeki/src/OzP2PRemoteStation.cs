@@ -108,9 +108,9 @@ namespace Ozeki
 
         private OzItemManager<OzManagedItemWithVisibleName> _endpointLog;
 
-        public OzItemManager<OzManagedItemWithVisibleName> EndpointLog => _endpointLog ?? createUndpointLog();
+        public OzItemManager<OzManagedItemWithVisibleName> EndpointLog => _endpointLog ?? createEndpointLog();
 
-        private OzItemManager<OzManagedItemWithVisibleName> createUndpointLog()
+        private OzItemManager<OzManagedItemWithVisibleName> createEndpointLog()
         {
             if (_endpointLog != null)
                 return _endpointLog;

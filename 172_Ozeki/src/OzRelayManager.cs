@@ -42,7 +42,7 @@ namespace Ozeki
         /// </summary>
         private void subscribeForConfigChange()
         {
-            OzConfigManager.Instance.OnItemUpdated += Instance_OnItemUpdated1;
+            OzConfigManager.Instance.OnItemUpdated += ConfigManager_OnItemUpdated;
         }
 
         /// <summary>
@@ -50,13 +50,13 @@ namespace Ozeki
         /// </summary>
         private void unsubscribeFromConfigChange()
         {
-            OzConfigManager.Instance.OnItemUpdated -= Instance_OnItemUpdated1;
+            OzConfigManager.Instance.OnItemUpdated -= ConfigManager_OnItemUpdated;
         }
 
         /// <summary>
         /// Handling configuration change event
         /// </summary>
-        private void Instance_OnItemUpdated1(object sender, OzEventArgs<OzConf> e)
+        private void ConfigManager_OnItemUpdated(object sender, OzEventArgs<OzConf> e)
         {
             // Only changes to the "Chat" configuration item can change the operation mode.
             if (e.Item.ID != "Chat")

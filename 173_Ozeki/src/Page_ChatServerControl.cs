@@ -53,7 +53,7 @@ namespace Ozeki
         {
             var downloadDNSButton = new OzGPC_Button("Download DNS record");
             downloadDNSButton.AddClass("OzBlueControlButton OzControlButton");
-            downloadDNSButton.JS.OnClick += DownloadDNS_OnClick1;
+            downloadDNSButton.JS.OnClick += DownloadDNS_OnClick;
             return downloadDNSButton;
         }
 
@@ -66,7 +66,7 @@ namespace Ozeki
             return _downloadResponse;
         }
 
-        private void DownloadDNS_OnClick1(object sender, OzAjaxUpdateArgs e)
+        private void DownloadDNS_OnClick(object sender, OzAjaxUpdateArgs e)
         {
             OzLogger.Log(_srv.LogSource, LogLevel.Trace, @"DNS download requested on GUI");
 
