@@ -12,8 +12,8 @@ namespace Ozeki
 	{
 		private OzGPC_Label _desc;
 		private OzGPC_Image _popupDescription;
-		private string _tsdesc;
-		private string _tldesc;
+		private string _shortDesc;
+		private string _longDesc;
 
         public OzGPC_TaskDescription()
 		{
@@ -45,8 +45,8 @@ namespace Ozeki
 
 		private void Initialize(string shortDesc, string longDesc)
 		{
-			_tsdesc = shortDesc;
-			_tldesc = longDesc;
+			_shortDesc = shortDesc;
+			_longDesc = longDesc;
 			bool isNew = _desc == null;
 			if (isNew)
 			{
@@ -55,8 +55,8 @@ namespace Ozeki
 				_popupDescription.Class="TaskDescription";
 			}
 			// The long description appears only in the icon's tooltip, never as visible text.
-			OzGPCEx_ToolTip.AddToolTip(_popupDescription, _tldesc, null);
-			_desc.Text = _tsdesc;
+			OzGPCEx_ToolTip.AddToolTip(_popupDescription, _longDesc, null);
+			_desc.Text = _shortDesc;
 			if (isNew)
 			{
 				Add(_desc);
