@@ -80,9 +80,9 @@ namespace Ozeki
                     r => r.StationID == homeRelayID
                 )
                 .Query();
-            foreach(OzP2PRemoteStation rr in foundRelaysWithHomeID)
+            foreach(OzP2PRemoteStation relay in foundRelaysWithHomeID)
             {
-                RemoveRelay(rr);
+                RemoveRelay(relay);
             }
 
             // Raised even when no stored relay matched the home relay ID.
@@ -1048,16 +1048,16 @@ namespace Ozeki
         /// <returns></returns>
         private bool pointsToSameIP(string networkEndpointA, string networkEndpointB)
         {
-            string resultA;
-            int resultB;
-            CyneTraStrings.GetHostPort(networkEndpointA, out resultA, out resultB);
+            string hostA;
+            int portA;
+            CyneTraStrings.GetHostPort(networkEndpointA, out hostA, out portA);
 
-            string resultC;
-            int resultD;
-            CyneTraStrings.GetHostPort(networkEndpointB, out resultC, out resultD);
+            string hostB;
+            int portB;
+            CyneTraStrings.GetHostPort(networkEndpointB, out hostB, out portB);
 
-            var ipAddressesA = resolveToIP(resultA);
-            var ipAddressesB = resolveToIP(resultC);
+            var ipAddressesA = resolveToIP(hostA);
+            var ipAddressesB = resolveToIP(hostB);
 
             foreach (var ipA in ipAddressesA)
             {
