@@ -467,10 +467,10 @@ public class OzMessageReporter_SQLServer_Fast : OzMessageReporter, IOzConnection
 
     protected OzProvidedTabPage createTabPage_FailedQueries()
     {
-        OzGPC_NavigationPanel_DatabaseQueries ozrqp = new OzGPC_NavigationPanel_DatabaseQueries(DatabaseConnection, _failedQueryManager);
-        ozrqp.CSS.Box.Height = "100%";
-        ozrqp.CSSUpdate();
-        return new OzProvidedTabPage("Failed", ozrqp, "databases_top_menu.svg");
+        OzGPC_NavigationPanel_DatabaseQueries queriesPanel = new OzGPC_NavigationPanel_DatabaseQueries(DatabaseConnection, _failedQueryManager);
+        queriesPanel.CSS.Box.Height = "100%";
+        queriesPanel.CSSUpdate();
+        return new OzProvidedTabPage("Failed", queriesPanel, "databases_top_menu.svg");
     }
     private void createFailedQueryManager()
     {

@@ -137,7 +137,7 @@ public class OzC_PHP : OzC, IOzSMSApplication, IOzMonitored, IOzUpdateNotificati
     }
 
     protected override bool HandleOnUpdated(OzUpdateEventType type) {
-        bool retB = base.HandleOnUpdated(type);
+        bool result = base.HandleOnUpdated(type);
         switch (type) {
             case OzUpdateEventType.Added:
             case OzUpdateEventType.Updated:
@@ -153,7 +153,7 @@ public class OzC_PHP : OzC, IOzSMSApplication, IOzMonitored, IOzUpdateNotificati
                 break;
             }
         }
-        return retB;
+        return result;
     }
 }
 

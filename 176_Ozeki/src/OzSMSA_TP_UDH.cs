@@ -37,9 +37,9 @@ namespace Ozeki {
 			Presence.Value=OzSMSA_TP_UDHI.UDHIType.UDH_PresenceUnknown;
 		}
 		public void DecodeUDHBytesWithUDHL(byte[] b) {
-			byte[] newb = new byte[b.Length - 1];
-			Buffer.BlockCopy(b, 1, newb, 0, b.Length - 1);
-			DecodeUDHBytes(newb);
+			byte[] udhBytes = new byte[b.Length - 1];
+			Buffer.BlockCopy(b, 1, udhBytes, 0, b.Length - 1);
+			DecodeUDHBytes(udhBytes);
 		}
 		public void DecodeUDHBytes(byte[] b) {
 			int blength = b.Length;
