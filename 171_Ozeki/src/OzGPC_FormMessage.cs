@@ -192,17 +192,17 @@ namespace Ozeki
 
         private void sendModification(OzMessage message, string html)
         {
-            OzMessageSystem sysm2 = new OzMessageSystem(message.ID);
-            sysm2.Command = "MODIFY";
-            sysm2.Params.TryAdd("HTMLCONTENT", html);
+            OzMessageSystem systemMessage = new OzMessageSystem(message.ID);
+            systemMessage.Command = "MODIFY";
+            systemMessage.Params.TryAdd("HTMLCONTENT", html);
 
             String id = OzConversation.CreateID(message);
             var curConversation = OzConversationManagerLocal.Instance[id];
             if (curConversation == null) return;
             OzFriend curOtherGuy = new OzFriend(message.ToConnection, message.ToAddress);
-            OzMessage newmsg2 = OzConversationMessageCreator.CreateOzMessage(curConversation, curOtherGuy);
-            newmsg2.Text = sysm2.ToString();
-            curConversation.CallOnMessageAddedFromGUI_SendToP2PNetwork(newmsg2, false);
+            OzMessage newMessage = OzConversationMessageCreator.CreateOzMessage(curConversation, curOtherGuy);
+            newMessage.Text = systemMessage.ToString();
+            curConversation.CallOnMessageAddedFromGUI_SendToP2PNetwork(newMessage, false);
         }
 
         private void replyToSender(OzMessage message, OzAjaxUpdateArgs_WithItem e)

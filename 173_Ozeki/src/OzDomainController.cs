@@ -729,11 +729,11 @@ namespace Ozeki
 
         private OzAuthenticationResult authenticateWithProvider(string from, OzPDU_U2U_LoginRequest request, OzAuthenticationProvider authProvider)
         {
-            OzAuthenticationRequest req2 = new OzAuthenticationRequest();
-            req2.Username = request.Username;
-            req2.Password = request.Password;
-            req2.Domain = request.Domain;
-            OzAuthenticationResult result = authProvider.Authenticate(req2);
+            OzAuthenticationRequest authRequest = new OzAuthenticationRequest();
+            authRequest.Username = request.Username;
+            authRequest.Password = request.Password;
+            authRequest.Domain = request.Domain;
+            OzAuthenticationResult result = authProvider.Authenticate(authRequest);
             return result;
         }
 
@@ -877,13 +877,13 @@ namespace Ozeki
         }
         private void logAvailabilityUpdate(OzAvailability station, OzFriend friend)
         {
-            OzAvailabilityLog log2 = new OzAvailabilityLog();
-            log2.ConnectionID = station.ConnectionID;
-            log2.StationID = station.StationID;
-            log2.Date = OzDateTime.Now;
-            log2.ConnectionState = station.ConnectionState;
-            log2.ConnectionStateInfo = station.ConnectionStateInfo;
-            OzAvailabilityLogManager.Instance.Add(log2);
+            OzAvailabilityLog availabilityLog = new OzAvailabilityLog();
+            availabilityLog.ConnectionID = station.ConnectionID;
+            availabilityLog.StationID = station.StationID;
+            availabilityLog.Date = OzDateTime.Now;
+            availabilityLog.ConnectionState = station.ConnectionState;
+            availabilityLog.ConnectionStateInfo = station.ConnectionStateInfo;
+            OzAvailabilityLogManager.Instance.Add(availabilityLog);
         }
 
         protected override void CreatePowers()
