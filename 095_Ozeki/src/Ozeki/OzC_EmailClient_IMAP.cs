@@ -858,18 +858,18 @@ namespace Ozeki
                 if (uidFrom > uidTo)
                     break;
 
-                int uidTo2 = uidFrom + UID_POLL_STEP - 1;
-                if (uidTo2 > uidTo)
-                    uidTo2 = uidTo;
+                int windowUidTo = uidFrom + UID_POLL_STEP - 1;
+                if (windowUidTo > uidTo)
+                    windowUidTo = uidTo;
 
-                SearchCondition criteria = getSearchCriteria(uidFrom.ToString(), uidTo2.ToString());
-                IOrderedEnumerable<int> uids2 = imapConnection.Search(criteria, true)
+                SearchCondition criteria = getSearchCriteria(uidFrom.ToString(), windowUidTo.ToString());
+                IOrderedEnumerable<int> windowUids = imapConnection.Search(criteria, true)
                             .Select(uid => CyneTraStrings.ToInt(uid))
                             .Where(uid => uid >= uidFrom)
                             .OrderBy(uid => uid);
 
-                uids.AddRange(uids2);
-                _uidLastPolled = uidTo2;
+                uids.AddRange(windowUids);
+                _uidLastPolled = windowUidTo;
             }
             while (uids.Count < maxCount);
 
@@ -877,9 +877,9 @@ namespace Ozeki
             // again in the next poll.
             if (uids.Count > maxCount)
             {
-                int[] uids2 = uids.Range(0, maxCount).ToArray();
-                _uidLastPolled = uids2[maxCount - 1];
-                return uids2;
+                int[] firstUids = uids.Range(0, maxCount).ToArray();
+                _uidLastPolled = firstUids[maxCount - 1];
+                return firstUids;
             }
 
             return uids.ToArray();
