@@ -18,12 +18,12 @@ namespace Ozeki
         /// </summary>
         public override void CreateApps(object context)
         {
-            var tmp_app = OzAppCameraRecorder.Instance;
-            tmp_app.CanInstallOnDesktop = true;
-            tmp_app.CanInstallInStartMenu = true;
-            tmp_app.StartmenuSubfolder = "Devices";
+            var app = OzAppCameraRecorder.Instance;
+            app.CanInstallOnDesktop = true;
+            app.CanInstallInStartMenu = true;
+            app.StartmenuSubfolder = "Devices";
             //-------------------------------
-            OzAppMan_Installed.Instance.InstallIfNotInstalled(tmp_app);
+            OzAppMan_Installed.Instance.InstallIfNotInstalled(app);
         }
 
         public Loader_CameraRecorder()

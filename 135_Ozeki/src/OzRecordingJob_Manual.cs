@@ -43,10 +43,10 @@ namespace Ozeki
         /// </summary>
         protected override void CaseOfUpdated()
         {
-            var isReording = IsRecording;
+            var wasRecording = IsRecording;
             StopRecording();
 
-            if (isReording && Enabled)
+            if (wasRecording && Enabled)
             {
                 StartRecording();
             }

@@ -301,9 +301,9 @@ namespace Ozeki
             // shown, and it is replaced on the next addition.
             if (_cameraLeftList.Count == 0)
             {
-                var tmp = _cameraLeftList.Add_Label("No camera found.", "auto", "auto");
-                tmp.CSS.Box.MarginLeft = "5px";
-                tmp.CSSUpdate();
+                var noCameraLabel = _cameraLeftList.Add_Label("No camera found.", "auto", "auto");
+                noCameraLabel.CSS.Box.MarginLeft = "5px";
+                noCameraLabel.CSSUpdate();
                 _noCameraFound = true;
             }
 
@@ -449,10 +449,10 @@ namespace Ozeki
                 return;
             // Main content is disposed and cleared only when it is a camera viewer; any other
             // content is left in place.
-            var tmp_camera = RightBox.Main.Content as OzGPC_CameraViewer;
-            if (tmp_camera == null)
+            var cameraViewer = RightBox.Main.Content as OzGPC_CameraViewer;
+            if (cameraViewer == null)
                 return;
-            tmp_camera.Dispose();
+            cameraViewer.Dispose();
             RightBox.Main.Content = null;
         }
     }

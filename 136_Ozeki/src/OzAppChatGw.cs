@@ -176,16 +176,16 @@ namespace Ozeki
         private void createDefaultRouteForAdmin(OzC c)
         {
             // The admin connection is matched by its fixed ID "admin@localhost".
-            OzC ozconnecction = OzConnectionManager.Instance.Select().Where(x => x.ID == "admin@localhost").First();
+            OzC adminConnection = OzConnectionManager.Instance.Select().Where(x => x.ID == "admin@localhost").First();
 
-            if(ozconnecction == null)
+            if(adminConnection == null)
             {
                 return;
             }
             // Incoming: messages from the chat account go to admin.
-            createDefaultRoute("in_admin", c, ozconnecction);
+            createDefaultRoute("in_admin", c, adminConnection);
             // Outgoing: messages from admin go to the chat account.
-            createDefaultRoute("out_admin", ozconnecction, c);
+            createDefaultRoute("out_admin", adminConnection, c);
         }
 
         private void createDefaultRoute(string name, OzC a, OzC b)
