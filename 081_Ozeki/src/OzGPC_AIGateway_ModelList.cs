@@ -155,8 +155,8 @@ namespace Ozeki
 
 		protected OzGPC displayItem(OzManagedItem item)
 		{
-			var ip = item as OzAIModel;
-			return new OzGPC_ModelPreview (ip);
+			var model = item as OzAIModel;
+			return new OzGPC_ModelPreview (model);
 		}
 
 		protected virtual string AddDescription() {

@@ -229,23 +229,23 @@ namespace Ozeki
         {
             if (e.PDU == null)
                 return;
-            OzMessageDeliveryTask pdu = e.PDU as OzMessageDeliveryTask;
-            OzSubmitReport submitReport = new OzSubmitReport(this.ID, OzProcResult.OK, pdu.Message.ID, (string)null);
-            pdu.Message.AddSubmitReport(submitReport);
-            OzRouterDeliveryReport.Instance.CreateEntry(this, pdu, pdu.Message.ID, null);
-            this.Msg.ReportSubmitAccepted(pdu, submitReport);
+            OzMessageDeliveryTask task = e.PDU as OzMessageDeliveryTask;
+            OzSubmitReport submitReport = new OzSubmitReport(this.ID, OzProcResult.OK, task.Message.ID, (string)null);
+            task.Message.AddSubmitReport(submitReport);
+            OzRouterDeliveryReport.Instance.CreateEntry(this, task, task.Message.ID, null);
+            this.Msg.ReportSubmitAccepted(task, submitReport);
         }
 
         private void Protocol_OnSubmitFailed(object sender, OzPDUTransferEventArgs e)
         {
             if (e.PDU == null)
                 return;
-            OzMessageDeliveryTask pdu = e.PDU as OzMessageDeliveryTask;
-            OzSubmitReport submitReport = new OzSubmitReport(this.ID, OzProcResult.Error, pdu.Message.ID, e.TransferMessage);
-            pdu.Message.AddSubmitReport(submitReport);
+            OzMessageDeliveryTask task = e.PDU as OzMessageDeliveryTask;
+            OzSubmitReport submitReport = new OzSubmitReport(this.ID, OzProcResult.Error, task.Message.ID, e.TransferMessage);
+            task.Message.AddSubmitReport(submitReport);
             // The report passed on is the message's SubmitReport, taken after the new report was
             // added to it.
-            this.Msg.ReportSubmitRejected(pdu, pdu.Message.SubmitReport);
+            this.Msg.ReportSubmitRejected(task, task.Message.SubmitReport);
             this.CallOnSMSSubmitFailed(e);
         }
 

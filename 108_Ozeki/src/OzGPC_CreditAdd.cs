@@ -67,7 +67,7 @@ namespace Ozeki
 
 		private void Add_OnClick(object sender, OzAjaxUpdateArgs e)
 		{
-			int b=_powerCredits.GetCreditCount();
+			int balance=_powerCredits.GetCreditCount();
 			int toAdd;
 			// A non-integer entry is logged and ignored, so the balance is left untouched.
 			if(!int.TryParse(_balanceToAdd.Value, out toAdd) )
@@ -76,11 +76,11 @@ namespace Ozeki
 				return;
 			}
 			//balance cannot go below 0.
-			if( b+toAdd<0)
+			if( balance+toAdd<0)
 			{
 				// Clamps the change so the balance ends at exactly zero, e.g. balance 30 and entry
 				// -50 becomes -30.
-				toAdd=-1*b;
+				toAdd=-1*balance;
 			}
 
 			string user=e.Session.UserID;
