@@ -7,66 +7,65 @@ namespace Ozeki;
 
 public class OzQuickSorting<T>
 {
-	private readonly int count;
+	private readonly int lastIndex;
 	private List<T> elements;
-	private object[] array;
+	private object[] keyCache;
 
 	public OzQuickSorting(List<T> items)
 	{
-		// The count field holds the last index, so the whole-list overloads sort indices 0 through
-		// count.
+		// The whole-list overloads sort indices 0 through lastIndex.
 		int num = (elements = items).Count;
-		count = num - 1;
+		lastIndex = num - 1;
 		// Cache of keys computed so far, kept at the same index as its element; a null slot means
 		// "not computed yet".
-		array = new object[num];
+		keyCache = new object[num];
 	}
 
 	/// <summary>
 	/// The window is start through start + end; recursion stops once both sides outside it are left
 	/// only partitioned.
 	/// </summary>
-	private List<T> InnerSort<TKey>(Func<T, TKey> predicate, int start, int end, bool flag)
+	private List<T> InnerSort<TKey>(Func<T, TKey> predicate, int start, int end, bool ascending)
 	{
 		// An empty list is returned unchanged.
-		if (array.Length == 0)
+		if (keyCache.Length == 0)
 		{
 			return elements;
 		}
-		Array.Clear(array, 0, array.Length);
+		Array.Clear(keyCache, 0, keyCache.Length);
 		Comparer<TKey> comparer = Comparer<TKey>.Default;
-		Quicksort(predicate, 0, count, start, start + end, flag, comparer);
+		Quicksort(predicate, 0, lastIndex, start, start + end, ascending, comparer);
 		return elements;
 	}
 
 	public List<T> Sort<TKey>(Func<T, TKey> predicate)
 	{
-		return Sort(predicate, 0, count);
+		return Sort(predicate, 0, lastIndex);
 	}
 
 	public List<T> Sort<TKey>(Func<T, TKey> predicate, int start, int end)
 	{
-		return InnerSort(predicate, start, end, flag: true);
+		return InnerSort(predicate, start, end, ascending: true);
 	}
 
 	public List<T> SortDescending<TKey>(Func<T, TKey> predicate)
 	{
-		return SortDescending(predicate, 0, count);
+		return SortDescending(predicate, 0, lastIndex);
 	}
 
 	public List<T> SortDescending<TKey>(Func<T, TKey> predicate, int start, int end)
 	{
-		return InnerSort(predicate, start, end, flag: false);
+		return InnerSort(predicate, start, end, ascending: false);
 	}
 
 	/// <summary>
 	/// In ascending mode this is true when item1 sorts before item2; in descending mode, when it
 	/// sorts after.
 	/// </summary>
-	private static bool Condition<TKey>(Comparer<TKey> comparer, TKey item1, TKey item2, bool flag)
+	private static bool Condition<TKey>(Comparer<TKey> comparer, TKey item1, TKey item2, bool ascending)
 	{
 		int num = comparer.Compare(item1, item2);
-		if (!flag)
+		if (!ascending)
 		{
 			return num > 0;
 		}
@@ -79,69 +78,69 @@ public class OzQuickSorting<T>
 		elements[i] = elements[j];
 		elements[j] = val;
 		// The cached keys move with their elements, so each key stays paired with its item.
-		object obj = array[i];
-		array[i] = array[j];
-		array[j] = obj;
+		object obj = keyCache[i];
+		keyCache[i] = keyCache[j];
+		keyCache[j] = obj;
 	}
 
 	private TKey GetItem<TKey>(int index, Func<T, TKey> predicate)
 	{
-		object obj = array[index];
+		object obj = keyCache[index];
 		if (obj != null)
 		{
 			return (TKey)obj;
 		}
 		TKey val = predicate(elements[index]);
-		array[index] = val;
+		keyCache[index] = val;
 		return val;
 	}
 
-	private bool Quicksort<TKey>(Func<T, TKey> predicate, int left, int right, int start, int end, bool flag, Comparer<TKey> comparer)
+	private bool Quicksort<TKey>(Func<T, TKey> predicate, int left, int right, int start, int end, bool ascending, Comparer<TKey> comparer)
 	{
-		int num = left;
-		int num2 = right;
+		int low = left;
+		int high = right;
 		// The pivot key is computed directly rather than through the cache.
-		T arg = elements[(left + right) / 2];
-		TKey item = predicate(arg);
-		bool flag2 = !flag;
-		while (num <= num2)
+		T pivot = elements[(left + right) / 2];
+		TKey pivotKey = predicate(pivot);
+		bool descending = !ascending;
+		while (low <= high)
 		{
-			while (Condition(comparer, GetItem(num, predicate), item, flag))
+			while (Condition(comparer, GetItem(low, predicate), pivotKey, ascending))
 			{
-				num++;
+				low++;
 			}
 			// The inverted flag stops the right scan at keys that belong on the left.
-			while (Condition(comparer, GetItem(num2, predicate), item, flag2))
+			while (Condition(comparer, GetItem(high, predicate), pivotKey, descending))
 			{
-				num2--;
+				high--;
 			}
-			if (num <= num2)
+			if (low <= high)
 			{
-				Swap(num, num2);
-				num++;
-				num2--;
+				Swap(low, high);
+				low++;
+				high--;
 			}
 		}
-		if (left < num2)
+		if (left < high)
 		{
-			if (Quicksort(predicate, left, num2, start, end, flag, comparer))
+			if (Quicksort(predicate, left, high, start, end, ascending, comparer))
 			{
 				return true;
 			}
 			// Stop once this partition lies past the window on both ends, since nothing further
 			// can change the window.
-			if (left > start && num2 > end)
+			if (left > start && high > end)
 			{
 				return true;
 			}
 		}
-		if (right > num)
+		if (right > low)
 		{
-			if (Quicksort(predicate, num, right, start, end, flag, comparer))
+			if (Quicksort(predicate, low, right, start, end, ascending, comparer))
 			{
 				return true;
 			}
-			if (num > start && right > end)
+			if (low > start && right > end)
 			{
 				return true;
 			}
