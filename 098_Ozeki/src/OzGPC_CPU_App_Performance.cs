@@ -9,7 +9,7 @@ namespace Ozeki
 	public class OzGPC_CPU_App_Performance : OzGPC_List
 	{
 		private OzGPC_LineChart lineChart=null;
-		private OzGPC_LineChart lineChart1=null;
+		private OzGPC_LineChart trendChart=null;
 		private OzGPC_SystemData processPercent;
 		private OzGPC_SystemData handleData;
 		private OzGPC_SystemData threadsData;
@@ -44,33 +44,33 @@ namespace Ozeki
 			dataForPercent.Options.ScaleSteps = 10;
 			dataForPercent.MaxCount = OzSystemInformationManager.ChartMaxCount;
 			dataForPercent.Options.ShowTooltips = false;
-			var chartSet1 = OzSystemInformationManager_Cpu.AppChartDataSet;
+			var chartDataSet = OzSystemInformationManager_Cpu.AppChartDataSet;
 			lineChart = new OzGPC_LineChart(dataForPercent);
-			lineChart.Data.SetData(chartSet1);
+			lineChart.Data.SetData(chartDataSet);
 			lineChart.CSS.Box.Width = "1000px";
 			lineChart.CSS.Box.Height = "150px";
 			lineChart.CSSUpdate();
 
 			// Built without these options, so the 0 to 100 override does not apply here, though it
 			// plots the same data set as the first chart.
-			lineChart1 = new OzGPC_LineChart(null);
-			lineChart1.Data.SetData(chartSet1);
-			lineChart1.CSS.Box.Width = "1000px";
-			lineChart1.CSS.Box.Height = "150px";
-			lineChart1.CSSUpdate();
-			lineChart1.Data.MaxCount = OzSystemInformationManager.ChartMaxCount;
-			lineChart1.Data.Options.ShowTooltips = false;
+			trendChart = new OzGPC_LineChart(null);
+			trendChart.Data.SetData(chartDataSet);
+			trendChart.CSS.Box.Width = "1000px";
+			trendChart.CSS.Box.Height = "150px";
+			trendChart.CSSUpdate();
+			trendChart.Data.MaxCount = OzSystemInformationManager.ChartMaxCount;
+			trendChart.Data.Options.ShowTooltips = false;
 
 			Add(titleList, "100%", "auto");
 			Add(lineChart,"100%","auto");
-			var chartTitle1 = new OzGPC_Label("CPU usage of " + brand + " (trend)");
-			chartTitle1.Class = "ChartTitle";
-			Add(chartTitle1);
-			Add(lineChart1, "100%", "auto");
+			var trendChartTitle = new OzGPC_Label("CPU usage of " + brand + " (trend)");
+			trendChartTitle.Class = "ChartTitle";
+			Add(trendChartTitle);
+			Add(trendChart, "100%", "auto");
 
 			// The brand string is what the Process name field shows.
-			var list4 = GetDataList(brand);
-			Add(list4, "100%","auto");
+			var dataList = GetDataList(brand);
+			Add(dataList, "100%","auto");
 
 			// Must come after GetDataList, which creates the fields Update writes to. The first
 			// fill sets values without a refresh.
@@ -79,32 +79,32 @@ namespace Ozeki
 
 		private OzGPC_List GetDataList(string processname)
 		{
-			OzGPC_List list = new OzGPC_List { Orientation = OzListItemType.Vertical };
-			OzGPC_List list1 = new OzGPC_List { Orientation = OzListItemType.Vertical };
-			OzGPC_List list2 =new OzGPC_List { Orientation = OzListItemType.Vertical };
-			var list3 = new OzGPC_List{Orientation=OzListItemType.Horizontal,IsResponsive=true,CSS={Box={MaxWidth="600px"}}};
-			list3.CSSUpdate();
+			OzGPC_List firstColumn = new OzGPC_List { Orientation = OzListItemType.Vertical };
+			OzGPC_List secondColumn = new OzGPC_List { Orientation = OzListItemType.Vertical };
+			OzGPC_List thirdColumn =new OzGPC_List { Orientation = OzListItemType.Vertical };
+			var columns = new OzGPC_List{Orientation=OzListItemType.Horizontal,IsResponsive=true,CSS={Box={MaxWidth="600px"}}};
+			columns.CSSUpdate();
 
 			OzGPC_SystemData processIdData = new OzGPC_SystemData("Process ID");
 			processIdData.SetInfo(OzSystemInformationManager_Cpu.ProcessID, false);
-			list.Add(processIdData);
+			firstColumn.Add(processIdData);
 			OzGPC_SystemData processNameData = new OzGPC_SystemData("Process name");
 			processNameData.SetInfo(processname, false);
-			list1.Add(processNameData);
+			secondColumn.Add(processNameData);
 			processPercent = new OzGPC_SystemData("CPU usage");
-			list2.Add(processPercent);
+			thirdColumn.Add(processPercent);
 			avgPercent = new OzGPC_SystemData("Average CPU");
-			list.Add(avgPercent);
+			firstColumn.Add(avgPercent);
 			handleData = new OzGPC_SystemData("Handle count");
-			list1.Add(handleData);
+			secondColumn.Add(handleData);
 			threadsData = new OzGPC_SystemData("Threads count");
-			list2.Add(threadsData);
+			thirdColumn.Add(threadsData);
 
-			list3.Add(list, "100%", "auto");
-			list3.Add(list1, "100%", "auto");
-			list3.Add(list2, "100%", "auto");
-			list3.Class = "SystemDataList";
-			return list3;
+			columns.Add(firstColumn, "100%", "auto");
+			columns.Add(secondColumn, "100%", "auto");
+			columns.Add(thirdColumn, "100%", "auto");
+			columns.Class = "SystemDataList";
+			return columns;
 		}
 
 		/// <summary>
@@ -117,7 +117,7 @@ namespace Ozeki
 				return;
 			if(refresh){
 				lineChart.Refresh();
-				lineChart1.Refresh();
+				trendChart.Refresh();
 			}
 			processPercent.SetInfo(OzSystemInformationManager_Cpu.ProcessPercent, refresh);
 			avgPercent.SetInfo(OzSystemInformationManager_Cpu.AvgPercent,refresh);
@@ -162,10 +162,10 @@ namespace Ozeki
 					lineChart.Dispose();
 					lineChart = null;
 				}
-				if (lineChart1 != null)
+				if (trendChart != null)
 				{
-					lineChart1.Dispose();
-					lineChart1 = null;
+					trendChart.Dispose();
+					trendChart = null;
 				}
 				if (processPercent != null)
 				{

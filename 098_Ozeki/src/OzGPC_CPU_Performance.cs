@@ -19,8 +19,8 @@ namespace Ozeki
 			ozGPC_TabControl.CSS.Box.Width = "100%";
 			ozGPC_TabControl.CSSUpdate();
 
-			OzGPC_List list0 = OzGPC_Image.CreateIconWithName("OzekiLogo_top_menu.svg", Labeling.BrandName);
-			ozGPC_TabControl.AddTab(new OzGPC_TabItem(list0, appPerformance));
+			OzGPC_List appTabHeader = OzGPC_Image.CreateIconWithName("OzekiLogo_top_menu.svg", Labeling.BrandName);
+			ozGPC_TabControl.AddTab(new OzGPC_TabItem(appTabHeader, appPerformance));
 			OzGPC_List list = OzGPC_Image.CreateIconWithName("CPU_top_menu.svg", "System");
 			ozGPC_TabControl.AddTab(new OzGPC_TabItem(list, totalPerformance));
 			Add(ozGPC_TabControl);

@@ -42,19 +42,19 @@ public class OzGPC_CPU_Total_Performance: OzGPC_Performance
 		Add(titleList, "100%", "auto");
 
 
-		var lineChartData1 = new LineChartData();
+		var percentChartData = new LineChartData();
 		// Ten steps of 10 from 0 fix the scale at 0 to 100, so the chart does not rescale with the
 		// data.
-		lineChartData1.Options.ScaleStepWidth = 10;
-		lineChartData1.Options.ScaleStartValue = 0;
-		lineChartData1.Options.ScaleOverride = true;
-		lineChartData1.Options.ScaleSteps = 10;
+		percentChartData.Options.ScaleStepWidth = 10;
+		percentChartData.Options.ScaleStartValue = 0;
+		percentChartData.Options.ScaleOverride = true;
+		percentChartData.Options.ScaleSteps = 10;
 		// Caps the number of points kept on the chart at the shared limit.
-		lineChartData1.MaxCount = OzSystemInformationManager.ChartMaxCount;
-		lineChartData1.Options.ShowTooltips = false;
+		percentChartData.MaxCount = OzSystemInformationManager.ChartMaxCount;
+		percentChartData.Options.ShowTooltips = false;
 
 		var dataSet = OzSystemInformationManager_Cpu.TotalChartDataSet;
-		lineChart = new OzGPC_LineChart(lineChartData1);
+		lineChart = new OzGPC_LineChart(percentChartData);
 		lineChart.Data.SetData(dataSet);
 		lineChart.CSS.Box.Width = "1000px";
 		lineChart.CSS.Box.Height = "150px";
@@ -76,8 +76,8 @@ public class OzGPC_CPU_Total_Performance: OzGPC_Performance
 	/// </summary>
 	OzGPC_List GetDataList()
 	{
-		var columList1 = new OzGPC_List() { Orientation = OzListItemType.Vertical };
-		var columList2 = new OzGPC_List() { Orientation = OzListItemType.Vertical };
+		var leftColumn = new OzGPC_List() { Orientation = OzListItemType.Vertical };
+		var rightColumn = new OzGPC_List() { Orientation = OzListItemType.Vertical };
 
 		var infoList11 = new OzGPC_List() { Orientation = OzListItemType.Horizontal};
 		var infoList12 = new OzGPC_List() { Orientation = OzListItemType.Horizontal };
@@ -85,8 +85,8 @@ public class OzGPC_CPU_Total_Performance: OzGPC_Performance
 
 		var infoList21 = new OzGPC_List() { Orientation = OzListItemType.Horizontal};
 
-		var mainList2 = new OzGPC_List() { Orientation = OzListItemType.Vertical, IsResponsive = true, CSS = { Box = { MaxWidth = "600px" } } };
-		mainList2.CSSUpdate();
+		var mainList = new OzGPC_List() { Orientation = OzListItemType.Vertical, IsResponsive = true, CSS = { Box = { MaxWidth = "600px" } } };
+		mainList.CSSUpdate();
 
 
 		utilizationData = new OzGPC_SystemData("Utilization");
@@ -119,22 +119,22 @@ public class OzGPC_CPU_Total_Performance: OzGPC_Performance
 		infoList21.Add(addressWidthData);
 
 
-		columList1.Add(infoList11, "100%", "auto");
-		columList1.Add(infoList12, "100%", "auto");
+		leftColumn.Add(infoList11, "100%", "auto");
+		leftColumn.Add(infoList12, "100%", "auto");
 		
-		columList2.Add(infoList13, "100%", "auto");
-		columList2.Add(infoList21, "100%", "auto");
+		rightColumn.Add(infoList13, "100%", "auto");
+		rightColumn.Add(infoList21, "100%", "auto");
 
 
-		columList1.Class = "SystemDataList";
-		columList2.Class = "SystemDataList";
+		leftColumn.Class = "SystemDataList";
+		rightColumn.Class = "SystemDataList";
 
-		mainList2.Add(columList1, "100%", "auto");
-		mainList2.Add(columList2, "100%", "auto");
-		mainList2.Class = "SystemDataList";
+		mainList.Add(leftColumn, "100%", "auto");
+		mainList.Add(rightColumn, "100%", "auto");
+		mainList.Class = "SystemDataList";
 
 		
-		return mainList2;
+		return mainList;
 	}
 
 

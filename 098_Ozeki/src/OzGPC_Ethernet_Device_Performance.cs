@@ -175,15 +175,15 @@ namespace Ozeki
         /// Bolds the label, centres it vertically with auto margins and turns the span into an
         /// 80x40 px swatch of the given color. The ref parameters are not reassigned.
         /// </summary>
-        private void LabelSetStyles(ref OzGPC_Label lab1, ref OzGPC_Span lab2, OzColor color)
+        private void LabelSetStyles(ref OzGPC_Label label, ref OzGPC_Span swatch, OzColor color)
         {
-            lab1.Bold = true;
-            lab1.CSS.Box.MarginBottom = "auto";
-            lab1.CSS.Box.MarginTop = "auto";
-            lab2.CSS.Background.Color = color;
-            lab2.CSS.Box.Width = "80px";
-            lab2.CSS.Box.Height = "40px";
-            lab2.CSSUpdate();
+            label.Bold = true;
+            label.CSS.Box.MarginBottom = "auto";
+            label.CSS.Box.MarginTop = "auto";
+            swatch.CSS.Background.Color = color;
+            swatch.CSS.Box.Width = "80px";
+            swatch.CSS.Box.Height = "40px";
+            swatch.CSSUpdate();
         }
 
         public override void Update(bool update, bool refresh)

@@ -64,25 +64,25 @@ namespace Ozeki
             chartList.CSS.Box.VerticalAlign = BoxVerticalAlign.Middle;
             chartList.CSSUpdate();
 
-            OzGPC_List vlist2 = new OzGPC_List();
-            vlist2.ItemDistance = "5px";
+            OzGPC_List infoList = new OzGPC_List();
+            infoList.ItemDistance = "5px";
 
             OzGPC_SystemData totaldata = new OzGPC_SystemData("Total");
             // These SetInfo calls pass false because nothing is shown yet; Update passes its own
             // refresh flag instead.
             totaldata.SetInfo(Device.TotalData, false);
             OzGPC_HDD_Info totalInfo = new OzGPC_HDD_Info(totaldata, "transparent");
-            vlist2.Add(totalInfo);
+            infoList.Add(totalInfo);
 
             usedData = new OzGPC_SystemData("In use");
             usedData.SetInfo(Device.UsedData, false);
             OzGPC_HDD_Info usedInfo = new OzGPC_HDD_Info(usedData, "rgb(220, 77, 87)");
-            vlist2.Add(usedInfo);
+            infoList.Add(usedInfo);
 
             freeData = new OzGPC_SystemData("Free");
             freeData.SetInfo(Device.FreeData, false);
             OzGPC_HDD_Info freeInfo = new OzGPC_HDD_Info(freeData, "rgb(22, 160, 133)");
-            vlist2.Add(freeInfo);
+            infoList.Add(freeInfo);
 
             // folderSize stays null when the disk is not the program's partition, so every later
             // use must check partitionFlag or null.
@@ -91,26 +91,26 @@ namespace Ozeki
                 folderSize = new OzGPC_SystemData("Ozeki");
                 folderSize.SetInfo(Device.FolderSize, false);
                 OzGPC_HDD_Info folderInfo = new OzGPC_HDD_Info(folderSize, "rgb(65, 131, 215)");
-                vlist2.Add(folderInfo);
+                infoList.Add(folderInfo);
             }
 
             OzGPC_SystemData formatdata = new OzGPC_SystemData("Format");
             formatdata.SetInfo(Device.FormatData, false);
             OzGPC_HDD_Info formatInfo = new OzGPC_HDD_Info(formatdata, "transparent");
-            vlist2.Add(formatInfo);
+            infoList.Add(formatInfo);
 
             OzGPC_SystemData typedata = new OzGPC_SystemData("Type");
             typedata.SetInfo(Device.TypeData, false);
             OzGPC_HDD_Info typeInfo = new OzGPC_HDD_Info(typedata, "transparent");
-            vlist2.Add(typeInfo);
+            infoList.Add(typeInfo);
 
-            vlist2.CSS.Text.WhiteSpace = TextWhiteSpace.Nowrap;
-            vlist2.CSSUpdate();
+            infoList.CSS.Text.WhiteSpace = TextWhiteSpace.Nowrap;
+            infoList.CSSUpdate();
 
             // The chart's size is fixed in pixels; the info list takes the rest of the responsive
             // list.
             chartList.Add(circleChart, "747px", "373px");
-            chartList.Add(vlist2, "100%", "100%");
+            chartList.Add(infoList, "100%", "100%");
 
             hdd_performance.Add(chartList, "100%", "auto");
 

@@ -22,9 +22,9 @@ namespace Ozeki
 
             HorizontalList.Add(image, "auto", "30px");
 
-            var systemData_1 = new OzGPC_SystemData("Loaded assemblies");
-            systemData_1.SystemInfo.Class = "SystemInfoLittleChart";
-            HorizontalList.Add(systemData_1);
+            var assembliesData = new OzGPC_SystemData("Loaded assemblies");
+            assembliesData.SystemInfo.Class = "SystemInfoLittleChart";
+            HorizontalList.Add(assembliesData);
 
             // Uses the list view of the singleton manager, so it shows the assembly set captured
             // when that manager was first created.

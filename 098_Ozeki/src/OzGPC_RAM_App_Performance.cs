@@ -13,7 +13,7 @@ public class OzGPC_RAM_App_Performance: OzGPC_List
 	#region members
 	
 	OzGPC_LineChart lineChart = null;
-	OzGPC_LineChart lineChart1 = null;
+	OzGPC_LineChart trendChart = null;
 
 	OzGPC_SystemData nonpagedSystemMemorySize = null;
 	OzGPC_SystemData pagedSystemMemorySize = null;
@@ -35,19 +35,19 @@ public class OzGPC_RAM_App_Performance: OzGPC_List
 		Orientation = OzListItemType.Vertical_Stretched;
 		ItemDistance = "5px";
 
-		var lineChartData1 = new LineChartData();
+		var percentChartData = new LineChartData();
 		// Ten steps of 10 from 0 fix the first chart at a 0 to 100 percent scale.
-		lineChartData1.Options.ScaleStepWidth = 10;
-		lineChartData1.Options.ScaleStartValue = 0;
-		lineChartData1.Options.ScaleOverride = true;
-		lineChartData1.Options.ScaleSteps = 10;
-		lineChartData1.MaxCount = OzSystemInformationManager.ChartMaxCount;
-		lineChartData1.Options.ShowTooltips = false;
+		percentChartData.Options.ScaleStepWidth = 10;
+		percentChartData.Options.ScaleStartValue = 0;
+		percentChartData.Options.ScaleOverride = true;
+		percentChartData.Options.ScaleSteps = 10;
+		percentChartData.MaxCount = OzSystemInformationManager.ChartMaxCount;
+		percentChartData.Options.ShowTooltips = false;
 
 		var dataSet = OzSystemInformationManager_Ram.AppChartDataSet;
 
 		
-		lineChart = new OzGPC_LineChart(lineChartData1);
+		lineChart = new OzGPC_LineChart(percentChartData);
 		lineChart.Data.SetData(dataSet);
 		lineChart.CSS.Box.Width = "1000px";
 		lineChart.CSS.Box.Height = "150px";
@@ -56,37 +56,37 @@ public class OzGPC_RAM_App_Performance: OzGPC_List
 		
 		// Built without options, so its scale is left to the chart's defaults and follows the data
 		// as a trend.
-		lineChart1 = new OzGPC_LineChart(null);
+		trendChart = new OzGPC_LineChart(null);
 		// Both charts share one data set; only the scale and point count differ.
-		lineChart1.Data.SetData(dataSet);
-		lineChart1.CSS.Box.Width = "1000px";
-		lineChart1.CSS.Box.Height = "150px";
-		lineChart1.CSSUpdate();
+		trendChart.Data.SetData(dataSet);
+		trendChart.CSS.Box.Width = "1000px";
+		trendChart.CSS.Box.Height = "150px";
+		trendChart.CSSUpdate();
 		// Keeps the last 60 points regardless of the shared chart limit.
-		lineChart1.Data.MaxCount = 60;
-		lineChart1.Data.Options.ShowTooltips = false;
+		trendChart.Data.MaxCount = 60;
+		trendChart.Data.Options.ShowTooltips = false;
 
 		
 		string brandName = Labeling.BrandName;
-		var title1_L = new OzGPC_Label("Physical memory usage of " + brandName + " (%)");
-			title1_L.Class = "ChartTitle";
+		var percentTitle = new OzGPC_Label("Physical memory usage of " + brandName + " (%)");
+			percentTitle.Class = "ChartTitle";
 		
 		var memory = new OzGPC_Label(OzSystemInformationManager_Ram.RamCapacityLabel);
 			memory.Class = "RamSize";
 
-		var title1_L_List = new OzGPC_List() { Orientation = OzListItemType.Horizontal, ItemDistance = "0" };
-		title1_L_List.AddClass("ChartTitleList");
-		title1_L_List.Add(title1_L);
-		title1_L_List.Add(memory);
+		var percentTitleList = new OzGPC_List() { Orientation = OzListItemType.Horizontal, ItemDistance = "0" };
+		percentTitleList.AddClass("ChartTitleList");
+		percentTitleList.Add(percentTitle);
+		percentTitleList.Add(memory);
 
-		var title2_L = new OzGPC_Label("Physical memory usage of " + brandName + " (trend)");
-			title2_L.Class = "ChartTitle";
+		var trendTitle = new OzGPC_Label("Physical memory usage of " + brandName + " (trend)");
+			trendTitle.Class = "ChartTitle";
 		
-		Add(title1_L_List, "100%", "auto");
+		Add(percentTitleList, "100%", "auto");
 		Add(lineChart, "100%", "auto");
 
-		Add(title2_L);
-		Add(lineChart1, "100%", "auto");
+		Add(trendTitle);
+		Add(trendChart, "100%", "auto");
 		
 		Add(GetDataList(), "100%", "auto");
 
@@ -166,7 +166,7 @@ public class OzGPC_RAM_App_Performance: OzGPC_List
 			if(refresh)
 			{
 				lineChart.Refresh();
-				lineChart1.Refresh();
+				trendChart.Refresh();
 			}
 
 			nonpagedSystemMemorySize.SetInfo(OzSystemInformationManager_Ram.NonPagedSystemMemorySize, refresh);
@@ -206,10 +206,10 @@ public class OzGPC_RAM_App_Performance: OzGPC_List
 				lineChart = null;
 			}
 			
-			if(lineChart1 != null)
+			if(trendChart != null)
 			{
-				lineChart1.Dispose();
-				lineChart1 = null;
+				trendChart.Dispose();
+				trendChart = null;
 			}
 
 

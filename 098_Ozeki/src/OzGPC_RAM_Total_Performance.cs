@@ -36,17 +36,17 @@ public class OzGPC_RAM_Total_Performance: OzGPC_Performance
 		// These values are read but not used in building the panel.
 		var type = OzMemoryInformationProvider.Instance.MemoryTypes;
 		var capacity = OzMemoryInformationProvider.Instance.Capacity;
-		var lineChartData1 = new LineChartData();
+		var percentChartData = new LineChartData();
 		// Ten steps of 10 from 0 fix the scale at 0 to 100.
-		lineChartData1.Options.ScaleStepWidth = 10;
-		lineChartData1.Options.ScaleStartValue = 0;
-		lineChartData1.Options.ScaleOverride = true;
-		lineChartData1.Options.ScaleSteps = 10;
-		lineChartData1.MaxCount = OzSystemInformationManager.ChartMaxCount;
-		lineChartData1.Options.ShowTooltips = false;
+		percentChartData.Options.ScaleStepWidth = 10;
+		percentChartData.Options.ScaleStartValue = 0;
+		percentChartData.Options.ScaleOverride = true;
+		percentChartData.Options.ScaleSteps = 10;
+		percentChartData.MaxCount = OzSystemInformationManager.ChartMaxCount;
+		percentChartData.Options.ShowTooltips = false;
 
 		var dataSet = OzSystemInformationManager_Ram.TotalChartDataSet;
-		lineChart = new OzGPC_LineChart(lineChartData1);
+		lineChart = new OzGPC_LineChart(percentChartData);
 		lineChart.Data.SetData(dataSet);
 		lineChart.CSS.Box.Width = "1000px";
 		lineChart.CSS.Box.Height = "150px";
@@ -67,14 +67,14 @@ public class OzGPC_RAM_Total_Performance: OzGPC_Performance
 		var rootList = new OzGPC_List() { Orientation = OzListItemType.Vertical, IsResponsive = true, CSS = { Box = { MaxWidth = "700px" } } };
 		rootList.CSSUpdate();
 
-		var infoList1 = new OzGPC_List() { Orientation = OzListItemType.Vertical};
+		var infoList = new OzGPC_List() { Orientation = OzListItemType.Vertical};
 		
 		inuseData = new OzGPC_SystemData("In use");
-		infoList1.Add(inuseData);
+		infoList.Add(inuseData);
 
 		
 		available = new OzGPC_SystemData("Available");
-		infoList1.Add(available);
+		infoList.Add(available);
 
 		
 		// The slots row is shown only when slot data exists, and is set once since Update does not
@@ -84,15 +84,15 @@ public class OzGPC_RAM_Total_Performance: OzGPC_Performance
 			var slots = new OzGPC_SystemData("Slots used");
 			slots.SetInfo(OzSystemInformationManager_Ram.SlotsData, false);
 			OzGPCEx_ToolTip.AddToolTip(slots, OzSystemInformationManager_Ram.SlotsTooltip);
-			infoList1.Add(slots);
+			infoList.Add(slots);
 		}
 
 
 		committedData = new OzGPC_SystemData("Committed");
-		infoList1.Add(committedData);
+		infoList.Add(committedData);
 
 		
-		rootList.Add(infoList1, "100%", "auto");
+		rootList.Add(infoList, "100%", "auto");
 		rootList.Class = "SystemDataList";
 		
 		return rootList;

@@ -97,9 +97,9 @@ namespace Ozeki
         {
 			// Sources are connections with at least one message in their outgoing queue. The list
 			// is queried again on every refresh.
-			var msg0 = OzConnectionManager.Instance.Select().Where(c => IsCReadyToSend(c)).Query();			
+			var readySources = OzConnectionManager.Instance.Select().Where(c => IsCReadyToSend(c)).Query();			
 			if (_sourcesGrid == null) return;
-			_sourcesGrid.FilterManager.Filter.Default = x => msg0.Contains(x);
+			_sourcesGrid.FilterManager.Filter.Default = x => readySources.Contains(x);
 		}
 
 		/// <summary>
