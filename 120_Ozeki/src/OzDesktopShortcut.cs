@@ -182,13 +182,13 @@ public class OzDesktopShortcut : OzManagedItem
 
 	private void ParsePosition(string posX, string posY)
 	{
-		string text = posX.Substring(posX.IndexOf(START_POS_X) + START_POS_X.Length).Trim();
-		string text2 = posY.Substring(posY.IndexOf(START_POS_Y) + START_POS_Y.Length).Trim();
+		string xText = posX.Substring(posX.IndexOf(START_POS_X) + START_POS_X.Length).Trim();
+		string yText = posY.Substring(posY.IndexOf(START_POS_Y) + START_POS_Y.Length).Trim();
 		// Position is set only when both numbers parse, so X and Y never end up half-updated.
-		if (int.TryParse(text, out var result) && int.TryParse(text2, out var result2))
+		if (int.TryParse(xText, out var x) && int.TryParse(yText, out var y))
 		{
-			X = result;
-			Y = result2;
+			X = x;
+			Y = y;
 		}
 	}
 }

@@ -50,10 +50,10 @@ namespace Ozeki
       // Relies on SetValue having set the service user first; the buttons are disabled when the
       // user is not installed.
       OzPowerApiKey power = this._serviceUser!.PowerHost.GetPower<OzPowerApiKey>();
-      string text1 = power.GenerateNew();
-      string text2 = power.ApiKeyChunk;
-      this.showLblApiKey(text2);
-      this.showTbApiKey(text1);
+      string apiKey = power.GenerateNew();
+      string apiKeyChunk = power.ApiKeyChunk;
+      this.showLblApiKey(apiKeyChunk);
+      this.showTbApiKey(apiKey);
     }
 
     /// <summary>

@@ -22,7 +22,7 @@ namespace Ozeki
         private OzGPC_Label _submitResult;
         private OzGPC_PasswordBox _oldPasswordBox;
         private OzGPC_PasswordBox _newPasswordBox;
-        private OzGPC_PasswordBox _newPasswordBox2;
+        private OzGPC_PasswordBox _confirmPasswordBox;
         private OzGPC_HiddenInput _pubKeyBox;
         private OzGPC_Button _submitBtn;
         private OzGPC_Button _okBtn;
@@ -122,7 +122,7 @@ namespace Ozeki
             _inputBoxContainer.Add(_submitResult);
             _inputBoxContainer.Add(_oldPasswordBox);
             _inputBoxContainer.Add(_newPasswordBox);
-            _inputBoxContainer.Add(_newPasswordBox2);
+            _inputBoxContainer.Add(_confirmPasswordBox);
             _inputBoxContainer.Add(_submitBtn);
             _inputBoxContainer.Add(_successfullyChangedImg);
             _inputBoxContainer.Add(_okBtn);
@@ -145,19 +145,19 @@ namespace Ozeki
             _newPasswordBox.Class += " passwordBox";
             _newPasswordBox.Placeholder = "New password";
 
-            _newPasswordBox2 = new OzGPC_PasswordBox("NewPasswordBox2", "");
-            _newPasswordBox2.Class += " passwordBox";
-            _newPasswordBox2.Placeholder = "Confirm new password";
+            _confirmPasswordBox = new OzGPC_PasswordBox("NewPasswordBox2", "");
+            _confirmPasswordBox.Class += " passwordBox";
+            _confirmPasswordBox.Placeholder = "Confirm new password";
 
             // One shared key-up handler. It gets all three box IDs plus this control's ID so the
             // script can post back to this control.
             var keyupFunction = new OzJSFunction("CheckKeyUp(event,'" + _oldPasswordBox.ID + "', '" +
-                                                 _newPasswordBox.ID + "', '" + _newPasswordBox2.ID + "', '" + ID +
+                                                 _newPasswordBox.ID + "', '" + _confirmPasswordBox.ID + "', '" + ID +
                                                  "');");
 
             _oldPasswordBox.JS.Script.OnKeyUp.Function = keyupFunction;
             _newPasswordBox.JS.Script.OnKeyUp.Function = keyupFunction;
-            _newPasswordBox2.JS.Script.OnKeyUp.Function = keyupFunction;
+            _confirmPasswordBox.JS.Script.OnKeyUp.Function = keyupFunction;
         }
 
         private void createSubmitBtn()
@@ -168,7 +168,7 @@ namespace Ozeki
             _submitBtn.Class += " submitBtn";
             _submitBtn.JS.Script.OnClick.Function.SendDefault = false;
             _submitBtn.JS.Script.OnClick.Function = new OzJSFunction("SendNewPass('" + _oldPasswordBox.ID + "', '" +
-                                                                     _newPasswordBox.ID + "', '" + _newPasswordBox2.ID +
+                                                                     _newPasswordBox.ID + "', '" + _confirmPasswordBox.ID +
                                                                      "', '" + ID + "');");
         }
 
@@ -207,8 +207,8 @@ namespace Ozeki
             _oldPasswordBox.CSSUpdate();
             _newPasswordBox.CSS.Box.Display = BoxDisplay.Initial;
             _newPasswordBox.CSSUpdate();
-            _newPasswordBox2.CSS.Box.Display = BoxDisplay.Initial;
-            _newPasswordBox2.CSSUpdate();
+            _confirmPasswordBox.CSS.Box.Display = BoxDisplay.Initial;
+            _confirmPasswordBox.CSSUpdate();
             _submitBtn.CSS.Box.Display = BoxDisplay.Initial;
             _submitBtn.CSSUpdate();
 
@@ -426,8 +426,8 @@ namespace Ozeki
             _oldPasswordBox.RefreshStyle();
             _newPasswordBox.CSS.Box.Display = BoxDisplay.None;
             _newPasswordBox.RefreshStyle();
-            _newPasswordBox2.CSS.Box.Display = BoxDisplay.None;
-            _newPasswordBox2.RefreshStyle();
+            _confirmPasswordBox.CSS.Box.Display = BoxDisplay.None;
+            _confirmPasswordBox.RefreshStyle();
             _submitBtn.CSS.Box.Display = BoxDisplay.None;
             _submitBtn.RefreshStyle();
         }
@@ -435,7 +435,7 @@ namespace Ozeki
         private void SubmitForm(object sender, OzAjaxUpdateArgs e)
         {
             ExecuteInAllBrowsers("SendNewPass('" + _oldPasswordBox.ID + "', '" + _newPasswordBox.ID + "', '" +
-                                 _newPasswordBox2.ID + "', '" + ID + "');");
+                                 _confirmPasswordBox.ID + "', '" + ID + "');");
         }
 
         private void PasswordValidation(Dictionary<string, string> requestParamList)

@@ -29,30 +29,30 @@ public class OzGPC_RSAKeyFromPEM : OzGPC_List
 
         this.Add_FormOpen();
 
-        OzGPC_Table table2 = new OzGPC_Table();
+        OzGPC_Table table = new OzGPC_Table();
 
         _textBox = new OzGPC_TextBox("pass", "", "");
-        table2.AddItem_LabeledGPC("Password", _textBox);
-        table2.AddRow();
+        table.AddItem_LabeledGPC("Password", _textBox);
+        table.AddRow();
 
         _pemFormat = new OzGPC_TextArea("pemFormat", "", "", 5, 80);
-        table2.AddItem_LabeledGPC("PEM format", _pemFormat);
-        table2.AddRow();
+        table.AddItem_LabeledGPC("PEM format", _pemFormat);
+        table.AddRow();
 
         rsa2PemButton = new OzGPC_Submit("Import PEM format");
         rsa2PemButton.JS.OnClick += ConvertFromPEM;
-        table2.AddItem_LabeledGPC("", rsa2PemButton);
-        table2.AddRow();
+        table.AddItem_LabeledGPC("", rsa2PemButton);
+        table.AddRow();
 
         RsaPublicKey = new OzGPC_TextArea("RSAPublicKey", "", "", 5, 80);
-        table2.AddItem_LabeledGPC("RSA public key", RsaPublicKey);
-        table2.AddRow();
+        table.AddItem_LabeledGPC("RSA public key", RsaPublicKey);
+        table.AddRow();
 
         RsaPrivateKey = new OzGPC_TextArea("RSAPrivateKey", "", "", 5, 80);
-        table2.AddItem_LabeledGPC("RSA private key", RsaPrivateKey);
-        table2.AddRow();
+        table.AddItem_LabeledGPC("RSA private key", RsaPrivateKey);
+        table.AddRow();
 
-        this.Add(table2);
+        this.Add(table);
         this.Add_FormClose();
     }
 

@@ -32,17 +32,17 @@ namespace Ozeki
 		{
 			try
 			{
-				Type item2 = Type.GetType(typeName);
-				if (item2 == null)
+				Type type = Type.GetType(typeName);
+				if (type == null)
 				{
-					item2 = getRegisteredType(typeName); // type may be registered in the registry
+					type = getRegisteredType(typeName); // type may be registered in the registry
 				}
-				if (item2 == null)
+				if (type == null)
 				{
-					item2 = OzObjEnvelope.loadTypeLoose(typeName);
+					type = OzObjEnvelope.loadTypeLoose(typeName);
 				}
 
-				return item2;
+				return type;
 			}
 			catch (Exception ex)
 			{

@@ -31,9 +31,9 @@ namespace Ozeki
 		{
 			try
 			{
-				Type item2 = Type.GetType(typeName);
-				if (item2 == null) return getRegisteredType(typeName); /* Replacement for 2.0 assemblies that are not verisioned.. */
-				return item2;
+				Type type = Type.GetType(typeName);
+				if (type == null) return getRegisteredType(typeName); /* Replacement for 2.0 assemblies that are not verisioned.. */
+				return type;
 			}
 			catch (Exception ex)
 			{

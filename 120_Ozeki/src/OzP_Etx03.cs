@@ -70,9 +70,9 @@ namespace Ozeki
             }
             byte[] data = new byte[indexOfEtx];
             Buffer.BlockCopy(this._inputBuffer, 0, data, 0, data.Length);
-            byte[] newb2 = new byte[this._inputBuffer.Length - (data.Length + 1)];
-            Buffer.BlockCopy(this._inputBuffer, indexOfEtx + 1, newb2, 0, newb2.Length);
-            this._inputBuffer = newb2;
+            byte[] remainingBuffer = new byte[this._inputBuffer.Length - (data.Length + 1)];
+            Buffer.BlockCopy(this._inputBuffer, indexOfEtx + 1, remainingBuffer, 0, remainingBuffer.Length);
+            this._inputBuffer = remainingBuffer;
             this.CallOnDataReceived(new OzPDUString(data));
             return true;
         }

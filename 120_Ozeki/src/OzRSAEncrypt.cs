@@ -153,14 +153,14 @@ namespace Ozeki
                     return "";
                 }
 
-                byte[] array = Convert.FromBase64String(text);
+                byte[] encryptedBytes = Convert.FromBase64String(text);
                 Org.BouncyCastle.Crypto.Parameters.RsaKeyParameters rsaKeyParameters = this.Keys.PrivateKeyParameters;
                 // Uses PKCS#1 v1.5 padding, not OAEP, so its output is not interchangeable with
                 // Encrypt and Decrypt.
                 Org.BouncyCastle.Crypto.IAsymmetricBlockCipher asymmetricBlockCipher = new Org.BouncyCastle.Crypto.Encodings.Pkcs1Encoding(new Org.BouncyCastle.Crypto.Engines.RsaEngine());
                 asymmetricBlockCipher.Init(false, rsaKeyParameters);
-                byte[] array2 = asymmetricBlockCipher.ProcessBlock(array, 0, array.Length);
-                return System.Text.Encoding.UTF8.GetString(array2);
+                byte[] decryptedBytes = asymmetricBlockCipher.ProcessBlock(encryptedBytes, 0, encryptedBytes.Length);
+                return System.Text.Encoding.UTF8.GetString(decryptedBytes);
             }
             catch (Exception ex)
             {

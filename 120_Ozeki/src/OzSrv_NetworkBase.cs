@@ -246,14 +246,14 @@ namespace Ozeki
         {
             // Walks down the layers to the first one that carries Auth. A connection with no such
             // layer gets no login handling at all.
-            OzP l0 = e.ConnHandler as OzP;
-            while (l0 != null &&
-                   !(l0 is IOzNetworkServiceAuthentication)) l0 = l0.LayerBelow;
+            OzP layer = e.ConnHandler as OzP;
+            while (layer != null &&
+                   !(layer is IOzNetworkServiceAuthentication)) layer = layer.LayerBelow;
 
-            if (l0 == null) return;
+            if (layer == null) return;
              
-            (l0 as IOzNetworkServiceAuthentication).Auth.OnLoginRequest += networkServer_OnLoginRequest;
-            OzLogger.Log(M.LogSource, LogLevel.Notification, "Client connected. " + l0.LayerBelowToTheBottom);
+            (layer as IOzNetworkServiceAuthentication).Auth.OnLoginRequest += networkServer_OnLoginRequest;
+            OzLogger.Log(M.LogSource, LogLevel.Notification, "Client connected. " + layer.LayerBelowToTheBottom);
         }
 
         protected virtual void handleClientConnected(OzP p, OzC_NetworkUserBase user)

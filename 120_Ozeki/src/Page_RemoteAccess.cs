@@ -52,9 +52,9 @@ namespace Ozeki
             list.Add<OzGPC_Image>(imgMobile);
             list.Add<OzGPC_Label>(labelTip1);
 
-            OzGPC_List list2 = new OzGPC_List { Orientation = OzListItemType.Horizontal, ItemDistance = "5px" };
-            list2.CSS.Box.Display = BoxDisplay.Block;
-            list2.CSSUpdate();
+            OzGPC_List urlRow = new OzGPC_List { Orientation = OzListItemType.Horizontal, ItemDistance = "5px" };
+            urlRow.CSS.Box.Display = BoxDisplay.Block;
+            urlRow.CSSUpdate();
 
             OzHttpPrefix httpsPrefix = OzWebserverGui.Instance.Conf_WebServer.GetHttpsServerPrefix();
 
@@ -62,10 +62,10 @@ namespace Ozeki
 
             OzGPC_Hyperlink link = new OzGPC_Hyperlink(strLink);
 
-            list2.Add<OzGPC_Label>(new OzGPC_Label("URL:"));
-            list2.Add<OzGPC_Hyperlink>(link);
+            urlRow.Add<OzGPC_Label>(new OzGPC_Label("URL:"));
+            urlRow.Add<OzGPC_Hyperlink>(link);
 
-            list.Add<OzGPC_List>(list2);
+            list.Add<OzGPC_List>(urlRow);
 
             // The QR code is shown only off Android and iOS, and only when a handler exists.
             if (!CyneTraWindows.IsRunningOnAndroid() && !CyneTraWindows.IsRunningOniOS() && OzQRImageHandler.Instance != null)

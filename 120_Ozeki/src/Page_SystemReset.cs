@@ -89,10 +89,10 @@ namespace Ozeki
             table.AddRow(tr_user);
             table.AddRow(tr_password);
 
-            var item1 = this.Add_Title("Reset desktop", "auto", "auto");
+            var desktopResetTitle = this.Add_Title("Reset desktop", "auto", "auto");
 
-            item1.CSS.Box.Width = "100%";
-            item1.CSSUpdate();
+            desktopResetTitle.CSS.Box.Width = "100%";
+            desktopResetTitle.CSSUpdate();
             AddItems(about_desktop_reset_label, _desktopResetButton);
 
             var item = this.Add_Title("Reset to factory defaults", "auto", "auto");
