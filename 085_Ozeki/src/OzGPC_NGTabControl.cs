@@ -8,8 +8,8 @@ namespace Ozeki
     /// </summary>
     public class OzGPC_NGTabControl : OzGPC_List
     {
-        private OzGPC_Hyperlink                 _wrapperLink2;
-        private OzGPC_List                      _buttonWrapper2;
+        private OzGPC_Hyperlink                 _wrapperLink;
+        private OzGPC_List                      _buttonWrapper;
         private OzGPC_List                      _managementButton;
         private OzGPC_List                      _messagesButton;
 
@@ -55,9 +55,9 @@ namespace Ozeki
             buttonWrapper.AddClass("buttonWrapper");
             buttonWrapper.Add(_managementButton);
 
-            _buttonWrapper2 = new OzGPC_List();
-            _buttonWrapper2.Class = "buttonWrapper";
-            _buttonWrapper2.Add(_messagesButton);
+            _buttonWrapper = new OzGPC_List();
+            _buttonWrapper.Class = "buttonWrapper";
+            _buttonWrapper.Add(_messagesButton);
 
             _managementButton.Add(new OzGPC_Label("Management"));
             _messagesButton.Add(new OzGPC_Label("Messages"));
@@ -73,14 +73,14 @@ namespace Ozeki
             link.JS.Script.OnClick.Function.Custom = "ifIsNotRedirect(event, '" + link.Href + "');";
 
             // The Messages link gets no href here. IndexB sets it on every request.
-            _wrapperLink2 = new OzGPC_Hyperlink();
-            _wrapperLink2.Content = _buttonWrapper2;
-            _wrapperLink2.CSS.Color.Color = OzColor.Black;
-            _wrapperLink2.CSS.Box.MarginLeft = "0";
-            _wrapperLink2.CSSUpdate();
+            _wrapperLink = new OzGPC_Hyperlink();
+            _wrapperLink.Content = _buttonWrapper;
+            _wrapperLink.CSS.Color.Color = OzColor.Black;
+            _wrapperLink.CSS.Box.MarginLeft = "0";
+            _wrapperLink.CSSUpdate();
 
             tabItems.Add(link);
-            tabItems.Add(_wrapperLink2);
+            tabItems.Add(_wrapperLink);
 
             Add(wrapper);
             Add(tabItems);
@@ -93,10 +93,10 @@ namespace Ozeki
             string url = "?a=connection_details";
             // A fresh no-cache string is appended on each request, so the href differs every time
             // the page renders.
-            _wrapperLink2.Href = url + CyneTraStrings.NoCacheRandomString();
+            _wrapperLink.Href = url + CyneTraStrings.NoCacheRandomString();
             // The handler embeds the href as a string literal. It must be rebuilt after the href
             // changes, or clicks would use the previous value.
-            _wrapperLink2.JS.Script.OnClick.Function.Custom = "ifIsNotRedirect(event, '" + _wrapperLink2.Href + "');";
+            _wrapperLink.JS.Script.OnClick.Function.Custom = "ifIsNotRedirect(event, '" + _wrapperLink.Href + "');";
             // initButtonColor receives the bare url without the random suffix, together with the
             // IDs of both tab buttons.
             OnLoad = "initButtonColor('" + _managementButton.ID + "','" + _messagesButton.ID + "', '" + url + "');";
@@ -116,16 +116,16 @@ namespace Ozeki
             {
                 if (IsDisposed)
                     return;
-                if (_wrapperLink2 != null)
+                if (_wrapperLink != null)
                 {
-                    _wrapperLink2.Dispose();
-                    _wrapperLink2 = null;
+                    _wrapperLink.Dispose();
+                    _wrapperLink = null;
                 }
 
-                if (_buttonWrapper2 != null)
+                if (_buttonWrapper != null)
                 {
-                    _buttonWrapper2.Dispose();
-                    _buttonWrapper2 = null;
+                    _buttonWrapper.Dispose();
+                    _buttonWrapper = null;
                 }
 
                 if (_managementButton != null)

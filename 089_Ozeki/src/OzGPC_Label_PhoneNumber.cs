@@ -164,28 +164,28 @@ namespace Ozeki
         private static string isPlusPhoneNumber(string phoneNumber)
         {
             Regex regex = null;
-            string regex2 = "";
+            string replacement = "";
 
             switch (phoneNumber.Length)
             {
                 case 7:
                     regex = new Regex(@"(\d{3})(\d{4})");
-                    regex2 = "$1 $2";
+                    replacement = "$1 $2";
                     break;
 
                 case 8: 
                     regex = new Regex(@"(\d{3})(\d{2})(\d{3})");
-                    regex2 = "$1 $2 $3";
+                    replacement = "$1 $2 $3";
                     break;
 
                 case 9:
                     regex = new Regex(@"(\d{4})(\d{1})(\d{2})(\d{2})");
-                    regex2 = "$1 $2 $3 $4";
+                    replacement = "$1 $2 $3 $4";
                     break;
 
                 case 10: 
                     regex = new Regex(@"(\d{3})(\d{3})(\d{4})");
-                    regex2 = "$1 $2 $3";
+                    replacement = "$1 $2 $3";
                     break;
 
                 case 11:
@@ -197,24 +197,24 @@ namespace Ozeki
                     {
                         regex = new Regex(@"(\d{2})(\d{2})(\d{3})(\d{4})");
                     }
-                    regex2 = "$1 $2 $3 $4";
+                    replacement = "$1 $2 $3 $4";
                     break;
 
                 case 12:
                     regex = new Regex(@"(\d{2})(\d{3})(\d{3})(\d{4})");
-                    regex2 = "$1 $2 $3 $4";
+                    replacement = "$1 $2 $3 $4";
                     break;
 
                 case 13:
                     regex = new Regex(@"(\d{2})(\d{3})(\d{4})(\d{4})");
-                    regex2 = "$1 $2 $3 $4";
+                    replacement = "$1 $2 $3 $4";
                     break;
 
                 default: 
                     return phoneNumber;
             }
 
-            return regex.Replace(phoneNumber, regex2);
+            return regex.Replace(phoneNumber, replacement);
         }
 
         /// <summary>

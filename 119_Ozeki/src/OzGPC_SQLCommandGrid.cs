@@ -79,12 +79,12 @@ namespace Ozeki
         return;
       }
 
-      string path1 = Path.Combine(ZenbeNex.DataDir, "Command");
-      ZenbeNex.CreateDirIfNe(path1);
+      string commandDir = Path.Combine(ZenbeNex.DataDir, "Command");
+      ZenbeNex.CreateDirIfNe(commandDir);
       // Name is four random characters plus day_month_year, e.g. "ab3X_05_03_2024.txt". The random
       // part lets several exports on one day sit side by side.
       string fileName = CyneTraStrings.RandomString(4) + "_" + OzDateTime.Now.ToString("dd_MM_yyyy") + ".txt";
-      string path = Path.Combine(path1, fileName);
+      string path = Path.Combine(commandDir, fileName);
 
       FileStream fileStream = (FileStream) null;
       try

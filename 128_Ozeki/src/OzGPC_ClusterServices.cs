@@ -16,20 +16,20 @@ namespace Ozeki
             l.CSS.Text.FontSize = "24px";
             l.CSS.Text.FontWeight = OzFontWeight.Bold;
             l.CSSUpdate();
-            OzGPC_Hyperlink hlt1 = Hyperlink(l);
+            OzGPC_Hyperlink titleLink = Hyperlink(l);
 
            
             OzGPC_Image image = new OzGPC_Image("addbutton.svg");
             image.CSS.Box.Height = "22px";
             image.CSSUpdate();
 
-            OzGPC_Hyperlink hlt2 = Hyperlink(image);
+            OzGPC_Hyperlink addLink = Hyperlink(image);
             OzGPC_List listview = new OzGPC_List();
             listview.Orientation = OzListItemType.Horizontal;
             listview.ItemDistance = "5px";
             listview.CSS.Box.AlignItems = BoxAlignItems.Center;
             listview.CSSUpdate();
-            listview.AddItems(hlt1, hlt2);
+            listview.AddItems(titleLink, addLink);
 
             OzGPC_SectionTitle st = new OzGPC_SectionTitle(listview);
             this.Add(st, "100%", "auto");
