@@ -322,12 +322,12 @@ namespace Ozeki
         {
             Content.Sort((OzGPC x, OzGPC y) =>
             {
-                var xx = x as OzGPC_FileBrowserNode;
-                var yy = y as OzGPC_FileBrowserNode;
+                var xNode = x as OzGPC_FileBrowserNode;
+                var yNode = y as OzGPC_FileBrowserNode;
 
-                if (xx == null || yy == null) return 0;
+                if (xNode == null || yNode == null) return 0;
 
-                return String.Compare(xx.FileName, yy.FileName);
+                return String.Compare(xNode.FileName, yNode.FileName);
             });
         }
 

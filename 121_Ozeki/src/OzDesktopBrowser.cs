@@ -50,11 +50,11 @@ namespace Ozeki {
 		/// and undecodable system text is shown raw.
 		/// </summary>
 		private static string getMessageText(OzConversation conv, OzMessage msg) {
-			string text1 = "";
+			string senderPrefix = "";
 			string s;
 			// In groups the sender name is prefixed, e.g. "Ann: hello".
 			if (conv.IsGroup && msg.Tags.TryGetTag("FromName", out s))
-				text1 = s + ": ";
+				senderPrefix = s + ": ";
 			if (msg.IsSystemMessage()) {
 				OzMessageSystem systemMessage = OzMessageSystem.Decode(msg.Text);
 				if (systemMessage == null)
@@ -64,9 +64,9 @@ namespace Ozeki {
 				string fileName;
 				if (!systemMessage.Params.TryGetValue("CONTENT", out fileName))
 					return "";
-				return text1 + "New file: " + fileName;
+				return senderPrefix + "New file: " + fileName;
 			}
-			return text1 + msg.Text;
+			return senderPrefix + msg.Text;
 		}
 
 		/// <summary>
