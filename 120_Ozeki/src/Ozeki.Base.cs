@@ -22,25 +22,25 @@ namespace Ozeki {
         /// Renaming a property changes the stored member name, while renaming a backing field does
         /// not.
         /// </summary>
-        private readonly string sh;
+        private readonly string _selector;
         [System.Runtime.Serialization.DataMember]
         public required string Selector {
-            get => sh;
-            init => sh = value;
+            get => _selector;
+            init => _selector = value;
         }
 
-        private readonly string si;
+        private readonly string _validatorHash;
         [System.Runtime.Serialization.DataMember]
         public required string ValidatorHash {
-            get => si;
-            init => si = value;
+            get => _validatorHash;
+            init => _validatorHash = value;
         }
 
-        private readonly DateTime sj;
+        private readonly DateTime _createdAtUtc;
         [System.Runtime.Serialization.DataMember]
         public required DateTime CreatedAtUtc {
-            get => sj;
-            init => sj = value;
+            get => _createdAtUtc;
+            init => _createdAtUtc = value;
         }
 
         /// <summary>
@@ -48,29 +48,29 @@ namespace Ozeki {
         /// so a record keeps its identity and creation time but can be refreshed in place on each
         /// use.
         /// </summary>
-        private DateTime sk;
+        private DateTime _updatedAtUtc;
         [System.Runtime.Serialization.DataMember]
         public required DateTime UpdatedAtUtc {
-            get => sk;
-            set => sk = value;
+            get => _updatedAtUtc;
+            set => _updatedAtUtc = value;
         }
 
         /// <summary>
         /// LastUserAgent and LastIpAddress are optional. The dashboard shows "Unknown Device /
         /// Browser" and "Unknown" when they are null or empty.
         /// </summary>
-        private string sl;
+        private string _lastUserAgent;
         [System.Runtime.Serialization.DataMember]
         public string LastUserAgent {
-            get => sl;
-            set => sl = value;
+            get => _lastUserAgent;
+            set => _lastUserAgent = value;
         }
 
-        private string sm;
+        private string _lastIpAddress;
         [System.Runtime.Serialization.DataMember]
         public string LastIpAddress {
-            get => sm;
-            set => sm = value;
+            get => _lastIpAddress;
+            set => _lastIpAddress = value;
         }
 
         public override string ToString() {
@@ -108,7 +108,7 @@ namespace Ozeki {
         /// changes its hash code.
         /// </summary>
         public override int GetHashCode() {
-            return (((((EqualityComparer<Type>.Default.GetHashCode(EqualityContract) * -1521134295 + EqualityComparer<string>.Default.GetHashCode(sh)) * -1521134295 + EqualityComparer<string>.Default.GetHashCode(si)) * -1521134295 + EqualityComparer<DateTime>.Default.GetHashCode(sj)) * -1521134295 + EqualityComparer<DateTime>.Default.GetHashCode(sk)) * -1521134295 + EqualityComparer<string>.Default.GetHashCode(sl)) * -1521134295 + EqualityComparer<string>.Default.GetHashCode(sm);
+            return (((((EqualityComparer<Type>.Default.GetHashCode(EqualityContract) * -1521134295 + EqualityComparer<string>.Default.GetHashCode(_selector)) * -1521134295 + EqualityComparer<string>.Default.GetHashCode(_validatorHash)) * -1521134295 + EqualityComparer<DateTime>.Default.GetHashCode(_createdAtUtc)) * -1521134295 + EqualityComparer<DateTime>.Default.GetHashCode(_updatedAtUtc)) * -1521134295 + EqualityComparer<string>.Default.GetHashCode(_lastUserAgent)) * -1521134295 + EqualityComparer<string>.Default.GetHashCode(_lastIpAddress);
         }
 
         /// <summary>
@@ -120,8 +120,8 @@ namespace Ozeki {
                 return true;
             }
 
-            if ((object)other != null && EqualityContract == other.EqualityContract && EqualityComparer<string>.Default.Equals(sh, other.sh) && EqualityComparer<string>.Default.Equals(si, other.si) && EqualityComparer<DateTime>.Default.Equals(sj, other.sj) && EqualityComparer<DateTime>.Default.Equals(sk, other.sk) && EqualityComparer<string>.Default.Equals(sl, other.sl)) {
-                return EqualityComparer<string>.Default.Equals(sm, other.sm);
+            if ((object)other != null && EqualityContract == other.EqualityContract && EqualityComparer<string>.Default.Equals(_selector, other._selector) && EqualityComparer<string>.Default.Equals(_validatorHash, other._validatorHash) && EqualityComparer<DateTime>.Default.Equals(_createdAtUtc, other._createdAtUtc) && EqualityComparer<DateTime>.Default.Equals(_updatedAtUtc, other._updatedAtUtc) && EqualityComparer<string>.Default.Equals(_lastUserAgent, other._lastUserAgent)) {
+                return EqualityComparer<string>.Default.Equals(_lastIpAddress, other._lastIpAddress);
             }
 
             return false;
@@ -133,12 +133,12 @@ namespace Ozeki {
         /// </summary>
         [SetsRequiredMembers]
         private OzTwoFactorRememberDeviceTokenRecord(OzTwoFactorRememberDeviceTokenRecord original) {
-            sh = original.sh;
-            si = original.si;
-            sj = original.sj;
-            sk = original.sk;
-            sl = original.sl;
-            sm = original.sm;
+            _selector = original._selector;
+            _validatorHash = original._validatorHash;
+            _createdAtUtc = original._createdAtUtc;
+            _updatedAtUtc = original._updatedAtUtc;
+            _lastUserAgent = original._lastUserAgent;
+            _lastIpAddress = original._lastIpAddress;
         }
     }
 
@@ -156,11 +156,11 @@ namespace Ozeki {
         /// </summary>
         protected virtual Type EqualityContract => typeof(OzTwoFactorTokenProviderRecord);
 
-        private readonly DateTime so;
+        private readonly DateTime _createdAt;
         [System.Runtime.Serialization.DataMember]
         public required DateTime CreatedAt {
-            get => so;
-            init => so = value;
+            get => _createdAt;
+            init => _createdAt = value;
         }
 
         public override string ToString() {
@@ -191,7 +191,7 @@ namespace Ozeki {
         public override int GetHashCode() {
             // The hash mixes the runtime contract type with CreatedAt using the same multiplier
             // chain that subclasses extend, which keeps it consistent with Equals.
-            return EqualityComparer<Type>.Default.GetHashCode(EqualityContract) * -1521134295 + EqualityComparer<DateTime>.Default.GetHashCode(so);
+            return EqualityComparer<Type>.Default.GetHashCode(EqualityContract) * -1521134295 + EqualityComparer<DateTime>.Default.GetHashCode(_createdAt);
         }
 
         /// <summary>
@@ -201,7 +201,7 @@ namespace Ozeki {
         public virtual bool Equals(OzTwoFactorTokenProviderRecord other) {
             if ((object)this != other) {
                 if ((object)other != null && EqualityContract == other.EqualityContract) {
-                    return EqualityComparer<DateTime>.Default.Equals(so, other.so);
+                    return EqualityComparer<DateTime>.Default.Equals(_createdAt, other._createdAt);
                 }
 
                 return false;
@@ -212,7 +212,7 @@ namespace Ozeki {
 
         [SetsRequiredMembers]
         protected OzTwoFactorTokenProviderRecord(OzTwoFactorTokenProviderRecord original) {
-            so = original.so;
+            _createdAt = original._createdAt;
         }
 
         protected OzTwoFactorTokenProviderRecord() {
@@ -228,11 +228,11 @@ namespace Ozeki {
 
         public override OzTwoFactorProviderType Type => OzTwoFactorProviderType.Authenticator;
 
-        private readonly string sp;
+        private readonly string _secret;
         [System.Runtime.Serialization.DataMember]
         public required string Secret {
-            get => sp;
-            init => sp = value;
+            get => _secret;
+            init => _secret = value;
         }
 
         public override string ToString() {
@@ -261,13 +261,13 @@ namespace Ozeki {
         }
 
         public override int GetHashCode() {
-            return base.GetHashCode() * -1521134295 + EqualityComparer<string>.Default.GetHashCode(sp);
+            return base.GetHashCode() * -1521134295 + EqualityComparer<string>.Default.GetHashCode(_secret);
         }
 
         public virtual bool Equals(OzTwoFactorTokenProviderRecordAuthenticator other) {
             if ((object)this != other) {
                 if (base.Equals((OzTwoFactorTokenProviderRecord)other)) {
-                    return EqualityComparer<string>.Default.Equals(sp, other.sp);
+                    return EqualityComparer<string>.Default.Equals(_secret, other._secret);
                 }
 
                 return false;
@@ -279,7 +279,7 @@ namespace Ozeki {
         [SetsRequiredMembers]
         protected OzTwoFactorTokenProviderRecordAuthenticator(OzTwoFactorTokenProviderRecordAuthenticator original)
             : base((OzTwoFactorTokenProviderRecord)original) {
-            sp = original.sp;
+            _secret = original._secret;
         }
 
         public OzTwoFactorTokenProviderRecordAuthenticator() {
@@ -296,18 +296,18 @@ namespace Ozeki {
 
         public override OzTwoFactorProviderType Type => OzTwoFactorProviderType.Email;
 
-        private readonly string sq;
+        private readonly string _toConnection;
         [System.Runtime.Serialization.DataMember]
         public required string ToConnection {
-            get => sq;
-            init => sq = value;
+            get => _toConnection;
+            init => _toConnection = value;
         }
 
-        private readonly string sr;
+        private readonly string _toEmail;
         [System.Runtime.Serialization.DataMember]
         public required string ToEmail {
-            get => sr;
-            init => sr = value;
+            get => _toEmail;
+            init => _toEmail = value;
         }
 
         public override string ToString() {
@@ -335,13 +335,13 @@ namespace Ozeki {
         }
 
         public override int GetHashCode() {
-            return (base.GetHashCode() * -1521134295 + EqualityComparer<string>.Default.GetHashCode(sq)) * -1521134295 + EqualityComparer<string>.Default.GetHashCode(sr);
+            return (base.GetHashCode() * -1521134295 + EqualityComparer<string>.Default.GetHashCode(_toConnection)) * -1521134295 + EqualityComparer<string>.Default.GetHashCode(_toEmail);
         }
 
         public virtual bool Equals(OzTwoFactorTokenProviderRecordEmail other) {
             if ((object)this != other) {
-                if (base.Equals((OzTwoFactorTokenProviderRecord)other) && EqualityComparer<string>.Default.Equals(sq, other.sq)) {
-                    return EqualityComparer<string>.Default.Equals(sr, other.sr);
+                if (base.Equals((OzTwoFactorTokenProviderRecord)other) && EqualityComparer<string>.Default.Equals(_toConnection, other._toConnection)) {
+                    return EqualityComparer<string>.Default.Equals(_toEmail, other._toEmail);
                 }
 
                 return false;
@@ -353,8 +353,8 @@ namespace Ozeki {
         [SetsRequiredMembers]
         protected OzTwoFactorTokenProviderRecordEmail(OzTwoFactorTokenProviderRecordEmail original)
             : base((OzTwoFactorTokenProviderRecord)original) {
-            sq = original.sq;
-            sr = original.sr;
+            _toConnection = original._toConnection;
+            _toEmail = original._toEmail;
         }
 
         public OzTwoFactorTokenProviderRecordEmail() {
@@ -371,18 +371,18 @@ namespace Ozeki {
 
         public override OzTwoFactorProviderType Type => OzTwoFactorProviderType.PhoneNumber;
 
-        private readonly string ss;
+        private readonly string _toConnection;
         [System.Runtime.Serialization.DataMember]
         public required string ToConnection {
-            get => ss;
-            init => ss = value;
+            get => _toConnection;
+            init => _toConnection = value;
         }
 
-        private readonly string st;
+        private readonly string _toPhoneNumber;
         [System.Runtime.Serialization.DataMember]
         public required string ToPhoneNumber {
-            get => st;
-            init => st = value;
+            get => _toPhoneNumber;
+            init => _toPhoneNumber = value;
         }
 
         public override string ToString() {
@@ -410,13 +410,13 @@ namespace Ozeki {
         }
 
         public override int GetHashCode() {
-            return (base.GetHashCode() * -1521134295 + EqualityComparer<string>.Default.GetHashCode(ss)) * -1521134295 + EqualityComparer<string>.Default.GetHashCode(st);
+            return (base.GetHashCode() * -1521134295 + EqualityComparer<string>.Default.GetHashCode(_toConnection)) * -1521134295 + EqualityComparer<string>.Default.GetHashCode(_toPhoneNumber);
         }
 
         public virtual bool Equals(OzTwoFactorTokenProviderRecordPhoneNumber other) {
             if ((object)this != other) {
-                if (base.Equals((OzTwoFactorTokenProviderRecord)other) && EqualityComparer<string>.Default.Equals(ss, other.ss)) {
-                    return EqualityComparer<string>.Default.Equals(st, other.st);
+                if (base.Equals((OzTwoFactorTokenProviderRecord)other) && EqualityComparer<string>.Default.Equals(_toConnection, other._toConnection)) {
+                    return EqualityComparer<string>.Default.Equals(_toPhoneNumber, other._toPhoneNumber);
                 }
 
                 return false;
@@ -428,8 +428,8 @@ namespace Ozeki {
         [SetsRequiredMembers]
         protected OzTwoFactorTokenProviderRecordPhoneNumber(OzTwoFactorTokenProviderRecordPhoneNumber original)
             : base((OzTwoFactorTokenProviderRecord)original) {
-            ss = original.ss;
-            st = original.st;
+            _toConnection = original._toConnection;
+            _toPhoneNumber = original._toPhoneNumber;
         }
 
         public OzTwoFactorTokenProviderRecordPhoneNumber() {
