@@ -30,7 +30,7 @@ namespace Ozeki
       // The generate and delete buttons sit in their own row pushed to the right by the auto left
       // margin.
       OzGPC_List container = new OzGPC_List();
-      container.Orientation = (OzListItemType) 0;
+      container.Orientation = OzListItemType.Horizontal;
       container.ItemDistance = "5px";
       ((OzGPC) container).CSS.Box.MarginLeft = "auto";
       ((OzGPC) container).CSSUpdate();
@@ -69,8 +69,8 @@ namespace Ozeki
 
     private void showLblApiKey(string apiKey)
     {
-      ((OzGPC) this._lblApiKey).CSS.Text.WordBreak = new TextWordBreak?((TextWordBreak) 1);
-      ((OzGPC) this._lblApiKey).CSS.Text.FontStyle = new OzFontStyle?((OzFontStyle) 0);
+      ((OzGPC) this._lblApiKey).CSS.Text.WordBreak = new TextWordBreak?(TextWordBreak.Break_All);
+      ((OzGPC) this._lblApiKey).CSS.Text.FontStyle = new OzFontStyle?(OzFontStyle.Normal);
       ((OzGPC) this._lblApiKey).CSSUpdate();
       this._lblApiKey!.Text = apiKey;
       ((OzGPC) this._lblApiKey).Refresh();
@@ -78,8 +78,8 @@ namespace Ozeki
 
     private void showLblNoApiKey()
     {
-      ((OzGPC) this._lblApiKey).CSS.Text.WordBreak = new TextWordBreak?((TextWordBreak) 3);
-      ((OzGPC) this._lblApiKey).CSS.Text.FontStyle = new OzFontStyle?((OzFontStyle) 1);
+      ((OzGPC) this._lblApiKey).CSS.Text.WordBreak = new TextWordBreak?(TextWordBreak.Break_Word);
+      ((OzGPC) this._lblApiKey).CSS.Text.FontStyle = new OzFontStyle?(OzFontStyle.Italic);
       ((OzGPC) this._lblApiKey).CSSUpdate();
       this._lblApiKey!.Text = "No API key created. To generate a new one, click on 'Generate new'.";
       ((OzGPC) this._lblApiKey).Refresh();
@@ -87,8 +87,8 @@ namespace Ozeki
 
     private void showLblCreateUser()
     {
-      ((OzGPC) this._lblApiKey).CSS.Text.WordBreak = new TextWordBreak?((TextWordBreak) 3);
-      ((OzGPC) this._lblApiKey).CSS.Text.FontStyle = new OzFontStyle?((OzFontStyle) 1);
+      ((OzGPC) this._lblApiKey).CSS.Text.WordBreak = new TextWordBreak?(TextWordBreak.Break_Word);
+      ((OzGPC) this._lblApiKey).CSS.Text.FontStyle = new OzFontStyle?(OzFontStyle.Italic);
       ((OzGPC) this._lblApiKey).CSSUpdate();
       this._lblApiKey!.Text = "No API key created. Please create the user first.";
       ((OzGPC) this._lblApiKey).Refresh();
@@ -102,7 +102,7 @@ namespace Ozeki
     {
       ((OzGPC_Input<string>) this._tbApiKey).Value = apiKey;
       ((OzGPC) this._tbApiKey).Refresh();
-      ((OzGPC) this._listApiKeyContainer).CSS.Box.Display = new BoxDisplay?((BoxDisplay) 2);
+      ((OzGPC) this._listApiKeyContainer).CSS.Box.Display = new BoxDisplay?(BoxDisplay.Flex);
       ((OzGPC) this._listApiKeyContainer).CSSUpdate();
       ((OzGPC) this._listApiKeyContainer).Refresh();
     }
@@ -114,7 +114,7 @@ namespace Ozeki
     {
       ((OzGPC_Input<string>) this._tbApiKey).Value = "";
       ((OzGPC) this._tbApiKey).Refresh();
-      ((OzGPC) this._listApiKeyContainer).CSS.Box.Display = new BoxDisplay?((BoxDisplay) 17);
+      ((OzGPC) this._listApiKeyContainer).CSS.Box.Display = new BoxDisplay?(BoxDisplay.None);
       ((OzGPC) this._listApiKeyContainer).CSSUpdate();
       ((OzGPC) this._listApiKeyContainer).Refresh();
     }
@@ -152,8 +152,8 @@ namespace Ozeki
       OzGPC_Button ozGpcButton = new OzGPC_Button("Copy");
       ozGpcButton.Class = "OzGreenControlButton OzControlButton";
       OzScript ozScript;
-      ((OzGPC) ozGpcButton).JS.Script.Scripts.TryRemove((OzScriptType) 3, out ozScript);
-      ((OzGPC) ozGpcButton).JS.Script.InitScript((OzScriptType) 3, $"const tb = document.getElementById('{textBoxGpcId}'); tb.select(); document.execCommand('copy');");
+      ((OzGPC) ozGpcButton).JS.Script.Scripts.TryRemove(OzScriptType.OnClick, out ozScript);
+      ((OzGPC) ozGpcButton).JS.Script.InitScript(OzScriptType.OnClick, $"const tb = document.getElementById('{textBoxGpcId}'); tb.select(); document.execCommand('copy');");
       return ozGpcButton;
     }
 
@@ -177,10 +177,10 @@ namespace Ozeki
     private OzGPC_List createListApiKeyContainer()
     {
       OzGPC_List ozGpcList = new OzGPC_List();
-      ozGpcList.Orientation = (OzListItemType) 0;
+      ozGpcList.Orientation = OzListItemType.Horizontal;
       ozGpcList.ItemDistance = "5px";
       ((OzGPC) ozGpcList).CSS.Box.Width = "100%";
-      ((OzGPC) ozGpcList).CSS.Box.Display = new BoxDisplay?((BoxDisplay) 17);
+      ((OzGPC) ozGpcList).CSS.Box.Display = new BoxDisplay?(BoxDisplay.None);
       ((OzGPC) ozGpcList).CSSUpdate();
       return ozGpcList;
     }

@@ -59,13 +59,13 @@ namespace Ozeki
     protected OzControlTableItem AddFolder(string icon, string[] label, OzQueue[] queueList)
     {
       OzGPC_List ozGpcList = new OzGPC_List();
-      ozGpcList.Orientation = (OzListItemType) 1;
+      ozGpcList.Orientation = OzListItemType.Horizontal_Stretched;
       ozGpcList.ItemDistance = "5px";
       OzGPC_QueueGroupNameLabel queueGroupNameLabel = new OzGPC_QueueGroupNameLabel(new OzGPC_Label(label[0], OzColor.Blue), queueList);
       OzGPC_Image item1 = new OzGPC_Image(icon);
       ozGpcList.Add<OzGPC_Image>(item1);
       ozGpcList.Add<OzGPC_QueueGroupNameLabel>(queueGroupNameLabel);
-      ((OzGPC) ozGpcList).JS.Script.InitScript((OzScriptType) 3, (string) null);
+      ((OzGPC) ozGpcList).JS.Script.InitScript(OzScriptType.OnClick, (string) null);
       return new OzControlTableItem_C()
       {
         Section = "Folders",

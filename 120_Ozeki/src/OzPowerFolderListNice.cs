@@ -76,13 +76,13 @@ namespace Ozeki
       OzQueue[] queueList)
     {
       OzGPC_List ozGpcList = new OzGPC_List();
-      ozGpcList.Orientation = (OzListItemType) 1;
+      ozGpcList.Orientation = OzListItemType.Horizontal_Stretched;
       ozGpcList.ItemDistance = "5px";
       OzGPC_Image item1 = new OzGPC_Image(icon);
       ozGpcList.Add<OzGPC_Image>(item1);
       OzGPC_QueueGroupNameLabel item2 = new OzGPC_QueueGroupNameLabel(new OzGPC_Label(labels[0], OzColor.Blue), queueList);
       ozGpcList.Add<OzGPC_QueueGroupNameLabel>(item2);
-      ((OzGPC) ozGpcList).JS.Script.InitScript((OzScriptType) 3, (string) null);
+      ((OzGPC) ozGpcList).JS.Script.InitScript(OzScriptType.OnClick, (string) null);
       return (OzGPC) ozGpcList;
     }
 

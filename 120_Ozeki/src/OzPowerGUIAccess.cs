@@ -40,14 +40,14 @@ namespace Ozeki
 
     protected void CallOnLoggedIn(string? sessionID) => this.OnLoggedIn.Raise<OzEventArgs<string>>((object) this, new OzEventArgs<string>(sessionID), (Action<Exception>) (exception =>
     {
-      OzLogger.Log(((OzManagedItem) this.C).M.LogSource, (LogLevel) 0, "Error while processing logged in event for user. " + exception.Message);
+      OzLogger.Log(((OzManagedItem) this.C).M.LogSource, LogLevel.Error, "Error while processing logged in event for user. " + exception.Message);
     }));
 
     public event EventHandler<EventArgs>? OnLoggedOut;
 
     protected void CallOnLoggedOut() => this.OnLoggedOut.Raise<EventArgs>((object) this, EventArgs.Empty, (Action<Exception>) (exception =>
     {
-      OzLogger.Log(((OzManagedItem) this.C).M.LogSource, (LogLevel) 0, "Error while processing logged out event for user. " + exception.Message);
+      OzLogger.Log(((OzManagedItem) this.C).M.LogSource, LogLevel.Error, "Error while processing logged out event for user. " + exception.Message);
     }));
 
     private void addCToSystemUserGroup()
