@@ -919,17 +919,17 @@ ALTER TABLE ozekimessageout ADD INDEX (id); ");
             message.IsSubmitReportRequested = true;
             message.IsDeliveryReportRequested = true;
 
-            message.Tags.AddTag("ID", results[row][0]);
-            if (4 < cols)
-                message.Tags.AddTag("NG_ContentType", results[row][4]);
-            if (3 < cols)
-                message.Text = results[row][3];
-            if (5 < cols)
-                message.ToConnection = results[row][5];
-            if (1 < cols)
-                message.FromAddress = results[row][1];
-            if (2 < cols)
-                message.ToAddress = results[row][2];
+            message.Tags.AddTag("ID", results[row][ColPosMessageID]);
+            if (ColPosMessageType < cols)
+                message.Tags.AddTag("NG_ContentType", results[row][ColPosMessageType]);
+            if (ColPosMessageData < cols)
+                message.Text = results[row][ColPosMessageData];
+            if (ColPosPreferedRoutes < cols)
+                message.ToConnection = results[row][ColPosPreferedRoutes];
+            if (ColPosOriginator < cols)
+                message.FromAddress = results[row][ColPosOriginator];
+            if (ColPosRecipient < cols)
+                message.ToAddress = results[row][ColPosRecipient];
             for (int j = 0; j < cols; ++j)
                 message.Tags.AddTag(SQL.ColumnNames[j], results[row][j]);
 
