@@ -16,7 +16,7 @@ namespace Ozeki
             BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public |
             BindingFlags.NonPublic;
 
-        private Type T;
+        private Type _type;
 
         #region Singleton
 
@@ -25,7 +25,7 @@ namespace Ozeki
         private readonly object _sync;
         private OzEventDetacher(Type t)
         {
-            T = t;
+            _type = t;
             _sync = new object();
         }
 
@@ -77,7 +77,7 @@ namespace Ozeki
 
                 _dicEventFieldInfos = new List<FieldInfo>();
                 FieldInfo fieldInfo = null;
-                foreach (EventInfo eventInfo in T.GetEvents(AllBindings))
+                foreach (EventInfo eventInfo in _type.GetEvents(AllBindings))
                 {
                     // Only field-like events have a backing field with the same name as the event.
                     // Events with custom add and remove accessors are skipped here.
@@ -95,7 +95,7 @@ namespace Ozeki
             // Looks for a get_Events method, the pattern where events are stored in an
             // EventHandlerList under static key fields. If the method is missing, an empty list is
             // used, so nothing is found.
-            var propInfo = T.GetMethod("get_Events", AllBindings);
+            var propInfo = _type.GetMethod("get_Events", AllBindings);
             if (propInfo != null)
                 return (EventHandlerList)propInfo.Invoke(obj, new object[] { });
 
@@ -174,7 +174,7 @@ namespace Ozeki
 
         private void detachDelegates(FieldInfo fi, object obj, Delegate[] dels)
         {
-            EventInfo ei = T.GetEvent(fi.Name, AllBindings);
+            EventInfo ei = _type.GetEvent(fi.Name, AllBindings);
 
             if (ei == null)
                 return;

@@ -43,7 +43,7 @@ namespace Ozeki
         /// <summary>
         /// The writer of the currently opened file
         /// </summary>
-        private StreamWriter w;
+        private StreamWriter _writer;
 
         /// <summary>
         /// Whether a file is opened for writing
@@ -323,7 +323,7 @@ namespace Ozeki
             // If the open failed, the row is dropped here; the error has already been logged by
             // openFile.
             if (!opened) return;
-            w.WriteLine(msg);
+            _writer.WriteLine(msg);
         }
 
         /// <summary>
@@ -348,7 +348,7 @@ namespace Ozeki
                     System.IO.File.WriteAllText(fileName + ".lock", "Lock");
                     // Appends to the file, so reopening it in the same period keeps the earlier
                     // rows.
-                    w = File.AppendText(fileName);
+                    _writer = File.AppendText(fileName);
                     _fileName = fileName;
                     opened = true;
                     counter = 1;
@@ -374,14 +374,14 @@ namespace Ozeki
                 // are kept, so the next write reopens the file.
                 opened = false;
 
-                if( w != null )
+                if( _writer != null )
                 {
                     try
                     {
-                        w.Close();
+                        _writer.Close();
                         System.IO.File.Delete(_fileName + ".lock");
                         _fileName = null;
-                        w = null;
+                        _writer = null;
                     }
                     catch(Exception e)
                     {
@@ -487,7 +487,7 @@ namespace Ozeki
         }
         #endregion
 
-        private Timer t;
+        private Timer _checkTimer;
         #region Table Check
         /// <summary>
         /// Starts the timer 
@@ -495,13 +495,13 @@ namespace Ozeki
         private void startTimer()
         {
             // Checks for idleness every 5 seconds, starting 5 seconds after Connect.
-            t = new Timer(checkFile, this, 5000, 5000);
+            _checkTimer = new Timer(checkFile, this, 5000, 5000);
         }
 
         private void stopTimer()
         {
-            t?.Dispose();
-            t = null;
+            _checkTimer?.Dispose();
+            _checkTimer = null;
         }
 
         private void checkFile(object stateInfo)
