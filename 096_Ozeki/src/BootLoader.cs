@@ -180,12 +180,12 @@ namespace Ozeki
         {
             string starterDir = ZenbeNex.StarterAssemblyDir; 
 
-            string[] assemblies1 = getAssemblies(starterDir, "boot.ini");
-            string[] assemblies2 = getAssemblies(Path.Combine(starterDir, "Boot"), "*.ini");
+            string[] mainIniAssemblies = getAssemblies(starterDir, "boot.ini");
+            string[] bootDirAssemblies = getAssemblies(Path.Combine(starterDir, "Boot"), "*.ini");
 
-            string[] assemblies = new string[assemblies1.Length + assemblies2.Length];
-            Array.Copy(assemblies1, assemblies, assemblies1.Length);
-            Array.Copy(assemblies2, 0, assemblies, assemblies1.Length, assemblies2.Length);
+            string[] assemblies = new string[mainIniAssemblies.Length + bootDirAssemblies.Length];
+            Array.Copy(mainIniAssemblies, assemblies, mainIniAssemblies.Length);
+            Array.Copy(bootDirAssemblies, 0, assemblies, mainIniAssemblies.Length, bootDirAssemblies.Length);
             // Duplicate lines across all ini files are merged; boot.ini lines come before those in
             // Boot\*.ini.
             return assemblies.Distinct().ToArray();
@@ -816,8 +816,8 @@ namespace Ozeki
             // Appends ".dll" only when no .dll or .exe extension is given.
             if (!libraryName.EndsWith(".dll") && !libraryName.EndsWith(".exe"))
             {
-                string file2 = Path.Combine(searchDir, libraryName + ".dll");
-                if (File.Exists(file2)) return file2;
+                string dllFile = Path.Combine(searchDir, libraryName + ".dll");
+                if (File.Exists(dllFile)) return dllFile;
             }
 
             return null;
@@ -832,17 +832,17 @@ namespace Ozeki
                 string file = Path.Combine(searchDir, libraryName);
                 if (File.Exists(file)) return file;
 
-                string file2 = Path.Combine(searchDir, "lib" + libraryName);
+                string libPrefixedFile = Path.Combine(searchDir, "lib" + libraryName);
                 // The lib prefix is only added to bare names, since "lib" in front of a relative
                 // path would land in the wrong folder.
-                if (!libraryName.Contains(Path.DirectorySeparatorChar) && File.Exists(file2)) return file2;
+                if (!libraryName.Contains(Path.DirectorySeparatorChar) && File.Exists(libPrefixedFile)) return libPrefixedFile;
             }
 
-            string file3 = Path.Combine(searchDir, libraryName + ".so");
-            if (File.Exists(file3)) return file3;
+            string soFile = Path.Combine(searchDir, libraryName + ".so");
+            if (File.Exists(soFile)) return soFile;
 
-            string file4 = Path.Combine(searchDir, "lib" + libraryName + ".so");
-            if (!libraryName.Contains(Path.DirectorySeparatorChar) && File.Exists(file4)) return file4;
+            string libSoFile = Path.Combine(searchDir, "lib" + libraryName + ".so");
+            if (!libraryName.Contains(Path.DirectorySeparatorChar) && File.Exists(libSoFile)) return libSoFile;
 
             return null;
         }
