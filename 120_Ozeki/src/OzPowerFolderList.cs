@@ -62,8 +62,8 @@ namespace Ozeki
       ozGpcList.Orientation = OzListItemType.Horizontal_Stretched;
       ozGpcList.ItemDistance = "5px";
       OzGPC_QueueGroupNameLabel queueGroupNameLabel = new OzGPC_QueueGroupNameLabel(new OzGPC_Label(label[0], OzColor.Blue), queueList);
-      OzGPC_Image item1 = new OzGPC_Image(icon);
-      ozGpcList.Add<OzGPC_Image>(item1);
+      OzGPC_Image iconImage = new OzGPC_Image(icon);
+      ozGpcList.Add<OzGPC_Image>(iconImage);
       ozGpcList.Add<OzGPC_QueueGroupNameLabel>(queueGroupNameLabel);
       ((OzGPC) ozGpcList).JS.Script.InitScript(OzScriptType.OnClick, (string) null);
       return new OzControlTableItem_C()

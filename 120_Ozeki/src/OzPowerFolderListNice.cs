@@ -58,14 +58,14 @@ namespace Ozeki
       string[] labels,
       OzQueue[] queueList)
     {
-      OzGPC back1 = this.createFolderLabel_WithQueueCount(icon, labels, queueList);
+      OzGPC folderLabel = this.createFolderLabel_WithQueueCount(icon, labels, queueList);
       return new OzControlTableItem_C()
       {
         Section = "Folders",
         Name = labels[0],
         Icon = icon,
         Label = (OzGPC) null,
-        RightPanelButton = back1,
+        RightPanelButton = folderLabel,
         RightPanelContent = queueList.Length == 1 ? (OzGPC) new OzGPC_MessageQueue(queueList[0], labels[0]) : (OzGPC) new OzGPC_MessageQueue(queueList, labels)
       };
     }
@@ -78,10 +78,10 @@ namespace Ozeki
       OzGPC_List ozGpcList = new OzGPC_List();
       ozGpcList.Orientation = OzListItemType.Horizontal_Stretched;
       ozGpcList.ItemDistance = "5px";
-      OzGPC_Image item1 = new OzGPC_Image(icon);
-      ozGpcList.Add<OzGPC_Image>(item1);
-      OzGPC_QueueGroupNameLabel item2 = new OzGPC_QueueGroupNameLabel(new OzGPC_Label(labels[0], OzColor.Blue), queueList);
-      ozGpcList.Add<OzGPC_QueueGroupNameLabel>(item2);
+      OzGPC_Image iconImage = new OzGPC_Image(icon);
+      ozGpcList.Add<OzGPC_Image>(iconImage);
+      OzGPC_QueueGroupNameLabel nameLabel = new OzGPC_QueueGroupNameLabel(new OzGPC_Label(labels[0], OzColor.Blue), queueList);
+      ozGpcList.Add<OzGPC_QueueGroupNameLabel>(nameLabel);
       ((OzGPC) ozGpcList).JS.Script.InitScript(OzScriptType.OnClick, (string) null);
       return (OzGPC) ozGpcList;
     }
