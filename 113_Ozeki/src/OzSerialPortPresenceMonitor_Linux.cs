@@ -12,8 +12,8 @@ public class OzSerialPortPresenceMonitor_Linux : IPortPresenceMonitor
 
     void callOnPortListChanged()
     {
-        string aaa = string.Join(", ", currentPortNameList);
-        OzLogger.Log(OzFeatureSerialPorts.Instance.LogSource, LogLevel.Information, "Port list changed to: " + aaa);
+        string portNames = string.Join(", ", currentPortNameList);
+        OzLogger.Log(OzFeatureSerialPorts.Instance.LogSource, LogLevel.Information, "Port list changed to: " + portNames);
         OnPortListChanged.Raise(this, EventArgs.Empty);
     }
 
@@ -21,8 +21,8 @@ public class OzSerialPortPresenceMonitor_Linux : IPortPresenceMonitor
     {
         // The first scan becomes the baseline, so ports present at start raise no change event.
         currentPortNameList = GetPortNames();
-        string aaa = string.Join(", ", currentPortNameList);
-        OzLogger.Log(OzFeatureSerialPorts.Instance.LogSource, LogLevel.Information, "Ports: " + aaa);
+        string portNames = string.Join(", ", currentPortNameList);
+        OzLogger.Log(OzFeatureSerialPorts.Instance.LogSource, LogLevel.Information, "Ports: " + portNames);
 
         hbe = OzFeatureBackground.Instance.BackgroundThreadCPUAsync.Schedule("OzSerialPortPresenceMonitor_Linux",
             this.checkPortList,
@@ -64,12 +64,12 @@ public class OzSerialPortPresenceMonitor_Linux : IPortPresenceMonitor
     private void checkportListSync()
     {
         List<string> newList = GetPortNames();
-        string aaa = string.Join(", ", newList);
-        string bbb = string.Join(", ", currentPortNameList);
+        string newPortNames = string.Join(", ", newList);
+        string currentPortNames = string.Join(", ", currentPortNameList);
 
         // Lists are sorted, so comparing the joined strings detects any add or remove; a reorder
         // alone cannot occur.
-        if (aaa == bbb)
+        if (newPortNames == currentPortNames)
             return;
 
         currentPortNameList = newList;

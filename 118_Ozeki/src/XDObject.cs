@@ -111,10 +111,10 @@ namespace Ozeki
         /// Lists every point, then each face's A, B, C and normal N, one value per line.
         /// </summary>
         public override string ToString() {
-            string asd = "Point list of neighbours:" + Environment.NewLine;
-            asd = Points.Aggregate(asd, (current, p) => current + p + Environment.NewLine);
-            asd += Environment.NewLine;
-            return Faces.Aggregate(asd, (current, f) => current + "Vertex:" + Environment.NewLine + f.A + Environment.NewLine + f.B + Environment.NewLine + f.C + Environment.NewLine + "Normal:" + Environment.NewLine + f.N + Environment.NewLine);
+            string text = "Point list of neighbours:" + Environment.NewLine;
+            text = Points.Aggregate(text, (current, p) => current + p + Environment.NewLine);
+            text += Environment.NewLine;
+            return Faces.Aggregate(text, (current, f) => current + "Vertex:" + Environment.NewLine + f.A + Environment.NewLine + f.B + Environment.NewLine + f.C + Environment.NewLine + "Normal:" + Environment.NewLine + f.N + Environment.NewLine);
 
         }
         private void Init()

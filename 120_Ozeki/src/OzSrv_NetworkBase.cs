@@ -76,16 +76,16 @@ namespace Ozeki
         {
             if (ProtocolStack == null) return;
 
-            OzP l2 = ProtocolStack.LayerBottom;
-            if (l2 == null) return;
+            OzP bottomLayer = ProtocolStack.LayerBottom;
+            if (bottomLayer == null) return;
 
-            OzClientManager l3 = l2.ClientManager;
-            if (l3 == null) return;
+            OzClientManager clientManager = bottomLayer.ClientManager;
+            if (clientManager == null) return;
 
-            OzItemManager<OzP> l4 = l3.Connections as OzItemManager<OzP>;
-            if (l4 == null) return;
+            OzItemManager<OzP> connections = clientManager.Connections as OzItemManager<OzP>;
+            if (connections == null) return;
 
-            List<OzP> query = l4.Select().Query();
+            List<OzP> query = connections.Select().Query();
             foreach (OzP client in query)
             {
                 removeClientIfInactive(client);
