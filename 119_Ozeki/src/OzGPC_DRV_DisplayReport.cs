@@ -702,7 +702,7 @@ namespace Ozeki
             }
 
 
-            OzDRV_DataSource ds2 = this.getMessageCountFromDB(filter);
+            OzDRV_DataSource messageCounts = this.getMessageCountFromDB(filter);
 
             DateTime start = DateTime.Parse(filter.Dayfrom);
             DateTime end = DateTime.Parse(filter.Dayto);
@@ -710,9 +710,9 @@ namespace Ozeki
             for (DateTime d = start; d <= end; d = d.AddDays(1))
             {
                 string day = d.ToString("yyyy-MM-dd");
-                if (ds2.Data.ContainsKey(day))
+                if (messageCounts.Data.ContainsKey(day))
                 {
-                    res.Data.Add(day, ds2.Data[day]);
+                    res.Data.Add(day, messageCounts.Data[day]);
                 }
                 else
                 {
