@@ -130,8 +130,8 @@ namespace Ozeki
             {
                 // CreateSubKey opens an existing key or creates the whole missing path; the
                 // returned handle is not disposed.
-                RegistryKey key0 = reg.CreateSubKey(subkey);
-                key0.SetValue(name, val, valueKind);
+                RegistryKey openedKey = reg.CreateSubKey(subkey);
+                openedKey.SetValue(name, val, valueKind);
                 return true;
             }
             catch
@@ -173,10 +173,10 @@ namespace Ozeki
             {
                 // Creates the key if it is missing, so deleting from a nonexistent key leaves an
                 // empty key behind.
-                RegistryKey key0 = reg.CreateSubKey(subkey);
+                RegistryKey openedKey = reg.CreateSubKey(subkey);
                 // DeleteValue throws when the value is absent; that is swallowed, so callers
                 // cannot tell deleted from missing.
-                key0?.DeleteValue(name);
+                openedKey?.DeleteValue(name);
             }
             catch (Exception)
             {
