@@ -245,8 +245,7 @@ namespace Ozeki
         private static string GetCellFormatedValue(Cell cell, SpreadsheetDocument document)
         {
             CellFormat cf = GetCellFormat(cell, document);
-            string value = GetFormatedValue(cell, cf, document);
-            return value;
+            return GetFormatedValue(cell, cf, document);
         }
         /// <summary>
         /// Date formats are tried first; a custom format from the stylesheet, when present,
@@ -359,8 +358,7 @@ namespace Ozeki
 
             // StyleIndex is a zero-based position in the stylesheet's CellFormats list.
             int cellFormatIndex = (int)cell.StyleIndex.Value;
-            CellFormat cf = (CellFormat)workbookPart.WorkbookStylesPart.Stylesheet.CellFormats.ElementAt(cellFormatIndex);
-            return cf;
+            return (CellFormat)workbookPart.WorkbookStylesPart.Stylesheet.CellFormats.ElementAt(cellFormatIndex);
         }
         /// <summary>
         /// Row cells may omit empty columns; this yields empty placeholder cells so that position n

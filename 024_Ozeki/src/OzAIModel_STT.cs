@@ -113,8 +113,7 @@ namespace Ozeki
 
             var audioTask = Task.Run(async () =>
             {
-                var reply = await ProcessAudio(file);
-                return reply;
+                return await ProcessAudio(file);
             });
             var r = audioTask.Result;
 

@@ -883,8 +883,7 @@ public class OzC_AIPhone : OzC_TelephoneVoIP, IOzSMSNetConnection, IOzMonitored
     private OzProvidedTabPage createTab_SipLog()
     {
         OzGPC_Logviewer p = new OzGPC_Logviewer(OzFeatureAIAV.Instance.LogSourceSIP, 500);
-        OzProvidedTabPage pg = new OzProvidedTabPage("SIP", p, "events.svg", OzVisibility.Visible, "OzBlueControlButton OzControlButton");
-        return pg;
+        return new OzProvidedTabPage("SIP", p, "events.svg", OzVisibility.Visible, "OzBlueControlButton OzControlButton");
     }
     #endregion
 }

@@ -8,8 +8,7 @@ namespace Ozeki
         {
             // Names with "turbo", any one character, then "bin" are preferred, for example
             // "large-turbo.bin".
-            var isMatch = Regex.Match(optionName, @".*turbo.bin.*").Success;
-            return isMatch;
+            return Regex.Match(optionName, @".*turbo.bin.*").Success;
         }
     }
 }

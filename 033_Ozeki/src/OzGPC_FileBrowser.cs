@@ -72,8 +72,7 @@ namespace Ozeki
             if (fm == null) return null;
 
             // The main node is created open, so the root starts expanded.
-            var rootNode = new OzGPC_FileBrowserNode(this, fm, true);
-            return rootNode;
+            return new OzGPC_FileBrowserNode(this, fm, true);
         }
 
         protected override void Node_OnNodeClicked(object sender, NodeClickedArgs e)
