@@ -542,16 +542,14 @@ namespace Ozeki
 		{
 			OzGPC gpc = Alerts.Admin();
 
-			var tab = new OzProvidedTabPage("Alerts", gpc, "events.svg", OzVisibility.AdminOnly, "OzBlueControlButton OzControlButton", false);
-			return tab;
+			return new OzProvidedTabPage("Alerts", gpc, "events.svg", OzVisibility.AdminOnly, "OzBlueControlButton OzControlButton", false);
 		}
 
 		OzProvidedTabPage createTab_Doc()
 		{
 			Page_ContactID_Docs gpc = new Page_ContactID_Docs();
 
-			var tab = new OzProvidedTabPage("Doc", gpc, null, OzVisibility.Visible, "OzBlueControlButton OzControlButton", false);
-			return tab;
+			return new OzProvidedTabPage("Doc", gpc, null, OzVisibility.Visible, "OzBlueControlButton OzControlButton", false);
 		}
 
 		#endregion

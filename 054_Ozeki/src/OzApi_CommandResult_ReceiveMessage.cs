@@ -36,8 +36,7 @@ namespace Ozeki
                 messages.Add(receivedMsg);
             }
 
-            string msgs = "\t\t\t\"message\": " + "[" + "\n" + string.Join(",\n", messages) + "\n" + "\t\t\t]";
-            return msgs;
+            return "\t\t\t\"message\": " + "[" + "\n" + string.Join(",\n", messages) + "\n" + "\t\t\t]";
         }
         private static string MessageToJson(OzMessage msg)
         {

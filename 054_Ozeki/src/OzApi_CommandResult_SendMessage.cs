@@ -108,8 +108,7 @@ public class OzApi_CommandResult_SendMessage : OzApi_CommandResult
 
         var row09 = "\t\t\t}";
 
-        var ret = row01 + row02 + row03 + row04 + row05 + row06 + row07 + row08 + row09;
-        return ret;
+        return row01 + row02 + row03 + row04 + row05 + row06 + row07 + row08 + row09;
     }
 
     public override string ToXml(bool includeDTDDeclaration)

@@ -145,8 +145,7 @@ namespace Ozeki.Common
             // Odd codes map to positive values and even codes to negative ones: 0→0, 1→1, 2→-1,
             // 3→2, 4→-2.
             int sign = ((int)(read & 1) << 1) - 1;
-            int value = (int)((((long)read >> 1) + (read & 1))) * sign;
-            return value;
+            return (int)((((long)read >> 1) + (read & 1))) * sign;
         }
     }
 }
