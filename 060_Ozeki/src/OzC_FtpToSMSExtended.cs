@@ -351,8 +351,7 @@ namespace Ozeki
 
                 int fragmentCount = response.ResponseUri.Segments.Length;
 
-                string fileContent = reader.ReadToEnd();
-                return fileContent;
+                return reader.ReadToEnd();
             }
             catch (Exception ex)
             {

@@ -72,8 +72,7 @@ namespace Ozeki
 
 		string clientConnectedGreetingMessage()
 		{
-			string greetingMessage = "220 " + "127.0.0.1" + " ESMTP " + Labeling.ProductTitleWithVersion + "; " + OzDateTime.ToEmailDate(DateTime.Now) + "\r\n";
-			return greetingMessage;
+			return "220 " + "127.0.0.1" + " ESMTP " + Labeling.ProductTitleWithVersion + "; " + OzDateTime.ToEmailDate(DateTime.Now) + "\r\n";
 		}
 
 		void processReceivedEmail(string from, List<string> to, byte[] body)

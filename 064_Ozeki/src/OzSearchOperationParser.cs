@@ -175,8 +175,7 @@ namespace Ozeki
 
         private static OzSearchItem createLeafElement(OzSearchToken token)
         {
-            OzSearchItem item = new OzSearchItem(token);
-            return item;
+            return new OzSearchItem(token);
         }
 
         /// <summary>

@@ -68,8 +68,7 @@ namespace Ozeki.Media
             var dat = ReadFromCurrentBlock(0);
 
             //return videoData
-            VideoData videoData = new VideoData(format, dat, timestamp);
-            return videoData;
+            return new VideoData(format, dat, timestamp);
         }
 
         private double ReadNextDouble()
