@@ -167,8 +167,7 @@ namespace Ozeki
                 if (string.IsNullOrEmpty(Workspace))
                     Workspace = "chatserver.example";
 
-                string result = md5_username + "@" + removeHttps(Workspace);
-                return result;
+                return md5_username + "@" + removeHttps(Workspace);
             }
         }
 

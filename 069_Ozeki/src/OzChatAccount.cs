@@ -261,8 +261,7 @@ namespace Ozeki
                 return null;
             }
 
-            string result = t.RelayStationID;
-            return result;
+            return t.RelayStationID;
         }
 
         public OzChatDNSRecord DNS

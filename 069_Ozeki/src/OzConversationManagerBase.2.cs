@@ -38,8 +38,7 @@ namespace Ozeki
             if (!this.ContainsKey(conversationId))
                 return null;
 
-            OzConversation conv = this[conversationId];
-            return conv;
+            return this[conversationId];
         }
 
         /// <summary>
@@ -53,8 +52,7 @@ namespace Ozeki
 
             // Always goes through the local singleton, even when called on another manager
             // instance.
-            OzConversation conv = OzConversationManagerLocal.Instance.FindOrCreateConversation(f1, f2);
-            return conv;
+            return OzConversationManagerLocal.Instance.FindOrCreateConversation(f1, f2);
         }
 
         public OzConversation FindOrCreateConversation(params OzFriend[] participants)
@@ -92,8 +90,7 @@ namespace Ozeki
             if (!this.ContainsKey(convId))
                 return null;
 
-            OzConversation conv = this[convId];
-            return conv;
+            return this[convId];
         }
 
         protected virtual void setupKeys(OzConversation conv)

@@ -143,8 +143,7 @@ namespace Ozeki
 
         private Type getTypeFromName(string typeName)
         {
-            var type = OzReflection.FindTypeByName(typeName);
-            return type;
+            return OzReflection.FindTypeByName(typeName);
         }
     }
 }

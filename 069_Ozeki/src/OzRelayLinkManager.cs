@@ -135,8 +135,7 @@ namespace Ozeki
         {
             List<string> friendDomains = friendDomainsToAccess();
             List<string> registeredDomains = registeredDomainsToAccess();
-            List<string> combined = combinedDomains(friendDomains, registeredDomains);
-            return combined;
+            return combinedDomains(friendDomains, registeredDomains);
         }
 
         private List<string> friendDomainsToAccess()
