@@ -136,8 +136,7 @@ namespace Ozeki
 
         private OzGPC_Grid<OzUploadedFile> CreateGrid(OzUploadedFileManager manager)
         {
-            OzGPC_Grid<OzUploadedFile> grid = new OzGPC_Grid<OzUploadedFile>(manager);
-            return grid;
+            return new OzGPC_Grid<OzUploadedFile>(manager);
         }
     }
 }

@@ -491,12 +491,10 @@ public class OzC_Camera : OzC_Video, IOzCameraConnection {
     OzMessage createMessage(object capturedFrame, string timeStamp, string filePath) {
         if (!SaveImage(capturedFrame, filePath, out var errorMessage)) {
             
-            var errMsg = createErrorMessage(errorMessage, timeStamp, filePath);
-            return errMsg;
+            return createErrorMessage(errorMessage, timeStamp, filePath);
         }
 
-        var successMsg = createImageAttachmentMessage(filePath, timeStamp);
-        return successMsg;
+        return createImageAttachmentMessage(filePath, timeStamp);
     }
 
     OzMessage createImageAttachmentMessage(string path, string timestamp) {

@@ -25,15 +25,13 @@ namespace Ozeki
         {
 		    // Monday to Friday count as business days, because Sunday is the lowest DayOfWeek
 		    // value and Saturday is excluded by the upper bound.
-		    bool result = (currentDate.DayOfWeek > DayOfWeek.Sunday) && (currentDate.DayOfWeek <= DayOfWeek.Friday);
-			return result;
+		    return (currentDate.DayOfWeek > DayOfWeek.Sunday) && (currentDate.DayOfWeek <= DayOfWeek.Friday);
         }
         
         private bool isBusinessHour(DateTime currentDate)
         {
 		    // Compares whole hours only, so 8:00 through 16:59 passes and 17:00 fails.
-		    bool result = (currentDate.Hour >= 8) && (currentDate.Hour <= 16);
-			return result;
+		    return (currentDate.Hour >= 8) && (currentDate.Hour <= 16);
         }
     }
 }

@@ -139,8 +139,7 @@ namespace Ozeki
             try
             {
                 OzGFormProviderNonGeneric formProvider = new OzGWF_FormProvider4GeneratedFormMultiType(t);
-                OzGPC gpc = formProvider.GetFormForInsertWithObject(obj);
-                return gpc;
+                return formProvider.GetFormForInsertWithObject(obj);
             }
             catch
             {
