@@ -114,8 +114,7 @@ namespace DalraVel {
                 // PostAsync does not throw on error status codes, so the error body is returned as
                 // the response.
                 var response = await client.PostAsync(requestUri, content);
-                var contents = await response.Content.ReadAsStringAsync();
-                return contents;
+                return await response.Content.ReadAsStringAsync();
             }
         }
 
@@ -126,8 +125,7 @@ namespace DalraVel {
 
                 // GetStringAsync throws on a non-success status, so such GET responses end with
                 // exit code -2.
-                var response = await client.GetStringAsync(uri.AbsoluteUri);
-                return response;
+                return await client.GetStringAsync(uri.AbsoluteUri);
             }
         }
 
