@@ -5,8 +5,7 @@ namespace Ozeki
 	{
 		protected override List<OzHtmlHead> HeadElements()
 		{
-			var elements = base.HeadElements();
-			return elements;
+			return base.HeadElements();
 		}
 
 		private OzAIModel aimodel;

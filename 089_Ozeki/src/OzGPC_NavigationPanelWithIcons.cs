@@ -48,8 +48,7 @@ namespace Ozeki
 			r.CSSUpdate();
             q.AddItems(r, new OzGPC_Label(subText));
             o.AddItems(p, q);
-            var x = new OzGPC_NavigationPanelNode(o, content);
-            return x;
+            return new OzGPC_NavigationPanelNode(o, content);
         }
 
         /// <summary>

@@ -107,8 +107,7 @@ namespace Ozeki
         {
             get {
                 TimeZoneInfo tz = TimeZoneInfo.Local;
-                var offset = tz.GetUtcOffset(OzDateTime.Now);
-                return offset;
+                return tz.GetUtcOffset(OzDateTime.Now);
             }
         }
 
@@ -334,8 +333,7 @@ namespace Ozeki
 
         public static DateTime UnixToDateTime(double unixt)
         {
-            DateTime dt = epoch.AddSeconds(unixt);
-            return dt;
+            return epoch.AddSeconds(unixt);
         }
 
         public static long DateTimeToUnix(DateTime dt)

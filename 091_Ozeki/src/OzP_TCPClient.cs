@@ -159,8 +159,7 @@ namespace Ozeki
 
         private string directionString()
         {
-            var result = ConnDirection == OzConnDirection.Outbound ? "Outgoing" : "Incoming";
-            return result;
+            return ConnDirection == OzConnDirection.Outbound ? "Outgoing" : "Incoming";
         }
 
 

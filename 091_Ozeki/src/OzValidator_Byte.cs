@@ -14,8 +14,7 @@ namespace Ozeki
             byte result;
             // HexNumber allows no prefix or sign. One or two hex digits pass, such as "0A" or
             // "ff", while "100" overflows a byte and fails.
-            var parsed = byte.TryParse(param.ToString(), NumberStyles.HexNumber, null, out result);
-            return parsed;
+            return byte.TryParse(param.ToString(), NumberStyles.HexNumber, null, out result);
         }
     }
 }

@@ -131,8 +131,7 @@ namespace Ozeki
             // are zero it reads the value as an Unspecified kind, and ToLocalTime then treats it
             // as UTC.
             Int64 time = d.ToUniversalTime().Ticks;
-            byte[] d_bytes = BitConverter.GetBytes(time);
-            return d_bytes;
+            return BitConverter.GetBytes(time);
         }
 
         public static DateTime BytesToDate(byte[] src, ref int offset)
@@ -149,8 +148,7 @@ namespace Ozeki
 
         public static byte[] IntToBytes(int i)
         {
-            byte[] ret = BitConverter.GetBytes(i);
-            return ret;
+            return BitConverter.GetBytes(i);
         }
 
         public static int BytesToInt(byte[] src, ref int offset)

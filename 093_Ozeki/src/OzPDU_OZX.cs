@@ -335,8 +335,7 @@ namespace Ozeki
 
         protected override byte[] EncodeData()
         {
-            byte[] ret = CyneTraBytes.MessageToBytes(Message);
-            return ret;
+            return CyneTraBytes.MessageToBytes(Message);
         }
 
         protected override void DecodeData(byte[] src, ref int offset)
@@ -451,8 +450,7 @@ namespace Ozeki
         /// </summary>
         protected override byte[] EncodeData()
         {
-            byte[] id_bytes = CyneTraBytes.StringToBytes(MessageID);
-            return id_bytes;
+            return CyneTraBytes.StringToBytes(MessageID);
         }
 
         protected override void DecodeData(byte[] src, ref int offset)
@@ -523,8 +521,7 @@ namespace Ozeki
         /// </summary>
         protected override byte[] EncodeData()
         {
-            byte[] id_bytes = CyneTraBytes.StringToBytes(MessageID);
-            return id_bytes;
+            return CyneTraBytes.StringToBytes(MessageID);
         }
 
         protected override void DecodeData(byte[] src, ref int offset)
@@ -587,8 +584,7 @@ namespace Ozeki
         /// </summary>
         protected override byte[] EncodeData()
         {
-            byte[] id_bytes = CyneTraBytes.StringToBytes(MessageID);
-            return id_bytes;
+            return CyneTraBytes.StringToBytes(MessageID);
         }
 
         protected override void DecodeData(byte[] src, ref int offset)
@@ -651,8 +647,7 @@ namespace Ozeki
         /// </summary>
         protected override byte[] EncodeData()
         {
-            byte[] id_bytes = CyneTraBytes.StringToBytes(MessageID);
-            return id_bytes;
+            return CyneTraBytes.StringToBytes(MessageID);
         }
 
         protected override void DecodeData(byte[] src, ref int offset)
@@ -716,8 +711,7 @@ namespace Ozeki
         /// </summary>
         protected override byte[] EncodeData()
         {
-            byte[] id_bytes = CyneTraBytes.StringToBytes(MessageID);
-            return id_bytes;
+            return CyneTraBytes.StringToBytes(MessageID);
         }
     }
 }
