@@ -110,8 +110,7 @@ namespace Ozeki
         public static string GenerateSymmectricKeyB64()
         {
             var key = OzAES.GenerateSymmetricKey(32);
-            string keyB64 = Convert.ToBase64String(key);
-            return keyB64;
+            return Convert.ToBase64String(key);
         }
 
         private static bool findAccessToken(IOzHttpListenerContext context, out string accessToken)

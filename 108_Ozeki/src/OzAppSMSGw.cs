@@ -543,8 +543,7 @@ namespace Ozeki
             string cType = driver.EntityDescription.NiceTypeNameShort;
             // For a connection named "SMPP1" whose short type name is "SMPP", the label is
             // "<b>SMPP1</b> (SMPP)".
-            string cUrl = "<b>" + cName + "</b>" + " (" + cType + ")";
-            return cUrl;
+            return "<b>" + cName + "</b>" + " (" + cType + ")";
         }
 
         //========================================================

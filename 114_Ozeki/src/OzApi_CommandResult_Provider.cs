@@ -113,8 +113,7 @@ namespace Ozeki
 		
 		protected static string JsonEncode(bool value)
 		{
-			var jsonString = JsonConvert.ToString(value);
-			return jsonString;
+			return JsonConvert.ToString(value);
 		}
 		
         protected static int DateTimeToUnixTimestamp(DateTime dateTime)

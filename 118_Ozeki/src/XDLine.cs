@@ -208,8 +208,7 @@ namespace Ozeki
 
         public override List<XDPoint> GetPoints()
         {
-            var listToReturn = new List<XDPoint>() { A, B };
-            return listToReturn;
+            return new List<XDPoint>() { A, B };
         }
 
         #endregion Points

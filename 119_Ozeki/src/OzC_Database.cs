@@ -1384,8 +1384,7 @@ namespace Ozeki
         {
             //columnName must not have "double quotes" around it BECAUSE it must support * and all columns "*" version.
             string countSQL = "SELECT COUNT(" + columnName + ") AS COUNT FROM " + tableName;
-            OzSQLCommand result = ExecuteAndWait(countSQL);
-            return result;
+            return ExecuteAndWait(countSQL);
         }
 
         static Regex _isSelect = new Regex("^select", RegexOptions.IgnoreCase);

@@ -691,14 +691,12 @@ namespace Ozeki
 
             if (filter.Format == "Delivery success (Pie)")
             {
-                OzDRV_DataSource ds = this.getDeliveryStateFromDB(filter);
-                return ds;
+                return this.getDeliveryStateFromDB(filter);
             }
 
             if (filter.Format == "User distribution (Pie)")
             {
-                OzDRV_DataSource ds = this.getUserDistributionFromDB(filter);
-                return ds;
+                return this.getUserDistributionFromDB(filter);
             }
 
 

@@ -643,8 +643,7 @@ namespace Ozeki {
         }
 
         private DateTime getCreatedTime(OzMessageDeliveryTask task) {
-            DateTime createDate = task.Message.CreateDate;
-            return createDate;
+            return task.Message.CreateDate;
         }
 
         private DateTime getSubmitTime(OzMessageDeliveryTask task) {

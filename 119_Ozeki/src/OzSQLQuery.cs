@@ -52,8 +52,7 @@ namespace Ozeki
             appendGroupBy(queryBuilder);
             appendOrderBy(queryBuilder);
             appendLimit(queryBuilder);
-            string generatedQuery = queryBuilder.ToString();
-            return generatedQuery;
+            return queryBuilder.ToString();
         }
 
         /// <summary>
@@ -162,8 +161,7 @@ namespace Ozeki
             {
                 return new List<T>();
             }
-            List<T> ret = createItemInstances(res);
-            return ret;
+            return createItemInstances(res);
         }
 
         private List<T> createItemInstances(OzSQLCommand result)
