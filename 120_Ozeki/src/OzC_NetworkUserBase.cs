@@ -427,8 +427,7 @@ namespace Ozeki
         /// </summary>
         public override List<OzProvidedTabPage> GetTabs(OzHttpRequestParams r)
         {
-            List<OzProvidedTabPage> tabs = base.GetTabs(r);
-            return tabs;
+            return base.GetTabs(r);
         }
 
         /// <summary>

@@ -42,8 +42,7 @@ namespace Ozeki
             // The stored ID of a config equals its type's nice type name, so that name is used to
             // find it.
             var id = OzEntityDescription<T>.Get.NiceTypeName;
-            var c = Select<T>(id);
-            return c;
+            return Select<T>(id);
         }
 
         public override OzGPC Admin(OzEntityDescription entityDescription, OzAdminType type,

@@ -673,8 +673,7 @@ namespace Ozeki
             }
 
             // The base add applies the registered constraints after the singleton check.
-            var added = base.MasterAdd(item, eventMode, out errorMessage);
-            return added;
+            return base.MasterAdd(item, eventMode, out errorMessage);
         }
         protected override void CallOnItemUpdated(OzC item, bool raiseEvent = true)
         {

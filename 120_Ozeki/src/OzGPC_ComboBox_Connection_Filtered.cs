@@ -558,8 +558,7 @@ namespace Ozeki {
 				var displayName = item as IOzDisplayName;
 				name = displayName.GetDisplayName();
 			}
-			var option = new OzGPC_Option(name, item.ID, item, selected);
-			return option;
+			return new OzGPC_Option(name, item.ID, item, selected);
 		}
 		#endregion - - - - - - Init combobox - - - - - -
 

@@ -98,8 +98,7 @@ namespace Ozeki
         private string getConnectionURL(OzC connection)
         {
             string path = OzEntityDescription<OzC>.Get.DetailsPageName;
-            string url = "?a=" + path + "&ConnectionID=" + CyneTraStrings.UrlEncode(connection.ID);
-            return url;
+            return "?a=" + path + "&ConnectionID=" + CyneTraStrings.UrlEncode(connection.ID);
         }
 
         private OzGPC CreateLink(OzC connection)

@@ -91,8 +91,7 @@ public class OzGPC_DesktopIcon : OzGPC_ContextMenuList
 
 	protected static OzGPC_AppHyperlink CreateIcon(OzDesktopShortcut shortCut)
 	{
-		var ret = new OzGPC_AppHyperlink(shortCut);
-		return ret;
+		return new OzGPC_AppHyperlink(shortCut);
     }
 
 	private void JS_OnClick(object sender, OzAjaxUpdateArgs e)

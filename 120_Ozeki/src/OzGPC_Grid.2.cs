@@ -1186,8 +1186,7 @@ namespace Ozeki
                     // that was put in the column list.
                     if (powerProp == propDesc)
                     {
-                        var power = powerHost.PowerHost.GetPower(powerType);
-                        return power;
+                        return powerHost.PowerHost.GetPower(powerType);
                     }
                 }
             }

@@ -74,8 +74,7 @@ namespace Ozeki
 		}
 		private string getVersionHtml()
 		{
-			string v = "Version: " + OzFeatureMyComputer.MasterVersion;
-			return v;
+			return "Version: " + OzFeatureMyComputer.MasterVersion;
 		}
 
 		public override void IndexB(OzHttpRequestParams r)

@@ -198,8 +198,7 @@ namespace Ozeki
 
             CallOnGPCCreated(gpc,request);
 
-            var gpcInstance = new OzSessionGPCInstance(gpc);
-            return gpcInstance;
+            return new OzSessionGPCInstance(gpc);
         }
 
         protected virtual bool CreateGPC(OzHttpRequestParamsBasic request,out OzGPC gpc, out string errorMessage)

@@ -251,8 +251,7 @@ namespace Ozeki
         private string getVersionHtml()
         {
             // With no version available, the text is just "Version: ".
-            string result = "Version: " + OzFeatureMyComputer.MasterVersion?.ToString();
-            return result;
+            return "Version: " + OzFeatureMyComputer.MasterVersion?.ToString();
         }
     }
 

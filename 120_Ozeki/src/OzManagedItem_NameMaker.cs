@@ -73,8 +73,7 @@ namespace Ozeki
             }
 
             List<string> sameNameList = getItemListWithSameNamePrefix(prefix, itemManager);
-            string outputName = determineNextName(prefix, sameNameList);
-            return outputName;
+            return determineNextName(prefix, sameNameList);
         }
 
         /// <summary>

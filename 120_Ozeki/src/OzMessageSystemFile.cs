@@ -81,8 +81,7 @@ public class OzMessageSystemFile
     {
         // AES key
         var key= OzAES.GenerateSymmetricKey(16);
-        string lAesKey= Convert.ToBase64String(key);
-        return lAesKey;
+        return Convert.ToBase64String(key);
     }
 
     private static string getContentName(string text)

@@ -249,8 +249,7 @@ namespace Ozeki
                 
         private string Encode()
         {
-            string encoded = OzHttpUtility.UrlEncode(OzSerialize.Serialize_Env(this));
-            return encoded;
+            return OzHttpUtility.UrlEncode(OzSerialize.Serialize_Env(this));
         }
         
         public OzBCM() { }

@@ -87,8 +87,7 @@ namespace Ozeki
 		/// <returns>Envelope</returns>
 		public static OzObjEnvelopeJSON Create(object o)
 		{
-			OzObjEnvelopeJSON envelope = new OzObjEnvelopeJSON(o);
-			return envelope;
+			return new OzObjEnvelopeJSON(o);
 		}
 
 		/// <summary>

@@ -78,8 +78,7 @@ namespace Ozeki
 		/// <returns>Envelope</returns>
 		public static OzObjEnvelopeNJSON Create(object o)
 		{
-			OzObjEnvelopeNJSON envelope = new OzObjEnvelopeNJSON(o);
-			return envelope;
+			return new OzObjEnvelopeNJSON(o);
 		}
 
 		/// <summary>

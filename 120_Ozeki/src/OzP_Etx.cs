@@ -89,8 +89,7 @@ namespace Ozeki
             inputBuffer.Clear();
             inputBuffer.Append(rest);
 
-            OzPDUString pd = new OzPDUString(pdustr);
-            return pd;
+            return new OzPDUString(pdustr);
         }
 
         protected override OzProcResult PerformSendData(object data, out string transferReferenceIDorErrorMessage)

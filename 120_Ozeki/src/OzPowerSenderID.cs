@@ -278,8 +278,7 @@ namespace Ozeki
         private List<OzRoutingRule> findDefaultRoute()
         {
             string routePrefix = createDefaultRoutePrefix();
-            List<OzRoutingRule> routesToDelete = OzRoutingRuleManager.Instance.Where(x => x.Name == routePrefix).ToList();
-            return routesToDelete;
+            return OzRoutingRuleManager.Instance.Where(x => x.Name == routePrefix).ToList();
 
         }
 

@@ -553,22 +553,19 @@ namespace Ozeki
         {
             OzGPC_ConfigFormRoute conf = new OzGPC_ConfigFormRoute(this);
             
-            OzProvidedTabPage tabPage = new OzProvidedTabPage("Configure", conf, "configure.svg", OzVisibility.Visible, "OzBlueControlButton OzControlButton", false);
-            return tabPage;
+            return new OzProvidedTabPage("Configure", conf, "configure.svg", OzVisibility.Visible, "OzBlueControlButton OzControlButton", false);
         }
 
         private OzProvidedTabPage createTabConditions()
         {
             OzGPC gpc = ConditionManager.Admin(OzAdminType.Grid);
-            OzProvidedTabPage tabPage2 = new OzProvidedTabPage("Conditions", gpc, "events.svg", OzVisibility.Visible, "OzBlueControlButton OzControlButton", false);
-            return tabPage2;
+            return new OzProvidedTabPage("Conditions", gpc, "events.svg", OzVisibility.Visible, "OzBlueControlButton OzControlButton", false);
         }
 
         private OzProvidedTabPage createTabModificationss()
         {
             OzGPC gpc = ModifierManager.Admin(OzAdminType.Grid);
-            OzProvidedTabPage tabPage2 = new OzProvidedTabPage("Modifications", gpc, "events.svg", OzVisibility.Visible, "OzBlueControlButton OzControlButton", false);
-            return tabPage2;
+            return new OzProvidedTabPage("Modifications", gpc, "events.svg", OzVisibility.Visible, "OzBlueControlButton OzControlButton", false);
         }
 
         #endregion Methods

@@ -395,8 +395,7 @@ namespace Ozeki
         private static object GetObjectFromDeserializedEnvelope(object obj, out string errorMessage)
         {
             var env = (OzObjEnvelope)obj;
-            var deserializedObj = env.GetObject(out errorMessage);
-            return deserializedObj;
+            return env.GetObject(out errorMessage);
         }
 
         private static byte[] readStreamIntoBytes(Stream s)

@@ -430,8 +430,7 @@ namespace Ozeki
             providerContainer.Add(new OzGPC_HtmlRaw($"<span>Added: {relativeTime}</span>"));
             providerContainer.Add(link);
 
-            var result = CreateProviderItem("qr_code_24dp_1F1F1F_FILL0_wght200_GRAD0_opsz40.svg", providerContainer);
-            return result;
+            return CreateProviderItem("qr_code_24dp_1F1F1F_FILL0_wght200_GRAD0_opsz40.svg", providerContainer);
         }
 
         private OzGPC CreateProviderItemAdd()
