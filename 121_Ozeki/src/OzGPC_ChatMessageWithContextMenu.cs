@@ -573,8 +573,7 @@ namespace Ozeki
 
         private OzGPC_ContextMenuItem createMenuItem_Modify()
         {
-            OzGPC_ContextMenuItem menuItem = _contextMenu.AddMenuItem("Modify message");            
-            return menuItem;
+            return _contextMenu.AddMenuItem("Modify message");
         }
 
         private void updateMenuItemModifyFunction()

@@ -147,14 +147,12 @@ namespace Ozeki
         {
             // The component ID, text box ID, loading container ID and response list ID are passed
             // in this fixed order. All four controls must already exist when this runs.
-            var result = " searchBoxKeyUp(event,'" + ID + "', '" + _searchTextBox.ID + "', '" + _loadingContainer.ID + "', '" + _responseList.ID + "');";
-            return result;
+            return " searchBoxKeyUp(event,'" + ID + "', '" + _searchTextBox.ID + "', '" + _loadingContainer.ID + "', '" + _responseList.ID + "');";
         }
 
         private string JS_SearchButtonClick()
         {
-            var result = " searchButtonClick('" + ID + "', '" + _searchTextBox.ID + "', '" + _loadingContainer.ID + "', '" + _responseList.ID + "');";
-            return result;
+            return " searchButtonClick('" + ID + "', '" + _searchTextBox.ID + "', '" + _loadingContainer.ID + "', '" + _responseList.ID + "');";
         }
 
         private OzGPC_List _loadingContainer;

@@ -21,8 +21,7 @@ namespace Ozeki
             // the default IP has no subnet mask on any adapter.
             var ip = OzClusterNetwork.Instance.GetDefaultNetworkDetails();
 
-            var result = new List<OzClusterIP> { ip };
-            return result;
+            return new List<OzClusterIP> { ip };
         }
 
         /// <summary>

@@ -440,8 +440,7 @@ namespace Ozeki
         /// </summary>
         protected virtual OzVideoRecording CreateRecordingItem(OzRecordingTask task)
         {
-            var recording = new OzVideoRecording() { AbsolutePath = task.FilePath, Name = Path.GetFileNameWithoutExtension(task.FilePath), RecordingJobID = ID, StartDate = task.StartTime };
-            return recording;
+            return new OzVideoRecording() { AbsolutePath = task.FilePath, Name = Path.GetFileNameWithoutExtension(task.FilePath), RecordingJobID = ID, StartDate = task.StartTime };
         }
 
         /// <summary>

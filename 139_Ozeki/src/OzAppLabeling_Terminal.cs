@@ -51,8 +51,7 @@ namespace Ozeki
         {
             get 
             {
-                string result = "This simple terminal app, allows you to talk with devices over a serial port. You can use a phyiscal serial port, or you can connecto to ports created by driver software. For example USB to serial or USB to RS485 converters. The software allows you tosend cotent in ASCII or you can use the HEX switches to send binary data encoded as a HEX string.";
-                return result;
+                return "This simple terminal app, allows you to talk with devices over a serial port. You can use a phyiscal serial port, or you can connecto to ports created by driver software. For example USB to serial or USB to RS485 converters. The software allows you tosend cotent in ASCII or you can use the HEX switches to send binary data encoded as a HEX string.";
             }
         }
         #endregion
