@@ -86,8 +86,7 @@ namespace Ozeki
                 formProvGen.Tags.TryAdd(KEY_SystemMessage, sysmsg);
 
 
-                var grw = formProvGen.GetFormForInsertWithObject(obj);
-                return grw;
+                return formProvGen.GetFormForInsertWithObject(obj);
             }
             catch
             {

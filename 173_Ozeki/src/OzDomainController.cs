@@ -238,8 +238,7 @@ namespace Ozeki
         }
         public override List<OzControlTableItem> GetControlTableItems(OzHttpRequestParams r)
         {
-            List<OzControlTableItem> ret = new List<OzControlTableItem>();
-            return ret;
+            return new List<OzControlTableItem>();
         }
 
         public override List<OzProvidedTabPage> GetTabs(OzHttpRequestParams r)
@@ -733,8 +732,7 @@ namespace Ozeki
             authRequest.Username = request.Username;
             authRequest.Password = request.Password;
             authRequest.Domain = request.Domain;
-            OzAuthenticationResult result = authProvider.Authenticate(authRequest);
-            return result;
+            return authProvider.Authenticate(authRequest);
         }
 
         private OzFriend registerFriend(OzPDU_U2U_LoginRequest pdu)

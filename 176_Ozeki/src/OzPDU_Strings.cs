@@ -313,8 +313,7 @@ namespace Ozeki
     {
         public override string ToString()
         {
-            string retStr = Get();
-            return retStr;
+            return Get();
         }
     }
 

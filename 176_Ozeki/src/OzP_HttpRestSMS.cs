@@ -181,8 +181,7 @@ namespace Ozeki
         {
             try
             {
-                var root = OzSerialize.DeserializeNJSON<JObject>(json)?.Root;
-                return root;
+                return OzSerialize.DeserializeNJSON<JObject>(json)?.Root;
             }
             catch (Exception)
             {

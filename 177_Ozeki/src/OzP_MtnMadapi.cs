@@ -113,8 +113,7 @@ namespace Ozeki
             }
             
             JToken jsonRoot = DeserializeNJSON(downParams.ResponseString);
-            string accessToken = readAccessToken_ThrowIfFailed(downParams, jsonRoot);
-            return accessToken;
+            return readAccessToken_ThrowIfFailed(downParams, jsonRoot);
         }
 
         /// <summary>

@@ -82,8 +82,7 @@ namespace Ozeki.PBX
         private string generateResponseHash(string hashInDb, string method, string uri, string nonce)
         {
             string h2 = OzC_PbxExtension_SipPhone.ComputeHash(string.Format("{0}:{1}", method, uri));
-            string md5 = OzC_PbxExtension_SipPhone.ComputeHash(string.Format("{0}:{1}:{2}", hashInDb, nonce, h2));
-            return md5;
+            return OzC_PbxExtension_SipPhone.ComputeHash(string.Format("{0}:{1}:{2}", hashInDb, nonce, h2));
         }
 
         public override string ToString()

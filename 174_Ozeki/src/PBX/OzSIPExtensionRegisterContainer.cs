@@ -91,8 +91,7 @@ namespace Ozeki.PBX
         {
             lock (_sync)
             {
-                ISIPExtension client = this.GetExtensionByRemoteEndPoint(transportInfo);
-                return client;
+                return this.GetExtensionByRemoteEndPoint(transportInfo);
             }
         }
 

@@ -28,8 +28,7 @@ namespace Ozeki.Smpp
 
         public override bool Decode(byte[] bytes, ref string errorMessage)
         {
-            var b = base.Decode(bytes, ref errorMessage);
-            return b;
+            return base.Decode(bytes, ref errorMessage);
         }
 
         private void SetESMClass(OzPDU_SMS sms, OzConf_P_SmppClient ConfigClient)
@@ -130,8 +129,7 @@ namespace Ozeki.Smpp
                 default:
                     return sms.TP_UD.EncodePayLoad(shortMessage, OzSMSA_Charset.CharsetType.ISO_8859_1);
             }
-            var stringBytes = CyneTraStrings.StringToByteArray(shortMessage);
-            return stringBytes;
+            return CyneTraStrings.StringToByteArray(shortMessage);
         }
 
         private void getSubmitUD(OzConf_P_SmppClient ConfigClient, OzPDU_SMS sms, byte[] smBytes, out int submitUdl, out byte[] submitUd)

@@ -330,8 +330,7 @@ namespace Ozeki.OzML.Commands
 
 			if (callContext == null || callContext.Call == null)
 			{
-				var result = new OzApi_CommandResultStandard(OzApi_ResponseCodes.InvalidCommandUsage, "This command cannot be used here: " + Name);
-				return result;
+				return new OzApi_CommandResultStandard(OzApi_ResponseCodes.InvalidCommandUsage, "This command cannot be used here: " + Name);
 			}
 
 			// The context is stored before the first chain reset so that the setter can publish an

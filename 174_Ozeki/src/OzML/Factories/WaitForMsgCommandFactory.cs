@@ -15,8 +15,7 @@ internal class WaitForMsgCommandFactory : OzApi_CommandFactory {
     /// command.
     /// </summary>
     public override OzApi_Command CreateCommand(XElement xElement, out OzApi_CommandResultStandard error) {
-        OzApi_Command command = createCommand(xElement, out error);
-        return command;
+        return createCommand(xElement, out error);
     }
 
     private OzApi_Command? createCommand(XElement xElement, out OzApi_CommandResultStandard error) {
