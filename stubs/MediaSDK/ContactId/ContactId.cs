@@ -68,8 +68,7 @@ namespace Ozeki.VoIP
         public static int Checksum(string digits)
         {
             var sum = digits.Sum(DigitValue);
-            var s = 15 - sum % 15;
-            return s;
+            return 15 - sum % 15;
         }
 
         /// <summary>The digit of a value 1..15: 10 is '0', 11..15 are 'B'..'F'.</summary>

@@ -230,8 +230,7 @@ namespace Ozeki.VoIP
 
         public AddrSpec ToAddrSpec()
         {
-            var a = AddrSpec.Parse((AddrSpecType == AddrSpecType.Sips ? "sips:" : "sip:") + (string.IsNullOrEmpty(UserName) ? "" : UserName + "@") + HostPort);
-            return a;
+            return AddrSpec.Parse((AddrSpecType == AddrSpecType.Sips ? "sips:" : "sip:") + (string.IsNullOrEmpty(UserName) ? "" : UserName + "@") + HostPort);
         }
 
         public override bool Equals(object obj)
