@@ -838,8 +838,7 @@ namespace zennoZa
         /// </summary>
         private static string PrepareSql(string sql, ozContactGroup group, ozContact contact)
         {
-            string preparred = ReplaceId(ReplaceId(sql, "$contactId", contact.Id), "$groupId", group.Id);
-            return preparred;
+            return ReplaceId(ReplaceId(sql, "$contactId", contact.Id), "$groupId", group.Id);
         }
 
         /// <summary>

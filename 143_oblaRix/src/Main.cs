@@ -942,8 +942,7 @@ namespace oblaRix
                 // server.
                 string sftpfilepath = Path.Combine(ftpDirectory, fileName);
                 var content = _sftpClient.ReadAllBytes(sftpfilepath);
-                string response = _fileEncoding.GetString(content);
-                return response;
+                return _fileEncoding.GetString(content);
             }
             catch (Exception ex)
             {

@@ -336,8 +336,7 @@ namespace briviLix
 			{
 				numArray[i] = data[index + i];
 			}
-			byte[] numArray1 = numArray;
-			return numArray1;
+			return numArray;
 		}
 
 		private static byte[] ReadField(byte[] data, ref int index, byte delimiter)

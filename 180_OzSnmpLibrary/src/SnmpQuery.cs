@@ -70,8 +70,7 @@ namespace OzSnmpLibrary {
                 enc[i] = receivePacket[i];
             }
 
-            var response = new SnmpResponse(enc);
-            return response;
+            return new SnmpResponse(enc);
         }
     }
 }
