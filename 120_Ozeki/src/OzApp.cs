@@ -383,7 +383,7 @@ namespace Ozeki
             {
                 // The indexer throws if the "-" entry is absent. Only a missing session entry
                 // yields null.
-                OzSessionGPCInstance taskbarSessionGPCInstance = gpcInstancesByName["-"] as OzSessionGPCInstance;
+                OzSessionGPCInstance taskbarSessionGPCInstance = gpcInstancesByName["-"];
                 return taskbarSessionGPCInstance.GPC as OzGPC_TaskbarContainer;
             }
 
@@ -463,7 +463,7 @@ namespace Ozeki
 
         protected virtual void CreateRootPage()
         {
-            AppSitemap = (OzGSN)OzSiteMap.Instance.AddChild(AppName, OzVisibility.Visible, "");
+            AppSitemap = OzSiteMap.Instance.AddChild(AppName, OzVisibility.Visible, "");
             AppSitemap.Prefix = AppName;
             // Only administrators get access by default; SetupAccess runs last so overrides can
             // extend this.

@@ -260,7 +260,7 @@ namespace Ozeki
         {
             get 
             { 
-                return new OzGPC_KillButton((OzAppExe)this);
+                return new OzGPC_KillButton(this);
             }
         }
 

@@ -41,12 +41,12 @@ public static class OzExtension
 
 	public static Expression<Func<T, bool>> True<T>()
 	{
-		return (Expression<Func<T, bool>>)((T f) => true);
+		return (T f) => true;
 	}
 
 	public static Expression<Func<T, bool>> False<T>()
 	{
-		return (Expression<Func<T, bool>>)((T f) => false);
+		return (T f) => false;
 	}
 
 	public static Expression<Func<T, bool>> Or<T>(this Expression<Func<T, bool>> expr1, Expression<Func<T, bool>> expr2)
@@ -99,6 +99,6 @@ public static class OzExtension
 	{
 		// The body only invokes the delegate, so its inner logic stays opaque to the expression
 		// tree.
-		return (Expression<Func<T, TResult>>)((T x) => method(x));
+		return (T x) => method(x);
 	}
 }

@@ -62,7 +62,7 @@ namespace Ozeki
             return list.OrderBy(x =>
             {
                 if (x.FormAttr == null) return 0;
-                int ret = ((OzA_AttributeDisplay)x.FormAttr).Order;
+                int ret = x.FormAttr.Order;
                 if (x.ParentDescription != null)
                 {
                     if (x.ParentDescription.FormAttr == null) return ret;
@@ -71,7 +71,7 @@ namespace Ozeki
                     // child Order 3 give a key of 23. A child whose parent has no form attribute
                     // keeps only its own Order. OrderBy is stable, so equal keys keep the
                     // property-tree order.
-                    ret += ((OzA_AttributeDisplay)x.ParentDescription.FormAttr).Order * 10;
+                    ret += x.ParentDescription.FormAttr.Order * 10;
                 }
                 return ret;
             }).ToList();
@@ -247,7 +247,7 @@ namespace Ozeki
 
         private void AddToTabItem(List<OzGPC_TableRow> rows, OzA_Form attribute)
         {
-            OzGPC_Table table = ((OzGPC_Container)FindTabItem(attribute, true)).Content as OzGPC_Table;
+            OzGPC_Table table = FindTabItem(attribute, true).Content as OzGPC_Table;
             if (table != null)
                 AddToTable(rows, table);
         }
@@ -262,7 +262,7 @@ namespace Ozeki
             {
                 // Tab pages are matched by the raw header text. Two properties that name the same
                 // TabPage therefore share one tab item.
-                ind = tabPageList.FindIndex(x => ((OzGPC_HtmlInclude)(OzGPC_HtmlRaw)x.Header).Html == attribute.TabPage);
+                ind = tabPageList.FindIndex(x => ((OzGPC_HtmlRaw)x.Header).Html == attribute.TabPage);
             }
             OzGPC_TabItem ret = null;
             if (ind == -1)
@@ -855,7 +855,7 @@ namespace Ozeki
 
         private void AddToGroupBox(List<OzGPC_TableRow> rows, OzA_Form attribute)
         {
-            OzGPC_Table table = ((OzGPC_Container)FindGroupBox(attribute, FormItems)).Content as OzGPC_Table;
+            OzGPC_Table table = FindGroupBox(attribute, FormItems).Content as OzGPC_Table;
             if (table != null)
                 AddToTable(rows, table);
         }
@@ -872,7 +872,7 @@ namespace Ozeki
             }
             else
             {
-                table = ((OzGPC_Container)tabitem).Content as OzGPC_Table;
+                table = tabitem.Content as OzGPC_Table;
                 groupbox = FindGroupBox(attribute, table);
             }
 
@@ -885,7 +885,7 @@ namespace Ozeki
                 if (groupbox != null)
                 {
                     table.AddItem(groupbox, "auto", "auto");
-                    parentTable = ((OzGPC_Container)groupbox).Content as OzGPC_Table;
+                    parentTable = groupbox.Content as OzGPC_Table;
                 }
             }
             else
@@ -895,7 +895,7 @@ namespace Ozeki
                     foreach (OzGPC_TableData d in r.Data)
                     {
                         OzGPC_GroupBox gb = d.Element as OzGPC_GroupBox;
-                        if (gb != null && ((OzGPC_Label)gb.Title).Text == ((OzGPC_Label)groupbox.Title).Text)
+                        if (gb != null && gb.Title.Text == groupbox.Title.Text)
                         {
                             parentTable = (OzGPC_Table)gb.Content;
                             // This break leaves only the inner loop. The outer loop keeps
@@ -949,7 +949,7 @@ namespace Ozeki
             if (!_groupBoxesByTabPageName.TryGetValue(key, out groupBoxes)) return null;
             // SingleOrDefault throws if two boxes under one tab page share a title. Registration
             // through FindGroupBox keeps titles unique per page.
-            return groupBoxes.SingleOrDefault(x => ((OzGPC_Label)x.Title).Text == groupBoxName);
+            return groupBoxes.SingleOrDefault(x => x.Title.Text == groupBoxName);
         }
 
         private void addToGroupBoxes(string tabPageName, OzGPC_GroupBox groupBox)

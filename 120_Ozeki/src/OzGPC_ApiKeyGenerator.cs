@@ -17,7 +17,7 @@ namespace Ozeki
 
     public OzGPC_ApiKeyGenerator()
     {
-      ((OzGPC) this).CSS.Box.Width = "100%";
+      this.CSS.Box.Width = "100%";
       this._lblApiKey = this.createLblApiKey();
       this._tbApiKey = this.createTbApiKey();
       this._btnGenerateNew = this.createBtnGenerateNew();
@@ -26,14 +26,14 @@ namespace Ozeki
       this._listApiKeyContainer.Add<OzGPC_TextBox>(this._tbApiKey);
       // The copy button is bound to the text box by its client-side ID, so the text box must be
       // created before this call.
-      this._listApiKeyContainer.Add<OzGPC_Button>(this.createBtnCopy(((OzGPC) this._tbApiKey).ID));
+      this._listApiKeyContainer.Add<OzGPC_Button>(this.createBtnCopy(this._tbApiKey.ID));
       // The generate and delete buttons sit in their own row pushed to the right by the auto left
       // margin.
       OzGPC_List container = new OzGPC_List();
       container.Orientation = OzListItemType.Horizontal;
       container.ItemDistance = "5px";
-      ((OzGPC) container).CSS.Box.MarginLeft = "auto";
-      ((OzGPC) container).CSSUpdate();
+      container.CSS.Box.MarginLeft = "auto";
+      container.CSSUpdate();
       container.Add<OzGPC_Button>(this._btnGenerateNew);
       container.Add<OzGPC_Button>(this._btnDelete);
       this.Add<OzGPC_Label>(this._lblApiKey);
@@ -69,29 +69,29 @@ namespace Ozeki
 
     private void showLblApiKey(string apiKey)
     {
-      ((OzGPC) this._lblApiKey).CSS.Text.WordBreak = new TextWordBreak?(TextWordBreak.Break_All);
-      ((OzGPC) this._lblApiKey).CSS.Text.FontStyle = new OzFontStyle?(OzFontStyle.Normal);
-      ((OzGPC) this._lblApiKey).CSSUpdate();
+      this._lblApiKey.CSS.Text.WordBreak = new TextWordBreak?(TextWordBreak.Break_All);
+      this._lblApiKey.CSS.Text.FontStyle = new OzFontStyle?(OzFontStyle.Normal);
+      this._lblApiKey.CSSUpdate();
       this._lblApiKey!.Text = apiKey;
-      ((OzGPC) this._lblApiKey).Refresh();
+      this._lblApiKey.Refresh();
     }
 
     private void showLblNoApiKey()
     {
-      ((OzGPC) this._lblApiKey).CSS.Text.WordBreak = new TextWordBreak?(TextWordBreak.Break_Word);
-      ((OzGPC) this._lblApiKey).CSS.Text.FontStyle = new OzFontStyle?(OzFontStyle.Italic);
-      ((OzGPC) this._lblApiKey).CSSUpdate();
+      this._lblApiKey.CSS.Text.WordBreak = new TextWordBreak?(TextWordBreak.Break_Word);
+      this._lblApiKey.CSS.Text.FontStyle = new OzFontStyle?(OzFontStyle.Italic);
+      this._lblApiKey.CSSUpdate();
       this._lblApiKey!.Text = "No API key created. To generate a new one, click on 'Generate new'.";
-      ((OzGPC) this._lblApiKey).Refresh();
+      this._lblApiKey.Refresh();
     }
 
     private void showLblCreateUser()
     {
-      ((OzGPC) this._lblApiKey).CSS.Text.WordBreak = new TextWordBreak?(TextWordBreak.Break_Word);
-      ((OzGPC) this._lblApiKey).CSS.Text.FontStyle = new OzFontStyle?(OzFontStyle.Italic);
-      ((OzGPC) this._lblApiKey).CSSUpdate();
+      this._lblApiKey.CSS.Text.WordBreak = new TextWordBreak?(TextWordBreak.Break_Word);
+      this._lblApiKey.CSS.Text.FontStyle = new OzFontStyle?(OzFontStyle.Italic);
+      this._lblApiKey.CSSUpdate();
       this._lblApiKey!.Text = "No API key created. Please create the user first.";
-      ((OzGPC) this._lblApiKey).Refresh();
+      this._lblApiKey.Refresh();
     }
 
     /// <summary>
@@ -100,11 +100,11 @@ namespace Ozeki
     /// </summary>
     private void showTbApiKey(string apiKey)
     {
-      ((OzGPC_Input<string>) this._tbApiKey).Value = apiKey;
-      ((OzGPC) this._tbApiKey).Refresh();
-      ((OzGPC) this._listApiKeyContainer).CSS.Box.Display = new BoxDisplay?(BoxDisplay.Flex);
-      ((OzGPC) this._listApiKeyContainer).CSSUpdate();
-      ((OzGPC) this._listApiKeyContainer).Refresh();
+      this._tbApiKey.Value = apiKey;
+      this._tbApiKey.Refresh();
+      this._listApiKeyContainer.CSS.Box.Display = new BoxDisplay?(BoxDisplay.Flex);
+      this._listApiKeyContainer.CSSUpdate();
+      this._listApiKeyContainer.Refresh();
     }
 
     /// <summary>
@@ -112,11 +112,11 @@ namespace Ozeki
     /// </summary>
     private void hideTbApiKey()
     {
-      ((OzGPC_Input<string>) this._tbApiKey).Value = "";
-      ((OzGPC) this._tbApiKey).Refresh();
-      ((OzGPC) this._listApiKeyContainer).CSS.Box.Display = new BoxDisplay?(BoxDisplay.None);
-      ((OzGPC) this._listApiKeyContainer).CSSUpdate();
-      ((OzGPC) this._listApiKeyContainer).Refresh();
+      this._tbApiKey.Value = "";
+      this._tbApiKey.Refresh();
+      this._listApiKeyContainer.CSS.Box.Display = new BoxDisplay?(BoxDisplay.None);
+      this._listApiKeyContainer.CSSUpdate();
+      this._listApiKeyContainer.Refresh();
     }
 
     /// <summary>
@@ -126,24 +126,24 @@ namespace Ozeki
     private void disableFunctions()
     {
       this.showLblCreateUser();
-      ((OzGPC) this._btnGenerateNew).Enabled = new bool?(false);
-      ((OzGPC) this._btnGenerateNew).Refresh();
-      ((OzGPC) this._btnDelete).Enabled = new bool?(false);
-      ((OzGPC) this._btnDelete).Refresh();
+      this._btnGenerateNew.Enabled = new bool?(false);
+      this._btnGenerateNew.Refresh();
+      this._btnDelete.Enabled = new bool?(false);
+      this._btnDelete.Refresh();
     }
 
     private OzGPC_Label createLblApiKey()
     {
       OzGPC_Label ozGpcLabel = new OzGPC_Label((object) "");
-      ((OzGPC) ozGpcLabel).CSSUpdate();
+      ozGpcLabel.CSSUpdate();
       return ozGpcLabel;
     }
 
     private OzGPC_TextBox createTbApiKey()
     {
       OzGPC_TextBox ozGpcTextBox = new OzGPC_TextBox();
-      ((OzGPC) ozGpcTextBox).CSS.Box.Width = "100%";
-      ((OzGPC) ozGpcTextBox).CSSUpdate();
+      ozGpcTextBox.CSS.Box.Width = "100%";
+      ozGpcTextBox.CSSUpdate();
       return ozGpcTextBox;
     }
 
@@ -152,8 +152,8 @@ namespace Ozeki
       OzGPC_Button ozGpcButton = new OzGPC_Button("Copy");
       ozGpcButton.Class = "OzGreenControlButton OzControlButton";
       OzScript ozScript;
-      ((OzGPC) ozGpcButton).JS.Script.Scripts.TryRemove(OzScriptType.OnClick, out ozScript);
-      ((OzGPC) ozGpcButton).JS.Script.InitScript(OzScriptType.OnClick, $"const tb = document.getElementById('{textBoxGpcId}'); tb.select(); document.execCommand('copy');");
+      ozGpcButton.JS.Script.Scripts.TryRemove(OzScriptType.OnClick, out ozScript);
+      ozGpcButton.JS.Script.InitScript(OzScriptType.OnClick, $"const tb = document.getElementById('{textBoxGpcId}'); tb.select(); document.execCommand('copy');");
       return ozGpcButton;
     }
 
@@ -162,7 +162,7 @@ namespace Ozeki
     {
       OzGPC_Button ozGpcButton = new OzGPC_Button("Generate new");
       ozGpcButton.Class = "OzBlueControlButton OzControlButton";
-      ((OzGPC) ozGpcButton).JS.OnClick += new EventHandler<OzAjaxUpdateArgs>(this.btnGenerateNew_OnClick);
+      ozGpcButton.JS.OnClick += new EventHandler<OzAjaxUpdateArgs>(this.btnGenerateNew_OnClick);
       return ozGpcButton;
     }
 
@@ -170,7 +170,7 @@ namespace Ozeki
     {
       OzGPC_Button ozGpcButton = new OzGPC_Button("Delete");
       ozGpcButton.Class = "OzRedControlButton OzControlButton";
-      ((OzGPC) ozGpcButton).JS.OnClick += new EventHandler<OzAjaxUpdateArgs>(this.btnDelete_OnClick);
+      ozGpcButton.JS.OnClick += new EventHandler<OzAjaxUpdateArgs>(this.btnDelete_OnClick);
       return ozGpcButton;
     }
 
@@ -179,9 +179,9 @@ namespace Ozeki
       OzGPC_List ozGpcList = new OzGPC_List();
       ozGpcList.Orientation = OzListItemType.Horizontal;
       ozGpcList.ItemDistance = "5px";
-      ((OzGPC) ozGpcList).CSS.Box.Width = "100%";
-      ((OzGPC) ozGpcList).CSS.Box.Display = new BoxDisplay?(BoxDisplay.None);
-      ((OzGPC) ozGpcList).CSSUpdate();
+      ozGpcList.CSS.Box.Width = "100%";
+      ozGpcList.CSS.Box.Display = new BoxDisplay?(BoxDisplay.None);
+      ozGpcList.CSSUpdate();
       return ozGpcList;
     }
 
@@ -196,7 +196,7 @@ namespace Ozeki
       if (ozCServiceUser == null)
         return;
       this._serviceUser = ozCServiceUser;
-      if (!this.isInstalled((OzC) ozCServiceUser))
+      if (!this.isInstalled(ozCServiceUser))
       {
         this.disableFunctions();
       }
@@ -221,7 +221,7 @@ namespace Ozeki
       string? from,
       out object? to)
     {
-      to = (object) from;
+      to = from;
       return true;
     }
 
@@ -241,33 +241,33 @@ namespace Ozeki
         if (this._lblApiKey != null)
         {
           this._lblApiKey.Dispose();
-          this._lblApiKey = (OzGPC_Label) null;
+          this._lblApiKey = null;
         }
         if (this._tbApiKey != null)
         {
           this._tbApiKey.Dispose();
-          this._tbApiKey = (OzGPC_TextBox) null;
+          this._tbApiKey = null;
         }
         if (this._listApiKeyContainer != null)
         {
           this._listApiKeyContainer.Dispose();
-          this._listApiKeyContainer = (OzGPC_List) null;
+          this._listApiKeyContainer = null;
         }
         if (this._btnGenerateNew != null)
         {
           // Handlers are detached before disposal so the buttons no longer hold a reference to
           // this panel.
-          if (((OzGPC) this._btnGenerateNew).JS != null)
-            ((OzGPC) this._btnGenerateNew).JS.OnClick -= new EventHandler<OzAjaxUpdateArgs>(this.btnGenerateNew_OnClick);
+          if (this._btnGenerateNew.JS != null)
+            this._btnGenerateNew.JS.OnClick -= new EventHandler<OzAjaxUpdateArgs>(this.btnGenerateNew_OnClick);
           this._btnGenerateNew.Dispose();
-          this._btnGenerateNew = (OzGPC_Button) null;
+          this._btnGenerateNew = null;
         }
         if (this._btnDelete != null)
         {
-          if (((OzGPC) this._btnDelete).JS != null)
-            ((OzGPC) this._btnDelete).JS.OnClick -= new EventHandler<OzAjaxUpdateArgs>(this.btnDelete_OnClick);
+          if (this._btnDelete.JS != null)
+            this._btnDelete.JS.OnClick -= new EventHandler<OzAjaxUpdateArgs>(this.btnDelete_OnClick);
           this._btnDelete.Dispose();
-          this._btnDelete = (OzGPC_Button) null;
+          this._btnDelete = null;
         }
         base.Dispose();
       }

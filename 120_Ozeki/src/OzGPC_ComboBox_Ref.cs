@@ -45,7 +45,7 @@ namespace Ozeki
 
         private void setValueNow(T value)
         {
-            _value = value as T;
+            _value = value;
             AddOptionsToCombo(value.ItemManager);
             SelectOption();
         }

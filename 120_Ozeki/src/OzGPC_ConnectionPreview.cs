@@ -81,7 +81,7 @@ namespace Ozeki
         {
             // Throws if the connection type has no OzA_Icon attribute. The 16x16 variant is used
             // when it is set, otherwise the icon name.
-            var icon = (OzA_Icon) connection.EntityDescription.Attribute<OzA_Icon>();
+            var icon = connection.EntityDescription.Attribute<OzA_Icon>();
             string iconSource = icon.Name;
             if(!string.IsNullOrEmpty(icon.Mini16x16))
             {

@@ -80,7 +80,7 @@ namespace Ozeki
             // "btn1" gives "btn1_contextMenuLeft".
             MenuLeft.ID = source.ID + "_contextMenuLeft";
 
-            (MenuLeft as OzGPC).CSS.Box.Display = BoxDisplay.None;
+            MenuLeft.CSS.Box.Display = BoxDisplay.None;
             MenuLeft.CSSUpdate();
 
             // Unlike the right menu, this add has no Contains check, so attaching the same left
@@ -99,7 +99,7 @@ namespace Ozeki
             // without an ID clash.
             MenuRight.ID = source.ID + "_contextMenu";
 
-            (MenuRight as OzGPC).CSS.Box.Display = BoxDisplay.None;
+            MenuRight.CSS.Box.Display = BoxDisplay.None;
             MenuRight.CSSUpdate();
 
             if (!base.Contains(menuRight))

@@ -41,8 +41,8 @@ namespace Ozeki
         {
             return new List<OzHtmlHead>()
             {
-                (OzHtmlHead)new OzHtmlHead_CSS("Grid.css"),
-                (OzHtmlHead)new OzHtmlHead_Script("Grid.js")
+                new OzHtmlHead_CSS("Grid.css"),
+                new OzHtmlHead_Script("Grid.js")
             };
         }
 

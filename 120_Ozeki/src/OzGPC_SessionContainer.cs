@@ -46,7 +46,7 @@ namespace Ozeki
         /// </summary>
         protected virtual OzGPC CreateGPC(OzHttpRequestParamsBasic request)
         {
-            return (OzGPC)(T) Activator.CreateInstance(typeof(T), InitParam);
+            return (T) Activator.CreateInstance(typeof(T), InitParam);
         }
     }
 }

@@ -31,7 +31,7 @@ namespace Ozeki
 
 		protected override void OnPrimaryButtonClick()
 		{
-			if (this.GenerateChallenge(((OzGPC_Input<string>)Input).Value))
+			if (this.GenerateChallenge(Input.Value))
 			{
 				this.ShowCodeStep();
 			}
@@ -39,7 +39,7 @@ namespace Ozeki
 
 		protected override void OnVerifyButtonClick()
 		{
-			this.Verify(((OzGPC_Input<string>)CodeInput).Value);
+			this.Verify(CodeInput.Value);
 		}
 
 		protected override OzGPC CreateResendButton()
@@ -123,7 +123,7 @@ namespace Ozeki
 				if (action == ClientActionResend)
 				{
 					// Handle Resend
-					string target = ((OzGPC_Input<string>)Input).Value;
+					string target = Input.Value;
 					// Resend uses the number currently in the input, not the one the first
 					// challenge was sent to.
 					this.GenerateChallenge(target, true);

@@ -19,7 +19,7 @@ namespace Ozeki
             {
                 if (item is OzC)
                 {
-                    AddName(item, item.EntityDescription.NiceTypeNameShort + " (" + (item as OzIDItem).ID + ")");
+                    AddName(item, item.EntityDescription.NiceTypeNameShort + " (" + item.ID + ")");
                 }
                 else
                 {

@@ -11,7 +11,7 @@ namespace Ozeki
 
         public static float GetAvailableRam()
         {
-            return (float)OzMemoryInformationProvider.Instance.FreePhysicalMemory();
+            return OzMemoryInformationProvider.Instance.FreePhysicalMemory();
         }
 
         public static void GetComponents(string hwclass)

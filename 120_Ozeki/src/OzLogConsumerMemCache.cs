@@ -38,7 +38,7 @@ namespace Ozeki
             _cacheConsumers.TryGetValue(logsource.Name, out consumer);
 
             // Registration runs on every Create call, including for an already cached consumer.
-            OzSystemLogger.RegisterLogConsumer(logsource, (IOzLogConsumer)consumer);
+            OzSystemLogger.RegisterLogConsumer(logsource, consumer);
             return consumer;
         }
 

@@ -653,7 +653,7 @@ namespace Ozeki
 
         private string GetPath(T managed)
         {
-            return OzPersistence.GetPath(managed as OzManagedItem, Config);
+            return OzPersistence.GetPath(managed, Config);
         }
 
         #endregion

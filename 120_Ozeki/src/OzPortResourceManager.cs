@@ -78,7 +78,7 @@ namespace Ozeki
             }
             lock (this._portRegistry)
             {
-                return this._portRegistry[transport].FirstOrDefault((OzPortHandler x) => x.Port == port) as OzPortHandler;
+                return this._portRegistry[transport].FirstOrDefault((OzPortHandler x) => x.Port == port);
             }
         }
 

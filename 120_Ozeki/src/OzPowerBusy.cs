@@ -15,12 +15,12 @@ namespace Ozeki
     /// </summary>
     public bool IsBusyDestination()
     {
-      return this.BusyFlag_In_EngineToC || this.busyLock > 0 || this.C.IsImplementationBusy() || OzConnectionManager.IsBusy((OzC) this.C);
+      return this.BusyFlag_In_EngineToC || this.busyLock > 0 || this.C.IsImplementationBusy() || OzConnectionManager.IsBusy(this.C);
     }
 
     public bool IsBusySource()
     {
-      return this.busyLock > 0 || this.C.IsImplementationBusy() || OzConnectionManager.IsBusy((OzC) this.C);
+      return this.busyLock > 0 || this.C.IsImplementationBusy() || OzConnectionManager.IsBusy(this.C);
     }
 
     /// <summary>

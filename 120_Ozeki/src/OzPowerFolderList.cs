@@ -17,7 +17,7 @@ namespace Ozeki
     protected List<OzControlTableItem> GetControlTableItems_FolderList()
     {
       List<OzControlTableItem> ozControlTableItemList = new List<OzControlTableItem>();
-      if ((OzManagedItem) this.C.Msg.Qm == (OzManagedItem) null)
+      if (this.C.Msg.Qm == null)
         return ozControlTableItemList;
       // Each folder groups several queues; the first label names the row and the count label
       // covers all of the queues.
@@ -65,15 +65,15 @@ namespace Ozeki
       OzGPC_Image iconImage = new OzGPC_Image(icon);
       ozGpcList.Add<OzGPC_Image>(iconImage);
       ozGpcList.Add<OzGPC_QueueGroupNameLabel>(queueGroupNameLabel);
-      ((OzGPC) ozGpcList).JS.Script.InitScript(OzScriptType.OnClick, (string) null);
+      ozGpcList.JS.Script.InitScript(OzScriptType.OnClick, null);
       return new OzControlTableItem_C()
       {
         Section = "Folders",
         Name = label[0],
         Icon = icon,
-        Label = (OzGPC) null,
-        RightPanelButton = (OzGPC) ozGpcList,
-        RightPanelContent = queueList.Length == 1 ? (OzGPC) new OzGPC_MessageQueue(queueList[0], label[0]) : (OzGPC) new OzGPC_MessageQueue(queueList, label)
+        Label = null,
+        RightPanelButton = ozGpcList,
+        RightPanelContent = queueList.Length == 1 ? new OzGPC_MessageQueue(queueList[0], label[0]) : new OzGPC_MessageQueue(queueList, label)
       };
     }
 

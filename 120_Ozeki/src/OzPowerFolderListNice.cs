@@ -18,7 +18,7 @@ namespace Ozeki
     protected List<OzControlTableItem> GetControlTableItems_NiceFolderList()
     {
       List<OzControlTableItem> ozControlTableItemList = new List<OzControlTableItem>();
-      if ((OzManagedItem) this.C.Msg.Qm == (OzManagedItem) null)
+      if (this.C.Msg.Qm == null)
         return ozControlTableItemList;
       ozControlTableItemList.Add(this.AddFolder("classic_folder_inbox.gif", new string[1]
       {
@@ -64,9 +64,9 @@ namespace Ozeki
         Section = "Folders",
         Name = labels[0],
         Icon = icon,
-        Label = (OzGPC) null,
+        Label = null,
         RightPanelButton = folderLabel,
-        RightPanelContent = queueList.Length == 1 ? (OzGPC) new OzGPC_MessageQueue(queueList[0], labels[0]) : (OzGPC) new OzGPC_MessageQueue(queueList, labels)
+        RightPanelContent = queueList.Length == 1 ? new OzGPC_MessageQueue(queueList[0], labels[0]) : new OzGPC_MessageQueue(queueList, labels)
       };
     }
 
@@ -82,8 +82,8 @@ namespace Ozeki
       ozGpcList.Add<OzGPC_Image>(iconImage);
       OzGPC_QueueGroupNameLabel nameLabel = new OzGPC_QueueGroupNameLabel(new OzGPC_Label(labels[0], OzColor.Blue), queueList);
       ozGpcList.Add<OzGPC_QueueGroupNameLabel>(nameLabel);
-      ((OzGPC) ozGpcList).JS.Script.InitScript(OzScriptType.OnClick, (string) null);
-      return (OzGPC) ozGpcList;
+      ozGpcList.JS.Script.InitScript(OzScriptType.OnClick, null);
+      return ozGpcList;
     }
 
     public override Type[] GetDependencies() => new Type[1]

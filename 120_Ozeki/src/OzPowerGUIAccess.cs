@@ -38,32 +38,32 @@ namespace Ozeki
 
     public event EventHandler<OzEventArgs<string>>? OnLoggedIn;
 
-    protected void CallOnLoggedIn(string? sessionID) => this.OnLoggedIn.Raise<OzEventArgs<string>>((object) this, new OzEventArgs<string>(sessionID), (Action<Exception>) (exception =>
+    protected void CallOnLoggedIn(string? sessionID) => this.OnLoggedIn.Raise<OzEventArgs<string>>(this, new OzEventArgs<string>(sessionID), exception =>
     {
-      OzLogger.Log(((OzManagedItem) this.C).M.LogSource, LogLevel.Error, "Error while processing logged in event for user. " + exception.Message);
-    }));
+      OzLogger.Log(this.C.M.LogSource, LogLevel.Error, "Error while processing logged in event for user. " + exception.Message);
+    });
 
     public event EventHandler<EventArgs>? OnLoggedOut;
 
-    protected void CallOnLoggedOut() => this.OnLoggedOut.Raise<EventArgs>((object) this, EventArgs.Empty, (Action<Exception>) (exception =>
+    protected void CallOnLoggedOut() => this.OnLoggedOut.Raise<EventArgs>(this, EventArgs.Empty, exception =>
     {
-      OzLogger.Log(((OzManagedItem) this.C).M.LogSource, LogLevel.Error, "Error while processing logged out event for user. " + exception.Message);
-    }));
+      OzLogger.Log(this.C.M.LogSource, LogLevel.Error, "Error while processing logged out event for user. " + exception.Message);
+    });
 
     private void addCToSystemUserGroup()
     {
       // Guest users are never added to the system users group.
-      if (((OzIDItem) this.C).ID.StartsWith("Guest@"))
+      if (this.C.ID.StartsWith("Guest@"))
         return;
       OzUserGroup ozUserGroup = OzUserGroupManager.Instance["System users"];
-      if ((OzManagedItem) ozUserGroup == (OzManagedItem) null || ozUserGroup.Members().ToList<OzC>().Contains(this.C))
+      if (ozUserGroup == null || ozUserGroup.Members().ToList<OzC>().Contains(this.C))
         return;
       ozUserGroup.Add(this.C);
     }
 
     public void LogOut()
     {
-      foreach (OzHttpSession ozHttpSession in OzHttpSessionManager.Instance.Select().Where((Expression<Func<OzHttpSession, bool>>) (x => x.UserID == this.C.ID)).Query())
+      foreach (OzHttpSession ozHttpSession in OzHttpSessionManager.Instance.Select().Where(x => x.UserID == this.C.ID).Query())
         ozHttpSession.LogoutAndGoToLogin();
     }
 
@@ -73,7 +73,7 @@ namespace Ozeki
       lock (this.sessionList)
       {
         List<string> stringList2 = new List<string>();
-        stringList2.AddRange((IEnumerable<string>) this.sessionList);
+        stringList2.AddRange(this.sessionList);
         stringList1 = stringList2;
       }
       return stringList1;
@@ -88,7 +88,7 @@ namespace Ozeki
         if (value < 0)
           value = 0;
         this._activeSessions = value;
-        ((OzManagedItem) this.C).CallOnPropertyChanged("Sessions");
+        this.C.CallOnPropertyChanged("Sessions");
       }
     }
 
@@ -140,7 +140,7 @@ namespace Ozeki
         firstsession = sessionListCopy[0];
         return true;
       }
-      firstsession = (string) null;
+      firstsession = null;
       return false;
     }
 

@@ -1495,7 +1495,7 @@ namespace Ozeki
 				// queue. If that task was already cleaned up, the report is processed by the
 				// connection but not attached.
 				if(!Qm.Out_Submit_Accepted.ContainsKey(taskID)) return;
-				OzMessageDeliveryTask remoteTask = Qm.Out_Submit_Accepted[taskID] as OzMessageDeliveryTask;
+				OzMessageDeliveryTask remoteTask = Qm.Out_Submit_Accepted[taskID];
 				#endregion
 				
 				remoteTask.Message.AddToDeliveryReportList(deliveryReport);
@@ -1597,7 +1597,7 @@ namespace Ozeki
 
 				#region find task by reported id
 				if(!Qm.Out_Submit_Accepted.ContainsKey(taskID)) return ;
-				OzMessageDeliveryTask remoteTask = Qm.Out_Submit_Accepted[taskID] as OzMessageDeliveryTask;
+				OzMessageDeliveryTask remoteTask = Qm.Out_Submit_Accepted[taskID];
 				#endregion
 
 				if (deliveryReport != null)

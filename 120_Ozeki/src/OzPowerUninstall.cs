@@ -21,7 +21,7 @@ public class OzPowerUninstall : OzPowerOfC {
 
     public void createTab(List<OzProvidedTabPage> tabs) {
         var nullGPC = new OzGPC_Null();
-        var ozProvidedTabPage = new OzProvidedTabPage("Uninstall", (OzGPC)nullGPC, "OzIcon_Essentials/dislike-1.svg", OzVisibility.VisibleOnCondition, "OzRedControlButton OzControlButton", false) {
+        var ozProvidedTabPage = new OzProvidedTabPage("Uninstall", nullGPC, "OzIcon_Essentials/dislike-1.svg", OzVisibility.VisibleOnCondition, "OzRedControlButton OzControlButton", false) {
             RaiseButtonEvent = true,
             Order = 1000,
             TabVisible = OzVisibility.Hidden

@@ -139,8 +139,8 @@ public class OzPropertyTree
                     // Names each element's fields with the list name and index, for example
                     // "Items_2_Price", and adds ten times the list order to their order to keep
                     // them grouped.
-                    x.FormAttr.Name = prop.FormAttr.Name + "_" + i + "_" + (x as OzPropertyTreeItem).FormAttr.Name;
-                    var attr = (x as OzPropertyTreeItem).FormAttr;
+                    x.FormAttr.Name = prop.FormAttr.Name + "_" + i + "_" + x.FormAttr.Name;
+                    var attr = x.FormAttr;
                     attr.Order = attr.Order + (prop.FormAttr.Order * 10);
                 }
              );

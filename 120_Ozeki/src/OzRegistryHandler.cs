@@ -74,7 +74,7 @@ namespace Ozeki
 		public bool ReadValue(string keyName, string valueName, byte[] defaultValue, bool useDefaultOnError, bool useDefaultOnEmpty, out byte[] retValue, out string errorMessage)
 		{
 			Object o;
-			Object val = defaultValue as Object;
+			Object val = defaultValue;
 			// Forward to generic implementation
 			bool ok = ReadValue(keyName, valueName, val, useDefaultOnError, useDefaultOnEmpty, out o, out errorMessage);
 
@@ -103,7 +103,7 @@ namespace Ozeki
 		public bool ReadValue(string keyName, string valueName, string defaultValue, bool useDefaultOnError, bool useDefaultOnEmpty, out string retValue, out string errorMessage)
 		{
 			Object o;
-			Object val = (Object)defaultValue;
+			Object val = defaultValue;
 			// Forward to generic implementation
 			bool ok = ReadValue(keyName, valueName, val, useDefaultOnError, useDefaultOnEmpty, out o, out errorMessage);
 

@@ -312,7 +312,7 @@ public class OzRouter {
             r.ProcessedEnvelopes.Add(routedEnv);
         }
         else {
-            var forkedEnvelope = (OzMessageDeliveryTask)routedEnv.Fork();
+            var forkedEnvelope = routedEnv.Fork();
             forkedEnvelope.CreateNewID();
             forkedEnvelope.Message.CreateNewID();
 

@@ -146,7 +146,7 @@ public class OzRoutingModifier_MessageLimitByDest : OzRoutingModifier
 	{
 		if (!(Recordings == null))
 		{
-			((OzDisposeable)Recordings).Dispose();
+			Recordings.Dispose();
 			Recordings = null;
 		}
 	}

@@ -53,7 +53,7 @@ namespace Ozeki
                 }
             }
             
-            OzC c = OzConnectionManager.Instance.Select().Where(x => x.NameAtDomain == value).First() as OzC;            
+            OzC c = OzConnectionManager.Instance.Select().Where(x => x.NameAtDomain == value).First();            
             if (c == null)
             {
                 return true;
@@ -117,7 +117,7 @@ namespace Ozeki
                 }
             }
 
-            OzC c = OzConnectionManager.Instance.Select().Where(x => x.Name == value).First() as OzC;
+            OzC c = OzConnectionManager.Instance.Select().Where(x => x.Name == value).First();
             if (c == null)
             {
                 return true;

@@ -87,7 +87,7 @@ public class OzValueUpdater
 
         if (style != null)
             if (style.RequiredProperties != null)
-                properties = properties.Where(x => (x as OzPropertyDesc).FormAttr != null && style.RequiredProperties.Contains((x as OzPropertyDesc).FormAttr.OriginalName)).ToList(); 
+                properties = properties.Where(x => x.FormAttr != null && style.RequiredProperties.Contains(x.FormAttr.OriginalName)).ToList(); 
         return properties;
     }
 
@@ -103,7 +103,7 @@ public class OzValueUpdater
         System.Collections.Generic.List<System.Collections.Generic.KeyValuePair<OzPropertyTreeItem, object>> retval = new System.Collections.Generic.List<System.Collections.Generic.KeyValuePair<OzPropertyTreeItem, object>>();
         // Properties without a form attribute sort first; the rest are processed by ascending form
         // order.
-        System.Collections.Generic.List<OzPropertyTreeItem> TemporaryProperties = properties.OrderBy(x => (x as OzPropertyDesc).FormAttr != null ? (x as OzPropertyDesc).FormAttr.Order : int.MinValue).ToList();
+        System.Collections.Generic.List<OzPropertyTreeItem> TemporaryProperties = properties.OrderBy(x => x.FormAttr != null ? x.FormAttr.Order : int.MinValue).ToList();
         foreach (OzPropertyTreeItem prop in TemporaryProperties)
         {
             // A false return aborts the whole pass, while ordinary validation failures only add to

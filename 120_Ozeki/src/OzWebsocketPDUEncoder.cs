@@ -54,7 +54,7 @@ public static class OzWebSocketPDUEncoder
         long lenght = rawBytes.Length;
 
         // 129 is 0x81: FIN set and opcode 1 (text).
-        frame[0] = (byte)129;
+        frame[0] = 129;
         if (lenght <= 125)
         {
             frame[1] = (byte)lenght;
@@ -62,22 +62,22 @@ public static class OzWebSocketPDUEncoder
         }
         else if (lenght >= 126 && lenght <= 65535)
         {
-            frame[1] = (byte)126;
-            frame[2] = (byte)((lenght >> 8) & (byte)255);
-            frame[3] = (byte)(lenght & (byte)255);
+            frame[1] = 126;
+            frame[2] = (byte)((lenght >> 8) & 255);
+            frame[3] = (byte)(lenght & 255);
             indexStartRawData = 4;
         }
         else
         {
-            frame[1] = (byte)127;
-            frame[2] = (byte)((lenght >> 56) & (byte)255);
-            frame[3] = (byte)((lenght >> 48) & (byte)255);
-            frame[4] = (byte)((lenght >> 40) & (byte)255);
-            frame[5] = (byte)((lenght >> 32) & (byte)255);
-            frame[6] = (byte)((lenght >> 24) & (byte)255);
-            frame[7] = (byte)((lenght >> 16) & (byte)255);
-            frame[8] = (byte)((lenght >> 8) & (byte)255);
-            frame[9] = (byte)(lenght & (byte)255);
+            frame[1] = 127;
+            frame[2] = (byte)((lenght >> 56) & 255);
+            frame[3] = (byte)((lenght >> 48) & 255);
+            frame[4] = (byte)((lenght >> 40) & 255);
+            frame[5] = (byte)((lenght >> 32) & 255);
+            frame[6] = (byte)((lenght >> 24) & 255);
+            frame[7] = (byte)((lenght >> 16) & 255);
+            frame[8] = (byte)((lenght >> 8) & 255);
+            frame[9] = (byte)(lenght & 255);
 
             indexStartRawData = 10;
         }

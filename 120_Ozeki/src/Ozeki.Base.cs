@@ -266,7 +266,7 @@ namespace Ozeki {
 
         public virtual bool Equals(OzTwoFactorTokenProviderRecordAuthenticator other) {
             if ((object)this != other) {
-                if (base.Equals((OzTwoFactorTokenProviderRecord)other)) {
+                if (base.Equals(other)) {
                     return EqualityComparer<string>.Default.Equals(_secret, other._secret);
                 }
 
@@ -278,7 +278,7 @@ namespace Ozeki {
 
         [SetsRequiredMembers]
         protected OzTwoFactorTokenProviderRecordAuthenticator(OzTwoFactorTokenProviderRecordAuthenticator original)
-            : base((OzTwoFactorTokenProviderRecord)original) {
+            : base(original) {
             _secret = original._secret;
         }
 
@@ -340,7 +340,7 @@ namespace Ozeki {
 
         public virtual bool Equals(OzTwoFactorTokenProviderRecordEmail other) {
             if ((object)this != other) {
-                if (base.Equals((OzTwoFactorTokenProviderRecord)other) && EqualityComparer<string>.Default.Equals(_toConnection, other._toConnection)) {
+                if (base.Equals(other) && EqualityComparer<string>.Default.Equals(_toConnection, other._toConnection)) {
                     return EqualityComparer<string>.Default.Equals(_toEmail, other._toEmail);
                 }
 
@@ -352,7 +352,7 @@ namespace Ozeki {
 
         [SetsRequiredMembers]
         protected OzTwoFactorTokenProviderRecordEmail(OzTwoFactorTokenProviderRecordEmail original)
-            : base((OzTwoFactorTokenProviderRecord)original) {
+            : base(original) {
             _toConnection = original._toConnection;
             _toEmail = original._toEmail;
         }
@@ -415,7 +415,7 @@ namespace Ozeki {
 
         public virtual bool Equals(OzTwoFactorTokenProviderRecordPhoneNumber other) {
             if ((object)this != other) {
-                if (base.Equals((OzTwoFactorTokenProviderRecord)other) && EqualityComparer<string>.Default.Equals(_toConnection, other._toConnection)) {
+                if (base.Equals(other) && EqualityComparer<string>.Default.Equals(_toConnection, other._toConnection)) {
                     return EqualityComparer<string>.Default.Equals(_toPhoneNumber, other._toPhoneNumber);
                 }
 
@@ -427,7 +427,7 @@ namespace Ozeki {
 
         [SetsRequiredMembers]
         protected OzTwoFactorTokenProviderRecordPhoneNumber(OzTwoFactorTokenProviderRecordPhoneNumber original)
-            : base((OzTwoFactorTokenProviderRecord)original) {
+            : base(original) {
             _toConnection = original._toConnection;
             _toPhoneNumber = original._toPhoneNumber;
         }

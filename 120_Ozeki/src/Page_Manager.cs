@@ -12,26 +12,26 @@ namespace Ozeki
     public OzGPC Page;
     readonly bool _includeTitle;
     OzEntityDescription _entityDescription;
-    public Page_Manager() : this((OzEntityDescription)null, (OzItemManager<T>)null)
+    public Page_Manager() : this(null, null)
     {
     }
 
     /// <summary>
     /// A manager not typed for T becomes null here, so the default manager for T is used instead.
     /// </summary>
-    public Page_Manager(OzItemManager itemManager) : this((OzEntityDescription)null, itemManager as OzItemManager<T>)
+    public Page_Manager(OzItemManager itemManager) : this(null, itemManager as OzItemManager<T>)
     {
     }
 
-    public Page_Manager(OzItemManager<T> itemManager) : this((OzEntityDescription)null, itemManager)
+    public Page_Manager(OzItemManager<T> itemManager) : this(null, itemManager)
     {
     }
 
-    public Page_Manager(OzEntityDescription EntityDescription) : this(EntityDescription, (System.Linq.Expressions.Expression<Func<T, bool>>)null, (OzItemManager<T>)null, false)
+    public Page_Manager(OzEntityDescription EntityDescription) : this(EntityDescription, null, null, false)
     {
     }
 
-    public Page_Manager(OzEntityDescription EntityDescription, OzItemManager<T> itemManager) : this(EntityDescription, (System.Linq.Expressions.Expression<Func<T, bool>>)null, itemManager, false)
+    public Page_Manager(OzEntityDescription EntityDescription, OzItemManager<T> itemManager) : this(EntityDescription, null, itemManager, false)
     {
     }
 

@@ -8,7 +8,7 @@ namespace Ozeki
   /// </summary>
   public class Page_Manager_BlueBox<T> : Page_Manager<T> where T : OzManagedItem, new()
   {
-    public Page_Manager_BlueBox() : this(null, (OzItemManager<T>)null)
+    public Page_Manager_BlueBox() : this(null, null)
     {
     }
 

@@ -37,7 +37,7 @@ namespace Ozeki
 					base.IndexB(r);
 					return;
 				}
-				OzGPC_Grid<OzDesktopShortcut> recycleGrid = _desktop.DesktopShortcutManager.Admin(OzAdminType.Grid, (Expression<Func<OzDesktopShortcut, bool>>)((OzDesktopShortcut x) => x.IsDeleted)) as OzGPC_Grid<OzDesktopShortcut>;
+				OzGPC_Grid<OzDesktopShortcut> recycleGrid = _desktop.DesktopShortcutManager.Admin(OzAdminType.Grid, (OzDesktopShortcut x) => x.IsDeleted) as OzGPC_Grid<OzDesktopShortcut>;
 				(recycleGrid.Display.Title as OzGPC_Label).Text = "Recycle Bin";
 				OzGPC_Label actButton = new OzGPC_Label("Back to Desktop")
 				{
