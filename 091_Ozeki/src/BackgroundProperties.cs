@@ -25,7 +25,7 @@ public class BackgroundProperties : CSSProperties<BackgroundPropertiesEnum>
     public BackgroundAttachment? Attachment
     {
         get => (BackgroundAttachment)OzA_NiceTypeName.GetEnumFromAttributeName(typeof(BackgroundAttachment), CSS.GetProperty("background-attachment"));
-        set => CSS.Add("background-attachment", OzA_NiceTypeName.Get((Enum)value));
+        set => CSS.Add("background-attachment", OzA_NiceTypeName.Get(value));
     }
     /// <summary>
     /// Color and ColorStr read and write the same "background-color" entry. ColorStr stores the
@@ -54,21 +54,21 @@ public class BackgroundProperties : CSSProperties<BackgroundPropertiesEnum>
     public BackgroundRepeat? Repeat
     {
         get => (BackgroundRepeat)OzA_NiceTypeName.GetEnumFromAttributeName(typeof(BackgroundRepeat), CSS.GetProperty("background-repeat"));
-        set => CSS.Add("background-repeat", OzA_NiceTypeName.Get((Enum)value));
+        set => CSS.Add("background-repeat", OzA_NiceTypeName.Get(value));
     }
     public BackgroundClip? Clip
     {
         get => (BackgroundClip)OzA_NiceTypeName.GetEnumFromAttributeName(typeof(BackgroundClip), CSS.GetProperty("background-clip"));
         set
         {
-            string str = OzA_NiceTypeName.Get((Enum)value);
+            string str = OzA_NiceTypeName.Get(value);
             CSS.Add("background-clip", str);
         }
     }
     public BackgroundOrigin? Origin
     {
         get => (BackgroundOrigin)OzA_NiceTypeName.GetEnumFromAttributeName(typeof(BackgroundOrigin), CSS.GetProperty("background-origin"));
-        set => CSS.Add("background-origin", OzA_NiceTypeName.Get((Enum)value));
+        set => CSS.Add("background-origin", OzA_NiceTypeName.Get(value));
     }
     public string Size
     {

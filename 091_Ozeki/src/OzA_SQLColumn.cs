@@ -89,7 +89,7 @@ namespace Ozeki
       /// <summary>
       /// The cast picks the string constructor over the two-argument one.
       /// </summary>
-      public OzA_SQLColumn() : this((string)null)
+      public OzA_SQLColumn() : this(null)
       {
       }
 

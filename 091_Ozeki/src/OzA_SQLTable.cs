@@ -11,7 +11,7 @@ namespace Ozeki
       public string DefaultOrder;
       public bool ReadIDFromDatabase;
 
-      public OzA_SQLTable() : this((string)null)
+      public OzA_SQLTable() : this(null)
       {
       }
 

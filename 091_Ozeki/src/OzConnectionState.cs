@@ -18,48 +18,48 @@ namespace Ozeki
         /// </summary>
         [OzA_NiceTypeName("Disconnected")]
         [OzA_Icon("OzOffline.png")]
-        public const byte Disconnected = (byte)0;
+        public const byte Disconnected = 0;
 
         [OzA_NiceTypeName("Connected")]
         [OzA_Icon("OzOnline.svg")]
-        public const byte Connected = (byte)1;
+        public const byte Connected = 1;
 
         [OzA_NiceTypeName("Connecting")]
         [OzA_Icon("OzOffline.png")]
-        public const byte Connecting = (byte)2;
+        public const byte Connecting = 2;
 
         [OzA_NiceTypeName("Disconnecting")]
         [OzA_Icon("OzOffline.png")]
-        public const byte Disconnecting = (byte)3;
+        public const byte Disconnecting = 3;
 
         [OzA_NiceTypeName("Unknown")]
         [OzA_Icon("OzOffline.png")]
-        public const byte Unknown = (byte)4;
+        public const byte Unknown = 4;
 
         /// <summary>
         /// Presence of a chat user who is online: away from the computer, busy.
         /// </summary>
         [OzA_NiceTypeName("Away")]
         [OzA_Icon("OzOffline.png")]
-        public const byte Away = (byte)5;
+        public const byte Away = 5;
 
         [OzA_NiceTypeName("Busy")]
         [OzA_Icon("OzOffline.png")]
-        public const byte Busy = (byte)6;
+        public const byte Busy = 6;
 
         /// <summary>
         /// Up, but with a problem to look at (e.g. a registration that is being redirected).
         /// </summary>
         [OzA_NiceTypeName("Warning")]
         [OzA_Icon("OzOffline.png")]
-        public const byte Warning = (byte)7;
+        public const byte Warning = 7;
 
         /// <summary>
         /// A wanted state: the item is no longer needed and is not to be connected again.
         /// </summary>
         [OzA_NiceTypeName("Removed")]
         [OzA_Icon("OzOffline.png")]
-        public const byte Removed = (byte)8;
+        public const byte Removed = 8;
         
         /// <summary>
         /// A default-constructed struct holds 0, which is Disconnected.

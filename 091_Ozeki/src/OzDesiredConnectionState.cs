@@ -8,14 +8,14 @@ namespace Ozeki
         #region IOzEnumLabelProvider Members
 
         [OzA_NiceTypeName("Connected")]
-        public const byte Connected = (byte)1;
+        public const byte Connected = 1;
 
         /// <summary>
         /// Must stay 0 and 1 to match OzConnectionState, because comparisons between the two types
         /// use the raw byte.
         /// </summary>
         [OzA_NiceTypeName("Disconnected")]
-        public const byte Disconnected = (byte)0;
+        public const byte Disconnected = 0;
 
         /// <summary>
         /// Not a DataMember, unlike OzConnectionState.Get.

@@ -225,7 +225,7 @@ namespace Ozeki
 
 		public new T Add<T>(T item) where T : OzGPC
 		{
-			return (T)Add((OzGPC)item, "auto", "auto");
+			return (T)Add(item, "auto", "auto");
 		}
 
 		public OzGPC Add(OzGPC pageComponent, string width = "auto", string height = "auto")

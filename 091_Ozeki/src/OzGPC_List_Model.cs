@@ -62,15 +62,15 @@ namespace Ozeki
                 // keyed by the distance text. This lets lists with the same spacing share one
                 // style block. On a forced refresh, or with no request, an inline style block is
                 // written instead.
-                if (req != null && ((OzHttpRequestParams)req).ForceRefresh == false)
+                if (req != null && req.ForceRefresh == false)
                 {
                     OzListStyle ListStyle;
                     // The first list using a given distance creates the style entry, and later
                     // lists with the same distance join it.
-                    if (((OzHttpRequestParams)req).Styles.TryGetValue(ItemDistance, out ListStyle) == false)
+                    if (req.Styles.TryGetValue(ItemDistance, out ListStyle) == false)
                     {
                         ListStyle = new OzListStyle();
-                        ((OzHttpRequestParams)req).Styles.Add(ItemDistance, ListStyle);
+                        req.Styles.Add(ItemDistance, ListStyle);
                     }
 
                     switch (Orientation)

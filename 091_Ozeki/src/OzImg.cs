@@ -158,7 +158,7 @@ public class OzImg
 		// Fits the width first, then the height if needed, keeping the aspect ratio. For example,
 		// 800x600 into 400x400 gives 400x300. 600x800 gives height 533, which is too big, so the
 		// result is 300x400.
-		double coef = (double)img.Width / (double)img.Height;
+		double coef = img.Width / (double)img.Height;
 		int newWidth = (maxWidth);
 		int newHeight = (int)(newWidth / coef);
 		if (newHeight > maxHeight)
@@ -187,7 +187,7 @@ public class OzImg
 			{
 				if (Image.GetPixel(i, j).A == 0)
 				{
-					Image.SetPixel(i, j, OzColor.FromArgb((int)to.A, (int)to.R, (int)to.G, (int)to.B));
+					Image.SetPixel(i, j, OzColor.FromArgb(to.A, to.R, to.G, to.B));
 				}
 			}
 		}
@@ -206,7 +206,7 @@ public class OzImg
 				var origColor = Image.GetPixel(i, j);
 				if (origColor.A != 0)
 				{
-					Image.SetPixel(i, j, OzColor.FromArgb((int)origColor.A, (int)to.R, (int)to.G, (int)to.B));
+					Image.SetPixel(i, j, OzColor.FromArgb(origColor.A, to.R, to.G, to.B));
 				}
 			}
 		}

@@ -1564,7 +1564,7 @@ namespace Ozeki
 			get
 			{
 				// A single space is returned instead of null.
-				return _displayInfo ?? ((string)" ");
+				return _displayInfo ?? " ";
 			}
 			set
 			{

@@ -24,7 +24,7 @@ namespace Ozeki
 
 		OzConf_P_Client config
 		{
-			get { return (OzConf_P_Client)Config; }
+			get { return Config; }
 		}
 
         public OzConf_P_UDPClient ConfigUDP
