@@ -15,7 +15,7 @@ namespace Ozeki
         /// </summary>
         public override void CreateFeatures(object context)
         {
-            OzFeatureManager.Instance.Add((OzFeature)OzFeatureOZX.Instance);
+            OzFeatureManager.Instance.Add(OzFeatureOZX.Instance);
         }
     }
 }

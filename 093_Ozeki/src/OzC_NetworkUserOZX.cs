@@ -28,7 +28,7 @@ namespace Ozeki
 
         public override string CreateName(Type t)
         {
-            return OzManagedItem_NameMaker.CreateNameByType(t, (object)this);
+            return OzManagedItem_NameMaker.CreateNameByType(t, this);
         }
 
         /// <summary>
@@ -40,14 +40,14 @@ namespace Ozeki
         {
             List<OzP> ozPList;
             lock (this.ClientConnections)
-                ozPList = this.ClientConnections.OrderByDescending<OzP, DateTime>((Func<OzP, DateTime>)(x => x.CreateDate)).ToList<OzP>();
+                ozPList = this.ClientConnections.OrderByDescending<OzP, DateTime>(x => x.CreateDate).ToList<OzP>();
             foreach (OzP p in ozPList)
             {
                 // Connections from other protocol layers are skipped even when they are newer.
-                if (!((OzManagedItem)p == (OzManagedItem)null) && p is OzP_OZX)
+                if (!(p == null) && p is OzP_OZX)
                     return p;
             }
-            return (OzP)null;
+            return null;
         }
 
         public OzConf_C_SMSUserOZX ConfigOfImplSmppUser
@@ -60,7 +60,7 @@ namespace Ozeki
 
         protected override void CreateDefaultConfig()
         {
-            this.Config = (OzConf_C)new OzConf_C_SMSUserOZX();
+            this.Config = new OzConf_C_SMSUserOZX();
             // Stored messages expire after one day by default.
             this.Config.Cleanup.ValidityTime = TimeSpan.FromDays(1.0);
             this.CanLogCommunication = false;

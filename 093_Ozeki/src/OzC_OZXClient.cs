@@ -18,7 +18,7 @@ namespace Ozeki
 
         public override string CreateName(Type t)
         {
-            return OzManagedItem_NameMaker.CreateNameByType(t, (object)this);
+            return OzManagedItem_NameMaker.CreateNameByType(t, this);
         }
 
         [OzA_Details_ControlTable("Connect to", Section = "Connection")]
@@ -52,7 +52,7 @@ namespace Ozeki
             OzConf_C_OZXClient ozConfCoZxClient = new OzConf_C_OZXClient();
             ozConfCoZxClient.TcpClientConfig.CanLogCommunication = false;
             ozConfCoZxClient.TcpClientConfig.RemotePort = 9580;
-            this.Config = (OzConf_C)ozConfCoZxClient;
+            this.Config = ozConfCoZxClient;
             this.CanLogCommunication = false;
         }
 
@@ -103,12 +103,12 @@ namespace Ozeki
             // An independent receiver thread lets incoming data be handled while sends are in
             // progress.
             this.Conf_C_OZXClient.TcpClientConfig.IsIndependentReceiverThread = true;
-            this.ProtocolStack.Push(typeof(OzP_TCPClient), (OzConf_P)this.Conf_C_OZXClient.TcpClientConfig);
+            this.ProtocolStack.Push(typeof(OzP_TCPClient), this.Conf_C_OZXClient.TcpClientConfig);
             // SSL must be pushed after TCP and before OZX, since InitSSLProtocolLayer pushes onto
             // the current top.
             if (this.UseSSL)
                 this.InitSSLProtocolLayer();
-            ((OzP_KeepAlive)this.ProtocolStack.Push(typeof(OzP_OZX), (OzConf_P)new OzConf_P_OZXClient()
+            ((OzP_KeepAlive)this.ProtocolStack.Push(typeof(OzP_OZX), new OzConf_P_OZXClient()
             {
                 Username = this.Conf_C_OZXClient.Username,
                 Password = this.Conf_C_OZXClient.Password,
@@ -145,7 +145,7 @@ namespace Ozeki
             this.unsubscribeEvents();
             this.ProtocolStack.Disconnect();
             this.ProtocolStack.Dispose();
-            this.ProtocolStack = (OzProtocolStack)null;
+            this.ProtocolStack = null;
         }
 
         protected void subscribeEvents()
@@ -211,7 +211,7 @@ namespace Ozeki
             // a null dereference between the check and the call.
             OzProtocolStack protocolStack = this.ProtocolStack;
             if (protocolStack != null)
-                return protocolStack.SendData((object)task, out errorMessage);
+                return protocolStack.SendData(task, out errorMessage);
             return OzProcResult.Error;
         }
 
@@ -230,7 +230,7 @@ namespace Ozeki
             if (e.PDU == null)
                 return;
             OzMessageDeliveryTask task = e.PDU as OzMessageDeliveryTask;
-            OzSubmitReport submitReport = new OzSubmitReport(this.ID, OzProcResult.OK, task.Message.ID, (string)null);
+            OzSubmitReport submitReport = new OzSubmitReport(this.ID, OzProcResult.OK, task.Message.ID, null);
             task.Message.AddSubmitReport(submitReport);
             OzRouterDeliveryReport.Instance.CreateEntry(this, task, task.Message.ID, null);
             this.Msg.ReportSubmitAccepted(task, submitReport);
@@ -253,14 +253,14 @@ namespace Ozeki
 
         private void CallOnSMSSubmitSuccessful(OzPDUTransferEventArgs e)
         {
-            OzEventArgsExtension.Raise<OzPDUTransferEventArgs>(this.OnSubmitSuccessful, (object)this, e, (Action<Exception>)null);
+            OzEventArgsExtension.Raise<OzPDUTransferEventArgs>(this.OnSubmitSuccessful, this, e, null);
         }
 
         public event EventHandler<OzPDUTransferEventArgs> OnSubmitFailed;
 
         private void CallOnSMSSubmitFailed(OzPDUTransferEventArgs e)
         {
-            OzEventArgsExtension.Raise<OzPDUTransferEventArgs>(this.OnSubmitFailed, (object)this, e, (Action<Exception>)null);
+            OzEventArgsExtension.Raise<OzPDUTransferEventArgs>(this.OnSubmitFailed, this, e, null);
         }
 
         /// <summary>
@@ -281,15 +281,15 @@ namespace Ozeki
                 return false;
             // Delivery reports are handled on the report thread, and the call waits until that
             // handling finishes.
-            this.RunOnReportThreadSync("OzC_SMSClient/Protocol_OnDataReceived", (Action)(() => this.handleIncomingDeliveryReport(dr)));
+            this.RunOnReportThreadSync("OzC_SMSClient/Protocol_OnDataReceived", () => this.handleIncomingDeliveryReport(dr));
             return true;
         }
 
         private void handleIncomingDeliveryReport(OzDeliveryReport dr)
         {
             if (this.Config.CanLogMessagingEvents)
-                OzLogger.Log(this.LogSource, LogLevel.Debug, "Delivery report received. " + (object)dr);
-            OzRouterDeliveryReport.Instance.ProcessDeliveryReport((OzC)this, dr);
+                OzLogger.Log(this.LogSource, LogLevel.Debug, "Delivery report received. " + dr);
+            OzRouterDeliveryReport.Instance.ProcessDeliveryReport(this, dr);
         }
 
         private void handleIncoming_Message(object pdu)
@@ -298,7 +298,7 @@ namespace Ozeki
             if (task == null)
                 return;
             if (this.Config.CanLogMessagingEvents)
-                OzLogger.Log(this.LogSource, LogLevel.Debug, "Message received. " + (object)task);
+                OzLogger.Log(this.LogSource, LogLevel.Debug, "Message received. " + task);
             // Incoming messages are passed to the messaging layer for routing.
             this.Msg.Out(task, false);
         }
@@ -335,7 +335,7 @@ namespace Ozeki
             {
                 if (this.SSLClientConfig == null)
                     return string.Empty;
-                return ((OzConf_P_SSL)this.SSLClientConfig).ReceivedCertPath;
+                return this.SSLClientConfig.ReceivedCertPath;
             }
         }
 
@@ -347,7 +347,7 @@ namespace Ozeki
         {
             if (this.ProtocolStack == null)
                 return;
-            this.SSL = this.ProtocolStack.Push(typeof(OzP_SSL), (OzConf_P)this.SSLClientConfig) as OzP_SSL;
+            this.SSL = this.ProtocolStack.Push(typeof(OzP_SSL), this.SSLClientConfig) as OzP_SSL;
         }
 
         private void subscribeEventsSSL()
@@ -372,9 +372,9 @@ namespace Ozeki
         {
             if (this.SSLClientConfig == null)
                 return;
-            ((OzConf_P_SSL)this.SSLClientConfig).ChangeCertificate(e.Item);
-            ((OzP)this.SSL).Config = (OzConf_P)this.SSLClientConfig;
-            OzConnectionManager.Instance.MasterUpdate((OzC)this, false);
+            this.SSLClientConfig.ChangeCertificate(e.Item);
+            this.SSL.Config = this.SSLClientConfig;
+            OzConnectionManager.Instance.MasterUpdate(this, false);
             this.CallOnPropertyChanged(nameof(ExportedCert));
         }
 
@@ -389,7 +389,7 @@ namespace Ozeki
 
         public OzC_OZXClient(OzConf_C_OZXClient config)
         {
-            this.Config = (OzConf_C)config;
+            this.Config = config;
         }
 
         protected override void PerformInitLoadedOrCreated(OzCreateAction createAction)

@@ -45,11 +45,11 @@ namespace Ozeki
             {
                 // The unlocked check is a fast path, and the lock with a second check makes sure
                 // only one instance is ever created when threads race on first access.
-                if ((OzManagedItem)OzFeatureOZX._instance != (OzManagedItem)null)
+                if (OzFeatureOZX._instance != null)
                     return OzFeatureOZX._instance;
                 lock (OzFeatureOZX._sync)
                 {
-                    if ((OzManagedItem)OzFeatureOZX._instance != (OzManagedItem)null)
+                    if (OzFeatureOZX._instance != null)
                         return OzFeatureOZX._instance;
                     OzFeatureOZX._instance = new OzFeatureOZX();
                     return OzFeatureOZX._instance;

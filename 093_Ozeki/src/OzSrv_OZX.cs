@@ -23,18 +23,18 @@ namespace Ozeki
             this.ProtocolStack = new OzProtocolStack();
             OzConf_P_Server tcpServerConfig = OzP_TCPServer.CreateConfig("OZX Server", this.Conf_Srv_NetworkService.Port, "TCP Server", true);
             tcpServerConfig.CanLogCommunication = false;
-            this.ProtocolStack.Push(typeof(OzP_TCPServer), (OzConf_P)tcpServerConfig).LogFormatter = new OzLogFormatter_HexBytes();
+            this.ProtocolStack.Push(typeof(OzP_TCPServer), tcpServerConfig).LogFormatter = new OzLogFormatter_HexBytes();
             if (this.UseSSL)
                 this.InitSSLProtocolLayer();
             // Many clients share one server, so log entries carry the remote endpoint to tell
             // sessions apart.
             this.Conf_P_OZXServer.IncludeRemoteEndpointInLogEntries = true;
-            this.ProtocolStack.Push(typeof(OzP_OZX), (OzConf_P)this.Conf_P_OZXServer);
+            this.ProtocolStack.Push(typeof(OzP_OZX), this.Conf_P_OZXServer);
         }
 
         protected override OzC_NetworkUserBase createNetworkClientUser(string userName)
         {
-            return (OzC_NetworkUserBase)new OzC_NetworkUserOZX(userName);
+            return new OzC_NetworkUserOZX(userName);
         }
 
         public OzSrv_OZX()
