@@ -412,7 +412,7 @@ ALTER TABLE ozekimessageout ADD INDEX (id); ");
             }
             DbConn.OnConnected += new EventHandler<OzConnEventArgs>(DbConn_OnConnected);
             DbConn.OnDisconnected += DbConn_OnDisconnected;
-            if (DbConn.ConnectionState != (byte)OzConnectionState.Connected)
+            if (DbConn.ConnectionState != OzConnectionState.Connected)
                 DbConn.Connect();
             else DBConnEstablished();
             enableReconnect();
@@ -424,11 +424,11 @@ ALTER TABLE ozekimessageout ADD INDEX (id); ");
         private void DbConn_OnConnected(object sender, OzConnEventArgs e)
         {
             firstPollingAfterConnect = true;
-            if (DesiredConnectionState != (byte)OzConnectionState.Connected)
+            if (DesiredConnectionState != OzConnectionState.Connected)
                 return;
             DBConnEstablished();
             loadSQLConsole();
-            if (ConnectionState != (byte)OzConnectionState.Connected)
+            if (ConnectionState != OzConnectionState.Connected)
                 CallOnConnected();
         }
 
@@ -895,7 +895,7 @@ ALTER TABLE ozekimessageout ADD INDEX (id); ");
             var updateSQLCommand = OzC_Database.CreateSQLCommand(updateSQL);
             updateSQLCommand.LogSource = M.LogSource;
             var res = DbConn.ExecuteAndWait(updateSQLCommand);
-            if ((bool?)res.IsSuccess == true)
+            if (res.IsSuccess == true)
             {
                 foreach (var m in env)
                 {
@@ -987,7 +987,7 @@ ALTER TABLE ozekimessageout ADD INDEX (id); ");
             var tasksForInboxRemovel = new List<OzMessageDeliveryTask>(); ;
             var tasksFailed = new List<OzMessageDeliveryTask>();
 
-            if (DbConn.ConnectionState != (byte)OzConnectionState.Connected)
+            if (DbConn.ConnectionState != OzConnectionState.Connected)
             {
                 Msg.Qm.In_Processing_Postponed.Add(tasks);
                 Msg.Qm.In.RemoveWithoutEvent(tasks, false, false);
@@ -1009,7 +1009,7 @@ ALTER TABLE ozekimessageout ADD INDEX (id); ");
             try
             {
                 // in case of database reconnecting is taking place, postpone this tasks
-                if (DbConn.ConnectionState != (byte)OzConnectionState.Connected)
+                if (DbConn.ConnectionState != OzConnectionState.Connected)
                 {
                     postponedTasks.Add(task);
                     tasksToRemoveFromIn.Add(task);
@@ -1040,7 +1040,7 @@ ALTER TABLE ozekimessageout ADD INDEX (id); ");
 
         private bool IsDatabaseReady()
         {
-            if (DbConn == null || DbConn.ConnectionState != (byte)OzConnectionState.Connected)
+            if (DbConn == null || DbConn.ConnectionState != OzConnectionState.Connected)
                 return false;
             return true;
         }

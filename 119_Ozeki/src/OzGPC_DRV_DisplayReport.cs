@@ -41,7 +41,7 @@ namespace Ozeki
                 PieChartData data = new PieChartData();
                 data.Label = kv.Key.ToString();
                 data.Color = PieChartData.MakeColor(i);
-                data.Value = (double)kv.Value;
+                data.Value = kv.Value;
 
                 string colout = "<span style='background-color:" + data.Color.ToHexString() + "; margin-right: 5px;padding-right: 5px;'>&nbsp;</span>" +
                     "<span>" + getNiceLabelName(kv.Key) + "</span>";
@@ -101,7 +101,7 @@ namespace Ozeki
                 PieChartData data = new PieChartData();
                 data.Label = kv.Key.ToString();
                 data.Color = PieChartData.MakeColor(i);
-                data.Value = (double)kv.Value;
+                data.Value = kv.Value;
 
                 string colout = "<span style='background-color:" + data.Color.ToHexString() + "; margin-right: 5px;padding-right: 5px;'>&nbsp;</span>" +
                     "<span>" + getNiceLabelName(kv.Key) + "</span>";
@@ -751,7 +751,7 @@ namespace Ozeki
             {
                 string day = kv.Key;
                 //skip X labels on the bars...2nd part of the condition is just to display the label (even if it is falls between 2 labels) for the last bar
-                if (i != 0 && i != len - 1 && Math.Round((double)i / (double)indexstep) != (double)i / (double)indexstep)
+                if (i != 0 && i != len - 1 && Math.Round(i / (double)indexstep) != i / (double)indexstep)
                 {
                     day = "";
                 }

@@ -21,7 +21,7 @@ namespace Ozeki
 
       OzGPC_SectionSubTitle ozGpcSectionSubTitle = new OzGPC_SectionSubTitle("Execution error");
       // The attempt count of 5 is fixed in this text and is not read from the retry logic.
-      ozGpcSectionSubTitle.Information = (OzGPC) new OzGPC_HtmlRaw((object) "The following queries could not be executed. Command execution has been attempted 5 times for them. No more attempts are scheduled for the future for these queries.");
+      ozGpcSectionSubTitle.Information = new OzGPC_HtmlRaw("The following queries could not be executed. Command execution has been attempted 5 times for them. No more attempts are scheduled for the future for these queries.");
       ozGpcSectionSubTitle.TitleContainer.CSS.Box.PaddingTop = "0px";
       ozGpcSectionSubTitle.TitleContainer.CSSUpdate();
 
@@ -34,7 +34,7 @@ namespace Ozeki
       OzGPC_Button ozGpcButton = new OzGPC_Button("Execute now");
       ozGpcButton.JS.OnClick += new EventHandler<OzAjaxUpdateArgs>(this.ButtonExecuteNow_OnClick);
 
-      grid.ActionsButtons.Add((OzGPC) ozGpcButton);
+      grid.ActionsButtons.Add(ozGpcButton);
 
       this.Add<OzGPC_Grid<OzSQLCommand>>(grid);
     }

@@ -14,13 +14,13 @@ namespace Ozeki
       this.CSSUpdate();
 
       OzGPC_SectionSubTitle ozGpcSectionSubTitle = new OzGPC_SectionSubTitle("SQL command setup");
-      ozGpcSectionSubTitle.Information = (OzGPC) new OzGPC_HtmlRaw((object) "Please provide the reqular expressions, to match which SQL commands should be executed in a fail safe way. We recommend you to only list commands, that modify the data in your database. In most cases there is no point to execute SQL Select statements or other information query routines.");
+      ozGpcSectionSubTitle.Information = new OzGPC_HtmlRaw("Please provide the reqular expressions, to match which SQL commands should be executed in a fail safe way. We recommend you to only list commands, that modify the data in your database. In most cases there is no point to execute SQL Select statements or other information query routines.");
       ozGpcSectionSubTitle.TitleContainer.CSS.Box.PaddingTop = "0px";
       ozGpcSectionSubTitle.TitleContainer.CSSUpdate();
 
       this.Add<OzGPC_SectionSubTitle>(ozGpcSectionSubTitle);
       // The item editor writes directly to the manager's pattern store.
-      this.Add((OzGPC) connection.FailedQueryStorePattern.Admin(OzAdminType.GridWithForm));
+      this.Add(connection.FailedQueryStorePattern.Admin(OzAdminType.GridWithForm));
     }
   }
 }

@@ -20,7 +20,7 @@ namespace Ozeki
       this.CSSUpdate();
 
       OzGPC_SectionSubTitle ozGpcSectionSubTitle = new OzGPC_SectionSubTitle("Waiting for execution");
-      ozGpcSectionSubTitle.Information = (OzGPC) new OzGPC_HtmlRaw((object) "The following queries have not yet been executed, because either the database server was offline, or some unexpected error occured.");
+      ozGpcSectionSubTitle.Information = new OzGPC_HtmlRaw("The following queries have not yet been executed, because either the database server was offline, or some unexpected error occured.");
       ozGpcSectionSubTitle.TitleContainer.CSS.Box.PaddingTop = "0px";
       ozGpcSectionSubTitle.TitleContainer.CSSUpdate();
 
@@ -32,7 +32,7 @@ namespace Ozeki
       OzGPC_Button ozGpcButton = new OzGPC_Button("Execute now");
       ozGpcButton.JS.OnClick += new EventHandler<OzAjaxUpdateArgs>(this.ButtonExecuteNow_OnClick);
 
-      grid.ActionsButtons.Add((OzGPC) ozGpcButton);
+      grid.ActionsButtons.Add(ozGpcButton);
 
       this.Add<OzGPC_Grid<OzSQLCommand>>(grid);
     }

@@ -601,7 +601,7 @@ namespace Ozeki {
                 maxRowIndex = _filtered.Count;
             }
 
-            List<string[]> filteredList = (_filtered as List<string[]>).GetRange(from, maxRowIndex - from);
+            List<string[]> filteredList = _filtered.GetRange(from, maxRowIndex - from);
             // Numbering continues from the page start so row numbers match positions in the
             // filtered list.
             int i = from; // counter for displayed row numbers

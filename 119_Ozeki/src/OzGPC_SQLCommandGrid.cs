@@ -18,7 +18,7 @@ namespace Ozeki
     private OzGPC_Hyperlink hyper;
 
     public OzGPC_SQLCommandGrid(OzItemManager<OzSQLCommand> manager, OzEntityDescription description = null)
-      : base(manager, description, (Expression<Func<OzSQLCommand, bool>>) null, true)
+      : base(manager, description, null, true)
     {
       this.exportBt = new OzGPC_Button("Export");
       this.exportBt.JS.OnClick += new EventHandler<OzAjaxUpdateArgs>(this.JS_OnClick);
@@ -32,7 +32,7 @@ namespace Ozeki
 
       this.horizontal.Add<OzGPC_Button>(this.exportBt);
 
-      this.ActionsButtons.Add((OzGPC) this.horizontal);
+      this.ActionsButtons.Add(this.horizontal);
     }
 
     /// <summary>
@@ -45,9 +45,9 @@ namespace Ozeki
       {
         if (this.hyper != null)
         {
-          this.horizontal.Remove((OzGPC) this.hyper, true);
+          this.horizontal.Remove(this.hyper, true);
           this.hyper.Dispose();
-          this.hyper = (OzGPC_Hyperlink) null;
+          this.hyper = null;
         }
       }
       else
@@ -71,9 +71,9 @@ namespace Ozeki
       {
         if (this.loadingImage != null)
         {
-          this.horizontal.Remove((OzGPC) this.loadingImage, true);
-          ((OzGPCBase) this.loadingImage).Dispose();
-          this.loadingImage = (OzGPC_Image) null;
+          this.horizontal.Remove(this.loadingImage, true);
+          this.loadingImage.Dispose();
+          this.loadingImage = null;
           this.horizontal.Refresh();
         }
         return;
@@ -86,13 +86,13 @@ namespace Ozeki
       string fileName = CyneTraStrings.RandomString(4) + "_" + OzDateTime.Now.ToString("dd_MM_yyyy") + ".txt";
       string path = Path.Combine(commandDir, fileName);
 
-      FileStream fileStream = (FileStream) null;
+      FileStream fileStream = null;
       try
       {
         // CreateNew throws if the name already exists; the catch below then swallows that, leaving
         // no file.
         fileStream = new FileStream(path, FileMode.CreateNew, FileAccess.Write);
-        using (StreamWriter text = new StreamWriter((Stream) fileStream))
+        using (StreamWriter text = new StreamWriter(fileStream))
         {
           try
           {
@@ -117,20 +117,20 @@ namespace Ozeki
         if (fileStream != null)
         {
           fileStream.Dispose();
-          fileStream = (FileStream) null;
+          fileStream = null;
         }
       }
       if (this.loadingImage != null)
       {
-        this.horizontal.Remove((OzGPC) this.loadingImage, true);
-        ((OzGPCBase) this.loadingImage).Dispose();
-        this.loadingImage = (OzGPC_Image) null;
+        this.horizontal.Remove(this.loadingImage, true);
+        this.loadingImage.Dispose();
+        this.loadingImage = null;
       }
       if (this.hyper != null)
       {
-        this.horizontal.Remove((OzGPC) this.hyper, true);
-        ((OzGPCBase) this.hyper).Dispose();
-        this.hyper = (OzGPC_Hyperlink) null;
+        this.horizontal.Remove(this.hyper, true);
+        this.hyper.Dispose();
+        this.hyper = null;
       }
       // The link is shown even if writing failed, since errors above are swallowed.
       this.hyper = new OzGPC_Hyperlink("/Command/" + fileName, "Download here");
@@ -158,7 +158,7 @@ namespace Ozeki
           if (this.exportBt.JS != null)
             this.exportBt.JS.OnClick -= new EventHandler<OzAjaxUpdateArgs>(this.JS_OnClick);
           this.exportBt.Dispose();
-          this.exportBt = (OzGPC_Button) null;
+          this.exportBt = null;
         }
         base.Dispose();
       }

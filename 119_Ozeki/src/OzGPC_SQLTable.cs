@@ -40,7 +40,7 @@ namespace Ozeki {
 
             // from is 0 or a page start from the paging control; the count is capped so the last
             // page may be shorter, e.g. 450 rows from 400 gives 50.
-            List<string[]> filteredList = (_filtered as List<string[]>).GetRange(from, maxRowIndex - from);
+            List<string[]> filteredList = _filtered.GetRange(from, maxRowIndex - from);
             int i = from; // counter for displayed row numbers
 
             foreach (var row in filteredList) {

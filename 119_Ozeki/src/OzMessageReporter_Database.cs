@@ -305,7 +305,7 @@ namespace Ozeki {
 
         private bool IsDatabaseReady() {
             if (DatabaseConnection == null) { return false; }
-            if (DatabaseConnection.ConnectionState != (byte)OzConnectionState.Connected) { return false; }
+            if (DatabaseConnection.ConnectionState != OzConnectionState.Connected) { return false; }
             return true;
         }
 
@@ -331,7 +331,7 @@ namespace Ozeki {
 
             subscribeForEvents();
 
-            if (DatabaseConnection.ConnectionState != (byte)OzConnectionState.Connected) {
+            if (DatabaseConnection.ConnectionState != OzConnectionState.Connected) {
                 DatabaseConnection.Connect();
             } else {
                 OzLogger.Log(M.LogSource, LogLevel.Info, "Database connection established. " + DatabaseConnection.ToString());

@@ -539,7 +539,7 @@ namespace Ozeki
       if (DB == null)
         return;
 
-      if (DB.ConnectionState != ((byte) OzConnectionState.Connected))
+      if (DB.ConnectionState != OzConnectionState.Connected)
         DB.OnConnected += _connection_OnConnected;
       else
       {
