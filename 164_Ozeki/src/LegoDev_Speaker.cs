@@ -193,8 +193,8 @@ namespace Ozeki
         {
             OzLogger.Log(LogSource, LogLevel.Debug, "playFreqM2M duration: " + duration.ToString() + " freq: " + freq.ToString() + " volume: " + volume.ToString());
 
-            byte[] freqBa = OzProtocolLego.getPackedOutputHexString((int)freq, 2);
-            byte[] durationBa = OzProtocolLego.getPackedOutputHexString((int)duration, 2);
+            byte[] freqBa = OzProtocolLego.getPackedOutputHexString(freq, 2);
+            byte[] durationBa = OzProtocolLego.getPackedOutputHexString(duration, 2);
             byte[] bytes = CyneTraStrings.ConcatByteArrays(new[] { OzProtocolLego.DIRECT_COMMAND_REPLY_PREFIX1,
                                                                 OzProtocolLego.PLAYTONE,
                                                                 new Byte[]{volume},

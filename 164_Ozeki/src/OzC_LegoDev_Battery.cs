@@ -64,14 +64,14 @@ namespace Ozeki
 
         public override byte[] GetSensorData(byte index = 0)
         {
-            return new byte[] { OzProtocolLego.UIREAD, OzProtocolLego.UIREAD_BATTERY, (byte)0xE1, index };
+            return new byte[] { OzProtocolLego.UIREAD, OzProtocolLego.UIREAD_BATTERY, 0xE1, index };
         }
 
         protected override byte[] GetSensorData(byte port, byte index)
         {
             // Builds a UI read battery command with its result at global variable 0, encoded as
             // 0x60.
-            byte[] uiread = new byte[] { OzProtocolLego.UIREAD, OzProtocolLego.UIREAD_BATTERY, (byte)0x60 };
+            byte[] uiread = new byte[] { OzProtocolLego.UIREAD, OzProtocolLego.UIREAD_BATTERY, 0x60 };
             return CyneTraStrings.ConcatByteArrays(new byte[][] { OzProtocolLego.DIRECT_COMMAND_REPLY_PREFIX1, uiread});
         }
     }

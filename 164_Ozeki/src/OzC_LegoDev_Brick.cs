@@ -538,7 +538,7 @@ namespace Ozeki
         {
             // UI button pressed, with the button as a one-byte constant (0x81) and the result at
             // global index (0xE1).
-            return new byte[] { OzProtocolLego.UIBUTTONPRESSED[0], OzProtocolLego.UIBUTTONPRESSED[1], (byte)0x81, item, (byte)0xE1, index };
+            return new byte[] { OzProtocolLego.UIBUTTONPRESSED[0], OzProtocolLego.UIBUTTONPRESSED[1], 0x81, item, 0xE1, index };
         }
     }
 

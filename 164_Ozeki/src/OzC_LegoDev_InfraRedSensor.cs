@@ -272,7 +272,7 @@ namespace Ozeki
 			for(byte i = 0; i < 8; i++)
 			{
 				byte temp_i = (byte)(index + 4 * i);
-				bytes[5+i] = OzProtocolLego.getPackedOutputHexString((byte)temp_i);
+				bytes[5+i] = OzProtocolLego.getPackedOutputHexString(temp_i);
 			}
 
 			byte[] seekBytes = CyneTraStrings.ConcatByteArrays(bytes);

@@ -581,7 +581,7 @@ namespace Ozeki
             // Every argument is a packed value. The 0 ramps around the angle give a constant-speed
             // step of exactly "angle" degrees.
             var opCode = new byte[3] { OUTPUT_STEP_SPEED, 0x81, 0x00 };
-            var motorsProgArgument = OzProtocolLego.getPackedOutputHexString((int)motors, 1);
+            var motorsProgArgument = OzProtocolLego.getPackedOutputHexString(motors, 1);
             var speedProgArgument = OzProtocolLego.getPackedOutputHexString(speed, 1);
             var stepProgArgument = OzProtocolLego.getPackedOutputHexString(0, 3);
             var stepEndArgument = OzProtocolLego.getPackedOutputHexString(angle, 3);

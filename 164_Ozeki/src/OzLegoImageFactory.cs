@@ -32,8 +32,8 @@ namespace Ozeki
         /// </summary>
         protected void CalculateDimensions(int width, int height, out int destWidth, out int destHeight, out int top, out int left)
         {
-            double inputRatio = (double)width / (double)height;
-            double lcdRatio = (double)LCD_WIDTH / (double)LCD_HEIGHT;
+            double inputRatio = width / (double)height;
+            double lcdRatio = LCD_WIDTH / (double)LCD_HEIGHT;
 
             left = 0;
             top = 0;

@@ -13,43 +13,43 @@ namespace Ozeki {
 
         public static byte[] BRICK_PORTLIST = { 0x00, 0x01, 0x02, 0x03, 0x10, 0x11, 0x12, 0x13 };
 
-        public static byte[] LCD_PREFIX = { (byte)0x97, (byte)0x96 };
-        public static byte[] SENSORSDATA_PREFIX = { (byte)0x99, (byte)0x88 };
-        public static byte[] INPUTDEVICE_TYPEMODE = { (byte)0x99, (byte)0x05 };
-        public static byte[] INPUTDEVICE_READYPCT = { (byte)0x99, (byte)0x1B };
-        public static byte[] INPUTDEVICE_READYRAW = { (byte)0x99, (byte)0x1C };
-        public static byte[] INPUTDEVICE_READYSI = { (byte)0x99, (byte)0x1D };
+        public static byte[] LCD_PREFIX = { 0x97, 0x96 };
+        public static byte[] SENSORSDATA_PREFIX = { 0x99, 0x88 };
+        public static byte[] INPUTDEVICE_TYPEMODE = { 0x99, 0x05 };
+        public static byte[] INPUTDEVICE_READYPCT = { 0x99, 0x1B };
+        public static byte[] INPUTDEVICE_READYRAW = { 0x99, 0x1C };
+        public static byte[] INPUTDEVICE_READYSI = { 0x99, 0x1D };
         
-        public static byte[] COUNT_PREFIX = { (byte)0x2A, 0x00 };
-        public static byte[] BRICKNAME_PREFIX = { (byte)0xAA, (byte)0xBB };
-        public static byte[] RUNEV3FILE_PREFIX = { (byte)0xCD, (byte)0xCD };
+        public static byte[] COUNT_PREFIX = { 0x2A, 0x00 };
+        public static byte[] BRICKNAME_PREFIX = { 0xAA, 0xBB };
+        public static byte[] RUNEV3FILE_PREFIX = { 0xCD, 0xCD };
         public static byte[] DIRECT_COMMAND_REPLY_PREFIX1 = { 0x00, 0x01, 0x00 };
         public static byte[] DIRECT_COMMAND_REPLY_PREFIX2 = { 0x00, 0x00, 0x00 };
         public static byte[] DIRECT_COMMAND_REPLY_PREFIX3 = { 0x00, 0x0B, 0x00 };
         public static byte[] DIRECT_COMMAND_REPLY_PREFIX4 = { 0x00, 0x20, 0x00 };
         public static byte[] DIRECT_COMMAND_REPLY_PREFIX5 = { 0x00, 0x0A, 0x00 };
 
-        public static byte[] DIRECT_COMMAND_COMSETANDSETBRICKNAME = { (byte)0xD4, (byte)0x08 };
+        public static byte[] DIRECT_COMMAND_COMSETANDSETBRICKNAME = { 0xD4, 0x08 };
 
-        public static byte[] UIDRAWUPDATE = { (byte) 0x84, (byte) 0x00 };
-        public static byte[] UIDRAWCLEAN = { (byte) 0x84, (byte) 0x01 };
-        public static byte[] UIDRAWPIXEL = { (byte) 0x84, (byte) 0x02 };
-        public static byte[] UIDRAWLINE = { (byte) 0x84, (byte) 0x03 };
-        public static byte[] UIDRAWCIRCLE = { (byte) 0x84, (byte) 0x04 };
-        public static byte[] UIDRAWTEXT = { (byte) 0x84, (byte) 0x05 };
-        public static byte[] UIDRAWFILLRECT = { (byte) 0x84, (byte) 0x09 };
-        public static byte[] UIDRAWRECT = { (byte) 0x84, (byte) 0x0A };
-        public static byte[] UIDRAWINVERSERECT = { (byte) 0x84, (byte) 0x10 };
-        public static byte[] UIDRAWSELECTFONT = { (byte) 0x84, (byte) 0x11 };
-        public static byte[] UIDRAWTOPLINE = { (byte) 0x84, (byte) 0x12 };
-        public static byte[] UIDRAWFILLWINDOW = { (byte) 0x84, (byte) 0x13 };
-        public static byte[] UIDRAWDOTLINE = { (byte) 0x84, (byte) 0x15 };
-        public static byte[] UIDRAWFILLCIRCLE = { (byte) 0x84, (byte) 0x18 };
-        public static byte[] UIDRAWBMPFILE = { (byte) 0x84, (byte) 0x1c };
-        public static byte[] UIBUTTONPRESSED = { (byte)0x83, (byte)0x09 };
-        public static byte[] PLAYTONE = { (byte)0x94, (byte)0x01 };
-        public static byte[] UIWRITE = { (byte)0x82 };
-        public static byte[] LED = { (byte)0x1B };
+        public static byte[] UIDRAWUPDATE = { 0x84, 0x00 };
+        public static byte[] UIDRAWCLEAN = { 0x84, 0x01 };
+        public static byte[] UIDRAWPIXEL = { 0x84, 0x02 };
+        public static byte[] UIDRAWLINE = { 0x84, 0x03 };
+        public static byte[] UIDRAWCIRCLE = { 0x84, 0x04 };
+        public static byte[] UIDRAWTEXT = { 0x84, 0x05 };
+        public static byte[] UIDRAWFILLRECT = { 0x84, 0x09 };
+        public static byte[] UIDRAWRECT = { 0x84, 0x0A };
+        public static byte[] UIDRAWINVERSERECT = { 0x84, 0x10 };
+        public static byte[] UIDRAWSELECTFONT = { 0x84, 0x11 };
+        public static byte[] UIDRAWTOPLINE = { 0x84, 0x12 };
+        public static byte[] UIDRAWFILLWINDOW = { 0x84, 0x13 };
+        public static byte[] UIDRAWDOTLINE = { 0x84, 0x15 };
+        public static byte[] UIDRAWFILLCIRCLE = { 0x84, 0x18 };
+        public static byte[] UIDRAWBMPFILE = { 0x84, 0x1c };
+        public static byte[] UIBUTTONPRESSED = { 0x83, 0x09 };
+        public static byte[] PLAYTONE = { 0x94, 0x01 };
+        public static byte[] UIWRITE = { 0x82 };
+        public static byte[] LED = { 0x1B };
 
         /// <summary>
         /// Holds bytes received so far that do not yet form a whole packet; packets can be split
@@ -215,13 +215,13 @@ namespace Ozeki {
         public static byte[] getPackedOutputHexString(string s, bool isheader) {
             if(isheader) {
                 return CyneTraStrings.ConcatByteArrays(new byte[][] {
-                    new byte[] { (byte)0x84 },
+                    new byte[] { 0x84 },
                     Encoding.ASCII.GetBytes(s),
-                    new byte[] { (byte)0x00 }
+                    new byte[] { 0x00 }
                 });
             }
 
-            return CyneTraStrings.ConcatByteArrays(new byte[][] { Encoding.UTF8.GetBytes(s), new byte[] { (byte)0x00 } });
+            return CyneTraStrings.ConcatByteArrays(new byte[][] { Encoding.UTF8.GetBytes(s), new byte[] { 0x00 } });
         }
 
 
@@ -229,21 +229,21 @@ namespace Ozeki {
         {
             List<byte> bytes = new List<byte>();
             for (int i = 0; i < s.Length; i++) {
-                int k = (int)s[i];
+                int k = s[i];
                 if (k > 0 && k <= 0xFF) {
                     bytes.Add((byte)k);
                 } else {
-                    bytes.Add((byte)1);
+                    bytes.Add(1);
                 }
             }
-            bytes.Add((byte)0x00);
+            bytes.Add(0x00);
             return CyneTraStrings.ConcatByteArrays(new byte[][] {
                 bytes.ToArray()
             });
         }
 
         public static byte[] getPackedOutputHexString(byte index) {
-            return new byte[] { (byte)0xE1, index };
+            return new byte[] { 0xE1, index };
         }
 
         /// <summary>
@@ -267,9 +267,9 @@ namespace Ozeki {
                 case 0:
                     hex[3] &= 0x3F; //mask 00111111b
                     return new byte[] { hex[3] }; //return only one byte
-                case 1: return new byte[] { (byte)0x81, hex[3] }; //return only two bytes
-                case 2: return new byte[] { (byte)0x82, hex[3], hex[2] }; //return three bytes
-                case 3: return new byte[] { (byte)0x83, hex[3], hex[2], hex[1], hex[0] }; //return five bytes
+                case 1: return new byte[] { 0x81, hex[3] }; //return only two bytes
+                case 2: return new byte[] { 0x82, hex[3], hex[2] }; //return three bytes
+                case 3: return new byte[] { 0x83, hex[3], hex[2], hex[1], hex[0] }; //return five bytes
                 default: return new byte[1]; //return one null byte
             }
 
@@ -285,11 +285,11 @@ namespace Ozeki {
             if(value < 32) {//one byte
                 return new byte[] { (byte)(0x60 | hex[3]) }; //110 xxxxx
             } else if(value < 0x100) {//two bytes 255 byte
-                return new byte[] { (byte)0xE1, hex[3] }; //225
+                return new byte[] { 0xE1, hex[3] }; //225
             } else if(value < 0x10000) { //three bytes
-                return new byte[] { (byte)0xE2, hex[3], hex[2] };
+                return new byte[] { 0xE2, hex[3], hex[2] };
             } else {
-                return new byte[] { (byte)0xE3, hex[3], hex[2], hex[1], hex[0] };
+                return new byte[] { 0xE3, hex[3], hex[2], hex[1], hex[0] };
             }
         }
 
@@ -307,11 +307,11 @@ namespace Ozeki {
             } else if (value >= 0 && value < 32) {
                 return new byte[] { hex[3] };
             } else if (value >= -127 && value <= 127) {//one byte
-                return new byte[] { (byte)(0x81), hex[3] };
+                return new byte[] { 0x81, hex[3] };
             } else if (value >= -32767 && value <= 32767) {//two bytes
-                return new byte[] { (byte)(0x82), hex[3], hex[2] };
+                return new byte[] { 0x82, hex[3], hex[2] };
             } else {//four bytes
-                return new byte[] { (byte)(0x83), hex[3], hex[2], hex[1], hex[0] };
+                return new byte[] { 0x83, hex[3], hex[2], hex[1], hex[0] };
             }
         }
 
@@ -337,7 +337,7 @@ namespace Ozeki {
                 byte[]pduBytes = new byte[newLength];
 
                 Buffer.BlockCopy(pdu.Bytes, acceptBytes.Length, pduBytes, 0, newLength);
-                data = (OzPDU)new OzPDUString(pduBytes);
+                data = new OzPDUString(pduBytes);
             }         
         }
 

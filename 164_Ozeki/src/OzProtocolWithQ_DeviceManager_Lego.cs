@@ -331,14 +331,14 @@ namespace Ozeki
 
                         if (_legoData != null)
                         {
-                            uint chunkSize = Math.Min(CHUNKSIZE, (uint)(size - _sizeLegoSent));
+                            uint chunkSize = Math.Min(CHUNKSIZE, size - _sizeLegoSent);
                             data = CyneTraStrings.GetByteArraySubstring(_legoData, (int)_sizeLegoSent, (int)chunkSize);
                         }
                         else
                         {
                             using (FileStream fsSource = new FileStream(_fileInfo.FullName, FileMode.Open, FileAccess.Read))
                             {
-                                fsSource.Seek((long)_sizeLegoSent, SeekOrigin.Begin);
+                                fsSource.Seek(_sizeLegoSent, SeekOrigin.Begin);
 
                                 uint chunkSize1 = Math.Min(CHUNKSIZE, (uint)(fsSource.Length - _sizeLegoSent));
 

@@ -9,7 +9,7 @@ namespace Ozeki
     public class OzConf_C_LegoConn : OzConf_C_Chat
     {
         [OzA_List("Description")]
-        public override string Description => ((OzManagedItemWithName)SerialConfig).Name;
+        public override string Description => SerialConfig.Name;
 
         [DataMember]
         [OzA_Form(
