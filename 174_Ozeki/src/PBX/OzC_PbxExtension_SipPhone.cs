@@ -413,7 +413,7 @@ namespace Ozeki.PBX
             {
                 enc = System.Text.Encoding.UTF8;
             }
-            byte[] buffer = pwd.ComputeHash(enc.GetBytes((string)text));
+            byte[] buffer = pwd.ComputeHash(enc.GetBytes(text));
 
             StringBuilder sb = new StringBuilder();
             for (int i = 0; i < buffer.Length; i++)

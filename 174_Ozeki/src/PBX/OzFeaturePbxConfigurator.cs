@@ -77,7 +77,7 @@ public class OzFeaturePbxConfigurator : OzFeature
         _pbxConfigurator = configurator;
         // Casting to object forces a plain reference check and bypasses any overloaded == on the
         // configurator type.
-        if ((object)_pbxConfigurator == null)
+        if (_pbxConfigurator == null)
         {
             return;
         }
@@ -317,7 +317,7 @@ public class OzFeaturePbxConfigurator : OzFeature
 
     private void subscribeEvent()
     {
-        if ((object)_pbxConfigurator == null)
+        if (_pbxConfigurator == null)
         {
             return;
         }
@@ -327,7 +327,7 @@ public class OzFeaturePbxConfigurator : OzFeature
 
     private void unsubscribeEvent()
     {
-        if ((object)_pbxConfigurator == null)
+        if (_pbxConfigurator == null)
         {
             return;
         }
@@ -359,7 +359,7 @@ public class OzFeaturePbxConfigurator : OzFeature
             // This getter shows the pattern every forwarding member follows. Without a
             // configurator, getters return a local fallback and setters are no-ops. The fallback
             // collections are new on every call, so changes made to them are lost.
-            if ((object)_pbxConfigurator == null)
+            if (_pbxConfigurator == null)
             {
                 return new List<CodecInfo>();
             }
@@ -375,7 +375,7 @@ public class OzFeaturePbxConfigurator : OzFeature
     {
         get
         {
-            if ((object)_pbxConfigurator == null)
+            if (_pbxConfigurator == null)
             {
                 return VideoQuality.DefaultQuality;
             }
@@ -384,7 +384,7 @@ public class OzFeaturePbxConfigurator : OzFeature
         }
         set
         {
-            if ((object)_pbxConfigurator == null)
+            if (_pbxConfigurator == null)
             {
                 return;
             }
@@ -400,7 +400,7 @@ public class OzFeaturePbxConfigurator : OzFeature
     {
         get
         {
-            if ((object)_pbxConfigurator == null)
+            if (_pbxConfigurator == null)
             {
                 return SRTPMode.Security_None;
             }
@@ -409,7 +409,7 @@ public class OzFeaturePbxConfigurator : OzFeature
         }
         set
         {
-            if ((object)_pbxConfigurator == null)
+            if (_pbxConfigurator == null)
             {
                 return;
             }
@@ -424,7 +424,7 @@ public class OzFeaturePbxConfigurator : OzFeature
     /// <param name="payloadType"></param>
     public void EnableCodec(int payloadType)
     {
-        if ((object)_pbxConfigurator == null)
+        if (_pbxConfigurator == null)
         {
             return;
         }
@@ -438,7 +438,7 @@ public class OzFeaturePbxConfigurator : OzFeature
     /// <param name="payloadType"></param>
     public void DisableCodec(int payloadType)
     {
-        if ((object)_pbxConfigurator == null)
+        if (_pbxConfigurator == null)
         {
             return;
         }
@@ -453,7 +453,7 @@ public class OzFeaturePbxConfigurator : OzFeature
     {
         get
         {
-            if ((object)_pbxConfigurator == null)
+            if (_pbxConfigurator == null)
             {
                 return new List<Endpoint>();
             }
@@ -469,7 +469,7 @@ public class OzFeaturePbxConfigurator : OzFeature
     {
         get
         {
-            if ((object)_pbxConfigurator == null)
+            if (_pbxConfigurator == null)
             {
                 // A fresh object on each call, so editing it while detached has no effect.
                 return new NatConfiguration();
@@ -479,7 +479,7 @@ public class OzFeaturePbxConfigurator : OzFeature
         }
         set
         {
-            if ((object)_pbxConfigurator == null)
+            if (_pbxConfigurator == null)
             {
                 return;
             }
@@ -495,7 +495,7 @@ public class OzFeaturePbxConfigurator : OzFeature
     {
         get
         {
-            if ((object)_pbxConfigurator == null)
+            if (_pbxConfigurator == null)
             {
                 return 1200;
             }
@@ -504,7 +504,7 @@ public class OzFeaturePbxConfigurator : OzFeature
         }
         set
         {
-            if ((object)_pbxConfigurator == null)
+            if (_pbxConfigurator == null)
             {
                 return;
             }
@@ -520,7 +520,7 @@ public class OzFeaturePbxConfigurator : OzFeature
     {
         get
         {
-            if ((object)_pbxConfigurator == null)
+            if (_pbxConfigurator == null)
             {
                 // A new empty list each time. Adding to it while detached has no effect.
                 return new List<CertificateInfo>();
@@ -530,7 +530,7 @@ public class OzFeaturePbxConfigurator : OzFeature
         }
         set
         {
-            if ((object)_pbxConfigurator == null)
+            if (_pbxConfigurator == null)
             {
                 return;
             }
@@ -546,7 +546,7 @@ public class OzFeaturePbxConfigurator : OzFeature
     {
         get
         {
-            if ((object)_pbxConfigurator == null)
+            if (_pbxConfigurator == null)
             {
                 return string.Empty;
             }
@@ -555,7 +555,7 @@ public class OzFeaturePbxConfigurator : OzFeature
         }
         set
         {
-            if ((object)_pbxConfigurator == null)
+            if (_pbxConfigurator == null)
             {
                 return;
             }
@@ -571,7 +571,7 @@ public class OzFeaturePbxConfigurator : OzFeature
     {
         get
         {
-            if ((object)_pbxConfigurator == null)
+            if (_pbxConfigurator == null)
             {
                 return 60;
             }
@@ -580,7 +580,7 @@ public class OzFeaturePbxConfigurator : OzFeature
         }
         set
         {
-            if ((object)_pbxConfigurator == null)
+            if (_pbxConfigurator == null)
             {
                 return;
             }
@@ -596,7 +596,7 @@ public class OzFeaturePbxConfigurator : OzFeature
     {
         get
         {
-            if ((object)_pbxConfigurator == null)
+            if (_pbxConfigurator == null)
             {
                 return "SDP_SessionName";
             }
@@ -605,7 +605,7 @@ public class OzFeaturePbxConfigurator : OzFeature
         }
         set
         {
-            if ((object)_pbxConfigurator == null)
+            if (_pbxConfigurator == null)
             {
                 return;
             }
@@ -621,7 +621,7 @@ public class OzFeaturePbxConfigurator : OzFeature
     {
         get
         {
-            if ((object)_pbxConfigurator == null)
+            if (_pbxConfigurator == null)
             {
                 return 30;
             }
@@ -630,7 +630,7 @@ public class OzFeaturePbxConfigurator : OzFeature
         }
         set
         {
-            if ((object)_pbxConfigurator == null)
+            if (_pbxConfigurator == null)
             {
                 return;
             }
@@ -646,7 +646,7 @@ public class OzFeaturePbxConfigurator : OzFeature
     {
         get
         {
-            if ((object)_pbxConfigurator == null)
+            if (_pbxConfigurator == null)
             {
                 return 30;
             }
@@ -655,7 +655,7 @@ public class OzFeaturePbxConfigurator : OzFeature
         }
         set
         {
-            if ((object)_pbxConfigurator == null)
+            if (_pbxConfigurator == null)
             {
                 return;
             }
@@ -671,7 +671,7 @@ public class OzFeaturePbxConfigurator : OzFeature
     {
         get
         {
-            if ((object)_pbxConfigurator == null)
+            if (_pbxConfigurator == null)
             {
                 return "Realm";
             }
@@ -680,7 +680,7 @@ public class OzFeaturePbxConfigurator : OzFeature
         }
         set
         {
-            if ((object)_pbxConfigurator == null)
+            if (_pbxConfigurator == null)
             {
                 return;
             }
@@ -696,7 +696,7 @@ public class OzFeaturePbxConfigurator : OzFeature
     {
         get
         {
-            if ((object)_pbxConfigurator == null)
+            if (_pbxConfigurator == null)
             {
                 return "Warn";
             }
@@ -705,7 +705,7 @@ public class OzFeaturePbxConfigurator : OzFeature
         }
         set
         {
-            if ((object)_pbxConfigurator == null)
+            if (_pbxConfigurator == null)
             {
                 return;
             }

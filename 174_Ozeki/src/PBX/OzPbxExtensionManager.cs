@@ -185,7 +185,7 @@ namespace Ozeki.PBX
             if (existingPbxExtension != null)
             {
                 ((IOzPbxExtensionRegistered)existingPbxExtension).InnerExtension = extension;
-                OzConnectionManager.Instance.UpdateItem((OzC)existingPbxExtension);
+                OzConnectionManager.Instance.UpdateItem(existingPbxExtension);
                 return true;
             }
 

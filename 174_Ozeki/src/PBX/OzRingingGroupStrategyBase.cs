@@ -78,7 +78,7 @@ public abstract class OzRingingGroupStrategyBase : OzAbstractRingingStrategy {
         if (otherCall != null && otherCall.Owner.Type == "RingingGroup") {
             var owner = otherCall.Owner as OzRingingGroupExtension;
             if (owner != null) {
-                owner.HangupRootCall(otherCall as VoIP.ICall);
+                owner.HangupRootCall(otherCall);
                 return;
             }
         }

@@ -13,7 +13,7 @@ namespace Ozeki.PBX
 		private AudioFormat audioFormat;
 
 		public OzTonePlayer()
-            : base((List<AudioFormat>)null)
+            : base(null)
 		{
 			audioFormat = new AudioFormat();
             SetReceiveFormats(new[] { audioFormat });
