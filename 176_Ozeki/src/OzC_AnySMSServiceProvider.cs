@@ -36,7 +36,7 @@ namespace Ozeki
             // Only connections that carry SMS, are not themselves Any connections, and have a
             // state value of 1 are matched. Excluding OzC_Any stops this connection from selecting
             // itself or another catch-all.
-            Condition = x => x is IOzSMSNetConnection && !(x is OzC_Any) && x.ConnectionState == (byte)1;
+            Condition = x => x is IOzSMSNetConnection && !(x is OzC_Any) && x.ConnectionState == 1;
         }
 
 

@@ -77,7 +77,7 @@ namespace Ozeki
         /// </summary>
         protected override void CreateDefaultConfig()
         {
-            Config = (OzConf_C)new OzConfigOfCAutoReply();
+            Config = new OzConfigOfCAutoReply();
         }
 
         /// <summary>

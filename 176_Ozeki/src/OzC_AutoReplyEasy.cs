@@ -51,7 +51,7 @@ namespace Ozeki
         /// </summary>
         protected override void CreateDefaultConfig()
         {
-            Config = (OzConf_C)new OzConf_C_AutoReplyEasy();
+            Config = new OzConf_C_AutoReplyEasy();
         }
 
         /// <summary>

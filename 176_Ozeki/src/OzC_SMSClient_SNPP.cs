@@ -75,7 +75,7 @@ using System.Runtime.Serialization;
                 ProtocolStack = new OzProtocolStack();
                 // Layers are pushed bottom first, so the order is TCP, then SNPP, then SAR. SNPP
                 // lines therefore travel over TCP, and segmentation sits above SNPP.
-                OzP_TCPClient pTCPClient = ProtocolStack.Push(typeof(OzP_TCPClient), (OzConf_P)ConfigOfSNPPClient.TcpClientConfig) as OzP_TCPClient;
+                OzP_TCPClient pTCPClient = ProtocolStack.Push(typeof(OzP_TCPClient), ConfigOfSNPPClient.TcpClientConfig) as OzP_TCPClient;
                 ProtocolStack.Push(typeof(OzP_SNPP), ConfigOfSNPPClient.SNPPClientConfig);
                 ProtocolStack.Push(typeof(OzP_SAR), ConfigOfSNPPClient.SegmentationConfig);
                 ProtocolStack.LogSource = LogSource;

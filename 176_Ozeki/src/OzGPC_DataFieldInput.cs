@@ -50,7 +50,7 @@ namespace Ozeki
 
         private OzGPC_ComboBox_Enum<OzDataFieldEnum> createFieldValueSelector(OzDataFieldEnum selectedOption)
         {
-            OzGPC_ComboBox_Enum<OzDataFieldEnum> cbFieldValueSelector = new OzGPC_ComboBox_Enum<OzDataFieldEnum>("", (OzDataFieldEnum)selectedOption)
+            OzGPC_ComboBox_Enum<OzDataFieldEnum> cbFieldValueSelector = new OzGPC_ComboBox_Enum<OzDataFieldEnum>("", selectedOption)
             {
                 CSS = { Box = { Width = INPUT_WIDTH } }
             };

@@ -58,7 +58,7 @@ namespace Ozeki
 
             // The connection check comes after the message is built and logged, so the log can
             // show a test that never went out.
-            if (_client.ConnectionState != (byte)OzConnectionState.Connected)
+            if (_client.ConnectionState != OzConnectionState.Connected)
             {
                 string errorMessage = "The SMS client is not connected. The send test cannot be performed. Please connect your protocol first.";
                 ShowError(errorMessage);

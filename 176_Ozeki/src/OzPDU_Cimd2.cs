@@ -1294,7 +1294,7 @@ namespace Ozeki
             {
                 // Only the low 8 bits of each char are kept, so chars above 255 lose their high
                 // byte. For example, "A" gives "41", and "AB" gives "4142".
-                instrhex.Append(((int)c & 0xFF).ToString("X2"));
+                instrhex.Append((c & 0xFF).ToString("X2"));
             }
 
             return instrhex.ToString();

@@ -148,7 +148,7 @@ namespace Ozeki {
             // two.
             FirstOctet = AddAttr<OzPDU_SMS_MO_FirstOctet>();
             TP_MR = AddAttr<OzSMSA_TP_MR>();
-            TP_DA = (OzSMSA_TP_DA) AddAttr<OzSMSA_TP_DA>();
+            TP_DA = AddAttr<OzSMSA_TP_DA>();
             TP_PID = AddAttr<OzSMSA_TP_PID>();
             TP_DCS = AddAttr<OzSMSA_TP_DCS>();
             TP_VP = AddAttr<OzSMSA_TP_VP>();

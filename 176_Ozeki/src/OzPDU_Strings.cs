@@ -259,7 +259,7 @@ namespace Ozeki
             // cannot hold a number.
             if (pdu.Length > 1)
             {
-                numberLength = (int)CyneTraStrings.ChopChar(ref pdu); // picks off first char and sets string
+                numberLength = CyneTraStrings.ChopChar(ref pdu); // picks off first char and sets string
             }
             else
             {

@@ -44,7 +44,7 @@ namespace Ozeki
 
             foreach (char ch in str.ToCharArray())
             {
-                sum += (int)ch;
+                sum += ch;
                 sum %= 256;
             }
 
@@ -188,8 +188,8 @@ namespace Ozeki
                 {
                     char TT = data[0];
                     char LL = data[1];
-                    string DD = data.Substring(2, (int)LL);
-                    data = data.Substring(2 + (int)LL);
+                    string DD = data.Substring(2, LL);
+                    data = data.Substring(2 + LL);
 
                     if (!result.ContainsKey(TT.ToString()))
                     {
@@ -663,7 +663,7 @@ namespace Ozeki
 
             foreach (char ch in PackedBytes)
             {
-                sb.Append(((int)(ch & 0xff)).ToString("X2"));
+                sb.Append((ch & 0xff).ToString("X2"));
             }
 
             return (length.ToString("X2") + sb.ToString());

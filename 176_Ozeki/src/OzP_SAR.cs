@@ -570,7 +570,7 @@ namespace Ozeki{
                 }
             }
 
-            int soFarSentPercentage = (int)Math.Floor((double)sentPdus / (double)pduList.Count);
+            int soFarSentPercentage = (int)Math.Floor(sentPdus / (double)pduList.Count);
 
             if (pdu is OzPDU_SMS_MO_DELIVERY_REPORT) {
                 if (ConfigOfSAR.CanLogSAR) {

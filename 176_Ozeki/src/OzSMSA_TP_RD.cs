@@ -33,7 +33,7 @@ namespace Ozeki
         /// </summary>
         public override int Encode()
         {
-            if ((int)this.Value == 0)
+            if (this.Value == 0)
             {
                 return 1;
             }

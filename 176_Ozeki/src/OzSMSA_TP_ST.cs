@@ -19,7 +19,7 @@ namespace Ozeki
             }
             set
             {
-                this.EValue = (Enum)value;
+                this.EValue = value;
             }
         }
         [DataMember()]

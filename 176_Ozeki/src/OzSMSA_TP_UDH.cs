@@ -87,7 +87,7 @@ namespace Ozeki {
 								errorMessage = "Invalid TLV in PDU.";
 								return false;
 							}
-							OzUDHE_Concatenated_8_bit tpe0 = new OzUDHE_Concatenated_8_bit((byte)value[0]);
+							OzUDHE_Concatenated_8_bit tpe0 = new OzUDHE_Concatenated_8_bit(value[0]);
 							tpe0.TotalNumberOfParts = value[1];
 							tpe0.SequenceNumber = value[2];
 							AddAttr(tpe0);

@@ -171,7 +171,7 @@ namespace Ozeki.Smpp
             if (ConfigServer.CanLogCommunication)
                 OzLogger.Log(M.LogSource, LogLevel.Info, LayerBelowToTheBottom.RemoteEndPoint + " -> " + CyneTraStrings.ToHexString(pdu.Bytes));
 
-            string strIntMessageID = ToIntID(((OzIDItem)pdu_smpp).ID);
+            string strIntMessageID = ToIntID(pdu_smpp.ID);
 
             sendSubmitSMResp(pdu_smpp, OzSmpp_CommandStatus.StatusName.ESME_RTHROTTLED);
 
@@ -494,7 +494,7 @@ namespace Ozeki.Smpp
         {
             // Derives a numeric message id from this PDU's ID, with at most 10 digits (see
             // ToIntID).
-            string strIntMessageID = ToIntID(((OzIDItem)PDU_Smpp).ID);
+            string strIntMessageID = ToIntID(PDU_Smpp.ID);
 
             sendSubmitSMResp(PDU_Smpp, OzSmpp_CommandStatus.StatusName.ESME_ROK, strIntMessageID);
 
@@ -611,7 +611,7 @@ namespace Ozeki.Smpp
 
             for (int iChar = 0; iChar < strMessageID.Length; iChar++)
             {
-                int k = (((int)strMessageID[iChar]) % 10);
+                int k = (strMessageID[iChar] % 10);
                 strIntID += k;
             }
 
@@ -1047,7 +1047,7 @@ namespace Ozeki.Smpp
 
             int current = Environment.TickCount;
 
-            int speedtick = 60000 / (int)ConfigClient.ThrottlingConfig.MaxSpeed;
+            int speedtick = 60000 / ConfigClient.ThrottlingConfig.MaxSpeed;
 
             // The stored stamp is ahead of the current tick, for example after
             // Environment.TickCount wraps. The stamp is reset and the thread waits one full

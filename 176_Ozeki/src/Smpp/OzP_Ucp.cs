@@ -358,19 +358,19 @@ namespace Ozeki.Smpp
                 case 2: sms.TP_DCS.Value = xsi.DD[0]; return;
 
                 // Originator type of number
-                case 14: sms.TP_OA.TON.UintValue = (uint)xsi.DD[0]; return;
+                case 14: sms.TP_OA.TON.UintValue = xsi.DD[0]; return;
 
                 // Originator numbering plan indicator
-                case 15: sms.TP_OA.NPI.UintValue = (uint)xsi.DD[0]; return;
+                case 15: sms.TP_OA.NPI.UintValue = xsi.DD[0]; return;
 
                 // Recipient type of number
-                case 16: sms.TP_DA.TON.UintValue = (uint)xsi.DD[0]; return;
+                case 16: sms.TP_DA.TON.UintValue = xsi.DD[0]; return;
 
                 // Recipient numbering plan indicator
-                case 17: sms.TP_DA.NPI.UintValue = (uint)xsi.DD[0]; return;
+                case 17: sms.TP_DA.NPI.UintValue = xsi.DD[0]; return;
 
                 // Delivery report request (QoS item)
-                case 7: sms.FirstOctet.TP_SRR.BoolValue = CyneTraStrings.IntToBool((int)xsi.DD[0]); return;
+                case 7: sms.FirstOctet.TP_SRR.BoolValue = CyneTraStrings.IntToBool(xsi.DD[0]); return;
             }
         }
 
@@ -404,7 +404,7 @@ namespace Ozeki.Smpp
 
             if ((LL + 2) > bytes.Length) return null;
 
-            byte[] dataOnly = CyneTraStrings.GetByteArraySubstring(bytes, 2, (int)LL);
+            byte[] dataOnly = CyneTraStrings.GetByteArraySubstring(bytes, 2, LL);
 
             // If this item is the last in the array, then return with empty array
             if ((LL + 2) == bytes.Length)
@@ -1263,7 +1263,7 @@ namespace Ozeki.Smpp
 
             if (inubop == null) return PDUReceivedResultType.DoNothing;
 
-            if (ConnectionState == (byte)OzConnectionState.Connecting)
+            if (ConnectionState == OzConnectionState.Connecting)
             {
                 handleLoginResponse(inubop);
                 return PDUReceivedResultType.DoNothing;

@@ -60,7 +60,7 @@ namespace Ozeki.Smpp
                 var posBeforeField = pos;
                 if (f is OzSmpp_ShortMessage)
                 {
-                    byte ref_pduLength = (byte)SmLength.Value;
+                    byte ref_pduLength = SmLength.Value;
                     extractUDHFromUD(pdu, ref pos, ref ref_pduLength);
                     if (!((OzSmpp_ShortMessage)f).Decode(pdu, ref pos, ref errorMessage, ref_pduLength, this.DataCoding.Value))
                     {

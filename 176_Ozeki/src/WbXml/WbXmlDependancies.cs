@@ -91,7 +91,7 @@ namespace Ozeki.WbXml
 
             for (int i = 0; i < children.Count; i++)
             {
-                sb.Append(((ozXMLElement)children[i]).ToString(newLine));
+                sb.Append(children[i].ToString(newLine));
             }
 
             sb.Append ("</"+elementName+">" + newLine);
@@ -105,7 +105,7 @@ namespace Ozeki.WbXml
             // with this attribute value.
             int index = getMatchingChildIndex(childElementName, attributeName, attributeValue, 0);
             if (index != -1)
-                return (ozXMLElement)children[index];
+                return children[index];
             
             return null;
         }
@@ -119,7 +119,7 @@ namespace Ozeki.WbXml
                 return -1;
             for (int i = fromThis ; i < children.Count ; i++)
             {
-                ozXMLElement child = (ozXMLElement)children[i];
+                ozXMLElement child = children[i];
                 if (child.elementName == childElementName)
                 {
                     // getAttributeValue returns "" rather than null when the attribute is absent.
@@ -136,7 +136,7 @@ namespace Ozeki.WbXml
             for (int i = 0; i < attributeNames.Count; i++)
             {
                 if (attributeNames[i] == attributeName)
-                    return (string)attributeValues[i];
+                    return attributeValues[i];
             }
             return "";
         }

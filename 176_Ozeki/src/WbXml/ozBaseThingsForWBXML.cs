@@ -312,7 +312,7 @@ namespace Ozeki.WbXml
 
             if (intList.Count == 0)
             {
-                intList.Add((byte)0);
+                intList.Add(0);
             }
 
             return intList.ToArray();
@@ -335,7 +335,7 @@ namespace Ozeki.WbXml
             {
                 if (i != byteArray.Length - 1)
                 {
-                    vectorIntIndex[i] = (byteArray[i] - (int)128) << 7 * shifter;
+                    vectorIntIndex[i] = (byteArray[i] - 128) << 7 * shifter;
                 }
                 else
                 {
@@ -657,7 +657,7 @@ namespace Ozeki.WbXml
             putMBUInt32ToWBXML(sb, createMBUInt32FromInt(data.Length));
             for (int i = 0; i < data.Length; i++)
             {
-                sb.Append((char)data[i]);
+                sb.Append(data[i]);
             }
         }
 
