@@ -211,7 +211,7 @@ namespace Ozeki
             list.CSSUpdate();
             
             // The cast is required because GetFriendsOf is called on the concrete manager type.
-            IEnumerable<OzFriend> friendsList = ((OzFriendshipManager)OzFriendshipManagerOfClient.Instance).GetFriendsOf(Account.ToFriend());
+            IEnumerable<OzFriend> friendsList = OzFriendshipManagerOfClient.Instance.GetFriendsOf(Account.ToFriend());
             
             // Friends are sorted by name, and a friend with a null or empty name falls back to
             // ConnectionID. For example, "Bob", an unnamed friend with ID "a1" and "Zed" sort as

@@ -6,24 +6,24 @@ namespace Ozeki
         {
             // The casts to OzItemManager pick the icon by the manager's runtime type, so each tab
             // shows the icon registered for that manager.
-            var img_manageDns = OzGPC_Image.CreateIconWithName(((OzItemManager)OzChatDNSRecordManager.Instance).GetType());
-            var img_dnsServer = OzGPC_Image.CreateIconWithName(((OzItemManager)OzChatDNSServerManager.Instance).GetType());
+            var img_manageDns = OzGPC_Image.CreateIconWithName(OzChatDNSRecordManager.Instance.GetType());
+            var img_dnsServer = OzGPC_Image.CreateIconWithName(OzChatDNSServerManager.Instance.GetType());
             var renderer = OzGPC_Image.CreateIconWithName("User_top_menu.svg", "Known domains");
 
-            var gridDomain = ((OzItemManager<OzChatDomain>)OzChatDomainManager.Instance).Admin(OzAdminType.Grid) as OzGPC_Grid<OzChatDomain>;
+            var gridDomain = OzChatDomainManager.Instance.Admin(OzAdminType.Grid) as OzGPC_Grid<OzChatDomain>;
 
             // Tabs appear in the order they are added: records, servers, DNS events, then known
             // domains.
-            AddTab(new OzGPC_TabItem(img_manageDns, ((OzItemManager)OzChatDNSRecordManager.Instance).Admin()));
-            AddTab(new OzGPC_TabItem(img_dnsServer, ((OzItemManager)OzChatDNSServerManager.Instance).Admin()));
-            addTabEvents("Chat DNS events", ((OzManagedItem)OzChatDNSClient.Instance).M.LogSource);
+            AddTab(new OzGPC_TabItem(img_manageDns, OzChatDNSRecordManager.Instance.Admin()));
+            AddTab(new OzGPC_TabItem(img_dnsServer, OzChatDNSServerManager.Instance.Admin()));
+            addTabEvents("Chat DNS events", OzChatDNSClient.Instance.M.LogSource);
             // Admin with UserPage is cast to a grid; if it returns some other control, gridDomain
             // is null and the tab gets no content.
             AddTab(new OzGPC_TabItem(renderer, gridDomain));
 
-            ((OzGPC)this).CSS.Box.Width = "100%";
-            ((OzGPC)this).CSS.Box.Height = "100%";
-            ((OzGPC)this).CSSUpdate();
+            this.CSS.Box.Width = "100%";
+            this.CSS.Box.Height = "100%";
+            this.CSSUpdate();
         }
 
         private void addTabEvents(string caption, OzLogSource logSource)
@@ -48,8 +48,8 @@ namespace Ozeki
     {
         public Page_ChatDNS()
         {
-            ((OzGPC)this).CSS.Box.Width = "100%";
-            ((OzGPC)this).CSSUpdate();
+            this.CSS.Box.Width = "100%";
+            this.CSSUpdate();
 
             Add(new OzGPC_TabControl_ChatDNS());
         }

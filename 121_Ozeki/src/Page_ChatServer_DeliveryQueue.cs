@@ -106,7 +106,7 @@ namespace Ozeki
 
         private OzGPC_TabItem createTab_SubmitQueue_LogViewer()
         {
-            var page = new OzGPC_Logviewer(((OzManagedItem)OzP2PSubmittedDataManager.Instance).M.LogSource)
+            var page = new OzGPC_Logviewer(OzP2PSubmittedDataManager.Instance.M.LogSource)
             {
                 CSS = { Box = { Height = "100%", Flex = "1" } }
             };
@@ -157,7 +157,7 @@ namespace Ozeki
 
         private OzGPC_TabItem createTab_DeliveryQueueImmediate_LogViewer()
         {
-            var page = new OzGPC_Logviewer(((OzManagedItem)OzDeliveryQueueImmediate.Instance).M.LogSource)
+            var page = new OzGPC_Logviewer(OzDeliveryQueueImmediate.Instance.M.LogSource)
             {
                 CSS = { Box = { Height = "100%", Flex = "1" } }
             };
@@ -177,7 +177,7 @@ namespace Ozeki
         /// </summary>
         private OzGPC_TabItem createTab_DeliveryQueueStoreAndForward_LogViewer()
         {
-            var page = new OzGPC_Logviewer(((OzManagedItem)OzDeliveryQueueStoreAndForward.Instance).M.LogSource)
+            var page = new OzGPC_Logviewer(OzDeliveryQueueStoreAndForward.Instance.M.LogSource)
             {
                 CSS = { Box = { Height = "100%", Flex = "1" } }
             };

@@ -20,8 +20,8 @@ namespace Ozeki
 
         public Page_Chat_NetworkLinks()
         {
-            ((OzGPC)this).CSS.Box.Width = "100%";
-            ((OzGPC)this).CSSUpdate();
+            this.CSS.Box.Width = "100%";
+            this.CSSUpdate();
 
             Add(createTabs(), "100%", "auto");
         }
@@ -74,7 +74,7 @@ namespace Ozeki
             // Sender and receiver addresses follow the form "role@localhost@stationID".
             var Me = "ChatClient@localhost@" + OzFeatureMyComputer.StationID;
             OzChatClient.Instance.MasterSendMessage(
-                ((OzFeature)OzFeatureP2P.Instance).LogSource, RelayPublicKey, Me, myRelayID, msg);
+                OzFeatureP2P.Instance.LogSource, RelayPublicKey, Me, myRelayID, msg);
         }
 
         private OzGPC createTabs()
@@ -103,7 +103,7 @@ namespace Ozeki
 
         private void addTabReconnect()
         {
-            var contentReconnect = ((OzItemManager<OzReconnectItem>)OzScheduledReconnectManager.Instance).Admin(OzAdminType.Grid);
+            var contentReconnect = OzScheduledReconnectManager.Instance.Admin(OzAdminType.Grid);
             contentReconnect.CSS.Box.Width = "100%";
             contentReconnect.CSS.Box.Flex = "1";
             contentReconnect.CSSUpdate();
@@ -127,7 +127,7 @@ namespace Ozeki
 
         private void addTabnetworkLinks_Combined()
         {
-            var grid = ((OzItemManager<OzP2PLink>)OzLinkManager_Combined.Instance).Admin(OzAdminType.Grid) as OzGPC_Grid<OzP2PLink>;
+            var grid = OzLinkManager_Combined.Instance.Admin(OzAdminType.Grid) as OzGPC_Grid<OzP2PLink>;
 
             var content = grid as OzGPC;
             ((OzGPC_Label)grid.Title).Text = "Links";

@@ -58,7 +58,7 @@ namespace Ozeki
             // Each member's conversation is cleared and the welcome message is sent again. With at
             // least one friend, createWelcomeMessage sees a non-zero count and never reassigns
             // admin here. Its result can be null when the welcome message was set to "Clear".
-            var friends = ((OzFriendshipManager)OzFriendshipManagerOfClient.Instance).GetFriendsOf(this.MySelfAsFriend);
+            var friends = OzFriendshipManagerOfClient.Instance.GetFriendsOf(this.MySelfAsFriend);
             int c = 0;
             foreach (var f in friends)
             {
@@ -130,7 +130,7 @@ namespace Ozeki
 
             //Not allowed
             powerAccount.Account.SendChatMessage(friend, "This is a private group. You must be invited to participate");
-            ((OzFriendshipManager)OzFriendshipManagerOfClient.Instance).RemoveFriendship(friend, powerAccount.Account.ToFriend());
+            OzFriendshipManagerOfClient.Instance.RemoveFriendship(friend, powerAccount.Account.ToFriend());
             return false;
         }
 
@@ -345,7 +345,7 @@ namespace Ozeki
 
         private int friendCount()
         {
-            var friends = ((OzFriendshipManager)OzFriendshipManagerOfClient.Instance).GetFriendsOf(this.MySelfAsFriend);
+            var friends = OzFriendshipManagerOfClient.Instance.GetFriendsOf(this.MySelfAsFriend);
             return friends.Count;
         }
 
@@ -357,7 +357,7 @@ namespace Ozeki
             // sender's stations are skipped or only some.
             OzFriend sender = new OzFriend(task.Message.FromConnection, task.Message.FromAddress);
 
-            var friends = ((OzFriendshipManager)OzFriendshipManagerOfClient.Instance).GetFriendsOf(a);
+            var friends = OzFriendshipManagerOfClient.Instance.GetFriendsOf(a);
             foreach (var f in friends)
             {
                 if (f.Matches(sender)) continue; //Don't send message to original sender!
@@ -505,7 +505,7 @@ namespace Ozeki
             OzFriend newFriend = new OzFriend(un + "@" + dom, address);
             newFriend.StationID = station;
 
-            var friends = ((OzFriendshipManager)OzFriendshipManagerOfClient.Instance).GetFriendsOf(this.MySelfAsFriend);
+            var friends = OzFriendshipManagerOfClient.Instance.GetFriendsOf(this.MySelfAsFriend);
             foreach (var f in friends)
             {
                 if (f.Matches(newFriend))
@@ -564,7 +564,7 @@ namespace Ozeki
             // several stations.
             OzFriend friendToBeRemoved = new OzFriend(member);
 
-            var friends = ((OzFriendshipManager)OzFriendshipManagerOfClient.Instance).GetFriendsOf(this.MySelfAsFriend);
+            var friends = OzFriendshipManagerOfClient.Instance.GetFriendsOf(this.MySelfAsFriend);
             int c = 0;
             foreach (var f in friends)
             {
@@ -574,7 +574,7 @@ namespace Ozeki
                     powerAccount.Account.ClearConversation(friendToBeRemoved);
 
                     powerAccount.Account.SendChatMessage(f, "You have been kicked out from this group.");
-                    ((OzFriendshipManager)OzFriendshipManagerOfClient.Instance).RemoveFriendship(f, powerAccount.Account.ToFriend());
+                    OzFriendshipManagerOfClient.Instance.RemoveFriendship(f, powerAccount.Account.ToFriend());
 
                     c++;
                 }
@@ -599,7 +599,7 @@ namespace Ozeki
 
         private string returnResponse_Members(string text, OzFriend sender)
         {
-            var friends = ((OzFriendshipManager)OzFriendshipManagerOfClient.Instance).GetFriendsOf(this.MySelfAsFriend);
+            var friends = OzFriendshipManagerOfClient.Instance.GetFriendsOf(this.MySelfAsFriend);
 
             List<string> memberIDs = new List<string>();
 
@@ -631,7 +631,7 @@ namespace Ozeki
         /// </summary>
         public void Delete()
         {
-            var friends = ((OzFriendshipManager)OzFriendshipManagerOfClient.Instance).GetFriendsOf(this.MySelfAsFriend);
+            var friends = OzFriendshipManagerOfClient.Instance.GetFriendsOf(this.MySelfAsFriend);
 
             foreach (var f in friends)
             {
@@ -645,7 +645,7 @@ namespace Ozeki
         {
             powerAccount.Account.ClearConversation(f);
             powerAccount.Account.SendChatMessage(f, "This chat group is closed.");
-            ((OzFriendshipManager)OzFriendshipManagerOfClient.Instance).RemoveFriendship(f, powerAccount.Account.ToFriend());
+            OzFriendshipManagerOfClient.Instance.RemoveFriendship(f, powerAccount.Account.ToFriend());
         }
 
         
@@ -672,7 +672,7 @@ namespace Ozeki
             // A friendship whose connection is the group itself is removed at once.
             if (f.ConnectionID != this.ID) return false;
 
-            ((OzFriendshipManager)OzFriendshipManagerOfClient.Instance).RemoveFriendship(f, powerAccount.Account.ToFriend());
+            OzFriendshipManagerOfClient.Instance.RemoveFriendship(f, powerAccount.Account.ToFriend());
             return true;
         }
 
@@ -713,7 +713,7 @@ namespace Ozeki
             CyneTraStrings.GetUsernameAndDomainAndStation(pdu.FromConnectionAndStation, out un, out dom, out station);
             OzFriend sender = new OzFriend(un + "@" + dom, pdu.FromAddress, station);
 
-            var friends = ((OzFriendshipManager)OzFriendshipManagerOfClient.Instance).GetFriendsOf(this.MySelfAsFriend);
+            var friends = OzFriendshipManagerOfClient.Instance.GetFriendsOf(this.MySelfAsFriend);
             foreach (var f in friends)
             {
                 if (f.Matches(sender)) continue; //Don't send message to original sender!
@@ -746,7 +746,7 @@ namespace Ozeki
             CyneTraStrings.GetUsernameAndDomainAndStation(pdu.FromConnectionAndStation, out un, out dom, out station);
             OzFriend sender = new OzFriend(un + "@" + dom, pdu.FromAddress, station);
 
-            var friends = ((OzFriendshipManager)OzFriendshipManagerOfClient.Instance).GetFriendsOf(this.MySelfAsFriend);
+            var friends = OzFriendshipManagerOfClient.Instance.GetFriendsOf(this.MySelfAsFriend);
             foreach (var f in friends)
             {
                 if (f.Matches(sender)) continue; //Don't send message to original sender!

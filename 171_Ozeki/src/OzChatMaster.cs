@@ -103,7 +103,7 @@ namespace Ozeki
 
         private string returnResponse_Master(string text, OzFriend sender)
         {
-            var admin = this.PowerHost.GetPower<OzPowerAccount>().Load("admin", sender.ConnectionID) as string;
+            var admin = this.PowerHost.GetPower<OzPowerAccount>().Load("admin", sender.ConnectionID);
             var sb = new StringBuilder();
             sb.AppendLine("Master:");
             sb.AppendLine("• " + admin);
@@ -112,14 +112,14 @@ namespace Ozeki
 
         private bool isAdmin(OzFriend sender)
         {
-            if (this.PowerHost.GetPower<OzPowerAccount>().Load("admin", sender.ConnectionID) as string == sender.ConnectionID)
+            if (this.PowerHost.GetPower<OzPowerAccount>().Load("admin", sender.ConnectionID) == sender.ConnectionID)
                 return true;
             return false;
         }
 
         private string returnResponse_Select(string text, OzFriend sender)
         {
-            var admin = this.PowerHost.GetPower<OzPowerAccount>().Load("admin", sender.ConnectionID) as string;
+            var admin = this.PowerHost.GetPower<OzPowerAccount>().Load("admin", sender.ConnectionID);
 
             if (admin != sender.ConnectionID)
                 return "You cannot select a group. You are not an admin.";
@@ -192,7 +192,7 @@ namespace Ozeki
 
         private string returnResponse_Delete(string text, OzFriend sender)
         {
-            var admin = this.PowerHost.GetPower<OzPowerAccount>().Load("admin", sender.ConnectionID) as string;
+            var admin = this.PowerHost.GetPower<OzPowerAccount>().Load("admin", sender.ConnectionID);
 
             if (admin != sender.ConnectionID)
                 return "You cannot groups members. You are not an admin.";
@@ -250,7 +250,7 @@ namespace Ozeki
 
         private string returnResponse_Create(string text, OzFriend sender)
         {
-            var admin = this.PowerHost.GetPower<OzPowerAccount>().Load("admin", sender.ConnectionID) as string;
+            var admin = this.PowerHost.GetPower<OzPowerAccount>().Load("admin", sender.ConnectionID);
 
             if (admin != sender.ConnectionID)
                 return "You cannot create groups. You are not an admin.";
@@ -344,7 +344,7 @@ namespace Ozeki
 
         string createUserWelcomeMesage(OzFriend friend)
         {
-            var admin = this.PowerHost.GetPower<OzPowerAccount>().Load("admin", friend.ConnectionID) as string;
+            var admin = this.PowerHost.GetPower<OzPowerAccount>().Load("admin", friend.ConnectionID);
             return "Welcome, you are not the chat master, so there is not much you can do here. The admin (" + admin + ") can be asked to create or delete groups.";
         }
 

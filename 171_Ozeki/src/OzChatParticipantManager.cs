@@ -129,7 +129,7 @@ namespace Ozeki
         public OzChatParticipantManager(string name)
         {
             Name = CyneTraStrings.ToFileName(name);
-            var persCfg = (OzPersistenceFileConfig)CreatePersistanceFileConfig(new[] { "AppData", "Business", "Chat", "Participants", name, "participant_" });
+            var persCfg = CreatePersistanceFileConfig(new[] { "AppData", "Business", "Chat", "Participants", name, "participant_" });
             // Hashed file names keep arbitrary participant names valid as file names.
             persCfg.Md5FileNames = true;
             MakePersistent(persCfg);

@@ -175,13 +175,13 @@ namespace Ozeki
             var parStation = OzP2PRemoteStationManager.Instance.FindStation(task.ThroughStationID);
 
             if (OzDeliveryQueue.IsQueuedType(task.PDU))
-                if ((parStation == null) || ((parStation.ConnectionState == (byte)OzConnectionState.Disconnected) && !parStation.LinkCreationInProgress))
+                if ((parStation == null) || ((parStation.ConnectionState == OzConnectionState.Disconnected) && !parStation.LinkCreationInProgress))
                 {
                     OzLogger.Log(LogSources, LogLevel.Information, "[OzDeliveryQueueImmediate] Moved to store and forward." + " To: " + task.ThroughStationID + ", PDU: " + task.PDU.ID);
                     moveToStorage(task);
                     return;
                 }
-            if ((parStation == null) || ((parStation.ConnectionState == (byte)OzConnectionState.Disconnected) && !parStation.LinkCreationInProgress))
+            if ((parStation == null) || ((parStation.ConnectionState == OzConnectionState.Disconnected) && !parStation.LinkCreationInProgress))
             {
                 OzLogger.Log(LogSources, LogLevel.Information, "[OzDeliveryQueueImmediate] Message not sent. Station not connected."
                     + " To: " + task.ThroughStationID

@@ -1312,7 +1312,7 @@ namespace Ozeki
             // The delay is truncated to whole seconds here, while setupScheduledReconnectRequest
             // uses the fractional value. A multiplier of 1.44 gives 14 s here against 14.4 s in
             // the log.
-            int seconds = (int)((double)10 * relay.KeepAliveMultiplier);
+            int seconds = (int)(10 * relay.KeepAliveMultiplier);
             DateTime now = OzDateTime.Now;
             // The due time is measured from when the relay was put on the reconnect list, not from
             // the last attempt.

@@ -6,7 +6,7 @@ namespace Ozeki
         protected override void DoInitialize()
         {
             OzLogger.Log(OzFeatureP2PFileExchangeServer.Instance.LogSource, LogLevel.Information, "------------------- Boot ----------------");
-            ((OzWebserver)OzWebserverGui.Instance).InsertFilter(OzHttpRequestFilterConversatinSynchronizer.Instance);
+            OzWebserverGui.Instance.InsertFilter(OzHttpRequestFilterConversatinSynchronizer.Instance);
             base.DoInitialize();
         }
 

@@ -14,7 +14,7 @@ namespace Ozeki
         protected override void DoInitialize()
         {
             OzLogger.Log(OzFeatureP2PFileExchangeServer.Instance.LogSource, LogLevel.Information, "------------------- Boot ----------------");
-            ((OzWebserver)OzWebserverGui.Instance).InsertFilter(OzHttpRequestFilterP2PFileUpload.Instance);
+            OzWebserverGui.Instance.InsertFilter(OzHttpRequestFilterP2PFileUpload.Instance);
             base.DoInitialize();
         }
 

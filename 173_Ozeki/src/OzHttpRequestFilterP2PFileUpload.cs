@@ -188,7 +188,7 @@ namespace Ozeki
             var currentDirSizeInGB = currentDirSize / (double)Giga;
             if (currentDirSizeInGB > OzFeatureP2PFileExchangeServer.Instance.FileExchangeConfig.MaxDirSize)
             {
-                var maxDirSizeInByte = OzFeatureP2PFileExchangeServer.Instance.FileExchangeConfig.MaxDirSize * (double)Giga;
+                var maxDirSizeInByte = OzFeatureP2PFileExchangeServer.Instance.FileExchangeConfig.MaxDirSize * Giga;
                 var fileInfoList = collectedFileInfo.OrderBy(x => x.LastWriteTime).ToList();
                 var upperIndex = fileInfoList.Count;
                 int fileIdx = 0;

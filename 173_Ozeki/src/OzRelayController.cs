@@ -1562,7 +1562,7 @@ private OzServicedDomainControllerManager registeredDomainControllers
 
 		private void _p_OnTCPClientConnecting(object sender, OzClientConnectingArgs e)
 		{
-			this.addClientNode((OzP)e.ConnHandler);
+			this.addClientNode(e.ConnHandler);
 		}
 
 		private void ClientManager_OnClientDisconnected(object sender, OzConnEventArgs e)
