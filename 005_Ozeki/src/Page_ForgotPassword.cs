@@ -326,7 +326,7 @@ namespace Ozeki
         {
             // The e-mail is trimmed before the empty check, so input made only of spaces is
             // rejected here and never reaches the lookup.
-            string loginName = CyneTraStrings.Trim(((OzGPC_TextBox)_textBoxLoginName).Value);
+            string loginName = CyneTraStrings.Trim(_textBoxLoginName.Value);
             if (String.IsNullOrEmpty(loginName))
             {
                 log(LogLevel.Error, "Please provide your email address.");
@@ -392,10 +392,10 @@ namespace Ozeki
         /// </summary>
         private void processNewPasswordSubmit(OzAjaxUpdateArgs e)
         {
-            string answer1 = ((OzGPC_TextBox)_answerBox1).Value;
-            string answer2 = ((OzGPC_TextBox)_answerBox2).Value;
-            string newPasswd1 = ((OzGPC_Input<string>)_newPassword1).Value;
-            string newPasswd2 = ((OzGPC_Input<string>)_newPassword2).Value;
+            string answer1 = _answerBox1.Value;
+            string answer2 = _answerBox2.Value;
+            string newPasswd1 = _newPassword1.Value;
+            string newPasswd2 = _newPassword2.Value;
             // This is an ordinal string comparison: a difference in case or in spaces counts as a
             // mismatch. Two empty entries count as a match and go on to the service.
             if (newPasswd1 != newPasswd2)

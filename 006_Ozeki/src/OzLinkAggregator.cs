@@ -466,7 +466,7 @@ namespace Ozeki
         {
             // The aggregator logs into the combined manager's log source. Reading Instance here
             // also creates that manager if it does not exist yet.
-            this.M.LogSource = ((OzItemManager)OzLinkManager_Combined.Instance).LogSource;
+            this.M.LogSource = OzLinkManager_Combined.Instance.LogSource;
         }
     }
 }

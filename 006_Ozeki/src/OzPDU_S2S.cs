@@ -311,7 +311,7 @@ namespace Ozeki
 			try
 			{
 				Dictionary<string, string> attributes = JsonConvert.DeserializeObject<Dictionary<string, string>>(v);
-				OzPDU_S2S pdu = Activator.CreateInstance(getPDUType((string)attributes["Command"])) as OzPDU_S2S;
+				OzPDU_S2S pdu = Activator.CreateInstance(getPDUType(attributes["Command"])) as OzPDU_S2S;
 
 				fillAttributes(pdu, attributes);
 

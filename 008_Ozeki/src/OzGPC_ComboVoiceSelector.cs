@@ -72,7 +72,7 @@ namespace Ozeki
             // starts with the null option, so the index and the list are one apart.
             if (VoiceList.Count > 0 && SelectedIndex >= 0 && SelectedIndex <= VoiceList.Count)
             {
-                ((OzGPC_Input<VoiceInfo>)this).Value = SelectedIndex > 0 ? VoiceList[SelectedIndex - 1] : null;
+                this.Value = SelectedIndex > 0 ? VoiceList[SelectedIndex - 1] : null;
             }
         }
 

@@ -123,7 +123,7 @@ namespace Ozeki
         /// </summary>
         private void createDataSet(OzAddressBook abook)
         {
-            var contacts = ((OzItemManager<OzContact>)abook).Select().Query().ToList();
+            var contacts = abook.Select().Query().ToList();
 
             if (contacts.Count == 0)
             {
@@ -155,7 +155,7 @@ namespace Ozeki
                 dataset.Rows.Add(new object[] { fullname, firstname, lastname, phone, email });
             }
 
-            CallOnAddressBookLoaded(dataset, ((OzManagedItemWithName)abook).Name);
+            CallOnAddressBookLoaded(dataset, abook.Name);
         }
 
         private void CallOnAddressBookLoaded(DataTable dataSet, string abookname)
@@ -164,7 +164,7 @@ namespace Ozeki
             if (onAddressBookLoaded == null)
                 return;
 
-            onAddressBookLoaded.Raise<OzEventArgs<DataTable, string>>( (object) this, new OzEventArgs<DataTable, string>(dataSet, abookname), (Action<Exception>) null);
+            onAddressBookLoaded.Raise<OzEventArgs<DataTable, string>>( this, new OzEventArgs<DataTable, string>(dataSet, abookname), null);
         }
 
         /// <summary>

@@ -41,7 +41,7 @@ namespace Ozeki
     {
       DeviceManager = dm;
       Address = id;
-      ( (OzManagedItemWithName)this ).Name = nicename;
+      this.Name = nicename;
       init();
     }
 

@@ -43,7 +43,7 @@ namespace Ozeki
             }
             else
             {
-                ((dev as IOzManagedDevice) as IOzManagedDevice).HandleDataReceived(pdu);
+                (dev as IOzManagedDevice).HandleDataReceived(pdu);
             }
             
             

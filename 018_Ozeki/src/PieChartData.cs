@@ -83,9 +83,9 @@ namespace Ozeki
         /// </summary>
         private static OzColor ChangeColorBrightness(OzColor color, float correctionFactor)
         {
-            float red = (float)color.R;
-            float green = (float)color.G;
-            float blue = (float)color.B;
+            float red = color.R;
+            float green = color.G;
+            float blue = color.B;
 
             if (correctionFactor < 0)
             {
@@ -102,7 +102,7 @@ namespace Ozeki
             }
 
             // Fractions are truncated by the int cast, not rounded.
-            return OzColor.FromArgb((int)color.A, (int)red, (int)green, (int)blue);
+            return OzColor.FromArgb(color.A, (int)red, (int)green, (int)blue);
         }
 
         /// <summary>

@@ -52,9 +52,9 @@ namespace Ozeki
         {
             // Example: 120 tok in 1500 ms gives 80.00 tok/sec; zero ms gives Infinity, or NaN with
             // zero tokens.
-            double totalTokPerSec = (double)TotalTokenCount / ((double)TotalTimeMS / 1000);
-            double tokenizeTokPerSec = (double)InputTokenCount / ((double)TokenizeMS / 1000);
-            double inferenceTokPerSec = (double)OutputTokenCount / ((double)InferenceMS / 1000);
+            double totalTokPerSec = TotalTokenCount / ((double)TotalTimeMS / 1000);
+            double tokenizeTokPerSec = InputTokenCount / ((double)TokenizeMS / 1000);
+            double inferenceTokPerSec = OutputTokenCount / ((double)InferenceMS / 1000);
 
             StringBuilder sb = new StringBuilder();
             sb.Append("Total time: " + formatTime(this.TotalTimeMS) + " sec, " + this.TotalTokenCount.ToString() + " tok (" + numFormat(totalTokPerSec) + " tok/sec); ");

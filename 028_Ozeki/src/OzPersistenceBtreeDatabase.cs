@@ -225,7 +225,7 @@ namespace Ozeki
 
         private byte[] serialize(object o)
         {
-            return ((object)o).Serialize_Env_ToBytes(false);
+            return o.Serialize_Env_ToBytes(false);
         }
 
         private object deserialize(byte[] b)

@@ -101,7 +101,7 @@ namespace Ozeki
             // the address book.
             if(cmd.IsSuccess == true)
             {
-                ((OzItemManager<OzContact>)this).Clear();
+                this.Clear();
                 // Each result row maps onto contact fields through the column names, so the
                 // query's column aliases decide which fields get filled.
                 foreach(string[] ca in cmd.Results)

@@ -37,7 +37,7 @@ namespace Ozeki
                     string path = sourceFile.TrimStart("File__".ToCharArray()).DecodeFromBase64String();
                     return (Page_Notepad_Home) Activator.CreateInstance(typeof(Page_Notepad_Home), path, request.Session.UserID);
                 }
-                return (Page_Notepad_Home)Activator.CreateInstance(typeof(Page_Notepad_Home), (object[])InitParam);
+                return (Page_Notepad_Home)Activator.CreateInstance(typeof(Page_Notepad_Home), InitParam);
             }
             catch
             {

@@ -168,7 +168,7 @@ public class OzRepeatedTask : OzManagedItemWithName
 	protected override void InitLoadedOrCreated(OzCreateAction createAction)
 	{
 		base.InitLoadedOrCreated(createAction);
-		((OzManagedItem)this).M.LogSource = ((OzC)OzAppScheduler.Instance).LogSource;
+		this.M.LogSource = OzAppScheduler.Instance.LogSource;
 		// Subscribes to day type changes so the task is saved again when a type it uses is edited.
 		// The handler is removed in SafeDispose.
 		OzCalendarDayTypeManager_TaskScheduler.Instance.OnItemUpdated += Instance_OnItemUpdated;
@@ -197,7 +197,7 @@ public class OzRepeatedTask : OzManagedItemWithName
 
 	public OzRepeatedTask()
 	{
-		((OzManagedItem)this).M.LogSource = ((OzC)OzAppScheduler.Instance).LogSource;
+		this.M.LogSource = OzAppScheduler.Instance.LogSource;
 		Enabled = true;
 	}
 

@@ -166,7 +166,7 @@ namespace Ozeki
 			ozMessageDeliveryTask = createTask(msg, testID, 0, "Completed. " + testID);
 			array[count + 1] = ozMessageDeliveryTask;
 			user.Busy.ClearBusy("Test queuing");
-			double phaseSeconds = (double)(Environment.TickCount - phaseStart) / 1000.0;
+			double phaseSeconds = (Environment.TickCount - phaseStart) / 1000.0;
 			OzLogger.Log(user.LogSource, LogLevel.Info, "Message creation complete for " + count + " messages in " + string.Format("{0:#,0.####}", phaseSeconds) + " secs.");
 			phaseStart = Environment.TickCount;
 			user.Msg.ResetCounters();
@@ -176,8 +176,8 @@ namespace Ozeki
 				user.Msg.Out(ozMessage, false);
 			}
 			int tickCount2 = Environment.TickCount;
-			phaseSeconds = (double)(tickCount2 - phaseStart) / 1000.0;
-			double totalSeconds = (double)(tickCount2 - tickCount) / 1000.0;
+			phaseSeconds = (tickCount2 - phaseStart) / 1000.0;
+			double totalSeconds = (tickCount2 - tickCount) / 1000.0;
 			OzLogger.Log(user.LogSource, LogLevel.Info, "Queueing complete for " + count + " messages in " + string.Format("{0:#,0.####}", phaseSeconds) + " secs.");
 			OzLogger.Log(user.LogSource, LogLevel.Info, "MessageCreation + Queueing " + count + " messages in " + string.Format("{0:#,0.####}", totalSeconds) + " secs.");
 			OzLogger.Log(user.LogSource, LogLevel.Info, "* ", "Queuing results:\r\n" + user.Msg.GetCounters(), true, false);

@@ -148,7 +148,7 @@ namespace Ozeki
             if (rh != null)
             {
                 string dbid = rh.Tag;
-                PBXLocalCall call = rh.Call as PBXLocalCall;
+                PBXLocalCall call = rh.Call;
                 if (call != null)
                 {
                     if (!String.IsNullOrEmpty(dbid))
@@ -282,7 +282,7 @@ namespace Ozeki
             if (rh != null)
             {
                 string dbid = rh.Tag;
-                PBXLocalCall call = rh.Call as PBXLocalCall;
+                PBXLocalCall call = rh.Call;
                 if (call != null)
                 {
                     if (!String.IsNullOrEmpty(dbid))

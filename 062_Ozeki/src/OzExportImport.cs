@@ -137,7 +137,7 @@ namespace Ozeki
             index += 1;
             // Count is a double, which keeps the division fractional. For example, 1 of 3 gives
             // 33.33, which rounds to 33.
-            int nowProgress = (int)Math.Round(((double)index / count) * 100);
+            int nowProgress = (int)Math.Round((index / count) * 100);
             // Only a rise is reported, so with many items the same percentage is not raised again
             // for every item.
             if (nowProgress > progress)

@@ -615,7 +615,7 @@ namespace Ozeki
             var response = new StringBuilder("+OK unique-id listing follows\r\n");
             for (int i = 0; i < inboxCache.Count; i++)
             {
-                var statusLine = (i + 1).ToString() + " " + (inboxCache[i] as OzIDItem).ID;
+                var statusLine = (i + 1).ToString() + " " + inboxCache[i].ID;
                 response.Append(statusLine + "\r\n");
             }
             response.Append(".\r\n");

@@ -120,7 +120,7 @@ namespace Ozeki
 				resultList.AddRange(resultLeft);
 				// Contains do not remove duplicated elements.
 				var resultR = resultRight
-					.Where(x => resultList.Any(y => (OzManagedItem)x == (OzManagedItem)y) == false)
+					.Where(x => resultList.Any(y => x == y) == false)
 					.ToArray();
 				resultList.AddRange(resultR);
 				result = resultList.ToArray();

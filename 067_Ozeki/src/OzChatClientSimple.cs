@@ -1888,7 +1888,7 @@ namespace Ozeki
 
 			try
 			{
-				((System.Net.WebClient)zohoParam.Client).CancelAsync();
+				zohoParam.Client.CancelAsync();
 			}
 			catch { }
 		}

@@ -255,7 +255,7 @@ namespace Ozeki
             }
 
             conv.MessageReceivedByOtherParticipant(msg.ID, report);
-            callOnChatMessageDelivered(msg.Fork() as OzMessage, report);
+            callOnChatMessageDelivered(msg.Fork(), report);
 
             return true;
         }

@@ -40,16 +40,16 @@ namespace Ozeki
         {
             switch(_connectionState.Get)
             {
-                case (byte)OzConnectionState.Connecting:
+                case OzConnectionState.Connecting:
                     CallOnConnecting();
                     break;
-                case (byte)OzConnectionState.Connected:
+                case OzConnectionState.Connected:
                     CallOnConnected();
                     break;
-                case (byte)OzConnectionState.Disconnecting:
+                case OzConnectionState.Disconnecting:
                     CallOnDisconnecting();
                     break;
-                case (byte)OzConnectionState.Disconnected:
+                case OzConnectionState.Disconnected:
                     CallOnDisconnected();
                     break;
             }

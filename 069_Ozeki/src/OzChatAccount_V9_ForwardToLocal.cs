@@ -30,7 +30,7 @@ namespace Ozeki
                 return;
             }
 
-            OzMessage sendMessage = ((OzManagedItem)message).M.Fork() as OzMessage;
+            OzMessage sendMessage = message.M.Fork() as OzMessage;
             sendMessage.ToConnection = CyneTraStrings.GetUsernameAndDomainWithoutStation(message.ToConnection);
 
             var task = new OzMessageDeliveryTask(sendMessage);

@@ -121,7 +121,7 @@ namespace Ozeki
             conv.ConnectionID = chatConv.ConversationID + "@" + acc.Domain;
             conv.IsGroup = chatConv.IsGroup;
             conv.DisplayName = chatConv.DisplayName;
-            ((OzItemManager<OzFriend>)conv.Participants).Add(participants.ToList());
+            conv.Participants.Add(participants.ToList());
             return conv;
         }
 

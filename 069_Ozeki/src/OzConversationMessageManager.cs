@@ -25,7 +25,7 @@ namespace Ozeki
         /// </summary>
         public override bool MasterRemove(OzMessage item, bool raiseEvent, bool DisposeAfterRemove)
         {
-            OzMessageSystem messageSystem = OzMessageSystem.Decode((OzMessage)item);
+            OzMessageSystem messageSystem = OzMessageSystem.Decode(item);
             if (messageSystem != null)
             {
                 if (messageSystem.Command == "FILE_MESSAGE")
@@ -42,7 +42,7 @@ namespace Ozeki
                     }
                 }
             }
-            return base.MasterRemove((OzMessage)item, raiseEvent, DisposeAfterRemove);
+            return base.MasterRemove(item, raiseEvent, DisposeAfterRemove);
         }
 
         private void DeleteFile(string fileName)

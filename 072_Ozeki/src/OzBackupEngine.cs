@@ -305,24 +305,24 @@ namespace Ozeki
 
         protected override List<OzManagedItem> GetItems()
         {
-            ((OzItemManager)ItemManagerT).ConstranctVerificationDisabled = true;
+            ItemManagerT.ConstranctVerificationDisabled = true;
             var items = ItemManagerT.Select().Where(_expression).Query();
             List<OzManagedItem> list = new List<OzManagedItem>(items.Count);
             list.AddRange(items);
-            ((OzItemManager)ItemManagerT).ConstranctVerificationDisabled = false;
+            ItemManagerT.ConstranctVerificationDisabled = false;
             return list;
         }
 
         protected override void Clear()
         {
-            ((OzItemManager)ItemManagerT).ConstranctVerificationDisabled = true;
+            ItemManagerT.ConstranctVerificationDisabled = true;
             var items = ItemManagerT.Select().Where(_expression).Query();
             try
             {
                 ItemManagerT.Remove(items, true);
             }
             catch { }
-            ((OzItemManager)ItemManagerT).ConstranctVerificationDisabled = false;
+            ItemManagerT.ConstranctVerificationDisabled = false;
         }
     }
 

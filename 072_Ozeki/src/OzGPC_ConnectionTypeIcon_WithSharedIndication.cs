@@ -28,7 +28,7 @@ namespace Ozeki
 
         private void Icon_OnClick(object sender, OzAjaxUpdateArgs e)
         {
-            var url = ((OzManagedItem)C).GetURL();
+            var url = C.GetURL();
             if (url == null) return;
             var urlRedirect = OzGPC_Button_Details.GetUrl(e.Request, url);
             e.Response.NavigateTo(urlRedirect);

@@ -27,7 +27,7 @@ namespace Ozeki
                 tableRow.AddTableData(new OzGPC_ConnectionTypeIcon_WithSharedIndication(email, false), 1);
                 // The details URL is passed as the "a" query parameter, and the link text is the
                 // item ID.
-                tableRow.AddTableData(new OzGPC_Hyperlink("?a=" + ((OzManagedItem)email).GetURL(), email.ID), 1);
+                tableRow.AddTableData(new OzGPC_Hyperlink("?a=" + email.GetURL(), email.ID), 1);
                 AddRow(tableRow);
             }
         }

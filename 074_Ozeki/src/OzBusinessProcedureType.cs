@@ -101,7 +101,7 @@ namespace Ozeki
             List<OzProvidedTabPage> l = new List<OzProvidedTabPage>();
 
             if (this is IOzConfigProvider)
-                l.Add(OzGPC_EntityDetails.createTab_Configure(this as IOzConfigProvider));
+                l.Add(OzGPC_EntityDetails.createTab_Configure(this));
 
             l.Add(createTabConditions());
             l.Add(createTabTasks());

@@ -77,7 +77,7 @@ namespace Ozeki
          if (this._currentContent == Page_BusinessApp_Authenticated.OzCurrentContent.Login)
             return;
          this._currentContent = Page_BusinessApp_Authenticated.OzCurrentContent.Login;
-         this.Content = (OzGPC)this._loginForm;
+         this.Content = this._loginForm;
          this.Refresh();
       }
 

@@ -64,8 +64,8 @@ namespace Ozeki
 			AddClass("SerialPortComboEditable");
 			string[] _;
 			refreshPortList(out _);
-			((OzGPC)InputBox).CSS.Box.Width = "400px";
-			((OzGPC)InputBox).CSSUpdate();
+			InputBox.CSS.Box.Width = "400px";
+			InputBox.CSSUpdate();
 		}
 
 		/// <summary>

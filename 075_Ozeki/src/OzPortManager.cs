@@ -220,7 +220,7 @@ namespace Ozeki
             OzP_PortDiscovery OPD = new OzP_PortDiscovery();
             // The discovery layer logs to its port's log source, so its messages show in that
             // port's log.
-            OPD.LogSource = ((port as OzP) as OzManagedItem).M.LogSource;
+            OPD.LogSource = (port as OzP).M.LogSource;
             ((OzP)port).AddLayerAbove(OPD);
 
             OPD.OnConnected += PortProtocol_OnConnected;
@@ -302,7 +302,7 @@ namespace Ozeki
 
             // A new config with only the name discards settings made on the old config.
             OzConfigOfSerialPort conf = new OzConfigOfSerialPort(port.Name);
-            ((OzP)portObject).Config = conf;
+            portObject.Config = conf;
 
             portObject.LogFormatter = null;
 

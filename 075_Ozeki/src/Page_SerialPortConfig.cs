@@ -37,7 +37,7 @@ namespace Ozeki
 			phyAdmin.CSSUpdate();
 			// The returned tab container is sized too, otherwise the full-size admin view would
 			// sit inside a smaller box.
-			OzGPC g = (OzGPC)AddTab(phyList, phyAdmin);
+			OzGPC g = AddTab(phyList, phyAdmin);
 			g.CSS.Box.Width = "100%";
 			g.CSS.Box.Height = "100%";
 			g.CSSUpdate();

@@ -270,7 +270,7 @@ namespace Ozeki.VoIP
             if (obj == null)
                 return false;
             SIPAccount other = obj as SIPAccount;
-            if ((System.Object)other == null)
+            if (other == null)
                 return false;
 
             return this.DisplayName.Equals(other.DisplayName) &&

@@ -147,14 +147,14 @@ namespace Ozeki.Media
 			currentWidth = width;
 			currentStride = currentWidth * bytesPerPixel;
 			// The smaller ratio keeps both dimensions within the frame.
-			float widthRatio = (float)Width / (float)width;
-			float heightRatio = (float)Height / (float)height;
+			float widthRatio = Width / (float)width;
+			float heightRatio = Height / (float)height;
 			// Halved differences centre the image; integer division leaves any odd pixel on the
 			// right or bottom.
 			currentWidthOffset = (Width - currentWidth) / 2;
 			currentWidthOffsetInByte = currentWidthOffset * bytesPerPixel;
-			currentHeightOffset = (int)(Height - currentHeight) / 2;
-			currentRatio = (float)Math.Min(widthRatio, heightRatio);
+			currentHeightOffset = (Height - currentHeight) / 2;
+			currentRatio = Math.Min(widthRatio, heightRatio);
 		}
 
 		private byte[] AdjustCenter(byte[] imageData)

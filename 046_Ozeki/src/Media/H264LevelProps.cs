@@ -43,7 +43,7 @@ namespace Ozeki.Media {
             MaxBitrateBase = maxBitrateBase;
             // Truncates to int: a base of 14000 Kbps gives 17500 for High and 42000 for High10.
             MaxBitrateHigh = (int)(MaxBitrateBase * 1.25);
-            MaxBitrateHigh10 = (int)(MaxBitrateBase * 3);
+            MaxBitrateHigh10 = MaxBitrateBase * 3;
         }
     }
 }

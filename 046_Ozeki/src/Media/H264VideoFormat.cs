@@ -126,7 +126,7 @@ namespace Ozeki.Media {
                 int w16 = res.Height * res.Width / 256;
                 if (w16 <= xtraMaxFrameSize) {
                     //res is not bigger than level
-                    H264VideoFormat newItem = new H264VideoFormat(profile, level, ((double)(xtraDecodingSpeed)) / ((double)w16), xtraMaxBitrate, quality, res);
+                    H264VideoFormat newItem = new H264VideoFormat(profile, level, xtraDecodingSpeed / ((double)w16), xtraMaxBitrate, quality, res);
                     items.Add(newItem);
                 }
             }

@@ -54,7 +54,7 @@ namespace Ozeki.Media
 
                 // The format is rebuilt only when width, height or frame rate change, so a new SPS
                 // with the same geometry keeps the cached instance.
-                if (_h264Format == null || (Int64)(h264Sps.Width) != _h264Format.Width || (Int64)(h264Sps.Height) != _h264Format.Height || h264Sps.FrameRate != _h264Format.MaxFramerate)
+                if (_h264Format == null || h264Sps.Width != _h264Format.Width || h264Sps.Height != _h264Format.Height || h264Sps.FrameRate != _h264Format.MaxFramerate)
                 {
                     _h264Format = new H264VideoFormat((H264Profile)((Int32)h264Sps.ProfileIdc),
                         (Int32)h264Sps.LevelIdc,

@@ -42,7 +42,7 @@ namespace Ozeki
         public void AddConstraint_UniqueDate()
         {
             OzConstraint_RejectDuplicates<OzCalendarDay> rd = new OzConstraint_RejectDuplicates<OzCalendarDay>((LambdaExpression)((Expression<Func<OzCalendarDay, string>>)(x => x.Day)));
-            this.AddConstraint((OzConstraint<OzCalendarDay>)rd);
+            this.AddConstraint(rd);
         }
 
         public override void CallOnItemsLoaded(IEnumerable<OzCalendarDay> items)

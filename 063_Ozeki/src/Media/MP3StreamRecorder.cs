@@ -222,7 +222,7 @@ namespace Ozeki.Media
                 _dispose = Dispose_linux;
             }
             // Only PCM matching the wave format's rate, channels and bit depth is accepted.
-            SetReceiveFormats(new[] { new AudioFormat(audioWaveFormat.SampleRate, (int)audioWaveFormat.Channels, (int)audioWaveFormat.BitsPerSample) });
+            SetReceiveFormats(new[] { new AudioFormat(audioWaveFormat.SampleRate, audioWaveFormat.Channels, audioWaveFormat.BitsPerSample) });
         }
 
         /// <summary>
