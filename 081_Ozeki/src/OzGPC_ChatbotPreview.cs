@@ -137,13 +137,13 @@ namespace Ozeki
                     return;
                 }
 
-                if ((object)e.Value == null)
+                if (e.Value == null)
                 {
                     return;
                 }
 
                 string value = e.Value.ToString();
-                if ((object)statusLine == null)
+                if (statusLine == null)
                 {
                     return;
                 }

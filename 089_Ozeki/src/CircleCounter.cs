@@ -44,7 +44,7 @@ namespace Ozeki
         /// <summary>
         /// Assigns image to instance of class (OzGPC_Image) and OzGPC_Label to instance of class (OzGPC_CircleCounter)
         /// </summary>
-        public OzGPC_CircleCounter(string imgUrl, string href, string label) : this(new OzGPC_Hyperlink(href, (OzGPC)new OzGPC_Image(imgUrl), OzTargetPage._blank), href, label)
+        public OzGPC_CircleCounter(string imgUrl, string href, string label) : this(new OzGPC_Hyperlink(href, new OzGPC_Image(imgUrl), OzTargetPage._blank), href, label)
         {
         }
 

@@ -21,7 +21,7 @@ namespace Ozeki
         {
             // Scales both sides by the same ratio so that the width becomes maxWidth. For example,
             // 1200x800 with maxWidth 600 gives 600x400.
-            double ratio = (double)maxWidth / (double)width;
+            double ratio = maxWidth / (double)width;
             int newWidth = (int)(width * ratio);
             int newHeight = (int)(height * ratio);
 

@@ -145,7 +145,7 @@ namespace Ozeki
             {
                 // A null item stores a zero duration, and the number and unit pickers keep
                 // whatever they last showed.
-                base.SetValue((object)TimeSpan.Zero);
+                base.SetValue(TimeSpan.Zero);
             }
         }
 

@@ -35,7 +35,7 @@ public class OzTypeSelector: OzGPC_List
 
 	public OzGPC GetTypeSelectorGPC()
 	{
-		return (OzGPC)this;
+		return this;
 	}
 
 	public virtual List<Type> OrderTypeList(List<Type> typeList)

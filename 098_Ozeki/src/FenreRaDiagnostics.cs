@@ -199,7 +199,7 @@ namespace Ozeki{
 		{
 			OzFeatureMyComputer.TurnOnDiagnostics();
 			// The message dialog is shown on the toolbar itself, cast to OzGPC_List.
-			OzGPC_ListDialog.ShowMessage((OzGPC_List)Toolbar,OzDialogType.Info,"Diagnostics Enabled. Please restart the Ozeki service for changes to take effect");	
+			OzGPC_ListDialog.ShowMessage(Toolbar,OzDialogType.Info,"Diagnostics Enabled. Please restart the Ozeki service for changes to take effect");	
 			OzFeatureMyComputer.EnableDiagnostics = true;
 			_buttonOn.Enabled = false;
 			_buttonOff.Enabled = true;
@@ -223,7 +223,7 @@ namespace Ozeki{
 		private void buttonDisable_Click(Object sender,OzAjaxUpdateArgs e)
 		{
 			OzFeatureMyComputer.TurnOffDiagnostics();
-			OzGPC_ListDialog.ShowMessage((OzGPC_List)Toolbar,OzDialogType.Info,"Diagnostics Disabled. Please restart the Ozeki service for changes to take effect");	
+			OzGPC_ListDialog.ShowMessage(Toolbar,OzDialogType.Info,"Diagnostics Disabled. Please restart the Ozeki service for changes to take effect");	
 			OzFeatureMyComputer.EnableDiagnostics = false;
 			_buttonOn.Enabled = true;
 			_buttonOff.Enabled = false;

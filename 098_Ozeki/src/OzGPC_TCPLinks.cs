@@ -21,7 +21,7 @@ namespace Ozeki {
             HorizontalList.Add(icon, "auto", "30px");
             HorizontalList.Add(systemData);
 
-            Content = ((OzItemManager<OzP_TCPClient>)OzP_TCPClient_Manager.Instance).Admin(OzAdminType.Grid);
+            Content = OzP_TCPClient_Manager.Instance.Admin(OzAdminType.Grid);
         }
     }
 }

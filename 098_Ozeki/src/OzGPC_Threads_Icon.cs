@@ -17,7 +17,7 @@ namespace Ozeki {
 
             // The list admin view is cast through object; if it is not a grid, grid is null and
             // the next line throws.
-            OzGPC_Grid<OzThreadModule> grid = (object)((OzItemManager<OzThreadModule>)OzThreadModuleManager.Instance).Admin(OzAdminType.Grid) as OzGPC_Grid<OzThreadModule>;
+            OzGPC_Grid<OzThreadModule> grid = (object)OzThreadModuleManager.Instance.Admin(OzAdminType.Grid) as OzGPC_Grid<OzThreadModule>;
             // Shows up to 500 thread modules per page.
             grid.Display.ItemsPerPage = 500; Content = grid;
         }

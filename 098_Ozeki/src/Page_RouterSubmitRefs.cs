@@ -12,7 +12,7 @@ namespace Ozeki
 		protected override System.Collections.Generic.List<OzHtmlHead> HeadElements()
 		{
 			var h = base.HeadElements();
-			h.Add((OzHtmlHead)new OzHtmlHead_CSS("SystemInformation.css"));
+			h.Add(new OzHtmlHead_CSS("SystemInformation.css"));
 			return h;
 		}
 	}

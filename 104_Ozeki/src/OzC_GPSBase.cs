@@ -313,7 +313,7 @@ namespace Ozeki
                     // and the position is sent; the send still obeys MaxRate.
                     System.Threading.Thread.Sleep(2000);
                     OzConnectionManager.Instance.MasterUpdate(this, false);
-                    if (this.ConnectionState != (int)OzConnectionState.Connected)
+                    if (this.ConnectionState != OzConnectionState.Connected)
                     {
                         OzLogger.Log(M.LogSource, LogLevel.Warning, "The GPS is not connected.");
                         return;

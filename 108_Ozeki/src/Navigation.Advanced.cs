@@ -75,8 +75,8 @@ namespace Ozeki
             MenuWidth = "380px"; // must be applied before class
 
             // adjust content width
-            ((OzGPC)ContentContainer).CSS.Box.Width = "auto"; 
-            ((OzGPC)ContentContainer).CSSUpdate();
+            ContentContainer.CSS.Box.Width = "auto"; 
+            ContentContainer.CSSUpdate();
 
             CSS.Background.Background = "inherit";
             CSSUpdate();

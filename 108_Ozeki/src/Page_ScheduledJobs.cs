@@ -4,7 +4,7 @@ namespace Ozeki
     {
         public Page_ScheduledJobs()
         {
-            OzGPC jobTab = (OzGPC)AddTab("Jobs", jobView());
+            OzGPC jobTab = AddTab("Jobs", jobView());
             OzGPC_TabItem eventTab = AddTab("Events", eventView());
 
             jobTab.CSS.Box.Height = "100%";

@@ -114,7 +114,7 @@ namespace Ozeki
         {
             // Since T is constrained to OzManagedItem, this cast fails only for a null item, and
             // such items are skipped without writing a line.
-            OzManagedItem item = export as OzManagedItem;
+            OzManagedItem item = export;
             if (item == null)
             {
                 return;

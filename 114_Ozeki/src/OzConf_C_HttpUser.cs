@@ -230,14 +230,14 @@ namespace Ozeki
 		public long GetEffectiveMaxUploadedFileSizeBytes()
 		{
 			var megabytes = MaxUploadedFileSizeMB > 0 ? MaxUploadedFileSizeMB : DefaultMaxUploadedFileSizeMB;
-			return (long)megabytes * 1024L * 1024L;
+			return megabytes * 1024L * 1024L;
 		}
 
 		public long GetEffectiveMaxTotalStorageBytes()
 		{
 			// The 500 MB default gives 524,288,000 bytes.
 			var megabytes = MaxTotalStorageSizeMB > 0 ? MaxTotalStorageSizeMB : DefaultMaxTotalStorageSizeMB;
-			return (long)megabytes * 1024L * 1024L;
+			return megabytes * 1024L * 1024L;
 		}
 
 		public TimeSpan GetEffectiveMaxFileValidityTime()

@@ -420,7 +420,7 @@ namespace Ozeki
             var tabCtrl = _conn.TabControl;
             // FindIndex gives -1 when no tab holds the tester; the null check below catches that
             // case if GetTabContent then returns null.
-            var testTabIndex = tabCtrl.TabItems.FindIndex(x => ((OzGPC_TabItem)x).Content is OzGPC_HttpApiTester);
+            var testTabIndex = tabCtrl.TabItems.FindIndex(x => x.Content is OzGPC_HttpApiTester);
             var testTabContent = tabCtrl.GetTabContent(testTabIndex) as OzGPC_HttpApiTester;
             if (testTabContent == null)
             {

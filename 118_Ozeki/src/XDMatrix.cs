@@ -126,7 +126,7 @@ namespace Ozeki
             }
             catch (InvalidCastException)
             {
-                return (T)default;
+                return default;
             }
         }
 

@@ -191,7 +191,7 @@ namespace Ozeki
 
 		public static XDPoint ToPoint(XDVector<double> v)
 		{
-			return new XDPoint((double)v.Values[0], (double)v.Values[1], (double)v.Values[2]);
+			return new XDPoint(v.Values[0], v.Values[1], v.Values[2]);
 		}
 
 		public XDPoint ToPoint()

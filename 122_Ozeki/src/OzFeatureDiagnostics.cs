@@ -85,7 +85,7 @@ namespace Ozeki
 			{
 				// Managers without the display interface are left out rather than causing a cast
 				// failure.
-				var data = OzItemManagerManager.Instance.Select().Query().Where(m => m is IOzItemManagerDisplay).Select(d => OzExport_ItemManager.From((IOzItemManagerDisplay)d));
+				var data = OzItemManagerManager.Instance.Select().Query().Where(m => m is IOzItemManagerDisplay).Select(d => OzExport_ItemManager.From(d));
 				export(data, "ItemManagers");
 			}
 			catch (Exception) { }

@@ -9,8 +9,8 @@ namespace Ozeki
         {
             // "{File}" stays literal here and is filled per file when a ".cs" file is opened, so
             // the tool receives that file through the File query parameter.
-            string URL = ((OzApp)OzAppRobotDeveloper.Instance).HomeURL + "&File={File}";
-            ((OzItemManager<OzFileExtensionEntry>)OzFileExtension_Manager.Instance).Add(new OzFileExtensionEntry(".cs", "C# source file", "file_icon.svg", URL));
+            string URL = OzAppRobotDeveloper.Instance.HomeURL + "&File={File}";
+            OzFileExtension_Manager.Instance.Add(new OzFileExtensionEntry(".cs", "C# source file", "file_icon.svg", URL));
         }
 
         public override void CreateFeatures(object context)
@@ -19,12 +19,12 @@ namespace Ozeki
 
         public override void CreateApps(object context)
         {
-            ((OzApp)OzAppRobotDeveloper.Instance).CanInstallInStartMenu = true;
-            ((OzApp)OzAppRobotDeveloper.Instance).CanInstallOnDesktop = true;
-            ((OzApp)OzAppRobotDeveloper.Instance).StartmenuSubfolder = "Development";
+            OzAppRobotDeveloper.Instance.CanInstallInStartMenu = true;
+            OzAppRobotDeveloper.Instance.CanInstallOnDesktop = true;
+            OzAppRobotDeveloper.Instance.StartmenuSubfolder = "Development";
             // Runs after the three settings above, so the install sees start menu, desktop and the
             // "Development" subfolder already set; only acts when the tool is not yet installed.
-            OzAppMan_Installed.Instance.InstallIfNotInstalled((OzApp)OzAppRobotDeveloper.Instance);
+            OzAppMan_Installed.Instance.InstallIfNotInstalled(OzAppRobotDeveloper.Instance);
         }
     }
 }

@@ -30,7 +30,7 @@ namespace Ozeki
             var homeId = home.ID;
 
             // dialog for file operations
-            OzGPC_SubMenuItem fileMenu = ((OzGPC_SubMenuItem_Model)Model).ItemsCopy.FirstOrDefault(x => (x as OzGPC_SubMenuItem)?.MenuName == "File") as OzGPC_SubMenuItem;
+            OzGPC_SubMenuItem fileMenu = Model.ItemsCopy.FirstOrDefault(x => (x as OzGPC_SubMenuItem)?.MenuName == "File") as OzGPC_SubMenuItem;
             if (fileMenu != null)
             {
                 AppendDialogButtonToFileMenu(fileMenu, NewDialog, homeId);

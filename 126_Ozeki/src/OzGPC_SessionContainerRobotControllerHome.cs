@@ -18,7 +18,7 @@ namespace Ozeki
                     string filePath = CyneTraStrings.DecodeFromBase64String(encodedFilePath.TrimStart("File__".ToCharArray()));
                     return (Page_Home_RobotController)Activator.CreateInstance(typeof(Page_Home_RobotController), new object[] { filePath });
                 }
-                return (Page_Home_RobotController)Activator.CreateInstance(typeof(Page_Home_RobotController), (object[])InitParam);
+                return (Page_Home_RobotController)Activator.CreateInstance(typeof(Page_Home_RobotController), InitParam);
             }
             catch
             {

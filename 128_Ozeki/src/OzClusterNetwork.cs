@@ -240,7 +240,7 @@ namespace Ozeki
                     continue;
                 }
 
-                string str = (string)obj["Caption"].ToString();
+                string str = obj["Caption"].ToString();
 
                 // match NIC description
                 if (str.Contains(description))

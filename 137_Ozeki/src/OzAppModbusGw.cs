@@ -743,7 +743,7 @@ namespace Ozeki {
 			if(OzRoutingRuleManager.Instance.ContainsKey(name)) {
 				return;
 			}
-			var r = new OzRoutingRule(name, (OzC) C_AnyModbusConnection, (OzC) c, OzRoutingAction.Copy, false, false);
+			var r = new OzRoutingRule(name, C_AnyModbusConnection, c, OzRoutingAction.Copy, false, false);
 			OzRoutingRuleManager.Instance.Insert(0, r);
 		}
 		void createDefaultOutboundRoute() {
@@ -751,7 +751,7 @@ namespace Ozeki {
 			if(OzRoutingRuleManager.Instance.ContainsKey("defout_mod")) {
 				return;
 			}
-			var r = new OzRoutingRule("defout_mod", (OzC) C_AnyModbusUser, (OzC) C_AnyModbusConnection, OzRoutingAction.Move, false, false);
+			var r = new OzRoutingRule("defout_mod", C_AnyModbusUser, C_AnyModbusConnection, OzRoutingAction.Move, false, false);
 			OzRoutingRuleManager.Instance.Add(r);
 		}
 		

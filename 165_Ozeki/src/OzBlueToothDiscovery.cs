@@ -96,7 +96,7 @@ namespace Ozeki
             // This matches either a Lego connection already configured on this port or any
             // connection with this name. Such a user-created entry is adopted rather than
             // duplicated.
-            OzC foundItem = OzConnectionManager.Instance.FirstOrDefault((Func<OzC, bool>)(x => x is OzC_LegoConn lego && (string.Equals(lego.PortName, portName, StringComparison.OrdinalIgnoreCase) || string.Equals(OzSerialPortList.extractPortName(lego.PortName), portName, StringComparison.OrdinalIgnoreCase)) || x.Name == deviceName));
+            OzC foundItem = OzConnectionManager.Instance.FirstOrDefault(x => x is OzC_LegoConn lego && (string.Equals(lego.PortName, portName, StringComparison.OrdinalIgnoreCase) || string.Equals(OzSerialPortList.extractPortName(lego.PortName), portName, StringComparison.OrdinalIgnoreCase)) || x.Name == deviceName);
             if (foundItem != null)
             {
                 if (_legoConn.ContainsKey(foundItem.Name))

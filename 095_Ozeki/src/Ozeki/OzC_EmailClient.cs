@@ -369,7 +369,7 @@ public class OzC_EmailClient : OzC_Messaging_Email, IOzHumanMessaging_Send, IOzC
         var tasks = new List<OzMessageDeliveryTask>();
         // Sends a fork of the message, so changes made while sending stay off the caller's
         // message. Only ToAddress is copied over explicitly.
-        var task = new OzMessageDeliveryTask(((OzManagedItem)job.Message).M.Fork<OzMessage>());
+        var task = new OzMessageDeliveryTask(job.Message.M.Fork<OzMessage>());
         task.Message.ToAddress = job.Message.ToAddress;
         tasks.Add(task);
         return Send(tasks, out err);

@@ -437,7 +437,7 @@ namespace Ozeki.SVG
 		{
 			string eventType = string.Empty;
 			string eventName = string.Empty;
-			if (((OzHttpRequestParamsBasic)request).RequestParamList.TryGetValue("eventType", out eventType) && ((OzHttpRequestParamsBasic)request).RequestParamList.TryGetValue("event", out eventName))
+			if (request.RequestParamList.TryGetValue("eventType", out eventType) && request.RequestParamList.TryGetValue("event", out eventName))
 			{
 				if (eventType == "selection")
 				{
@@ -447,7 +447,7 @@ namespace Ozeki.SVG
 				{
 					// Only transformation events pass the request parameters on, as the attribute
 					// dictionary that the handlers read.
-					this.CallOnTransformationEventOccured(new OzSVGTransformationEventArgs(((OzHttpRequestParamsBasic)request).RequestParamList), (OzSVG.SVGTransformationEvent)Enum.Parse(typeof(OzSVG.SVGTransformationEvent), eventName, true));
+					this.CallOnTransformationEventOccured(new OzSVGTransformationEventArgs(request.RequestParamList), (OzSVG.SVGTransformationEvent)Enum.Parse(typeof(OzSVG.SVGTransformationEvent), eventName, true));
 				}
 				else if (eventType == "mouse")
 				{
