@@ -115,13 +115,13 @@ namespace ozRAS
                 // 60 * 60 * 24 * 1000 = 86,400,000. The multiplication is done in uint, so it
                 // stays within range.
                 route.dwForwardAge = (uint)60 * 60 * 24 * 1000;
-                route.dwForwardPolicy = (uint)0;
-                route.dwForwardNextHopAS = (uint)0;
-                route.dwForwardMetric1 = (uint)1;
-                route.dwForwardMetric2 = (uint)1;
-                route.dwForwardMetric3 = (uint)1;
-                route.dwForwardMetric4 = (uint)1;
-                route.dwForwardMetric5 = (uint)1;
+                route.dwForwardPolicy = 0;
+                route.dwForwardNextHopAS = 0;
+                route.dwForwardMetric1 = 1;
+                route.dwForwardMetric2 = 1;
+                route.dwForwardMetric3 = 1;
+                route.dwForwardMetric4 = 1;
+                route.dwForwardMetric5 = 1;
 
                 //Add the route entry
                 int Status = CreateIpForwardEntry(ref route);

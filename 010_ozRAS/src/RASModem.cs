@@ -111,7 +111,7 @@ namespace ozRAS
 							this.friendlyName = _friendlyName;
 							this.registryKey = _regKey;
 
-							if(!OzRegistry.ReadValue(_regKey, "DCB", (byte[])null, true, true, out _dcb, out errorMessage))
+							if(!OzRegistry.ReadValue(_regKey, "DCB", null, true, true, out _dcb, out errorMessage))
 								return false;
 
 							// Bytes 4 to 6 of the DCB are taken little-endian as the baud rate,
@@ -366,7 +366,7 @@ MdmProtocol=0
 				// overwritten.
 				if(dwRet != 0)
 				{
-					errorMessage = error.Report(RASError.CANNOT_UPDATE_PHONEBOOK_ENTRY, "FILENAME", lpszPhonebook, "ERRORCODE", dwRet.ToString(), "ERRORMSG", rasErrorTranslator.getRasErrorString((uint)dwRet));
+					errorMessage = error.Report(RASError.CANNOT_UPDATE_PHONEBOOK_ENTRY, "FILENAME", lpszPhonebook, "ERRORCODE", dwRet.ToString(), "ERRORMSG", rasErrorTranslator.getRasErrorString(dwRet));
 					return false;
 				}
 			

@@ -52,7 +52,7 @@ namespace ozDatabase
         protected override DbParameterCollection DbParameterCollection
         {
             // There is no parameter collection, so code that adds parameters gets null.
-            get { return ((DbParameterCollection)(null)); }
+            get { return null; }
         }
 
         protected override DbTransaction DbTransaction { get; set; }

@@ -135,7 +135,7 @@ namespace ozAppSmsToSnmpTrap
       // 
       this.tabControl1.Controls.Add(this.tabGeneral);
       this.tabControl1.Controls.Add(this.tabSnmpQuery);
-      this.tabControl1.Font = new System.Drawing.Font("Microsoft Sans Serif", 13F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Pixel, ((byte)(238)));
+      this.tabControl1.Font = new System.Drawing.Font("Microsoft Sans Serif", 13F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Pixel, 238);
       this.tabControl1.Location = new System.Drawing.Point(7, 5);
       this.tabControl1.Margin = new System.Windows.Forms.Padding(3, 4, 3, 4);
       this.tabControl1.Name = "tabControl1";
@@ -170,7 +170,7 @@ namespace ozAppSmsToSnmpTrap
       this.groupBox1.Controls.Add(this.tbSnmpTrapHost);
       this.groupBox1.Controls.Add(this.tbSnmpTrapPort_LABEL);
       this.groupBox1.Controls.Add(this.tbSnmpTrapHost_LABEL);
-      this.groupBox1.Font = new System.Drawing.Font("Microsoft Sans Serif", 13F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Pixel, ((byte)(238)));
+      this.groupBox1.Font = new System.Drawing.Font("Microsoft Sans Serif", 13F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Pixel, 238);
       this.groupBox1.Location = new System.Drawing.Point(7, 4);
       this.groupBox1.Margin = new System.Windows.Forms.Padding(4);
       this.groupBox1.Name = "groupBox1";

@@ -74,7 +74,7 @@ namespace zalreTix
             MakeDefaultScript(scriptFile);
             RegisterMenuItems();
 
-            db = new ozDatabase.ozSQL(ozDatabase.ozSQL.getConnectionType(connectionType), connectionString, (CyneTra.OzLogger)null, new object())
+            db = new ozDatabase.ozSQL(ozDatabase.ozSQL.getConnectionType(connectionType), connectionString, null, new object())
             {
                 onLog = SqlLog
             };

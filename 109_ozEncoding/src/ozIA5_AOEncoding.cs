@@ -73,7 +73,7 @@ namespace ozEncoding
 			DecodeChar.Add( (char)29, 'æ' );	
 			// Code 126 decodes to 'ß' here, and 'ñ' sits at code 30. Each Unicode value still
 			// appears only once, which the reverse table built below depends on.
-			DecodeChar.Add( (char)'~', 'ß' );	
+			DecodeChar.Add( '~', 'ß' );	
 			DecodeChar.Add( (char)31, 'É' );	
 
 			DecodeChar.Add( (char)32, ' ' );	

@@ -89,7 +89,7 @@ namespace valsaRen
 			this.groupBox1.Controls.Add(this.tbCommunityName_LABEL);
 			this.groupBox1.Controls.Add(this.tbSnmpAgentPort);
 			this.groupBox1.Controls.Add(this.tbSnmpAgentPort_LABEL);
-			this.groupBox1.Font = new System.Drawing.Font("Microsoft Sans Serif", 13F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Pixel, ((byte)(238)));
+			this.groupBox1.Font = new System.Drawing.Font("Microsoft Sans Serif", 13F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Pixel, 238);
 			this.groupBox1.Location = new System.Drawing.Point(13, 13);
 			this.groupBox1.Margin = new System.Windows.Forms.Padding(4);
 			this.groupBox1.Name = "groupBox1";

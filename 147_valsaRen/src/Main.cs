@@ -344,7 +344,7 @@ namespace valsaRen
 				
 
 				SnmpSequence fullResponse = new SnmpSequence();
-				SnmpSequence pduResponse  = new SnmpSequence((byte)0xa2);
+				SnmpSequence pduResponse  = new SnmpSequence(0xa2);
 				SnmpSequence padVb        = new SnmpSequence();
 				SnmpSequence vblResponse  = new SnmpSequence();
 				

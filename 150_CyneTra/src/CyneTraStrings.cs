@@ -159,7 +159,7 @@ namespace CyneTra
                 return "";
             StringBuilder sb = new StringBuilder(s.Length * 2);
             foreach (char c in s)
-                sb.Append(((int)c & 0xff).ToString("X2"));
+                sb.Append((c & 0xff).ToString("X2"));
             return sb.ToString();
         }
 

@@ -505,7 +505,7 @@ namespace CyneTra
         {
             string message = GetMessage(errorcode, parameters);
 
-            if ((object)logger != null)
+            if (logger != null)
             {
                 // Every message is logged at Error level, whatever its INFO or WARNING label.
                 logger.Log(message);

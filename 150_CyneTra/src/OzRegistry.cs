@@ -245,7 +245,7 @@ namespace CyneTra
             bool useDefaultOnError, bool useDefaultOnEmpty,
             out Byte[] retValue, out string errorMessage)
         {
-            object dv = (object)defaultValue;
+            object dv = defaultValue;
             bool result = ReadValue(keyName, valueName, dv, useDefaultOnError, useDefaultOnEmpty,
                 out object rv, out errorMessage);
             retValue = rv as Byte[];
@@ -255,7 +255,7 @@ namespace CyneTra
             bool useDefaultOnError, bool useDefaultOnEmpty,
             out string retValue, out string errorMessage)
         {
-            object dv = (object)defaultValue;
+            object dv = defaultValue;
             bool result =  ReadValue(keyName, valueName, dv, useDefaultOnError, useDefaultOnEmpty,
                 out object rv, out errorMessage);
             if ( rv != null)

@@ -16,7 +16,7 @@ namespace briviLix
 			string str = "";
 			byte num = 0;
 			int i = 0;
-			if ((int)((newbuff[i++] - 128 != 12 ? 0 : 1)) != 0)
+			if ((newbuff[i++] - 128 != 12 ? 0 : 1) != 0)
 			{
 				int num1 = i;
 				i = num1 + 1;
@@ -27,7 +27,7 @@ namespace briviLix
 			{
 				throw new Exception("Invalid message format");
 			}
-			while (i < (int)newbuff.Length)
+			while (i < newbuff.Length)
 			{
 				switch ((byte)(newbuff[i++] - 128))
 				{
@@ -70,13 +70,13 @@ namespace briviLix
 						}
 						else
 						{
-							if ((int)newbuff[i] == 137)
+							if (newbuff[i] == 137)
 							{
 								i++;
 								byte[] numArray3 = EaifDecoder.ReadField(newbuff, ref i, 0);
 								Encoding.ASCII.GetString(numArray3);
 							}
-							if ((int)newbuff[i] == 138)
+							if (newbuff[i] == 138)
 							{
 								i++;
 								byte[] numArray4 = EaifDecoder.ReadField(newbuff, ref i, 0);
@@ -99,7 +99,7 @@ namespace briviLix
 						byte num4 = newbuff[i++];
 						long num5 = EaifDecoder.ReadMultipleByteInt(newbuff, ref i, num4);
 						DateTime now = new DateTime(1970, 1, 1);
-						now = now.AddMilliseconds((double)(num5 * (long)1000));
+						now = now.AddMilliseconds(num5 * 1000);
 						now = now.ToLocalTime();
 						now.ToString();
 						break;
@@ -119,7 +119,7 @@ namespace briviLix
 						num8 = newbuff[i++];
 						long num10 = EaifDecoder.ReadMultipleByteInt(newbuff, ref i, num8);
 						DateTime dateTime = new DateTime(1970, 1, 1);
-						dateTime = dateTime.AddMilliseconds((double)(num10 * (long)1000));
+						dateTime = dateTime.AddMilliseconds(num10 * 1000);
 						dateTime = dateTime.ToLocalTime();
 						dateTime.ToString();
 						message.hDeliveryTime = num10;
@@ -132,7 +132,7 @@ namespace briviLix
 						num11 = newbuff[i++];
 						long num13 = EaifDecoder.ReadMultipleByteInt(newbuff, ref i, num11);
 						DateTime now1 = new DateTime(1970, 1, 1);
-						now1 = now1.AddMilliseconds((double)(num13 * (long)1000));
+						now1 = now1.AddMilliseconds(num13 * 1000);
 						now1 = now1.ToLocalTime();
 						now1.ToString();
 						message.hExpiry = num13;
@@ -141,7 +141,7 @@ namespace briviLix
 					case 9:
 					{
 						i++;
-						if ((int)newbuff[i++] == 128)
+						if (newbuff[i++] == 128)
 						{
 							byte[] numArray5 = EaifDecoder.ReadField(newbuff, ref i, 0);
 							str = Encoding.ASCII.GetString(numArray5);
@@ -202,7 +202,7 @@ namespace briviLix
 					}
 					case 24:
 					{
-						byte[] numArray8 = EaifDecoder.ReadField(newbuff, ref i, (byte)0);
+						byte[] numArray8 = EaifDecoder.ReadField(newbuff, ref i, 0);
 						string str6 = Encoding.ASCII.GetString(numArray8);
 						message.hTransactionId = str6;
 						break;
@@ -219,7 +219,7 @@ namespace briviLix
 			string str1 = "";
 			string str2 = "";
 			OzConnectionDeliveryReport ozConnectionDeliveryReport = new OzConnectionDeliveryReport();
-			if ((int)((newbuff[i++] - 128 != 12 ? 0 : 1)) != 0)
+			if ((newbuff[i++] - 128 != 12 ? 0 : 1) != 0)
 			{
 				int num1 = i;
 				i = num1 + 1;
@@ -227,7 +227,7 @@ namespace briviLix
 			}
 			if (num == 134)
 			{
-				while (i < (int)newbuff.Length)
+				while (i < newbuff.Length)
 				{
 					switch ((byte)(newbuff[i++] - 128))
 					{
@@ -238,12 +238,12 @@ namespace briviLix
 							byte num3 = newbuff[num2];
 							long num4 = EaifDecoder.ReadMultipleByteInt(newbuff, ref i, num3);
 							DateTime now = new DateTime(1970, 1, 1);
-							now = now.AddMilliseconds((double)(num4 * (long)1000));
+							now = now.AddMilliseconds(num4 * 1000);
 							now = now.ToLocalTime();
 							str2 = now.ToString();
 							OzConnectionDeliveryReport ozConnectionDeliveryReport1 = ozConnectionDeliveryReport;
 							now = new DateTime(1970, 1, 1);
-							now = now.AddMilliseconds((double)(num4 * (long)1000));
+							now = now.AddMilliseconds(num4 * 1000);
 							ozConnectionDeliveryReport1.SentTime = now.ToLocalTime();
 							break;
 						}
@@ -327,7 +327,7 @@ namespace briviLix
 
 		private static byte[] ReadField(byte[] data, int index, int count)
 		{
-			if (count < 0 || index < 0 || index > (int)data.Length - count)
+			if (count < 0 || index < 0 || index > data.Length - count)
 			{
 				throw new Exception("Invalid message format");
 			}
@@ -1122,14 +1122,14 @@ namespace briviLix
 
 		private static long ReadMultipleByteInt(byte[] data, ref int idx, int i)
 		{
-			long num = (long)0;
+			long num = 0;
 			int num1 = idx;
 			int num2 = idx + i - 1;
 			int num4 = 1;
 			for (int j = num2; j >= num1; j--)
 			{
 				int num3 = EaifDecoder.UnsignedByte(data[j]);
-				num = num + (long)(num3 * num4);
+				num = num + num3 * num4;
 				num4 = num4 * 256;
 			}
 			idx = num2 + 1;
@@ -1141,7 +1141,7 @@ namespace briviLix
 			string str = string.Concat(path, CyneTraStrings.FileSep, "attachment_", i.ToString(), EaifDecoder.MakeExtension(contentType));
 			using (BinaryWriter binaryWriter = new BinaryWriter(new FileStream(str, FileMode.Create)))
 			{
-				binaryWriter.Write(data, 0, (int)data.Length);
+				binaryWriter.Write(data, 0, data.Length);
 			}
 			mms.addAttachment(str);
 		}

@@ -148,7 +148,7 @@ namespace briviLix
                 }
 
                 // The part count is written as one byte, so counts above 255 wrap.
-                output.WriteByte((byte)(((ArrayList)mms.attachments).Count));
+                output.WriteByte((byte)(mms.attachments.Count));
                 foreach (MMSMessageAttachment part in (ArrayList)mms.attachments)
                 {
                     temp = EncodePart(part);

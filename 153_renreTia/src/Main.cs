@@ -419,7 +419,7 @@ namespace renreTia
           SmsServer.Logwriter.Log("-> ", responseText);
         }
         // check the status sent back by the service provider
-        if ((int)result == 0)
+        if (result == 0)
         {
           return 0;
         }

@@ -836,7 +836,7 @@ namespace renreTia
             this.Controls.Add(this.bCancel);
             this.Controls.Add(this.bOk);
             this.Controls.Add(this.tabControl);
-            this.Font = new System.Drawing.Font("Microsoft Sans Serif", 13F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Pixel, ((byte)(238)));
+            this.Font = new System.Drawing.Font("Microsoft Sans Serif", 13F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Pixel, 238);
             this.Margin = new System.Windows.Forms.Padding(3, 4, 3, 4);
             this.Name = "RenreTiaConfigForm";
             this.Text = "renreTia_ConfigForm";

@@ -264,12 +264,12 @@ namespace quareZo
             for(int i = 0;i < hTo.Count; i++)
                 {
                 if(s.Length > 0) s += ";";
-                s += ((string)hTo[i] as string).Replace("/TYPE=PLMN","");
+                s += ((string)hTo[i]).Replace("/TYPE=PLMN","");
                 }
             for(int i = 0;i < hCc.Count; i++)
                 {
                 if(s.Length > 0) s += ";";
-                s += ((string)hCc[i] as string).Replace("/TYPE=PLMN","");
+                s += ((string)hCc[i]).Replace("/TYPE=PLMN","");
                 }
             return s;
             }
@@ -698,7 +698,7 @@ namespace quareZo
                     case (char)0x0D:                                                                // 0x8d
                         {
                         if (logger != null && traceFields) logger.Log("FN_MMS_VERSION (0D)");
-                        hVersion = (int)(CyneTraStrings.ChopChar(ref pdu) & 0x7f);
+                        hVersion = CyneTraStrings.ChopChar(ref pdu) & 0x7f;
                         }
                         break;
                     case (char)0x17:                                                                // 0x97
@@ -708,7 +708,7 @@ namespace quareZo
                         // An address that begins with its own length octet is treated as
                         // length-prefixed. Two leading chars are then dropped, leaving the bare
                         // address.
-                        if (h.Length == (int)h[0])
+                        if (h.Length == h[0])
                             {
                             CyneTraStrings.ChopChar(ref h);
                             CyneTraStrings.ChopChar(ref h);
@@ -720,7 +720,7 @@ namespace quareZo
                         {
                         if (logger != null && traceFields) logger.Log("FN_CC (02)");
                         string h = CyneTraStrings.Splithead('\0', ref pdu);
-                        if (h.Length == (int)h[0])
+                        if (h.Length == h[0])
                             {
                             CyneTraStrings.ChopChar(ref h);
                             CyneTraStrings.ChopChar(ref h);
@@ -732,7 +732,7 @@ namespace quareZo
                         {
                         if (logger != null && traceFields) logger.Log("FN_BCC (01)");
                         string h = CyneTraStrings.Splithead('\0', ref pdu);
-                        if (h.Length == (int)h[0])
+                        if (h.Length == h[0])
                             {
                             CyneTraStrings.ChopChar(ref h);
                             CyneTraStrings.ChopChar(ref h);
@@ -745,7 +745,7 @@ namespace quareZo
                         if (logger != null && traceFields) logger.Log("FN_DATE (05)");
                         // The date is read and thrown away, so hReceivedDate keeps its local
                         // value.
-                        CyneTraStrings.Splitnum((int)(CyneTraStrings.ChopChar(ref pdu)), ref pdu);
+                        CyneTraStrings.Splitnum(CyneTraStrings.ChopChar(ref pdu), ref pdu);
                         }
                         break;
                     case (char)0x06:                                                                // 0x86
@@ -874,7 +874,7 @@ namespace quareZo
                         break;
                     case (char)0x1F:
                         {
-                        decodeMultipleByteInt((int)(CyneTraStrings.ChopChar(ref pdu)), ref pdu);
+                        decodeMultipleByteInt(CyneTraStrings.ChopChar(ref pdu), ref pdu);
                         }
                         break;
                     case (char)0x20:
@@ -982,7 +982,7 @@ namespace quareZo
         public static string encode1(byte bytec)
             {
             // Sets the high bit of a header code, so 0x0C becomes 0x8C.
-            return (((char)((int)(bytec + 0x0080))).ToString());
+            return (((char)(bytec + 0x0080)).ToString());
             }
 
         public static string encode1(char bytec)
@@ -1019,7 +1019,7 @@ namespace quareZo
                 Digit = (int)(lResidual / lPower);
                 if ((Digit != 0) || (Position != 0))
                     {
-                    int temp = (int)(((long)(lResidual)) % (lPower));
+                    int temp = (int)(lResidual % (lPower));
                     sRet[Position] = (char)Digit;
                     lResidual = temp;
                     Position += 1;
@@ -1070,13 +1070,13 @@ namespace quareZo
             char c = CyneTraStrings.ChopChar(ref pdu);
             // 0..30 is the length itself and 31 introduces a uintvar. Anything higher returns 0
             // and has consumed only that one octet.
-            if ((char)c < (char)31)
+            if (c < (char)31)
                 {
-                r = (int)c;
+                r = c;
                 }
             else
                 {
-                if ((char)c == (char)31)
+                if (c == (char)31)
                     {
                     r = CyneTraStrings.SplitUIntVal(ref pdu);
                     }

@@ -415,7 +415,7 @@ namespace quareZo
         if (contentType == "text/plain")
         {
           hdrLen = 3;
-          typeContent = typeContent + MMSMessage.encode1((Char)1) + MMSMessage.encode1((Byte)0x6a);
+          typeContent = typeContent + MMSMessage.encode1((Char)1) + MMSMessage.encode1(0x6a);
           hdr.Append((Char)hdrLen);
           hdr.Append(typeContent);
         }
@@ -437,7 +437,7 @@ namespace quareZo
         if (contentType == "application/smil")
         {
           hdr.Append(MMSMessage.encode1((Char)1));
-          hdr.Append(MMSMessage.encode1((Byte)0x6a));
+          hdr.Append(MMSMessage.encode1(0x6a));
         }
 
       }//else

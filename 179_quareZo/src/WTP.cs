@@ -443,7 +443,7 @@ namespace quareZo
 			// CON	PDUType			GIR	TTR		RID			//Data
 			if (pdu.Length >= 3)	//The bare minimum
 			{
-				char ConTypeGtrTtrRid	= (char)pdu[0];
+				char ConTypeGtrTtrRid	= pdu[0];
 				con		= (ConTypeGtrTtrRid >> 7);				//Left char means less shifts
 				// Mask 0x78 keeps bits 3..6, the 4-bit PDU type. Example: first byte 0x32 gives
 				// type 6 (Segmented Result), GTR/TTR 1 and RID 0.
@@ -451,8 +451,8 @@ namespace quareZo
 				gtr_ttr	= (ConTypeGtrTtrRid & 0x06) >> 1;		//Keep the 2 bits for gtr,ttr and 1 shifts right.
 				rid		= (ConTypeGtrTtrRid & 0x01);			//Keep the 1 bit for rid.
 				
-				char tidFirst	= (char)pdu[1];
-				char tidLast	= (char)pdu[2];
+				char tidFirst	= pdu[1];
+				char tidLast	= pdu[2];
 				// The received TID is rebuilt as a 16-bit value. The gateway's TID can carry the
 				// top bit, so it may exceed 32767.
 				tid = (tidFirst << 8) + tidLast;			//Combine them.
@@ -548,7 +548,7 @@ namespace quareZo
 
 			// Empty input gives 0 segments and 0 groups, so nothing is sent and processResponse
 			// reports that no response arrived.
-			int totalGroupCount = (int)Math.Ceiling((double)pduSegments.Count / (double)groupSize);
+			int totalGroupCount = (int)Math.Ceiling(pduSegments.Count / (double)groupSize);
 
 			int groupIndex;
 			bool success = true;
@@ -1121,7 +1121,7 @@ namespace quareZo
 			ArrayList segments = new ArrayList();
 
 			//Get total count of segments.
-			int totalSegmentCount = (int)Math.Ceiling((double)data.Length / (double)segmentSize);
+			int totalSegmentCount = (int)Math.Ceiling(data.Length / (double)segmentSize);
 
 			//Save segments as values in an arraylist.
 			for (int i = 0; i < totalSegmentCount; i++)

@@ -538,7 +538,7 @@ namespace ozSupportedHttp
 			if (ozSupportedHttpListener.useMSHTTPAPI)
 				msWebHeaderCollection.Add(name, value);
 			else
-				((NameValueCollection)(monoWebHeaderCollection)).Add(name, value);
+				monoWebHeaderCollection.Add(name, value);
 		}
 		/// <summary>
 		/// Produces one "Name: value" line per header, each ending in CRLF. Repeated names are
@@ -557,7 +557,7 @@ namespace ozSupportedHttp
 			}
 			else
 			{
-				foreach (string key in ((NameObjectCollectionBase)(MonoBase)).Keys)
+				foreach (string key in MonoBase.Keys)
 				{
 					tos.Append(key + ": " + ((NameValueCollection)(MonoBase))[key] + "\r\n");
 				}
