@@ -98,13 +98,13 @@ namespace Ozeki
         {
             uint dpiX, dpiY;
             this.GetDpi(screen, DpiType.Effective, out dpiX, out dpiY);
-            return (float)dpiX / 96.0f;
+            return dpiX / 96.0f;
         }
         public float yscale(Screen screen)
         {
             uint dpiX, dpiY;
             this.GetDpi(screen, DpiType.Effective, out dpiX, out dpiY);
-            return (float)dpiY / 96.0f;
+            return dpiY / 96.0f;
         }
 
         public void GetDpi(Screen screen, DpiType dpiType, out uint dpiX, out uint dpiY)

@@ -319,7 +319,7 @@ namespace Ozeki.VoIP
     {
         public int? Expires
         {
-            get { string e; int v; return Parameters.TryGetValue("expires", out e) && int.TryParse(e, out v) ? v : (int?)null; }
+            get { string e; int v; return Parameters.TryGetValue("expires", out e) && int.TryParse(e, out v) ? v : null; }
         }
     }
 
