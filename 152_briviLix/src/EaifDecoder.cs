@@ -13,17 +13,17 @@ namespace briviLix
 		internal static MMSMessage DecodeMessage(byte[] newbuff, string attachmentPath)
 		{
 			MMSMessage message = new MMSMessage(attachmentPath);
-			string str = "";
-			byte num = 0;
+			string fromAddress = "";
+			byte messageType = 0;
 			int i = 0;
 			if ((newbuff[i++] - 128 != 12 ? 0 : 1) != 0)
 			{
-				int num1 = i;
-				i = num1 + 1;
-				num = newbuff[num1];
-				message.hMessageType = num;
+				int messageTypePos = i;
+				i = messageTypePos + 1;
+				messageType = newbuff[messageTypePos];
+				message.hMessageType = messageType;
 			}
-			if (num != 128)
+			if (messageType != 128)
 			{
 				throw new Exception("Invalid message format");
 			}
@@ -33,39 +33,39 @@ namespace briviLix
 				{
 					case 1:
 					{
-						byte[] numArray = EaifDecoder.ReadField(newbuff, ref i, 0);
-						message.hBcc.Add(Encoding.ASCII.GetString(numArray));
+						byte[] bccBytes = EaifDecoder.ReadField(newbuff, ref i, 0);
+						message.hBcc.Add(Encoding.ASCII.GetString(bccBytes));
 						break;
 					}
 					case 2:
 					{
-						byte[] numArray1 = EaifDecoder.ReadField(newbuff, ref i, 0);
-						message.hCc.Add(Encoding.ASCII.GetString(numArray1));
+						byte[] ccBytes = EaifDecoder.ReadField(newbuff, ref i, 0);
+						message.hCc.Add(Encoding.ASCII.GetString(ccBytes));
 						break;
 					}
 					case 4:
 					{
-						int num2 = i;
-						i = num2 + 1;
-						byte num3 = newbuff[num2];
-						string str4 = EaifDecoder.ReadWellKnownMedia(num3);
-						if (num3 - 128 != 51)
+						int contentTypePos = i;
+						i = contentTypePos + 1;
+						byte contentTypeCode = newbuff[contentTypePos];
+						string contentType = EaifDecoder.ReadWellKnownMedia(contentTypeCode);
+						if (contentTypeCode - 128 != 51)
 						{
-							if (num3 < 32)
+							if (contentTypeCode < 32)
 							{
 								i--;
-								str4 = EaifDecoder.ReadContentTypeValue(newbuff, ref i);
+								contentType = EaifDecoder.ReadContentTypeValue(newbuff, ref i);
 							}
-							else if (num3 - 128 <= 0)
+							else if (contentTypeCode - 128 <= 0)
 							{
 								i--;
-								byte[] numArray2 = EaifDecoder.ReadField(newbuff, ref i, 0);
-								Encoding.ASCII.GetString(numArray2);
+								byte[] contentTypeBytes = EaifDecoder.ReadField(newbuff, ref i, 0);
+								Encoding.ASCII.GetString(contentTypeBytes);
 							}
 							else
 							{
-								num3 += 128;
-								str4 = EaifDecoder.ReadWellKnownMedia(num3);
+								contentTypeCode += 128;
+								contentType = EaifDecoder.ReadWellKnownMedia(contentTypeCode);
 							}
 						}
 						else
@@ -73,17 +73,17 @@ namespace briviLix
 							if (newbuff[i] == 137)
 							{
 								i++;
-								byte[] numArray3 = EaifDecoder.ReadField(newbuff, ref i, 0);
-								Encoding.ASCII.GetString(numArray3);
+								byte[] typeParameter = EaifDecoder.ReadField(newbuff, ref i, 0);
+								Encoding.ASCII.GetString(typeParameter);
 							}
 							if (newbuff[i] == 138)
 							{
 								i++;
-								byte[] numArray4 = EaifDecoder.ReadField(newbuff, ref i, 0);
-								Encoding.ASCII.GetString(numArray4);
+								byte[] startParameter = EaifDecoder.ReadField(newbuff, ref i, 0);
+								Encoding.ASCII.GetString(startParameter);
 							}
 						}
-						if (str4.Equals("application/vnd.wap.multipart.related"))
+						if (contentType.Equals("application/vnd.wap.multipart.related"))
 						{
 							EaifDecoder.ReadMmBodyMultiPartRelated(newbuff, ref i, ref message, attachmentPath);
 							break;
@@ -96,46 +96,46 @@ namespace briviLix
 					}
 					case 5:
 					{
-						byte num4 = newbuff[i++];
-						long num5 = EaifDecoder.ReadMultipleByteInt(newbuff, ref i, num4);
-						DateTime now = new DateTime(1970, 1, 1);
-						now = now.AddMilliseconds(num5 * 1000);
-						now = now.ToLocalTime();
-						now.ToString();
+						byte dateLength = newbuff[i++];
+						long dateSeconds = EaifDecoder.ReadMultipleByteInt(newbuff, ref i, dateLength);
+						DateTime date = new DateTime(1970, 1, 1);
+						date = date.AddMilliseconds(dateSeconds * 1000);
+						date = date.ToLocalTime();
+						date.ToString();
 						break;
 					}
 					case 6:
 					{
-						int num6 = i;
-						i = num6 + 1;
-						byte num7 = newbuff[num6];
-						message.hDeliveryReport = num7 == 128;
+						int deliveryReportPos = i;
+						i = deliveryReportPos + 1;
+						byte deliveryReport = newbuff[deliveryReportPos];
+						message.hDeliveryReport = deliveryReport == 128;
 						break;
 					}
 					case 7:
 					{
-						byte num8 = newbuff[i++];
+						byte deliveryTimeLength = newbuff[i++];
 						i++;
-						num8 = newbuff[i++];
-						long num10 = EaifDecoder.ReadMultipleByteInt(newbuff, ref i, num8);
+						deliveryTimeLength = newbuff[i++];
+						long deliveryTime = EaifDecoder.ReadMultipleByteInt(newbuff, ref i, deliveryTimeLength);
 						DateTime dateTime = new DateTime(1970, 1, 1);
-						dateTime = dateTime.AddMilliseconds(num10 * 1000);
+						dateTime = dateTime.AddMilliseconds(deliveryTime * 1000);
 						dateTime = dateTime.ToLocalTime();
 						dateTime.ToString();
-						message.hDeliveryTime = num10;
+						message.hDeliveryTime = deliveryTime;
 						break;
 					}
 					case 8:
 					{
-						byte num11 = newbuff[i++];
+						byte expiryLength = newbuff[i++];
 						i++;
-						num11 = newbuff[i++];
-						long num13 = EaifDecoder.ReadMultipleByteInt(newbuff, ref i, num11);
-						DateTime now1 = new DateTime(1970, 1, 1);
-						now1 = now1.AddMilliseconds(num13 * 1000);
-						now1 = now1.ToLocalTime();
-						now1.ToString();
-						message.hExpiry = num13;
+						expiryLength = newbuff[i++];
+						long expiry = EaifDecoder.ReadMultipleByteInt(newbuff, ref i, expiryLength);
+						DateTime expiryDate = new DateTime(1970, 1, 1);
+						expiryDate = expiryDate.AddMilliseconds(expiry * 1000);
+						expiryDate = expiryDate.ToLocalTime();
+						expiryDate.ToString();
+						message.hExpiry = expiry;
 						break;
 					}
 					case 9:
@@ -143,68 +143,68 @@ namespace briviLix
 						i++;
 						if (newbuff[i++] == 128)
 						{
-							byte[] numArray5 = EaifDecoder.ReadField(newbuff, ref i, 0);
-							str = Encoding.ASCII.GetString(numArray5);
+							byte[] fromBytes = EaifDecoder.ReadField(newbuff, ref i, 0);
+							fromAddress = Encoding.ASCII.GetString(fromBytes);
 						}
-						message.hFrom = str;
+						message.hFrom = fromAddress;
 						break;
 					}
 					case 10:
 					{
-						int num15 = i;
-						i = num15 + 1;
-						num = newbuff[num15];
-						message.hMessageType = num;
+						int messageClassPos = i;
+						i = messageClassPos + 1;
+						messageType = newbuff[messageClassPos];
+						message.hMessageType = messageType;
 						break;
 					}
 					case 13:
 					{
-						int num21 = i;
-						i = num21 + 1;
-						byte num22 = newbuff[num21];
+						int versionPos = i;
+						i = versionPos + 1;
+						byte version = newbuff[versionPos];
 						break;
 					}
 					case 15:
 					{
-						int num16 = i;
-						i = num16 + 1;
-						message.hPriority = Convert.ToChar(newbuff[num16]);
+						int priorityPos = i;
+						i = priorityPos + 1;
+						message.hPriority = Convert.ToChar(newbuff[priorityPos]);
 						break;
 					}
 					case 16:
 					{
-						int num17 = i;
-						i = num17 + 1;
-						byte num18 = newbuff[num17];
-						message.hDeliveryReport = num18 == 128;
+						int readReplyPos = i;
+						i = readReplyPos + 1;
+						byte readReply = newbuff[readReplyPos];
+						message.hDeliveryReport = readReply == 128;
 						break;
 					}
 					case 20:
 					{
-						int num19 = i;
-						i = num19 + 1;
-						byte num20 = newbuff[num19];
-						message.hDeliveryReport = num20 == 128;
+						int senderVisibilityPos = i;
+						i = senderVisibilityPos + 1;
+						byte senderVisibility = newbuff[senderVisibilityPos];
+						message.hDeliveryReport = senderVisibility == 128;
 						break;
 					}
 					case 22:
 					{
-						byte[] numArray6 = EaifDecoder.ReadField(newbuff, ref i, 0);
-						string str5 = Encoding.ASCII.GetString(numArray6);
-						message.subject = str5;
+						byte[] subjectBytes = EaifDecoder.ReadField(newbuff, ref i, 0);
+						string subject = Encoding.ASCII.GetString(subjectBytes);
+						message.subject = subject;
 						break;
 					}
 					case 23:
 					{
-						byte[] numArray7 = EaifDecoder.ReadField(newbuff, ref i, 0);
-						message.addRecipientTel(Encoding.ASCII.GetString(numArray7));
+						byte[] recipientBytes = EaifDecoder.ReadField(newbuff, ref i, 0);
+						message.addRecipientTel(Encoding.ASCII.GetString(recipientBytes));
 						break;
 					}
 					case 24:
 					{
-						byte[] numArray8 = EaifDecoder.ReadField(newbuff, ref i, 0);
-						string str6 = Encoding.ASCII.GetString(numArray8);
-						message.hTransactionId = str6;
+						byte[] transactionIdBytes = EaifDecoder.ReadField(newbuff, ref i, 0);
+						string transactionId = Encoding.ASCII.GetString(transactionIdBytes);
+						message.hTransactionId = transactionId;
 						break;
 					}
 				}
@@ -215,17 +215,17 @@ namespace briviLix
 		internal static ozConnectionAPI.OzConnectionDeliveryReport DecodeReport(byte[] newbuff)
 		{
 			int i = 0;
-			byte num = 0;
-			string str1 = "";
-			string str2 = "";
+			byte messageType = 0;
+			string receivers = "";
+			string timestamp = "";
 			OzConnectionDeliveryReport ozConnectionDeliveryReport = new OzConnectionDeliveryReport();
 			if ((newbuff[i++] - 128 != 12 ? 0 : 1) != 0)
 			{
-				int num1 = i;
-				i = num1 + 1;
-				num = newbuff[num1];
+				int messageTypePos = i;
+				i = messageTypePos + 1;
+				messageType = newbuff[messageTypePos];
 			}
-			if (num == 134)
+			if (messageType == 134)
 			{
 				while (i < newbuff.Length)
 				{
@@ -233,90 +233,90 @@ namespace briviLix
 					{
 						case 5:
 						{
-							int num2 = i;
-							i = num2 + 1;
-							byte num3 = newbuff[num2];
-							long num4 = EaifDecoder.ReadMultipleByteInt(newbuff, ref i, num3);
-							DateTime now = new DateTime(1970, 1, 1);
-							now = now.AddMilliseconds(num4 * 1000);
-							now = now.ToLocalTime();
-							str2 = now.ToString();
+							int dateLengthPos = i;
+							i = dateLengthPos + 1;
+							byte dateLength = newbuff[dateLengthPos];
+							long dateSeconds = EaifDecoder.ReadMultipleByteInt(newbuff, ref i, dateLength);
+							DateTime date = new DateTime(1970, 1, 1);
+							date = date.AddMilliseconds(dateSeconds * 1000);
+							date = date.ToLocalTime();
+							timestamp = date.ToString();
 							OzConnectionDeliveryReport ozConnectionDeliveryReport1 = ozConnectionDeliveryReport;
-							now = new DateTime(1970, 1, 1);
-							now = now.AddMilliseconds(num4 * 1000);
-							ozConnectionDeliveryReport1.SentTime = now.ToLocalTime();
+							date = new DateTime(1970, 1, 1);
+							date = date.AddMilliseconds(dateSeconds * 1000);
+							ozConnectionDeliveryReport1.SentTime = date.ToLocalTime();
 							break;
 						}
 						case 11:
 						{
-							byte[] numArray = EaifDecoder.ReadField(newbuff, ref i, 0);
-							string str3 = Encoding.ASCII.GetString(numArray);
-							ozConnectionDeliveryReport.ReferenceMessageId = str3;
+							byte[] messageIdBytes = EaifDecoder.ReadField(newbuff, ref i, 0);
+							string messageId = Encoding.ASCII.GetString(messageIdBytes);
+							ozConnectionDeliveryReport.ReferenceMessageId = messageId;
 							break;
 						}
 						case 13:
 						{
-							int num5 = i;
-							i = num5 + 1;
-							byte num6 = newbuff[num5];
+							int versionPos = i;
+							i = versionPos + 1;
+							byte version = newbuff[versionPos];
 							break;
 						}
 						case 21:
 						{
-							int num7 = i;
-							i = num7 + 1;
-							char chr = Convert.ToChar(newbuff[num7]);
-							if (chr > '\u0080')
+							int statusPos = i;
+							i = statusPos + 1;
+							char status = Convert.ToChar(newbuff[statusPos]);
+							if (status > '\u0080')
 							{
-								if (chr == '\u0082')
+								if (status == '\u0082')
 								{
 									ozConnectionDeliveryReport.StatusCode = DeliveryStatus.DELIVERY_FAILED;
-									ozConnectionDeliveryReport.StatusMessage = string.Concat("Message delivery was impossible, because the network rejected this message. Timestamp: ", str2);
+									ozConnectionDeliveryReport.StatusMessage = string.Concat("Message delivery was impossible, because the network rejected this message. Timestamp: ", timestamp);
 									break;
 								}
-								else if (chr == '\u0083')
+								else if (status == '\u0083')
 								{
 									ozConnectionDeliveryReport.StatusCode = DeliveryStatus.DELIVERY_FAILED;
-									ozConnectionDeliveryReport.StatusMessage = string.Concat("Deferred message. Timestamp: ", str2);
+									ozConnectionDeliveryReport.StatusMessage = string.Concat("Deferred message. Timestamp: ", timestamp);
 									break;
 								}
-								else if (chr == '\u0085' || chr == '\u0087')
+								else if (status == '\u0085' || status == '\u0087')
 								{
 									ozConnectionDeliveryReport.StatusCode = DeliveryStatus.DELIVERY_FAILED;
-									ozConnectionDeliveryReport.StatusMessage = string.Concat((chr == '\u0085' ? "Indeterminate message status" : "Message recipient unreachable"), ". Timestamp: ", str2);
+									ozConnectionDeliveryReport.StatusMessage = string.Concat((status == '\u0085' ? "Indeterminate message status" : "Message recipient unreachable"), ". Timestamp: ", timestamp);
 									break;
 								}
-								else if (chr != '\u0084')
+								else if (status != '\u0084')
 								{
 									ozConnectionDeliveryReport.StatusCode = DeliveryStatus.DELIVERED;
-									ozConnectionDeliveryReport.StatusMessage = string.Concat("Message delivered to destination. Timestamp: ", str2);
+									ozConnectionDeliveryReport.StatusMessage = string.Concat("Message delivered to destination. Timestamp: ", timestamp);
 									break;
 								}
 								else
 								{
 									ozConnectionDeliveryReport.StatusCode = DeliveryStatus.DELIVERY_FAILED;
-									ozConnectionDeliveryReport.StatusMessage = string.Concat("Unrecognized message. Timestamp: ", str2);
+									ozConnectionDeliveryReport.StatusMessage = string.Concat("Unrecognized message. Timestamp: ", timestamp);
 									break;
 								}
 							}
-							else if (chr != '\u0080')
+							else if (status != '\u0080')
 							{
 								ozConnectionDeliveryReport.StatusCode = DeliveryStatus.DELIVERED;
-								ozConnectionDeliveryReport.StatusMessage = string.Concat("Message delivered to destination. Timestamp: ", str2);
+								ozConnectionDeliveryReport.StatusMessage = string.Concat("Message delivered to destination. Timestamp: ", timestamp);
 								break;
 							}
 							else
 							{
 								ozConnectionDeliveryReport.StatusCode = DeliveryStatus.DELIVERY_FAILED;
-								ozConnectionDeliveryReport.StatusMessage = string.Concat("Message delivery was impossible, because the deliverty time expired. Timestamp: ", str2);
+								ozConnectionDeliveryReport.StatusMessage = string.Concat("Message delivery was impossible, because the deliverty time expired. Timestamp: ", timestamp);
 								break;
 							}
 						}
 						case 23:
 						{
-							byte[] numArray1 = EaifDecoder.ReadField(newbuff, ref i, 0);
-							str1 = string.Concat(str1, Encoding.ASCII.GetString(numArray1), ", ");
-							ozConnectionDeliveryReport.Receiver = str1.ToLowerInvariant().Replace("/type=plmn", "");
+							byte[] receiverBytes = EaifDecoder.ReadField(newbuff, ref i, 0);
+							receivers = string.Concat(receivers, Encoding.ASCII.GetString(receiverBytes), ", ");
+							ozConnectionDeliveryReport.Receiver = receivers.ToLowerInvariant().Replace("/type=plmn", "");
 							break;
 						}
 					}
@@ -331,605 +331,605 @@ namespace briviLix
 			{
 				throw new Exception("Invalid message format");
 			}
-			byte[] numArray = new byte[count];
+			byte[] field = new byte[count];
 			for (int i = 0; i < count; i++)
 			{
-				numArray[i] = data[index + i];
+				field[i] = data[index + i];
 			}
-			return numArray;
+			return field;
 		}
 
 		private static byte[] ReadField(byte[] data, ref int index, byte delimiter)
 		{
 			MemoryStream memoryStream = new MemoryStream();
-			int num = index;
+			int start = index;
 			while (data[index] != delimiter)
 			{
 				index = index + 1;
 			}
-			memoryStream.Write(data, num, index - num);
+			memoryStream.Write(data, start, index - start);
 			index = index + 1;
 			return memoryStream.ToArray();
 		}
 
-		private static int UnsignedByte(byte byte0)
+		private static int UnsignedByte(byte value)
 		{
-			if (byte0 < 0)
+			if (value < 0)
 			{
-				return byte0 + 256;
+				return value + 256;
 			}
-			return byte0;
+			return value;
 		}
 
-		private static byte DecodeByte(byte byte0)
+		private static byte DecodeByte(byte value)
 		{
-			return (byte)(byte0 & 127);
+			return (byte)(value & 127);
 		}
 
 		private static int ReadUintvar(byte[] data, ref int idx)
 		{
-			int num1 = 0;
-			int num2 = EaifDecoder.UnsignedByte(data[idx]);
-			if (num2 < 128)
+			int value = 0;
+			int firstByte = EaifDecoder.UnsignedByte(data[idx]);
+			if (firstByte < 128)
 			{
-				num1 = num2;
+				value = firstByte;
 				idx = idx + 1;
 			}
 			else
 			{
-				bool flag = true;
-				short num4 = 0;
-				while (flag)
+				bool more = true;
+				short offset = 0;
+				while (more)
 				{
-					flag = (data[idx + num4] & 128) == 128;
-					num4 = (short)(num4 + 1);
+					more = (data[idx + offset] & 128) == 128;
+					offset = (short)(offset + 1);
 				}
-				int num6 = num4;
-				int num7 = 1;
-				num4 = (short)(num6 - 1);
-				while (num4 >= 0)
+				int length = offset;
+				int multiplier = 1;
+				offset = (short)(length - 1);
+				while (offset >= 0)
 				{
-					int num8 = EaifDecoder.DecodeByte(data[idx + num4]) * num7;
-					num7 = num7 * 128;
-					num1 = num1 + num8;
-					num4 = (short)(num4 - 1);
+					int digit = EaifDecoder.DecodeByte(data[idx + offset]) * multiplier;
+					multiplier = multiplier * 128;
+					value = value + digit;
+					offset = (short)(offset - 1);
 				}
-				idx = idx + num6;
+				idx = idx + length;
 			}
-			return num1;
+			return value;
 		}
 
 		private static string ReadWellKnownMedia(byte ctype)
 		{
-			string str;
-			byte num = EaifDecoder.DecodeByte(ctype);
-			switch (num)
+			string mediaType;
+			byte code = EaifDecoder.DecodeByte(ctype);
+			switch (code)
 			{
 				case 0:
 				{
-					str = "*/*";
+					mediaType = "*/*";
 					break;
 				}
 				case 1:
 				{
-					str = "text/*";
+					mediaType = "text/*";
 					break;
 				}
 				case 2:
 				{
-					str = "text/html";
+					mediaType = "text/html";
 					break;
 				}
 				case 3:
 				{
-					str = "text/plain";
+					mediaType = "text/plain";
 					break;
 				}
 				case 4:
 				{
-					str = "text/x-hdml";
+					mediaType = "text/x-hdml";
 					break;
 				}
 				case 5:
 				{
-					str = "text/x-ttml";
+					mediaType = "text/x-ttml";
 					break;
 				}
 				case 6:
 				{
-					str = "text/x-vCalendar";
+					mediaType = "text/x-vCalendar";
 					break;
 				}
 				case 7:
 				{
-					str = "text/x-vCard";
+					mediaType = "text/x-vCard";
 					break;
 				}
 				case 8:
 				{
-					str = "text/vnd.wap.wml";
+					mediaType = "text/vnd.wap.wml";
 					break;
 				}
 				case 9:
 				{
-					str = "text/vnd.wap.wmlscript";
+					mediaType = "text/vnd.wap.wmlscript";
 					break;
 				}
 				case 10:
 				{
-					str = "text/vnd.wap.channel";
+					mediaType = "text/vnd.wap.channel";
 					break;
 				}
 				case 11:
 				{
-					str = "multipart/*";
+					mediaType = "multipart/*";
 					break;
 				}
 				case 12:
 				{
-					str = "multipart/mixed";
+					mediaType = "multipart/mixed";
 					break;
 				}
 				case 13:
 				{
-					str = "multipart/form-data";
+					mediaType = "multipart/form-data";
 					break;
 				}
 				case 14:
 				{
-					str = "multipart/byteranges";
+					mediaType = "multipart/byteranges";
 					break;
 				}
 				case 15:
 				{
-					str = "multipart/alternative";
+					mediaType = "multipart/alternative";
 					break;
 				}
 				case 16:
 				{
-					str = "application/*";
+					mediaType = "application/*";
 					break;
 				}
 				case 17:
 				{
-					str = "application/java-vm";
+					mediaType = "application/java-vm";
 					break;
 				}
 				case 18:
 				{
-					str = "application/x-www-form-urlencoded";
+					mediaType = "application/x-www-form-urlencoded";
 					break;
 				}
 				case 19:
 				{
-					str = "application/x-hdmlc";
+					mediaType = "application/x-hdmlc";
 					break;
 				}
 				case 20:
 				{
-					str = "application/vnd.wap.wmlc";
+					mediaType = "application/vnd.wap.wmlc";
 					break;
 				}
 				case 21:
 				{
-					str = "application/vnd.wap.wmlscriptc";
+					mediaType = "application/vnd.wap.wmlscriptc";
 					break;
 				}
 				case 22:
 				{
-					str = "application/vnd.wap.channelc";
+					mediaType = "application/vnd.wap.channelc";
 					break;
 				}
 				case 23:
 				{
-					str = "application/vnd.wap.uaprof";
+					mediaType = "application/vnd.wap.uaprof";
 					break;
 				}
 				case 24:
 				{
-					str = "application/vnd.wap.wtls-ca-certificate";
+					mediaType = "application/vnd.wap.wtls-ca-certificate";
 					break;
 				}
 				case 25:
 				{
-					str = "application/vnd.wap.wtls-user-certificate";
+					mediaType = "application/vnd.wap.wtls-user-certificate";
 					break;
 				}
 				case 26:
 				{
-					str = "application/x-x509-ca-cert";
+					mediaType = "application/x-x509-ca-cert";
 					break;
 				}
 				case 27:
 				{
-					str = "application/x-x509-user-cert";
+					mediaType = "application/x-x509-user-cert";
 					break;
 				}
 				case 28:
 				{
-					str = "image/*";
+					mediaType = "image/*";
 					break;
 				}
 				case 29:
 				{
-					str = "image/gif";
+					mediaType = "image/gif";
 					break;
 				}
 				case 30:
 				{
-					str = "image/jpeg";
+					mediaType = "image/jpeg";
 					break;
 				}
 				case 31:
 				{
-					str = "image/tiff";
+					mediaType = "image/tiff";
 					break;
 				}
 				case 32:
 				{
-					str = "image/png";
+					mediaType = "image/png";
 					break;
 				}
 				case 33:
 				{
-					str = "image/vnd.wap.wbmp";
+					mediaType = "image/vnd.wap.wbmp";
 					break;
 				}
 				case 34:
 				{
-					str = "application/vnd.wap.multipart.*";
+					mediaType = "application/vnd.wap.multipart.*";
 					break;
 				}
 				case 35:
 				{
-					str = "application/vnd.wap.multipart.mixed";
+					mediaType = "application/vnd.wap.multipart.mixed";
 					break;
 				}
 				case 36:
 				{
-					str = "application/vnd.wap.multipart.form-data";
+					mediaType = "application/vnd.wap.multipart.form-data";
 					break;
 				}
 				case 37:
 				{
-					str = "application/vnd.wap.multipart.byteranges";
+					mediaType = "application/vnd.wap.multipart.byteranges";
 					break;
 				}
 				case 38:
 				{
-					str = "application/vnd.wap.multipart.alternative";
+					mediaType = "application/vnd.wap.multipart.alternative";
 					break;
 				}
 				case 39:
 				{
-					str = "application/xml";
+					mediaType = "application/xml";
 					break;
 				}
 				case 40:
 				{
-					str = "text/xml";
+					mediaType = "text/xml";
 					break;
 				}
 				case 41:
 				{
-					str = "application/vnd.wap.wbxml";
+					mediaType = "application/vnd.wap.wbxml";
 					break;
 				}
 				case 42:
 				{
-					str = "application/x-x968-cross-cert";
+					mediaType = "application/x-x968-cross-cert";
 					break;
 				}
 				case 43:
 				{
-					str = "application/x-x968-ca-cert";
+					mediaType = "application/x-x968-ca-cert";
 					break;
 				}
 				case 44:
 				{
-					str = "application/x-x968-user-cert";
+					mediaType = "application/x-x968-user-cert";
 					break;
 				}
 				case 45:
 				{
-					str = "text/vnd.wap.si";
+					mediaType = "text/vnd.wap.si";
 					break;
 				}
 				case 46:
 				{
-					str = "application/vnd.wap.sic";
+					mediaType = "application/vnd.wap.sic";
 					break;
 				}
 				case 47:
 				{
-					str = "text/vnd.wap.sl";
+					mediaType = "text/vnd.wap.sl";
 					break;
 				}
 				case 48:
 				{
-					str = "application/vnd.wap.slc";
+					mediaType = "application/vnd.wap.slc";
 					break;
 				}
 				case 49:
 				{
-					str = "text/vnd.wap.co";
+					mediaType = "text/vnd.wap.co";
 					break;
 				}
 				case 50:
 				{
-					str = "application/vnd.wap.coc";
+					mediaType = "application/vnd.wap.coc";
 					break;
 				}
 				case 51:
 				{
-					str = "application/vnd.wap.multipart.related";
+					mediaType = "application/vnd.wap.multipart.related";
 					break;
 				}
 				case 52:
 				{
-					str = "application/vnd.wap.sia";
+					mediaType = "application/vnd.wap.sia";
 					break;
 				}
 				case 53:
 				{
-					str = "text/vnd.wap.connectivity-xml";
+					mediaType = "text/vnd.wap.connectivity-xml";
 					break;
 				}
 				case 54:
 				{
-					str = "application/vnd.wap.connectivity-wbxml";
+					mediaType = "application/vnd.wap.connectivity-wbxml";
 					break;
 				}
 				case 55:
 				{
-					str = "application/pkcs7-mime";
+					mediaType = "application/pkcs7-mime";
 					break;
 				}
 				case 56:
 				{
-					str = "application/vnd.wap.hashed-certificate";
+					mediaType = "application/vnd.wap.hashed-certificate";
 					break;
 				}
 				case 57:
 				{
-					str = "application/vnd.wap.signed-certificate";
+					mediaType = "application/vnd.wap.signed-certificate";
 					break;
 				}
 				case 58:
 				{
-					str = "application/vnd.wap.cert-response";
+					mediaType = "application/vnd.wap.cert-response";
 					break;
 				}
 				case 59:
 				{
-					str = "application/xhtml+xml";
+					mediaType = "application/xhtml+xml";
 					break;
 				}
 				case 60:
 				{
-					str = "application/wml+xml";
+					mediaType = "application/wml+xml";
 					break;
 				}
 				case 61:
 				{
-					str = "text/css";
+					mediaType = "text/css";
 					break;
 				}
 				case 62:
 				{
-					str = "application/vnd.wap.mms-message";
+					mediaType = "application/vnd.wap.mms-message";
 					break;
 				}
 				case 63:
 				{
-					str = "application/vnd.wap.rollover-certificate";
+					mediaType = "application/vnd.wap.rollover-certificate";
 					break;
 				}
 				case 64:
 				{
-					str = "application/vnd.wap.locc+wbxml";
+					mediaType = "application/vnd.wap.locc+wbxml";
 					break;
 				}
 				case 65:
 				{
-					str = "application/vnd.wap.loc+xml";
+					mediaType = "application/vnd.wap.loc+xml";
 					break;
 				}
 				case 66:
 				{
-					str = "application/vnd.syncml.dm+wbxml";
+					mediaType = "application/vnd.syncml.dm+wbxml";
 					break;
 				}
 				case 67:
 				{
-					str = "application/vnd.syncml.dm+xml";
+					mediaType = "application/vnd.syncml.dm+xml";
 					break;
 				}
 				case 68:
 				{
-					str = "application/vnd.syncml.notification";
+					mediaType = "application/vnd.syncml.notification";
 					break;
 				}
 				case 69:
 				{
-					str = "application/vnd.wap.xhtml+xml";
+					mediaType = "application/vnd.wap.xhtml+xml";
 					break;
 				}
 				default:
 				{
-					if (num == 70)
+					if (code == 70)
 					{
-						str = "application/vnd.wv.csp.cir";
+						mediaType = "application/vnd.wv.csp.cir";
 						break;
 					}
-					else if (num == 71)
+					else if (code == 71)
 					{
-						str = "application/vnd.oma.dd+xml";
+						mediaType = "application/vnd.oma.dd+xml";
 						break;
 					}
-					else if (num == 72)
+					else if (code == 72)
 					{
-						str = "application/vnd.oma.drm.message";
+						mediaType = "application/vnd.oma.drm.message";
 						break;
 					}
-					else if (num == 73)
+					else if (code == 73)
 					{
-						str = "application/vnd.oma.drm.content";
+						mediaType = "application/vnd.oma.drm.content";
 						break;
 					}
-					else if (num != 74)
+					else if (code != 74)
 					{
-						if (num != 75)
+						if (code != 75)
 						{
-							str = "";
+							mediaType = "";
 							break;
 						}
 						else
 						{
-							str = "application/vnd.oma.drm.rights+wbxml";
+							mediaType = "application/vnd.oma.drm.rights+wbxml";
 							break;
 						}
 					}
 					else
 					{
-						str = "application/vnd.oma.drm.rights+xml";
+						mediaType = "application/vnd.oma.drm.rights+xml";
 						break;
 					}
 				}
 			}
-			return str;
+			return mediaType;
 		}
 
 		private static string ReadTextString(byte[] data, ref int idx)
 		{
-			string str = "";
+			string text = "";
 			if (data[idx] == 34)
 			{
 				idx = idx + 1;
 			}
 			while (data[idx] > 0)
 			{
-				int num = idx;
-				idx = num + 1;
-				str = string.Concat(str, ((char)data[num]).ToString());
+				int pos = idx;
+				idx = pos + 1;
+				text = string.Concat(text, ((char)data[pos]).ToString());
 			}
 			idx = idx + 1;
-			return str;
+			return text;
 		}
 
 		private static int ReadValueLength(byte[] data, ref int idx)
 		{
-			int num = 0;
-			int num1 = idx;
-			idx = num1 + 1;
-			byte num2 = data[num1];
-			if (num2 < 31)
+			int length = 0;
+			int pos = idx;
+			idx = pos + 1;
+			byte lengthByte = data[pos];
+			if (lengthByte < 31)
 			{
-				num = num2;
+				length = lengthByte;
 			}
-			else if (num2 == 31)
+			else if (lengthByte == 31)
 			{
-				num = EaifDecoder.ReadUintvar(data, ref idx);
+				length = EaifDecoder.ReadUintvar(data, ref idx);
 			}
-			return num;
+			return length;
 		}
 
 		private static string ReadContentTypeValue(byte[] data, ref int idx)
 		{
-			int num = EaifDecoder.UnsignedByte(data[idx]);
-			string str = "";
-			if (num >= 128)
+			int firstByte = EaifDecoder.UnsignedByte(data[idx]);
+			string contentType = "";
+			if (firstByte >= 128)
 			{
-				int num1 = idx;
-				idx = num1 + 1;
-				str = EaifDecoder.ReadWellKnownMedia(data[num1]);
+				int pos = idx;
+				idx = pos + 1;
+				contentType = EaifDecoder.ReadWellKnownMedia(data[pos]);
 			}
 			else
 			{
-				if (num >= 32 && num < 128)
+				if (firstByte >= 32 && firstByte < 128)
 				{
-					str = EaifDecoder.ReadTextString(data, ref idx);
+					contentType = EaifDecoder.ReadTextString(data, ref idx);
 				}
-				else if (num < 32)
+				else if (firstByte < 32)
 				{
-					int num2 = EaifDecoder.ReadValueLength(data, ref idx);
+					int valueLength = EaifDecoder.ReadValueLength(data, ref idx);
 					if (EaifDecoder.UnsignedByte(data[idx]) < 128)
 					{
-						int num3 = idx;
-						str = EaifDecoder.ReadTextString(data, ref idx);
-						idx = num3 + num2;
+						int valueStart = idx;
+						contentType = EaifDecoder.ReadTextString(data, ref idx);
+						idx = valueStart + valueLength;
 					}
 					else
 					{
-						int num4 = idx;
-						idx = num4 + 1;
-						int num5 = num4;
-						int num6 = idx;
-						idx = num6 + 1;
-						str = EaifDecoder.ReadWellKnownMedia(data[num6]);
-						if (str.Equals("application/vnd.wap.multipart.related"))
+						int pos = idx;
+						idx = pos + 1;
+						int valueStart = pos;
+						int mediaPos = idx;
+						idx = mediaPos + 1;
+						contentType = EaifDecoder.ReadWellKnownMedia(data[mediaPos]);
+						if (contentType.Equals("application/vnd.wap.multipart.related"))
 						{
 							EaifDecoder.DecodeByte(data[idx]);
 						}
-						idx = num5 + num2;
+						idx = valueStart + valueLength;
 					}
 				}
 			}
-			return str;
+			return contentType;
 		}
 
 		private static void ReadMmBodyMultiPartMixed(byte[] data, ref int idx, ref MMSMessage mms, string path)
 		{
-			int num1 = idx;
-			idx = num1 + 1;
-			byte num2 = data[num1];
-			int num3 = 0;
-			while (num3 < num2)
+			int pos = idx;
+			idx = pos + 1;
+			byte partCount = data[pos];
+			int partIndex = 0;
+			while (partIndex < partCount)
 			{
-				int num4 = EaifDecoder.ReadUintvar(data, ref idx);
-				int num5 = EaifDecoder.ReadUintvar(data, ref idx);
-				int num6 = idx;
-				string str = EaifDecoder.ReadContentTypeValue(data, ref idx);
+				int headersLength = EaifDecoder.ReadUintvar(data, ref idx);
+				int dataLength = EaifDecoder.ReadUintvar(data, ref idx);
+				int headersStart = idx;
+				string contentType = EaifDecoder.ReadContentTypeValue(data, ref idx);
 				if (EaifDecoder.UnsignedByte(data[idx]) == 142)
 				{
 					idx = idx + 1;
 					EaifDecoder.ReadTextString(data, ref idx);
 				}
-				idx = num6 + num4;
-				EaifDecoder.SaveAttachment(EaifDecoder.ReadField(data, idx, num5), str, num3, ref mms, path);
-				idx = idx + num5;
-				num3++;
+				idx = headersStart + headersLength;
+				EaifDecoder.SaveAttachment(EaifDecoder.ReadField(data, idx, dataLength), contentType, partIndex, ref mms, path);
+				idx = idx + dataLength;
+				partIndex++;
 			}
 		}
 
 		private static void ReadMmBodyMultiPartRelated(byte[] data, ref int idx, ref MMSMessage mms, string path)
 		{
-			int num = 0;
-			int num1 = idx;
-			idx = num1 + 1;
-			byte num2 = data[num1];
-			while (num < num2)
+			int partIndex = 0;
+			int pos = idx;
+			idx = pos + 1;
+			byte partCount = data[pos];
+			while (partIndex < partCount)
 			{
-				int num3 = EaifDecoder.ReadUintvar(data, ref idx);
-				int num4 = EaifDecoder.ReadUintvar(data, ref idx);
-				int num5 = idx;
-				string str = EaifDecoder.ReadContentTypeValue(data, ref idx);
-				int num6 = idx - num5;
-				if (num3 - num6 > 0 && (EaifDecoder.DecodeByte(data[idx]) == 14 || EaifDecoder.DecodeByte(data[idx]) == 64))
+				int headersLength = EaifDecoder.ReadUintvar(data, ref idx);
+				int dataLength = EaifDecoder.ReadUintvar(data, ref idx);
+				int headersStart = idx;
+				string contentType = EaifDecoder.ReadContentTypeValue(data, ref idx);
+				int headersRead = idx - headersStart;
+				if (headersLength - headersRead > 0 && (EaifDecoder.DecodeByte(data[idx]) == 14 || EaifDecoder.DecodeByte(data[idx]) == 64))
 				{
 					idx = idx + 1;
 					EaifDecoder.ReadTextString(data, ref idx);
 				}
-				idx = num5 + num3;
-				EaifDecoder.SaveAttachment(EaifDecoder.ReadField(data, idx, num4), str, num, ref mms, path);
-				idx = idx + num4;
-				num++;
+				idx = headersStart + headersLength;
+				EaifDecoder.SaveAttachment(EaifDecoder.ReadField(data, idx, dataLength), contentType, partIndex, ref mms, path);
+				idx = idx + dataLength;
+				partIndex++;
 			}
 		}
 
 		private static string MakeExtension(string contentType)
 		{
-			string str;
+			string extension;
 			string lowerInvariant = contentType.ToLowerInvariant();
 			if (lowerInvariant != null)
 			{
@@ -937,213 +937,213 @@ namespace briviLix
 				{
 					case "application/smil":
 					{
-						str = ".smil";
+						extension = ".smil";
 						break;
 					}
 					case "video/mp4":
 					{
-						str = ".mp4";
+						extension = ".mp4";
 						break;
 					}
 					case "video/mov":
 					{
-						str = ".mov";
+						extension = ".mov";
 						break;
 					}
 					case "video/avi":
 					{
-						str = ".avi";
+						extension = ".avi";
 						break;
 					}
 					case "video/mpg":
 					{
-						str = ".mpg";
+						extension = ".mpg";
 						break;
 					}
 					case "video/mpeg":
 					{
-						str = ".mpeg";
+						extension = ".mpeg";
 						break;
 					}
 					case "video/x-flv":
 					{
-						str = ".flv";
+						extension = ".flv";
 						break;
 					}
 					case "video/divx":
 					{
-						str = ".divx";
+						extension = ".divx";
 						break;
 					}
 					case "video/movie":
 					{
-						str = ".movie";
+						extension = ".movie";
 						break;
 					}
 					case "video/qti":
 					{
-						str = ".qti";
+						extension = ".qti";
 						break;
 					}
 					case "video/qtif":
 					{
-						str = ".qtif";
+						extension = ".qtif";
 						break;
 					}
 					case "video/rlm":
 					{
-						str = ".rlm";
+						extension = ".rlm";
 						break;
 					}
 					case "video/r3t":
 					{
-						str = ".r3t";
+						extension = ".r3t";
 						break;
 					}
 					case "video/rec":
 					{
-						str = ".rec";
+						extension = ".rec";
 						break;
 					}
 					case "video/rpm":
 					{
-						str = ".rpm";
+						extension = ".rpm";
 						break;
 					}
 					case "video/x-ogm":
 					{
-						str = ".ogm";
+						extension = ".ogm";
 						break;
 					}
 					case "audio/3gp":
 					{
-						str = ".3gp";
+						extension = ".3gp";
 						break;
 					}
 					case "audio/wav":
 					{
-						str = ".wav";
+						extension = ".wav";
 						break;
 					}
 					case "audio/aac":
 					{
-						str = ".aac";
+						extension = ".aac";
 						break;
 					}
 					case "image/gif":
 					{
-						str = ".gif";
+						extension = ".gif";
 						break;
 					}
 					case "image/jpg":
 					{
-						str = ".jpg";
+						extension = ".jpg";
 						break;
 					}
 					case "image/png":
 					{
-						str = ".png";
+						extension = ".png";
 						break;
 					}
 					case "image/tif":
 					{
-						str = ".tif";
+						extension = ".tif";
 						break;
 					}
 					case "image/bmp":
 					{
-						str = ".bmp";
+						extension = ".bmp";
 						break;
 					}
 					case "image/tiff":
 					{
-						str = ".tiff";
+						extension = ".tiff";
 						break;
 					}
 					case "image/vnd.wap.wbmp":
 					{
-						str = ".wbmp";
+						extension = ".wbmp";
 						break;
 					}
 					case "image/jpeg":
 					{
-						str = ".jpeg";
+						extension = ".jpeg";
 						break;
 					}
 					case "image/wav":
 					{
-						str = ".wav";
+						extension = ".wav";
 						break;
 					}
 					case "audio/mp3":
 					{
-						str = ".mp3";
+						extension = ".mp3";
 						break;
 					}
 					case "audio/amr":
 					{
-						str = ".amr";
+						extension = ".amr";
 						break;
 					}
 					case "audio/mid":
 					{
-						str = ".mid";
+						extension = ".mid";
 						break;
 					}
 					case "text/plain":
 					case "text/*":
 					{
-						str = ".txt";
+						extension = ".txt";
 						break;
 					}
 					case "text/html":
 					{
-						str = ".html";
+						extension = ".html";
 						break;
 					}
 					case "text/vnd.wap.wml":
 					{
-						str = ".wml";
+						extension = ".wml";
 						break;
 					}
 					default:
 					{
-						str = "";
+						extension = "";
 						break;
 					}
 				}
 			}
 			else
 			{
-				str = "";
+				extension = "";
 			}
-			return str;
+			return extension;
 		}
 
-		private static long ReadMultipleByteInt(byte[] data, ref int idx, int i)
+		private static long ReadMultipleByteInt(byte[] data, ref int idx, int length)
 		{
-			long num = 0;
-			int num1 = idx;
-			int num2 = idx + i - 1;
-			int num4 = 1;
-			for (int j = num2; j >= num1; j--)
+			long value = 0;
+			int first = idx;
+			int last = idx + length - 1;
+			int multiplier = 1;
+			for (int j = last; j >= first; j--)
 			{
-				int num3 = EaifDecoder.UnsignedByte(data[j]);
-				num = num + num3 * num4;
-				num4 = num4 * 256;
+				int byteValue = EaifDecoder.UnsignedByte(data[j]);
+				value = value + byteValue * multiplier;
+				multiplier = multiplier * 256;
 			}
-			idx = num2 + 1;
-			return num;
+			idx = last + 1;
+			return value;
 		}
 
-		private static void SaveAttachment(byte[] data, string contentType, int i, ref MMSMessage mms, string path)
+		private static void SaveAttachment(byte[] data, string contentType, int partIndex, ref MMSMessage mms, string path)
 		{
-			string str = string.Concat(path, CyneTraStrings.FileSep, "attachment_", i.ToString(), EaifDecoder.MakeExtension(contentType));
-			using (BinaryWriter binaryWriter = new BinaryWriter(new FileStream(str, FileMode.Create)))
+			string filePath = string.Concat(path, CyneTraStrings.FileSep, "attachment_", partIndex.ToString(), EaifDecoder.MakeExtension(contentType));
+			using (BinaryWriter binaryWriter = new BinaryWriter(new FileStream(filePath, FileMode.Create)))
 			{
 				binaryWriter.Write(data, 0, data.Length);
 			}
-			mms.addAttachment(str);
+			mms.addAttachment(filePath);
 		}
 
 		internal static string Mms2MessageData(MMSMessage mms)
