@@ -41,11 +41,11 @@ namespace Ozeki
 
 		private static bool isTestReconnect(OzC user, OzMessageDeliveryTask task)
 		{
-			if (!task.Message.Text.StartsWith("_OZ_TEST_RECONNECT_"))
+			if (!task.Message.Text.StartsWith(TEST_RECONNECT))
 			{
 				return false;
 			}
-			if (!int.TryParse(task.Message.Text.Substring("_OZ_TEST_RECONNECT_".Length), out int result))
+			if (!int.TryParse(task.Message.Text.Substring(TEST_RECONNECT.Length), out int result))
 			{
 				return false;
 			}
@@ -82,11 +82,11 @@ namespace Ozeki
 
 		private static bool isTestLog(OzC user, OzMessageDeliveryTask task)
 		{
-			if (!task.Message.Text.StartsWith("_OZ_TEST_LOG_"))
+			if (!task.Message.Text.StartsWith(TEST_LOG))
 			{
 				return false;
 			}
-			if (!int.TryParse(task.Message.Text.Substring("_OZ_TEST_LOG_".Length), out int result))
+			if (!int.TryParse(task.Message.Text.Substring(TEST_LOG.Length), out int result))
 			{
 				return false;
 			}
@@ -108,11 +108,11 @@ namespace Ozeki
 
 		private static bool isTestSend(OzC user, OzMessageDeliveryTask task)
 		{
-			if (!task.Message.Text.StartsWith("_OZ_TEST_SEND_"))
+			if (!task.Message.Text.StartsWith(TEST_SEND))
 			{
 				return false;
 			}
-			if (!int.TryParse(task.Message.Text.Substring("_OZ_TEST_SEND_".Length), out int result))
+			if (!int.TryParse(task.Message.Text.Substring(TEST_SEND.Length), out int result))
 			{
 				return false;
 			}
@@ -127,15 +127,15 @@ namespace Ozeki
 			int offset = 0;
 			while (toSend > 0)
 			{
-				if (count <= 100000)
+				if (count <= batch)
 				{
 					toSend = count;
 					count = 0;
 				}
 				else
 				{
-					toSend = 100000;
-					count -= 100000;
+					toSend = batch;
+					count -= batch;
 				}
 				user.MessageThread.RunJobSync("OzTest/testSend", delegate
 				{
@@ -145,7 +145,7 @@ namespace Ozeki
 				{
 					break;
 				}
-				offset += 100000;
+				offset += batch;
 			}
 		}
 
