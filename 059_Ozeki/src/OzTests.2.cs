@@ -151,33 +151,32 @@ namespace Ozeki
 
 		private static void testSendBatch(string testID, OzC user, OzMessage msg, int count, int offset)
 		{
-			int tickCount = Environment.TickCount;
-			int phaseStart = tickCount;
+			int startTick = Environment.TickCount;
+			int phaseStart = startTick;
 			user.Busy.SetBusy("Test queuing");
 			OzLogger.Log(user.LogSource, LogLevel.Info, "Queueing started with " + count.ToString() + " messages. Round " + (round++).ToString());
-			OzMessageDeliveryTask[] array = new OzMessageDeliveryTask[count + 2];
+			OzMessageDeliveryTask[] tasks = new OzMessageDeliveryTask[count + 2];
 			OzMessageDeliveryTask ozMessageDeliveryTask = createTask(msg, testID, 0, "Started. " + testID);
-			array[0] = ozMessageDeliveryTask;
+			tasks[0] = ozMessageDeliveryTask;
 			for (int i = 1; i < count + 1; i++)
 			{
 				ozMessageDeliveryTask = createTask(msg, testID, i + offset);
-				array[i] = ozMessageDeliveryTask;
+				tasks[i] = ozMessageDeliveryTask;
 			}
 			ozMessageDeliveryTask = createTask(msg, testID, 0, "Completed. " + testID);
-			array[count + 1] = ozMessageDeliveryTask;
+			tasks[count + 1] = ozMessageDeliveryTask;
 			user.Busy.ClearBusy("Test queuing");
 			double phaseSeconds = (Environment.TickCount - phaseStart) / 1000.0;
 			OzLogger.Log(user.LogSource, LogLevel.Info, "Message creation complete for " + count + " messages in " + string.Format("{0:#,0.####}", phaseSeconds) + " secs.");
 			phaseStart = Environment.TickCount;
 			user.Msg.ResetCounters();
-			OzMessageDeliveryTask[] array2 = array;
-			foreach (OzMessageDeliveryTask ozMessage in array2)
+			foreach (OzMessageDeliveryTask task in tasks)
 			{
-				user.Msg.Out(ozMessage, false);
+				user.Msg.Out(task, false);
 			}
-			int tickCount2 = Environment.TickCount;
-			phaseSeconds = (tickCount2 - phaseStart) / 1000.0;
-			double totalSeconds = (tickCount2 - tickCount) / 1000.0;
+			int endTick = Environment.TickCount;
+			phaseSeconds = (endTick - phaseStart) / 1000.0;
+			double totalSeconds = (endTick - startTick) / 1000.0;
 			OzLogger.Log(user.LogSource, LogLevel.Info, "Queueing complete for " + count + " messages in " + string.Format("{0:#,0.####}", phaseSeconds) + " secs.");
 			OzLogger.Log(user.LogSource, LogLevel.Info, "MessageCreation + Queueing " + count + " messages in " + string.Format("{0:#,0.####}", totalSeconds) + " secs.");
 			OzLogger.Log(user.LogSource, LogLevel.Info, "* ", "Queuing results:\r\n" + user.Msg.GetCounters(), true, false);
@@ -217,11 +216,11 @@ namespace Ozeki
 			{
 				text = "0";
 			}
-			int num = CyneTraStrings.ToInt(text);
-			num++;
-			user.Msg.Qm.Out.Tags.AddTag("Test_Count", num.ToString());
+			int testCount = CyneTraStrings.ToInt(text);
+			testCount++;
+			user.Msg.Qm.Out.Tags.AddTag("Test_Count", testCount.ToString());
 			user.Msg.Qm.UpdateItem(user.Msg.Qm.Out);
-			return num.ToString();
+			return testCount.ToString();
 		}
 	}
 }
