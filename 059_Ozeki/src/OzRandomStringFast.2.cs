@@ -12,9 +12,9 @@ namespace Ozeki
 
 		public OzRandomStringFast(uint value)
 		{
-			if (value > 2176782336u)
+			if (value > MAX_VALUE)
 			{
-				value %= 2176782336u;
+				value %= MAX_VALUE;
 			}
 			m_val = value;
 		}
@@ -48,7 +48,7 @@ namespace Ozeki
 					num3 -= 10;
 					array[i] = (char)(65u + num3);
 				}
-				num /= 36u;
+				num /= RADIX;
 			}
 			return new string(array);
 		}
