@@ -24,7 +24,7 @@ namespace Ozeki
 
         private const int CLIENTSTATE_TRANSACTION = 1;
 
-        private int currentState = 0;
+        private int currentState = CLIENTSTATE_AUTH;
 
         /// <summary>
         /// Snapshot of the inbox taken at login. DELE does not shrink it, so message numbers stay
