@@ -21,36 +21,36 @@ namespace Ozeki
 
 		public static OzRandomStringFast CreateNew()
 		{
-			byte[] array = new byte[4];
-			using (System.Security.Cryptography.RNGCryptoServiceProvider rNGCryptoServiceProvider = new System.Security.Cryptography.RNGCryptoServiceProvider())
+			byte[] bytes = new byte[4];
+			using (System.Security.Cryptography.RNGCryptoServiceProvider rng = new System.Security.Cryptography.RNGCryptoServiceProvider())
 			{
-				rNGCryptoServiceProvider.GetNonZeroBytes(array);
+				rng.GetNonZeroBytes(bytes);
 			}
-			uint value = global::System.BitConverter.ToUInt32(array, 0);
+			uint value = global::System.BitConverter.ToUInt32(bytes, 0);
 			return new OzRandomStringFast(value);
 		}
 
 		public override string ToString()
 		{
-			char[] array = new char[6];
-			uint num = 60466176u;
-			uint num2 = m_val;
-			for (int i = 0; i < array.Length; i++)
+			char[] digits = new char[6];
+			uint placeValue = 60466176u;
+			uint rest = m_val;
+			for (int i = 0; i < digits.Length; i++)
 			{
-				uint num3 = num2 / num;
-				num2 -= num3 * num;
-				if (num3 <= 9)
+				uint digit = rest / placeValue;
+				rest -= digit * placeValue;
+				if (digit <= 9)
 				{
-					array[i] = (char)(48u + num3);
+					digits[i] = (char)(48u + digit);
 				}
 				else
 				{
-					num3 -= 10;
-					array[i] = (char)(65u + num3);
+					digit -= 10;
+					digits[i] = (char)(65u + digit);
 				}
-				num /= RADIX;
+				placeValue /= RADIX;
 			}
-			return new string(array);
+			return new string(digits);
 		}
 	}
 }
