@@ -176,17 +176,17 @@ namespace Ozeki
             if (string.IsNullOrEmpty(s))
                 return s;
 
-            string s2 = s;
-            if (s2.StartsWith("http://"))
+            string withoutScheme = s;
+            if (withoutScheme.StartsWith("http://"))
             {
-                s2 = s2.Substring(7);
+                withoutScheme = withoutScheme.Substring(7);
             }
-            if (s2.StartsWith("https://"))
+            if (withoutScheme.StartsWith("https://"))
             {
-                s2 = s2.Substring(8);
+                withoutScheme = withoutScheme.Substring(8);
             }
 
-            return s2;
+            return withoutScheme;
         }
 
         [DataMember]
@@ -315,9 +315,9 @@ namespace Ozeki
             }
 
             string md5_toAddress = CyneTraStrings.md5(msg.ToAddress);
-            string s1 = OzConversation.CreateSimpleID(md5_toAddress, CyneTraStrings.md5(UserName));
+            string conversationID = OzConversation.CreateSimpleID(md5_toAddress, CyneTraStrings.md5(UserName));
             
-            msg.ToConnection = s1;
+            msg.ToConnection = conversationID;
             return true;
         }
 

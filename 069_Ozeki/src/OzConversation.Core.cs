@@ -418,37 +418,37 @@ namespace Ozeki
 
                 // The url must be exactly "conversation_id=X&file=Y" in that order; any other
                 // shape, extra pair or extra '=' returns null.
-                String[] s = url.Split('&');
+                String[] pairs = url.Split('&');
 
-                if (s.Length != 2)
+                if (pairs.Length != 2)
                 {
                     return null;
                 }
 
-                String[] s0 = s[0].Split('=');
-                if (s0.Length != 2)
+                String[] firstPair = pairs[0].Split('=');
+                if (firstPair.Length != 2)
                 {
                     return null;
                 }
 
-                if (s0[0] == KEY_CONVID)
+                if (firstPair[0] == KEY_CONVID)
                 {
-                    conversation_id = s0[1];
+                    conversation_id = firstPair[1];
                 }
                 else
                 {
                     return null;
                 }
 
-                String[] s1 = s[1].Split('=');
-                if (s1.Length != 2)
+                String[] secondPair = pairs[1].Split('=');
+                if (secondPair.Length != 2)
                 {
                     return null;
                 }
 
-                if (s1[0] == KEY_FILE)
+                if (secondPair[0] == KEY_FILE)
                 {
-                    file = s1[1];
+                    file = secondPair[1];
                 }
                 else
                 {
@@ -746,10 +746,10 @@ namespace Ozeki
                 return false;
             }
 
-            var a = Participants.ToArray().OrderBy(p => p.ID);
-            var b = other.Participants.ToArray().OrderBy(p => p.ID);
+            var ownParticipants = Participants.ToArray().OrderBy(p => p.ID);
+            var otherParticipants = other.Participants.ToArray().OrderBy(p => p.ID);
 
-            if (!a.SequenceEqual(b))
+            if (!ownParticipants.SequenceEqual(otherParticipants))
             {
                 return false;
             }

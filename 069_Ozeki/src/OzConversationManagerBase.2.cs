@@ -47,12 +47,12 @@ namespace Ozeki
         /// </summary>
         public OzConversation FindOrCreateConversation(OzMessage message)
         {
-            OzFriend f1 = new OzFriend(message.ToConnection, message.ToAddress, message.ToStation);
-            OzFriend f2 = new OzFriend(message.FromConnection, message.FromAddress, message.FromStation);
+            OzFriend toFriend = new OzFriend(message.ToConnection, message.ToAddress, message.ToStation);
+            OzFriend fromFriend = new OzFriend(message.FromConnection, message.FromAddress, message.FromStation);
 
             // Always goes through the local singleton, even when called on another manager
             // instance.
-            return OzConversationManagerLocal.Instance.FindOrCreateConversation(f1, f2);
+            return OzConversationManagerLocal.Instance.FindOrCreateConversation(toFriend, fromFriend);
         }
 
         public OzConversation FindOrCreateConversation(params OzFriend[] participants)
