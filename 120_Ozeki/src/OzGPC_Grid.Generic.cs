@@ -920,12 +920,12 @@ namespace Ozeki
 
         private void addColumnHeader(OzGridCell item, List<OzGPC_GridTableColumnHeader> headerList)
         {
-            OzGPC_GridTableColumnHeader headerV1 = createColumnHeaderGPC(item);
+            OzGPC_GridTableColumnHeader header = createColumnHeaderGPC(item);
             if (item.ListAttribute.Collapse == OzA_List.OzCollapse.MobilePhone)
             {
-                headerV1.AddClass("MobileTD");
+                header.AddClass("MobileTD");
             }
-            headerList.Add(headerV1);
+            headerList.Add(header);
         }
 
         private OzGPC_GridTableColumnHeader createColumnHeaderGPC(OzGridCell item)
@@ -1626,8 +1626,8 @@ namespace Ozeki
             // Above 10000 filtered items the search runs on a task pool thread, so the ajax
             // request that reported the text change returns without waiting. The comparison uses
             // the count from before the search.
-            const int arbitrary999limit = 10000;
-            if (Filter.Total > arbitrary999limit)
+            const int backgroundSearchThreshold = 10000;
+            if (Filter.Total > backgroundSearchThreshold)
             {
                 _ = Task.Factory.StartNew(() =>
                 {

@@ -58,10 +58,10 @@ namespace Ozeki
         /// </summary>
         private string GetRequestURL(IOzHttpListenerRequest r,string key)
         {
-            string p = CleanUrl(r.Url.Query);
+            string query = CleanUrl(r.Url.Query);
 
-            if (p != "/")
-                return key + p;
+            if (query != "/")
+                return key + query;
 
             return key + r.RawUrl;
         }
@@ -563,16 +563,16 @@ namespace Ozeki
 
                 // The longest stored key is tried first, so the most specific page wins. A stored
                 // key matches when the request URL starts with it.
-                foreach (var url2 in sessionGPCListByURL.Keys.OrderByDescending(p=>p.Length).ToList())
+                foreach (var storedUrl in sessionGPCListByURL.Keys.OrderByDescending(p=>p.Length).ToList())
                 {
                     try
                     {
-                        int len = url2.Length;
+                        int len = storedUrl.Length;
                         if (url.Length < len)
                             continue;
 
-                        if (url.Substring(0, len) == url2)
-                            return sessionGPCListByURL[url2];
+                        if (url.Substring(0, len) == storedUrl)
+                            return sessionGPCListByURL[storedUrl];
                     }
                     catch
                     {
@@ -601,8 +601,8 @@ namespace Ozeki
             if (r.Context.Request.RawUrl.StartsWith("/?a=Login"))
                 return;
             
-            string r1 = CleanUrl(r.Context.Request.RawUrl);
-            basic.Response.NavigateTo(r1 + CyneTraStrings.NoCacheRandomString());
+            string cleanedUrl = CleanUrl(r.Context.Request.RawUrl);
+            basic.Response.NavigateTo(cleanedUrl + CyneTraStrings.NoCacheRandomString());
         }
 
         /// <summary>
