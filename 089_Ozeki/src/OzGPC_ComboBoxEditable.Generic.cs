@@ -78,9 +78,9 @@ namespace Ozeki
                     {
                         string value = request.RequestParamList["selectedValue"];
 
-                        object h;
-                        TryParse(request, this, value, out h);
-                        this.Value = (T)h;
+                        object parsed;
+                        TryParse(request, this, value, out parsed);
+                        this.Value = (T)parsed;
                     }
                 }
             }

@@ -83,8 +83,8 @@ namespace Ozeki
             {
                 try
                 {
-                    var str = OzSerialize.DeserializeJsonEnv(pair.Value);
-                    Data.AddOrUpdate(pair.Key, str, (key, oldv) => { return str; });
+                    var item = OzSerialize.DeserializeJsonEnv(pair.Value);
+                    Data.AddOrUpdate(pair.Key, item, (key, oldv) => { return item; });
                 }
                 catch { }
             }
