@@ -121,10 +121,10 @@ namespace Ozeki
 		{
 			OzGPC_List ret = new OzGPC_List { Orientation = OzListItemType.Horizontal, ItemDistance = "10px", CSS = { Box = { PaddingTop = "25px", Padding = "10px" } } };
 			ret.CSSUpdate();
-			OzGPC_Label l1 = new OzGPC_Label("Speed:");
-			l1.CSS.Text.FontSize = "25px";
-			l1.CSSUpdate();
-			ret.Add(l1);
+			OzGPC_Label speedLabel = new OzGPC_Label("Speed:");
+			speedLabel.CSS.Text.FontSize = "25px";
+			speedLabel.CSSUpdate();
+			ret.Add(speedLabel);
 			OzGPC_ComboBox c = new OzGPC_ComboBox();
 			c.AddOption("1");
 			c.AddOption("5");
@@ -145,10 +145,10 @@ namespace Ozeki
 			c.Value = this.speed.ToString();
 			c.OnInputValueChanged += _comboRate_OnInputValueChanged;
 			ret.Add(c);
-			OzGPC_Label l2 = new OzGPC_Label("MPS*");
-			l2.CSS.Text.FontSize = "25px";
-			l2.CSSUpdate();
-			ret.Add(l2);
+			OzGPC_Label unitLabel = new OzGPC_Label("MPS*");
+			unitLabel.CSS.Text.FontSize = "25px";
+			unitLabel.CSSUpdate();
+			ret.Add(unitLabel);
 
 			if (this._buttonCont == null)
 			{
