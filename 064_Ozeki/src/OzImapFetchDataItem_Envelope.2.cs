@@ -52,12 +52,12 @@ namespace Ozeki
             string from = OzImapFetchDataItem.CreateStruct(getAddressStruct(emailMessage.Headers.From));
             // Sender and reply-to repeat From, and Cc, Bcc and In-Reply-To are always NIL.
             string sender = from;
-            string replayTo = from;
+            string replyTo = from;
             string to = getAddressStruct(emailMessage.Headers.To);
             string cc = "NIL";
             string bcc = "NIL";
 
-            string inReplayTo = "NIL";
+            string inReplyTo = "NIL";
             string messageId = OzImapFetchDataItem.AddQM(emailMessage.Headers.MessageId);
 
             string envelopeStruct = string.Join(
@@ -68,11 +68,11 @@ namespace Ozeki
                     emailSubject, 
                     from, 
                     sender,
-                    replayTo,
+                    replyTo,
                     to,
                     cc,
                     bcc,
-                    inReplayTo,
+                    inReplyTo,
                     messageId
                 });
             return "ENVELOPE (" + envelopeStruct + ")";
@@ -87,12 +87,12 @@ namespace Ozeki
             StringBuilder mailAddressList = new StringBuilder();
             foreach (RfcMailAddress mailAddress in mailAddresses)
             {
-                string temp = getAddressStruct(mailAddress);
-                if(temp == "NIL")
+                string addressStruct = getAddressStruct(mailAddress);
+                if(addressStruct == "NIL")
                 {
                     continue;
                 }
-                mailAddressList.Append(temp);
+                mailAddressList.Append(addressStruct);
             }
             // Address-list
             return OzImapFetchDataItem.CreateStruct(mailAddressList.ToString());

@@ -39,13 +39,13 @@ namespace Ozeki
             }
             // Every message is reported as \Recent regardless of its age.
             builder.Append(" \\Recent");
-            foreach (string str in message.Tags.GetTagsCopy().Keys)
+            foreach (string tagName in message.Tags.GetTagsCopy().Keys)
             {
-                if (str.StartsWith("Imap_Tag_Custom_"))
+                if (tagName.StartsWith("Imap_Tag_Custom_"))
                 {
                     // Restores the "$" prefix that ParseFlags removed, e.g. "Imap_Tag_Custom_Work"
                     // becomes "$Work".
-                    builder.Append(" $" + str.Substring("Imap_Tag_Custom_".Length));
+                    builder.Append(" $" + tagName.Substring("Imap_Tag_Custom_".Length));
                 }
             }
             // Trim removes the leading space before the first flag.

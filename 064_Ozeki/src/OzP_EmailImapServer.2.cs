@@ -246,9 +246,9 @@ namespace Ozeki
             {
                 int index = text.LastIndexOf("\r\n");
                 if (index < 0) { index = 0; }
-                String last50chars = text.Substring(index, text.Length - index);
+                String tail = text.Substring(index, text.Length - index);
 
-                OzLogger.Log(LogSource, LogLevel.Warning, "IMAP command response does not end with CRLF: ..." + last50chars);
+                OzLogger.Log(LogSource, LogLevel.Warning, "IMAP command response does not end with CRLF: ..." + tail);
                 text += "\r\n";
             }
             send(text);
