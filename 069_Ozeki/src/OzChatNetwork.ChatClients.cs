@@ -45,14 +45,14 @@ namespace Ozeki
                 return false;
             }
 
-            if (!account.StateObjects.TryGetValue(ChatClientUser, out object user_str)) {
+            if (!account.StateObjects.TryGetValue(ChatClientUser, out object stateObject)) {
                 errorMessage = "This account has not yet logged on " + account.Name;
                 return false;
             }
 
             // "as" turns a stored value of the wrong type into null, so that case takes this
             // branch instead of throwing.
-            user = user_str as OzChatUser;
+            user = stateObject as OzChatUser;
             if (user == null) {
                 errorMessage = "The returned object is not a valid chat client user.";
                 return false;
