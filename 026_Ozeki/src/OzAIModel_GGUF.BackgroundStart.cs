@@ -8,7 +8,7 @@ namespace Ozeki
         /// <summary>
         /// Created for each threaded start and signalled when that load attempt finishes.
         /// </summary>
-        private ManualResetEvent me;
+        private ManualResetEvent startFinished;
 
     }
 }

@@ -57,7 +57,7 @@ namespace Ozeki
 
             // Signalled by the job below; this method must not return before ret and errorMessage
             // are filled in.
-            me = new ManualResetEvent(false);
+            startFinished = new ManualResetEvent(false);
 
             // Define the function to be executed by the dedicated thread
             OzFeatureAIGGUF.Instance.CUDAThread.RunJobSync("OzAIModel_GGUF/PerformStart", () =>
@@ -85,11 +85,11 @@ namespace Ozeki
 
                 // Set outside the try, so it runs on both success and exception and the waiting
                 // caller is always released.
-                me.Set();
+                startFinished.Set();
             });
 
             // Blocks the caller until the CUDA-thread job has finished the load attempt.
-            me.WaitOne();
+            startFinished.WaitOne();
 
             error = errorMessage;
 
