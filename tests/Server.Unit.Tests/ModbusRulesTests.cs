@@ -38,6 +38,31 @@ public class ModbusRulesTests
 
     static readonly byte[] WriteCoilOn = { 0x01, 0x05, 0x00, 0x00, 0xFF, 0x00 };
 
+    static System.Net.Sockets.TcpListener StartGateway()
+    {
+        var gateway = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+        gateway.Start();
+        return gateway;
+    }
+
+    // A Modbus TCP connection whose TCP client goes to the gateway.
+    static OzC_ModbusConn_TCP ModbusTcpTo(System.Net.Sockets.TcpListener gateway, string name)
+    {
+        var modbus = new OzC_ModbusConn_TCP { Name = name };
+        var tcp = modbus.ConfigOfCModbusConnTCP.ProtocolStackConfig.TCPClientConfig;
+        tcp.RemoteHost = "127.0.0.1";
+        tcp.RemotePort = ((System.Net.IPEndPoint)gateway.LocalEndpoint).Port;
+        return modbus;
+    }
+
+    // One Modbus TCP request frame: the 6-byte header and 6 bytes of request.
+    static byte[] ReadRequest(System.IO.Stream slave)
+    {
+        var request = new byte[12];
+        for (int n = 0; n < request.Length; ) n += slave.Read(request, n, request.Length - n);
+        return request;
+    }
+
     [Fact]
     public void RtuFrameWithItsCrcGoesUpWithoutItAndAWrongCrcIsDropped()
     {
@@ -61,14 +86,10 @@ public class ModbusRulesTests
     [Fact]
     public void ModbusTcpConnectionConnectsToItsGateway()
     {
-        var gateway = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
-        gateway.Start();
+        var gateway = StartGateway();
         var accepted = gateway.AcceptTcpClientAsync();
         OzFeatureBackground.Instance.Start();
-        var modbus = new OzC_ModbusConn_TCP { Name = "modbustcp" };
-        var tcp = modbus.ConfigOfCModbusConnTCP.ProtocolStackConfig.TCPClientConfig;
-        tcp.RemoteHost = "127.0.0.1";
-        tcp.RemotePort = ((System.Net.IPEndPoint)gateway.LocalEndpoint).Port;
+        var modbus = ModbusTcpTo(gateway, "modbustcp");
         try
         {
             modbus.Start();
@@ -88,13 +109,9 @@ public class ModbusRulesTests
     [Fact]
     public void AnyModbusConnectionSendsToAConnectedModbusLine()
     {
-        var gateway = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
-        gateway.Start();
+        var gateway = StartGateway();
         OzFeatureBackground.Instance.Start();
-        var modbus = new OzC_ModbusConn_TCP { Name = "modbusany" };
-        var tcp = modbus.ConfigOfCModbusConnTCP.ProtocolStackConfig.TCPClientConfig;
-        tcp.RemoteHost = "127.0.0.1";
-        tcp.RemotePort = ((System.Net.IPEndPoint)gateway.LocalEndpoint).Port;
+        var modbus = ModbusTcpTo(gateway, "modbusany");
         try
         {
             modbus.Start();
@@ -113,15 +130,11 @@ public class ModbusRulesTests
     [Fact]
     public void RelayOnAModbusTcpConnectionSendsItsOnAndOffCommandsWhenTold()
     {
-        var gateway = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
-        gateway.Start();
+        var gateway = StartGateway();
         var accepted = gateway.AcceptTcpClientAsync();
         OzFeatureBackground.Instance.Start();
-        var modbus = new OzC_ModbusConn_TCP { Name = "modbusrelay" + Random.Shared.Next(100000) };
+        var modbus = ModbusTcpTo(gateway, "modbusrelay" + Random.Shared.Next(100000));
         var relay = new OzDeviceModbus_Relay { Name = "relay" + Random.Shared.Next(100000) };
-        var tcp = modbus.ConfigOfCModbusConnTCP.ProtocolStackConfig.TCPClientConfig;
-        tcp.RemoteHost = "127.0.0.1";
-        tcp.RemotePort = ((System.Net.IPEndPoint)gateway.LocalEndpoint).Port;
         try
         {
             modbus.Start();
@@ -137,13 +150,12 @@ public class ModbusRulesTests
             // Slave 1, write single register 1 with the relay's "open" action (1) in the high byte.
             var slave = accepted.Result.GetStream();
             slave.ReadTimeout = 10000;
-            var request = new byte[12];
-            for (int n = 0; n < request.Length; ) n += slave.Read(request, n, request.Length - n);
+            var request = ReadRequest(slave);
             Assert.Equal(new byte[] { 0x01, 0x06, 0x00, 0x01, 0x01, 0x00 }, request[6..]);
 
             // The next command goes out once the first is reported sent: "off" (action 2).
             relay.In(new OzMessageDeliveryTask(new OzMessage("admin@localhost", relay.ID, "off")));
-            for (int n = 0; n < request.Length; ) n += slave.Read(request, n, request.Length - n);
+            request = ReadRequest(slave);
             Assert.Equal(new byte[] { 0x01, 0x06, 0x00, 0x01, 0x02, 0x00 }, request[6..]);
         }
         finally
@@ -158,15 +170,11 @@ public class ModbusRulesTests
     [Fact]
     public void IOModuleToldGetDigitOutOneReadsTheCoilItsSetCommandSwitches()
     {
-        var gateway = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
-        gateway.Start();
+        var gateway = StartGateway();
         var accepted = gateway.AcceptTcpClientAsync();
         OzFeatureBackground.Instance.Start();
-        var modbus = new OzC_ModbusConn_TCP { Name = "modbusio" + Random.Shared.Next(100000) };
+        var modbus = ModbusTcpTo(gateway, "modbusio" + Random.Shared.Next(100000));
         var io = new OzDeviceModbus_IOModule { Name = "io" + Random.Shared.Next(100000) };
-        var tcp = modbus.ConfigOfCModbusConnTCP.ProtocolStackConfig.TCPClientConfig;
-        tcp.RemoteHost = "127.0.0.1";
-        tcp.RemotePort = ((System.Net.IPEndPoint)gateway.LocalEndpoint).Port;
         try
         {
             modbus.Start();
@@ -182,8 +190,7 @@ public class ModbusRulesTests
             // Slave 1, read coils (1) from coil 0, one coil.
             var slave = accepted.Result.GetStream();
             slave.ReadTimeout = 10000;
-            var request = new byte[12];
-            for (int n = 0; n < request.Length; ) n += slave.Read(request, n, request.Length - n);
+            var request = ReadRequest(slave);
             Assert.Equal(new byte[] { 0x01, 0x01, 0x00, 0x00, 0x00, 0x01 }, request[6..]);
         }
         finally
@@ -197,13 +204,9 @@ public class ModbusRulesTests
     [Fact]
     public void ADeviceOfATypeNoOneKnowsIsNotCreated()
     {
-        var gateway = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
-        gateway.Start();
+        var gateway = StartGateway();
         OzFeatureBackground.Instance.Start();
-        var modbus = new OzC_ModbusConn_TCP { Name = "modbusunknown" + Random.Shared.Next(100000) };
-        var tcp = modbus.ConfigOfCModbusConnTCP.ProtocolStackConfig.TCPClientConfig;
-        tcp.RemoteHost = "127.0.0.1";
-        tcp.RemotePort = ((System.Net.IPEndPoint)gateway.LocalEndpoint).Port;
+        var modbus = ModbusTcpTo(gateway, "modbusunknown" + Random.Shared.Next(100000));
         OzConnectionManager.Instance.Add(modbus);
         try
         {
@@ -222,15 +225,11 @@ public class ModbusRulesTests
     [Fact]
     public void TemperatureSensorToldReadtempReadsInputRegisterOneAndAnswersWithTheReplyFrame()
     {
-        var gateway = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
-        gateway.Start();
+        var gateway = StartGateway();
         var accepted = gateway.AcceptTcpClientAsync();
-        var modbus = new OzC_ModbusConn_TCP { Name = "modbustemp" + Random.Shared.Next(100000) };
+        var modbus = ModbusTcpTo(gateway, "modbustemp" + Random.Shared.Next(100000));
         var sensor = new OzDeviceModbus_TempSensorWithOffset { Name = "temp" + Random.Shared.Next(100000) };
         var phone = AppConnectionTests.RouteThrough(sensor);
-        var tcp = modbus.ConfigOfCModbusConnTCP.ProtocolStackConfig.TCPClientConfig;
-        tcp.RemoteHost = "127.0.0.1";
-        tcp.RemotePort = ((System.Net.IPEndPoint)gateway.LocalEndpoint).Port;
         try
         {
             modbus.Start();
@@ -244,8 +243,7 @@ public class ModbusRulesTests
             // Slave 1, read input registers (4) from register 1, one register; the slave answers 23.45 (0x0929).
             var slave = accepted.Result.GetStream();
             slave.ReadTimeout = 10000;
-            var request = new byte[12];
-            for (int n = 0; n < request.Length; ) n += slave.Read(request, n, request.Length - n);
+            var request = ReadRequest(slave);
             Assert.Equal(new byte[] { 0x00, 0x00, 0x00, 0x06, 0x01, 0x04, 0x00, 0x01, 0x00, 0x01 }, request[2..]);
             slave.Write(request[..2].Concat(new byte[] { 0x00, 0x00, 0x00, 0x05, 0x01, 0x04, 0x02, 0x09, 0x29 }).ToArray());
 
@@ -263,15 +261,11 @@ public class ModbusRulesTests
     [Fact]
     public void DhtSensorToldReadtempAnswersATemperatureBelowZero()
     {
-        var gateway = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
-        gateway.Start();
+        var gateway = StartGateway();
         var accepted = gateway.AcceptTcpClientAsync();
-        var modbus = new OzC_ModbusConn_TCP { Name = "modbusdht" + Random.Shared.Next(100000) };
+        var modbus = ModbusTcpTo(gateway, "modbusdht" + Random.Shared.Next(100000));
         var sensor = new OzDeviceModbus_TempAndHumidySensor { Name = "dht" + Random.Shared.Next(100000) };
         var phone = AppConnectionTests.RouteThrough(sensor);
-        var tcp = modbus.ConfigOfCModbusConnTCP.ProtocolStackConfig.TCPClientConfig;
-        tcp.RemoteHost = "127.0.0.1";
-        tcp.RemotePort = ((System.Net.IPEndPoint)gateway.LocalEndpoint).Port;
         try
         {
             modbus.Start();
@@ -285,8 +279,7 @@ public class ModbusRulesTests
             // The slave answers -10.0 degrees: the signed register value -100 (0xFF9C).
             var slave = accepted.Result.GetStream();
             slave.ReadTimeout = 10000;
-            var request = new byte[12];
-            for (int n = 0; n < request.Length; ) n += slave.Read(request, n, request.Length - n);
+            var request = ReadRequest(slave);
             slave.Write(request[..2].Concat(new byte[] { 0x00, 0x00, 0x00, 0x05, 0x01, 0x04, 0x02, 0xFF, 0x9C }).ToArray());
 
             AppConnectionTests.WaitFor(() => phone.Got.Count > 0);
