@@ -68,6 +68,26 @@ namespace Legacy.Tests
             return (SnmpSequence)new SnmpSequence(datagram).GetSnmpObjectAt(0);
         }
 
+        // An SNMP v1 message of community "public" with one PDU of the given type binding oid to value.
+        static SnmpSequence Message(byte pduType, SnmpObject requestId, string oid, SnmpObject value)
+        {
+            SnmpSequence binding = new SnmpSequence();
+            binding.AddSnmpObject(new SnmpOid(oid));
+            binding.AddSnmpObject(value);
+            SnmpSequence bindings = new SnmpSequence();
+            bindings.AddSnmpObject(binding);
+            SnmpSequence pdu = new SnmpSequence(pduType);
+            pdu.AddSnmpObject(requestId);
+            pdu.AddSnmpObject(new SnmpInteger(0));
+            pdu.AddSnmpObject(new SnmpInteger(0));
+            pdu.AddSnmpObject(bindings);
+            SnmpSequence message = new SnmpSequence();
+            message.AddSnmpObject(new SnmpInteger(0));
+            message.AddSnmpObject(new SnmpOctetString("public"));
+            message.AddSnmpObject(pdu);
+            return message;
+        }
+
         [Fact]
         public void SmsToSnmpTrapSendsV2cTrapWithTrapOidAndMessage()
         {
@@ -107,20 +127,7 @@ namespace Legacy.Tests
             Settings("TBSNMPAGENTPORT=" + port, "TBCOMMUNITYNAME=public").Save(Path.Combine(host.GetConfigDir(), "snmpagent.txt"), out error);
             Task<bool> running = Task.Run(() => Run("valsaRen.Main", host, "", new ozHashtable(), 3));
 
-            SnmpSequence binding = new SnmpSequence();
-            binding.AddSnmpObject(new SnmpOid("1.3.6.1.4.1.33355"));
-            binding.AddSnmpObject(new SnmpNull());
-            SnmpSequence bindings = new SnmpSequence();
-            bindings.AddSnmpObject(binding);
-            SnmpSequence get = new SnmpSequence(SnmpUtil.SNMPGETREQUEST);
-            get.AddSnmpObject(new SnmpInteger(4242));
-            get.AddSnmpObject(new SnmpInteger(0));
-            get.AddSnmpObject(new SnmpInteger(0));
-            get.AddSnmpObject(bindings);
-            SnmpSequence request = new SnmpSequence();
-            request.AddSnmpObject(new SnmpInteger(0));
-            request.AddSnmpObject(new SnmpOctetString("public"));
-            request.AddSnmpObject(get);
+            SnmpSequence request = Message(SnmpUtil.SNMPGETREQUEST, new SnmpInteger(4242), "1.3.6.1.4.1.33355", new SnmpNull());
             using (UdpClient manager = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
             {
                 manager.Client.ReceiveTimeout = 1000;
@@ -156,20 +163,7 @@ namespace Legacy.Tests
                     agent.Client.ReceiveTimeout = 10000;
                     IPEndPoint from = null;
                     SnmpSequence request = Packet(agent.Receive(ref from));
-                    SnmpSequence binding = new SnmpSequence();
-                    binding.AddSnmpObject(new SnmpOid("1.3.6.1.2.1.1.5.0"));
-                    binding.AddSnmpObject(new SnmpOctetString("legacy-test"));
-                    SnmpSequence bindings = new SnmpSequence();
-                    bindings.AddSnmpObject(binding);
-                    SnmpSequence pdu = new SnmpSequence(SnmpUtil.SNMPGETRESPONSE);
-                    pdu.AddSnmpObject(((SnmpSequence)request.GetSnmpObjectAt(2)).GetSnmpObjectAt(0));
-                    pdu.AddSnmpObject(new SnmpInteger(0));
-                    pdu.AddSnmpObject(new SnmpInteger(0));
-                    pdu.AddSnmpObject(bindings);
-                    SnmpSequence response = new SnmpSequence();
-                    response.AddSnmpObject(new SnmpInteger(0));
-                    response.AddSnmpObject(new SnmpOctetString("public"));
-                    response.AddSnmpObject(pdu);
+                    SnmpSequence response = Message(SnmpUtil.SNMPGETRESPONSE, ((SnmpSequence)request.GetSnmpObjectAt(2)).GetSnmpObjectAt(0), "1.3.6.1.2.1.1.5.0", new SnmpOctetString("legacy-test"));
                     agent.Send(response.GetBerEncoding(), response.GetBerEncoding().Length, from);
                 });
                 HostApplication host = Host("query");
@@ -194,20 +188,7 @@ namespace Legacy.Tests
                     agent.Client.ReceiveTimeout = 10000;
                     IPEndPoint from = null;
                     SnmpSequence request = Packet(agent.Receive(ref from));
-                    SnmpSequence binding = new SnmpSequence();
-                    binding.AddSnmpObject(new SnmpOid("1.3.6.1.4.1.99999.1"));
-                    binding.AddSnmpObject(new SnmpInteger(15));
-                    SnmpSequence bindings = new SnmpSequence();
-                    bindings.AddSnmpObject(binding);
-                    SnmpSequence pdu = new SnmpSequence(SnmpUtil.SNMPGETRESPONSE);
-                    pdu.AddSnmpObject(((SnmpSequence)request.GetSnmpObjectAt(2)).GetSnmpObjectAt(0));
-                    pdu.AddSnmpObject(new SnmpInteger(0));
-                    pdu.AddSnmpObject(new SnmpInteger(0));
-                    pdu.AddSnmpObject(bindings);
-                    SnmpSequence response = new SnmpSequence();
-                    response.AddSnmpObject(new SnmpInteger(0));
-                    response.AddSnmpObject(new SnmpOctetString("public"));
-                    response.AddSnmpObject(pdu);
+                    SnmpSequence response = Message(SnmpUtil.SNMPGETRESPONSE, ((SnmpSequence)request.GetSnmpObjectAt(2)).GetSnmpObjectAt(0), "1.3.6.1.4.1.99999.1", new SnmpInteger(15));
                     agent.Send(response.GetBerEncoding(), response.GetBerEncoding().Length, from);
                 });
                 HostApplication host = Host("query-number");
