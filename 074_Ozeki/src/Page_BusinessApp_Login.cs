@@ -154,7 +154,8 @@ namespace Ozeki
             {
                 CallOnLoginSuccess(session, username);
                 session.AddOrUpdatePersistentSessionData(SESSIONVAR_APPLOGIN_USERNAME, username);
-                session.AddOrUpdatePersistentSessionData(SESSIONVAR_APPLOGIN_PASSWORD, CyneTraStrings.md5(password));
+                string salt = Convert.ToBase64String(System.Security.Cryptography.RandomNumberGenerator.GetBytes(16));
+                session.AddOrUpdatePersistentSessionData(SESSIONVAR_APPLOGIN_PASSWORD, salt + ":" + new OzSecurePasswordHash().GetPasswordHash(password, salt));
                 displayLoginResult("Successful login");
             }
             else
