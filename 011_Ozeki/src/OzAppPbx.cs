@@ -117,9 +117,8 @@ namespace Ozeki
 
 			AppSitemap = OzSiteMap.Instance.AddChild(AppName);
 			AppSitemap.Prefix = AppName;
-			// Only administrators and chat group members may open any page under this app.
+			// Only administrators may open any page under this app.
 			AppSitemap.AllowedUserGroups.Add(OzUserGroupManager.Instance.GroupAdministrators);
-			AppSitemap.AllowedUserGroups.Add(OzUserGroupManager.Instance.GroupChat);
 			AppSitemap.SetTitle(new OzGPC_SessionContainer<OzGPC_TitleBarWithX>() { InitParam = new object[] { this } });
 			AppSitemap.SetToolbar(new OzGPC_SessionContainer<OzGPC_Toolbar_Pbx>() { InitParam = new object[] { this } });
 			AppSitemap.SetMenu(new OzGPC_AppMenu(CreateMenu()));

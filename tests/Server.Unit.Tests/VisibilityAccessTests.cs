@@ -73,6 +73,28 @@ public class VisibilityAccessTests
         }
     }
 
+    // The Phone System's pages (extensions, outside lines, users, activation) are for
+    // administrators: a user of the Chat group gets none of them.
+    [Fact]
+    public void AChatUserMayNotViewThePhoneSystemsPages()
+    {
+        var user = new OzUser();
+        OzConnectionManager.Instance.Add(user);
+        user.Start();
+        user.PowerHost.GetPower<OzPowerGroupMember>().Add(OzUserGroupManager.Instance.GroupChat.ID);
+        OzAppPbx.Instance.CreatePages();
+        try
+        {
+            Assert.False(OzAppPbx.Instance.AppSitemap.CanView(user.ID));
+        }
+        finally
+        {
+            OzSiteMap.Instance.RemoveChild(OzAppPbx.Instance.AppSitemap);
+            user.PowerHost.GetPower<OzPowerGroupMember>().Remove(OzUserGroupManager.Instance.GroupChat.ID);
+            OzConnectionManager.Instance.Remove(user);
+        }
+    }
+
     [Fact]
     public void APlainUserKeepsTheChatTabOfAnotherUsersDetailsPage()
     {
