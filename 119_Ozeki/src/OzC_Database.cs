@@ -75,6 +75,17 @@ namespace Ozeki
         /// <returns>The escaped SQL query.</returns>
         public string SQLEscape(string sql)
         {
+            return SQLEscape(sql, ConfigOfDBConnection.DB.ConnectionType);
+        }
+
+        /// <summary>
+        /// The value escaped for a quoted literal of the given database kind: only MySQL reads a
+        /// backslash as an escape, the others end the literal at any quote unless it is doubled.
+        /// </summary>
+        public static string SQLEscape(string sql, OzDatabaseConnectionType connectionType)
+        {
+            if (connectionType != OzDatabaseConnectionType.MYSQL)
+                return sql.Replace("'", "''");
             sql = sql.Replace("\\", "\\\\"); // 1 replace \ with \\
             sql = sql.Replace("'", "\\'"); // 2 replace ' with \'
             sql = sql.Replace("\"", "\\\"");  // 3 replace " with \"
