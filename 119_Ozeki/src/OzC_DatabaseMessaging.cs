@@ -582,32 +582,32 @@ ALTER TABLE ozekimessageout ADD INDEX (id); ");
             string rout = task.RoutingResult.ThroughConnectionID == null ? "" : task.RoutingResult.ThroughConnectionID;
 
             // parse standard keywords
-            var replaced = inSQLString.Replace("$id", messageId)
+            var replaced = inSQLString.Replace("$id", valueEscape(messageId))
                 .Replace("$senttime", formattedDateTime(getSubmitTime(task)))
-                .Replace("$messageid", messageId)
+                .Replace("$messageid", valueEscape(messageId))
                 .Replace("$receivedtime", formattedDateTime(getDeliveryTime(task)))
                 .Replace("$utcsenttime", formattedDateTime(getSubmitTime(task).ToUniversalTime()))
                 .Replace("$utcreceivedtime", formattedDateTime(getDeliveryTime(task).ToUniversalTime()))
-                .Replace("$sender", fromAddress)
-                .Replace("$originator", fromAddress)
-                .Replace("$fromconnection", task.Message.FromConnection)
-                .Replace("$fromaddress", task.Message.FromAddress)
-                .Replace("$toconnection", task.Message.ToConnection)
-                .Replace("$toaddress", task.Message.ToAddress)
-                .Replace("$receiver", toAddress)
-                .Replace("$recipient", toAddress)
+                .Replace("$sender", valueEscape(fromAddress))
+                .Replace("$originator", valueEscape(fromAddress))
+                .Replace("$fromconnection", valueEscape(task.Message.FromConnection))
+                .Replace("$fromaddress", valueEscape(task.Message.FromAddress))
+                .Replace("$toconnection", valueEscape(task.Message.ToConnection))
+                .Replace("$toaddress", valueEscape(task.Message.ToAddress))
+                .Replace("$receiver", valueEscape(toAddress))
+                .Replace("$recipient", valueEscape(toAddress))
                 .Replace("$now", currentFormattedTimeStamp)
-                .Replace("$messagetype", task.Message.Tags.GetTag("NG_ContentType") ?? "")
-                .Replace("$operatornames", rout)
-                .Replace("$operator", rout)
+                .Replace("$messagetype", valueEscape(task.Message.Tags.GetTag("NG_ContentType") ?? ""))
+                .Replace("$operatornames", valueEscape(rout))
+                .Replace("$operator", valueEscape(rout))
                 .Replace("$subject", valueReplace(messageContent))
-                .Replace("$callbackid", getSubmitReference(task))
+                .Replace("$callbackid", valueEscape(getSubmitReference(task)))
 
                 // added for compatibility with existing REST params
                 .Replace("$currentdatetime", currentFormattedTimeStamp)
                 .Replace("$currentdate", OzDateTime.Now.ToString("yyyy-MM-dd"))
                 .Replace("$currenttime", OzDateTime.Now.ToString("HH:mm:ss"))
-                .Replace("$routename", task.RoutingResult.ThroughConnectionID == null ? "" : task.RoutingResult.ThroughConnectionID)
+                .Replace("$routename", valueEscape(task.RoutingResult.ThroughConnectionID == null ? "" : task.RoutingResult.ThroughConnectionID))
                 .Replace("$messagedata", valueReplace(messageContent));
             return replaced;
         }
@@ -641,12 +641,23 @@ ALTER TABLE ozekimessageout ADD INDEX (id); ");
             replaceKeyValueIn(ref inSQLString, ConfigOfImpl.ReplaceCharacter1);
             replaceKeyValueIn(ref inSQLString, ConfigOfImpl.ReplaceCharacter2);
             replaceKeyValueIn(ref inSQLString, ConfigOfImpl.ReplaceCharacter3);
-            return inSQLString;
+            return valueEscape(inSQLString);
+        }
+
+        /// <summary>
+        /// The value escaped by the rule of the connection's database kind, so that a quote in it
+        /// cannot end the literal of the template.
+        /// </summary>
+        private string valueEscape(string value)
+        {
+            return value == null ? null : OzC_Database.SQLEscape(value, ConfigOfDBConnection.DB.ConnectionType);
         }
 
         private void replaceKeyValueIn(ref string sql, KeyValuePair<string, string> kvp)
         {
-            if (string.IsNullOrEmpty(kvp.Value))
+            // A rule that escapes a quote or a backslash (the default ones) is left to valueEscape,
+            // which escapes by the database kind; applied as well, it would escape twice.
+            if (string.IsNullOrEmpty(kvp.Value) || "'\"\\".Contains(kvp.Key) && (kvp.Value == "\\" + kvp.Key || kvp.Value == kvp.Key + kvp.Key))
                 return;
             sql = sql.Replace(kvp.Key, kvp.Value);
         }

@@ -227,6 +227,9 @@ public class DatabaseTests
             sender.Msg.Out(new OzMessageDeliveryTask(new OzMessage(sender.ID, "+36209999999", null, "+36201111111", "Into the table")));
             WaitFor(() => PgQuery("SELECT sender, receiver, msg FROM ozekimessagein").Count == 1);
             Assert.Equal(new[] { "+36209999999", "+36201111111", "Into the table" }, PgQuery("SELECT sender, receiver, msg FROM ozekimessagein")[0]);
+            // A quote in the text, with the replacement characters the connection starts with.
+            sender.Msg.Out(new OzMessageDeliveryTask(new OzMessage(sender.ID, "+36209999999", null, "+36201111111", "It's here")));
+            WaitFor(() => PgQuery("SELECT msg FROM ozekimessagein WHERE msg = 'It''s here'").Count == 1);
         }
         finally
         {
