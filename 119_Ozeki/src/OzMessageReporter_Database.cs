@@ -460,9 +460,9 @@ namespace Ozeki {
 
         private string replaceTaskID(string inSQLString, string taskID, string Source, string Destination) {
             StringBuilder sb = new StringBuilder(inSQLString);
-            sb.Replace("$messageid", taskID);
-            sb.Replace("$toconnection", Destination);
-            sb.Replace("$fromconnection", Source);
+            sb.Replace("$messageid", prep(taskID));
+            sb.Replace("$toconnection", prep(Destination));
+            sb.Replace("$fromconnection", prep(Source));
             return sb.ToString();
         }
 
@@ -475,12 +475,12 @@ namespace Ozeki {
             }
             StringBuilder sb = new StringBuilder(inSQLString);
             sb.Replace("$datecreated", formattedDateTime(task.CreateDate));
-            sb.Replace("$requestedconnection", task.RoutingResult.SelectedConnectionID);
+            sb.Replace("$requestedconnection", prep(task.RoutingResult.SelectedConnectionID));
 
             sb.Replace("$toaddress", prep(task.Message.ToAddress));
             sb.Replace("$fromaddress", prep(task.Message.FromAddress));
             sb.Replace("$messagetext", prep(task.Message.Text));
-            sb.Replace("$route", task.RoutingResult.RuleName);
+            sb.Replace("$route", prep(task.RoutingResult.RuleName));
             return sb.ToString();
         }
 
@@ -553,15 +553,15 @@ namespace Ozeki {
             String from = prep(task.Message.FromAddress);
             String to = prep(task.Message.ToAddress);
 
-            String connection = task.RoutingResult.ThroughConnectionID == null ? "" : task.RoutingResult.ThroughConnectionID;
+            String connection = prep(task.RoutingResult.ThroughConnectionID);
 
             const string cost = "0";
 
             StringBuilder sb = new StringBuilder(inSQLString);
-            sb.Replace("$msgid", task.Message.ID);
+            sb.Replace("$msgid", prep(task.Message.ID));
             sb.Replace("$acceptedfordeliverytime", formattedDateTime(getCreatedTime(task)));
             sb.Replace("$deliveredtonetworktime", formattedDateTime(getSubmitTime(task)));
-            sb.Replace("$messageid", uniqueId);
+            sb.Replace("$messageid", prep(uniqueId));
             sb.Replace("$deliveredtohandsettime", formattedDateTime(getDeliveryTime(task)));
             sb.Replace("$utcsenttime", formattedDateTime(getSubmitTime(task).ToUniversalTime()));
             sb.Replace("$utcreceivedtime", formattedDateTime(getDeliveryTime(task).ToUniversalTime()));
@@ -571,7 +571,7 @@ namespace Ozeki {
             sb.Replace("$receiver", to);
             sb.Replace("$recipient", to);
             sb.Replace("$now", now);
-            sb.Replace("$messagetype", task.Message.Tags.GetTag("NG_ContentType") ?? "");
+            sb.Replace("$messagetype", prep(task.Message.Tags.GetTag("NG_ContentType")));
             sb.Replace("$operatornames", connection);
             sb.Replace("$operator", connection);
             sb.Replace("$subject", prep(textMessage));
@@ -580,7 +580,7 @@ namespace Ozeki {
             sb.Replace("$cost", cost);
             sb.Replace("$currentdate", OzDateTime.Now.ToString("yyyy-MM-dd"));
             sb.Replace("$currenttime", OzDateTime.Now.ToString("HH:mm:ss"));
-            sb.Replace("$routename", task.RoutingResult.ThroughConnectionID == null ? "" : task.RoutingResult.ThroughConnectionID);
+            sb.Replace("$routename", prep(task.RoutingResult.ThroughConnectionID));
             sb.Replace("$messagedata", prep(textMessage));
             return sb.ToString();
         }
@@ -634,11 +634,13 @@ namespace Ozeki {
             replaceKeyValueIn(ref inSQLString, Config.ReplaceCharacter1);
             replaceKeyValueIn(ref inSQLString, Config.ReplaceCharacter2);
             replaceKeyValueIn(ref inSQLString, Config.ReplaceCharacter3);
-            return inSQLString;
+            return OzC_Database.SQLEscape(inSQLString, Config.DB.ConnectionType);
         }
 
         private void replaceKeyValueIn(ref String sql, KeyValuePair<string, string> kvp) {
-            if (string.IsNullOrEmpty(kvp.Value)) { return; }
+            // A rule that escapes a quote or a backslash (the default one) is left to SQLEscape,
+            // which escapes by the database kind; applied as well, it would escape twice.
+            if (string.IsNullOrEmpty(kvp.Value) || "'\"\\".Contains(kvp.Key) && (kvp.Value == "\\" + kvp.Key || kvp.Value == kvp.Key + kvp.Key)) { return; }
             sql = sql.Replace(kvp.Key, kvp.Value);
         }
 

@@ -313,6 +313,10 @@ public class DatabaseTests
             sender.Msg.Out(task);
             WaitFor(() => Query("SELECT status FROM messagereport WHERE messagetext = @t", ("@t", "Reported")).Count > 0);
             Assert.Equal(new[] { "+36209999999", "+36201111111" }, Query("SELECT fromaddress, toaddress FROM messagereport WHERE messagetext = @t", ("@t", "Reported"))[0]);
+            // A quote in the text with no replacement characters configured.
+            reporter.Config.ReplaceCharacter1 = new KeyValuePair<string, string>();
+            sender.Msg.Out(new OzMessageDeliveryTask(new OzMessage(sender.ID, "+36209999999", null, "+36201111111", "It's reported")));
+            WaitFor(() => Query("SELECT status FROM messagereport WHERE messagetext = @t", ("@t", "It's reported")).Count > 0);
         }
         finally
         {
