@@ -221,7 +221,7 @@ namespace Ozeki
                 base64ProjectPath = base64ProjectPath.TrimStart("File__".ToCharArray());
                 var projectPath = CyneTraStrings.DecodeFromBase64String(base64ProjectPath);
 
-                if (File.Exists(projectPath))
+                if (File.Exists(projectPath) && Path.GetExtension(projectPath).ToLowerInvariant() == ".snap")
                 {
                     _snapFilePath = projectPath;
                     return CyneTraStrings.EncodeToBase64String(ZenbeNex.ReadToEnd(projectPath));

@@ -88,4 +88,30 @@ public class SystemAppsRulesTests
         app.SafeStart();
         Assert.Contains(OzHttpRequestFilterStatic_FileDownload.Instance, OzWebserverGui.Instance.GetFiltersCopy());
     }
+
+    // The Snap page (File Manager > a .snap file, or the Snap app's Open) loads the project its
+    // link names, and no other file of the server.
+    [Fact]
+    public void SnapLoadsTheProjectItsLinkNamesButNoOtherFile()
+    {
+        string dir = Directory.CreateTempSubdirectory().FullName;
+        File.WriteAllText(Path.Combine(dir, "robot.snap"), "<project name=\"robot\"/>");
+        File.WriteAllText(Path.Combine(dir, "notes.txt"), "shopping list");
+        string Open(string name)
+        {
+            var link = new Dictionary<string, string> { ["File"] = "File__" + CyneTraStrings.EncodeToBase64String(Path.Combine(dir, name)) };
+            var r = new OzHttpRequestParams(null, null, new OzHttpSession("snap" + name), link, new OzHttpResp(), null);
+            new OzGPC_Snap().IndexB(r);
+            return string.Join(" ", r.OnLoads);
+        }
+        try
+        {
+            Assert.Contains(CyneTraStrings.EncodeToBase64String("<project name=\"robot\"/>"), Open("robot.snap"));
+            Assert.DoesNotContain(CyneTraStrings.EncodeToBase64String("shopping list"), Open("notes.txt"));
+        }
+        finally
+        {
+            Directory.Delete(dir, true);
+        }
+    }
 }
