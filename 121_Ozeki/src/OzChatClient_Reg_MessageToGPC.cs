@@ -59,7 +59,7 @@ namespace Ozeki {
         list.Add(subjectLabel);
       }
       if (!string.IsNullOrEmpty(htmlBody)) {
-        list.Add(new OzGPC_HtmlRaw(htmlBody));
+        list.Add(new OzGPC_HtmlRaw("<iframe sandbox style=\"width:100%\" srcdoc=\"" + CyneTraStrings.HtmlSpecialChars(htmlBody, false) + "\"></iframe>"));
       } else {
         list.Add(new OzGPC_Label(body));
       }
