@@ -285,7 +285,7 @@ namespace Ozeki {
 			RegisterMenuItemTabLabel(c.ID, "Events", _modbusConnectionsMenu, name + "/View events", "sysevents_top_menu.svg");
 			RegisterConnectDisconnect(c, _modbusConnectionsMenu, name);
 			var remove = RegisterMenuItem(_modbusConnectionsMenu, name + "/Uninstall", "/Modbus+Gateway/?a=Home&Uninstall=" + CyneTraStrings.UrlEncode(c.ID), "RecycleBin_top_menu.svg");
-			remove.OnClickJS = "onclick=\"return confirm('Are you sure you wish to uninstall " + c.Name + "?')\"";
+			remove.OnClickJS = "onclick=\"return confirm('Are you sure you wish to uninstall " + OzHttpUtility.JavaScriptStringEncode(c.Name) + "?')\"";
 			_driversCountInMenu++;
 			RefreshMenu();
 		}
@@ -319,7 +319,7 @@ namespace Ozeki {
 			RegisterConnectDisconnect(c, _usersAndApplicationsMenu, name);
 			if(c.ID != "admin@localhost") {
 				var remove = RegisterMenuItem(_usersAndApplicationsMenu, name + "/Uninstall", "/Modbus+Gateway/?a=Home&Uninstall=" + CyneTraStrings.UrlEncode(c.ID), "RecycleBin_top_menu.svg");
-				remove.OnClickJS = "onclick=\"return confirm('Are you sure you wish to uninstall " + n + "?')\"";
+				remove.OnClickJS = "onclick=\"return confirm('Are you sure you wish to uninstall " + OzHttpUtility.JavaScriptStringEncode(n) + "?')\"";
 			}
 			_usersCountInMenu++;
 			RefreshMenu();
@@ -410,7 +410,7 @@ namespace Ozeki {
 		/// so two connections with the same type and name share one menu entry.
 		/// </summary>
 		string GetCUrl(OzC driver) {
-			return "<b>" + driver.EntityDescription.NiceTypeNameShort + "</b> (" + driver.Name + ")";
+			return "<b>" + driver.EntityDescription.NiceTypeNameShort + "</b> (" + OzHttpUtility.HtmlEncode(driver.Name) + ")";
 		}
 		string GetCIcon(OzC driver) {
 			var z = OzReflection.GetCustomAttribute<OzA_Icon>(driver.GetType());

@@ -329,4 +329,24 @@ public class ModbusRulesTests
         var tabs = Assert.IsType<OzGPC_TabControl>(new OzGPC_EntityDetails(r, modbus).RightPanel.Content);
         Assert.Contains(Enumerable.Range(0, tabs.TabItems.Count), i => tabs.GetTabContent(i) is Page_ModbusDeviceList);
     }
+
+    // Modbus Gateway > Modbus connections > a connection > Uninstall asks before it removes the
+    // connection, naming it as it is named.
+    [Fact]
+    public void TheUninstallQuestionNamesAConnectionWhoseNameHasAnApostrophe()
+    {
+        var app = OzAppModbusGw.Instance;
+        app.CreatePages();
+        try
+        {
+            app.RegisterDriverMenuitem(new OzC_ModbusConn_TCP { Name = "Bob's meter" });
+            var menu = (OzGSN)typeof(OzAppModbusGw).GetField("_modbusConnectionsMenu", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(app);
+            var uninstall = menu.Children.Single(x => x.Name.EndsWith("/Uninstall"));
+            Assert.Equal("onclick=\"return confirm('Are you sure you wish to uninstall Bob\\u0027s meter?')\"", uninstall.OnClickJS);
+        }
+        finally
+        {
+            OzSiteMap.Instance.RemoveChild(app.AppSitemap);
+        }
+    }
 }
