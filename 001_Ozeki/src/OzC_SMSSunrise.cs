@@ -154,15 +154,6 @@ namespace Ozeki {
             }
 
             try {
-                mt = mt
-                    .Replace("&", "&amp;")
-                    .Replace("\"", "&quot;")
-                    .Replace("'", "&apos;")
-                    .Replace("<", "&lt;")
-                    .Replace(">", "&gt;");
-            } catch { };
-
-            try {
                 SubmitResult sr = ImplSmsSend.sendSms(
                     this,
                     ConfigOfSunrise.username, ConfigOfSunrise.password,

@@ -165,12 +165,12 @@ public class SmsConnectionKindsTests
         sunrise.ConfigOfSunrise.password = "srpw";
         sunrise.ConfigOfSunrise.submitURL = url;
         var phone = RouteThrough(sunrise);
-        OzMessage message = new OzMessage(phone.ID, "+41791234567", null, "+41797654321", "Grüezi");
+        OzMessage message = new OzMessage(phone.ID, "+41791234567", null, "+41797654321", "Grüezi & Co");
         phone.Msg.Out(new OzMessageDeliveryTask(message));
         WaitFor(() => message.SubmitReport != null, 30);
         Assert.Equal("Basic " + Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes("sruser:srpw")), authorization);
         Assert.Contains(">41797654321</addresses>", request);
-        Assert.Contains(">Grüezi</message>", request);
+        Assert.Contains(">Grüezi &amp; Co</message>", request);
         Assert.Equal("sr-1", message.SubmitReport.SubmitReference);
         sunrise.Disconnect();
     }
