@@ -31,9 +31,10 @@ public class PbxTests
         typeof(OzConnectionManager).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static)
             .SetValue(null, Activator.CreateInstance(typeof(OzConnectionManager), nonPublic: true));
         var phone = new OzC_PbxExtension_SipPhone { Name = "1001" };
-        phone.Password = "p1001";
         OzConnectionManager.Instance.Add(phone);
         var provider = new OzAuthenticationProviderSIP();
+        Assert.Equal(OzAuthenticationStatus.UserLogonFailed, Register("1001"));
+        phone.Password = "p1001";
 
         OzAuthenticationStatus Register(string password)
         {

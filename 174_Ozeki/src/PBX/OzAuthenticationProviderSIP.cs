@@ -59,7 +59,7 @@ namespace Ozeki.PBX
             // password.
             string pwdResponseFromSip = r.Password;
 
-            if (md5 == pwdResponseFromSip)
+            if (!string.IsNullOrEmpty(h1) && md5 == pwdResponseFromSip)
             {
                 OzAuthenticationResult result = new OzAuthenticationResult(this, r, OzAuthenticationStatus.UserSuccessfullyLoggedIn, "");
                 CallOnAuthenticationResult(result);

@@ -350,13 +350,8 @@ namespace Ozeki.PBX
         {
             get
             {
-                // With no password stored, the extension name is used as the password, so a new
-                // extension accepts its own number.
-                if (string.IsNullOrEmpty(_password) && !string.IsNullOrEmpty(Name))
-                {
-                    SetPassword(Name);
-                }
-
+                // With no password stored there is none, so the extension cannot register until
+                // one is set.
                 return _password;
             }
             set
