@@ -253,6 +253,12 @@ namespace ozDrvTwilio
 							return;
 						}
 
+						if ( !SignatureMatches( request, request_message ) )
+						{
+							this.Log( "The X-Twilio-Signature of the web request does not match the configured AuthToken." );
+							return;
+						}
+
 						string from = twilioRequest.From;
 						string to = twilioRequest.To;
 
@@ -329,6 +335,27 @@ namespace ozDrvTwilio
 			foreach ( string p_v in parameters )
 			{
 				yield return p_v.Split( new char[] { '=' } );
+			}
+		}
+
+		/// <summary>
+		/// Twilio signs each request: HMAC-SHA1, keyed by the auth token, of the URL it called followed by
+		/// the POST parameters sorted by name, each name and value appended; base64 in X-Twilio-Signature.
+		/// </summary>
+		private bool SignatureMatches( ozSupportedHttpListenerRequest request, string message )
+		{
+			List<string[]> parameters = new List<string[]>( ParseMessage( message ) );
+			parameters.Sort( ( a, b ) => String.CompareOrdinal( CyneTra.OzHttpUtility.UrlDecode( a[ 0 ] ), CyneTra.OzHttpUtility.UrlDecode( b[ 0 ] ) ) );
+
+			StringBuilder data = new StringBuilder( request.Url.AbsoluteUri );
+			foreach ( string[] keyvaluePair in parameters )
+			{
+				data.Append( CyneTra.OzHttpUtility.UrlDecode( keyvaluePair[ 0 ] ) ).Append( CyneTra.OzHttpUtility.UrlDecode( keyvaluePair[ 1 ] ) );
+			}
+
+			using ( System.Security.Cryptography.HMACSHA1 hmac = new System.Security.Cryptography.HMACSHA1( Encoding.UTF8.GetBytes( config.AuthToken ) ) )
+			{
+				return Convert.ToBase64String( hmac.ComputeHash( Encoding.UTF8.GetBytes( data.ToString() ) ) ) == request.Headers[ "X-Twilio-Signature" ];
 			}
 		}
 

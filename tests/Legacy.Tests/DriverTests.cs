@@ -489,5 +489,28 @@ namespace Legacy.Tests
             {
             }
         }
+
+        // Its listener starts once Twilio's host has answered; the test starts it as OnConnect does.
+        [Fact]
+        public void TwilioMessageComesOnlyWithTheSignatureOfItsAuthToken()
+        {
+            int port = FreePort();
+            using (Driver d = new Driver("ozDrvTwilio.Main", false, "AccountSID=AC0123456789abcdef0123456789abcdef", "AuthToken=token", "WSURL=" + Url(port)))
+            {
+                object twilio = typeof(Driver).GetField("driver", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(d);
+                Assert.True((bool)twilio.GetType().GetMethod("WebServerStart", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(twilio, null));
+                string form = "SmsSid=SM0123456789abcdef0123456789abcdef&AccountSid=AC0123456789abcdef0123456789abcdef&From=%2B36201234567&To=%2B3612345678&Body=Hello";
+                string signed = Url(port, "sms") + "AccountSidAC0123456789abcdef0123456789abcdefBodyHelloFrom+36201234567SmsSidSM0123456789abcdef0123456789abcdefTo+3612345678";
+                foreach (string signature in new[] { "", Convert.ToBase64String(new System.Security.Cryptography.HMACSHA1(Encoding.UTF8.GetBytes("token")).ComputeHash(Encoding.UTF8.GetBytes(signed))) })
+                    using (WebClient client = new WebClient())
+                    {
+                        client.Headers["X-Twilio-Signature"] = signature;
+                        client.UploadString(Url(port, "sms"), form);
+                    }
+                d.AssertReply("Hello");
+                Assert.Single(d.Host.Received);
+                twilio.GetType().GetMethod("WebServerStop", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(twilio, null);
+            }
+        }
     }
 }
