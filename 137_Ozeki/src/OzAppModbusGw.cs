@@ -410,7 +410,7 @@ namespace Ozeki {
 		/// so two connections with the same type and name share one menu entry.
 		/// </summary>
 		string GetCUrl(OzC driver) {
-			return "<b>" + driver.EntityDescription.NiceTypeNameShort + "</b> (" + OzHttpUtility.HtmlEncode(driver.Name) + ")";
+			return "<b>" + driver.EntityDescription.NiceTypeNameShort + "</b> (" + driver.Name + ")";
 		}
 		string GetCIcon(OzC driver) {
 			var z = OzReflection.GetCustomAttribute<OzA_Icon>(driver.GetType());
