@@ -93,6 +93,16 @@ namespace Ozeki
         }
 
         /// <summary>
+        /// True for a replacement rule that itself escapes a quote or a backslash (the default
+        /// ones, e.g. ' to \' or ''): SQLEscape escapes by the database kind, so applied as well
+        /// such a rule would escape twice.
+        /// </summary>
+        public static bool IsEscapeRule(KeyValuePair<string, string> rule)
+        {
+            return "'\"\\".Contains(rule.Key) && (rule.Value == "\\" + rule.Key || rule.Value == rule.Key + rule.Key);
+        }
+
+        /// <summary>
         /// The method protects a parameter from SQL injection.
         /// The method escapes a parameter and removes the whitespaces.
         /// "SQLEscape = Trim + the changes of SQLEscape."

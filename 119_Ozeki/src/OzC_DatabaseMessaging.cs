@@ -607,7 +607,7 @@ ALTER TABLE ozekimessageout ADD INDEX (id); ");
                 .Replace("$currentdatetime", currentFormattedTimeStamp)
                 .Replace("$currentdate", OzDateTime.Now.ToString("yyyy-MM-dd"))
                 .Replace("$currenttime", OzDateTime.Now.ToString("HH:mm:ss"))
-                .Replace("$routename", valueEscape(task.RoutingResult.ThroughConnectionID == null ? "" : task.RoutingResult.ThroughConnectionID))
+                .Replace("$routename", valueEscape(rout))
                 .Replace("$messagedata", valueReplace(messageContent));
             return replaced;
         }
@@ -655,9 +655,7 @@ ALTER TABLE ozekimessageout ADD INDEX (id); ");
 
         private void replaceKeyValueIn(ref string sql, KeyValuePair<string, string> kvp)
         {
-            // A rule that escapes a quote or a backslash (the default ones) is left to valueEscape,
-            // which escapes by the database kind; applied as well, it would escape twice.
-            if (string.IsNullOrEmpty(kvp.Value) || "'\"\\".Contains(kvp.Key) && (kvp.Value == "\\" + kvp.Key || kvp.Value == kvp.Key + kvp.Key))
+            if (string.IsNullOrEmpty(kvp.Value) || OzC_Database.IsEscapeRule(kvp))
                 return;
             sql = sql.Replace(kvp.Key, kvp.Value);
         }

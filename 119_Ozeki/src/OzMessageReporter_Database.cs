@@ -638,9 +638,7 @@ namespace Ozeki {
         }
 
         private void replaceKeyValueIn(ref String sql, KeyValuePair<string, string> kvp) {
-            // A rule that escapes a quote or a backslash (the default one) is left to SQLEscape,
-            // which escapes by the database kind; applied as well, it would escape twice.
-            if (string.IsNullOrEmpty(kvp.Value) || "'\"\\".Contains(kvp.Key) && (kvp.Value == "\\" + kvp.Key || kvp.Value == kvp.Key + kvp.Key)) { return; }
+            if (string.IsNullOrEmpty(kvp.Value) || OzC_Database.IsEscapeRule(kvp)) { return; }
             sql = sql.Replace(kvp.Key, kvp.Value);
         }
 
