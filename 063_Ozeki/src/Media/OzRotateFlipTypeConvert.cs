@@ -33,11 +33,11 @@ namespace Ozeki.Media
                 case OzRotateFlipType.RotateNoneFlipX:
                     return System.Drawing.RotateFlipType.RotateNoneFlipX;
 
-                case OzRotateFlipType.FlipXY:
-                    return System.Drawing.RotateFlipType.Rotate180FlipX;
+                case OzRotateFlipType.Rotate90FlipX:
+                    return System.Drawing.RotateFlipType.Rotate90FlipX;
 
                 case OzRotateFlipType.RotateNoneFlipY:
-                    return System.Drawing.RotateFlipType.Rotate90FlipX;
+                    return System.Drawing.RotateFlipType.RotateNoneFlipY;
 
                 default:
                     return System.Drawing.RotateFlipType.Rotate270FlipX;
