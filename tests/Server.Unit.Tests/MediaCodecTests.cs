@@ -77,4 +77,23 @@ public class MediaCodecTests
         Assert.Equal(new byte[] { 1, 2, 3, 4 }, buffer.Get());
         Assert.Equal(new byte[] { 5, 6, 7, 8 }, buffer.Get());
     }
+
+    [Fact]
+    public void AVadFilterPassesATonePacketOnAndReportsVoice()
+    {
+        var source = new PcmSource();
+        var vad = new VADFilter();
+        var sink = new PcmSink();
+        using var connector = new MediaConnector();
+        Assert.True(connector.Connect(source, vad));
+        Assert.True(connector.Connect(vad, sink));
+        int voiced = 0;
+        vad.VoiceDetected += (s, e) => voiced++;
+
+        // One 20 ms packet of a 440 Hz tone, well above the detector's speech level.
+        source.Send(Enumerable.Range(0, 160).SelectMany(i => BitConverter.GetBytes((short)(12000 * Math.Sin(2 * Math.PI * 440 * i / 8000)))).ToArray());
+
+        Assert.Equal(1, voiced);
+        Assert.Single(sink.Heard);
+    }
 }

@@ -118,13 +118,13 @@ namespace Ozeki.Media
                 bytes = shorts.ToByteArray();
             }
             var result = vadDetector.DetectVoice(bytes);
-            // Results other than Voice and Silence send nothing, so such packets are dropped.
-            if (result == VADStatus.Voice)
+            // Results other than Speech and Noise send nothing, so such packets are dropped.
+            if (result == VADStatus.Speech)
             {
                 OnVoiceDetected();
                 SendData(audioData);
             }
-            else if (result == VADStatus.Silence)
+            else if (result == VADStatus.Noise)
             {
                 SendData(audioData);
             }

@@ -109,7 +109,7 @@ namespace Ozeki.Media
 
                 // Voice counts only after the recognizer has reported speech, so VAD noise alone
                 // cannot start a greeting.
-                if (result == Common.VADStatus.Voice && _speechDetected)
+                if (result == Common.VADStatus.Speech && _speechDetected)
                 {
                     Common.LogManager.LogWithCode(_logger, 56014, "Voice detected.");
                     _currentVoiceTime += PACKETIZATION_TIME;
@@ -134,7 +134,7 @@ namespace Ozeki.Media
                     // silent.
                     _delayTime += PACKETIZATION_TIME;
 
-                    if (result == Common.VADStatus.Voice)
+                    if (result == Common.VADStatus.Speech)
                     {
                         // Any voiced frame restarts the pause clock, so only an unbroken silence
                         // can reach maxPauseTime.
