@@ -32,7 +32,7 @@ namespace Ozeki
                     OzChatDomain domain = this[item];
                     if (domain == null)
                     {
-                        return;
+                        continue;
                     }
 
                     domain.HandleRelayConnectionLost();

@@ -105,4 +105,25 @@ public class ChatRelayRoutingTests
 
         Assert.Single(registered);
     }
+
+    [Fact]
+    public void ARefusedRelayRegistrationDropsItsDomainsEvenWhenTheRelayListsAnUnknownOne()
+    {
+        var domain = new OzChatDomain("10.0.0.7");
+        var relay = new OzP2PRemoteStation(domain.DNSRecord.RelayStationID) { PublicKey = domain.DNSRecord.RelayPublicKey };
+        relay.ServicedDomainsCopy = new List<string> { "unknown.example" };
+        domain.handleRelayConnectionEstablished(relay);
+        OzChatDomainManager.Instance.Add(domain);
+        try
+        {
+            typeof(OzChatDomainManager).GetMethod("ChatClient_OnRelayRegistrationFailed", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+                .Invoke(OzChatDomainManager.Instance, new object[] { null, new OzEventArgs<OzP2PRemoteStation>(relay) });
+
+            Assert.Equal(OzRegistrationType.Registering, domain.RelayRegistrationState);
+        }
+        finally
+        {
+            OzChatDomainManager.Instance.Remove(domain);
+        }
+    }
 }
