@@ -25,7 +25,7 @@ namespace Ozeki
         }
         /// <summary>
         /// Addresses the message to this connection and station; the sender station is filled in
-        /// only when empty.
+        /// only when empty. The message then goes on into the account's user-to-user routing.
         /// </summary>
         private bool InInterceptorForChat(OzMessageDeliveryTask task)
         {
@@ -43,7 +43,8 @@ namespace Ozeki
                 msg.FromStation = OzFeatureMyComputer.StationID;
             }
 
-
+            var account = C.PowerHost.GetPower<OzPowerAccount>().Account;
+            account.processFromUser_ChatMessage(new OzPDU_U2U_ChatMessage(msg), forwardToLocal: false);
             return true;
         }
     }
