@@ -232,9 +232,8 @@ namespace Ozeki
             
             string latestVersionPath = dll;
             
-            // Folders are checked in list order, and each newer folder that holds the file
-            // replaces the current result. So the result is the last such folder listed, not
-            // always the highest version.
+            // Folders are checked in list order, and each folder newer than the best so far that
+            // holds the file replaces the current result, so the result is the highest version.
             foreach(string v in availableVersions)
             {
                 if(!Version.TryParse(v.Replace("v", ""), out Version latest))
@@ -246,7 +245,10 @@ namespace Ozeki
                 string candidateOfLatest = Path.Combine(versionsDir, v, dllName);
 
                 if(File.Exists(candidateOfLatest))
+                {
                     latestVersionPath = candidateOfLatest;
+                    version = latest;
+                }
             }
             
             return latestVersionPath;

@@ -212,4 +212,30 @@ public class StoreRulesTests
 
         Assert.DoesNotContain(OzUninstallManager.Instance.Select().Query(), p => p.NamePlusVersion == name);
     }
+
+    // An install that updates a boot list moves each library line to the highest version folder
+    // that holds the library, whatever order the folders are listed in.
+    [Fact]
+    public void AnUpdatedBootListNamesTheHighestVersionOfALibrary()
+    {
+        string root = Path.Combine(Path.GetTempPath(), "oz-bootini-" + Guid.NewGuid().ToString("N"));
+        for (int i = 0; i <= 9; i++)
+        {
+            Directory.CreateDirectory(Path.Combine(root, "v1." + i));
+            File.WriteAllText(Path.Combine(root, "v1." + i, "Ozeki.Part.dll"), "");
+        }
+        string bootIni = Path.Combine(root, "boot.ini");
+        File.WriteAllLines(bootIni, new[] { Path.Combine(root, "Starter.exe"), Path.Combine(root, "v1.0", "Ozeki.Part.dll") });
+        try
+        {
+            var action = new OzInstallAction_BootIniCreate { Parts = new OzProductSoftware[0], ExeToStartPath = Path.Combine(root, "Starter.exe"), BootIniPathPrefix = root, BootIniPath = "boot.ini" };
+            action.Build();
+            action.InstallTo(p => p, p => p);
+            Assert.Equal(Path.Combine(root, "v1.9", "Ozeki.Part.dll"), File.ReadAllLines(bootIni)[1]);
+        }
+        finally
+        {
+            Directory.Delete(root, true);
+        }
+    }
 }
