@@ -494,6 +494,7 @@ namespace Ozeki
                 if (ManagedConnection.ConnectionState != OzConnectionState.Connected)
                 {
                     LastDataSentOrReceivedTick = ticks; //Blow off reconnecting line :)
+                    keepAliveSending = false;
                     return;
                 }
 
@@ -503,6 +504,7 @@ namespace Ozeki
                 {
                     //Do not take this line of code out of the lock() block otherwise ticks and LastDataSentOrReceivedTick might be inconsistent!
                     LastDataSentOrReceivedTick = ticks;
+                    keepAliveSending = false;
                     return;
                 }
 
