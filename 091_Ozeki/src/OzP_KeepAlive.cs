@@ -66,14 +66,16 @@ namespace Ozeki
         protected sealed override void CallOnConnecting()
         {
             // The derived hook runs before the enable checks, so it is called even when both
-            // keep-connection and pings are disabled and the method returns without calling
-            // base.CallOnConnecting.
+            // keep-connection and pings are disabled.
             CallOnConnecting2();
 
-            // With neither feature enabled this returns early, so the timer config is not copied,
-            // the desired state is left unchanged and the base connecting logic is skipped.
+            // With neither feature enabled this returns early, so the timer config is not copied
+            // and the desired state is left unchanged; the base connecting logic still runs.
             if (!ConfigKeepAlive.TimerConfig.KeepConnectionEnabled && !ConfigKeepAlive.TimerConfig.KeepalivePingsEnabled)
+            {
+                base.CallOnConnecting();
                 return;
+            }
 
             // The timer must receive the configuration before connection management or pings are
             // enabled, otherwise it would start with whatever configuration it held before.

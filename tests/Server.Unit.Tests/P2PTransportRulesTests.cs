@@ -62,4 +62,17 @@ public class P2PTransportRulesTests
         Assert.Null(OzPDU_S2S.Decode("not json", out string error));
         Assert.NotEqual("", error);
     }
+
+    // The keep-alive layer of a link's stack, both features off as a new layer has them: it still
+    // tells its listeners (the stack, the status led) that it is connecting.
+    [Fact]
+    public void AKeepAliveLayerWithPingsAndReconnectOffStillReportsConnecting()
+    {
+        var layer = new OzP_KeepAlive(new OzConf_P_KeepAlive("Connection management")) { UseThread = false };
+        bool connecting = false;
+        layer.OnConnecting += (s, e) => connecting = true;
+        layer.Connect();
+        layer.Dispose();
+        Assert.True(connecting);
+    }
 }
