@@ -78,10 +78,10 @@ namespace Ozeki
                     return;
                 }
                
-                _import.Import(path);
-                // RaiseEvent is set after Import is called, so it affects the completion handler
-                // only if import finishes later than this line.
+                // RaiseEvent is set before Import is called, so the completion handler reads it
+                // however soon the import finishes.
                 _import.RaiseEvent = raiseEvent;
+                _import.Import(path);
             }
          
         }

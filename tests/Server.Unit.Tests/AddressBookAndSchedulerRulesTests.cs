@@ -138,6 +138,32 @@ public class AddressBookAndSchedulerRulesTests
         }
     }
 
+    // Refresh of a CSV book: the import may finish before Import returns, and the book still
+    // says the refresh succeeded.
+    [Fact]
+    public void CsvBookRefreshThatFinishesAtOnceSaysItSucceeded()
+    {
+        string path = Path.Combine(ZenbeNex.DataDir, "Temp", "Upload", Guid.NewGuid().ToString("N"), "book.csv");
+        Directory.CreateDirectory(Path.GetDirectoryName(path));
+        File.WriteAllText(path, "Name;Phone\nAnn;+36201111111\n");
+        var book = new OzAddressBook_CSV { Name = "csv", Upload = path };
+        var states = new List<OzAddressBookRefreshArgs.State>();
+        book.OnRefreshed += (s, e) => states.Add(e.RefreshState);
+
+        Task.Factory.StartNew(book.Refresh, CancellationToken.None, TaskCreationOptions.None, new InlineScheduler()).Wait();
+
+        Assert.Equal(1, book.Count);
+        Assert.Equal(new[] { OzAddressBookRefreshArgs.State.Success }, states);
+    }
+
+    // Runs every task at once on the thread that starts it.
+    private sealed class InlineScheduler : TaskScheduler
+    {
+        protected override void QueueTask(Task task) => TryExecuteTask(task);
+        protected override bool TryExecuteTaskInline(Task task, bool taskWasPreviouslyQueued) => TryExecuteTask(task);
+        protected override IEnumerable<Task> GetScheduledTasks() => Enumerable.Empty<Task>();
+    }
+
     // A combined book's picker: Add takes the chosen book, then the next one offered.
     [Fact]
     public void CombinedBookPickerAddsOneBookAfterTheOther()
