@@ -41,6 +41,7 @@ namespace Ozeki
         private void displayAddressBook()
         {
             // GPC:
+            this.Clear(false);
             this.Orientation = OzListItemType.Horizontal;
             this.ItemDistance = "0";
             this.IsResponsive = true;

@@ -164,6 +164,25 @@ public class AddressBookAndSchedulerRulesTests
         protected override IEnumerable<Task> GetScheduledTasks() => Enumerable.Empty<Task>();
     }
 
+    // The Home page rebuilt for the next user of its session shows their boxes in place of the
+    // last user's, not beside them.
+    [Fact]
+    public void HomePageShownToASecondUserHoldsOnlyTheirBoxes()
+    {
+        // As the address book feature sets them at start.
+        OzEntityDescription.Create(typeof(OzAddressBook)).TypeSelector = typeof(OzGPC_EntityTypeSelector_AddressBook);
+        OzEntityDescription.Create(typeof(OzAddressBookWithAttachment)).TypeSelector = typeof(OzGPC_EntityTypeSelector_AddressBook_Import);
+        var page = new Page_Addressbook_Home(true);
+        foreach (string name in new[] { "homeuser1", "homeuser2" })
+        {
+            var user = new AppConnectionTests.Phone { Name = name + Guid.NewGuid().ToString("N")[..6] };
+            OzConnectionManager.Instance.Add(user);
+            page.IndexB(new OzHttpRequestParams(null, page, new OzHttpSession("hometab") { UserID = user.ID }, new Dictionary<string, string>(), new OzHttpResp(), page.ID));
+        }
+
+        Assert.Equal(2, page.Count);
+    }
+
     // A combined book's picker: Add takes the chosen book, then the next one offered.
     [Fact]
     public void CombinedBookPickerAddsOneBookAfterTheOther()
