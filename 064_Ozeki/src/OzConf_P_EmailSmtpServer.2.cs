@@ -87,10 +87,7 @@ namespace Ozeki
 		[OzA_Form("PhoneNumberLocation", Label = "To address", LabelPosition = OzA.LabelPosition.Above, Type = typeof(OzGPC_ComboBox_Enum<OzEnumEmailRecipientType>), GroupBoxHidden = true, Description = "Select the recipient address processing method", Order = 1005, GroupBox = "Recipient", TabPage = "Advanced")]
 		public OzEnumEmailRecipientType EmailRecipeintType { get; set; }
 
-		/// <summary>
-		/// Without DataMember this value is not part of the data contract, so it is not carried by
-		/// contract serialization.
-		/// </summary>
+		[DataMember]
 		[OzA_Form(nameof(UseInternationalPhoneNumberPrefix), Label = "", LabelPosition = OzA.LabelPosition.Above, After = "Add + sign to phone number", Type = typeof(OzGPC_CheckBox), Order = 1006, GroupBox = "Recipient", TabPage = "Advanced")]
 		public bool UseInternationalPhoneNumberPrefix { get; set; }
 

@@ -77,6 +77,7 @@ namespace Ozeki
         [OzA_Form("PhoneNumberLocation", Label = "To address", LabelPosition = OzA.LabelPosition.Before, Type = typeof(OzGPC_ComboBox_Enum<OzEnumEmailRecipientType>), GroupBoxHidden = true, Description = "Select the recipient address processing method", Order = 1005, GroupBox = "Recipient", TabPage = "Advanced")]
         public OzEnumEmailRecipientType EmailRecipeintType { get; set; }
 
+        [DataMember]
         [OzA_Form("UseInternationalPhoneNumberPrefix", Label = "", LabelPosition = OzA.LabelPosition.Before, After = "Add + sign to phone number", Type = typeof(OzGPC_CheckBox), Order = 1006, GroupBox = "Recipient", TabPage = "Advanced")]
         public bool UseInternationalPhoneNumberPrefix { get; set; }
 

@@ -282,6 +282,16 @@ public class EmailServerTests
     }
 
     [Fact]
+    public void SmtpServiceReadBackFromItsStoreStillAddsThePlusSign()
+    {
+        var stored = new OzSrv_Email_SMTP();
+        stored.Conf_P_EmailSmtpServer.UseInternationalPhoneNumberPrefix = true;
+        var service = (OzSrv_Email_SMTP)OzSerialize.Deserialize_Env_FromBytes(OzSerialize.Serialize_Env_ToBytes(stored), false, null, out _);
+
+        Assert.True(service.Conf_P_EmailSmtpServer.UseInternationalPhoneNumberPrefix);
+    }
+
+    [Fact]
     public void StoppingTheSmtpServiceLeavesTheCpuAsyncJobOfItsTimersNumberScheduled()
     {
         // The service's cleanup timer is numbered on the CPU sync thread; the job that has the
