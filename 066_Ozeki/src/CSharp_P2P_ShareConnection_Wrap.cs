@@ -152,6 +152,7 @@ namespace Ozeki
             form.CSSUpdate();
             form.FormStyle = style;
             form.ActionType = OzGPC_GForm.OzGFormActionType.Modify;
+            subscribeFormEvents(form);
 
 			return form;
 			}

@@ -55,6 +55,23 @@ public class P2PTransportRulesTests
         Assert.True(ack.IsValid());
     }
 
+    // A connection's Sharing tab: sharing ticked and Ok stores the choice and says it is shared.
+    [Fact]
+    public void SharingTickedOnTheSharingTabIsStoredAndAnnounced()
+    {
+        var phone = new AppConnectionTests.Phone { Name = "share" + Guid.NewGuid().ToString("N")[..6] };
+        var share = phone.PowerHost.CreatePower<OzPowerShare>();
+        int shared = 0;
+        share.OnShared += (s, e) => shared++;
+        var admin = new OzHttpRequestParams(null, null, new OzHttpSession("sharetab") { UserID = OzUserAdmin.UserID_Admin }, new Dictionary<string, string>(), new OzHttpResp(), "");
+        var form = (OzGPC_GForm)share.GetTabs(admin).Single().GPC;
+        var post = new Dictionary<string, string> { [form.Name + "ShareConnectionFlag"] = "true" };
+
+        form.ModifySubmit(new OzAjaxUpdateArgs(new OzHttpRequestParams(null, form, admin.Session, post, new OzHttpResp(), form.ID)));
+
+        Assert.Equal((1, "on"), (shared, phone.PowerHost.PowerData["Shared"]));
+    }
+
     [Fact]
     public void UnknownCommandsDecodeAsThePlainPduAndBrokenTextAsNothing()
     {
