@@ -39,4 +39,15 @@ public class WebGuiClassScriptTests
         Assert.Equal(0, panel.SelectedIndex);
         Assert.Contains("PanelNodeActive", first.Class);
     }
+
+    // A toolbar container of two rows shows an icon put into its second row.
+    [Fact]
+    public void AToolbarContainerShowsAnIconAddedToOneOfItsRows()
+    {
+        var toolbar = new OzGPC_ToolbarContainer(2);
+        toolbar.Rows[1].Add(new OzGPC_ToolbarIcon_Compose());
+
+        Assert.Equal(2, toolbar.Count);
+        Assert.Contains("Compose", toolbar.GetHTML(null));
+    }
 }
