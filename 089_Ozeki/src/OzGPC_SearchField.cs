@@ -16,6 +16,7 @@ namespace Ozeki
     /// <summary>
     /// A label plus text box that mirrors the typed text and filters records by it.
     /// </summary>
+    [OzA_Model(typeof(OzGPC_SearchField_Model), "SearchField")]
     public class OzGPC_SearchField : OzGPC
     {
         private OzGPC_SearchField_Model Model

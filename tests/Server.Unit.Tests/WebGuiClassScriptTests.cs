@@ -50,4 +50,17 @@ public class WebGuiClassScriptTests
         Assert.Equal(2, toolbar.Count);
         Assert.Contains("Compose", toolbar.GetHTML(null));
     }
+
+    // A search field keeps the records that hold the text typed into it.
+    [Fact]
+    public void ASearchFieldKeepsTheRecordsHoldingItsText()
+    {
+        var field = new OzGPC_SearchField(new OzGPC_Label("Search"), new OzGPC_TextBox());
+        field.Text = "ann";
+
+        var found = field.GetFilteredArray(new Dictionary<int, string[]> { [1] = new[] { "Anna" }, [2] = new[] { "Bob" } });
+
+        Assert.Equal(new[] { 1 }, found.Keys);
+    }
+
 }
