@@ -394,13 +394,15 @@ namespace Ozeki
         }
 
         /// <summary>
-        /// Replaces the tracked checkboxes but keeps adding table rows, so each call appends
-        /// another set of rows to the table.
+        /// Replaces the tracked checkboxes and the table rows, so each call shows one set of
+        /// rows.
         /// </summary>
         private void fillOptions(List<string> options)
         {
             lock(_sync)
             {
+                if (_checkboxes != null) foreach (var checkbox in _checkboxes) checkbox.Dispose();
+                Clear();
                 _checkboxes = new List<OzGPC_CheckBox>();
 
                 foreach (var name in options)

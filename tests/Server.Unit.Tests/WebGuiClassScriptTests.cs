@@ -63,4 +63,21 @@ public class WebGuiClassScriptTests
         Assert.Equal(new[] { 1 }, found.Keys);
     }
 
+    public class DayWithTypes
+    {
+        public List<string> DayTypeOptions() => new() { "Holiday", "Workday" };
+    }
+
+    // A form that loads a day twice shows its two day types once, not twice.
+    [Fact]
+    public void ACheckboxListFilledFromItsOwnerShowsEachOptionOnce()
+    {
+        var list = new OzGPC_CheckboxList_WithOptions("DayTypeOptions");
+        var prop = new OzPropertyTreeItem(null) { ParentObject = new DayWithTypes() };
+
+        list.SetValue(new List<string> { "Holiday" }, prop);
+        list.SetValue(new List<string> { "Workday" }, prop);
+
+        Assert.Equal(2, list.Records.Count);
+    }
 }
