@@ -79,9 +79,9 @@ namespace Ozeki
         {
             get
             {
-                // The getter reads with FromName while the setter writes HTML text through ToHtml,
-                // so a value may not read back unchanged.
-                return OzColor.FromName(Model.CircleColor);
+                // Reads the HTML text the setter writes through ToHtml, so a value reads back
+                // unchanged.
+                return OzColorTranslator.FromHtml(Model.CircleColor);
             }
             set
             {
@@ -111,7 +111,7 @@ namespace Ozeki
         {
             get
             {
-                return OzColor.FromName(Model.CircleBorderColor);
+                return OzColorTranslator.FromHtml(Model.CircleBorderColor);
             }
             set
             {
