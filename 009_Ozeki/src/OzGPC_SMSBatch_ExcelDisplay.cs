@@ -15,6 +15,9 @@ namespace Ozeki
         string[] columnHeaders;
         Type itemType;
         OzGPC_CheckBox _checkbox_firstRowColumnHeaders;
+        DataTable table;
+        string tableName;
+        bool firstRowHeaders = true;
         public List<string> GetColumn(string colName)
         {
             if (itm == null) { return new List<string>(); }
@@ -67,6 +70,8 @@ namespace Ozeki
         }
         public void DisplayDataSet(DataTable dt, string fileName,out string[] columns,out OzItemManager itman)
         {
+            table = dt;
+            tableName = fileName;
             // The out arguments fill this control's own fields, so GetColumn works on the table
             // shown most recently.
             var GPC = CreateGPCforDataSet(dt, fileName, out columnHeaders, out itm,out itemType);
@@ -113,9 +118,9 @@ namespace Ozeki
             formDefinition.BuildType(out mitemtype, out string _);
 
             List<object> result = new List<object>();
-            // Row 0 became the headers, so records start at row 1. A table with one row gives a
-            // manager with no items.
-            for (int r = 1; r < rows; r++) // begin from second row
+            // When row 0 holds the headers, records start at row 1. A table with one row then gives
+            // a manager with no items.
+            for (int r = firstRowHeaders ? 1 : 0; r < rows; r++)
             {
                 string[] row = dt.Rows[r].ItemArray.Select(c => c.ToString()).ToArray();
                 var newObj = Activator.CreateInstance(mitemtype);
@@ -157,7 +162,9 @@ namespace Ozeki
             container.CSSUpdate();
             container.ItemDistance = "5px";
             _checkbox_firstRowColumnHeaders = new OzGPC_CheckBox();
-            _checkbox_firstRowColumnHeaders.Checked = true;
+            _checkbox_firstRowColumnHeaders.Checked = firstRowHeaders;
+            // Shows the table again, with or without row 0 among the records.
+            _checkbox_firstRowColumnHeaders.OnInputValueChanged += (s, e) => { firstRowHeaders = ((OzGPC_CheckBox)s).Checked; DisplayDataSet(table, tableName, out _, out _); };
             container.Add(_checkbox_firstRowColumnHeaders);
             var label = new OzGPC_Label("Use column headers in row 1");
             label.CSS.Box.MarginTop = "5px";

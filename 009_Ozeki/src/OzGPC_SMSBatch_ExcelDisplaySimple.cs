@@ -14,6 +14,9 @@ namespace Ozeki
     {
         OzItemManager<OzGridRow> itm;
         string[] columnHeaders;
+        DataTable table;
+        string tableName;
+        bool firstRowHeaders = true;
 
         public OzGPC_SMSBatch_ExcelDisplaySimple()
         {
@@ -40,6 +43,8 @@ namespace Ozeki
         /// </summary>
         public void DisplayDataSet(DataTable dt, string fileName, out string[] columns, out OzItemManager<OzGridRow> itman)
         {
+            table = dt;
+            tableName = fileName;
             OzGPC content =  CreateGPCforDataSet(dt, fileName, out columnHeaders, out itm);
             itman = itm;
             columns = columnHeaders;
@@ -56,8 +61,8 @@ namespace Ozeki
         }
 
         /// <summary>
-        /// Row 0 of the table always supplies the column headers, and only rows 1 and later become
-        /// grid rows. An empty table throws when row 0 is read.
+        /// Row 0 of the table always supplies the column names; it becomes a grid row too when the
+        /// header checkbox is unchecked. An empty table throws when row 0 is read.
         /// </summary>
         public OzGPC CreateGPCforDataSet(DataTable dt, string fileName, out string[] columnHeaders, out OzItemManager<OzGridRow> rows)
         {
@@ -86,8 +91,8 @@ namespace Ozeki
             }
 
             rows = new OzItemManager<OzGridRow>();
-            // Starts at 1 because row 0 already became the headers.
-            for (int i = 1; i < numberofRows; i++)
+            // Starts at 1 when row 0 holds the headers.
+            for (int i = firstRowHeaders ? 1 : 0; i < numberofRows; i++)
             {
                 var cells = dt.Rows[i].ItemArray.Select(c => c.ToString()).ToArray();
                 var row = new OzGridRow();
@@ -121,7 +126,9 @@ namespace Ozeki
             l.CSSUpdate();
             l.ItemDistance = "5px";
             _checkbox_firstRowColumnHeaders = new OzGPC_CheckBox();
-            _checkbox_firstRowColumnHeaders.Checked = true;
+            _checkbox_firstRowColumnHeaders.Checked = firstRowHeaders;
+            // Shows the table again, with or without row 0 among the rows.
+            _checkbox_firstRowColumnHeaders.OnInputValueChanged += (s, e) => { firstRowHeaders = ((OzGPC_CheckBox)s).Checked; DisplayDataSet(table, tableName, out _, out _); };
             l.Add(_checkbox_firstRowColumnHeaders);
             OzGPC_Label text = new OzGPC_Label("Use column headers in row 1");
             text.CSS.Box.MarginTop = "5px";

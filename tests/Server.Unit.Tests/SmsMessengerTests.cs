@@ -107,6 +107,19 @@ public class SmsMessengerTests
         Assert.Equal(2, preview.Select().Query().Count());
     }
 
+    // Unchecking "Use column headers in row 1" sends to the sheet's first row too.
+    [Fact]
+    public void UncheckedHeaderBoxKeepsTheFirstRow()
+    {
+        var user = new OzC_LoopbackConnection { Name = "messenger" };
+        var page = Page(user);
+        Upload(page, Xlsx(new[] { "+36201111111" }, new[] { "+36202222222" }, new[] { "+36203333333" }));
+
+        var box = (OzGPC_CheckBox)Field(Field(page, "_excelDisplay"), "_checkbox_firstRowColumnHeaders");
+        box.OnClientActionReceived(new OzHttpRequestParams(null, box, null, new Dictionary<string, string> { ["ca"] = "OnChange", ["checked"] = "false" }, null, box.ID));
+        Assert.Equal(new[] { "+36201111111 Hi", "+36202222222 Hi", "+36203333333 Hi" }, Send(user, page, "Hi"));
+    }
+
     [Fact]
     public void SheetWithoutRowsIsRefusedWithTheCodesMessage()
     {
