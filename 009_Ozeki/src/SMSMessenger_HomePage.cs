@@ -411,12 +411,11 @@ namespace Ozeki
 
         private void addTabpagesOfITabpageProvider(OzHttpRequestParams r)
         {
-            DefaultTabControl = createDefaultTabControl();
-            RightPanel.Content = DefaultTabControl;
-
             // A random prefix keeps tab control IDs unique when several views exist for the same
             // connection.
             TabControlPrefix = CyneTraStrings.RandomString();
+            DefaultTabControl = createDefaultTabControl();
+            RightPanel.Content = DefaultTabControl;
             foreach (OzProvidedTabPage page in GetTabs(r))
             {
                 if (page != null)

@@ -120,6 +120,16 @@ public class SmsMessengerTests
         Assert.Equal(new[] { "+36201111111 Hi", "+36202222222 Hi", "+36203333333 Hi" }, Send(user, page, "Hi"));
     }
 
+    // Two Home views of one connection each get a tab control with an ID of its own.
+    [Fact]
+    public void TwoHomeViewsOfOneConnectionHaveTabControlsOfTheirOwn()
+    {
+        var user = new OzC_LoopbackConnection { Name = "messenger" };
+        var r = new OzHttpRequestParams(null, null, new OzHttpSession("home"), new Dictionary<string, string>(), new OzHttpResp(), "");
+        string TabsId() => ((OzGPC)Field(new Page_SMSMessenger_Main(r, user), "DefaultTabControl")).ID;
+        Assert.NotEqual(TabsId(), TabsId());
+    }
+
     [Fact]
     public void SheetWithoutRowsIsRefusedWithTheCodesMessage()
     {
