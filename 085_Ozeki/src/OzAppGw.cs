@@ -122,7 +122,7 @@ namespace Ozeki
         {
             var fileMenu = mainMenu.AddChild( "File", Ozeki.OzVisibility.Visible, "" );
             // The page name is URL-encoded because it travels as a query string value.
-            fileMenu.AddLink( PageName_Gateway_Compose, "?a=" + CyneTraStrings.UrlEncode( PageName_Gateway_ConnectionDetails ), "MessageBubble_top_menu.svg", Ozeki.OzTargetPage._blank );
+            fileMenu.AddLink( PageName_Gateway_Compose, "?a=" + CyneTraStrings.UrlEncode( PageName_Gateway_Send ), "MessageBubble_top_menu.svg", Ozeki.OzTargetPage._blank );
             return fileMenu;
         }
         private OzGSN createEditMenu( OzGSN mainMenu )

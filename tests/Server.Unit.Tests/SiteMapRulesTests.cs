@@ -11,6 +11,24 @@ public class SiteMapRulesTests
         public override string Version => "1.2.3";
     }
 
+    // The Chat Gateway's File > Compose opens a page of the app: its message composer.
+    [Fact]
+    public void GatewaysComposeLinkOpensItsComposer()
+    {
+        var app = OzAppChatGw.Instance;
+        app.CreatePages();
+        try
+        {
+            string href = app.CreateMenu().Children.Single(c => c.Name == "File").Children.Single().Href;
+            var request = new OzGSNRequest(null, System.Net.WebUtility.UrlDecode(href["?a=".Length..]));
+            Assert.Equal(OzAppGw.PageName_Gateway_Send, app.AppSitemap.FindPage(ref request)?.Name);
+        }
+        finally
+        {
+            OzSiteMap.Instance.RemoveChild(app.AppSitemap);
+        }
+    }
+
     [Fact]
     public void PageAddedWithInitParameterIsServedBuiltWithIt()
     {
