@@ -94,7 +94,8 @@ namespace Ozeki
         public override void CreatePages()
         {
             // GetNodeUrl takes the panel index from the position of the type in AboutPages, so
-            // these URLs depend on registration order.
+            // these URLs depend on registration order and the pages are registered first.
+            registerHelpAboutNavpanelPages();
             PageName_HelpAbout =
                 "About&" + Page_HelpApp_About.GetNodeUrl(typeof(Page_About));
             PageName_HelpRemoteAccess =
@@ -116,8 +117,6 @@ namespace Ozeki
 
             RemoteAccessPage = AppSitemap.AddChildType(PageName_HelpRemoteAccess, typeof(Page_RemoteAccess));
             RemoteAccessPage.AllowedUserGroups.Add(OzUserGroupManager.Instance.GroupAdministrators);
-
-            registerHelpAboutNavpanelPages();
 
             CreateToolbarButtons();
         }

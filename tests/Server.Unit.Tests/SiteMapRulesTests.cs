@@ -29,6 +29,24 @@ public class SiteMapRulesTests
         }
     }
 
+    // The Help app's toolbar and start menu open a tab of its About page by the tab's index.
+    [Fact]
+    public void HelpAppsTabLinksOpenTheirOwnTabsOnTheFirstStart()
+    {
+        OzAppHelp.AboutPages.Clear();
+        var app = OzAppHelp.Instance;
+        app.CreatePages();
+        try
+        {
+            Assert.StartsWith("About&About_NavigationPanel_SelectedPanel=1&", app.PageName_HelpRemoteAccess);
+            Assert.StartsWith("About&About_NavigationPanel_SelectedPanel=2&", app.PageName_Help_Connections);
+        }
+        finally
+        {
+            OzSiteMap.Instance.RemoveChild(app.AppSitemap);
+        }
+    }
+
     [Fact]
     public void PageAddedWithInitParameterIsServedBuiltWithIt()
     {
