@@ -28,10 +28,11 @@ namespace Ozeki
                 Uri downloadLink = new Uri(link);
                 link = folder.MakeRelativeUri(downloadLink).ToString();
                 // MakeRelativeUri returns escaped text, so it is unescaped to keep readable names
-                // such as spaces.
+                // such as spaces. The link address escapes '%', '#' and '?' again, which a browser
+                // would otherwise read as an escape, a fragment or a query.
                 link = "/" + System.Uri.UnescapeDataString(link);
                 OzHttpRequestFilterStaticContent.RegisterContent(link, downloadLink.LocalPath, this);
-                Href = link;
+                Href = link.Replace("%", "%25").Replace("#", "%23").Replace("?", "%3F");
 
             }
             Download = true;

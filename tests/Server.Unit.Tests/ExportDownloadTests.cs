@@ -52,6 +52,28 @@ public class ExportDownloadTests
         }
     }
 
+    // An address book named "Team #1" is exported to a file whose name holds a hash.
+    [Fact]
+    public async Task AnExportedFilesDownloadLinkSendsAFileWhoseNameHasAHash()
+    {
+        string dir = Path.Combine(ZenbeNex.DataDir, "Exported");
+        Directory.CreateDirectory(dir);
+        string file = Path.Combine(dir, "Team #1_" + Guid.NewGuid().ToString("N") + ".csv");
+        File.WriteAllText(file, "Id,Name\n1,Alice\n");
+        var session = new OzHttpSession { UserID = "admin" };
+        OzHttpSessionManager.Instance.Add(session);
+        try
+        {
+            var response = await Get(new OzGPC_DownloadHyperlink(file).Href, session.ID);
+            Assert.Equal("Id,Name\n1,Alice\n", await response.Content.ReadAsStringAsync());
+        }
+        finally
+        {
+            OzHttpSessionManager.Instance.Remove(session);
+            File.Delete(file);
+        }
+    }
+
     [Fact]
     public async Task AnAudioPlayersFileIsSentToALoggedInUser()
     {
