@@ -223,9 +223,9 @@ namespace Ozeki
             set
             {
                 _value = value;
-                // A null OzPropertyTreeItem has no FormAttr, so the simple-value branch of Set
-                // would throw here when the dictionary has entries.
-                Set(value, new OzPropertyTreeItem(null, null));
+                // The tree item gets an empty FormAttr, which the simple-value branch of Set
+                // labels with each key.
+                Set(value, new OzPropertyTreeItem(null, null) { FormAttr = new OzA_Form("") });
             }
         }
 
@@ -506,7 +506,7 @@ namespace Ozeki
 
         public OzGPC_DictionaryEditor(IDictionary<TK, TV> elements) : this()
         {
-            Set(elements, new OzPropertyTreeItem(null, null));
+            Set(elements, new OzPropertyTreeItem(null, null) { FormAttr = new OzA_Form("") });
         }
     }
 }

@@ -63,6 +63,15 @@ public class WebGuiClassScriptTests
         Assert.Equal(new[] { 1 }, found.Keys);
     }
 
+    // A dictionary editor made from a dictionary of numbers shows one row per key.
+    [Fact]
+    public void ADictionaryEditorMadeFromNumbersShowsARowPerKey()
+    {
+        var editor = new OzGPC_DictionaryEditor<string, int>(new Dictionary<string, int> { ["max"] = 5, ["min"] = 1 });
+
+        Assert.Equal(2, editor.Records.Count);
+    }
+
     public class DayWithTypes
     {
         public List<string> DayTypeOptions() => new() { "Holiday", "Workday" };
