@@ -147,14 +147,11 @@ namespace Ozeki
 
         /// <summary>
         /// When a session is deleted, its components are destroyed in every live container. The
-        /// daily sweep is paused meanwhile so both never walk the containers at once.
+        /// lock keeps the daily sweep out meanwhile so both never walk the containers at once; the
+        /// timer is left running, as stopping and starting it would restart its one-day wait.
         /// </summary>
         private void Instance_OnSessionDeleted(object sender, OzEventArgs<OzHttpSession> e)
         {
-            
-            // Throws if Dispose has already cleared CleanupTimer while this handler is still
-            // subscribed.
-            CleanupTimer.Stop();
             lock (_sync)
             {
                 try
@@ -179,7 +176,6 @@ namespace Ozeki
                     //ignored
                 }
             }
-            CleanupTimer.Start();
         }
         private static OzGPC_SessionContainer_Manager _instance;
         public static OzGPC_SessionContainer_Manager Instance

@@ -72,6 +72,28 @@ public class WebGuiClassScriptTests
         Assert.Equal(2, editor.Records.Count);
     }
 
+    class SessionContainers : OzGPC_SessionContainer_Manager { }
+
+    // Logins and logouts come more often than the idle sweep's wait; the sweep still runs.
+    [Fact]
+    public void TheIdleSweepOfSessionContainersRunsWhileSessionsAreDeleted()
+    {
+        var manager = new SessionContainers();
+        int sweeps = 0;
+        manager.CleanupTimer.Elapsed += (s, e) => Interlocked.Increment(ref sweeps);
+        manager.CleanupTimer.Interval = 400;
+        for (int i = 0; i < 10; i++)
+        {
+            var session = new OzHttpSession();
+            OzHttpSessionManager.Instance.Add(session);
+            OzHttpSessionManager.Instance.Remove(session);
+            Thread.Sleep(100);
+        }
+        manager.Dispose();
+
+        Assert.True(sweeps > 0);
+    }
+
     public class DayWithTypes
     {
         public List<string> DayTypeOptions() => new() { "Holiday", "Workday" };
