@@ -295,10 +295,10 @@ public class OzRouter {
             return;
         }
 
-        // A failed Modify sets the cached rule itself to Drop, so this affects later messages
-        // routed by the same rule until the cache is rebuilt.
+        // A failed Modify drops this envelope only; the rule and later messages routed by it are
+        // left as they are.
         if (r.Rule.Modify(routedEnv.Message) != OzRoutingModifier_ResultType.Accept) {
-            r.Rule.RoutingAction = OzRoutingAction.Drop;
+            routedEnv.RoutingResult.Action = OzRoutingAction.Drop;
             return;
         }
 

@@ -41,6 +41,25 @@ public class MessagingRulesTests
         Assert.Empty(second);
     }
 
+    // A message the rule's modifier rejects is dropped alone: the rule still routes the next one.
+    [Fact]
+    public void ARuleWhoseModifierRejectsOneMessageStillRoutesTheNextOne()
+    {
+        var alice = new OzC { Name = "alice" };
+        var carol = new OzC { Name = "carol" };
+        var limited = new OzRoutingRule("limited", alice, carol, OzRoutingAction.Move, false, false);
+        limited.ModifierManager.Add(new OzRoutingModifier_MessageLimitByDest { MaxAllowed = 1 });
+        var rules = NewManager<OzRoutingRuleManager>();
+        rules.Add(limited);
+        OzRouter.UpdateCache(rules);
+
+        OzRouter.RouteMessage(alice, new OzMessageDeliveryTask(new OzMessage(alice.ID, "+1", null, "+100", "first")));
+        Assert.Empty(OzRouter.RouteMessage(alice, new OzMessageDeliveryTask(new OzMessage(alice.ID, "+1", null, "+100", "second"))));
+
+        var other = OzRouter.RouteMessage(alice, new OzMessageDeliveryTask(new OzMessage(alice.ID, "+1", null, "+200", "hello")));
+        Assert.Equal(new[] { OzRoutingAction.Move }, other.Select(t => t.RoutingResult.Action));
+    }
+
     [Fact]
     public void TimeOfDayConditionTakesAWindowOverMidnight()
     {
