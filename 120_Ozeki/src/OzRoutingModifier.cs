@@ -48,7 +48,7 @@ public class OzRoutingModifier : OzManagedItem
 	/// Any exception is logged and turned into a Drop. Timing is logged only on success; other
 	/// false results also end as Drop.
 	/// </summary>
-	public bool DoProcess(OzMessageDeliveryTask? routedEnvelope, OzRoutingModifier_ResultType result)
+	public bool DoProcess(OzMessageDeliveryTask? routedEnvelope, out OzRoutingModifier_ResultType result)
 	{
 		try
 		{

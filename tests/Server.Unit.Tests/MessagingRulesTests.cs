@@ -60,6 +60,16 @@ public class MessagingRulesTests
         Assert.Equal(new[] { OzRoutingAction.Move }, other.Select(t => t.RoutingResult.Action));
     }
 
+    // The caller of a modifier learns what it decided for the message.
+    [Fact]
+    public void AModifierThatRefusesAMessageTellsItsCallerToDropIt()
+    {
+        var limit = new OzRoutingModifier_MessageLimitByDest { MaxAllowed = 0 };
+
+        Assert.False(limit.DoProcess(new OzMessageDeliveryTask(new OzMessage("a@x", "b@x", "x")), out var result));
+        Assert.Equal(OzRoutingModifier_ResultType.Drop, result);
+    }
+
     [Fact]
     public void TimeOfDayConditionTakesAWindowOverMidnight()
     {
