@@ -11,6 +11,7 @@ namespace Ozeki
         }
 
         private OzUser? _user        ;
+        private OzGPC_NavigationPanelNode _userNode;
 
         public override void IndexB(OzHttpRequestParams r)
         {
@@ -31,8 +32,10 @@ namespace Ozeki
             var extensionPage = _user.GPC_Details_Main(r);
 
             var extensionNode = new OzGPC_NavigationPanelNode(extensionSelector, extensionPage);
-            // The user details page goes first and is selected by default.
-            InsertNode(extensionNode, 0);
+            // The user details page goes first, in place of the previous user's, and is selected
+            // by default.
+            RemoveNode(_userNode);
+            _userNode = InsertNode(extensionNode, 0);
             SelectNode(extensionNode, false);
 
             base.IndexB(r);

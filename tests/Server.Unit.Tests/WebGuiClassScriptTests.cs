@@ -40,6 +40,21 @@ public class WebGuiClassScriptTests
         Assert.Contains("PanelNodeActive", first.Class);
     }
 
+    // The user settings page shown to the next user of its session holds their details in place
+    // of the last user's, beside the password page.
+    [Fact]
+    public void UserSettingsShownToASecondUserHoldOnlyTheirDetails()
+    {
+        var page = new Page_UserSettings();
+        foreach (string name in new[] { "settings1", "settings2" })
+        {
+            var user = OzUserManager.Instance.CreateUser(name + Guid.NewGuid().ToString("N")[..6]);
+            page.IndexB(new OzHttpRequestParams(null, page, new OzHttpSession("settingstab") { UserID = user.ID }, new Dictionary<string, string>(), new OzHttpResp(), page.ID));
+        }
+
+        Assert.Equal(2, page.Nodes.Count);
+    }
+
     // A toolbar container of two rows shows an icon put into its second row.
     [Fact]
     public void AToolbarContainerShowsAnIconAddedToOneOfItsRows()
