@@ -67,12 +67,13 @@ namespace Ozeki
 
         private bool CheckConfigIsValid(OzSynchronizedFolder newConfig)
         {
-            List<OzSynchronizedFolder> allConfigs = OzSynchronizedFolderManager.Instance.Select().Query();
+            // The entry's own stored copy (same ID, when updating) is no other entry, so it is left out.
+            List<OzSynchronizedFolder> allConfigs = OzSynchronizedFolderManager.Instance.Select().Where(x => x.ID != newConfig.ID).Query();
 
             if (newConfig.Type == FileOrDir.File)
             {
                 // A file entry is rejected when another entry already has the same ConfigPath.
-                if (OzSynchronizedFolderManager.Instance.Select().Where(x => x.ConfigPath == newConfig.ConfigPath).First() != null)
+                if (OzSynchronizedFolderManager.Instance.Select().Where(x => x.ConfigPath == newConfig.ConfigPath && x.ID != newConfig.ID).First() != null)
                 {
                     return false;
                 }

@@ -105,6 +105,25 @@ public class ClusterTests
         }
     }
 
+    [Fact]
+    public void ASynchronizedFileEntryIsNotRejectedAsADuplicateOfItsOwnStoredCopy()
+    {
+        string file = Path.GetTempFileName();
+        var entry = new OzSynchronizedFolder(file);
+        OzSynchronizedFolderManager.Instance.Add(entry);
+        try
+        {
+            var gwf = new OzGPC_SynchronizedFoldersGridWithForm(OzSynchronizedFolderManager.Instance.Grid());
+            var check = typeof(OzGPC_SynchronizedFoldersGridWithForm).GetMethod("CheckConfigIsValid", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+            Assert.True((bool)check.Invoke(gwf, new object[] { entry }));
+        }
+        finally
+        {
+            OzSynchronizedFolderManager.Instance.Remove(entry);
+            File.Delete(file);
+        }
+    }
+
     // The slave takes the master role when the master misses a keep-alive.
     [Fact]
     public void TheSlaveBecomesMasterWhenTheMasterMissesAKeepAlive()
