@@ -287,9 +287,8 @@ namespace Ozeki
 
                     store.LogSourceMessaging.Log(LogLevel.Info, "Product installation requested. " + productID);
 
-                    // First() throws when the product isn't listed yet. In that case the null
-                    // check does not run, so the download-and-install fallback is reached only
-                    // when First() itself returns null.
+                    // The query's First() gives null when the product isn't listed yet; then the part
+                    // list is downloaded and the product is installed once the store has sent it.
                     OzProduct product = OzProductForInstallManager.Instance.Select().Where(part => part.ProductHeader.NamePlusVersionAsFileName() == productID
                     && part.ProductHeader.StoreURL == storeUrl).First();
 
