@@ -833,13 +833,14 @@ namespace Ozeki
                     _friendsContainer = null;
                 }
 
+                // The dialog is removed while the list that holds it still exists.
+                removeDialog();
+
                 if (_friendsAndConversationList != null)
                 {
                     _friendsAndConversationList.Dispose();
                     _friendsAndConversationList = null;
                 }
-
-                removeDialog();
 
                 base.Dispose();
             }

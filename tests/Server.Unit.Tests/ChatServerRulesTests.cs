@@ -45,6 +45,18 @@ public class ChatServerRulesTests
             System.IO.Directory.Delete(dir, true);
         }
     }
+
+    [Fact]
+    public void TheChatClientHomePageClosesWhileAContextMenuDialogIsOpen()
+    {
+        var home = new Page_ChatClient_Home();
+        typeof(Page_ChatClient_Home).GetMethod("showDialog", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+            .Invoke(home, new object[] { new OzGPC_Dialog() });
+
+        home.Dispose();
+
+        Assert.True(home.IsDisposed);
+    }
 }
 
 /// <summary>
