@@ -126,4 +126,16 @@ public class WebGuiClassScriptTests
 
         Assert.Equal(2, list.Records.Count);
     }
+
+    // An image moved and resized in the sketch editor is drawn at its new place after a reload.
+    [Fact]
+    public void AnImageMovedAndResizedInTheSketchEditorKeepsItsNewPlaceAndSize()
+    {
+        var image = new Ozeki.SVG.OzSVG_SVGImage(new XDSVGImage("a.png", new XDPoint(1, 2), 10, 20));
+
+        image.CallOnTransformationEventOccured(new Ozeki.SVG.OzSVGTransformationEventArgs(new Dictionary<string, string>
+        { ["x"] = "5", ["y"] = "6", ["width"] = "30", ["height"] = "40", ["transform"] = "1,0,0,1,3,4" }), Ozeki.SVG.OzSVG.SVGTransformationEvent.RESIZE);
+
+        Assert.Equal((8.0, 10.0, 30, 40), (image.Image.Position.X, image.Image.Position.Y, image.Image.Width, image.Image.Height));
+    }
 }

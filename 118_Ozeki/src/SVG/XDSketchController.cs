@@ -132,30 +132,32 @@ namespace Ozeki.SVG
 		{
 			double x = 0.0;
 			double y = 0.0;
+			double width = this.Image.Width;
+			double height = this.Image.Height;
 
 			string attr_x = string.Empty;
 			string attr_y = string.Empty;
 			string attr_width = string.Empty;
 			string attr_height = string.Empty;
-			// The parsed width and height are local to this block and do not reach the image.
 			if (e.Attributes.TryGetValue("x", out attr_x) && e.Attributes.TryGetValue("y", out attr_y) && e.Attributes.TryGetValue("width", out attr_width) && e.Attributes.TryGetValue("height", out attr_height))
 			{
 				x = attr_x.ToDoubleInvariant();
 				y = attr_y.ToDoubleInvariant();
-				double width = attr_width.ToDoubleInvariant();
-				double height = attr_height.ToDoubleInvariant();
+				width = attr_width.ToDoubleInvariant();
+				height = attr_height.ToDoubleInvariant();
 			}
 
 			string attr_transform = string.Empty;
 
-			// The translation is added to x and y, but neither the image nor any field is updated
-			// with the result.
+			// The translation is added to x and y.
 			if (e.Attributes.TryGetValue("transform", out attr_transform))
 			{
 				string[] values = attr_transform.Split(new char[] { ',' });
 				x = x + values[values.Length - 2].ToDoubleInvariant();
 				y = y + values[values.Length - 1].ToDoubleInvariant();
 			}
+			// The image is rebuilt at the new place and size, so a reload draws it there.
+			this.Image = new XDSVGImage(this.Image.Src, new XDPoint(x, y), (int)Math.Round(width), (int)Math.Round(height));
 		}
 	}
 
