@@ -405,13 +405,17 @@ namespace Ozeki
 
         /// <summary>
         /// Raised by a running task's timer. A new task with a fresh file continues recording while
-        /// the job is enabled and the camera streams.
+        /// the job records, is enabled and the camera streams; under the lock, so a slice never
+        /// starts after StopRecording.
         /// </summary>
         private void Task_OnTimerElapsed(object sender, EventArgs e)
         {
-            if (CanStartRecordingTask())
+            lock (_sync)
             {
-                CreateRecordingTask();
+                if (IsRecording && CanStartRecordingTask())
+                {
+                    CreateRecordingTask();
+                }
             }
         }
 

@@ -137,6 +137,36 @@ public class CameraTests
         }
     }
 
+    /// <summary>A camera that reports itself streaming, with no channels.</summary>
+    class StreamingCamera : OzC_CameraDevice
+    {
+        public override CameraState DeviceState => CameraState.streaming;
+    }
+
+    /// <summary>
+    /// A slice's timer that fires just after the job was stopped (it runs on a thread of its own)
+    /// starts no new slice; it used to go on recording while the job showed not recording.
+    /// </summary>
+    [Fact]
+    public void ASliceTimerFiringAfterTheJobStoppedStartsNoNewSlice()
+    {
+        var job = new OzRecordingJob_Manual { Enabled = true, SaveDirectory = Path.GetTempPath(), MaxFileSize = TimeSpan.FromMinutes(5) };
+        OzRecordingJobManager.Instance.Add(job);
+        job.RecorderDevice = new StreamingCamera { Name = "stoppedcam" };
+        try
+        {
+            typeof(OzRecordingJob).GetMethod("Task_OnTimerElapsed", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+                .Invoke(job, new object[] { new OzRecordingTask(), EventArgs.Empty });
+
+            Assert.False(job.IsRecording);
+            Assert.Empty(job.ActiveRecordings.Select().Query());
+        }
+        finally
+        {
+            OzRecordingJobManager.Instance.Remove(job);
+        }
+    }
+
     /// <summary>Frames are cut at the JPEG markers, also when a read ends inside a frame or a part header.</summary>
     [Fact]
     public void TheMjpegReaderCutsFramesAtTheJpegMarkersAcrossReads()
