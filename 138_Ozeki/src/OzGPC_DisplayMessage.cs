@@ -211,7 +211,7 @@ namespace Ozeki
                     break;
             }
             CSSUpdate();
-            if (isHeaderVisible)
+            if (!isHeaderVisible)
             {
                 Header.Visibility = OzVisibility.Hidden;
                 return;

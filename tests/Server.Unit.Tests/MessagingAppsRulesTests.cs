@@ -72,6 +72,19 @@ public class MessagingAppsRulesTests
         }
     });
 
+    // With "Display sender address" set, the wall's restyled balloons show the sender above them, and without it they hide it.
+    [Fact]
+    public void AWallBalloonShowsItsSenderWhenTheSenderAddressIsDisplayed()
+    {
+        OzAppSMSWall.SMSWallConfig ??= new OzConf_SMSWallGeneral();
+        var balloon = new OzGPC_DisplayMessage(new OzWallSmsMessage { From = "+36201111111" }, "Hello wall");
+
+        balloon.RefreshBallon(OzGPC_ChatBalloon.ArrowDirection.Left, true);
+        Assert.Equal(OzVisibility.Visible, balloon.Header.Visibility);
+        balloon.RefreshBallon(OzGPC_ChatBalloon.ArrowDirection.Right, false);
+        Assert.Equal(OzVisibility.Hidden, balloon.Header.Visibility);
+    }
+
     // On a first start the wall's three default welcome lines are all kept, each in its order.
     [Fact]
     public void TheWallsThreeDefaultWelcomeLinesAreAllKept()
