@@ -61,26 +61,27 @@ namespace Ozeki
 
             string js = "SpeakTextInBrowser('" + ID + "', '" + EscapeJSString(e.Voice == null ? "" : e.Voice.VoiceName) + "', '" + EscapeJSString(e.Text) + "', '" + EscapeJSString(speed) + "');";
 
-            // Without an address, the speech goes to this page's own session; this writes the
-            // value back into the shared args.
-            if (string.IsNullOrEmpty(e.ToAddress))
+            // Without an address, the speech goes to this page's own session; the shared args are
+            // left as they are, so every other page's control does the same.
+            string toAddress = e.ToAddress;
+            if (string.IsNullOrEmpty(toAddress))
             {
-                e.ToAddress = _sessionID;
+                toAddress = _sessionID;
             }
 
             string sessionID = null;
             string tabID = null;
 
             // For "S1;T2", the session is "S1" and the tab is "T2".
-            if (e.ToAddress.Contains(";"))
+            if (toAddress.Contains(";"))
             {
-                int index = e.ToAddress.IndexOf(";");
-                sessionID = e.ToAddress.Substring(0, index);
-                tabID = e.ToAddress.Substring(index + 1);
+                int index = toAddress.IndexOf(";");
+                sessionID = toAddress.Substring(0, index);
+                tabID = toAddress.Substring(index + 1);
             }
             else
             {
-                sessionID = e.ToAddress;
+                sessionID = toAddress;
             }
 
             // Requests for another session are ignored here and handled by that session's own

@@ -108,6 +108,35 @@ public class BrowserSensorTests
     }
 
     /// <summary>
+    /// Text to speech with no address is spoken on each page open with its control, every page in
+    /// its own session; the first page took the speech for its session alone.
+    /// </summary>
+    [Fact]
+    public void SpeechWithoutAnAddressIsSpokenOnEveryOpenPage()
+    {
+        var speech = new OzC_TextToSpeech_Web { Name = "speech" };
+        var pages = new[] { new OzHttpSession("speechpage1"), new OzHttpSession("speechpage2") };
+        try
+        {
+            foreach (var session in pages)
+            {
+                OzHttpSessionManager.Instance.Add(session);
+                var control = new OzGPC_TextToSpeech_Web(speech);
+                control.IndexB(new OzHttpRequestParams(null, control, session, new Dictionary<string, string>(), new OzHttpResp(), control.ID));
+            }
+
+            speech.Speak("Hello");
+
+            Assert.All(pages, session => Assert.Contains(session.TakeExecutes(), js => js.Contains("SpeakTextInBrowser") && js.Contains("Hello")));
+        }
+        finally
+        {
+            foreach (var session in pages)
+                OzHttpSessionManager.Instance.Remove(session);
+        }
+    }
+
+    /// <summary>
     /// The speech to text connection's Detectable words tab: Create new offers the word types
     /// (simple word, word set); it opened an empty form of the base type, so no word could be added.
     /// </summary>
