@@ -317,13 +317,13 @@ namespace Ozeki
                     {
                         if (eType == OzLegoReplyStatus.EndOfFile)
                         {
-                            FileDownloadEnd();
+                            FileDownloadEnd(true);
                             break;
                         }
 
                         if (_sizeLegoSent == size)
                         {
-                            FileDownloadEnd();
+                            FileDownloadEnd(true);
                             break;
                         }
 
@@ -364,15 +364,16 @@ namespace Ozeki
         }
 
         /// <summary>
-        /// End of a file download.
+        /// End of a file download. The source file is deleted after copy only when the brick took
+        /// the whole file.
         /// </summary>
-        private void FileDownloadEnd()
+        private void FileDownloadEnd(bool copied = false)
         {
             if (_isLCD)
             {
                 CallLegoLCD();
             }
-            if (_deleteAfterCopy)
+            if (_deleteAfterCopy && copied)
             {
                 ZenbeNex.DeleteFile(_filePath);
             }

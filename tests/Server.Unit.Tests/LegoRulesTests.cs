@@ -10,6 +10,52 @@ namespace Server.Unit.Tests;
 /// </summary>
 public class LegoRulesTests
 {
+    // The connection's protocol with the brick's replies handed to it; what it sends goes nowhere.
+    class Brick : OzProtocolWithQ_DeviceManager_Lego
+    {
+        public void Connected() => CallOnConnected();
+
+        public void Reply(params byte[] bytes)
+        {
+            object data = new OzPDU(bytes);
+            ProcessDataReceivedFromLayerBelow(ref data);
+        }
+
+        protected override OzProcResult sendCommand(OzPDU commandToSend, out string transferRefOrErrorMsg)
+        {
+            transferRefOrErrorMsg = "";
+            return OzProcResult.Pending;
+        }
+    }
+
+    /// <summary>
+    /// A file moved to the brick (copy, then delete) stays on the computer when the brick refuses
+    /// it, and is deleted once the brick took it all; it was deleted either way.
+    /// </summary>
+    [Fact]
+    public void AFileMovedToTheBrickIsDeletedOnlyWhenTheBrickTookIt()
+    {
+        string file = Path.GetTempFileName();
+        File.WriteAllText(file, "program");
+        var brick = new Brick();
+        brick.Connected();
+        try
+        {
+            brick.EnqueueRequestDownload(file, "/home/root/lms2012/prjs/test.rbf", true);
+            brick.Reply(0xFF, 0x03, 0x03, 0x92, 0x05, 0x00); // begin download: no permission
+            Assert.True(File.Exists(file));
+
+            brick.EnqueueRequestDownload(file, "/home/root/lms2012/prjs/test.rbf", true);
+            brick.Reply(0xFF, 0x03, 0x03, 0x92, 0x00, 0x01); // begin download: success, handle 1
+            brick.Reply(0xFF, 0x04, 0x03, 0x93, 0x08, 0x01); // the one chunk: end of file
+            Assert.False(File.Exists(file));
+        }
+        finally
+        {
+            File.Delete(file);
+        }
+    }
+
     [Fact]
     public void DirectCommandParametersAreEncodedInTheirShortestForm()
     {
