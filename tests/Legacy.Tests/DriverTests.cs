@@ -420,6 +420,17 @@ namespace Legacy.Tests
             gateway.Stop();
         }
 
+        // The listener thread of a stopped server runs Listen on the closed socket.
+        [Fact]
+        public void UssdServerStoppedBeforeAnyClientConnectedEndsItsListenerQuietly()
+        {
+            Type type = typeof(vallaDex.Main).Assembly.GetType("vallaDex.Connection.UssdServerConnection");
+            vallaDex.Connection.UssdConnection server = (vallaDex.Connection.UssdConnection)Activator.CreateInstance(type, FreePort());
+            Assert.True(server.Connect());
+            server.Disconnect();
+            type.GetMethod("Listen").Invoke(server, null);
+        }
+
         [Fact]
         public void EaifMmsSentToItsOwnListenerComesBack()
         {

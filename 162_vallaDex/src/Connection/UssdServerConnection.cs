@@ -52,11 +52,23 @@ namespace vallaDex.Connection
         }
 
         /// <summary>
-        /// Runs on its own thread and blocks in Accept until a client arrives.
+        /// Runs on its own thread and blocks in Accept until a client arrives. Disconnect before
+        /// then closes the socket, and the thread ends.
         /// </summary>
         public void Listen()
         {
-            _clientSocket = _serverSocket.Accept();
+            try
+            {
+                _clientSocket = _serverSocket.Accept();
+            }
+            catch (SocketException)
+            {
+                return;
+            }
+            catch (ObjectDisposedException)
+            {
+                return;
+            }
 
             _clientSocket.BeginReceive(_buffer, 0, _buffer.Length, SocketFlags.None, DoReceive, _clientSocket);
         }
