@@ -191,6 +191,42 @@ public class PbxConnectionTests
         }
     }
 
+    /// <summary>
+    /// An OzML Call whose answered call gets no script (no ResponseOzML, and no OzML from Url)
+    /// completes at once and hangs the call up in its clean-up: that hang-up sends no finished
+    /// notification of its own.
+    /// </summary>
+    [Fact]
+    public void AnOzMLCallWithoutAScriptHangsUpWithoutAFinishedNotification()
+    {
+        OzFeatureBackground.Instance.Start();
+        OzPbxCallManager.RegisterConstructorInDependencyGraph();
+        var pbx = new Pbx();
+        typeof(OzFeaturePbxCallFactory).GetField("_callFactory", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(OzFeaturePbxCallFactory.Instance, pbx.CallFactory);
+        using var phone = RegisteredPhone("1004", pbx.Port);
+        var pbxEndPoint = new IPEndPoint(IPAddress.Loopback, pbx.Port);
+        var call = new OzApi_Command_Call { Dialed = "1004", RingTime = 20, FinishedUrl = "http://127.0.0.1/finished" };
+        var notifications = new List<object>();
+        call.OnNotification += (s, e) => { lock (notifications) notifications.Add(e.Notification); };
+        bool completed = false;
+        call.OnCompleted += (s, e) => completed = true;
+        try
+        {
+            call.Start(new OzApi_Context { User = new OzC_PbxExtension_Ivr { Name = "9000" } });
+
+            string invite = Receive(phone);
+            phone.Send(Encoding.UTF8.GetBytes(Reply(invite, 200, "OK")), pbxEndPoint);
+            Assert.StartsWith("ACK ", Receive(phone, "200"));
+            Assert.StartsWith("BYE ", Receive(phone, "ACK"));
+            WaitFor(() => completed);
+            lock (notifications) Assert.DoesNotContain(notifications, n => n is OzApi_CommandResult_Call);
+        }
+        finally
+        {
+            pbx.Stop();
+        }
+    }
+
     [Fact]
     public void AVoIPCallConnectionRegistersItsAccountAndDialsItsNumberOnAMessage()
     {

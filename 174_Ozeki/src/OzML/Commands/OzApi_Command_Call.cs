@@ -156,6 +156,10 @@ namespace Ozeki.OzML.Commands
             }
             if (call != null)
             {
+                // The handler is detached first, so the state changes caused by the hang-up below
+                // are not handled.
+                call.CallStateChanged -= CallStateChanged;
+
                 // A call that is still ringing is ended according to its direction: an incoming
                 // call is rejected and an outgoing call is hung up. A call that has already ended
                 // is left alone.
@@ -175,10 +179,6 @@ namespace Ozeki.OzML.Commands
                     {
                         call.HangUp();
                     }
-
-                // The handler is detached last, so the state changes caused by the hang-up above
-                // are not handled.
-                call.CallStateChanged -= CallStateChanged;
             }
         }        
 
@@ -377,8 +377,8 @@ namespace Ozeki.OzML.Commands
                 new OzApi_CommandResult_Call(0, "RingTimeout"),
                 FinishedUrl
                 );
-            // completed is set before OnCompleted so that state changes arriving later, such as
-            // the hang-up during clean-up, send no second notification.
+            // completed is set before OnCompleted so that state changes arriving later, before
+            // clean-up detaches the handler, send no second notification.
             completed = true;
             OnCompleted(false);
         }
