@@ -286,9 +286,9 @@ class OzApi_Command_Speak : OzApi_Command_Abstract
 	// here does not call OnCompleted again during cleanup.
 	protected override void OnCleanUp()
 	{
-		// When Party or CallId fails, _session may be set while _speech is still null, so this
-		// branch depends on the session only being kept after the in-call check.
-		if (_session != null)
+		// A session that was not in a call, or that completed before the speech was made, leaves
+		// _session set while _speech is still null; there is nothing to stop then.
+		if (_session != null && _speech != null)
 		{
 			_speech.Stopped -= speechStopped;
 			_speech.Stop();
