@@ -600,8 +600,9 @@ namespace CyneTra
         }
 
         /// <summary>
-        /// Bound checks for use with CheckValueBypassAll: the bound is PossibleValues[0] and a
-        /// failing value is replaced by the default when there is one.
+        /// Bound checks for use with the full CheckValue and bypassBaseChecks set, not with
+        /// CheckValueBypassAll, which passes no list: the bound is PossibleValues[0] and a failing
+        /// value is replaced by the default when there is one.
         /// </summary>
         public static bool ValueCheckBypassInt32Greater(OzValueProperties valueProperties)
         {
