@@ -95,7 +95,9 @@ namespace vallaDex.Connection
             }
             catch (Exception)
             {
-                Disconnect();
+                // A server stopped while its client was connected is already disconnected.
+                if (Connected)
+                    Disconnect();
             }
         }
 
