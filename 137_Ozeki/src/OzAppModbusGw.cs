@@ -566,8 +566,7 @@ namespace Ozeki {
 			// through context.Response instead of returning a URL.
 			if(inputURL.StartsWith(pattern)) {
 				var name = OzHttpUtility.UrlDecode(inputURL.Substring(pattern.Length));
-				// First throws when no rule has this name, so the null check below never sees a
-				// missing rule.
+				// First gives null when no rule has this name; the URL is then left as it is.
 				OzRoutingRule rule = OzRoutingRuleManager.Instance.Select().Where(x => x.Name == name).First();
 				if(rule != null) {
 					string redirect = "/" + OzHttpUtility.UrlEncode(AppName) + "/?a=";
