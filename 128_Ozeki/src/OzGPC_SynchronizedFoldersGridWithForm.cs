@@ -73,7 +73,7 @@ namespace Ozeki
             if (newConfig.Type == FileOrDir.File)
             {
                 // A file entry is rejected when another entry already has the same ConfigPath.
-                if (OzSynchronizedFolderManager.Instance.Select().Where(x => x.ConfigPath == newConfig.ConfigPath && x.ID != newConfig.ID).First() != null)
+                if (allConfigs.Any(x => x.ConfigPath == newConfig.ConfigPath))
                 {
                     return false;
                 }
