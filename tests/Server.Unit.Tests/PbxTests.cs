@@ -158,6 +158,36 @@ public class PbxTests
     }
 
     [Fact]
+    public void ACallsHistoryShowsItsTransferredLegUnderTheCall()
+    {
+        // A call (m1) and the leg it was transferred to (c1), as OzSessionEx.Log saves them.
+        OzCallHistoryEntry Leg(string id, string parent, int second)
+        {
+            var entry = new OzCallHistoryEntry("1001", "1001", "1002", "1002", SessionState.ClosingCall, DateTime.Now.AddSeconds(second));
+            foreach (var (name, value) in new[] { ("MasterSessionId", "m1"), ("SessionId", id), ("ParentSessionId", parent) })
+                typeof(OzCallHistoryEntry).GetProperty(name).SetValue(entry, value);
+            return entry;
+        }
+        var call = Leg("m1", null, 0);
+        var transfer = Leg("c1", "m1", 1);
+        OzCallHistoryManager.Instance.Add(call);
+        OzCallHistoryManager.Instance.Add(transfer);
+        try
+        {
+            // As the Details button of the call's row opens its history.
+            var list = (Ozeki.PBX.Json.OzJson_CallHistoryDataList)typeof(OzGPC_CallHistoryDialog).GetMethod("createCallHistoryDataList", BindingFlags.NonPublic | BindingFlags.Instance)
+                .Invoke(new OzGPC_CallHistoryDialog(), new object[] { "m1" });
+
+            Assert.Equal("c1", Assert.Single(Assert.Single(list).Children).SessionId);
+        }
+        finally
+        {
+            OzCallHistoryManager.Instance.Remove(call);
+            OzCallHistoryManager.Instance.Remove(transfer);
+        }
+    }
+
+    [Fact]
     public void ABlacklistEntryKeepsItsAddressesWhenItsTextIsRead()
     {
         // As a stored entry is loaded (only its IP list is kept) and its form reads the text.

@@ -135,10 +135,11 @@ namespace Ozeki.PBX
                 var logItems = item.LogEntries;
                 // Add throws if two entries share a session ID.
                 dictionary.Add(item.SessionId, new OzJson_CallHistoryData(item, logItems));
+                if (!string.IsNullOrWhiteSpace(item.ParentSessionId) && dictionary.TryGetValue(item.ParentSessionId, out var parent))
+                    parent.Children.Add(dictionary[item.SessionId]);
             }
 
-            // Only root entries with no parent session are sent; children are expected to travel
-            // inside them.
+            // Only root entries with no parent session are sent; children travel inside them.
             var result = dictionary.Values.Where(item => string.IsNullOrWhiteSpace(item.ParentSessionId)).ToList();
             return new OzJson_CallHistoryDataList(result);
         }
