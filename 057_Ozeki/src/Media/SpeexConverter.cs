@@ -77,6 +77,10 @@ namespace Ozeki.Media
 
         public void Dispose()
         {
+            if (Disposed)
+                return;
+            Disposed = true;
+            PortAudioInterop.ResamplerDestroy(_instance);
         }
     }
 }
