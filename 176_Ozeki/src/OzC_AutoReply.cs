@@ -257,12 +257,9 @@ namespace Ozeki
             }
 
             // Collects action lines until an exact "STOP" line, the next header, or the end of the
-            // script. The header line is also passed to parseToMessage before the break, so it can
-            // add an action of its own when it contains a space.
+            // script. The next header ends the block before it is read as an action.
             while (++rowIndex < scriptLines.Length && (currentLine = scriptLines[rowIndex]) != "STOP")
             {
-                parseToMessage(currentLine, messageText, originator, messages);
-
                 if (currentLine.StartsWith("n") || currentLine.StartsWith("m"))
                 {
                     // Steps back so the caller's ++i lands on this header and evaluates it as a
@@ -270,6 +267,8 @@ namespace Ozeki
                     --rowIndex;
                     break;
                 }
+
+                parseToMessage(currentLine, messageText, originator, messages);
             }
 
             // "STOP" is matched by prefix here but exactly in the loop, so a line such as "STOPX"

@@ -61,6 +61,23 @@ public class SmsConnectionKindsTests
         }
     }
 
+    /// <summary>
+    /// A matched rule with no STOP ends at the next rule's header; that header is a rule, not a
+    /// reply, even when its pattern has a space.
+    /// </summary>
+    [Fact]
+    public void AutoreplyRuleEndsAtTheNextHeaderWithoutTakingItAsAReply()
+    {
+        var autoreply = new OzC_AutoReply { Name = "autoreplyscript" };
+        typeof(OzC_AutoReply).GetField("autoReplyScript", BindingFlags.NonPublic | BindingFlags.Instance)
+            .SetValue(autoreply, "m^hello\nSENDER Hi there\nm^price list\nSENDER Prices: MSG\nSTOP");
+        var args = new object[] { new OzMessage(null, "+36209999999", null, "+36201111111", "hello"), null };
+        typeof(OzC_AutoReply).GetMethod("parseAutoReplyScript", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(autoreply, args);
+
+        var reply = Assert.Single((List<KeyValuePair<string, string>>)args[1]);
+        Assert.Equal(new KeyValuePair<string, string>("+36209999999", "Hi there"), reply);
+    }
+
     [Fact]
     public void MtnCameroonConnectionSendsTheMessageWithSendSmsToTheParlayXOperator()
     {
