@@ -267,18 +267,20 @@ namespace Ozeki
             resetSequenceNumber();
             resetSequenceNumberServer();
 
+            // We are connected. The state and the timeout check are set before the login is sent,
+            // so an answer that comes before the send returns finds them.
+            SetConnectionState(OzConnectionState.Connecting, "Login required");
+            scheduleTimeoutCheck();
+
             var result = submitLogin();
             if (result == OzProcResult.Error)
             {
-                // A failed login send leaves the connection in the Created state; no timeout check
-                // is scheduled.
+                // A failed login send disconnects, which also unschedules the timeout check.
                 return OzConnectionState.Disconnected;
             }
 
-            // We are connected.
-            SetConnectionState(OzConnectionState.Connecting, "Login required");
-            scheduleTimeoutCheck();
-            return OzConnectionState.Connecting;
+            // The login answer or its timeout sets the state from here.
+            return OzConnectionState.Unknown;
         }
 
         private OzProcResult submitLogin()
