@@ -242,7 +242,9 @@ public class OzP_CIMD2 : OzP_NetworkServiceWithKeepalive
 				if (Config is OzConf_CIMD2Client)
 					{
 						sendLoginRequest();
-						return OzConnectionState.Connecting;
+						// The login answer or its timeout sets the state from here, even one that
+						// came before the send returned.
+						return OzConnectionState.Unknown;
 					}
 				OzLogger.Log(LogSource, LogLevel.Error, "Invalid configuration type for CIMD2 protocol");
 				return OzConnectionState.Disconnected;
