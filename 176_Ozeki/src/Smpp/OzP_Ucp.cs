@@ -542,7 +542,8 @@ namespace Ozeki.Smpp
             if (Config is OzConf_UcpClient)
             {
                 sendLoginRequest();
-                return OzConnectionState.Connecting;
+                // The login answer or its timeout sets the state, even one that came before the send returned.
+                return OzConnectionState.Unknown;
             } OzLogger.Log(LogSource, LogLevel.Error, "Invalid configuration type for UCP protocol");
             return OzConnectionState.Disconnected;
         }
