@@ -50,8 +50,8 @@ namespace Ozeki
         }
         
         /// <summary>
-        /// Coarse bands: up to 0x1F is Delivered, 0x20..0x3F Failed, 0x40..0x5F Pending, and
-        /// anything above counts as Failed.
+        /// Coarse bands: up to 0x1F is Delivered, 0x20..0x3F Pending (the centre still tries),
+        /// 0x40..0x5F Failed, and anything above counts as Failed.
         /// </summary>
         public static OzDeliveryReport.DeliveryStatusType ParseStatusReport(int value)
         {
@@ -61,18 +61,18 @@ namespace Ozeki
             }
             else if (value <= 0x3F)
             {
-                return OzDeliveryReport.DeliveryStatusType.NotDelivered;
+                return OzDeliveryReport.DeliveryStatusType.Pending;
             }
             else if (value <= 0x5F)
             {
-                return OzDeliveryReport.DeliveryStatusType.Pending;
+                return OzDeliveryReport.DeliveryStatusType.NotDelivered;
             }
             return OzDeliveryReport.DeliveryStatusType.NotDelivered;
         }
         
         /// <summary>
-        /// Writes a representative raw code for each status. ParseStatusReport maps 0x45 back to
-        /// Pending, but it maps 0x49 back to Pending too, not Failed.
+        /// Writes a representative raw code for each status, which ParseStatusReport maps back to
+        /// the same status.
         /// </summary>
         public void SetValue(OzDeliveryReport.DeliveryStatusType status)
         {
@@ -83,7 +83,7 @@ namespace Ozeki
                     this.IntValue = 0x00;
                     return;
                 case OzDeliveryReport.DeliveryStatusType.Pending :
-                    this.IntValue = 0x45;
+                    this.IntValue = 0x20;
                     return;
                 case OzDeliveryReport.DeliveryStatusType.NotDelivered :
                     this.IntValue = 0x49;
@@ -104,7 +104,7 @@ namespace Ozeki
                     this.IntValue = 0x00;
                     return;
                 case OzSubmitReport.SubmitStatusType.NotYetSubmitted :
-                    this.IntValue = 0x45;
+                    this.IntValue = 0x20;
                     return;
                 case OzSubmitReport.SubmitStatusType.Rejected :
                     this.IntValue = 0x49;
