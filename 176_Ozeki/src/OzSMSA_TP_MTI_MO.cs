@@ -7,7 +7,7 @@ namespace Ozeki
     public class OzSMSA_TP_MTI_MO: OzSMSA_TP_MTI
 	{
 		[DataMember()]
-		public new MTIType_MO Value  { get; set; }
+		public new MTIType_MO Value  { get { return (MTIType_MO)base.Value; } set { base.Value = (OzSMSA_TP_MTI.MTIType)value; } }
 		
 		/// <summary>
 		/// Maps the two-bit wire code; any value outside 0..3 leaves Value unchanged.
@@ -63,8 +63,8 @@ namespace Ozeki
 		}
 		
 		/// <summary>
-		/// These numbers match MTIType values, but the wire code is found only through Parse and
-		/// Encode.
+		/// These numbers match MTIType values, so Value is kept in the base Value; the wire code is
+		/// found only through Parse and Encode.
 		/// </summary>
 		public enum MTIType_MO
 		{
