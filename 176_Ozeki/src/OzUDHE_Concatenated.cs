@@ -23,8 +23,8 @@ namespace Ozeki
         public OzUDHE_Concatenated() { }
 
         public OzUDHE_Concatenated(byte value)
-            : base(new byte[] { value })
         {
+            MessageReferenceNumber = value;
         }
 
         public OzUDHE_Concatenated(byte[] value)
