@@ -1560,7 +1560,7 @@ namespace Ozeki.Smpp
                 originator = "00" + originator;
             if (originator == null) originator = ConfUcpClient.Username;
 
-            if ( sms.IsBinaryOrUCS2()) return new OzPDU_UCP_OT_51_SubmitShortMessage(TRN, destinationaddress, originator, "4", sms.TP_UD.Payload, false);
+            if ( sms.IsBinaryOrUCS2()) return new OzPDU_UCP_OT_51_SubmitShortMessage(TRN, destinationaddress, originator, "4", sms.IsUCS2() ? CyneTraStrings.String2Ucs2(sms.TP_UD.Payload) : sms.TP_UD.Payload, false);
 
             switch (sms.TP_DCS.CharSet.Value)
             {
