@@ -219,16 +219,22 @@ namespace Ozeki
                     // size in bytesNeeded. Its false return is expected and ignored.
                     QueryServiceConfig(service, nint.Zero, 0, ref bytesNeeded);
                     nint pConfig = Marshal.AllocHGlobal((int)bytesNeeded);
-
-                    if (!QueryServiceConfig(service, pConfig, bytesNeeded, ref bytesNeeded))
+                    try
                     {
-                        throw new ApplicationException("Couldn't query config: " + serviceName);
-                    }
+                        if (!QueryServiceConfig(service, pConfig, bytesNeeded, ref bytesNeeded))
+                        {
+                            throw new ApplicationException("Couldn't query config: " + serviceName);
+                        }
 
-                    // The string fields are copied out of the native buffer here, so the buffer
-                    // contents are no longer needed after this call.
-                    Marshal.PtrToStructure(pConfig, result);
-                    return result;
+                        // The string fields are copied out of the native buffer here, so the buffer
+                        // contents are no longer needed after this call.
+                        Marshal.PtrToStructure(pConfig, result);
+                        return result;
+                    }
+                    finally
+                    {
+                        Marshal.FreeHGlobal(pConfig);
+                    }
                 }
                 finally
                 {
