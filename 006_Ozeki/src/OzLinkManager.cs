@@ -260,8 +260,9 @@ namespace Ozeki
             link.DateCreated = OzDateTime.Now;
             link.ConnectionState = OzConnectionState.Disconnected;
 
-            // Event rasing on own thread to avoid recursion.
-            _connectionEventReportThread.RunJobSync("OzLinkManager/CallOnP2PConnectionLost", () =>
+            // Event rasing on own thread to avoid recursion; while the manager is stopped there is
+            // no such thread and the event is not raised, as a stopped thread skips its jobs.
+            _connectionEventReportThread?.RunJobSync("OzLinkManager/CallOnP2PConnectionLost", () =>
             {
                 OnConnectionLost.Raise(this, new OzP2PConnectionLostArgs(link.RemoteStationID, link.RemoteEndPoint));
                 if (!link.RelevantForUpperLayers)

@@ -92,4 +92,14 @@ public class P2PTransportRulesTests
         layer.Dispose();
         Assert.True(connecting);
     }
+
+    // A link asked for before the link manager is started is kept as disconnected; the call returns.
+    [Fact]
+    public void AClientLinkAskedForBeforeTheManagerStartsIsKeptDisconnected()
+    {
+        OzFeatureBackground.Instance.Start();
+        var manager = new OzLinkManager_TCP();
+        manager.CreateClientLink("bob.station", "tcp://10.0.0.5:40000");
+        Assert.Equal(OzConnectionState.Disconnected, manager.GetLink("bob.station").ConnectionState);
+    }
 }
