@@ -104,7 +104,7 @@ namespace Ozeki
         /// Data base table column name: phonenumber
         /// </summary>
         [DataMember]
-        [OzA_SQLColumn("phonenumber", OzDataType.Int)]
+        [OzA_SQLColumn("phonenumber", OzDataType.Varchar255)]
         [OzA_Merge(Type = OzA_Merge.MergeType.ConcatenateIfDifferent)]
         [OzA_Details_ControlTable("Tel", Type = typeof(OzGPC_Label_PhoneNumber), Section = "Connection", Order = 11)]
         [OzA_Validator(typeof(OzValidator_PhoneNumberEditor))]
