@@ -58,8 +58,11 @@ namespace Ozeki
         protected override void PerformDisconnect()
         {
             disposeTextToSpeech();
-            // Pending texts are dropped on disconnect so they are not read after a reconnect.
+            // Pending texts are dropped on disconnect so they are not read after a reconnect. The
+            // disposed engine may report no completion for a text it was rendering, so the busy flag
+            // is cleared here.
             _textQueue?.Clear();
+            _isSavingToFile = false;
             base.PerformDisconnect();
         }
 

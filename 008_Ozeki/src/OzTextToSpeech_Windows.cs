@@ -89,9 +89,11 @@ namespace Ozeki
         {
             disposeTextToSpeech();
 
-            // Pending texts are dropped on disconnect.
+            // Pending texts are dropped on disconnect; the disposed engine may report no completion
+            // for a text it was rendering, so the busy flag is cleared too.
             if (_textQueue != null)
                 _textQueue.Clear();
+            _isSavingToFile = false;
 
             base.PerformDisconnect();
         }
