@@ -338,9 +338,9 @@ MdmProtocol=0
 				// dwEntryInfoSize.
 				dwRet = Ras.RasGetEntryProperties(lpszPhonebook, "MMS", IntPtr.Zero, ref dwEntryInfoSize, 0, cb);
 
-				// Set structure size to needed value
-				rasEntry.dwSize = dwEntryInfoSize;
-				IntPtr buffer = System.Runtime.InteropServices.Marshal.AllocHGlobal(dwEntryInfoSize);
+				// The size field holds the structure size; the buffer holds the needed size, and at least the structure
+				rasEntry.dwSize = rasEntrySize;
+				IntPtr buffer = System.Runtime.InteropServices.Marshal.AllocHGlobal(Math.Max(dwEntryInfoSize, rasEntrySize));
 				System.Runtime.InteropServices.Marshal.StructureToPtr(rasEntry, buffer, false);
 
 				// Get the initial data for the existing phone book entry
