@@ -279,7 +279,7 @@ namespace Ozeki
             // spare room.
             OzIndexRecord indexRecord = Index.GetNextFree(bytes.Length);
 
-            indexRecord.IDHash = id.GetHashCode();
+            indexRecord.IDHash = OzIndexRecord.HashOfID(id);
             indexRecord.ID = id;
 
             if (!Store.Add(indexRecord, bytes, out errorMessage))

@@ -328,7 +328,7 @@ namespace Ozeki
             lock (BT)
             {
                 // Must match the hash stored in IDHash when records were added.
-                int idHash = id.GetHashCode();
+                int idHash = OzIndexRecord.HashOfID(id);
                 if (!BT.ContainsKey(idHash))
                 {
                     return null;

@@ -270,7 +270,7 @@ namespace Ozeki
                 {
                     indexRecord.IsDeleted = false;
                     indexRecord.ID = rec.ID;
-                    indexRecord.IDHash = indexRecord.ID.GetHashCode();
+                    indexRecord.IDHash = OzIndexRecord.HashOfID(indexRecord.ID);
                     index.AddToBT(indexRecord);
                     indexQueue.Enqueue(indexRecord);
                     dataQueue.Enqueue(rec);

@@ -25,6 +25,20 @@ namespace Ozeki
         }
 
 
+        /// <summary>
+        /// The hash kept in IDHash. It is stored in the index file, so it must come out the same in
+        /// every run; string.GetHashCode changes from one process to the next.
+        /// </summary>
+        public static int HashOfID(string id)
+        {
+            int hash = 0;
+            foreach (char c in id)
+            {
+                hash = hash * 31 + c;
+            }
+            return hash;
+        }
+
         public byte[] ToBytes()
         {
             var idHash = CyneTraStrings.IntToBytes(IDHash);

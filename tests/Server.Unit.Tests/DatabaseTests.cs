@@ -592,6 +592,24 @@ public class DatabaseTests
         }
     }
 
+    class Named : IOzID { public string ID { get; set; } }
+
+    [Fact]
+    public void BtreeDatabaseEngineStoresAnIDHashThatEveryRunComputesAlike()
+    {
+        string path = Path.Combine(Path.GetTempPath(), "oz-engine-" + Guid.NewGuid().ToString("N"));
+        var db = new OzDatabaseEngine(path, o => System.Text.Encoding.UTF8.GetBytes(((IOzID)o).ID),
+            b => new Named { ID = System.Text.Encoding.UTF8.GetString(b) });
+        Assert.True(db.Open(out _, false));
+        Assert.True(db.Add(new Named { ID = "alice" }, out _));
+        db.Close(out _);
+        // A reopened index finds "alice" by this hash, so it must not change from run to run.
+        byte[] index = File.ReadAllBytes(path + ".ozi");
+        File.Delete(path + ".ozi");
+        File.Delete(path + ".ozd");
+        Assert.Equal(92903040, CyneTraStrings.BytesToInt(index, 1));
+    }
+
     [Fact]
     public void SqlExpressSettingsGiveTheClientItsServerPortAndLogin()
     {
