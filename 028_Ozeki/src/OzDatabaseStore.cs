@@ -144,14 +144,15 @@ namespace Ozeki
                     // 1 for delete marker, 4 for cap, 4 for size
                     DataFile.Seek(indexRecord.DataPositionInFile + 9, SeekOrigin.Begin);
                     DataFile.Read(recBytes, 0, indexRecord.DataSizeInBytes);
+
+                    var obj = _deserialize(recBytes);
+
+                    record = (IOzID)obj;
+                    errorMessage = null;
+                    // TryAdd keeps an entry that another thread added first. It stays under the
+                    // file lock, so an Add that overwrites the slot clears it only afterwards.
+                    Cache.TryAdd(indexRecord, new OzDatabaseStoreCacheRecord(record));
                 }
-
-                var obj = _deserialize(recBytes);
-
-                record = (IOzID)obj;
-                errorMessage = null;
-                // TryAdd keeps an entry that another thread added first.
-                Cache.TryAdd(indexRecord, new OzDatabaseStoreCacheRecord(record));
                 return true;
             }
             catch (Exception ex)

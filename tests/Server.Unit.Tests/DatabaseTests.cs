@@ -611,6 +611,33 @@ public class DatabaseTests
     }
 
     [Fact]
+    public void BtreeDatabaseStoreKeepsNoOldRecordReadWhileTheSlotWasOverwritten()
+    {
+        string path = Path.Combine(Path.GetTempPath(), "oz-store-" + Guid.NewGuid().ToString("N") + ".ozd");
+        var reading = new ManualResetEventSlim();
+        var go = new ManualResetEventSlim();
+        var store = new OzDatabaseStore(path, null, b =>
+        {
+            reading.Set();
+            go.Wait(1000);
+            return new Named { ID = System.Text.Encoding.UTF8.GetString(b) };
+        });
+        Assert.True(store.Open(out _));
+        var rec = new OzIndexRecord { CapacityInBytes = 3 };
+        Assert.True(store.Add(rec, System.Text.Encoding.UTF8.GetBytes("old"), out _));
+        var read = Task.Run(() => store.GetRecord(rec, out _, out _));
+        reading.Wait(1000);
+        var overwrite = Task.Run(() => store.Add(rec, System.Text.Encoding.UTF8.GetBytes("new"), out _));
+        overwrite.Wait(300);
+        go.Set();
+        Task.WaitAll(read, overwrite);
+        store.GetRecord(rec, out var now, out _);
+        store.Close(out _);
+        File.Delete(path);
+        Assert.Equal("new", now.ID);
+    }
+
+    [Fact]
     public void SqlExpressSettingsGiveTheClientItsServerPortAndLogin()
     {
         var express = (OzDatabaseConnStringGen_SQLExpress)new OzC_Database_SQLExpress().ConfigOfDBConnection.DB.ConnectionDetails;
