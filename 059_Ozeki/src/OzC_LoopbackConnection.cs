@@ -56,7 +56,7 @@ namespace Ozeki
 			returnSubmitReport(task, out SubmitRef);
 			loopbackMessage(task, SubmitRef);
 
-			return OzProcResult.Ignored;
+			return OzProcResult.Processed;
 		}
 
 
