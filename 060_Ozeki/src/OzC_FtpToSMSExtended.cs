@@ -306,8 +306,8 @@ namespace Ozeki
         }
 
         /// <summary>
-        /// Returns an empty string on failure or for an unknown protocol. Callers cannot tell a
-        /// failed download from an empty file.
+        /// Returns null on failure, so callers can tell a failed download from an empty file, and
+        /// an empty string for an unknown protocol.
         /// </summary>
         private string Download(string ftpDirectory, string fileName)
         {
@@ -356,7 +356,7 @@ namespace Ozeki
             catch (Exception ex)
             {
                 OzLogger.Log(this.LogSource, LogLevel.ERROR, "Download(" + ftpFilePath + "): " + ex.Message);
-                return string.Empty;
+                return null;
             }
         }
 
@@ -373,7 +373,7 @@ namespace Ozeki
             catch (Exception ex)
             {
                 OzLogger.Log(this.LogSource, LogLevel.ERROR, "Download(" + ftpDirectory + "): " + ex.Message);
-                return string.Empty;
+                return null;
             }
         }
 
@@ -1080,11 +1080,14 @@ namespace Ozeki
                             continue;
                         }
                         var content = Download(ftpPaths[i], file);
+                        // A failed download writes no local file, so the next pass tries again.
+                        if (content == null)
+                        {
+                            continue;
+                        }
                         try
                         {
-                            // File.Create overwrites any existing file. A download that failed
-                            // still produces an empty local file, because Download returns an
-                            // empty string in that case.
+                            // File.Create overwrites any existing file.
                             using (var fs = File.Create(Path.Combine(localPaths[i], file)))
                             {
                                 byte[] bytes = GetFileEncoding().GetBytes(content);
@@ -1197,6 +1200,12 @@ namespace Ozeki
             LockFile(ftpDirectory, fileName, "sending");
 
             var fileContent = Download(ftpDirectory, fileName);
+            if (fileContent == null)
+            {
+                // A failed download leaves the file in the outbox for the next pass.
+                UnlockFile(ftpDirectory, fileName, "sending");
+                return;
+            }
             Delete(ConfigOfImpl.FTPStoragePathOutbox, fileName);
             Upload(ConfigOfImpl.FTPStoragePathSent, fileName, fileContent);
 

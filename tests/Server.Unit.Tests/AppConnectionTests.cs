@@ -260,4 +260,45 @@ public class AppConnectionTests
             Directory.Delete(local, true);
         }
     }
+
+    [Fact]
+    public void FtpConnectionLeavesAnOutboxFileThatItCouldNotDownloadOnTheServer()
+    {
+        string served = Directory.CreateTempSubdirectory("ftpserved").FullName, local = Directory.CreateTempSubdirectory("ftplocal").FullName;
+        var probe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+        probe.Start();
+        int port = ((System.Net.IPEndPoint)probe.LocalEndpoint).Port;
+        probe.Stop();
+        // The FTP user may list, store and delete, but not download: every download fails.
+        using var server = System.Diagnostics.Process.Start("/usr/bin/python3", new[] { "-c",
+            "import sys\nfrom pyftpdlib.authorizers import DummyAuthorizer\nfrom pyftpdlib.handlers import FTPHandler\nfrom pyftpdlib.servers import FTPServer\n" +
+            "FTPHandler.authorizer = DummyAuthorizer()\nFTPHandler.authorizer.add_user('ftpuser', 'ftppw', sys.argv[2], perm='elwdfmMT')\n" +
+            "FTPServer(('127.0.0.1', int(sys.argv[1])), FTPHandler).serve_forever()", port.ToString(), served });
+        var ftp = new OzC_FtpToSMSExtended { Name = "ftptest" };
+        var config = (OzConf_FtpToSMSExtended)ftp.Config;
+        config.ServerAddress = "127.0.0.1";
+        config.Port = port;
+        config.Username = "ftpuser";
+        config.Password = "ftppw";
+        config.CheckOutgoingDirectoryEvery = 1;
+        config.PollingEngine.PollingInterval = 1;
+        config.setBaseDir(local, "sms");
+        try
+        {
+            WaitFor(() => { try { using var c = new System.Net.Sockets.TcpClient("127.0.0.1", port); return true; } catch { return false; } });
+            RouteThrough(ftp);
+            WaitFor(() => Directory.Exists(Path.Combine(served, "sms", "out")));
+            File.WriteAllText(Path.Combine(served, "sms", "out", "msg1.sms"), "+36201111111\nHello over FTP");
+            Thread.Sleep(4000);
+            Assert.True(File.Exists(Path.Combine(served, "sms", "out", "msg1.sms")));
+        }
+        finally
+        {
+            ftp.Disconnect();
+            ftp.Dispose();
+            server.Kill();
+            Directory.Delete(served, true);
+            Directory.Delete(local, true);
+        }
+    }
 }
