@@ -102,6 +102,11 @@ namespace Ozeki.Media
         {
             OzP_TCPClient tp = (OzP_TCPClient)Push(typeof(OzP_TCPClient), OzP_TCPClient.CreateConfig("MJpeg stream client", _host, _port, false));
             tp.UseThread = false;
+            // An https camera is reached through a TLS layer over the TCP client.
+            if (protocol == "https")
+            {
+                return Push(typeof(OzP_SSL), OzP_SSL.CreateClientConfig(null, host));
+            }
             return tp;
         }
 
@@ -456,7 +461,8 @@ namespace Ozeki.Media
 
         private void TCPClient_InitialResponseReceived(object sender, OzPDUTransferEventArgs e)
         {
-            var data = e.PDU as OzPDUString;
+            // The TLS layer passes plain PDUs up, the TCP client string PDUs.
+            var data = e.PDU as OzPDU;
             StreamConnect(data.Bytes);
             if (!_gotHttpHeaders)
             {
@@ -470,7 +476,7 @@ namespace Ozeki.Media
                 return;
             }
             CallCameraStateChanged(CameraState.Initializing);          
-            string content = data.Str;
+            string content = data.ToString();
             if ((content.Contains("HTTP/1.0 200 OK") || content.Contains("HTTP/1.1 200 OK")) && !content.Contains("Content-Type:") && content.Contains("<img"))
             {
                 string[] split = content.Split(' ');
@@ -611,7 +617,7 @@ namespace Ozeki.Media
 
         private void TCPClient_OnJPEGData(object sender, OzPDUTransferEventArgs e)
         {
-            var telnet = e.PDU as OzPDUString;
+            var telnet = e.PDU as OzPDU;
                 
             StreamConnect(telnet.Bytes);
 
