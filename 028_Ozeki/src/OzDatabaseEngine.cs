@@ -86,7 +86,8 @@ namespace Ozeki
 
             if (indexRecord.CapacityInBytes >= recBytes.Length)
             {
-                return Store.Add(indexRecord, recBytes, out errorMessage);
+                // The index entry is saved too, as it holds the record's new data size.
+                return Store.Add(indexRecord, recBytes, out errorMessage) && Index.Save(indexRecord, out errorMessage);
             }
 
             if (!add(recBytes, rec.ID, out errorMessage))

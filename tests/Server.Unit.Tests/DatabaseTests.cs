@@ -592,7 +592,7 @@ public class DatabaseTests
         }
     }
 
-    class Named : IOzID { public string ID { get; set; } }
+    class Named : IOzID { public string ID { get; set; } public string Text; }
 
     [Fact]
     public void BtreeDatabaseEngineStoresAnIDHashThatEveryRunComputesAlike()
@@ -608,6 +608,28 @@ public class DatabaseTests
         File.Delete(path + ".ozi");
         File.Delete(path + ".ozd");
         Assert.Equal(92903040, CyneTraStrings.BytesToInt(index, 1));
+    }
+
+    [Fact]
+    public void BtreeDatabaseEngineReadsARecordUpdatedInPlaceAfterAReopen()
+    {
+        OzFeatureBackground.Instance.Start();
+        string path = Path.Combine(Path.GetTempPath(), "oz-engine-" + Guid.NewGuid().ToString("N"));
+        Func<OzDatabaseEngine> engine = () => new OzDatabaseEngine(path, o => System.Text.Encoding.UTF8.GetBytes(((Named)o).ID + "\n" + ((Named)o).Text),
+            b => new Named { ID = System.Text.Encoding.UTF8.GetString(b).Split('\n')[0], Text = System.Text.Encoding.UTF8.GetString(b).Split('\n')[1] });
+        var db = engine();
+        Assert.True(db.Open(out _, false));
+        Assert.True(db.Add(new Named { ID = "alice", Text = "Hello there" }, out _));
+        // The shorter record is written over the old one in its slot.
+        Assert.True(db.UpdateRecord(new Named { ID = "alice", Text = "Hi" }, out _));
+        db.Close(out _);
+        var again = engine();
+        Assert.True(again.Open(out _));
+        again.GetRecord("alice", out var rec, out _);
+        again.Close(out _);
+        File.Delete(path + ".ozi");
+        File.Delete(path + ".ozd");
+        Assert.Equal("Hi", ((Named)rec).Text);
     }
 
     [Fact]
