@@ -930,7 +930,7 @@ namespace oblaRix
             {
                 Log(string.Format("Exception @ Download({0}): {1}", url, ex.Message));
                 LogLow(string.Format("StackTrace @ Download({0}): {1}", url, ex.StackTrace));
-                return string.Empty;
+                return null;
             }
         }
 
@@ -948,7 +948,7 @@ namespace oblaRix
             {
                 Log(string.Format("Exception @ Download({0}): {1}", ftpDirectory + "\"" + fileName, ex.Message));
                 LogLow(string.Format("StackTrace @ Download({0}): {1}", ftpDirectory + "\"" + fileName, ex.StackTrace));
-                return string.Empty;
+                return null;
             }
         }
 
@@ -1470,6 +1470,8 @@ namespace oblaRix
 
                         // Download to local directory
                         string fileContent = Download(ftpDirectories[i], ftpFilename);
+                        // A failed download writes no local file, so the next run tries again.
+                        if (fileContent == null) continue;
                         try
                         {
                             using (var fs = File.Create(Path.Combine(localDirectories[i], ftpFilename)))
@@ -1836,6 +1838,8 @@ namespace oblaRix
             // outside the switch.
             LockFile(ftpDirectory, fileName, "sending");
             string fileContent = Download(ftpDirectory, fileName);
+            // A failed download (null) leaves the file in the outbox for the next run.
+            if (fileContent == null) { UnlockFile(ftpDirectory, fileName, "sending"); return; }
             switch (_fileFormat)
             {
                 case ("Simple"):

@@ -286,6 +286,43 @@ namespace Legacy.Tests
             }
         }
 
+        [Fact]
+        public void FtpToSmsExtendedLeavesAnOutboxFileThatItCouldNotDownload()
+        {
+            string root = Path.Combine(Path.GetTempPath(), "legacy-ftpx-" + Guid.NewGuid().ToString("N").Substring(0, 8));
+            string local = root + "-local";
+            foreach (string dir in new[] { "inbox", "outbox", "sent", "failed", "delivered" })
+                Directory.CreateDirectory(Path.Combine(root, dir));
+            File.WriteAllText(Path.Combine(root, "outbox", "+36201111111"), "Hello from FTP");
+            int port = FreePort();
+            // The FTP user may list, store, rename and delete, but not download: every download fails.
+            string server = "import sys; from pyftpdlib.authorizers import DummyAuthorizer; from pyftpdlib.handlers import FTPHandler; from pyftpdlib.servers import FTPServer; " +
+                "FTPHandler.authorizer = DummyAuthorizer(); FTPHandler.authorizer.add_user('legacy', 'legacy', sys.argv[2], perm='elwdfmMT'); " +
+                "FTPServer(('127.0.0.1', int(sys.argv[1])), FTPHandler).serve_forever()";
+            using (Process ftp = Process.Start(new ProcessStartInfo("/usr/bin/python3", "-c \"" + server + "\" " + port + " " + root) { UseShellExecute = false, RedirectStandardError = true }))
+            {
+                try
+                {
+                    for (int i = 0; i < 50 && !Listening(port); i++)
+                        System.Threading.Thread.Sleep(100);
+                    HostApplication host = Host("ftpx-fail");
+                    Assert.True(Run("oblaRix.Main", host, "<b>FTP to SMS Extended</b>",
+                        Settings("TBFTPADDRESS=127.0.0.1", "TBFTPPORT=" + port, "TBFTPUSERNAME=legacy", "TBFTPPASSWORD=legacy", "TBPERIOD=1",
+                            "CBFILEFORMAT=Simple", "CBSECURITYMODE=FTP", "TBINBOXFTP=/inbox", "TBOUTBOXFTP=/outbox", "TBSENTFTP=/sent", "TBFAILEDFTP=/failed", "TBDELIVEREDFTP=/delivered",
+                            "TBINBOXLOCAL=" + local + "/inbox", "TBOUTBOXLOCAL=" + local + "/outbox", "TBSENTLOCAL=" + local + "/sent", "TBFAILEDLOCAL=" + local + "/failed", "TBDELIVEREDLOCAL=" + local + "/delivered"),
+                        3));
+                    Assert.Empty(host.Sent);
+                    Assert.True(File.Exists(Path.Combine(root, "outbox", "+36201111111")));
+                }
+                finally
+                {
+                    ftp.Kill();
+                    Directory.Delete(root, true);
+                    Directory.Delete(local, true);
+                }
+            }
+        }
+
         private static bool Listening(int port)
         {
             try
