@@ -919,7 +919,8 @@ namespace Ozeki.Smpp
                 logSpeedLimit();
 
                 SendBindRequestAsClient();
-                return OzConnectionState.Connecting;
+                // The bind response sets the state, even one that came before the send returned.
+                return OzConnectionState.Unknown;
             }
             return OzConnectionState.Connected;
         }
