@@ -403,8 +403,8 @@ namespace Ozeki.OzML.Commands
             // during the branch go to whatever commands it contains, not to this menu.
             StopContext();
             List<OzApi_Command> commands = GetCommands();
-            // GetCommands has already called OnCompleted(false) when it returns null, so
-            // completion is signalled twice on this path.
+            // GetCommands has already called OnCompleted(false) when it returns null; this second
+            // call returns at once, as OnCompleted runs only once per command.
             if (commands == null)
             {
                 OnCompleted(false);
