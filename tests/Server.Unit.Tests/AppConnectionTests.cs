@@ -211,6 +211,21 @@ public class AppConnectionTests
         }
     }
 
+    // The FTP connection as its form sets it up for the FTP server on the port: user ftpuser, a second's polling, folders under sms.
+    static OzC_FtpToSMSExtended FtpConnection(int port, string local)
+    {
+        var ftp = new OzC_FtpToSMSExtended { Name = "ftptest" };
+        var config = (OzConf_FtpToSMSExtended)ftp.Config;
+        config.ServerAddress = "127.0.0.1";
+        config.Port = port;
+        config.Username = "ftpuser";
+        config.Password = "ftppw";
+        config.CheckOutgoingDirectoryEvery = 1;
+        config.PollingEngine.PollingInterval = 1;
+        config.setBaseDir(local, "sms");
+        return ftp;
+    }
+
     [Fact]
     public void FtpConnectionSendsTheFilesOfTheServersOutboxAndUploadsIncomingMessagesToItsInbox()
     {
@@ -221,15 +236,7 @@ public class AppConnectionTests
         int port = ((System.Net.IPEndPoint)probe.LocalEndpoint).Port;
         probe.Stop();
         using var server = System.Diagnostics.Process.Start("/usr/bin/python3", $"-m pyftpdlib -i 127.0.0.1 -p {port} -w -d {served} -u ftpuser -P ftppw");
-        var ftp = new OzC_FtpToSMSExtended { Name = "ftptest" };
-        var config = (OzConf_FtpToSMSExtended)ftp.Config;
-        config.ServerAddress = "127.0.0.1";
-        config.Port = port;
-        config.Username = "ftpuser";
-        config.Password = "ftppw";
-        config.CheckOutgoingDirectoryEvery = 1;
-        config.PollingEngine.PollingInterval = 1;
-        config.setBaseDir(local, "sms");
+        var ftp = FtpConnection(port, local);
         try
         {
             WaitFor(() => { try { using var c = new System.Net.Sockets.TcpClient("127.0.0.1", port); return true; } catch { return false; } });
@@ -274,15 +281,7 @@ public class AppConnectionTests
             "import sys\nfrom pyftpdlib.authorizers import DummyAuthorizer\nfrom pyftpdlib.handlers import FTPHandler\nfrom pyftpdlib.servers import FTPServer\n" +
             "FTPHandler.authorizer = DummyAuthorizer()\nFTPHandler.authorizer.add_user('ftpuser', 'ftppw', sys.argv[2], perm='elwdfmMT')\n" +
             "FTPServer(('127.0.0.1', int(sys.argv[1])), FTPHandler).serve_forever()", port.ToString(), served });
-        var ftp = new OzC_FtpToSMSExtended { Name = "ftptest" };
-        var config = (OzConf_FtpToSMSExtended)ftp.Config;
-        config.ServerAddress = "127.0.0.1";
-        config.Port = port;
-        config.Username = "ftpuser";
-        config.Password = "ftppw";
-        config.CheckOutgoingDirectoryEvery = 1;
-        config.PollingEngine.PollingInterval = 1;
-        config.setBaseDir(local, "sms");
+        var ftp = FtpConnection(port, local);
         try
         {
             WaitFor(() => { try { using var c = new System.Net.Sockets.TcpClient("127.0.0.1", port); return true; } catch { return false; } });
